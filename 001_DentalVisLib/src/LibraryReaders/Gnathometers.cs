@@ -1,0 +1,12 @@
+using Dental.VisLib.LibraryReaders.Items;
+using System.Xml.Serialization;
+
+namespace Dental.VisLib.LibraryReaders;
+
+/// <summary>
+/// Shares the Teethmaster root element name with the other libraries.
+/// </summary>
+[XmlRoot("TeethmasterLibraryEntry")]
+public class Gnathometers : BaseItems<Gnathometer>
+{
+}

@@ -1,0 +1,15 @@
+using Dental.Utils.Extensions;
+
+namespace Dental.VisLib.Models;
+
+    /// <summary>
+    /// Per-jaw details of a tooth set.
+    /// </summary>
+    public class ToothSetInformation
+    {
+        public int Teeth { get; set; }
+
+        public ToothSetInformation()
+        {
+        }
+    }

@@ -1,0 +1,48 @@
+using System.Collections.Generic;
+using System.Linq;
+using Dental.CAD.Manager;
+using Dental.CAD.Models;
+using Dental.CAD.Project;
+using Dental.CAD.History;
+using Dental.Utils;
+using Dental.Utils.Core;
+using Dental.Utils.History;
+using Dental.Utils.MVVM.ManagedProperties;
+using Dental.VisLib.MVVM;
+using Newtonsoft.Json;
+using static Dental.VisLib.Core.Tools;
+
+namespace Dental.CAD.History
+{
+	public class StepHistoryItem : HistoryItem
+	{
+		public readonly UIPropertyC<string> Title;
+
+
+		//*****************************************************************
+		internal List<ToolHistoryItem> ToolItems
+		{
+			get
+			{
+				// Copies the tool items under the SubItems lock, so callers get a separate list
+				// that later adds and removes do not change.
+				lock (SubItems)
+				{
+					return SubItems.OfType<ToolHistoryItem>().ToList();
+				}
+			}
+		}
+
+		//*****************************************************************
+		internal void AddItem(ToolHistoryItem t)
+		{
+			SubItems.UIAdd(t, false);
+		}
+
+		//*****************************************************************
+		internal void RemoveItem(ToolHistoryItem t)
+		{
+			SubItems.UIRemove(t);
+		}
+	}
+}

@@ -1,0 +1,540 @@
+using Core3D_WinRT;
+using Dental.Interfaces;
+using Dental.Utils;
+using Dental.Utils.BrandManagement;
+using Dental.Utils.Core;
+using Dental.Utils.Core.Async;
+using Dental.Utils.Core.IO;
+using Dental.Utils.Core.Tasks;
+using Dental.Utils.EventArguments;
+using Dental.Utils.History;
+using Dental.Utils.LazyEvents;
+using Dental.Utils.License;
+using Dental.Utils.MVVM;
+using Dental.Utils.MVVM.ManagedProperties;
+using Dental.Utils.Themes;
+using Dental.Utils.Tools.Languages.Extensions.StringExtensions;
+using Dental.VisLib.Colors;
+using Dental.VisLib.Core;
+using Dental.VisLib.Extensions;
+using Dental.VisLib.Renderer;
+using Dental.VisLibPP;
+using Dental.VisLibPP.Application3D;
+using Dental.VisLibPP.Colors;
+using Dental.VisLibPP.Core;
+using Dental.VisLibPP.Core.BasicTypes;
+using Dental.VisLibPP.Core.EventArguments;
+using Dental.VisLibPP.Core.PropertyDescriptors;
+using Dental.VisLibPP.Managed;
+using Dental.VisLibPP.Renderers;
+using Dental.VisLibPP.Renderers.Primitive;
+using Dental.VisLibPP.Widget;
+using Dental.VisLibPP.XMLUtils.Extensions;
+using Newtonsoft.Json;
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Linq;
+using System.Numerics;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Xml.Linq;
+using WinRT;
+using static System.Math;
+
+namespace Dental.CAD.Logic.PrSt
+{
+    public partial class PrintStudioCore : SerializedPropertyChangedBase, IAsyncInitializable, IPrintStudioChecked
+    {
+        #region Interface
+
+        /// <summary>
+        /// Returns true straight away for the demo licences, for non-rectangular setups, and when
+        /// the brand flag "Enable" + mode + "DemoMode" is off. Otherwise it returns false only when
+        /// every platform passed all checks; any missing input, failed tool call or exception
+        /// returns true.
+        /// </summary>
+        public async Task<bool> CheckDemoConsistencyAsync()
+        {
+            switch (Resources.AppLicense) { case ELicense.SPDemo: case ELicense.FullDemo: return true; default: break; }
+            if (!Rectangular.Value) return true;
+            if (!BrandConfig.GetBrandConfigBooleanValue("Enable" + EAppMode.PrintStudio.ToString() + "DemoMode")) return true;
+            using (new BusyMessage.Region(Resources.GetString("Process_DemoMode_ConsistencyCheck")))
+            {
+                try
+                {
+                    // Stays true unless the loop over all platforms finishes, so a missing scene
+                    // folder or working folder also yields true.
+                    bool failed = true;
+                    var rFolder = DataStorage.SceneFolder.Value;
+                    if (rFolder != null)
+                        rFolder = await rFolder.TryGetFolderAsync(Resources.GetStringOrDefault("WorkingFolder", "Working Folder"));
+                    if (rFolder != null)
+                    {
+                        var files = await rFolder.GetFilesAsync("*.stp");
+                        var target = App.Current.D3DMain;
+                        var scale = ScalingXY.Value;
+                        // Each platform's united mesh must split into connected components that
+                        // match the item source files one for one. A component or a file left
+                        // unmatched makes the check return true.
+                        foreach (var pla in Platforms)
+                        {
+                            var unitedMesh = pla.UnitedMesh.Value;
+                            if (unitedMesh == null) return true;
+                            var tempDO0 = await Tools.CreateObjectAsync();
+                            if (tempDO0.IsNull()) return true;
+                            var tempDO1 = await Tools.CreateObjectAsync();
+                            if (tempDO1.IsNull()) return true;
+                            var tempDO2 = await Tools.CreateObjectAsync();
+                            if (tempDO2.IsNull()) return true;
+                            // The three temporary objects are destroyed in the finally block, so
+                            // every early return inside still releases them.
+                            try
+                            {
+                                var code = await Tools.SetMesh(tempDO0, unitedMesh.ExtVertices.CombineUniformIntoArray(i => i.Position.ToArray()), unitedMesh.ExtIndices).WaitUntilFinishedAndReportStatusEx();
+                                if (!code) return true;
+                                var ccs = await Tools.GetMeshComponents(tempDO0).WaitUntilFinishedAndGetResultEx();
+                                if (ccs == null) return true;
+                                // Records the indices of matched components; the count is compared
+                                // with the component count once all items are checked.
+                                var takenComponents = new HashSet<int>();
+                                foreach (var pi in pla.EnumItems(false))
+                                {
+                                    var path = pi.FullSourcePath;
+                                    if (string.IsNullOrEmpty(path)) return true;
+                                    if (!path.EndsWith(".stp", StringComparison.OrdinalIgnoreCase)) return true;
+                                    // The source must be one of the .stp files in the working
+                                    // folder, compared by full path and ignoring case.
+                                    if (!files.Any(f => string.Equals(f.Path, path, StringComparison.OrdinalIgnoreCase))) return true;
+                                    var geo = await target.GeometryManager.GetGeometryAsync(path, target);
+                                    if (geo == null) return true;
+                                    pi.ScaleGeometry(geo);
+                                    // Same transform chain the item uses in the scene, then XY
+                                    // scaling with Z unchanged. For example, a scale of 1.02
+                                    // stretches X and Y by 2% and leaves Z alone.
+                                    var matrix = pi.MeshRendererWorld.Value.Cvt() * pi.MeshRendererPostWorld.Value.Cvt() * Matrix4x4.CreateScale(scale, scale, 1);
+                                    geo.Transform(matrix);
+                                    bool found = false;
+                                    for (int i = 0; i < ccs.Count; i++)
+                                    {
+                                        var cc = ccs[i];
+                                        // Vertex count and bounding-box corners (within 0.001) are
+                                        // cheap filters tried before the costlier mesh distance
+                                        // comparison.
+                                        if (cc.Length == geo.Vertices.Count)
+                                        {
+                                            var vertices = unitedMesh.ExtVertices;
+                                            var bb1 = new QuickBoundingBox(cc.Select(idx => vertices[idx].Position));
+                                            var bb2 = new QuickBoundingBox(geo.Vertices.Select(v => v.Position));
+                                            float diff1 = (bb1.Min - bb2.Min).Length();
+                                            if (diff1 > 0.001f) continue;
+                                            float diff2 = (bb1.Max - bb2.Max).Length();
+                                            if (diff2 > 0.001f) continue;
+                                            code = await Tools.SetMesh(tempDO1, [.. geo.ExportVerticesToCore()], [.. geo.ExportIndicesToCore()]).WaitUntilFinishedAndReportStatusEx();
+                                            if (!code) return true;
+                                            code = await Tools.CopySegment(tempDO0, tempDO2, cc, true).WaitUntilFinishedAndReportStatusEx();
+                                            if (!code) return true;
+                                            var t = new DispatchedParallelTaskS<bool>(k =>
+                                            {
+                                                if (k.FailTaskIf(API.compareMeshesFast((ulong)tempDO1, (ulong)tempDO2, 0.05f, out var distances), "compareMeshesFast", tempDO1))
+                                                    return;
+                                                // Every distance must be under 0.1 in magnitude for
+                                                // the component to count as the same mesh.
+                                                k.SetTaskResult(distances.ToList().All(d => Abs(d) < 0.1));
+                                            }, [tempDO1, tempDO2]);
+                                            var areSame = await t.WaitUntilFinishedAndGetResultEx();
+                                            if (areSame == null) return true;
+                                            if (!areSame.Value) return true;
+                                            found = true;
+                                            // A component can match more than one item here; the
+                                            // set keeps each index once.
+                                            takenComponents.Add(i);
+                                        }
+                                    }
+                                    if (!found) return true;
+                                }
+                                // Every component must be claimed, so an extra body in the united
+                                // mesh fails the check even when all items were found.
+                                if (takenComponents.Count != ccs.Count) return true;
+                            }
+                            finally
+                            {
+                                await Tools.Destroy([tempDO0, tempDO1, tempDO2]).WaitUntilFinishedAndReportStatusEx();
+                            }
+                        }
+                        failed = false;
+                    }
+#pragma warning disable CA1031 // 不要捕获常规异常类型
+                    return failed;
+                }
+                catch { return true; }
+            }
+#pragma warning restore CA1031 // 不要捕获常规异常类型
+        }
+        public D3DApp Target => _target;
+        public async Task SetItemPreviewRendererAsync(EditableMeshRenderer set)
+        {
+            // Swaps the preview atomically; passing the current renderer again does nothing, and
+            // passing null removes the preview and clears the centring override.
+            var unset = Interlocked.Exchange(ref _preview, set);
+            if (set == unset) return;
+            Vector3? focus = null;
+            if (unset != null)
+                await unset.DisposeAsync();
+            if (set != null)
+            {
+                _target.VList.Add(set);
+                set.SelectByClick.Set(false);
+
+                await set.IsInteractive.SetAsync(true);
+                await set.IsHovered.SetAsync(true);
+                await set.DisplayContent.SetAsync(true);
+                // Pinned, hovered and interactive, but grabbing is turned off below, so the
+                // preview can be edited but not moved.
+                await set.Pinned.SetAsync(true);
+
+                await set.RefreshToStyle(new()
+                {
+                    CanGrab = false,
+                    CanGrabAsWhole = false,
+                    Opacity = TransparencyForPreview(PreviewIsTransparent.Value),
+                });
+
+                await set.IsEditable.SetAsync(PreviewIsEditable.Value);
+
+                // Editable previews draw curves at the connector radius; otherwise a fixed 0.5
+                // thickness is used.
+                set.CurveThickness.Set(set.IsEditable.Value ? ConnectorR : 0.5f);
+                await set.CurveTickDistance.SetAsync(PreviewCurveTickDistance.Value);
+                set.PointInfoToSet.Set(PointPresetToSet.Value);
+
+                // Centring moves only along Z, by minus the mesh's Z middle, so the preview sits
+                // centred in depth.
+                focus = new(0, 0, -RendererBase.ComputeZMiddle(set.ExtVertices.Select(v => v.Position)));
+            }
+            _target.ToCenterOverride = focus;
+        }
+        public async Task SetPlatformPreviewRendererAsync(EditableMeshRenderer set)
+        {
+            // Shares the _preview slot with SetItemPreviewRendererAsync, so setting one kind of
+            // preview disposes the other.
+            var unset = Interlocked.Exchange(ref _preview, set);
+            if (set == unset) return;
+            Vector3? focus = null;
+            if (unset != null)
+                await unset.DisposeAsync();
+            if (set != null)
+            {
+                _target.VList.Add(set);
+                set.SelectByClick.Set(false);
+
+                await set.IsInteractive.SetAsync(true);
+                await set.IsHovered.SetAsync(true);
+                await set.DisplayContent.SetAsync(true);
+                await set.Pinned.SetAsync(true);
+
+                await set.RefreshToStyle(new()
+                {
+                    CanGrab = false,
+                    CanGrabAsWhole = false,
+                    Opacity = TransparencyForPreview(PreviewIsTransparent.Value),
+                });
+
+                await set.IsEditable.SetAsync(PreviewIsEditable.Value);
+
+                set.CurveThickness.Set(set.IsEditable.Value ? ConnectorR : 0.5f);
+                await set.CurveTickDistance.SetAsync(PreviewCurveTickDistance.Value);
+                set.PointInfoToSet.Set(PointPresetToSet.Value);
+
+                focus = new(0, 0, -RendererBase.ComputeZMiddle(set.ExtVertices.Select(v => v.Position)));
+            }
+            _target.ToCenterOverride = focus;
+        }
+
+        /// <summary>
+        /// Null clears the override; otherwise centring works as for previews, on Z only.
+        /// </summary>
+        public void SetCenteringOn(RendererBase? r)
+        {
+            Vector3? focus = null;
+            if (r != null)
+            {
+                focus = new(0, 0, -RendererBase.ComputeZMiddle(r.ExtVertices.Select(v => v.Position)));
+            }
+            _target.ToCenterOverride = focus;
+        }
+
+        #endregion
+
+        #region Methods
+        async Task UpdatePIDataAsync(EditableMeshRenderer.MeshContentEA args)
+        {
+            // Item1 is the point key and Item2 the contour name; platform items are matched before
+            // plunger items.
+            var ck = MatchContourAndKey(args);
+            var pi = MatchPlatform(args, ck.Item1) ?? MatchPlunger(args, ck.Item1);
+            if (pi == null)
+                return;
+            var knd = args.Points.TryGetValue(ck.Item1, out var sample) ? sample.Kind : string.Empty;
+            switch (ck.Item2)
+            {
+                case "___intermediate_curve":
+                    // A change to the whole intermediate curve replaces the connector path with
+                    // the serialized curve.
+                    pi.ConnectorPath = PrintStudioItem.GetCurve(new XElement("___CurveData", args.GetSerializedCurveString()));
+                    break;
+                default:
+                    if (pi is PrintStudioItem i)
+                    {
+                        switch (knd)
+                        {
+                            case "intermediate_curve_start":
+                            case "intermediate_curve_control_point":
+                            case "intermediate_curve_end":
+                                {
+                                    var matchedCurveS = args.Points.Where(p => p.Value.Kind == "intermediate_curve_start");
+                                    var matchedCurveK = args.Points.Where(p => p.Value.Kind == "intermediate_curve_control_point");
+                                    var matchedCurveE = args.Points.Where(p => p.Value.Kind == "intermediate_curve_end");
+                                    // A quadratic connector is rebuilt only when start, control
+                                    // and end points are all present, using the first of each
+                                    // kind.
+                                    if (matchedCurveS.Count() > 0 && matchedCurveE.Count() > 0 && matchedCurveK.Count() > 0)
+                                    {
+                                        i.ConnectorPath = new Curve<Point3F>
+                                        {
+                                            Count = 3,
+                                            Degree = 2,
+                                            [0] = matchedCurveS.First().Value.ApproxCenter,
+                                            [1] = matchedCurveK.First().Value.ApproxCenter,
+                                            [2] = matchedCurveE.First().Value.ApproxCenter
+                                        };
+                                    }
+                                }
+                                break;
+                        }
+                    }
+                    break;
+            }
+            await UpdateAllPostAsync();
+        }
+        /// <summary>
+        /// Rebuilds connectors on every platform and plunger item; the post update runs only when
+        /// induced is true.
+        /// </summary>
+        async Task AfterPIDataUpdateAsync(bool induced)
+        {
+            foreach (var i in _platformItems.Concat(_plungerItems))
+            {
+                await i.MeshRenderer.MeshEditor.RebuildConnectorAsync(true);
+            }
+            if (induced)
+                await UpdateAllPostAsync();
+        }
+        static PointRenderer? MatchByKey(EditableMeshRenderer.MeshContentEA args, string k)
+        {
+            // Null when the key is absent. Otherwise the value comes from the first entry whose
+            // key matches without regard to case.
+            var item = (args.Points.ContainsKey(k) ? args.Points.Where(pair => string.Equals(pair.Key, k, StringComparison.OrdinalIgnoreCase)).First().Value : null);
+            return item;
+        }
+        static PointRenderer[] MatchMultiByKey(EditableMeshRenderer.MeshContentEA args, string k)
+        {
+            var item = (args.AllPoints.Where(pair => string.Equals(pair.Item1, k, StringComparison.OrdinalIgnoreCase)).Select(pair => pair.Item2)).ToArray();
+            return item;
+        }
+
+        public eDentalObject[] EnumHandlesFromPlunger(RendererBase? r)
+        {
+            var list = new List<eDentalObject>();
+            // A null renderer gives handle 0. Each platform holding the plunger's handle adds all
+            // its non-zero item handles, so the result can repeat handles when several platforms
+            // match.
+            var plug = (eDentalObject)(r?.CurrentDentalObject ?? 0);
+            foreach (var pla in Platforms)
+                if (pla.EnumItems(false).Any(i => i.MeshHandle.Value == plug))
+                    list.AddRange(pla.EnumItems(false).Select(i => i.MeshHandle.Value).Where(h => (ulong)h != 0));
+            var res = list.ToArray();
+            return res;
+        }
+        public RendererBase[] EnumRenderersFromPlunger(RendererBase? r)
+        {
+            // Always empty for rectangular setups; handles with no renderer are dropped.
+            if (r == null) return [];
+            if (Rectangular.Value) return [];
+            var res = EnumHandlesFromPlunger(r).Select(h => r.Target.GetRenderer<RendererBase>(h)).Where(rr => rr != null).ToArray();
+            return res;
+        }
+        public async Task EndInteractionAsync()
+        {
+            foreach (var pla in Platforms)
+            {
+                foreach (var pi in pla.EnumItems(false))
+                {
+                    await pi.DestroyConnectorAsync();
+                    await pi.DestroyMeshRendererAsync();
+                }
+            }
+        }
+        public Tuple<PrintStudioPlatform?, PrintStudioPlunger?> GetConfiguration(int plaIdx, int pluIdx)
+        {
+            // Out-of-range or negative indices, such as the -1 sentinel, give null platform and
+            // plunger.
+            var platform = Platforms.ElementAtOrDefault(plaIdx);
+            var plunger = platform?.Plungers.ElementAtOrDefault(pluIdx);
+            return new(platform, plunger);
+        }
+        public Tuple<PrintStudioPlatform?, PrintStudioPlunger?> GetConfiguration(Tuple<int, int>? idx) => GetConfiguration(idx?.Item1 ?? -1, idx?.Item2 ?? -1);
+        public void ControlWidget(bool isVisible)
+        {
+            // Only the first platform drives the outline. Width and depth are divided by the XY
+            // scale, so 102 at scale 1.02 becomes 100.
+            var platform = Platforms.Source.ToList().FirstOrDefault();
+            if (platform != null && isVisible)
+            {
+                var scale = ScalingXY.Value;
+                _platform2d.Radius = platform.Radius.Value;
+                _platform2d.Height = platform.Height.Value;
+                _platform2d.Width = platform.Width.Value / scale;
+                _platform2d.Depth = platform.Depth.Value / scale;
+                _platform2d.Rectangular = platform.Rectangular.Value;
+                _platform2d.World = Matrix4x4.CreateTranslation(platform.Shift.Value ?? Vector3.Zero);
+                _platform2d.IsVisible = true;
+            }
+            else
+            {
+                // -1 sizes with identity world mean no outline.
+                _platform2d.Radius = _platform2d.Height = _platform2d.Width = _platform2d.Depth = -1;
+                _platform2d.World = Matrix4x4.Identity;
+                _platform2d.IsVisible = false;
+            }
+        }
+        public async Task InteractWithPlatformPlungerAsync(int plaIdx, int pluIdx)
+        {
+            // Selection is cleared before the indices change so nothing stays selected from the
+            // previous configuration.
+            await Target.ClearSelectionAsync();
+            PlatformIdx.Set(plaIdx);
+            PlungerIdx.Set(pluIdx);
+            PrintStudioItem[]? newPlatformItems = null;
+            PrintStudioItem[]? newPlungerItems = null;
+            PrintStudioPlatform? platform = null;
+            PrintStudioPlunger? plunger = null;
+            // Platform and plunger items are read on the UI thread; no platform gives empty
+            // arrays, and no plunger gives no plunger items.
+            await AsyncTasks.RunInUIAsync(() =>
+            {
+                (platform, plunger) = GetConfiguration(plaIdx, pluIdx);
+                newPlatformItems = platform == null ? [] : [.. platform.Items()];
+                newPlungerItems = platform == null || plunger == null ? [] : [.. platform.GroupedItems(plunger)];
+            });
+            SelectedPlatformProperty.Set(platform);
+            SelectedPlungerProperty.Set(plunger);
+
+            var oldPlatformItems = _platformItems.ToArray();
+            // Old multi-teeth platform items lose interactivity and the interaction validator
+            // before the new set takes over.
+            foreach (var oldPlatformItem in oldPlatformItems)
+            {
+                if (!oldPlatformItem.MultiTeeth.Value)
+                    continue;
+                var srcR = oldPlatformItem.MeshRenderer;
+                if (srcR is null)
+                    continue;
+                await srcR.IsInteractive.SetAsync(false);
+                await srcR.RefreshToStyle(GetBaseStyle(false));
+                srcR.RemoveValidator(InteractionValidator); // fin validators on platform-/plunger relation for gen pi
+            }
+            // Colliders are torn down only when the platform item set actually changed, compared
+            // as sets.
+            var updateCollisions = oldPlatformItems.Except(newPlatformItems).Any() || newPlatformItems.Except(oldPlatformItems).Any();
+            if (updateCollisions)
+            {
+                foreach (var pi in oldPlatformItems)
+                {
+                    await RemoveColliderAsync(pi.MeshHandle.Value);
+                    pi.UpdateRenderer(true);
+                    var srcR = pi.MeshRenderer;
+                    if (srcR is null)
+                        continue;
+                    // During an interaction step the colliding flag is left as it is.
+                    if (!InInteractionStep)
+                        await srcR.Colliding.SetAsync(false);
+                    await srcR.RefreshToStyle(GetBaseStyle(false));
+                }
+            }
+            var oldPlungerItems = _plungerItems.ToArray();
+            foreach (var oldPlungerItem in oldPlungerItems)
+            {
+                var srcR = oldPlungerItem.MeshRenderer;
+                if (srcR is null)
+                    continue;
+                await srcR.IsInteractive.SetAsync(false);
+                await srcR.RefreshToStyle(GetBaseStyle(false));
+                srcR.RemoveValidator(InteractionValidator); // fin validators on platform-/plunger relation for gen pi
+            }
+            _platform2d.Radius = _platform2d.Height = -1;
+            _platform2d.World = Matrix4x4.Identity;
+            // Handlers are removed before being added again further down, so repeated switches
+            // never register them twice.
+            _target.AfterManipulationMadeAsync.Remove(CollideItemsAsync);
+            _target.AfterManipulationStoppedAsync.Remove(ReanalyzeSceneFrequentlyAsync);
+            _target.AfterManipulationStoppedAsync.Remove(PlungersMovedAsync);
+            _target.AfterInteractionMadeAsync.Remove(ReanalyzeSceneRarelyAsync);
+            // Leaving plungers re-runs height equalization.
+            if (oldPlungerItems.Any())
+                await ForceHeightEqualization.DirectExecuteAsync(); // because removed PlungerItems are normalized heights
+            platform?.SelectedPlungerIndex.Set(pluIdx);
+            foreach (var p in Platforms)
+                await p.RefreshToStyleAsync(-1 == plaIdx || p == platform);
+
+            PrintStudioPlatform? anyPlatform = null;
+            await AsyncTasks.RunInUIAsync(() =>
+            {
+                anyPlatform = Platforms.ElementAtOrDefault(0);
+            });
+            await SetToCenterOverrideAsync(anyPlatform, platform, plunger);
+
+            var itemInteractionMode = !ConnectorInteractionMode.Value;
+            foreach (var pi in newPlatformItems)
+            {
+                // Platform items become interactive only in item mode with no plunger chosen, and
+                // only for rectangular setups or multi-teeth items.
+                await pi.SetInteractionAsync(itemInteractionMode && pluIdx == -1 && (Rectangular.Value || pi.MultiTeeth.Value));
+            }
+            foreach (var pi in newPlungerItems)
+            {
+                await pi.SetInteractionAsync(itemInteractionMode);
+            }
+            // Collision and reanalysis handlers are hooked only when there are items.
+            // PlungersMovedAsync is always hooked.
+            if (newPlatformItems.Any() || newPlungerItems.Any())
+            {
+                _target.AfterManipulationMadeAsync.Add(CollideItemsAsync);
+                _target.AfterManipulationStoppedAsync.Add(ReanalyzeSceneFrequentlyAsync);
+                _target.AfterInteractionMadeAsync.Add(ReanalyzeSceneRarelyAsync);
+            }
+            _target.AfterManipulationStoppedAsync.Add(PlungersMovedAsync);
+
+            // Collisions are computed before the new plunger items are selected and before
+            // validators are attached.
+            await CollideAsync();
+            // Plunger items are selected only when both a platform and a plunger are chosen.
+            if (pluIdx != -1 && plaIdx != -1) {
+
+                foreach (var pi in newPlungerItems) await Target.AddToSelectionAsync(pi.MeshRenderer);
+
+            }
+            foreach (var pi in newPlungerItems)
+            {
+                pi.MeshRenderer?.AddValidator(InteractionValidator);
+            }
+            foreach (var pi in newPlatformItems)
+            {
+                if (!pi.MultiTeeth.Value)
+                    continue;
+                pi.MeshRenderer?.AddValidator(InteractionValidator); // validators on platform-/plunger relation for gen pi
+            }
+        }
+        #endregion
+    }
+}

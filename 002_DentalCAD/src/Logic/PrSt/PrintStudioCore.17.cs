@@ -1,0 +1,220 @@
+namespace Dental.CAD.Logic.PrSt;
+
+public partial class PrintStudioCore : SerializedPropertyChangedBase, IAsyncInitializable, IPrintStudioChecked
+{
+	/// <summary>
+	/// Upgrades a saved job step by step: each milestone below the stored history version runs
+	/// once, then records that milestone so a later load skips it.
+	/// </summary>
+	async Task IAsyncInitializable.InitializeAsync()
+	{
+		Version current = await GetLibraryVersionAsync();
+		Version history = GetHistoryVersion();
+		if (current > history)
+		{
+			// All checks compare against the original history value, so a job several milestones
+			// behind runs every step in order.
+			if (history < Milestone1)
+			{
+				PrintStudioPlatform[] platforms = Platforms.ToArray();
+				if (platforms.Length==2)
+				{
+					// Only applied when exactly two platforms exist; the first moves down 10 on Y
+					// and the second by the trunk length.
+					await platforms[0].CompensateAsync(new(0, -10, 0));
+					await platforms[1].CompensateAsync(new(0, MultiTeethTrunkLength, 0));
+				}
+				HistoryVersion.Set(Milestone1.ToString(), ignore: false, force: true);
+			}
+			if (history < Milestone2)
+			{
+				HistoryVersion.Set(Milestone2.ToString(), ignore: false, force: true);
+			}
+			if (history < Milestone3)
+			{
+				HistoryVersion.Set(Milestone3.ToString(), ignore: false, force: true);
+			}
+			if (history < Milestone4)
+			{
+				HistoryVersion.Set(Milestone4.ToString(), ignore: false, force: true);
+			}
+			if (history < Milestone5)
+			{
+				// Only fills a material when none is set and the job is not rectangular; if
+				// several material names contain "cast", the last match wins.
+				if (PrintingMaterialID.Value==0 && !Rectangular.Value && PrintingWTDLPL.Instance.Item?.GetWorkTypes().FirstOrDefault() is { } printingWT && printingWT.GetMaterialsAssociated(null) is { } materials)
+				{
+					foreach (Material material in materials)
+					{
+						if (material.DisplayName.Contains("cast", StringComparison.OrdinalIgnoreCase))
+						{
+							PrintingMaterialShortName.Set(material.ShortName, ignore: false, force: true);
+							// A short name that does not parse as an integer stores 0.
+							PrintingMaterialID.Set(material.ShortName.AsInt() ?? 0, ignore: false, force: true);
+						}
+					}
+				}
+				HistoryVersion.Set(Milestone5.ToString(), ignore: false, force: true);
+			}
+			if (history < Milestone6)
+			{
+				// Jobs with no recognised export format get an explicit "DPF" format parameter.
+				if (GetExportFormat().Format == EPrintExportFormat.Undefined)
+				{
+					Parameters.Add(new DentalTextField { ShortName = "SupportedFormat", TextValue  = "DPF" });
+				}
+				HistoryVersion.Set(Milestone6.ToString(), ignore: false, force: true);
+			}
+			if (history < Milestone7)
+			{
+				// This step records no history milestone, so the profile is reset again on every
+				// load until a later step writes the version.
+				SelectedProfileID.Set(0, ignore: false, force: true);
+			}
+		}
+	}
+	/// <summary>
+	/// Only platforms with no selected plunger react. Moving a plunger mesh shifts the plunger and
+	/// drags its items and their connector points by the same offset.
+	/// </summary>
+	public async Task CollideAsync(params RendererBase[] sources)
+	{
+		bool anyPlatformChanged = false;
+		foreach (PrintStudioPlatform platform in Platforms)
+		{
+			if (platform.SelectedPlungerIndex.Value==-1)
+			{
+				bool anyPlungerChanged = false;
+				foreach (PrintStudioPlunger plunger in platform.Plungers)
+				{
+					foreach (var source in sources)
+					{
+						if (source==plunger.PlungerMesh)
+						{
+							anyPlatformChanged = true;
+							anyPlungerChanged = true;
+							Matrix4x4 targetWorld = plunger.ComputeWorldTransformation();
+							Matrix4x4 sourceWorld = source.World;
+							// The drag offset is where the renderer now sits minus where the
+							// plunger's stored shift places it.
+							Vector3 shift = sourceWorld.Translation-targetWorld.Translation;
+							Vector3 plungerShift = plunger.Shift.Value;
+							plunger.Shift.Set(plungerShift+shift, false, false);
+							foreach(PrintStudioItem target in plunger.Items)
+							{
+								if (target.MeshRenderer is not { } targetRenderer)
+									continue;
+								Matrix4x4 meshWorldTransformation = target.MeshRendererPostWorld.Value.Cvt();
+								// The translation is multiplied on the right, so the shift is
+								// applied in world space after the item's existing transform.
+								meshWorldTransformation = meshWorldTransformation*Matrix4x4.CreateTranslation(shift);
+								targetRenderer.CurrentMoveWorld = meshWorldTransformation;
+								target.MeshRendererPostWorld.Set(meshWorldTransformation.Cvt(), ignore: false, force: true);
+								targetRenderer.GlobalPivotPoint = plunger.WorldShift;
+								if (target.PlungerPoint.Value is Vector3 plungerPoint)
+									target.PlungerPoint.Set(plungerPoint+shift, ignore: false, force: true);
+								await target.UpdateConnectorAsync();
+							}
+							HashSet<PrintStudioItem> updated = new();
+							foreach (PrintStudioItem target in platform.Items)
+							{
+								if (target.MeshRenderer is not { } targetRenderer)
+									continue;
+								int numPlungers = target.NumConnectors;
+								for (int plungerIndex = 0; plungerIndex < numPlungers; plungerIndex++)
+								{
+									PrintStudioPlunger connectedPlunger = target.GetConnector2Plunger(plungerIndex);
+									if (plunger!=connectedPlunger)
+										continue;
+									// The points array may be shorter than the connector count; it
+									// is grown before indexing, and null entries stay null.
+									Vector3?[] plungerPoints = target.PlungersPoints.Value ?? null!;
+									if (plungerPoints is not null)
+									{
+										Dental.Utils.Extensions.EnsureCapacity(ref plungerPoints, numPlungers);
+										if (plungerPoints[plungerIndex] is not null)
+											plungerPoints[plungerIndex] = plungerPoints[plungerIndex]!.Value+shift;
+										target.PlungersPoints.Set(plungerPoints, ignore: false, force: true);
+									}
+									// The set gathers items first, so an item tied to several
+									// connectors of this plunger updates its connector only once.
+									updated.Add(target);
+								}
+							}
+							foreach (PrintStudioItem target in updated)
+							{
+								await target.UpdateConnectorAsync();
+							}
+						}
+					}
+				}
+				if (anyPlungerChanged)
+					await platform.UpdateConnectorsAsync();
+			}
+		}
+		// After any change, runs once more with no sources to settle connectors; with no sources
+		// nothing matches, so the recursion stops there.
+		if (anyPlatformChanged)
+			await CollideAsync();
+	}
+	public async Task SetMesh(EditableMeshRenderer set)
+	{
+		EditableMeshRenderer left = PrintingViewsPanel!.EditableOrthognalView.LeftSide;
+		MeshRenderer teethInnerRaw = left[EMeshType.TeethInnerRaw]!;
+		MeshRenderer teethInnerPreprocessed = left[EMeshType.TeethInnerPreprocessed]!;
+		MeshRenderer teethInnerRawOrFake = left[EMeshType.TeethInnerRaw]!;
+		MeshRenderer teethInnerPreprocessedOrFake = left[EMeshType.TeethInnerPreprocessed]!;
+		teethInnerRaw.SetData(set[EMeshType.TeethInnerRaw]!.MeshData!, false);
+		teethInnerPreprocessed.SetData(set[EMeshType.TeethInnerPreprocessed]!.MeshData!.DeepCopy(), false);
+		teethInnerRawOrFake.SetData(set[EMeshType.TeethInnerRawOrFake]!.MeshData!, false);
+		teethInnerPreprocessedOrFake.SetData(set[EMeshType.TeethInnerPreprocessed]!.MeshData!.DeepCopy(), false);
+		teethInnerRawOrFake.GlobalCorrectionMatrixInverse = Matrix4x4.Identity;
+		VertexCollection? rawVertices = teethInnerRaw.MeshData!.Vertices;
+		if (rawVertices is null)
+			return;
+		// Animation: 80 frames stretch X outward at a growing scale capped at 400, then 16 frames
+		// return each vertex to its original X. At 30 ms each, this takes roughly 2.9 s.
+		const int c_steps = 80;
+		Vertex[] originalVertices = new Vertex[rawVertices.Length];
+		float[] originalX = new float[rawVertices.Length];
+		for (int i = 0; i < rawVertices.Length; i++)
+		{
+			originalVertices[i] = rawVertices[i];
+			originalX[i] = rawVertices[i].X;
+		}
+		for (int step = 0; step < c_steps; step++)
+		{
+			for (int i = 0; i < rawVertices.Length; i++)
+			{
+				Vertex originalVertex = originalVertices[i];
+				float x = originalVertex.X*(320f+step)/400f;
+				if (x < 20)
+				{
+					x = Math.Min(x, 20+(x-20)*0.75f);
+				}
+				else
+				{
+					x = Math.Min(400, 20+(x-20)*1.1f);
+					// Only vertices scaled to 20 or more are written; smaller ones keep their
+					// current X.
+					rawVertices[i].X = x;
+				}
+			}
+			await teethInnerRaw.RefreshMeshMasterAsync(force: true);
+			await Task.Delay(30);
+		}
+		for (int step = 0; step < 16; step++)
+		{
+			for (int i = 0; i < rawVertices.Length; i++)
+			{
+				float dif = originalX[i]-rawVertices[i].X;
+				rawVertices[i].X += dif;
+			}
+			await teethInnerRaw.RefreshMeshMasterAsync(force: true);
+			await Task.Delay(30);
+		}
+		await CollideAsync(teethInnerRaw);
+		Rectangular.Set(false, ignore: false);
+		PrintingWTDLPL.Instance.PathSetDentalItemByName("Type", "Individual");
+	}
+}

@@ -1,0 +1,628 @@
+using Dental.Utils;
+using Dental.Utils.Core;
+using Dental.Utils.Core.IO;
+using Dental.Utils.JSONUtils;
+using Dental.Utils.MVVM.ManagedCollections;
+using Dental.Utils.MVVM.ManagedProperties;
+using Dental.Utils.MVVM.ManagedProperties.Chains.Multi;
+using Dental.Utils.MVVM.RelayCommands;
+using Dental.Utils.MVVM.SearchHost;
+using Dental.Utils.PeriodicTableSupport;
+using Dental.VisLib;
+using Dental.VisLibPP;
+using Dental.VisLibPP.Core;
+using Dental.VisLibPP.Managing;
+using Dental.VisLibPP.Renderers.Primitive;
+using Dental.VisLibPP.UI;
+using Microsoft.UI;
+using Microsoft.UI.Dispatching;
+using Newtonsoft.Json;
+using Nito.AsyncEx;
+using System.Numerics;
+using Vortice.Mathematics;
+using Windows.UI;
+using CORE_VOERS = Dental.VisLibPP.Rendering.VOERSCore.SceneBased;
+using MORPH_VOERS = Dental.VisLibPP.Rendering.VOERSMorphed.SceneBased;
+using PLATFORM_IDS = Dental.VisLibPP.Renderers.Primitive.FW4Renderer.Platform;
+using PLUNGER_IDS = Dental.VisLibPP.Renderers.Primitive.FW4Renderer.Plunger;
+
+namespace Dental.CAD.Logic.PrSt {
+
+	public partial class PrintStudioItem : TileItem, IDirectSearchable, IPrintStudioChecked {
+
+		/// <summary>
+		/// Builds every managed property of the item. Properties that feed derived ones are created
+		/// before them, and each AutoCompute or UIAutoCompute reads its inputs when it is built, so
+		/// moving a line above the inputs it uses breaks construction.
+		/// </summary>
+		[JsonConstructor]
+		public PrintStudioItem(LTSFile? desc = null) {
+			PrintStudioCore core;
+
+			// These four array properties are kept outside the item's own serialized state. HasCI
+			// and HasOpenBoundaries are derived from them, so they must be created before those.
+			PreparationAreaEx = new PropertyA<int>(PropertyExtensions.NonNullArrayProperty<int>()) {
+				IsExternallyStored = true,
+			};
+			PreparationLineA = new PropertyA<Vector3>(PropertyExtensions.NonNullArrayProperty<Vector3>()) {
+				IsExternallyStored = true,
+			};
+			PreparationLineExA = new PropertyA<Vector4>(PropertyExtensions.NonNullArrayProperty<Vector4>()) {
+				IsExternallyStored = true,
+			};
+			OpenBoundariesEx = new PropertyA<int>(PropertyExtensions.NonNullArrayProperty<int>()) {
+				IsExternallyStored = true,
+			};
+
+			core = PrintStudioCore.Instance;
+
+			ConstrainedMode = new(null);
+			// The connector renderers redraw with UpdateRendering(-1) whenever the collection
+			// changes. The validator rejects null entries.
+			_connectors = new(new(Dental.VisLib.Extensions.GetRenderersPropertyCallback(() => _connectors, true, x => x.UpdateRendering(-1)),
+				Dental.VisLib.Extensions.GetPropertyANonNullValidator<CorelessMeshRenderer>()));
+			_connector = new(new(Dental.VisLib.Extensions.GetRendererPropertyCallback(() => _connector, true, x => x.UpdateRendering(-1))));
+			MultiTeeth = new(UID(nameof(MultiTeeth)));
+			// Maps the bitmap file name, without its extension, to a material and returns that
+			// material's STL path. A null or empty path, or an unknown material, gives an empty
+			// string and never an exception.
+			BitmapFilePath = new(UID(nameof(BitmapFilePath)), new((_, bitmapFilePath) => {
+				if (string.IsNullOrEmpty(bitmapFilePath))
+					return string.Empty;
+
+				PrMtManager mtManager;
+				PrMtInfo? mtInfo;
+
+				mtManager = PrintStudioCore.Instance.MaterialsManager;
+				mtInfo = mtManager.GetMaterial(Path.GetFileNameWithoutExtension(bitmapFilePath));
+
+				if (mtInfo is null)
+					return string.Empty;
+
+				return mtInfo.StlPath;
+			}));
+			HasBadPrepLine = new(UID(nameof(HasBadPrepLine)));
+			// Counts as CI only when both the prep line points and the extended prep line points
+			// are non-empty. One list alone is not enough.
+			HasCI = new(AutoCompute.Get(PreparationLineA, PreparationLineExA,
+				(Vector3[] v3s, Vector4[] v4s) => (v3s.Length > 0 && v4s.Length > 0)));
+			// The warning is suppressed in rectangular mode and for multi-teeth items, whatever
+			// HasCI says.
+			NoCIWarning = new(UID(nameof(NoCIWarning)),
+				UIAutoCompute.Get(HasCI, core.Rectangular, MultiTeeth, (hasCI, rectangular, multiTeeth) => {
+					if (rectangular || multiTeeth)
+						return false;
+					return !hasCI;
+				}));
+			NewItem = new(null);
+			CustomOrientation = new(null);
+			IndividualDefaultScale = new(null);
+			IndividualDefaultOffset = new(null);
+			IndividualScale = new(null);
+			IndividualOffset = new(null);
+			MainHandle = new(null);
+			CoreChanges = new(null);
+			PrintOnSurface = new(new(null, false));
+			DataCorruption = new(null);
+			OverriddenSkipItem = new(null);
+			ClickCmd = new(RCCA("ClickCmd"), null, async () => {
+				await OpenClickReviewAsync();
+			});
+			ConnectorPointBackup = new(null);
+			AxisPointBackup = new(null);
+			ConnectorPointsBackup = new(null);
+			AxisPointsBackup = new(null);
+			TooLongConnector = new(null);
+			TooShortConnector = new(null);
+			BadAngleConnector = new(null);
+			ForcedConnectorMin = new(null);
+			ForcedConnectorMax = new(null);
+			ForcedConnectorBounds = new(null);
+			OwnerPlu = new(new(null, null));
+			OwnerPla = new(new(null, null));
+			ShowAdditionalInfo = new(UID(nameof(ShowAdditionalInfo)), UIAutoCompute.Get(core.Rectangular,
+				core.AfterImport, (rectangular, afterImport) => {
+				return !rectangular && afterImport;
+			}));
+			ShowLine3 = new(UID(nameof(ShowLine3)),
+				UIAutoCompute.Get(core.Rectangular, (rectangular) => {
+				return !rectangular;
+			}));
+			ShowLine4 = new(UID(nameof(ShowLine4)),
+				UIAutoCompute.Get(core.Rectangular, (rectangular) => {
+				return !rectangular;
+			}));
+			ShowLine5 = new(UID(nameof(ShowLine5)),
+				UIAutoCompute.Get(core.Rectangular, (rectangular) => {
+				return !rectangular;
+			}));
+			OverhangsDetected = new(UID(nameof(OverhangsDetected)));
+			AirBubblesDetected = new(UID(nameof(AirBubblesDetected)));
+			CollisionsDetected = new(UID(nameof(CollisionsDetected)));
+			PartialCollisionsDetected = new(UID(nameof(PartialCollisionsDetected)));
+			SeamLineCollisionsDetected = new(UID(nameof(SeamLineCollisionsDetected)));
+			NarrowConnectorDetected = new(UID(nameof(NarrowConnectorDetected)));
+			PlungerCollisionsDetected = new(UID(nameof(PlungerCollisionsDetected)));
+			HasUncontrolledPrepLine = new(UID(nameof(HasUncontrolledPrepLine)));
+			// PlatformNr and PlungerNr use the same lambda over the same inputs, so they always
+			// produce the same string. A change to one must be copied to the other. With no
+			// platform, both show "-".
+			PlatformNr = new(UID(nameof(PlatformNr)), UIMultiChain.Get(() => OwnerPla, () => PLATFORM_NR_I, () => OwnerPlu, () => PLUNGER_NR_I,
+				(platform, platformItem, plunger, plungerItem) => {
+					int itemNr;
+					PLATFORM_IDS fw4Platform;
+					PLUNGER_IDS fw4Plunger;
+					int fw4Item;
+
+					if (platform is null)
+						return "-";
+
+					fw4Platform = platform.FW4Type;
+					// For the listed platform types, an unparsable item number falls back to -1.
+					// For all other types it falls back to 0.
+					itemNr = Extensions.ParseAsInt(platformItem, fw4Platform == PLATFORM_IDS.FW4CPlatform3
+						|| fw4Platform == PLATFORM_IDS.FW4CPlatform4
+						|| fw4Platform == PLATFORM_IDS.FW4CPlatform5
+						|| fw4Platform == PLATFORM_IDS.FW4DPlatform
+						|| fw4Platform == PLATFORM_IDS.FW4LEPlatform
+						|| fw4Platform == PLATFORM_IDS.FW4XPlatform ? -1 : 0);
+
+					if (plunger is not null) {
+						fw4Plunger = plunger.FW4Type;
+						// The plunger fallback works the same way: -1 for the listed plunger
+						// types, otherwise 0. With no plunger the offset is 0.
+						fw4Item = Extensions.ParseAsInt(plungerItem, fw4Plunger == PLUNGER_IDS.FW4HPlunger3
+							|| fw4Plunger == PLUNGER_IDS.FW4HPlunger4
+							|| fw4Plunger == PLUNGER_IDS.FW4HPlunger5
+							|| fw4Plunger == PLUNGER_IDS.FW4LEPlunger
+							|| fw4Plunger == PLUNGER_IDS.FW4Plunger3
+							|| fw4Plunger == PLUNGER_IDS.FW4Plunger4
+							|| fw4Plunger == PLUNGER_IDS.FW4Plunger5 ? -1 : 0);
+					}
+					else
+						fw4Item = 0;
+					// Both numbers are shifted by the platform's ToDigherType() value before they
+					// are formatted with NUM_FORMAT.
+					return string.Format(NUM_FORMAT, itemNr + fw4Platform.ToDigherType(), fw4Item + fw4Platform.ToDigherType());
+				}));
+			PlungerNr = new(UID(nameof(PlungerNr)), UIMultiChain.Get(() => OwnerPla, () => PLATFORM_NR_I, () => OwnerPlu, () => PLUNGER_NR_I,
+				(platform, platformItem, plunger, plungerItem) => {
+					int itemNr;
+					PLATFORM_IDS fw4Platform;
+					PLUNGER_IDS fw4Plunger;
+					int fw4Item;
+
+					if (platform is null)
+						return "-";
+
+					fw4Platform = platform.FW4Type;
+					itemNr = Extensions.ParseAsInt(platformItem, fw4Platform == PLATFORM_IDS.FW4CPlatform3
+						|| fw4Platform == PLATFORM_IDS.FW4CPlatform4
+						|| fw4Platform == PLATFORM_IDS.FW4CPlatform5
+						|| fw4Platform == PLATFORM_IDS.FW4DPlatform
+						|| fw4Platform == PLATFORM_IDS.FW4LEPlatform
+						|| fw4Platform == PLATFORM_IDS.FW4XPlatform ? -1 : 0);
+
+					if (plunger is not null) {
+						fw4Plunger = plunger.FW4Type;
+						fw4Item = Extensions.ParseAsInt(plungerItem, fw4Plunger == PLUNGER_IDS.FW4HPlunger3
+							|| fw4Plunger == PLUNGER_IDS.FW4HPlunger4
+							|| fw4Plunger == PLUNGER_IDS.FW4HPlunger5
+							|| fw4Plunger == PLUNGER_IDS.FW4LEPlunger
+							|| fw4Plunger == PLUNGER_IDS.FW4Plunger3
+							|| fw4Plunger == PLUNGER_IDS.FW4Plunger4
+							|| fw4Plunger == PLUNGER_IDS.FW4Plunger5 ? -1 : 0);
+					}
+					else
+						fw4Item = 0;
+					return string.Format(NUM_FORMAT, itemNr + fw4Platform.ToDigherType(), fw4Item + fw4Platform.ToDigherType());
+				}));
+			// Combined index = platform item + ToDigherType() * plunger item. For example, with a
+			// factor of 10, platform item 3 and plunger item 2 give "23". With no plunger, the
+			// platform item is used alone.
+			ItemNr = new(UID(nameof(ItemNr)), UIAutoCompute.Get(OwnerPla, OwnerPlu, (platform, plunger) => {
+				PLATFORM_IDS fw4Platform;
+				PLUNGER_IDS fw4Plunger;
+				int itemNr;
+
+				if (platform is null)
+					return "-";
+
+				fw4Platform = platform.FW4Type;
+				itemNr = platform.ItemNr;
+
+				if (plunger is not null) {
+					fw4Plunger = plunger.FW4Type;
+					itemNr += fw4Platform.ToDigherType() * plunger.ItemNr;
+				}
+				return itemNr.ToString();
+			}));
+			// Address is the item's key. It is "-" whenever the platform is unassigned, because
+			// PlatformNr returns "-" exactly then.
+			Address = new(UID(nameof(Address)), UIAutoCompute.Get(PlatformNr, PlungerNr, ItemNr,
+				(platformNr, plungerNr, itemNr) => {
+					if ("-".Equals(platformNr))
+						return "-";
+					return string.Format(NUM_FORMAT, platformNr, plungerNr, itemNr);
+				})) {
+				Key = true,
+			};
+			Indication = new(UID(nameof(Indication)));
+			// An indication outside Small, Regular and Large throws NotSupportedException during
+			// recomputation. A new enum member needs a case here.
+			Units = new(UID(nameof(Units)), UIAutoCompute.Get(Indication, (type) => type switch {
+				EIndication.Small => 500.0F,
+				EIndication.Regular => 1000.0F,
+				EIndication.Large => 2000.0F,
+				_ => throw new NotSupportedException(),
+			}));
+			OverriddenInsertionDirection = new(null);
+			InsertionDirection = new(new(null, Vector3.UnitZ));
+			IsSingleActionButtonEnabled = new(UID(nameof(IsSingleActionButtonEnabled)));
+			// Watches the core's selected items on the UI collection. It must stay alive as long
+			// as the item does, or selection changes stop arriving.
+			_selectedProjectsCW = new(core.SelectedItems.Result.UI, OnSelectedProjectsChanged);
+			OpenFolderCmd = new(RCCA("OpenFolderCmd"), null, OpenFolderAsync);
+			DefaultScaling = new(UID(nameof(DefaultScaling)), new(null, 1.0F));
+			Scaling = new(UID(nameof(Scaling)), new(null, 1.0F));
+			InsertionDirectionFactor = new(null);
+			PlungerPointBackup = new(null);
+			PlungersPointsBackup = new(new(Dental.VisLib.Extensions.GetPropertyANonNullValidator<Vector3?>(), null));
+			PlungerPoint = new(UID(nameof(PlungerPoint)));
+			PlungersPoints = new(UID(nameof(PlungersPoints)), new(Dental.VisLib.Extensions.GetPropertyANonNullValidator<Vector3?>(), null));
+			RotationRadius = new(null);
+			OriginalCenter = new(null);
+			OriginalScaling = new(null);
+			Computed = new(null);
+			// Changing the print angle or the minimum distance starts the analysis only when it
+			// has not run yet. The links further down clear AnalysisIsPerformed so that results
+			// are redone.
+			AnalysisPrintAngle = new(new(async (_, _) => {
+				if (!AnalysisIsPerformed.GetValue(this))
+					await PerformAnalysisAsync();
+			}, null, 90.0F));
+			AnalysisMinD = new(new(async (_, _) => {
+				if (!AnalysisIsPerformed.GetValue(this))
+					await PerformAnalysisAsync();
+			}, null, 1.0F));
+			Volume = new(null);
+			// Removes the scale cubed from the volume. For example, volume 16 at scaling 2 gives
+			// 16 / 8 = 2. A null volume stays null. Scaling 0 would divide by zero.
+			VolumeWithoutConnector = new(AutoCompute.Get(Volume, Scaling,
+				(volume, scaling) => volume is null ? null : (volume / (scaling * scaling * scaling))));
+			MassOnlyConnector = new(UID(nameof(MassOnlyConnector)), new(null, 0.054852206F));
+			// Multi-teeth items report a fixed 1.0 instead of a mass worked out from the volume.
+			MassWithConnector = new(UID(nameof(MassWithConnector)), UIAutoCompute.Get(VolumeWithoutConnector, MultiTeeth,
+				(volumeMm3, multiTeeth) => {
+					if (volumeMm3 is null)
+						return null;
+					if (multiTeeth)
+						return 1.0F;
+					return VolumeToMass(volumeMm3.Value, EShapes.Connector);
+				}));
+			// After each recompute the corrected mass follows the new value, but only while no
+			// balancing mass is set. Once BalancingMass holds a value,
+			// CorrectedMassWithoutConnector is left alone.
+			MassWithoutConnector = new(AutoCompute.Get(VolumeWithoutConnector, (volumeMm3) => {
+				if (volumeMm3 is null)
+					return null;
+				return VolumeToMass(volumeMm3.Value, EShapes.NoConnector);
+			}, (property, old, @new) => {
+				if (property.App.BalancingMass is null)
+					property.CorrectedMassWithoutConnector = @new;
+			}));
+			// In rectangular mode the label shows the volume rounded up. Otherwise it shows the
+			// mass with connector. Values outside 500..2000 get the "(!) " prefix. For example,
+			// 2400 shows as "(!) 2400g".
+			DisplaySize = new(AutoCompute.Get(MassWithConnector, VolumeWithoutConnector, core.Rectangular, (massWithConnector, volumeWithoutConnector, rectangular) => {
+				string preStr;
+				float value;
+
+				if (massWithConnector is null)
+					return "?g";
+
+				if (rectangular)
+					value = (float) SystemMath.Ceiling(volumeWithoutConnector!.Value, 0);
+				else
+					value = massWithConnector.Value;
+				if (value < 500 || value > 2000)
+					preStr = "(!) ";
+				else
+					preStr = string.Empty;
+				return string.Format("{0}{1:F0}g", preStr, value);
+			}));
+			MeshRendererWorld = new(new(null, JSONMatrix.Identity));
+			MeshRendererPostWorld = new(new(null, JSONMatrix.Identity));
+			SkipItem = new(null);
+			AlreadyPrinted = new(null);
+			Material = new(UID(nameof(Material)), new(Validate, string.Empty));
+			MaterialUI = new(AutoCompute.Get(Material, MoldingWTDLPL.Instance.RuntimeVersion, (material, _) => {
+				PrMtInfo? mtInfo;
+
+				if (material is null)
+					return null;
+				mtInfo = PrintStudioCore.Instance.MaterialsManager.GetMaterial(material);
+				return mtInfo is null ? $"{material} (?)" : mtInfo.UIName;
+			}));
+			M = new(null);
+			CI_M = new(null);
+			ToothColor = new(UID(nameof(ToothColor)), new(Validate, string.Empty));
+			ToothHardness = new(UID(nameof(ToothHardness)));
+			Source = new(new(null, desc));
+			// A null path invalidates the main handle. Otherwise the mesh is opened in the current
+			// session, so Session must be set before a non-null path is assigned.
+			SourcePath = new(new(async (_, path) => {
+				if (path is null)
+					MainHandle.Invalidated = true;
+				else {
+					MainHandle.Value = await core.CommHandle.OpenMeshAsync(core.Session!.SessionID, path);
+					MainHandle.Invalidated = false;
+				}
+			}, Validate, desc?.Path));
+			// A change of the source path also refreshes the handle, the source and the corruption
+			// flag. A change of Scaling also refreshes the path.
+			SourcePath.AddLinkedProperty(MainHandle);
+			SourcePath.AddLinkedProperty(Source);
+			SourcePath.AddLinkedProperty(DataCorruption);
+			Scaling.AddLinkedProperty(SourcePath);
+			ConnectorA = new(null);
+			ConnectorB = new(null);
+			ConnectorsB = new(new(Dental.VisLib.Extensions.GetPropertyANonNullValidator<Vector3>(), null));
+			_arrows1 = new(new(Dental.VisLib.Extensions.GetRendererPropertyCallback(() => _arrows1, true))) {
+				Uncopyable = true,
+			};
+			_arrows2 = new(new(Dental.VisLib.Extensions.GetRendererPropertyCallback(() => _arrows2, true))) {
+				Uncopyable = true,
+			};
+			ManufacturerUI = new(AutoCompute.Get(Material, MoldingWTDLPL.Instance.RuntimeVersion, GetManufacturerUI));
+			ConnectorPoint = new(UID(nameof(ConnectorPoint)));
+			ConnectorPointXML = new(UID(nameof(ConnectorPointXML)));
+			ConnectorPoints = new(UID(nameof(ConnectorPoints)));
+			ConnectorPointsXML = new(UID(nameof(ConnectorPointsXML)));
+			AxisPoints = new(UID(nameof(AxisPoints)));
+			AxisPoint = new(UID(nameof(AxisPoint)));
+			AxisPointXML = new(UID(nameof(AxisPointXML)));
+			// A multi-teeth item is ready once it has any connector point. A single item needs
+			// both a connector point and an axis point.
+			NotReady = new(UID(nameof(NotReady)),
+				UIAutoCompute.Get(ConnectorPoint, AxisPoint, ConnectorPoints, MultiTeeth,
+				(connectorPoint, axisPoint, connectorPoints, multiTeethVal) => {
+					if (multiTeethVal)
+						return connectorPoints.Length == 0;
+					return connectorPoint is null || axisPoint is null;
+				}));
+			MeshHandle = new(new(Dental.VisLib.Extensions.GetCoreObjectPropertyCallback(() => MeshHandle, false, OnMeshHandleChangedAsync, true))) {
+				Uncopyable = true,
+			};
+			// Only full and partial collisions are listed. The string is empty when neither is
+			// present, so an empty value means there are no collision issues.
+			ItemIssues = new(AutoCompute.Get(CollisionsDetected, PartialCollisionsDetected, PlatformNr, PlungerNr, ItemNr,
+				(collisionsDetected, partialCollisionsDetected, platformNr, plungerNr, itemNr) => {
+					string issues;
+
+					issues = string.Empty;
+					if (collisionsDetected || partialCollisionsDetected) {
+						issues += string.Format("\r\n- ", Dental.Utils.Resources.IDR_COLLISIONS);
+						if (collisionsDetected)
+							issues += $"{Dental.Utils.Resources.IDR_COLLISIONS}, ";
+						if (partialCollisionsDetected)
+							issues += $"{Dental.Utils.Resources.IDR_COLLISIONS_PARTIALLY_IN_PLAT_SPLIT_TOOTH}, ";
+						issues += "\r\n";
+					}
+					if (!issues.Equals(string.Empty)) {
+						return $"{(platformNr is null ? string.Empty : $"{string.Format(NUM_FORMAT, platformNr, plungerNr, itemNr)}")}\r\n[{issues}]";
+					}
+					return string.Empty;
+				}));
+			// Setting AnalysisIsPerformed to true runs the analysis. Resetting it to false by the
+			// links below does not run it.
+			AnalysisIsPerformed = new(new(async (_, _) => {
+				if (AnalysisIsPerformed.GetValue(this))
+					await PerformAnalysisAsync();
+			}));
+			// A new mesh, a new angle or a new minimum distance resets the analysis flag. A new
+			// flag in turn resets the overhang and air-bubble results.
+			MeshHandle.AddLinkedProperty(AnalysisIsPerformed);
+			AnalysisPrintAngle.AddLinkedProperty(AnalysisIsPerformed);
+			AnalysisMinD.AddLinkedProperty(AnalysisIsPerformed);
+			AnalysisIsPerformed.AddLinkedProperty(OverhangsDetected);
+			AnalysisIsPerformed.AddLinkedProperty(AirBubblesDetected);
+			CylinderHandle = new(new(Dental.VisLib.Extensions.GetCoreObjectPropertyCallback(() => CylinderHandle, false)));
+			CylindersHandles = new(new(Dental.VisLib.Extensions.GetCoreObjectsPropertyCallback(() => CylindersHandles, false),
+				Dental.VisLib.Extensions.GetPropertyANonNullValidator<eDentalObject>()));
+			TransformedHandle = new(new(Dental.VisLib.Extensions.GetCoreObjectPropertyCallback(() => TransformedHandle, false)));
+			// While a balancing mass is set the name is "[CB]". With no source path it is "[!]".
+			DisplayName = new(UID(nameof(DisplayName)), UIAutoCompute.Get(SourcePath, BalancingMass, (source, balancingMass) => {
+				string? fileName;
+
+				if (balancingMass is null) {
+					if (source is null)
+						fileName = "!";
+					else {
+						fileName = Path.GetFileNameWithoutExtension(source);
+					}
+				}
+				else
+					fileName = "CB";
+				return string.Format("[{0}]", fileName);
+			}));
+			// The unassign step runs on the UI dispatcher and returns how many items are left.
+			// Each item is pinned in a RootPtr while the list is built, and the pins are released
+			// before the layout is redone from that list.
+			UnassignCmd = new(RCCA("UnassignCmd"), null, async () => {
+				List<PrintStudioItem> pis;
+				RootPtr<PrintStudioItem>[] roots;
+				uint numOfItems;
+
+				numOfItems = await core.CoreWindow.DispatcherQueue.EnqueueAsync(() => {
+					return core.UnassignItem(this);
+				});
+				pis = new(core.NumOfAssignedItems);
+				roots = new RootPtr<PrintStudioItem>[numOfItems];
+				for (int i = 0; i < numOfItems; i++)
+					roots[i] = new(core.ItemsByDate[i]);
+				for (int i = 0; i < numOfItems; i++)
+					pis.Add(roots[i].App);
+				for (int i = 0; i < numOfItems; i++)
+					roots[i].ForceDispose();
+				core.ProjectLayoutNew(pis);
+			});
+			OpenMeshEditorCommand = new(RCCA("OpenMeshEditorCommand"), null, OpenMeshEditorImplAsync);
+			// The null-forgiving operators assume that all six connector issue strings are set
+			// before the chain is built.
+			ConnectorIssues = new(AutoCompute.Get(TooLongConnector, TooShortConnector, BadAngleConnector, ForcedConnectorMin, ForcedConnectorMax, ForcedConnectorBounds,
+				(tooLongConnector, tooShortConnector, badAngleConnector, forcedConnectorMin, forcedConnectorMax, forcedConnectorBounds) => {
+					return ChainString(tooLongConnector!, tooShortConnector!, badAngleConnector!, forcedConnectorMin!, forcedConnectorMax!, forcedConnectorBounds!);
+				}));
+			BadConnectorDetected = new(UID(nameof(BadConnectorDetected)), UIAutoCompute.Get(TooLongConnector, TooShortConnector, BadAngleConnector,
+				(tooLongConnector, tooShortConnector, badAngleConnector) => {
+					return !string.IsNullOrEmpty(tooLongConnector + tooShortConnector + badAngleConnector);
+				}));
+			// Materials count as missing only after import and outside rectangular mode. Then an
+			// empty material or an empty tooth color marks the item.
+			MissingMaterials = new(AutoCompute.Get(Material, ToothColor, core.Rectangular, core.AfterImport,
+				(material, toothColor, rectangular, afterImport) => {
+				bool parent1HasMaterial;
+
+				parent1HasMaterial = !String.IsNullOrEmpty(material);
+				return !rectangular && afterImport && (!parent1HasMaterial || String.IsNullOrEmpty(toothColor));
+			}));
+			// FilterString, ColorHex and CanAssign check the same conditions in the same order: no
+			// source, missing materials, reduced, then not computed. Keep them in step. A null
+			// Volume means "not computed".
+			FilterString = new(UID(nameof(FilterString)), UIAutoCompute.Get(MissingMaterials, Volume, Computed, Source, (missingMaterials, volume, reduced, desc) => {
+				if (desc is null)
+					return string.Empty;
+				if (missingMaterials)
+					return Dental.Utils.Extensions.FileNameToID(desc.FileName);
+				if (reduced)
+					return string.Format(Dental.Utils.Extensions.TS_ID_FMT, Dental.Utils.Resources.IDR_REDUCED);
+				if (volume is null)
+					return string.Format(Dental.Utils.Extensions.TS_ID_FMT, Dental.Utils.Resources.IDR_NOT_COMPUTED);
+				return string.Empty;
+			}));
+			ColorHex = new(UID(nameof(ColorHex)), UIAutoCompute.Get(MissingMaterials, Volume, Computed, Source, (missingMaterials, volume, reduced, desc) => {
+				if (desc is null)
+					return string.Empty;
+				if (missingMaterials)
+					return BaseColors.Red.ToHexString();
+				if (reduced)
+					return string.Format(BaseColors.Orange.ToHexString());
+				if (volume is null)
+					return string.Format(BaseColors.Orange.ToHexString());
+				return string.Empty;
+			}));
+			CanAssign = new(AutoCompute.Get(MissingMaterials, Volume, Computed, Source, (missingMaterials, volume, reduced, desc) => {
+				if (desc is null)
+					return false;
+				if (missingMaterials)
+					return false;
+				if (reduced)
+					return false;
+				if (volume is null)
+					return false;
+				return true;
+			}));
+			HelpName = new(UID(nameof(HelpName)), UIAutoCompute.Get(MaterialUI, SourcePath, (material, path) => {
+				if (string.IsNullOrEmpty(path))
+					return string.Empty;
+				if (string.IsNullOrEmpty(material))
+					return string.IsNullOrEmpty(path) ? "?" : System.IO.Path.GetFileNameWithoutExtension(path);
+				return material + "\r\n" + (string.IsNullOrEmpty(path) ? "?" : System.IO.Path.GetFileNameWithoutExtension(path));
+			}));
+			// Sets the color, hardness and material from the dialog, then raises a change on the
+			// volume and runs its default action, so the values derived from it are worked out
+			// again for the new material.
+			ModifyMaterialCmd = new(RCCA("ModifyMaterialCmd"), null, async () => {
+				(PrMtInfo? res, string prevColor) = PrintStudioMVVM.OpenMaterialSelection(CAD.MainWindow, Material.GetValue(this), ToothColor.GetValue(this));
+				if (res is null)
+					return;
+				ToothColor.Value = res.ToothColor;
+				ToothHardness.Value = res.ToothHardness;
+				Material.Value = res.MaterialName;
+				VolumeWithoutConnector.RaisePropertyChanged(core.Rectangular, core.AfterImport);
+				await VolumeWithoutConnector.ExecuteDefaultAction();
+			});
+			// Without both connector ends the connector-less mass is used. Otherwise the connector
+			// length vector B - A goes into the mass. Both paths assume Volume is not null.
+			ExactMassWithConnector = new(UID(nameof(ExactMassWithConnector)),
+				UIAutoCompute.Get(VolumeWithoutConnector, ConnectorA, ConnectorB, (volume, connectorA, connectorB) => {
+					Vector3 totLenVec;
+
+					if (connectorA is null || connectorB is null)
+						return VolumeToMass(volume!.Value, EShapes.NoConnector);
+					totLenVec = connectorB.Value - connectorA.Value;
+					return VolumeToMass(volume!.Value, totLenVec);
+				}));
+			PrintedTag = new(AutoCompute.Get(AlreadyPrinted, (alreadyPrinted) => {
+				return alreadyPrinted ? Builder.NAME_PRINTED : string.Empty;
+			}));
+			PrintedTagColor = new(new(null, StyleManager.Instance.GetColor("Builder:PrintItem:Printed").ToHexString()));
+			PrintedTagTextColor = new(new(null, StyleManager.Instance.GetColor("Builder:PrintItem:PrintedText").ToHexString()));
+			PrintedTagHelp = new(new(null, Dental.Utils.Resources.GetString("PrintStudio_Tag_Printed_Help")));
+			IsAssigned = new(UID(nameof(IsAssigned)), UIAutoCompute.Get(OwnerPla, OwnerPlu, (platform, plunger) => {
+				return platform is not null || plunger is not null;
+			}));
+			DeleteCmd = new(RCCA("DeleteCmd"), null, async () => {
+				await core!.DeleteImportAsync(core.GetProjectJSONPath(this));
+			});
+			PressProgramsGroup = new(AutoCompute.Get(Material, MoldingWTDLPL.Instance.RuntimeVersion, (material, _) => {
+				PrMtInfo? mtInfo;
+
+				if (material is null)
+					return null;
+				mtInfo = PrintStudioCore.Instance.MaterialsManager.GetMaterial(material);
+				return mtInfo is null ? null : mtInfo.PressProgramsGroup;
+			}));
+			HasOpenBoundaries = new(AutoCompute.Get(OpenBoundariesEx, (v) => v.Length > 0));
+			// Attaches the properties that have no UID. The ones made with UID(...) are not listed
+			// here.
+			AttachProperties(
+				ConstrainedMode, MultiTeethExactMassUsage, HasCI, NewItem, CustomOrientation, IndividualDefaultScale, IndividualDefaultOffset, IndividualScale, IndividualOffset,
+				MainHandle, CoreChanges, PrintOnSurface, DataCorruption,
+				OverriddenSkipItem, TooLongConnector, TooShortConnector, BadAngleConnector, ForcedConnectorMin, ForcedConnectorMax, ForcedConnectorBounds,
+				OwnerPlu, OwnerPla, InsertionDirectionFactor, PlungerPointBackup, PlungersPointsBackup, RotationRadius, OriginalCenter, OriginalScaling, Computed,
+				AnalysisPrintAngle, AnalysisMinD, Volume, MassWithoutConnector, DisplaySize, MeshRendererWorld, MeshRendererPostWorld, SkipItem, AlreadyPrinted,
+				MaterialUI, Source, SourcePath, ConnectorA, ConnectorB, ConnectorsB, _arrows1, _arrows2,
+				ManufacturerUI, MeshHandle, ItemIssues, AnalysisIsPerformed, CylinderHandle, CylindersHandles, TransformedHandle,
+				ConnectorIssues, MissingMaterials, ColorHex, CanAssign, PrintedTag, PrintedTagColor, PrintedTagTextColor, PrintedTagHelp, PressProgramsGroup,
+				OverriddenInsertionDirection, InsertionDirection, HasOpenBoundaries, Orientation, BalancingMass, PreparationAreaEx, PreparationLineA, PreparationLineExA,
+				OpenBoundariesEx, StartingIndex);
+		}
+
+		public readonly Property<float> MultiTeethExactMassUsage = new(null);
+
+		[JsonProperty]
+		public readonly ManagedList<int> ToothNumbers = new ManagedList<int>();
+
+		[JsonProperty]
+		public readonly ManagedList<Vector3> PreparationLine = new ManagedList<Vector3>();
+
+		[JsonProperty]
+		public readonly ManagedList<Vector4> PreparationLineEx = new ManagedList<Vector4>();
+
+		[JsonProperty]
+		public readonly ManagedList<int> Segmentation = new ManagedList<int>();
+
+		[JsonProperty]
+		public readonly ManagedList<int> PreparationArea = new ManagedList<int>();
+
+		[JsonProperty]
+		public readonly ManagedList<int> OpenBoundaries = new ManagedList<int>();
+
+		[JsonProperty]
+		public readonly Property<EOrientation> Orientation = new(new(null, EOrientation.Automatic));
+		[JsonProperty]
+		public readonly Property<float?> BalancingMass = new(null);
+		[JsonProperty]
+		public readonly Property<int?> StartingIndex = new(null);
+
+		/// <summary>
+		/// -1 means the collider volume has not been computed.
+		/// </summary>
+		private long _colliderVolume = -1;
+		private readonly List<LTSFile> _extFiles = new List<LTSFile>();
+		private readonly List<int> _overhang = new List<int>();
+		private readonly List<int> _airBubbles = new List<int>();
+	}
+}

@@ -1,0 +1,556 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics.CodeAnalysis;
+using System.Linq;
+using System.Numerics;
+using System.Runtime.InteropServices;
+using System.Threading;
+using System.Threading.Tasks;
+using Dental.CAD.Dialogs;
+using Dental.CAD.Logic.Settings;
+using Dental.CAD.Logic.Viewer;
+using Dental.CAD.Viewer;
+using Dental.Utils;
+using Dental.Utils.Controls;
+using Dental.Utils.Core;
+using Dental.Utils.Extensions;
+using Dental.Utils.MathHelper;
+using Dental.Utils.MVVM;
+using Dental.Utils.MVVM.LazyEvents;
+using Dental.Utils.MVVM.ManagedCollections;
+using Dental.Utils.MVVM.ManagedProperties;
+using Dental.Utils.MVVM.RelayCommands;
+using Dental.VisLib;
+using Dental.VisLibPP.Common;
+using Dental.VisLibPP.Core;
+using Dental.VisLibPP.Renderers.Primitive;
+using SkiaSharp;
+using AppResources.Controls.CustomListView;
+using Dental.VisLibPP.Exceptions;
+using Nito.AsyncEx;
+using static Dental.CAD.Logic.PrSt.CTBSettings;
+using static Dental.CAD.Logic.Settings.ARSettings;
+using static Dental.CAD.Logic.Settings.GeneralSettings;
+using Brushes = Dental.VisLibPP.Renderers.Primitive.Brushes;
+using Ellipse = Dental.Utils.Primitives.Ellipse;
+using UtilsExtensions = Dental.Utils.Extensions;
+using VisLibExtensions = Dental.VisLib.Extensions;
+using Microsoft.UI.Xaml.Data;
+using Dental.Utils.MVVM.Controls;
+using System.Xml.Linq;
+using AppResources.Controls.RadialGauge;
+using AppResources.Controls;
+
+namespace Dental.CAD.Logic.PrSt;
+
+public partial class PrintStudioPlatform : SerializedPropertyChangedBase, IPrintStudioChecked {
+
+    /// <summary>
+    /// Wires every derived value, watcher and renderer callback, so later lines may read only
+    /// properties created above them. Parent is assigned before anything that reads
+    /// Parent.Rectangular, Parent.Platforms or the callbacks that call Parent.
+    /// </summary>
+    public PrintStudioPlatform(PrintStudioCore parent) {
+        SelectedPlatformComponents = new List<CorelessMeshRenderer>();
+        _T4AMuffleBaseRecessionsTriangles = null;
+        _T4AMuffleBaseRecessionsEdges = null;
+        _T4AMuffleBaseRenderer = null;
+        _connectors = new List<CorelessMeshRenderer>();
+        _connectorLock = new AsyncLock();
+        _supportVertices = Array.Empty<Vector3>();
+        _supportEdges = Array.Empty<PrintStudioCore.SupportEdge>();
+        _supportIDs = Array.Empty<uint>();
+        _corePoints = new Dictionary<uint, SupportPoint>();
+        _corePresets = new Dictionary<string, uint>();
+        _coreReverse = new Dictionary<uint, string>();
+        _group1 = new Property<string>();
+        _group2 = new Property<string>();
+        PlatformToOutline = new Dictionary<SupportPlatform, OutlineMesh>();
+        Imbalance = new Property<float>();
+        ExactImbalance = new Property<float>();
+        SupportLines = new(() => Vector3.Zero);
+        ThickeningStarts = new(() => Vector4.Zero);
+        UsedOverhangs = new(() => Vector3.Zero);
+        DisplayedOverhangs = new(() => Vector3.Zero);
+        UsedStabilities = new(() => Vector3.Zero);
+        UsedPoints = new(() => new SupportPoint());
+        UsedCurves = new(() => new SupportCurve(), x => x.Client = null);
+        UsedPolylines = new(() => new SupportCurve(), x => x.Client = null);
+        UsedOpenPolylines = new(() => new SupportCurve(), x => x.Client = null);
+        UsedSupportPlatforms = new(() => new SupportPlatform(), x => x.Client = null);
+        UsedCarvings = new(() => new Carving(), x => x.Client = null);
+        Parent = parent;
+        //attach
+        MeshHandleMapEx = new() { IsExternallyStored = true };
+        MeshIndicesMapEx = new() { IsExternallyStored = true };
+        BitmapBase64 = new UIPropertyC<string>(UID(nameof(BitmapBase64)),UtilsExtensions.UINotNullString()); // must be amended by call of UpdateCache();
+        BitmapBase64_100 = new UIPropertyC<string>(UID(nameof(BitmapBase64_100)), UtilsExtensions.UINotNullString());
+        BitmapBase64_200 = new UIPropertyC<string>(UID(nameof(BitmapBase64_200)), UtilsExtensions.UINotNullString());
+        AllowOneExtraIngot = new UIPropertyS<bool>(UID(nameof(AllowOneExtraIngot)));
+        AssignedItems = new(UID(nameof(AssignedItems)));
+        //list
+        Plungers = new(() => new PrintStudioPlunger(this));
+        Items = new(() => new PrintStudioItem(), ItemsOnCollectionChanged);
+        var itemsContainedWatcher = new CollectionWatcher<PrintStudioItem>(Items.Source);
+        // This auto-computed value is also written by the plunger watcher below, so the most
+        // recent write wins.
+        HasMultiTeethItems = new(UID(nameof(HasMultiTeethItems)), UIAutoCompute.Get(Parent.Rectangular, itemsContainedWatcher.ContainsItems, (r, containsItems) => r && containsItems));
+        // This is 1 only when extra ingots are allowed and multi-teeth items are present,
+        // otherwise 0.
+        ExtraIngots = new(AutoCompute.Get(AllowOneExtraIngot, HasMultiTeethItems, (b, b2) => (b && b2) ? 1 : 0)); //init ExtraIngot count
+        SingleToothItemsMassUsage = new();
+        SingleToothItemsExactMassUsage = new();
+        MultiTeethItemsMassUsage = new();
+        MultiTeethItemsExactMassUsage = new();
+        MultiTeethItemsMaterial = new();
+        MultiTeethItemsMaterialUI = new(UID(nameof(MultiTeethItemsMaterialUI)));
+        MultiTeethItemsMaterialColor = new(UID(nameof(MultiTeethItemsMaterialColor)));
+        MultiTeethItemsManufacturerUI = new(UID(nameof(MultiTeethItemsManufacturerUI)));
+        Group = new(UID(nameof(Group)), UIAutoCompute.Get(_group1,_group2,(group1, group2) => group1 + group2));
+        _coreChanges1 = new Property<bool>();
+        _coreChanges2 = new Property<bool>();
+        CoreChanges = new Property<bool>(AutoCompute.Get(_coreChanges1,_coreChanges2,(p1,p2) => p1 || p2));
+        _outputFinalMesh = new AsyncProperty<CorelessMeshRenderer>(new AsyncPropertyCA<CorelessMeshRenderer>(VisLibExtensions.GetRendererPropertyCallback<CorelessMeshRenderer>(()=> _outputFinalMesh, true, _ => Task.CompletedTask, false)));
+        HadHoles = new();
+        SupportMinD = new();
+        SupportD = new();
+        SupportStructuresHash = new();
+        MeshHash = new();
+        // Support structures are recomputed only on a real change of mode, and only when static
+        // supports are included.
+        SupportStructuresMode = new(new AsyncPropertyCA<bool>(new AsyncProperty<bool>.OnChangedAsyncEx(async (p,o,n)=>{ if(o != n && IncludeStaticSupports()) await ComputeSupportStructures(); })));
+        PlungerSetup = new(UID(nameof(PlungerSetup))); //readonly, changed by ActualSetup
+        ActualSetup = new(UID(nameof(ActualSetup)), new UIPropertyCA<ESetup>(async (p,o,t)=>{
+            if(o != t){
+                await OnPropertyChangingA(p,o,t);
+                //check error
+                if(!SetError(MaxPlungers,GetMaxPlungers(t)<Plungers.Count))
+                    PlungerSetup.Value = t == ESetup.Three ? 4 : 3; //trigger the real setting - this will trigger Dirty recalc
+                await OnPropertyChangedA(p,o,t);
+            }
+        }));
+        MaxPlungers = new(); 
+        // Used as the default for Configuration, ActualConfiguration and Material. A null or empty
+        // string counts as the default string.
+        PropertyCA<string> StringValid = new(s => string.IsNullOrEmpty(s), string.Empty);
+        Configuration = new(StringValid);         // Multi-teeth load program / Mehrzahn-Beladungsprogramm / 多颗牙增强粘接
+        ActualConfiguration = new(StringValid);   // Multi-teeth load program / Mehrzahn-Beladungsprogramm / 多颗牙增强粘接 - during computation
+        Material = new(StringValid);              // works for all different types of products.
+        IsPressProgramConservative = new(new PropertyCA<bool>(new Property<bool>.OnChangedEx(async (p,o,n)=>{ await SetHeatingRateAsync(); })));
+        HeatingRate = new(UID(nameof(HeatingRate)), new UIPropertyCA<int>(async (p,o,n)=> await SetHeatingRateAsync()));
+        // After a text change, HeatingRate re-announces its unchanged value so that bindings
+        // showing it refresh too.
+        HeatingRateText = new(UID(nameof(HeatingRateText)), new UIPropertyCA<string>(async (p,o,n)=>{ await OnPropertyChangingA(p,o,n); await HeatingRate.OnPropertyChangedA(p,HeatingRate.Value,HeatingRate.Value); await OnPropertyChangedA(p,o,n); }));
+        MinHeatingRate = new(UID(nameof(MinHeatingRate)), new UIPropertyCA<int>(null, 40));
+        MaxHeatingRate = new(UID(nameof(MaxHeatingRate)), new UIPropertyCA<int>(null, 70));
+        IsPressProgramConservative.AddLinkedProperty(HeatingRate);
+        PressTemperature = new(UID(nameof(PressTemperature)), new UIPropertyCA<int>(async (p,o,n)=> await SetPressTemperatureAsync()));
+        // After a text change, PressTemperature re-announces its unchanged value so that bindings
+        // showing it refresh too.
+        PressTemperatureText = new(UID(nameof(PressTemperatureText)), new UIPropertyCA<string>(async (p,o,n)=>{ await OnPropertyChangingA(p,o,n); await PressTemperature.OnPropertyChangedA(p,PressTemperature.Value,PressTemperature.Value); await OnPropertyChangedA(p, o,n); }));
+        ActualPressProgram = new(new PropertyCA<string>(new Property<string>.OnChangedEx(async (p,o,n)=> {
+            if(o != n){
+                await OnPropertyChangingA(p,o,n);
+                // Defaults are reset only when the program switches between empty and non-empty. A
+                // change from one non-empty program to another leaves the temperature settings as
+                // they are.
+                if(string.IsNullOrEmpty(o) != string.IsNullOrEmpty(n)){
+                    //only revert if ActualPressProgram is null or empty now
+                    AsyncManagedPropertyChanging?[] chain = {DefaultHeatingRate,IsDefaultHeatingRate, DefaultPressTemperature, IsDefaultPressTemperature};
+                    // new strategy: do not want to init HR new, but remember old set HR as OptV to be able to reset to actual OptV 
+                    // do not want to lose last settings...
+                    await ManagedProperty.ChangingAsync(chain,CancellationToken.None);
+                    // delete setup variables, set to default
+                    DefaultPressTemperature.Value = default;
+                    IsDefaultPressTemperature.Value = default;
+                    PressTemperature.Value = default;
+                    PressTemperatureText.Value = default;
+                    await ManagedProperty.ChangedAsync(chain,CancellationToken.None); //NOTE: that value HeatingRate must not be reset to default - we want to keep the value
+                }
+                await OnPropertyChangedA(p,o,n);
+            }
+        })));
+        // Null whenever the configuration or the material is empty. The defaults below then fall
+        // back to 0.
+        PressProgram = new(AutoCompute.Get(ActualConfiguration,Material,(c,m) => string.IsNullOrEmpty(c) || string.IsNullOrEmpty(m) ? null : MultilingualText.Get(DataAccess.PrintStudio.GetPressProgramKeyWithMaterialClamps(c,m)))); // Retrieve details of a pressing program like temps and press rates (also in case of Default HeatingRate computation)
+        DefaultHeatingRate = new(AutoCompute.Get(PressProgram,IsPressProgramConservative,(pp,c) => pp?.GetHeatingRate(c) ?? 0)); // Internal only cache for comparison (time-consuming property - cache it if press program doesn't change..)
+        IsDefaultHeatingRate = new(AutoCompute.Get(DefaultHeatingRate,HeatingRate,(dHR,hR) => dHR == hR)); // NOTE: cannot be computed based on DefaultHeatingRate only, because when we are not async, DefaultHeatingRate might not be recomputed when PressProgram changed
+        DefaultPressTemperature = new(AutoCompute.Get(PressProgram,pp => pp?.GetTemperature() ?? 0)); // Internal only cache for comparison (time-consuming property - cache it if press program doesn't change..)
+        IsDefaultPressTemperature = new(AutoCompute.Get(DefaultPressTemperature,PressTemperature,(dPT,pT) => dPT == pT));
+        // The allowed band is the default temperature plus or minus PressTempDelta, clamped to
+        // 200..1920. For example, a default of 900 with a delta of 30 gives 870..930, and a
+        // default of 0 gives 200..200.
+        MinPressTemperature = new(UID(nameof(MinPressTemperature)), UIAutoCompute.Get(DefaultPressTemperature,dPT => Math.Clamp(dPT-SettingsStoreCAD.PressTempDelta.Value,200,1920)));
+        MaxPressTemperature = new(UID(nameof(MaxPressTemperature)), UIAutoCompute.Get(DefaultPressTemperature,dPT => Math.Clamp(dPT+SettingsStoreCAD.PressTempDelta.Value,200,1920)));
+        ResetHeatingRateCmd = new(RCCA(nameof(ResetHeatingRateCmd)),new RelayCommand.CA(false,IsDefaultHeatingRate),ResetHeatingRate);
+        ResetPressTemperatureCmd = new(RCCA(nameof(ResetPressTemperatureCmd)),new RelayCommand.CA(false,IsDefaultPressTemperature),ResetPressTemperature);
+        DestroyCmd = new(RCCA(nameof(DestroyCmd)),executeAsync:async()=> await Parent.DestroyPlatform(this));
+        AddPlungerCmd = new(RCCA(nameof(AddPlungerCmd)),executeAsync:() => Parent.AddPlunger());
+        ExpertMode = new(UID(nameof(ExpertMode)));
+        _copier = new PropertyOneWaySetter<bool>(SettingsStoreCAD.ExpertModeProperty, ExpertMode);
+        SupportsComputed = new();
+        _overhangsDetected1 = new();
+        _airBubblesDetected1 = new();
+        _collisionsDetected1 = new();
+        _partialCollisionsDetected1 = new();
+        _seamLineCollisionsDetected1 = new();
+        _narrowConnectorDetected1 = new();
+        _notReady1 = new();
+        _badConnectorDetected1 = new();
+        _overhangsDetected2 = new();
+        _airBubblesDetected2 = new();
+        _collisionsDetected2 = new();
+        _partialCollisionsDetected2 = new();
+        _seamLineCollisionsDetected2 = new();
+        _narrowConnectorDetected2 = new();
+        _badConnectorDetected2 = new();
+        _notReady2 = new();
+        _hasUncontrolledPrepLine1 = new();
+        _hasUncontrolledPrepLine2 = new();
+        OverhangsDetected = new(UID(nameof(OverhangsDetected)), UIAutoCompute.Get(_overhangsDetected1,_overhangsDetected2,(b1,b2) => b1 || b2));
+        AirBubblesDetected = new(UID(nameof(AirBubblesDetected)), UIAutoCompute.Get(_airBubblesDetected1,_airBubblesDetected2,(b1,b2) => b1 || b2));
+        CollisionsDetected = new(UID(nameof(CollisionsDetected)), UIAutoCompute.Get(_collisionsDetected1,_collisionsDetected2,(b1,b2) => b1 || b2));
+        PartialCollisionsDetected = new(UID(nameof(PartialCollisionsDetected)), UIAutoCompute.Get(_partialCollisionsDetected1,_partialCollisionsDetected2,(b1,b2) => b1 || b2));
+        SeamLineCollisionsDetected = new(UID(nameof(SeamLineCollisionsDetected)), UIAutoCompute.Get(_seamLineCollisionsDetected1,_seamLineCollisionsDetected2,(b1,b2) => b1 || b2));
+        NarrowConnectorDetected = new(UID(nameof(NarrowConnectorDetected)), UIAutoCompute.Get(_narrowConnectorDetected1,_narrowConnectorDetected2,(b1,b2) => b1 || b2));
+        BadConnectorDetected = new(UID(nameof(BadConnectorDetected)), UIAutoCompute.Get(_badConnectorDetected1,_badConnectorDetected2,(b1,b2) => b1 || b2));
+        NotReady = new(UID(nameof(NotReady)), UIAutoCompute.Get(_notReady1,_notReady2,(b1,b2) => b1 || b2));
+        HasUncontrolledPrepLine = new(UID(nameof(HasUncontrolledPrepLine)), UIAutoCompute.Get(_hasUncontrolledPrepLine1,_hasUncontrolledPrepLine2,(b1,b2) => b1 || b2));
+        PlungerCollisionsDetected = new(UID(nameof(PlungerCollisionsDetected)));
+        // Platform numbers are 1-based from the position in the parent list. A platform not in the
+        // list gets "0".
+        PlatformNr = new(UID(nameof(PlatformNr)),UIAutoCompute.Get(() => Parent.Platforms.IndexOf(this) + 1 + ""));
+        // One string configuration with an empty default is reused by PlungerNr, ItemNr,
+        // DirectMaterialUI and DirectToothColor.
+        var s = new UIPropertyCA<string>(null, string.Empty);
+        PlungerNr = new(UID(nameof(PlungerNr)),s);
+        ItemNr = new(UID(nameof(ItemNr)),s);
+        // The address is built as platform-plunger-item. For example, the second platform, plunger
+        // 3, item 1 gives "2-3-1", and empty parts leave bare dashes such as "2--".
+        Address = new(UID(nameof(Address)),UIAutoCompute.Get(PlatformNr, PlungerNr,ItemNr,(p,pl,i) => $"{p}-{pl}-{i}"));
+        Address.Key = true;
+        _cacheOverhangsHash = new();
+        _cacheStabilitiesHash = new();
+        LaidOit = new();
+
+        // -1 means no plunger is selected.
+        SelectedPlungerIndex = new(new PropertyCA<int>(null, -1));
+        Rectangular = new();
+        Height = new();
+        Width = new();
+        Depth = new();
+        Radius = new();
+        Shift = new();
+        MassMaximum = new(UID(nameof(MassMaximum)));                                   // Max plunger mass
+        MassUsage = new(UID(nameof(MassUsage)),UIAutoCompute.Get(SingleToothItemsMassUsage,MultiTeethItemsMassUsage,(a,b) => a+b));
+        // Capacity is the summed plunger maximum times one more than the extra ingots. For
+        // example, 200g with one extra ingot gives 400g. MassUsage is listed as a dependency but
+        // does not enter the result.
+        MassCapacity = new(UID(nameof(MassCapacity)),UIAutoCompute.Get(MassUsage,MassMaximum,ExtraIngots,(u,m,t) => m * (t + 1))); //only 1 extra ingot - de enige mogelijkheid!
+        // The ratio u / capacity maps to a state: 0 or below is Normal, below 0.9 is Warning, and
+        // 0.9 and above is Error. For example, 150g of 200g gives 0.75, which is Warning, and 180g
+        // of 200g gives 0.9, which is Error.
+        MassUsageState = new(UID(nameof(MassUsageState)), UIAutoCompute.Get(MassUsage, MassMaximum, ExtraIngots, (u, m, t) => u / (m * (t + 1))<=0f ? EState.Normal : u / (m * (t + 1))<0.9f ? EState.Warning : EState.Error));
+        // Shows the remaining grams. For example, 200g capacity with 150g used shows "50g", and
+        // the value turns negative once usage exceeds capacity.
+        MassUsageHelp = new(UID(nameof(MassUsageHelp)),UIAutoCompute.Get(MassUsage,MassMaximum,ExtraIngots,(u,m,t) => $"{(m * (t + 1) - u).ToString(Cultures.TheCulture)}g"));
+        // The denominator is MassMaximum without extra ingots, unlike MassCapacity.
+        MassUsageText = new (UID(nameof(MassUsageText)),UIAutoCompute.Get(MassUsage,MassMaximum,ExtraIngots,(u,m,t) => $"{u.ToString(Cultures.TheCulture)}g / {m.ToString(Cultures.TheCulture)}g"));
+        // Each binder re-aggregates one plunger property across all plungers whenever that
+        // property or the collection changes. Mass values are summed, and flags are combined with
+        // any or all.
+        _plungersWatcher = new(Plungers.Source,
+            new CollectionPropertyWatcher<PrintStudioPlunger>.Binder<float?>(p => p.TotalItemMass, 
+                list => SingleToothItemsMassUsage.Value = list.Sum() ?? 0,
+                false,MultiTeethItemsMaterial
+            ),
+            new CollectionPropertyWatcher<PrintStudioPlunger>.Binder<float>(p => p.TotalItemExactMass, 
+                list => SingleToothItemsExactMassUsage.Value = list.Sum()
+            ),
+            new CollectionPropertyWatcher<PrintStudioPlunger>.Binder<float>(p => p.MaxMass, 
+                list => MassMaximum.Value = list.Sum()
+            ),
+            new CollectionPropertyWatcher<PrintStudioPlunger>.Binder<bool>(p => p.HasOtherAssignedItemsThanMultiTeeths, 
+                list => HasMultiTeethItems.Value = list.AnyTrue()
+            ),
+            new CollectionPropertyWatcher<PrintStudioPlunger>.Binder<string>(p => p.Material,
+                list => MultiTeethItemsMaterial.Value = list.FirstOrDefault()!
+            ),
+            new CollectionPropertyWatcher<PrintStudioPlunger>.Binder<bool>(p => p.ComputeCollisions,
+                list => ComputeCollisions.Value = list.AnyTrue()
+            ),
+            new CollectionPropertyWatcher<PrintStudioPlunger>.Binder<string>(p => p.Configuration,
+                list => Configuration.Value = list.First()
+            ),
+            new CollectionPropertyWatcher<PrintStudioPlunger>.Binder<bool>(p => p.IsPressProgramConservative,
+                list => IsPressProgramConservative.Value = list.AnyTrue()
+            ),
+            new CollectionPropertyWatcher<PrintStudioPlunger>.Binder<bool>(p => p.SupportsComputed,
+                list => SupportsComputed.Value = list.AllTrue()
+            ),
+            new CollectionPropertyWatcher<PrintStudioPlunger>.Binder<bool>(p => p.OverhangsDetected1, 
+                list => _overhangsDetected1.Value = list.AnyTrue()
+            ),
+            new CollectionPropertyWatcher<PrintStudioPlunger>.Binder<bool>(p => p.AirBubblesDetected1, 
+                list => _airBubblesDetected1.Value = list.AnyTrue()
+            ),
+            new CollectionPropertyWatcher<PrintStudioPlunger>.Binder<bool>(p => p.CollisionsDetected1, 
+                list => _collisionsDetected1.Value = list.AnyTrue()
+            ),
+            new CollectionPropertyWatcher<PrintStudioPlunger>.Binder<bool>(p => p.PartialCollisionsDetected1, 
+                list => _partialCollisionsDetected1.Value = list.AnyTrue()
+            ),
+            new CollectionPropertyWatcher<PrintStudioPlunger>.Binder<bool>(p => p.SeamLineCollisionsDetected1, 
+                list => _seamLineCollisionsDetected1.Value = list.AnyTrue()
+            ),
+            new CollectionPropertyWatcher<PrintStudioPlunger>.Binder<bool>(p => p.NarrowConnectorDetected1, 
+                list => _narrowConnectorDetected1.Value = list.AnyTrue()
+            ),
+            new CollectionPropertyWatcher<PrintStudioPlunger>.Binder<bool>(p => p.BadConnectorDetected1, 
+                list => _badConnectorDetected1.Value = list.AnyTrue()
+            ),
+            new CollectionPropertyWatcher<PrintStudioPlunger>.Binder<bool>(p => p.NotReady1, 
+                list => _notReady1.Value = list.AnyTrue()
+            ),
+            new CollectionPropertyWatcher<PrintStudioPlunger>.Binder<bool>(p => p.OverhangsDetected2, 
+                list => _overhangsDetected2.Value = list.AnyTrue()
+            ),
+            new CollectionPropertyWatcher<PrintStudioPlunger>.Binder<bool>(p => p.AirBubblesDetected2, 
+                list => _airBubblesDetected2.Value = list.AnyTrue()
+            ),
+            new CollectionPropertyWatcher<PrintStudioPlunger>.Binder<bool>(p => p.CollisionsDetected2, 
+                list => _collisionsDetected2.Value = list.AnyTrue()
+            ),
+            new CollectionPropertyWatcher<PrintStudioPlunger>.Binder<bool>(p => p.PartialCollisionsDetected2, 
+                list => _partialCollisionsDetected2.Value = list.AnyTrue()
+            ),
+            new CollectionPropertyWatcher<PrintStudioPlunger>.Binder<bool>(p => p.SeamLineCollisionsDetected2, 
+                list => _seamLineCollisionsDetected2.Value = list.AnyTrue()
+            ),
+            new CollectionPropertyWatcher<PrintStudioPlunger>.Binder<bool>(p => p.NarrowConnectorDetected2, 
+                list => _narrowConnectorDetected2.Value = list.AnyTrue()
+            ),
+            new CollectionPropertyWatcher<PrintStudioPlunger>.Binder<bool>(p => p.BadConnectorDetected2, 
+                list => _badConnectorDetected2.Value = list.AnyTrue()
+            ),
+            new CollectionPropertyWatcher<PrintStudioPlunger>.Binder<bool>(p => p.NotReady2, 
+                list => _notReady2.Value = list.AnyTrue()
+            ),
+            new CollectionPropertyWatcher<PrintStudioPlunger>.Binder<bool>(p => p.HasUncontrolledPrepLine1, 
+                list => _hasUncontrolledPrepLine1.Value = list.AnyTrue()
+            ),
+            new CollectionPropertyWatcher<PrintStudioPlunger>.Binder<bool>(p => p.HasUncontrolledPrepLine2, 
+                list => _hasUncontrolledPrepLine2.Value = list.AnyTrue()
+            ),
+            new CollectionPropertyWatcher<PrintStudioPlunger>.Binder<int>(p => p.SelectedIndex,a => SelectedPlungerIndex.Value = a.FirstOrDefault(i => i >= 0, -1))
+        );
+        DirectMaterialUI = new UIPropertyC<string>(UID(nameof(DirectMaterialUI)), s);
+        DirectToothColor = new UIPropertyC<string>(UID(nameof(DirectToothColor)), s);
+        // Many binders here write the same targets as the plunger watcher (material,
+        // configuration, flags), so whichever collection notifies last sets the shared value.
+        _itemsWatcher = new(Items.Source,
+            new CollectionPropertyWatcher<PrintStudioItem>.Binder<float?>(i => i.MassUsage,
+                list => MultiTeethItemsMassUsage.Value = list.Sum() ?? 0
+            ),
+            new CollectionPropertyWatcher<PrintStudioItem>.Binder<float>(i => i.ExactMassUsage,
+                list => MultiTeethItemsExactMassUsage.Value = list.Sum()
+            ),
+            new CollectionPropertyWatcher<PrintStudioItem>.Binder<string>(i => i.Material,
+                list => MultiTeethItemsMaterial.Value = list.FirstOrDefault()!,
+                true,MultiTeethItemsMaterial),
+            new CollectionPropertyWatcher<PrintStudioItem>.Binder<bool>(i => i.ComputeCollisions,
+                list => ComputeCollisions.Value = list.AnyTrue()
+            ),
+            new CollectionPropertyWatcher<PrintStudioItem>.Binder<string>(i => i.Configuration,
+                list => Configuration.Value = list.First()
+            ),
+            new CollectionPropertyWatcher<PrintStudioItem>.Binder<bool>(i => i.IsPressProgramConservative,
+                list => IsPressProgramConservative.Value = list.AnyTrue()
+            ),
+            new CollectionPropertyWatcher<PrintStudioItem>.Binder<bool>(i => i.SupportsComputed,
+                list => SupportsComputed.Value = list.AllTrue()
+            ),
+            new CollectionPropertyWatcher<PrintStudioItem>.Binder<bool>(i => i.OverhangsDetected1,
+                list => _overhangsDetected1.Value = list.AnyTrue()
+            ),
+            new CollectionPropertyWatcher<PrintStudioItem>.Binder<bool>(i => i.AirBubblesDetected1,
+                list => _airBubblesDetected1.Value = list.AnyTrue()
+            ),
+            new CollectionPropertyWatcher<PrintStudioItem>.Binder<bool>(i => i.CollisionsDetected1,
+                list => _collisionsDetected1.Value = list.AnyTrue()
+            ),
+            new CollectionPropertyWatcher<PrintStudioItem>.Binder<bool>(i => i.PartialCollisionsDetected1,
+                list => _partialCollisionsDetected1.Value = list.AnyTrue()
+            ),
+            new CollectionPropertyWatcher<PrintStudioItem>.Binder<bool>(i => i.SeamLineCollisionsDetected1,
+                list => _seamLineCollisionsDetected1.Value = list.AnyTrue()
+            ),
+            new CollectionPropertyWatcher<PrintStudioItem>.Binder<bool>(i => i.NarrowConnectorDetected1,
+                list => _narrowConnectorDetected1.Value = list.AnyTrue()
+            ),
+            new CollectionPropertyWatcher<PrintStudioItem>.Binder<bool>(i => i.BadConnectorDetected1,
+                list => _badConnectorDetected1.Value = list.AnyTrue()
+            ),
+            new CollectionPropertyWatcher<PrintStudioItem>.Binder<bool>(i => i.NotReady1,
+                list => _notReady1.Value = list.AnyTrue()
+            ),
+            new CollectionPropertyWatcher<PrintStudioItem>.Binder<bool>(i => i.OverhangsDetected2,
+                list => _overhangsDetected2.Value = list.AnyTrue()
+            ),
+            new CollectionPropertyWatcher<PrintStudioItem>.Binder<bool>(i => i.AirBubblesDetected2,
+                list => _airBubblesDetected2.Value = list.AnyTrue()
+            ),
+            new CollectionPropertyWatcher<PrintStudioItem>.Binder<bool>(i => i.CollisionsDetected2,
+                list => _collisionsDetected2.Value = list.AnyTrue()
+            ),
+            new CollectionPropertyWatcher<PrintStudioItem>.Binder<bool>(i => i.PartialCollisionsDetected2,
+                list => _partialCollisionsDetected2.Value = list.AnyTrue()
+            ),
+            new CollectionPropertyWatcher<PrintStudioItem>.Binder<bool>(i => i.SeamLineCollisionsDetected2,
+                list => _seamLineCollisionsDetected2.Value = list.AnyTrue()
+            ),
+            new CollectionPropertyWatcher<PrintStudioItem>.Binder<bool>(i => i.NarrowConnectorDetected2,
+                list => _narrowConnectorDetected2.Value = list.AnyTrue()
+            ),
+            new CollectionPropertyWatcher<PrintStudioItem>.Binder<bool>(i => i.BadConnectorDetected2,
+                list => _badConnectorDetected2.Value = list.AnyTrue()
+            ),
+            new CollectionPropertyWatcher<PrintStudioItem>.Binder<bool>(i => i.NotReady2,
+                list => _notReady2.Value = list.AnyTrue()
+            ),
+            new CollectionPropertyWatcher<PrintStudioItem>.Binder<string>(i => i.NeuralNetworkOutput,
+                hashes => {
+                    // Empty outputs are skipped and only the first remaining one is used. The hash
+                    // is null when none remain or when that first entry is not an integer.
+                    var stacked = hashes.Where(a => !string.IsNullOrEmpty(a)).ToArray();
+                    _cacheOverhangsHash.Value = stacked.Length == 0 || !int.TryParse(stacked.First(), out var hash) ? null : hash;
+                }),
+            new CollectionPropertyWatcher<PrintStudioItem>.Binder<string>(i => i.NeuralNetworkOutputStability,
+                hashes => {
+                    var stacked = hashes.Where(a => !string.IsNullOrEmpty(a)).ToArray();
+                    _cacheStabilitiesHash.Value = stacked.Length == 0 || !int.TryParse(stacked.First(), out var hash) ? null : hash;
+                }),
+            new CollectionPropertyWatcher<PrintStudioItem>.Binder<bool>(i => i.DisablePreSetSupports,
+                disables => PreDefinedSupportsEffective.Value = !disables.First())
+        );
+        DisplayName = new(UID(nameof(DisplayName)), new UIPropertyCA<string>(name => string.IsNullOrEmpty(name), string.Empty));
+        MeshHandle = new(new AsyncPropertyCA<eDentalObject>(VisLibExtensions.GetCoreObjectPropertyCallback(() => MeshHandle, false, t => ProcessMesh(t), false)));
+        AvoidVertices = new();
+        AvoidVerticesEx = new() { IsExternallyStored = true };
+        SupportStructuresCylinders = new(new AsyncPropertyCA<MaterialCylindersRenderer>(VisLibExtensions.GetRendererPropertyCallback<MaterialCylindersRenderer>(() => SupportStructuresCylinders, true, async mr => {
+            if(mr is not null) //attachment
+                mr.DirectMode = BufferHelper.EBufferMode.Volatile;
+            await Task.CompletedTask;
+        }, false)));
+        SupportStructuresCones = new(new AsyncPropertyCA<MaterialConesRenderer>(VisLibExtensions.GetRendererPropertyCallback<MaterialConesRenderer>(() => SupportStructuresCones, true, async mr => {
+            if(mr is not null){ //attachment
+                mr.DirectMode = BufferHelper.EBufferMode.Volatile;
+                // Cone instances are restored from the backup, falling back to the externally
+                // stored backup, only in Unity mode. When both backups are null the renderer keeps
+                // its data.
+                if(PrintStudioCore.Instance.Unity){
+                    //load backed instances
+                    var ss = SupportStructuresConesBackup.Value;
+                    if(ss != null)
+                        mr.Data = System.Text.Json.JsonSerializer.Deserialize<MaterialConesRenderer.Instance[]>(ss);
+                    else{
+                        var sc = SupportStructuresConesBackupEx.Value;
+                        if(sc != null)
+                            mr.Data = System.Text.Json.JsonSerializer.Deserialize<MaterialConesRenderer.Instance[]>(sc);
+                    }
+                }
+            }
+            await Task.CompletedTask;
+        }, false)));
+        SupportStructuresConesBackup = new();
+        SupportStructuresConesBackupEx = new() { IsExternallyStored = true };
+        SupportStructuresSpheres = new(new AsyncPropertyCA<MaterialSpheresRenderer>(VisLibExtensions.GetRendererPropertyCallback<MaterialSpheresRenderer>(() => SupportStructuresSpheres, true, async mr => {
+            if(mr is not null) //attachment
+                mr.DirectMode = BufferHelper.EBufferMode.Volatile;
+            await Task.CompletedTask;
+        }, false)));
+        SupportStructuresOverhangGlyphs = new(new AsyncPropertyCA<GlyphsRenderer>(VisLibExtensions.GetRendererPropertyCallback<GlyphsRenderer>(() => SupportStructuresOverhangGlyphs, true, async mr => {
+            if(mr is not null){ //attached
+                mr.DirectMode = BufferHelper.EBufferMode.Volatile;
+                // Overhang glyphs start hidden after attachment.
+                mr.ShouldRender = false;
+            }
+            await Task.CompletedTask;
+        }, false)));
+        UnitedMesh = new(new AsyncPropertyCA<CorelessMeshRenderer>(VisLibExtensions.GetRendererPropertyCallback<CorelessMeshRenderer>(() => UnitedMesh, true, async mr => {
+            // The united mesh uses a static buffer, while the support renderers above use volatile
+            // ones.
+            if(mr is not null)
+                mr.DirectMode = BufferHelper.EBufferMode.Static;
+            await Task.CompletedTask;
+        }, false)));
+        TextLabels = new(new AsyncPropertyCA<CorelessMeshRenderer>(VisLibExtensions.GetRendererPropertyCallback<CorelessMeshRenderer>(() => TextLabels, true, async mr => {
+            if(mr is not null){
+                mr.DirectMode = BufferHelper.EBufferMode.Volatile;
+                mr.Material.Tint = Colors.Lime;
+            }
+            await Task.CompletedTask;
+        }, false)));
+        PlungerRings = new(new AsyncPropertyCA<CorelessMeshRenderer[]>(VisLibExtensions.GetRenderersPropertyCallback<CorelessMeshRenderer>(() => PlungerRings, true, async mr => {
+            if(mr is not null) //mark bases
+                await mr.SetStencilAsync(BeingInitialized);
+        }, false), VisLibExtensions.GetPropertyANonNullValidator<CorelessMeshRenderer>()));
+        SupportPlatforms = new(new AsyncPropertyCA<IInstancedRenderer[]>(VisLibExtensions.GetRenderersPropertyCallback<IInstancedRenderer>(() => SupportPlatforms, true, async mr => {
+            if(mr is not null){
+                mr.DirectMode = BufferHelper.EBufferMode.Static;
+                if(mr is IPreselectable pm && pm.DataSource is IDental d)
+                    await pm.SetStencilAsync(d.Client!.BeingInitialized);
+            }else{
+                _connectors?.Clear();
+                ClearComputeData();
+            }
+            // The attached-platform set is rebuilt on both attach and detach.
+            Parent.BuildAttachedPlatformsHashSet();
+        }, false), VisLibExtensions.GetPropertyANonNullValidator<IInstancedRenderer>()));
+        SupportPlatforms2 = new(new AsyncPropertyCA<IGeometryShaderRenderer[]>(VisLibExtensions.GetRenderersPropertyCallback<IGeometryShaderRenderer>(() => SupportPlatforms2, true, async mr => {
+            if(mr is not null){
+                mr.DirectMode = BufferHelper.EBufferMode.Static;
+            }
+            await Task.CompletedTask;
+        }, false), VisLibExtensions.GetPropertyANonNullValidator<IGeometryShaderRenderer>()));
+        Carvings = new(new AsyncPropertyCA<IInstancedRenderer[]>(VisLibExtensions.GetRenderersPropertyCallback<IInstancedRenderer>(() => Carvings, true, async mr => {
+            if(mr is not null){
+                mr.DirectMode = BufferHelper.EBufferMode.Static;
+                if(mr is IPreselectable pm && pm.DataSource is IDental d)
+                    await pm.SetStencilAsync(d.Client!.BeingInitialized);
+            }
+            Parent.BuildAttachedPlatformsHashSet();
+        }, false), VisLibExtensions.GetPropertyANonNullValidator<IInstancedRenderer>()));
+        Carvings2 = new(new AsyncPropertyCA<IGeometryShaderRenderer[]>(VisLibExtensions.GetRenderersPropertyCallback<IGeometryShaderRenderer>(() => Carvings2, true, async mr => {
+            if(mr is not null){
+                mr.DirectMode = BufferHelper.EBufferMode.Static;
+            }
+            await Task.CompletedTask;
+        }, false), VisLibExtensions.GetPropertyANonNullValidator<IGeometryShaderRenderer>()));
+        UnitedMeshBackup = new(new AsyncPropertyCA<CorelessMeshRenderer>(VisLibExtensions.GetRendererPropertyCallback<CorelessMeshRenderer>(() => UnitedMeshBackup, false, _ => Task.CompletedTask, false)));
+        SummatedMeshBackup = new(new AsyncPropertyCA<CorelessMeshRenderer>(VisLibExtensions.GetRendererPropertyCallback<CorelessMeshRenderer>(() => SummatedMeshBackup, false, _ => Task.CompletedTask, false)));
+        ClickCmd = new AsyncRelayCommand(RCCA(nameof(ClickCmd)),executeAsync:async()=>{ await Parent.ClickPlatformAsync(this); });
+        ChannelsMassUsage = new();
+        TotalExactMassUsage = new(AutoCompute.Get(MultiTeethItemsExactMassUsage,SingleToothItemsExactMassUsage,ChannelsMassUsage,(m,s,c) => m+ s+ c));
+        // DoubleLoadOnPlungers is true once the exact total exceeds the plunger maximum. For
+        // example, a 200g maximum with 250g exact is a double load.
+        DoubleLoadOnPlungers = new(AutoCompute.Get(MassMaximum, TotalExactMassUsage,(md,s) => s > md));
+        // TripleOrMoreLoadOnPlungers is true above twice the maximum. For example, a 200g maximum
+        // with 450g exact is a triple load.
+        TripleOrMoreLoadOnPlungers = new(AutoCompute.Get(MassMaximum, TotalExactMassUsage,(md,s) => s > md * 2));
+        // MassUsageError compares against the plain maximum, so it is true whenever usage exceeds
+        // the plungers alone, for example 210g on 200g.
+        Property<bool> MassUsageError = new(AutoCompute.Get(MassUsage, MassMaximum, (u,m)=> u/m > 1f));
+        CanSetExtraIngot = new(UID(nameof(CanSetExtraIngot)), UIAutoCompute.Get(HasMultiTeethItems,MassUsageError,AllowOneExtraIngot,ExpertMode, (c,e,o,s) => (c && e && o) && ((c && c == e) || s || o)));
+        _computedSupportPlatforms = new();
+        _computedCarvings = new();
+        // Selecting 100G is possible only while PlungerSetup is 0.
+        CanSelect100G = new(UID(nameof(CanSelect100G)),UIAutoCompute.Get(PlungerSetup,p => p == 0));
+        // Imbalance is reported only after import, on rectangular platforms, and when either
+        // imbalance value passes CloseThreshold.
+        HasImbalance = new(UID(nameof(HasImbalance)), UIAutoCompute.Get(PrintStudioCore.Instance.AfterImport, Imbalance, ExactImbalance, Rectangular, (p1, p2, p3,p4) => p1 && (p2 > PrintStudioCore.CloseThreshold || p3 > PrintStudioCore.CloseThreshold) && p4));
+        BalanceCmd = new AsyncRelayCommand(RCCA(nameof(BalanceCmd)),new AsyncRelayCommand.CA(false,Rectangular), executeAsync: async () => { await Parent.Balance(); });
+        //monitor properties and keep cache up to date
+        AttachProperties(MassUsageError,ExtraIngots,ChannelsMassUsage,TotalExactMassUsage,DoubleLoadOnPlungers, TripleOrMoreLoadOnPlungers,_group1,_group2,MultiTeethItemsMaterial,SingleToothItemsMassUsage,SingleToothItemsExactMassUsage,MultiTeethItemsMassUsage,MultiTeethItemsExactMassUsage,_outputFinalMesh,HadHoles,SupportMinD,SupportD,SupportStructuresHash,MeshHash,MaxPlungers,Configuration,ActualConfiguration,Material,IsPressProgramConservative,ActualPressProgram,PressProgram,SupportsComputed,_overhangsDetected1,_airBubblesDetected1,_collisionsDetected1,_partialCollisionsDetected1,_narrowConnectorDetected1,_notReady1,_badConnectorDetected1,_overhangsDetected2,_airBubblesDetected2,_collisionsDetected2,_partialCollisionsDetected2,_narrowConnectorDetected2,_badConnectorDetected2,_notReady2,_hasUncontrolledPrepLine1,_hasUncontrolledPrepLine2,_cacheOverhangsHash,_cacheStabilitiesHash,LaidOit,SelectedPlungerIndex,Rectangular,Height,Width,Depth,Radius,Shift,MeshHandle,SupportStructuresCylinders,SupportStructuresCones,SupportStructuresConesBackup,SupportStructuresConesBackupEx,SupportStructuresSpheres,SupportStructuresOverhangGlyphs,TextLabels,PlungerRings,SupportPlatforms,SupportPlatforms2,Carvings,Carvings2,UnitedMesh,UnitedMeshBackup,SummatedMeshBackup,_computedSupportPlatforms,_computedCarvings,Imbalance,ExactImbalance,AvoidVertices,AvoidVerticesEx,MeshHandleMapEx, MeshIndicesMapEx,_seamLineCollisionsDetected1,_seamLineCollisionsDetected1 );
+    }
+}

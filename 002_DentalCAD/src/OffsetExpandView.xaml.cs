@@ -1,0 +1,32 @@
+using Microsoft.UI.Xaml;
+using Microsoft.UI.Xaml.Controls;
+using Dental.Utils.Controls;
+using Windows.Foundation;
+using Dental.CAD.ViewModels.Expands;
+
+namespace Dental.CAD
+{
+    namespace Views
+    {
+        namespace Expands
+        {
+            /// <summary>
+            /// Non-generic base so the XAML root can name a concrete type; Escape does not switch
+            /// tabs and no toolbar is shown.
+            /// </summary>
+            public abstract class OffsetExpandViewT : TypedUserControl<OffsetExpand>
+            { protected OffsetExpandViewT() : base(allowsSwitchingTabsOnEscape: false, hasToolBar: false) { } }
+
+            /// <summary>
+            /// Offset expand side control. 
+            /// </summary>
+            public sealed partial class OffsetExpandView : OffsetExpandViewT
+            {
+                /// <summary>
+                /// Loads the generated XAML tree; the base class calls this.
+                /// </summary>
+                protected override void InitComponents() => InitializeComponent();
+            }
+        }
+    }
+}

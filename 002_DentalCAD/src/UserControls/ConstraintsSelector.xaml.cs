@@ -1,0 +1,54 @@
+using Microsoft.UI.Xaml;
+using Microsoft.UI.Xaml.Controls;
+using Microsoft.UI.Xaml.Markup;
+using Dental.Utils;
+using Dental.VisLibPP.Application3D.D3DApp;
+
+namespace Dental.CAD.UserControls
+{
+    /// <summary>
+    /// A control to select constraints
+    /// </summary>
+    public sealed partial class ConstraintsSelector : UserControl, IComponentConnector
+    {
+        #region UI_Properties
+        /// <summary>
+        /// The callback routes every change, including ones made by the binding or a style, back
+        /// through the Constraints setter, so the NONE filter applies to them too.
+        /// </summary>
+        public static readonly DependencyProperty ConstraintsProperty = DependencyProperty.Register(
+            "Constraints", typeof(EConstraints), typeof(ConstraintsSelector),
+            new PropertyMetadata(EConstraints.NONE,
+            new PropertyChangedCallback((o, args) =>
+            {
+                // The callback is static, so the sender may not be this control type.
+                if (null == (o as ConstraintsSelector)) return;
+                (o as ConstraintsSelector).Constraints = (EConstraints)(args.NewValue);
+            })));
+
+        /// <summary>
+        /// Constraints selected
+        /// </summary>
+        public EConstraints Constraints
+        {
+            get => (EConstraints)GetValue(ConstraintsProperty);
+            set
+            {
+                // NONE is ignored, so the last real choice stays checked when a radio button
+                // reports unchecked.
+                if (value == EConstraints.NONE) return;
+                // Set is an extension method; it is assumed to store the value into the dependency
+                // property.
+                this.Set(ConstraintsProperty, value);
+            }
+        }
+        #endregion UI_Properties
+        /// <summary>
+        /// Initializes a new instance of the <see cref="ConstraintsSelector"/> class.
+        /// </summary>
+        public ConstraintsSelector()
+        {
+            InitializeComponent();
+        }
+    }
+}

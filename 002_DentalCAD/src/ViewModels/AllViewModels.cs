@@ -1,0 +1,87 @@
+using Dental.Utils;
+using Dental.Utils.BusyMessage;
+using Dental.Utils.Core.Async;
+using Dental.Utils.Core.References;
+using Dental.Utils.License;
+using Dental.Utils.MVVM.ManagedProperties;
+using Dental.VisLib;
+using Dental.VisLib.Renderer;
+using Dental.VisLibPP.Core;
+using Dental.VisLibPP.Managing;
+using Dental.VisLibPP.Renderers;
+
+namespace Dental.CAD.ViewModels;
+
+/// <summary>
+/// Coordinates a temporary switch from one tool (the caller) to another (the callee) and back. Only
+/// one such switch is tracked at a time, because a new activation overwrites both stored tools.
+/// </summary>
+public static class AllViewModels
+{
+    public static readonly Property<bool> IsDemoMode = new(
+        AutoCompute.Get<bool, ELicense>(Resources.AppLicenseProperty.Value.ActualLicense, a => a == ELicense.Demo)
+    );
+    private static readonly object         Lock = new();
+    private static          ToolViewModelBase? _callee;
+    private static          bool           _optionalActivation = false;
+    private static          ToolViewModelBase? _caller;
+
+    public static bool OptionalActivation => _optionalActivation;
+
+    private static async Task ActivateInstanceCoreAsync(IRegion r)
+    {
+        lock (Lock)
+        {
+            _optionalActivation = true;
+        }
+        App.Current.MainViewModel.EnterStaticActivation();
+        App.Current.MainViewModel.WizardVisible.Set(false, show_simulated: true);
+        _callee!.ResetToStandardView();
+        await _callee.DoNotSavePersistentCoreObjectsAsync();
+        await _callee.CodeInitializeAsync();
+        await _callee.CodeOnVisibilityChangedAsync(true);
+        await _callee.OnStaticActivationAsync();
+        // The busy region is disposed only after every activation step has run. If a step throws
+        // inside the fire-and-forget task, the region is never disposed.
+        r.Dispose();
+    }
+
+    /// <summary>
+    /// Returns before activation finishes. OptionalActivation stays false until the background task
+    /// takes the lock.
+    /// </summary>
+    public static void ActivateInstanceNoWait(ToolViewModelBase caller, ToolViewModelBase callee)
+    {
+        lock (Lock)
+        {
+            _caller = caller;
+            _callee = callee;
+        }
+        AsyncTasks.FireAndForget(
+            ActivateInstanceCoreAsync(new RegionByResource("Message_VMActivation"))
+        );
+    }
+
+    /// <summary>
+    /// Requires an earlier ActivateInstanceNoWait, because the stored caller is dereferenced
+    /// without a null check.
+    /// </summary>
+    public static async Task LeaveInstanceAsync()
+    {
+        using (new RegionByResource("Message_VMDeactivation"))
+        {
+            ToolViewModelBase caller;
+            lock (Lock)
+            {
+                _optionalActivation = false;
+                caller       = _caller!;
+            }
+            App.Current.MainViewModel.LeaveStaticActivation();
+            App.Current.MainViewModel.WizardVisible.Set(true, show_simulated: true);
+            // The caller's slot matches are refreshed before it is told it is active again, so its
+            // reactivation logic sees current data.
+            await caller.UpdateSlotMatchesAsync(true, true);
+            await caller.OnReactivationAsync();
+        }
+    }
+}

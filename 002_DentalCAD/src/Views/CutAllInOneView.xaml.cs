@@ -1,0 +1,29 @@
+using Dental.CAD.Utils;
+using Dental.CAD.ViewModels;
+using Dental.CAD.ViewModels.Dialogs;
+using Dental.UI.Views;
+using Dental.Utils;
+using Dental.Utils.Controls;
+using Dental.Utils.MVVM;
+using Dental.Utils.MVVM.Commands;
+using Dental.Utils.MVVM.Contracts;
+using Dental.Utils.MVVM.ManagedProperties;
+using Dental.Utils.Serialization.ReflectionSerializer;
+using Microsoft.UI;
+using Microsoft.UI.Xaml;
+using Microsoft.UI.Xaml.Controls;
+using Microsoft.UI.Xaml.Input;
+using Microsoft.UI.Xaml.Media;
+using Windows.UI;
+using static Dental.UI.UICommons;
+
+namespace Dental.CAD.Views;
+
+public abstract class CutAllInOneViewT : TypedUserControl<CutAllInOneViewModel>
+{
+    /// <summary>
+    /// Both base constructor flags are passed as false; their meaning lies in TypedUserControl, and
+    /// views derived from this class get that setting without choosing it.
+    /// </summary>
+    protected CutAllInOneViewT() : base(false, false) { }
+}

@@ -1,0 +1,29 @@
+using Microsoft.UI;
+using Microsoft.UI.Xaml;
+using Microsoft.UI.Xaml.Automation.Peers;
+using Microsoft.UI.Xaml.Controls;
+using Microsoft.UI.Xaml.Controls.Primitives;
+using Microsoft.UI.Xaml.Data;
+using Microsoft.UI.Xaml.Input;
+using Microsoft.UI.Xaml.Media;
+using Microsoft.UI.Xaml.Navigation;
+using Dental.Utils.Controls;
+using Dental.CAD.ViewModels.Encode;
+
+namespace Dental.CAD.Views.Encode
+{
+    /// <summary>
+    /// Fixes the view model type to EncodeValidationVM for all encode validation views.
+    /// </summary>
+    public abstract class EncodeValidationViewT : TypedUserControl<EncodeValidationVM>
+    {
+        /// <summary>
+        /// Passes bInit and bLayoutRoot as false, so the base skips its automatic initialization
+        /// and layout root setup for derived views.
+        /// </summary>
+        protected EncodeValidationViewT()
+            :base(bInit : false, bLayoutRoot : false)
+        {
+        }
+    }
+}

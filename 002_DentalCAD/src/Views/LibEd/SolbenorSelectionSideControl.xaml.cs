@@ -1,0 +1,5 @@
+namespace Dental.CAD.Views.LibEd;
+
+public sealed partial class SolbenorSelectionSideControl
+{
+}

@@ -1,0 +1,21 @@
+using Dental.CAD.ViewModels;
+using Dental.Utils.Controls;
+using Microsoft.UI.Xaml;
+using System.Diagnostics.CodeAnalysis;
+
+namespace Dental.CAD.Views
+{
+   /// <summary>
+   /// Suppressed because the trailing T breaks the naming rule.
+   /// </summary>
+   [SuppressMessage("Style", "IDE1006:Naming Styles")]
+   public abstract class MeshCuttingViewT: TypedUserControl<MeshCuttingViewModel>
+   {
+      /// <summary>
+      /// Validation and target updates are off here, so derived views must trigger them explicitly.
+      /// </summary>
+      protected MeshCuttingViewT(): base(autoValidate: false, autoUpdateTargets: false)
+      {}
+
+   }
+} // end of namespace Dental.CAD.Views

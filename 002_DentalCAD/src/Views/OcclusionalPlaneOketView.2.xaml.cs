@@ -1,0 +1,37 @@
+using System.Net.NetworkInformation;
+using Dental.CAD.ViewModels;
+using Dental.CAD.ViewModels.Implant;
+using Dental.Format;
+using Dental.Graphics;
+using Dental.IO.Format.Baltic;
+using Dental.IO.Format.Baltic.BaseFolder;
+using Dental.IO.Format.Baltic.FoldData;
+using Dental.IO.Format.Baltic.LayoutFile;
+using Dental.Math;
+using Dental.Tools.Diagnostics;
+using Dental.UI.SimpleWrapper;
+using Dental.Utils;
+using Dental.Utils.Controls;
+using Dental.Utils.Dialogs;
+using Dental.Utils.I18N;
+using Dental.Utils.Maths;
+using Microsoft.UI.Xaml.Controls;
+using Nito.AsyncEx;
+using Vortice.Mathematics;
+using Point3 = Dental.Graphics.Point3;
+
+namespace Dental.CAD.Views;
+
+public abstract partial class OcclusionalPlaneOketViewT : TypedUserControl<OcclusionalPlaneOketViewModel>
+{
+}
+
+public sealed partial class OcclusionalPlaneOketView : OcclusionalPlaneOketViewT
+{
+    /// <summary>
+    /// The base class decides when to call this, so the generated InitializeComponent runs from
+    /// there and the bindings to Data.Entity resolve against the typed view model. The XAML root
+    /// names the non-generic OcclusionalPlaneOketViewT, not the generic base.
+    /// </summary>
+    protected override void InitComponents() => InitializeComponent();
+}

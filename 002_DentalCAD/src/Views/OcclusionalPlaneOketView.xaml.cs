@@ -1,0 +1,12 @@
+using Dental.CAD.ViewModels;
+using Dental.Utils.Controls;
+
+namespace Dental.CAD.Views;
+
+/// <summary>
+/// Closes the generic base over the view model so XAML can derive from it.
+/// </summary>
+public abstract class OcclusionalPlaneOketViewT : TypedUserControl<OcclusionalPlaneOketViewModel>
+{
+    protected OcclusionalPlaneOketViewT() : base(false, false) {}
+}

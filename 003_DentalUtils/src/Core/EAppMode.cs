@@ -1,0 +1,69 @@
+namespace Dental.Utils.Core
+{
+    using System.ComponentModel.DataAnnotations;
+
+    /// <summary>
+    /// Make sure you have all modes listed in EAppExpiryNotification enum. (If there is one that does not have a notification, we will get an exception).
+    /// You must also enable the mode for each relevant activation.
+    /// </summary>
+    /// <remarks>
+    /// Make sure you keep one mode for each product.
+    /// </remarks>
+    public enum EAppMode : byte
+    {
+        /// <summary>
+        /// Members are implicit byte ordinals, so new modes go at the end. The Display name is the
+        /// text shown for each mode.
+        /// </summary>
+        [Display(Name = "Full Prosthetics")]
+        BDS ,
+        [Display(Name = "Zalnotor™ Converter for Encode® Healing Abutments")]
+        ENC ,
+        [Display(Name = "Custom Tray")]
+        CUT,
+        [Display(Name = "Gothic Arc")]
+        GNA,
+        [Display(Name = "Total Prothetics System")]
+        TPS,
+        [Display(Name = "Functional Analysis")]
+        FCT,
+        [Display(Name = "Dental Scanner Project")]
+        DSP,
+        /// <summary>
+        /// NULL has an empty display name and sits between other modes; moving it would renumber
+        /// the modes that follow.
+        /// </summary>
+        [Display(Name = "")]
+        NULL,
+        [Display(Name = "Dental Viewer")]
+        CAD,
+        [Display(Name ="DraraLix Connect")]
+        MGR,
+        [Display(Name = "Tooth Editor")]
+        ToothEditor,
+        [Display(Name ="Mesh Editor")]
+        EDT,
+        [Display(Name = "WorkType Editor")]
+        WorkTypeEditor,
+        [Display(Name ="Smile Analytics")]
+        SMA,
+        [Display(Name ="trix™CAD")]
+        TRX,
+        [Display(Name = "trix™CAM")]
+        PRS,
+        [Display(Name = "STL export for trix™CAD")]
+        TRE,
+        [Display(Name ="Setup Editor")]
+        SetupEditor,
+        [Display(Name = "Library Editor")]
+        LibraryEditor,
+        [Display(Name = "qualator LIFE PreSets")]
+        PMP,
+        [Display(Name = "Demo project package")]
+        DPP,
+        [Display(Name =".STC Mesh Protection")]
+        STC,
+        [Display(Name = "trix™4all")]
+        T4A,
+    }
+}

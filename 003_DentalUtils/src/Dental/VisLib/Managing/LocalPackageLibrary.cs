@@ -1,0 +1,45 @@
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Threading.Tasks;
+using Dental.Utils.DataServices;
+using Dental.Utils.Logging;
+using Dental.Utils.Managing;
+using Dental.Utils.MVVM.ManagedProperties;
+using static Dental.Utils.Popups.MessageBox;
+
+namespace Dental.VisLib.Managing
+{
+    /// <summary>
+    /// Base for package caches; subclasses fill the items in LoadContentAsync.
+    /// </summary>
+    public abstract class LocalPackageLibrary<T> : ILocalPackageLibrary<T> where T : ILocalPackageLibraryItem
+    {
+        private bool _isLoaded;
+
+        private readonly ObservableCollection<T> _items = new ObservableCollection<T>();
+
+        private int _runningID;
+
+        /// <summary>
+        /// -1 means no runtime version has been recorded yet.
+        /// </summary>
+        private int _runtimeVersion = -1;
+
+        protected LocalPackageLibrary()
+        {
+            // Any change of the local cache version marks the library as not loaded so the content
+            // is reloaded.
+            new ChangeResponse<int>(LocalCacheDataService.Instance.Version, _ => _isLoaded = false);
+        }
+
+        public ObservableCollection<T> Items => _items;
+
+        public int GetRuntimeVersion()
+        {
+            return _runtimeVersion;
+        }
+
+        protected abstract Task LoadContentAsync(List<T> existingItems);
+    }
+}

@@ -1,0 +1,10 @@
+namespace Dental.Utils.Interfaces
+{
+    /// <summary>
+    /// Lets list items switch their own enabled state.
+    /// </summary>
+    public interface IExtendedListViewItem
+    {
+        bool IsEnabled { get; set; }
+    }
+}

@@ -1,0 +1,58 @@
+using Dental.Utils.MVVM.ManagedProperties;
+using Dental.Utils.MVVM.RelayCommands;
+using Microsoft.UI.Xaml;
+using System.Collections.ObjectModel;
+using System.Threading.Tasks;
+
+namespace Dental.Utils.MVVM
+{
+    public interface IIndexedOnByType<T>
+    {
+        /// <summary>
+        /// Bound collection; the string index identifies an item by type.
+        /// </summary>
+        ObservableCollection<T> UI { get; }
+
+        string TypedIndexOf(T o);
+        T TypedObjectOf(string i);
+    }
+
+    public interface IKeepOnNavigation
+    {
+        void Reset();
+    }
+
+    public interface IOnNavigatedTo
+    {
+        IRelayCommand NavigatedToCmd { get; }
+    }
+
+    /// <summary>
+    /// The IsRetained result tells the caller whether this object survives navigation.
+    /// </summary>
+    public interface IRefresh
+    {
+        void Refresh();
+        bool IsRetained();
+    }
+
+    public interface IRefreshAsync
+    {
+        Task RefreshAsync();
+        bool IsRetained();
+    }
+
+    public interface IReturnedTo
+    {
+        Task OnReturnAsync();
+    }
+
+    public interface IWrapper
+    {
+        IPropertyChanged Attachment { get; }
+
+        void TriggerTranslationHook();
+
+        FrameworkElement AttachedTo { get; }
+    }
+}

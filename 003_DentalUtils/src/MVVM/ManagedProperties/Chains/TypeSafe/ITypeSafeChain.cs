@@ -1,0 +1,7 @@
+namespace Dental.Utils.MVVM.ManagedProperties.Chains.TypeSafe
+{
+    public interface ITypeSafeChain
+    {
+        void AttachToChain(IProperty p);
+    }
+}

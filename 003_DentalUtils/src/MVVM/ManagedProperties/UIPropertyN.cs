@@ -1,0 +1,23 @@
+using System;
+using System.Diagnostics;
+
+namespace Dental.Utils.MVVM.ManagedProperties
+{
+    [DebuggerDisplay("Value: {Value}")]
+    [method: Obsolete("The property must be asynchronous too.", true)]
+    public sealed class UIPropertyN<T>(UniqueID a, AsyncUIPropertyCA<T?> __) : UIPropertyBase<T?>(default, default, default, true), ISyncUIPropertyByType<T?> where T : struct
+    {
+        /// <summary>
+        /// As with UIPropertyC, the obsolete-as-error constructor blocks direct use of this
+        /// nullable-struct property.
+        /// </summary>
+        public bool Set(T? value, bool enforce = false, bool callCallback = true, bool fromCode = true) => SetCore(value, enforce, callCallback, fromCode);
+        /// <summary>
+        /// Returns default(T) while the value is null, for example 0 for int.
+        /// </summary>
+        public T ValueOrDefault => Value.GetValueOrDefault();
+        public bool HasValue => _hasValue;
+
+        public void SetFromAutomation(string s) => InternalSetFromAutomation(s);
+    }
+}

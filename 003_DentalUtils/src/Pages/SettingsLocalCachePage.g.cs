@@ -1,0 +1,10 @@
+namespace Dental.Utils.Pages
+{
+    public sealed partial class SettingsLocalCachePage : SettingsLocalCachePageT
+    {
+        protected override void InitComponents()
+        {
+            InitializeComponent();
+        }
+    }
+}

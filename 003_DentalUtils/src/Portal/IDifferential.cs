@@ -1,0 +1,12 @@
+using Dental.Utils.Check;
+
+namespace Dental.Utils.Portal
+{
+    /// <summary>
+    /// Implemented by items that can be marked deleted without being removed.
+    /// </summary>
+    public interface IDifferential
+    {
+        bool IsDeleted();
+    }
+}

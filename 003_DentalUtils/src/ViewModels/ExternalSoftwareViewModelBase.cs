@@ -1,0 +1,123 @@
+using Dental.Utils.Core;
+using Dental.Utils.DataServices;
+using Dental.Utils.Library;
+using Dental.Utils.Library.ExternalApps;
+using Dental.Utils.Models;
+using Dental.Utils.MVVM.ManagedProperties;
+using Dental.Utils.MVVM.RelayCommands;
+using Dental.Utils.Popups;
+using Dental.Utils.Services;
+using Dental.Utils.WorkTypes.Json;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Dental.Utils.ViewModels
+{
+  /// <summary>
+  /// Base for choosing external programs per work type; the StoreSelected...AsDefault hooks do
+  /// nothing here and are for derived view models to fill.
+  /// </summary>
+  public class ExternalSoftwareViewModelBase : ContentBoxViewModelBase
+  {
+    protected WorkType _selectedWorkType;
+
+    public virtual WorkType SelectedWorkType
+    {
+      get => _selectedWorkType;
+      set => Set(ref _selectedWorkType, value);
+    }
+
+    protected List<WorkType> _workTypes;
+    public List<WorkType> WorkTypes { get => _workTypes; set => Set(ref _workTypes, value); }
+
+    public readonly UIPropertyC<ExternalProgramModel> SelectedCAD = new UIPropertyC<ExternalProgramModel>(UID(), null);
+    protected List<ExternalProgramModel> _availableCADsForWorktype;
+    public virtual List<ExternalProgramModel> AvailableCADSForWorkType => _availableCADsForWorktype;
+    protected List<ExternalProgramModel> _availableScanners;
+    public List<ExternalProgramModel> AvailableScanners
+    {
+      // Built on first read and cached, sorted by display name; later changes in the data service
+      // are not picked up.
+      get => _availableScanners ??= [.. ExternalProgramsDataService.Instance.AvailableScannerPrograms.OrderBy(o => o.DisplayName.Value)];
+    }
+    protected List<ExternalProgramModel> _availableModelCreators;
+    public List<ExternalProgramModel> AvailableModelCreators
+    {
+      get => _availableModelCreators ??= [.. ExternalProgramsDataService.Instance.AvailableModelCreatorPrograms.OrderBy(o => o.DisplayName.Value)];
+    }
+    protected List<CAM> _availableCAMs;
+    public List<CAM> AvailableCAMs
+    {
+      get
+      {
+        // Filled once on first access and kept for the life of the view model.
+        if (_availableCAMs is null)
+        {
+          _availableCAMs = [];
+          _availableCAMs.AddRange(LibraryLoader.Current.CamLibrary.Cams(true));
+        }
+        return _availableCAMs;
+      }
+    }
+
+    public readonly UIPropertyC<ExternalProgramModel> SelectedScanner = new UIPropertyC<ExternalProgramModel>(UID(), null);
+    public readonly UIPropertyC<ExternalProgramModel> SelectedModelCreator = new UIPropertyC<ExternalProgramModel>(UID(), null);
+    public readonly UIPropertyC<CAM> SelectedCAM = new UIPropertyC<CAM>(UID(), null);
+
+    public readonly UIPropertyS<bool> MakeCADDefault = new UIPropertyS<bool>(UID());
+    public readonly UIPropertyS<bool> MakeScannerDefault = new UIPropertyS<bool>(UID());
+    public readonly UIPropertyS<bool> MakeModelCreatorDefault = new UIPropertyS<bool>(UID());
+    public readonly UIPropertyS<bool> MakeCAMDefault = new UIPropertyS<bool>(UID());
+
+    public UIPropertyC<string> MakeDefaultText;
+
+    public ExternalSoftwareViewModelBase() : this(null)
+    {
+    }
+
+    /// <summary>
+    /// A null list means "no work types given" and routes to OnInit; any non-null list, even an
+    /// empty one, goes to OnInitWithWorkTypes.
+    /// </summary>
+    public ExternalSoftwareViewModelBase(List<WorkType> workTypes)
+    {
+      // Runs before the virtual init hooks, so overrides can already rely on MakeDefaultText.
+      InitMembers();
+
+      if (workTypes == null)
+        OnInit();
+      else
+        OnInitWithWorkTypes(workTypes);
+    }
+
+    private void InitMembers()
+    {
+      MakeDefaultText = new UIPropertyC<string>(UID(), new UIPropertyCA<string>(null, Resources.GetString("MakeDefault_Content")));
+    }
+
+    protected virtual void OnInit()
+    {
+    }
+
+    protected virtual void OnInitWithWorkTypes(List<WorkType> workTypes)
+    {
+      WorkTypes = workTypes;
+    }
+
+    public virtual void StoreSelectedCadAsDefault()
+    {
+    }
+
+    public virtual void StoreSelectedScannerAsDefault()
+    {
+    }
+
+    public virtual void StoreSelectedModelCreatorAsDefault()
+    {
+    }
+
+    public virtual void StoreSelectedCAMAsDefault()
+    {
+    }
+  }
+}

@@ -1,0 +1,102 @@
+using Microsoft.UI.Xaml;
+using Microsoft.UI.Xaml.Media.Imaging;
+using Newtonsoft.Json;
+using System.Collections.Concurrent;
+using System.Collections.Immutable;
+using System.Diagnostics;
+using System.Drawing;
+using System.Numerics;
+using System.Security.Cryptography;
+using Vortice;
+using Vortice.Direct3D;
+using Vortice.Direct3D11;
+using Vortice.DXGI;
+using Vortice.Mathematics;
+using Windows.Devices.PointOfService;
+using Windows.System;
+using static Dental.Utils.Graphics.ArcBall;
+using static Vortice.Direct3D11.D3D11;
+using static Vortice.DXGI.DXGI;
+using Vector2 = System.Numerics.Vector2;
+using Vector3 = System.Numerics.Vector3;
+using Vector4 = System.Numerics.Vector4;
+using static System.Net.Mime.MediaTypeNames;
+using Point = System.Drawing.Point;
+using Rectangle = System.Drawing.Rectangle;
+using cc = System.Drawing.Color;
+using Color4 = Vortice.Mathematics.Color4;
+using ColorB = Microsoft.UI.Colors;
+using static Vortice.DXGI.DXGI.ColorSpaceType;
+using Format = Vortice.DXGI.Format;
+using Dental.Utils;
+using Dental.VisLibPP.Core;
+using Dental.VisLibPP.Core.Fields;
+using Dental.VisLibPP.DirectX.Controls;
+using Dental.VisLibPP.DirectX;
+using Dental.VisLibPP.Renderers;
+using Dental.VisLibPP.App;
+using RC = Dental.Utils.Register.RegisterCategory;
+using Microsoft.UI.Xaml.Data;
+using Dental.VisLibPP.Core.Fields.TF;
+using Dental.VisLibPP.DirectX._2D;
+using Dental.VisLibPP.DirectX.Buffers;
+using Dental.Utils.Graphics;
+using static Dental.Utils.BusyMessage;
+using Dental.Utils.Core;
+using Microsoft.UI.Dispatching;
+using Dental.Utils.Core.Async;
+using Windows.Media.Protection.PlayReady;
+using Dental.Utils.Epfss;
+using Dental.VisLibPP.VTKLoaders;
+using static Vortice.Direct3D.D3DPrimitiveTopology;
+using Dental.Utils.MVVM;
+using Dental.Utils.MVVM.ManagedProperties;
+using Dental.Utils.MVVM.LazyEvents;
+using Microsoft.UI.Xaml.Controls;
+using Microsoft.InteractiveExperiences.Projection;
+using Dental.VisLibPP.Application3D.EventArgs;
+using Dental.VisLibPP.Interaction.OnToothObject;
+using Dental.VisLibPP.Core.Events;
+using System.CodeDom.Compiler;
+using CommunityToolkit.WinUI.Behaviors;
+using System.ComponentModel.DataAnnotations;
+using System.CodeDom.Compiler;
+using System.Runtime.CompilerServices;
+using CommunityToolkit.WinUI.UI.Controls;
+using Microsoft.Windows.Devices.Lights;
+using Windows.ApplicationModel.Contacts.DataProvider;
+using Microsoft.UI.Text;
+using CommunityToolkit.WinUI.Controls;
+using Dental.Utils.Graphics.Fonts;
+using net.elrolix.BacchusSatyrus;
+using Vortice.DirectWrite;
+using FontStyle = Vortice.DirectWrite.FontStyle;
+using Dental.VisLibPP.Controls.Extensions;
+using Dental.VisLibPP.Controls.Positioning;
+using Microsoft.UI.Windowing;
+using Dental.VisLibPP.Application3D;
+using Windows.Graphics.Imaging;
+using Dental.Utils.Graphics.Fonts.Win2D;
+using Nito.AsyncEx;
+using Windows.Storage.Streams;
+using OutlinableFontGeneratorW2D;
+using Windows.Media.AppBroadcasting;
+using Microsoft.DirectX.Direct3D;
+#nullable enable
+using static Dental.Utils.Interaction.UpdateState;
+using Vortice.WinUI;
+using Debug = Dental.Utils.Debug;
+using Dental.Utils.MVVM.LazyEvents;
+using Dental.VisLibPP.DirectX._3D;
+using eShininess = Dental.VisLibPP.DirectX.Buffers.eShininess;
+using CommunityToolkit.WinUI.Controls;
+using Window = Microsoft.UI.Xaml.Window;
+
+
+namespace Dental.VisLibPP.Application3D
+{
+    partial class D3DApp
+    {
+
+    }
+}
