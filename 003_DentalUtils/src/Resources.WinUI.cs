@@ -15,7 +15,6 @@ using Dental.Utils.Core;
 using Dental.Utils.Core.Async;
 using Dental.Utils.Core.Regions;
 using Dental.Utils.DataServices;
-using Dental.Utils.Helper;
 using Dental.Utils.License;
 using Dental.Utils.MVVM;
 using Dental.Utils.MVVM.ManagedProperties;

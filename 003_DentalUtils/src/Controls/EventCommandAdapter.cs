@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using Dental.UI.Helpers;
 using Dental.Utils.Core;
 using Dental.Utils.Core.Async;
 using Dental.Utils.MVVM.ManagedCollections;

@@ -11,7 +11,6 @@ using Windows.Storage;
 using Windows.UI.ViewManagement;
 using WinRT;
 using Dental.Utils.Core.IO;
-using Dental.Utils.ConfigIni;
 using Dental.Utils.Core.DataServices;
 using Dental.Utils.DataServices;
 using Windows.Globalization;
@@ -21,10 +20,8 @@ using Microsoft.UI.Xaml.Media;
 using Microsoft.UI.Xaml.Navigation;
 using Microsoft.UI.Dispatching;
 using Dental.Utils.Core.Async;
-using Dental.Utils.ErrorHandling.Exceptions;
 using ExocadAPI;
 using Dental.Utils.Managing;
-using Dental.Utils.Keyboard;
 using Dental.Utils.LibraryReaders;
 using Dental.Utils.Portal;
 

@@ -1,6 +1,5 @@
 using System;
 
-using Dental.Utils.MVVM.Dynamics;
 
 namespace Dental.Utils.Core
 {

@@ -56,7 +56,7 @@ namespace Dental.Utils.Core
         #endregion
         #region Online/Offline
 
-        protected override async Task<(IReadOnlyCollection<TData> data, DateTime timeStamp)> RefreshImplAsync()
+        protected override async Task<(IReadOnlyCollection<TData>, DateTime)> RefreshImplAsync()
         {
             DateTime timeStamp = DateTime.UtcNow;
             IReadOnlyCollection<TData> result = null;

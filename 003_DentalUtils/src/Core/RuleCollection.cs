@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Dental.Utils.MVVM.Dynamics;
 namespace Dental.Utils.Core;
 
 /// <summary>

@@ -1,7 +1,3 @@
-using Dental.Utils.Core.ExocadApi;
-using Dental.Utils.IO.TF;
-using Dental.Utils.IO.TF.Archive;
-using Dental.Utils.IO.TF.Structure;
 using Dental.Utils.MVVM.ManagedCollections;
 using Dental.Utils.MVVM.ManagedProperties;
 using Dental.Utils.Portal;

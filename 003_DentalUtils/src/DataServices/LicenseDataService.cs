@@ -1,12 +1,13 @@
 using Dental.Utils.Core;
 using Dental.Utils.Core.DataServices;
-using Dental.Utils.KeyValue;
 using Dental.Utils.License;
 using Dental.Utils.MVVM.ManagedProperties;
 using Dental.Utils.Portal;
 using Dental.Utils.SuiteAPI;
 using Dental.Utils.SuiteAPI.Models;
 using Dental.Utils.ViewModels;
+
+using EResult = Dental.Utils.Portal.EResult;
 
 namespace Dental.Utils.DataServices;
 

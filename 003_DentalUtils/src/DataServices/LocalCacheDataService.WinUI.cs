@@ -1,3 +1,4 @@
+using System.Text;
 using CommunityToolkit.WinUI.Extensions;
 using Dental.Utils.Core;
 using Dental.Utils.Core.DataServices;

@@ -38,7 +38,7 @@ namespace Dental.Utils.DataServices
 		}
 
 		/// <summary> Implementation of refresh; called by base.RefreshDataAsync(). </summary>
-		protected override async Task<(IReadOnlyCollection<OrderStepDataModel> data, DateTime timeStampUTC)> RefreshImplAsync()
+		protected override async Task<(IReadOnlyCollection<OrderStepDataModel>, DateTime)> RefreshImplAsync()
 		{
 			// Falls back to "en" when the language setting is not among the known library
 			// languages.

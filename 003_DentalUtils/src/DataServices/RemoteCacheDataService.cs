@@ -29,7 +29,7 @@ public class RemoteCacheDataService : ManagedDataService<LPLHeader, string>
     protected override bool CheckConditions()
         => base.CheckConditions() && Resources.AppModeProperty.Value != EAppMode.CAD;
 
-    protected override async Task<(IReadOnlyCollection<LPLHeader> data, DateTime timeStampUTC)> RefreshImplAsync()
+    protected override async Task<(IReadOnlyCollection<LPLHeader>, DateTime)> RefreshImplAsync()
     {
         // Cleared before each refresh so that a failed portal call leaves no stale update list.
         AvailableUpdates.Set(string.Empty, initialization: true);

@@ -4,13 +4,11 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using Windows.Storage;
 using CommunityToolkit.WinUI.Helpers;
-using Dental.Utils.Core.CustomEventArgs;
 using Dental.Utils.Library;
 using Dental.Utils.Library.ExternalApps;
 using Microsoft.UI;
 using static Dental.Utils.Core.Constants;
 using Windows.Foundation.Metadata;
-using Dental.Utils.CaseData.Json;
 using Dental.Utils.WorkTypes.Json;
 
 namespace Dental.Utils.DataServices;

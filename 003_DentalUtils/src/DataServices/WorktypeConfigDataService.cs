@@ -6,11 +6,8 @@ using Dental.Utils.Library;
 using Dental.Utils.Library.WorkTypes;
 using Dental.Utils.Models;
 using Dental.Utils.MVVM;
-using Dental.Utils.Plugins;
 using Dental.Utils.Portal;
 using Dental.Utils.Popups;
-using Dental.Utils.ProcessManagement;
-using Dental.Utils.Versioning;
 using Dental.Utils.WorkTypes.Json;
 using Json = Dental.Utils.WorkTypes.Json;
 using JetBrains.Annotations;
@@ -23,6 +20,8 @@ using System.Threading.Tasks;
 using System.Xml.Linq;
 using Windows.ApplicationModel;
 using Windows.Management.Deployment;
+
+using ProjectFile = Dental.Utils.Core.ProjectFile;
 
 namespace Dental.Utils.DataServices;
 public class WorktypeConfigDataService

@@ -13,6 +13,8 @@ using Windows.Networking.Proximity;
 using System.Xml;
 using System.Linq;
 
+using ProjectFile = Dental.Utils.Core.ProjectFile;
+
 namespace Dental.Utils.External
 {
 	public static class ExternalAppLauncher

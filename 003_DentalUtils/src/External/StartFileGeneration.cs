@@ -15,6 +15,8 @@ using System.Xml.Linq;
 using System.Xml.Serialization;
 using Resources = Dental.Utils.Resources;
 
+using ProjectFile = Dental.Utils.Core.ProjectFile;
+
 namespace Dental.Utils.External
 {
     /// <summary>

@@ -1,7 +1,5 @@
 using System.Collections.ObjectModel;
 using Dental.Utils.Core;
-using Dental.Utils.Core.Disposing;
-using Dental.Utils.Generator;
 using Dental.Utils.MVVM.LazyEvents;
 using Dental.Utils.MVVM.ManagedCollections;
 using Dental.Utils.MVVM.ManagedProperties;

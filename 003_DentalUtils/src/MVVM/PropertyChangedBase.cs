@@ -1,11 +1,5 @@
-using Dental.UI;
-using Dental.UI.Controls;
-using Dental.UI.Forms;
-using Dental.UI.Progress;
-using Dental.UI.Views;
 using Dental.Utils.Core;
 using Dental.Utils.Core.Async;
-using Dental.Utils.Diagnostics;
 using Dental.Utils.MVVM.ManagedCollections;
 using Dental.Utils.MVVM.ManagedProperties;
 using Dental.Utils.MVVM.RelayCommands;

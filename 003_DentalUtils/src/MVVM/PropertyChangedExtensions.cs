@@ -1,7 +1,5 @@
-using Dental.UI.Core;
 using Dental.Utils.Core;
 using Dental.Utils.MVVM.ManagedProperties;
-using Windows.Win32;
 
 namespace Dental.Utils.MVVM;
 

@@ -12,7 +12,6 @@ using Microsoft.UI.Xaml;
 using Dental.Utils.Controls;
 using Dental.Utils.Core;
 using Dental.Utils.Core.Async;
-using Dental.Utils.Localizer;
 using Dental.Utils.MVVM.RelayCommands;
 using Dental.Utils.MVVM.ManagedProperties;
 using Dental.Utils.Pages;

@@ -1,8 +1,6 @@
 using Microsoft.UI.Xaml.Media;
 
 using Dental.Utils.Core.Async;
-using Dental.Utils.Extensions;
-using Dental.Utils.Core.Neo;
 using Dental.Utils.Portal;
 using Dental.Utils.MVVM;
 using Dental.Utils.MVVM.ManagedProperties;

@@ -6,7 +6,6 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using System.Xml.Linq;
-using Dental.Utils.Annotations;
 using Dental.Utils.Core.IO;
 using Dental.Utils.DataServices;
 using Dental.Utils.Library;

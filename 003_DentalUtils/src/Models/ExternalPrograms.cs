@@ -6,8 +6,6 @@ using Dental.Utils.DataServices;
 using Dental.Utils.Popups;
 using Dental.Utils.MVVM.RelayCommands;
 using Dental.Utils.Core;
-using Dental.Utils.Interfaces.Services;
-using Dental.Utils.Exceptions;
 using Dental.Utils.LibraryReaders;
 
 

@@ -4,9 +4,7 @@ using System.Linq;
 using Newtonsoft.Json;
 
 using Dental.Utils.MVVM;
-using Dental.Utils.MVVM.Helpers;
 using Dental.Utils.MVVM.ManagedProperties;
-using Dental.Utils.MVVM.ViewModels;
 using Dental.Utils.MVVM.SearchHost;
 
 

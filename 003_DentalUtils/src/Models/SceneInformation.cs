@@ -1,7 +1,6 @@
 using CommunityToolkit.WinUI.UI.Controls;
 using Dental.Utils;
 using Dental.Utils.Core.IO;
-using Dental.Utils.Extensions;
 using Dental.Utils.Library.FileFilter;
 using Dental.Utils.MVVM;
 using Dental.Utils.MVVM.ManagedProperties;

@@ -1,8 +1,5 @@
 using Microsoft.UI.Xaml.Media;
 using Dental.Utils.Controls;
-using Dental.Utils.LogManager;
-using Dental.Utils.Options;
-using Dental.Utils.Options.Tabs;
 using Dental.Utils.ViewModels;
 
 namespace Dental.Utils.Pages;

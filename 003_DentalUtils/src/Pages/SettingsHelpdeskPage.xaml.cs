@@ -1,6 +1,4 @@
 using Dental.Utils.Controls;
-using Dental.Utils.Extensions;
-using Dental.Utils.Helpers;
 using Dental.Utils.ViewModels;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;

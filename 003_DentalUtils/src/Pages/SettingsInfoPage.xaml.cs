@@ -2,14 +2,12 @@ using CommunityToolkit.WinUI.Controls;
 using Dental.Utils.MVVM;
 using Dental.Utils.MVVM.RelayCommands;
 using Dental.Utils.ViewModels;
-using Dental.Utils.Views;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Input;
 using Microsoft.UI.Xaml.Markup;
 using System.Runtime.CompilerServices;
 using Visibility = Microsoft.UI.Xaml.Visibility;
-using DataTypes;
 using Microsoft.UI;
 
 namespace Dental.Utils.Pages

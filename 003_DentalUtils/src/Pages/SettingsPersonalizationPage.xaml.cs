@@ -1,6 +1,5 @@
 using Dental.Utils.MVVM;
 using Dental.Utils.ViewModels;
-using Dental.Utils.Views;
 
 namespace Dental.Utils.Pages
 {

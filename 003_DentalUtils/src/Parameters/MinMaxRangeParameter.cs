@@ -3,8 +3,6 @@ using Dental.Utils.Core.Async;
 using Dental.Utils.MVVM.ManagedProperties;
 using Dental.Utils.MVVM.RelayCommands;
 using Dental.Utils.TestAutomation;
-using Dental.Utils.Core.Progress;
-using Dental.Utils.Utils;
 using Microsoft.UI.Xaml.Data;
 using System;
 using System.Threading.Tasks;

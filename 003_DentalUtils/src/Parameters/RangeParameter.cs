@@ -2,7 +2,6 @@ using Dental.Utils.Core;
 using Dental.Utils.Core.Async;
 using Dental.Utils.MVVM.ManagedProperties;
 using Dental.Utils.MVVM.RelayCommands;
-using Dental.Utils.Utils;
 using System;
 using System.Threading.Tasks;
 

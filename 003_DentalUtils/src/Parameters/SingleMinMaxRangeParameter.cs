@@ -1,4 +1,3 @@
-using Dental.Utils.Utils;
 using System;
 
 namespace Dental.Utils.Parameters

@@ -1,6 +1,5 @@
 using Dental.Utils.Core;
 using Dental.Utils.MVVM.RelayCommands;
-using Dental.Utils.Utils;
 using System;
 using System.Threading.Tasks;
 

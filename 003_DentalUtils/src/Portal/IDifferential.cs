@@ -1,4 +1,3 @@
-using Dental.Utils.Check;
 
 namespace Dental.Utils.Portal
 {

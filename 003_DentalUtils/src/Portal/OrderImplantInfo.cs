@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
 using Dental.Utils.BrandManagement;
-using Dental.Utils.IOEx;
 using Dental.Utils.MVVM.ManagedCollections;
 using Dental.Utils.MVVM.ManagedProperties;
 using Newtonsoft.Json;

@@ -2,7 +2,6 @@ using System;
 using Dental.Utils.MVVM;
 using Dental.Utils.MVVM.ManagedCollections;
 using Dental.Utils.MVVM.ManagedProperties;
-using Dental.Utils.Security;
 using Newtonsoft.Json;
 
 namespace Dental.Utils.Portal

@@ -10,7 +10,6 @@ using System.Linq;
 using System.Net.Http;
 using System.Text;
 using System.Text.RegularExpressions;
-using Dental.Utils.Core.JobExecution;
 using Dental.Utils.Project;
 using Dental.Utils.WorkTypes.Json;
 using System.ComponentModel;

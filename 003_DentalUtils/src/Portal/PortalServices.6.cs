@@ -2,7 +2,6 @@ using CommunityToolkit.WinUI.Helpers;
 using Dental.Utils.Core;
 using Dental.Utils.Core.IO;
 using Dental.Utils.JSONUtils;
-using Dental.Utils.Net;
 using Newtonsoft.Json;
 using System;
 using System.IO;

@@ -4,8 +4,6 @@ using Dental.Utils.BrandManagement;
 using Dental.Utils.Core;
 using Windows.Web.Http;
 using Dental.Utils.Core.IO;
-using Dental.Utils.Extensions;
-using Dental.Utils.JSON;
 using Dental.Utils.MVVM;
 using WinRT;
 using Dental.Utils.Popups;

@@ -1,12 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using Dental.Utils.Award;
 using Dental.Utils.Core;
 using Dental.Utils.Core.IO;
-using Dental.Utils.Extensions;
 using Dental.Utils.Popups;
-using Dental.Utils.Services;
 
 namespace Dental.Utils.Portal
 {

@@ -25,7 +25,6 @@ using System.Runtime.CompilerServices;
 using Windows.Foundation.Collections;
 using Dental.Utils.BrandManagement;
 using Dental.Utils.JSONUtils;
-using Dental.Utils.DataSource;
 using Newtonsoft.Json;
 
 namespace Dental.Utils.Portal

@@ -14,6 +14,8 @@ using Config = Dental.Utils.WorkTypes.Json.Configuration;
 using DSP = Dental.Utils.Core.DentalProject;
 using LCS = Dental.Utils.Library.ColorScheme.ColorScheme;
 
+using ProjectFile = Dental.Utils.Core.ProjectFile;
+
 namespace Dental.Utils.Project;
 
 public class ProjectConversion

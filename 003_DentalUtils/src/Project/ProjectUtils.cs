@@ -11,6 +11,8 @@ using System.Threading.Tasks;
 using Config = Dental.Utils.WorkTypes.Json.Configuration;
 using DSP = Dental.Utils.Core.DentalProject;
 
+using ProjectFile = Dental.Utils.Core.ProjectFile;
+
 namespace Dental.Utils.Project;
 
 public class ProjectUtils

@@ -1,6 +1,5 @@
 using Dental.Utils.Controls;
 using Dental.Utils.Core;
-using Dental.Utils.Questions;
 using Dental.Utils.SuiteAPI.Models;
 using System;
 using System.Linq;

@@ -9,7 +9,6 @@ using Dental.Utils.Core;
 using Dental.Utils.Core.Async;
 using Dental.Utils.Core.IO;
 using Dental.Utils.Interaction;
-using Dental.Utils.Keyboard;
 using Dental.Utils.MVVM;
 using Dental.Utils.MVVM.ManagedProperties;
 using Dental.Utils.MVVM.RelayCommands;

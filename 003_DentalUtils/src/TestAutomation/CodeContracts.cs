@@ -1,3 +1,4 @@
+using System.Text;
 using Dental.Utils;
 
 namespace Dental.Utils.TestAutomation;

@@ -1,3 +1,4 @@
+using System.Text;
 using Microsoft.UI.Xaml.Controls;
 using Dental.Utils.Popups;
 using ContentDialogResult = Dental.Utils.Popups.ContentDialogResult;

@@ -1,3 +1,4 @@
+using System.Text;
 using Microsoft.Win32;
 using Windows.Storage.Pickers;
 using Windows.Storage;

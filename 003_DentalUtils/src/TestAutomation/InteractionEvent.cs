@@ -1,5 +1,5 @@
+using System.Text;
 using Microsoft.UI.Xaml;
-using Dental.Utils.Infrastructure.TestedControls;
 using Dental.Utils.Interaction;
 
 namespace Dental.Utils.TestAutomation;

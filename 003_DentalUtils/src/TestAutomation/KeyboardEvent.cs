@@ -1,3 +1,4 @@
+using System.Text;
 using Windows.UI.Core;
 using Microsoft.UI.Xaml.Input;
 using Windows.System;

@@ -1,3 +1,4 @@
+using System.Collections.Concurrent;
 using Dental.Utils.Core;
 
 namespace Dental.Utils.TestAutomation;

@@ -1,3 +1,4 @@
+using System.Text;
 namespace Dental.Utils.TestAutomation;
 /// <summary>
 /// Generated when the Xaml 'Command' property is fired. That is convenient to validate automatic testing.

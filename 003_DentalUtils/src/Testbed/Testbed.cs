@@ -2,7 +2,6 @@ using Dental.Utils.Controls;
 using Dental.Utils.Core;
 using Dental.Utils.Core.IO;
 using Dental.Utils.Logic;
-using Dental.Utils.Serialization;
 using Microsoft.UI.Xaml;
 using System;
 using System.IO;

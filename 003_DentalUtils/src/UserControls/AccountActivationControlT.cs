@@ -1,6 +1,5 @@
 using Dental.Utils.Controls;
 using Dental.Utils.MVVM;
-using Dental.Utils.UI;
 using Dental.Utils.ViewModels;
 using Windows.Foundation;
 using Windows.UI.Popups;

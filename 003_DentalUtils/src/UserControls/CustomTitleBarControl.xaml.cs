@@ -1,6 +1,5 @@
 #nullable enable
 using Dental.Utils.Controls;
-using Dental.Utils.LabEssentials;
 using Dental.Utils.MVVM;
 using Dental.Utils.MVVM.ManagedProperties;
 using Microsoft.UI.Xaml;

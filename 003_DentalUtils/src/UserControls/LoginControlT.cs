@@ -1,7 +1,4 @@
 using Dental.Utils.Controls;
-using Dental.Utils.GLOBAL;
-using Dental.Utils.GUIUtils;
-using Dental.Utils.Managers;
 using Dental.Utils.ViewModels;
 using Microsoft.UI.Input;
 using Microsoft.UI.Xaml;
@@ -9,7 +6,6 @@ using Microsoft.UI.Xaml.Input;
 using Microsoft.UI.Xaml.Media;
 using System.Runtime.CompilerServices;
 using System.Timers;
-using Dental.Utils.Tasks.NotSafe;
 using Windows.Storage.Streams;
 
 // To learn more about WinUI, the WinUI project structure,

@@ -1,5 +1,3 @@
-using Dental.Utils.JSON;
-using Dental.Utils.Json;
 using Dental.Utils.MVVM;
 using Dental.Utils.ViewModels;
 using Dental.Utils.WorkTypes.Json;

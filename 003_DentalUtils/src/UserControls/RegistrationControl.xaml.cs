@@ -1,5 +1,3 @@
-using Dental.Utils.Enums;
-using Dental.Utils.Helper;
 using Dental.Utils.MVVM;
 using Dental.Utils.ViewModels;
 using Microsoft.UI.Xaml;

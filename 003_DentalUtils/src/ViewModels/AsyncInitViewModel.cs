@@ -7,7 +7,6 @@ using System.Threading.Tasks;
 using Dental.Utils.Core;
 using Dental.Utils.Core.Async;
 using Dental.Utils.Core.DataServices;
-using Dental.Utils.Core.DICore;
 using Dental.Utils.MVVM;
 using Dental.Utils.MVVM.ManagedProperties;
 using Dental.Utils.MVVM.RelayCommands;

@@ -6,7 +6,6 @@ using Dental.Utils.Models;
 using Dental.Utils.MVVM.ManagedProperties;
 using Dental.Utils.MVVM.RelayCommands;
 using Dental.Utils.Popups;
-using Dental.Utils.Services;
 using Dental.Utils.WorkTypes.Json;
 using System.Collections.Generic;
 using System.Linq;

@@ -5,7 +5,6 @@ using Dental.Utils.BrandManagement;
 using Dental.Utils.Core;
 using Dental.Utils.Core.IO;
 using Dental.Utils.DataServices;
-using Dental.Utils.Localization;
 using Dental.Utils.MVVM;
 using Dental.Utils.MVVM.ManagedProperties;
 using Dental.Utils.MVVM.ManagedProperties.Chains.TypeSafe;

@@ -3,7 +3,6 @@ using Dental.Utils.BrandManagement;
 using Dental.Utils.Core;
 using Dental.Utils.Core.DataServices;
 using Dental.Utils.Core.IO;
-using Dental.Utils.CultureInfoHelp;
 using Dental.Utils.DataServices;
 using Dental.Utils.ErrorHandling;
 using Dental.Utils.Library.ExternalApps;

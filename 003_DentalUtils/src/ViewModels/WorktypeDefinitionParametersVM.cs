@@ -4,8 +4,6 @@ using Dental.Utils.MVVM;
 using Dental.Utils.MVVM.ManagedCollections;
 using Dental.Utils.MVVM.ManagedProperties;
 using Dental.Utils.MVVM.RelayCommands;
-using Dental.Utils.Revisions;
-using Dental.Utils.Utils;
 using Dental.Utils.WorkTypes.Json;
 using System;
 using System.Collections.ObjectModel;

@@ -2,7 +2,6 @@ using System.Threading.Tasks;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Dental.Utils.Core.Containers;
 
 namespace Dental.Utils.Core.Async
 {

@@ -30,7 +30,7 @@ namespace Dental.Utils.Core.DataServices
             _ifObsolete = ifObsolete;
         }
 
-        protected override Task<(IReadOnlyCollection<TData> data, DateTime time)> RefreshImplAsync()
+        protected override Task<(IReadOnlyCollection<TData>, DateTime)> RefreshImplAsync()
         {
             return _refresher();
         }

@@ -1,6 +1,5 @@
 using CommunityToolkit.WinUI.UI.Controls;
 using Dental.Utils.MVVM.LazyEvents;
-using Dental.Utils.MVVM.Logging;
 using Dental.Utils.MVVM.ManagedCollections;
 using Dental.Utils.MVVM.ManagedProperties;
 using Dental.Utils.ViewModels;

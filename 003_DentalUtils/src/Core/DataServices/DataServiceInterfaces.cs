@@ -59,6 +59,14 @@ namespace Dental.Utils.Core.DataServices
         Task NotifyOnChangeAsync();
     }
 
+    /// <summary>
+    /// A dependent whose own output is a collection of T that others can follow in turn.
+    /// </summary>
+    public interface IDataServiceDependentType<T> : IDataServiceDependent
+    {
+        ObservableCollectionSafe<T> Result { get; }
+    }
+
     public interface IDataServiceRawType<TData> : IDataService
     {
         ObservableCollection<TData> DataHook { get; }

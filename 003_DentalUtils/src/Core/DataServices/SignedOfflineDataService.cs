@@ -63,7 +63,7 @@ public abstract class SignedOfflineDataService<TServer, TData, TKey>: ManagedDat
         IntSensitive = false;
     }
 
-    protected override async Task<(IReadOnlyCollection<TData> Data, DateTime UpdateTimeStampUTC)> RefreshImplAsync() {
+    protected override async Task<(IReadOnlyCollection<TData>, DateTime)> RefreshImplAsync() {
         var TimeStamp = DateTime.UtcNow;
         APISignedResults<TServer> result = null;
         APISignedResults<TServer> callresult;

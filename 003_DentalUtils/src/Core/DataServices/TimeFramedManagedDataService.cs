@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using Dental.Utils;
 using Dental.Utils.Core;
-using Dental.Utils.MVVM.CollectionProperties;
 using Dental.Utils.MVVM.ManagedProperties;
 using Microsoft.UI.Dispatching;
 
@@ -99,7 +98,7 @@ namespace Dental.Utils.Core.DataServices
         /// Example: window 8:00–18:00 with 8:00–12:00 taken from another frame fetches only
         /// 12:00–18:00. Returns a null result when no frame exists.
         /// </summary>
-        protected override async Task<(IReadOnlyCollection<TData> result, DateTime timeStamp)> RefreshImplAsync()
+        protected override async Task<(IReadOnlyCollection<TData>, DateTime)> RefreshImplAsync()
         {
             var timeStamp = DateTime.UtcNow;
             TimeFrame last = null;

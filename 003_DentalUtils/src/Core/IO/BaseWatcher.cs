@@ -5,13 +5,11 @@ using System.Linq;
 using System.Threading.Tasks;
 using Dental.Utils.Core.Async;
 using Dental.Utils.Core.Dispatching;
-using Dental.Utils.Core.Events;
 using Dental.Utils.MVVM.LazyEvents;
 using Dental.Utils.MVVM.ManagedProperties;
 using Nito.AsyncEx;
 using System.Threading;
 using System.Text.RegularExpressions;
-using Dental.Utils.Core.Extensions;
 
 namespace Dental.Utils.Core.IO
 {

@@ -1,5 +1,4 @@
 using Dental.Utils.Core.Dispatching;
-using Dental.Utils.Core.Sessions;
 using Dental.Utils.MVVM;
 using Windows.Storage;
 using Windows.Storage.Search;

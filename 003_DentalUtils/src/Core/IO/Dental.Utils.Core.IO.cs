@@ -4,10 +4,8 @@ using System.Threading.Tasks;
 using Windows.Foundation;
 using Windows.Foundation.Metadata;
 using Windows.Storage.AccessCache;
-using RegionTimeUser;
-using RegionTimeUser.Core.IO;
-using IORegionTimeMeasurer = RegionTimeUser.Core.IO.RegionTimeMeasurer;
-using RegionTimeMeasurer = RegionTimeUser.Core.RegionTimeMeasurer;
+using IORegionTimeMeasurer = Dental.Utils.Core.RegionTimeMeasurer;
+using RegionTimeMeasurer = Dental.Utils.Core.RegionTimeMeasurer;
 
 namespace Dental.Utils.Core.IO;
 

@@ -1,4 +1,3 @@
-using Dental.Utils.Domain;
 using System;
 using System.Threading.Tasks;
 using Windows.Storage;

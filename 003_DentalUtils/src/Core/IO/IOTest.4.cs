@@ -1,7 +1,4 @@
 using Dental.Utils.Core.IO;
-using Dental.Utils.Core.Storage;
-using Dental.Utils.Diagnostics;
-using Obtedor.Wizard.Core.Extensions;
 using System;
 using System.Collections.Generic;
 using System.Runtime.Intrinsics;
@@ -9,7 +6,6 @@ using System.Threading.Tasks;
 using Windows.Storage;
 using Windows.Storage.Streams;
 using Windows.UI.Composition;
-using Windows.Win32.Storage.FileSystem;
 using WinRT;
 using FolderDepth = Dental.Utils.Core.IO.FolderDepth;
 

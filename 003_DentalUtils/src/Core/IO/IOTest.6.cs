@@ -1,8 +1,3 @@
-using Dental.Utils.Core.Extensions;
-using Dental.Utils.Core.ExtensionsNonBlocking;
-using Dental.Utils.Core.ExtensionsUWP;
-using Dental.Utils.Core.ExtensionsUWP.IO;
-using Dental.Utils.Core.Sessions;
 using Windows.Storage;
 
 namespace Dental.Utils.Core.IO

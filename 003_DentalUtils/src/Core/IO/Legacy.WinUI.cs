@@ -1,4 +1,3 @@
-using Core.Serialization;
 using System;
 using System.Collections.Generic;
 using System.IO;

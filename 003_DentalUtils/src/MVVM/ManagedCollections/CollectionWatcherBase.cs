@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Threading;
 using Dental.Utils.Core;
 using Dental.Utils.MVVM.LazyEvents;
-using Dental.Utils.Threading;
 
 namespace Dental.Utils.MVVM.ManagedCollections
 {

@@ -9,10 +9,8 @@ using Dental.Utils.Core;
 using Dental.Utils.Core.DataServices;
 using Dental.Utils.MVVM.LazyEvents;
 using Dental.Utils.MVVM.ManagedProperties;
-using Dental.Utils.Threading;
 using Dental.Utils.ViewModels;
 using Nito.AsyncEx;
-using TypesafeGuid;
 
 namespace Dental.Utils.MVVM.ManagedCollections
 {

@@ -8,12 +8,9 @@ using System.Threading;
 using Dental.Utils.Core;
 using Dental.Utils.Core.DataServices;
 using Dental.Utils.MVVM.ManagedProperties;
-using Dental.Utils.Portable;
-using Dental.Utils.Threading;
 using Dental.Utils.ViewModels;
 using JetBrains.Annotations;
 using Nito.AsyncEx;
-using TypesafeGuid;
 
 #nullable enable
 

@@ -1,8 +1,6 @@
 using Dental.Utils.Core.DataServices;
-using Dental.Utils.Core.RunningLogNS;
 using Dental.Utils.MVVM.ManagedProperties;
 using Dental.Utils.ViewModels;
-using Dental.Utils.Views.Converters;
 using Microsoft.UI.Xaml.Data;
 using System;
 using System.Collections.Generic;

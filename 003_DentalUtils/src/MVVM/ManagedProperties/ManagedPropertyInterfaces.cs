@@ -52,6 +52,10 @@ namespace Dental.Utils.MVVM.ManagedProperties
         Task SetFromAutomationAsync(string s);
     }
 
+    public interface IAsyncUIPropertyByType<T> : IAsyncPropertyByType<T>, IUIPropertyByType<T>, IAsyncUIProperty
+    {
+    }
+
     public interface IAutoCompute<T>
     {
         void Link(ISyncPropertyByType<T> p);
@@ -183,6 +187,10 @@ namespace Dental.Utils.MVVM.ManagedProperties
         void SetFromAutomation(string s);
     }
 
+    public interface ISyncUIPropertyByType<T> : ISyncPropertyByType<T>, IUIPropertyByType<T>, ISyncUIProperty
+    {
+    }
+
     public interface ITypeCast : IDisposable
     {
         void Execute(IProperty src);
@@ -198,5 +206,9 @@ namespace Dental.Utils.MVVM.ManagedProperties
         string UniqueID { get; }
         string PropertyName { get; }
         IPropertyChanged Owner { get; }
+    }
+
+    public interface IUIPropertyByType<T> : IPropertyByType<T>, IUIProperty
+    {
     }
 }

@@ -4,9 +4,25 @@ using System.Diagnostics;
 namespace Dental.Utils.MVVM.ManagedProperties
 {
     [DebuggerDisplay("Value: {Value}")]
-    [method: Obsolete("The property must be asynchronous too.", true)]
-    public class UIPropertyC<T>(UniqueID a, AsyncUIPropertyCA<T> __, bool ___ = false) : UIPropertyBase<T>(default, default, default, true), ISyncUIPropertyByType<T> where T : class
+    public class UIPropertyC<T> : UIPropertyBase<T>, ISyncUIPropertyByType<T> where T : class
     {
+        public UIPropertyC(UniqueID uniqueID, UIPropertyCA<T>? dependencies = null, bool javascriptUpdates = false)
+            : base(uniqueID, dependencies ?? new UIPropertyCA<T>(), null, true)
+        {
+            if (IsArray)
+            {
+                throw new ArgumentException("Please, use UIPropertyA instead of UIPropertyC");
+            }
+
+            Initialize(false);
+        }
+
+        [Obsolete("The property must be asynchronous too.", true)]
+        public UIPropertyC(UniqueID a, AsyncUIPropertyCA<T> __, bool ___ = false)
+            : base(default, default, default, true)
+        {
+        }
+
         public bool Set(T? value, bool enforce = false, bool callCallback = true, bool fromCode = true) => SetCore(value, enforce, callCallback, fromCode);
         public bool HasValue => _hasValue;
 

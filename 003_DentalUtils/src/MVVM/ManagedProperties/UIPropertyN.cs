@@ -4,9 +4,20 @@ using System.Diagnostics;
 namespace Dental.Utils.MVVM.ManagedProperties
 {
     [DebuggerDisplay("Value: {Value}")]
-    [method: Obsolete("The property must be asynchronous too.", true)]
-    public sealed class UIPropertyN<T>(UniqueID a, AsyncUIPropertyCA<T?> __) : UIPropertyBase<T?>(default, default, default, true), ISyncUIPropertyByType<T?> where T : struct
+    public sealed class UIPropertyN<T> : UIPropertyBase<T?>, ISyncUIPropertyByType<T?> where T : struct
     {
+        public UIPropertyN(UniqueID uniqueID, UIPropertyCA<T?>? args = null)
+            : base(uniqueID, args ?? new UIPropertyCA<T?>(), null, true)
+        {
+            Initialize(false);
+        }
+
+        [Obsolete("The property must be asynchronous too.", true)]
+        public UIPropertyN(UniqueID a, AsyncUIPropertyCA<T?> __)
+            : base(default, default, default, true)
+        {
+        }
+
         /// <summary>
         /// As with UIPropertyC, the obsolete-as-error constructor blocks direct use of this
         /// nullable-struct property.

@@ -5,9 +5,20 @@ using static Dental.Utils.Conversions;
 namespace Dental.Utils.MVVM.ManagedProperties
 {
     [DebuggerDisplay("Value: {Value}")]
-    [method: Obsolete("The property must be asynchronous too.", true)]
-    public sealed class UIPropertyS<T>(UniqueID a, AsyncUIPropertyCA<T> __) : UIPropertyBase<T>(default, default, default, true), ISyncUIPropertyByType<T> where T : struct
+    public sealed class UIPropertyS<T> : UIPropertyBase<T>, ISyncUIPropertyByType<T> where T : struct
     {
+        public UIPropertyS(UniqueID uniqueID, UIPropertyCA<T>? args = null)
+            : base(uniqueID, args ?? new UIPropertyCA<T>(), EnumValidator, true)
+        {
+            Initialize(false);
+        }
+
+        [Obsolete("The property must be asynchronous too.", true)]
+        public UIPropertyS(UniqueID a, AsyncUIPropertyCA<T> __)
+            : base(default, default, default, true)
+        {
+        }
+
         /// <summary>
         /// Stays null for non-enum T and for enums where lookup of "undefined" returns null; then
         /// no enum check is applied.

@@ -16,6 +16,8 @@ using System.Threading.Tasks;
 using System.Xml.Linq;
 using System.Xml.XPath;
 
+using ProjectFile = Dental.Utils.Core.ProjectFile;
+
 namespace Dental.Utils.Project.Exocad
 {
     /// <summary>

@@ -11,6 +11,8 @@ using System.Linq;
 using System.Threading.Tasks;
 using Windows.Devices.Scanners;
 
+using ProjectFile = Dental.Utils.Core.ProjectFile;
+
 namespace Dental.Utils.Project.Exocad
 {
     /// <summary>

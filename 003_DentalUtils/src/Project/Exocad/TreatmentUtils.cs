@@ -9,6 +9,8 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 
+using ProjectFile = Dental.Utils.Core.ProjectFile;
+
 namespace Dental.Utils.Project.Exocad
 {
 	// implant based teeth are specified in construction information file but not in project.xml file. Inject 'virtual' treatments for these situations.

@@ -1,7 +1,4 @@
-using Dental.Utils.FileIO;
 using Dental.Utils.MVVM;
-using Dental.Utils.VMMain.Json;
-using Dental.Utils.WorkTypes.ExternalResources.SubClasses;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;

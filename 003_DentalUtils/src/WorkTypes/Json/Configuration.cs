@@ -1,11 +1,7 @@
-using Dental.Interfaces;
-using Dental.Interfaces.CADAPI.Common;
-using Dental.Interfaces.Decryption;
 using Dental.Utils.Core;
 using Dental.Utils.Core.Async;
 using Dental.Utils.Core.IO;
 using Dental.Utils.DataServices;
-using Dental.Utils.EXOcadUtils;
 using Dental.Utils.JSONUtils;
 using Dental.Utils.Managing;
 using Dental.Utils.MVVM;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Threading.Tasks;
 using Dental.Utils.DataServices;
-using Dental.Utils.Logging;
 using Dental.Utils.Managing;
 using Dental.Utils.MVVM.ManagedProperties;
 using static Dental.Utils.Popups.MessageBox;

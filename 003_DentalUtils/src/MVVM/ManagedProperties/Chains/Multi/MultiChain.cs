@@ -197,7 +197,7 @@ namespace Dental.Utils.MVVM.ManagedProperties.Chains.Multi
         private ISyncPropertyByType<T> _target;
 
 
-        internal MultiChainImpl(Func<IProperty>[] dependsOn, Validator validator) : base (validator, default)
+        internal MultiChainImpl(Func<IProperty>[] dependsOn, PropertyBase<T>.Validator validator) : base (validator, default)
         {
             _dependsOn = dependsOn;
             // One slot per accessor. Non-null results are packed toward the front, so slot i is
@@ -205,13 +205,13 @@ namespace Dental.Utils.MVVM.ManagedProperties.Chains.Multi
             _links = new IProperty[_dependsOn.Length];
         }
 
-        internal MultiChainImpl(Func<IProperty>[] dependsOn, Validator validator, OnChanged callback) : base(callback, validator, default)
+        internal MultiChainImpl(Func<IProperty>[] dependsOn, PropertyBase<T>.Validator validator, Property<T>.OnChanged callback) : base(callback, validator, default)
         {
             _dependsOn = dependsOn;
             _links = new IProperty[_dependsOn.Length];
         }
 
-        internal MultiChainImpl(Func<IProperty>[] dependsOn, Validator validator, OnChangedEx callback) : base(callback, validator, default)
+        internal MultiChainImpl(Func<IProperty>[] dependsOn, PropertyBase<T>.Validator validator, Property<T>.OnChangedEx callback) : base(callback, validator, default)
         {
             _dependsOn = dependsOn;
             _links = new IProperty[_dependsOn.Length];

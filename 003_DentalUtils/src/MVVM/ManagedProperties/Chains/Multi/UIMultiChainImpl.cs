@@ -18,7 +18,7 @@ namespace Dental.Utils.MVVM.ManagedProperties.Chains.Multi
         private readonly IProperty[] _links;
         private ISyncPropertyByType<T> _target;
 
-        internal UIMultiChainImpl(Func<IProperty>[] dependsOn, Validator validator) : base(
+        internal UIMultiChainImpl(Func<IProperty>[] dependsOn, PropertyBase<T>.Validator validator) : base(
             validator,
             default
         )
@@ -27,14 +27,14 @@ namespace Dental.Utils.MVVM.ManagedProperties.Chains.Multi
             _links = new IProperty[_dependsOn.Length];
         }
 
-        internal UIMultiChainImpl(Func<IProperty>[] dependsOn, Validator validator,
-            OnChanged callback) : base(callback, validator, default)
+        internal UIMultiChainImpl(Func<IProperty>[] dependsOn, PropertyBase<T>.Validator validator,
+            UIPropertyBase<T>.OnChanged callback) : base(callback, validator, default)
         {
             _dependsOn = dependsOn;
             _links = new IProperty[_dependsOn.Length];
         }
 
-        internal UIMultiChainImpl(Func<IProperty>[] dependsOn, Validator validator, OnChangedEx callback) : base(callback, validator, default)
+        internal UIMultiChainImpl(Func<IProperty>[] dependsOn, PropertyBase<T>.Validator validator, UIPropertyBase<T>.OnChangedEx callback) : base(callback, validator, default)
         {
             _dependsOn = dependsOn;
             _links = new IProperty[_dependsOn.Length];

@@ -68,21 +68,21 @@ namespace Dental.Utils.MVVM.ManagedProperties.Chains.TypeSafe
         /// The property slot is null from every factory shown, so the _propertyStorage block in
         /// Link is skipped for these instances.
         /// </summary>
-        internal UITypeSafeChainImpl(Func<ITypeSafeChain, TIn> chain, Validator compute, TIn[] storage, ISyncPropertyByType<TIn>[] property) : base(compute, default)
+        internal UITypeSafeChainImpl(Func<ITypeSafeChain, TIn> chain, PropertyBase<T>.Validator compute, TIn[] storage, ISyncPropertyByType<TIn>[] property) : base(compute, default)
         {
             _chain = chain;
             _valueStorage = storage;
             _propertyStorage = property;
         }
 
-        internal UITypeSafeChainImpl(Func<ITypeSafeChain, TIn> chain, Validator compute, OnChanged callback, TIn[] storage, ISyncPropertyByType<TIn>[] property) : base(callback, compute, default)
+        internal UITypeSafeChainImpl(Func<ITypeSafeChain, TIn> chain, PropertyBase<T>.Validator compute, UIPropertyBase<T>.OnChanged callback, TIn[] storage, ISyncPropertyByType<TIn>[] property) : base(callback, compute, default)
         {
             _chain = chain;
             _valueStorage = storage;
             _propertyStorage = property;
         }
 
-        internal UITypeSafeChainImpl(Func<ITypeSafeChain, TIn> chain, Validator compute, OnChangedEx callback, TIn[] storage, ISyncPropertyByType<TIn>[] property) : base(callback, compute, default)
+        internal UITypeSafeChainImpl(Func<ITypeSafeChain, TIn> chain, PropertyBase<T>.Validator compute, UIPropertyBase<T>.OnChangedEx callback, TIn[] storage, ISyncPropertyByType<TIn>[] property) : base(callback, compute, default)
         {
             _chain = chain;
             _valueStorage = storage;
