@@ -33,7 +33,7 @@ namespace Dental.Utils.Core
         }
 
         public void AddLicensedPackagesOverrides(
-            IReadOnlyList<LocalCachePackage> packages, IReadOnlyList<License> licenses)
+            IReadOnlyList<LocalCachePackage> packages, IReadOnlyList<Dental.Utils.DataServices.License> licenses)
         {
             // Every directory that holds a licensed module must use its own module password.
             // First pass: build the map with the post-sync folder paths. Keep the built-up

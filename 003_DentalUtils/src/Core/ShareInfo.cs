@@ -3,7 +3,6 @@ using System.Text.Json;
 using Dental.Utils.MVVM;
 using Dental.Utils.MVVM.ManagedProperties;
 using Newtonsoft.Json;
-using UID = Dental.Utils.MVVM.UniqueIdentifier;
 
 namespace Dental.Utils.Core;
 

@@ -66,6 +66,16 @@ namespace Dental.Utils.Core
             IntPtr ActivateForProtocol([In] string appUserModelId, [In] IShellItemArray itemArray, out uint processId);
         }
 
+        [ComImport, Guid("43826d1e-e718-42ee-bc55-a1e261c37bfe"), InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
+        private interface IShellItem
+        {
+        }
+
+        [ComImport, Guid("b63ea76d-1f85-456f-a19c-48159efa858b"), InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
+        private interface IShellItemArray
+        {
+        }
+
         [ComImport, Guid("45BA127D-10A8-46EA-8AB7-56EA9078943C")]//Application Activation Manager
         private class ApplicationActivationManager : IApplicationActivationManager
         {

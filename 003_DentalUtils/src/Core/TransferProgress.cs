@@ -1,6 +1,5 @@
 using Dental.Utils.Models;
 using Newtonsoft.Json;
-using UID = Dental.Utils.MVVM.UniqueIdentifier;
 using System;
 using System.Text;
 using Dental.Utils.MVVM.ManagedProperties;

@@ -1,8 +1,12 @@
+using Dental.Utils.Core;
+using Dental.Utils.Core.DataServices;
+using Dental.Utils.Core.IO;
+using Dental.Utils.MVVM.ManagedProperties;
+using Dental.Utils.Portal;
 using System.Linq;
 
 using Nito.AsyncEx;
 
-using static Dental.Utils.SourceGeneratorExtensions;
 
 namespace Dental.Utils.DataServices;
 

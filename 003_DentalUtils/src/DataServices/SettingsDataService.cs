@@ -7,7 +7,6 @@ using CommunityToolkit.WinUI.Helpers;
 using Dental.Utils.Library;
 using Dental.Utils.Library.ExternalApps;
 using Microsoft.UI;
-using static Dental.Utils.Core.Constants;
 using Windows.Foundation.Metadata;
 using Dental.Utils.WorkTypes.Json;
 

@@ -49,7 +49,7 @@ namespace Dental.Utils.Export
         /// <summary>
         /// Both hashes cover the same serialized bytes. Changing the encoding changes both.
         /// </summary>
-        public static (string sha1, string sha256) HashXMLOfObjectSha1Sha256<T>(T data, Core.IO.UnicodeEncoding encoding = Core.IO.UnicodeEncoding.Utf8)
+        public static (string sha1, string sha256) HashXMLOfObjectSha1Sha256<T>(T data, UnicodeEncoding encoding = UnicodeEncoding.Utf8)
         {
             var xmlBytes = data
                 .AsXMLBytesArray(new XmlWriterSettings(), encoding, true);

@@ -1,3 +1,4 @@
+using Dental.Utils.Core;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -2,7 +2,6 @@ using System.Threading.Tasks;
 using Dental.Utils.Controls;
 using Dental.Utils.DataServices;
 using Dental.Utils.Models;
-using Dental.Utils.Resources;
 using Dental.Utils.ViewModels;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;

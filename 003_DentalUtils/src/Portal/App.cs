@@ -6,36 +6,6 @@ using Dental.Utils.MVVM.ManagedProperties;
 using Newtonsoft.Json;
 
 /// <summary>
-/// YesButPartial sits between Yes and No, so do not treat license need as a plain true or false.
-/// </summary>
-public enum ENeedLicense
-{
-    Yes,
-    YesButPartial,
-    No
-}
-
-public enum EAppType
-{
-    App,
-    UWP,
-    AddOn
-}
-
-/// <summary>
-/// The explicit numbers fix each category's value. Keep them unchanged when adding or reordering
-/// members, so stored values still map to the same category.
-/// </summary>
-public enum EAppCategory
-{
-    Included = 0,
-    CAD = 1,
-    CAM = 2,
-    ChairSide = 3,
-    Design = 4
-}
-
-/// <summary>
 /// A catalogue entry made of change-notifying properties. The JSON holds only the marked
 /// properties, and the version and app-type flags are derived from them.
 /// </summary>

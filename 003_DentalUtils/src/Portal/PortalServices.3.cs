@@ -25,7 +25,6 @@ using Windows.Storage;
 using Windows.Storage.Streams;
 using Windows.System.Profile;
 using Windows.Web.Http;
-using Group = Dental.Utils.SuiteAPI.Models.Group;
 
 namespace Dental.Utils.Portal
 {

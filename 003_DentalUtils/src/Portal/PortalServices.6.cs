@@ -14,7 +14,6 @@ using Windows.System;
 using Windows.UI.Popups;
 using Windows.Web.Http;
 using Windows.Web.Http.Filters;
-using UserToken = Dental.Utils.Core.UserToken;
 
 namespace Dental.Utils.Portal;
 
@@ -22,7 +21,6 @@ public partial class PortalServices
 {
     public delegate void DataTransferBegin(DataTransferQueueItem sender);
     public delegate void DataTransferProgress(DataTransferQueueItem sender, float progress);
-    public delegate void DecorateDefaultUserTokenProc(UserToken ut);
 
     public async Task<TOut> SendRequestAsync<T, TOut>(
         Func<T, PortalRequest<T>> setup,

@@ -94,18 +94,6 @@ namespace Dental.Utils.Portal
             return Queue.Add<T, TOut>(new DataTransferQueueItemWithPayload<T>(request, ctx.ID, ctx.ProjectID, ctx.File, ctx.SubFolder, ctx.DisplayName, ctx.Payload, pos, count, suppressNotification) { Progress = ctx.Progress }, ctx.File);
         }
 
-        public partial class DownloadFileContext
-        {
-            public readonly Guid ID;
-            public readonly ProjectFileID? ProjectID;
-            public readonly LTSFolder Folder;
-            public readonly string Filename;
-            public readonly string SubFolder;
-            public readonly ulong FileSize;
-            public readonly string DisplayName;
-            public readonly ISyncPropertyByType<float?> Progress;
-        }
-
         /// <summary>
         /// stopWatching goes to the queue together with the sync flag.
         /// </summary>

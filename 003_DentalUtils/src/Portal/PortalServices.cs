@@ -576,7 +576,7 @@ namespace Dental.Utils.Portal
             string request,
             Guid entityID,
             LTSFolder folder,
-            Dictionary<Guid, List<Correlation.File>> files,
+            Dictionary<Guid, List<File>> files,
             string zipFileName,
             bool suppressNotification = false,
             [CallerMemberName] string? caller = null)
@@ -615,7 +615,7 @@ namespace Dental.Utils.Portal
                         }
                     }
 
-                    var resultZip = new UploadFileContextWithPayload<Dictionary<Guid, List<Correlation.File>>>(
+                    var resultZip = new UploadFileContextWithPayload<Dictionary<Guid, List<File>>>(
                             Guid.NewGuid(),
                             new(entityID, entityID),
                             compressedFileStream.ToArray(),
@@ -624,7 +624,7 @@ namespace Dental.Utils.Portal
                             files,
                             false);
 
-                    var (_, resultData, _) = await DataUpload<Dictionary<Guid, List<Correlation.File>>, PortalResult<TOut>>(request, resultZip, suppressNotification, 0, 1);
+                    var (_, resultData, _) = await DataUpload<Dictionary<Guid, List<File>>, PortalResult<TOut>>(request, resultZip, suppressNotification, 0, 1);
                     return resultData as PortalResult<TOut>;
                 }
             }

@@ -5,7 +5,6 @@ using Dental.Utils.MVVM;
 using Dental.Utils.MVVM.ManagedProperties;
 using Dental.Utils.MVVM.ManagedCollections;
 using Dental.Portal.ModelTools;
-using Dental.Utils.Resources;
 
 namespace Dental.Utils.Portal
 {

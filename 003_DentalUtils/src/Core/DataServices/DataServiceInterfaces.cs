@@ -106,6 +106,13 @@ namespace Dental.Utils.Core.DataServices
         bool Pinned { get; set; }
     }
 
+    /// <summary>
+    /// A helper view model made for one parameter value, so helpers can be cached per value.
+    /// </summary>
+    public interface ITypedHelperVM<TParam> : IHelperVM
+    {
+    }
+
     public interface IParameterizedDataService
     {
         bool IsParentOf(IDataService child);

@@ -23,9 +23,9 @@ public class BaseWatcherCtorArgs
     /// <summary>
     /// Optional and left null when not supplied.
     /// </summary>
-    public readonly ManagedProperties.IPropertyByType<bool>? Paused;
+    public readonly MVVM.ManagedProperties.IPropertyByType<bool>? Paused;
 
-    public BaseWatcherCtorArgs(bool serial = false, bool recursive = true, AsyncTaskDispatcher? itemsProcessingDispatcher = null, AsyncTaskDispatcher? operatingDispatcher = null, ManagedProperties.IPropertyByType<bool>? paused = null, bool fullDifference = false, bool useFileGrouping = false)
+    public BaseWatcherCtorArgs(bool serial = false, bool recursive = true, AsyncTaskDispatcher? itemsProcessingDispatcher = null, AsyncTaskDispatcher? operatingDispatcher = null, MVVM.ManagedProperties.IPropertyByType<bool>? paused = null, bool fullDifference = false, bool useFileGrouping = false)
     {
         FullDifference = fullDifference;
         Paused = paused;

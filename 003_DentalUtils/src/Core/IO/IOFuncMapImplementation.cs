@@ -121,6 +121,57 @@ public class IOFuncMapImplementation: IOFuncMap
         return !string.IsNullOrWhiteSpace(ret) ? ret : string.Empty;
     });
 
+    /// <summary>
+    /// The helper takes the encoding by name: "utf8", "utf16le" or "utf16be", each written with a
+    /// byte order mark.
+    /// </summary>
+    private static string EncodingName(UnicodeEncoding encoding) => encoding switch
+    {
+        UnicodeEncoding.Utf16LE => "utf16le",
+        UnicodeEncoding.Utf16BE => "utf16be",
+        _ => "utf8",
+    };
+
+    /// <summary>
+    /// With a suffix the zero-length file is made beside the file, e.g. "a.stl" and ".printed" give
+    /// "a.stl.printed"; without one the file itself is truncated.
+    /// </summary>
+    public override Task ZeroFileAsync(LTSFile @this, string suffix = null)
+        => TemplateAsync(() => BackgroundProcess.Implementations.ZeroFile(@this.Path + suffix));
+
+    public override Task EmptyFileAsync(LTSFile @this)
+        => TemplateAsync(() => BackgroundProcess.Implementations.EmptyFile(@this.Path));
+
+    public override Task WriteFileRawAsync(LTSFile @this, byte[] content)
+        => TemplateAsync(() => BackgroundProcess.Implementations.WriteBinaryFile(@this.Path, content));
+
+    /// <summary>
+    /// A missing file gives null.
+    /// </summary>
+    public override Task<byte[]> ReadAsBinaryRawAsync(LTSFile @this)
+        => TemplateCastAsync<byte[]>(() => BackgroundProcess.Implementations.ReadBinaryFile(@this.Path));
+
+    public override Task<byte[]> PreviewBinaryFileRawAsync(LTSFile @this, long position, long length)
+        => TemplateCastAsync<byte[]>(() => BackgroundProcess.Implementations.PreviewBinaryFile(@this.Path, position, length));
+
+    public override Task WriteFileRawAsync(LTSFile @this, string content, UnicodeEncoding encoding)
+        => TemplateAsync(() => BackgroundProcess.Implementations.WriteTextFile(@this.Path, content, EncodingName(encoding)));
+
+    public override Task AppendFileRawAsync(LTSFile @this, string content, UnicodeEncoding encoding)
+        => TemplateAsync(() => BackgroundProcess.Implementations.AppendTextFile(@this.Path, content, EncodingName(encoding)));
+
+    /// <summary>
+    /// A missing file gives null.
+    /// </summary>
+    public override Task<string> ReadAsTextRawAsync(LTSFile @this, UnicodeEncoding encoding)
+        => TemplateCastAsync<string>(() => BackgroundProcess.Implementations.ReadTextFile(@this.Path, EncodingName(encoding)));
+
+    /// <summary>
+    /// True when the file exists in the folder and holds at least one byte.
+    /// </summary>
+    public override Task<bool> CheckNonZeroFile(LTSFolder @this, string name)
+        => TemplateAsync(() => BackgroundProcess.Implementations.GetFileSize(System.IO.Path.Combine(@this.Path, name)) is long size && size > 0);
+
     public override Task<IOResult<Tuple<DateTime, DateTime, bool>>> OpenFileAsync(string path)
         => TemplateBoolFailureAsync<Tuple<DateTime, DateTime, bool>>(() => BackgroundProcess.Implementations.OpenFileJson(path));
 

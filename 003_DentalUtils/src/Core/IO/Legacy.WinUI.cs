@@ -9,8 +9,6 @@ using System.Threading.Tasks;
 using Utils;
 using Windows.Storage;
 using Windows.Storage.Search;
-using static Core.Serialization.SettingExtensions;
-using static Utils.Constants;
 
 namespace Dental.Utils.Core.IO
 {

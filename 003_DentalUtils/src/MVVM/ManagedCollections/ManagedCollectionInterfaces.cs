@@ -114,7 +114,7 @@ namespace Dental.Utils.MVVM.ManagedCollections
     /// <summary>
     /// Read-only queries over a wrapped collection, so callers never touch the underlying list.
     /// </summary>
-    public interface ISafeEnvelope<TSource>
+    public interface ISafeEnvelope<TSource> : IEnumerable<TSource>
     {
         TSource[] ToArray();
         List<TSource> ToList();
@@ -155,6 +155,10 @@ namespace Dental.Utils.MVVM.ManagedCollections
 
     /// <summary>
     /// Sort state is saved and restored as a string.
+    /// </summary>
+    /// <summary>
+    /// Lets a view read and restore the sort string, such as "Name:A,Date:D", without knowing the
+    /// item type.
     /// </summary>
     public interface ISortedObservableCollection
     {

@@ -8,17 +8,6 @@ using Dental.Utils.MVVM.ManagedProperties;
 
 namespace Dental.Utils.MVVM.ManagedCollections
 {
-    /// <summary>
-    /// Lets a view read and restore the sort string, such as "Name:A,Date:D", without knowing the
-    /// item type.
-    /// </summary>
-    public interface ISortedObservableCollection
-    {
-        string GetState();
-
-        void SetState(string value);
-    }
-
     [ExtendedBindings]
     public partial class SortedObservableCollection<T>
         : ObservableCollectionBase<T, T, IProperty>

@@ -6,7 +6,7 @@ namespace Dental.VisLib.Managing;
 /// <summary>
 /// Implementers hold async resources, so release them with await using or DisposeAsync.
 /// </summary>
-public interface ILocalPackageLibraryItem : IAsyncDisposable
+public interface ILocalPackageLibraryItem : System.IAsyncDisposable
 {
     uint ID { get; }
 

@@ -40,5 +40,50 @@ namespace Dental.VisLib.Managing
         }
 
         protected abstract Task LoadContentAsync(List<T> existingItems);
+
+        private readonly System.Threading.SemaphoreSlim _loadLock = new(1, 1);
+
+        /// <summary>
+        /// Loads the content once, and again after the local cache version changed. Items the
+        /// subclass keeps stay as they are; new items get the next running ID, dropped items are
+        /// disposed. Each load raises the runtime version by one.
+        /// </summary>
+        public async Task LoadOnceAsync()
+        {
+            await _loadLock.WaitAsync();
+            try
+            {
+                if (_isLoaded)
+                {
+                    return;
+                }
+
+                var items = new List<T>(_items);
+                await LoadContentAsync(items);
+
+                foreach (var dropped in _items.Where(o => !items.Contains(o)).ToList())
+                {
+                    await dropped.DisposeAsync();
+                }
+
+                foreach (var added in items.Where(n => !_items.Contains(n)))
+                {
+                    await added.InitializeAsync((uint)Interlocked.Increment(ref _runningID));
+                }
+
+                _items.Clear();
+                foreach (var item in items)
+                {
+                    _items.Add(item);
+                }
+
+                _runtimeVersion++;
+                _isLoaded = true;
+            }
+            finally
+            {
+                _loadLock.Release();
+            }
+        }
     }
 }

@@ -2,7 +2,6 @@ using System;
 using Dental.Utils;
 using Dental.Utils.MVVM;
 using Dental.Utils.MVVM.ManagedProperties;
-using static Dental.Utils.MVVM.ManagedProperties.PropositionalLogic;
 using Dental.Utils.SuiteAPI.Models;
 using Dental.Utils.Portal;
 

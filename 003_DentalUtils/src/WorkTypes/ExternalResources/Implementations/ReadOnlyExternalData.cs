@@ -44,6 +44,13 @@ namespace Dental.Utils.WorkTypes.ExternalResources.Implementations
             return resources is not null;
         }
 
+        /// <summary>
+        /// The built-in resources are read-only, so nothing is written.
+        /// </summary>
+        protected internal override void Write(string item)
+        {
+        }
+
         private string Get(string filename, string resourceKey, string item, string jsonData, string defaultData)
         {
             if (!string.IsNullOrWhiteSpace(jsonData))
