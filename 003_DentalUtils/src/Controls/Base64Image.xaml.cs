@@ -1,4 +1,3 @@
-using CommunityToolkit.WinUI.Extensions;
 using Dental.Utils.Core;
 using Dental.Utils.Core.Async;
 using Dental.Utils.Core.Dispatching;

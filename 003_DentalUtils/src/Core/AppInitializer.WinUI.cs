@@ -1,4 +1,3 @@
-using CommunityToolkit.WinUI.Helpers;
 using Dental.Utils.BrandManagement;
 using Dental.Utils.Controls;
 using Dental.Utils.ErrorHandling;
@@ -20,7 +19,6 @@ using Microsoft.UI.Xaml.Media;
 using Microsoft.UI.Xaml.Navigation;
 using Microsoft.UI.Dispatching;
 using Dental.Utils.Core.Async;
-using ExocadAPI;
 using Dental.Utils.Managing;
 using Dental.Utils.LibraryReaders;
 using Dental.Utils.Portal;

@@ -1,5 +1,4 @@
 using System.Text;
-using CommunityToolkit.WinUI.Extensions;
 using Dental.Utils.Core;
 using Dental.Utils.Core.DataServices;
 using Dental.Utils.Core.IO;

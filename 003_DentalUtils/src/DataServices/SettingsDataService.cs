@@ -3,7 +3,6 @@ using System;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using Windows.Storage;
-using CommunityToolkit.WinUI.Helpers;
 using Dental.Utils.Library;
 using Dental.Utils.Library.ExternalApps;
 using Microsoft.UI;

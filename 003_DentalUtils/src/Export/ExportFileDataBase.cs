@@ -7,7 +7,6 @@ using System.Xml.Serialization;
 using System.Xml;
 using System.Text;
 using Windows.Storage.Streams;
-using ImageEx;
 using System.Data.Common;
 using Windows.Media.Import;
 using System.Security.Principal;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
-using ExocadAPI;
 using Dental.Utils.Core;
 using Dental.Utils.Core.IO;
 

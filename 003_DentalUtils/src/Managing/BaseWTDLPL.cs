@@ -1,4 +1,3 @@
-using CommunityToolkit.WinUI.UI.Controls;
 using Dental.Utils.Core;
 using Dental.Utils.Core.IO;
 using Dental.Utils.DataServices;

@@ -1,4 +1,3 @@
-using CommunityToolkit.WinUI.UI.Controls;
 using Dental.Utils;
 using Dental.Utils.Core.IO;
 using Dental.Utils.Library.FileFilter;

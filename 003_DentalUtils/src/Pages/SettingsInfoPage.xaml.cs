@@ -1,4 +1,3 @@
-using CommunityToolkit.WinUI.Controls;
 using Dental.Utils.MVVM;
 using Dental.Utils.MVVM.RelayCommands;
 using Dental.Utils.ViewModels;

@@ -21,7 +21,6 @@ using Dental.Utils.Core;
 using Windows.ApplicationModel.UserActivities;
 using System.Reflection.Metadata;
 using Microsoft.UI.Windowing;
-using CommunityToolkit.WinUI.Controls;
 
 namespace Dental.Utils.Popups;
 

@@ -1,4 +1,3 @@
-using CommunityToolkit.WinUI.Extensions;
 using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Media;
 using System;

@@ -1,4 +1,3 @@
-using CommunityToolkit.WinUI.Helpers;
 using Dental.Utils.Core;
 using Dental.Utils.Core.IO;
 using Dental.Utils.JSONUtils;

@@ -1,4 +1,3 @@
-using CommunityToolkit.WinUI.UI.Controls;
 using Dental.Utils.Controls;
 using Dental.Utils.MVVM;
 using Dental.Utils.MVVM.ManagedProperties;

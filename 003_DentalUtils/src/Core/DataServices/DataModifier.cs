@@ -1,4 +1,3 @@
-using CommunityToolkit.WinUI.UI.Controls;
 using Dental.Utils.MVVM.LazyEvents;
 using Dental.Utils.MVVM.ManagedCollections;
 using Dental.Utils.MVVM.ManagedProperties;

@@ -121,31 +121,4 @@ public partial class IOTest
         await _destinationEmptyFolder.DeleteAsync();
         await _destinationConflictFolder.DeleteAsync(StorageDeleteOption.PermanentDelete);
     }
-
-    /// <summary>
-    /// Both lookups with _invalidName are expected to throw; the exceptions are swallowed.
-    /// </summary>
-    private async Task UWP_InvalidAccessTestAsync()
-    {
-        using var timeMeasurer = new RegionTimeMeasurer(TestOutputName());
-
-        try
-        {
-            var file = await _methodDependentSubFolder.GetFileAsync(_invalidName);
-            
-        }
-        catch (Exception)
-        {
-        }
-
-        try
-        {
-            var folder = await _methodDependentSubFolder.GetFolderAsync(_invalidName);
-
-        }
-        catch (Exception)
-        {
-        }
-
-    }
 }

@@ -1,4 +1,3 @@
-using ExocadAPI;
 using System.IO;
 using Windows.Storage;
 

@@ -1,3 +1,4 @@
+using Dental.Utils.MVVM.ManagedProperties;
 using Dental.Utils.Core.Async;
 using Nito.AsyncEx;
 
