@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 using System.Linq;
 using System.Threading.Tasks;
+using Dental.Utils.Core;
 using Dental.Utils.Core.IO;
 using Dental.Utils.Popups;
 using Microsoft.VisualBasic.FileIO;

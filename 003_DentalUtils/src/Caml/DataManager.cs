@@ -13,8 +13,7 @@ namespace Dental.Utils.Caml
         #region constructors
 
         /// <summary>
-        /// Keys are stored exactly as given, but lookups lower-case the key, so a key with
-        /// upper-case letters can be set yet never read.
+        /// Keys are kept lower-cased, so field names are matched ignoring case.
         /// </summary>
         private readonly Dictionary<string, bool> _conditionFields = new Dictionary<string, bool>();
 
@@ -59,14 +58,7 @@ namespace Dental.Utils.Caml
             // threads.
             lock (_lock)
             {
-                if (_conditionFields.ContainsKey(field))
-                {
-                    _conditionFields[field] = value;
-                }
-                else
-                {
-                    _conditionFields.Add(field, value);
-                }
+                _conditionFields[field.ToLower()] = value;
             }
         }
 
@@ -80,10 +72,7 @@ namespace Dental.Utils.Caml
             // A key that is not present is ignored.
             lock (_lock)
             {
-                if (_conditionFields.ContainsKey(field))
-                {
-                    _conditionFields.Remove(field);
-                }
+                _conditionFields.Remove(field.ToLower());
             }
         }
 

@@ -117,7 +117,7 @@ public class DimensionArrow : PropertyChangedBase
             StartY,
             EndY,
             Sideshift,
-            func: (x1, x2, y1, y2, s) => (x1 - Gauge1 * Math.Cos(Math.Atan2(y2 - y1, x2 - x1))) - s * Math.Sin(Math.Atan2(y2 - y1, x2 - x1))
+            compute: (x1, x2, y1, y2, s) => (x1 - Gauge1 * Math.Cos(Math.Atan2(y2 - y1, x2 - x1))) - s * Math.Sin(Math.Atan2(y2 - y1, x2 - x1))
         ));
 
         Main1Y = new UIPropertyS<double>(UID(nameof(Main1Y)), UIAutoCompute.Get(
@@ -126,7 +126,7 @@ public class DimensionArrow : PropertyChangedBase
             StartY,
             EndY,
             Sideshift,
-            func: (x1, x2, y1, y2, s) => (y1 - Gauge1 * Math.Sin(Math.Atan2(y2 - y1, x2 - x1))) + s * Math.Cos(Math.Atan2(y2 - y1, x2 - x1))
+            compute: (x1, x2, y1, y2, s) => (y1 - Gauge1 * Math.Sin(Math.Atan2(y2 - y1, x2 - x1))) + s * Math.Cos(Math.Atan2(y2 - y1, x2 - x1))
         ));
 
         // Main line end = end + Gauge2*d + s*n. In the example this is (150, 10).
@@ -136,7 +136,7 @@ public class DimensionArrow : PropertyChangedBase
             StartY,
             EndY,
             Sideshift,
-            func: (x1, x2, y1, y2, s) => (x2 + Gauge2 * Math.Cos(Math.Atan2(y2 - y1, x2 - x1))) - s * Math.Sin(Math.Atan2(y2 - y1, x2 - x1))
+            compute: (x1, x2, y1, y2, s) => (x2 + Gauge2 * Math.Cos(Math.Atan2(y2 - y1, x2 - x1))) - s * Math.Sin(Math.Atan2(y2 - y1, x2 - x1))
         ));
 
         Main2Y = new UIPropertyS<double>(UID(nameof(Main2Y)), UIAutoCompute.Get(
@@ -145,7 +145,7 @@ public class DimensionArrow : PropertyChangedBase
             StartY,
             EndY,
             Sideshift,
-            func: (x1, x2, y1, y2, s) => (y2 + Gauge2 * Math.Sin(Math.Atan2(y2 - y1, x2 - x1))) + s * Math.Cos(Math.Atan2(y2 - y1, x2 - x1))
+            compute: (x1, x2, y1, y2, s) => (y2 + Gauge2 * Math.Sin(Math.Atan2(y2 - y1, x2 - x1))) + s * Math.Cos(Math.Atan2(y2 - y1, x2 - x1))
         ));
 
         // Each tick joins the measured point to its shifted point start + s*n. Tick1 takes the
@@ -158,7 +158,7 @@ public class DimensionArrow : PropertyChangedBase
             StartY,
             EndY,
             Sideshift,
-            func: (x1, x2, y1, y2, s) => (x1 + (TickY + s < 0 ? -s : 0) * Math.Sin(Math.Atan2(y2 - y1, x2 - x1)))
+            compute: (x1, x2, y1, y2, s) => (x1 + (TickY + s < 0 ? -s : 0) * Math.Sin(Math.Atan2(y2 - y1, x2 - x1)))
         ));
 
         StartTick1Y = new UIPropertyS<double>(UID(nameof(StartTick1Y)), UIAutoCompute.Get(
@@ -167,7 +167,7 @@ public class DimensionArrow : PropertyChangedBase
             StartY,
             EndY,
             Sideshift,
-            func: (x1, x2, y1, y2, s) => (y1 - (TickY + s < 0 ? -s : 0) * Math.Cos(Math.Atan2(y2 - y1, x2 - x1)))
+            compute: (x1, x2, y1, y2, s) => (y1 - (TickY + s < 0 ? -s : 0) * Math.Cos(Math.Atan2(y2 - y1, x2 - x1)))
         ));
 
         StartTick2X = new UIPropertyS<double>(UID(nameof(StartTick2X)), UIAutoCompute.Get(
@@ -176,7 +176,7 @@ public class DimensionArrow : PropertyChangedBase
             StartY,
             EndY,
             Sideshift,
-            func: (x1, x2, y1, y2, s) => (x1 - (TickY + s > 0 ? s : 0) * Math.Sin(Math.Atan2(y2 - y1, x2 - x1)))
+            compute: (x1, x2, y1, y2, s) => (x1 - (TickY + s > 0 ? s : 0) * Math.Sin(Math.Atan2(y2 - y1, x2 - x1)))
         ));
 
         StartTick2Y = new UIPropertyS<double>(UID(nameof(StartTick2Y)), UIAutoCompute.Get(
@@ -185,7 +185,7 @@ public class DimensionArrow : PropertyChangedBase
             StartY,
             EndY,
             Sideshift,
-            func: (x1, x2, y1, y2, s) => (y1 + (TickY + s > 0 ? s : 0) * Math.Cos(Math.Atan2(y2 - y1, x2 - x1)))
+            compute: (x1, x2, y1, y2, s) => (y1 + (TickY + s > 0 ? s : 0) * Math.Cos(Math.Atan2(y2 - y1, x2 - x1)))
         ));
 
         EndTick1X = new UIPropertyS<double>(UID(nameof(EndTick1X)), UIAutoCompute.Get(
@@ -194,7 +194,7 @@ public class DimensionArrow : PropertyChangedBase
             StartY,
             EndY,
             Sideshift,
-            func: (x1, x2, y1, y2, s) => (x2 + (TickY + s < 0 ? -s : 0) * Math.Sin(Math.Atan2(y2 - y1, x2 - x1)))
+            compute: (x1, x2, y1, y2, s) => (x2 + (TickY + s < 0 ? -s : 0) * Math.Sin(Math.Atan2(y2 - y1, x2 - x1)))
         ));
 
         EndTick1Y = new UIPropertyS<double>(UID(nameof(EndTick1Y)), UIAutoCompute.Get(
@@ -203,7 +203,7 @@ public class DimensionArrow : PropertyChangedBase
             StartY,
             EndY,
             Sideshift,
-            func: (x1, x2, y1, y2, s) => (y2 - (TickY + s < 0 ? -s : 0) * Math.Cos(Math.Atan2(y2 - y1, x2 - x1)))
+            compute: (x1, x2, y1, y2, s) => (y2 - (TickY + s < 0 ? -s : 0) * Math.Cos(Math.Atan2(y2 - y1, x2 - x1)))
         ));
 
         EndTick2X = new UIPropertyS<double>(UID(nameof(EndTick2X)), UIAutoCompute.Get(
@@ -212,7 +212,7 @@ public class DimensionArrow : PropertyChangedBase
             StartY,
             EndY,
             Sideshift,
-            func: (x1, x2, y1, y2, s) => (x2 - (TickY + s > 0 ? s : 0) * Math.Sin(Math.Atan2(y2 - y1, x2 - x1)))
+            compute: (x1, x2, y1, y2, s) => (x2 - (TickY + s > 0 ? s : 0) * Math.Sin(Math.Atan2(y2 - y1, x2 - x1)))
         ));
 
         EndTick2Y = new UIPropertyS<double>(UID(nameof(EndTick2Y)), UIAutoCompute.Get(
@@ -221,7 +221,7 @@ public class DimensionArrow : PropertyChangedBase
             StartY,
             EndY,
             Sideshift,
-            func: (x1, x2, y1, y2, s) => (y2 + (TickY + s > 0 ? s : 0) * Math.Cos(Math.Atan2(y2 - y1, x2 - x1)))
+            compute: (x1, x2, y1, y2, s) => (y2 + (TickY + s > 0 ? s : 0) * Math.Cos(Math.Atan2(y2 - y1, x2 - x1)))
         ));
 
 
@@ -414,7 +414,7 @@ public class DimensionArrow : PropertyChangedBase
             EndX,
             StartY,
             EndY,
-            func: (x1, x2, y1, y2) => Math.Atan2(y2 - y1, x2 - x1) / Math.PI * 180
+            compute: (x1, x2, y1, y2) => Math.Atan2(y2 - y1, x2 - x1) / Math.PI * 180
         ));
 
         ShowMainLine = new UIPropertyS<bool>(UID(nameof(ShowMainLine)), new UIPropertyCA<bool>(null, true, null, null));

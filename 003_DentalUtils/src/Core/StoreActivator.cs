@@ -28,6 +28,17 @@ namespace Dental.Utils.Core
 
         private readonly Dictionary<string, Property<bool>> _isPackageAvailable = new();
 
+        public static StoreActivator Instance => Nested.SingletonInstance;
+
+        private class Nested
+        {
+            static Nested()
+            {
+            }
+
+            internal static readonly StoreActivator SingletonInstance = new();
+        }
+
         private StoreActivator()
         {
             _manager = new ApplicationActivationManager();
@@ -106,9 +117,9 @@ namespace Dental.Utils.Core
                     // from the catalog name still receives the update.
                     if (string.Equals(packageName, args.Package.Id.Name, StringComparison.OrdinalIgnoreCase))
                     {
-                        // forceSet pushes the value even when it equals the current one, so
+                        // enforce pushes the value even when it equals the current one, so
                         // subscribers are notified on every install event.
-                        _isPackageAvailable[packageName].Set(true, false, forceSet: true);
+                        _isPackageAvailable[packageName].Set(true, enforce: true);
                     }
                 }
             }
@@ -128,7 +139,7 @@ namespace Dental.Utils.Core
                 {
                     if (string.Equals(packageName, args.Package.Id.Name, StringComparison.OrdinalIgnoreCase))
                     {
-                        _isPackageAvailable[packageName].Set(false, false, forceSet: true);
+                        _isPackageAvailable[packageName].Set(false, enforce: true);
                     }
                 }
             }
@@ -245,7 +256,7 @@ namespace Dental.Utils.Core
                     _isPackageAvailable.Add(packageName, new Property<bool>());
                 }
 
-                _isPackageAvailable[packageName].Set(available, false, forceSet: true);
+                _isPackageAvailable[packageName].Set(available, enforce: true);
             }
 
             return available;
@@ -372,7 +383,7 @@ namespace Dental.Utils.Core
             Task.Run(async () =>
             {
                 bool available = await IsInstalledCoreAsync(packageName);
-                result.Set(available, false, forceSet: true);
+                result.Set(available, enforce: true);
             });
 
             return result;
@@ -395,7 +406,7 @@ namespace Dental.Utils.Core
                 var p = item.Value;                    
                 bool available = await IsInstalledCoreAsync(item.Key);
 
-                p.Set(available, false, forceSet: true);
+                p.Set(available, enforce: true);
             }
         }
 

@@ -3,6 +3,8 @@ namespace Dental.Utils.Core
     [Singleton]
     public class StringInterner
     {
+        public static StringInterner Instance { get; } = new();
+
         public StringInterner()
         {
         }

@@ -191,7 +191,7 @@ namespace Dental.Utils.Core
             {
                 OnSelfChanged = (enforce, self) => { SelectedImplantSubType.Set(null); },
             }, IsFast: false) { Trace = true };
-            SelectedImplantSubType = new(UID(nameof(SelectedImplantSubType)), IsFast: false);
+            SelectedImplantSubType = new(UID(nameof(SelectedImplantSubType)), javascriptUpdates: false);
             // A new supplier name clears the system. The system handler then clears or recomputes
             // SelectedImplantSelection, so the cascade runs name, then system, then selection,
             // then type, then subtype.
@@ -242,19 +242,19 @@ namespace Dental.Utils.Core
                 },
                 IndexedBy = new IndexedOn<ImplantSelectionItem, string>(() => FilteredImplantSelection, a => a.ShortName.Value)
             }, IsFast: false);
-            ImplantSelectionDisplayName = new(UID(nameof(ImplantSelectionDisplayName)), IsFast: false);
-            ImplantSelectionLibraryFilter = new(UID(nameof(ImplantSelectionLibraryFilter)), IsFast: false);
-            ImplantSelectionSubType = new(UID(nameof(ImplantSelectionSubType)), IsFast: false);
-            ImplantSelectionSubTypeKey = new(UID(nameof(ImplantSelectionSubTypeKey)), IsFast: false);
-            ImplantSelectionType = new(UID(nameof(ImplantSelectionType)), IsFast: false);
-            ImplantSelectionTypeKey = new(UID(nameof(ImplantSelectionTypeKey)), IsFast: false);
-            ImplantSelectionSupplierName = new(UID(nameof(ImplantSelectionSupplierName)), IsFast: false);
-            ImplantSelectionSupplierSystem = new(UID(nameof(ImplantSelectionSupplierSystem)), IsFast: false);
-            ImplantSelectionLibraryName = new(UID(nameof(ImplantSelectionLibraryName)), IsFast: false);
-            ImplantSelectionGeometry = new(UID(nameof(ImplantSelectionGeometry)), IsFast: false);
+            ImplantSelectionDisplayName = new(UID(nameof(ImplantSelectionDisplayName)), javascriptUpdates: false);
+            ImplantSelectionLibraryFilter = new(UID(nameof(ImplantSelectionLibraryFilter)), javascriptUpdates: false);
+            ImplantSelectionSubType = new(UID(nameof(ImplantSelectionSubType)), javascriptUpdates: false);
+            ImplantSelectionSubTypeKey = new(UID(nameof(ImplantSelectionSubTypeKey)), javascriptUpdates: false);
+            ImplantSelectionType = new(UID(nameof(ImplantSelectionType)), javascriptUpdates: false);
+            ImplantSelectionTypeKey = new(UID(nameof(ImplantSelectionTypeKey)), javascriptUpdates: false);
+            ImplantSelectionSupplierName = new(UID(nameof(ImplantSelectionSupplierName)), javascriptUpdates: false);
+            ImplantSelectionSupplierSystem = new(UID(nameof(ImplantSelectionSupplierSystem)), javascriptUpdates: false);
+            ImplantSelectionLibraryName = new(UID(nameof(ImplantSelectionLibraryName)), javascriptUpdates: false);
+            ImplantSelectionGeometry = new(UID(nameof(ImplantSelectionGeometry)), javascriptUpdates: false);
             ShiftedNumber = new();
             ShiftedName = new();
-            Name = new(UID(nameof(Name)), new(x => x.Get(ShiftedName, s => ToString())), IsFast: false);
+            Name = new(UID(nameof(Name)), new(x => x.Get(ShiftedName, s => ToString())), javascriptUpdates: false);
             ImplantRowNumber = new(UID(nameof(ImplantRowNumber)));
             // A type with no subtypes counts as complete without a subtype. Otherwise all three
             // levels must be set.
@@ -267,11 +267,11 @@ namespace Dental.Utils.Core
             IsManualImplantSelection = new(UID(nameof(IsManualImplantSelection)));
             ReorderImplantSelection = new(UID(nameof(ReorderImplantSelection)));
             IsReadOnlyImplantSelection = new(UID(nameof(IsReadOnlyImplantSelection)));
-            ManufacturerNameUiText = new(UID(nameof(ManufacturerNameUiText)), new(x => x.Get(ReorderImplantSelection, r => r? Resources.GetString("Caption_SupplierName_Text_SM") : Resources.GetString("Caption_SupplierName_Text"))), IsFast: false);
-            ManufacturerSystemUiText = new(UID(nameof(ManufacturerSystemUiText)), new(x => x.Get(ReorderImplantSelection, r => r ? Resources.GetString("Caption_SupplierSystem_Text_SM") : Resources.GetString("Caption_SupplierSystem_Text"))), IsFast: false);
-            LibraryTypeUiText = new(UID(nameof(LibraryTypeUiText)), new(x => x.Get(ReorderImplantSelection, r => r ? Resources.GetString("Caption_LibraryType_Text_SM") : Resources.GetString("Caption_LibraryType_Text"))), IsFast: false);
-            ProtheticTypeUiText = new(UID(nameof(ProtheticTypeUiText)), new(x => x.Get(ReorderImplantSelection, r => r ? Resources.GetString("Caption_ProtheticType_Text_SM") : Resources.GetString("Caption_ProtheticType_Text"))), IsFast: false);
-            ProtheticSubTypeUiText = new(UID(nameof(ProtheticSubTypeUiText)), new(x => x.Get(ReorderImplantSelection, r => r ? Resources.GetString("Caption_ProtheticSubType_Text_SM") : Resources.GetString("Caption_ProtheticSubType_Text"))), IsFast: false);
+            ManufacturerNameUiText = new(UID(nameof(ManufacturerNameUiText)), new(x => x.Get(ReorderImplantSelection, r => r? Resources.GetString("Caption_SupplierName_Text_SM") : Resources.GetString("Caption_SupplierName_Text"))), javascriptUpdates: false);
+            ManufacturerSystemUiText = new(UID(nameof(ManufacturerSystemUiText)), new(x => x.Get(ReorderImplantSelection, r => r ? Resources.GetString("Caption_SupplierSystem_Text_SM") : Resources.GetString("Caption_SupplierSystem_Text"))), javascriptUpdates: false);
+            LibraryTypeUiText = new(UID(nameof(LibraryTypeUiText)), new(x => x.Get(ReorderImplantSelection, r => r ? Resources.GetString("Caption_LibraryType_Text_SM") : Resources.GetString("Caption_LibraryType_Text"))), javascriptUpdates: false);
+            ProtheticTypeUiText = new(UID(nameof(ProtheticTypeUiText)), new(x => x.Get(ReorderImplantSelection, r => r ? Resources.GetString("Caption_ProtheticType_Text_SM") : Resources.GetString("Caption_ProtheticType_Text"))), javascriptUpdates: false);
+            ProtheticSubTypeUiText = new(UID(nameof(ProtheticSubTypeUiText)), new(x => x.Get(ReorderImplantSelection, r => r ? Resources.GetString("Caption_ProtheticSubType_Text_SM") : Resources.GetString("Caption_ProtheticSubType_Text"))), javascriptUpdates: false);
 
             ImplantSupplierNames = new FilteredObservableCollection<ImplantSelectionItem>(
                 new FilteredObservableCollection<ImplantSelectionItem>.CtorArgs(

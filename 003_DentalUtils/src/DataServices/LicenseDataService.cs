@@ -42,7 +42,7 @@ public class LicenseDataService : SignedOfflineDataService<LicenseV2, License, s
         // Called before the refresh so that this explicit check reaches the portal and does not
         // use the throttled cached state.
         InvalidateMultiplier();
-        await ProtectedRefreshAsync();
+        await ProtectedRefreshAsync(true);
         return await InternalCheckAsync(module, EResult.Success);
     }
     private async Task<License> InternalCheckAsync(string module, EResult result)
@@ -76,11 +76,11 @@ public class LicenseDataService : SignedOfflineDataService<LicenseV2, License, s
                 switch (matching.LicenseType.Value)
                 {
                     case ELicenseType.Full:
-                        matching.ActualLicense.Set(isOnline ? ELicense.Licensed : ELicense.OfflineGraceLicense);
+                        matching.ActualLicense.Set(isOnline ? ELicense.Valid : ELicense.GracePeriod);
                         matching.UntilUTC.Set(isOnline ? untilUTC : graceUTC);
                         break;
                     case ELicenseType.Trial:
-                        matching.ActualLicense.Set(isOnline ? ELicense.Trial : ELicense.OfflineGraceLicense);
+                        matching.ActualLicense.Set(isOnline ? ELicense.Trial : ELicense.GracePeriod);
                         matching.UntilUTC.Set(isOnline ? untilUTC : graceUTC);
                         break;
                     case ELicenseType.Demo:
@@ -92,7 +92,7 @@ public class LicenseDataService : SignedOfflineDataService<LicenseV2, License, s
                         matching.UntilUTC.Set(untilUTC);
                         break;
                     case ELicenseType.None:
-                        matching.ActualLicense.Set(matching.AllowDemo.Value ? ELicense.NoLicenseActive : ELicense.NotAllowedDemo);
+                        matching.ActualLicense.Set(matching.AllowDemo.Value ? ELicense.Demo : ELicense.Undefined);
                         matching.UntilUTC.Set(untilUTC);
                         break;
                 }
@@ -133,13 +133,13 @@ public class LicenseDataService : SignedOfflineDataService<LicenseV2, License, s
     private async Task<License> UpdateLicenseInfoAsync(string module, APISignedResults<LicenseV2> apiResult)
     {
         // The cache is updated only on success, but a failed or missing reply still returns the
-        // current cached state with the mapped server result, or Unknown when there was no reply.
+        // current cached state with the mapped server result, or NoServer when there was no reply.
         if (apiResult?.IsSuccess ?? false)
         {
             await UpdateFromCallsAsync(apiResult);
             await PerformSyncOperationAsync(apiResult.Data?.Select(v1 => new License(v1))?.ToList());
         }
-        var license = await InternalCheckAsync(module, apiResult == null ? EResult.Unknown : PortalExtensions.Convert(apiResult.ServerResult));
+        var license = await InternalCheckAsync(module, apiResult == null ? EResult.NoServer : PortalExtensions.Convert(apiResult.ServerResult));
         return license;
     }
 

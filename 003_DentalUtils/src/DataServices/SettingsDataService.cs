@@ -1,3 +1,4 @@
+using static Dental.Utils.Core.Constants;
 using Newtonsoft.Json;
 using System;
 using System.Linq;

@@ -21,8 +21,8 @@ namespace Dental.Utils.MVVM
             }
 
             InProgress = new(UID(nameof(InProgress)));
-            Message = new(UID(nameof(Message)), autoCompute: new(ComputeMessage));
-            SubMessage = new(UID(nameof(SubMessage)), autoCompute: new(ComputeMessage));
+            Message = new(UID(nameof(Message)), dependencies: new(ComputeMessage));
+            SubMessage = new(UID(nameof(SubMessage)), dependencies: new(ComputeMessage));
             State = new(UID(nameof(State)));
         }
 

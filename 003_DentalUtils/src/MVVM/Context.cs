@@ -32,7 +32,7 @@ namespace Dental.Utils.MVVM
         public readonly UIPropertyS<bool> IsSelected;
         public ContextedSelection(TData data, TContext context, IPropertyByType<TContexted> property) : base(data, context)
         {
-            IsSelected = new(UID(nameof(IsSelected)), autoCompute: UIAutoCompute.Get(property, (TContexted p) => p == this));
+            IsSelected = new(UID(nameof(IsSelected)), args: UIAutoCompute.Get(property, (TContexted p) => p == this));
         }
     }
 

@@ -23,17 +23,17 @@ namespace Dental.Utils.MVVM
             // Read once; the title text below uses it on every recompute.
             var version = Package.Current.Id.Version;
 
-            this.TestAutomationConsoleAvailable = new(UID(nameof(this.TestAutomationConsoleAvailable)), autoCompute: UIAutoCompute.Get(TestAutomation.ChangesCapture.Instance.Enabled));
+            this.TestAutomationConsoleAvailable = new(UID(nameof(this.TestAutomationConsoleAvailable)), args: UIAutoCompute.Get(TestAutomation.ChangesCapture.Instance.Enabled));
             // Applying the title bar element has to happen on the UI thread, so it is queued there
             // rather than run in the compute callback.
-            this.ActualTitleBar = new(UID(nameof(ActualTitleBar)), autoCompute: new((_, _, self) =>
+            this.ActualTitleBar = new(UID(nameof(ActualTitleBar)), dependencies: new((_, _, self) =>
             {
                 AsyncTasks.RunInUINoWait(() =>
                 {
                     Core.AppInitializer.MainWindow?.SetTitleBar(self.Value);
                 });
             }));
-            this.ShowCustomTitleBar = new(UID(nameof(ShowCustomTitleBar)), autoCompute: new((_, _, self) =>
+            this.ShowCustomTitleBar = new(UID(nameof(ShowCustomTitleBar)), args: new((_, _, self) =>
             {
                 AsyncTasks.RunInUINoWait(() =>
                 {
@@ -42,9 +42,9 @@ namespace Dental.Utils.MVVM
             }));
 
             // Null titles are stored as empty, so the text below can test with IsNullOrEmpty.
-            this.SetTitle = new(autoCompute: new((String? value, PropertyBase<String?> _) => value ?? string.Empty));
-            this.AppSubTitle = new(autoCompute: new((String? value, PropertyBase<String?> _) => value ?? string.Empty));
-            this.CustomTitleBarText = new(UID(nameof(CustomTitleBarText)), autoCompute: UIAutoCompute.Get(
+            this.SetTitle = new(syncCtorArgs: new((String? value, PropertyBase<String?> _) => value ?? string.Empty));
+            this.AppSubTitle = new(syncCtorArgs: new((String? value, PropertyBase<String?> _) => value ?? string.Empty));
+            this.CustomTitleBarText = new(UID(nameof(CustomTitleBarText)), args: UIAutoCompute.Get(
                 this.SetTitle, this.AppSubTitle, (String? t, String? subTitle) =>
             {
                 var txt = Package.Current.DisplayName ?? "";

@@ -26,11 +26,11 @@ namespace Dental.Utils.Models
                 SelectCAMFolderImplAsync); 
             CAMFolder = new UIPropertyC<string>(
                 UID(nameof(CAMFolder)),
-                new(onChanged: (_, _) => IsDirty = true, value: folderSetting));
-            CAMID = new UIPropertyS<Guid>(UID(nameof(CAMID)), new(value: cam.Id));
+                new(callback: (_, _) => IsDirty = true, value: folderSetting));
+            CAMID = new UIPropertyS<Guid>(UID(nameof(CAMID)), new(defaultValue: cam.Id));
             CAMName = new UIPropertyC<string>(
                 UID(nameof(CAMName)),
-                new(value: Resources.GetString("SettingsCAMFolder", cam.DisplayName)));
+                new(defaultValue: Resources.GetString("SettingsCAMFolder", cam.DisplayName)));
         }
 
         public IRelayCommand SelectCAMFolderCommand { get; }

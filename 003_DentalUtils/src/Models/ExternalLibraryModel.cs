@@ -48,10 +48,10 @@ public class ExternalLibraryModel: PropertyChangedBase
 		{
 		DisplayName = new UIPropertyC<String>(UID());
 		LibraryPath = new UIPropertyC<String>(UID(),
-			new UIPropertyCA<String>(OnChanged: (enforce, self) =>
+			new UIPropertyCA<String>(callback: (enforce, self) =>
 				IsDirty.Set(true, false, true, true)));
 		UseInternalLibrary = new AsyncUIPropertyS<bool>(UID(),
-			new AsyncUIPropertyCA<bool>(OnChangedAsync: async (enforce, self) =>
+			new AsyncUIPropertyCA<bool>(callback: async (enforce, self) =>
 				{
 				// If unselected override and no path set, ask for user input.
 				if (!self.Value && String.IsNullOrWhiteSpace(LibraryPath.Value))
@@ -68,7 +68,7 @@ public class ExternalLibraryModel: PropertyChangedBase
 		SelectLibraryFolderCommand = new AsyncRelayCommand(RCCA(), SelectLibraryFolderImplAsync);
 
 		DefaultLibraryPath = new AsyncUIPropertyC<string>(UID(),
-			new AsyncUIPropertyCA<string>(OnChangedAsync: async (enforce, self) =>
+			new AsyncUIPropertyCA<string>(callback: async (enforce, self) =>
 				{
 				// Early stop is enough here: only Invalid versus not Invalid matters.
 				Boolean present = await LibraryValid(self.Value, true) != ELibraryValid.Invalid;

@@ -18,15 +18,15 @@ public class MailTemplate : MVVM.PropertyChangedBase
     }
 
     /// <summary>
-    /// force: true makes the values apply even when they match the current ones, so both properties
+    /// enforce: true makes the values apply even when they match the current ones, so both properties
     /// are always set.
     /// </summary>
     public MailTemplate(string subject, string body)
     {
         Subject = new UIPropertyC<string>(UID(nameof(Subject)));
-        Subject.Set(subject, force: true);
+        Subject.Set(subject, enforce: true);
 
         Body = new UIPropertyC<string>(UID(nameof(Body)));
-        Body.Set(body, force: true);
+        Body.Set(body, enforce: true);
     }
 }

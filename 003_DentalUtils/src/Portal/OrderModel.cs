@@ -50,7 +50,7 @@ namespace Dental.Utils.Portal
             Name = new UIPropertyC<string>(UID(nameof(Name)), UIAutoCompute.Get(FileName, ComputeName), false);
 
             ChargeNumber = new UIPropertyC<string>(UID(nameof(ChargeNumber)), 
-                                                   new UIPropertyCA<string>(dependants: (enforce, self) =>
+                                                   new UIPropertyCA<string>(callback: (enforce, self) =>
                                                    {
                                                        // A null ChargeNumber means "no charge number", so
                                                        // NoChargeNumber mirrors it. An empty string is not
@@ -58,7 +58,7 @@ namespace Dental.Utils.Portal
                                                        NoChargeNumber.Set(self.Value == null, enforce: false, touch: true, enforceNotify: true);
                                                    }), javascriptUpdates: false);
             NoChargeNumber = new UIPropertyS<bool>(UID(nameof(NoChargeNumber)),
-                                                   new UIPropertyCA<bool>(dependants: (enforce, self) =>
+                                                   new UIPropertyCA<bool>(callback: (enforce, self) =>
                                                    {
                                                        // Ticking NoChargeNumber clears ChargeNumber to
                                                        // null. Unticking it keeps any existing value, or

@@ -32,13 +32,13 @@ namespace Dental.Utils.Portal
 		{
 			Deleted = new(UID(nameof(Deleted)));
 			ProjectID = new(UID(nameof(ProjectID)));
-			ProjectName = new(UID(nameof(ProjectName)), required: false);
+			ProjectName = new(UID(nameof(ProjectName)), javascriptUpdates: false);
 			CheckedOutByID = new(UID(nameof(CheckedOutByID)));
 			// True exactly when CheckedOutByID holds a value; clearing the ID is what releases the
 			// check-out.
 			IsCheckedOut = new(UID(nameof(IsCheckedOut)), UIAutoCompute.Get(CheckedOutByID,
 				new Func<Guid?,bool>((a) => a is not null)));
-			CheckedOutBy = new(UID(nameof(CheckedOutBy)), required: false);
+			CheckedOutBy = new(UID(nameof(CheckedOutBy)), javascriptUpdates: false);
 			OrderID = new(UID(nameof(OrderID)));
 			GroupID = new(UID(nameof(GroupID)));
 			OrderType = new(UID(nameof(OrderType)));
@@ -55,12 +55,12 @@ namespace Dental.Utils.Portal
 			CreatedLocal = new(UID(nameof(CreatedLocal)), UIAutoCompute.Get(CreatedUTC, new Func<DateTime,DateTime>((a) => a.ToLocalTime())));
 			ModifiedUTC = new(UID(nameof(ModifiedUTC)));
 			ModifiedLocal = new(UID(nameof(ModifiedLocal)), UIAutoCompute.Get(ModifiedUTC, new Func<DateTime,DateTime>((a) => a.ToLocalTime())));
-			CreatedBy = new(UID(nameof(CreatedBy)), required: false);
+			CreatedBy = new(UID(nameof(CreatedBy)), javascriptUpdates: false);
 			// Null, empty or whitespace names fall back to the localized "Unknown" text, or
 			// "(Unknown)" if the resource is missing.
-			CreatedByOrUnknown = new(UID(nameof(CreatedByOrUnknown)), UIAutoCompute.Get(CreatedBy, new Func<string,string>((a) => string.IsNullOrWhiteSpace(a) ? Resources.GetStringOrDefault("Unknown", "(Unknown)") : a)), required: false);
-			ModifiedBy = new(UID(nameof(ModifiedBy)), required: false);
-			ModifiedByOrUnknown = new(UID(nameof(ModifiedByOrUnknown)), UIAutoCompute.Get(ModifiedBy, new Func<string,string>((a) => string.IsNullOrWhiteSpace(a) ? Resources.GetStringOrDefault("Unknown", "(Unknown)") : a)), required: false);
+			CreatedByOrUnknown = new(UID(nameof(CreatedByOrUnknown)), UIAutoCompute.Get(CreatedBy, new Func<string,string>((a) => string.IsNullOrWhiteSpace(a) ? Resources.GetStringOrDefault("Unknown", "(Unknown)") : a)), javascriptUpdates: false);
+			ModifiedBy = new(UID(nameof(ModifiedBy)), javascriptUpdates: false);
+			ModifiedByOrUnknown = new(UID(nameof(ModifiedByOrUnknown)), UIAutoCompute.Get(ModifiedBy, new Func<string,string>((a) => string.IsNullOrWhiteSpace(a) ? Resources.GetStringOrDefault("Unknown", "(Unknown)") : a)), javascriptUpdates: false);
 
 			// The watcher must wrap the same SharingInformation instance; replacing the collection
 			// would leave IsShared tracking the old one.
@@ -68,7 +68,7 @@ namespace Dental.Utils.Portal
 			IsShared = new(UID(nameof(IsShared)), UIAutoCompute.Get(sharingInformationWatcher.ContainsItems));
 
 			// Changes to TagString also raise a change for Tags, so bindings to the array refresh.
-			TagString = new(UID(nameof(TagString)), new UIPropertyCA<string>(null, null, new[] { nameof(Tags) }, null), required: false);
+			TagString = new(UID(nameof(TagString)), new UIPropertyCA<string>(null, null, new[] { nameof(Tags) }, null), javascriptUpdates: false);
 			// Only OrderStateID triggers a recompute; OrderType and GroupID are read at evaluation
 			// time, so changing them alone leaves the result stale.
 			CanUnshareProject = new(UID(nameof(CanUnshareProject)), UIAutoCompute.Get(OrderStateID,

@@ -26,15 +26,15 @@ namespace Dental.Utils.Portal
 		public ProjectFile ()
 		{
 			ID = new(UID(nameof(ID)));
-			FileName = new(UID(nameof(FileName)), required: false);
+			FileName = new(UID(nameof(FileName)), javascriptUpdates: false);
 			FileSize = new(UID(nameof(FileSize)));
-			ContentType = new(UID(nameof(ContentType)), required: false);
+			ContentType = new(UID(nameof(ContentType)), javascriptUpdates: false);
 			// Empty or null names are never high priority; the extension match ignores case, so
 			// ".ABC" matches ".abc".
 			HighPriority = new(UID(nameof(HighPriority)), UIAutoCompute.Get(FileName, new Func<string,bool>((a) => !string.IsNullOrEmpty(a) && HighPriorityFiles.Any((ext) => a.EndsWith(ext, StringComparison.InvariantCultureIgnoreCase)))));
-			Hash = new(UID(nameof(Hash)), required: false);
-			Folder = new(UID(nameof(Folder)), required: false);
-			TagString = new(UID(nameof(TagString)), new UIPropertyCA<string>(null, null, new[] { nameof(Tags) }, null), required: false);
+			Hash = new(UID(nameof(Hash)), javascriptUpdates: false);
+			Folder = new(UID(nameof(Folder)), javascriptUpdates: false);
+			TagString = new(UID(nameof(TagString)), new UIPropertyCA<string>(null, null, new[] { nameof(Tags) }, null), javascriptUpdates: false);
 		}
 
 		[JsonProperty]

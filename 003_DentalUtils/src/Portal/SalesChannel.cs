@@ -32,10 +32,10 @@ namespace Dental.Utils.Portal
 
 			Deleted = new(UID(nameof(Deleted)));
 			ID = new(UID(nameof(ID)));
-			Name = new(UID(nameof(Name)), required: false);
-			Pricelist = new(UID(nameof(Pricelist)), required: false);
-			Address = new(UID(nameof(Address)), required: false);
-			Initials = new(UID(nameof(Initials)), UIAutoCompute.Get(Name, new Func<string,string>(ComputeInitials)), required: false);
+			Name = new(UID(nameof(Name)), javascriptUpdates: false);
+			Pricelist = new(UID(nameof(Pricelist)), javascriptUpdates: false);
+			Address = new(UID(nameof(Address)), javascriptUpdates: false);
+			Initials = new(UID(nameof(Initials)), UIAutoCompute.Get(Name, new Func<string,string>(ComputeInitials)), javascriptUpdates: false);
 			// Defaults to true, so prices show unless a channel turns them off.
 			ShowPrices = new(UID(nameof(ShowPrices)), new UIPropertyCA<bool>(null, true, null, null));
 		}

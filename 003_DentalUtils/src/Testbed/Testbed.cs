@@ -38,7 +38,7 @@ namespace Dental.Utils.Testbed
         private static void TestTuples(Tuple<string, string>[] ts)
         {
             // All test sets share the first column as material names and the second as colours.
-            string CommonRoot = Core.Extensions.GetCommonRoot(ts.Select(t => t.Item1).ToArray());
+            string CommonRoot = Extensions.GetCommonRoot(ts.Select(t => t.Item1).ToArray());
             RunningLog.Instance.WriteLine("Suffixing test");
             foreach (var t in ts)
             {
@@ -282,11 +282,11 @@ namespace Dental.Utils.Testbed
         {
             // Inputs cover no number, a number without a space, numbers with a space, and trailing
             // text after the number.
-            _ = Core.Extensions.PatchName("New file");
-            _ = Core.Extensions.PatchName("New file(2)");
-            _ = Core.Extensions.PatchName("New file (2)");
-            _ = Core.Extensions.PatchName("New file (3)");
-            _ = Core.Extensions.PatchName("New file (3) x");
+            _ = Extensions.PatchName("New file");
+            _ = Extensions.PatchName("New file(2)");
+            _ = Extensions.PatchName("New file (2)");
+            _ = Extensions.PatchName("New file (3)");
+            _ = Extensions.PatchName("New file (3) x");
         }
 
         private async static Task ImageTestAsync()

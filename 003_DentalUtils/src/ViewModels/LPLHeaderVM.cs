@@ -70,10 +70,10 @@ public class LPLHeaderVM : PropertyChangedBase, IDirectSearchable
 		DownloadProgress = new UIPropertyN<float>(UID("DownloadProgress"));
 		// Null download progress is shown as 0 so the progress bar always has a number.
 		CastProgress = new UIPropertyS<double>(UID("CastProgress"), UIAutoCompute.Get<double, float?>((IPropertyByType<float?>)DownloadProgress, (Func<float?, double>)((float? dp) => dp.GetValueOrDefault())));
-		DisplayName = new UIPropertyC<string>(UID("DisplayName"), null, notNull: false);
+		DisplayName = new UIPropertyC<string>(UID("DisplayName"), null, javascriptUpdates: false);
 		Type = new Property<string>();
 		Version = new Property<Version>();
-		SVersion = new UIPropertyC<string>(UID("SVersion"), UIAutoCompute.Get<string, Version>((IPropertyByType<Version>)Version, (Func<Version, string>)((Version v) => (v ?? new Version()).ToString())), notNull: false);
+		SVersion = new UIPropertyC<string>(UID("SVersion"), UIAutoCompute.Get<string, Version>((IPropertyByType<Version>)Version, (Func<Version, string>)((Version v) => (v ?? new Version()).ToString())), javascriptUpdates: false);
 		SupportedModes = new PropertyA<EAppMode>();
 		// Resource key picks a suffix: _PRS when several modes include PRS, _TRX when TRX or
 		// TRXPlus is present, otherwise just DisplayType_ plus the type.
@@ -85,7 +85,7 @@ public class LPLHeaderVM : PropertyChangedBase, IDirectSearchable
 				name = RemoteCacheDataService.Instance.Mangle(name);
 			}
 			return name;
-		}), notNull: false);
+		}), javascriptUpdates: false);
 		LicensedModuleName = new Property<string>();
 		ContentSize = new Property<long>();
 		// Needs three times the content size free; unknown free space counts as enough. Example:
@@ -107,7 +107,7 @@ public class LPLHeaderVM : PropertyChangedBase, IDirectSearchable
 		// Missing license is reported before missing space. The space figure is content size times
 		// three in MB, e.g. 104857600 bytes gives 300. An unparsable module name falls back to the
 		// current app mode.
-		ProblemDescription = new UIPropertyC<string>(UID("ProblemDescription"), UIAutoCompute.Get<string, bool, string, bool, long, EAppMode>((IPropertyByType<bool>)_hasLicense, (IPropertyByType<string>)LicensedModuleName, (IPropertyByType<bool>)_hasSpace, (IPropertyByType<long>)ContentSize, Resources.AppModeProperty, (Func<bool, string, bool, long, EAppMode, string>)((bool a, string b, bool c, long d, EAppMode e) => a ? ((!c) ? Resources.GetString("Package_CannotInstall_NoSpace", d * 3 / 1024 / 1024) : null) : Resources.GetString("Package_CannotInstall_NoLicense", Extensions.GetDisplayName<EAppMode>(Conversions.AsEnum<EAppMode>(b) ?? e)))), notNull: false);
+		ProblemDescription = new UIPropertyC<string>(UID("ProblemDescription"), UIAutoCompute.Get<string, bool, string, bool, long, EAppMode>((IPropertyByType<bool>)_hasLicense, (IPropertyByType<string>)LicensedModuleName, (IPropertyByType<bool>)_hasSpace, (IPropertyByType<long>)ContentSize, Resources.AppModeProperty, (Func<bool, string, bool, long, EAppMode, string>)((bool a, string b, bool c, long d, EAppMode e) => a ? ((!c) ? Resources.GetString("Package_CannotInstall_NoSpace", d * 3 / 1024 / 1024) : null) : Resources.GetString("Package_CannotInstall_NoLicense", Extensions.GetDisplayName<EAppMode>(Conversions.AsEnum<EAppMode>(b) ?? e)))), javascriptUpdates: false);
 		Legacy = new UIPropertyS<bool>(UID("Legacy"));
 		InstallCmd = new AsyncRelayCommand(RCCA("InstallCmd"), new AsyncRelayCommand.CA(executeAsyncSelfProgress: true, CanInstall), InstallImplAsync);
 		// Registers the plain properties with this object, the ones not created with a UID.
@@ -144,7 +144,7 @@ public class LPLHeaderVM : PropertyChangedBase, IDirectSearchable
 		{
 			// Marks the cache as being modified for the whole install; the outer finally clears it
 			// even when the temp folder is missing or the install throws.
-			LocalCacheDataService.Instance.Modifying.Set(newValue: true);
+			LocalCacheDataService.Instance.Modifying.Set(value: true);
 			LTSFolder tmp = await DataStorage.TemporaryFolder.GetLTSAsync();
 			if (tmp != null)
 			{
@@ -154,7 +154,7 @@ public class LPLHeaderVM : PropertyChangedBase, IDirectSearchable
 				{
 					try
 					{
-						Progress.Set(newValue: true);
+						Progress.Set(value: true);
 						LPLHeader lPLHeader = new LPLHeader();
 						lPLHeader.DisplayName.Set(DisplayName.Value);
 						lPLHeader.Type.Set(Type.Value);
@@ -166,7 +166,7 @@ public class LPLHeaderVM : PropertyChangedBase, IDirectSearchable
 					}
 					finally
 					{
-						Progress.Set(newValue: false);
+						Progress.Set(value: false);
 						DownloadProgress.Set(null);
 						// Progress is reset and the download folder deleted whether the install
 						// succeeds or fails.
@@ -177,7 +177,7 @@ public class LPLHeaderVM : PropertyChangedBase, IDirectSearchable
 		}
 		finally
 		{
-			LocalCacheDataService.Instance.Modifying.Set(newValue: false);
+			LocalCacheDataService.Instance.Modifying.Set(value: false);
 		}
 	}
 }

@@ -54,10 +54,10 @@ public class LocalCachePackage : PropertyChangedBase, IDirectSearchable, ILPLPac
 		Folder = folder;
 		File = file;
 		Type = new Property<string>();
-		DisplayName = new UIPropertyC<string>(UID("DisplayName"), null, notify: false);
+		DisplayName = new UIPropertyC<string>(UID("DisplayName"), null, javascriptUpdates: false);
 		Version = new Property<Version>();
 		// A null version shows as the default Version, so SVersion is never null.
-		SVersion = new UIPropertyC<string>(UID("SVersion"), UIAutoCompute.Get(Version, (Version v) => (v ?? new Version()).ToString()), notify: false);
+		SVersion = new UIPropertyC<string>(UID("SVersion"), UIAutoCompute.Get(Version, (Version v) => (v ?? new Version()).ToString()), javascriptUpdates: false);
 		UninstallCmd = new AsyncRelayCommand(RCCA("UninstallCmd"), new AsyncRelayCommand.CA(true, LocalCacheDataService.Instance.CanModify), UninstallImplAsync);
 		SupportedModes = new PropertyA<EAppMode>();
 		// PRS wins only when more than one mode is listed; otherwise any TRX or TRX3D mode picks
@@ -84,10 +84,10 @@ public class LocalCachePackage : PropertyChangedBase, IDirectSearchable, ILPLPac
 				name = RemoteCacheDataService.Instance.Mangle(name);
 			}
 			return name;
-		}), notify: false);
+		}), javascriptUpdates: false);
 		// When the module name does not parse as an app mode, the current app mode is named in the
 		// message instead.
-		ProblemDescription = new UIPropertyC<string>(UID("ProblemDescription"), UIAutoCompute.Get(CanUse, LicensedModuleName, Resources.AppModeProperty, (bool a, string b, EAppMode c) => a ? null : Resources.GetString("Package_CannotUse", Extensions.GetDisplayName(Conversions.AsEnum<EAppMode>(b) ?? c))), notify: false);
+		ProblemDescription = new UIPropertyC<string>(UID("ProblemDescription"), UIAutoCompute.Get(CanUse, LicensedModuleName, Resources.AppModeProperty, (bool a, string b, EAppMode c) => a ? null : Resources.GetString("Package_CannotUse", Extensions.GetDisplayName(Conversions.AsEnum<EAppMode>(b) ?? c))), javascriptUpdates: false);
 		AttachProperties(Type, DisplayType, Version, SupportedModes, PreInstalled, LicensedModuleName);
 	}
 
@@ -98,7 +98,7 @@ public class LocalCachePackage : PropertyChangedBase, IDirectSearchable, ILPLPac
 		{
 			// Modifying stays set from before the dialog until the finally block, so a declined
 			// dialog also clears it.
-			local.Modifying.Set(newValue: true);
+			local.Modifying.Set(value: true);
 			if (await MessageBox.ShowYesNoWithTitleAsync(Resources.GetString("UninstallPackage_Dialog", DisplayType.Value, MangledName.Value, SVersion.Value)) == EDialogResult.No)
 			{
 				return;
@@ -109,7 +109,7 @@ public class LocalCachePackage : PropertyChangedBase, IDirectSearchable, ILPLPac
 		}
 		finally
 		{
-			local.Modifying.Set(newValue: false);
+			local.Modifying.Set(value: false);
 		}
 	}
 

@@ -42,8 +42,8 @@ public abstract class LoginViewModel : ValidationBase
 
 	public LoginViewModel()
 	{
-		Email = new UIPropertyC<string>(UID("Email"), null, notNull: false);
-		Password = new UIPropertyC<string>(UID("Password"), null, notNull: false);
+		Email = new UIPropertyC<string>(UID("Email"), null, javascriptUpdates: false);
+		Password = new UIPropertyC<string>(UID("Password"), null, javascriptUpdates: false);
 		ShowProgress = new UIPropertyS<bool>(UID("ShowProgress"));
 		// Login stays disabled until both fields hold a non-blank value; whitespace-only input
 		// counts as empty.

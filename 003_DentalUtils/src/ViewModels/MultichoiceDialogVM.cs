@@ -21,8 +21,8 @@ public class MultichoiceDialogVM : ContentBoxViewModelBase
 	public MultichoiceDialogVM()
 	{
 		// Selection is tied to the Options collection as its index source.
-		SelectedOption = new UIPropertyC<string>(UID("SelectedOption"), new UIPropertyCA<string>(null, null, null, new IndexedOn<string>(() => Options)), notNull: false);
-		Question = new UIPropertyC<string>(UID("Question"), null, notNull: false);
+		SelectedOption = new UIPropertyC<string>(UID("SelectedOption"), new UIPropertyCA<string>(null, null, null, new IndexedOn<string>(() => Options)), javascriptUpdates: false);
+		Question = new UIPropertyC<string>(UID("Question"), null, javascriptUpdates: false);
 	}
 
 	public void SetOptions(IEnumerable<string> options)

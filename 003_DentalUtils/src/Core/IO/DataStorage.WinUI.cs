@@ -1739,9 +1739,9 @@ namespace Dental.Utils.Core.IO
 			return answer;
 		}
 
-		public static async Task<ProjectFile> AsProjectFileAsync(this LTSFile @this, string contentType, string tag, bool withHash = true)
+		public static async Task<Portal.ProjectFile> AsProjectFileAsync(this LTSFile @this, string contentType, string tag, bool withHash = true)
 		{
-			ProjectFile p = new ProjectFile();
+			Portal.ProjectFile p = new Portal.ProjectFile();
 			p.ContentType.Set(contentType);
 			p.TagString.Set(tag);
 			// The fallback name is used only when the file is null. The hash branch reads a null
@@ -1795,9 +1795,9 @@ namespace Dental.Utils.Core.IO
 			}
 		}
 
-		public static async Task<List<ProjectFile>> GetFilesInFolder(this LTSFolder projectFolder, string relativePath, string tagPrefix)
+		public static async Task<List<Portal.ProjectFile>> GetFilesInFolder(this LTSFolder projectFolder, string relativePath, string tagPrefix)
 		{
-			List<ProjectFile> fileInfos = new List<ProjectFile>();
+			List<Portal.ProjectFile> fileInfos = new List<Portal.ProjectFile>();
 			string tag = tagPrefix + relativePath;
 			string historyFolder = Legacy.CombinePaths(projectFolder.Path, relativePath);
 			LTSFolder folder;
@@ -1820,7 +1820,7 @@ namespace Dental.Utils.Core.IO
 			{
 				foreach (LTSFile histFile in files)
 				{
-					ProjectFile fileInfo = await histFile.AsProjectFileAsync("application/history", tag, withHash: false);
+					Portal.ProjectFile fileInfo = await histFile.AsProjectFileAsync("application/history", tag, withHash: false);
 					fileInfo.Folder.Set(relativePath);
 					fileInfos.Add(fileInfo);
 				}

@@ -122,17 +122,6 @@ public class IOFuncMapImplementation: IOFuncMap
     });
 
     /// <summary>
-    /// The helper takes the encoding by name: "utf8", "utf16le" or "utf16be", each written with a
-    /// byte order mark.
-    /// </summary>
-    private static string EncodingName(UnicodeEncoding encoding) => encoding switch
-    {
-        UnicodeEncoding.Utf16LE => "utf16le",
-        UnicodeEncoding.Utf16BE => "utf16be",
-        _ => "utf8",
-    };
-
-    /// <summary>
     /// With a suffix the zero-length file is made beside the file, e.g. "a.stl" and ".printed" give
     /// "a.stl.printed"; without one the file itself is truncated.
     /// </summary>
@@ -155,16 +144,16 @@ public class IOFuncMapImplementation: IOFuncMap
         => TemplateCastAsync<byte[]>(() => BackgroundProcess.Implementations.PreviewBinaryFile(@this.Path, position, length));
 
     public override Task WriteFileRawAsync(LTSFile @this, string content, UnicodeEncoding encoding)
-        => TemplateAsync(() => BackgroundProcess.Implementations.WriteTextFile(@this.Path, content, EncodingName(encoding)));
+        => TemplateAsync(() => BackgroundProcess.Implementations.WriteTextFile(@this.Path, content, encoding.SetEncoding()));
 
     public override Task AppendFileRawAsync(LTSFile @this, string content, UnicodeEncoding encoding)
-        => TemplateAsync(() => BackgroundProcess.Implementations.AppendTextFile(@this.Path, content, EncodingName(encoding)));
+        => TemplateAsync(() => BackgroundProcess.Implementations.AppendTextFile(@this.Path, content, encoding.SetEncoding()));
 
     /// <summary>
     /// A missing file gives null.
     /// </summary>
     public override Task<string> ReadAsTextRawAsync(LTSFile @this, UnicodeEncoding encoding)
-        => TemplateCastAsync<string>(() => BackgroundProcess.Implementations.ReadTextFile(@this.Path, EncodingName(encoding)));
+        => TemplateCastAsync<string>(() => BackgroundProcess.Implementations.ReadTextFile(@this.Path, encoding.SetEncoding()));
 
     /// <summary>
     /// True when the file exists in the folder and holds at least one byte.

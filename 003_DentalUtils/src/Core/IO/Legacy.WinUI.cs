@@ -1,3 +1,4 @@
+using static Dental.Utils.Core.Constants;
 using System;
 using System.Collections.Generic;
 using System.IO;

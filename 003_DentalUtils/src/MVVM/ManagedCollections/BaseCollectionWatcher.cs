@@ -46,7 +46,7 @@ public class BaseCollectionWatcher<T, TEvent> : PropertyChangedBase where TEvent
 	public Property<bool> Contains(T item)
 	{
 		if (!_contains.Value.ContainsKey(item))
-			_contains.Value.Add(item, new Property<bool>(new PropertyCA<bool>(value: _collection.Contains(item))));
+			_contains.Value.Add(item, new Property<bool>(new PropertyCA<bool>(defaultValue: _collection.Contains(item))));
 		return _contains.Value[item];
 	}
 
@@ -74,19 +74,19 @@ public class BaseCollectionWatcher<T, TEvent> : PropertyChangedBase where TEvent
 		// Each summary property is built on first access and seeded from the current count. Update
 		// only refreshes the ones already created, so unused summaries cost nothing.
 		_isEmpty = new Lazy<UIPropertyS<bool>>(() => new UIPropertyS<bool>(UID("Empty"), 
-		                                                                   new UIPropertyCA<bool>(value: _collection.Count == 0)),
+		                                                                   new UIPropertyCA<bool>(defaultValue: _collection.Count == 0)),
 		                                       true);
 
 		_containsItems = new Lazy<UIPropertyS<bool>>(() => new UIPropertyS<bool>(UID("ContainsItems"), 
-		                                                                         new UIPropertyCA<bool>(value: _collection.Count > 0)),
+		                                                                         new UIPropertyCA<bool>(defaultValue: _collection.Count > 0)),
 		                                             true);
 
 		_itemCount = new Lazy<UIPropertyS<int>>(() => new UIPropertyS<int>(UID("Count"), 
-		                                                                   new UIPropertyCA<int>(value: _collection.Count)),
+		                                                                   new UIPropertyCA<int>(defaultValue: _collection.Count)),
 		                                        true);
 
 		_containsMultipleItems = new Lazy<UIPropertyS<bool>>(() => new UIPropertyS<bool>(UID("ContainsMultipleItems"),
-		                                                                                 new UIPropertyCA<bool>(value: _collection.Count > 1)),
+		                                                                                 new UIPropertyCA<bool>(defaultValue: _collection.Count > 1)),
 		                                                     true);
 
 		// The event must be assigned before binding so Update can run. The no-wait execution

@@ -58,7 +58,7 @@ namespace Dental.Utils.MVVM.ManagedCollections
                         return;
                     var asc = parts[1] == "A";
                     var value = $"{parts[0]}:{(asc ? 'A' : 'D')}";
-                    Sorting.Set(value, force: false, true, true);
+                    Sorting.Set(value, enforce: false, true, true);
                 }
             }
         }
@@ -103,7 +103,7 @@ namespace Dental.Utils.MVVM.ManagedCollections
 
         protected override void ProcessItemsCore(CancellationToken ct)
         {
-            Args.InFiltering?.Set(true, force: false, true, true);
+            Args.InFiltering?.Set(true, enforce: false, true, true);
 
             IEnumerable<T> input = _source.ToList();
             IOrderedEnumerable<T> output = null;
@@ -174,10 +174,10 @@ namespace Dental.Utils.MVVM.ManagedCollections
             if (Args.Limit is { } limit && ssource.Count > limit)
             {
                 ssource = ssource.Take(limit).ToList();
-                Args.Limited?.Set(true, force: false, true, true);
+                Args.Limited?.Set(true, enforce: false, true, true);
             }
             else
-                Args.Limited?.Set(false, force: false, true, true);
+                Args.Limited?.Set(false, enforce: false, true, true);
 
             SetupItemBindings(ssource);
 
@@ -186,7 +186,7 @@ namespace Dental.Utils.MVVM.ManagedCollections
             // collection.
             Args.Sync(ssource, Result.UI);
             // If the run is cancelled or throws, InFiltering stays true.
-            Args.InFiltering?.Set(false, force: false, true, true);
+            Args.InFiltering?.Set(false, enforce: false, true, true);
 
             ct.ThrowIfCancellationRequested();
         }
@@ -204,7 +204,7 @@ namespace Dental.Utils.MVVM.ManagedCollections
         {
             Args.Sorting.Set(
                 value,
-                force: false,
+                enforce: false,
                 true, true);
 
             var tag = Args.SettingsTag;

@@ -27,7 +27,10 @@ namespace Dental.Utils.MVVM.ManagedProperties
             Initialize(overridden);
         }
         
-        [Obsolete("The property must be asynchronous too.", true)]
+        /// <summary>
+        /// A plain null (no arguments) lands here too and makes an ordinary property.
+        /// </summary>
+        [Obsolete("The property must be asynchronous too.")]
         public Property(AsyncPropertyCA<T> a)
             : this((PropertyCA<T>?)null, false)
         {

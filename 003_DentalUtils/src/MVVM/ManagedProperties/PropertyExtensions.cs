@@ -9,6 +9,13 @@ namespace Dental.Utils.MVVM.ManagedProperties
     public static class PropertyExtensions
     {
         /// <summary>
+        /// Makes dependent refresh (and notify its owner) whenever p changes.
+        /// </summary>
+        public static void AddDependentProperty(this IProperty p, IProperty dependent) => p.Dependencies.Add(dependent);
+
+        public static void RemoveDependentProperty(this IProperty p, IProperty dependent) => p.Dependencies.Remove(dependent);
+
+        /// <summary>
         /// Reference-equal arrays, including both null, are equal. One null is never equal to a
         /// non-null array. Otherwise the arrays are compared element by element with the default
         /// comparer, so {1,2} equals {1,2}.

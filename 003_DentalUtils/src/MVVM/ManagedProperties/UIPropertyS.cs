@@ -13,9 +13,13 @@ namespace Dental.Utils.MVVM.ManagedProperties
             Initialize(false);
         }
 
-        [Obsolete("The property must be asynchronous too.", true)]
+        /// <summary>
+        /// Asynchronous arguments belong to the asynchronous property; a plain null (no arguments)
+        /// also lands here and makes an ordinary property.
+        /// </summary>
+        [Obsolete("The property must be asynchronous too.")]
         public UIPropertyS(UniqueID a, AsyncUIPropertyCA<T> __)
-            : base(default, default, default, true)
+            : this(a, (UIPropertyCA<T>)__)
         {
         }
 

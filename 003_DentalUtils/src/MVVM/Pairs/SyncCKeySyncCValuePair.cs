@@ -11,8 +11,8 @@ public class SyncCKeySyncCValuePair<TKey, TValue>
     /// Convenience overload that wraps plain key and value in default constructor arguments.
     /// </summary>
     public SyncCKeySyncCValuePair(TKey key, TValue value)
-        : this(new UIPropertyCA<TKey>(key: key),
-               new UIPropertyCA<TValue>(key: value)) { }
+        : this(new UIPropertyCA<TKey>(defaultValue: key),
+               new UIPropertyCA<TValue>(defaultValue: value)) { }
     public SyncCKeySyncCValuePair(
         UIPropertyCA<TKey> keyCA,
         UIPropertyCA<TValue> valueCA)

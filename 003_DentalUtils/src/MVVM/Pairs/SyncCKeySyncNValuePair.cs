@@ -11,8 +11,8 @@ public class SyncCKeySyncNValuePair<TKey, TValue>
     /// Takes a non-null TValue, which converts to TValue? here; null needs the other constructor.
     /// </summary>
     public SyncCKeySyncNValuePair(TKey key, TValue value)
-        : this(new UIPropertyCA<TKey>(key: key),
-               new UIPropertyCA<TValue?>(key: value)) { }
+        : this(new UIPropertyCA<TKey>(defaultValue: key),
+               new UIPropertyCA<TValue?>(defaultValue: value)) { }
     public SyncCKeySyncNValuePair(
         UIPropertyCA<TKey> keyCA,
         UIPropertyCA<TValue?> valueCA)

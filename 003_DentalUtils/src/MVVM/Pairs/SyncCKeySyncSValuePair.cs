@@ -11,8 +11,8 @@ public class SyncCKeySyncSValuePair<TKey, TValue>
     /// Wraps plain key and value in default constructor arguments.
     /// </summary>
     public SyncCKeySyncSValuePair(TKey key, TValue value)
-        : this(new UIPropertyCA<TKey>(key: key),
-               new UIPropertyCA<TValue>(key: value)) { }
+        : this(new UIPropertyCA<TKey>(defaultValue: key),
+               new UIPropertyCA<TValue>(defaultValue: value)) { }
     public SyncCKeySyncSValuePair(
         UIPropertyCA<TKey> keyCA,
         UIPropertyCA<TValue> valueCA)

@@ -11,8 +11,8 @@ public class SyncNKeySyncCValuePair<TKey, TValue>
     /// Accepts a null key because the parameter is TKey?.
     /// </summary>
     public SyncNKeySyncCValuePair(TKey? key, TValue value)
-        : this(new UIPropertyCA<TKey?>(key: key),
-               new UIPropertyCA<TValue>(key: value)) { }
+        : this(new UIPropertyCA<TKey?>(defaultValue: key),
+               new UIPropertyCA<TValue>(defaultValue: value)) { }
     public SyncNKeySyncCValuePair(
         UIPropertyCA<TKey?> keyCA,
         UIPropertyCA<TValue> valueCA)

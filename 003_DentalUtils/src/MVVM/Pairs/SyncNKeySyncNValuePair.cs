@@ -11,8 +11,8 @@ public class SyncNKeySyncNValuePair<TKey, TValue>
     /// The value parameter is non-null TValue, so a null start value needs the other constructor.
     /// </summary>
     public SyncNKeySyncNValuePair(TKey? key, TValue value)
-        : this(new UIPropertyCA<TKey?>(key: key),
-               new UIPropertyCA<TValue?>(key: value)) { }
+        : this(new UIPropertyCA<TKey?>(defaultValue: key),
+               new UIPropertyCA<TValue?>(defaultValue: value)) { }
     public SyncNKeySyncNValuePair(
         UIPropertyCA<TKey?> keyCA,
         UIPropertyCA<TValue?> valueCA)

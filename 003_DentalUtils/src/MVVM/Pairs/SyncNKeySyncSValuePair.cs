@@ -11,8 +11,8 @@ public class SyncNKeySyncSValuePair<TKey, TValue>
     /// The key may be null; the value always starts with a concrete struct.
     /// </summary>
     public SyncNKeySyncSValuePair(TKey? key, TValue value)
-        : this(new UIPropertyCA<TKey?>(key: key),
-               new UIPropertyCA<TValue>(key: value)) { }
+        : this(new UIPropertyCA<TKey?>(defaultValue: key),
+               new UIPropertyCA<TValue>(defaultValue: value)) { }
     public SyncNKeySyncSValuePair(
         UIPropertyCA<TKey?> keyCA,
         UIPropertyCA<TValue> valueCA)

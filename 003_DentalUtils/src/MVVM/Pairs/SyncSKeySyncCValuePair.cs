@@ -11,8 +11,8 @@ public class SyncSKeySyncCValuePair<TKey, TValue>
     /// Wraps plain key and value in default constructor arguments.
     /// </summary>
     public SyncSKeySyncCValuePair(TKey key, TValue value)
-        : this(new UIPropertyCA<TKey>(key: key),
-               new UIPropertyCA<TValue>(key: value)) { }
+        : this(new UIPropertyCA<TKey>(defaultValue: key),
+               new UIPropertyCA<TValue>(defaultValue: value)) { }
     public SyncSKeySyncCValuePair(
         UIPropertyCA<TKey> keyCA,
         UIPropertyCA<TValue> valueCA)

@@ -11,8 +11,8 @@ public class SyncSKeySyncNValuePair<TKey, TValue>
     /// Takes non-null TValue, converted to TValue?; use the other constructor to start with null.
     /// </summary>
     public SyncSKeySyncNValuePair(TKey key, TValue value)
-        : this(new UIPropertyCA<TKey>(key: key),
-               new UIPropertyCA<TValue?>(key: value)) { }
+        : this(new UIPropertyCA<TKey>(defaultValue: key),
+               new UIPropertyCA<TValue?>(defaultValue: value)) { }
     public SyncSKeySyncNValuePair(
         UIPropertyCA<TKey> keyCA,
         UIPropertyCA<TValue?> valueCA)

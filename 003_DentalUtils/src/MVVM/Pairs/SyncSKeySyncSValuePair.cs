@@ -11,8 +11,8 @@ public class SyncSKeySyncSValuePair<TKey, TValue>
     /// Wraps plain key and value in default constructor arguments.
     /// </summary>
     public SyncSKeySyncSValuePair(TKey key, TValue value)
-        : this(new UIPropertyCA<TKey>(key: key),
-               new UIPropertyCA<TValue>(key: value)) { }
+        : this(new UIPropertyCA<TKey>(defaultValue: key),
+               new UIPropertyCA<TValue>(defaultValue: value)) { }
     public SyncSKeySyncSValuePair(
         UIPropertyCA<TKey> keyCA,
         UIPropertyCA<TValue> valueCA)

@@ -168,26 +168,26 @@ namespace Dental.Utils.MVVM.ManagedProperties.Chains.Multi
             Property<T>.OnChangedEx callback) =>
             new([p1, p2], validator: (T value, PropertyBase<T> self) => {
                 return GetV(p2, self, value);
-            }, callbackEx: callback);
+            }, callback: callback);
 
         public static MultiChainImpl<T> Get<T, T1, T2>(Func<IPropertyByType<T1>> p1, Func<IPropertyByType<T2>> p2,
             Func<ISyncPropertyByType<T>> p3, Property<T>.OnChangedEx callback) =>
             new([p1, p2, p3], validator: (T value, PropertyBase<T> self) => {
                 return GetV(p3, self, value);
-            }, callbackEx: callback);
+            }, callback: callback);
 
         public static MultiChainImpl<T> Get<T, T1, T2, T3>(Func<IPropertyByType<T1>> p1, Func<IPropertyByType<T2>> p2,
             Func<IPropertyByType<T3>> p3, Func<ISyncPropertyByType<T>> p4, Property<T>.OnChangedEx callback) =>
             new([p1, p2, p3, p4], validator: (T value, PropertyBase<T> self) => {
                 return GetV(p4, self, value);
-            }, callbackEx: callback);
+            }, callback: callback);
 
         public static MultiChainImpl<T> Get<T, T1, T2, T3, T4>(Func<IPropertyByType<T1>> p1, Func<IPropertyByType<T2>> p2,
             Func<IPropertyByType<T3>> p3, Func<IPropertyByType<T4>> p4, Func<ISyncPropertyByType<T>> p5,
             Property<T>.OnChangedEx callback) => new(
             [p1, p2, p3, p4, p5], validator: (T value, PropertyBase<T> self) => {
                 return GetV(p5, self, value);
-            }, callbackEx: callback);
+            }, callback: callback);
 
         public static MultiChainImpl<T> Get<T, T1, T2, T3, T4, T5>(Func<IPropertyByType<T1>> p1,
             Func<IPropertyByType<T2>> p2,
@@ -195,14 +195,14 @@ namespace Dental.Utils.MVVM.ManagedProperties.Chains.Multi
             Func<ISyncPropertyByType<T>> p6, Property<T>.OnChangedEx callback) =>
             new([p1, p2, p3, p4, p5, p6], validator: (T value, PropertyBase<T> self) => {
                 return GetV(p6, self, value);
-            }, callbackEx: callback);
+            }, callback: callback);
 
         public static MultiChainImpl<T> Get<T, T1, T2, T3, T4, T5, T6>(Func<IPropertyByType<T1>> p1, Func<IPropertyByType<T2>> p2,
             Func<IPropertyByType<T3>> p3, Func<IPropertyByType<T4>> p4, Func<IPropertyByType<T5>> p5,
             Func<IPropertyByType<T6>> p6, Func<ISyncPropertyByType<T>> p7, Property<T>.OnChangedEx callback) => new(
             [p1, p2, p3, p4, p5, p6, p7], validator: (T value, PropertyBase<T> self) => {
                 return GetV(p7, self, value);
-            }, callbackEx: callback);
+            }, callback: callback);
 
         public static MultiChainImpl<T> Get<T, T1, T2, T3, T4, T5, T6, T7>(Func<IPropertyByType<T1>> p1,
             Func<IPropertyByType<T2>> p2,
@@ -211,6 +211,6 @@ namespace Dental.Utils.MVVM.ManagedProperties.Chains.Multi
             Func<ISyncPropertyByType<T>> p8, Property<T>.OnChangedEx callback) => new([p1, p2, p3, p4, p5, p6, p7, p8],
             validator: (T value, PropertyBase<T> self) => {
                 return GetV(p8, self, value);
-            }, callbackEx: callback);
+            }, callback: callback);
     }
 }

@@ -1,0 +1,358 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Text.RegularExpressions;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Xml;
+using System.Xml.Serialization;
+using Dental.Utils.Core;
+using Dental.Utils.Core.Async;
+using Newtonsoft.Json;
+
+namespace Dental.Utils
+{
+    /// <summary>
+    /// Helpers shared across the program: text, conversions between the program's own enums and the
+    /// Windows ones, task combinators, collection edits made on the UI thread, and safe swapping of
+    /// disposable members.
+    /// </summary>
+    public static partial class Extensions
+    {
+        #region Text
+
+        /// <summary>
+        /// The lines of the text, split at "\r\n", "\n" or "\r"; empty lines are left out, so an
+        /// empty text gives an empty list.
+        /// </summary>
+        public static List<string> SplitToLines(this string text)
+            => (text ?? string.Empty).Split(["\r\n", "\n", "\r"], StringSplitOptions.RemoveEmptyEntries).ToList();
+
+        /// <summary>The lines joined with Environment.NewLine.</summary>
+        public static string JoinToText(this IEnumerable<string> lines) => string.Join(Environment.NewLine, lines);
+
+        /// <summary>
+        /// Drops trailing zeros after the decimal separator, and the separator itself when nothing
+        /// is left after it: "1.5000" gives "1.5", "2.0000" gives "2". Text without a separator is
+        /// returned as it is.
+        /// </summary>
+        public static string TrimNumber(this string number)
+        {
+            if (string.IsNullOrEmpty(number)) return number;
+            var separator = CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator;
+            if (!number.Contains(separator)) return number;
+            return number.TrimEnd('0').TrimEnd(separator.ToCharArray());
+        }
+
+        /// <summary>
+        /// A language key in the form used for the resource folders: "de_de" or "DE-de" gives
+        /// "de-DE"; a key without region is lower-cased.
+        /// </summary>
+        public static string NormalizeLanguageKey(this string languageKey)
+        {
+            if (string.IsNullOrEmpty(languageKey)) return languageKey;
+            var parts = languageKey.Replace('_', '-').Split('-');
+            return parts.Length == 1
+                ? parts[0].ToLowerInvariant()
+                : parts[0].ToLowerInvariant() + "-" + string.Join("-", parts.Skip(1)).ToUpperInvariant();
+        }
+
+        public static string EncodeBase64(this string text) => Convert.ToBase64String(Encoding.UTF8.GetBytes(text));
+
+        public static string DecodeBase64(this string base64) => Encoding.UTF8.GetString(Convert.FromBase64String(base64));
+
+        /// <summary>
+        /// The regular expression for a file wildcard: "*" matches any run of characters, "?" one
+        /// character, everything else literally, over the whole name.
+        /// </summary>
+        public static string WildCardToRegular(string value)
+            => "^" + Regex.Escape(value).Replace("\\?", ".").Replace("\\*", ".*") + "$";
+
+        /// <summary>The wildcard as a case-insensitive regular expression, see WildCardToRegular.</summary>
+        public static Regex WildCardToRegex(this string wildCard) => new(WildCardToRegular(wildCard), RegexOptions.IgnoreCase);
+
+        /// <summary>
+        /// A colour from "#RRGGBB" or "#AARRGGBB" (the "#" may be left out); null when the text is
+        /// not such a colour.
+        /// </summary>
+        public static Windows.UI.Color? ToColor(this string hex)
+        {
+            if (string.IsNullOrWhiteSpace(hex)) return null;
+            var s = hex.Trim().TrimStart('#');
+            if (s.Length == 6) s = "FF" + s;
+            if (s.Length != 8 || !uint.TryParse(s, NumberStyles.HexNumber, CultureInfo.InvariantCulture, out var argb)) return null;
+            return Windows.UI.Color.FromArgb((byte)(argb >> 24), (byte)(argb >> 16), (byte)(argb >> 8), (byte)argb);
+        }
+
+        /// <summary>True when no entity already carries the name, compared ignoring case.</summary>
+        public static bool IsUnique<T>(this string name, IEnumerable<T> entities, Func<T, string> getName)
+            => !entities.Any(e => string.Equals(getName(e), name, StringComparison.OrdinalIgnoreCase));
+
+        /// <summary>
+        /// The name itself when it is unique among the entities, otherwise the name followed by the
+        /// first free number in brackets: "Name (2)", "Name (3)", ...
+        /// </summary>
+        public static string GenUniqueName<T>(this string name, IEnumerable<T> entities, Func<T, string> getName)
+        {
+            var list = entities.ToList();
+            if (name.IsUnique(list, getName)) return name;
+            for (var i = 2; ; i++)
+            {
+                var candidate = $"{name} ({i})";
+                if (candidate.IsUnique(list, getName)) return candidate;
+            }
+        }
+
+        #endregion
+
+        #region JSON and XML
+
+        public static string StringifyJson<T>(this T data) => JsonConvert.SerializeObject(data);
+
+        public static T UnStringifyJson<T>(this string json) => JsonConvert.DeserializeObject<T>(json);
+
+        /// <summary>The object as XML text read back; null or empty text gives default(T).</summary>
+        public static T FromXMLString<T>(this string xml)
+        {
+            if (string.IsNullOrEmpty(xml)) return default;
+            using var reader = new StringReader(xml);
+            return (T)new XmlSerializer(typeof(T)).Deserialize(reader);
+        }
+
+        /// <summary>The object written as XML with default writer settings, see below.</summary>
+        public static byte[] AsXMLBytesArray<T>(this T data, UnicodeEncoding encoding, bool withBom)
+            => data.AsXMLBytesArray(new XmlWriterSettings(), encoding, withBom);
+
+        /// <summary>
+        /// The object written as XML in the given encoding (with byte order mark when withBom is
+        /// set), e.g. for writing it to a file.
+        /// </summary>
+        public static byte[] AsXMLBytesArray<T>(this T data, XmlWriterSettings settings, UnicodeEncoding encoding, bool withBom)
+        {
+            settings.Encoding = encoding switch
+            {
+                UnicodeEncoding.Utf16LE => new System.Text.UnicodeEncoding(false, withBom),
+                UnicodeEncoding.Utf16BE => new System.Text.UnicodeEncoding(true, withBom),
+                _ => new UTF8Encoding(withBom),
+            };
+            using var stream = new MemoryStream();
+            using (var writer = XmlWriter.Create(stream, settings))
+            {
+                new XmlSerializer(typeof(T)).Serialize(writer, data);
+            }
+            return stream.ToArray();
+        }
+
+        #endregion
+
+        #region Conversions
+
+        /// <summary>The encoding name the file helpers take: "utf8", "utf16le" or "utf16be".</summary>
+        public static string SetEncoding(this UnicodeEncoding encoding) => encoding switch
+        {
+            UnicodeEncoding.Utf16LE => "utf16le",
+            UnicodeEncoding.Utf16BE => "utf16be",
+            _ => "utf8",
+        };
+
+        public static Windows.Storage.Streams.UnicodeEncoding Cvt(this UnicodeEncoding e) => ByName<Windows.Storage.Streams.UnicodeEncoding>(e);
+        public static Windows.Storage.CreationCollisionOption Cvt(this Core.IO.CreationCollisionOption e) => ByName<Windows.Storage.CreationCollisionOption>(e);
+        public static Windows.Storage.NameCollisionOption Cvt(this Core.IO.NameCollisionOption e) => ByName<Windows.Storage.NameCollisionOption>(e);
+        public static Windows.Storage.Search.FolderDepth Cvt(this Core.IO.FolderDepth e) => ByName<Windows.Storage.Search.FolderDepth>(e);
+        public static Windows.Storage.StorageDeleteOption Cvt(this Core.IO.StorageDeleteOption e) => ByName<Windows.Storage.StorageDeleteOption>(e);
+        public static Windows.Storage.Pickers.PickerLocationId Cvt(this Core.IO.PickerLocationId e) => ByName<Windows.Storage.Pickers.PickerLocationId>(e);
+        public static Windows.Storage.Pickers.PickerViewMode Cvt(this Core.IO.PickerViewMode e) => ByName<Windows.Storage.Pickers.PickerViewMode>(e);
+        public static Windows.Storage.KnownLibraryId Cvt(this Core.IO.KnownLibraryId e) => ByName<Windows.Storage.KnownLibraryId>(e);
+        public static Microsoft.UI.Xaml.Controls.ContentDialogButton Cvt(this Popups.ContentDialogButton e) => ByName<Microsoft.UI.Xaml.Controls.ContentDialogButton>(e);
+        public static Popups.ContentDialogResult Cvt(Microsoft.UI.Xaml.Controls.ContentDialogResult e) => ByName<Popups.ContentDialogResult>(e);
+
+        /// <summary>The member of TOut with the same name; the enums mirror each other by name.</summary>
+        private static TOut ByName<TOut>(Enum e) where TOut : struct, Enum => Enum.Parse<TOut>(e.ToString());
+
+        #endregion
+
+        #region Tasks
+
+        /// <summary>Waits for the tasks that are not null.</summary>
+        public static Task WhenAllNonNull(this IEnumerable<Task> tasks) => Task.WhenAll(tasks.Where(t => t != null));
+
+        /// <summary>Waits for the tasks that are not null and returns their results in order.</summary>
+        public static Task<T[]> WhenAllNonNull<T>(this IEnumerable<Task<T>> tasks) => Task.WhenAll(tasks.Where(t => t != null));
+
+        /// <summary>
+        /// Runs the action on every item and waits for all of them; a single item is awaited
+        /// directly without building a combined task.
+        /// </summary>
+        public static async Task WhenAllOptimizedAsync<T>(this IEnumerable<T> items, Func<T, Task> action)
+        {
+            var list = items as IList<T> ?? items.ToList();
+            if (list.Count == 0) return;
+            if (list.Count == 1)
+            {
+                await action(list[0]);
+                return;
+            }
+            await Task.WhenAll(list.Select(action));
+        }
+
+        #endregion
+
+        #region Collections
+
+        /// <summary>Sets the value under the key, adding it when missing.</summary>
+        public static void AddOrReplace<TKey, TValue>(this IDictionary<TKey, TValue> dictionary, TKey key, TValue value) => dictionary[key] = value;
+
+        /// <summary>A comparison that orders by the key the selector gives.</summary>
+        public static Comparison<T> Comparer<T, TKey>(Func<T, TKey> key) where TKey : IComparable<TKey>
+            => (a, b) => key(a).CompareTo(key(b));
+
+        /// <summary>A snapshot of the collection, taken on the UI thread.</summary>
+        public static Task<List<T>> FromUIAsync<T>(this IEnumerable<T> collection) => AsyncTasks.RunInUIAsync(() => collection.ToList());
+
+        public static void UIAdd<T>(this ICollection<T> collection, T item) => AsyncTasks.RunInUI(() => collection.Add(item));
+        public static Task UIAddAsync<T>(this ICollection<T> collection, T item) => AsyncTasks.RunInUIAsync(() => collection.Add(item));
+
+        public static void UIAddRange<T>(this ICollection<T> collection, IEnumerable<T> items)
+            => AsyncTasks.RunInUI(() => { foreach (var item in items) collection.Add(item); });
+
+        public static Task UIAddRangeAsync<T>(this ICollection<T> collection, IEnumerable<T> items)
+            => AsyncTasks.RunInUIAsync(() => { foreach (var item in items) collection.Add(item); });
+
+        public static void UIClear<T>(this ICollection<T> collection) => AsyncTasks.RunInUI(collection.Clear);
+        public static Task UIClearAsync<T>(this ICollection<T> collection) => AsyncTasks.RunInUIAsync(collection.Clear);
+
+        public static void UIRemove<T>(this ICollection<T> collection, T item) => AsyncTasks.RunInUI(() => collection.Remove(item));
+        public static Task UIRemoveAsync<T>(this ICollection<T> collection, T item) => AsyncTasks.RunInUIAsync(() => collection.Remove(item));
+
+        /// <summary>Replaces the first item that matches with the new one; false when none matched.</summary>
+        public static bool UIReplace<T>(this IList<T> collection, Func<T, bool> match, T item)
+            => AsyncTasks.RunInUI(() => ReplaceFirst(collection, match, item));
+
+        public static Task<bool> UIReplaceAsync<T>(this IList<T> collection, Func<T, bool> match, T item)
+            => AsyncTasks.RunInUIAsync(() => ReplaceFirst(collection, match, item));
+
+        /// <summary>Replaces the item that the check finds equal to the new one, or adds the new one.</summary>
+        public static Task UIAddOrUpdateAsync<T>(this IList<T> collection, T item, Func<T, T, bool> same)
+            => AsyncTasks.RunInUIAsync(() =>
+            {
+                if (!ReplaceFirst(collection, existing => same(existing, item), item)) collection.Add(item);
+            });
+
+        private static bool ReplaceFirst<T>(IList<T> collection, Func<T, bool> match, T item)
+        {
+            for (var i = 0; i < collection.Count; i++)
+            {
+                if (!match(collection[i])) continue;
+                collection[i] = item;
+                return true;
+            }
+            return false;
+        }
+
+        /// <summary>
+        /// Makes the collection hold the data, in the order of the data: items whose key is in the
+        /// data stay (and are replaced by the new instance), others are removed, missing ones are
+        /// inserted. Returns whether anything changed.
+        /// </summary>
+        public static bool SyncCollectionWithData<T, TKey>(this IList<T> collection, IEnumerable<T> data, Func<T, TKey> key)
+        {
+            var target = data.ToList();
+            var changed = false;
+            var keys = new HashSet<TKey>(target.Select(key));
+            for (var i = collection.Count - 1; i >= 0; i--)
+            {
+                if (keys.Contains(key(collection[i]))) continue;
+                collection.RemoveAt(i);
+                changed = true;
+            }
+            for (var i = 0; i < target.Count; i++)
+            {
+                if (i < collection.Count && EqualityComparer<TKey>.Default.Equals(key(collection[i]), key(target[i])))
+                {
+                    if (!ReferenceEquals(collection[i], target[i])) { collection[i] = target[i]; changed = true; }
+                    continue;
+                }
+                var found = -1;
+                for (var j = i + 1; j < collection.Count; j++)
+                    if (EqualityComparer<TKey>.Default.Equals(key(collection[j]), key(target[i]))) { found = j; break; }
+                if (found >= 0) collection.RemoveAt(found);
+                collection.Insert(i, target[i]);
+                changed = true;
+            }
+            return changed;
+        }
+
+        public static Task<bool> SyncCollectionWithDataAsync<T, TKey>(this IList<T> collection, IEnumerable<T> data, Func<T, TKey> key)
+            => AsyncTasks.RunInUIAsync(() => collection.SyncCollectionWithData(data, key));
+
+        #endregion
+
+        #region Disposal
+
+        /// <summary>Takes the value out of the field, leaving the new value, and returns the old one.</summary>
+        public static T Exchange<T>(ref T field, T value) where T : class => Interlocked.Exchange(ref field, value);
+
+        /// <summary>Disposes the value held in the field and clears the field.</summary>
+        public static void SafeDispose<T>(ref T field) where T : class, IDisposable => Interlocked.Exchange(ref field, null)?.Dispose();
+
+        /// <summary>Puts the new value in the field and disposes the old one.</summary>
+        public static void SafeReplace<T>(ref T field, T value) where T : class, IDisposable
+        {
+            var old = Interlocked.Exchange(ref field, value);
+            if (!ReferenceEquals(old, value)) old?.Dispose();
+        }
+
+        public static Task SafeDisposeAsync<T>(ref T field) where T : class, System.IAsyncDisposable
+            => Interlocked.Exchange(ref field, null)?.DisposeAsync().AsTask() ?? Task.CompletedTask;
+
+        public static Task SafeReplaceAsync<T>(ref T field, T value) where T : class, System.IAsyncDisposable
+        {
+            var old = Interlocked.Exchange(ref field, value);
+            return ReferenceEquals(old, value) || old == null ? Task.CompletedTask : old.DisposeAsync().AsTask();
+        }
+
+        #endregion
+
+        #region Shell
+
+        /// <summary>Opens the address with the program the system has for it (browser, mail, ...).</summary>
+        public static async Task<bool> LaunchURIAsync(this Uri uri) => await Windows.System.Launcher.LaunchUriAsync(uri);
+
+        public static Task<bool> LaunchURIAsync(this string uri) => new Uri(uri).LaunchURIAsync();
+
+        /// <summary>Puts the text on the clipboard.</summary>
+        public static void CopyToClipboard(this string text)
+        {
+            var package = new Windows.ApplicationModel.DataTransfer.DataPackage();
+            package.SetText(text ?? string.Empty);
+            Windows.ApplicationModel.DataTransfer.Clipboard.SetContent(package);
+        }
+
+        /// <summary>
+        /// The translated name of an enum value, from the resource "&lt;EnumType&gt;_&lt;Value&gt;";
+        /// the value's own name when there is no such resource.
+        /// </summary>
+        public static string GetDisplayName<T>(this T value) where T : struct, Enum
+        {
+            var text = Resources.GetString(typeof(T).Name + "_" + value);
+            return string.IsNullOrEmpty(text) ? value.ToString() : text;
+        }
+
+        #endregion
+
+        #region Dates
+
+        /// <summary>The date (midnight) of the last given weekday on or before the day.</summary>
+        public static DateTime StartOfWeek(this DateTime day, DayOfWeek startOfWeek)
+        {
+            var diff = (7 + (day.DayOfWeek - startOfWeek)) % 7;
+            return day.AddDays(-diff).Date;
+        }
+
+        #endregion
+    }
+}
