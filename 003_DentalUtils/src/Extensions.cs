@@ -12,6 +12,7 @@ using System.Xml;
 using System.Xml.Serialization;
 using Dental.Utils.Core;
 using Dental.Utils.Core.Async;
+using Dental.Utils.MVVM.ManagedProperties;
 using Newtonsoft.Json;
 
 namespace Dental.Utils
@@ -115,6 +116,13 @@ namespace Dental.Utils
 
         public static T UnStringifyJson<T>(this string json) => JsonConvert.DeserializeObject<T>(json);
 
+        /// <summary>Fills the existing object from the JSON token.</summary>
+        public static void Populate(this Newtonsoft.Json.Linq.JToken token, object target)
+        {
+            using var reader = token.CreateReader();
+            JsonSerializer.CreateDefault().Populate(reader, target);
+        }
+
         /// <summary>The object as XML text read back; null or empty text gives default(T).</summary>
         public static T FromXMLString<T>(this string xml)
         {
@@ -167,11 +175,9 @@ namespace Dental.Utils
         public static Windows.Storage.Pickers.PickerLocationId Cvt(this Core.IO.PickerLocationId e) => ByName<Windows.Storage.Pickers.PickerLocationId>(e);
         public static Windows.Storage.Pickers.PickerViewMode Cvt(this Core.IO.PickerViewMode e) => ByName<Windows.Storage.Pickers.PickerViewMode>(e);
         public static Windows.Storage.KnownLibraryId Cvt(this Core.IO.KnownLibraryId e) => ByName<Windows.Storage.KnownLibraryId>(e);
-        public static Microsoft.UI.Xaml.Controls.ContentDialogButton Cvt(this Popups.ContentDialogButton e) => ByName<Microsoft.UI.Xaml.Controls.ContentDialogButton>(e);
-        public static Popups.ContentDialogResult Cvt(Microsoft.UI.Xaml.Controls.ContentDialogResult e) => ByName<Popups.ContentDialogResult>(e);
 
         /// <summary>The member of TOut with the same name; the enums mirror each other by name.</summary>
-        private static TOut ByName<TOut>(Enum e) where TOut : struct, Enum => Enum.Parse<TOut>(e.ToString());
+        internal static TOut ByName<TOut>(Enum e) where TOut : struct, Enum => Enum.Parse<TOut>(e.ToString());
 
         #endregion
 
@@ -184,24 +190,54 @@ namespace Dental.Utils
         public static Task<T[]> WhenAllNonNull<T>(this IEnumerable<Task<T>> tasks) => Task.WhenAll(tasks.Where(t => t != null));
 
         /// <summary>
-        /// Runs the action on every item and waits for all of them; a single item is awaited
-        /// directly without building a combined task.
+        /// Runs the action on every item at once and waits for all of them; a single item is
+        /// awaited directly. When after is given it runs once each item's action has finished.
         /// </summary>
-        public static async Task WhenAllOptimizedAsync<T>(this IEnumerable<T> items, Func<T, Task> action)
+        public static async Task WhenAllOptimizedAsync<T>(this IEnumerable<T> items, Func<T, Task> action, Func<Task>? after = null)
         {
             var list = items as IList<T> ?? items.ToList();
             if (list.Count == 0) return;
             if (list.Count == 1)
             {
                 await action(list[0]);
+                if (after != null) await after();
                 return;
             }
-            await Task.WhenAll(list.Select(action));
+            await Task.WhenAll(list.Select(async item =>
+            {
+                await action(item);
+                if (after != null) await after();
+            }));
+        }
+
+        /// <summary>
+        /// Like WhenAllOptimizedAsync, for pairs: the action gets each item with the item of the
+        /// second list at the same position.
+        /// </summary>
+        public static Task WhenAllOptimizedAsync<T1, T2>(this IEnumerable<T1> items, IEnumerable<T2> others, Func<T1, T2, Task> action, Func<Task>? after = null)
+            => items.Zip(others).WhenAllOptimizedAsync(pair => action(pair.First, pair.Second), after);
+
+        /// <summary>Runs the function on every item at once and returns the results in item order.</summary>
+        public static async Task<TOut[]> WhenAllOptimizedAsync<TIn, TOut>(this IEnumerable<TIn> items, Func<TIn, Task<TOut>> func)
+        {
+            var list = items as IList<TIn> ?? items.ToList();
+            if (list.Count == 1) return new[] { await func(list[0]) };
+            return await Task.WhenAll(list.Select(func));
         }
 
         #endregion
 
         #region Collections
+
+        /// <summary>The index of the first item the predicate accepts; -1 when there is none.</summary>
+        public static int IndexOf<T>(this IList<T> list, Func<T, bool> predicate)
+        {
+            for (var i = 0; i < list.Count; i++)
+            {
+                if (predicate(list[i])) return i;
+            }
+            return -1;
+        }
 
         /// <summary>Sets the value under the key, adding it when missing.</summary>
         public static void AddOrReplace<TKey, TValue>(this IDictionary<TKey, TValue> dictionary, TKey key, TValue value) => dictionary[key] = value;
@@ -214,19 +250,72 @@ namespace Dental.Utils
         public static Task<List<T>> FromUIAsync<T>(this IEnumerable<T> collection) => AsyncTasks.RunInUIAsync(() => collection.ToList());
 
         public static void UIAdd<T>(this ICollection<T> collection, T item) => AsyncTasks.RunInUI(() => collection.Add(item));
-        public static Task UIAddAsync<T>(this ICollection<T> collection, T item) => AsyncTasks.RunInUIAsync(() => collection.Add(item));
+        /// <summary>Adds the item on the UI thread unless the check finds an equal one; true when it was added.</summary>
+        public static Task<bool> UIAddAsync<T>(this ICollection<T> collection, T item, Func<T, T, bool>? check = null)
+            => AsyncTasks.RunInUIAsync(() =>
+            {
+                if (check != null && collection.Any(existing => check(existing, item))) return false;
+                collection.Add(item);
+                return true;
+            });
 
-        public static void UIAddRange<T>(this ICollection<T> collection, IEnumerable<T> items)
-            => AsyncTasks.RunInUI(() => { foreach (var item in items) collection.Add(item); });
+        /// <summary>
+        /// Adds the items on the UI thread; with replaceExisting the collection is emptied first,
+        /// and with a check an item is only added when no existing item is found equal to it. The
+        /// whole change is made in one go on the UI thread (asBatch or not). A null list adds
+        /// nothing.
+        /// </summary>
+        public static void UIAddRange<T>(this ICollection<T> collection, IEnumerable<T>? items, bool replaceExisting = false, Func<T, T, bool>? check = null, bool asBatch = false)
+            => AsyncTasks.RunInUI(() => AddRange(collection, items, replaceExisting, check));
 
-        public static Task UIAddRangeAsync<T>(this ICollection<T> collection, IEnumerable<T> items)
-            => AsyncTasks.RunInUIAsync(() => { foreach (var item in items) collection.Add(item); });
+        public static Task UIAddRangeAsync<T>(this ICollection<T> collection, IEnumerable<T>? items, bool replaceExisting = false, bool asBatch = false)
+            => AsyncTasks.RunInUIAsync(() => AddRange(collection, items, replaceExisting, null));
+
+        private static void AddRange<T>(ICollection<T> collection, IEnumerable<T>? items, bool replaceExisting, Func<T, T, bool>? check)
+        {
+            var list = items?.ToList() ?? new List<T>();
+            if (replaceExisting) collection.Clear();
+            foreach (var item in list)
+            {
+                if (check == null || !collection.Any(existing => check(existing, item))) collection.Add(item);
+            }
+        }
 
         public static void UIClear<T>(this ICollection<T> collection) => AsyncTasks.RunInUI(collection.Clear);
         public static Task UIClearAsync<T>(this ICollection<T> collection) => AsyncTasks.RunInUIAsync(collection.Clear);
 
         public static void UIRemove<T>(this ICollection<T> collection, T item) => AsyncTasks.RunInUI(() => collection.Remove(item));
-        public static Task UIRemoveAsync<T>(this ICollection<T> collection, T item) => AsyncTasks.RunInUIAsync(() => collection.Remove(item));
+        public static Task<bool> UIRemoveAsync<T>(this ICollection<T> collection, T item) => AsyncTasks.RunInUIAsync(() => collection.Remove(item));
+
+        /// <summary>
+        /// Removes, on the UI thread, every item the criterion picks (it gets the item, its index
+        /// and the count) and returns them; with disposeIfDeleted they are disposed too.
+        /// </summary>
+        public static Task<List<T>> UIRemoveAllAsync<T>(this IList<T> collection, Func<T, int, int, bool> criterion, bool disposeIfDeleted = false)
+            => AsyncTasks.RunInUIAsync(() =>
+            {
+                var removed = new List<T>();
+                var count = collection.Count;
+                for (var i = count - 1; i >= 0; i--)
+                {
+                    if (!criterion(collection[i], i, count)) continue;
+                    removed.Insert(0, collection[i]);
+                    collection.RemoveAt(i);
+                }
+                if (disposeIfDeleted) foreach (var item in removed) (item as IDisposable)?.Dispose();
+                return removed;
+            });
+
+        /// <summary>Removes the last item on the UI thread and returns it (default when empty).</summary>
+        public static Task<T> UIRemoveLastAsync<T>(this IList<T> collection, bool disposeIfDeleted = false)
+            => AsyncTasks.RunInUIAsync(() =>
+            {
+                if (collection.Count == 0) return default(T);
+                var last = collection[^1];
+                collection.RemoveAt(collection.Count - 1);
+                if (disposeIfDeleted) (last as IDisposable)?.Dispose();
+                return last;
+            });
 
         /// <summary>Replaces the first item that matches with the new one; false when none matched.</summary>
         public static bool UIReplace<T>(this IList<T> collection, Func<T, bool> match, T item)
@@ -254,40 +343,80 @@ namespace Dental.Utils
         }
 
         /// <summary>
-        /// Makes the collection hold the data, in the order of the data: items whose key is in the
-        /// data stay (and are replaced by the new instance), others are removed, missing ones are
-        /// inserted. Returns whether anything changed.
+        /// Makes the collection hold the data, in the order of the data, matched by key: an item
+        /// already there stays and is updated in place through sync(incoming, existing), which
+        /// tells whether it changed anything (without sync the new instance replaces it); missing
+        /// items are inserted and
+        /// items not in the data are removed (and disposed with disposeRemoved), unless
+        /// keepDisposed keeps them. onChange runs when anything changed. Returns whether anything
+        /// changed.
         /// </summary>
-        public static bool SyncCollectionWithData<T, TKey>(this IList<T> collection, IEnumerable<T> data, Func<T, TKey> key)
+        public static bool SyncCollectionWithData<T, TKey>(this IList<T> collection, IEnumerable<T> data, Func<T, TKey> key,
+            Func<T, T, bool>? sync = null, Action? onChange = null, bool keepDisposed = false, bool disposeRemoved = false)
         {
-            var target = data.ToList();
+            var target = data?.ToList() ?? new List<T>();
             var changed = false;
             var keys = new HashSet<TKey>(target.Select(key));
-            for (var i = collection.Count - 1; i >= 0; i--)
+            if (!keepDisposed)
             {
-                if (keys.Contains(key(collection[i]))) continue;
-                collection.RemoveAt(i);
-                changed = true;
+                for (var i = collection.Count - 1; i >= 0; i--)
+                {
+                    var item = collection[i];
+                    if (keys.Contains(key(item))) continue;
+                    collection.RemoveAt(i);
+                    if (disposeRemoved) (item as IDisposable)?.Dispose();
+                    changed = true;
+                }
             }
             for (var i = 0; i < target.Count; i++)
             {
-                if (i < collection.Count && EqualityComparer<TKey>.Default.Equals(key(collection[i]), key(target[i])))
-                {
-                    if (!ReferenceEquals(collection[i], target[i])) { collection[i] = target[i]; changed = true; }
-                    continue;
-                }
                 var found = -1;
-                for (var j = i + 1; j < collection.Count; j++)
+                for (var j = 0; j < collection.Count; j++)
                     if (EqualityComparer<TKey>.Default.Equals(key(collection[j]), key(target[i]))) { found = j; break; }
-                if (found >= 0) collection.RemoveAt(found);
-                collection.Insert(i, target[i]);
-                changed = true;
+
+                if (found >= 0)
+                {
+                    var existing = collection[found];
+                    if (sync != null)
+                    {
+                        changed |= sync(target[i], existing);
+                    }
+                    else if (!ReferenceEquals(existing, target[i]))
+                    {
+                        collection[found] = target[i];
+                        changed = true;
+                    }
+                    var position = Math.Min(i, collection.Count - 1);
+                    if (found != position)
+                    {
+                        var moved = collection[found];
+                        collection.RemoveAt(found);
+                        collection.Insert(position, moved);
+                        changed = true;
+                    }
+                }
+                else
+                {
+                    collection.Insert(Math.Min(i, collection.Count), target[i]);
+                    changed = true;
+                }
             }
+            if (changed) onChange?.Invoke();
             return changed;
         }
 
-        public static Task<bool> SyncCollectionWithDataAsync<T, TKey>(this IList<T> collection, IEnumerable<T> data, Func<T, TKey> key)
-            => AsyncTasks.RunInUIAsync(() => collection.SyncCollectionWithData(data, key));
+        /// <summary>The same, with noSync replacing matched items instead of updating them in place.</summary>
+        public static bool SyncCollectionWithData<T, TKey>(this IList<T> collection, IEnumerable<T> data, Func<T, TKey> key,
+            Action? onCollectionChange, bool noSync = false, bool disposeRemoved = false) where T : IPropertyChanged
+            => collection.SyncCollectionWithData(data, key, noSync ? null : (incoming, existing) => incoming.FullCopyTo(existing), onCollectionChange, false, disposeRemoved);
+
+        public static Task<bool> SyncCollectionWithDataAsync<T, TKey>(this IList<T> collection, IEnumerable<T> data, Func<T, TKey> key,
+            Func<T, T, bool>? sync = null, Action? onChange = null, bool keepDisposed = false, bool disposeRemoved = false)
+            => AsyncTasks.RunInUIAsync(() => collection.SyncCollectionWithData(data, key, sync, onChange, keepDisposed, disposeRemoved));
+
+        public static Task<bool> SyncCollectionWithDataAsync<T, TKey>(this IList<T> collection, IEnumerable<T> data, Func<T, TKey> key,
+            Action? onCollectionChange, bool noSync = false, bool disposeRemoved = false) where T : IPropertyChanged
+            => AsyncTasks.RunInUIAsync(() => collection.SyncCollectionWithData(data, key, onCollectionChange, noSync, disposeRemoved));
 
         #endregion
 
@@ -306,13 +435,15 @@ namespace Dental.Utils
             if (!ReferenceEquals(old, value)) old?.Dispose();
         }
 
-        public static Task SafeDisposeAsync<T>(ref T field) where T : class, System.IAsyncDisposable
-            => Interlocked.Exchange(ref field, null)?.DisposeAsync().AsTask() ?? Task.CompletedTask;
+        /// <summary>Disposes the value held in the field and clears the field.</summary>
+        public static Task SafeDisposeAsync<T>(ref T field) where T : class, Core.IAsyncDisposable
+            => Interlocked.Exchange(ref field, null)?.DisposeAsync() ?? Task.CompletedTask;
 
-        public static Task SafeReplaceAsync<T>(ref T field, T value) where T : class, System.IAsyncDisposable
+        /// <summary>Puts the new value in the field and disposes the old one.</summary>
+        public static Task SafeReplaceAsync<T>(ref T field, T value) where T : class, Core.IAsyncDisposable
         {
             var old = Interlocked.Exchange(ref field, value);
-            return ReferenceEquals(old, value) || old == null ? Task.CompletedTask : old.DisposeAsync().AsTask();
+            return ReferenceEquals(old, value) || old == null ? Task.CompletedTask : old.DisposeAsync();
         }
 
         #endregion

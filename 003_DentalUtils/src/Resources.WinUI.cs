@@ -229,8 +229,8 @@ namespace Dental.Utils
 						return EAppMode.CAD;
 				}
 			}
-			PluginModeProperty = new Property<EAppMode>(EAppMode.NULL);
-			AppModeProperty = new Property<EAppMode>(EAppMode.NULL);
+			PluginModeProperty = new Property<EAppMode>(new PropertyCA<EAppMode>(defaultValue: EAppMode.NULL));
+			AppModeProperty = new Property<EAppMode>(new PropertyCA<EAppMode>(defaultValue: EAppMode.NULL));
 			// Recomputed from AppModeProperty, so it follows each change of app mode.
 			GlobalModeProperty = new Property<EAppMode>(AutoCompute.Get(AppModeProperty, ComputeGlobalModeProperty));
 
@@ -253,7 +253,7 @@ namespace Dental.Utils
 
 			// Built once from the mode at construction time, which is still NULL here; later mode
 			// changes do not rebuild it.
-			AppLicenseProperty = new Property<DataServices.License>(DataServices.License.EmptyLicense(AppModeProperty.Value.ToString()));
+			AppLicenseProperty = new Property<DataServices.License>(new PropertyCA<DataServices.License>(defaultValue: DataServices.License.EmptyLicense(AppModeProperty.Value.ToString())));
 		}
         public static bool IsLicenseServerOnline { get; set; } = false;
         /// <summary>

@@ -1,3 +1,4 @@
+using Dental.Utils.Keyboard;
 using Dental.Utils.BrandManagement;
 using Dental.Utils.Controls;
 using Dental.Utils.ErrorHandling;
@@ -124,7 +125,7 @@ namespace Dental.Utils.Core
                 await BrandConfig.Instance.InitializeAsync();
 
                 RunningLog.Instance.WriteLine(@"Entering app mode...");
-                Resources.AppModeProperty.Set(appMode, mustSetConfig: false);
+                Resources.AppModeProperty.Set(appMode);
 
                 // This check has to follow the app mode being set above, because it reads the
                 // value just stored.
@@ -183,7 +184,7 @@ namespace Dental.Utils.Core
                 InitResources();
 
                 RunningLog.Instance.WriteLine(@"Setting the title...");
-                CustomTitleBarContent.Instance.ShowCustomTitleBar.Set(BrandConfig.GetBrandConfigBooleanValue(@"ShowVersionInTitleBar"), mustSetConfig: false);
+                CustomTitleBarContent.Instance.ShowCustomTitleBar.Set(BrandConfig.GetBrandConfigBooleanValue(@"ShowVersionInTitleBar"));
 
                 RunningLog.Instance.WriteLine(@"Checking broad file system access...");
 

@@ -62,7 +62,7 @@ namespace Dental.Utils.Core
         /// </summary>
         public static void InstallClosingHook()
         {
-            if (_closingHookInstalled || AppInitializer.MainWindow is not Window window) return;
+            if (_closingHookInstalled || (Application.Current as IWindowedApplication)?.MainWindow is not Window window) return;
             _closingHookInstalled = true;
             window.AppWindow.Closing += async (_, args) =>
             {

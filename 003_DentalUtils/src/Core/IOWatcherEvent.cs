@@ -83,8 +83,8 @@ namespace Dental.Utils.Core
 
 				switch (f.ChangeType)
 				{
-					case EFileChange.Created:
-					case EFileChange.Renamed:
+					case EFileChange.Added:
+					case EFileChange.Changed:
 					{
 						var newEntry = new FileEntry { Path = fullPath, CreationTime = f.CreationTime, ModificationTime = f.ModificationTime, IsAvailable = f.IsAvailable };
 

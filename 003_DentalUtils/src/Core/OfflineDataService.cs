@@ -49,7 +49,7 @@ namespace Dental.Utils.Core
             using (await _fileLock.ReaderLockAsync())
             {
                 return await DataStorage.DeserializeProtectedJsonData<List<TData>>(
-                    f, throwOnFailure: true, decrypt: Encrypt, keyParam: await GetKeyParamAsync());
+                    f, showMessage: true, decrypt: Encrypt, keyParam: await GetKeyParamAsync());
             }
         }
 

@@ -43,8 +43,8 @@ public class ShareInfo : PropertyChangedBase
     {
         // Guid.Empty stands for "no sender" and "not checked out".
         NewerVersion = new(UID("NewerVersion"));
-        Sender = new(UID("Sender"), new(null, Guid.Empty));
-        CheckedOutByID = new(UID("CheckedOutByID"), new(null, Guid.Empty));
+        Sender = new(UID("Sender"), new UIPropertyCA<Guid>(null, Guid.Empty));
+        CheckedOutByID = new(UID("CheckedOutByID"), new UIPropertyCA<Guid>(null, Guid.Empty));
         // Derived from CheckedOutByID, so it follows that value automatically and is never set
         // directly.
         IsCheckedOut = new(UID("IsCheckedOut"),

@@ -22,7 +22,7 @@ public class TransferProgress : NotificationBaseModel
         // Setting IsFinished to true also resets Mode to None as a side effect.
         IsFinished =
             new(UID("IsFinished"),
-                new((value, self) =>
+                new UIPropertyCA<bool>((value, self) =>
                 {
                     if (value)
                         Mode.Set(TransferMode.None);
@@ -59,7 +59,7 @@ public class TransferProgress : NotificationBaseModel
         }
 
         PercentComplete = new(UID("PercentComplete"),
-            new(
+            new UIPropertyCA<float>(
                 ValidatePercentComplete));
 
         GroupPosition = new(UID("GroupPosition"));

@@ -172,7 +172,7 @@ public class UserAccount
         }, async (init, user) =>
         {
             RunningLog.Instance.WriteLine("After-init sequence started");
-            var converter = new ResourceConverter();
+            var converter = new Converters.ResourceConverterBase1();
             RunningLog.Instance.WriteLine("ResourceConverter and Translation check yield {0}", converter.Convert(null, typeof(PortalServices), "TranslationTest", string.Empty));
             await AllDataServices.Instance.CleanAsync();
             RunningLog.Instance.WriteLine("Refreshing the license data");

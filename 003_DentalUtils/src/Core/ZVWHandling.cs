@@ -27,7 +27,7 @@ namespace Dental.Utils.Core
                         zvwFile,
                         true,
                         false,
-                        global::Windows.Storage.Streams.UnicodeEncoding.Utf8
+                        UnicodeEncoding.Utf8
                     );
 
                 var folder = await DataStorage.TryGetParentAsync(zvwFile);

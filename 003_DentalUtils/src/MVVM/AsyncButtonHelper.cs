@@ -32,12 +32,12 @@ namespace Dental.Utils.MVVM
         /// </summary>
         public AsyncButtonHelper(Action delete) : this()
         {
-            DeleteCmd = new RelayCommand(RCCA(nameof(DeleteCmd)), execute: delete);
+            DeleteCmd = new RelayCommand(RCCA(nameof(DeleteCmd)), null, executeFunc: delete);
         }
 
         public AsyncButtonHelper(Func<Task> delete) : this()
         {
-            DeleteCmd = new AsyncRelayCommand(RCCA(nameof(DeleteCmd)), execute: delete);
+            DeleteCmd = new AsyncRelayCommand(RCCA(nameof(DeleteCmd)), null, executeFuncAsync: delete);
         }
 
         public UIPropertyS<bool> InProgress { get; }

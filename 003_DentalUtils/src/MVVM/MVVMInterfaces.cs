@@ -17,6 +17,14 @@ namespace Dental.Utils.MVVM
         T TypedObjectOf(string i);
     }
 
+    /// <summary>
+    /// Marks a page whose instance is kept when it is left, so navigating back shows the same
+    /// instance again.
+    /// </summary>
+    public interface INavigateBackToInstance
+    {
+    }
+
     public interface IKeepOnNavigation
     {
         void Reset();

@@ -205,7 +205,7 @@ namespace Dental.Utils.MVVM {
         } finally {
           // The counter is bumped even when the pass throws, so watchers see every finished
           // attempt.
-          RefreshCounter.Set(RefreshCounter.Value + 1, raiseEvents: true);
+          RefreshCounter.Set(RefreshCounter.Value + 1, enforce: true);
           _repeater.Enabled = state;
         }
       }

@@ -66,10 +66,10 @@ namespace Dental.Utils.MVVM {
       }
       foreach(var p in ordered) {
         if(p is IAsyncProperty asyncProperty) {
-          // firing:false reruns the callbacks to rebuild derived state after loading.
-          await asyncProperty.GetAsyncCallback(firing: false);
+          // Not enforced: reruns the callbacks to rebuild derived state after loading.
+          await asyncProperty.GetAsyncCallback(false, true, true);
         } else {
-          p.GetCallback(firing: false);
+          p.GetCallback(false, true, true);
         }
       }
 

@@ -92,7 +92,7 @@ public class Themer
         {
             await ThemeManager.Instance.UpdateTitleBarColorsAsync();
             await ThemeManager.Instance.UpdateAccentColorAsync();
-            await AppInitializer.Instance.InitThemeResourcesAsync(asyncCallbackForAlreadyLoadedImages: true);
+            await AppInitializer.Instance.InitThemeResourcesAsync(withIcons: true);
 
             AsyncTasks.SyncMethod updateAction = () =>
             {

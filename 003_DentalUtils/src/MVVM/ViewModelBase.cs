@@ -79,9 +79,9 @@ namespace Dental.Utils.MVVM
             // Lazy so the theme property and its connector are created only when RequestedTheme is
             // first read, unless NeedsThemeUpdates forces it here.
             _requestedTheme = new Lazy<UIPropertyS<ElementTheme>>(() => new UIPropertyS<ElementTheme>(UID(nameof(RequestedTheme)),
-                                                                                                      Controls.Themer.Instance.GetConnector()));
+                                                                                                      Themer.Instance.GetConnector()));
             if (NeedsThemeUpdates)
-                Controls.Themer.Instance.Add(RequestedTheme);
+                Themer.Instance.Add(RequestedTheme);
 
             // Data service objects stay out of the app lifetime registry and the suspend and
             // resume lists; everything else is disposed with the app and gets suspend and resume
@@ -369,7 +369,7 @@ namespace Dental.Utils.MVVM
                 // same time can both register.
                 if (_translationHook)
                 {
-                    Localizer.Translator.Instance.Add(this);
+                    Translator.Instance.Add(this);
                     _translationHook = false;
                 }
 
@@ -414,7 +414,7 @@ namespace Dental.Utils.MVVM
         {
             if (_translationHook)
             {
-                Localizer.Translator.Instance.Add(this);
+                Translator.Instance.Add(this);
                 _translationHook = false;
             }
 

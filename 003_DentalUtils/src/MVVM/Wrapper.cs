@@ -27,7 +27,7 @@ namespace Dental.Utils.MVVM
         private Wrapper(Action<T> action = null)
         {
             _action = action;
-            Localizer.Translator.Instance.Add(this);
+            Translator.Instance.Add(this);
         }
 
         public IPropertyChanged Attachment { get; private set; }
@@ -179,7 +179,7 @@ namespace Dental.Utils.MVVM
             TriggerChange(element.DataContext);
 
             element.DataContextChanged += Element_DataContextChanged;
-            Controls.Themer.Instance.Add(element);
+            Themer.Instance.Add(element);
 
             // Keyboard registration follows the load and unload of the element, so key routing
             // only reaches wrappers of loaded elements.

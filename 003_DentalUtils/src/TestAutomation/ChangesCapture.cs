@@ -1,3 +1,4 @@
+using Dental.Utils.Keyboard;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;

@@ -32,7 +32,7 @@ namespace Dental.Utils.Core.Async
 
 	public static void RunSync(Func<Task> l, string desc)
             {
-                using Utils.RegionTimeMeasurer timer = new(string.Format("{0}.{1}.Task<{2}>", nameof(AsyncTasks), nameof(RunSync), desc), ProfileSyncOperations, false);
+                using Core.RegionTimeMeasurer timer = new(string.Format("{0}.{1}.Task<{2}>", nameof(AsyncTasks), nameof(RunSync), desc), ProfileSyncOperations, false);
                 var sync = new TaskCompletionSource<int>();
 
                 // Running l on a pool thread means its continuations do not need the calling

@@ -126,7 +126,7 @@ public abstract class DataService<TData, TKey>
             _usedTimeFrameData = null;
             // Dependents and object-map properties are notified with an empty snapshot, so mapped
             // properties become null.
-            DataSnapshot<TData> emptySnapshot = new(this, []);
+            DataSnapshot<TData> emptySnapshot = new(this, new List<TData>());
             await ChangeResponseAsync(emptySnapshot);
             return true;
         }
@@ -395,7 +395,7 @@ public abstract class DataService<TData, TKey>
                     : _data)));
         _dispatcher.Dispatch(syncPoint);
         // Returns an empty snapshot when the dispatcher yields no result instead of null.
-        return await syncPoint.WaitAsync() ?? new DataSnapshot<TData>(this, []);
+        return await syncPoint.WaitAsync() ?? new DataSnapshot<TData>(this, new List<TData>());
     }
     /// <summary>
     /// A null collection is ignored rather than clearing the data.

@@ -38,18 +38,18 @@ public abstract class SignedOfflineDataService<TServer, TData, TKey>: ManagedDat
 
     private async Task<APISignedResults<TServer>> OfflineLoadAsync(string f) {
         using (await _fileLock.ReaderLockAsync()) {
-            return VerifySignature(await DataStorage.DeserializeProtectedJsonData<APISignedResults<TServer>>(f, throwIfEmptyPath:true, decrypt:Encrypt, await GetKeyParamAsync()));
+            return VerifySignature(await DataStorage.DeserializeProtectedJsonData<APISignedResults<TServer>>(f, showMessage: true, decrypt: Encrypt, await GetKeyParamAsync()));
         }
     }
 
     /// <summary>
-    /// The signature covers the data as serialized with SignatureVersionConverter. Unsuccessful
+    /// The signature covers the data as serialized with VersionConverter. Unsuccessful
     /// results pass through unchecked, and a signature mismatch turns the whole result into null.
     /// </summary>
     protected static APISignedResults<TServer> VerifySignature(APISignedResults<TServer> data) {
         if (data is null) return data;
         if (!data.IsSuccess) return data;
-        var s2v = JsonConvert.SerializeObject(data.Data, new SignatureVersionConverter());
+        var s2v = JsonConvert.SerializeObject(data.Data, new VersionConverter());
         var s = data.Signature;
         if (!ServerSignature.Instance.Verify(s, s2v)) data = null;
         return data;

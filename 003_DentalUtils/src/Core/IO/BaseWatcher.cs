@@ -1362,7 +1362,7 @@ namespace Dental.Utils.Core.IO
             // When nothing is watched, Path is "NOT_WATCHING:", so real file paths never match and
             // nothing is recorded.
             if (!file.StartsWith(Path, StringComparison.OrdinalIgnoreCase)) return;
-            if (change == EFileChange.None) return;
+            if (change == EFileChange.NoChange) return;
             // Repeated calls OR the change kinds together and refresh the timestamp, so the entry
             // stays active until a later change is seen. Paths outside the watched folder, empty
             // paths and None are ignored.

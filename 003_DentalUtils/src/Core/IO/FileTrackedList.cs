@@ -64,6 +64,13 @@ namespace Dental.Utils.Core.IO
         /// Prepends with no separator, so the prefix must already end with one.
         /// </summary>
         public void Expand(string prefix) => Path = prefix + Path;
+
+        /// <summary>
+        /// The opposite of Expand, as a copy: the entry with the prefix cut from the front of its
+        /// path; a path that does not start with the prefix is kept whole.
+        /// </summary>
+        public FileEntry Shrink(string prefix)
+            => new(Path.StartsWith(prefix, StringComparison.OrdinalIgnoreCase) ? Path[prefix.Length..] : Path, CreationTime, ModificationTime, IsAvailable);
     }
 
     public class FileEntryChange : FileEntry

@@ -1,5 +1,6 @@
 using static Dental.Utils.Core.Constants;
 using System;
+using System.Runtime.InteropServices.WindowsRuntime;
 using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;

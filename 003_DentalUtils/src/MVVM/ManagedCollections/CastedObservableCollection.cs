@@ -21,7 +21,7 @@ public sealed class CastedObservableCollection<TIn, TOut> : ObservableCollection
 	/// pending loads.
 	/// </summary>
 	public CastedObservableCollection(IDataServiceDependentType<TIn> source, IPropertyChanged bindingTarget) : this(source.Result.UI, bindingTarget) => AddDataSource(source);
-	public CastedObservableCollection(ObservableCollection<TIn> source, IPropertyChanged bindingTarget) : base(bindingTarget: bindingTarget)
+	public CastedObservableCollection(ObservableCollection<TIn> source, IPropertyChanged bindingTarget) : base(null, null, null, null, bindingTarget)
 	{
 		_source = source;
 		// Binding and then executing immediately fills the result with the current source items,

@@ -1,4 +1,5 @@
 using Dental.Utils.Core;
+using Dental.Utils.MVVM.ManagedProperties;
 using System.Collections;
 
 namespace Dental.Utils.MVVM.ManagedCollections {

@@ -35,7 +35,7 @@ namespace Dental.Utils.MVVM.ManagedProperties
             if (IsEnum)
             {
                 const string Undef = "undefined"; // This is assumed to correspond to the "undefined" member of the enum
-                var undef = AsEnum<T>(Undef); //Ensure that there is an undefined member of this enum (hack)
+                var undef = Conversions.AsEnum<T>(Undef); //Ensure that there is an undefined member of this enum (hack)
                 // If the new value equals the "undefined" member, it is rejected by returning the
                 // current value, so the property keeps its previous state.
                 if (undef != null) EnumValidator = (newValue, self) => Comparator(newValue, (T)undef) ? self.ReadonlyValue : newValue;

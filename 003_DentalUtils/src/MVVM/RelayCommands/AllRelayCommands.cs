@@ -112,7 +112,7 @@ namespace Dental.Utils.MVVM.RelayCommands
                         cpy.Add(value);
                 }
             }
-            _ = AsyncTasks.RunInUINoWait(() =>
+            AsyncTasks.RunInUINoWait(() =>
             {
                 foreach (var cmd in cpy)
                 {

@@ -144,7 +144,7 @@ namespace Dental.Utils.MVVM.RelayCommands
 
         public void RaiseCanExecuteChanged()
         {
-            _ = AsyncTasks.RunInUINoWait(CoreRaiseCanExecuteChanged);
+            AsyncTasks.RunInUINoWait(CoreRaiseCanExecuteChanged);
         }
 
         public void CoreRaiseCanExecuteChanged()
