@@ -24,5 +24,33 @@ namespace CommunityToolkit.WinUI
             }
             return null;
         }
+    
+        /// <summary>All descendants in the visual tree, breadth first.</summary>
+        public static IEnumerable<DependencyObject> FindChildren(this DependencyObject element)
+        {
+            var queue = new Queue<DependencyObject>();
+            queue.Enqueue(element);
+            while (queue.Count > 0)
+            {
+                var current = queue.Dequeue();
+                var count = VisualTreeHelper.GetChildrenCount(current);
+                for (var i = 0; i < count; i++)
+                {
+                    var child = VisualTreeHelper.GetChild(current, i);
+                    yield return child;
+                    queue.Enqueue(child);
+                }
+            }
+        }
+
+        /// <summary>The first descendant element with the given name, or null.</summary>
+        public static FrameworkElement FindChild(this DependencyObject element, string name, StringComparison comparisonType = StringComparison.Ordinal)
+        {
+            foreach (var child in element.FindChildren())
+            {
+                if (child is FrameworkElement fe && string.Equals(fe.Name, name, comparisonType)) return fe;
+            }
+            return null;
+        }
     }
 }

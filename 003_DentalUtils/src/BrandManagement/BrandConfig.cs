@@ -56,8 +56,8 @@ namespace Dental.Utils.BrandManagement
         {
             // TranslationMode is set before IsBrandConfigLoaded, so a listener on the loaded flag
             // already sees the final translation mode.
-            TranslationModeEnabledProperty.Set(GetBrandConfigBooleanValue("TranslationMode"), doNotCheckEquals: true, doNotForceNotify: true);
-            IsBrandConfigLoaded.Set(true, doNotCheckEquals: true, doNotForceNotify: true);
+            TranslationModeEnabledProperty.Set(GetBrandConfigBooleanValue("TranslationMode"), enforce: true);
+            IsBrandConfigLoaded.Set(true, enforce: true);
             // The getter is read only for its side effect; the value is discarded.
             var _ = SettingsStoreBase.Theme;
             // This is read from the dictionary once, at load time, and is not updated later.

@@ -90,7 +90,7 @@ namespace Dental.Utils.Core
             InitDSs.Add(RemoteCacheDataService.Instance);
 
             // creater smart navigator
-            SN = new SmartNavigator()
+            SN = new SmartNavigator(null)
             {
                 IsMainInstance = true
             };
