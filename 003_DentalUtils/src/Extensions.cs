@@ -448,6 +448,23 @@ namespace Dental.Utils
 
         #endregion
 
+        #region Properties
+
+        /// <summary>Constructor arguments for a text property that holds an empty text instead of null.</summary>
+        public static UIPropertyCA<string> UINotNullString() => new((value, _) => value ?? string.Empty, string.Empty);
+
+        /// <summary>Links the two properties both ways, so each lists the other as linked.</summary>
+        public static void AddLinkedProperty<T>(IPropertyByType<T> property, IProperty linked)
+        {
+            property.Links.Add(linked);
+            linked.Links.Add(property);
+        }
+
+        /// <summary>A name made from the current date and time, e.g. "2024-05-17 14-03-22".</summary>
+        public static string GenerateDefaultName() => DateTime.Now.ToString("yyyy-MM-dd HH-mm-ss", CultureInfo.InvariantCulture);
+
+        #endregion
+
         #region Shell
 
         /// <summary>Opens the address with the program the system has for it (browser, mail, ...).</summary>

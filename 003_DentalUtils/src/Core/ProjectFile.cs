@@ -238,11 +238,11 @@ namespace Dental.Utils.Core
 			// Starts as a finished transfer at 0 percent, so a fresh project reads as completed
 			// and not in progress.
 			TransferProgress initialTransfer = new TransferProgress();
-			initialTransfer.IsFinished.Set(true, updateTimestamp: true);
-			initialTransfer.PercentComplete.Set(0f, updateTimestamp: true);
-			initialTransfer.CustomProgressMessage.Set(string.Empty, updateTimestamp: true);
+			initialTransfer.IsFinished.Set(true, enforce: true);
+			initialTransfer.PercentComplete.Set(0f, enforce: true);
+			initialTransfer.CustomProgressMessage.Set(string.Empty, enforce: true);
 			LocalDataExtension initialLocalData = new LocalDataExtension();
-			initialLocalData.TransferProgressData.Set(initialTransfer, updateTimestamp: true);
+			initialLocalData.TransferProgressData.Set(initialTransfer, enforce: true);
 			LocalData = new UIPropertyC<LocalDataExtension>(UID("LocalData"), new UIPropertyCA<LocalDataExtension>(ValidateLocalData, initialLocalData, null, null), false);
 
 			DownloadPending = new UIPropertyS<bool>(UID("DownloadPending"), null);
@@ -847,7 +847,7 @@ namespace Dental.Utils.Core
 
 			LTSFile? file = FilterUtils.GetThumbnailStream(AssociatedFilesSnapshot);
 			// Stored lowercased; a missing thumbnail leaves the path null.
-			BitmapFilePath.Set(file?.Path?.ToLowerInvariant(), updateTimestamp: true, notifyListChange: true);
+			BitmapFilePath.Set(file?.Path?.ToLowerInvariant(), enforce: true, enforce: true);
 		}
 
 		#endregion
@@ -930,7 +930,7 @@ namespace Dental.Utils.Core
 			// The project file always gets the fixed manager file name, and the save always
 			// updates Modified.
 			var projectFile = await projectFolder.CreateFileAsync(Constants.MANAGER_PROJECT_FILE_NAME + Constants.MANAGER_PROJECT_FILE_EXTENSION, collisionOption);
-			await p.LazyFile.SetAsync(projectFile, notifyListChange: true);
+			await p.LazyFile.SetAsync(projectFile, enforce: true);
 			await SerializeAsync(p, setModified: true);
 
 			await WriteWorktypeDefinitionAsync(projectFolder, worktypeDefinition);
@@ -1004,7 +1004,7 @@ namespace Dental.Utils.Core
 			// external edits show up in date grouping. A missing Modified is left unset.
 			DateTime fileUpdated = f.UtcDateTime.DateTime;
 			if (deserializedProject.Modified.Value is { } valueOfModified && valueOfModified < fileUpdated)
-				deserializedProject.Modified.Set(fileUpdated, updateTimestamp: true);
+				deserializedProject.Modified.Set(fileUpdated, enforce: true);
 
 			var lazyFolder = await f.GetParentAsync();
 
@@ -1018,13 +1018,13 @@ namespace Dental.Utils.Core
 			// means "not uploaded".
 			var shareInfo = await DeserializeInfoAsync<ShareInfo>(lazyFolder.LazyOpen("share.info"));
 
-			lde.ShareInfo.Set(shareInfo, updateTimestamp: true);
+			lde.ShareInfo.Set(shareInfo, enforce: true);
 
 			var privateInfo = await DeserializeInfoAsync<PrivateExtension>(lazyFolder.LazyOpen("private.info"));
 
-			lde.PrivateData.Set(privateInfo, updateTimestamp: true);
+			lde.PrivateData.Set(privateInfo, enforce: true);
 
-			deserializedProject.LocalData.Set(lde, updateTimestamp: true);
+			deserializedProject.LocalData.Set(lde, enforce: true);
 
 			return deserializedProject;
 		}
@@ -1058,7 +1058,7 @@ namespace Dental.Utils.Core
 		private static async Task SerializeAsync(ProjectFile p, bool setModified)
 		{
 			if (setModified)
-				p.Modified.Set(DateTime.Now, updateTimestamp: true);
+				p.Modified.Set(DateTime.Now, enforce: true);
 			var result = await DataStorage.SerializeJsonDataAsync(p.LazyFile.Value, p);
 
 			if (!result.Success)
@@ -1173,10 +1173,10 @@ namespace Dental.Utils.Core
 			if (transfer == null)
 			{
 				TransferProgress newTransfer = new TransferProgress();
-				newTransfer.IsFinished.Set(true, updateTimestamp: true);
-				newTransfer.PercentComplete.Set(0f, updateTimestamp: true);
-				newTransfer.CustomProgressMessage.Set(string.Empty, updateTimestamp: true);
-				LocalData.Value.TransferProgressData.Set(newTransfer, updateTimestamp: true);
+				newTransfer.IsFinished.Set(true, enforce: true);
+				newTransfer.PercentComplete.Set(0f, enforce: true);
+				newTransfer.CustomProgressMessage.Set(string.Empty, enforce: true);
+				LocalData.Value.TransferProgressData.Set(newTransfer, enforce: true);
 				transfer = newTransfer;
 			}
 			return transfer;
@@ -1210,8 +1210,8 @@ namespace Dental.Utils.Core
 		/// </summary>
 		public void UnbindFromServer()
 		{
-			Id.Set(Guid.NewGuid(), updateTimestamp: true);
-			LocalData.Value.ShareInfo.Set(null, updateTimestamp: true);
+			Id.Set(Guid.NewGuid(), enforce: true);
+			LocalData.Value.ShareInfo.Set(null, enforce: true);
 			ClearFilesList();
 		}
 
@@ -1222,7 +1222,7 @@ namespace Dental.Utils.Core
 			bool replaced = base.CopyFieldsTo(dst);
 			if (dst is ProjectFile other)
 			{
-				_ = other.WorkObjects.UIAddRange(WorkObjects, replaceExisting: true);
+				other.WorkObjects.UIAddRange(WorkObjects, replaceExisting: true);
 				var list = AssociatedFilesSnapshot;
 				other.SetAssociatedFiles(list);
 
@@ -1234,8 +1234,8 @@ namespace Dental.Utils.Core
 				other.JawMotion.RuleId = this.JawMotion.RuleId;
 				other.JawMotion.ShortName = this.JawMotion.ShortName;
 				other.JawMotion.Value = this.JawMotion.Value;
-				other.ColorScheme.Set(this.ColorScheme.Value, updateTimestamp: true);
-				other.ToothColor.Set(this.ToothColor.Value, updateTimestamp: true);
+				other.ColorScheme.Set(this.ColorScheme.Value, enforce: true);
+				other.ToothColor.Set(this.ToothColor.Value, enforce: true);
 				replaced = true;
 			}
 			return replaced;
@@ -1266,7 +1266,7 @@ namespace Dental.Utils.Core
 				// The state is recomputed from files only when no order step is set, or when the
 				// current step's sequence number does not exceed the step the order flow service
 				// reports for its order type.
-				if (!((OrderState.HasValue) && (OrderState.Value.SequenceNumber.Value > OrderFlowDataService.Instance.GetOrderStep(OrderState.Value.OrderType.Value).SequenceNumber.Value)))
+				if (!((OrderState.HasValue) && (OrderState.Value.SequenceNumber.Value > OrderFlowDataService.Instance.GetOrderStep(null, OrderState.Value.OrderType.Value).SequenceNumber.Value)))
 				{
 					if (files.Any())
 					{
@@ -1305,7 +1305,7 @@ namespace Dental.Utils.Core
 						// With no scan, model or CAD files, a previously set state is reset to the
 						// order flow service's step for its order type.
 						if (Resources.AppModeProperty.Value == EAppMode.MGR && !hasScanFiles && !(hasModelFiles || hasCADFiles) && OrderState.HasValue)
-                            OrderState.Set(OrderFlowDataService.Instance.GetOrderStep(OrderState.Value.OrderType.Value));
+                            OrderState.Set(OrderFlowDataService.Instance.GetOrderStep(null, OrderState.Value.OrderType.Value));
 
                         // A case is hidden when its only recognized data belongs to the custom
                         // apps above. Any model, CAD or scan file keeps it visible.
@@ -1412,7 +1412,7 @@ namespace Dental.Utils.Core
 
 		public async Task SetLazyFileAsync(LTSFile file)
 		{
-			await LazyFile.SetAsync(file, notifyListChange: true);
+			await LazyFile.SetAsync(file, enforce: true);
 		}
 
 		#endregion
@@ -1430,7 +1430,7 @@ namespace Dental.Utils.Core
 		{
 			LTSFile newFolder = self.Value;
 			if (newFolder == null)
-				LazyFolder.Set(null, updateTimestamp: true);
+				LazyFolder.Set(null, enforce: true);
 			else
 				LazyFolder.Set(await newFolder.GetParentAsync());
 		}
