@@ -85,7 +85,9 @@ namespace XamlStandIn
             foreach (var element in root.DescendantsAndSelf())
             {
                 if (element == root || element.Name.LocalName.Contains(".")) continue;
-                var name = (string)element.Attribute(XName.Get("Name", XamlNs));
+                // Names inside a template belong to each copy of the template, not to the class.
+                if (element.Ancestors().Any(a => a != root && a.Name.LocalName.EndsWith("Template", StringComparison.Ordinal))) continue;
+                var name = (string)element.Attribute(XName.Get("Name", XamlNs)) ?? (string)element.Attribute("Name");
                 if (string.IsNullOrEmpty(name)) continue;
                 var modifier = ((string)element.Attribute(XName.Get("FieldModifier", XamlNs)) ?? "private").ToLowerInvariant();
                 sb.AppendLine("    " + modifier + " " + ResolveType(element, compilation) + " " + name + ";");
