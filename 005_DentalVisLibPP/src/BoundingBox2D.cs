@@ -1,5 +1,4 @@
 using System.Numerics;
-using Dental.UtilsCS;
 using Dental.VisLibPP.DirectX;
 
 namespace Dental.VisLibPP

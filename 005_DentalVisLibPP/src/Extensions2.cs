@@ -6,14 +6,11 @@ using Dental.Utils.Core;
 using Dental.Utils.Core.IO;
 using Dental.Utils.Graphics;
 using Dental.VisLibPP.Core;
-using Dental.VisLibPP.Features;
-using Dental.VisLibPP.Geometry;
 using Dental.VisLibPP.XMLUtils;
 using Dental.VisLibPP.DirectX;
 using Dental.VisLibPP.DirectX._2D;
 using Vortice.Mathematics;
 using Dental.Utils;
-using Dental.Utils.JSONUtils;
 
 namespace Dental.VisLibPP
 {

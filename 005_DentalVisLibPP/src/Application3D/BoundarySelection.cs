@@ -1,5 +1,4 @@
 using Dental.Utils;
-using Dental.VisLibPP.Core.Fields;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Media.Imaging;
 using Newtonsoft.Json;

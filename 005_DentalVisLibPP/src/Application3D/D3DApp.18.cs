@@ -1,4 +1,3 @@
-using ImageEx;
 using System.Drawing;
 using System.Numerics;
 using Vortice.Direct3D;
@@ -10,20 +9,13 @@ using Vortice.Mathematics;
 using Dental.VisLibPP.Core;
 using Dental.VisLibPP.DirectX;
 using Dental.VisLibPP.DirectX._3D;
-using Dental.VisLibPP.Debug;
 using Dental.VisLibPP.DirectX.Buffers;
-using Dental.VisLibPP.DirectX.Application;
-using Dental.VisLibPP.DirectX.Buffers.Managed;
 using Dental.VisLibPP.DirectX.Binding;
 using Dental.VisLibPP.DirectX.Controls;
 using Dental.VisLibPP.DirectX._2D;
 using Dental.Utils.Graphics;
-using Dental.Utils.IsosurfaceExtraction;
-using Dental.Utils.Managed;
 using Dental.VisLibPP.Renderers.Primitive;
 using Dental.VisLibPP.Renderers;
-using Dental.VisLibPP.Renderers.Isosurface;
-using Dental.VisLibPP.Renderers.LineRenderers;
 using Dental.Utils.Core;
 
 namespace Dental.VisLibPP.Application3D

@@ -1,14 +1,11 @@
 using Dental.Utils;
-using Dental.Utils.Collections;
 using Dental.Utils.Core;
 using Dental.Utils.Core.Async;
 using Dental.Utils.Graphics;
-using Dental.VisLibPP.Application3D.Arguments;
 using Dental.VisLibPP.DirectX;
 using Dental.VisLibPP.DirectX._2D;
 using Dental.VisLibPP.DirectX.Buffers;
 using Dental.VisLibPP.DirectX.Controls;
-using Dental.VisLibPP.DirectX.Settings;
 using Dental.VisLibPP.FileFormats;
 using Dental.VisLibPP.Renderers;
 using Dental.VisLibPP.Renderers.Primitive;

@@ -3,14 +3,11 @@
 
 using Dental.Utils.Core;
 using Dental.Utils.Graphics;
-using Dental.Utils.IO;
-using Dental.VisLibPP.Controller;
 using Dental.VisLibPP.Core;
 using Dental.VisLibPP.DirectX;
 using Dental.VisLibPP.DirectX._2D;
 using Dental.VisLibPP.DirectX.Controls;
 using Dental.VisLibPP.Managing;
-using Dental.VisLibPP.Scene;
 using Microsoft.UI.Xaml.Controls;
 using System;
 using System.Collections.Generic;

@@ -2,7 +2,6 @@ namespace Dental.VisLibPP.Application3D
 {
     using Dental.Utils;
     using Dental.Utils.Core;
-    using Dental.Utils.Formats;
     using Dental.Utils.Graphics;
     using Dental.Utils.Interaction;
     using Dental.Utils.MVVM;
@@ -29,13 +28,9 @@ namespace Dental.VisLibPP.Application3D
     using Dental.VisLibPP.DirectX.Binding;
     using Dental.VisLibPP.DirectX.Buffers;
     using Dental.VisLibPP.DirectX.Controls;
-    using Dental.VisLibPP.DirectX.Slicing;
-    using Dental.VisLibPP.DirectX.Volumetric;
-    using Dental.VisLibPP.Generators;
     using Dental.VisLibPP.Managing;
     using Dental.VisLibPP.Renderers;
     using Dental.VisLibPP.Renderers.Primitive;
-    using Dental.VisLibPP.Texturing;
 
     public partial class D3DApp : D3DAppSwapChainPanelTarget, ID3DApp, IUndoRedoProvider
     {

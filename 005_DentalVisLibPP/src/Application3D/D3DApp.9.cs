@@ -1,5 +1,4 @@
 using Dental.Utils.Graphics;
-using Dental.VisLibPP.Application3D.Camera;
 using Dental.VisLibPP.DirectX;
 using Dental.VisLibPP.Interaction;
 using Dental.VisLibPP.Renderers;
@@ -17,8 +16,6 @@ using Dental.VisLibPP.Renderers.Primitive;
 using Dental.Utils.MVVM.ManagedProperties;
 using Dental.VisLibPP.Core;
 using Dental.Utils;
-using Dental.VisLibPP.Renderers._3D_Renderer;
-using Dental.VisLibPP.DirectX.Shaders;
 using D2D1 = Vortice.Direct2D1;
 using Dental.VisLibPP.DirectX.Controls;
 using Dental.VisLibPP.DirectX._2D;

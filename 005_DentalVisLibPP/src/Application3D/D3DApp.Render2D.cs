@@ -1,6 +1,4 @@
 using Dental.Utils.Core;
-using Dental.Utils.Math;
-using Dental.VisLibPP.Events;
 using Dental.VisLibPP.Widget;
 using Microsoft.UI.Xaml.Controls;
 using Newtonsoft.Json;
@@ -12,11 +10,8 @@ using Windows.Foundation;
 using DX=Vortice.Mathematics;
 using Microsoft.UI.Xaml.Media;
 using Dental.VisLibPP.DirectX;
-using Dental.VisLibPP.LinearAlgebra;
 using Dental.VisLibPP.Managing;
 using Dental.VisLibPP.Renderers;
-using Dental.VisLibPP.Threading;
-using Dental.VisLibPP.Widget.Interaction;
 using Vortice.Mathematics;
 using System.Numerics;
 using Colors = Vortice.Mathematics.Colors;
@@ -26,19 +21,15 @@ using DWrite = Vortice.DirectWrite;
 using DXGI = Vortice.DXGI;
 using Dental.Utils;
 using Dental.Utils.Interaction;
-using Dental.VisLibPP.Data;
 using Dental.VisLibPP.DirectX.Binding;
-using Dental.VisLibPP.Utils;
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using Dental.VisLibPP.DirectX.Controls;
-using Dental.VisLibPP.DirectX.Miscellaneous;
 using SharpGen.Runtime;
 using Microsoft.UI;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Input;
 using Microsoft.UI.Xaml.Media.Imaging;
-using Dental.Utils.UI;
 
 namespace Dental.VisLibPP.Application3D;
 

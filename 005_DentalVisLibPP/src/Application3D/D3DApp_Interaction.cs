@@ -1,12 +1,8 @@
 using Dental.Utils;
 using Dental.Utils.Core;
 using Dental.Utils.Interaction;
-using Dental.Utils.Keyboard;
-using Dental.Utils.Resources;
 using Dental.VisLibPP.Core;
 using Dental.VisLibPP.DirectX.Utils;
-using Dental.VisLibPP.Enums;
-using Dental.VisLibPP.InformationWidgets;
 using Dental.VisLibPP.Interaction;
 using Dental.VisLibPP.Renderers;
 using Microsoft.UI.Dispatching;

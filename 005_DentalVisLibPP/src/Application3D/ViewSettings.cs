@@ -3,7 +3,6 @@ using System.Numerics;
 using System.Collections.Generic;
 using RRMatrix = System.Numerics.Matrix4x4;
 using RRVector3 = System.Numerics.Vector3;
-using Dental.Core;
 
 namespace Dental.VisLibPP.Application3D
 {

@@ -17,7 +17,7 @@ using Vortice.Mathematics;
 
 namespace Dental.VisLibPP.DirectX
 {
-    public class DX_Context
+    public partial class DX_Context
     {
         private readonly bool _isDeferred;
         private readonly List<InternalGPUSlotBinding<ID3D11RenderTargetView>> _rtvs = [];

@@ -16,11 +16,8 @@ using Dental.Utils.Interaction;
 using Dental.Utils.TestAutomation;
 using Dental.Utils.MVVM.ManagedProperties;
 using Dental.VisLibPP.Application3D;
-using Dental.VisLibPP.Renderers.Data;
 using System.Numerics;
 using Dental.VisLibPP.Renderers;
-using Dental.VisLibPP.Observables;
-using Dental.VisLibPP.Transformations;
 
 namespace Dental.VisLibPP.Interaction;
 

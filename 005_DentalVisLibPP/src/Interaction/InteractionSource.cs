@@ -6,10 +6,8 @@ using Windows.System;
 using Dental.Utils;
 using Dental.Utils.Interaction;
 using System.Numerics;
-using Dental.VisLibPP.Renderers.Data;
 using Dental.VisLibPP.Renderers;
 using Dental.VisLibPP.Application3D;
-using Dental.VisLibPP.Helpers;
 
 namespace Dental.VisLibPP.Interaction;
 

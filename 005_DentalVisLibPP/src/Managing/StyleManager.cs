@@ -4,7 +4,6 @@ using Dental.Utils.Core.Async;
 using Dental.Utils.Core.IO;
 using Dental.Utils.MVVM;
 using Dental.Utils.MVVM.ManagedProperties;
-using Dental.Utils.Resources;
 using Dental.Utils.XMLUtils;
 using Dental.VisLibPP.Core;
 using Dental.VisLibPP.DirectX.Controls;

@@ -14,12 +14,10 @@ using Dental.VisLibPP.DirectX.Buffers;
 using Point = System.Drawing.Point;
 using COMException = SharpGen.Runtime.SharpGenException;
 using Format = Vortice.DXGI.Format;
-using Dental.VisLibPP.Bibliotheca;
 using Dental.Utils.Interaction;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
 using Dental.VisLibPP.Interaction;
-using Dental.VisLibPP.GDEVA.Newton;
 
 namespace Dental.VisLibPP.Renderers;
 

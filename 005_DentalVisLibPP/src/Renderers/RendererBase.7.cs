@@ -1,23 +1,10 @@
 using Dental.Utils;
-using Dental.Utils.Common;
 using Dental.Utils.Core;
-using Dental.Utils.Solver.Common;
 using Dental.Utils.Interaction;
-using Dental.Utils.MVVM.Command;
 using Dental.Utils.MVVM.ManagedProperties;
-using Dental.Utils.MVVM.Management;
 using Dental.VisLibPP.Application3D;
 using Dental.VisLibPP.DirectX;
 using Dental.VisLibPP.Managing;
-using Dental.VisLibPP.Renderers.Multipart;
-using Dental.VisLibPP.Tools.Context;
-using Dental.VisLibPP.Tools.Operationally;
-using Dental.VisLibPP.UI.DentalUI.RendererProperties;
-using Dental.VisLibPP.ProjectManagement;
-using Dental.VisLibPP.ProjectManagement.Legacy;
-using Dental.VisLibPP.ProjectManagement.Legacy.ProjectAction;
-using Dental.VisLibPP.ProjectManagement.Versioning;
-using Dental.VisLibPP.Utils;
 using Dental.VisLibPP.XMLUtils;
 using Newtonsoft.Json;
 using SharpGen.Runtime;
@@ -39,21 +26,9 @@ using Vortice.Direct3D11;
 using Vortice.Mathematics;
 using Vortice.DXGI;
 using Dental.VisLibPP.Core;
-using Dental.VisLibPP.DirectX.BDS;
 using Dental.VisLibPP.Interaction;
-using Dental.VisLibPP.Managing.Selection;
 using Dental.VisLibPP.Renderers.Primitive;
-using Dental.VisLibPP.Renderers.Cut;
-using Dental.VisLibPP.Tools.Hover;
-using Dental.VisLibPP.Renderers.OnCore;
-using SolverVisLib;
-using Overlays.Teeth;
 using Dental.Utils.MVVM;
-using Dental.VisLibPP.Renderers.Marker;
-using Dental.VisLibPP.Tools.Registration;
-using Dental.VisLibPP.Tools.Flow;
-using SolverVisLib.Menu;
-using Nice.Import;
 
 namespace Dental.VisLibPP.Renderers
 {

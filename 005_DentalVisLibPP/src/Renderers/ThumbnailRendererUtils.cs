@@ -3,7 +3,6 @@ using System.Numerics;
 using Dental.Utils.Core;
 using Dental.Utils.Core.IO;
 using Dental.Utils.Core.Async;
-using Dental.VisLibPP.UserControls;
 using Dental.Utils.Library.FileFilter;
 using Dental.VisLibPP.Application3D;
 

@@ -4,6 +4,22 @@ using Dental.VisLibPP.DirectX._2D;
 namespace Dental.VisLibPP.DirectX.Binding;
 
 /// <summary>
+/// Non-generic holder so callers can let the compiler infer T from the texture.
+/// </summary>
+public class DSVBinding
+{
+    public static DSVBinding<T> Generate<T>(DX_Texture2D_DS<T> res, DX_Shader_Base shader, string slot = "0") where T : unmanaged
+    {
+        return new DSVBinding<T>(res, shader, slot);
+    }
+
+    public static DSVBinding<T> Generate<T>(SafeDisposedHandle<DX_Texture2D_DS<T>> res, DX_Shader_Base shader, string slot = "0") where T : unmanaged
+    {
+        return new DSVBinding<T>(res.Value, shader, slot);
+    }
+}
+
+/// <summary>
 /// A GPU binding that represents a DSV (depth stencil view) binding!
 /// </summary>
 public class DSVBinding<T> : BaseGPUBinding where T : unmanaged

@@ -1,6 +1,5 @@
 using Vortice.Direct3D11;
 using Vortice.DXGI;
-using Dental.VisLibPP.DirectX._0D;
 using SampleDescription = Vortice.DXGI.SampleDescription;
 
 namespace Dental.VisLibPP.DirectX._2D;

@@ -6,7 +6,6 @@ using Dental.Utils;
 using Dental.VisLibPP.Application3D;
 using Dental.VisLibPP.DirectX;
 using Dental.VisLibPP.DirectX.Utils;
-using Dental.VisLibPP.DirectXInterpretation;
 using Vortice.Mathematics;
 
 namespace Dental.VisLibPP.Renderers.Primitive;

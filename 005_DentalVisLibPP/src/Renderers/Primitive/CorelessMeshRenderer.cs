@@ -21,13 +21,7 @@ using Dental.Utils.MVVM.ManagedProperties;
 using System.Numerics;
 using Dental.VisLibPP.Application3D;
 using Dental.VisLibPP.Interaction;
-using Dental.VisLibPP.Shaders;
 using Dental.VisLibPP.DirectX;
-using Dental.VisLibPP.Datasets;
-using Dental.VisLibPP.Animation;
-using Dental.VisLibPP.Gui;
-using Dental.VisLibPP.Gui.Functional;
-using Dental.Utils.Debugging;
 using System.ComponentModel.Design;
 using Dental.VisLibPP.FileFormats;
 

@@ -1,8 +1,6 @@
 using Dental.VisLibPP.Application3D;
-using Dental.VisLibPP.Datasets;
 using System.Numerics;
 using Dental.Utils;
-using Dental.Utils.Drawing;
 using Dental.VisLibPP.Interaction;
 using Dental.VisLibPP.DirectX;
 using Dental.VisLibPP.DirectX.Utils;

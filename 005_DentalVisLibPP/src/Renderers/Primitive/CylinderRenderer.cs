@@ -1,14 +1,11 @@
 using Dental.VisLibPP.Application3D;
-using Dental.VisLibPP.Datasets;
 using System.Numerics;
 using Dental.Utils;
-using Dental.Utils.Drawing;
 using Dental.VisLibPP.Interaction;
 using Dental.VisLibPP.DirectX;
 using Dental.VisLibPP.DirectX.Utils;
 using Vortice.DXGI;
 using Vortice.Mathematics;
-using Dental.VisLibPP.Models;
 
 namespace Dental.VisLibPP.Renderers.Primitive
 {

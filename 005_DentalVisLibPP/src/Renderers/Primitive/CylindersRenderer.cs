@@ -6,7 +6,6 @@ using Dental.VisLibPP.Application3D;
 using Dental.VisLibPP.DirectX.Utils;
 using Dental.VisLibPP.DirectX;
 using System;
-using Dental.VisLibPP.Shaders;
 using Vortice.DXGI;
 using Vortice.Direct3D11;
 using Dental.Utils.Core;

@@ -1,5 +1,4 @@
 using Dental.Utils;
-using Dental.Utils.Math;
 using Dental.VisLibPP.Application3D;
 using Dental.VisLibPP.DirectX;
 using Dental.VisLibPP.DirectX.Buffers;
