@@ -468,7 +468,7 @@ public static class Extensions2
         return m;
     }
 
-    public static Vector3 PatchedCross(Vector3 left, Vector3 right)
+    public static Vector3 PatchedCross(this Vector3 left, Vector3 right)
     {
         // Products are computed in double to cut cancellation error for near-parallel inputs.
         return new
@@ -478,7 +478,7 @@ public static class Extensions2
             (float)(((double)left.X * right.Y) - ((double)left.Y * right.X))
         );
     }
-    public static Vector3 PatchedNormalize(Vector3 value)
+    public static Vector3 PatchedNormalize(this Vector3 value)
     {
         float length = value.Length();
 
@@ -493,7 +493,7 @@ public static class Extensions2
 
         return new Vector3(value.X * ilength, value.Y * ilength, value.Z * ilength);
     }
-    public static Vector2 PatchedNormalize(Vector2 value)
+    public static Vector2 PatchedNormalize(this Vector2 value)
     {
         float length = value.Length();
 

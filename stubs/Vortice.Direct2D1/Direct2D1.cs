@@ -138,6 +138,8 @@ namespace Vortice.Direct2D1
         /// <summary>The figures written through Open(): each a list of points.</summary>
         public List<List<Vector2>> Figures { get; } = new();
 
+        public FillMode FillMode { get; set; }
+
         public ID2D1GeometrySink Open() => new ID2D1GeometrySink(this);
     }
 
@@ -147,6 +149,8 @@ namespace Vortice.Direct2D1
         private List<Vector2> _figure;
 
         public ID2D1GeometrySink(ID2D1PathGeometry geometry) => _geometry = geometry;
+
+        public void SetFillMode(FillMode fillMode) => _geometry.FillMode = fillMode;
 
         public void BeginFigure(Vector2 startPoint, FigureBegin figureBegin)
         {

@@ -18,10 +18,7 @@ using System.Linq;
 using System.Numerics;
 using Vortice.Mathematics;
 using Windows.Graphics.Display;
-using static Dental.VisLibPP.DirectX.HPModule;
-using static Dental.VisLibPP.DirectX.Renderers.RendererAntialiasing;
 using static System.Reflection.Metadata.BlobBuilder;
-using ColorDialog = Dental.VisLibPP.Application3D.Dialogs.ColorDialog;
 
 
 namespace Dental.VisLibPP.Application3D

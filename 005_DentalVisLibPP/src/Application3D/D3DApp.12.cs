@@ -19,7 +19,7 @@ using Dental.VisLibPP.Core;
 using Dental.VisLibPP.DirectX.Controls;
 using Dental.VisLibPP.DirectX.Utils;
 using Dental.VisLibPP.Interaction;
-using Dental.VisLibPP.Interaction.OnToothObject;
+using static Dental.VisLibPP.Interaction.OnToothObject;
 using Dental.VisLibPP.Renderers;
 using Dental.VisLibPP.Renderers.Primitive;
 using Newtonsoft.Json;
@@ -27,7 +27,6 @@ using Nito.AsyncEx;
 using Vortice;
 using Vortice.Mathematics;
 using WinRT;
-using RectInt = Dental.VisLibPP.Core.RectInt;
 
 // ReSharper disable InconsistentlySynchronizedField
 // ReSharper disable RedundantBoolCompare

@@ -12,7 +12,6 @@ using Dental.Utils.MVVM.ManagedProperties;
 using static Dental.Utils.Resources;
 using Dental.VisLibPP.Core;
 using Dental.VisLibPP.DirectX.Controls;
-using Dental.VisLibPP.Extensions.WinUI3;
 using Dental.VisLibPP.HID;
 using Dental.VisLibPP.Interaction;
 using Dental.VisLibPP.Renderers;
@@ -22,7 +21,6 @@ using Dental.VisLibPP.XMLUtils;
 using JetBrains.Annotations;
 using Nito.AsyncEx;
 using SharpGen.Runtime.Win32;
-using TextRenderer = Dental.VisLibPP.Renderers.Text.TextRenderer;
 using Rectangle = System.Drawing.Rectangle;
 
 using _Vector2 = System.Numerics.Vector2;

@@ -21,7 +21,6 @@ using Dental.VisLibPP.Renderers;
 using Dental.VisLibPP.Widget;
 using Nito.AsyncEx;
 using Vortice.Mathematics;
-using static Dental.VisLibPP.Renderers.GlobalConstants;
 using Matrix4x4 = System.Numerics.Matrix4x4;
 using Vector2 = System.Numerics.Vector2;
 using Vector3 = System.Numerics.Vector3;

@@ -38,7 +38,6 @@ using FontWeight = Vortice.DirectWrite.FontWeight;
 using MapFlags = Vortice.Direct3D11.MapFlags;
 using MapMode = Vortice.Direct3D11.MapMode;
 using MemoryUtils = Dental.VisLibPP.DirectX.MemoryUtils;
-using static Vortice.DirectWrite.DirectWrite;
 using System.Runtime.InteropServices;
 using Windows.Storage;
 using System.Reflection.PortableExecutable;

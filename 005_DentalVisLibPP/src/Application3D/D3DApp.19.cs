@@ -9,7 +9,7 @@ using Dental.VisLibPP.DirectX._2D;
 using Dental.VisLibPP.DirectX.Binding;
 using Dental.VisLibPP.DirectX.Buffers;
 using Dental.VisLibPP.DirectX.Controls;
-using Dental.VisLibPP.Interaction.OnToothObject;
+using static Dental.VisLibPP.Interaction.OnToothObject;
 using Dental.VisLibPP.Renderers;
 using Dental.VisLibPP.Renderers.Primitive;
 using Dental.VisLibPP.XMLUtils;

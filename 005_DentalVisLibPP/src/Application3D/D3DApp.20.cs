@@ -33,7 +33,6 @@ using Windows.UI.Popups;
 using Windows.UI.WebUI;
 using static Dental.Utils.Graphics.ID3DApp;
 using static Vortice.D3DCompiler.D3DCompiler;
-using static Vortice.DirectX.Direct3D11.D3D11;
 using POINT = Windows.Foundation.Point;
 
 namespace Dental.VisLibPP.Application3D

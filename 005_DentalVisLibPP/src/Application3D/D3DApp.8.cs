@@ -23,7 +23,6 @@ using System.Numerics;
 using System.Threading.Tasks;
 using Vortice.Direct2D1;
 using Vortice.Direct3D11;
-using Vortice.DirectX;
 using Vortice.DXGI;
 using Vortice.Mathematics;
 using Vortice.WinUI;

@@ -39,7 +39,7 @@ namespace Dental.VisLibPP.DirectX
         {
             lock (Lock)
             {
-                copy ??= Device.Device.CreateTexture1D(new Texture1DDescription(format, w, 1, mips, BindFlags.None, ResourceUsage.Staging, CpuAccessFlags.Read));
+                copy ??= Device.Device.CreateTexture1D(new Texture1DDescription(format, (uint)w, 1, (uint)mips, BindFlags.None, ResourceUsage.Staging, CpuAccessFlags.Read));
                 _context.CopyResource(copy, src);
                 ReadCore(copy, dst, w, 1, 1);
             }
@@ -49,7 +49,7 @@ namespace Dental.VisLibPP.DirectX
         {
             lock (Lock)
             {
-                copy ??= Device.Device.CreateTexture2D(new Texture2DDescription(format, w, h, 1, mips, BindFlags.None, ResourceUsage.Staging, CpuAccessFlags.Read));
+                copy ??= Device.Device.CreateTexture2D(new Texture2DDescription(format, (uint)w, (uint)h, 1, (uint)mips, BindFlags.None, ResourceUsage.Staging, CpuAccessFlags.Read));
                 _context.CopyResource(copy, src);
                 ReadCore(copy, dst, w, h, 1);
             }
@@ -59,7 +59,7 @@ namespace Dental.VisLibPP.DirectX
         {
             lock (Lock)
             {
-                copy ??= Device.Device.CreateTexture3D(new Texture3DDescription(format, w, h, s, mips, BindFlags.None, ResourceUsage.Staging, CpuAccessFlags.Read));
+                copy ??= Device.Device.CreateTexture3D(new Texture3DDescription(format, (uint)w, (uint)h, (uint)s, (uint)mips, BindFlags.None, ResourceUsage.Staging, CpuAccessFlags.Read));
                 _context.CopyResource(copy, src);
                 ReadCore(copy, dst, w, h, s);
             }
@@ -76,11 +76,11 @@ namespace Dental.VisLibPP.DirectX
                 ID3D11Texture2D readable = src;
                 if (msaa > 1)
                 {
-                    resolve ??= Device.Device.CreateTexture2D(new Texture2DDescription(format, w, h, 1, 1, BindFlags.None, ResourceUsage.Default, CpuAccessFlags.None));
+                    resolve ??= Device.Device.CreateTexture2D(new Texture2DDescription(format, (uint)w, (uint)h, 1, 1, BindFlags.None, ResourceUsage.Default, CpuAccessFlags.None));
                     _context.ResolveSubresource(resolve, 0, src, 0, format);
                     readable = resolve;
                 }
-                copy ??= Device.Device.CreateTexture2D(new Texture2DDescription(format, w, h, 1, 1, BindFlags.None, ResourceUsage.Staging, CpuAccessFlags.Read));
+                copy ??= Device.Device.CreateTexture2D(new Texture2DDescription(format, (uint)w, (uint)h, 1, 1, BindFlags.None, ResourceUsage.Staging, CpuAccessFlags.Read));
                 _context.CopyResource(copy, readable);
                 ReadCore(copy, dst, w, h, 1);
             }

@@ -97,7 +97,7 @@ namespace Dental.VisLibPP.DirectX
                     _hasRasterizerState = false;
                     _context.OMGetBlendState()?.Dispose();
                     _context.OMSetBlendState(null);
-                    _context.OMGetDepthStencilState(out ID3D11DepthStencilState? dss, out int _);
+                    _context.OMGetDepthStencilState(out ID3D11DepthStencilState? dss, out uint _);
                     dss?.Dispose();
                     _context.OMSetDepthStencilState(null);
                     _context.Dispose();
@@ -194,8 +194,8 @@ namespace Dental.VisLibPP.DirectX
         {
             MappedSubresource mapped = _context.Map(dst, 0, MapMode.WriteDiscard, 0);
             int size = w * h * s;
-            int rowPitch = mapped.RowPitch;
-            int depthPitch = mapped.DepthPitch;
+            int rowPitch = (int)mapped.RowPitch;
+            int depthPitch = (int)mapped.DepthPitch;
             int elementsPerRow = w * SizeOfUtils.SizeOf<T>();
             int rowEndPadding = rowPitch - elementsPerRow;
             // Gives the padding after the last row of each slice. For a 2D texture DepthPitch can
@@ -252,8 +252,8 @@ namespace Dental.VisLibPP.DirectX
         {
             MappedSubresource mapped = _context.Map(src, 0, MapMode.Read, 0);
             int size = w * h * s;
-            int rowPitch = mapped.RowPitch;
-            int depthPitch = mapped.DepthPitch;
+            int rowPitch = (int)mapped.RowPitch;
+            int depthPitch = (int)mapped.DepthPitch;
             int elementsPerRow = w * SizeOfUtils.SizeOf<T>();
             int rowEndPadding = rowPitch - elementsPerRow;
             int depthEndPadding = depthPitch - (h * rowPitch);
@@ -319,12 +319,12 @@ namespace Dental.VisLibPP.DirectX
         {
             lock (Lock)
             {
-                _context.VSSetShaderResource(slot, srv);
-                _context.HSSetShaderResource(slot, srv);
-                _context.DSSetShaderResource(slot, srv);
-                _context.GSSetShaderResource(slot, srv);
-                _context.PSSetShaderResource(slot, srv);
-                _context.CSSetShaderResource(slot, srv);
+                _context.VSSetShaderResource((uint)slot, srv);
+                _context.HSSetShaderResource((uint)slot, srv);
+                _context.DSSetShaderResource((uint)slot, srv);
+                _context.GSSetShaderResource((uint)slot, srv);
+                _context.PSSetShaderResource((uint)slot, srv);
+                _context.CSSetShaderResource((uint)slot, srv);
             }
         }
         /// <summary>
@@ -348,17 +348,17 @@ namespace Dental.VisLibPP.DirectX
                     int minSlot =
                         _uavsCompute.Count == 0 ? -1
                         : _uavsCompute.Min(bind => bind.Slot);
-                    if (-1 == minSlot) _context.CSSetUnorderedAccessView(slot, uav, -1);
+                    if (-1 == minSlot) _context.CSSetUnorderedAccessView((uint)slot, uav, unchecked((uint)-1));
                     else
                     {
-                        if (uav == null) _context.CSSetUnorderedAccessViews(slot, [new ID3D11UnorderedAccessView(0)]);
+                        if (uav == null) _context.CSSetUnorderedAccessViews((uint)slot, [new ID3D11UnorderedAccessView(0)]);
                         // Gaps between used slots are filled with null pointers, that is new(0),
                         // so the array covers a contiguous slot range. For example, slots 1 and 4
                         // give a length of 4, starting at slot 1.
                         ID3D11UnorderedAccessView[] uavViews = new ID3D11UnorderedAccessView[_uavsCompute.Max(bind => bind.Slot) - minSlot + 1];
                         for (int i = 0; i < uavViews.Length; i++) uavViews[i] = new(0);
                         foreach (InternalGPUSlotBinding<ID3D11UnorderedAccessView> bind in _uavsCompute) uavViews[bind.Slot - minSlot] = bind.Resource ?? new ID3D11UnorderedAccessView(0);
-                        _context.CSSetUnorderedAccessViews(minSlot, uavViews);
+                        _context.CSSetUnorderedAccessViews((uint)minSlot, uavViews);
                     }
                 }
                 else
@@ -412,24 +412,24 @@ namespace Dental.VisLibPP.DirectX
         {
             lock (Lock)
             {
-                _context.VSSetSampler(slot, sampler);
-                _context.HSSetSampler(slot, sampler);
-                _context.DSSetSampler(slot, sampler);
-                _context.GSSetSampler(slot, sampler);
-                _context.PSSetSampler(slot, sampler);
-                _context.CSSetSampler(slot, sampler);
+                _context.VSSetSampler((uint)slot, sampler);
+                _context.HSSetSampler((uint)slot, sampler);
+                _context.DSSetSampler((uint)slot, sampler);
+                _context.GSSetSampler((uint)slot, sampler);
+                _context.PSSetSampler((uint)slot, sampler);
+                _context.CSSetSampler((uint)slot, sampler);
             }
         }
         internal void SetConstantBuffer(ID3D11Buffer buffer, int slot)
         {
             lock (Lock)
             {
-                _context.VSSetConstantBuffer(slot, buffer);
-                _context.HSSetConstantBuffer(slot, buffer);
-                _context.DSSetConstantBuffer(slot, buffer);
-                _context.GSSetConstantBuffer(slot, buffer);
-                _context.PSSetConstantBuffer(slot, buffer);
-                _context.CSSetConstantBuffer(slot, buffer);
+                _context.VSSetConstantBuffer((uint)slot, buffer);
+                _context.HSSetConstantBuffer((uint)slot, buffer);
+                _context.DSSetConstantBuffer((uint)slot, buffer);
+                _context.GSSetConstantBuffer((uint)slot, buffer);
+                _context.PSSetConstantBuffer((uint)slot, buffer);
+                _context.CSSetConstantBuffer((uint)slot, buffer);
             }
         }
         internal void SetVertexShader(ID3D11VertexShader shader)
@@ -478,7 +478,7 @@ namespace Dental.VisLibPP.DirectX
         {
             lock (Lock)
             {
-                _context.Dispatch(x, y, z);
+                _context.Dispatch((uint)x, (uint)y, (uint)z);
             }
         }
         internal void ClearUAV(ID3D11UnorderedAccessView uav, Int4 values)
@@ -560,7 +560,7 @@ namespace Dental.VisLibPP.DirectX
                 _context.IASetInputLayout(vertexLayout);
                 _context.IASetVertexBuffers(0, [vertexBuffer.ExtBuffer], [vertexBuffer.SizeOfInstance], [0]);
                 _context.IASetPrimitiveTopology(PrimitiveTopology.PointList);
-                _context.Draw(vertexBuffer.Count, 0);
+                _context.Draw((uint)vertexBuffer.Count, 0);
                 _uavsToClean.Clear();
             }
         }
@@ -571,7 +571,7 @@ namespace Dental.VisLibPP.DirectX
                 _context.IASetInputLayout(vertexLayout);
                 _context.IASetVertexBuffers(0, [vertexBuffer.ExtBuffer], [vertexBuffer.SizeOfInstance], [0]);
                 _context.IASetPrimitiveTopology(PrimitiveTopology.LineList);
-                _context.Draw(vertexBuffer.Count, 0);
+                _context.Draw((uint)vertexBuffer.Count, 0);
                 _uavsToClean.Clear();
             }
         }
@@ -582,7 +582,7 @@ namespace Dental.VisLibPP.DirectX
                 _context.IASetInputLayout(vertexLayout);
                 _context.IASetVertexBuffers(0, [vertexBuffer.ExtBuffer], [vertexBuffer.SizeOfInstance], [0]);
                 _context.IASetPrimitiveTopology(PrimitiveTopology.LineStrip);
-                _context.Draw(vertexBuffer.Count, 0);
+                _context.Draw((uint)vertexBuffer.Count, 0);
                 _uavsToClean.Clear();
             }
         }
@@ -594,7 +594,7 @@ namespace Dental.VisLibPP.DirectX
                 _context.IASetVertexBuffers(0, [vertexBuffer.ExtBuffer], [vertexBuffer.SizeOfInstance], [0]);
                 _context.IASetIndexBuffer(indexBuffer.ExtBuffer, Format.R32_UInt, 0);
                 _context.IASetPrimitiveTopology(PrimitiveTopology.LineList);
-                _context.DrawIndexed(indexBuffer.Count, 0, 0);
+                _context.DrawIndexed((uint)indexBuffer.Count, 0, 0);
                 _uavsToClean.Clear();
             }
         }
@@ -605,7 +605,7 @@ namespace Dental.VisLibPP.DirectX
                 _context.IASetInputLayout(vertexLayout);
                 _context.IASetVertexBuffers(0, [vertexBuffer.ExtBuffer], [vertexBuffer.SizeOfInstance], [0]);
                 _context.IASetPrimitiveTopology(PrimitiveTopology.TriangleList);
-                _context.Draw(vertexBuffer.Count, 0);
+                _context.Draw((uint)vertexBuffer.Count, 0);
                 _uavsToClean.Clear();
             }
         }
@@ -626,7 +626,7 @@ namespace Dental.VisLibPP.DirectX
                     instanceBuffer.SizeOfInstance
                 ], [0, 0]);
                 _context.IASetPrimitiveTopology(PrimitiveTopology.TriangleList);
-                _context.DrawInstanced(vertexBuffer.Count, instanceBuffer.Count, 0, 0);
+                _context.DrawInstanced((uint)vertexBuffer.Count, (uint)instanceBuffer.Count, 0, 0);
                 _uavsToClean.Clear();
             }
         }
@@ -638,7 +638,7 @@ namespace Dental.VisLibPP.DirectX
                 _context.IASetVertexBuffers(0, [vertexBuffer.ExtBuffer], [vertexBuffer.SizeOfInstance], [0]);
                 _context.IASetIndexBuffer(indexBuffer.ExtBuffer, Format.R32_UInt, 0);
                 _context.IASetPrimitiveTopology(PrimitiveTopology.TriangleList);
-                _context.DrawIndexed(indexBuffer.Count, 0, 0);
+                _context.DrawIndexed((uint)indexBuffer.Count, 0, 0);
                 _uavsToClean.Clear();
             }
         }
@@ -660,7 +660,7 @@ namespace Dental.VisLibPP.DirectX
                 ], [0, 0]);
                 _context.IASetIndexBuffer(indexBuffer.ExtBuffer, Format.R32_UInt, 0);
                 _context.IASetPrimitiveTopology(PrimitiveTopology.TriangleList);
-                _context.DrawIndexedInstanced(indexBuffer.Count, instanceBuffer.Count, 0, 0, 0);
+                _context.DrawIndexedInstanced((uint)indexBuffer.Count, (uint)instanceBuffer.Count, 0, 0, 0);
                 _uavsToClean.Clear();
             }
         }
@@ -668,7 +668,7 @@ namespace Dental.VisLibPP.DirectX
         {
             lock (Lock)
             {
-                _context.UpdateSubresource(src, dst, 0, sizeInBytes);
+                _context.UpdateSubresource(src, dst, 0, (uint)sizeInBytes);
             }
         }
         internal void UpdateSubresource<T>(T[] src, ID3D11Texture1D dst, int w) where T : unmanaged
@@ -676,14 +676,14 @@ namespace Dental.VisLibPP.DirectX
             lock (Lock)
             {
                 // For 1D and 2D uploads, both pitches are computed for tightly packed data.
-                _context.UpdateSubresource(src, dst, 0, w * SizeOfUtils.SizeOf<T>(), w * SizeOfUtils.SizeOf<T>());
+                _context.UpdateSubresource(src, dst, 0, (uint)(w * SizeOfUtils.SizeOf<T>()), (uint)(w * SizeOfUtils.SizeOf<T>()));
             }
         }
         internal void UpdateSubresource<T>(T[] src, ID3D11Texture2D dst, int w, int h) where T : unmanaged
         {
             lock (Lock)
             {
-                _context.UpdateSubresource(src, dst, 0, w * SizeOfUtils.SizeOf<T>(), h * w * SizeOfUtils.SizeOf<T>());
+                _context.UpdateSubresource(src, dst, 0, (uint)(w * SizeOfUtils.SizeOf<T>()), (uint)(h * w * SizeOfUtils.SizeOf<T>()));
             }
         }
         internal void UpdateSubresource<T>(T[] src, ID3D11Texture3D dst, int w, int h) where T : unmanaged
@@ -692,7 +692,7 @@ namespace Dental.VisLibPP.DirectX
             {
                 // For a 3D texture the depth pitch is w * h * sizeof(T). The slice count comes
                 // from the texture itself.
-                _context.UpdateSubresource(src, dst, 0, w * SizeOfUtils.SizeOf<T>(), h * w * SizeOfUtils.SizeOf<T>());
+                _context.UpdateSubresource(src, dst, 0, (uint)(w * SizeOfUtils.SizeOf<T>()), (uint)(h * w * SizeOfUtils.SizeOf<T>()));
             }
         }
         internal void CopyCountTo(ID3D11UnorderedAccessView src, ID3D11Buffer dst)
@@ -744,7 +744,7 @@ namespace Dental.VisLibPP.DirectX
                 _rtvs.Add(new(rtv, slot));
             }
         }
-        internal void SetRTV(int slot, ID3D11RenderTargetView rtv)
+        internal void SetRTV(int slot, ID3D11RenderTargetView rtv = null)
         {
             lock (Lock)
             {
@@ -767,7 +767,7 @@ namespace Dental.VisLibPP.DirectX
                 return rtvs;
             }
         }
-        internal void SetDSV(ID3D11DepthStencilView dsv)
+        internal void SetDSV(ID3D11DepthStencilView dsv = null)
         {
             lock (Lock)
             {
@@ -790,7 +790,7 @@ namespace Dental.VisLibPP.DirectX
                     _context.OMSetRenderTargets(GenerateRTVArray(rtvSlot), _dsv);
                     return;
                 }
-                _context.OMSetRenderTargetsAndUnorderedAccessViews(GenerateRTVArray(rtvSlot), _dsv, firstUAV, GenerateUAVArray(uavSlot), GenerateUAVStarts(uavSlot));
+                _context.OMSetRenderTargetsAndUnorderedAccessViews(GenerateRTVArray(rtvSlot), _dsv, (uint)firstUAV, GenerateUAVArray(uavSlot), Array.ConvertAll(GenerateUAVStarts(uavSlot), start => unchecked((uint)start)));
             }
         }
         /// <summary>
@@ -854,7 +854,7 @@ namespace Dental.VisLibPP.DirectX
         {
             lock (Lock)
             {
-                _context.RSSetScissorRect(ref r);
+                _context.RSSetScissorRect(new RectI(r.X, r.Y, r.Width, r.Height));
             }
         }
         public void Present(IDXGISwapChain1 swapchain)

@@ -23,7 +23,7 @@ namespace Dental.VisLibPP.DirectX
 {
     public class DX_Shader_Base : SynchronizedBase
     {
-        public readonly Utils.Graphics.ID3DApp Target;
+        public readonly Dental.Utils.Graphics.ID3DApp Target;
         public event EventHandler? ShaderChanged;
         protected void OnShaderChanged()
         {
@@ -369,7 +369,7 @@ namespace Dental.VisLibPP.DirectX
             }
         }
 
-        protected DX_Shader_Base(Utils.Graphics.ID3DApp target, DX_Device device, bool useDeferredContext, string fullPath,
+        protected DX_Shader_Base(Dental.Utils.Graphics.ID3DApp target, DX_Device device, bool useDeferredContext, string fullPath,
                                 Vortice.Direct3D.ShaderMacro[]? defines = null)
         {
             Mute = true;
@@ -481,7 +481,7 @@ namespace Dental.VisLibPP.DirectX
             // An unknown name passes slot -1; the context decides what -1 means.
             this.Context.SetSRV(srv, _slots_SRV.ContainsKey(name) ? _slots_SRV[name] : -1);
         }
-        public void SetUAV(string name, ID3D11UnorderedAccessView uav)
+        public void SetUAV(string name, ID3D11UnorderedAccessView uav = null)
         {
             // IsComputeShader is passed so the context can choose between the compute and the
             // pixel stage UAV binding.

@@ -143,8 +143,8 @@ namespace Dental.VisLibPP.DirectX
                 BlendOperation = BlendOperation.Add,
                 SourceBlend = Blend.One,
                 SourceBlendAlpha = Blend.One,
-                DestinationBlend = Blend.InvSourceAlpha,
-                DestinationBlendAlpha = Blend.InvSourceAlpha,
+                DestinationBlend = Blend.InverseSourceAlpha,
+                DestinationBlendAlpha = Blend.InverseSourceAlpha,
                 RenderTargetWriteMask = ColorWriteEnable.All
             };
 
@@ -177,8 +177,8 @@ namespace Dental.VisLibPP.DirectX
                 BlendOperation = BlendOperation.Add,
                 SourceBlend = Blend.One,
                 SourceBlendAlpha = Blend.One,
-                DestinationBlend = Blend.InvSourceAlpha,
-                DestinationBlendAlpha = Blend.InvSourceAlpha,
+                DestinationBlend = Blend.InverseSourceAlpha,
+                DestinationBlendAlpha = Blend.InverseSourceAlpha,
                 RenderTargetWriteMask = ColorWriteEnable.All
             };
             // Second target has zero factors on both sides, so it is cleared to zero wherever this
@@ -222,8 +222,8 @@ namespace Dental.VisLibPP.DirectX
                 BlendOperation = BlendOperation.Add,
                 SourceBlend = Blend.One,
                 SourceBlendAlpha = Blend.One,
-                DestinationBlend = Blend.InvSourceAlpha,
-                DestinationBlendAlpha = Blend.InvSourceAlpha,
+                DestinationBlend = Blend.InverseSourceAlpha,
+                DestinationBlendAlpha = Blend.InverseSourceAlpha,
                 RenderTargetWriteMask = ColorWriteEnable.All
             };
             blendDescription.RenderTarget[1] = new RenderTargetBlendDescription()
@@ -276,7 +276,7 @@ namespace Dental.VisLibPP.DirectX
                 BlendOperation = BlendOperation.Add,
                 SourceBlend = Blend.Zero,
                 SourceBlendAlpha = Blend.Zero,
-                DestinationBlend = Blend.InvSourceColor,
+                DestinationBlend = Blend.InverseSourceColor,
                 DestinationBlendAlpha = Blend.Zero,
                 RenderTargetWriteMask = ColorWriteEnable.Red
             };

@@ -4,7 +4,6 @@ using Dental.Utils;
 using Dental.Utils.Core;
 using Dental.Utils.Core.Async;
 using Vortice.DXGI;
-using Device4 = Dental.VisLibPP.DirectX.D3DExtensionClasses.Device4;
 using Dental.Utils.MVVM.ManagedProperties;
 using Vortice.Mathematics;
 using Dental.VisLibPP.Application3D;

@@ -3,10 +3,16 @@ using Dental.VisLibPP.DirectX.Buffers;
 namespace Dental.VisLibPP.DirectX.Binding;
 
 /// <summary>
-/// Non-generic holder so callers can let the compiler infer T from the buffer.
+/// Non-generic base, so callers can let the compiler infer T from the buffer and can hold any
+/// constant buffer binding.
 /// </summary>
-public class CBVBinding
+public abstract class CBVBinding : BaseGPUBinding
 {
+    protected CBVBinding(string slot, DX_Shader_Base shader)
+        : base(slot, shader)
+    {
+    }
+
     public static CBVBinding<T> Generate<T>(DX_Buffer_Constant<T> res, DX_Shader_Base shader, string slot) where T : unmanaged
     {
         return new CBVBinding<T>(res, shader, slot);
@@ -16,7 +22,7 @@ public class CBVBinding
 /// <summary>
 /// A GPU binding that represents a CBV (constant buffer view) binding!
 /// </summary>
-public class CBVBinding<T> : BaseGPUBinding where T : unmanaged
+public class CBVBinding<T> : CBVBinding where T : unmanaged
 {
     private readonly DX_Buffer_Constant<T> _res;
 

@@ -1,4 +1,5 @@
 using System.Runtime.CompilerServices;
+using Vortice.Direct3D;
 using Vortice.Direct3D11;
 using Vortice.DXGI;
 using Vortice.Mathematics;
@@ -24,7 +25,7 @@ public abstract class DX_BufferResource<T> : DX_Resource where T : unmanaged
 	{
 		Count = count;
 		_dynamic = usage == ResourceUsage.Dynamic;
-		var desc = new BufferDescription(byteWidth > 0 ? byteWidth : count * SizeOfInstance, bindFlags, usage,
+		var desc = new BufferDescription((uint)(byteWidth > 0 ? byteWidth : count * Unsafe.SizeOf<T>()), bindFlags, usage,
 			_dynamic ? CpuAccessFlags.Write : CpuAccessFlags.None, miscFlags,
 			miscFlags.HasFlag(ResourceOptionFlags.BufferStructured) ? SizeOfInstance : 0);
 		Buffer = data != null && data.Length > 0
@@ -35,7 +36,7 @@ public abstract class DX_BufferResource<T> : DX_Resource where T : unmanaged
 	/// <summary>
 	/// Size of one element in bytes, the vertex stride for vertex buffers.
 	/// </summary>
-	public int SizeOfInstance => Unsafe.SizeOf<T>();
+	public uint SizeOfInstance => (uint)Unsafe.SizeOf<T>();
 
 	internal ID3D11Buffer ExtBuffer => Buffer;
 
@@ -44,7 +45,7 @@ public abstract class DX_BufferResource<T> : DX_Resource where T : unmanaged
 		if (_dynamic)
 			Context.MapWriteAndUnmap(Buffer, src);
 		else
-			Context.UpdateBuffer(src, Buffer, SizeOfInstance);
+			Context.UpdateBuffer(src, Buffer, Unsafe.SizeOf<T>());
 	}
 
 	/// <summary>
@@ -53,7 +54,7 @@ public abstract class DX_BufferResource<T> : DX_Resource where T : unmanaged
 	public virtual void Download(T[] dst)
 	{
 		Sync();
-		Context.Device.IC.MapReadAndUnmap(Buffer, dst, System.Math.Min(dst.Length, Count), SizeOfInstance, ref CopyBuffer);
+		Context.Device.IC.MapReadAndUnmap(Buffer, dst, System.Math.Min(dst.Length, Count), Unsafe.SizeOf<T>(), ref CopyBuffer);
 	}
 
 	/// <summary>
@@ -76,7 +77,7 @@ public abstract class DX_BufferResource<T> : DX_Resource where T : unmanaged
 	{
 		ViewDimension = ShaderResourceViewDimension.Buffer,
 		Format = format,
-		Buffer = new BufferShaderResourceView { FirstElement = 0, NumElements = Count }
+		Buffer = new BufferShaderResourceView { FirstElement = 0, NumElements = (uint)Count }
 	};
 
 	protected UnorderedAccessViewDescription StructuredUAV(bool counter, Format format = Format.Unknown) => new()
@@ -86,7 +87,7 @@ public abstract class DX_BufferResource<T> : DX_Resource where T : unmanaged
 		Buffer = new BufferUnorderedAccessView
 		{
 			FirstElement = 0,
-			NumElements = Count,
+			NumElements = (uint)Count,
 			Flags = counter ? BufferUnorderedAccessViewFlags.Counter : BufferUnorderedAccessViewFlags.None
 		}
 	};
@@ -98,14 +99,14 @@ public abstract class DX_BufferResource<T> : DX_Resource where T : unmanaged
 	{
 		ViewDimension = ShaderResourceViewDimension.BufferExtended,
 		Format = Format.R32_Typeless,
-		BufferEx = new BufferExtendedShaderResourceView { FirstElement = 0, NumElements = Count * SizeOfInstance / 4, Flags = BufferExtendedShaderResourceViewFlags.Raw }
+		BufferEx = new BufferExtendedShaderResourceView { FirstElement = 0, NumElements = (uint)(Count * Unsafe.SizeOf<T>() / 4), Flags = BufferExtendedShaderResourceViewFlags.Raw }
 	};
 
 	protected UnorderedAccessViewDescription RawUAV() => new()
 	{
 		ViewDimension = UnorderedAccessViewDimension.Buffer,
 		Format = Format.R32_Typeless,
-		Buffer = new BufferUnorderedAccessView { FirstElement = 0, NumElements = Count * SizeOfInstance / 4, Flags = BufferUnorderedAccessViewFlags.Raw }
+		Buffer = new BufferUnorderedAccessView { FirstElement = 0, NumElements = (uint)(Count * Unsafe.SizeOf<T>() / 4), Flags = BufferUnorderedAccessViewFlags.Raw }
 	};
 
 	protected override void CleanUp()

@@ -16,20 +16,20 @@ namespace Dental.VisLibPP.DirectX._1D;
             // alongside the SRV and UAV binds.
             Texture = Device.CreateTexture1D(MIP ? new Texture1DDescription
                 {
-                    Width = W,
+                    Width = (uint)W,
                     Format = Format,
                     BindFlags = (SupportsUAV ? BindFlags.ShaderResource | BindFlags.UnorderedAccess : BindFlags.ShaderResource) | BindFlags.RenderTarget, // 32 fo autogen
-                    MiscFlags = ResourceOptionFlags.GenerateMipMaps,
-                    MipLevels = GetMipLevels(),
+                    MiscFlags = ResourceOptionFlags.GenerateMips,
+                    MipLevels = (uint)GetMipLevels(),
                     ArraySize = 1
                 }
                 : new Texture1DDescription
                 {
-                    Width = W,
+                    Width = (uint)W,
                     Format = Format,
                     BindFlags = SupportsUAV ? BindFlags.ShaderResource | BindFlags.UnorderedAccess : BindFlags.ShaderResource,
                     ArraySize = 1,
-                    MipLevels = GetMipLevels()
+                    MipLevels = (uint)GetMipLevels()
                 }
             );
             // The SRV covers every level from 0 upward, so shaders can sample the whole chain.
@@ -39,7 +39,7 @@ namespace Dental.VisLibPP.DirectX._1D;
                 Format = Format,
                 Texture1D = new Texture1DShaderResourceView
                 {
-                    MipLevels = GetMipLevels(), MostDetailedMip = 0
+                    MipLevels = (uint)GetMipLevels(), MostDetailedMip = 0
                 }
             });
             // The UAV always targets mip 0, so compute writes go to the full-resolution level.

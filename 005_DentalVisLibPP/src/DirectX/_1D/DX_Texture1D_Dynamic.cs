@@ -17,7 +17,7 @@ public class DX_Texture1D_Dynamic<T>: DX_Texture1DResource<T> where T:unmanaged
         // the UAV and RenderTarget binds and allows only one mip.
         Texture = Device.CreateTexture1D( new Texture1DDescription
             {
-                Width = W,
+                Width = (uint)W,
                 Format = Format,
                 BindFlags = BindFlags.ShaderResource,
                 Usage = ResourceUsage.Dynamic,

@@ -18,11 +18,11 @@ namespace Dental.VisLibPP.DirectX._1D;
          // The RenderTarget bind is kept because D3D11 requires it for GenerateMipMaps.
          Texture = Device.CreateTexture1D(  new Texture1DDescription
          {
-             Width = W,
+             Width = (uint)W,
              Format = Format,
              BindFlags = BindFlags.ShaderResource | BindFlags.RenderTarget | BindFlags.UnorderedAccess, // 32 fo autogen
-             MiscFlags = ResourceOptionFlags.GenerateMipMaps,
-             MipLevels = GetMipLevels(),
+             MiscFlags = ResourceOptionFlags.GenerateMips,
+             MipLevels = (uint)GetMipLevels(),
              ArraySize = 1                
          }
          );
@@ -32,7 +32,7 @@ namespace Dental.VisLibPP.DirectX._1D;
              Format = Format,
              Texture1D = new Texture1DShaderResourceView
              {
-                 MipLevels = GetMipLevels(),
+                 MipLevels = (uint)GetMipLevels(),
                  MostDetailedMip = 0
 
              }
@@ -45,7 +45,7 @@ namespace Dental.VisLibPP.DirectX._1D;
              Format = Format,
              Texture1D = new Texture1DUnorderedAccessView
              {
-                 MipSlice = MIP4UAV
+                 MipSlice = (uint)MIP4UAV
              }
             
          });
@@ -63,7 +63,7 @@ namespace Dental.VisLibPP.DirectX._1D;
              Format = Format,
              Texture1D = new Texture1DUnorderedAccessView
              {
-                 MipSlice = MIP4UAV
+                 MipSlice = (uint)MIP4UAV
              }
             
          });

@@ -19,7 +19,7 @@ public class DX_Texture2D<T> : DX_Texture2DResource<T> where T : unmanaged
 				Format = Format,
 				Texture2D = new Texture2DShaderResourceView()
 				{
-					MipLevels = GetMipLevels(),
+					MipLevels = (uint)GetMipLevels(),
 					MostDetailedMip = 0
 				}
 			});
@@ -48,22 +48,22 @@ public class DX_Texture2D<T> : DX_Texture2DResource<T> where T : unmanaged
 			!MIP
 				? new Texture2DDescription
 				{
-					Width = W,
-					Height = H,
+					Width = (uint)W,
+					Height = (uint)H,
 					Format = Format,
 					BindFlags = SupportsUAV ? BindFlags.UnorderedAccess | BindFlags.ShaderResource : BindFlags.ShaderResource,
 					ArraySize = 1,
-					MipLevels = GetMipLevels(),
+					MipLevels = (uint)GetMipLevels(),
 					SampleDescription = new SampleDescription(1, 0)
 				}
 				: new Texture2DDescription
 				{
-					Width = W,
-					Height = H,
+					Width = (uint)W,
+					Height = (uint)H,
 					Format = Format,
 					BindFlags = (SupportsUAV ? BindFlags.UnorderedAccess | BindFlags.ShaderResource : BindFlags.ShaderResource) | BindFlags.RenderTarget,
 					MiscFlags = ResourceOptionFlags.GenerateMips,
-					MipLevels = GetMipLevels(),
+					MipLevels = (uint)GetMipLevels(),
 					ArraySize = 1,
 					SampleDescription = new SampleDescription(1, 0)
 				}

@@ -8,7 +8,7 @@ public abstract class DX_Texture2DResource<T> : DX_TextureResource where T : unm
 	protected ID3D11Texture2D Texture;
 	protected ID3D11Texture2D CopyTexture;
 
-	protected DX_Texture2DResource(DX_Context context, Format format, int w, int h, bool mip, int samples = 1)
+	protected DX_Texture2DResource(DX_Context context, Format format, int w, int h, bool mip = false, int samples = 1)
 		: base(context, format, w, h, 1, mip, samples)
 	{
 	}

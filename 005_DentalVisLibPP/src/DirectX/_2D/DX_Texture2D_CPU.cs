@@ -14,8 +14,8 @@ public class DX_Texture2D_CPU<T> : DX_Texture2DResource<T> where T : unmanaged
 		{
 			BindFlags = BindFlags.None,
 			Format = Format,
-			Height = H,
-			Width = W,
+			Height = (uint)H,
+			Width = (uint)W,
 			MipLevels = 1,
 			ArraySize = 1,
 			CPUAccessFlags = CpuAccessFlags.Read,

@@ -13,15 +13,15 @@ public class DX_Texture2D_DS<T> : DX_Texture2DResource<T> where T : unmanaged
 		Texture = Device.CreateTexture2D(
 			new Texture2DDescription
 			{
-				Width = W,
-				Height = H,
+				Width = (uint)W,
+				Height = (uint)H,
 				BindFlags = BindFlags.DepthStencil,
 				ArraySize = 1,
 				CPUAccessFlags = CpuAccessFlags.None,
 				Format = Format,
 				MipLevels = 1,
 				MiscFlags = ResourceOptionFlags.None,
-				SampleDescription = new SampleDescription(msaa, Device.CheckMultisampleQualityLevels(Format, msaa) - 1),
+				SampleDescription = new SampleDescription((uint)msaa, Device.CheckMultisampleQualityLevels(Format, (uint)msaa) - 1),
 				Usage = ResourceUsage.Default
 			});
 

@@ -15,8 +15,8 @@ public class DX_Texture2D_GPU<T> : DX_Texture2DResource<T> where T : unmanaged
 		{
 			BindFlags = SupportsUAV ? BindFlags.UnorderedAccess | BindFlags.ShaderResource : BindFlags.ShaderResource,
 			Format = Format,
-			Height = H,
-			Width = W,
+			Height = (uint)H,
+			Width = (uint)W,
 			MipLevels = 1,
 			ArraySize = 1,
 			CPUAccessFlags = CpuAccessFlags.None,

@@ -18,12 +18,12 @@ public class DX_Texture2D_MIP<T>: DX_Texture2DResource<T> where T:unmanaged
         // which is why all three binds are set.
         Texture = Device.CreateTexture2D(  new Texture2DDescription
             {
-                Width = W,
-                Height = H,
+                Width = (uint)W,
+                Height = (uint)H,
                 Format = Format,
                 BindFlags = BindFlags.ShaderResource | BindFlags.RenderTarget | BindFlags.UnorderedAccess,
-                MiscFlags = ResourceOptionFlags.GenerateMipMaps,
-                MipLevels = GetMipLevels(),
+                MiscFlags = ResourceOptionFlags.GenerateMips,
+                MipLevels = (uint)GetMipLevels(),
                 ArraySize = 1,
                 SampleDescription = new SampleDescription{Count=1, Quality=0}
             }
@@ -36,7 +36,7 @@ public class DX_Texture2D_MIP<T>: DX_Texture2DResource<T> where T:unmanaged
             Format = Format,
             Texture2D = new Texture2DShaderResourceView
             {
-                MipLevels = GetMipLevels(),
+                MipLevels = (uint)GetMipLevels(),
                 MostDetailedMip = 0
 
             }
@@ -50,7 +50,7 @@ public class DX_Texture2D_MIP<T>: DX_Texture2DResource<T> where T:unmanaged
             Format = Format,
             Texture2D = new Texture2DUnorderedAccessView
             {
-                MipSlice = MIP4UAV
+                MipSlice = (uint)MIP4UAV
             }
             
         });
@@ -69,7 +69,7 @@ public class DX_Texture2D_MIP<T>: DX_Texture2DResource<T> where T:unmanaged
             Format = Format,
             Texture2D = new Texture2DUnorderedAccessView
             {
-                MipSlice = MIP4UAV
+                MipSlice = (uint)MIP4UAV
             }
             
         });

@@ -31,12 +31,12 @@ public class DX_Texture2D_RT<T>: DX_Texture2DResource<T> where T:unmanaged
         // With Count 1 that is usually 0.
         Texture = Device.CreateTexture2D( new Texture2DDescription
             {
-                Width = W, Height = H, Format = Format,
+                Width = (uint)W, Height = (uint)H, Format = Format,
                 BindFlags = msaa ==1 && uav ? (BindFlags.ShaderResource | BindFlags.RenderTarget | BindFlags.UnorderedAccess)  : (BindFlags.ShaderResource | BindFlags.RenderTarget),
                 ArraySize = 1, MipLevels = 1, 
                 CPUAccessFlags = CpuAccessFlags.None,
                 Usage = ResourceUsage.Default, 
-                SampleDescription = new SampleDescription { Count = MSAA, Quality = Device.CheckMultisampleQualityLevels(Format, MSAA)-1 },
+                SampleDescription = new SampleDescription { Count = (uint)MSAA, Quality = Device.CheckMultisampleQualityLevels(Format, (uint)MSAA)-1 },
                 MiscFlags = ResourceOptionFlags.None
             }
         );
@@ -99,7 +99,7 @@ public class DX_Texture2D_RT<T>: DX_Texture2DResource<T> where T:unmanaged
 	}
 
 	// From SwapChain
-	public DX_Texture2D_RT(DX_Context context, Format format, int w, int h, IDXGISwapChain1 swapChain) : base(context, format, w, h, false, swapChain.Description1.SampleDescription.Count)
+	public DX_Texture2D_RT(DX_Context context, Format format, int w, int h, IDXGISwapChain1 swapChain) : base(context, format, w, h, false, (int)swapChain.Description1.SampleDescription.Count)
 	{
         // Buffer 0 is the back buffer. No SRV is made, because the SRV and UAV path in
         // ContinueCtor is not called here.

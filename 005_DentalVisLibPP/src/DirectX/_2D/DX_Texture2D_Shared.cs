@@ -32,7 +32,7 @@ namespace Dental.VisLibPP.DirectX._2D;
 
     protected override void GenTexture()=> Texture = Device.CreateTexture2D( new Texture2DDescription
     {
-        Width = W, Height = H, Format = Format,
+        Width = (uint)W, Height = (uint)H, Format = Format,
         BindFlags = SupportsUAV ? BindFlags.ShaderResource | BindFlags.UnorderedAccess : BindFlags.ShaderResource,
         MiscFlags = ResourceOptionFlags.Shared,
         ArraySize = 1, 

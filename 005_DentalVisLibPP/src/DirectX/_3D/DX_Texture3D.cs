@@ -15,23 +15,23 @@ public class DX_Texture3D<T> : DX_Texture3DResource<T> where T : unmanaged
 			!MIP
 				? new Texture3DDescription
 				{
-					Width = W,
-					Height = H,
-					Depth = S,
+					Width = (uint)W,
+					Height = (uint)H,
+					Depth = (uint)S,
 					Format = Format,
 					BindFlags = SupportsUAV ? BindFlags.UnorderedAccess | BindFlags.ShaderResource : BindFlags.ShaderResource,
-					MipLevels = GetMipLevels()
+					MipLevels = (uint)GetMipLevels()
 				}
 				: new Texture3DDescription()
 				{
-					Width = W,
-					Height = H,
-					Depth = S,
+					Width = (uint)W,
+					Height = (uint)H,
+					Depth = (uint)S,
 					Format = Format,
 					BindFlags = (SupportsUAV ? BindFlags.UnorderedAccess | BindFlags.ShaderResource : BindFlags.ShaderResource)
 					            | BindFlags.RenderTarget,
 					MiscFlags = ResourceOptionFlags.GenerateMips,
-					MipLevels = GetMipLevels()
+					MipLevels = (uint)GetMipLevels()
 				}
 		);
 		
@@ -42,7 +42,7 @@ public class DX_Texture3D<T> : DX_Texture3DResource<T> where T : unmanaged
 			Format = Format,
 			Texture3D = new Texture3DShaderResourceView()
 			{
-				MipLevels = GetMipLevels(),
+				MipLevels = (uint)GetMipLevels(),
 				MostDetailedMip = 0
 			}
 		});
@@ -58,7 +58,7 @@ public class DX_Texture3D<T> : DX_Texture3DResource<T> where T : unmanaged
 					Texture3D = new Texture3DUnorderedAccessView()
 					{
 						MipSlice = 0,
-						WSize = S,
+						WSize = (uint)S,
 						FirstWSlice = 0,
 					}
 				});

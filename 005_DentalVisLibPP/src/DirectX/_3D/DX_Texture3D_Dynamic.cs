@@ -13,9 +13,9 @@ public class DX_Texture3D_Dynamic<T> : DX_Texture3DResource<T> where T : unmanag
 		Texture = Device.CreateTexture3D(
 			new Texture3DDescription
 			{
-				Width = W,
-				Height = H,
-				Depth = S,
+				Width = (uint)W,
+				Height = (uint)H,
+				Depth = (uint)S,
 				Format = Format,
 				BindFlags = BindFlags.ShaderResource,
 				Usage = ResourceUsage.Dynamic, 

@@ -13,9 +13,9 @@ public class DX_Texture3D_GPU<T> : DX_Texture3DResource<T> where T : unmanaged
 		Texture = Device.CreateTexture3D(
 			new Texture3DDescription
 			{
-				Width = W,
-				Height = H,
-				Depth = S,
+				Width = (uint)W,
+				Height = (uint)H,
+				Depth = (uint)S,
 				Format = Format,
 				BindFlags = BindFlags.UnorderedAccess | BindFlags.ShaderResource,
 				MipLevels = 1
@@ -44,7 +44,7 @@ public class DX_Texture3D_GPU<T> : DX_Texture3DResource<T> where T : unmanaged
 					Texture3D = new Texture3DUnorderedAccessView()
 					{
 						MipSlice = 0,
-						WSize = S,
+						WSize = (uint)S,
 						FirstWSlice = 0,
 					}
 				});

@@ -14,9 +14,9 @@ public class DX_Texture3D_GPU_W<T> : DX_Texture3DResource<T> where T : unmanaged
 		Texture = Device.CreateTexture3D(
 			new Texture3DDescription
 			{
-				Width = W,
-				Height = H,
-				Depth = S,
+				Width = (uint)W,
+				Height = (uint)H,
+				Depth = (uint)S,
 				Format = Format,
 				BindFlags = BindFlags.UnorderedAccess,
 				Usage = ResourceUsage.Default, 
@@ -36,7 +36,7 @@ public class DX_Texture3D_GPU_W<T> : DX_Texture3DResource<T> where T : unmanaged
 					Texture3D = new Texture3DUnorderedAccessView()
 					{
 						MipSlice = 0,
-						WSize = S,
+						WSize = (uint)S,
 						FirstWSlice = 0,
 					}
 				});

@@ -14,13 +14,13 @@ public class DX_Texture3D_MIP<T> : DX_Texture3DResource<T> where T : unmanaged
 		Texture = Device.CreateTexture3D(
 			new Texture3DDescription
 			{
-				Width = W,
-				Height = H,
-				Depth = S,
+				Width = (uint)W,
+				Height = (uint)H,
+				Depth = (uint)S,
 				Format = Format,
 				BindFlags = BindFlags.UnorderedAccess | BindFlags.RenderTarget | BindFlags.ShaderResource,
 				MiscFlags = ResourceOptionFlags.GenerateMips, 
-				MipLevels = GetMipLevels()
+				MipLevels = (uint)GetMipLevels()
 			}
 		);
 		
@@ -30,7 +30,7 @@ public class DX_Texture3D_MIP<T> : DX_Texture3DResource<T> where T : unmanaged
 			Format = Format,
 			Texture3D = new Texture3DShaderResourceView()
 			{
-				MipLevels = GetMipLevels(),
+				MipLevels = (uint)GetMipLevels(),
 				MostDetailedMip = 0
 			}
 		});
@@ -46,8 +46,8 @@ public class DX_Texture3D_MIP<T> : DX_Texture3DResource<T> where T : unmanaged
 					Format = Format,
 					Texture3D = new Texture3DUnorderedAccessView()
 					{
-						MipSlice = MIP4UAV,
-						WSize = GetSlicesAtMip(),
+						MipSlice = (uint)MIP4UAV,
+						WSize = (uint)GetSlicesAtMip(),
 						FirstWSlice = 0,
 					}
 				});
@@ -68,8 +68,8 @@ public class DX_Texture3D_MIP<T> : DX_Texture3DResource<T> where T : unmanaged
 					Format = Format,
 					Texture3D = new Texture3DUnorderedAccessView()
 					{
-						MipSlice = MIP4UAV,
-						WSize = GetSlicesAtMip(),
+						MipSlice = (uint)MIP4UAV,
+						WSize = (uint)GetSlicesAtMip(),
 						FirstWSlice = 0,
 					}
 				});

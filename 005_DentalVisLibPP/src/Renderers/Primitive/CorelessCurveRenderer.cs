@@ -5,7 +5,7 @@ using Dental.Utils.Core.Async;
 using Dental.VisLibPP.Application3D;
 using Dental.VisLibPP.DirectX;
 using Dental.VisLibPP.Interaction;
-using Dental.VisLibPP.Interaction.OnToothObject;
+using static Dental.VisLibPP.Interaction.OnToothObject;
 using Dental.VisLibPP.XMLUtils;
 using Vortice.Mathematics;
 

@@ -7,7 +7,6 @@ using Dental.VisLibPP.Interaction;
 using System.Numerics;
 using System.Xml.Linq;
 using Vortice.Mathematics;
-using static Dental.VisLibPP.XMLUtils.Extensions;
 using Style = Dental.VisLibPP.XMLUtils.Style;
 
 
