@@ -15,7 +15,6 @@ using Vortice.DXGI;
 using Vortice.Mathematics;
 using Windows.Devices.PointOfService;
 using Windows.System;
-using static Dental.Utils.Graphics.ArcBall;
 using static Vortice.Direct3D11.D3D11;
 using static Vortice.DXGI.DXGI;
 

@@ -1,11 +1,11 @@
 using System.Diagnostics;
+using System.Numerics;
 using Windows.Foundation;
 using Windows.System;
 using Windows.Web.Http.Headers;
 using Dental.Utils;
 using Dental.Utils.Core;
 using Dental.Utils.Core.Async;
-using static Dental.Utils.Extensions;
 using Dental.Utils.Graphics;
 using Dental.Utils.Interaction;
 using Dental.Utils.MVVM.ManagedProperties;

@@ -27,9 +27,6 @@ using Vortice.DXGI;
 using Vortice.Mathematics;
 using Windows.ApplicationModel.Core;
 using WinRT;
-using static Dental.Utils.InterOp.Marshal;
-using Property = Dental.Utils.MVVM.ManagedProperties.Property;
-using RealTimeUtils = Dental.Utils.RealTimeUtils;
 
 namespace Dental.VisLibPP.Application3D
 {

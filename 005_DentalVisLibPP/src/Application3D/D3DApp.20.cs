@@ -32,7 +32,6 @@ using Windows.UI;
 using Windows.UI.Popups;
 using Windows.UI.WebUI;
 using static Dental.Utils.Graphics.ID3DApp;
-using static Vortice.D3DCompiler.D3DCompiler;
 using POINT = Windows.Foundation.Point;
 
 namespace Dental.VisLibPP.Application3D

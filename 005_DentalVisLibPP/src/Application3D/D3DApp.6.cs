@@ -18,7 +18,6 @@ using Vortice.DXGI;
 using Vortice.Mathematics;
 using Windows.Foundation;
 using static System.Math;
-using static Dental.Utils.Diagnostics.Debug;
 using Color3 = Vortice.Mathematics.Color3;
 using Point = Windows.Foundation.Point;
 using Rect = Windows.Foundation.Rect;

@@ -9,9 +9,4 @@ namespace Dental.VisLibPP.Application3D
         Nothing, Line, Point, Point3D, Line3D, Line3D_AddPoint,
         UpperJaw, LowerJaw, Tooth, RotateX, RotateY, RotateZ, FrontBack, LeftRight, Gum, Arrow, Region, UndeleteablePoint3D, AbutmentMesh, RotateScene, TranslateScene, Line3D_RemovePoint
     }
-
-    public enum EMorphologyResult
-    {
-        Keep, ToBackground, ToForeground
-    }
 }

@@ -30,12 +30,6 @@ namespace Dental.VisLibPP.Renderers;
 [JsonConverter(typeof(RendererBaseJSON))]
 public abstract partial class RendererBase : IRendererBase, IRenderer, Dental.Utils.Core.IAsyncDisposable
 {
-    public class VisibilityChangedEventArgs(eDentalObject dentalObject, RendererBase renderer) : EventArgs
-    {
-        public eDentalObject DentalObject { get; } = dentalObject;
-        public RendererBase Renderer { get; } = renderer;
-    }
-
     private Vector3? _anchorPoint;
     public float LocalZBias;
     public const float DefaultZBias = -0.0001f;
