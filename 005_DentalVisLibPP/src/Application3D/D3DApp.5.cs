@@ -26,7 +26,6 @@ using Vortice.Direct3D11;
 using Vortice.DirectWrite;
 using Vortice.DXGI;
 using Vortice.Mathematics;
-using Vortice.WinUI;
 using static Dental.VisLibPP.Extensions;
 using static Vortice.Direct3D11.D3D11;
 using AnyTexture2D = (Vortice.Direct3D11.ID3D11Texture2D texture, string name);

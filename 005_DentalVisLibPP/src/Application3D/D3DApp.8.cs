@@ -25,7 +25,6 @@ using Vortice.Direct2D1;
 using Vortice.Direct3D11;
 using Vortice.DXGI;
 using Vortice.Mathematics;
-using Vortice.WinUI;
 using Rect = Vortice.Mathematics.Rect;
 using Size = Windows.Foundation.Size;
 

@@ -61,7 +61,6 @@ using Nito.AsyncEx;
 using Windows.Storage.Streams;
 using Windows.Media.AppBroadcasting;
 #nullable enable
-using Vortice.WinUI;
 using Dental.Utils.MVVM.LazyEvents;
 using Dental.VisLibPP.DirectX._3D;
 using Window = Microsoft.UI.Xaml.Window;

@@ -15,7 +15,7 @@ namespace Dental.VisLibPP.Application3D
         /// Thread-safe set of owned objects. Removing an object disposes it, and an object that
         /// disposes itself is removed automatically.
         /// </summary>
-        public class RenderSet<T> where T : class, IAsyncDisposable
+        public class RenderSet<T> where T : class, Dental.Utils.Core.IAsyncDisposable
         {
             private readonly D3DApp _owner;
             private readonly HashSet<T> _set = new();
