@@ -16,8 +16,8 @@ namespace ABI.Core3D_WinRT
 #endif
     struct MeshData
     {
-        public static global::WinRT.IObjectReference CreateMarshaler(global::Core3D_WinRT.MeshData obj) => (obj is not null) ? MarshalInspectable<global::Core3D_WinRT.MeshData>.CreateMarshaler<global::WinRT.Interop.IUnknownVftbl>(obj, global::ABI.Core3D_WinRT.IMeshDataMethods.IID, preventReleaseOnDispose: true) : null;
-        public static global::WinRT.ObjectReferenceValue CreateMarshaler2(global::Core3D_WinRT.MeshData obj) => MarshalInspectable<object>.CreateMarshaler2(obj, global::ABI.Core3D_WinRT.IMeshDataMethods.IID, preventReleaseOnDispose: true);
+        public static global::WinRT.IObjectReference CreateMarshaler(global::Core3D_WinRT.MeshData obj) => (obj is not null) ? MarshalInspectable<global::Core3D_WinRT.MeshData>.CreateMarshaler<global::WinRT.Interop.IUnknownVftbl>(obj, global::ABI.Core3D_WinRT.IMeshDataMethods.IID, unwrapObject: true) : null;
+        public static global::WinRT.ObjectReferenceValue CreateMarshaler2(global::Core3D_WinRT.MeshData obj) => MarshalInspectable<object>.CreateMarshaler2(obj, global::ABI.Core3D_WinRT.IMeshDataMethods.IID, unwrapObject: true);
         public static IntPtr GetAbi(global::WinRT.IObjectReference value) => (value is not null) ? MarshalInterfaceHelper<object>.GetAbi(value) : IntPtr.Zero;
         public static global::Core3D_WinRT.MeshData FromAbi(IntPtr thisPtr) => global::Core3D_WinRT.MeshData.FromAbi(thisPtr);
         public static IntPtr FromManaged(global::Core3D_WinRT.MeshData obj) => (obj is not null) ? CreateMarshaler2(obj).Detach() : IntPtr.Zero;

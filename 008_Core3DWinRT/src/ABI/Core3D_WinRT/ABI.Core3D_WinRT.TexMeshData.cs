@@ -16,8 +16,8 @@ namespace ABI.Core3D_WinRT
 #endif
     struct TexMeshData
     {
-        public static global::WinRT.IObjectReference CreateMarshaler(global::Core3D_WinRT.TexMeshData obj) => (obj is not null) ? MarshalInspectable<global::Core3D_WinRT.TexMeshData>.CreateMarshaler<global::WinRT.Interop.IUnknownVftbl>(obj, global::ABI.Core3D_WinRT.ITexMeshDataMethods.IID, preventReleaseOnDispose: true) : null;
-        public static global::WinRT.ObjectReferenceValue CreateMarshaler2(global::Core3D_WinRT.TexMeshData obj) => MarshalInspectable<object>.CreateMarshaler2(obj, global::ABI.Core3D_WinRT.ITexMeshDataMethods.IID, preventReleaseOnDispose: true);
+        public static global::WinRT.IObjectReference CreateMarshaler(global::Core3D_WinRT.TexMeshData obj) => (obj is not null) ? MarshalInspectable<global::Core3D_WinRT.TexMeshData>.CreateMarshaler<global::WinRT.Interop.IUnknownVftbl>(obj, global::ABI.Core3D_WinRT.ITexMeshDataMethods.IID, unwrapObject: true) : null;
+        public static global::WinRT.ObjectReferenceValue CreateMarshaler2(global::Core3D_WinRT.TexMeshData obj) => MarshalInspectable<object>.CreateMarshaler2(obj, global::ABI.Core3D_WinRT.ITexMeshDataMethods.IID, unwrapObject: true);
         public static IntPtr GetAbi(global::WinRT.IObjectReference value) => (value is not null) ? MarshalInterfaceHelper<object>.GetAbi(value) : IntPtr.Zero;
         public static global::Core3D_WinRT.TexMeshData FromAbi(IntPtr thisPtr) => global::Core3D_WinRT.TexMeshData.FromAbi(thisPtr);
         public static IntPtr FromManaged(global::Core3D_WinRT.TexMeshData obj) => (obj is not null) ? CreateMarshaler2(obj).Detach() : IntPtr.Zero;

@@ -16,8 +16,8 @@ namespace ABI.Core3D_WinRT
 #endif
     struct VertexData
     {
-        public static global::WinRT.IObjectReference CreateMarshaler(global::Core3D_WinRT.VertexData obj) => (obj is not null) ? MarshalInspectable<global::Core3D_WinRT.VertexData>.CreateMarshaler<global::WinRT.Interop.IUnknownVftbl>(obj, global::ABI.Core3D_WinRT.IVertexDataMethods.IID, preventReleaseOnDispose: true) : null;
-        public static global::WinRT.ObjectReferenceValue CreateMarshaler2(global::Core3D_WinRT.VertexData obj) => MarshalInspectable<object>.CreateMarshaler2(obj, global::ABI.Core3D_WinRT.IVertexDataMethods.IID, preventReleaseOnDispose: true);
+        public static global::WinRT.IObjectReference CreateMarshaler(global::Core3D_WinRT.VertexData obj) => (obj is not null) ? MarshalInspectable<global::Core3D_WinRT.VertexData>.CreateMarshaler<global::WinRT.Interop.IUnknownVftbl>(obj, global::ABI.Core3D_WinRT.IVertexDataMethods.IID, unwrapObject: true) : null;
+        public static global::WinRT.ObjectReferenceValue CreateMarshaler2(global::Core3D_WinRT.VertexData obj) => MarshalInspectable<object>.CreateMarshaler2(obj, global::ABI.Core3D_WinRT.IVertexDataMethods.IID, unwrapObject: true);
         public static IntPtr GetAbi(global::WinRT.IObjectReference value) => (value is not null) ? MarshalInterfaceHelper<object>.GetAbi(value) : IntPtr.Zero;
         public static global::Core3D_WinRT.VertexData FromAbi(IntPtr thisPtr) => global::Core3D_WinRT.VertexData.FromAbi(thisPtr);
         public static IntPtr FromManaged(global::Core3D_WinRT.VertexData obj) => (obj is not null) ? CreateMarshaler2(obj).Detach() : IntPtr.Zero;
