@@ -2,8 +2,6 @@ using Dental.Utils;
 using Dental.Utils.Core;
 using Dental.Utils.Graphics;
 using Dental.Utils.Interaction;
-using Dental.VisLibPP.Application3D.Dialogs;
-using Dental.VisLibPP.DataImport;
 using Dental.VisLibPP.DirectX;
 using Dental.VisLibPP.DirectX.Binding;
 using Dental.VisLibPP.DirectX.Buffers;
@@ -11,7 +9,6 @@ using Dental.VisLibPP.DirectX.Controls;
 using Dental.VisLibPP.DirectX._2D;
 using Dental.VisLibPP.Interaction;
 using Dental.VisLibPP.Renderers;
-using Dental.VisLibPP.Shapes;
 using Microsoft.UI.Xaml;
 using Newtonsoft.Json;
 using System;
@@ -21,10 +18,7 @@ using System.Linq;
 using System.Numerics;
 using Vortice.Mathematics;
 using Windows.Graphics.Display;
-using static Dental.VisLibPP.DirectX.HPModule;
-using static Dental.VisLibPP.DirectX.Renderers.RendererAntialiasing;
 using static System.Reflection.Metadata.BlobBuilder;
-using ColorDialog = Dental.VisLibPP.Application3D.Dialogs.ColorDialog;
 
 
 namespace Dental.VisLibPP.Application3D
