@@ -74,7 +74,7 @@ namespace Dental.VisLib.LibraryReaders
         }
 
         /// <inheritdoc />
-        public override (Teethmaster U, Teethmaster L) Match(string key)
+        public override (Teethmaster, Teethmaster) Match(string key)
         {
             Teethmaster u = null;
             Teethmaster l = null;
@@ -106,7 +106,7 @@ namespace Dental.VisLib.LibraryReaders
         }
 
         /// <inheritdoc />
-        public override IEnumerable<(string name, string display, string shape, Teethmaster upper, Teethmaster lower)> Enumerate()
+        public override IEnumerable<(string Memory, string Name, string PlainText, Teethmaster Item, Teethmaster ConcreteItem)> Enumerate()
         {
             // Combinations with a missing upper or lower entry are skipped rather than returned
             // with nulls.
