@@ -29,13 +29,6 @@ namespace Dental.VisLib.Articulator;
 
 public partial class Articulator : ManagedEntity
 {
-    public enum ECollisionVisualization
-    {
-        No,
-        Full,
-        OnlyCollisions
-    }
-
     public struct Movement(EMovementType type, float min, float max, float step)
     {
         public readonly EMovementType Type = type;

@@ -494,12 +494,12 @@ namespace Dental.VisLib.Articulator
 
         private uint GetTextureID()
         {
-            // A texture ID of 0 stands for no colormap. Off and any unknown mode both use it.
+            // A texture ID of 0 stands for no colormap. None and any unknown mode both use it.
             switch(CollisionsVisualization.Value)
             {
                 case ECollisionVisualization.Full: return _colorMap1TextureID;
                 case ECollisionVisualization.OnlyCollisions: return _colorMap2TextureID;
-                case ECollisionVisualization.Off:
+                case ECollisionVisualization.None:
                 default: return 0;
             }
         }

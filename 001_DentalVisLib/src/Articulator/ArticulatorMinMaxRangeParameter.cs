@@ -11,7 +11,7 @@ namespace Dental.VisLib.Articulator
     /// A value parameter with a sub-range [RangeMin, RangeMax] inside [Min, Max]; InRange reports
     /// whether Value lies inside that sub-range, bounds included.
     /// </summary>
-    public abstract class ArticulatorMinMaxRangeParameter<T> : ArticulatorRangeParameter<T>, IArticulatorMinMaxRangeParameter
+    public abstract class ArticulatorMinMaxRangeParameter<T> : ArticulatorRangeParameter<T>, IMinMaxRangeParameter
         where T : IComparable<T>
     {
         private readonly T _defaultRangeMin;
