@@ -12,12 +12,18 @@ namespace Dental.VisLib.Articulator
 	{
 		public string OnLabel { get; }
 		public string OffLabel { get; }
+		/// <summary>
+		/// For a "collapse..." bool, the name of the parameter it hides; null for any other bool.
+		/// </summary>
+		public string CollapseParameter { get; }
 
 		public ArticulatorBoolValueParameter(string name, bool value, EArticulatorParameterCategory category, int order = int.MaxValue)
 			: base(name, value, category, string.Empty, order)
 		{
 			// Names starting with "collapse", in any case, are hidden from the UI.
 			ExposeToUI = !name.ToLowerInvariant().StartsWith("collapse");
+			if (!ExposeToUI)
+				CollapseParameter = name.Replace("collapse", "");
 			// For names starting with "@", labels come from the resources "<name>_On" and
 			// "<name>_Off"; a missing resource leaves that label null.
 			if (name.StartsWith("@"))
