@@ -8,7 +8,6 @@ using Dental.CAD.ViewModels;
 using Dental.VisLibPP.Renderers;
 using Dental.VisLibPP.Core;
 using Dental.Utils.Core;
-using Dental.VisLibPP.Interaction.OnToothObject;
 using Dental.VisLib.Renderer;
 using Dental.VisLibPP.Renderers.Primitive;
 using Dental.VisLibPP.XMLUtils;

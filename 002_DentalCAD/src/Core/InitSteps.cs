@@ -7,7 +7,6 @@ using Dental.Utils.Core.Async;
 using Dental.Utils.Core.IO;
 using Dental.Utils.License;
 using Dental.Utils.MVVM;
-using Dental.Utils.Resources;
 using Dental.Utils.ViewModels;
 using Dental.VisLibPP.FileFormats;
 using Microsoft.UI.Xaml;

@@ -1,8 +1,6 @@
 using System;
 
 using Dental.CAD.Logic.Baltic;
-using Dental.CAD.Logic.Core;
-using Dental.CAD.Logic.Resources;
 using Dental.Utils.Export;
 using Dental.Utils.MVVM;
 using Dental.VisLibPP.Core;

@@ -3,8 +3,6 @@ using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
 
-using Dental.VisLibPP.Helpers;
-using Dental.CAD.Scene.Viewport;
 using Dental.CAD.ViewModels;
 using Dental.Utils;
 using Dental.Utils.Core;
@@ -16,7 +14,6 @@ using Windows.Devices.Enumeration;
 using Windows.Devices.HumanInterfaceDevice;
 using Windows.Storage.Streams;
 
-using static VisLib.Scene;
 using DialogID = Dental.Utils.MVVM.DialogID;
 
 namespace Dental.CAD.HIDManager

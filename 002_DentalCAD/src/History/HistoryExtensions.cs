@@ -6,7 +6,6 @@ using Dental.VisLibPP.Core;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
-using Dental.Utils.JSONUtils;
 
 namespace Dental.CAD.History
 {

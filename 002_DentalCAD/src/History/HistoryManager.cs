@@ -9,7 +9,6 @@ using Newtonsoft.Json;
 using Nito.AsyncEx;
 using Dental.CAD.History.Migration;
 using Dental.CAD.Logic.Baltic;
-using Dental.CAD.Logic.CuTr;
 using Dental.CAD.Logic.Encode;
 using Dental.CAD.Logic.LibEd;
 using Dental.CAD.Logic.PrSt;

@@ -2,13 +2,11 @@ using System.Collections.Generic;
 using System.Linq;
 using Dental.CAD.Manager;
 using Dental.CAD.Models;
-using Dental.CAD.Project;
 using Dental.CAD.History;
 using Dental.Utils;
 using Dental.Utils.Core;
 using Dental.Utils.History;
 using Dental.Utils.MVVM.ManagedProperties;
-using Dental.VisLib.MVVM;
 using Newtonsoft.Json;
 using static Dental.VisLib.Core.Tools;
 

@@ -1,6 +1,5 @@
 using Dental.VisLib.LibraryReaders.Items;
 using System.Xml.Serialization;
-using Dental.VisLib.LibraryReaders.IO;
 
 namespace Dental.CAD.LibraryReaders
 {

@@ -6,7 +6,6 @@ using System.Xml.Linq;
 using Dental.Utils;
 using Dental.Utils.Core.IO;
 using Dental.VisLib.LibraryReaders.Items;
-using Dental.VisLib.LibraryReaders.IO;
 
 namespace Dental.CAD.LibraryReaders
 {

@@ -1,4 +1,3 @@
-using Dental.CAD.MVVM;
 using Dental.Utils;
 using Dental.Utils.BrandManagement;
 using Dental.Utils.Core;

@@ -1,4 +1,3 @@
-using Dental.CAD.ViewModels.ProgramBox;
 using Dental.Utils.Library;
 using Dental.Utils.Library.ExternalApps;
 using Dental.Utils.Models;

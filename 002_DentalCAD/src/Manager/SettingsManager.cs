@@ -1,6 +1,5 @@
 using Dental.CAD.LibraryReaders;
 using Dental.CAD.Managing;
-using Dental.CAD.Tools.Tools;
 using Dental.CAD.ViewModels;
 using Dental.Utils;
 using Dental.Utils.Core;

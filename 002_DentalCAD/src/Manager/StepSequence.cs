@@ -1,14 +1,11 @@
 using Dental.CAD.History;
 using Dental.CAD.Models;
-using Dental.CAD.Settings;
 using Dental.CAD.ViewModels;
 using Dental.CAD.ViewModels.BaseClasses;
 using Dental.Utils;
-using Dental.Utils.BusyMessage;
 using Dental.Utils.Core;
 using Dental.Utils.Core.Async;
 using Dental.Utils.Core.IO;
-using Dental.Utils.Hardware;
 using Dental.Utils.MVVM.ManagedProperties;
 using Dental.Utils.Messages;
 using Dental.Utils.License;

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Dental.CAD.Enums;
 using Dental.CAD.History;
 using Dental.Utils.Core;
 using Dental.Utils.Core.IO;

@@ -1,4 +1,3 @@
-using Dental.CAD.Controls;
 using Dental.CAD.Views;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

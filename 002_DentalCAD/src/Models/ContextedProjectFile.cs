@@ -2,7 +2,6 @@ using Dental.CAD.ViewModels.BaseClasses;
 using Dental.Utils.Core;
 using Dental.Utils.MVVM;
 using Dental.Utils.MVVM.RelayCommands;
-using static Dental.Utils.Device.Devices;
 
 namespace Dental.CAD.Models
 {

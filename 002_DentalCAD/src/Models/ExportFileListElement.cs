@@ -5,7 +5,6 @@ using Dental.CAD.ViewModels;
 using Dental.Utils.Core;
 using Dental.Utils.Core.IO;
 using Dental.Utils.MVVM.ManagedProperties;
-using Dental.Utils.MVVM.ManagedProperties.UIProperties;
 using Dental.VisLib.Core;
 using Dental.VisLib.XMLUtils;
 using Dental.VisLibPP.Core;

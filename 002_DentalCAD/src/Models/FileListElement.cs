@@ -3,7 +3,6 @@ using Dental.CAD.ViewModels;
 using Dental.Utils;
 using Dental.Utils.MVVM;
 using Dental.Utils.MVVM.ManagedProperties;
-using Dental.Utils.MVVM.ManagedProperties.UIProperties;
 using Dental.VisLib;
 using Dental.VisLib.Core;
 using Dental.VisLibPP;

@@ -11,7 +11,6 @@ using Dental.Utils.History;
 using Dental.Utils.Popups;
 using Dental.Utils.WorkTypes.Json;
 using System.Collections.Generic;
-using Dental.Utils.Core.Interfaces;
 using Dental.Utils.DataServices;
 
 namespace Dental.CAD.Models

@@ -2,7 +2,6 @@ using Dental.CAD.Manager;
 using Dental.CAD.Tools;
 using Dental.CAD.ViewModels;
 using Dental.Utils;
-using Dental.Utils.BusyMessage;
 using Dental.Utils.Core;
 using Dental.Utils.MVVM;
 using Dental.Utils.MVVM.ManagedProperties;

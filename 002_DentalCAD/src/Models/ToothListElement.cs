@@ -1,7 +1,5 @@
 using Dental.CAD.Messages;
-using Dental.VisLib.Models.Enums;
 using Dental.Utils;
-using Dental.CAD.Enums;
 
 
 namespace Dental.CAD.Models

@@ -11,7 +11,6 @@ using Dental.Utils;
 using Dental.VisLibPP.Core;
 using Dental.VisLib;
 using System.Threading.Tasks;
-using Dental.CAD.Logic.UI;
 using System.IO;
 using Dental.CAD.Tools;
 using Dental.Utils.Core.IO;
@@ -22,15 +21,11 @@ using Dental.CAD.Models;
 using System.Text;
 using Dental.Utils.MVVM.ManagedProperties;
 using static Dental.VisLibPP.GlobalSettings;
-using static Dental.Core.GlobalSettings;
 using static Dental.Utils.Core.IO.Legacy;
 using static Core3D_WinRT.API;
-using Dental.VisLib.Core.Physics;
-using static Dental.Core.GlobalSettings.Core.IO;
 using static Dental.CAD.Manager.EDataManagerDataType;
 using static FenneMex.Converter;
 using static Dental.CAD.Logic.Baltic.BalticCore;
-using static ViewStatOp;
 using Dental.CAD.ViewModels.LibEd;
 
 #nullable disable

@@ -3,8 +3,6 @@ using Microsoft.UI.Xaml.Controls;
 using Dental.CAD.Logic.Baltic;
 using Dental.CAD.Manager;
 using Dental.Utils;
-using Dental.Utils.Asserting;
-using Dental.Utils.CheckView;
 using Dental.Utils.Core.IO;
 using Dental.Utils.Graphics;
 using Dental.Utils.MVVM;

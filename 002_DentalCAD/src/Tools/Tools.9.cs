@@ -6,7 +6,6 @@ using Dental.CAD.Models;
 using Dental.CAD.ViewModels;
 using Dental.Utils.Core;
 using Dental.Utils.Core.IO;
-using Dental.Utils.Resources;
 using Dental.VisLib;
 using Dental.VisLib.Core;
 using Dental.VisLibPP;

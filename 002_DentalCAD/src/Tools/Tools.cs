@@ -12,14 +12,10 @@ using Nito.AsyncEx;
 
 using Core3D_WinRT;
 using Dental.CAD.Tools;
-using Dental.VisLib.Closeups;
 using Dental.VisLib.Core;
-using Dental.VisLib.Visualizers;
 using Dental.VisLibPP.Core;
 using Dental.VisLibPP.Renderers;
-using Dental.VisLibPP.Visualizers;
 
-using NitoTasks;
 
 using SkiaSharp;
 

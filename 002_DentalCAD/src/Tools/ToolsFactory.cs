@@ -2,32 +2,19 @@ using System;
 using System.Numerics;
 using System.Collections.Generic;
 using Dental.CAD.Models;
-using Dental.CAD.ViewModels.Mdt;
 using Dental.CAD.ViewModels;
-using Dental.CAD.Misc;
 using Dental.CAD.ViewModels.CuTr;
 using Dental.CAD.ViewModels.Baltic;
 using Shapes							= Dental.VisLib.XMLUtils.Shapes;
 using CoordinateSystem					= Dental.VisLib.XMLUtils.CoordinateSystem;
 using Dental.Utils;
 using Dental.Utils.Core;
-using Dental.Utils.Extensions;
 using XMLDentalObject					= Dental.VisLib.XMLUtils.DentalObject;
 using Dental.VisLib;
-using Dental.VisLib.SpatialManipulation.Collision;
 using Dental.VisLibPP;
 using Dental.VisLibPP.Core;
 using Dental.VisLib.XMLUtils;
-using Dental.VisLibPP.Lib;
-using Dental.VisLibPP.CG.CGAL;
-using Dental.VisLibPP.CG.Meshes;
-using Dental.VisLib.Infrastructure.DentalObjectManipulation;
-using Dental.VisLibPP.Extensions;
-using Dental.VisLibPP.ExplicitCast;
-using Dental.VisLib.Infrastructure;
-using Dental.VisLib.SpatialManipulation;
 using Dental.CAD.ViewModels.LibEd;
-using Dental.Utils.Expressions;
 
 namespace Dental.CAD.Tools
 {

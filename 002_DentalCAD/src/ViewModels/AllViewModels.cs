@@ -1,7 +1,5 @@
 using Dental.Utils;
-using Dental.Utils.BusyMessage;
 using Dental.Utils.Core.Async;
-using Dental.Utils.Core.References;
 using Dental.Utils.License;
 using Dental.Utils.MVVM.ManagedProperties;
 using Dental.VisLib;

@@ -5,7 +5,6 @@ using Dental.Utils.MVVM;
 using Dental.Utils.MVVM.ManagedProperties;
 using Dental.Utils.Parameters;
 using Dental.VisLib.Core;
-using Dental.VisLib.Tools;
 using Dental.VisLibPP;
 using Dental.VisLibPP.Core;
 using Dental.VisLibPP.Managing;

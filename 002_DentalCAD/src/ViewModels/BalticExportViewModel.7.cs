@@ -1,20 +1,12 @@
-using Duet_HttpClient;
 using Dental.CAD.Logic.Baltic;
-using Dental.CAD.Logic.Baltic.Activation;
 using Dental.CAD.Manager;
-using Dental.CAD.Models.Request;
-using Dental.CAD.Views.Dialogs;
-using Dental.CAD.Views.Utilities;
 using Dental.Utils;
-using Dental.Utils.BusyMessage;
 using Dental.Utils.Controls;
 using Dental.Utils.Core;
 using Dental.Utils.Core.IO;
 using Dental.Utils.Library;
 using Dental.Utils.Library.ExternalApps;
-using Dental.Utils.Options;
 using Dental.VisLib.Core;
-using Dental.VisLib.IO;
 using Dental.VisLibPP.Core;
 using Newtonsoft.Json;
 using System.Buffers;
@@ -30,9 +22,6 @@ using Point = Windows.Foundation.Point;
 using CadTools = Dental.CAD.Tools.Tools;
 using VisTools = Dental.VisLib.Core.Tools;
 using OrientationInfo = Dental.CAD.Tools.Tools.OrientationInfo;
-using Dental.CAD.Activation.Managers;
-using Dental.CAD.Logic.Abutment;
-using Dental.CAD.Import.Hornet;
 
 namespace Dental.CAD.ViewModels;
 

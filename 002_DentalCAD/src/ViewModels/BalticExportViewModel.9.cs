@@ -13,13 +13,11 @@ using Microsoft.Windows.AppLifecycle;
 using Microsoft.UI.Xaml.Media;
 using System.Security.Cryptography;
 
-using Dental.CAD.FileLib.XMLUtils;
 using Dental.CAD.History;
 using Dental.CAD.Logic.Baltic;
 using Dental.CAD.Logic.PrSt;
 using Dental.CAD.Manager;
 using Dental.CAD.Models;
-using Dental.CAD.PageManagement;
 using Dental.CAD.Tools;
 using Dental.CAD.XMLUtils;
 using Dental.VisLib;
@@ -28,24 +26,13 @@ using Dental.VisLib.XMLUtils;
 using Dental.Utils;
 using Dental.Utils.Controls;
 using Dental.Utils.Core;
-using Dental.Utils.Core.ExtensionMethods;
 using Dental.Utils.Core.IO;
-using Dental.Utils.Core.IO.StreamedAccess.Read;
-using Dental.Utils.Core.NetworkLayerFreeTalk;
-using Dental.Utils.Core.NetworkLayerFreeTalk.Classes;
-using Dental.Utils.Core.NetworkLayerFreeTalk.COMUtils;
-using Dental.Utils.CoreUI.ExtensionMethods;
-using Dental.Utils.CoreUI.Geometry3D;
 using Dental.Utils.History;
 using Dental.Utils.Library.ExternalApps;
 using Dental.Utils.Logic;
 using Dental.Utils.MVVM.ManagedProperties;
-using Dental.Utils.MVVM.ManagedProperties.Enumerable;
-using Dental.Utils.MVVM.ManagedProperties.Sync;
-using static Dental.Utils.Constants.DataKeys;
 using ILogger = Dental.CAD.Core.Interfaces.ILogger;
 using HelpTexts = Dental.CAD.Logic.Baltic.HelpTexts;
-using Dental.CAD.Core.Interfaces;
 
 namespace Dental.CAD.ViewModels
 {

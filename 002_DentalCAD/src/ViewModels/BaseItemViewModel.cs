@@ -3,7 +3,6 @@ using Dental.CAD.History;
 using Dental.CAD.Manager;
 using Dental.CAD.Messages;
 using Dental.Utils;
-using Dental.Utils.BusyMessage;
 using Dental.Utils.Core;
 using Dental.Utils.Core.Async;
 using Dental.Utils.Core.IO;

@@ -8,7 +8,6 @@ using Dental.CAD.History;
 using Dental.CAD.Messages;
 using Dental.CAD.Tools;
 using Dental.Utils;
-using Dental.Utils.BusyMessage;
 using Dental.Utils.Core;
 using Dental.Utils.Core.Async;
 using Dental.Utils.MVVM;

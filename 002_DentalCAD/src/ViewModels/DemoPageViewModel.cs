@@ -4,7 +4,6 @@ using Dental.Utils.Core.IO;
 using Dental.Utils.Core;
 using Dental.Utils.MVVM;
 using Dental.Utils.MVVM.ManagedProperties;
-using Dental.Utils.MVVM.Messages;
 using Dental.Utils.MVVM.RelayCommands;
 using Dental.Utils.Portal;
 using System;

@@ -5,7 +5,6 @@ using Dental.CAD.ViewModels.BaseClasses;
 using Dental.CAD.ViewModels.Expands;
 using Dental.Utils;
 using Dental.Utils.MVVM.ManagedProperties;
-using Dental.Utils.MVVM.Messages;
 using Dental.Utils.Parameters;
 
 namespace Dental.CAD.ViewModels

@@ -1,14 +1,11 @@
 using Dental.CAD.Logic;
-using Dental.CAD.Logic.CuTr;
 using Dental.CAD.Manager;
 using Dental.CAD.Messages;
 using Dental.CAD.ViewModels.Expands;
 using Dental.Utils;
-using Dental.Utils.BusyMessage;
 using Dental.Utils.Core;
 using Dental.Utils.MVVM;
 using Dental.Utils.MVVM.ManagedProperties;
-using Dental.Utils.MVVM.Messages;
 using Dental.Utils.MVVM.RelayCommands;
 using Dental.Utils.Parameters;
 using Dental.VisLib;

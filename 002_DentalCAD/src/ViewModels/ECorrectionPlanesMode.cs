@@ -2,15 +2,12 @@ using OxyPlot;
 using OxyPlot.Annotations;
 using OxyPlot.Axes;
 using OxyPlot.Series;
-using Dental.CAD.Geometry.CorrectionPlanes;
-using Dental.CAD.Helpers;
 using Dental.CAD.Manager;
 using Dental.CAD.Messages;
 using Dental.Utils.MVVM.ManagedProperties;
 using static Dental.Utils.NumberHelpers;
 using Windows.Storage;
 using Dental.Utils.Core;
-using Dental.Utils.MVVM.ManagedMessenger;
 using System.Numerics;
 
 namespace Dental.CAD.ViewModels

@@ -1,4 +1,3 @@
-using Dental.Geometry;
 using Dental.VisLibPP;
 using Dental.VisLib;
 using Dental.Utils.MVVM.ManagedProperties;
@@ -7,12 +6,10 @@ using Dental.CAD.Manager;
 using Dental.CAD.Messages;
 using static Dental.Utils.NumberHelpers;
 using static Dental.VisLib.Color;
-using Dental.Utils.MVVM.ManagedMessenger;
 using Dental.Utils.MVVM.RelayCommands;
 using Windows.Storage;
 using Dental.Utils.Core;
 using FenneMex;
-using Dental.Utils.Core.Parameters;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Data;
 using Newtonsoft.Json;

@@ -1,10 +1,8 @@
 using Dental.Utils.MVVM.ManagedProperties;
 using static Dental.Utils.NumberHelpers;
 using Dental.CAD.Messages;
-using Dental.Utils.MVVM.ManagedMessenger;
 using Dental.Utils.MVVM.RelayCommands;
 using Dental.CAD.Manager;
-using Dental.Utils.Core.Parameters;
 using System.Runtime.CompilerServices;
 using System.Xml.Serialization;
 using Dental.Utils.Core;

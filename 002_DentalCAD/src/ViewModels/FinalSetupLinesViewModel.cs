@@ -1,4 +1,3 @@
-using Dental.CAD.ViewModels.BeginCase.FSC;
 using Dental.Utils;
 using Dental.VisLibPP.XMLUtils;
 using static Dental.VisLibPP.Application3D.D3DApp;

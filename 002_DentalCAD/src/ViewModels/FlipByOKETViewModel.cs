@@ -5,7 +5,6 @@ using System;
 using Dental.VisLibPP.Core;
 using System.Numerics;
 using Dental.VisLibPP.Renderers;
-using Dental.VisLibPP.SceneGraph;
 using System.Threading.Tasks;
 using static Dental.CAD.ViewModels.GenericToolViewModel;
 using Dental.VisLib.Renderer;

@@ -1,6 +1,4 @@
 #nullable enable
-using Core3D;
-using Dental.CAD.Extensions;
 using Dental.CAD.History;
 using Dental.CAD.Logic.Baltic;
 using Dental.CAD.Logic.PrSt;
@@ -17,7 +15,6 @@ using Dental.Utils.BrandManagement;
 using Dental.Utils.Core;
 using Dental.Utils.Core.Async;
 using Dental.Utils.Core.IO;
-using Dental.Utils.Core.Messaging;
 using Dental.Utils.Graphics;
 using Dental.Utils.LibraryReaders;
 using Dental.Utils.MVVM;
@@ -51,7 +48,6 @@ using System.Numerics;
 using System.Threading.Tasks;
 using Core3D_WinRT;
 using Dental.Utils.Managing;
-using Dental.VisLib.Messages.SketchCurves;
 using Vortice.Mathematics;
 using Windows.System;
 using Color = Vortice.Mathematics.Color;

@@ -1,5 +1,4 @@
 using Dental.Utils;
-using Dental.Utils.BusyMessage;
 using Dental.Utils.Controls;
 using Dental.Utils.Core;
 using Dental.Utils.MVVM;

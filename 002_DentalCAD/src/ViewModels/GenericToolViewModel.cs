@@ -5,7 +5,6 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading.Tasks;
 using Dental.Utils;
-using Dental.Utils.BusyMessage;
 using Dental.Utils.Controls;
 using Dental.Utils.Core;
 using Dental.Utils.Core.Async;

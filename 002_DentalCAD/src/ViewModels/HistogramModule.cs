@@ -1,4 +1,3 @@
-using Dental.CAD.Model.Mesh;
 using Dental.Utils.Core.Async;
 using Dental.Utils.MVVM.ManagedProperties;
 using Dental.Utils.MVVM.RelayCommands;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Dental.Utils;
-using Dental.Utils.BusyMessage;
 using Dental.Utils.MVVM.ManagedProperties;
 using Dental.Utils.MVVM.ManagedProperties.Chains.Multi;
 using Dental.Utils.MVVM.ManagedProperties.Chains.TypeSafe;

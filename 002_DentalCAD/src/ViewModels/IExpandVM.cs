@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using Dental.CAD.Messages;
 using Dental.CAD.ViewModels.BaseClasses;
-using Dental.Utils.MVVM.ManagedMessenger;
 using Dental.Utils.MVVM.ManagedProperties;
 using Dental.Utils.MVVM.RelayCommands;
 using Newtonsoft.Json;

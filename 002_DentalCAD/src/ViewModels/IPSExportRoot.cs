@@ -3,7 +3,6 @@ using System.Windows;
 using Dental.CAD.Manager;
 using Dental.Utils.Core;
 using Dental.Utils.MVVM.ManagedCollections;
-using Dental.Utils.MVVM.ManagedMessenger;
 using Dental.Utils.MVVM.ManagedProperties;
 using Dental.Utils.MVVM.RelayCommands;
 

@@ -12,7 +12,6 @@ using Dental.VisLibPP.Application3D;
 using Dental.VisLibPP.Renderers;
 using Dental.VisLib.Renderer;
 using Dental.VisLib;
-using Dental.CAD.UI.Runtime;
 using Dental.CAD.History;
 using Dental.Utils.Parameters;
 using Dental.Utils.MVVM.ManagedProperties;
@@ -20,7 +19,6 @@ using Dental.VisLibPP.XMLUtils;
 using Dental.Utils;
 using Dental.Utils.Core;
 using Dental.VisLib.Core;
-using Dental.CAD.Controls;
 using Dental.Utils.Controls;
 
 namespace Dental.CAD.ViewModels

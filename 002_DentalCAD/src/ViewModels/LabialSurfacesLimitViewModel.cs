@@ -7,7 +7,6 @@ using Dental.VisLibPP;
 using Dental.CAD.Manager;
 using Dental.VisLib;
 using Dental.Utils.Parameters;
-using Dental.Utils.Data;
 using Dental.CAD.History;
 using Dental.VisLib.Core;
 using Dental.VisLib.Renderer;
@@ -21,9 +20,7 @@ using Dental.VisLibPP.XMLUtils;
 using Dental.Utils.Core;
 using eDentalObject = Dental.VisLibPP.Core.eDentalObject;
 using Twin32 = Dental.VisLibPP.Application3D.Twin32App;
-using Dental.CAD.UI.Runtime;
 using System.Xml.Linq;
-using Dental.CAD.Controls;
 
 namespace Dental.CAD.ViewModels
 {

@@ -1,10 +1,6 @@
-using Dental.CAD.Common;
-using Dental.CAD.EventsAndMessages;
-using Dental.CAD.Extensions;
 using Dental.CAD.History;
 using Dental.CAD.Manager;
 using Dental.CAD.Messages;
-using Dental.CAD.Packaging;
 using Dental.CAD.ViewModels;
 using Dental.Utils;
 using Dental.Utils.Controls;

@@ -6,7 +6,6 @@ using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using Dental.CAD.Models;
-using Dental.CAD.Pages.ToolPages;
 using Dental.CAD.Tools;
 using Dental.Utils;
 using Dental.Utils.Controls;

@@ -4,7 +4,6 @@ using Dental.Utils.Core;
 using Dental.Utils.Core.IO;
 using System.Linq;
 using System.Threading.Tasks;
-using Dental.CAD.Pages.ToolPages;
 using Dental.CAD.Tools;
 using Dental.Utils;
 using Dental.Utils.Controls;

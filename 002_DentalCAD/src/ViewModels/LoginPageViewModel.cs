@@ -4,15 +4,12 @@ using Dental.Utils;
 using Dental.Utils.BrandManagement;
 using Dental.Utils.Controls;
 using Dental.Utils.Core;
-using Dental.Utils.Core.BrandManagement;
-using Dental.Utils.Core.Logging;
 using Dental.Utils.MVVM;
 using Dental.Utils.MVVM.RelayCommands;
 using Dental.Utils.SuiteAPI;
 using Dental.Utils.SuiteAPI.Models;
 using Dental.Utils.ViewModels;
 using System.Threading.Tasks;
-using Dental.Utils.Extensions;
 using Dental.Utils.Portal;
 using Microsoft.Windows.AppLifecycle;
 

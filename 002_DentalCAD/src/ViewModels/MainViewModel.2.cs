@@ -18,7 +18,6 @@ using Windows.UI;
 using Dental.CAD.History;
 using Dental.CAD.Manager;
 using Dental.CAD.Models;
-using Dental.CAD.TestUtilities;
 using Dental.CAD.ViewModels.BaseClasses;
 using Dental.Utils;
 using Dental.Utils.Controls;
@@ -33,7 +32,6 @@ using Dental.Utils.MVVM.ManagedProperties.Chains.TypeSafe;
 using Dental.Utils.MVVM.RelayCommands;
 using Dental.Utils.TestAutomation;
 using Dental.VisLib.Core;
-using Dental.VisLib.Core.VMs;
 using Dental.VisLibPP.Application3D;
 
 public partial class MainViewModel : PaneViewModelBase

@@ -15,7 +15,6 @@ using Dental.Utils.LibraryReaders;
 using Dental.Utils.MVVM;
 using Dental.Utils.MVVM.ManagedProperties;
 using Dental.Utils.MVVM.RelayCommands;
-using Dental.Utils.MVVM.SmartNavigator;
 using Dental.Utils.Popups;
 using Dental.VisLib;
 using Dental.VisLib.Application3D;

@@ -1,7 +1,6 @@
 using System.Threading.Tasks;
 
 using Dental.Utils;
-using Dental.Utils.BusyMessage;
 using Dental.Utils.Core;
 
 namespace Dental.CAD.ViewModels

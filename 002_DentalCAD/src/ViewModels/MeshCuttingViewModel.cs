@@ -5,7 +5,6 @@ using Dental.Utils.MVVM;
 using Dental.Utils.MVVM.RelayCommands;
 using Dental.VisLib;
 using Dental.VisLib.Application3D;
-using Dental.VisLib.Controls;
 using Dental.VisLib.Core;
 using Dental.VisLib.Renderer;
 using Dental.VisLibPP;

@@ -1,6 +1,5 @@
 using Core3D_WinRT;
 using Dental.CAD.Tools;
-using Dental.CAD.Tools.VisLibHelpers;
 using Dental.Utils;
 using Dental.Utils.Core.Async;
 using Dental.Utils.MVVM;

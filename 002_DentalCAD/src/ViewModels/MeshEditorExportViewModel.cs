@@ -1,10 +1,8 @@
 using Dental.CAD.Models;
 using Dental.Utils;
-using Dental.Utils.BusyMessage;
 using Dental.Utils.Controls;
 using Dental.Utils.Core;
 using Dental.Utils.Core.IO;
-using Dental.Utils.Extensions;
 using Dental.Utils.MVVM;
 using Dental.Utils.MVVM.ManagedProperties;
 using Dental.Utils.MVVM.RelayCommands;

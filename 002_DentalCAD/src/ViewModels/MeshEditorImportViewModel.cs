@@ -14,8 +14,6 @@ using Dental.Utils.MVVM.RelayCommands;
 using Dental.Utils.MVVM.LazyEvents;
 using Dental.VisLib.Application3D;
 using Dental.VisLib.Core;
-using Dental.VisLib.Renderers;
-using Dental.VisLibPP.Application3D.D3DApp;
 using Dental.VisLibPP.Core;
 using Dental.VisLibPP.FileFormats;
 using Dental.VisLibPP.Renderers;

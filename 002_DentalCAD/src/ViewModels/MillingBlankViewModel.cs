@@ -5,7 +5,6 @@ using Dental.CAD.Tools;
 using Dental.Utils;
 using Dental.Utils.MVVM;
 using Dental.Utils.Popups;
-using Dental.Utils.Windows;
 using Dental.VisLib.LibraryReaders;
 using Dental.VisLib.LibraryReaders.Items;
 using Dental.VisLib.Models;

@@ -1,21 +1,17 @@
 using System;
 using System.Collections.Generic;
 using Microsoft.UI.Xaml.Controls;
-using Dental.CAD.Dialogs;
 using Dental.CAD.History;
 using Dental.CAD.Manager;
-using Dental.CAD.Shell;
 using Dental.CAD.Tools;
 using Dental.Utils;
 using Dental.Utils.Core;
-using Dental.Utils.Mathematics;
 using Dental.Utils.MVVM.RelayCommands;
 using Dental.Utils.Parameters;
 using Dental.VisLib.Core;
 using Dental.VisLibPP.Core;
 using System.Threading.Tasks;
 using Dental.VisLib;
-using Dental.VisLibPP.Neighbors;
 using System.Linq;
 
 namespace Dental.CAD.ViewModels

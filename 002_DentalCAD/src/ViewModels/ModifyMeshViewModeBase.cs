@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 using Core3D_WinRT;
 
 using Dental.Utils;
-using Dental.Utils.BusyMessage;
 using Dental.Utils.Core;
 using Dental.Utils.Core.IO;
 using Dental.Utils.Interaction;

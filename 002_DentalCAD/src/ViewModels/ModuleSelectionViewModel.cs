@@ -11,7 +11,6 @@ using Dental.CAD.XMLUtils;
 using Dental.Utils;
 using Dental.Utils.BrandManagement;
 using Dental.Utils.Core;
-using Dental.Utils.Core.Inter.DataForms;
 using Dental.Utils.Core.IO;
 using Dental.Utils.Core.Sync;
 using Dental.Utils.DataServices;

@@ -1,6 +1,5 @@
 using System.Numerics;
 
-using Dental.CAD.Extensions;
 using Dental.Utils;
 using Dental.Utils.Core;
 using Dental.Utils.MVVM.ManagedProperties;
@@ -12,7 +11,6 @@ using Dental.VisLibPP.Core;
 using Dental.VisLibPP.XMLUtils;
 using Dental.CAD.Messages;
 using Dental.CAD.History;
-using Dental.VisLibPP.Application3D.D3DApp;
 using Dental.CAD.Tools;
 using System;
 using System.Diagnostics.CodeAnalysis;

@@ -3,7 +3,6 @@ using Dental.Utils;
 using Dental.Utils.Core.Async;
 using Dental.VisLib;
 using Dental.VisLib.Renderer;
-using Dental.VisLibPP.Application3D.D3DApp;
 using Dental.VisLibPP.Core;
 using Dental.VisLibPP.Renderers;
 using Dental.VisLibPP.XMLUtils;

@@ -1,5 +1,4 @@
 using Dental.CAD.Logic.PrSt;
-using Dental.CAD.ViewModels.SettingsPSExportViewModel;
 using Dental.Utils;
 using Dental.Utils.Core.IO;
 using Dental.Utils.MVVM;

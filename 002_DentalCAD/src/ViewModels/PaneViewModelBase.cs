@@ -1,5 +1,4 @@
 using Dental.Utils;
-using Dental.Utils.Blender;
 using Dental.Utils.Core;
 using Dental.Utils.MVVM.ManagedProperties;
 using Dental.Utils.MVVM.RelayCommands;

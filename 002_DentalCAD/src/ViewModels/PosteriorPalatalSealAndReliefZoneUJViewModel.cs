@@ -3,7 +3,6 @@ using Dental.CAD.Manager;
 using Dental.Utils;
 using Dental.Utils.Core;
 using Dental.Utils.Parameters;
-using Dental.VisLibPP.Application3D.D3DApp;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;

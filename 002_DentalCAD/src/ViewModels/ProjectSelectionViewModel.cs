@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using Dental.CAD.Models;
 using Dental.CAD.ViewModels.BaseClasses;
 using Dental.Utils;
-using Dental.Utils.BusyMessage;
 using Dental.Utils.Core;
 using Dental.Utils.Core.Async;
 using Dental.Utils.Core.IO;

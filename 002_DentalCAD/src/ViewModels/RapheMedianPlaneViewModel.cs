@@ -3,7 +3,6 @@ using Dental.Utils;
 using Dental.Utils.Parameters;
 using Dental.VisLibPP;
 using Dental.VisLibPP.Core;
-using Dental.CAD.ViewModels.Services;
 using Dental.Utils.MVVM;
 using Dental.Utils.MVVM.ManagedProperties;
 using Dental.Utils.MVVM.RelayCommands;

@@ -1,6 +1,5 @@
 using Dental.Utils.Parameters;
 using Dental.VisLibPP.Core;
-using Dental.CAD.ViewModels.Services;
 using Dental.Utils.MVVM;
 using Dental.VisLibPP.XMLUtils;
 using Dental.VisLib;

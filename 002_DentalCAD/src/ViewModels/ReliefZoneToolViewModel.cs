@@ -10,8 +10,6 @@ using Dental.Utils.MVVM.RelayCommands;
 using Dental.Utils.Parameters;
 using Dental.VisLib.Core;
 using Dental.VisLib.Renderer;
-using Dental.VisLib.Types;
-using Dental.VisLibPP.Application3D.D3DApp;
 using Dental.VisLibPP.Core;
 using Dental.VisLibPP.Renderers;
 using Dental.VisLibPP.XMLUtils;

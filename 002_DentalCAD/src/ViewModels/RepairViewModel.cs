@@ -1,8 +1,6 @@
 using System.Linq;
 using System.Threading.Tasks;
-using Dental.CAD.Config;
 using Dental.CAD.Manager;
-using Dental.CAD.Registration;
 using Dental.VisLibPP.Core;
 using Dental.VisLibPP.XMLUtils;
 

@@ -1,6 +1,5 @@
 using System;
 using System.Threading.Tasks;
-using Dental.CAD.Config;
 using Dental.CAD.Pages;
 using Dental.Utils;
 using Dental.Utils.BrandManagement;

@@ -8,7 +8,6 @@ using System.Threading.Tasks;
 
 using Dental.Utils;
 using Dental.Utils.Core.IO;
-using Dental.Utils.Logging;
 using Dental.Utils.MVVM.ManagedProperties;
 using Dental.Utils.MVVM.RelayCommands;
 using Dental.VisLib.Core;
@@ -22,11 +21,9 @@ using Dental.VisLibPP.FileFormats;
 using Dental.VisLibPP.Renderers;
 using Dental.VisLibPP.XMLUtils;
 using Dental.VisLibPP.DirectX;
-using Dental.VisLibPP.Misc;
 
 using Windows.Storage.AccessCache;
 using Dental.Utils.LibraryReaders;
-using Dental.VisLibPP.Renderers.Base;
 
 namespace Dental.CAD.ViewModels
 {

@@ -23,11 +23,9 @@ using Dental.VisLibPP;
 using Dental.VisLibPP.Application3D;
 using Dental.VisLibPP.Core;
 using Dental.VisLibPP.DirectX;
-using Dental.VisLibPP.DirectX.Tools;
 using Dental.VisLibPP.FileFormats;
 using Dental.VisLibPP.Renderers;
 using Dental.VisLibPP.XMLUtils;
-using Dental.VisLibPP2;
 using Extensions = Dental.VisLibPP.Extensions;
 using Extensions2 = Dental.VisLibPP.Extensions2;
 

@@ -1,14 +1,10 @@
 using System.Threading.Tasks;
 
-using Dental.Utils.BusyMessage;
 using Dental.Utils.MVVM.ManagedProperties;
 using Dental.Utils.MVVM.RelayCommands;
-using Dental.Utils.Conversions;
 using Dental.Utils.Core.IO;
-using Dental.Utils.OIFaceObjects;
 using Dental.VisLib.Renderer;
 using Dental.VisLibPP.Application3D;
-using Dental.VisLib.Extensions;
 using Dental.VisLibPP.Renderers;
 
 namespace Dental.CAD.ViewModels;

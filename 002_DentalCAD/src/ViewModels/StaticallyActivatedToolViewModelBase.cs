@@ -2,7 +2,6 @@ using System;
 using System.Threading.Tasks;
 
 using Dental.CAD.Manager;
-using Dental.Utils.BusyMessage;
 using Dental.Utils.Core;
 
 namespace Dental.CAD.ViewModels;

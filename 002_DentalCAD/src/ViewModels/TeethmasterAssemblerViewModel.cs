@@ -2,12 +2,10 @@ using System.Linq;
 using System.Numerics;
 using System.Threading.Tasks;
 using Dental.Utils;
-using Dental.Utils.Conversions;
 using Dental.Utils.MVVM.ManagedProperties;
 using Dental.Utils.MVVM.RelayCommands;
 using Dental.VisLib.Renderer;
 using Dental.VisLibPP.Application3D;
-using Dental.VisLib.Extensions;
 using Dental.VisLibPP.Renderers;
 using Dental.VisLibPP.XMLUtils;
 

@@ -7,7 +7,6 @@ using Dental.CAD.Messages;
 using Dental.CAD.Tools;
 
 using Dental.Utils;
-using Dental.Utils.BusyMessage;
 using Dental.Utils.Core;
 using Dental.Utils.Core.Async;
 using Dental.Utils.Core.IO;

@@ -12,7 +12,6 @@ using Dental.Utils.MVVM.ManagedProperties;
 using Dental.Utils.MVVM.RelayCommands;
 using Dental.VisLib;
 using Dental.VisLib.Core;
-using Dental.VisLib.Objects;
 using Dental.VisLib.Renderer;
 using Dental.VisLibPP;
 using Dental.VisLibPP.Application3D;

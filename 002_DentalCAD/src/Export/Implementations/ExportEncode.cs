@@ -4,7 +4,6 @@ using Dental.CAD.Models.Encode;
 using Dental.CAD.Tools;
 using Dental.CAD.ViewModels.Encode;
 using Dental.Utils;
-using Dental.Utils.BusyMessage;
 using Dental.Utils.Core;
 using Dental.Utils.Core.IO;
 using Dental.Utils.Core.Regions;

@@ -3,7 +3,6 @@ using System.Threading.Tasks;
 using Dental.Utils.Core;
 using Dental.Utils.Core.IO;
 using Dental.Utils;
-using Dental.Utils.Core.Diagnostics;
 using Newtonsoft.Json;
 using Dental.VisLib.XMLUtils;
 using Dental.Utils.History;
@@ -13,7 +12,6 @@ using static Dental.VisLib.Core.Tools;
 using Dental.VisLib.Core;
 using Core3D_WinRT;
 using JsonDataPath_V0 = Dental.Utils.Resources;
-using Dental.VisLib.MVVM;
 using Dental.Utils.MVVM;
 
 namespace Dental.CAD.History.Migration

@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 
 using Dental.CAD.History;
 using Dental.CAD.Manager;
-using Dental.CAD.Model;
 using Dental.CAD.Models;
 using Dental.CAD.Tools;
 using Dental.CAD.ViewModels.Expands;
@@ -15,7 +14,6 @@ using Dental.Utils.Core;
 using Dental.Utils.Graphics;
 using Dental.Utils.History;
 using Dental.Utils.Logic;
-using Dental.Utils.Logging;
 using Dental.Utils.MVVM;
 using Dental.Utils.MVVM.ManagedCollections;
 using Dental.Utils.MVVM.ManagedProperties;

@@ -9,7 +9,6 @@ using System.Numerics;
 using System.Threading.Tasks;
 
 using Dental.CAD.History;
-using Dental.CAD.Libraries.LibraryModels;
 using Dental.CAD.LibraryReaders;
 using Dental.CAD.Manager;
 using Dental.CAD.Messages;
@@ -30,16 +29,11 @@ using Dental.Utils.Models;
 using Dental.Utils.MVVM;
 using Dental.Utils.MVVM.ManagedCollections;
 using Dental.Utils.MVVM.ManagedProperties;
-using Dental.Utils.Resources;
 using Dental.Utils.WorkTypes.Json;
 using Dental.VisLibPP.Core;
-using Dental.VisLibPP.SurfaceModelling.Projection;
-using Dental.VisLibPP.SurfaceModelling;
 using Dental.VisLibPP;
 
 using Newtonsoft.Json;
-using Dental.CAD.Settings;
-using Dental.CAD.LocalizationSystem;
 
 /// <summary>
 /// All necessary information for the abutments

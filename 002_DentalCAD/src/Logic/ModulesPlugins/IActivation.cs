@@ -1,5 +1,4 @@
 using Dental.Utils.ViewModels;
-using Dental.Utils.Resources;
 using System;
 using Dental.Utils.MVVM.ManagedProperties;
 using Dental.Utils.License;

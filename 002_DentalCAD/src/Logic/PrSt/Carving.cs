@@ -1,19 +1,13 @@
 using Dental.Utils.MVVM.ManagedProperties;
 using Dental.Utils.Core.Async;
 using Dental.Utils.Managing;
-using Dental.Utils.Managing.Estimation;
 using Dental.Utils.WorkTypes;
-using Dental.Utils.WorkTypes.Information;
 using Dental.Utils.WorkTypes.Json;
-using Dental.VisLib.Model;
-using Dental.VisLib.Rendering.Resources;
-using Dental.VisLib.Rendering.Scene;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Numerics;
 using Newtonsoft.Json;
-using Dental.Utils.Core.Async.Inputs;
 using OxyPlot.Axes;
 using Dental.Utils.MVVM;
 

@@ -5,8 +5,6 @@ using System;
 using System.Numerics;
 using System.Text.Json;
 using System.Threading.Tasks;
-using Dental.Utils.Managing.Estimation;
-using Dental.VisLib.Model;
 using Newtonsoft.Json;
 
 namespace Dental.CAD.Logic.PrSt

@@ -1,7 +1,6 @@
 using Dental.Utils;
 using Dental.Utils.Core.Async;
 using Dental.Utils.Core.UndoRedo;
-using Dental.VisLib.Rendering.Primitive;
 using System;
 using System.Linq;
 using System.Numerics;

@@ -1,6 +1,3 @@
-using Dental.CAD.Logic.Misc.Core;
-using Dental.CAD.Logic.Misc.Patches;
-using Dental.CAD.Logic.PrSt.AS;
 using Dental.Utils.Core.UndoRedo;
 using Dental.Utils.MVVM;
 using Dental.VisLibPP.Application3D;

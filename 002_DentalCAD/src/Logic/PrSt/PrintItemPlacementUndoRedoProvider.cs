@@ -1,8 +1,4 @@
-using Dental.CAD.Logic.Misc.Core;
-using Dental.CAD.Logic.Misc.Patches;
-using Dental.CAD.Logic.PrSt.AS;
 using Dental.Utils.Core.UndoRedo;
-using Dental.Utils.Core.Undoing;
 using Dental.Utils.MVVM;
 using SkiaSharp;
 using System;

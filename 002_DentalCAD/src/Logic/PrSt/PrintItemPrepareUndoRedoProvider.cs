@@ -1,9 +1,4 @@
-using Dental.CAD.Logic.Misc.Core;
-using Dental.CAD.Logic.Misc.Patches;
-using Dental.CAD.Logic.PrSt.AS;
 using Dental.Utils.Core.UndoRedo;
-using Dental.Utils.Core.Undoing;
-using Dental.VisLibPP.Extensions;
 using SkiaSharp;
 using System;
 using System.Linq;

@@ -1,5 +1,3 @@
-using Dental.CAD.Logic.Misc.Core;
-using Dental.CAD.Logic.Misc.Patches;
 using Dental.Utils.Core.UndoRedo;
 using System;
 using System.Linq;

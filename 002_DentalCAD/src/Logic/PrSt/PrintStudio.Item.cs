@@ -6,33 +6,25 @@ using System.Linq;
 using System.Numerics;
 using System.Threading.Tasks;
 using Core3D_WinRT;
-using Dental.CAD.Services.PrintStudio.Nesting;
 using Dental.Utils;
 using Dental.Utils.Core;
 using Dental.Utils.Core.Async;
 using Dental.Utils.Core.IO;
-using Dental.Utils.JSONUtils;
 using Dental.Utils.MVVM.ManagedCollections;
 using Dental.Utils.MVVM.ManagedProperties;
 using Dental.Utils.MVVM.SearchHost;
-using Dental.Utils.Threading;
 using Dental.Utils.WorkTypes.Json;
 using Dental.VisLib;
 using Dental.VisLib.Core;
-using Dental.VisLib.Services.PrintStudio;
 using Dental.VisLibPP;
 using Dental.VisLibPP.Core;
-using Dental.VisLibPP.Core.Model;
 using Dental.VisLibPP.DirectX;
 using Dental.VisLibPP.Managing;
-using Dental.VisLibPP.Numerics;
 using Dental.VisLibPP.Renderers;
 using Dental.VisLibPP.Renderers.Primitive;
-using Dental.VisLibPP.Renderers.TRCBHandlers;
 using Newtonsoft.Json;
 using Vortice.Mathematics;
 using static Dental.Utils.Core.Extensions;
-using Dental.VisLibPP.AbstractDXUtilsWrappers;
 
 namespace Dental.CAD.Logic.PrSt
 {

@@ -2,7 +2,6 @@ namespace Dental.CAD.Logic.PrSt
 {
 	using System.Numerics;
 	using CommunityToolkit.WinUI.Controls;
-	using H.OxyPlot.Series;
 	using Microsoft.UI;
 	using Microsoft.UI.Dispatching;
 	using Microsoft.UI.Xaml;
@@ -11,13 +10,8 @@ namespace Dental.CAD.Logic.PrSt
 	using Newtonsoft.Json;
 	using OxyPlot;
 	using Windows.Foundation;
-	using Dental.Messaging;
-	using Messaging.PrintStudio;
 	using ColorCode.Compilation.Languages.RazorTemplates;
-	using Dental.UI.Platform.ApplicationTheme;
-	using Dental.UI.Dialogs.Wrapper;
 	using Dental.Utils;
-	using Dental.Utils.BusyMessage;
 	using Dental.Utils.Core;
 	using Dental.Utils.MVVM;
 	using Dental.Utils.MVVM.ManagedProperties;

@@ -7,7 +7,6 @@ using Dental.Utils;
 using Dental.Utils.Core;
 using Dental.Utils.History;
 using Dental.Utils.MVVM;
-using Dental.Utils.Resources;
 using Dental.VisLib.Core;
 using Dental.VisLibPP;
 using Dental.VisLibPP.Core;

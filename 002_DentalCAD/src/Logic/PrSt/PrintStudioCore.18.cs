@@ -1,17 +1,12 @@
 using CommunityToolkit.WinUI.Controls;
-using Dental.CAD.Logic.PS;
 using Dental.Utils;
 using Dental.Utils.Core;
-using Dental.Utils.Core.Loc;
 using Dental.Utils.History;
-using Dental.Utils.IntelliSense;
 using Dental.Utils.MVVM;
-using Dental.Utils.MVVM.JsonSerializerConversion;
 using Dental.Utils.MVVM.ManagedProperties;
 using Dental.Utils.WorkTypes.Json;
 using Dental.VisLib.Renderer;
 using Dental.VisLibPP.Renderers.Primitive;
-using Efix;
 using Microsoft.UI;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
@@ -22,8 +17,6 @@ using System.Numerics;
 using System.Threading;
 using System.Threading.Tasks;
 using Vortice.Mathematics;
-using static Dental.CAD.Logic.AAG.AAGCollisionReporter;
-using static Dental.UI.PrSt.View;
 
 namespace Dental.CAD.Logic.PrSt;
 

@@ -18,7 +18,6 @@ using Dental.Utils.History;
 using Dental.Utils.LibraryReaders;
 using Dental.Utils.MVVM.ManagedCollections;
 using Dental.Utils.MVVM.ManagedProperties;
-using Dental.Utils.MVVM.Tasks;
 using Dental.Utils.WorkTypes.Json;
 using Dental.VisLib;
 using Dental.CAD.ViewModels;

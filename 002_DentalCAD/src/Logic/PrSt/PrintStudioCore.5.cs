@@ -1,10 +1,4 @@
-using Dental.CAD.UI.Dialogs.PrSt;
-using Dental.CAD.Logic.PrSt.Dialogs;
 using Dental.CAD.Logic.PrSt.FileFormats;
-using Dental.RMQ.Api;
-using Dental.RMQ.Api.QueueActions;
-using Dental.RMQ.RmqActions;
-using Dental.RMQ.Api.QueueActions.ComponentActions;
 using Dental.Utils;
 using Dental.Utils.Core;
 using Dental.Utils.Core.IO;
@@ -13,20 +7,11 @@ using Dental.Utils.MVVM;
 using Dental.Utils.MVVM.ManagedCollections;
 using Dental.Utils.MVVM.ManagedProperties;
 using Dental.Utils.Parameters;
-using Dental.Utils.ProgressReport;
-using Dental.Utils.Resources;
-using Dental.Utils.UI.Utility;
-using Dental.Utils.UI.Views;
-using Dental.Utils.Units;
 using Dental.Utils.WorkTypes.Json;
 using Dental.VisLibPP.Application3D;
-using Dental.VisLibPP.Controls.Primitive;
 using Dental.VisLibPP.Core;
-using Dental.VisLibPP.Extensions;
 using Dental.VisLibPP.Renderers;
-using Dental.VisLibPP.Renderers.Geometry;
 using Dental.VisLibPP.Renderers.Primitive;
-using Dental.VisLibPP.Timing;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
@@ -35,14 +20,9 @@ using System.Linq;
 using System.Numerics;
 using System.Threading.Tasks;
 using Dental.VisLibPP.FileFormats;
-using Dental.Utils.Resources.Strings;
 using Dental.Utils.License;
 using Dental.VisLibPP.DirectX;
-using GISM_OP.Dynamic;
 using System.Runtime.InteropServices.ComTypes;
-using Dental.Utils.Geometry;
-using Dental.VisLibPP.Controls.Primitive.Axis;
-using Dental.VisLibPP.Framework.Model;
 
 #pragma warning disable IDE1006 // Naming Styles
 

@@ -13,36 +13,6 @@ using System.Threading.Tasks.Dataflow;
 using System.Windows;
 using System.Xml.Serialization;
 
-using Dental.CAD.Logic.MillDataStudio.Chunk;
-using Dental.CAD.Logic.MillDataStudio.MilledObject;
-using Dental.CAD.Logic.MillDataStudio.Shape;
-using Dental.CAD.Logic.MillDataStudio.Toolpath;
-using Dental.CAD.Logic.PrSt.Analysis;
-using Dental.CAD.Logic.PrSt.Plannification.Headers;
-using Dental.Machines.Titan4XX.CNCFile;
-using Dental.Machines.Titan4XX.CNCFile.Chunk.MCODE;
-using Dental.Machines.Titan4XX.CNCFile.Chunk.MCODE.Axis;
-using Dental.Machines.Titan4XX.CNCFile.Chunk.MCODE.Drilling;
-using Dental.Machines.Titan4XX.CNCFile.Chunk.MCODE.Laser;
-using Dental.Machines.Titan4XX.CNCFile.Chunk.MCODE.Milling;
-using Dental.Machines.Titan4XX.CNCFile.Chunk.MCODE.Special;
-using Dental.Machines.Titan4XX.CNCFile.Chunk.MCODE.Turning;
-using Dental.Machines.Titan4XX.CNCFile.Chunk.NCDATA;
-using Dental.Machines.Titan4XX.CNCFile.Chunk.NCDATA.Axis;
-using Dental.Machines.Titan4XX.CNCFile.Chunk.NCDATA.Drilling;
-using Dental.Machines.Titan4XX.CNCFile.Chunk.NCDATA.Laser;
-using Dental.Machines.Titan4XX.CNCFile.Chunk.NCDATA.Milling;
-using Dental.Machines.Titan4XX.CNCFile.Chunk.NCDATA.Ratio;
-using Dental.Machines.Titan4XX.CNCFile.Chunk.NCDATA.Scanning;
-using Dental.Machines.Titan4XX.CNCFile.Chunk.NCDATA.Special;
-using Dental.Machines.Titan4XX.CNCFile.Chunk.NCDATA.Turning;
-using Dental.Machines.Titan4XX.CNCFile.Chunk.PPI;
-using Dental.Machines.Titan4XX.CNCFile.Chunk.PROG;
-using Dental.Machines.Titan4XX.CNCFile.Chunk.PROG.Milling;
-using Dental.Machines.Titan4XX.CNCFile.Chunk.PROG.Turning;
-using Dental.Machines.Titan4XX.CNCFile.Chunk.PROG.Wizard;
-using Dental.Machines.Titan4XX.CNCFile.Chunk.TOOL;
-using Dental.Machines.Titan4XX.CNCFile.Chunk.WKZ;
 using Dental.Utils;
 using Dental.Utils.Core;
 using Dental.Utils.Core.Async;
@@ -51,8 +21,6 @@ using Dental.Utils.History;
 using Dental.Utils.MVVM;
 using Dental.Utils.MVVM.ManagedProperties;
 using Dental.VisLib;
-using Dental.VisLib.Core.Procedure;
-using Dental.VisLib.DirectX;
 using Dental.VisLib.Renderer;
 using Dental.VisLib.UndoRedoProvider;
 using Dental.VisLibPP;
@@ -60,18 +28,12 @@ using Dental.VisLibPP.Application3D;
 using Dental.VisLibPP.Core;
 using Dental.VisLibPP.DirectX;
 using Dental.VisLibPP.FileFormats;
-using Dental.VisLibPP.HSEditorProcedures;
 using Dental.VisLibPP.Managing;
 using Dental.VisLibPP.Renderers;
 using Dental.VisLibPP.Renderers.Primitive;
-using Dental.VisLibPP.Renderers.Styles;
 
-using DuetAPIClient;
 
-using HSPrintStudio;
-using HSPrintStudio.CAM.PostProcessors.Exocad;
 
-using ImageEx;
 
 using Microsoft.Win32;
 
@@ -87,12 +49,9 @@ using SkiaSharp;
 
 using Peg = Dental.VisLibPP.Renderers.Primitive.PointRenderer.EGroups;
 
-using static Dental.CAD.AppResources.TextResourceKeys;
-using static HSPrintStudio.Constants;
 using static Dental.Utils.Core.ECompositionInteraction;
 using static Dental.Utils.eToolObject;
 using static Dental.VisLibPP.Core.eDentalObject;
-using static Dental.VisLibPP.Renderers.Primitive.PointRenderer.EGroups;
 using Dta = Dental.CAD.Logic.Tasks;
 using PpiFile = DuetAPIClient.CNCPPI;
 

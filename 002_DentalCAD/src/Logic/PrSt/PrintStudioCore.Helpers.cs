@@ -3,14 +3,8 @@ using System.Collections.Generic;
 using System.Numerics;
 using Windows.Storage;
 using Windows.UI.Input.Inking;
-using Dental.CAD.Logic.PrSt.AuxPanels;
-using Dental.CAD.Logic.PrSt.Managers;
-using Dental.CAD.Logic.ShC.Base;
 using Dental.Utils;
 using Dental.Utils.MVVM.ManagedProperties;
-using Dental.Utils.Win;
-using Dental.VisLib.Cam;
-using HornetStudio.Converter.Util;
 using Newtonsoft.Json;
 using WinUIEx;
 

@@ -14,7 +14,6 @@ using Dental.Utils.MVVM.ManagedProperties;
 using Dental.Utils.MVVM.SearchHost;
 using Dental.Utils.XMLUtils.ConstructionInfo;
 using Dental.VisLibPP;
-using Dental.VisLibPP.Application3D.D3DApp;
 using Dental.VisLibPP.Renderers;
 using Dental.VisLibPP.Renderers.Primitive;
 using Microsoft.UI.Xaml.Documents;

@@ -1,11 +1,9 @@
 using DuetHttpClient.Models.SubTypes;
 using FenneMex;
-using ImageEx.Lib;
 using CommunityToolkit.WinUI.UI.Controls;
 using Dental.CAD;
 using Dental.Utils;
 using Dental.Utils.Core;
-using Dental.Utils.Core.SafeData;
 using Dental.Utils.MVVM;
 using Dental.Utils.MVVM.SearchHost;
 using Dental.Utils.XMLUtils.ConstructionInfo;
@@ -26,15 +24,11 @@ using System.Text.Json.Serialization;
 using System.Threading.Tasks;
 using System.Xml.Serialization;
 using WinRT.Interop;
-using Dental.Utils.ACL;
-using Dental.Utils.Core.Logging;
 using Dental.Utils.MVVM.ManagedProperties;
-using Dental.Utils.Log;
 using Newtonsoft.Json;
 using Dental.VisLib;
 using Dental.VisLibPP;
 using Windows.Storage;
-using Dental.UI.Windows;
 using Microsoft.UI.Dispatching;
 
 using Orientation = OxyPlot.Orientation;

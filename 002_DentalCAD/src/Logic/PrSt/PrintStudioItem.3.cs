@@ -1,9 +1,7 @@
-using Dental.CAD.Logic.Bridges;
 using Dental.Utils;
 using Dental.Utils.Core;
 using Dental.Utils.Core.Async;
 using Dental.Utils.Core.IO;
-using Dental.Utils.JSONUtils;
 using Dental.Utils.MVVM.ManagedCollections;
 using Dental.Utils.MVVM.ManagedProperties;
 using Dental.Utils.MVVM.SearchHost;

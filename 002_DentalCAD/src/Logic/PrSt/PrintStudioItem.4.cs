@@ -1,5 +1,4 @@
 using Dental.CAD.Logic;
-using Dental.CAD.Logic.General;
 using Dental.Utils;
 using Dental.Utils.MVVM;
 using Dental.Utils.MVVM.ManagedCollections;

@@ -3,17 +3,14 @@ using System.Collections.Concurrent;
 using System.Linq;
 using System.Numerics;
 using System.Threading.Tasks;
-using Dental.CAD.Logic.Settings;
 using Dental.Utils.MVVM.ManagedProperties;
 using Dental.Utils.MVVM.SearchHost;
 using Dental.Utils;
 using Dental.VisLibPP;
 using Dental.VisLibPP.Application3D;
-using Dental.VisLibPP.DirectX.UI;
 using Dental.VisLibPP.Interaction;
 using Dental.VisLibPP.Renderers;
 using Dental.VisLibPP.Renderers.Primitive;
-using Dental.VisLibPP.Scene;
 using Microsoft.UI.Xaml.Controls;
 using Newtonsoft.Json;
 using SkiaSharp;
@@ -22,7 +19,6 @@ using Windows.UI;
 using Windows.UI.Core;
 using Dental.Utils.Logic;
 using Dental.Utils.MVVM;
-using Dental.VisLibPP.Renderers.UI;
 
 namespace Dental.CAD.Logic.PrSt
 {

@@ -1,6 +1,4 @@
 using CommunityToolkit.WinUI.UI;
-using DicomUtility;
-using Dental.CAD.Logic.Emulators;
 using Dental.Utils;
 using Dental.Utils.Core.IO;
 using Dental.VisLibPP;
@@ -9,10 +7,7 @@ using Dental.VisLibPP.Core;
 using Dental.VisLibPP.DirectX;
 using Dental.VisLibPP.Managing;
 using Dental.VisLibPP.Renderers;
-using Dental.VisLibPP.Renderers.Core;
 using Dental.VisLibPP.Renderers.Primitive;
-using Dental.VisLibPP.Utility;
-using Dental.VisLibPP.Utility.UI;
 using Microsoft.UI.Xaml;
 using Newtonsoft.Json;
 using System;

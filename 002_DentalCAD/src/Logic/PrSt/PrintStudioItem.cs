@@ -1,13 +1,8 @@
 using Dental.VisLib.Core;
 using Dental.VisLibPP.Core;
-using Dental.VisLibPP.D3D;
-using Dental.VisLibPP.Gestures;
 using Dental.VisLibPP.Interaction;
-using Dental.VisLibPP.Physics;
 using Dental.VisLibPP.Renderers;
 using Dental.VisLibPP.Renderers.Primitive;
-using Dental.VisLibPP.Utils;
-using Dental.VisLibPP.XUtils;
 using Microsoft.UI.Xaml.Media;
 using Newtonsoft.Json;
 using System.Numerics;
@@ -15,43 +10,29 @@ using System.Text;
 using Dental.Utils;
 using Dental.Utils.Core;
 using Dental.Utils.Core.IO;
-using Dental.Utils.MVVM.ManagedBindings;
-using Dental.Utils.Core.Logging;
 using Dental.Utils.MVVM.ManagedCollections;
 using Dental.Utils.MVVM.ManagedProperties;
 using Dental.Utils.MVVM.RelayCommands;
 using Dental.Utils.MVVM.SearchHost;
-using Dental.Utils.JSONUtils;
 using CommunityToolkit.WinUI.Controls;
 using Microsoft.UI.Xaml;
 using Microsoft.Windows.Storage.Pickers;
-using Dental.VisLibPP.Processors;
 
 using static System.Formats.Asn1.AsnWriter;
-using static Dental.VisLibPP.Physics.ColliderBase;
-using static Dental.VisLibPP.Physics.PreparationLineCollider;
-using static Dental.VisLibPP.Physics.SeamLineCollider;
-using static Dental.VisLibPP.Utils.Statics;
-using static GlobalSettings.ProcessorBase;
 using DataGrid = CommunityToolkit.WinUI.UI.Controls.DataGrid;
 using DataGridColumn = CommunityToolkit.WinUI.UI.Controls.DataGridColumn;
 using GridLength = Microsoft.UI.Xaml.GridLength;
 using SortDirection = CommunityToolkit.WinUI.UI.SortDirection;
 using Task = System.Threading.Tasks.Task;
 
-using static PrintStudio.LocalStatics;
-using static PrintStudio.App;
-using Dental.VisLibPP.Operations;
 using static Dental.Utils.Core.IO.Legacy;
 using Nito.AsyncEx;
 using OxyPlot.WinUI.Axes;
-using Dental.VisLibPP.Renderers.Diagnostics;
 using System.Runtime.InteropServices.ComTypes;
 using AppResources = Dental.Utils.Resources;
 
 using String = System.String;
 using System.IO.Compression;
-using Dental.Application.IO;
 using System.Collections.Concurrent;
 using Dental.Utils.MVVM;
 using System.ComponentModel;
@@ -65,22 +46,14 @@ using FenneMex;
 using System.Collections.Immutable;
 using Microsoft.UI.Xaml.Documents;
 using Windows.UI.Text;
-using Dental.Logic.Printers;
-using Dental.Logic.Materials;
 
 namespace Dental.CAD.Logic.PrSt;
 
 using static PrintStudioItemImports;
 using static PrintStudioCore;
-using static SilhouetteProcessor.Results;
-using Dental.VisLibPP.Renderers.Buffers;
 using Windows.Foundation;
-using Dental.VisLibPP.Renderers.Diagnostics.MeshComparison;
 using Microsoft.UI.Xaml.Controls;
 using SkiaSharp;
-using Dental.Utils.MVVM.SearchHost.Filter;
-using Dental.Utils.MVVM.SearchHost.Filter.dental;
-using Dental.Utils.Core.AsyncEvents;
 
 // ReSharper disable UseCollectionExpression
 

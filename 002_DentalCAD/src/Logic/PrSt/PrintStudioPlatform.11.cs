@@ -1,4 +1,3 @@
-using Dental.CAD.Resources;
 using Dental.Utils;
 using Dental.Utils.Core.IO;
 using Dental.Utils.MVVM;

@@ -1,15 +1,9 @@
 using Dental.Utils;
-using Dental.Utils.BusyMessage;
 using Dental.Utils.MVVM;
 using Dental.Utils.MVVM.ManagedProperties;
 using Dental.VisLibPP;
 using Dental.VisLibPP.DirectX;
-using Dental.VisLibPP.Multisonic;
-using Dental.VisLibPP.Processing;
 using Dental.VisLibPP.Renderers.Primitive;
-using Dental.VisLibPP.Server.Commands;
-using Dental.VisLibPP.Solid_Modeling;
-using ManagedProperties;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Frozen;
@@ -21,7 +15,6 @@ using FrozenStages = System.Tuple<float, float>;
 using JsonIncludeAttribute = System.Text.Json.Serialization.JsonIncludeAttribute;
 using JsonPropertyNameAttribute = System.Text.Json.Serialization.JsonPropertyNameAttribute;
 using ColWc = Dental.Utils.StrippedColorF; //colWC = colorWindowsColor
-using Dental.Utils.SmartRegenToken;
 using Dental.Utils.Core;
 using Dental.Utils.Graphics;
 using Dental.VisLibPP.Core;
@@ -29,9 +22,7 @@ using Dental.VisLibPP.Renderers;
 using Dental.VisLibPP.DirectX.Controls;
 using Dental.VisLibPP.Application3D;
 using System.Collections.Concurrent;
-using Dental.Utils.NumberFactories;
 using FenneMex;
-using Dental.CAD.Application3D;
 using Dental.VisLib;
 
 #pragma warning disable CS8602 // Dereference of a possibly null reference.

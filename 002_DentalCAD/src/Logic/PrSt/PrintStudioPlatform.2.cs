@@ -1,6 +1,5 @@
 using Dental.CAD.History;
 using Dental.Utils;
-using Dental.Utils.BusyMessage;
 using Dental.Utils.MVVM;
 using Dental.Utils.MVVM.ManagedProperties;
 using Newtonsoft.Json;

@@ -1,6 +1,4 @@
-using Dental.CAD.Windows.App.Pages;
 using Dental.Utils;
-using Dental.Utils.LibLaser;
 using Dental.Utils.MVVM;
 using Dental.VisLibPP.Renderers;
 using Dental.VisLibPP.Renderers.Primitive;

@@ -3,7 +3,6 @@ using Dental.Utils.Core;
 using Dental.Utils.Core.Async;
 using Dental.Utils.Core.IO;
 using Dental.Utils.MVVM.ManagedProperties;
-using Dental.Utils.PlatformSpecific.ManagedProperties;
 using static Dental.Utils.Resources;
 using System.Threading.Tasks;
 

@@ -1,10 +1,4 @@
 using Dental.CAD;
-using Dental.CAD.DxUtils;
-using Dental.CAD.GraphlineDataflow;
-using Dental.CAD.Logic.PrSt.Api;
-using Dental.CAD.Logic.VisLib;
-using Dental.UI.Views.PrintStudio.Logic;
-using Dental.UI.Views.PrintStudio.Visualization;
 using Dental.Utils;
 using Dental.Utils.Core;
 using Dental.Utils.MVVM.ManagedProperties;
@@ -19,9 +13,7 @@ using System.Numerics;
 using System.Threading;
 using System.Threading.Tasks;
 using Nito.AsyncEx;
-using Dental.Utils.Graphline;
 using Vortice.Mathematics;
-using Dental.UI.Views.PrintStudio.API.CloudDownloader;
 
 namespace Dental.CAD.Logic.PrSt
 {

@@ -1,14 +1,11 @@
 using System.Numerics;
 using Dental.Utils.Managing;
 using Dental.Utils.MVVM.ManagedProperties;
-using Dental.VisLib.Core.Rendering.Enums;
 using Dental.VisLibPP;
 using Dental.VisLibPP.DirectX;
 using Dental.VisLibPP.Managing;
 using Dental.VisLibPP.Core.Algorithm;
 using Dental.VisLibPP.Renderers.Primitive;
-using Dental.VisLibPP.Renderers.Primitives;
-using Dental.VisLibPP.Resources;
 using static Dental.VisLibPP.Extensions;
 using Newtonsoft.Json;
 using System.Linq;
@@ -18,13 +15,8 @@ using Dental.Utils.Core.IO;
 using System.Collections.Generic;
 using Dental.VisLib.Core;
 using Dental.Utils;
-using Dental.Utils.Configs;
 using System;
-using Dental.Utils.ExtensionTypes;
 using static Dental.Utils.Managing.PrintStudioBase;
-using Dental.VisLibPP.Controls;
-using Dental.VisLibPP.Sampling;
-using Dental.VisLibPP.Remoting;
 using Vortice.Mathematics;
 using AlgorithmHashCode = Dental.VisLibPP.Core.Algorithm.HashCode;
 

@@ -9,7 +9,6 @@ using Dental.VisLib;
 using Dental.CAD.Manager;
 using Dental.Utils;
 using Dental.VisLibPP.Core;
-using Dental.VisLib.Models.Files;
 using Dental.CAD.Tools;
 
 namespace Dental.CAD.Models.Encode

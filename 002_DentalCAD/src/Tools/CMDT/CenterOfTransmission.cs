@@ -1,6 +1,5 @@
 using System;
 using System.Numerics;
-using Dental.CAD.ViewModels.Mdt;
 using Dental.Utils;
 
 namespace Dental.CAD.Tools.CMDT

@@ -2,7 +2,6 @@ using System;
 using Nito.AsyncEx;
 using System.Numerics;
 
-using Dental.CAD.Tools.VisLib;
 
 
 namespace Dental.CAD.Tools.CMDT

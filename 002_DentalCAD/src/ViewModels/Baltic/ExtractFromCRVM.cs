@@ -1,7 +1,6 @@
 using System.Threading.Tasks;
 using Dental.CAD.Logic.Baltic;
 using Dental.CAD.Manager;
-using Dental.CAD.ViewModels.Core;
 using Dental.Utils.Core;
 using Dental.VisLib;
 using Dental.VisLib.Core;

@@ -1,6 +1,5 @@
 using System.Threading.Tasks;
 using Dental.CAD.Logic.Baltic;
-using Dental.CAD.ViewModels.Core;
 using Dental.Utils.Core;
 using Dental.VisLib;
 using Dental.VisLib.Core;

@@ -1,15 +1,10 @@
 using Dental.CAD.Logic.Baltic;
 using Dental.CAD.Manager;
-using Dental.CAD.Steps.Baltic;
-using Dental.CAD.Steps.BaseClasses;
-using Dental.CAD.Steps.Surgical.ContentSlider;
 using Dental.CAD.ViewModels.CuTr;
 using Dental.Utils;
 using Dental.Utils.Core;
-using Dental.Utils.Core.Localization;
 using Dental.Utils.Interaction;
 using Dental.Utils.MVVM.ManagedProperties;
-using Dental.Utils.Renderers;
 using Dental.VisLib.Renderer;
 using Dental.VisLibPP;
 using Dental.VisLibPP.Application3D;

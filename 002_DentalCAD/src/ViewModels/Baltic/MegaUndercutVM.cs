@@ -18,14 +18,12 @@ using Dental.CAD.History;
 using Windows.UI.Core;
 using Dental.VisLibPP;
 using Dental.CAD.Messages;
-using Dental.CAD.Logic.CuTr;
 using Dental.VisLib;
 using Dental.VisLib.Application3D;
 using Dental.VisLib.Renderer;
 using Dental.Utils.Core;
 using Dental.Utils.Core.Async;
 using Dental.Utils.Core.IO;
-using Dental.VisLibPP.Extensions2;
 using VisTools = Dental.VisLib.Core.Tools;
 using CadTools = Dental.CAD.Tools.Tools;
 

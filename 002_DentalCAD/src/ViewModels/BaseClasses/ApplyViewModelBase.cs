@@ -8,12 +8,9 @@ using Dental.CAD.Messages;
 using Dental.Utils;
 using Dental.Utils.MVVM.ManagedProperties;
 using Dental.Utils.Parameters;
-using Dental.VisLib.System;
 using Dental.VisLibPP;
 using Dental.VisLibPP.Core;
 using Dental.VisLibPP.Core.Algorithm;
-using Dental.VisLibPP.Core.Geometry;
-using Dental.VisLibPP.Utils;
 using Dental.VisLibPP.XMLUtils;
 
 using HashCode = Dental.VisLibPP.Core.Algorithm.HashCode;

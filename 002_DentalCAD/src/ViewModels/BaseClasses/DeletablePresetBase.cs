@@ -6,7 +6,6 @@ using Dental.Utils.Managing;
 using Dental.Utils.MVVM;
 using Dental.Utils.MVVM.RelayCommands;
 
-using Dental.VisLib.System;
 using Dental.VisLibPP.Renderers;
 #nullable enable
 

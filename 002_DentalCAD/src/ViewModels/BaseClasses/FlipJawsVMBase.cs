@@ -9,7 +9,6 @@ using Dental.CAD.Messages;
 using Dental.Utils;
 using Dental.Utils.MVVM.ManagedProperties;
 using Dental.Utils.Parameters;
-using Dental.VisLib.System;
 using Dental.VisLibPP;
 using Dental.VisLibPP.Application3D;
 using Dental.VisLibPP.Core;

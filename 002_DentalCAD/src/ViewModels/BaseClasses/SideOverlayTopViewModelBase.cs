@@ -1,4 +1,3 @@
-using Dental.CAD.Utils;
 using Dental.Utils;
 using Dental.Utils.Core.Async;
 using Microsoft.UI.Xaml;

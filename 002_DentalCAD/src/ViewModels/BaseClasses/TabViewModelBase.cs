@@ -1,6 +1,3 @@
-using Dental.CAD.Controls;
-using Dental.CAD.Dialogs;
-using Dental.CAD.Localization;
 using Dental.CAD.Manager;
 using Dental.Utils.Core;
 using Dental.Utils.MVVM;

@@ -1,6 +1,5 @@
 using Dental.CAD.History;
 using Dental.CAD.Tools;
-using Dental.CAD.Utils;
 using Dental.Utils.MVVM;
 using Dental.Utils.MVVM.ManagedProperties;
 using Dental.VisLib.Core;

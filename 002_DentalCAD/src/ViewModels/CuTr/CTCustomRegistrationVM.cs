@@ -7,13 +7,10 @@ using System.Threading.Tasks;
 using Dental.CAD.Logic.Baltic;
 using System.Numerics;
 using Dental.VisLibPP.Core;
-using Dental.VisLibPP.Extensions;
 using Dental.Utils.Parameters;
-using Dental.Utils.MVVM.Commands;
 using Dental.VisLibPP.Renderers.Primitive;
 using Dental.VisLib.Renderer;
 using Dental.VisLibPP.Renderers;
-using Dental.VisLibPP.Extensions2;
 using Dental.CAD.Manager;
 
 namespace Dental.CAD.ViewModels.CuTr

@@ -4,7 +4,6 @@ using Dental.Utils;
 using Dental.Utils.Core;
 using Dental.Utils.Core.IO;
 using Dental.Utils.MVVM.ManagedProperties;
-using Dental.Utils.MVVM.WPF.Commands;
 using Dental.VisLib;
 using Dental.VisLib.Core;
 using Dental.VisLibPP.Core;

@@ -1,6 +1,5 @@
 using Core3D_WinRT;
 using Dental.CAD.History;
-using Dental.CAD.Logic.CuTr;
 using Dental.CAD.Messages;
 using Dental.CAD.Tools;
 using Dental.CAD.ViewModels.BaseClasses;

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using Dental.CAD.History;
 using Dental.CAD.Logic;
-using Dental.CAD.Logic.CuTr;
 using Dental.CAD.Messages;
 using Dental.CAD.ViewModels.BaseClasses;
 using Dental.Utils.Core;

@@ -1,4 +1,3 @@
-using Dental.CAD.Logic.CuTr;
 using Dental.Utils;
 using Dental.VisLib;
 using Dental.VisLib.LibraryReaders;

@@ -7,8 +7,6 @@ using Dental.Utils.Controls;
 using Dental.Utils.Core.IO;
 using Dental.Utils.MVVM.ManagedProperties;
 using Dental.VisLib.Core;
-using Dental.VisLib.Helpers;
-using Dental.VisLib.Tools;
 using Dental.VisLibPP.Application3D;
 using Dental.VisLibPP.Core;
 using System;

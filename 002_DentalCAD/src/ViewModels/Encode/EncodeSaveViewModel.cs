@@ -17,8 +17,6 @@ using Dental.Utils.Popups;
 using Dental.VisLib.Core;
 using Dental.VisLibPP;
 using Dental.VisLibPP.Core;
-using Dental.VisLibPP.Math;
-using Dental.VisLibPP.Tools;
 using Dental.VisLibPP.XMLUtils;
 using System.Collections.ObjectModel;
 using System.IO;

@@ -1,19 +1,13 @@
 using System.Diagnostics.CodeAnalysis;
 using System.Threading.Tasks;
-using Dental.UI;
-using Dental.UI.Windows;
 using Dental.Utils;
 using Dental.Utils.MVVM.ManagedProperties;
 using Dental.Utils.MVVM.ManagedProperties.Chains.Multi;
-using Dental.Utils.MVVM.ManagedProperties.Chains.Single;
 using Dental.VisLib.Core;
 using Dental.VisLibPP;
 using Dental.VisLibPP.Application3D;
 using Dental.VisLibPP.Core;
-using Dental.VisLibPP.Data;
 using Dental.VisLibPP.Renderers;
-using Dental.VisLibPP.Renderers.Geometry;
-using Dental.CAD.ViewModels.PrepTools;
 
 namespace Dental.CAD.ViewModels.Encode
 {

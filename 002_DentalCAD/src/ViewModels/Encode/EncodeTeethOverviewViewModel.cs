@@ -2,20 +2,13 @@ using System;
 using System.Diagnostics.CodeAnalysis;
 using System.Threading.Tasks;
 using Dental.Utils;
-using Dental.CAD.ViewModels.Files;
 using Dental.Utils.MVVM;
 using Dental.Utils.MVVM.ManagedProperties;
 using Dental.Utils.MVVM.ManagedProperties.Chains.Multi;
-using Dental.Utils.MVVM.ManagedProperties.Chains.Single;
-using Dental.Utils.Windows;
 using Dental.VisLib.Core;
 using Dental.VisLibPP;
 using Dental.VisLibPP.Core;
-using Dental.VisLibPP.Data;
 using Dental.VisLibPP.Renderers;
-using Dental.VisLibPP.Renderers.Geometry;
-using Dental.VisLibPP.Tools;
-using WinUI3Utilities;
 
 namespace Dental.CAD.ViewModels.Encode
 {

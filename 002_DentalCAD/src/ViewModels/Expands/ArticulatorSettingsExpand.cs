@@ -1,9 +1,6 @@
 using Dental.Utils;
 using Dental.Utils.Core;
-using Dental.Utils.CrossCopy;
 using Dental.Utils.MVVM.ManagedProperties;
-using Dental.Utils.NotificationHandling;
-using Dental.Utils.Xaml;
 using Dental.VisLib.Articulator;
 using System;
 using System.Numerics;

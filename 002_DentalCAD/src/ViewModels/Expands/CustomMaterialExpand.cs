@@ -6,7 +6,6 @@ using Dental.Utils.Core;
 using Dental.Utils.Core.IO;
 using Dental.Utils.DataServices;
 using Dental.Utils.Graphics;
-using Dental.Utils.JSONUtils;
 using Dental.Utils.Logic;
 using Dental.Utils.Managing;
 using Dental.Utils.MVVM;

@@ -5,7 +5,6 @@ using Dental.CAD.ViewModels.PrSt;
 using Dental.Utils;
 using Dental.Utils.Core;
 using Dental.Utils.Core.Async;
-using Dental.Utils.Extensions;
 using Dental.Utils.Managing;
 using Dental.Utils.MVVM.ManagedProperties;
 using Dental.Utils.MVVM.RelayCommands;

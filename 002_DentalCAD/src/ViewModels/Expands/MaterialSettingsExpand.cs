@@ -1,7 +1,6 @@
 using System.Collections.ObjectModel;
 using Dental.CAD.Logic.Baltic;
 using Dental.CAD.Messages;
-using Dental.UI.Controls;
 using Dental.Utils;
 using Dental.Utils.Core.DataServices;
 using Dental.Utils.Core;

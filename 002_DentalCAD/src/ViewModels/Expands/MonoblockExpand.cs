@@ -6,7 +6,6 @@ using Dental.CAD.Logic.Baltic;
 using Dental.CAD.Manager;
 using Dental.Utils;
 using Dental.Utils.MVVM;
-using Dental.Utils.MVVM.Interfaces;
 using Dental.Utils.MVVM.ManagedProperties;
 using Dental.Utils.MVVM.RelayCommands;
 using Dental.Utils.WorkTypes.Json;

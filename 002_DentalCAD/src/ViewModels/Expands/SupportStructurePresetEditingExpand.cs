@@ -11,14 +11,8 @@ using Dental.Utils.MVVM.ManagedCollections;
 using Dental.Utils.Parameters;
 using System.Text.Json;
 using Newtonsoft.Json;
-using Dental.Utils.Common;
-using Dental.Utils.Extensions;
-using Dental.Utils.Events;
-using Dental.Utils.Containers;
 using Dental.CAD.Messages;
 using Dental.CAD.ViewModels.BaseClasses;
-using Dental.CAD.ViewModels.Terminal;
-using Dental.CAD.Managers;
 using Dental.CAD.Logic.PrSt;
 using Dental.CAD.ViewModels.PrSt;
 

@@ -12,14 +12,11 @@ using Dental.Utils.XMLUtils;
 using Dental.VisLib;
 using Dental.VisLib.Core;
 using Dental.VisLib.LibraryReaders;
-using Dental.VisLib.Renderers3D.Primitives;
 using Dental.VisLibPP;
 using Dental.VisLibPP.Application3D;
 using Dental.VisLibPP.Core;
-using Dental.VisLibPP.Core.Rails2;
 using Dental.VisLibPP.DirectX;
 using Dental.VisLibPP.FileFormats;
-using Dental.VisLibPP.GeometryEvaluators;
 using Dental.VisLibPP.Interaction;
 using Dental.VisLibPP.Renderers;
 using Dental.VisLibPP.Renderers.Primitive;
@@ -30,7 +27,6 @@ using System.Globalization;
 using System.Linq;
 using System.Numerics;
 using System.Threading.Tasks;
-using static Dental.CAD.Logic.Extensions.DataIOExtensions;
 
 namespace Dental.CAD.ViewModels.LibEd
 {

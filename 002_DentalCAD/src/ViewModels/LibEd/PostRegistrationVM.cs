@@ -1,6 +1,5 @@
 using Core3D_WinRT;
 using Dental.CAD.Manager;
-using Dental.CAD.ViewModels.Interoperation;
 using Dental.Utils.Core.IO;
 using Dental.VisLib;
 using Dental.VisLib.Core;
@@ -8,7 +7,6 @@ using Dental.VisLibPP;
 using Dental.VisLibPP.Application3D;
 using Dental.VisLibPP.Core;
 using Dental.VisLibPP.FileFormats;
-using Dental.VisLibPP.ForwardModels;
 using System;
 using System.Linq;
 

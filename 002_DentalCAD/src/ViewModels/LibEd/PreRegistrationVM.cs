@@ -1,6 +1,4 @@
 using Dental.CAD.Manager;
-using Dental.CAD.ViewModels.Manager;
-using Dental.CAD.ViewModels.Interoperation;
 using Dental.Utils.Core.IO;
 using Dental.VisLib.Core;
 using Dental.VisLibPP;

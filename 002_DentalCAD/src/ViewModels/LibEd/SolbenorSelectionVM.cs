@@ -8,7 +8,6 @@ using System.Threading.Tasks;
 
 using Core3D_WinRT;
 
-using Dental.CAD.Interop;
 using Dental.CAD.Logic.LibEd;
 using Dental.CAD.UserControls;
 using Dental.CAD.Views.LibEd;
@@ -18,7 +17,6 @@ using Dental.Utils.Core.IO;
 using Dental.Utils.LibraryReaders;
 using Dental.Utils.Managing;
 using Dental.Utils.MVVM;
-using Dental.Utils.MVVM.BusyProperties;
 using Dental.Utils.MVVM.ManagedCollections;
 using Dental.Utils.MVVM.ManagedProperties;
 using Dental.Utils.MVVM.RelayCommands;

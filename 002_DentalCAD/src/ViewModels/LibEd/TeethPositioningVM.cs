@@ -4,7 +4,6 @@ using Dental.Utils.Core.IO;
 using Dental.Utils.MVVM;
 using Dental.Utils.MVVM.RelayCommands;
 using Dental.VisLib;
-using Dental.VisLib.Numerics;
 using Dental.VisLib.Renderer;
 using Dental.VisLibPP;
 using Dental.VisLibPP.Application3D;

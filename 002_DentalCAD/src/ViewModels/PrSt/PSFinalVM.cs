@@ -1,12 +1,10 @@
 using Dental.CAD.History;
 using Dental.CAD.Logic.PrSt;
-using Dental.CAD.Logic2D;
 using Dental.CAD.Models;
 using Dental.CAD.UserControls.PrSt;
 using Dental.CAD.ViewModels.BaseClasses;
 using Dental.Utils;
 using Dental.Utils.BrandManagement;
-using Dental.Utils.Controls2D;
 using Dental.Utils.Core;
 using Dental.Utils.Core.IO;
 using Dental.Utils.MVVM;

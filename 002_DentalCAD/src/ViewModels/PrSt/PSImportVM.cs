@@ -18,7 +18,6 @@ using Dental.Utils.MVVM.RelayCommands;
 using Dental.Utils.ViewModels;
 using Dental.Utils.WorkTypes.Json;
 using Dental.VisLibPP;
-using Dental.VisLibPP.Application3D.D3DApp;
 using Dental.VisLibPP.FileFormats;
 using Dental.VisLibPP.Managing;
 using Dental.VisLibPP.Renderers;

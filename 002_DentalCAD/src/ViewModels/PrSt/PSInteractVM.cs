@@ -31,7 +31,6 @@ using Dental.VisLibPP.Renderers;
 using Dental.VisLibPP.Widget;
 using Dental.VisLibPP.XMLUtils;
 
-using Dental.CAD.Actions;
 using Dental.CAD.History;
 using Dental.CAD.Logic.PrSt;
 using Dental.CAD.Manager;
@@ -39,8 +38,6 @@ using Dental.CAD.Messages;
 using Dental.CAD.Models;
 using Dental.CAD.ViewModels.BaseClasses;
 using Dental.CAD.ViewModels.Expands;
-using Dental.CAD.ViewModels.Popups.PrSt;
-using Dental.CAD.ViewModels.Popups.PrSt.GuidedMTInteractionPopup;
 
 namespace Dental.CAD.ViewModels.PrSt;
 

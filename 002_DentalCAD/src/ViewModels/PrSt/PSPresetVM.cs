@@ -1,12 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using Core3D.VisLib;
-using Dental.Consts;
 using Dental.Utils.Controls;
 using Dental.Utils.MVVM;
 using Dental.Utils.MVVM.ManagedProperties;
-using ImageEx;
 using Microsoft.UI.Xaml;
 using OxyPlot;
 using Vortice.Mathematics;

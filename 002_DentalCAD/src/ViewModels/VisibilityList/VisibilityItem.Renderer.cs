@@ -9,7 +9,6 @@ using Dental.VisLibPP;
 using Dental.VisLibPP.Application3D;
 using Dental.VisLibPP.Core;
 using Dental.VisLibPP.Renderers;
-using Dental.VisLibPP.Renderers.Objects;
 using Dental.VisLibPP.XMLUtils;
 using Microsoft.UI.Xaml;
 

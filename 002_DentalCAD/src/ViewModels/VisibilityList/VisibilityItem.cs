@@ -13,7 +13,6 @@ using Dental.VisLib.Application3D;
 using Dental.VisLibPP.Application3D;
 using Dental.VisLibPP.Core;
 using Dental.VisLibPP.Renderers;
-using Dental.VisLibPP.Renderers.Objects;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Markup;
 using Microsoft.UI.Xaml.Media;

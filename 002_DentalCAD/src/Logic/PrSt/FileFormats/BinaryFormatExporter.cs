@@ -3,18 +3,13 @@ using System.Numerics;
 using System.Threading.Tasks;
 using Dental.Utils;
 using Dental.Utils.Core.IO;
-using Dental.Utils.ExtensionTypes;
-using Dental.CAD.Logic.HorBui;
 using Dental.CAD.ViewModels;
 using Dental.VisLib;
 using Dental.VisLib.Core;
-using Dental.VisLib.Sampling;
 using Dental.Utils.Graphics;
 using Dental.CAD.Logic;
 using System.Collections.Generic;
-using Dental.Utils.Debugging;
 using static Dental.Utils.CoreContainer;
-using Dental.VisLibPP.Sampling;
 
 namespace Dental.CAD.Logic.PrSt.FileFormats;
 

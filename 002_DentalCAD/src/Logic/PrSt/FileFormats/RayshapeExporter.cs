@@ -5,9 +5,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Dental.CAD.ViewModels;
 using Dental.Utils.Core.IO;
-using Dental.Utils.Core.Math;
 using Dental.Utils.Graphics;
-using Dental.Utils.LTSDS.WorkTypes.Logic.Units;
 using Dental.Utils.MVVM;
 using Dental.Utils.WorkTypes.Json;
 

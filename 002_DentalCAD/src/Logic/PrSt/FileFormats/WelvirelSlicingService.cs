@@ -1,6 +1,5 @@
 using System.Diagnostics;
 using System.IO.Compression;
-using Dental.CAD.Core.Common;
 using Dental.Utils;
 using Dental.Utils.Core;
 using Dental.Utils.Core.IO;

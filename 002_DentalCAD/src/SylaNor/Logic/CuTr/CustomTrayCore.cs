@@ -1,12 +1,8 @@
-using SylaNor.History;
 using SylaNor.Logic;
-using SylaNor.Logic.Design;
-using SylaNor.Messages;
 using Dental.Utils;
 using Dental.Utils.History;
 using Dental.Utils.MVVM;
 using Dental.Utils.MVVM.ManagedProperties;
-using Dental.Utils.MVVM.Messenger;
 using Dental.Utils.MVVM.ManagedCollections;
 using Dental.VisLibPP.Core;
 using Dental.VisLib;

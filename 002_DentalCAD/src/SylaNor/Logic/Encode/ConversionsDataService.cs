@@ -2,7 +2,6 @@ using SylaNor.Logic.Encode;
 using Dental.Utils;
 using Dental.Utils.Core;
 using Dental.Utils.Core.IO;
-using Dental.Utils.Logging;
 using Dental.Utils.Portal;
 using System.Collections.Concurrent;
 

@@ -1,4 +1,3 @@
-using SylaNor.Models;
 using Dental.Utils;
 using Dental.Utils.MVVM;
 using Dental.Utils.MVVM.RelayCommands;
