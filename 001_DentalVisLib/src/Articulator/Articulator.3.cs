@@ -417,7 +417,7 @@ public partial class Articulator : ManagedEntity
         // Defaults must be loaded before the specific XML so that values from the specific file
         // take precedence.
         await LoadDefaults(Legacy.CombinePaths(folder is not null ? folder.Path : null, DefaultsXMLLocation));
-        await LoadFromXML(path);
+        await LoadAsync(path);
     }
 
     /// <summary>
@@ -425,14 +425,14 @@ public partial class Articulator : ManagedEntity
     /// </summary>
     public override async Task InitializeAsync()
     {
-        // DataSource is read before DisposeAsync, which may reset it.
+        // DataSource is read before ClearAsync, which may reset it.
         string path = DataSource;
-        await DisposeAsync();
+        await ClearAsync();
 
         // Order matters: colormaps, then XML data, then parameters, and only then geometry and
         // visibility, which are built from those parameters.
         GenerateColormap1();
-        await GenerateColormap2Async();
+        await LoadCollisionSchemeTextureAsync();
         await GenerateFromXMLAsync(path);
 
         SetupParameters();

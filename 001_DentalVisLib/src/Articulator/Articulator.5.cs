@@ -288,7 +288,7 @@ namespace Dental.VisLib.Articulator
                     {
                         foreach (XElement part in parts)
                         {
-                            await ParseGeometryAsync(directory, part, _mainParts);
+                            await ParseGeometryAsync(part, directory, _mainParts);
                             progress.Increment();
                         }
                     }
@@ -307,7 +307,7 @@ namespace Dental.VisLib.Articulator
                 {
                     foreach (XElement mesh in decorationMeshes)
                     {
-                        await ParseGeometryAsync(directory, mesh, _decorations);
+                        await ParseGeometryAsync(mesh, directory, _decorations);
                         progress.Increment();
                     }
                 }

@@ -46,9 +46,7 @@ namespace Dental.VisLib.Articulator
             var j = (int)(hH * (y + 1) + 0.5f);
             // Points outside the map read as far (1), matching the cleared value.
             if (i < 0 || i >= _texture.W || j < 0 || j >= _texture.H) return 1.0f;
-            // The row stride is fixed at 512 rather than W, so indexing is only right for textures
-            // 512 wide.
-            var pixelNumber = j * 512 + i;
+            var pixelNumber = j * _texture.W + i;
             return Download[pixelNumber]; 
         }
         internal  float DepthAt(float x, float y)
@@ -85,7 +83,7 @@ namespace Dental.VisLib.Articulator
                 else if (j == _texture.H) { j--; }
                 else { return 1; } // far => no shadows (corner case)            
             }
-            int pixelNumber = j* 512 + i;
+            int pixelNumber = j * _texture.W + i;
             return Download[pixelNumber];
         }
         private float[] Download {
@@ -101,7 +99,7 @@ namespace Dental.VisLib.Articulator
         }
         public int W => _texture.W;
         public int H => _texture.H;
-        public SoftwareImageF AsSoftwareImageF() => new SoftwareImageF(Download.ToArrayCopy(), 512, 512);
+        public SoftwareImageF AsSoftwareImageF() => new SoftwareImageF(Download.ToArrayCopy(), _texture.W, _texture.H);
         public async Task DBG_SaveAsAsync(string filename) {
             byte[] bitmap = new byte[_texture.W * _texture.H * 4];
             
