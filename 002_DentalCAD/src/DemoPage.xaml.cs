@@ -30,22 +30,6 @@ using Rect = Dental.Utils.Graphics.Rect;
 
 namespace Dental.CAD
 {
-    public abstract partial class DemoPageT : TypedUserControl<DemoPageViewModel>
-    {
-        /// <summary>
-        /// Same constant as the licence page, so both pages give TypedUserControl the same answer.
-        /// </summary>
-        protected override bool ConstructNewVM
-        {
-            get { return true; }
-        }
-
-        /// <summary>
-        /// The markup root is DemoPageT, and this gives XAML a non-generic base.
-        /// </summary>
-        protected DemoPageT() : base(false, false) { }
-    }
-
     public sealed partial class DemoPage : DemoPageT
     {
         /// <summary>

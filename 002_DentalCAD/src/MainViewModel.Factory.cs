@@ -9,9 +9,9 @@ namespace Dental.CAD
     public abstract class MainPageT : TypedPage<MainViewModel>
     {
         /// <summary>
-        /// Page state is mutable and navigation history is not passed on.
+        /// The view model is set and initialised by App.SetUpMainPage, not by the page.
         /// </summary>
-        protected MainPageT() : base(immutable: false, passHistory: false)
+        protected MainPageT() : base(init: false, initOnSwitch: false)
         {
         }
     }

@@ -1,6 +1,4 @@
-using CommunityToolkit.WinUI.Helpers;
 using Dental.Utils;
-using Dental.Utils.Web;
 using Microsoft.UI;
 using Microsoft.UI.Windowing;
 using Microsoft.UI.Xaml;
@@ -9,7 +7,6 @@ using Microsoft.UI.Xaml.Navigation;
 using Windows.Foundation;
 using Windows.Foundation.Collections;
 using Windows.Graphics.Printing3D;
-using Windows.Win32.Graphics.Gdi;
 using static System.Net.Mime.MediaTypeNames;
 
 

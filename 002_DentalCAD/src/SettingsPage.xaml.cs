@@ -1,6 +1,6 @@
 using Microsoft.UI.Xaml;
 
-namespace Dental.CAD {
+namespace Dental.CAD.Pages {
 
 	/// <summary>
 	/// Typed page base that binds SettingsPage to SettingsViewModel and asks for a freshly
