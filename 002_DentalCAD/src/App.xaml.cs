@@ -256,7 +256,7 @@ namespace Dental.CAD
         /// Module short names are the names of the app modes; an unknown name gives NULL.
         /// </summary>
         public static EAppMode TranslateAppMode(string shortcut)
-            => Enum.TryParse(shortcut, true, out EAppMode mode) ? mode : EAppMode.NULL;
+            => Enum.GetValues<EAppMode>().FirstOrDefault(m => string.Equals(m.ToString(), shortcut, StringComparison.OrdinalIgnoreCase), EAppMode.NULL);
 
         #endregion
 

@@ -11,11 +11,10 @@ namespace Dental.CAD
         namespace Expands
         {
             /// <summary>
-            /// Non-generic base so the XAML root can name a concrete type; Escape does not switch
-            /// tabs and no toolbar is shown.
+            /// Non-generic base so the XAML root can name a concrete type.
             /// </summary>
             public abstract class OffsetExpandViewT : TypedUserControl<OffsetExpand>
-            { protected OffsetExpandViewT() : base(allowsSwitchingTabsOnEscape: false, hasToolBar: false) { } }
+            { protected OffsetExpandViewT() : base(init: false, initOnSwitch: false) { } }
 
             /// <summary>
             /// Offset expand side control. 

@@ -11,5 +11,5 @@ public abstract class FreeFormingViewT : TypedUserControl<FreeFormingViewModel>
 	/// <summary>
 	/// Creates a new instance of <see cref="FreeFormingViewT"/>
 	/// </summary>
-	protected FreeFormingViewT() : base(makeBindings: false, addVisibilityHandler: false) { }
+	protected FreeFormingViewT() : base(init: false, initOnSwitch: false) { }
 }

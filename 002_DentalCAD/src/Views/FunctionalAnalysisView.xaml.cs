@@ -9,7 +9,7 @@ namespace Dental.CAD.Views;
 /// </summary>
 public abstract class FunctionalAnalysisViewT : TypedUserControl<FunctionalAnalysisViewModel>
 {
-   protected FunctionalAnalysisViewT() : base(isFixedSize: false, hideWindowTitleBar: false)
+   protected FunctionalAnalysisViewT() : base(init: false, initOnSwitch: false)
    { }
 }
 

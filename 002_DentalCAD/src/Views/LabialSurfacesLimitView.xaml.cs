@@ -14,7 +14,7 @@ namespace Dental.CAD.Views
     /// </summary>
     public abstract class LabialSurfacesLimitViewT : Utils.Controls.TypedUserControl<LabialSurfacesLimitViewModel>
     {
-        protected LabialSurfacesLimitViewT() : base(neverUnload: false, relayMessageLoop: false) { }
+        protected LabialSurfacesLimitViewT() : base(init: false, initOnSwitch: false) { }
     }
 
     public sealed partial class LabialSurfacesLimitView : LabialSurfacesLimitViewT

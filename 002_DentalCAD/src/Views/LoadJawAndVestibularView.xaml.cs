@@ -14,6 +14,6 @@ namespace Dental.CAD.Views
     /// </summary>
     public abstract class LoadJawAndVestibularViewT : Utils.Controls.TypedUserControl<LoadJawsAndVestibularViewModel>
     {
-        protected LoadJawAndVestibularViewT() : base(neverUnload: false, relayMessageLoop: false) { }
+        protected LoadJawAndVestibularViewT() : base(init: false, initOnSwitch: false) { }
     }
 }

@@ -11,10 +11,7 @@ namespace Dental.CAD.Views
    [SuppressMessage("Style", "IDE1006:Naming Styles")]
    public abstract class MeshCuttingViewT: TypedUserControl<MeshCuttingViewModel>
    {
-      /// <summary>
-      /// Validation and target updates are off here, so derived views must trigger them explicitly.
-      /// </summary>
-      protected MeshCuttingViewT(): base(autoValidate: false, autoUpdateTargets: false)
+      protected MeshCuttingViewT(): base(init: false, initOnSwitch: false)
       {}
 
    }

@@ -6,7 +6,7 @@ namespace Dental.CAD.Views;
 /// <summary>
 /// Closes the generic base over the view model so XAML can derive from it.
 /// </summary>
-public abstract class OcclusionalPlaneOketViewT : TypedUserControl<OcclusionalPlaneOketViewModel>
+public abstract partial class OcclusionalPlaneOketViewT : TypedUserControl<OcclusionalPlaneOketViewModel>
 {
     protected OcclusionalPlaneOketViewT() : base(false, false) {}
 }

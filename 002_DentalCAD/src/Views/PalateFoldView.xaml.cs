@@ -14,8 +14,7 @@ namespace Dental.CAD.Views;
 public abstract partial class PalateFoldViewT : TypedUserControl<PalateFoldViewModel>
 {
     /// <summary>
-    /// Passes two explicit false flags to the base constructor. OcclusionalPlaneOketViewT declares
-    /// no constructor, so it gets the base defaults.
+    /// Passes two explicit false flags to the base constructor.
     /// </summary>
     protected PalateFoldViewT() : base(false, false)
     {

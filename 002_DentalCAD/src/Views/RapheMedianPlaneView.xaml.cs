@@ -10,10 +10,6 @@ namespace Dental.CAD.Views
 {
     public abstract class RapheMedianPlaneViewT : TypedUserControl<RapheMedianPlaneViewModel>
     {
-        /// <summary>
-        /// Both flags are false, so subclasses must set up content and the view model themselves;
-        /// otherwise neither gets created.
-        /// </summary>
-        protected RapheMedianPlaneViewT() : base(auto_init_content: false, auto_init_viewModel: false) { }
+        protected RapheMedianPlaneViewT() : base(init: false, initOnSwitch: false) { }
     }
 }

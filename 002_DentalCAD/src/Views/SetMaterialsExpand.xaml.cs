@@ -15,10 +15,7 @@ namespace Dental.CAD.Views
         /// </summary>
         public abstract class SetMaterialsExpandViewT : TypedUserControl<SetMaterialsExpand>
         {
-            /// <summary>
-            /// Escape does not switch tabs, and no toolbar is shown.
-            /// </summary>
-            protected SetMaterialsExpandViewT() : base(allowsSwitchingTabsOnEscape: false, hasToolBar: false)
+            protected SetMaterialsExpandViewT() : base(init: false, initOnSwitch: false)
             { }
         }
     }

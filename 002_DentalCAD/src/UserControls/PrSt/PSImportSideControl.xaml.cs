@@ -6,10 +6,9 @@ namespace Dental.CAD.UserControls.PrSt;
 public abstract partial class PSImportSideControlT : TypedUserControl<PSImportVM>
 {
     /// <summary>
-    /// The generic base gives XAML a non-generic type to name as its root; both change listeners
-    /// stay off here.
+    /// The generic base gives XAML a non-generic type to name as its root.
     /// </summary>
-    protected PSImportSideControlT() : base(addDataChangeListener: false, addUniversalChangeListener: false) { }
+    protected PSImportSideControlT() : base(init: false, initOnSwitch: false) { }
 }
 
 public sealed partial class PSImportSideControl : PSImportSideControlT

@@ -6,7 +6,7 @@ namespace Dental.CAD.UserControls.PrSt;
 public abstract partial class PSImportTopControlT : TypedUserControl<PSImportVM>
 {
     /// <summary>
-    /// Non-generic base so XAML can name it; both base change listeners stay disabled.
+    /// Non-generic base so XAML can name it.
     /// </summary>
-    protected PSImportTopControlT() : base(addDataChangeListener: false, addUniversalChangeListener: false) { }
+    protected PSImportTopControlT() : base(init: false, initOnSwitch: false) { }
 }

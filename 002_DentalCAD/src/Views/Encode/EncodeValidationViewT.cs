@@ -17,12 +17,8 @@ namespace Dental.CAD.Views.Encode
     /// </summary>
     public abstract class EncodeValidationViewT : TypedUserControl<EncodeValidationVM>
     {
-        /// <summary>
-        /// Passes bInit and bLayoutRoot as false, so the base skips its automatic initialization
-        /// and layout root setup for derived views.
-        /// </summary>
         protected EncodeValidationViewT()
-            :base(bInit : false, bLayoutRoot : false)
+            :base(init: false, initOnSwitch: false)
         {
         }
     }

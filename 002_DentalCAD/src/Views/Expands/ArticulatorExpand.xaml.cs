@@ -10,10 +10,7 @@ namespace Dental.CAD.Views.Expands
     /// </summary>
     public abstract class ArticulatorExpandViewT : TypedUserControl<ArticulatorExpand>
     {
-        /// <summary>
-        /// Panel is editable and shown inline, not as a modal dialog.
-        /// </summary>
-        protected ArticulatorExpandViewT() : base(readOnly : false, isModal : false)
+        protected ArticulatorExpandViewT() : base(init: false, initOnSwitch: false)
         {
         }
 

@@ -10,11 +10,8 @@ namespace Dental.CAD.Views.Expands;
 public abstract class DirectSSEditingExpandViewT
         : Dental.Utils.Controls.TypedUserControl<DirectSSEditingExpand>
 {
-    /// <summary>
-    /// Passes instanceParent false and showVmWarnings false to the base.
-    /// </summary>
     protected DirectSSEditingExpandViewT()
-            : base(instanceParent: false, showVmWarnings: false)
+            : base(init: false, initOnSwitch: false)
     {
         // Intentionally left empty.
     }

@@ -26,12 +26,7 @@ namespace Dental.CAD.Views.Expands;
 public abstract class SupportStructurePresetEditingExpandViewT 
 	: TypedUserControl<SupportStructurePresetEditingExpand>
 {
-	/// <summary>
-	/// Both push flags are false, so focus moving forward or back never triggers the extra push
-	/// handling.
-	/// </summary>
-	protected SupportStructurePresetEditingExpandViewT() : base(
-		needsPushOnFocusForward: false, needsPushOnFocusReverse: false)
+	protected SupportStructurePresetEditingExpandViewT() : base(init: false, initOnSwitch: false)
 	{
 	}
 }

@@ -12,13 +12,3 @@ namespace Dental.CAD.Views.LibEd
         protected override void InitComponents() => InitializeComponent();
     }
 }
-
-namespace Dental.CAD.Views.LibEd
-{
-    /// <summary>
-    /// Generic view type is closed here so the XAML root element can name a non-generic base class.
-    /// </summary>
-    public abstract class LoadsLoadingViewT : global::Dental.Utils.MVVM.UserControlWrapper<global::Dental.CAD.ViewModels.LibEd.LoadsLoadingVM>
-    {
-    }
-}

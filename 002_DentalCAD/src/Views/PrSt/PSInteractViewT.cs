@@ -15,10 +15,7 @@ namespace Dental.CAD.Views.PrSt;
 /// </summary>
 public abstract class PSInteractViewT : TypedUserControl<PSInteractVM>
 {
-	/// <summary>
-	/// This screen shows neither an app bar nor a back button.
-	/// </summary>
-	protected PSInteractViewT() : base(shouldHaveAppBar: false, shouldHaveBackButton: false)
+	protected PSInteractViewT() : base(init: false, initOnSwitch: false)
 	{
 	}
 }

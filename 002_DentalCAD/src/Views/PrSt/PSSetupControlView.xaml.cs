@@ -24,9 +24,7 @@ namespace Dental.CAD.Views.PrSt
 
     protected
     PSSetupControlViewT()
-      : base( hasUndoRedo : false
-            , isNavigation : false
-            )
+      : base(init: false, initOnSwitch: false)
     {} // Constructor
   } // class PSSetupControlViewT
 } // namespace Dental.CAD.Views.PrSt
