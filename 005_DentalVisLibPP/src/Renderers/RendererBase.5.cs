@@ -4,7 +4,6 @@ using Dental.Utils;
 using Dental.Utils.Core;
 using Dental.Utils.Core.Async;
 using Vortice.DXGI;
-using Device4 = Dental.VisLibPP.DirectX.D3DExtensionClasses.Device4;
 using Dental.Utils.MVVM.ManagedProperties;
 using Vortice.Mathematics;
 using Dental.VisLibPP.Application3D;
@@ -14,12 +13,10 @@ using Dental.VisLibPP.DirectX.Buffers;
 using Point = System.Drawing.Point;
 using COMException = SharpGen.Runtime.SharpGenException;
 using Format = Vortice.DXGI.Format;
-using Dental.VisLibPP.Bibliotheca;
 using Dental.Utils.Interaction;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
 using Dental.VisLibPP.Interaction;
-using Dental.VisLibPP.GDEVA.Newton;
 
 namespace Dental.VisLibPP.Renderers;
 
