@@ -1,8 +1,12 @@
+using Dental.Utils.Core;
+using Dental.Utils.Core.DataServices;
+using Dental.Utils.Core.IO;
+using Dental.Utils.MVVM.ManagedProperties;
+using Dental.Utils.Portal;
 using System.Linq;
 
 using Nito.AsyncEx;
 
-using static Dental.Utils.SourceGeneratorExtensions;
 
 namespace Dental.Utils.DataServices;
 
@@ -29,7 +33,7 @@ public class RemoteCacheDataService : ManagedDataService<LPLHeader, string>
     protected override bool CheckConditions()
         => base.CheckConditions() && Resources.AppModeProperty.Value != EAppMode.CAD;
 
-    protected override async Task<(IReadOnlyCollection<LPLHeader> data, DateTime timeStampUTC)> RefreshImplAsync()
+    protected override async Task<(IReadOnlyCollection<LPLHeader>, DateTime)> RefreshImplAsync()
     {
         // Cleared before each refresh so that a failed portal call leaves no stale update list.
         AvailableUpdates.Set(string.Empty, initialization: true);

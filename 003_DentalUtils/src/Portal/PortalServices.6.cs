@@ -2,7 +2,6 @@ using CommunityToolkit.WinUI.Helpers;
 using Dental.Utils.Core;
 using Dental.Utils.Core.IO;
 using Dental.Utils.JSONUtils;
-using Dental.Utils.Net;
 using Newtonsoft.Json;
 using System;
 using System.IO;
@@ -15,7 +14,6 @@ using Windows.System;
 using Windows.UI.Popups;
 using Windows.Web.Http;
 using Windows.Web.Http.Filters;
-using UserToken = Dental.Utils.Core.UserToken;
 
 namespace Dental.Utils.Portal;
 
@@ -23,7 +21,6 @@ public partial class PortalServices
 {
     public delegate void DataTransferBegin(DataTransferQueueItem sender);
     public delegate void DataTransferProgress(DataTransferQueueItem sender, float progress);
-    public delegate void DecorateDefaultUserTokenProc(UserToken ut);
 
     public async Task<TOut> SendRequestAsync<T, TOut>(
         Func<T, PortalRequest<T>> setup,

@@ -59,6 +59,14 @@ namespace Dental.Utils.Core.DataServices
         Task NotifyOnChangeAsync();
     }
 
+    /// <summary>
+    /// A dependent whose own output is a collection of T that others can follow in turn.
+    /// </summary>
+    public interface IDataServiceDependentType<T> : IDataServiceDependent
+    {
+        ObservableCollectionSafe<T> Result { get; }
+    }
+
     public interface IDataServiceRawType<TData> : IDataService
     {
         ObservableCollection<TData> DataHook { get; }
@@ -96,6 +104,13 @@ namespace Dental.Utils.Core.DataServices
         void Deactivate();
 
         bool Pinned { get; set; }
+    }
+
+    /// <summary>
+    /// A helper view model made for one parameter value, so helpers can be cached per value.
+    /// </summary>
+    public interface ITypedHelperVM<TParam> : IHelperVM
+    {
     }
 
     public interface IParameterizedDataService

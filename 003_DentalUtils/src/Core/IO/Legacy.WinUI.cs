@@ -1,4 +1,3 @@
-using Core.Serialization;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -10,8 +9,6 @@ using System.Threading.Tasks;
 using Utils;
 using Windows.Storage;
 using Windows.Storage.Search;
-using static Core.Serialization.SettingExtensions;
-using static Utils.Constants;
 
 namespace Dental.Utils.Core.IO
 {
