@@ -3,6 +3,7 @@ using System.Diagnostics.CodeAnalysis;
 using System.Numerics;
 using Dental.Utils;
 using Dental.Utils.Core;
+using Dental.Utils.JSONUtils;
 using Dental.VisLibPP.Core;
 using Dental.VisLibPP.XMLUtils;
 using Microsoft.UI;
@@ -25,7 +26,7 @@ public static partial class Extensions
     public static Matrix4x4 GetInverted(this Matrix4x4 m) => Matrix4x4.Invert(m, out var inv) ? inv : default;
 
     public static Matrix4x4 Cvt(this JSONMatrix m) => new Matrix4x4(m.M11, m.M12, m.M13, m.M14, m.M21, m.M22, m.M23, m.M24, m.M31, m.M32, m.M33, m.M34, m.M41, m.M42, m.M43, m.M44);
-    public static JSONMatrix Cvt(this Matrix4x4 m) => new JSONMatrix(m.M11, m.M12, m.M13, m.M14, m.M21, m.M22, m.M23, m.M24, m.M31, m.M32, m.M33, m.M34, m.M41, m.M42, m.M43, m.M44);
+    public static JSONMatrix Cvt(this Matrix4x4 m) => m.NumCvt();
 
     /// <summary>
     /// Unlike string.GetHashCode this does not change between processes, so it can be stored. Even
