@@ -1,7 +1,6 @@
 using Dental.CAD.ViewModels;
 using System.Runtime.InteropServices.WindowsRuntime;
 using ColorCode.Compilation.Languages;
-using CommunityToolkit.WinUI.Controls;
 using Dental.Utils;
 using Dental.Utils.Controls;
 using Dental.Utils.Graphics;
@@ -21,12 +20,8 @@ using Microsoft.UI.Xaml.Navigation;
 using Newtonsoft.Json;
 using OxyPlot;
 using OxyPlot.Axes;
-using OxyPlot.Core.Drawing;
 using OxyPlot.Series;
-using Vortice.DCommon;
 using Point = Windows.Foundation.Point;
-using Point3D = Dental.Utils.Graphics.Point3D;
-using Rect = Dental.Utils.Graphics.Rect;
 
 namespace Dental.CAD
 {

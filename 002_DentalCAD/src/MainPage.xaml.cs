@@ -1,21 +1,7 @@
-using DentalCadWidgets;
-using Dental.CAD.Controls;
 using Dental.CAD.UserControls;
 using Dental.CAD.ViewModels;
 using Dental.CAD.Views;
 using Dental.CAD.Views.Expands;
-using Dental.CAD.Views.Expands.RestorationTools.MeshModificationAneurysm;
-using Dental.CAD.Views.Expands.SupportStructurePreviewExpand;
-using Dental.CAD.Views.Expands.SuppStructPresetEditing;
-using Dental.CAD.Views.Expands.SuppStructPresetEditing.ClusterCreation;
-using Dental.CAD.Views.Expands.SuppStructPresetEditing.LapCreation;
-using Dental.CAD.Views.Expands.SuppStructPresetEditing.StructureEffector;
-using Dental.CAD.Views.Expands.ToothArrangement;
-using Dental.CAD.Views.Generic;
-using Dental.CAD.Views.Generic.Virtualization;
-using Dental.CAD.Views.Projects;
-using Dental.CAD.Views.Start;
-using Dental.CAD.Views.Tools;
 using Dental.Utils;
 using Dental.Utils.Controls;
 using Dental.Utils.MVVM;
@@ -29,7 +15,6 @@ using Microsoft.UI.Xaml.Media;
 using Microsoft.UI.Xaml.Shapes;
 using System.Drawing;
 using System.Numerics;
-using static Dental.VisLib.VisObject;
 using Color = System.Drawing.Color;
 
 namespace Dental.CAD
