@@ -179,7 +179,7 @@ namespace Dental.CAD
             foreach (var arg in Environment.GetCommandLineArgs().Skip(1))
             {
                 if (arg.StartsWith(ModeSwitch, StringComparison.OrdinalIgnoreCase))
-                    _modeSwitch = TranslateAppMode(arg.Substring(ModeSwitch.Length));
+                    _modeSwitch = TranslateAppMode(arg.Substring(ModeSwitch.Length)) is var mode && mode != EAppMode.NULL ? mode : null;
                 else if (arg.StartsWith(IDSwitch, StringComparison.OrdinalIgnoreCase))
                     _idSwitch = Guid.TryParse(arg.Substring(IDSwitch.Length), out var id) ? id : null;
                 else if (arg.StartsWith(SceneSwitch, StringComparison.OrdinalIgnoreCase))
