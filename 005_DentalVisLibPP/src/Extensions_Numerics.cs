@@ -149,12 +149,12 @@ namespace Dental.VisLibPP
 														  Math.Max(Math.Max(Math.Max(m.M31, m.M32), Math.Max(m.M33, m.M34)), 
 																	Math.Max(Math.Max(m.M41, m.M42), Math.Max(m.M43, m.M44))));
 
-		public static void TransformCoordinate(this ref Vector3 coordinate, ref Matrix4x4 transform)
+		public static void TransformCoordinate(ref Vector3 coordinate, ref Matrix4x4 transform)
 		{
 			var c = new Vector3(coordinate.X, coordinate.Y, coordinate.Z);
 			coordinate = Vector3.Transform(c, transform);
 		}
-		public static void TransformNormal(this ref Vector3 normal, ref Matrix4x4 transform)
+		public static void TransformNormal(ref Vector3 normal, ref Matrix4x4 transform)
 		{
 			var c = new Vector3(normal.X, normal.Y, normal.Z);
 			normal = Vector3.TransformNormal(c, transform);

@@ -292,7 +292,7 @@ namespace Dental.VisLibPP.Application3D
                     // through ExtFromScreenToObject.
                     var pos = new Vector3((x + 0.5f) / Width * 2 - 1, 1 - ((y) + 0.5f) / Height * 2, d);
 
-                    var posLocal = Vector4.Transform(new(pos, 1), r.ExtFromScreenToObject).XYZ();
+                    var posLocal = Vector4.Transform(new Vector4(pos, 1), r.ExtFromScreenToObject).XYZ();
 
                     var hit = new RayHit()
                     {

@@ -28,6 +28,7 @@ using Vortice.Mathematics;
 using Windows.ApplicationModel.Core;
 using WinRT;
 
+using Style = Dental.VisLibPP.XMLUtils.Style;
 namespace Dental.VisLibPP.Application3D
 {
     public partial class D3DApp : D3DAppSwapChainPanelTarget, ID3DApp, IUndoRedoProvider

@@ -34,6 +34,7 @@ using Windows.UI.WebUI;
 using static Dental.Utils.Graphics.ID3DApp;
 using POINT = Windows.Foundation.Point;
 
+using Style = Dental.VisLibPP.XMLUtils.Style;
 namespace Dental.VisLibPP.Application3D
 {
     public partial class D3DApp : D3DAppSwapChainPanelTarget, ID3DApp, IUndoRedoProvider

@@ -32,7 +32,7 @@ using AnyTexture2D = (Vortice.Direct3D11.ID3D11Texture2D texture, string name);
 
 namespace Dental.VisLibPP.Application3D
 {
-	public partial class D3DApp() : D3DAppSwapChainPanelTarget(), ID3DApp, IUndoRedoProvider
+	public partial class D3DApp : D3DAppSwapChainPanelTarget, ID3DApp, IUndoRedoProvider
 	{
 		#region Public Properties
 
@@ -378,7 +378,7 @@ namespace Dental.VisLibPP.Application3D
 			var vertices = new Vertex[outline.Sum(o => o.Count) * 2 + edgeTraces.Count * 6 + (generateShevron ? 7 : 0)];
 			var indices = new List<int>(outline.Sum(o => o.Count) * 6 + edgeTraces.Count * 6 + (generateShevron ? 9 : 0));
 
-			var white = new Color(Colors.White);
+			var white = new Vortice.Mathematics.Color(Colors.White);
 
 			int startIndex = 0;
 			foreach (var path in outline)

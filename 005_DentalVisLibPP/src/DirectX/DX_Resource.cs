@@ -309,7 +309,7 @@ namespace Dental.VisLibPP.DirectX
         /// <summary>
         /// These clears act on the view as it is now. After Dispose the view is null.
         /// </summary>
-        public void ClearUAV(Int4 values)
+        public void ClearUAV(Int4 values = default)
         {
             Context.ClearUAV(UAV, values);
         }
@@ -1029,7 +1029,7 @@ namespace Dental.VisLibPP.DirectX
             Context.ClearDSV(DSV, stencil);
         }
 
-        public void Clear(float depth, byte stencil)
+        public void Clear(float depth = 1f, byte stencil = 0)
         {
             Context.ClearDSV(DSV, depth, stencil);
         }

@@ -17,6 +17,11 @@ namespace Dental.VisLibPP.DirectX
         {
             Position = new Vector4(position, 1f);
         }
+
+        public SlicingVertex(Vector4 position)
+        {
+            Position = position;
+        }
     }
 
     /// <summary>

@@ -8,12 +8,12 @@ public static class FileFormatsUtils
   /// <summary>
   /// Returns def when the text is not a valid float.
   /// </summary>
-  public static float ParseFailSafeF(string s, float def)
+  public static float ParseFailSafeF(this string s, float def = 0)
   {
     return s.AsFileFloat() ?? def;
   }
 
-  public static int ParseFailSafeI(string s, int def)
+  public static int ParseFailSafeI(this string s, int def = 0)
   {
     return s.AsInt() ?? def;
   }

@@ -115,7 +115,7 @@ public class STL : CustomGeometryFile
     {
         var geometry = new Geometry(path, @readonly) { FlatOnly = true };
         var col = Colors.White;
-        Color c = col;
+        Color c = (Color)col;
         using var memoryStream = new MemoryStream(binContent);
         using var binReader    = new BinaryReader(memoryStream);
         // Binary layout: an 80-byte header, a uint32 facet count, then 50 bytes per facet made of
@@ -220,7 +220,7 @@ public class STL : CustomGeometryFile
         }
         
         var col = Colors.White;
-        Color c = col;
+        Color c = (Color)col;
         foreach (var entry in lines)
         {
             var segs = entry.Split(new[] {' ', '\t'}, StringSplitOptions.RemoveEmptyEntries);

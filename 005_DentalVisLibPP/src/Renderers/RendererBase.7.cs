@@ -42,8 +42,8 @@ namespace Dental.VisLibPP.Renderers
             Vector2 half = new Vector2(Target.Width, Target.Height) / 2;
             half.Y *= -1;
 
-            Vector2 from = new Vector2(_lastGrab.ClickPointInterface.X, _lastGrab.ClickPointInterface.Y);
-            Vector2 to = new Vector2(source.ClickPointInterface.X, source.ClickPointInterface.Y);
+            Vector2 from = new Vector2((float)_lastGrab.ClickPointInterface.X, (float)_lastGrab.ClickPointInterface.Y);
+            Vector2 to = new Vector2((float)source.ClickPointInterface.X, (float)source.ClickPointInterface.Y);
             from /= half;
             to /= half;
             // The interface points are scaled by DPIScale after normalising, so diff is in scaled
@@ -55,8 +55,8 @@ namespace Dental.VisLibPP.Renderers
             // screen ([0;w],[0;h]) -> rendered ([0;1],[0;1]) -> clip ([-1;1],[-1;1])
             var size = new Vector2(Target.Width, Target.Height);
             var invertY = new Vector2(1, -1);
-            Vector2 rneded0 = new Vector2(_lastGrab.ClickPointRendering.X, _lastGrab.ClickPointRendering.Y);
-            Vector2 rneded1 = new Vector2(source.ClickPointRendering.X, source.ClickPointRendering.Y);
+            Vector2 rneded0 = new Vector2((float)_lastGrab.ClickPointRendering.X, (float)_lastGrab.ClickPointRendering.Y);
+            Vector2 rneded1 = new Vector2((float)source.ClickPointRendering.X, (float)source.ClickPointRendering.Y);
             // This converts rendering pixels to clip space: divide by size, double, subtract 1,
             // then flip Y. For example, with a width of 800, an X of 200 becomes 200/800*2-1 =
             // -0.5, and a Y of 0 becomes +1 (the top edge).

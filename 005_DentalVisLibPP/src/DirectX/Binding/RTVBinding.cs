@@ -5,10 +5,16 @@ using Dental.VisLibPP.DirectX._2D;
 namespace Dental.VisLibPP.DirectX.Binding;
 
 /// <summary>
-/// Non-generic holder so callers can let the compiler infer T from the texture.
+/// Non-generic base so callers can let the compiler infer T from the texture and can hold any
+/// render target binding.
 /// </summary>
-public class RTVBinding
+public abstract class RTVBinding : BaseGPUBinding
 {
+	protected RTVBinding(string slot, DX_Shader_Base shader)
+		: base(slot, shader)
+	{
+	}
+
 	public static RTVBinding<T> Generate<T>(DX_Texture2D_RT<T> res, DX_Shader_Base shader, string slot) where T : unmanaged
 	{
 		return new RTVBinding<T>(res, shader, slot);
@@ -25,7 +31,7 @@ public class RTVBinding
 /// <summary>
 /// A GPU binding that represents a RTV (render target view) binding!
 /// </summary>
-public class RTVBinding<T> : BaseGPUBinding where T : unmanaged
+public class RTVBinding<T> : RTVBinding where T : unmanaged
 {
     private readonly DX_Texture2D_RT<T> _res;
     
