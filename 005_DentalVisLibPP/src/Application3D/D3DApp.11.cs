@@ -317,7 +317,7 @@ namespace Dental.VisLibPP.Application3D
         /// Region carries the scissor rectangle to the shaders. The aspect ratio uses the full-size
         /// Width and Height even when rendering at half size.
         /// </summary>
-        private void SetPerFrameData(Vector4 region, ERendererPosition pos = 0, bool allowTransparency = false)
+        private void SetPerFrameData(Vector4 region, ERendererPosition pos = 0, bool enableHitTransparency = false)
         {
             var vs = GetViewOf(pos);
 
@@ -332,7 +332,7 @@ namespace Dental.VisLibPP.Application3D
                 Scale = vs.Scale,
                 AspectRatio = (float)Width / Height,
                 ClippingPlanes = nPlanes,
-                AllowTransparency = allowTransparency ? 1 : 0,
+                AllowTransparency = enableHitTransparency ? 1 : 0,
             };
         }
 
