@@ -50,6 +50,19 @@ namespace Dental.VisLibPP.Application3D
 
     public class MorphologyKernel
     {
+        public MorphologyKernel()
+        {
+        }
+
+        /// <summary>
+        /// A dilation by the radius: voxels with foreground within the radius become foreground.
+        /// </summary>
+        public MorphologyKernel(decimal radiusInMMs)
+        {
+            RadiusInMMs = radiusInMMs;
+            HasForeground = EMorphologyResult.ToForeground;
+        }
+
         public decimal RadiusInMMs;
         public EMorphologyResult NoForeground;
         public EMorphologyResult HasForeground;

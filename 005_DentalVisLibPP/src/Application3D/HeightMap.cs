@@ -51,6 +51,11 @@ namespace Dental.VisLibPP.Application3D
         }
 
         /// <summary>
+        /// Stores the height map as JSON, to be read again by ReadAsync.
+        /// </summary>
+        public Task WriteAsync(IStorageFile file) => FileIO.WriteTextAsync(file, JsonConvert.SerializeObject(this)).AsTask();
+
+        /// <summary>
         /// Reads a height map stored as JSON; null when the file holds none.
         /// </summary>
         public static async Task<HeightMap> ReadAsync(IStorageFile file)

@@ -319,7 +319,7 @@ namespace Dental.VisLibPP.DirectX
             Context.ClearUAV(UAV, values);
         }
 
-        public void ClearUAV_RTV(Vector4 values)
+        public void ClearUAV_RTV(Vector4 values = default)
         {
             Context.ClearUAV_RTV(UAV, RTV, values);
         }

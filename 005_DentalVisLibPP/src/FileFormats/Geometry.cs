@@ -678,7 +678,7 @@ public class Geometry
 
 	public void AppendSphere(Vector3 a, float radius)
 	{
-		GeometricPrimitives.GenerateSphere(out var vs, out var es, radius: radius);
+		GeometricPrimitives.GenerateSphere(out var vs, out var es, Colors.White, radius: radius);
 		var m = Matrix4x4.CreateTranslation(a);
 		var mN = Vertex.GetNormalTransformation(m);
 		this.Vertices.AddRange(vs.Select(v => v.Transform(ref m, ref mN)));
@@ -865,7 +865,7 @@ public class Geometry
 	public void FakeBlankMesh(bool isLower)
 	{
 		GeometricPrimitives.GenerateCylinder(out var vs, out var es, height: Geometry.FakeH,
-			diameter: Geometry.FakeD / 2, tessellation: 96, isBack: true, transform: Matrix4x4.CreateRotationX((float)Math.PI / 2f * (isLower ? -1 : 1)));
+			radius: Geometry.FakeD / 2, color: Colors.White, tessellation: 96, clockWiseWinding: false, m: Matrix4x4.CreateRotationX((float)Math.PI / 2f * (isLower ? -1 : 1)));
 		this.Vertices.AddRange(vs);
 		this.Indices.AddRange(es);
 	}

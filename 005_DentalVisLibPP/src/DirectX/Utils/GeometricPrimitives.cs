@@ -131,6 +131,63 @@ public static class GeometricPrimitives
     }
 
     /// <summary>
+    /// Creates a box centred at the origin: width along X, depth along Y and height along Z. With
+    /// shareNormals the eight corners are shared by the faces and carry averaged normals (smooth
+    /// shading); otherwise every face has its own four vertices with the face normal.
+    /// </summary>
+    public static void GenerateCuboid(
+        out Vertex[] vertices, out int[] indices,
+        float width = 1, float depth = 1, float height = 1,
+        Color4? color = null, bool shareNormals = false, uint materialID = 0)
+    {
+        var c = new Color(color ?? Colors.White);
+        var h = new Vector3(width, depth, height) * 0.5f;
+        // Each face: its outward normal n and two in-face axes with u x v = n, so the triangles
+        // below wind like the other primitives (edge cross product pointing outward).
+        (Vector3 n, Vector3 u, Vector3 v)[] faces =
+        [
+            (Vector3.UnitX, Vector3.UnitY, Vector3.UnitZ), (-Vector3.UnitX, Vector3.UnitZ, Vector3.UnitY),
+            (Vector3.UnitY, Vector3.UnitZ, Vector3.UnitX), (-Vector3.UnitY, Vector3.UnitX, Vector3.UnitZ),
+            (Vector3.UnitZ, Vector3.UnitX, Vector3.UnitY), (-Vector3.UnitZ, Vector3.UnitY, Vector3.UnitX),
+        ];
+
+        var vs = new List<Vertex>(shareNormals ? 8 : 24);
+        var es = new List<int>(36);
+        if (shareNormals)
+        {
+            for (int k = 0; k < 8; k++)
+            {
+                var sign = new Vector3((k & 1) != 0 ? 1 : -1, (k & 2) != 0 ? 1 : -1, (k & 4) != 0 ? 1 : -1);
+                vs.Add(new Vertex(sign * h, Vector3.Normalize(sign), c, materialID));
+            }
+        }
+
+        foreach (var (n, u, v) in faces)
+        {
+            // Corners in the order -u-v, +u-v, -u+v, +u+v.
+            Vector3[] corners = [n - u - v, n + u - v, n - u + v, n + u + v];
+            var idx = new int[4];
+            for (int k = 0; k < 4; k++)
+            {
+                if (shareNormals)
+                {
+                    var p = corners[k];
+                    idx[k] = (p.X > 0 ? 1 : 0) | (p.Y > 0 ? 2 : 0) | (p.Z > 0 ? 4 : 0);
+                }
+                else
+                {
+                    idx[k] = vs.Count;
+                    vs.Add(new Vertex(corners[k] * h, n, c, materialID));
+                }
+            }
+            es.AddRange([idx[0], idx[1], idx[2], idx[1], idx[3], idx[2]]);
+        }
+
+        vertices = vs.ToArray();
+        indices = es.ToArray();
+    }
+
+    /// <summary>
     /// Creates a new geometric sphere primitive, with the supplied radius and tessellation.
     /// </summary>
     /// <param name="vertices">When this method returns, contains an array of Vertex structs that represent the vertices of the sphere primitive.</param>
