@@ -51,6 +51,12 @@ namespace Dental.VisLibPP.Application3D
         public bool CanGrab { get; set; }
 
         /// <summary>
+        /// Whether a delete tap may remove the object hit; the renderer still decides in its own
+        /// deletion check.
+        /// </summary>
+        public bool CanDelete { get; set; } = true;
+
+        /// <summary>
         /// Every hit of the area around the pointer, when an area was tested.
         /// </summary>
         public List<RayHit> HitsArea { get; set; }
@@ -68,10 +74,56 @@ namespace Dental.VisLibPP.Application3D
         public uint InstanceID { get; set; }
 
         /// <summary>
+        /// The hit point in world space.
+        /// </summary>
+        public Vector3 PointInWorldSpace =>
+            Renderer == null ? PointObjectSpace : Vector3.Transform(PointObjectSpace, Renderer.WorldM);
+
+        /// <summary>
+        /// The hit point where it is seen, i.e. under the renderer's visible world matrix.
+        /// </summary>
+        public Vector3 PointInVisibleWorldSpace =>
+            Renderer == null ? PointObjectSpace : Vector3.Transform(PointObjectSpace, Renderer.VisibleWorld);
+
+        /// <summary>
+        /// The visible hit point in the rotation space of the renderer's view.
+        /// </summary>
+        public Vector3 PointInRotationSpace =>
+            Renderer == null ? PointObjectSpace : Vector3.Transform(PointInVisibleWorldSpace, Renderer.Target.GetRotationSpace(Renderer.Position));
+
+        /// <summary>
         /// Normal of the face hit, in world space (unit length).
         /// </summary>
         public Vector3 FaceNormalInWorldSpace =>
             Renderer == null ? NormalObjectSpace : Vector3.Normalize(Vector3.TransformNormal(NormalObjectSpace, Renderer.WorldM));
+
+        /// <summary>
+        /// Index of the vertex of the hit triangle that lies closest to the hit point, or -1 when
+        /// there is no such vertex.
+        /// </summary>
+        public int GetVertexClosestToHit()
+        {
+            var vertices = Renderer?.ExtVertices;
+            if (vertices == null || PrimitiveID < 0)
+                return -1;
+            var indices = Renderer.ExtIndices;
+            int best = -1;
+            float bestDistance = float.MaxValue;
+            for (int k = 0; k < 3; k++)
+            {
+                int corner = 3 * PrimitiveID + k;
+                int i = indices == null ? corner : corner < indices.Length ? indices[corner] : -1;
+                if (i < 0 || i >= vertices.Length)
+                    continue;
+                var distance = Vector3.DistanceSquared(vertices[i].Position, PointObjectSpace);
+                if (distance < bestDistance)
+                {
+                    bestDistance = distance;
+                    best = i;
+                }
+            }
+            return best;
+        }
 
         /// <summary>
         /// Hands the hit on to another renderer (for instance the owner of a grab handle); the
