@@ -967,62 +967,7 @@ namespace Dental.VisLibPP.Renderers
             var vmStyle = doNotSearchVMStyles ? null : Styler.Instance.GetStyle(this) ?? Styler.Instance.GetStyle(tool) ?? Styler.Instance.GetStyle(dental);
             codeStyle = Style.Combine(codeStyle, vmStyle);
 
-            return ApplyStyleAsync(Style.Combine(codeStyle, applyableStyle));
-        }
-        private async Task ApplyStyleAsync(Style combinedStyle)
-        {
-            if (combinedStyle != null)
-            {
-                if (combinedStyle.Wireframe != null && combinedStyle.Wireframe.Value != ShowWireframe)
-                {
-                    ShowWireframe = combinedStyle.Wireframe.Value;
-                    RequestUpdate();
-                }
-                // A default color clears WireframeColor to null, even when it already is null.
-                if (combinedStyle.WireframeColor != null && (combinedStyle.WireframeColor.Value == default || combinedStyle.WireframeColor.Value != WireframeColor))
-                {
-                    WireframeColor = combinedStyle.WireframeColor.Value == default ? null : combinedStyle.WireframeColor.Value;
-                    RequestUpdate();
-                }
-                if (combinedStyle.PointCloud != null && combinedStyle.PointCloud.Value != ShowPointCloud)
-                {
-                    ShowPointCloud = combinedStyle.PointCloud.Value;
-                    RequestUpdate();
-                }
-                if (combinedStyle.FilledMesh != null && combinedStyle.FilledMesh.Value != ShowFilledMesh)
-                {
-                    ShowFilledMesh = combinedStyle.FilledMesh.Value;
-                    RequestUpdate();
-                }
-                if (combinedStyle.Outline != null && combinedStyle.Outline.Value != ShowOutline)
-                {
-                    ShowOutline = combinedStyle.Outline.Value;
-                    RequestUpdate();
-                }
-                if (combinedStyle.ScalePointCloud != null && combinedStyle.ScalePointCloud.Value != ScalePointCloud)
-                {
-                    ScalePointCloud = combinedStyle.ScalePointCloud.Value;
-                    RequestUpdate();
-                }
-
-                // SSAO is always taken from the style, with no null check.
-                ExtUseSSAO = combinedStyle.UseSSAO;
-                // A missing IdentifyAbutment keeps the current value.
-                IdentifyAbutment = combinedStyle.IdentifyAbutment ?? IdentifyAbutment;
-
-                // A style without Opacity sets opacity to 0, which hides the renderer.
-                await _opacity.SetAsync(combinedStyle.Opacity ?? 0);
-                await OrientationVisibilityStyle.SetAsync((OrientationVisibilityStyle?)combinedStyle.OrientationVisibilityEnum ?? OrientationVisibilityStyle.None);
-
-                Modifications = combinedStyle.Modifications;
-
-                // At last location in case postprocessing wants to change anything.
-                OnPostRefresh(combinedStyle);
-            }
-
-            await SetPartsVisualsAsync();
-            RequestUpdate();
-            return;
+            return ApplyStyleInternalAsync(Style.Combine(codeStyle, applyableStyle));
         }
         #endregion Derstellungstechnische Kleinigkeiten
     }
