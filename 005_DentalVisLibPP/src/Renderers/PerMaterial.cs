@@ -46,6 +46,8 @@ public struct PerMaterial
 		Opacity = 1f;
 	}
 
+	public bool EqualsTo(PerMaterial other) => Equal(ref this, ref other);
+
 	public static bool Equal(ref PerMaterial a, ref PerMaterial b)
 	{
 		return a.DiffuseFront.Equals(b.DiffuseFront) && a.Opacity == b.Opacity
