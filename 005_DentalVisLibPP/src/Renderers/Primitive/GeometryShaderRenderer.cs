@@ -16,7 +16,7 @@ namespace Dental.VisLibPP.Renderers.Primitive;
 /// </summary>
 /// <typeparam name="TData">The CPU-side data representation (e.g. edge center + vector = dental impression marking).</typeparam>
 /// <typeparam name="TGPU">The GPU-processable data for rendering (e.g. the vertex from which to grow the geometry).</typeparam>
-public abstract class GeometryShaderRenderer<TData, TGPU> : RendererBase, IGeometryShaderRenderer
+public abstract class GeometryShaderRenderer<TData, TGPU> : RendererBase, IGeometryShaderRenderer, IJSONRenderer
     where TData : struct
     where TGPU : unmanaged
 {

@@ -15,7 +15,7 @@ namespace Dental.VisLibPP.Renderers.Primitive;
 /// <para>Instanced Renderer base class. Use by inheriting from it and implementing <see cref="TransformInstance"/>.</para>
 /// <para>More detailed descriptions for certain functions can be found in <see cref="RendererBase"/>.</para>
 /// </summary>
-public abstract class InstancedRenderer<T> : RendererBase, IInstancedRenderer where T : struct
+public abstract class InstancedRenderer<T> : RendererBase, IInstancedRenderer, IJSONRenderer where T : struct
 {
     private readonly List<T> _data = new ();
     /// <summary>
