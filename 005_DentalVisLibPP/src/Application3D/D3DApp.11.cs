@@ -292,7 +292,7 @@ namespace Dental.VisLibPP.Application3D
                     // through ExtFromScreenToObject.
                     var pos = new Vector3((x + 0.5f) / Width * 2 - 1, 1 - ((y) + 0.5f) / Height * 2, d);
 
-                    var posLocal = Vector4.Transform(new(pos, 1), r.ExtFromScreenToObject).XYZ();
+                    var posLocal = Vector4.Transform(new Vector4(pos, 1), r.ExtFromScreenToObject).XYZ();
 
                     var hit = new RayHit()
                     {
@@ -317,7 +317,7 @@ namespace Dental.VisLibPP.Application3D
         /// Region carries the scissor rectangle to the shaders. The aspect ratio uses the full-size
         /// Width and Height even when rendering at half size.
         /// </summary>
-        private void SetPerFrameData(Vector4 region, ERendererPosition pos = 0, bool allowTransparency = false)
+        private void SetPerFrameData(Vector4 region, ERendererPosition pos = 0, bool enableHitTransparency = false)
         {
             var vs = GetViewOf(pos);
 
@@ -332,7 +332,7 @@ namespace Dental.VisLibPP.Application3D
                 Scale = vs.Scale,
                 AspectRatio = (float)Width / Height,
                 ClippingPlanes = nPlanes,
-                AllowTransparency = allowTransparency ? 1 : 0,
+                AllowTransparency = enableHitTransparency ? 1 : 0,
             };
         }
 
