@@ -21,14 +21,11 @@ using Dental.Utils.Core.IO;
 using Dental.VisLibPP.DirectX;
 using Dental.VisLibPP.Renderers;
 using Newtonsoft.Json;
-using Vortice.DirectX;
 using Vortice.DXGI;
 using Vortice.Mathematics;
 using Windows.UI;
 using Color = Vortice.Mathematics.Color; // Yep, this is the ugly nasty thing which is colliding with the vortice GUI class type
-using Dental.VisLibPP.Renderers.Shaders;
 using Dental.VisLibPP.FileFormats;
-using Dental.Utils.Debug;
 using SkiaSharp;
 using System.Runtime.CompilerServices;
 using SKColor = SkiaSharp.SKColor;

@@ -5,7 +5,6 @@ using System.Numerics;
 using System.Threading.Tasks;
 using Dental.Utils;
 using Dental.Utils.Core;
-using Dental.Utils.Resources;
 using Dental.VisLib.Core;
 using Dental.VisLib.Renderer;
 using Dental.VisLibPP.Application3D;

@@ -15,7 +15,6 @@ using Dental.VisLibPP.Managing;
 using Dental.VisLibPP.Renderers;
 using Dental.VisLibPP.XMLUtils;
 using Dental.VisLibPP.Renderers.Primitive;
-using Dental.VisLibPP.RendererFactories;
 using Dental.VisLibPP.Application3D;
 using Dental.Utils.Core.Async;
 using static Dental.VisLibPP.PluggableManager;

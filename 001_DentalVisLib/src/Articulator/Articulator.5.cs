@@ -7,21 +7,16 @@ using System.Threading.Tasks;
 using System.Xml.Linq;
 using System.Xml.Serialization;
 using Dental.Utils;
-using Dental.Utils.Base;
 using Dental.Utils.Core;
 using Dental.Utils.Core.IO;
-using Dental.Utils.Extensions;
 using Dental.VisLibPP;
 using Dental.VisLibPP.Application3D;
-using Dental.VisLibPP.Application3D.Serialization;
 using Dental.VisLibPP.DirectX;
 using Dental.VisLibPP.DirectX._2D;
 using Dental.VisLibPP.FileFormats;
 using Dental.VisLibPP.Managing;
 using Dental.VisLibPP.Renderers;
 using Dental.VisLibPP.Renderers.Primitive;
-using Dental.VisLibPP.Shaders;
-using Dental.VisLibPP.Utils;
 using Vortice.Mathematics;
 
 namespace Dental.VisLib.Articulator

@@ -2,7 +2,6 @@ using Dental.Utils.Core;
 using System.Numerics;
 using Dental.VisLibPP.Core;
 using System.Threading.Tasks;
-using Dental.VisLibPP.Tools;
 using static System.Math;
 
 namespace Dental.VisLib.Core

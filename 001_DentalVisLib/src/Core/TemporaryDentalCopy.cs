@@ -1,4 +1,3 @@
-using Core3D;
 using Dental.VisLibPP;
 
 namespace Dental.VisLib.Core;

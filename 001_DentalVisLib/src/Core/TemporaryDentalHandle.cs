@@ -1,5 +1,4 @@
 using System;
-using Core3D;
 using Dental.VisLibPP;
 
 namespace Dental.VisLib.Core;

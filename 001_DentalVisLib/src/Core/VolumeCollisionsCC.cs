@@ -3,13 +3,11 @@ using Dental.Utils.Core;
 using Dental.VisLibPP;
 using Dental.VisLibPP.Application3D;
 using Dental.VisLibPP.Core;
-using StateMachine;
 using System;
 using System.Collections.Concurrent;
 using System.Linq;
 using System.Numerics;
 using System.Threading.Tasks;
-using Dental.Utils.Frames;
 using Nito.AsyncEx;
 
 namespace Dental.VisLib.Core

@@ -1,9 +1,7 @@
 using System;
 using Dental.Utils.MVVM.ManagedProperties;
-using Dental.Utils.Extensions;
 using Dental.Utils.MVVM;
 using Newtonsoft.Json;
-using Dental.VisLibPP.Imaging;
 using Dental.VisLibPP.Managing;
 using Vortice.Mathematics;
 

@@ -1,4 +1,3 @@
-using Dental.Utils.Extensions;
 
 namespace Dental.VisLib.Models;
 

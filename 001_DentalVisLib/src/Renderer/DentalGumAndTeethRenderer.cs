@@ -12,7 +12,6 @@ using Dental.VisLibPP.Core;
 using Dental.VisLibPP.DirectX;
 using Dental.VisLibPP.Interaction;
 using Dental.VisLibPP.Renderers;
-using Dental.VisLibPP.Surgery;
 using Nito.AsyncEx;
 using System;
 using System.Collections.Generic;

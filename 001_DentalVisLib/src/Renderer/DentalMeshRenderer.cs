@@ -12,7 +12,6 @@ using Dental.VisLibPP.DirectX;
 using Dental.VisLibPP.DirectX.Binding;
 using Dental.VisLibPP.DirectX.Controls;
 using Dental.VisLibPP.XMLUtils;
-using Vortice.DirectX.Direct3D11;
 using Vortice.Mathematics;
 using static Dental.Utils.Core.IO.Legacy;
 using static Dental.Utils.Resources;

@@ -1,18 +1,11 @@
 using Dental.Utils;
 using Dental.Utils.Core;
-using Dental.Utils.Core.Defaults;
 using Dental.Utils.Core.IO;
-using Dental.Utils.Core.Xml;
-using Dental.Utils.Licenses;
 using Dental.Utils.MVVM.ManagedCollections;
-using Dental.Utils.Resources;
-using Dental.Utils.Resources.Extensions;
 using Dental.VisLib.Core;
-using Dental.VisLib.Renderer.Trace;
 using Dental.VisLibPP;
 using Dental.VisLibPP.Core;
 using Dental.VisLibPP.FileFormats;
-using Dental.VisLibPP.Tools;
 using Dental.VisLibPP.XMLUtils;
 using System;
 using System.Linq;
@@ -23,12 +16,7 @@ using Dental.Utils.MVVM.ManagedProperties;
 using Dental.Utils.MVVM.ManagedProperties.Chains.TypeSafe;
 using Dental.VisLibPP.Application3D;
 using Dental.VisLibPP.Renderers;
-using Dental.VisLibPP.XMLUtils.Selection;
 using Newtonsoft.Json.Linq;
-using Dental.VisLibPP.Application3D.Selection;
-using Dental.VisLib.Core.Trace;
-using Dental.VisLibPP.Renderer;
-using Dental.VisLibPP.FileFormats.Json;
 
 namespace Dental.VisLib.Renderer;
 

@@ -5,7 +5,6 @@ namespace Dental.VisLib.Renderer
     using System.Linq;
     using System.Numerics;
     using System.Threading.Tasks;
-    using Core3D;
     using Core3D_WinRT;
     using VisLib.Core;
     using VisLibPP;

@@ -4,7 +4,6 @@ using Dental.Utils.MVVM.ManagedProperties;
 using Dental.VisLib.Core;
 using Dental.VisLibPP.DirectX;
 using Dental.VisLibPP.DirectX.Buffers;
-using Dental.VisLibPP.DirectX.Buffers.Interfaces.ByID;
 using Dental.VisLibPP.Interaction;
 using Vortice.Mathematics;
 using System.Xml.Linq;

@@ -5,7 +5,6 @@ namespace Dental.VisLib.Renderer
 	using Dental.VisLibPP;
 	using Dental.VisLibPP.Application3D;
 	using Dental.VisLibPP.Core;
-	using Dental.VisLibPP.Coreclr;
 	using Dental.VisLibPP.DirectX.Utils;
 	using Dental.VisLibPP.Renderers;
 	using Vortice.Mathematics;

@@ -2,13 +2,10 @@ namespace Dental.VisLib.Renderer
 {
 	using System.Numerics;
 	using System.Threading.Tasks;
-	using Dental.Utils.Extensions;
 	using Dental.VisLib.Core;
-	using Dental.VisLib.Core.Extensions;
 	using Dental.VisLibPP;
 	using Dental.VisLibPP.Application3D;
 	using Dental.VisLibPP.Core;
-	using Dental.VisLibPP.Coreclr;
 	using Dental.VisLibPP.DirectX;
 	using Dental.VisLibPP.DirectX.Buffers;
 	using Dental.VisLibPP.DirectX.Utils;

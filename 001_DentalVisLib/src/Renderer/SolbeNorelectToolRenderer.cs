@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Numerics;
 using System.Threading.Tasks;
 using Dental.Utils;
-using Dental.Utils.Extensions;
 using Dental.VisLib.Application3D;
 using Dental.VisLib.Core;
 using Dental.VisLib.Messages;

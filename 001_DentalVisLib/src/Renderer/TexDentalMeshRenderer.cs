@@ -9,9 +9,7 @@ namespace Dental.VisLib.Renderer
     using Dental.Utils;
     using Dental.Utils.Core;
     using Dental.Utils.Core.Async;
-    using Dental.Utils.Extensions;
     using Dental.VisLib.Core;
-    using Dental.VisLib.Hardware;
     using Dental.VisLib.Managing;
     using Dental.VisLib.Messages;
     using Dental.VisLibPP;
@@ -25,8 +23,6 @@ namespace Dental.VisLib.Renderer
     using Dental.VisLibPP.Interaction;
     using Dental.VisLibPP.Renderers;
     using Dental.VisLibPP.Renderers.Primitive;
-    using Dental.VisLibPP.Updating;
-    using Dental.VisLibPP.Utilities;
     using Dental.VisLibPP.XMLUtils;
     using global::Vortice.Mathematics;
 

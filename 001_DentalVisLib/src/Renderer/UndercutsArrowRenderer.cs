@@ -7,7 +7,6 @@ namespace Dental.VisLib.Renderer
     using System.Threading.Tasks;
     using Dental.Utils;
     using Dental.Utils.Core.Async;
-    using Dental.Utils.Extensions;
     using Dental.VisLibPP;
     using Dental.VisLibPP.Application3D;
     using Dental.VisLibPP.Core;
