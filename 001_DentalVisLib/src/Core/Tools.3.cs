@@ -13,9 +13,9 @@ using static System.Linq.Enumerable;
 using static Dental.Utils.Extensions;
 using static Dental.VisLibPP.Extensions;
 using static Dental.VisLibPP.Extensions2;
-using static Dental.VisLibPP.Core.DispatchedParallelTask;
-using static Dental.VisLibPP.Core.DispatchedParallelTaskC<float[]>;
-using static Dental.VisLibPP.Core.DispatchedParallelTaskS<Dental.VisLibPP.Core.eDentalObject>;
+using static Dental.VisLib.Core.DispatchedParallelTask;
+using static Dental.VisLib.Core.DispatchedParallelTaskC<float[]>;
+using static Dental.VisLib.Core.DispatchedParallelTaskS<Dental.VisLibPP.Core.eDentalObject>;
 using static Dental.VisLibPP.Render.Asserts.Checks;
 
 namespace Dental.VisLib.Core

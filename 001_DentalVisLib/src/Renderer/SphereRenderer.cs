@@ -26,7 +26,7 @@ namespace Dental.VisLib.Renderer
         public SphereRenderer(
             eDentalObject handle,
             eDentalObject refHandle,
-            Application3D.D3DApp target,
+            VisLibPP.Application3D.D3DApp target,
             EType type = EType.Normal) : base(handle, refHandle, target)
         {
             Type = type;
@@ -57,7 +57,7 @@ namespace Dental.VisLib.Renderer
             return OnMouseGrabReleasedAsync.InvokeAsync(this);
         }
 
-        public override Application3D.HitTestResult HitTest()
+        public override VisLibPP.Application3D.HitTestResult HitTest()
         {
             if (!IsVisible)
                 return null;
@@ -66,7 +66,7 @@ namespace Dental.VisLib.Renderer
                 return null;
 
             if (!Type.HasFlag(EType.Unmoveable))
-                res.HitMedium = Application3D.EHitMedium.Physical;
+                res.HitMedium = VisLibPP.Application3D.EHitMedium.Physical;
 
             // Undeleteable and Unmoveable are independent bits, so both can be set together.
             res.CanDelete = !Type.HasFlag(EType.Undeleteable);
@@ -98,10 +98,10 @@ namespace Dental.VisLib.Renderer
             var res = Target.GetHit(new[] { ReferenceDentalObject }, source);
             // The warning is cleared before every hit test, so it stays up only while the pointer
             // keeps missing the mesh.
-            Application3D.D3DApp.HideMeshWarning();
+            VisLibPP.Application3D.D3DApp.HideMeshWarning();
             if (res == null)
             {
-                Application3D.D3DApp.ShowMeshWarning(Target, ReferenceDentalObject);
+                VisLibPP.Application3D.D3DApp.ShowMeshWarning(Target, ReferenceDentalObject);
                 return false;
             }
 
