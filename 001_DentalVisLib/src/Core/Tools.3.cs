@@ -2,12 +2,9 @@ using System.Numerics;
 using Dental.Utils;
 using Dental.Utils.Core;
 using Dental.Utils.Core.IO;
-using Dental.Utils.Events;
 using Dental.VisLibPP.Application3D;
-using Dental.VisLibPP.Collections;
 using Dental.VisLibPP.Core;
 using Dental.VisLibPP.FileFormats;
-using Dental.VisLibPP.Render.Asserts;
 using Dental.VisLibPP.Renderers;
 using static Dental.VisLibPP.Core.eDentalObject;
 using static Core3D_WinRT.API;
@@ -16,9 +13,9 @@ using static System.Linq.Enumerable;
 using static Dental.Utils.Extensions;
 using static Dental.VisLibPP.Extensions;
 using static Dental.VisLibPP.Extensions2;
-using static Dental.VisLibPP.Core.DispatchedParallelTask;
-using static Dental.VisLibPP.Core.DispatchedParallelTaskC<float[]>;
-using static Dental.VisLibPP.Core.DispatchedParallelTaskS<Dental.VisLibPP.Core.eDentalObject>;
+using static Dental.VisLib.Core.DispatchedParallelTask;
+using static Dental.VisLib.Core.DispatchedParallelTaskC<float[]>;
+using static Dental.VisLib.Core.DispatchedParallelTaskS<Dental.VisLibPP.Core.eDentalObject>;
 using static Dental.VisLibPP.Render.Asserts.Checks;
 
 namespace Dental.VisLib.Core
