@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Numerics;
 using Dental.CAD.Logic.PrSt;
+using Dental.CAD.Logic.PrSt.Anneal;
 using Xunit;
 
 public class SolverTests
@@ -51,5 +52,40 @@ public class SolverTests
     {
         Assert.Null(DelaunayTriangulation.Compute(new List<Vector2> { new(1, 1), new(1, 1), new(4, 0) }));
         Assert.Null(DelaunayTriangulation.Compute(new List<Vector2> { new(1, 1) }));
+    }
+
+    /// <summary>One number walked up by one per change; energy is its distance to 5, overlap below 0.</summary>
+    private sealed class Walk : IPackingFunction, IState
+    {
+        public int X, Changes;
+        public IState State() => this;
+        public IState Copy() => new Walk { X = X };
+        public float Energy() => System.Math.Abs(X - 5);
+        public void Change() { X++; Changes++; }
+        public void UndoLastChange() => X--;
+        public bool ValidState() => X >= 0;
+    }
+
+    /// <summary>The solver hands back the best state it met, not the last one it moved to.</summary>
+    [Fact]
+    public void PackingSolverKeepsBestState()
+    {
+        var walk = new Walk();
+
+        var best = (Walk)new PackingSolver(20, 3f, 0.001f).Solve(walk);
+
+        Assert.Equal(5, best.X);
+        Assert.Equal(20, walk.Changes);
+    }
+
+    [Fact]
+    public void PackingSolverLeavesInvalidStartAlone()
+    {
+        var walk = new Walk { X = -3 };
+
+        var best = (Walk)new PackingSolver(20, 3f, 0.001f).Solve(walk);
+
+        Assert.Equal(-3, best.X);
+        Assert.Equal(0, walk.Changes);
     }
 }

@@ -1,3 +1,5 @@
+using Dental.CAD.Logic.PrSt.FileFormats;
+
 namespace Dental.CAD.Logic.PrSt
 {
     /// <summary>

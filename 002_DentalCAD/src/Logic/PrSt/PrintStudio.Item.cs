@@ -28,7 +28,6 @@ using static Dental.Utils.Core.Extensions;
 
 namespace Dental.CAD.Logic.PrSt
 {
-	[JsonObject(MemberSerialization.OptIn)]
 	public partial class PrintStudioItem : TileItem, IDirectSearchable, IPrintStudioChecked
 	{
 		public static AsyncEventHandler<PrintStudioItem> ModifyMaterialImplAsync = new AsyncEventHandler<PrintStudioItem>();

@@ -20,8 +20,6 @@ using Vortice.Mathematics;
 
 namespace Dental.CAD.Logic.PrSt;
 
-[JsonObject(MemberSerialization.OptIn)]
-[Singleton]
 public partial class PrintStudioCore : SerializedPropertyChangedBase,
                                        IAsyncInitializable,
                                        IHistoryProvider,

@@ -40,7 +40,6 @@ using static Dental.VisLibPP.Extensions;
 #nullable enable
 namespace Dental.CAD.Logic.PrSt;
 
-[JsonObject(MemberSerialization.OptIn)]
 public partial class PrintStudioPlatform : SerializedPropertyChangedBase, IPrintStudioChecked {
     /// <summary>
     /// Builds one thin vertical box per split line, dividing the platform width into n+1 equal
