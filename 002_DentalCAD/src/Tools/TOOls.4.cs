@@ -33,63 +33,6 @@ namespace Dental.CAD.Tools
 {
     public static partial class Tools
     {
-        async static Task<string> GetInformationOfPatientData(ExportContext ctx)
-        {
-            //PatienceData
-            var generalInfo = new PatientData();
-            generalInfo.FileName = ctx.ExportedPatientDataName;
-            generalInfo.User = ctx.ExportSystem.UserName;
-            generalInfo.Type = ctx.ExportSystem.DentureType;
-            generalInfo.CaseName = ctx.ExportSystem.Name;
-            generalInfo.CustomerNumber = ctx.ExportSystem.CustomerNumber;
-            generalInfo.CustomerName = ctx.ExportSystem.CustomerName;
-            var hd = generalInfo.HD;
-            hd.CreationTime = ctx.OpenTimeOfDentalProject;
-            hd.FinishingTime = ctx.SaveTimeOfDentalProject;
-            hd.AcceptedTime = ctx.scanFinishedTimeValue;
-            hd.ScanningTime = ctx.TimeForScanning; ;
-            hd.Device = "CAD";
-            hd.DoctorName = ctx.ExportSystem.DoctorName;
-
-            // The rim image is optional; a missing key, an empty path or an unreachable folder
-            // leaves the embedded image empty.
-            var imgPath = DataManager.Instance.ContainsKey(EDataManagerDataType.EXPORT_RIM_IMAGE) ? DataManager.Instance.GetData(EDataManagerDataType.EXPORT_RIM_IMAGE) : null;
-            if (!String.IsNullOrEmpty(imgPath))
-            {
-                var folder = await DataStorage.GetFolderFromFutureAccessList(Legacy.GetDirectoryName(imgPath));
-                if (folder != null)
-                {
-                    try
-                    {
-                        var png = await DataStorage.ReadBinary(folder, Legacy.GetFileName(imgPath));
-                        hd.EmbeddedImage_PNG.Image = Convert.ToBase64String(png);
-                        // The size and pixel format are fixed values written next to the image,
-                        // not read from the PNG itself.
-                        hd.EmbeddedImage_PNG.Width = 512;
-                        hd.EmbeddedImage_PNG.Height = 384;
-                        hd.EmbeddedImage_PNG.PixelFormat = "Format32bppArgb";
-                    }
-                    catch (Exception ex)
-                    {
-                        // A failed image read is logged and the patient data is still exported
-                        // without the image.
-                        RunningLog.Instance.LogException(ex);
-                    }
-                }
-            }
-            try
-            {
-                var sb = new StringBuilder();
-                await generalInfo.Serialize(sb);
-                return sb.ToString();
-            }
-            catch (Exception ex)
-            {
-                RunningLog.Instance.LogException(ex);
-            }
-            // Serialization errors are logged and yield an empty string instead of throwing.
-            return string.Empty;
-        }
         static XElement GetLoad(XDocument doc, string name)
         {
             if (doc?.Root == null)

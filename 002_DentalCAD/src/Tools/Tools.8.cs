@@ -72,12 +72,6 @@ namespace Dental.CAD.Tools
             public float[] MeshValues;
         }
 
-        public class AbutmentDetection
-        {
-            public uint[] IDs;
-            public uint[] FalseColors;
-        }
-
         private static string GetExportFilePath(eDentalObject ob, ref btc context)
         {
             HandleEx handle = StateMachine.Instance.GetHandleExOf(ob);

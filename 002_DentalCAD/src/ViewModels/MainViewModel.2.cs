@@ -815,116 +815,51 @@ public partial class MainViewModel : PaneViewModelBase
 
     public ObservableCollection<ToolViewModelBase> OptionalVMs { get; } = [];
 
-    public CollectionWatcher<ToolViewModelBase> OptionalVMsCW { get; }
 
-    public HistoryWidgetViewModel HistoryTab { get; }
 
-    public UIPropertyBase<string> UndoCaption { get; }
 
-    public UIPropertyBase<string> RedoCaption { get; }
 
     public Property<double> WidgetsWidth { get; } = new(new PropertyCA<double>(null, 380.5d));
 
-    public UIPropertyBase<GridLength> NavigationHeightSpan { get; }
 
-    public Property<bool> CanUndo { get; }
-    public Property<bool> CanRedo { get; }
 
-    public AsyncUIPropertyBase<Step> CurrentStep { get; }
 
-    public AsyncUIPropertyBase<ToolViewModelBase> MainVM { get; }
 
-    public PropertyBase<bool> CanGoNextMain { get; }
 
-    private PropertyBase<bool> _canGoNextOptional;
-    private Property<int> _inStaticActivation;
-    public PropertyBase<bool> CanGoNextOptional { get; }
 
-    public UIPropertyBase<ToolViewModelBase> ActiveVM { get; }
 
-    public UIPropertyBase<string> Issues { get; }
 
-    public UIPropertyBase<bool> ShowIssues { get; }
 
-    private Property<string> _nextButtonCodeCaption;
-    private Property<string> _nextButtonCustomCaption;
 
-    public Property<bool> DisableViewButtons { get; }
 
-    private Property<IFlipControlledVM> _actualFlipEntity;
 
-    [MetaProperty]
-    public IUIPropertyR<ISyncPropertyByType<int>?> Meta_MaxIndex { get; }
 
-    [MetaProperty]
-    public IUIPropertyR<ISyncPropertyByType<string>?> Meta_TextLabel { get; }
 
-    [MetaProperty]
-    public IUIPropertyR<IAsyncPropertyByType<int>?> Meta_SelectedIndex { get; }
 
-    [MetaProperty]
-    public IUIPropertyR<bool> Meta_CanSwitch { get; }
 
-    [MetaProperty]
-    public IUIPropertyR<bool> Meta_AllowReiteration { get; }
 
-    [MetaProperty]
-    public IUIPropertyR<bool> Meta_AllowNoSelection { get; }
 
-    [MetaProperty]
-    public IUIPropertyR<bool> Meta_HasChoices { get; }
 
-    [MetaProperty]
-    public IUIPropertyR<FlipControlTranslator?> Meta_Translator { get; }
 
-    public LogicObservableCollection<TabViewModelBase> AvailableTabs { get; }
 
-    public UIPropertyBase<bool?> HideObjectsOnOrientation { get; }
 
-    public UIPropertyBase<ViewsWidgetViewModel> ViewsWidget { get; }
 
-    public WizardTabVM MainTab { get; }
 
     private readonly ObservableCollection<TabViewModelBase> _tabs = [];
 
-    public VisibilityWidgetViewModel VisibilityTab { get; set; }
-    public UIPropertyBase<int> SelectedTabIndex { get; }
 
-    public UIPropertyBase<IGlobalActionVM?> GlobalVM { get; }
-    public UIPropertyBase<bool> DisplayGlobalAction { get; }
-    public IUIPropertyR<string> GlobalActionLabel { get; }
-    public IUIPropertyR<string> GlobalActionButtonCaption { get; }
-    public IUIPropertyR<string> GlobalActionButtonHelp { get; }
 
     public AsyncRelayCommand GlobalActionCmd { get; }
 
-    private Property<TabViewModelBase?> _focusedTab;
 
-    public IUIPropertyR<bool> SupportDragNDrop { get; }
-    public IUIPropertyR<string> DragNDropText { get; }
 
-    public IUIPropertyR<string> DragNDropImageURI { get; }
-    public UIPropertyBase<bool> DragNDropActive { get; }
-    public IUIPropertyR<bool> DragNDropShowReceptacle { get; }
 
-    public UIPropertyBase<bool> BackButtonShown { get; }
-    public UIPropertyBase<int> NextButtonColumn { get; }
-    public UIPropertyBase<int> NavigationButtonColumnSpan { get; }
 
-    [ConfigurationProperty(DefaultValue = true)]
-    public UIPropertyBase<bool> NavigationFunctionality { get; }
 
-    public UIPropertyBase<bool> NextButtonShown { get; }
 
-    public UIPropertyBase<bool> OptionalVMButtonShown { get; }
 
-    public UIPropertyBase<string> BusyPopupText { get; }
-    public UIPropertyBase<bool> IsBusyPopupOpen { get; }
 
-    public UIPropertyBase<bool> IsUIEnabled { get; }
 
-    public UIPropertyBase<string> InfoPopupText { get; }
-    public UIPropertyBase<bool> IsInfoPopupOpen { get; }
 
     public AsyncRelayCommand NextCommand { get; }
     public AsyncRelayCommand PreviousCommand { get; }
@@ -937,33 +872,16 @@ public partial class MainViewModel : PaneViewModelBase
     public AsyncRelayCommand RedoCommand { get; }
     public AsyncRelayCommand ReturnFromOptionalToolCmd { get; }
 
-    public UIPropertyBase<double> ProgressValue { get; }
-    public UIPropertyBase<bool> ProgressVisible { get; }
-    public UIPropertyBase<bool> ProgressIsIndeterminate { get; }
-    public Property<bool> ShowHistoryTab { get; }
 
-    public UIPropertyBase<UIElement?> OverlayControl { get; }
-    public UIPropertyBase<UIElement?> TopControl { get; }
-    public UIPropertyBase<UIElement?> SideControl { get; }
 
-    public IUIPropertyR<bool> Display3DArea { get; }
 
-    public UIPropertyBase<bool> UndoRedoVisible { get; }
-    public UIPropertyBase<string> NextButtonCaption { get; }
 
-    public UIPropertyBase<bool> WizardVisible { get; }
 
-    public UIPropertyBase<string> ToolStepName { get; }
 
-    public UIPropertyBase<bool> HelpIDValid { get; }
 
-    public UIPropertyBase<SolidColorBrush> HelpButtonBackground { get; }
 
-    public UIPropertyBase<string> StepName { get; }
 
-    public UIPropertyBase<bool> ShowStepName { get; }
 
-    public UIPropertyBase<bool> OverlayControlVisible { get; }
 
     public RelayCommand<DragEventArgs> DragOverCmd { get; }
     public AsyncRelayCommand<DragEventArgs> DropCmd { get; }
@@ -971,7 +889,5 @@ public partial class MainViewModel : PaneViewModelBase
     public RelayCommand DragEnterCmd { get; }
     public RelayCommand DragLeaveCmd { get; }
 
-    public UIPropertyBase<Brush> BackgroundBrush { get; }
 
-    public UIPropertyBase<GridLength> WidgetGridLength { get; }
 }

@@ -327,7 +327,6 @@ namespace Dental.CAD.ViewModels
     #region Public commands
 
     public IRelayCommand CloseMessageCommand { get; }
-    public IRelayCommand LoadModulesCommand { get; }
 
     /// <summary>
     /// This is a nesting counter. Every Enter needs a matching Leave, or the value never gets back
@@ -336,10 +335,7 @@ namespace Dental.CAD.ViewModels
     public void EnterStaticActivation() { _inStaticActivation.Set(_inStaticActivation.Value + 1); }
     public void LeaveStaticActivation() { _inStaticActivation.Set(_inStaticActivation.Value - 1); }
 
-    public IRelayCommand NextCommand { get; }
-    public IRelayCommand PreviousCommand { get; }
 
-    public IRelayCommand OpenWizardHelpCmd { get; }
     public async Task OpenWizardHelpImplAsync()
     {
       // The help topic comes from the visible wizard tool or the optional tool, and falls back to
@@ -364,10 +360,7 @@ namespace Dental.CAD.ViewModels
       if (shouldOpenHelp) await Help.OpenHelpAsync(helpID);
     }
 
-    public IRelayCommand ReturnFromOptionalToolCmd { get; }
 
-    public IRelayCommand UndoCommand { get; }
-    public IRelayCommand RedoCommand { get; }
 
     #endregion
 
@@ -523,10 +516,6 @@ namespace Dental.CAD.ViewModels
 
     #region Drag and Drop
 
-    public IRelayCommand DragOverCmd { get; }
-    public IRelayCommand DropCmd { get; }
-    public IRelayCommand DragEnterCmd { get; }
-    public IRelayCommand DragLeaveCmd { get; }
 
     async Task<bool> DragNDropAsync(string[] paths)
     {
@@ -560,6 +549,5 @@ namespace Dental.CAD.ViewModels
     }
     #endregion
 
-    public IRelayCommand GlobalActionCmd { get; }
   }
 }

@@ -44,7 +44,6 @@ namespace Dental.CAD.ViewModels
 		public readonly UIPropertyS<bool> OverlayControlVisible;
 		public readonly UIPropertyC<UIElement> TopControl;
 		public readonly UIPropertyC<UIElement> SideControl;
-		public readonly ObservableCollection<ToolViewModelBase> OptionalVMs;
 		public readonly CollectionWatcher<ToolViewModelBase> OptionalVMsCW;
 		/// <summary>
 		/// Async like CurrentStep, so switching the optional tool may also complete later.
@@ -103,15 +102,11 @@ namespace Dental.CAD.ViewModels
 		/// The providers are kept in an ObservableCollection, so additions and removals raise
 		/// change notifications.
 		/// </summary>
-		private readonly ObservableCollection<IUndoRedoProvider> _undoRedoProviders;
 		/// <summary>
 		/// A HashSet, so a provider added more than once is held only once.
 		/// </summary>
-		private readonly HashSet<IUndoRedoProvider> _providersToClean;
-		public readonly AsyncEventHandler AfterUndoRedoAsync;
 
 		public readonly UIPropertyS<GridLength> NavigationHeightSpan;
-		private readonly TaskTimer<MainViewModel> _timer;
 		public readonly UIPropertyC<string> Issues;
 		public readonly UIPropertyS<bool> ShowIssues;
 		private readonly Property<string> _nextButtonCustomCaption;
@@ -175,7 +170,6 @@ namespace Dental.CAD.ViewModels
 		/// The private backing list for the tabs. AvailableTabs below is the separate collection
 		/// that is exposed.
 		/// </summary>
-		private readonly ObservableCollection<TabViewModelBase> _tabs;
 		public readonly LogicObservableCollection<TabViewModelBase> AvailableTabs;
 		public readonly WizardTabVM MainTab;
 		public readonly HistoryWidgetViewModel HistoryTab;
@@ -185,7 +179,6 @@ namespace Dental.CAD.ViewModels
 		private readonly Property<IFlipControlledVM> _actualFlipEntity;
 
 		public readonly UIPropertyC<Brush> BackgroundBrush;
-		public readonly Property<double> WidgetsWidth;
 		public readonly UIPropertyS<GridLength> WidgetGridLength;
 
 		#endregion

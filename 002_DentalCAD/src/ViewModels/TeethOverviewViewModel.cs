@@ -37,7 +37,7 @@ namespace Dental.CAD.ViewModels
         private static readonly Regex Regex = new Regex(@"\D*(\d+)\D*");
         public readonly UIPropertyS<bool> CanExtractGingiva;
         public readonly UIPropertyS<bool> CanImport;
-        public readonly ManagedCollections.FilteredObservableCollection<OnToothObject> SortedDynamicLegend;
+        public readonly FilteredObservableCollection<OnToothObject> SortedDynamicLegend;
         public readonly UIPropertyC<Brush> MirroredTooth;
         public readonly UIPropertyC<Brush> NormalTooth;
         public readonly UIPropertyS<bool> CanRotate;

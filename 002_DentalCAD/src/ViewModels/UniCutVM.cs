@@ -39,7 +39,6 @@ using static System.Runtime.InteropServices.CollectionsMarshal;
 using Color = Vortice.Mathematics.Color;
 using Point = System.Drawing.Point;
 using Vector3 = System.Numerics.Vector3;
-using Utils = Blaze.Utils;
 using StyleManager = Dental.VisLibPP.Managing.StyleManager;
 using Style = Dental.VisLibPP.XMLUtils.Style;
 using Version = Dental.CAD.Models.BaltikProtocol.Version;

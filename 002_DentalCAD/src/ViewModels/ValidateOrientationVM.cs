@@ -1,3 +1,13 @@
+using System.Collections.Concurrent;
+using System.Collections.ObjectModel;
+using System.Numerics;
+using Dental.CAD.ViewModels.BaseClasses;
+using Dental.Utils.MVVM.ManagedProperties;
+using Dental.Utils.MVVM.RelayCommands;
+using Dental.VisLib.Renderer;
+using Dental.VisLibPP.Core;
+using Dental.VisLibPP.Renderers;
+
 namespace Dental.CAD.ViewModels
 {
   /// <summary>

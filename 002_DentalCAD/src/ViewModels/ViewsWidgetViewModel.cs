@@ -1,3 +1,10 @@
+using Dental.Utils.MVVM;
+using Dental.Utils.MVVM.ManagedProperties;
+using Dental.Utils.MVVM.RelayCommands;
+using Dental.VisLibPP.HID;
+using Microsoft.UI.Xaml;
+using Microsoft.UI.Xaml.Media;
+
 namespace Dental.CAD.ViewModels
 {
   public class ViewsWidgetViewModel : ViewModelBase

@@ -1,3 +1,6 @@
+using Dental.Utils.Core;
+using Dental.Utils.MVVM;
+
 namespace Dental.CAD.Logic.PrSt;
 
 public partial class PrintStudioCore : SerializedPropertyChangedBase, IAsyncInitializable, IPrintStudioChecked

@@ -52,8 +52,6 @@ using Peg = Dental.VisLibPP.Renderers.Primitive.PointRenderer.EGroups;
 using static Dental.Utils.Core.ECompositionInteraction;
 using static Dental.Utils.eToolObject;
 using static Dental.VisLibPP.Core.eDentalObject;
-using Dta = Dental.CAD.Logic.Tasks;
-using PpiFile = DuetAPIClient.CNCPPI;
 
 
 

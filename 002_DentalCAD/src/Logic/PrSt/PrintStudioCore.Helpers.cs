@@ -6,7 +6,6 @@ using Windows.UI.Input.Inking;
 using Dental.Utils;
 using Dental.Utils.MVVM.ManagedProperties;
 using Newtonsoft.Json;
-using WinUIEx;
 
 namespace Dental.CAD.Logic.PrSt
 {

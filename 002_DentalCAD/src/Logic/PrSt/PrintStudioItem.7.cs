@@ -20,7 +20,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using Vortice.Mathematics;
 using static Dental.CAD.Logic.PrSt.PrintStudioCore;
-using FileUtility = FileUtility.FileUtility;
 
 namespace Dental.CAD.Logic.PrSt
 {

@@ -1,6 +1,7 @@
 using Dental;
 using Dental.Utils;
 using Dental.Utils.Core;
+using Dental.Utils.MVVM;
 using Dental.Utils.MVVM.ManagedProperties;
 using Dental.VisLib;
 using Dental.VisLibPP;
@@ -19,7 +20,7 @@ using System.Threading.Tasks;
 
 namespace Dental.CAD.Logic.PrSt
 {
-    public partial class PrintStudioPlatform : MVVM.SerializedPropertyChangedBase, IPrintStudioChecked
+    public partial class PrintStudioPlatform : SerializedPropertyChangedBase, IPrintStudioChecked
     {
         #region Properties
 

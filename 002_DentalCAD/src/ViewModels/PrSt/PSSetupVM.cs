@@ -10,6 +10,7 @@ using Dental.Utils.Logic.PrSt;
 using Dental.Utils.MVVM;
 using Dental.Utils.MVVM.ManagedProperties;
 using Dental.VisLibPP;
+using Dental.VisLibPP.Renderers;
 using Dental.VisLibPP.Application3D;
 using Dental.VisLibPP.FileFormats;
 using Dental.VisLibPP.XMLUtils;
@@ -202,7 +203,7 @@ namespace Dental.CAD.ViewModels.PrSt
         public override Style GetStyle(eToolObject o)
             => PrintStudioCore.Instance.GetStyle(o);
 
-        public override Style GetStyle(Renderers.RendererBase o)
+        public override Style GetStyle(RendererBase o)
             => PrintStudioCore.Instance.GetStyle(o);
 
         protected override async Task InitializeAsync()

@@ -1,5 +1,6 @@
 using SylaNor.Logic;
 using Dental.Utils;
+using Dental.Utils.Core;
 using Dental.Utils.History;
 using Dental.Utils.MVVM;
 using Dental.Utils.MVVM.ManagedProperties;
