@@ -1,0 +1,61 @@
+namespace Dental.Tests.DentalCAD;
+
+using System;
+using System.Buffers.Binary;
+using System.Collections.Generic;
+using System.Linq;
+using Dental.CAD.Logic.PrSt;
+using Dental.CAD.Logic.PrSt.FileFormats;
+using Xunit;
+
+public class PrintFileTests
+{
+    /// <summary>A Photon S file from two layers: big-endian header, thumbnail, layer count, then each layer's entry and data.</summary>
+    [Fact]
+    public void PhotonSFileHoldsSettingsAndLayers()
+    {
+        var dark = new byte[6];
+        var lit = Enumerable.Repeat((byte)255, 6).ToArray();
+        var photon = new PhotonSFile
+        {
+            Header = { PixelSize = 0.05, LayerHeight = 0.1, BottomLayersNum = 3, PreviewResolutionX = 2, PreviewResolutionY = 1 },
+            LayerHeader = { Layers = new List<PhotonSFile.LayerDefinitionSection>() },
+            Thumbnail = new byte[] { 7, 8, 9 },
+        };
+        foreach (var image in new[] { dark, lit })
+        {
+            var data = PhotonSFileHelper.EncodeLayer(image);
+            photon.LayerHeader.Layers.Add(new PhotonSFile.LayerDefinitionSection { ResolutionX = 3, ResolutionY = 2, DataSize = (uint)data.Length, Data = data });
+        }
+
+        var file = PhotonSFileHelper.Serialize(photon).AsSpan();
+
+        Assert.Equal(2u, BinaryPrimitives.ReadUInt32BigEndian(file));
+        Assert.Equal(49, BinaryPrimitives.ReadUInt16BigEndian(file[4..]));
+        Assert.Equal(0.05, BinaryPrimitives.ReadDoubleBigEndian(file[6..]));
+        Assert.Equal(0.1, BinaryPrimitives.ReadDoubleBigEndian(file[14..]));
+        Assert.Equal(3u, BinaryPrimitives.ReadUInt32BigEndian(file[46..]));
+        const int header = 98;
+        Assert.Equal(new byte[] { 7, 8, 9 }, file.Slice(header, 3).ToArray());
+        Assert.Equal(2u, BinaryPrimitives.ReadUInt32BigEndian(file[(header + 3)..]));
+        var layer = header + 7;
+        // Each layer: seven big-endian words (resolution at 3 and 4, encoded size at 5), then one run byte.
+        Assert.Equal(3u, BinaryPrimitives.ReadUInt32BigEndian(file[(layer + 12)..]));
+        Assert.Equal(2u, BinaryPrimitives.ReadUInt32BigEndian(file[(layer + 16)..]));
+        Assert.Equal((1u + 4) << 3, BinaryPrimitives.ReadUInt32BigEndian(file[(layer + 20)..]));
+        Assert.Equal(0xA0, file[layer + 28]);
+        Assert.Equal(0xA1, file[layer + 29 + 28]);
+        Assert.Equal(layer + 2 * 29, file.Length);
+    }
+
+    /// <summary>Runs hold at most 128 pixels, their length minus one bit-reversed in bits 7..1; only the top pixel bit counts.</summary>
+    [Fact]
+    public void PhotonSLayerRunsSplitAt128Pixels()
+    {
+        var image = Enumerable.Repeat((byte)127, 130).Concat(new byte[] { 128, 200 }).ToArray();
+
+        Assert.Equal(new byte[] { 0xFE, 0x80, 0x81 }, PhotonSFileHelper.EncodeLayer(image));
+        Assert.Equal(5u, new PhotonSFile.LayerDefinitionSection { DataSize = 5 }.DataSize);
+        Assert.Throws<InvalidOperationException>(() => PhotonSFileHelper.EncodeLayer(Array.Empty<byte>()));
+    }
+}
