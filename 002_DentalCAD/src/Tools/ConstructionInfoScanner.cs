@@ -18,7 +18,6 @@ using System.Linq;
 using System.Numerics;
 using System.Text;
 using System.Threading.Tasks;
-using ExportFile = Dental.CAD.Models.ExportFile;
 using ExportFileData = Dental.CAD.Export.ExportFileData;
 using UnicodeEncoding = Dental.Utils.UnicodeEncoding;
 

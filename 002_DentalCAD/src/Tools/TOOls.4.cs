@@ -20,11 +20,9 @@ using CommunityToolkit.WinUI.UI.Controls;
 using Dental.CAD.Models;
 using System.Text;
 using Dental.Utils.MVVM.ManagedProperties;
-using static Dental.VisLibPP.GlobalSettings;
 using static Dental.Utils.Core.IO.Legacy;
 using static Core3D_WinRT.API;
 using static Dental.CAD.Manager.EDataManagerDataType;
-using static FenneMex.Converter;
 using static Dental.CAD.Logic.Baltic.BalticCore;
 using Dental.CAD.ViewModels.LibEd;
 

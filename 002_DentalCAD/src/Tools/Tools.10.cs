@@ -16,7 +16,6 @@ using Dental.VisLib;
 using Dental.VisLibPP;
 using Dental.VisLibPP.Core;
 using Dental.VisLib.LibraryReaders.Items;
-using static Dental.Utils.LTSUtils;
 
 // ReSharper disable IdentifierTypo
 

@@ -28,7 +28,6 @@ using System.Xml.Serialization;
 using System.Diagnostics.CodeAnalysis;
 using Dental.Utils.BrandManagement;
 using Microsoft.UI.Xaml.Controls;
-using DispatcherQueuePriority = Dental.Utils.Core.Async.DispatcherQueuePriority;
 using static Dental.CAD.Tools.Tools;
 
 namespace Dental.CAD.ViewModels

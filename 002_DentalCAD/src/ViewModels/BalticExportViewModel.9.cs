@@ -31,8 +31,6 @@ using Dental.Utils.History;
 using Dental.Utils.Library.ExternalApps;
 using Dental.Utils.Logic;
 using Dental.Utils.MVVM.ManagedProperties;
-using ILogger = Dental.CAD.Core.Interfaces.ILogger;
-using HelpTexts = Dental.CAD.Logic.Baltic.HelpTexts;
 
 namespace Dental.CAD.ViewModels
 {

@@ -350,7 +350,7 @@ public class CMDTViewModel : ToolViewModelBase
 
 	public enum EHandled {NotHandled, Handled, Skipped}
 	
-	public override XMLUtils.Style GetStyle(RendererBase r)
+	public override VisLibPP.XMLUtils.Style GetStyle(RendererBase r)
 	{
 		if (_toothList.Select(t => t.PointRenderer).Contains(r))
 		{
@@ -360,7 +360,7 @@ public class CMDTViewModel : ToolViewModelBase
 
 		return base.GetStyle(r);
 	}
-	public override XMLUtils.Style GetStyle(eDentalObject o)
+	public override VisLibPP.XMLUtils.Style GetStyle(eDentalObject o)
 	{
 		var xStyleO = new XMLUtils.Style
 		{

@@ -5,7 +5,6 @@ using OxyPlot.Series;
 using Dental.CAD.Manager;
 using Dental.CAD.Messages;
 using Dental.Utils.MVVM.ManagedProperties;
-using static Dental.Utils.NumberHelpers;
 using Windows.Storage;
 using Dental.Utils.Core;
 using System.Numerics;

@@ -1,5 +1,4 @@
 using Dental.Utils.MVVM.ManagedProperties;
-using static Dental.Utils.NumberHelpers;
 using Dental.CAD.Messages;
 using Dental.Utils.MVVM.RelayCommands;
 using Dental.CAD.Manager;

@@ -2,7 +2,6 @@ using Microsoft.UI;
 using static Microsoft.UI.ColorHelper;
 using Microsoft.UI.Xaml.Media;
 using Dental.Utils.MVVM.ManagedProperties;
-using static Dental.Utils.NumberHelpers;
 
 namespace Dental.CAD.ViewModels
 {

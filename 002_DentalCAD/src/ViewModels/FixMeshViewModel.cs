@@ -10,7 +10,6 @@ using Dental.VisLib.Renderer;
 using Colors = Vortice.Mathematics.Colors;
 using Dental.CAD.Core;
 using Dental.Utils.MVVM.RelayCommands;
-using static Dental.CAD.Core.MyEnums;
 using Dental.CAD.Manager;
 using Dental.Utils.Core;
 using Newtonsoft.Json;

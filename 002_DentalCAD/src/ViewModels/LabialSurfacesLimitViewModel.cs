@@ -19,7 +19,6 @@ using Dental.Utils;
 using Dental.VisLibPP.XMLUtils;
 using Dental.Utils.Core;
 using eDentalObject = Dental.VisLibPP.Core.eDentalObject;
-using Twin32 = Dental.VisLibPP.Application3D.Twin32App;
 using System.Xml.Linq;
 
 namespace Dental.CAD.ViewModels

@@ -18,9 +18,7 @@ using Dental.VisLibPP.Core;
 using Dental.VisLibPP.FileFormats;
 using Dental.VisLibPP.Renderers;
 
-using RCCA = Dental.Utils.MVVM.RelayCommands.RelayCommandAttribute;
 
-using ViewManager = Dental.Utils.MVVM.Views.ViewManager<Dental.CAD.Controls.D3DToolbar>;
 
 namespace Dental.CAD.ViewModels;
 

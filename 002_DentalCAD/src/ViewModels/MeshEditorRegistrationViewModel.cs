@@ -18,11 +18,9 @@ using Microsoft.Graphics.Display;
 using Dental.VisLibPP.Application3D;
 using PCollection = Dental.VisLibPP.Core.eDentalObject[];
 
-using RCCA = Dental.Utils.MVVM.RelayCommands.RelayCommandAttribute;
 
 
 
-using ViewManager = Dental.Utils.MVVM.Views.ViewManager<Dental.CAD.Controls.D3DToolbar>;
 
 namespace Dental.CAD.ViewModels;
 

@@ -460,7 +460,7 @@ namespace Dental.CAD.ViewModels
             }
         }
 
-        public override XMLUtils.Style GetStyle(int slot, eDentalObject o)
+        public override VisLibPP.XMLUtils.Style GetStyle(int slot, eDentalObject o)
         {
             switch (slot)
             {
@@ -476,7 +476,7 @@ namespace Dental.CAD.ViewModels
             return base.GetStyle(slot, o);
         }
 
-        public override XMLUtils.Style GetStyle(RendererBase r)
+        public override VisLibPP.XMLUtils.Style GetStyle(RendererBase r)
         {
             if (r == VestibularAddonR.Value)
             {

@@ -28,7 +28,6 @@ using Size = System.Drawing.Size;
 using Dental.Utils.Core.Async;
 using Dental.VisLibPP.Renderers.Primitive;
 using ColorCode.Common;
-using Application = Dental.Utils.Settings.Application;
 
 namespace Dental.CAD.Logic.PrSt;
 

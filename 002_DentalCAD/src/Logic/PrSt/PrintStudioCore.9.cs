@@ -47,9 +47,7 @@ using OxyPlot.Series;
 
 using SkiaSharp;
 
-using Peg = Dental.VisLibPP.Renderers.Primitive.PointRenderer.EGroups;
 
-using static Dental.Utils.Core.ECompositionInteraction;
 using static Dental.Utils.eToolObject;
 using static Dental.VisLibPP.Core.eDentalObject;
 

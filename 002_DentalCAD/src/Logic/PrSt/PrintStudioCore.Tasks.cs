@@ -25,7 +25,6 @@ using Dental.Utils.Models;
 using Dental.Utils.Popups;
 using Dental.Utils.WorkTypes.Json;
 using Vortice.Mathematics;
-using PrinterData = Dental.VisLibPP.Models.PrinterData;
 using Dental.Utils.WorkTypes;
 
 #nullable enable

@@ -11,7 +11,6 @@ using Dental.VisLibPP.Renderers;
 using Dental.VisLibPP.Renderers.Primitive;
 using Dental.VisLibPP.Interaction;
 using VLPP = Dental.VisLibPP.Utilities.Logger;
-using VLDXCol = Dental.VisLib.DirectX.Collisions;
 using Dental.VisLibPP.Managing;
 using Dental.VisLibPP.XMLUtils;
 using Dental.Utils;

@@ -22,7 +22,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Numerics;
 using System.Threading.Tasks;
-using static Dental.VisLibPP.Core.Main;
 
 namespace Dental.CAD.Logic.PrSt
 {

@@ -18,8 +18,6 @@ using Nito.AsyncEx;
 using System.Numerics;
 using Vortice.Mathematics;
 using Windows.UI;
-using CORE_VOERS = Dental.VisLibPP.Rendering.VOERSCore.SceneBased;
-using MORPH_VOERS = Dental.VisLibPP.Rendering.VOERSMorphed.SceneBased;
 using PLATFORM_IDS = Dental.VisLibPP.Renderers.Primitive.FW4Renderer.Platform;
 using PLUNGER_IDS = Dental.VisLibPP.Renderers.Primitive.FW4Renderer.Plunger;
 

@@ -49,7 +49,6 @@ using Windows.UI.Text;
 
 namespace Dental.CAD.Logic.PrSt;
 
-using static PrintStudioItemImports;
 using static PrintStudioCore;
 using Windows.Foundation;
 using Microsoft.UI.Xaml.Controls;

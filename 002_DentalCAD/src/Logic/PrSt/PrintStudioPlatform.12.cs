@@ -24,7 +24,6 @@ using System.Linq;
 using System.Numerics;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
-using Triangulator = Dental.VisLibPP.Core.Triangulator;
 
 namespace Dental.CAD.Logic.PrSt
 {

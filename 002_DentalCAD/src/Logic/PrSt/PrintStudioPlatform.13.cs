@@ -15,7 +15,6 @@ using Dental.VisLibPP.Renderers;
 using Dental.VisLibPP.Renderers.Primitive;
 using Newtonsoft.Json;
 using static System.MathF;
-using RotationSurface = Dental.VisLibPP.CorePr.RotationSurface;
 
 namespace Dental.CAD.Logic.PrSt;
 

@@ -14,7 +14,6 @@ using System.Threading.Tasks;
 using FrozenStages = System.Tuple<float, float>;
 using JsonIncludeAttribute = System.Text.Json.Serialization.JsonIncludeAttribute;
 using JsonPropertyNameAttribute = System.Text.Json.Serialization.JsonPropertyNameAttribute;
-using ColWc = Dental.Utils.StrippedColorF; //colWC = colorWindowsColor
 using Dental.Utils.Core;
 using Dental.Utils.Graphics;
 using Dental.VisLibPP.Core;

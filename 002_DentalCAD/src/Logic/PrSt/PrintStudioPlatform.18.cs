@@ -22,7 +22,6 @@ using System.Text.Json;
 using System.Threading.Tasks;
 using Windows.System;
 using static System.Math;
-using static Dental.Utils.MVVM.ManagedProperties.Events;
 using Task = System.Threading.Tasks.Task;
 using static Dental.CAD.Logic.PrSt.PrintStudioCore;
 

@@ -19,8 +19,6 @@ using Dental.VisLibPP.Core;
 using Dental.VisLibPP.Renderers.Primitive;
 using SkiaSharp;
 using Nito.AsyncEx;
-using static Dental.CAD.Logic.PrSt.CTBSettings;
-using Brushes = Dental.VisLibPP.Renderers.Primitive.Brushes;
 using Ellipse = Dental.Utils.Primitives.Ellipse;
 using UtilsExtensions = Dental.Utils.Extensions;
 using VisLibExtensions = Dental.VisLib.Extensions;

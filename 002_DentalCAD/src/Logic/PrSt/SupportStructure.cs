@@ -16,7 +16,6 @@ using System.Collections.Generic;
 using Dental.VisLib.Core;
 using Dental.Utils;
 using System;
-using static Dental.Utils.Managing.PrintStudioBase;
 using Vortice.Mathematics;
 using AlgorithmHashCode = Dental.VisLibPP.Core.Algorithm.HashCode;
 

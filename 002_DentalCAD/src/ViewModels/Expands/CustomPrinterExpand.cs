@@ -21,8 +21,6 @@ using Dental.Utils.Managing;
 using Dental.CAD.ViewModels.PrSt;
 using Dental.VisLib;
 using Windows.ApplicationModel;
-using OperationResult = Dental.CAD.Logic.IPC.OperationResult;
-using EOperations = Dental.CAD.Logic.IPC.EOperations;
 using Windows.UI;
 using Microsoft.UI;
 

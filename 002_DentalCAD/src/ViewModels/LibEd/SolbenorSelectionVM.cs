@@ -28,7 +28,6 @@ using Dental.VisLibPP.FileFormats;
 
 using Newtonsoft.Json;
 
-using static Dental.Utils.Core.BasicTypes;
 using static Dental.Utils.MVVM.ManagedProperties.PropertyExtensions;
 
 #endregion

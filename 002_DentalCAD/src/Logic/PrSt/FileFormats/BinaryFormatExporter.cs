@@ -9,7 +9,6 @@ using Dental.VisLib.Core;
 using Dental.Utils.Graphics;
 using Dental.CAD.Logic;
 using System.Collections.Generic;
-using static Dental.Utils.CoreContainer;
 
 namespace Dental.CAD.Logic.PrSt.FileFormats;
 
