@@ -76,7 +76,7 @@ namespace Dental.VisLibPP
 		/// one.
 		/// </summary>
 		private static readonly ConcurrentDictionary<string, Tuple<int, int, int[], ETernary>> TextureCache = new ConcurrentDictionary<string, Tuple<int, int, int[], ETernary>>();
-		public static async Task<DX_Texture2D<int>> LoadTextureAsync(DX_Device device, string fullPath)
+		public static async Task<DX_Texture2D<int>> LoadTextureAsync(this DX_Device device, string fullPath)
 		{
 			var lfile = await LTSFile.TryGetFileFromPathAsync(fullPath);
 			if (lfile == null) return null;

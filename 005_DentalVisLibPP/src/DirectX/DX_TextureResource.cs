@@ -1,4 +1,5 @@
 using System;
+using Dental.Utils.Core;
 using Vortice.Direct3D11;
 using Vortice.DXGI;
 
@@ -17,6 +18,11 @@ namespace Dental.VisLibPP.DirectX
         public readonly bool MIP;
         public readonly int MSAA;
         protected readonly bool SupportsUAV;
+
+        /// <summary>
+        /// Whether some texel is not fully opaque, as far as known from the loaded image.
+        /// </summary>
+        public ETernary HasTransparency { get; set; }
 
         protected DX_TextureResource(DX_Context context, Format format, int w, int h, int s, bool mip, int samples = 1)
             : base(context, DX_Device.FormatMemory((long)w * h * s * Math.Max(samples, 1), format))
