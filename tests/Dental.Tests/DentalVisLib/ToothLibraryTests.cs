@@ -34,4 +34,25 @@ public class ToothLibraryTests
         Assert.Equal(new[] { 9f, 2f, 3f }, t.ToArray());
         Assert.Empty(p.LowerJawToothPoints);
     }
+
+    [Fact]
+    public void TeethDescriptorsAreFoundBySideAndToothAndOverwrittenInPlace()
+    {
+        var d = Read<TeethDescriptors>("<TeethDescriptors><ToothDescriptor><_00>1</_00><_11>1</_11><_22>1</_22><_33>1</_33>"
+                                       + "<_30>5</_30><Name>26</Name><FilePath>t26.stl</FilePath></ToothDescriptor></TeethDescriptors>");
+
+        var t26 = d.Query(2, 6);
+        Assert.Equal("t26.stl", t26.FilePath);
+        Assert.Equal(5f, t26.Matrix.M41);
+        Assert.Null(d.Query(1, 6));
+
+        d.Overwrite(2, 6, Matrix4x4.CreateTranslation(1, 2, 3), "new26.stl");
+        d.Overwrite(1, 1, Matrix4x4.Identity, "t11.stl");
+        Assert.Same(t26, d.Query(2, 6));
+        Assert.Equal(new Vector3(1, 2, 3), t26.Matrix.Translation);
+        Assert.Equal("new26.stl", t26.FilePath);
+        Assert.Equal(new[] { "26", "11" }, d.List.Select(t => t.Name));
+
+        Assert.Null(new TeethDescriptors().Query(2, 6));
+    }
 }
