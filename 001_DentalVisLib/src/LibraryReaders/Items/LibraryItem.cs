@@ -48,6 +48,12 @@ namespace Dental.VisLib.LibraryReaders.Items
             return id == uint.MaxValue ? Task.CompletedTask : this.DeinitAsync(id);
         }
 
+        /// <summary>
+        /// The package library disposes its items through System.IAsyncDisposable; same work as
+        /// DisposeAsync.
+        /// </summary>
+        ValueTask System.IAsyncDisposable.DisposeAsync() => new(DisposeAsync());
+
         /// <inheritdoc />
         public async Task InitializeAsync(uint id)
         {
