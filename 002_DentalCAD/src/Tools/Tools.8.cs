@@ -72,20 +72,6 @@ namespace Dental.CAD.Tools
             public float[] MeshValues;
         }
 
-        private static string GetExportFilePath(eDentalObject ob, ref btc context)
-        {
-            HandleEx handle = StateMachine.Instance.GetHandleExOf(ob);
-            string path = handle?.Source;
-            // Reuses the handle's own source path only when it already lies inside the destination
-            // folder. Otherwise it builds a new name from the project name.
-            if (!string.IsNullOrEmpty(path) && path.Contains(context.ctx.DstFolder.Path)) return path;
-            // Collapses ".." to "." so the project name cannot step out of the destination folder
-            // through a relative path segment.
-            string projectName = DataManager.Instance.GetData(EDataManagerDataType.ProjectName).Replace("..", ".");
-            path = Legacy.CombinePaths(context.ctx.DstFolder.Path, ob.GetFileNameWithoutExtension(projectName) + ".stl");
-            return path;
-        }
-
         public class ExportContext
         {
             public LTSFolder DstFolder;

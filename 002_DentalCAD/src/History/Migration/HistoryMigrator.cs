@@ -8,6 +8,7 @@ using Dental.VisLib.XMLUtils;
 using Dental.Utils.History;
 using System.Collections.Generic;
 using System;
+using System.Text;
 using static Dental.VisLib.Core.Tools;
 using Dental.VisLib.Core;
 using Core3D_WinRT;
