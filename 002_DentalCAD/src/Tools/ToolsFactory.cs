@@ -65,15 +65,15 @@ namespace Dental.CAD.Tools
 			var args				= new ToolViewModelBase.CtorArgs(id, tool);
 			switch (id)
 			{
-			case ETools.LoadJawsAndVestibular:		ret = new LoadJawsAndVestibularViewModel(args);	break;
+			case ETools.LoadJawsAndVestibularScan:		ret = new LoadJawsAndVestibularViewModel(args);	break;
 			case ETools.LoadJaws:					ret = new LoadJawsViewModel(args);				break;
 			case ETools.Repair:						ret = new RepairViewModel(args);				break;
 			case ETools.ThinOut:					ret = new ThinOutViewModel(args);				break;
-			case ETools.Reduce:						ret = new ReduceToLargestComponentViewModel(args);break;
+			case ETools.ReduceToLargestComponent:						ret = new ReduceToLargestComponentViewModel(args);break;
 			case ETools.Center:						ret = new CenterViewModel(args);				break;
-			case ETools.ExportSTL:					ret = new ExportSTLViewModel(args);				break;
-			case ETools.BalticExport:				ret = new BalticExportViewModel(args);			break;
-			case ETools.AlveolarJaw:				ret = new AlveolarJawViewModel(args);			break;
+			case ETools.Export2Scandata:					ret = new ExportSTLViewModel(args);				break;
+			case ETools.ExportBaltic:				ret = new BalticExportViewModel(args);			break;
+			case ETools.AlveolarRidgeLineTool:				ret = new AlveolarJawViewModel(args);			break;
 			case ETools.OcclusionalPlanePoints:		ret = new OcclusionalPlanePointsViewModel(args);break;
 			case ETools.OcclusionalPlaneOket:		ret = new OcclusionalPlaneOketViewModel(args);	break;
 			case ETools.ChangeCoordinateSystemBy3Points: ret = new ChangeCoordinateSystemBy3PointsViewModel(args);	break;
@@ -87,10 +87,10 @@ namespace Dental.CAD.Tools
 			case ETools.Undercuts:					ret = new UndercutsViewModel(args);				break;
 			case ETools.DigitalSpacer:				ret = new DigitalSpacerViewModel(args);			break;
 			case ETools.MillingDiameter:			ret = new MillingDiameterViewModel(args);		break;
-			case ETools.Teethmaster:				ret = new TeethmasterViewModel(args);			break;
+			case ETools.TeethMaster:				ret = new TeethmasterViewModel(args);			break;
 			case ETools.CustomTray:					ret = new CustomTrayViewModel(args);			break;
 			case ETools.Gnathometer:				ret = new GnathometerViewModel(args);			break;
-			case ETools.ReliefZoneUJ:				ret = new PosteriorPalatalSealAndReliefZoneUJViewModel(args);	break;
+			case ETools.PosteriorPalatalSealAndReliefZonesUJ:				ret = new PosteriorPalatalSealAndReliefZoneUJViewModel(args);	break;
 			case ETools.BaseThickness:				ret = new BaseThicknessViewModel(args);			break;
 			case ETools.ReliefZone:					ret = new ReliefZoneToolViewModel(args);		break;
 			case ETools.Merge:						ret = new MergeViewModel(args);					break;
@@ -98,8 +98,8 @@ namespace Dental.CAD.Tools
 			case ETools.PalateFold:					ret = new PalateFoldViewModel(args);			break;
 			case ETools.MeshRegistration:			ret = new MeshRegistrationViewModel(args);		break;
 			case ETools.CutAllInOne:				ret = new CutAllInOneViewModel(args);			break;
-			case ETools.SetupArticulator:			ret = new ArticulatorSetupViewModel(args);		break;
-			case ETools.PatientArticulatorSetup:	ret = new ArticulatorPatientSetupViewModel(args); break;
+			case ETools.ArticulatorSetup:			ret = new ArticulatorSetupViewModel(args);		break;
+			case ETools.ArticulatorPatientSetup:	ret = new ArticulatorPatientSetupViewModel(args); break;
 			case ETools.Segmentation:				ret = new SegmentationViewModel(args);			break;
 			case ETools.CMDT:						ret = new CMDTViewModel(args);					break;
 			case ETools.ArticulatorJawsMovement:	ret = new ArticulatorJawsMovementViewModel(args); break;
@@ -107,7 +107,7 @@ namespace Dental.CAD.Tools
 			case ETools.TransformTeeth:				ret = new TransformTeethViewModel(args);		break;
 			case ETools.ToothEditor:				ret = new ToothEditorViewModel(args);			break;
 			case ETools.KeyBasedAutoAlign:			ret = new KeyBasedAutoAlignViewModel(args);		break;
-			case ETools.TeethAlignment:				ret = new TeethOverviewViewModel(args);			break;
+			case ETools.TeethOverview:				ret = new TeethOverviewViewModel(args);			break;
 			case ETools.TeethmasterAssembler:		ret = new TeethmasterAssemblerViewModel(args);	break;
 			case ETools.SolbeNoretup:			ret = new SolbeNoretupViewModel(args);		break;
 			case ETools.RemoveCollisions:			ret = new RemoveCollisionsViewModel(args);		break;
@@ -117,75 +117,75 @@ namespace Dental.CAD.Tools
 			case ETools.MeshEditorRegistration:		ret = EnsureStaticInstance(id, () => new MeshEditorRegistrationViewModel(args));break;
 			case ETools.MeshEditorEdit:				ret = EnsureStaticInstance(id, () => new MeshEditorEditViewModel(args));break;
 			case ETools.MeshEditorExport:			ret = new MeshEditorExportViewModel(args);		break;
-			case ETools.MeshEditorDecimate:			ret = EnsureStaticInstance(id, () => new MeshDecimateViewModel(args));break;
-			case ETools.MeshSmoothingEditor:		ret = EnsureStaticInstance(id, () => new MeshSmoothingViewModel(args));break;
+			case ETools.MeshDecimate:			ret = EnsureStaticInstance(id, () => new MeshDecimateViewModel(args));break;
+			case ETools.MeshSmooth:		ret = EnsureStaticInstance(id, () => new MeshSmoothingViewModel(args));break;
 			case ETools.MillingUndercut:			ret = new	MillingUndercutViewModel(args);		break;
 			case ETools.AutoOrientNormals:			ret = new	AutoOrientNormalsViewModel(args);	break;
-			case ETools.FlibByOKET:					ret = new	FlipByOKETViewModel(args);			break;
-			case ETools.MillingBlank:				ret = new	MillingBlankViewModel(args);		break;
+			case ETools.FlipByOKET:					ret = new	FlipByOKETViewModel(args);			break;
+			case ETools.MillingBlanks:				ret = new	MillingBlankViewModel(args);		break;
 			case ETools.FixMesh:					ret = EnsureStaticInstance(id, () => new	FixMeshViewModel(args));break;
-			case ETools.MeshViewer:					ret = EnsureStaticInstance(id, () => new	MeshViewerMainViewModel(args));break;
-			case ETools.MeshAnalyzer:				ret = EnsureStaticInstance(id, () => new	AnalyzeMeshViewModel(args));break;
+			case ETools.MeshViewerMain:					ret = EnsureStaticInstance(id, () => new	MeshViewerMainViewModel(args));break;
+			case ETools.AnalyzeMesh:				ret = EnsureStaticInstance(id, () => new	AnalyzeMeshViewModel(args));break;
 			case ETools.Copy:						ret = new	CopyViewModel(args);				break;
 			case ETools.SMFace:						ret = new	SMFaceViewModel(args);				break;
 			case ETools.Generic:					ret = EnsureStaticInstance(id, () => new	GenericToolViewModel(args));break;
 			case ETools.MeshRemesh:					ret = EnsureStaticInstance(id, () => new	MeshRemeshViewModel(args));break;
-			case ETools.MeshCompare:				ret = EnsureStaticInstance(id, () => new	MeshComparisonViewModel(args));break;
-			case ETools.MeshRelaxing:				ret = EnsureStaticInstance(id, () => new	MeshRelaxingViewModel(args));break;
-			case ETools.MeshCutting:				ret = EnsureStaticInstance(id, () => new	MeshCuttingViewModel(args));break;
+			case ETools.MeshComparison:				ret = EnsureStaticInstance(id, () => new	MeshComparisonViewModel(args));break;
+			case ETools.MeshRelax:				ret = EnsureStaticInstance(id, () => new	MeshRelaxingViewModel(args));break;
+			case ETools.MeshCut:				ret = EnsureStaticInstance(id, () => new	MeshCuttingViewModel(args));break;
 			//		Pattern-Studio
-			case ETools.PS_Setup:					ret = new	ViewModels.PrSt.PSSetupVM(args);	break;
-			case ETools.PS_Import:					ret = new	ViewModels.PrSt.PSImportVM(args);	break;
-			case ETools.PS_Interact:				ret = new	ViewModels.PrSt.PSInteractVM(args);break;
+			case ETools.PSSetup:					ret = new	ViewModels.PrSt.PSSetupVM(args);	break;
+			case ETools.PSImport:					ret = new	ViewModels.PrSt.PSImportVM(args);	break;
+			case ETools.PSInteract:				ret = new	ViewModels.PrSt.PSInteractVM(args);break;
 			// Export and Save share one view model type. The id inside args is the only thing that
 			// tells them apart.
-			case ETools.PS_Export:
-			case ETools.PS_Save:					ret = new	ViewModels.PrSt.PSExportVM(args);	break;
-			case ETools.PS_PreparePatterns:			ret = new	ViewModels.PrSt.PSPrepareItemsVM(args);	break;
-			case ETools.PS_Supports:				ret = new	ViewModels.PrSt.PSSupportsVM(args);break;
-			case ETools.PS_Final:					ret = new	ViewModels.PrSt.PSFinalVM(args);	break;
-			case ETools.Encode_save:				ret = new	ViewModels.Encode.EncodeSaveViewModel(args);		break;
-			case ETools.Encode_select_abutment:		ret = new	ViewModels.Encode.SelectAbutmentViewModel(args);		break;
+			case ETools.PSExport:
+			case ETools.PSSlicing:					ret = new	ViewModels.PrSt.PSExportVM(args);	break;
+			case ETools.PSPrepareItems:			ret = new	ViewModels.PrSt.PSPrepareItemsVM(args);	break;
+			case ETools.PSSupports:				ret = new	ViewModels.PrSt.PSSupportsVM(args);break;
+			case ETools.PSFinal:					ret = new	ViewModels.PrSt.PSFinalVM(args);	break;
+			case ETools.EncodeSave:				ret = new	ViewModels.Encode.EncodeSaveViewModel(args);		break;
+			case ETools.SelectAbutment:		ret = new	ViewModels.Encode.SelectAbutmentViewModel(args);		break;
 			
 			// CuTr
-			case ETools.CT_ow:						ret = new CTOutflowChannelVM(args);			break;
-			case ETools.CT_cr:						ret = new CTCustomRegistrationVM(args);		break;
-			case ETools.mpr:						ret = new MedianPlaneRegistrationVM(args);		break;
-			case ETools.CT_tm:						ret = new CTTransformMeshesVM(args);			break;
-			case ETools.CT_sa:						ret = new CTStopAreasVM(args);				break;
-			case ETools.CT_Unicut:					ret = new UniCutVM(args);					break;
-			case ETools.CT_interfaceImport:			ret = new CTImportVM(args);					break;
-			case ETools.CT_FlipOrientation:			ret = new FlipOrientationViewModel(args);	break;
+			case ETools.CTOutflowChannel:						ret = new CTOutflowChannelVM(args);			break;
+			case ETools.CTCustomRegistration:						ret = new CTCustomRegistrationVM(args);		break;
+			case ETools.MedianPlaneRegistration:						ret = new MedianPlaneRegistrationVM(args);		break;
+			case ETools.CTTransformMeshes:						ret = new CTTransformMeshesVM(args);			break;
+			case ETools.CTStopAreas:						ret = new CTStopAreasVM(args);				break;
+			case ETools.UniCut:					ret = new UniCutVM(args);					break;
+			case ETools.CTImport:			ret = new CTImportVM(args);					break;
+			case ETools.FlipOrientation:			ret = new FlipOrientationViewModel(args);	break;
 			case ETools.ValidateOrientation:		ret = new ValidateOrientationVM(args);		break;
-			case ETools.SmallPreparationMod:		ret = new RemoveSolidMeshBottomViewModel(args);	break;
+			case ETools.RemoveSolidMeshBottom:		ret = new RemoveSolidMeshBottomViewModel(args);	break;
 
 			// Baltic
-			case ETools.Baltic_bk:					ret = new BDKeyLoadVM(args);				break;
-			case ETools.Baltic_ecr:					ret = new ExtractFromCRVM(args);			break;
-			case ETools.Baltic_emr:					ret = new ExtractFromMPRVM(args);			break;
-			case ETools.Baltic_mu:					ret = new MegaUndercutVM(args);				break;
-			case ETools.Baltic_roc:					ret = new RemoveOcclusionCollisionVM(args);	break;
-			case ETools.ToothBridge:				ret = new TeethBridgeVM(args);				break;
+			case ETools.BDKeyLoad:					ret = new BDKeyLoadVM(args);				break;
+			case ETools.ExtractFromCustomRegistration:					ret = new ExtractFromCRVM(args);			break;
+			case ETools.ExtractFromMedianPlaneRegistration:					ret = new ExtractFromMPRVM(args);			break;
+			case ETools.MegaUndercut:					ret = new MegaUndercutVM(args);				break;
+			case ETools.RemoveOcclusionCollision:					ret = new RemoveOcclusionCollisionVM(args);	break;
+			case ETools.TeethBridge:				ret = new TeethBridgeVM(args);				break;
 
 			//		Encode LE
-			case ETools.Encode_loading:				ret = new	ViewModels.Encode.EncodeLoadViewModel(args);	break;
-			case ETools.Encode_buildList:			ret = new	ViewModels.Encode.EncodeBuildListVM(args);	break;
-			case ETools.Encode_validation:			ret = new	ViewModels.Encode.EncodeValidationVM(args);	break;
+			case ETools.EncodeLoad:				ret = new	ViewModels.Encode.EncodeLoadViewModel(args);	break;
+			case ETools.EncodeBuildList:			ret = new	ViewModels.Encode.EncodeBuildListVM(args);	break;
+			case ETools.EncodeValidation:			ret = new	ViewModels.Encode.EncodeValidationVM(args);	break;
 
 			//		Library Editor
-			case ETools.LE_TeethSelection:			ret = new	TeethSelectionVM(args);			break;
-			case ETools.LE_DSLoading:				ret = new	ScansLoadingVM(args);			break;
-			case ETools.LE_PositioningTeeth:		ret = new	TeethPositioningVM(args);		break;
-			case ETools.LE_PreRegistration:			ret = new	PreRegistrationVM(args);		break;
-			case ETools.LE_PostRegistration:		ret = new	PostRegistrationVM(args);		break;
-			case ETools.LE_Teethmaster:				ret = new	TeethmasterExportVM(args);		break;
-			case ETools.LE_TeethmasterReview:		ret = new	TeethmasterReviewVM(args);		break;
-			case ETools.LoadReviewEC:				ret = new	LoadsLoadingVM(args);			break;
-			case ETools.LE_SolbeNorelection:	ret = new	SolbenorSelectionVM(args);	break;
-			case ETools.LE_CustomRegistration:		ret = new	ViewModels.LibEd.LECustomRegistrationVM(args);	break;
+			case ETools.TeethSelection:			ret = new	TeethSelectionVM(args);			break;
+			case ETools.ScansLoading:				ret = new	ScansLoadingVM(args);			break;
+			case ETools.TeethPositioning:		ret = new	TeethPositioningVM(args);		break;
+			case ETools.PreRegistration:			ret = new	PreRegistrationVM(args);		break;
+			case ETools.PostRegistration:		ret = new	PostRegistrationVM(args);		break;
+			case ETools.TeethmasterExport:				ret = new	TeethmasterExportVM(args);		break;
+			case ETools.TeethmasterReview:		ret = new	TeethmasterReviewVM(args);		break;
+			case ETools.LoadsLoading:				ret = new	LoadsLoadingVM(args);			break;
+			case ETools.SolbenorSelection:	ret = new	SolbenorSelectionVM(args);	break;
+			case ETools.LECustomRegistration:		ret = new	ViewModels.LibEd.LECustomRegistrationVM(args);	break;
 
 			//  Cut Jaw By teeth - Occlusal Plane
-			case ETools.CutJawByTeethAndOklusalPlane: ret = new CutTeethByJawVM(args);			break;
+			case ETools.CutTeethByJaw: ret = new CutTeethByJawVM(args);			break;
 
 			}
 			// The order matters: inputs first, then post-initialization, then object registration
