@@ -16,7 +16,6 @@ using Dental.CAD.Tools;
 using Dental.Utils.Core.IO;
 using Dental.VisLibPP;
 using Dental.CAD.Logic.Baltic;
-using CommunityToolkit.WinUI.UI.Controls;
 using Dental.CAD.Models;
 using System.Text;
 using Dental.Utils.MVVM.ManagedProperties;

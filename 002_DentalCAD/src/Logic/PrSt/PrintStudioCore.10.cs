@@ -1,7 +1,6 @@
 namespace Dental.CAD.Logic.PrSt
 {
 	using System.Numerics;
-	using CommunityToolkit.WinUI.Controls;
 	using Microsoft.UI;
 	using Microsoft.UI.Dispatching;
 	using Microsoft.UI.Xaml;
@@ -10,7 +9,6 @@ namespace Dental.CAD.Logic.PrSt
 	using Newtonsoft.Json;
 	using OxyPlot;
 	using Windows.Foundation;
-	using ColorCode.Compilation.Languages.RazorTemplates;
 	using Dental.Utils;
 	using Dental.Utils.Core;
 	using Dental.Utils.MVVM;

@@ -32,7 +32,6 @@ using Vector3 = System.Numerics.Vector3;
 using Vector4 = System.Numerics.Vector4;
 using Matrix4x4 = System.Numerics.Matrix4x4;
 using Color = Vortice.Mathematics.Color;
-using CommunityToolkit.WinUI.UI.Controls;
 
 namespace Dental.CAD.Logic.PrSt
 {

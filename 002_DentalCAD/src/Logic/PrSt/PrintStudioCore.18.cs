@@ -1,4 +1,3 @@
-using CommunityToolkit.WinUI.Controls;
 using Dental.Utils;
 using Dental.Utils.Core;
 using Dental.Utils.History;

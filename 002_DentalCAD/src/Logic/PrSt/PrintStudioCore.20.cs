@@ -1,6 +1,5 @@
 #nullable enable
 
-using CommunityToolkit.WinUI.Controls;
 using Dental.CAD.Logic;
 using Dental.Utils;
 using Dental.Utils.Core;

@@ -28,7 +28,7 @@ using System.Xml.Linq;
 
 namespace Dental.CAD.Logic.PrSt
 {
-    public partial class PrintStudioCore : SerializedPropertyChangedBase, IAsyncInitializable, Dental.VisLibPP.Renderers.Printer.IPrintStudioChecked
+    public partial class PrintStudioCore : SerializedPropertyChangedBase, IAsyncInitializable, IPrintStudioChecked
     {
         #region Generating Screenshot for item
         public async Task CreateScreenshotAsync(PrintStudioItem src, RendererBase r)

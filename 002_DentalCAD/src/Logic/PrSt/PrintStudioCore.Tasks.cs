@@ -17,7 +17,6 @@ using Dental.VisLibPP.Renderers;
 using Dental.VisLibPP.Renderers.Primitive;
 using Microsoft.UI.Xaml.Controls;
 using Newtonsoft.Json;
-using CommunityToolkit.WinUI.UI.Controls;
 using Dental.Utils.Core.UndoRedo;
 using Dental.Utils.MVVM.ManagedCollections;
 using Dental.Utils.MVVM.ManagedProperties;

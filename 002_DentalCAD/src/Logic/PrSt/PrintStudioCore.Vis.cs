@@ -10,7 +10,6 @@ using Dental.VisLib.Renderer;
 using Dental.VisLibPP.Renderers;
 using Dental.VisLibPP.Renderers.Primitive;
 using Dental.VisLibPP.Interaction;
-using VLPP = Dental.VisLibPP.Utilities.Logger;
 using Dental.VisLibPP.Managing;
 using Dental.VisLibPP.XMLUtils;
 using Dental.Utils;
@@ -19,7 +18,6 @@ using Dental.Utils.MVVM.ManagedProperties.Chains.TypeSafe;
 using Dental.CAD.ViewModels;
 using Dental.Utils.History;
 using SkiaSharp;
-using Nito.AsyncEx.Tasks;
 using Windows.UI.Notifications;
 using Vortice.Mathematics;
 

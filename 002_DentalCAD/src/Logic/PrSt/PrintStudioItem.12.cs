@@ -1,6 +1,5 @@
 using DuetHttpClient.Models.SubTypes;
 using FenneMex;
-using CommunityToolkit.WinUI.UI.Controls;
 using Dental.CAD;
 using Dental.Utils;
 using Dental.Utils.Core;
@@ -9,7 +8,6 @@ using Dental.Utils.MVVM.SearchHost;
 using Dental.Utils.XMLUtils.ConstructionInfo;
 using OxyPlot;
 using OxyPlot.Legends;
-using OxyPlot.WinUI;
 using OxyPlot.Series;
 using SkiaSharp;
 using System;
@@ -31,7 +29,6 @@ using Dental.VisLibPP;
 using Windows.Storage;
 using Microsoft.UI.Dispatching;
 
-using Orientation = OxyPlot.Orientation;
 
 namespace Dental.CAD.Logic.PrSt;
 

@@ -22,7 +22,6 @@ using DuetHttpClient.Types;
 using DuetHttpClient.Types.Extern;
 using Microsoft.UI.Xaml;
 using Microsoft.Windows.AppNotifications.Builder;
-using Microsoft.Windows.AppNotifications.Input;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Concurrent;

@@ -1,4 +1,3 @@
-using CommunityToolkit.WinUI.UI;
 using Dental.Utils;
 using Dental.Utils.Core.IO;
 using Dental.VisLibPP;

@@ -14,20 +14,15 @@ using Dental.Utils.MVVM.ManagedCollections;
 using Dental.Utils.MVVM.ManagedProperties;
 using Dental.Utils.MVVM.RelayCommands;
 using Dental.Utils.MVVM.SearchHost;
-using CommunityToolkit.WinUI.Controls;
 using Microsoft.UI.Xaml;
 using Microsoft.Windows.Storage.Pickers;
 
 using static System.Formats.Asn1.AsnWriter;
-using DataGrid = CommunityToolkit.WinUI.UI.Controls.DataGrid;
-using DataGridColumn = CommunityToolkit.WinUI.UI.Controls.DataGridColumn;
 using GridLength = Microsoft.UI.Xaml.GridLength;
-using SortDirection = CommunityToolkit.WinUI.UI.SortDirection;
 using Task = System.Threading.Tasks.Task;
 
 using static Dental.Utils.Core.IO.Legacy;
 using Nito.AsyncEx;
-using OxyPlot.WinUI.Axes;
 using System.Runtime.InteropServices.ComTypes;
 using AppResources = Dental.Utils.Resources;
 

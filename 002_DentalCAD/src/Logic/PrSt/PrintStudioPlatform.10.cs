@@ -1,4 +1,3 @@
-using CommunityToolkit.WinUI.Controls;
 using ColorCode.Common;
 using Dental.Utils;
 using Dental.Utils.Core;

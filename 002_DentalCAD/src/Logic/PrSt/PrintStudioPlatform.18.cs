@@ -1,5 +1,3 @@
-using ColorCode.Core;
-using CommunityToolkit.WinUI.UI.Controls;
 using Core3D_WinRT;
 using Dental.Utils;
 using Dental.Utils.Core;

@@ -19,7 +19,6 @@ using Dental.VisLibPP.Core;
 using Dental.VisLibPP.Renderers.Primitive;
 using SkiaSharp;
 using Nito.AsyncEx;
-using Ellipse = Dental.Utils.Primitives.Ellipse;
 using UtilsExtensions = Dental.Utils.Extensions;
 using VisLibExtensions = Dental.VisLib.Extensions;
 using Microsoft.UI.Xaml.Data;

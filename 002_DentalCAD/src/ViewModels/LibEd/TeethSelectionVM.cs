@@ -1,4 +1,3 @@
-using CommunityToolkit.WinUI.UI.Controls;
 using Dental.CAD.History.Migration;
 using Dental.CAD.Logic.LibEd;
 using Dental.CAD.Manager;
