@@ -23,7 +23,7 @@ namespace Dental.CAD.Tools
         /// </summary>
         private static async Task<OrientationInfo?> BalticExportOrientation(
             ExportContext ctx,
-            BalticExportViewModel.Configuration cfg,
+            Guid cfg,
             bool teeth,
             bool upper)
         {

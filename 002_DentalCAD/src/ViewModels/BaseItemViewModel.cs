@@ -49,8 +49,8 @@ public abstract partial class BaseItemViewModel<TItems, TItem> : MeshOrientation
     #region Declarations
 
     #region Handles
-    public const eDentalObject HandleU = eDentalObject.BaseUpper;
-    public const eDentalObject HandleL = eDentalObject.BaseLower;
+    public const eDentalObject HandleU = eDentalObject.Upper_Base_UMesh;
+    public const eDentalObject HandleL = eDentalObject.Lower_Base_UMesh;
     #endregion
 
     #region JSON Tags

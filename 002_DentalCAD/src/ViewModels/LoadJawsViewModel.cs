@@ -682,6 +682,11 @@ namespace Dental.CAD.ViewModels
         }
 
         /// <summary>
+        /// The step's auto-load: both jaws with no epilogue.
+        /// </summary>
+        Task IAutoLoad.AutoLoadAsync() => AutoLoadAsync(null);
+
+        /// <summary>
         /// Loads the upper and lower jaw files found for the case, with all four single-slot
         /// buttons held busy meanwhile. Exceptions are logged, and the buttons are re-enabled in
         /// every case.

@@ -41,6 +41,7 @@ using System.Threading.Tasks;
 using System.Xml.Linq;
 using Windows.UI.Popups;
 using static Dental.VisLibPP.Core.eDentalObject;
+using ExportContext = Dental.CAD.Tools.Tools.ExportContext;
 
 namespace Dental.CAD.ViewModels
 {
