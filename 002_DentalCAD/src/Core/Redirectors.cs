@@ -54,7 +54,7 @@ namespace Dental.CAD.Core
         private Redirect? RedirectEncodeIfNotLoggedIn(Type? t)
         {
             if (t == typeof(ModuleSelectionPage) || t == typeof(ResetPasswordPage) || t == typeof(Dental.CAD.Pages.RegistrationPage) || t == typeof(Dental.CAD.Pages.ActivationPage)) return null;
-            if (Dental.Utils.Resources.AppModeProperty.Value != EAppMode.Encoding) return null;
+            if (Dental.Utils.Resources.AppModeProperty.Value != EAppMode.ENC) return null;
             if (UserAccount.Instance.IsLoggedIn.Value) return null;
             return new Redirect(true, new Navigation(typeof(LoginPage)));
         }
@@ -71,7 +71,7 @@ namespace Dental.CAD.Core
 
             switch (Resources.AppLicense)
             {
-                case ELicense.Full:
+                case ELicense.Valid:
                 case ELicense.Subscription:
                 case ELicense.Network:
                     return null;
@@ -126,7 +126,7 @@ namespace Dental.CAD.Core
                 case EAppMode.Evaluation:
                 case EAppMode.DentalStudio:
                 case EAppMode.StencilEditor:
-                case EAppMode.PrintStudio:
+                case EAppMode.PRS:
                     tt = typeof(ProjectSelectionPage);
                     break;
                 default:
@@ -142,7 +142,7 @@ namespace Dental.CAD.Core
             // disagree.
             AsyncInitViewModel avm = lic == ELicense.Trial ?
                 new DemoSelectionViewModel() :
-                (m == EAppMode.Designing || m == EAppMode.Planning || m == EAppMode.Evaluation || m == EAppMode.DentalStudio || m == EAppMode.StencilEditor || m == EAppMode.PrintStudio) ?
+                (m == EAppMode.Designing || m == EAppMode.Planning || m == EAppMode.Evaluation || m == EAppMode.DentalStudio || m == EAppMode.StencilEditor || m == EAppMode.PRS) ?
                     new ProjectSelectionViewModel() : new HistorySelectionViewModel();
             return new Redirect(true, new Navigation(tt, avm));
         }

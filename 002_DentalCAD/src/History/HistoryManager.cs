@@ -1076,7 +1076,7 @@ namespace Dental.CAD.History
 				case EAppMode.Export:
 					RegisterHistoryProvider(PrintStudioCore.Instance);
 					break;
-				case EAppMode.Baltic:
+				case EAppMode.BDS:
 				case EAppMode.Library:
 					RegisterHistoryProvider(BalticCore.Instance);
 					break;
@@ -1084,7 +1084,7 @@ namespace Dental.CAD.History
 					RegisterHistoryProvider(BalticCore.Instance);
 					RegisterHistoryProvider(CustomTrayCore.Instance);
 					break;
-				case EAppMode.Encode:
+				case EAppMode.ENC:
 					RegisterHistoryProvider(AbutmentCollection.Instance);
 					break;
 				case EAppMode.Deliver:

@@ -136,7 +136,7 @@ namespace Dental.CAD.Manager
                 case Utils.Core.EAppMode.Custom:
                     reconstructionType = Resources.GetString("CUTWorktypeShortname");
                     break;
-                case Utils.Core.EAppMode.BaltDent:
+                case Utils.Core.EAppMode.BDS:
                     reconstructionType = Resources.GetString("BDSWorktypeShortname");
                     break;
                 // Unknown modes are logged and fall back to the BaltDent shortname.
@@ -752,13 +752,13 @@ namespace Dental.CAD.Manager
             {
                 // In BaltDent mode the tooth list depends on the jaw's teeth count; every other
                 // mode lists the full jaw.
-                constructionFile.ToothNumbers = new List<int>((Resources.AppModeProperty.Value == Utils.Core.EAppMode.BaltDent)
+                constructionFile.ToothNumbers = new List<int>((Resources.AppModeProperty.Value == Utils.Core.EAppMode.BDS)
                     ? Teeth.ToothNumbersPerJaw(true, ctx.U.TM.InformationUpperJaw.Teeth)
                     : Teeth.TOOTH_NUMBERS_UPPER);
             }
             if (lowerJaw)
             {
-                constructionFile.ToothNumbers = new List<int>((Resources.AppModeProperty.Value == Utils.Core.EAppMode.BaltDent)
+                constructionFile.ToothNumbers = new List<int>((Resources.AppModeProperty.Value == Utils.Core.EAppMode.BDS)
                     ? Teeth.ToothNumbersPerJaw(false, ctx.L.TM.InformationLowerJaw.Teeth)
                     : Teeth.TOOTH_NUMBERS_LOWER);
             }
@@ -906,7 +906,7 @@ namespace Dental.CAD.Manager
             if (ctx.U.IsNotAntagonist)
             {
                 dict = CreateParameters(true, ctx, ctx.U);
-                IList<int> teethList = Resources.AppModeProperty.Value == Utils.Core.EAppMode.BaltDent ?
+                IList<int> teethList = Resources.AppModeProperty.Value == Utils.Core.EAppMode.BDS ?
                     Teeth.ToothNumbersPerJaw(true, ctx.U.TM.InformationUpperJaw.Teeth) : Teeth.TOOTH_NUMBERS_UPPER.ToArray();
                 foreach (var param in dict)
                 {
@@ -972,7 +972,7 @@ namespace Dental.CAD.Manager
             if (ctx.L.IsNotAntagonist)
             {
                 dict = CreateParameters(false, ctx, ctx.L);
-                IList<int> teethList = Resources.AppModeProperty.Value == Utils.Core.EAppMode.BaltDent ?
+                IList<int> teethList = Resources.AppModeProperty.Value == Utils.Core.EAppMode.BDS ?
                     Teeth.ToothNumbersPerJaw(false, ctx.L.TM.InformationLowerJaw.Teeth) : Teeth.TOOTH_NUMBERS_LOWER.ToArray();
                 foreach (var param in dict)
                 {
@@ -1084,7 +1084,7 @@ namespace Dental.CAD.Manager
 
                 await ComputeMarginAsync(eDentalObject.StlUnionJawCoverCut, o.ResultL, cmL);
 
-                if (Resources.AppModeProperty.Value == Utils.Core.EAppMode.BaltDent)
+                if (Resources.AppModeProperty.Value == Utils.Core.EAppMode.BDS)
                     dfL = GetDentureSystem(ctx, false);
             }
 
@@ -1106,7 +1106,7 @@ namespace Dental.CAD.Manager
 
                 await ComputeMarginAsync(eDentalObject.StlUnionAntagonistCoverCut, o.ResultU, cmU);
 
-                if (Resources.AppModeProperty.Value == Utils.Core.EAppMode.BaltDent)
+                if (Resources.AppModeProperty.Value == Utils.Core.EAppMode.BDS)
                     dfU = GetDentureSystem(ctx, true);
             }
             await DebugPointLineAsync(bmU, "upperDenturBorderCI", true);

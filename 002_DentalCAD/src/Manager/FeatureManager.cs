@@ -78,7 +78,7 @@ namespace Dental.CAD.Manager
                 case ELicense.Trial:
                 case ELicense.TrialBuyNow:
                     return LicenseDemoFeatures(feature, mode);
-                case ELicense.None:
+                case ELicense.Undefined:
                 default:
                     return true;
             }
@@ -125,7 +125,7 @@ namespace Dental.CAD.Manager
                             return false;
                     }
                     break;
-                case EAppMode.None:
+                case EAppMode.NULL:
                 case EAppMode.Model2DEditor:
                 case EAppMode.ImplantPlanningDesign:
                 case EAppMode.JawRotationDesign:
@@ -225,7 +225,7 @@ namespace Dental.CAD.Manager
                     break;
                 // FunctionalMotion is absent from this list because it is already handled in the
                 // restricted group above.
-                case EAppMode.None:
+                case EAppMode.NULL:
                 case EAppMode.Model2DEditor:
                 case EAppMode.ImplantPlanningDesign:
                 case EAppMode.JawRotationDesign:

@@ -194,7 +194,7 @@ namespace Dental.CAD.Models
             // Only these three modes receive the default worktype file copied next to the project.
             // Any failure while locating or copying it is logged, and the project is still
             // returned.
-            if (mode == EAppMode.Standard || mode == EAppMode.Bds || mode == EAppMode.Print)
+            if (mode == EAppMode.Standard || mode == EAppMode.BDS || mode == EAppMode.Print)
             {
                 try
                 {

@@ -27,7 +27,7 @@ namespace Dental.CAD.ViewModels
 		public readonly UIPropertyC<string> ContactPerson = new(UID(), null, AllowSyncAutoCompute: false);
 		public readonly UIPropertyN<Guid> SelectedCountryID;
 		public readonly UIPropertyC<string> ActivationDescription = new(UID(), new UIPropertyCA<string>(null, string.Format(Resources.GetString("Activation_Description"), UserAccount.Instance.User.Value?.EMail.Value)), false);
-		public readonly UIPropertyS<bool> IsEncode = new(UID(), UIAutoCompute.Get(Resources.AppModeProperty, a => a == EAppMode.Encode));
+		public readonly UIPropertyS<bool> IsEncode = new(UID(), UIAutoCompute.Get(Resources.AppModeProperty, a => a == EAppMode.ENC));
 
 		private static readonly AsyncLock Lock = new();
 

@@ -41,7 +41,7 @@ public partial class BalticExportViewModel : ExportViewModelBase
 		IsViewSplit = new Property<bool>();
 		HidArrows = new UIPropertyS<bool>(UID(nameof(HidArrows)));
 		EnhancedMode = new UIPropertyS<bool>(UID(nameof(EnhancedMode)), UIAutoCompute.Get(Dental.Utils.Resources.AppModeProperty, v => v == EAppMode.Enhanced));
-		var regularMode = new Property<bool>(AutoCompute.Get(Dental.Utils.Resources.AppLicenseProperty.Value.ActualLicense, v => v != ELicense.None));
+		var regularMode = new Property<bool>(AutoCompute.Get(Dental.Utils.Resources.AppLicenseProperty.Value.ActualLicense, v => v != ELicense.Undefined));
 
 		Exported = new Property<bool>();
 		// Demo state holds unless all three are true: a history folder exists, the export feature

@@ -218,7 +218,7 @@ public partial class BalticExportViewModel : ExportViewModelBase
 
 		// A BuyPayPerUse license needs the server to charge, so export is refused while offline;
 		// other licenses go on.
-		if (Resources.AppLicenseProperty.Value!.ActualLicense.Value == ELicense.BuyPayPerUse && !InternetAvailability.Instance.IsAvailable.Value)
+		if (Resources.AppLicenseProperty.Value!.ActualLicense.Value == ELicense.PayPerUse && !InternetAvailability.Instance.IsAvailable.Value)
 		{
 			await MessageBox.ShowOkAsync(Resources.GetString("BalticExport_PayPerUse_NoServerConnection_Title"), Resources.GetString("BalticExport_PayPerUse_NoServerConnection_Message"));
 			return false;

@@ -83,7 +83,7 @@ public partial class BalticExportViewModel : ExportViewModelBase
 
     private static bool IsNullObject(eDentalObject o) => o.IsNull();
 
-    private static bool IsBalticModule(XMLModuleConfiguration o) => o.Shortcut == EAppMode.Baltic.ToString();
+    private static bool IsBalticModule(XMLModuleConfiguration o) => o.Shortcut == EAppMode.BDS.ToString();
 
     private static bool IsNotSkipped(Guid g) => g != ToSkip;
 

@@ -44,7 +44,7 @@ namespace Dental.CAD.ViewModels
             // cached by the previous successful run are reused, so no files are copied again.
             // Otherwise a new history scene is built. With launchCAM the app then switches to
             // internal printing or opens an external CAM application.
-            var targetMode = EAppMode.PrintStudio;
+            var targetMode = EAppMode.PRS;
             var targetFolder = DataStorage.GetRawProjectFolder() ?? await DataStorage.GetProjectsFolder();
             if (targetFolder == null)
             {

@@ -39,9 +39,9 @@ public partial class BalticExportViewModel : ExportViewModelBase
     private bool _isVisible = false;
     
     /// <summary>
-    /// This is a compile-time constant that ties this screen to EAppMode.BalticExport.
+    /// This is a compile-time constant that ties this screen to EAppMode.PRS.
     /// </summary>
-    public const EAppMode InternalPrintingMode = EAppMode.BalticExport;
+    public const EAppMode InternalPrintingMode = EAppMode.PRS;
     
     public readonly UIPropertyS<bool> ExportOriginalMeshes = new(false);
     public readonly UIPropertyS<bool> ExportVestibular = new(false);

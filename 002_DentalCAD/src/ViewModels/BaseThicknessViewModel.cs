@@ -84,7 +84,7 @@ namespace Dental.CAD.ViewModels
             AdvancedParameters.UIAdd(_offsetParameter, false, false);
 
             // UI helper‑props ------------------------------------------------------------------------
-            AdvancedBaseCreation = new UIPropertyS<bool>(UID(nameof(AdvancedBaseCreation)), UIAutoCompute.Get(Resources.AppModeProperty, a => a == EAppMode.CustomTray));
+            AdvancedBaseCreation = new UIPropertyS<bool>(UID(nameof(AdvancedBaseCreation)), UIAutoCompute.Get(Resources.AppModeProperty, a => a == EAppMode.CUT));
 
             // Can / Apply logic ----------------------------------------------------------------------
             var _canApply = new Property<bool>(AutoCompute.Get(_usedThickness, tp, AdvancedBaseCreation,

@@ -185,7 +185,7 @@ public class FreeFormingViewModel : FlipJawsVMBase
                 AntagonistLJ,
                 theCore.LowerBaseConfiguration,
                 (appMode, hasUAnt, upperConfig, hasLAnt, lowerConfig)
-                    => appMode != EAppMode.CAD_FullDenture ||
+                    => appMode != EAppMode.BDS ||
                        ((hasUAnt ||
                          upperConfig != EBaseConfiguration.Undefined &&
                          upperConfig != EBaseConfiguration.NoSelection) &&
@@ -200,7 +200,7 @@ public class FreeFormingViewModel : FlipJawsVMBase
         // The recording handles default to 0, which means no copy exists.
         IsGingivaRecordingActive = new(UID(nameof(IsGingivaRecordingActive)), UIAutoCompute.Get(_upperMeshHandleOnRecordStart, _lowerMeshHandleOnRecordStart, (a, b) => a != 0 || b != 0));
 
-        ShowPocketing = new(UID(nameof(ShowPocketing)), UIAutoCompute.Get(Resources.AppModeProperty, IsGingivaRecordingActive, (am, rec) => am == EAppMode.CAD_FullDenture && !rec));
+        ShowPocketing = new(UID(nameof(ShowPocketing)), UIAutoCompute.Get(Resources.AppModeProperty, IsGingivaRecordingActive, (am, rec) => am == EAppMode.BDS && !rec));
         // The premanufactured teeth with milled base combination never counts as pocketed, so
         // editing the gingiva stays allowed for it.
         PocketedUJ = new(UID(nameof(PocketedUJ)), UIAutoCompute.Get(AntagonistUJ, ShowPocketing, theCore.PocketedUpper, theCore.UpperTeethConfiguration, theCore.UpperBaseConfiguration, (a, b, c, d, e) => !a & b & c && !(d == ETeethConfiguration.PremanufacturedTeeth && e == EBaseConfiguration.MilledLoad)));
@@ -226,7 +226,7 @@ public class FreeFormingViewModel : FlipJawsVMBase
 
         // Gingiva templates are only available for full dentures.
         var areGTEnabledInThisBrand = BrandConfig.GetBrandConfigBooleanValue("Feature_GingivaTemplates");
-        CanUseGingivaTemplates = new(UID(nameof(CanUseGingivaTemplates)), UIAutoCompute.Get(Resources.AppModeProperty, a => a == EAppMode.CAD_FullDenture && areGTEnabledInThisBrand));
+        CanUseGingivaTemplates = new(UID(nameof(CanUseGingivaTemplates)), UIAutoCompute.Get(Resources.AppModeProperty, a => a == EAppMode.BDS && areGTEnabledInThisBrand));
         var gingivaCollection = new CollectionWatcher<GingivaTemplate>(GingivaTemplates);
         // Apply is enabled only when there is a template and every jaw in the chosen scope can be
         // edited. Both scope needs both jaws to be editable.
@@ -277,7 +277,7 @@ public class FreeFormingViewModel : FlipJawsVMBase
 
         switch (Resources.AppModeProperty.Value)
         {
-            case EAppMode.CAD_FullDenture:
+            case EAppMode.BDS:
                 AdditionalToolsExpand = new(this);
                 Expands.Add(AdditionalToolsExpand);
                 VisibleExpands.UIAdd(AdditionalToolsExpand);
@@ -402,7 +402,7 @@ public class FreeFormingViewModel : FlipJawsVMBase
             await PrintingWTDLPL.Instance.LoadOnceAsync();
         }
 
-        if (Resources.AppModeProperty.Value == EAppMode.CAD_FullDenture)
+        if (Resources.AppModeProperty.Value == EAppMode.BDS)
         {
             if (show)
             {
@@ -566,7 +566,7 @@ public class FreeFormingViewModel : FlipJawsVMBase
             BalticCore.Instance.PocketedUpper.Set(true);
         }
 
-        if (Resources.AppModeProperty.Value == EAppMode.CAD_FullDenture && show)
+        if (Resources.AppModeProperty.Value == EAppMode.BDS && show)
         {
             var dataManager = DataManager.Instance;
             string gingivaMaterialU = dataManager.GetData(EDataManagerDataType.MaterialProstheticGingiva_UpperJaw);
@@ -1001,7 +1001,7 @@ public class FreeFormingViewModel : FlipJawsVMBase
             // when the base configuration is NoSelection.
             if (!(
                 !AntagonistUJ.Value &&
-                Resources.AppModeProperty.Value == EAppMode.CAD_FullDenture &&
+                Resources.AppModeProperty.Value == EAppMode.BDS &&
                 core.UpperBaseConfiguration.Value != EBaseConfiguration.Undefined) ||
                 core.UpperBaseConfiguration.Value == EBaseConfiguration.NoSelection)
             {
@@ -1021,7 +1021,7 @@ public class FreeFormingViewModel : FlipJawsVMBase
 
             if (!(
                 !AntagonistLJ.Value &&
-                Resources.AppModeProperty.Value == EAppMode.CAD_FullDenture &&
+                Resources.AppModeProperty.Value == EAppMode.BDS &&
                 core.LowerBaseConfiguration.Value != EBaseConfiguration.Undefined) ||
                 core.LowerBaseConfiguration.Value == EBaseConfiguration.NoSelection)
             {
@@ -1138,7 +1138,7 @@ public class FreeFormingViewModel : FlipJawsVMBase
         var ujs = ConvertInputSlot(1, single: ETernary.Yes);
         var ulp = ConvertInputSlot(4, single: ETernary.Yes);
         var uup = ConvertInputSlot(5, single: ETernary.Yes);
-        bool isFullDentureMode = Resources.AppModeProperty.Value == EAppMode.CAD_FullDenture;
+        bool isFullDentureMode = Resources.AppModeProperty.Value == EAppMode.BDS;
 
         if (ShowUJ)
         {

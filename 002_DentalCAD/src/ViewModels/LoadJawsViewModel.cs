@@ -221,7 +221,7 @@ namespace Dental.CAD.ViewModels
             AllMeshes = new Property<bool>(AutoCompute.Get(AllInOne, UpperJaw, LowerJaw, Vestibular, ShortenedMode,
                 (allInOne, upperJaw, lowerJaw, vestibular, shortenedMode) => !(!allInOne && (!upperJaw || !lowerJaw || !vestibular || shortenedMode)) || (upperJaw || lowerJaw) && shortenedMode));
 
-            IsEncode = new Property<bool>(AutoCompute.Get(Resources.AppModeProperty, a => a == EAppMode.Encode));
+            IsEncode = new Property<bool>(AutoCompute.Get(Resources.AppModeProperty, a => a == EAppMode.ENC));
 
             // A jaw slot counts as available if it is already loaded. Outside encode mode it also
             // counts if no tooth is defined on that jaw.
@@ -660,7 +660,7 @@ namespace Dental.CAD.ViewModels
         /// </summary>
         private async Task OptionallyLoadProjectInfo(LTSFile loadedGeometry, string scanName)
         {
-            if (Resources.AppModeProperty.Value == EAppMode.Encode)
+            if (Resources.AppModeProperty.Value == EAppMode.ENC)
             {
                 var currentFolder = await DataStorage.TryGetParentAsync(loadedGeometry);
                 var projectFolder = App.Current.ProjectFile.Value?.LazyFolder.Value;
@@ -745,7 +745,7 @@ namespace Dental.CAD.ViewModels
 
             // In encode mode, loading neither jaw fails. Otherwise a jaw is required only when a
             // tooth is defined on that jaw.
-            if (Resources.AppModeProperty.Value == EAppMode.Encode && !upperJawOk && !lowerJawOk) return false;
+            if (Resources.AppModeProperty.Value == EAppMode.ENC && !upperJawOk && !lowerJawOk) return false;
 
             return (SettingsManager.Instance.IsUpperJawToothDefined ? upperJawOk : true)
                 && (SettingsManager.Instance.IsLowerJawToothDefined ? lowerJawOk : true);

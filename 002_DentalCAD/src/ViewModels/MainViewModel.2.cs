@@ -463,7 +463,7 @@ public partial class MainViewModel : PaneViewModelBase
                                                                                                     expandTabFocused,
                                                                                                     (hasItems, expertMode, appMode, expandFocused) => hasItems
                                                                                                         && (expertMode
-                                                                                                            || appMode is not (EAppMode.Viewer
+                                                                                                            || appMode is not (EAppMode.CAD
                                                                                                                                or EAppMode.ReadOnly
                                                                                                                                or EAppMode.Export
                                                                                                                                or EAppMode.Print

@@ -50,7 +50,7 @@ public class MeshEditorImportViewModel : LoadMeshViewModel
             DragNDropText.Set(Utils.Resources.GetString("PrintStudio_DND_Message"), false,true);
             DragNDropImageURI.Set("ms-appx:///Theme/Default/Images/Icons/DragDrop.png", false,true);
             
-            AffineAppMode = InAppModeOrDefault(EAppMode.Mesheditor_Import);
+            AffineAppMode = InAppModeOrDefault(EAppMode.EDT);
 
             var formats = GeometryManager.EnumSupportedExtensions().ToArray();
             

@@ -51,7 +51,7 @@ public sealed class MeshEditorRegistrationViewModel : RegistrationViewModelBase
     /// <inheritdoc />
     public MeshEditorRegistrationViewModel(CtorArgs args) : base(args)
     {
-        AffineAppMode = InAppModeOrDefault(EAppMode.Mesheditor_Registration);
+        AffineAppMode = InAppModeOrDefault(EAppMode.EDT);
         
         BypassClickCheck = true;
 

@@ -340,7 +340,7 @@ namespace Dental.CAD.ViewModels
                 // When the chosen entry's display name equals its short name it is a main module
                 // and no plugin mode is set; otherwise the short name selects the plugin mode.
                 AppResources.PluginModeProperty.Set(string.Equals(selected.ModuleDisplayName, selected.ShortName, StringComparison.OrdinalIgnoreCase)
-                    ? EAppMode.Nothing
+                    ? EAppMode.NULL
                     : App.TranslateAppMode(selected.ShortName)
                 );
                 
@@ -371,7 +371,7 @@ namespace Dental.CAD.ViewModels
                 {
                     var license = AppResources.AppLicense;
 
-                    if (mode == EAppMode.Encode)
+                    if (mode == EAppMode.ENC)
                     {
                         if (license == ELicense.Free)
                         {
@@ -436,7 +436,7 @@ namespace Dental.CAD.ViewModels
 
         public static async Task TypicalInitAsync()
         {
-            if (AppResources.AppModeProperty.Value == EAppMode.Encode)
+            if (AppResources.AppModeProperty.Value == EAppMode.ENC)
             {
                 await SettingsStoreCAD.SetupEncodeExportTargetAsync();
             }

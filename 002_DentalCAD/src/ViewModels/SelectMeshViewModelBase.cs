@@ -67,7 +67,7 @@ public class SelectMeshViewModelBase : StaticallyActivatedToolViewModelBase<eDen
 		// untouched.
 		SaveOnExit = Dental.Utils.Resources.AppModeProperty.Value switch {
 			Dental.Utils.Core.EAppMode.PrintStudioStandAlone => true,
-			Dental.Utils.Core.EAppMode.PrintStudio => true,
+			Dental.Utils.Core.EAppMode.PRS => true,
 			Dental.Utils.Core.EAppMode.PartialFramework => true,
 			_ => false
 		};

@@ -36,7 +36,7 @@ namespace Dental.CAD.ViewModels
             _licenseChanged = new Property<ELicense>(AutoCompute.Get<ELicense, Dental.Utils.DataServices.License>(Resources.AppLicenseProperty, l =>
             {
                 UpdateLicenseInfo(l);
-                return ELicense.None;
+                return ELicense.Undefined;
             }));
 
             UpdateLicenseInfo(Resources.AppLicenseProperty.Value);
@@ -243,7 +243,7 @@ namespace Dental.CAD.ViewModels
         private ELicense ComputeLicense(Dental.Utils.DataServices.License l)
         {
             UpdateLicenseInfo(l);
-            return ELicense.None;
+            return ELicense.Undefined;
         }
 
         /// <summary>
@@ -279,7 +279,7 @@ namespace Dental.CAD.ViewModels
         {
             // An invalid license, or no license in Starter mode, shows empty module and license
             // text.
-            if (l.ActualLicense.Value == ELicense.Invalid || (l.ActualLicense.Value == ELicense.None && Resources.AppModeProperty.Value == Utils.Core.EAppMode.Starter))
+            if (l.ActualLicense.Value == ELicense.Undefined || (l.ActualLicense.Value == ELicense.Undefined && Resources.AppModeProperty.Value == Utils.Core.EAppMode.Starter))
             {
                 AppModule.Set(string.Empty);
                 AppLicense.Set(string.Empty);

@@ -46,7 +46,7 @@ public abstract class StaticallyActivatedToolViewModelBase<TActivation> : ToolVi
                     throw new MethodAccessException("Static Activation cannot be nested. Please, reconsider the app logic.");
 
                 StaticActivation = true;
-                t.AddLicenseValidation(Caller?.AffineAppMode ?? EAppMode.Undefined);
+                t.AddLicenseValidation(Caller?.AffineAppMode ?? EAppMode.NULL);
             }
             
             App.Current.MainViewModel.EnterStaticActivation();

@@ -102,7 +102,7 @@ namespace Dental.CAD.ViewModels
             // Expert interaction is skipped only when LoadMode is set and the app is in library
             // editor preparation mode.
             var expert = new Property<bool>(AutoCompute.Get<bool, bool, EAppMode>(LibraryEditorCore.Instance.LoadMode, Resources.AppModeProperty,
-                (a, am) => a && am == EAppMode.LibraryEditor_Preparation));
+                (a, am) => a && am == EAppMode.LibraryEditor));
             var expertSetter = new PropertyOneWaySetter<bool>(expert, SkipExpertInteraction);
 
             HolesDetected = new UIPropertyS<bool>(UID(nameof(HolesDetected)), UITypeSafeChain.Get<bool>(c => ((Teeth)EditableTeeth.ChainValue(c))?.AnyToothWithHoles.ChainValue(c) == true));

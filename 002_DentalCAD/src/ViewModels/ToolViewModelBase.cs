@@ -211,7 +211,7 @@ namespace Dental.CAD.ViewModels
 
             #region License Management
 
-            if (AffineAppMode != EAppMode.Undefined)
+            if (AffineAppMode != EAppMode.NULL)
             {
                 if (show)
                 {
@@ -383,7 +383,7 @@ namespace Dental.CAD.ViewModels
             /// <summary>
             /// Shared marker instance; IsDefault can be set only through this private path.
             /// </summary>
-            public static CtorArgs Default = new(ETools.Undefined, null, true);
+            public static CtorArgs Default = new(ETools.Null, null, true);
             public readonly ETools ID;
             public readonly XMLTool Tool;
 
@@ -545,7 +545,7 @@ namespace Dental.CAD.ViewModels
 
             // A tool with an Undefined id is not registered, so default instances do not replace
             // real ones.
-            if (id != ETools.Undefined) Instances.AddOrReplace(GetType(), this);
+            if (id != ETools.Null) Instances.AddOrReplace(GetType(), this);
 
             ID = id;
 
@@ -763,7 +763,7 @@ namespace Dental.CAD.ViewModels
 
         public virtual void AfterInitialization()
         {
-            if (AffineAppMode == EAppMode.Undefined)
+            if (AffineAppMode == EAppMode.NULL)
             {
                 AffineAppMode = Resources.AppModeProperty.Value;
             }
@@ -1833,7 +1833,7 @@ namespace Dental.CAD.ViewModels
         {
             get;
             protected set;
-        } = EAppMode.Undefined;
+        } = EAppMode.NULL;
 
         public static EAppMode InAppModeOrDefault(EAppMode app, EAppMode def) => Resources.AppModeProperty.Value == app ? app : def;
 
@@ -1850,7 +1850,7 @@ namespace Dental.CAD.ViewModels
         {
             if (HasLicenseOf(mode)) return;
 
-            var old = EAppMode.Undefined;
+            var old = EAppMode.NULL;
 
             // The update callback runs only when the mode is already present, so old stays
             // Undefined exactly when this call added the key; the grant modifier is then
@@ -1865,7 +1865,7 @@ namespace Dental.CAD.ViewModels
             // the description is rebuilt each time.
             LicenseProblem.Set(true, true);
 
-            if (old != EAppMode.Undefined) return;
+            if (old != EAppMode.NULL) return;
 
             StateMachine.Instance.AddGrantOnModification(GetModifier(mode));
         }

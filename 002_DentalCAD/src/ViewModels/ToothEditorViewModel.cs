@@ -98,8 +98,8 @@ public class ToothEditorViewModel : EditableToothToolViewModelBase, IFlipControl
         RotateOzMinusCmd = new AsyncRelayCommand(RCCA(nameof(RotateOzMinusCmd)), null, () => RotateImplAsync(3, -1));
         RotateOzPlusCmd = new AsyncRelayCommand(RCCA(nameof(RotateOzPlusCmd)), null, () => RotateImplAsync(3, +1));
 
-        CanRotate = new(UID(nameof(CanRotate)), UIAutoCompute.Get<bool, EAppMode>(Resources.AppModeProperty, static k => k == EAppMode.ToothEdit));
-        var useGingivaComputing = new Property<bool>(AutoCompute.Get<bool, EAppMode>(Resources.AppModeProperty, static am => am == EAppMode.ToothEdit));
+        CanRotate = new(UID(nameof(CanRotate)), UIAutoCompute.Get<bool, EAppMode>(Resources.AppModeProperty, static k => k == EAppMode.ToothEditor));
+        var useGingivaComputing = new Property<bool>(AutoCompute.Get<bool, EAppMode>(Resources.AppModeProperty, static am => am == EAppMode.ToothEditor));
         RecomputeGingivaCmd = new AsyncRelayCommand(RCCA(nameof(RecomputeGingivaCmd)), new AsyncRelayCommand.CA(true, useGingivaComputing), RecomputeGingivaImplAsync);
 
         MirrorCmd = new AsyncRelayCommand(RCCA(nameof(MirrorCmd)), null, MirrorImplAsync);
@@ -230,7 +230,7 @@ public class ToothEditorViewModel : EditableToothToolViewModelBase, IFlipControl
         var defaultTool = D3DApp.TranslationRotation;
         // In these app modes the fallback tool is read-only rather than translation and rotation.
         if (Resources.AppModeProperty.Value is
-            EAppMode.ToothEdit or
+            EAppMode.ToothEditor or
             EAppMode.PreGingivaLineEdit or
             EAppMode.PreAll)
         {

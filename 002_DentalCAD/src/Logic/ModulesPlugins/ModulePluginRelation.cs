@@ -10,7 +10,7 @@ public static class ModulePluginRelation
 {
     public static readonly Dictionary<EAppMode, EAppMode> Relation = new()
     {
-        {EAppMode.PrintStudio, EAppMode.CAD},
+        {EAppMode.PRS, EAppMode.CAD},
         {EAppMode.Model, EAppMode.CAD},
     };
 }

@@ -56,7 +56,7 @@ namespace Dental.CAD.Logic.PrSt
         /// Reads the global AppModeProperty on every call rather than caching it, so the result
         /// follows mode changes.
         /// </summary>
-        public static bool Trix4AllMode() => AppModeProperty.Value == EAppMode.Trix4All;
+        public static bool Trix4AllMode() => AppModeProperty.Value == EAppMode.T4A;
 
         /// <summary>
         /// A fraction slightly below 1, so a load measured against a capacity can reach full

@@ -126,7 +126,7 @@ namespace Dental.CAD.Logic.PrSt
         /// <param name="m"></param>
         public static EAppMode Transform(EAppMode m) => m == EAppMode.DESIGN
                                                         || m == EAppMode.DESIGN_URM ||
-                                                        m == EAppMode.UNKNOWN
+                                                        m == EAppMode.NULL
                                                             ? EAppMode.DIGITAL_DENTURE
                                                             : m;
 

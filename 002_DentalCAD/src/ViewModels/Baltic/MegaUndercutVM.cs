@@ -187,7 +187,7 @@ namespace Dental.CAD.ViewModels.Baltic
 					if (result)
 					{
 						_usedDigitalSpacerParam = digitalSpacerParam;
-						if (Resources.AppModeProperty.Value == EAppMode.Baltic)
+						if (Resources.AppModeProperty.Value == EAppMode.BDS)
 						{
 							if (IsUpper)
 							{

@@ -222,7 +222,7 @@ public abstract class HistorySelectionViewModelBase : PaneViewModelBase, IReturn
 		SceneInformation newScene = await CreateNewSceneAsync();
 		// A demo license fills the new scene with an empty demo project before the null check
 		// below, so this call receives the scene even when creation returned null.
-		if (Resources.AppLicenseProperty.Value.ActualLicense.Value == ELicense.DemoBase)
+		if (Resources.AppLicenseProperty.Value.ActualLicense.Value == ELicense.Demo)
 		{
 			await DemoSelectionViewModel.SetupDemoSceneAsync(newScene, newScene.Name.Value, new DemoSelectionViewModel.EmptyDemoProject());
 		}

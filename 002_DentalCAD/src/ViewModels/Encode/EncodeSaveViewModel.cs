@@ -113,12 +113,12 @@ namespace Dental.CAD.ViewModels.Encode
             ExportCADButtonHelper = new();
             ExportRawButtonHelper = new();
 
-            var _currentLicense = LicenseDataService.Instance.GetModuleLicenseMapNoWait(nameof(EAppMode.ENCODE)).Value.ActualLicense;
+            var _currentLicense = LicenseDataService.Instance.GetModuleLicenseMapNoWait(nameof(EAppMode.ENC)).Value.ActualLicense;
 
             // True when the module licence is None or Trial. It drives the licence error message
             // and the view condition below.
             Property<bool> modeLicensed = new(
-                AutoCompute.Get(_currentLicense, l => l == ELicense.None || l == ELicense.Trial));
+                AutoCompute.Get(_currentLicense, l => l == ELicense.Undefined || l == ELicense.Trial));
             UIPropertyC<string> exportError = new(UID(nameof(ExportError)), UIAutoCompute.Get(modeLicensed,
                                                                           UserAccount.Instance.IsLoggedIn,
                                                                           Manager.FeatureManager.ExportFeature,

@@ -135,7 +135,7 @@ namespace Dental.CAD.ViewModels.Expands
             ResponseAsync = responseAsync ?? (() => Task.CompletedTask);
             HackAsync = hackAsync ?? (() => Task.CompletedTask);
             IsDynamicOcclusionEnabled = new UIPropertyS<bool>(UID(nameof(IsDynamicOcclusionEnabled)), UIAutoCompute.Get<bool, ELicense>(Dental.Utils.DataServices.LicenseDataService.Instance.GetModuleLicenseMapNoWait(nameof(Dental.Utils.Core.EAppMode.DentalCoreProcessor)).Value.ActualLicense,
-               s => s != ELicense.None,
+               s => s != ELicense.Undefined,
                (enforce, code, self) =>
                {
                    // When the license drops to None, dynamic occlusion is switched off in the
@@ -216,7 +216,7 @@ namespace Dental.CAD.ViewModels.Expands
 
                     // Without a license, the articulator is reset to its default configuration
                     // every time the step gains focus.
-                    if (self.Value && lr.ActualLicense.Value == ELicense.None && SelectedArticulator.Value is not null)
+                    if (self.Value && lr.ActualLicense.Value == ELicense.Undefined && SelectedArticulator.Value is not null)
                     {
                         var a = SelectedArticulator.Value;
                         //when no valid license is present always use the standard articulator configuration

@@ -97,7 +97,7 @@ namespace Dental.CAD.ViewModels.PrSt
 			ShowEditSettings = new(UID(nameof(ShowEditSettings)), UIAutoCompute.Get<bool, bool, bool>(PressProgramSelected, IsTrix4All, (a, b) => a && !b));
 			// Print settings are always shown in PrintStudio mode; in the other modes they appear
 			// only once a press program is chosen.
-			ShowPrintSettings = new(UID(nameof(ShowPrintSettings)), UIAutoCompute.Get<bool, EAppMode, bool>(appMode, PressProgramSelected, (a, b) => a == EAppMode.PrintStudio | b));
+			ShowPrintSettings = new(UID(nameof(ShowPrintSettings)), UIAutoCompute.Get<bool, EAppMode, bool>(appMode, PressProgramSelected, (a, b) => a == EAppMode.PRS | b));
 			ShowTransferPressLabel = new(UID(nameof(ShowTransferPressLabel)), UIAutoCompute.Get<bool, bool, bool>(ShowPrintSettings, IsTrix4All, (a, b) => a && !b));
 			ShowExportUsbLabel = new(UID(nameof(ShowExportUsbLabel)), UIAutoCompute.Get<bool, bool, bool>(ShowPrintSettings, IsTrix4All, (a, b) => a & b));
 
@@ -142,10 +142,10 @@ namespace Dental.CAD.ViewModels.PrSt
 
 			ShowCircleSettings = new(UID(nameof(ShowCircleSettings)), UIAutoCompute.Get<bool, EAppMode>(appMode, static a => a switch
 			{
-				EAppMode.PressExport or EAppMode.Dentalmodell or EAppMode.PrintStudio => BrandConfig.GetBrandConfigBooleanValue("PrintCloudService"),
+				EAppMode.PressExport or EAppMode.Dentalmodell or EAppMode.PRS => BrandConfig.GetBrandConfigBooleanValue("PrintCloudService"),
 				_ => false
 			}));
-			ShowAdditionalImage = new(UID(nameof(ShowAdditionalImage)), UIAutoCompute.Get<bool, EAppMode>(appMode, a => a == EAppMode.PrintStudio));
+			ShowAdditionalImage = new(UID(nameof(ShowAdditionalImage)), UIAutoCompute.Get<bool, EAppMode>(appMode, a => a == EAppMode.PRS));
 			// The cloud login shows when the core is rectangular or a press program is chosen, and
 			// only when the brand enables the cloud service.
 			ShowCircleLogin = new(UID(nameof(ShowCircleLogin)), UIAutoCompute.Get<bool, bool, bool, bool>(core.Rectangular, PressProgramSelected, ShowCircleSettings, (a, b, c) => (a | b) & c));

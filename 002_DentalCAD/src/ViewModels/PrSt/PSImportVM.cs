@@ -574,7 +574,7 @@ namespace Dental.CAD.ViewModels.PrSt
             var core = PrintStudioCore.Instance;
             if (show)
             {
-                if (Resources.AppModeProperty.Value == EAppMode.PrintStudio)
+                if (Resources.AppModeProperty.Value == EAppMode.PRS)
                 {
                     // Renewable resources are released only in PrintStudio app mode.
                     await core.ReleaseRenewableResourcesAsync();
@@ -1094,7 +1094,7 @@ namespace Dental.CAD.ViewModels.PrSt
 
         protected override string GetImportSuggestionLabelTextKey()
         {
-            return Resources.AppModeProperty.Value == EAppMode.PrintStudio || Resources.AppModeProperty.Value == EAppMode.Trix4All ? "PrintStudio_Label_ImportSuggestion" : "PrintStudio_Label_ImportDisabled";
+            return Resources.AppModeProperty.Value == EAppMode.PRS || Resources.AppModeProperty.Value == EAppMode.T4A ? "PrintStudio_Label_ImportSuggestion" : "PrintStudio_Label_ImportDisabled";
         }
 
         protected override string GetImportSuggestionButtonCaptionKey()
