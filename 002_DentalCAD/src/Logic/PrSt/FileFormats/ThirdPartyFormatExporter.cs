@@ -100,10 +100,9 @@ public abstract class ThirdPartyFormatExporter : IPrintStudioExporter
     private async Task ExportConfigurationfileAsync(ZipArchive zip)
     {
         ZipArchiveEntry entry = zip.CreateEntry("config.txt");
-        // BinaryWriter.Write(string) prefixes the text with its length as a 7-bit encoded integer,
-        // so config.txt is not plain text at its start.
-        await using BinaryWriter writer = new BinaryWriter(entry.Open());
-        writer.Write(await DataStorage.ReadTextFileAsync(ConfigFile));
+        // Written as plain text: the converter reads config.txt line by line as "key:value".
+        await using StreamWriter writer = new StreamWriter(entry.Open());
+        await writer.WriteAsync(await DataStorage.ReadTextFileAsync(ConfigFile));
     }
 
     private static void ExportWorkTypeParameters(ZipArchive zip)
