@@ -96,7 +96,7 @@ public class RayshapeExporter : IPrintStudioExporter
         {
             await projectInfoWriter.WriteAsync("[basic]\n");
             await projectInfoWriter.WriteAsync($"name={projectName}\n");
-            await projectInfoWriter.WriteAsync($"material={PrintStudioCore.Instance.PrintingMaterialShortName}\n");
+            await projectInfoWriter.WriteAsync($"material={PrintStudioCore.Instance.PrintingMaterialShortName.Value}\n");
         
             await projectInfoWriter.WriteAsync($"consumption=0\n");
         
