@@ -413,7 +413,7 @@ namespace Dental.CAD.ViewModels
             // bottom view is used.
             App.Current.D3DMain.SetViewProjection(IsUpperJaw ? D3DApp.EViewProjection.Top : D3DApp.EViewProjection.Bottom);
 
-            var planesSlot = ConvertInputSlot(1, ETernary.True);
+            var planesSlot = ConvertInputSlot(1, ETernary.Yes);
 
             foreach (eDentalObject o in planesSlot)
             {

@@ -83,7 +83,7 @@ public class MeshEditorExportViewModel : LoadSaveViewModel
         if (show)
         {
             var decimationName = Resources.GetString("MeshDecimate_TargetVertexCount");
-            var entries = ConvertInputSlotH(0, ETernary.eTrue).Select(s => new FileListElement(s)).ToList();
+            var entries = ConvertInputSlotH(0, ETernary.Yes).Select(s => new FileListElement(s)).ToList();
 
             var add = new List<ExportFileListElement>();
             foreach (var item in entries)

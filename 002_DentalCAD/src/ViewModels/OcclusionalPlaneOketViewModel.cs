@@ -64,11 +64,11 @@ namespace Dental.CAD.ViewModels
 
             // Slot 1 objects are destroyed on every uninitialize regardless of
             // cleanupVisualization, so they never outlive this step.
-            foreach (eDentalObject o in ConvertInputSlot(1, ETernary.True))
+            foreach (eDentalObject o in ConvertInputSlot(1, ETernary.Yes))
                 await App.Current.D3DMain.SafeDestroyObjectAsync(o, true);
         }
         protected override IEnumerable<eDentalObject> GetMeshes() =>
-            ConvertInputSlot(0, ETernary.True);
+            ConvertInputSlot(0, ETernary.Yes);
 
         protected override async Task<bool> ValidateAsync()
         {

@@ -46,7 +46,7 @@ namespace Dental.CAD.ViewModels
 
             // Grab-release handlers are added on show and removed on hide, so a point drag adds
             // exactly one history entry and none after the step is hidden.
-            foreach (eDentalObject obj in ConvertInputSlot(2, ETernary.True))
+            foreach (eDentalObject obj in ConvertInputSlot(2, ETernary.Yes))
             {
                 // Objects without a sphere renderer are skipped and get no handler.
                 if (App.Current.D3DMain.GetRenderer<SphereRenderer>(obj) is not { } r)

@@ -99,7 +99,7 @@ namespace Dental.CAD.ViewModels
               if (e)
                   return;
 
-              foreach (var obj in ConvertInputSlot(1, ETernary.eTrue))
+              foreach (var obj in ConvertInputSlot(1, ETernary.Yes))
                   await (App.Current.D3DMain.GetRenderer<RendererBase>(obj)?.RefreshToStyle(null)).AwaitIfNonNull();
             }));
             // Apply is enabled only when the base allows it and the sources are not hidden, e.g.
@@ -137,11 +137,11 @@ namespace Dental.CAD.ViewModels
             // checks see the current inputs.
             ClearHashCodes();
 
-            foreach (var obj in ConvertInputSlot(1, ETernary.eTrue))
+            foreach (var obj in ConvertInputSlot(1, ETernary.Yes))
                 AddHashCode(StateMachine.Instance.GetHashCodeProperty(obj));
-            foreach (var obj in ConvertInputSlot(2, ETernary.eTrue))
+            foreach (var obj in ConvertInputSlot(2, ETernary.Yes))
                 AddHashCode(StateMachine.Instance.GetHashCodeProperty(obj));
-            foreach (var obj in ConvertInputSlot(3, ETernary.eTrue))
+            foreach (var obj in ConvertInputSlot(3, ETernary.Yes))
                 AddHashCode(StateMachine.Instance.GetHashCodeProperty(obj));
         }
 
@@ -172,7 +172,7 @@ namespace Dental.CAD.ViewModels
         protected override async Task<bool> ProcessAsync()
         {
             var dst = GetInputSlotItem(0);
-            var srcs = ConvertInputSlot(1, ETernary.eTrue);
+            var srcs = ConvertInputSlot(1, ETernary.Yes);
 
             var task = Tools.Tools.Relief(dst, srcs, GetParameterValues());
             var result = await task.WaitUntilFinishedAndGetResult();

@@ -867,7 +867,7 @@ namespace Dental.CAD.ViewModels
             dentalObjectsToRender.Clear();
             for (int i = 0, n = _defaults.Length; i < n; i++)
             {
-                dentalObjectsToRender.UnionWith(ConvertInputSlot(i, ETernary.False));
+                dentalObjectsToRender.UnionWith(ConvertInputSlot(i, ETernary.No));
             }
             dentalObjectsToRender.UnionWith(_outputs);
         }
@@ -1488,23 +1488,23 @@ namespace Dental.CAD.ViewModels
             }
         }
 
-        public IEnumerable<eDentalObject> ConvertInputSlot(int i, ETernary fail = ETernary.Undefined, bool outputs = false)
+        public IEnumerable<eDentalObject> ConvertInputSlot(int i, ETernary fail = ETernary.Maybe, bool outputs = false)
         {
             // fail selects the answer for a missing or unmatched slot: False gives empty, True
             // gives a lone Undefined, Undefined throws.
             if (_defaults == null)
                 return fail switch
                 {
-                    ETernary.False => Array.Empty<eDentalObject>(),
-                    ETernary.True => new eDentalObject[] { Undefined },
+                    ETernary.No => Array.Empty<eDentalObject>(),
+                    ETernary.Yes => new eDentalObject[] { Undefined },
                     _ => throw new ArgumentNullException(nameof(_defaults))
                 };
 
             if (_defaults.Length <= i)
                 return fail switch
                 {
-                    ETernary.False => Array.Empty<eDentalObject>(),
-                    ETernary.True => new eDentalObject[] { Undefined },
+                    ETernary.No => Array.Empty<eDentalObject>(),
+                    ETernary.Yes => new eDentalObject[] { Undefined },
                     _ => throw new ArgumentOutOfRangeException(nameof(i))
                 };
 
@@ -1520,8 +1520,8 @@ namespace Dental.CAD.ViewModels
             {
                 return fail switch
                 {
-                    ETernary.False => _defaults[i].DefaultItems,
-                    ETernary.True => (ds.Any() ? ds : new eDentalObject[] { Undefined }),
+                    ETernary.No => _defaults[i].DefaultItems,
+                    ETernary.Yes => (ds.Any() ? ds : new eDentalObject[] { Undefined }),
                     _ =>
                         ds.Any() ? ds : throw new ArgumentException(nameof(i))
                 };
@@ -1529,13 +1529,13 @@ namespace Dental.CAD.ViewModels
 
             return fail switch
             {
-                ETernary.False => Array.Empty<eDentalObject>(),
-                ETernary.True => new eDentalObject[] { Undefined },
+                ETernary.No => Array.Empty<eDentalObject>(),
+                ETernary.Yes => new eDentalObject[] { Undefined },
                 _ => throw new ArgumentException(nameof(i))
             };
         }
 
-        public IEnumerable<RendererBase> ConvertInputSlotR(int i, ETernary fail = ETernary.Undefined, bool outputs = false)
+        public IEnumerable<RendererBase> ConvertInputSlotR(int i, ETernary fail = ETernary.Maybe, bool outputs = false)
         {
             var os = ConvertInputSlot(i, fail, outputs).ToArray();
 
@@ -1545,21 +1545,21 @@ namespace Dental.CAD.ViewModels
             return target.DList.ToArray().Where(pair => os.Contains(pair.Key)).Select(pair => pair.Value).Except([null]);
         }
 
-        public IEnumerable<eDentalObject> ConvertInputSlotWithNull(int i, ETernary fail = ETernary.Undefined, bool outputs = false)
+        public IEnumerable<eDentalObject> ConvertInputSlotWithNull(int i, ETernary fail = ETernary.Maybe, bool outputs = false)
         {
             if (_defaults == null)
                 return fail switch
                 {
-                    ETernary.False => Array.Empty<eDentalObject>(),
-                    ETernary.True => new eDentalObject[] { Undefined },
+                    ETernary.No => Array.Empty<eDentalObject>(),
+                    ETernary.Yes => new eDentalObject[] { Undefined },
                     _ => throw new ArgumentNullException(nameof(_defaults))
                 };
 
             if (_defaults.Length <= i)
                 return fail switch
                 {
-                    ETernary.False => Array.Empty<eDentalObject>(),
-                    ETernary.True => new eDentalObject[] { Undefined },
+                    ETernary.No => Array.Empty<eDentalObject>(),
+                    ETernary.Yes => new eDentalObject[] { Undefined },
                     _ => throw new ArgumentOutOfRangeException(nameof(i))
                 };
 
@@ -1573,8 +1573,8 @@ namespace Dental.CAD.ViewModels
             {
                 return fail switch
                 {
-                    ETernary.False => _defaults[i].DefaultItems,
-                    ETernary.True => (ds.Any() ? ds : new eDentalObject[] { Undefined }),
+                    ETernary.No => _defaults[i].DefaultItems,
+                    ETernary.Yes => (ds.Any() ? ds : new eDentalObject[] { Undefined }),
                     _ =>
                         ds.Any() ? ds : throw new ArgumentException(nameof(i))
                 };
@@ -1582,13 +1582,13 @@ namespace Dental.CAD.ViewModels
 
             return fail switch
             {
-                ETernary.False => Array.Empty<eDentalObject>(),
-                ETernary.True => new eDentalObject[] { Undefined },
+                ETernary.No => Array.Empty<eDentalObject>(),
+                ETernary.Yes => new eDentalObject[] { Undefined },
                 _ => throw new ArgumentException(nameof(i))
             };
         }
 
-        protected IEnumerable<HandleEx> ConvertInputSlotH(int i, ETernary fail = ETernary.Undefined, bool outputs = false)
+        protected IEnumerable<HandleEx> ConvertInputSlotH(int i, ETernary fail = ETernary.Maybe, bool outputs = false)
             => ConvertInputSlot(i, fail, outputs).Select(o => StateMachine.Instance.GetHandleExOf(o));
 
         public eDentalObject[] GetAllInputSlotItems()
@@ -1763,7 +1763,7 @@ namespace Dental.CAD.ViewModels
         {
             var reference = GetReference().GetValueOrDefault();
 
-            foreach (var h in ConvertInputSlotH(slot, ETernary.False))
+            foreach (var h in ConvertInputSlotH(slot, ETernary.No))
             {
                 await RefreshStyleOfAsync(h, reference, slot);
             }

@@ -10,5 +10,5 @@ public class TransformDentalObjectsToReferenceWorldViewModel : GenericToolViewMo
     /// Input slot 1 defaults to Undefined when not set; the result reports whether the transform
     /// finished successfully.
     /// </summary>
-    protected override async Task<bool> ExecuteCoreAsync() => await Tools.Tools.TransformAsSource(GetInputSlotItem(0), ConvertInputSlot(1, ETernary.Undefined), false).WaitUntilFinishedAndReportStatus();
+    protected override async Task<bool> ExecuteCoreAsync() => await Tools.Tools.TransformAsSource(GetInputSlotItem(0), ConvertInputSlot(1, ETernary.Maybe), false).WaitUntilFinishedAndReportStatus();
 }

@@ -767,7 +767,7 @@ namespace Dental.CAD.ViewModels
                     CorelessMeshRenderer r = new CorelessMeshRenderer(target);
                     target.VList.Add(r);
                     r.CurrentToolObject = eToolObject.TOOLTOin_TeethConfiguration_Iso_Auto;
-                    r.OverrideIsUpper = Dental.Utils.Core.ETernary.F;
+                    r.OverrideIsUpper = Dental.Utils.Core.ETernary.No;
                     await r.RefreshToStyle(new Style());
                     this._lowerTeeth = r;
                 }
@@ -776,7 +776,7 @@ namespace Dental.CAD.ViewModels
                     CorelessMeshRenderer r = new CorelessMeshRenderer(target);
                     target.VList.Add(r);
                     r.CurrentToolObject = eToolObject.TOOLTOin_TeethConfiguration_Iso_Auto;
-                    r.OverrideIsUpper = Dental.Utils.Core.ETernary.T;
+                    r.OverrideIsUpper = Dental.Utils.Core.ETernary.Yes;
                     await r.RefreshToStyle(new Style());
                     this._upperTeeth = r;
                 }

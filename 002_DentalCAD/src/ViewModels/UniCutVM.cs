@@ -512,7 +512,7 @@ namespace Dental.CAD.ViewModels
         {
             bool isLowerJawAntagonist = DataManager.Instance.GetConditionValue("antagonistlowerjaw");
             bool isUpperJawAntagonist = DataManager.Instance.GetConditionValue("antagonistupperjaw");
-            eDentalObject[] slot0 = ConvertInputSlotWithNull(0, ETernary.True, false).ToArray();
+            eDentalObject[] slot0 = ConvertInputSlotWithNull(0, ETernary.Yes, false).ToArray();
             eDentalObject[] slot1 = OutputsWithNull.ToArray();
             NecessaryCutsDone.Set(true);
 

@@ -128,7 +128,7 @@ namespace Dental.CAD.ViewModels
       await base.OnShowAsync();
 
       List<DentalMeshRenderer> rs = [];
-      foreach (var v in ConvertInputSlot(0, ETernary.True))
+      foreach (var v in ConvertInputSlot(0, ETernary.Yes))
       {
         if (v.IsNull()) continue;
         DentalMeshRenderer? r = App.Current.D3DMain.GetRenderer<DentalMeshRenderer>(v);

@@ -121,7 +121,7 @@ namespace Dental.CAD.Logic.PrSt
                     var unifiedMeshH = await Core.Tools.CreateObjectAsync(Dental.VisLibPP.Core.eDentalObject.Mesh, true);
                     await Core.Tools.SetMesh(originalMeshH, geometry.ExportVerticesToCore(), geometry.ExportIndicesToCore(), true).WaitUntilFinished();
                     var res = await Core.Tools.MeshUnion([originalMeshH], unifiedMeshH).WaitUntilFinishedAndGetResultEx();
-                    if (res == Dental.Utils.Core.ETernary.True)
+                    if (res == Dental.Utils.Core.ETernary.Yes)
                     {
                         var unifiedMeshData = await Core.Tools.GetMesh(unifiedMeshH).WaitUntilFinishedAndGetResultEx();
                         if (unifiedMeshData != null)

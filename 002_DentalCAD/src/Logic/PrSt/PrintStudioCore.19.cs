@@ -422,7 +422,7 @@ namespace Dental.CAD.Logic.PrSt
 					await renderObject.RefreshToStyle(new Dental.VisLibPP.XMLUtils.Style(true));
 
 					renderObject.Undisposable = true;
-					renderObject.OverrideIsUpper = new ETernary?(ETernary.True);
+					renderObject.OverrideIsUpper = new ETernary?(ETernary.Yes);
 
 					float? focusBoxHeight = (float?)GetPercentOrFloat(printerWorkType, "FocusBoxHeight", null, true);
 					float? focusBoxWidth = (float?)GetPercentOrFloat(printerWorkType, "FocusBoxWidth", null, true);

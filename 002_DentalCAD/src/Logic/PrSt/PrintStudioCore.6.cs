@@ -58,7 +58,7 @@ public partial class PrintStudioCore : SerializedPropertyChangedBase, IAsyncInit
             Vector3 correction = new Vector3(d.X, d.Y, d.Z);
             return CreateRendererAsync(target, srcPath, c, shiftInLibrary, correction, eToolObject.PlatformBaseAndRibH2, false);
         }));
-        foreach (CorelessMeshRenderer baseR in basesRs) baseR.OverrideIsUpper = ETernary.True;
+        foreach (CorelessMeshRenderer baseR in basesRs) baseR.OverrideIsUpper = ETernary.Yes;
         return basesRs;
     }
 

@@ -237,7 +237,7 @@ namespace Dental.CAD.Logic.PrSt
             var res = await PrintStudioTasks.DrawConnectorChannelAsync(src, world, SegmentationMask, p1, p2, m == null);
             if (res == null) return null;
             // An unknown ternary result from the channel task marks a narrow connector.
-            NarrowConnectorDetected.Set(res.Item2 == ETernary.Unknown, false);
+            NarrowConnectorDetected.Set(res.Item2 == ETernary.Maybe, false);
             return res.Item1;
         }
 

@@ -279,14 +279,14 @@ namespace Dental.CAD.Logic.PrSt
                 if (st == eStatus.OK)
                 {
                     var res = resH.Cast();
-                    t.SetTaskResult(Tuple.Create(res, ETernary.LOGICAL_FALSE));
+                    t.SetTaskResult(Tuple.Create(res, ETernary.No));
                     t.AddOutput(res);
                 }
                 else if (st.HasFlag(pro))
                 {
                     t.Recover();
                     var res = resH.Cast();
-                    t.SetTaskResult(Tuple.Create(res, ETernary.NULL));
+                    t.SetTaskResult(Tuple.Create(res, ETernary.Maybe));
                     t.AddOutput(res);
                 }
             }, src).WaitUntilFinishedAndGetResultEx();

@@ -24,8 +24,8 @@ namespace Dental.CAD.ViewModels.Baltic
         /// </summary>
         protected override async Task<bool> ExecuteCoreAsync()
         {
-            var jaws = ConvertInputSlot((int)input_slot.SLOT_JAW, ETernary.True).ToArray();
-            var teeth = ConvertInputSlot((int)input_slot.SLOT_TEETH, ETernary.True).ToArray();
+            var jaws = ConvertInputSlot((int)input_slot.SLOT_JAW, ETernary.Yes).ToArray();
+            var teeth = ConvertInputSlot((int)input_slot.SLOT_TEETH, ETernary.Yes).ToArray();
             var core = BalticCore.Instance;
 
             var tasks = teeth.Select(async (tooth, i) =>

@@ -23,7 +23,7 @@ public class ExtractFromMPRVM : GenericToolViewModel
     protected override async Task<bool> ExecuteCoreAsync()
     {
         var outputs = this.Outputs;
-        var inputs = this.ConvertInputSlot(0, ETernary.Dont, false).ToArray();
+        var inputs = this.ConvertInputSlot(0, ETernary.No, false).ToArray();
 
         var success = true;
 

@@ -147,9 +147,9 @@ namespace Dental.CAD.ViewModels.Baltic
 
         private async Task PreviewAsync()
         {
-            var teeth = ConvertInputSlot(0, ConvertCreatedIfInvalid: ETernary.True).ToArray();
-            var gingiva = ConvertInputSlot(1, ConvertCreatedIfInvalid: ETernary.True).ToArray();
-            var cover = ConvertInputSlot(2, ConvertCreatedIfInvalid: ETernary.True).ToArray();
+            var teeth = ConvertInputSlot(0, ConvertCreatedIfInvalid: ETernary.Yes).ToArray();
+            var gingiva = ConvertInputSlot(1, ConvertCreatedIfInvalid: ETernary.Yes).ToArray();
+            var cover = ConvertInputSlot(2, ConvertCreatedIfInvalid: ETernary.Yes).ToArray();
 
             // The comparison mesh is only built for interactive use; auto execution has no viewer
             // to blend against.

@@ -197,7 +197,7 @@ namespace Dental.CAD.ViewModels.CuTr
 			var all = Matrix4x4.CreateRotationZ(-(float)Math.PI / 2);
 			bool success = true;
 
-			var objects = ConvertInputSlot(0, ETernary.True).ToArray();
+			var objects = ConvertInputSlot(0, ETernary.Yes).ToArray();
 
 			if (_autoApplyFrom is not null)
 			{
@@ -234,7 +234,7 @@ namespace Dental.CAD.ViewModels.CuTr
 						var applyTo = new List<eDentalObject>() { o };
 						if (_autoApplyTo is not null)
 							applyTo.Add(_autoApplyTo.Value);
-						applyTo.AddRange(ConvertInputSlot(1, ETernary.True));
+						applyTo.AddRange(ConvertInputSlot(1, ETernary.Yes));
 
 						// Read before Transform runs, so the saved points are mapped back into the
 						// jaw's frame from before this step moved it.
@@ -335,7 +335,7 @@ namespace Dental.CAD.ViewModels.CuTr
 
 			await Dental.Utils.Extensions.SafeReplaceAsync(ref _plane, plane);
 
-			var objects = ConvertInputSlot(0, ETernary.True).ToArray();
+			var objects = ConvertInputSlot(0, ETernary.Yes).ToArray();
 
 			// Point sets from an earlier showing are dropped, so each showing starts without
 			// points and without an accumulated transform.

@@ -369,7 +369,7 @@ namespace Dental.CAD.ViewModels.Encode
                 WizardImagePath.Set(null, false);
             }
 
-            var meshes = ConvertInputSlot(0, ETernary.NO).ToArray();
+            var meshes = ConvertInputSlot(0, ETernary.No).ToArray();
 
             bool hasLower = meshes.Any(mesh => mesh.IsLower());
             bool hasUpper = meshes.Any(mesh => mesh.IsUpper());
@@ -1734,7 +1734,7 @@ namespace Dental.CAD.ViewModels.Encode
                         WorldAtCentroid = isElementVisible || hideCentroidAdjustment ? Matrix4x4.Identity : rotationM * Matrix4x4.CreateRotationZ(MathF.PI / 2),
                         GroupSpread = new Tuple<bool, RendererBase[]>(
                             !(isElementVisible || hideCentroidAdjustment),
-                            ConvertInputSlotR(0, ETernary.YES).ToArray())
+                            ConvertInputSlotR(0, ETernary.Yes).ToArray())
                     };
                 }
 
@@ -1747,7 +1747,7 @@ namespace Dental.CAD.ViewModels.Encode
                         WorldAtCentroid = isElementVisible || hideCentroidAdjustment ? Matrix4x4.Identity : rotationM * Matrix4x4.CreateRotationZ(MathF.PI / 2) * Matrix4x4.CreateRotationX(MathF.PI),
                         GroupSpread = new Tuple<bool, RendererBase[]>(
                             !(isElementVisible || hideCentroidAdjustment),
-                            ConvertInputSlotR(0, ETernary.YES).ToArray())
+                            ConvertInputSlotR(0, ETernary.Yes).ToArray())
                     };
                 }
             }
@@ -1761,7 +1761,7 @@ namespace Dental.CAD.ViewModels.Encode
         /// </summary>
         public override Style GetStyle(eDentalObject o)
         {
-            var r0 = ConvertInputSlot(0, ETernary.YES);
+            var r0 = ConvertInputSlot(0, ETernary.Yes);
 
             var parent = r0.FirstOrDefault(r => r.IsUpper() == o.IsUpper() && r.IsLower() == o.IsLower());
 
@@ -1865,7 +1865,7 @@ namespace Dental.CAD.ViewModels.Encode
                 ShowSelectAbutmentMode.Set(true);
                 await TeethOverviewVM.ClearSelectionAsync();
                 await SelectedComponent.SetAsync(null);
-                foreach (var r in ConvertInputSlotR(0, ETernary.NO))
+                foreach (var r in ConvertInputSlotR(0, ETernary.No))
                 {
                     r.Spread = false;
                     r.CurrentMoveWorld = r.World = Matrix4x4.Identity;

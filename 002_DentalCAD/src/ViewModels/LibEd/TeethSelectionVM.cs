@@ -391,7 +391,7 @@ public class TeethSelectionVM : ProjectListViewModel<ToothItem, ProjectListUserC
         // 1 to 8; tooth 23 lands in slot 1 * 8 + 2 = 10.
         var results = new ETernary[32];
         for (var i = 0; i < results.Length; i++)
-            results[i] = ETernary.False;
+            results[i] = ETernary.No;
 
         var preview11 = string.Empty;
         var preview12 = string.Empty;
@@ -471,13 +471,13 @@ public class TeethSelectionVM : ProjectListViewModel<ToothItem, ProjectListUserC
                     // no tside
                     if (upper)
                     {
-                        results[8 * 0 + tn] = ETernary.True;
-                        results[8 * 1 + tn] = ETernary.Unknown;
+                        results[8 * 0 + tn] = ETernary.Yes;
+                        results[8 * 1 + tn] = ETernary.Maybe;
                     }
                     else
                     {
-                        results[8 * 2 + tn] = ETernary.Unknown;
-                        results[8 * 3 + tn] = ETernary.True;
+                        results[8 * 2 + tn] = ETernary.Maybe;
+                        results[8 * 3 + tn] = ETernary.Yes;
                     }
 
                     // An unsided file counts for two quadrants and a sided file for one. Position
@@ -488,7 +488,7 @@ public class TeethSelectionVM : ProjectListViewModel<ToothItem, ProjectListUserC
                 {
                     // is tside
                     ts = tside.Value - 1;
-                    results[8 * ts + tn] = ETernary.True;
+                    results[8 * ts + tn] = ETernary.Yes;
                     counts[tn]++;
                 }
 
@@ -626,7 +626,7 @@ public class TeethSelectionVM : ProjectListViewModel<ToothItem, ProjectListUserC
             // Any failure while reading files shows every tooth as missing rather than a partial
             // state. Counts and previews are kept as far as they got.
             for (var i = 0; i < results.Length; i++)
-                results[i] = ETernary.False;
+                results[i] = ETernary.No;
         }
         finally
         {
@@ -697,7 +697,7 @@ public class TeethSelectionVM : ProjectListViewModel<ToothItem, ProjectListUserC
                     // The selection is dropped when the selected tooth no longer has any model.
                     // The delete and join commands depend on _activeID being non-negative, so they
                     // become unavailable.
-                    if (id == _activeID.Value && results[side * 8 + tooth] == ETernary.False)
+                    if (id == _activeID.Value && results[side * 8 + tooth] == ETernary.No)
                     {
                         _activeID.Set(-1);
                     }
@@ -706,8 +706,8 @@ public class TeethSelectionVM : ProjectListViewModel<ToothItem, ProjectListUserC
                         id == _activeID.Value ? _selected :
                         results[side * 8 + tooth] switch
                         {
-                            ETernary.True => _normal,
-                            ETernary.False => _transparent,
+                            ETernary.Yes => _normal,
+                            ETernary.No => _transparent,
                             _ => _mirrored
                         });
                 }
