@@ -18,13 +18,13 @@ namespace Dental.CAD.History
         /// </summary>
         public static void ParseSafelyAndMigrate(this RestoreToolStateMessage e, string key, out eDentalObject value, eDentalObject defaultValue = default(eDentalObject))
         {
-            var v = eDentalObject.NONE;
+            var v = eDentalObject.Null;
 
             var dictionary = e?.OptionalData;
 
             if (dictionary != null)
             {
-                dictionary.ParseSafely(key, out v, eDentalObject.NONE, s => s.AsEnum<eDentalObject>());
+                dictionary.ParseSafely(key, out v, eDentalObject.Null, s => s.AsEnum<eDentalObject>());
             }
 
             if (!v.IsNull())

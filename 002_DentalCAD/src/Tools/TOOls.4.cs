@@ -81,7 +81,7 @@ namespace Dental.CAD.Tools
                 ret.Add(t);
             }
 
-            eDentalObject occlusalCorrectionAreasH = isUpper ? eDentalObject.UPPERJAW : eDentalObject.LOWERJAW;
+            eDentalObject occlusalCorrectionAreasH = isUpper ? eDentalObject.Upper_Jaw_UMesh : eDentalObject.Lower_Jaw_UMesh;
             // The occlusal correction areas are fetched untransformed; SetMarginAsync applies the
             // export transform to each point and to the direction.
             var res = BalticCore.Instance.GetOcclusalCorrectionAreas(occlusalCorrectionAreasH, Matrix4x4.Identity);
@@ -350,7 +350,7 @@ namespace Dental.CAD.Tools
                 {
                     // The temporary copy keeps scan data and reference flags, the jaw taken from
                     // the polyline handle, and the color flag only when the polyline carries it.
-                    var flags = eDentalObject.ECSM_SCANDATA | (plH.HasFlag(eDentalObject.UPPERJAW) ? eDentalObject.UPPERJAW : eDentalObject.LOWERJAW) | (plH.HasFlag(eDentalObject.ECSM_MODEL_WITH_COLOR) ? eDentalObject.ECSM_MODEL_WITH_COLOR : 0) | eDentalObject.ECSM_REFERENCE;
+                    var flags = eDentalObject.ECSM_SCANDATA | (plH.HasFlag(eDentalObject.Upper_Jaw_UMesh) ? eDentalObject.Upper_Jaw_UMesh : eDentalObject.Lower_Jaw_UMesh) | (plH.HasFlag(eDentalObject.ECSM_MODEL_WITH_COLOR) ? eDentalObject.ECSM_MODEL_WITH_COLOR : 0) | eDentalObject.ECSM_REFERENCE;
                     using var temp = new TemporaryDentalCopy(t, flags, plH);
                     // The three steps run in order and the task stops at the first failure; pls is
                     // used only after all three succeeded.
@@ -404,7 +404,7 @@ namespace Dental.CAD.Tools
             if (Resources.AppModeProperty.Value != Core.AppModes.MODEGENERALCAD)
                 return true;
 
-            var temp = await((mask.IsUpper() ? eDentalObject.UPPERJAW : eDentalObject.LOWERJAW) | eDentalObject.SM).CreateObjectAsync();
+            var temp = await((mask.IsUpper() ? eDentalObject.Upper_Jaw_UMesh : eDentalObject.Lower_Jaw_UMesh) | eDentalObject.SM).CreateObjectAsync();
             try
             {
                 var m1 = mask.IsUpper() ? eDentalObject.SM_UPPERJAW_ORIGINAL : eDentalObject.SM_LOWERJAW_ORIGINAL;

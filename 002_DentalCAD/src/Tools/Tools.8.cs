@@ -205,7 +205,7 @@ namespace Dental.CAD.Tools
                 // LowerJaw sets both matrices. CC_Gum then overrides the upper one and
                 // DirectWantLibSupport overrides the lower one. The order of these three checks
                 // decides which transform wins.
-                eDentalObject source = eDentalObject.LowerJaw;
+                eDentalObject source = eDentalObject.Lower_Jaw_UMesh;
                 eDentalObject source2 = eDentalObject.CC_Gum;
                 eDentalObject source3 = eDentalObject.DirectWantLibSupport;
 

@@ -440,7 +440,7 @@ public class FreeFormingViewModel : FlipJawsVMBase
                             // Each blank is copied into the store of its own jaw, and then its
                             // normals are flipped. The flipped copy collides from the opposite
                             // side of the original blank.
-                            var invertedBlank = await CoreTools.CreateCopyAsync((blank.IsUpper() ? eDentalObject.UpperJaw : eDentalObject.LowerJaw) | eDentalObject.Store, blank, pasteIntoCache: true);
+                            var invertedBlank = await CoreTools.CreateCopyAsync((blank.IsUpper() ? eDentalObject.Upper_Jaw_UMesh : eDentalObject.Lower_Jaw_UMesh) | eDentalObject.Store, blank, pasteIntoCache: true);
                             if (invertedBlank.IsNull()) continue;
                             await CoreTools.FlipNormals([invertedBlank], true).WaitUntilFinished();
                             _invertedColliders.Add(invertedBlank);

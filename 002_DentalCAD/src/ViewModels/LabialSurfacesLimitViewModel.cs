@@ -92,7 +92,7 @@ namespace Dental.CAD.ViewModels
             var target = App.Current.D3DMain;
 
             // Makes sure a lower-jaw renderer exists, so the opacity can be applied to it.
-            await RendererFactory.GetDentalRendererForAsync(target, eDentalObject.LOWER_MESH, eDentalObject.NULL);
+            await RendererFactory.GetDentalRendererForAsync(target, eDentalObject.LOWER_MESH, eDentalObject.Null);
             await UpdateVestibularOpacityAsync();
 
             var r = App.Current.D3DMain.GetRenderer<LabialSurfacesLimitPlaneRenderer>(GetInputSlotItem(2));

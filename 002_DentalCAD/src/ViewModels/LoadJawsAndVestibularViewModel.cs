@@ -74,10 +74,10 @@ public partial class LoadJawsAndVestibularViewModel : LoadJawsViewModel {
                                               FindFile($"aestheticplate{ext}", files);
                     }
 
-                    var aesteticPlateOk = await LoadMeshAsync(eDentalObject.Vestibular, aesteticPlateFile);
+                    var aesteticPlateOk = await LoadMeshAsync(eDentalObject.Vestibular_UMesh, aesteticPlateFile);
 
                     if (aesteticPlateOk) {
-                        SetStatus(false, eDentalObject.Vestibular);
+                        SetStatus(false, eDentalObject.Vestibular_UMesh);
                     }
 
                     // A missing plate counts as a failed jaw load when both jaws and vestibular
@@ -96,10 +96,10 @@ public partial class LoadJawsAndVestibularViewModel : LoadJawsViewModel {
                         allInOneFile ??= FindFile($"allinone{ext}", files);
                     }
 
-                    allInOneMeshOk = await LoadMeshAsync(eDentalObject.AllInOne, allInOneFile);
+                    allInOneMeshOk = await LoadMeshAsync(eDentalObject.AllInOne_UMesh, allInOneFile);
 
                     if (allInOneMeshOk) {
-                        SetStatus(false, eDentalObject.AllInOne);
+                        SetStatus(false, eDentalObject.AllInOne_UMesh);
                     }
                 }
             }
@@ -147,7 +147,7 @@ public partial class LoadJawsAndVestibularViewModel : LoadJawsViewModel {
 
         // The flags are read before the excess meshes are unloaded so that whichever layout was
         // active keeps its meshes.
-        await UnloadExcessMeshesAsync(allInOne ? eDentalObject.AllInOne : eDentalObject.Vestibular);
+        await UnloadExcessMeshesAsync(allInOne ? eDentalObject.AllInOne_UMesh : eDentalObject.Vestibular_UMesh);
 
         var upper = UpperJaw.Value;
         var lower = LowerJaw.Value;
@@ -155,32 +155,32 @@ public partial class LoadJawsAndVestibularViewModel : LoadJawsViewModel {
         var facial = Facial.Value;
 
         // Required to properly recover state when resuming the workflow from the History Mode
-        SetInProgress(eDentalObject.AllInOne, false, allInOne ? EState.Done : EState.Invalid);
-        SetInProgress(eDentalObject.UpperJaw, false, upper ? EState.Done : EState.Invalid);
-        SetInProgress(eDentalObject.LowerJaw, false, lower ? EState.Done : EState.Invalid);
-        SetInProgress(eDentalObject.Vestibular, false, vestibular ? EState.Done : EState.Invalid);
-        SetInProgress(eDentalObject.Facial, false, facial ? EState.Done : EState.Invalid);
+        SetInProgress(eDentalObject.AllInOne_UMesh, false, allInOne ? EState.Done : EState.Invalid);
+        SetInProgress(eDentalObject.Upper_Jaw_UMesh, false, upper ? EState.Done : EState.Invalid);
+        SetInProgress(eDentalObject.Lower_Jaw_UMesh, false, lower ? EState.Done : EState.Invalid);
+        SetInProgress(eDentalObject.Vestibular_UMesh, false, vestibular ? EState.Done : EState.Invalid);
+        SetInProgress(eDentalObject.FacialScan_UTexMesh, false, facial ? EState.Done : EState.Invalid);
 
         var target = App.Current.D3DMain;
 
         if (allInOne) {
-            await target.FetchObjectAsync(eDentalObject.AllInOne);
+            await target.FetchObjectAsync(eDentalObject.AllInOne_UMesh);
         }
 
         if (upper) {
-            await target.FetchObjectAsync(eDentalObject.UpperJaw);
+            await target.FetchObjectAsync(eDentalObject.Upper_Jaw_UMesh);
         }
 
         if (lower) {
-            await target.FetchObjectAsync(eDentalObject.LowerJaw);
+            await target.FetchObjectAsync(eDentalObject.Lower_Jaw_UMesh);
         }
 
         if (vestibular) {
-            await target.FetchObjectAsync(eDentalObject.Vestibular);
+            await target.FetchObjectAsync(eDentalObject.Vestibular_UMesh);
         }
 
         if (facial) {
-            await target.FetchObjectAsync(eDentalObject.Facial);
+            await target.FetchObjectAsync(eDentalObject.FacialScan_UTexMesh);
         }
 
         target.CallOnGeometryUpdate();
@@ -232,17 +232,17 @@ public partial class LoadJawsAndVestibularViewModel : LoadJawsViewModel {
     private static async Task UnloadExcessMeshesAsync(eDentalObject dentalObject) {
         // When loading the all-in-one the jaws and vestibular must be destroyed and vice-versa
         switch (dentalObject) {
-            case eDentalObject.AllInOne:
-                await App.Current.D3DMain.SafeDestroyObjectAsync(eDentalObject.UpperJaw);
-                await App.Current.D3DMain.SafeDestroyObjectAsync(eDentalObject.LowerJaw);
-                await App.Current.D3DMain.SafeDestroyObjectAsync(eDentalObject.Vestibular);
+            case eDentalObject.AllInOne_UMesh:
+                await App.Current.D3DMain.SafeDestroyObjectAsync(eDentalObject.Upper_Jaw_UMesh);
+                await App.Current.D3DMain.SafeDestroyObjectAsync(eDentalObject.Lower_Jaw_UMesh);
+                await App.Current.D3DMain.SafeDestroyObjectAsync(eDentalObject.Vestibular_UMesh);
                 DataManager.Instance.AllInOneScan = true;
                 break;
 
-            case eDentalObject.UpperJaw:
-            case eDentalObject.LowerJaw:
-            case eDentalObject.Vestibular:
-                await App.Current.D3DMain.SafeDestroyObjectAsync(eDentalObject.AllInOne);
+            case eDentalObject.Upper_Jaw_UMesh:
+            case eDentalObject.Lower_Jaw_UMesh:
+            case eDentalObject.Vestibular_UMesh:
+                await App.Current.D3DMain.SafeDestroyObjectAsync(eDentalObject.AllInOne_UMesh);
                 DataManager.Instance.AllInOneScan = false;
                 break;
         }

@@ -210,11 +210,11 @@ namespace Dental.CAD.ViewModels
 
             var m = StateMachine.Instance;
 
-            AllInOne = m.GetExistenceProperty(eDentalObject.ALL_IN_ONE);
-            UpperJaw = m.GetExistenceProperty(eDentalObject.UPPER_JAW);
-            LowerJaw = m.GetExistenceProperty(eDentalObject.LOWER_JAW);
-            Vestibular = m.GetExistenceProperty(eDentalObject.VESTIBULAR);
-            Facial = m.GetExistenceProperty(eDentalObject.FACIAL);
+            AllInOne = m.GetExistenceProperty(eDentalObject.AllInOne_UMesh);
+            UpperJaw = m.GetExistenceProperty(eDentalObject.Upper_Jaw_UMesh);
+            LowerJaw = m.GetExistenceProperty(eDentalObject.Lower_Jaw_UMesh);
+            Vestibular = m.GetExistenceProperty(eDentalObject.Vestibular_UMesh);
+            Facial = m.GetExistenceProperty(eDentalObject.FacialScan_UTexMesh);
 
             // True when an all-in-one scan exists, or when upper, lower and vestibular all exist
             // outside shortened mode. In shortened mode a single upper or lower jaw is enough.
@@ -238,11 +238,11 @@ namespace Dental.CAD.ViewModels
 
             LoadFileCommand = new AsyncRelayCommand<string>(RCCA("LoadFileCommand", false, true, true, false), null, LoadFileAsync);
 
-            UpperJawHelper = new AsyncButtonHelper(() => UnloadJawAsync(eDentalObject.UPPER_JAW));
-            LowerJawHelper = new AsyncButtonHelper(() => UnloadJawAsync(eDentalObject.LOWER_JAW));
-            VestibularScanHelper = new AsyncButtonHelper(() => UnloadJawAsync(eDentalObject.VESTIBULAR));
-            AllInOneScanHelper = new AsyncButtonHelper(() => UnloadJawAsync(eDentalObject.ALL_IN_ONE));
-            FacialScanHelper = new AsyncButtonHelper(() => UnloadJawAsync(eDentalObject.FACIAL));
+            UpperJawHelper = new AsyncButtonHelper(() => UnloadJawAsync(eDentalObject.Upper_Jaw_UMesh));
+            LowerJawHelper = new AsyncButtonHelper(() => UnloadJawAsync(eDentalObject.Lower_Jaw_UMesh));
+            VestibularScanHelper = new AsyncButtonHelper(() => UnloadJawAsync(eDentalObject.Vestibular_UMesh));
+            AllInOneScanHelper = new AsyncButtonHelper(() => UnloadJawAsync(eDentalObject.AllInOne_UMesh));
+            FacialScanHelper = new AsyncButtonHelper(() => UnloadJawAsync(eDentalObject.FacialScan_UTexMesh));
         }
 
         /// <summary>
@@ -254,11 +254,11 @@ namespace Dental.CAD.ViewModels
         {
             AsyncButtonHelper asyncButtonHelper = o switch
             {
-                eDentalObject.VESTIBULAR => VestibularScanHelper,
-                eDentalObject.ALL_IN_ONE => AllInOneScanHelper,
-                eDentalObject.UPPER_JAW => UpperJawHelper,
-                eDentalObject.LOWER_JAW => LowerJawHelper,
-                eDentalObject.FACIAL => FacialScanHelper,
+                eDentalObject.Vestibular_UMesh => VestibularScanHelper,
+                eDentalObject.AllInOne_UMesh => AllInOneScanHelper,
+                eDentalObject.Upper_Jaw_UMesh => UpperJawHelper,
+                eDentalObject.Lower_Jaw_UMesh => LowerJawHelper,
+                eDentalObject.FacialScan_UTexMesh => FacialScanHelper,
                 _ => null
             };
             if (asyncButtonHelper == null) return;
@@ -274,12 +274,12 @@ namespace Dental.CAD.ViewModels
         {
             switch (dentalobject)
             {
-                case eDentalObject.VESTIBULAR:
-                case eDentalObject.UPPER_JAW:
-                case eDentalObject.LOWER_JAW:
+                case eDentalObject.Vestibular_UMesh:
+                case eDentalObject.Upper_Jaw_UMesh:
+                case eDentalObject.Lower_Jaw_UMesh:
                     AllInOneScanHelper.Reset();
                     break;
-                case eDentalObject.ALL_IN_ONE:
+                case eDentalObject.AllInOne_UMesh:
                     UpperJawHelper.Reset();
                     LowerJawHelper.Reset();
                     VestibularScanHelper.Reset();
@@ -296,28 +296,28 @@ namespace Dental.CAD.ViewModels
         {
             switch (dentalObject)
             {
-                case eDentalObject.UPPER_JAW:
+                case eDentalObject.Upper_Jaw_UMesh:
                     Command0Enabled = false;
                     Interlocked.Decrement(ref _button3Counter);
                     Command3Enabled = false;
                     break;
-                case eDentalObject.LOWER_JAW:
+                case eDentalObject.Lower_Jaw_UMesh:
                     Command1Enabled = false;
                     Interlocked.Decrement(ref _button3Counter);
                     Command3Enabled = false;
                     break;
-                case eDentalObject.VESTIBULAR:
+                case eDentalObject.Vestibular_UMesh:
                     Command2Enabled = false;
                     Interlocked.Decrement(ref _button3Counter);
                     Command3Enabled = false;
                     break;
-                case eDentalObject.ALL_IN_ONE:
+                case eDentalObject.AllInOne_UMesh:
                     Command0Enabled = false;
                     Command1Enabled = false;
                     Command2Enabled = false;
                     Command3Enabled = false;
                     break;
-                case eDentalObject.FACIAL:
+                case eDentalObject.FacialScan_UTexMesh:
                     Command4Enabled = false;
                     break;
             }
@@ -335,32 +335,32 @@ namespace Dental.CAD.ViewModels
             int button3CounterValue;
             switch (dentalObject)
             {
-                case eDentalObject.UPPER_JAW:
+                case eDentalObject.Upper_Jaw_UMesh:
                     Command0Enabled = true;
                     button3CounterValue = Interlocked.Increment(ref _button3Counter);
                     Command3Enabled = button3CounterValue is 3;
                     BusyMessage.SoftLockScreen = button3CounterValue is not 3;
                     break;
-                case eDentalObject.LOWER_JAW:
+                case eDentalObject.Lower_Jaw_UMesh:
                     Command1Enabled = true;
                     button3CounterValue = Interlocked.Increment(ref _button3Counter);
                     Command3Enabled = button3CounterValue is 3;
                     BusyMessage.SoftLockScreen = button3CounterValue is not 3;
                     break;
-                case eDentalObject.VESTIBULAR:
+                case eDentalObject.Vestibular_UMesh:
                     Command2Enabled = true;
                     button3CounterValue = Interlocked.Increment(ref _button3Counter);
                     Command3Enabled = button3CounterValue is 3;
                     BusyMessage.SoftLockScreen = button3CounterValue is not 3;
                     break;
-                case eDentalObject.ALL_IN_ONE:
+                case eDentalObject.AllInOne_UMesh:
                     Command0Enabled = true;
                     Command1Enabled = true;
                     Command2Enabled = true;
                     Command3Enabled = true;
                     BusyMessage.SoftLockScreen = false;
                     break;
-                case eDentalObject.FACIAL:
+                case eDentalObject.FacialScan_UTexMesh:
                     Command4Enabled = true;
                     break;
             }
@@ -384,7 +384,7 @@ namespace Dental.CAD.ViewModels
         /// </summary>
         protected async Task<bool> IsLowResolution(eDentalObject dentalObject)
         {
-            if (dentalObject is eDentalObject.FACIAL) return false;
+            if (dentalObject is eDentalObject.FacialScan_UTexMesh) return false;
             MeshCounts? meshCounts = await GetMeshCounts(dentalObject).WaitUntilFinishedAndGetResult();
             if (!meshCounts.HasValue || meshCounts.Value.Vertices <= RequiredVertexCount) 
             {
@@ -446,10 +446,10 @@ namespace Dental.CAD.ViewModels
                 // On hide, all pending transforms are dropped and each loaded mesh is reset to the
                 // identity world, so nothing uncommitted stays on screen.
                 var meshes = new List<eDentalObject>();
-                if (UpperJaw.Value) meshes.Add(eDentalObject.UPPER_JAW);
-                if (LowerJaw.Value) meshes.Add(eDentalObject.LOWER_JAW);
-                if (AllInOne.Value) meshes.Add(eDentalObject.ALL_IN_ONE);
-                if (Vestibular.Value) meshes.Add(eDentalObject.VESTIBULAR);
+                if (UpperJaw.Value) meshes.Add(eDentalObject.Upper_Jaw_UMesh);
+                if (LowerJaw.Value) meshes.Add(eDentalObject.Lower_Jaw_UMesh);
+                if (AllInOne.Value) meshes.Add(eDentalObject.AllInOne_UMesh);
+                if (Vestibular.Value) meshes.Add(eDentalObject.Vestibular_UMesh);
 
                 ToApply = Matrix4x4.Identity;
 
@@ -470,15 +470,15 @@ namespace Dental.CAD.ViewModels
 
         private void SetStates()
         {
-            bool fileExists = eDentalObject.ALL_IN_ONE.ExistsInSm();
-            bool fileExists2 = eDentalObject.UPPER_JAW.ExistsInSm();
-            bool fileExists3 = eDentalObject.LOWER_JAW.ExistsInSm();
-            bool fileExists4 = eDentalObject.VESTIBULAR.ExistsInSm();
+            bool fileExists = eDentalObject.AllInOne_UMesh.ExistsInSm();
+            bool fileExists2 = eDentalObject.Upper_Jaw_UMesh.ExistsInSm();
+            bool fileExists3 = eDentalObject.Lower_Jaw_UMesh.ExistsInSm();
+            bool fileExists4 = eDentalObject.Vestibular_UMesh.ExistsInSm();
 
-            SetInProgress(eDentalObject.ALL_IN_ONE, false, fileExists ? EState.Success : EState.None, incomplete: false);
-            SetInProgress(eDentalObject.UPPER_JAW, false, fileExists2 ? EState.Success : EState.None, incomplete: false);
-            SetInProgress(eDentalObject.LOWER_JAW, false, fileExists3 ? EState.Success : EState.None, incomplete: false);
-            SetInProgress(eDentalObject.VESTIBULAR, false, fileExists4 ? EState.Success : EState.None, incomplete: false);
+            SetInProgress(eDentalObject.AllInOne_UMesh, false, fileExists ? EState.Success : EState.None, incomplete: false);
+            SetInProgress(eDentalObject.Upper_Jaw_UMesh, false, fileExists2 ? EState.Success : EState.None, incomplete: false);
+            SetInProgress(eDentalObject.Lower_Jaw_UMesh, false, fileExists3 ? EState.Success : EState.None, incomplete: false);
+            SetInProgress(eDentalObject.Vestibular_UMesh, false, fileExists4 ? EState.Success : EState.None, incomplete: false);
         }
 
         /// <summary>
@@ -494,23 +494,23 @@ namespace Dental.CAD.ViewModels
             string desc;
             switch (dentalObject)
             {
-                case eDentalObject.UPPER_JAW:
+                case eDentalObject.Upper_Jaw_UMesh:
                     desc = Resources.GetString("LoadUpperJaw");
                     scanName = Resources.GetString("UpperJawFileNaming");
                     break;
-                case eDentalObject.LOWER_JAW:
+                case eDentalObject.Lower_Jaw_UMesh:
                     desc = Resources.GetString("LoadLowerJaw");
                     scanName = Resources.GetString("LowerJawFileNaming");
                     break;
-                case eDentalObject.VESTIBULAR:
+                case eDentalObject.Vestibular_UMesh:
                     desc = Resources.GetString("LoadVestibularScan");
                     scanName = Resources.GetString("VestibularFileNaming");
                     break;
-                case eDentalObject.ALL_IN_ONE:
+                case eDentalObject.AllInOne_UMesh:
                     desc = Resources.GetString("LoadAllInOneScan");
                     scanName = Resources.GetString("AllInOneFileNaming");
                     break;
-                case eDentalObject.FACIAL:
+                case eDentalObject.FacialScan_UTexMesh:
                     desc = Resources.GetString("LoadFacialScan");
                     scanName = Resources.GetString("FacialFileNaming");
                     break;
@@ -556,19 +556,19 @@ namespace Dental.CAD.ViewModels
 
                     switch (dentalObject)
                     {
-                        case eDentalObject.VESTIBULAR:
+                        case eDentalObject.Vestibular_UMesh:
                             DataManager.Instance.AddData(EDataManagerDataType.ScanFile_Vestibular, newFileName);
                             break;
-                        case eDentalObject.ALL_IN_ONE:
+                        case eDentalObject.AllInOne_UMesh:
                             DataManager.Instance.AddData(EDataManagerDataType.ScanFile_AllInOne, newFileName);
                             break;
-                        case eDentalObject.UPPER_JAW:
+                        case eDentalObject.Upper_Jaw_UMesh:
                             DataManager.Instance.AddData(EDataManagerDataType.ScanFile_UpperJaw, newFileName);
                             break;
-                        case eDentalObject.LOWER_JAW:
+                        case eDentalObject.Lower_Jaw_UMesh:
                             DataManager.Instance.AddData(EDataManagerDataType.ScanFile_LowerJaw, newFileName);
                             break;
-                        case eDentalObject.FACIAL:
+                        case eDentalObject.FacialScan_UTexMesh:
                             DataManager.Instance.AddData(EDataManagerDataType.ScanFile_Facial, newFileName);
                             break;
                     }
@@ -588,7 +588,7 @@ namespace Dental.CAD.ViewModels
                     SetStatus(isLowResolution, dentalObject);
                 }
 
-                if (dentalObject is eDentalObject.ALL_IN_ONE)
+                if (dentalObject is eDentalObject.AllInOne_UMesh)
                 {
                     DataManager.Instance.AllInOneScan = true;
                 }
@@ -621,26 +621,26 @@ namespace Dental.CAD.ViewModels
 
                 switch (o)
                 {
-                    case eDentalObject.VESTIBULAR:
+                    case eDentalObject.Vestibular_UMesh:
                         DataManager.Instance.ClearData(EDataManagerDataType.ScanFile_Vestibular);
                         break;
-                    case eDentalObject.ALL_IN_ONE:
+                    case eDentalObject.AllInOne_UMesh:
                         DataManager.Instance.ClearData(EDataManagerDataType.ScanFile_AllInOne);
                         break;
-                    case eDentalObject.UPPER_JAW:
+                    case eDentalObject.Upper_Jaw_UMesh:
                         DataManager.Instance.ClearData(EDataManagerDataType.ScanFile_UpperJaw);
                         break;
-                    case eDentalObject.LOWER_JAW:
+                    case eDentalObject.Lower_Jaw_UMesh:
                         DataManager.Instance.ClearData(EDataManagerDataType.ScanFile_LowerJaw);
                         break;
-                    case eDentalObject.FACIAL:
+                    case eDentalObject.FacialScan_UTexMesh:
                         DataManager.Instance.ClearData(EDataManagerDataType.ScanFile_Facial);
                         break;
                 }
 
                 SetInProgress(o, false);
 
-                if (o is eDentalObject.ALL_IN_ONE)
+                if (o is eDentalObject.AllInOne_UMesh)
                 {
                     DataManager.Instance.AllInOneScan = false;
                 }
@@ -695,10 +695,10 @@ namespace Dental.CAD.ViewModels
         {
             bool upperJawOk = false, lowerJawOk = false;
 
-            DisableButtons(eDentalObject.UPPER_JAW);
-            DisableButtons(eDentalObject.LOWER_JAW);
-            DisableButtons(eDentalObject.VESTIBULAR);
-            DisableButtons(eDentalObject.ALL_IN_ONE);
+            DisableButtons(eDentalObject.Upper_Jaw_UMesh);
+            DisableButtons(eDentalObject.Lower_Jaw_UMesh);
+            DisableButtons(eDentalObject.Vestibular_UMesh);
+            DisableButtons(eDentalObject.AllInOne_UMesh);
 
             try
             {
@@ -719,12 +719,12 @@ namespace Dental.CAD.ViewModels
 
                     if (upperJawFile != null)
                     {
-                        upperJawOk = await LoadMeshAsync(upperJawFile, eDentalObject.UPPER_JAW, EDataManagerDataType.ScanFile_UpperJaw);
+                        upperJawOk = await LoadMeshAsync(upperJawFile, eDentalObject.Upper_Jaw_UMesh, EDataManagerDataType.ScanFile_UpperJaw);
                     }
 
                     if (lowerJawFile != null)
                     {
-                        lowerJawOk = await LoadMeshAsync(lowerJawFile, eDentalObject.LOWER_JAW, EDataManagerDataType.ScanFile_LowerJaw);
+                        lowerJawOk = await LoadMeshAsync(lowerJawFile, eDentalObject.Lower_Jaw_UMesh, EDataManagerDataType.ScanFile_LowerJaw);
                     }
                 }
             }
@@ -734,10 +734,10 @@ namespace Dental.CAD.ViewModels
             }
             finally
             {
-                EnableButtons(eDentalObject.UPPER_JAW);
-                EnableButtons(eDentalObject.LOWER_JAW);
-                EnableButtons(eDentalObject.VESTIBULAR);
-                EnableButtons(eDentalObject.ALL_IN_ONE);
+                EnableButtons(eDentalObject.Upper_Jaw_UMesh);
+                EnableButtons(eDentalObject.Lower_Jaw_UMesh);
+                EnableButtons(eDentalObject.Vestibular_UMesh);
+                EnableButtons(eDentalObject.AllInOne_UMesh);
             }
 
             Task epilogueT = epilogue?.Invoke();
@@ -760,11 +760,11 @@ namespace Dental.CAD.ViewModels
             if (!ToApply.IsIdentity)
             {
                 var meshes = new List<eDentalObject>();
-                if (UpperJaw.Value) meshes.Add(eDentalObject.UPPER_JAW);
-                if (LowerJaw.Value) meshes.Add(eDentalObject.LOWER_JAW);
-                if (AllInOne.Value) meshes.Add(eDentalObject.ALL_IN_ONE);
-                if (Vestibular.Value) meshes.Add(eDentalObject.VESTIBULAR);
-                if (Facial.Value) meshes.Add(eDentalObject.FACIAL);
+                if (UpperJaw.Value) meshes.Add(eDentalObject.Upper_Jaw_UMesh);
+                if (LowerJaw.Value) meshes.Add(eDentalObject.Lower_Jaw_UMesh);
+                if (AllInOne.Value) meshes.Add(eDentalObject.AllInOne_UMesh);
+                if (Vestibular.Value) meshes.Add(eDentalObject.Vestibular_UMesh);
+                if (Facial.Value) meshes.Add(eDentalObject.FacialScan_UTexMesh);
 
                 await TransformNow(meshes, ref ToApply);
             }
@@ -772,7 +772,7 @@ namespace Dental.CAD.ViewModels
             if (!ToApplyLower.IsIdentity)
             {
                 var meshes = new List<eDentalObject>();
-                if (LowerJaw.Value) meshes.Add(eDentalObject.LOWER_JAW);
+                if (LowerJaw.Value) meshes.Add(eDentalObject.Lower_Jaw_UMesh);
 
                 await TransformNow(meshes, ref ToApplyLower);
             }
@@ -780,7 +780,7 @@ namespace Dental.CAD.ViewModels
             if (!ToApplyUpper.IsIdentity)
             {
                 var meshes = new List<eDentalObject>();
-                if (UpperJaw.Value) meshes.Add(eDentalObject.UPPER_JAW);
+                if (UpperJaw.Value) meshes.Add(eDentalObject.Upper_Jaw_UMesh);
 
                 await TransformNow(meshes, ref ToApplyUpper);
             }
@@ -788,11 +788,11 @@ namespace Dental.CAD.ViewModels
             if (!ToApplyLater.IsIdentity)
             {
                 var meshes = new List<eDentalObject>();
-                if (UpperJaw.Value) meshes.Add(eDentalObject.UPPER_JAW);
-                if (LowerJaw.Value) meshes.Add(eDentalObject.LOWER_JAW);
-                if (AllInOne.Value) meshes.Add(eDentalObject.ALL_IN_ONE);
-                if (Vestibular.Value) meshes.Add(eDentalObject.VESTIBULAR);
-                if (Facial.Value) meshes.Add(eDentalObject.FACIAL);
+                if (UpperJaw.Value) meshes.Add(eDentalObject.Upper_Jaw_UMesh);
+                if (LowerJaw.Value) meshes.Add(eDentalObject.Lower_Jaw_UMesh);
+                if (AllInOne.Value) meshes.Add(eDentalObject.AllInOne_UMesh);
+                if (Vestibular.Value) meshes.Add(eDentalObject.Vestibular_UMesh);
+                if (Facial.Value) meshes.Add(eDentalObject.FacialScan_UTexMesh);
 
                 await TransformLater(meshes, ref ToApplyLater);
             }
@@ -800,7 +800,7 @@ namespace Dental.CAD.ViewModels
             if (!ToApplyLowerLater.IsIdentity)
             {
                 var meshes = new List<eDentalObject>();
-                if (LowerJaw.Value) meshes.Add(eDentalObject.LOWER_JAW);
+                if (LowerJaw.Value) meshes.Add(eDentalObject.Lower_Jaw_UMesh);
 
                 await TransformLater(meshes, ref ToApplyLowerLater);
             }
@@ -808,7 +808,7 @@ namespace Dental.CAD.ViewModels
             if (!ToApplyUpperLater.IsIdentity)
             {
                 var meshes = new List<eDentalObject>();
-                if (UpperJaw.Value) meshes.Add(eDentalObject.UPPER_JAW);
+                if (UpperJaw.Value) meshes.Add(eDentalObject.Upper_Jaw_UMesh);
 
                 await TransformLater(meshes, ref ToApplyUpperLater);
             }
@@ -855,11 +855,11 @@ namespace Dental.CAD.ViewModels
 
                 Aligned.Set(true);
 
-                if (UpperJaw.Value) SetWorld(eDentalObject.UPPER_JAW);
-                if (LowerJaw.Value) SetWorld(eDentalObject.LOWER_JAW);
-                if (AllInOne.Value) SetWorld(eDentalObject.ALL_IN_ONE);
-                if (Vestibular.Value) SetWorld(eDentalObject.VESTIBULAR);
-                if (Facial.Value) SetWorld(eDentalObject.FACIAL);
+                if (UpperJaw.Value) SetWorld(eDentalObject.Upper_Jaw_UMesh);
+                if (LowerJaw.Value) SetWorld(eDentalObject.Lower_Jaw_UMesh);
+                if (AllInOne.Value) SetWorld(eDentalObject.AllInOne_UMesh);
+                if (Vestibular.Value) SetWorld(eDentalObject.Vestibular_UMesh);
+                if (Facial.Value) SetWorld(eDentalObject.FacialScan_UTexMesh);
             }
             catch (Exception e)
             {
@@ -878,17 +878,17 @@ namespace Dental.CAD.ViewModels
             target.CallOnGeometryUpdate();
             
             var meshes = new List<eDentalObject>();
-            if (UpperJaw.Value) meshes.Add(eDentalObject.UPPER_JAW);
-            if (LowerJaw.Value) meshes.Add(eDentalObject.LOWER_JAW);
+            if (UpperJaw.Value) meshes.Add(eDentalObject.Upper_Jaw_UMesh);
+            if (LowerJaw.Value) meshes.Add(eDentalObject.Lower_Jaw_UMesh);
             if (AllInOne.Value)
             {
                 meshes.Clear();
-                meshes.Add(eDentalObject.ALL_IN_ONE);
+                meshes.Add(eDentalObject.AllInOne_UMesh);
             }
             if (Vestibular.Value)
             {
                 meshes.Clear();
-                meshes.Add(eDentalObject.VESTIBULAR);
+                meshes.Add(eDentalObject.Vestibular_UMesh);
             }
 
             var rotationAngles = Matrix4x4.Identity;
@@ -921,11 +921,11 @@ namespace Dental.CAD.ViewModels
             ToApplyLowerLater = Matrix4x4.Identity;
             ToApplyUpperLater = Matrix4x4.Identity;
 
-            if (UpperJaw.Value) SetWorld(eDentalObject.UPPER_JAW);
-            if (LowerJaw.Value) SetWorld(eDentalObject.LOWER_JAW);
-            if (AllInOne.Value) SetWorld(eDentalObject.ALL_IN_ONE);
-            if (Vestibular.Value) SetWorld(eDentalObject.VESTIBULAR);
-            if (Facial.Value) SetWorld(eDentalObject.FACIAL);
+            if (UpperJaw.Value) SetWorld(eDentalObject.Upper_Jaw_UMesh);
+            if (LowerJaw.Value) SetWorld(eDentalObject.Lower_Jaw_UMesh);
+            if (AllInOne.Value) SetWorld(eDentalObject.AllInOne_UMesh);
+            if (Vestibular.Value) SetWorld(eDentalObject.Vestibular_UMesh);
+            if (Facial.Value) SetWorld(eDentalObject.FacialScan_UTexMesh);
 
             target.SetViewProjection(D3DApp.EViewProjection.Front);
             target.ToCenter = Vector3.Zero;
@@ -962,7 +962,7 @@ namespace Dental.CAD.ViewModels
             if (file == null) return false;
 
             var target = App.Current.D3DMain;
-            if (o == eDentalObject.FACIAL)
+            if (o == eDentalObject.FacialScan_UTexMesh)
             {
                 uint gId = (await target.GeometryManager.LoadOnceAndGetAsync(file.Path)).ToSingleId();
 
@@ -1031,11 +1031,11 @@ namespace Dental.CAD.ViewModels
         {
             return o switch
             {
-                eDentalObject.UPPER_JAW => new Style(),
-                eDentalObject.LOWER_JAW => new Style(),
-                eDentalObject.VESTIBULAR => new Style(),
-                eDentalObject.ALL_IN_ONE => new Style(),
-                eDentalObject.FACIAL => new Style { Opacity = 0.5f },
+                eDentalObject.Upper_Jaw_UMesh => new Style(),
+                eDentalObject.Lower_Jaw_UMesh => new Style(),
+                eDentalObject.Vestibular_UMesh => new Style(),
+                eDentalObject.AllInOne_UMesh => new Style(),
+                eDentalObject.FacialScan_UTexMesh => new Style { Opacity = 0.5f },
                 _ => base.GetStyle(o),
             };
         }

@@ -156,7 +156,7 @@ public class LoadMeshViewModel : LoadSaveViewModel
     /// </summary>
     protected async Task<FileListElement> LoadGeometryAsync(LTSFile file, string attr)
     {
-	    var result = await Dental.VisLib.Core.Tools.SetMeshEx(file, App.Current.D3DMain.GeometryManager, eDentalObject.Undefined, true, true, false).WaitUntilFinishedAndGetResult();
+	    var result = await Dental.VisLib.Core.Tools.SetMeshEx(file, App.Current.D3DMain.GeometryManager, eDentalObject.Null, true, true, false).WaitUntilFinishedAndGetResult();
 	    if (!result.HasValue) return null;
 			var meshHandle = result.Value;
       var stats = await Dental.CAD.Tools.Tools.GetMeshCounts(meshHandle).WaitUntilFinishedAndGetResult();

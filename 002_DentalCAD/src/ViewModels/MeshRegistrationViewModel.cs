@@ -60,7 +60,7 @@ namespace Dental.CAD.ViewModels
         public readonly AsyncUIPropertyS<ERegistrationMode> RegistrationMode;
         public readonly UIPropertyS<bool>                   ReturnedToOverview;
         
-        private eDentalObject _vestibularAddon = eDentalObject.Undefined;
+        private eDentalObject _vestibularAddon = eDentalObject.Null;
 
         public readonly Property<RendererBase> VestibularAddonR  = new(); 
 
@@ -261,7 +261,7 @@ namespace Dental.CAD.ViewModels
             // that path.
             IsRestoring = true;
 
-            e.ParseSafelyAndMigrate(TagVestibularAddon, out _vestibularAddon, eDentalObject.Undefined);
+            e.ParseSafelyAndMigrate(TagVestibularAddon, out _vestibularAddon, eDentalObject.Null);
 
             // Points picked in the current mode do not belong to the restored state, so they are
             // cleared before the addon and the mode are applied.
@@ -504,7 +504,7 @@ namespace Dental.CAD.ViewModels
                     return _vestibularAddon;
             }
 
-            return eDentalObject.Undefined;
+            return eDentalObject.Null;
         }
 
         protected override eDentalObject GetFixedObject()
@@ -541,7 +541,7 @@ namespace Dental.CAD.ViewModels
                     return VMesh;
             }
 
-            return eDentalObject.Undefined;
+            return eDentalObject.Null;
         }
 
         protected override eDentalObject GetLowerViewObject()
@@ -556,7 +556,7 @@ namespace Dental.CAD.ViewModels
                     return _vestibularAddon;
             }
 
-            return eDentalObject.Undefined;
+            return eDentalObject.Null;
         }
 
         protected override IList<eDentalObject> GetObjects()
@@ -615,7 +615,7 @@ namespace Dental.CAD.ViewModels
 
             VestibularAddonR.Set(null);
      
-            _vestibularAddon = eDentalObject.Undefined;
+            _vestibularAddon = eDentalObject.Null;
 
             await SyncModesAsync();
         }

@@ -40,7 +40,7 @@ namespace Dental.CAD.ViewModels
         public const float DifferenceRange = 0.05f;
 
         #region Fields
-        private eDentalObject _newHandle = eDentalObject.NOOBJECT;
+        private eDentalObject _newHandle = eDentalObject.Null;
         private DentalMeshRenderer _newRenderer;
         private int _finishedPreview;
         private uint _colorMapTextureID = 0;
@@ -163,7 +163,7 @@ namespace Dental.CAD.ViewModels
                 // The flag stays 0 while the preview object is set up, so the busy region covers
                 // creation and styling.
                 Interlocked.Exchange(ref this._finishedPreview, 0);
-                this._newRenderer = new DentalMeshRenderer(this._newHandle, eDentalObject.NOOBJECT, App.Current.D3DMain);
+                this._newRenderer = new DentalMeshRenderer(this._newHandle, eDentalObject.Null, App.Current.D3DMain);
                 await this._newRenderer.RefreshToStyle();
                 this._newRenderer.Initialize();
                 App.Current.D3DMain.Register(this._newHandle, this._newRenderer);
@@ -188,7 +188,7 @@ namespace Dental.CAD.ViewModels
             await (this._newRenderer?.DisposeAsync() ?? Task.CompletedTask);
             this._newRenderer = null;
             await Dental.VisLib.Core.Tools.Destroy(new[] { this._newHandle }).WaitUntilFinished();
-            this._newHandle = eDentalObject.NOOBJECT;
+            this._newHandle = eDentalObject.Null;
             await ParallelAsyncTaskDispatcher.Instance.WaitUntilCompletedAsync();
             // The flag is set back to 1 so the tool is left without an open busy region.
             Interlocked.Exchange(ref this._finishedPreview, 1);
@@ -207,7 +207,7 @@ namespace Dental.CAD.ViewModels
         {
             if (r == null) return;
             var comparison = this.MeshComparison.Value;
-            var selection = this.EditingElement?.ObjectHandle ?? eDentalObject.NOOBJECT;
+            var selection = this.EditingElement?.ObjectHandle ?? eDentalObject.Null;
             var o = r.CurrentDentalObject;
 
             // The preview object and the edited mesh are styled differently. Any other renderer

@@ -129,7 +129,7 @@ namespace Dental.CAD.ViewModels
         {
             await base.RestoreToolStateAsync(e);
             // A missing or unreadable tag gives None, which clears the backup reference.
-            e.ParseSafely(TagBackupCopy, out eDentalObject backupCopy, eDentalObject.None, VisLib.Extensions.ParseAseDentalObjectQ);
+            e.ParseSafely(TagBackupCopy, out eDentalObject backupCopy, eDentalObject.Null, VisLib.Extensions.ParseAseDentalObjectQ);
             // The old backup is destroyed only when the restored handle differs, so the copy in
             // use is never freed.
             if (_backupCopy != backupCopy)

@@ -252,7 +252,7 @@ namespace Dental.CAD.ViewModels
                 }
             }
 
-            var plane = new RectanglePlaneRenderer(eDentalObject.None, eDentalObject.None, target, RectanglePlaneRenderer.EOrientation.YZ);
+            var plane = new RectanglePlaneRenderer(eDentalObject.Null, eDentalObject.Null, target, RectanglePlaneRenderer.EOrientation.YZ);
             plane.CurrentToolObject = eToolObject.SMFaceLower;
             // The plane is sized by a 200-unit cube centred on the origin, before the world
             // transform moves it.
@@ -313,7 +313,7 @@ namespace Dental.CAD.ViewModels
             {
                 // A slot stays None when its mesh file does not load. The tuple still gets all
                 // four entries.
-                eDentalObject la = eDentalObject.None, ua = eDentalObject.None, lg = eDentalObject.None, ug = eDentalObject.None;
+                eDentalObject la = eDentalObject.Null, ua = eDentalObject.Null, lg = eDentalObject.Null, ug = eDentalObject.Null;
 
                 var h = await CAD.Tools.Tools.LoadTeethmasterMeshAsync(target, tm.LibraryFolder, tm.LowerJawFilename, eDentalObject.STRUCTURES_LOWER_GINGIVA);
                 if (h.HasValue)
@@ -370,28 +370,28 @@ namespace Dental.CAD.ViewModels
             if (os is not null)
             {
                 {
-                    var r = await RendererFactory.GetDentalRendererForAsync(target, os.Item1, eDentalObject.None);
+                    var r = await RendererFactory.GetDentalRendererForAsync(target, os.Item1, eDentalObject.Null);
                     r.CurrentToolObject = eToolObject.SMFaceUpper;
                     await r.RefreshToStyle(new Style(), false);
                     _usedTeethmasterRenderers.Add(r);
                 }
 
                 {
-                    var r = await RendererFactory.GetDentalRendererForAsync(target, os.Item2, eDentalObject.None);
+                    var r = await RendererFactory.GetDentalRendererForAsync(target, os.Item2, eDentalObject.Null);
                     r.CurrentToolObject = eToolObject.SMFaceUpper;
                     await r.RefreshToStyle(new Style(), false);
                     _usedTeethmasterRenderers.Add(r);
                 }
 
                 {
-                    var r = await RendererFactory.GetDentalRendererForAsync(target, os.Item3, eDentalObject.None);
+                    var r = await RendererFactory.GetDentalRendererForAsync(target, os.Item3, eDentalObject.Null);
                     r.CurrentToolObject = eToolObject.SMFaceGingiva;
                     await r.RefreshToStyle(new Style(), false);
                     _usedTeethmasterRenderers.Add(r);
                 }
 
                 {
-                    var r = await RendererFactory.GetDentalRendererForAsync(target, os.Item4, eDentalObject.None);
+                    var r = await RendererFactory.GetDentalRendererForAsync(target, os.Item4, eDentalObject.Null);
                     r.CurrentToolObject = eToolObject.SMFaceGingiva;
                     await r.RefreshToStyle(new Style(), false);
                     _usedTeethmasterRenderers.Add(r);

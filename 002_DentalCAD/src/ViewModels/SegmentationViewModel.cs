@@ -162,7 +162,7 @@ public class SegmentationViewModel : EditableToothToolViewModelBase
             if (!tooth.PolylineHandle.IsNull())
             {
                 await RemovePolylineAsync(tooth.PolylineHandle);
-                tooth.PolylineHandle = eDentalObject.UnDefined;
+                tooth.PolylineHandle = eDentalObject.Null;
             }
 
             var i = await ToothList.IndexOfAsync(tooth);
@@ -182,7 +182,7 @@ public class SegmentationViewModel : EditableToothToolViewModelBase
         var str = new StringBuilder();
         foreach (var o in await this.ToothList.ToListAsync())
         {
-            if (o.PolylineHandle != eDentalObject.UnDefined)
+            if (o.PolylineHandle != eDentalObject.Null)
             {
                 // Handles are joined with "|" and the trailing separator is trimmed. An empty list
                 // gives an empty string.
@@ -319,7 +319,7 @@ public class SegmentationViewModel : EditableToothToolViewModelBase
         if (!tooth.PolylineHandle.IsNull())
         {
             await RemovePolylineAsync(tooth.PolylineHandle);
-            tooth.PolylineHandle = eDentalObject.UnDefined;
+            tooth.PolylineHandle = eDentalObject.Null;
         }
 
         tooth.Handled.Set(ToothSchemaBase.EHandled.Skipped);
@@ -482,7 +482,7 @@ public class SegmentationViewModel : EditableToothToolViewModelBase
         {
             // ATTENTION - The polyline renderer follows after this renderer so is already deleted.
             await RemovePolylineAsync(tooth.PolylineHandle);
-            tooth.PolylineHandle = eDentalObject.UnDefined;
+            tooth.PolylineHandle = eDentalObject.Null;
         }
 
         _currentToothIndex = await ToothList.IndexOfAsync(tooth);
@@ -875,7 +875,7 @@ public class SegmentationViewModel : EditableToothToolViewModelBase
                     var b = i < 16 ? isUpperJaw : isLowerJaw;
                     return new Style(b)
                     {
-                        Reference = i < 16 ? eDentalObject.UpperJaw : eDentalObject.LowerJaw,
+                        Reference = i < 16 ? eDentalObject.Upper_Jaw_UMesh : eDentalObject.Lower_Jaw_UMesh,
                         CanGrab = b,
                     };
                 }
@@ -901,7 +901,7 @@ public class SegmentationViewModel : EditableToothToolViewModelBase
                     var b = i < 16 ? isUpperJaw : isLowerJaw;
                     return new Style(b)
                     {
-                        Reference = i < 16 ? eDentalObject.UpperJaw : eDentalObject.LowerJaw,
+                        Reference = i < 16 ? eDentalObject.Upper_Jaw_UMesh : eDentalObject.Lower_Jaw_UMesh,
                         CanGrab = b,
                     };
                 }
@@ -918,11 +918,11 @@ public class SegmentationViewModel : EditableToothToolViewModelBase
         var r = base.GetStyle(o);
         switch (o)
         {
-            case eDentalObject.UpperJaw:
+            case eDentalObject.Upper_Jaw_UMesh:
                 // A jaw is visible only when selected, and grabbing it rotates the camera without
                 // an undo step.
                 return Style.Combine(new Style(isUpperJaw), Style.Combine(r, noGrab));
-            case eDentalObject.LowerJaw:
+            case eDentalObject.Lower_Jaw_UMesh:
                 return Style.Combine(new Style(isLowerJaw), Style.Combine(r, noGrab));
         }
 

@@ -537,7 +537,7 @@ namespace Dental.CAD.ViewModels
             _outputsWithNull.AddRange(ss.Select(o => o.AsEnum<eDentalObject>().GetValueOrDefault()).ToList());
 
             _outputs.UnionWith(_outputsWithNull);
-            _outputs.Remove(eDentalObject.Undefined);
+            _outputs.Remove(eDentalObject.Null);
 
             OnOutputsChange();
 
@@ -1598,7 +1598,7 @@ namespace Dental.CAD.ViewModels
 
         public eDentalObject GetInputSlotItem(int i)
             => _defaults is null || i >= _defaults.Length || !_defaults[i].Matched
-                ? eDentalObject.Undefined
+                ? eDentalObject.Null
                 : _defaults[i].Inputs.Select(h => h.Handle).FirstOrDefault();
         public eDentalObject? GetReference()
         {

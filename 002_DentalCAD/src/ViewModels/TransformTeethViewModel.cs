@@ -212,8 +212,8 @@ namespace Dental.CAD.ViewModels
             this.ArticulatorSettingsExpand = new ArticulatorSettingsExpand(this, this.SwitchFAAsync, onCollideSlotsChanged: null)
             {
                 ExtKeepWorld = true,
-                ExtMovingObject = eDentalObject.NULL,
-                ExtFixedObject = eDentalObject.NULL,
+                ExtMovingObject = eDentalObject.Null,
+                ExtFixedObject = eDentalObject.Null,
                 ExtComputeCollisions = true,
                 ExternalVisibilityHandling = true,
             };
@@ -226,8 +226,8 @@ namespace Dental.CAD.ViewModels
             this.ArticulatorExpand = new ArticulatorExpand(this, this.SwitchFAAsync)
             {
                 ExtKeepWorld = true,
-                ExtMovingObject = eDentalObject.NULL,
-                ExtFixedObject = eDentalObject.NULL,
+                ExtMovingObject = eDentalObject.Null,
+                ExtFixedObject = eDentalObject.Null,
                 ExtComputeCollisions = true,
                 ExternalVisibilityHandling = true,
             };
@@ -415,8 +415,8 @@ namespace Dental.CAD.ViewModels
 
             if (show)
             {
-                target.GetRenderer<DentalMeshRenderer>(eDentalObject.UPPER_JAW)?.ResetWorldTransform();
-                target.GetRenderer<DentalMeshRenderer>(eDentalObject.LOWER_JAW)?.ResetWorldTransform();
+                target.GetRenderer<DentalMeshRenderer>(eDentalObject.Upper_Jaw_UMesh)?.ResetWorldTransform();
+                target.GetRenderer<DentalMeshRenderer>(eDentalObject.Lower_Jaw_UMesh)?.ResetWorldTransform();
 
                 target.AfterManipulatedAsync.Add(this.CallbackAsync);
                 // Per-manipulation undo tracking is off while this view is shown. History items

@@ -281,7 +281,7 @@ namespace Dental.CAD.Logic.PrSt
 		private async Task AfterDuplicatingItemAsync(PrintStudioItem pi) {
 			// The mesh handle is reset so the duplicated item does not share the source item's
 			// mesh before it is assigned again.
-			await pi.MeshHandle.SetAsync(eDentalObject.NULL, charged: false);
+			await pi.MeshHandle.SetAsync(eDentalObject.Null, charged: false);
 			await pi.AssignAsync();
 			await pi.AnalysisIsPerformed.SetAsync(true);
 			await ComputeColliderAsync(pi);

@@ -171,7 +171,7 @@ namespace Dental.CAD.Logic.PrSt
             // The 3D object is destroyed before the handle is reset, so the handle never points at
             // a freed object while the object still lives.
             await App.Current.D3DMain.SafeDestroyObjectAsync(MeshHandle.Value);
-            await MeshHandle.SetAsync(eDentalObject.NULL, false, true, true);
+            await MeshHandle.SetAsync(eDentalObject.Null, false, true, true);
         }
 
         private async Task UpdateConnectorAsync(RendererBase b)
@@ -376,9 +376,9 @@ namespace Dental.CAD.Logic.PrSt
             {
                 if (fail)
                 {
-                    await CylinderHandle.SetAsync(eDentalObject.NULL, false, true, true);
+                    await CylinderHandle.SetAsync(eDentalObject.Null, false, true, true);
                     await CylindersHandles.SetAsync(null, false, true, true);
-                    await TransformedHandle.SetAsync(eDentalObject.NULL, false, true, true);
+                    await TransformedHandle.SetAsync(eDentalObject.Null, false, true, true);
                 }
             }
         }

@@ -86,9 +86,9 @@ namespace Dental.CAD.ViewModels.BaseClasses
             // selected. The NONE mode leaves both visible.
             if (GetRefinedStyle(r) is not Style style)
                 return null;
-            eDentalObject renderedItem = r?.CurrentDentalObject ?? eDentalObject.NONE;
+            eDentalObject renderedItem = r?.CurrentDentalObject ?? eDentalObject.Null;
             if (renderedItem.IsNull())
-                renderedItem = r?.ReferenceDentalObject ?? eDentalObject.NONE;
+                renderedItem = r?.ReferenceDentalObject ?? eDentalObject.Null;
             eDentalObject selectedItem = Adapter.SelectedItem.Value;
             if (renderedItem.IsUpper() && selectedItem.IsLower() && !DisableFlipping)
                 style.Opacity = 0f;
@@ -135,9 +135,9 @@ namespace Dental.CAD.ViewModels.BaseClasses
             // never hidden by flipping.
             eDentalObject renderedItem = o switch
             {
-                eToolObject.LowerJaw => eDentalObject.LowerJaw,
-                eToolObject.UpperJaw => eDentalObject.UpperJaw,
-                _ => eDentalObject.NONE,
+                eToolObject.LowerJaw => eDentalObject.Lower_Jaw_UMesh,
+                eToolObject.UpperJaw => eDentalObject.Upper_Jaw_UMesh,
+                _ => eDentalObject.Null,
             };
             eDentalObject selectedItem = Adapter.SelectedItem.Value;
             if (renderedItem.IsUpper() && selectedItem.IsLower() && !DisableFlipping)
@@ -190,16 +190,16 @@ namespace Dental.CAD.ViewModels.BaseClasses
             {
                 if (!DataManager.Instance.GetConditionValue("antagonistupperjaw"))
                 {
-                    groups.Add(eDentalObject.LowerJaw);
+                    groups.Add(eDentalObject.Lower_Jaw_UMesh);
                 }
                 if (!DataManager.Instance.GetConditionValue("antagonistlowerjaw"))
                 {
-                    groups.Add(eDentalObject.UpperJaw);
+                    groups.Add(eDentalObject.Upper_Jaw_UMesh);
                 }
             }
             if (DisableFlipping)
                 groups.Clear();
-            groups.Add(eDentalObject.NONE);
+            groups.Add(eDentalObject.Null);
             await _jawGroups.SyncCollectionAsync(groups);
             // Index 0 selects the first single-jaw mode when one exists, and otherwise "all".
             await Adapter.SelectedIndex.SetAsync(0, true, true, true);

@@ -388,7 +388,7 @@ namespace Dental.CAD.ViewModels.CuTr
 
 					var r = new EditableMeshRenderer(target)
 					{
-						CurrentToolObject = o == eDentalObject.LowerJaw ? eToolObject.JawLower : eToolObject.JawUpper,
+						CurrentToolObject = o == eDentalObject.Lower_Jaw_UMesh ? eToolObject.JawLower : eToolObject.JawUpper,
 						SuppressMessages = true,
 						ExtVertices = vist.Item1.ToArray(),
 						ExtIndices = vist.Item2.ToArray(),
@@ -516,7 +516,7 @@ namespace Dental.CAD.ViewModels.CuTr
 
 					var meshPreview = new CorelessMeshRenderer(target)
 					{
-						CurrentToolObject = type == eDentalObject.LowerJaw ? eToolObject.CustomRegistrationLower : eToolObject.CustomRegistrationUpper,
+						CurrentToolObject = type == eDentalObject.Lower_Jaw_UMesh ? eToolObject.CustomRegistrationLower : eToolObject.CustomRegistrationUpper,
 						ExtIndices = set.ExtIndices,
 						ExtVertices = set.ExtVertices,
 						Position = ERendererPosition.Preview

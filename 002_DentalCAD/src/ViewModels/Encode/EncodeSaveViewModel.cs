@@ -215,7 +215,7 @@ namespace Dental.CAD.ViewModels.Encode
                     {
                         return new(isMarkerSupportedByCAD && marker.Visibility)
                         {
-                            Reference = eDentalObject.DENTALOBJECT_NULL,
+                            Reference = eDentalObject.Null,
                             World = instance.GetTransformation(marker.MarkerData.ID, true),
                         };
                     }
@@ -348,7 +348,7 @@ namespace Dental.CAD.ViewModels.Encode
                             }
 
                             var customMarkerHandle = Logic.Encode.AbutmentCollection.Instance.GetMarker(item3);
-                            var marker = customMarkerHandle?.CustomMarkerDentalObjectHandle ?? eDentalObject.DENTALOBJECT_NULL;
+                            var marker = customMarkerHandle?.CustomMarkerDentalObjectHandle ?? eDentalObject.Null;
 
                             var scanBodyFile = await Logic.Encode.AbutmentCollection.GenerateMarkerPathFromXMLString(customMarkerHandle?.ScanBodyFor3ShapeExport);
                             eDentalObject markerDentalObjectHandle;
@@ -361,7 +361,7 @@ namespace Dental.CAD.ViewModels.Encode
                             }
                             else
                             {
-                                var loaded = await VisLib.Core.Tools.SetMeshEx(scanBodyFile, App.Current.D3DMain.GeometryManager, eDentalObject.DENTALOBJECT_NULL, false, true, false)
+                                var loaded = await VisLib.Core.Tools.SetMeshEx(scanBodyFile, App.Current.D3DMain.GeometryManager, eDentalObject.Null, false, true, false)
                                     .WaitUntilFinishedAndGetResult($"{nameof(ExportAbutmentsAsync)} *** Error to load scan body for 3Shape export (file path: {scanBodyFile})");
                                 markerDentalObjectHandle = loaded.GetValueOrDefault();
                             }

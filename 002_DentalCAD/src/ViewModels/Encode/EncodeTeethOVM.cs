@@ -43,10 +43,10 @@ namespace Dental.CAD.ViewModels.Encode
       // Renderers are looked up inside the lambdas, so a missing jaw renderer yields null rather
       // than throwing.
       var target = App.Current.D3DMain;
-      _lowerOrientation = MultiChain.Get(() => target.GetRenderer<RendererBase>(eDentalObject.LowerJaw)?.VisibleAtOrientation);
-      _upperOrientation = MultiChain.Get(() => target.GetRenderer<RendererBase>(eDentalObject.UpperJaw)?.VisibleAtOrientation);
-      _lowerOpacity = MultiChain.Get(() => target.GetRenderer<RendererBase>(eDentalObject.LowerJaw)?.ExtOpacity);
-      _upperOpacity = MultiChain.Get(() => target.GetRenderer<RendererBase>(eDentalObject.UpperJaw)?.ExtOpacity);
+      _lowerOrientation = MultiChain.Get(() => target.GetRenderer<RendererBase>(eDentalObject.Lower_Jaw_UMesh)?.VisibleAtOrientation);
+      _upperOrientation = MultiChain.Get(() => target.GetRenderer<RendererBase>(eDentalObject.Upper_Jaw_UMesh)?.VisibleAtOrientation);
+      _lowerOpacity = MultiChain.Get(() => target.GetRenderer<RendererBase>(eDentalObject.Lower_Jaw_UMesh)?.ExtOpacity);
+      _upperOpacity = MultiChain.Get(() => target.GetRenderer<RendererBase>(eDentalObject.Upper_Jaw_UMesh)?.ExtOpacity);
       var lowerOrientationShow = new Property<bool>(_lowerOrientation);
       var upperOrientationShow = new Property<bool>(_upperOrientation);
       var lowerOpacityShow = new Property<float>(_lowerOpacity);
@@ -56,8 +56,8 @@ namespace Dental.CAD.ViewModels.Encode
       var lowerExtUIShow = new Property<bool>(AutoCompute.Get(lowerOrientationShow, lowerOpacityShow, (a, b) => a && b >= 1));
       var upperExtUIShow = new Property<bool>(AutoCompute.Get(upperOrientationShow, upperOpacityShow, (a, b) => a && b >= 1));
       var dataSource = StateMachine.Instance;
-      var lowerExistence = dataSource.GetExistenceProperty(eDentalObject.LowerJaw);
-      var upperExistence = dataSource.GetExistenceProperty(eDentalObject.UpperJaw);
+      var lowerExistence = dataSource.GetExistenceProperty(eDentalObject.Lower_Jaw_UMesh);
+      var upperExistence = dataSource.GetExistenceProperty(eDentalObject.Upper_Jaw_UMesh);
       // The jaw must also exist in the state machine, otherwise its chart stays hidden whatever
       // the renderer reports.
       LowerShow = new Property<bool>(AutoCompute.Get(lowerExtUIShow, lowerExistence, (a, b) => a & b));

@@ -39,9 +39,9 @@ namespace Dental.CAD.ViewModels.Encode
       // Necessary for the tool that are deactivated on load to select the correct teeth
       var dataSource = StateMachine.Instance;
       _ = new PropertyOneWaySetter<bool>(
-        dataSource.GetExistenceProperty(eDentalObject.UpperJaw), IsUpperJaw);
+        dataSource.GetExistenceProperty(eDentalObject.Upper_Jaw_UMesh), IsUpperJaw);
       _ = new PropertyOneWaySetter<bool>(
-        dataSource.GetExistenceProperty(eDentalObject.LowerJaw), IsLowerJaw);
+        dataSource.GetExistenceProperty(eDentalObject.Lower_Jaw_UMesh), IsLowerJaw);
     }
 
 

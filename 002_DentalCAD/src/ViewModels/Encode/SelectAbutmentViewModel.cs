@@ -776,7 +776,7 @@ namespace Dental.CAD.ViewModels.Encode
             var f = await ToolBox.GetFileOfLibrary(fileName);
 
             await DestroyPreviewRendererAsync();
-            _customHandle = (await CoreTools.SetMeshEx(f, App.Current.D3DMain.GeometryManager, eDentalObject.NONE, true, true, false).WaitUntilFinishedAndGetResult()).GetValueOrDefault();
+            _customHandle = (await CoreTools.SetMeshEx(f, App.Current.D3DMain.GeometryManager, eDentalObject.Null, true, true, false).WaitUntilFinishedAndGetResult()).GetValueOrDefault();
 
             if (!_customHandle.IsNull())
             {
@@ -838,7 +838,7 @@ namespace Dental.CAD.ViewModels.Encode
 
                     await AbutmentCollection.Instance.LoadMarkerAsync(CurrentSelectedTooth.Value, _selectedAbutment.ImplantDiameter,
                         _selectedAbutment.GingivaHeight, _selectedAbutment.Code, _selectedAbutment.ZalnotorLibrary,
-                        _selectedAbutment.ScanBodyFor3ShapeExport, eDentalObject.NONE);
+                        _selectedAbutment.ScanBodyFor3ShapeExport, eDentalObject.Null);
                 }
 
                 // Jaw visibility and view are refreshed only on the first selection or when moving
@@ -889,7 +889,7 @@ namespace Dental.CAD.ViewModels.Encode
 
             ShowEditMode.Set(false);
             await NoSelectionLightAsync();
-            await NoSelectionCompleteAsync(eDentalObject.NONE);
+            await NoSelectionCompleteAsync(eDentalObject.Null);
 
             if (IsStandAloneMode.Value)
             {
@@ -1248,7 +1248,7 @@ namespace Dental.CAD.ViewModels.Encode
             await Update3DPreviewViewer(abutmentValue.FileName, abutmentValue.AxisAsymmetric);
 
             await AbutmentCollection.Instance.LoadMarkerAsync(CurrentSelectedTooth.Value, _selectedAbutment.ImplantDiameter,
-                _selectedAbutment.GingivaHeight, _selectedAbutment.Code, _selectedAbutment.ZalnotorLibrary, _selectedAbutment.ScanBodyFor3ShapeExport, eDentalObject.NONE);
+                _selectedAbutment.GingivaHeight, _selectedAbutment.Code, _selectedAbutment.ZalnotorLibrary, _selectedAbutment.ScanBodyFor3ShapeExport, eDentalObject.Null);
         }
 
         /// <summary>
@@ -1367,7 +1367,7 @@ namespace Dental.CAD.ViewModels.Encode
 
                 await NoSelectionLightAsync();
 
-                await NoSelectionCompleteAsync(eDentalObject.NONE);
+                await NoSelectionCompleteAsync(eDentalObject.Null);
 
                 await GoToNextToothAsync();
 
@@ -1879,7 +1879,7 @@ namespace Dental.CAD.ViewModels.Encode
         private async Task DestroyPreviewRendererAsync()
         {
             var h = _customHandle;
-            _customHandle = eDentalObject.NONE;
+            _customHandle = eDentalObject.Null;
             if (!h.IsNull())
             {
                 await CoreTools.Destroy([h]).WaitUntilFinished();
@@ -1895,7 +1895,7 @@ namespace Dental.CAD.ViewModels.Encode
         private async Task DestroyMainRendererAsync()
         {
             var h = _mainHandle;
-            _mainHandle = eDentalObject.NONE;
+            _mainHandle = eDentalObject.Null;
             if (!h.IsNull())
             {
                 await CoreTools.Destroy([h]).WaitUntilFinished();

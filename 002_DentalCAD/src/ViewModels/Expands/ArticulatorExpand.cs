@@ -392,8 +392,8 @@ namespace Dental.CAD.ViewModels.Expands
             await RemoveOcclusionCollision.SetAsync(BalticCore.Instance?.OcclusionCollisionRemove.Value ?? false);
 
             var target = App.Current.D3DMain;
-            await new[] { target.GetRenderer<DentalMeshRenderer>(eDentalObject.UpperJaw)?.ResetAllStatesAsync(true),
-                        target.GetRenderer<DentalMeshRenderer>(eDentalObject.LowerJaw)?.ResetAllStatesAsync(true)}.WhenAllNonNull();
+            await new[] { target.GetRenderer<DentalMeshRenderer>(eDentalObject.Upper_Jaw_UMesh)?.ResetAllStatesAsync(true),
+                        target.GetRenderer<DentalMeshRenderer>(eDentalObject.Lower_Jaw_UMesh)?.ResetAllStatesAsync(true)}.WhenAllNonNull();
             // Clears any collision color legend left in the view.
             target.ColorLegendTextureID = 0;
 
