@@ -171,7 +171,7 @@ namespace Dental.CAD.Logic.PrSt
             // The 3D object is destroyed before the handle is reset, so the handle never points at
             // a freed object while the object still lives.
             await App.Current.D3DMain.SafeDestroyObjectAsync(MeshHandle.Value);
-            await MeshHandle.SetAsync(eDentalObject.NULL, false, true, true);
+            await MeshHandle.SetAsync(eDentalObject.Null, false, true, true);
         }
 
         private async Task UpdateConnectorAsync(RendererBase b)
@@ -237,7 +237,7 @@ namespace Dental.CAD.Logic.PrSt
             var res = await PrintStudioTasks.DrawConnectorChannelAsync(src, world, SegmentationMask, p1, p2, m == null);
             if (res == null) return null;
             // An unknown ternary result from the channel task marks a narrow connector.
-            NarrowConnectorDetected.Set(res.Item2 == ETernary.Unknown, false);
+            NarrowConnectorDetected.Set(res.Item2 == ETernary.Maybe, false);
             return res.Item1;
         }
 
@@ -376,9 +376,9 @@ namespace Dental.CAD.Logic.PrSt
             {
                 if (fail)
                 {
-                    await CylinderHandle.SetAsync(eDentalObject.NULL, false, true, true);
+                    await CylinderHandle.SetAsync(eDentalObject.Null, false, true, true);
                     await CylindersHandles.SetAsync(null, false, true, true);
-                    await TransformedHandle.SetAsync(eDentalObject.NULL, false, true, true);
+                    await TransformedHandle.SetAsync(eDentalObject.Null, false, true, true);
                 }
             }
         }

@@ -197,7 +197,7 @@ namespace Dental.CAD.ViewModels.CuTr
 			var all = Matrix4x4.CreateRotationZ(-(float)Math.PI / 2);
 			bool success = true;
 
-			var objects = ConvertInputSlot(0, ETernary.True).ToArray();
+			var objects = ConvertInputSlot(0, ETernary.Yes).ToArray();
 
 			if (_autoApplyFrom is not null)
 			{
@@ -234,7 +234,7 @@ namespace Dental.CAD.ViewModels.CuTr
 						var applyTo = new List<eDentalObject>() { o };
 						if (_autoApplyTo is not null)
 							applyTo.Add(_autoApplyTo.Value);
-						applyTo.AddRange(ConvertInputSlot(1, ETernary.True));
+						applyTo.AddRange(ConvertInputSlot(1, ETernary.Yes));
 
 						// Read before Transform runs, so the saved points are mapped back into the
 						// jaw's frame from before this step moved it.
@@ -335,7 +335,7 @@ namespace Dental.CAD.ViewModels.CuTr
 
 			await Dental.Utils.Extensions.SafeReplaceAsync(ref _plane, plane);
 
-			var objects = ConvertInputSlot(0, ETernary.True).ToArray();
+			var objects = ConvertInputSlot(0, ETernary.Yes).ToArray();
 
 			// Point sets from an earlier showing are dropped, so each showing starts without
 			// points and without an accumulated transform.
@@ -388,7 +388,7 @@ namespace Dental.CAD.ViewModels.CuTr
 
 					var r = new EditableMeshRenderer(target)
 					{
-						CurrentToolObject = o == eDentalObject.LowerJaw ? eToolObject.JawLower : eToolObject.JawUpper,
+						CurrentToolObject = o == eDentalObject.Lower_Jaw_UMesh ? eToolObject.JawLower : eToolObject.JawUpper,
 						SuppressMessages = true,
 						ExtVertices = vist.Item1.ToArray(),
 						ExtIndices = vist.Item2.ToArray(),
@@ -516,7 +516,7 @@ namespace Dental.CAD.ViewModels.CuTr
 
 					var meshPreview = new CorelessMeshRenderer(target)
 					{
-						CurrentToolObject = type == eDentalObject.LowerJaw ? eToolObject.CustomRegistrationLower : eToolObject.CustomRegistrationUpper,
+						CurrentToolObject = type == eDentalObject.Lower_Jaw_UMesh ? eToolObject.CustomRegistrationLower : eToolObject.CustomRegistrationUpper,
 						ExtIndices = set.ExtIndices,
 						ExtVertices = set.ExtVertices,
 						Position = ERendererPosition.Preview
