@@ -1,7 +1,6 @@
 using Dental.CAD.ViewModels;
 using System.Runtime.InteropServices.WindowsRuntime;
 using ColorCode.Compilation.Languages;
-using CommunityToolkit.WinUI.Controls;
 using Dental.Utils;
 using Dental.Utils.Controls;
 using Dental.Utils.Graphics;
@@ -21,31 +20,11 @@ using Microsoft.UI.Xaml.Navigation;
 using Newtonsoft.Json;
 using OxyPlot;
 using OxyPlot.Axes;
-using OxyPlot.Core.Drawing;
 using OxyPlot.Series;
-using Vortice.DCommon;
 using Point = Windows.Foundation.Point;
-using Point3D = Dental.Utils.Graphics.Point3D;
-using Rect = Dental.Utils.Graphics.Rect;
 
 namespace Dental.CAD
 {
-    public abstract partial class DemoPageT : TypedUserControl<DemoPageViewModel>
-    {
-        /// <summary>
-        /// Same constant as the licence page, so both pages give TypedUserControl the same answer.
-        /// </summary>
-        protected override bool ConstructNewVM
-        {
-            get { return true; }
-        }
-
-        /// <summary>
-        /// The markup root is DemoPageT, and this gives XAML a non-generic base.
-        /// </summary>
-        protected DemoPageT() : base(false, false) { }
-    }
-
     public sealed partial class DemoPage : DemoPageT
     {
         /// <summary>

@@ -6,14 +6,11 @@ using Dental.Utils.Core;
 using Dental.Utils.Core.IO;
 using Dental.Utils.Graphics;
 using Dental.VisLibPP.Core;
-using Dental.VisLibPP.Features;
-using Dental.VisLibPP.Geometry;
 using Dental.VisLibPP.XMLUtils;
 using Dental.VisLibPP.DirectX;
 using Dental.VisLibPP.DirectX._2D;
 using Vortice.Mathematics;
 using Dental.Utils;
-using Dental.Utils.JSONUtils;
 
 namespace Dental.VisLibPP
 {
@@ -79,7 +76,7 @@ namespace Dental.VisLibPP
 		/// one.
 		/// </summary>
 		private static readonly ConcurrentDictionary<string, Tuple<int, int, int[], ETernary>> TextureCache = new ConcurrentDictionary<string, Tuple<int, int, int[], ETernary>>();
-		public static async Task<DX_Texture2D<int>> LoadTextureAsync(DX_Device device, string fullPath)
+		public static async Task<DX_Texture2D<int>> LoadTextureAsync(this DX_Device device, string fullPath)
 		{
 			var lfile = await LTSFile.TryGetFileFromPathAsync(fullPath);
 			if (lfile == null) return null;

@@ -1,23 +1,15 @@
 using Dental.Utils;
-using Dental.Utils.Ex;
 using System.Text;
 using Dental.Utils.MVVM.ManagedProperties;
 using Dental.Utils.Parameters;
 using Dental.Utils.Core.IO;
-using Dental.Utils.DataSource;
-using Dental.Utils.Units;
-using Dental.Utils.Ex.System.Threading.Tasks;
 using Dental.Utils.LibraryReaders;
-using Dental.Utils.DataBase;
-using Dental.Utils.PerfMeasurement;
 using System.Runtime.CompilerServices;
 using Dental.VisLibPP.DirectX.Controls;
 using Vortice.Mathematics;
-using Dental.VisLibPP.Renderers.D3D11;
 using Dental.VisLibPP.Managing;
 using Dental.VisLibPP.Renderers;
 using Vortice.Direct3D11;
-using Dental.VisLibPP.Renderers.Base;
 using System.Numerics;
 using Dental.VisLibPP;
 using Dental.VisLibPP.FileFormats;
@@ -417,7 +409,7 @@ public partial class Articulator : ManagedEntity
         // Defaults must be loaded before the specific XML so that values from the specific file
         // take precedence.
         await LoadDefaults(Legacy.CombinePaths(folder is not null ? folder.Path : null, DefaultsXMLLocation));
-        await LoadFromXML(path);
+        await LoadAsync(path);
     }
 
     /// <summary>
@@ -425,14 +417,14 @@ public partial class Articulator : ManagedEntity
     /// </summary>
     public override async Task InitializeAsync()
     {
-        // DataSource is read before DisposeAsync, which may reset it.
+        // DataSource is read before ClearAsync, which may reset it.
         string path = DataSource;
-        await DisposeAsync();
+        await ClearAsync();
 
         // Order matters: colormaps, then XML data, then parameters, and only then geometry and
         // visibility, which are built from those parameters.
         GenerateColormap1();
-        await GenerateColormap2Async();
+        await LoadCollisionSchemeTextureAsync();
         await GenerateFromXMLAsync(path);
 
         SetupParameters();

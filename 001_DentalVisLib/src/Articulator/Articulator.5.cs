@@ -7,21 +7,16 @@ using System.Threading.Tasks;
 using System.Xml.Linq;
 using System.Xml.Serialization;
 using Dental.Utils;
-using Dental.Utils.Base;
 using Dental.Utils.Core;
 using Dental.Utils.Core.IO;
-using Dental.Utils.Extensions;
 using Dental.VisLibPP;
 using Dental.VisLibPP.Application3D;
-using Dental.VisLibPP.Application3D.Serialization;
 using Dental.VisLibPP.DirectX;
 using Dental.VisLibPP.DirectX._2D;
 using Dental.VisLibPP.FileFormats;
 using Dental.VisLibPP.Managing;
 using Dental.VisLibPP.Renderers;
 using Dental.VisLibPP.Renderers.Primitive;
-using Dental.VisLibPP.Shaders;
-using Dental.VisLibPP.Utils;
 using Vortice.Mathematics;
 
 namespace Dental.VisLib.Articulator
@@ -288,7 +283,7 @@ namespace Dental.VisLib.Articulator
                     {
                         foreach (XElement part in parts)
                         {
-                            await ParseGeometryAsync(directory, part, _mainParts);
+                            await ParseGeometryAsync(part, directory, _mainParts);
                             progress.Increment();
                         }
                     }
@@ -307,7 +302,7 @@ namespace Dental.VisLib.Articulator
                 {
                     foreach (XElement mesh in decorationMeshes)
                     {
-                        await ParseGeometryAsync(directory, mesh, _decorations);
+                        await ParseGeometryAsync(mesh, directory, _decorations);
                         progress.Increment();
                     }
                 }

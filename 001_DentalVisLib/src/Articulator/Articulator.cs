@@ -8,10 +8,8 @@ using System.Collections.Generic;
 using System.Numerics;
 using System.Threading.Tasks;
 using System.Xml.Linq;
-using Dental.Utils.Exceptions;
 using System.Drawing;
 using Dental.VisLibPP.FileFormats;
-using Dental.VisLibPP.Renderers.D3D12;
 using Dental.VisLibPP.Core;
 using Dental.VisLibPP.Application3D;
 using Dental.VisLibPP.Managing;
@@ -24,7 +22,6 @@ using Dental.VisLibPP.XMLUtils;
 using Color3 = Vortice.Mathematics.Color3;
 using Color4 = Vortice.Mathematics.Color4;
 using Dental.VisLibPP.Renderers.Primitive;
-using Dental.VisLibPP.Shading;
 using Dental.VisLibPP.DirectX;
 using Nito.AsyncEx;
 using static Dental.VisLibPP.Renderers.Primitive.GeomUtils;
@@ -494,12 +491,12 @@ namespace Dental.VisLib.Articulator
 
         private uint GetTextureID()
         {
-            // A texture ID of 0 stands for no colormap. Off and any unknown mode both use it.
+            // A texture ID of 0 stands for no colormap. None and any unknown mode both use it.
             switch(CollisionsVisualization.Value)
             {
                 case ECollisionVisualization.Full: return _colorMap1TextureID;
                 case ECollisionVisualization.OnlyCollisions: return _colorMap2TextureID;
-                case ECollisionVisualization.Off:
+                case ECollisionVisualization.None:
                 default: return 0;
             }
         }

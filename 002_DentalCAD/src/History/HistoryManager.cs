@@ -9,7 +9,6 @@ using Newtonsoft.Json;
 using Nito.AsyncEx;
 using Dental.CAD.History.Migration;
 using Dental.CAD.Logic.Baltic;
-using Dental.CAD.Logic.CuTr;
 using Dental.CAD.Logic.Encode;
 using Dental.CAD.Logic.LibEd;
 using Dental.CAD.Logic.PrSt;
@@ -1077,7 +1076,7 @@ namespace Dental.CAD.History
 				case EAppMode.Export:
 					RegisterHistoryProvider(PrintStudioCore.Instance);
 					break;
-				case EAppMode.Baltic:
+				case EAppMode.BDS:
 				case EAppMode.Library:
 					RegisterHistoryProvider(BalticCore.Instance);
 					break;
@@ -1085,7 +1084,7 @@ namespace Dental.CAD.History
 					RegisterHistoryProvider(BalticCore.Instance);
 					RegisterHistoryProvider(CustomTrayCore.Instance);
 					break;
-				case EAppMode.Encode:
+				case EAppMode.ENC:
 					RegisterHistoryProvider(AbutmentCollection.Instance);
 					break;
 				case EAppMode.Deliver:

@@ -11,7 +11,6 @@ using Dental.Utils.History;
 using Dental.Utils.Popups;
 using Dental.Utils.WorkTypes.Json;
 using System.Collections.Generic;
-using Dental.Utils.Core.Interfaces;
 using Dental.Utils.DataServices;
 
 namespace Dental.CAD.Models
@@ -195,7 +194,7 @@ namespace Dental.CAD.Models
             // Only these three modes receive the default worktype file copied next to the project.
             // Any failure while locating or copying it is logged, and the project is still
             // returned.
-            if (mode == EAppMode.Standard || mode == EAppMode.Bds || mode == EAppMode.Print)
+            if (mode == EAppMode.Standard || mode == EAppMode.BDS || mode == EAppMode.Print)
             {
                 try
                 {

@@ -11,26 +11,18 @@ using Dental.Utils;
 using Dental.VisLibPP.Core;
 using Dental.VisLib;
 using System.Threading.Tasks;
-using Dental.CAD.Logic.UI;
 using System.IO;
 using Dental.CAD.Tools;
 using Dental.Utils.Core.IO;
 using Dental.VisLibPP;
 using Dental.CAD.Logic.Baltic;
-using CommunityToolkit.WinUI.UI.Controls;
 using Dental.CAD.Models;
 using System.Text;
 using Dental.Utils.MVVM.ManagedProperties;
-using static Dental.VisLibPP.GlobalSettings;
-using static Dental.Core.GlobalSettings;
 using static Dental.Utils.Core.IO.Legacy;
 using static Core3D_WinRT.API;
-using Dental.VisLib.Core.Physics;
-using static Dental.Core.GlobalSettings.Core.IO;
 using static Dental.CAD.Manager.EDataManagerDataType;
-using static FenneMex.Converter;
 using static Dental.CAD.Logic.Baltic.BalticCore;
-using static ViewStatOp;
 using Dental.CAD.ViewModels.LibEd;
 
 #nullable disable
@@ -38,63 +30,6 @@ namespace Dental.CAD.Tools
 {
     public static partial class Tools
     {
-        async static Task<string> GetInformationOfPatientData(ExportContext ctx)
-        {
-            //PatienceData
-            var generalInfo = new PatientData();
-            generalInfo.FileName = ctx.ExportedPatientDataName;
-            generalInfo.User = ctx.ExportSystem.UserName;
-            generalInfo.Type = ctx.ExportSystem.DentureType;
-            generalInfo.CaseName = ctx.ExportSystem.Name;
-            generalInfo.CustomerNumber = ctx.ExportSystem.CustomerNumber;
-            generalInfo.CustomerName = ctx.ExportSystem.CustomerName;
-            var hd = generalInfo.HD;
-            hd.CreationTime = ctx.OpenTimeOfDentalProject;
-            hd.FinishingTime = ctx.SaveTimeOfDentalProject;
-            hd.AcceptedTime = ctx.scanFinishedTimeValue;
-            hd.ScanningTime = ctx.TimeForScanning; ;
-            hd.Device = "CAD";
-            hd.DoctorName = ctx.ExportSystem.DoctorName;
-
-            // The rim image is optional; a missing key, an empty path or an unreachable folder
-            // leaves the embedded image empty.
-            var imgPath = DataManager.Instance.ContainsKey(EDataManagerDataType.EXPORT_RIM_IMAGE) ? DataManager.Instance.GetData(EDataManagerDataType.EXPORT_RIM_IMAGE) : null;
-            if (!String.IsNullOrEmpty(imgPath))
-            {
-                var folder = await DataStorage.GetFolderFromFutureAccessList(Legacy.GetDirectoryName(imgPath));
-                if (folder != null)
-                {
-                    try
-                    {
-                        var png = await DataStorage.ReadBinary(folder, Legacy.GetFileName(imgPath));
-                        hd.EmbeddedImage_PNG.Image = Convert.ToBase64String(png);
-                        // The size and pixel format are fixed values written next to the image,
-                        // not read from the PNG itself.
-                        hd.EmbeddedImage_PNG.Width = 512;
-                        hd.EmbeddedImage_PNG.Height = 384;
-                        hd.EmbeddedImage_PNG.PixelFormat = "Format32bppArgb";
-                    }
-                    catch (Exception ex)
-                    {
-                        // A failed image read is logged and the patient data is still exported
-                        // without the image.
-                        RunningLog.Instance.LogException(ex);
-                    }
-                }
-            }
-            try
-            {
-                var sb = new StringBuilder();
-                await generalInfo.Serialize(sb);
-                return sb.ToString();
-            }
-            catch (Exception ex)
-            {
-                RunningLog.Instance.LogException(ex);
-            }
-            // Serialization errors are logged and yield an empty string instead of throwing.
-            return string.Empty;
-        }
         static XElement GetLoad(XDocument doc, string name)
         {
             if (doc?.Root == null)
@@ -146,7 +81,7 @@ namespace Dental.CAD.Tools
                 ret.Add(t);
             }
 
-            eDentalObject occlusalCorrectionAreasH = isUpper ? eDentalObject.UPPERJAW : eDentalObject.LOWERJAW;
+            eDentalObject occlusalCorrectionAreasH = isUpper ? eDentalObject.Upper_Jaw_UMesh : eDentalObject.Lower_Jaw_UMesh;
             // The occlusal correction areas are fetched untransformed; SetMarginAsync applies the
             // export transform to each point and to the direction.
             var res = BalticCore.Instance.GetOcclusalCorrectionAreas(occlusalCorrectionAreasH, Matrix4x4.Identity);
@@ -415,7 +350,7 @@ namespace Dental.CAD.Tools
                 {
                     // The temporary copy keeps scan data and reference flags, the jaw taken from
                     // the polyline handle, and the color flag only when the polyline carries it.
-                    var flags = eDentalObject.ECSM_SCANDATA | (plH.HasFlag(eDentalObject.UPPERJAW) ? eDentalObject.UPPERJAW : eDentalObject.LOWERJAW) | (plH.HasFlag(eDentalObject.ECSM_MODEL_WITH_COLOR) ? eDentalObject.ECSM_MODEL_WITH_COLOR : 0) | eDentalObject.ECSM_REFERENCE;
+                    var flags = eDentalObject.ECSM_SCANDATA | (plH.HasFlag(eDentalObject.Upper_Jaw_UMesh) ? eDentalObject.Upper_Jaw_UMesh : eDentalObject.Lower_Jaw_UMesh) | (plH.HasFlag(eDentalObject.ECSM_MODEL_WITH_COLOR) ? eDentalObject.ECSM_MODEL_WITH_COLOR : 0) | eDentalObject.ECSM_REFERENCE;
                     using var temp = new TemporaryDentalCopy(t, flags, plH);
                     // The three steps run in order and the task stops at the first failure; pls is
                     // used only after all three succeeded.
@@ -469,7 +404,7 @@ namespace Dental.CAD.Tools
             if (Resources.AppModeProperty.Value != Core.AppModes.MODEGENERALCAD)
                 return true;
 
-            var temp = await((mask.IsUpper() ? eDentalObject.UPPERJAW : eDentalObject.LOWERJAW) | eDentalObject.SM).CreateObjectAsync();
+            var temp = await((mask.IsUpper() ? eDentalObject.Upper_Jaw_UMesh : eDentalObject.Lower_Jaw_UMesh) | eDentalObject.SM).CreateObjectAsync();
             try
             {
                 var m1 = mask.IsUpper() ? eDentalObject.SM_UPPERJAW_ORIGINAL : eDentalObject.SM_LOWERJAW_ORIGINAL;

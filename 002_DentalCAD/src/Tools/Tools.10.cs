@@ -8,7 +8,6 @@ using Dental.Utils;
 using Dental.Utils.Core;
 using Dental.Utils.XMLUtils;
 using Dental.Utils.XMLUtils.CAMExport;
-using Dental.Utils.Tokens;
 using Dental.Utils.Core.IO;
 using Dental.CAD.Export;
 using Dental.CAD.Manager;
@@ -16,13 +15,7 @@ using Dental.CAD.Models;
 using Dental.VisLib;
 using Dental.VisLibPP;
 using Dental.VisLibPP.Core;
-using Dental.VisLibPP.Lib;
-using Dental.VisLibPP.CG.CGAL;
-using Dental.VisLibPP.Extensions;
-using Dental.VisLibPP.Experimental;
-using Dental.VisLibPP.CG.Meshes;
 using Dental.VisLib.LibraryReaders.Items;
-using static Dental.Utils.LTSUtils;
 
 // ReSharper disable IdentifierTypo
 

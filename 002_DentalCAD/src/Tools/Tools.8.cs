@@ -11,30 +11,23 @@ using System.Xml.Linq;
 using Core3D_WinRT;
 using Dental.CAD.Logic;
 using Dental.CAD.Logic.Encode;
-using Dental.CAD.Logic.Functions.Designs.Mesh;
 using Dental.CAD.Manager;
 using Dental.CAD.Models;
-using Dental.CAD.Models.Async;
-using Dental.CAD.Utils;
 using Dental.Utils;
 using Dental.Utils.Core;
 using Dental.Utils.Core.IO;
 using Dental.Utils.Export;
-using Dental.Utils.TeethLibrary;
-using Dental.Utils.Tools;
 using Dental.Utils.WorkTypes;
 using Dental.Utils.WorkTypes.Json;
 using Dental.VisLib;
 using Dental.VisLib.Core;
 using Dental.VisLib.LibraryReaders;
 using Dental.VisLib.LibraryReaders.Items;
-using Dental.VisLib.Logic;
 using Dental.VisLib.Renderer;
 using Dental.VisLibPP;
 using Dental.VisLibPP.Application3D;
 using Dental.VisLibPP.Core;
 using Dental.VisLibPP.DirectX;
-using Dental.VisLibPP.Extensions2;
 using Dental.VisLibPP.FileFormats;
 using Newtonsoft.Json;
 
@@ -77,26 +70,6 @@ namespace Dental.CAD.Tools
         {
             public Matrix4x4 M;
             public float[] MeshValues;
-        }
-
-        public class AbutmentDetection
-        {
-            public uint[] IDs;
-            public uint[] FalseColors;
-        }
-
-        private static string GetExportFilePath(eDentalObject ob, ref btc context)
-        {
-            HandleEx handle = StateMachine.Instance.GetHandleExOf(ob);
-            string path = handle?.Source;
-            // Reuses the handle's own source path only when it already lies inside the destination
-            // folder. Otherwise it builds a new name from the project name.
-            if (!string.IsNullOrEmpty(path) && path.Contains(context.ctx.DstFolder.Path)) return path;
-            // Collapses ".." to "." so the project name cannot step out of the destination folder
-            // through a relative path segment.
-            string projectName = DataManager.Instance.GetData(EDataManagerDataType.ProjectName).Replace("..", ".");
-            path = Legacy.CombinePaths(context.ctx.DstFolder.Path, ob.GetFileNameWithoutExtension(projectName) + ".stl");
-            return path;
         }
 
         public class ExportContext
@@ -232,7 +205,7 @@ namespace Dental.CAD.Tools
                 // LowerJaw sets both matrices. CC_Gum then overrides the upper one and
                 // DirectWantLibSupport overrides the lower one. The order of these three checks
                 // decides which transform wins.
-                eDentalObject source = eDentalObject.LowerJaw;
+                eDentalObject source = eDentalObject.Lower_Jaw_UMesh;
                 eDentalObject source2 = eDentalObject.CC_Gum;
                 eDentalObject source3 = eDentalObject.DirectWantLibSupport;
 

@@ -1,28 +1,19 @@
-using Dental.CAD.Allegro;
-using Dental.CAD.ExportImport;
 using Dental.CAD.History;
 using Dental.CAD.Logic.Baltic;
 using Dental.CAD.Logic.PrSt;
 using Dental.CAD.Manager;
-using Dental.CAD.Messenger;
-using Dental.CAD.ViewModels.Common.LowerPanel;
 using Dental.CAD.ViewModels.Expands;
 using Dental.CAD.ViewModels.PrSt;
 using Dental.CAD.Views;
-using Dental.CAD.Views.Common;
 using Dental.Utils;
-using Dental.Utils.AIFilter;
 using Dental.Utils.Core;
 using Dental.Utils.Core.IO;
-using Dental.Utils.GsonObj;
-using Dental.Utils.Helper;
 using Dental.Utils.License;
 using Dental.Utils.MVVM;
 using Dental.Utils.MVVM.ManagedCollections;
 using Dental.Utils.MVVM.ManagedProperties;
 using Dental.Utils.MVVM.ManagedProperties.Chains.TypeSafe;
 using Dental.Utils.MVVM.RelayCommands;
-using Dental.Utils.ODHelpers;
 using Dental.Utils.SuiteAPI;
 using Dental.Utils.SuiteAPI.Models;
 using Dental.VisLib.Core;
@@ -50,7 +41,7 @@ public partial class BalticExportViewModel : ExportViewModelBase
 		IsViewSplit = new Property<bool>();
 		HidArrows = new UIPropertyS<bool>(UID(nameof(HidArrows)));
 		EnhancedMode = new UIPropertyS<bool>(UID(nameof(EnhancedMode)), UIAutoCompute.Get(Dental.Utils.Resources.AppModeProperty, v => v == EAppMode.Enhanced));
-		var regularMode = new Property<bool>(AutoCompute.Get(Dental.Utils.Resources.AppLicenseProperty.Value.ActualLicense, v => v != ELicense.None));
+		var regularMode = new Property<bool>(AutoCompute.Get(Dental.Utils.Resources.AppLicenseProperty.Value.ActualLicense, v => v != ELicense.Undefined));
 
 		Exported = new Property<bool>();
 		// Demo state holds unless all three are true: a history folder exists, the export feature

@@ -1,26 +1,16 @@
 using System.Text;
 using ColorCode.Common;
-using Dental.CAD.Enums;
 using Dental.CAD.Logic.Baltic;
 using Dental.CAD.Manager;
-using Dental.CAD.MCP.Brabeto;
-using Dental.CAD.Tools.Tools;
-using Dental.CAD.ViewModels.Dialogs;
 using Dental.CAD.ViewModels.Expands;
 using Dental.CAD.ViewModels.PrSt;
 using Microsoft.UI.Xaml;
 using Dental.Utils;
-using Dental.Utils.API;
-using Dental.Utils.Library.API;
 using Dental.Utils.Core;
-using Dental.Utils.Core.Brabeto;
 using Dental.Utils.Core.IO;
-using Dental.Utils.Core.Signposts;
-using Dental.Utils.Extensions;
 using Dental.Utils.External;
 using Dental.Utils.License;
 using Dental.Utils.Library.ExternalApps;
-using Dental.Utils.Library.Security;
 using Dental.Utils.MVVM;
 using Dental.Utils.MVVM.ManagedProperties;
 using Dental.Utils.MVVM.ManagedProperties.Chains.TypeSafe;
@@ -228,7 +218,7 @@ public partial class BalticExportViewModel : ExportViewModelBase
 
 		// A BuyPayPerUse license needs the server to charge, so export is refused while offline;
 		// other licenses go on.
-		if (Resources.AppLicenseProperty.Value!.ActualLicense.Value == ELicense.BuyPayPerUse && !InternetAvailability.Instance.IsAvailable.Value)
+		if (Resources.AppLicenseProperty.Value!.ActualLicense.Value == ELicense.PayPerUse && !InternetAvailability.Instance.IsAvailable.Value)
 		{
 			await MessageBox.ShowOkAsync(Resources.GetString("BalticExport_PayPerUse_NoServerConnection_Title"), Resources.GetString("BalticExport_PayPerUse_NoServerConnection_Message"));
 			return false;

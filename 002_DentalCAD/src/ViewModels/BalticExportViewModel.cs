@@ -3,51 +3,22 @@ using System.ComponentModel.Design.Serialization;
 using System.Runtime.CompilerServices;
 using System.Security.Policy;
 using System.Xml.Linq;
-using Dental.CAD.Common;
-using Dental.CAD.Tools.Tools;
 using Dental.CAD.ViewModels.Expands;
 using Dental.CAD.ViewModels.PrSt;
-using Dental.CAD.ViewModels.Views.Materials;
-using Dental.CAD.ViewModels.Views.Printers;
-using Dental.SharpConnects;
-using Dental.Tools.Utils;
-using Dental.Tools.VTD;
 using Dental.Utils;
-using Dental.Utils.AutoExports;
-using Dental.Utils.AutoExports.PrintTrackers;
-using Dental.Utils.AutoExports.UserProps;
 using Dental.Utils.Core;
 using Dental.Utils.Core.IO;
-using Dental.Utils.Core.Misc;
-using Dental.Utils.Core.Misc.Math;
-using Dental.Utils.Estimation;
-using Dental.Utils.Extensions;
-using Dental.Utils.Files;
-using Dental.Utils.Misc;
-using Dental.Utils.Model;
 using Dental.Utils.MVVM;
-using Dental.Utils.MVVM.Base;
-using Dental.Utils.MVVM.DialogsAlertsBoxesMessages;
 using Dental.Utils.MVVM.ManagedProperties;
-using Dental.Utils.MVVM.Support;
-using Dental.Utils.MVVM.UIP;
-using Dental.Utils.MVVM.Utils;
-using Dental.Utils.Net;
 using Dental.Utils.SuiteAPI;
 using Dental.Utils.SuiteAPI.Models;
 using Dental.Utils.WorkTypes.Json;
-using Dental.Utils.WorkTypes.Typed;
 using Dental.VisLib;
 using Dental.VisLib.LibraryReaders;
 using Dental.VisLib.LibraryReaders.Items;
-using Dental.VisLib.Utils.Math;
 using Microsoft.UI.Xaml;
 using Microsoft.Windows.Storage.Pickers;
-using ObjectQuality;
-using SharpUtils;
 using System.Xml.Serialization;
-using Dental.Utils.Files.Stl;
-using Dental.VisLib.DMO;
 
 namespace Dental.CAD.ViewModels;
 
@@ -68,9 +39,9 @@ public partial class BalticExportViewModel : ExportViewModelBase
     private bool _isVisible = false;
     
     /// <summary>
-    /// This is a compile-time constant that ties this screen to EAppMode.BalticExport.
+    /// This is a compile-time constant that ties this screen to EAppMode.PRS.
     /// </summary>
-    public const EAppMode InternalPrintingMode = EAppMode.BalticExport;
+    public const EAppMode InternalPrintingMode = EAppMode.PRS;
     
     public readonly UIPropertyS<bool> ExportOriginalMeshes = new(false);
     public readonly UIPropertyS<bool> ExportVestibular = new(false);

@@ -3,7 +3,6 @@ using Dental.CAD.History;
 using Dental.CAD.Manager;
 using Dental.CAD.Messages;
 using Dental.Utils;
-using Dental.Utils.BusyMessage;
 using Dental.Utils.Core;
 using Dental.Utils.Core.Async;
 using Dental.Utils.Core.IO;
@@ -50,8 +49,8 @@ public abstract partial class BaseItemViewModel<TItems, TItem> : MeshOrientation
     #region Declarations
 
     #region Handles
-    public const eDentalObject HandleU = eDentalObject.BaseUpper;
-    public const eDentalObject HandleL = eDentalObject.BaseLower;
+    public const eDentalObject HandleU = eDentalObject.Upper_Base_UMesh;
+    public const eDentalObject HandleL = eDentalObject.Lower_Base_UMesh;
     #endregion
 
     #region JSON Tags

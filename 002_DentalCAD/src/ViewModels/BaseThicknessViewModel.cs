@@ -1,19 +1,15 @@
-using Dental.CAD.Common.Resources;
 using Dental.CAD.History;
-using Dental.CAD.Logic.CuTr;
 using Dental.CAD.Manager;
 using Dental.CAD.Tools;
 using Dental.CAD.ViewModels.BaseClasses;
 using Dental.Utils;
 using Dental.Utils.Core;
-using Dental.Utils.Extensions;
 using Dental.Utils.MVVM;
 using Dental.Utils.MVVM.ManagedProperties;
 using Dental.Utils.MVVM.RelayCommands;
 using Dental.Utils.Parameters;
 using Dental.VisLib.Core;
 using Dental.VisLibPP.Core;
-using Dental.VisLibPP.Extensions;
 using Dental.VisLibPP.Managing;
 using Dental.VisLibPP.XMLUtils;
 using System.Collections.Generic;
@@ -88,7 +84,7 @@ namespace Dental.CAD.ViewModels
             AdvancedParameters.UIAdd(_offsetParameter, false, false);
 
             // UI helper‑props ------------------------------------------------------------------------
-            AdvancedBaseCreation = new UIPropertyS<bool>(UID(nameof(AdvancedBaseCreation)), UIAutoCompute.Get(Resources.AppModeProperty, a => a == EAppMode.CustomTray));
+            AdvancedBaseCreation = new UIPropertyS<bool>(UID(nameof(AdvancedBaseCreation)), UIAutoCompute.Get(Resources.AppModeProperty, a => a == EAppMode.CUT));
 
             // Can / Apply logic ----------------------------------------------------------------------
             var _canApply = new Property<bool>(AutoCompute.Get(_usedThickness, tp, AdvancedBaseCreation,

@@ -7,12 +7,10 @@ using Dental.Utils.MVVM;
 using Dental.Utils.MVVM.ManagedProperties;
 using Dental.Utils.MVVM.RelayCommands;
 using Dental.VisLib;
-using Dental.VisLib.Attributes;
 using Dental.VisLib.Renderer;
 using Dental.VisLibPP;
 using Dental.VisLibPP.Application3D;
 using Dental.VisLibPP.Core;
-using Dental.VisLibPP.Utils;
 using Dental.VisLibPP.XMLUtils;
 using System.Collections.Generic;
 using System.Linq;
@@ -415,7 +413,7 @@ namespace Dental.CAD.ViewModels
             // bottom view is used.
             App.Current.D3DMain.SetViewProjection(IsUpperJaw ? D3DApp.EViewProjection.Top : D3DApp.EViewProjection.Bottom);
 
-            var planesSlot = ConvertInputSlot(1, ETernary.True);
+            var planesSlot = ConvertInputSlot(1, ETernary.Yes);
 
             foreach (eDentalObject o in planesSlot)
             {

@@ -1,18 +1,14 @@
-using Dental.Geometry;
 using Dental.VisLibPP;
 using Dental.VisLib;
 using Dental.Utils.MVVM.ManagedProperties;
 using Dental.CAD.Logic;
 using Dental.CAD.Manager;
 using Dental.CAD.Messages;
-using static Dental.Utils.NumberHelpers;
 using static Dental.VisLib.Color;
-using Dental.Utils.MVVM.ManagedMessenger;
 using Dental.Utils.MVVM.RelayCommands;
 using Windows.Storage;
 using Dental.Utils.Core;
 using FenneMex;
-using Dental.Utils.Core.Parameters;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Data;
 using Newtonsoft.Json;

@@ -7,7 +7,6 @@ using Dental.VisLibPP;
 using Dental.CAD.Manager;
 using Dental.VisLib;
 using Dental.Utils.Parameters;
-using Dental.Utils.Data;
 using Dental.CAD.History;
 using Dental.VisLib.Core;
 using Dental.VisLib.Renderer;
@@ -20,10 +19,7 @@ using Dental.Utils;
 using Dental.VisLibPP.XMLUtils;
 using Dental.Utils.Core;
 using eDentalObject = Dental.VisLibPP.Core.eDentalObject;
-using Twin32 = Dental.VisLibPP.Application3D.Twin32App;
-using Dental.CAD.UI.Runtime;
 using System.Xml.Linq;
-using Dental.CAD.Controls;
 
 namespace Dental.CAD.ViewModels
 {
@@ -96,7 +92,7 @@ namespace Dental.CAD.ViewModels
             var target = App.Current.D3DMain;
 
             // Makes sure a lower-jaw renderer exists, so the opacity can be applied to it.
-            await RendererFactory.GetDentalRendererForAsync(target, eDentalObject.LOWER_MESH, eDentalObject.NULL);
+            await RendererFactory.GetDentalRendererForAsync(target, eDentalObject.LOWER_MESH, eDentalObject.Null);
             await UpdateVestibularOpacityAsync();
 
             var r = App.Current.D3DMain.GetRenderer<LabialSurfacesLimitPlaneRenderer>(GetInputSlotItem(2));

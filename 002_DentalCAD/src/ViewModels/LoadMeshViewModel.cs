@@ -6,7 +6,6 @@ using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using Dental.CAD.Models;
-using Dental.CAD.Pages.ToolPages;
 using Dental.CAD.Tools;
 using Dental.Utils;
 using Dental.Utils.Controls;
@@ -157,7 +156,7 @@ public class LoadMeshViewModel : LoadSaveViewModel
     /// </summary>
     protected async Task<FileListElement> LoadGeometryAsync(LTSFile file, string attr)
     {
-	    var result = await Dental.VisLib.Core.Tools.SetMeshEx(file, App.Current.D3DMain.GeometryManager, eDentalObject.Undefined, true, true, false).WaitUntilFinishedAndGetResult();
+	    var result = await Dental.VisLib.Core.Tools.SetMeshEx(file, App.Current.D3DMain.GeometryManager, eDentalObject.Null, true, true, false).WaitUntilFinishedAndGetResult();
 	    if (!result.HasValue) return null;
 			var meshHandle = result.Value;
       var stats = await Dental.CAD.Tools.Tools.GetMeshCounts(meshHandle).WaitUntilFinishedAndGetResult();

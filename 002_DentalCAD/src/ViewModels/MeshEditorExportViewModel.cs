@@ -1,10 +1,8 @@
 using Dental.CAD.Models;
 using Dental.Utils;
-using Dental.Utils.BusyMessage;
 using Dental.Utils.Controls;
 using Dental.Utils.Core;
 using Dental.Utils.Core.IO;
-using Dental.Utils.Extensions;
 using Dental.Utils.MVVM;
 using Dental.Utils.MVVM.ManagedProperties;
 using Dental.Utils.MVVM.RelayCommands;
@@ -85,7 +83,7 @@ public class MeshEditorExportViewModel : LoadSaveViewModel
         if (show)
         {
             var decimationName = Resources.GetString("MeshDecimate_TargetVertexCount");
-            var entries = ConvertInputSlotH(0, ETernary.eTrue).Select(s => new FileListElement(s)).ToList();
+            var entries = ConvertInputSlotH(0, ETernary.Yes).Select(s => new FileListElement(s)).ToList();
 
             var add = new List<ExportFileListElement>();
             foreach (var item in entries)

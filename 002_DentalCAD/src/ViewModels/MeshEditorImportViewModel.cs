@@ -14,15 +14,11 @@ using Dental.Utils.MVVM.RelayCommands;
 using Dental.Utils.MVVM.LazyEvents;
 using Dental.VisLib.Application3D;
 using Dental.VisLib.Core;
-using Dental.VisLib.Renderers;
-using Dental.VisLibPP.Application3D.D3DApp;
 using Dental.VisLibPP.Core;
 using Dental.VisLibPP.FileFormats;
 using Dental.VisLibPP.Renderers;
 
-using RCCA = Dental.Utils.MVVM.RelayCommands.RelayCommandAttribute;
 
-using ViewManager = Dental.Utils.MVVM.Views.ViewManager<Dental.CAD.Controls.D3DToolbar>;
 
 namespace Dental.CAD.ViewModels;
 
@@ -54,7 +50,7 @@ public class MeshEditorImportViewModel : LoadMeshViewModel
             DragNDropText.Set(Utils.Resources.GetString("PrintStudio_DND_Message"), false,true);
             DragNDropImageURI.Set("ms-appx:///Theme/Default/Images/Icons/DragDrop.png", false,true);
             
-            AffineAppMode = InAppModeOrDefault(EAppMode.Mesheditor_Import);
+            AffineAppMode = InAppModeOrDefault(EAppMode.EDT);
 
             var formats = GeometryManager.EnumSupportedExtensions().ToArray();
             

@@ -3,34 +3,24 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading.Tasks;
-using Dental.CAD.ConStrings;
-using Dental.CAD.Controls;
 using Dental.CAD.History;
 using Dental.CAD.Messages;
-using Dental.CAD.Messages.Sensors;
 using Dental.CAD.Models;
 using Dental.Utils;
-using Dental.Utils.BusyMessage;
 using Dental.Utils.Core;
 using Dental.Utils.MVVM;
-using Dental.Utils.MVVM.InputValidation;
 using Dental.Utils.MVVM.ManagedProperties;
 using Dental.Utils.MVVM.RelayCommands;
 using Dental.VisLib.Core;
-using Dental.VisLib.MessageHandlers;
-using Dental.VisLib.ToolStates;
-using Dental.VisLibPP.Converters;
 using Dental.VisLibPP.Core;
 using Dental.VisLibPP.Renderers;
 using Microsoft.Graphics.Display;
 using Dental.VisLibPP.Application3D;
 using PCollection = Dental.VisLibPP.Core.eDentalObject[];
 
-using RCCA = Dental.Utils.MVVM.RelayCommands.RelayCommandAttribute;
 
 
 
-using ViewManager = Dental.Utils.MVVM.Views.ViewManager<Dental.CAD.Controls.D3DToolbar>;
 
 namespace Dental.CAD.ViewModels;
 
@@ -61,7 +51,7 @@ public sealed class MeshEditorRegistrationViewModel : RegistrationViewModelBase
     /// <inheritdoc />
     public MeshEditorRegistrationViewModel(CtorArgs args) : base(args)
     {
-        AffineAppMode = InAppModeOrDefault(EAppMode.Mesheditor_Registration);
+        AffineAppMode = InAppModeOrDefault(EAppMode.EDT);
         
         BypassClickCheck = true;
 

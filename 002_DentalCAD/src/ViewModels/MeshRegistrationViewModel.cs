@@ -10,11 +10,9 @@ using Dental.Utils;
 using Dental.Utils.Core;
 using Dental.Utils.Core.IO;
 using Dental.Utils.MVVM;
-using Dental.Utils.MVVM.Messages;
 using Dental.Utils.MVVM.RelayCommands;
 using Dental.Utils.MVVM.ManagedCollections;
 using Dental.Utils.MVVM.ManagedProperties;
-using Dental.Utils.BusyMessage;
 using Dental.Utils.Controls;
 using Dental.VisLibPP;
 using Dental.VisLibPP.Core;
@@ -62,7 +60,7 @@ namespace Dental.CAD.ViewModels
         public readonly AsyncUIPropertyS<ERegistrationMode> RegistrationMode;
         public readonly UIPropertyS<bool>                   ReturnedToOverview;
         
-        private eDentalObject _vestibularAddon = eDentalObject.Undefined;
+        private eDentalObject _vestibularAddon = eDentalObject.Null;
 
         public readonly Property<RendererBase> VestibularAddonR  = new(); 
 
@@ -263,7 +261,7 @@ namespace Dental.CAD.ViewModels
             // that path.
             IsRestoring = true;
 
-            e.ParseSafelyAndMigrate(TagVestibularAddon, out _vestibularAddon, eDentalObject.Undefined);
+            e.ParseSafelyAndMigrate(TagVestibularAddon, out _vestibularAddon, eDentalObject.Null);
 
             // Points picked in the current mode do not belong to the restored state, so they are
             // cleared before the addon and the mode are applied.
@@ -462,7 +460,7 @@ namespace Dental.CAD.ViewModels
             }
         }
 
-        public override XMLUtils.Style GetStyle(int slot, eDentalObject o)
+        public override VisLibPP.XMLUtils.Style GetStyle(int slot, eDentalObject o)
         {
             switch (slot)
             {
@@ -478,7 +476,7 @@ namespace Dental.CAD.ViewModels
             return base.GetStyle(slot, o);
         }
 
-        public override XMLUtils.Style GetStyle(RendererBase r)
+        public override VisLibPP.XMLUtils.Style GetStyle(RendererBase r)
         {
             if (r == VestibularAddonR.Value)
             {
@@ -506,7 +504,7 @@ namespace Dental.CAD.ViewModels
                     return _vestibularAddon;
             }
 
-            return eDentalObject.Undefined;
+            return eDentalObject.Null;
         }
 
         protected override eDentalObject GetFixedObject()
@@ -543,7 +541,7 @@ namespace Dental.CAD.ViewModels
                     return VMesh;
             }
 
-            return eDentalObject.Undefined;
+            return eDentalObject.Null;
         }
 
         protected override eDentalObject GetLowerViewObject()
@@ -558,7 +556,7 @@ namespace Dental.CAD.ViewModels
                     return _vestibularAddon;
             }
 
-            return eDentalObject.Undefined;
+            return eDentalObject.Null;
         }
 
         protected override IList<eDentalObject> GetObjects()
@@ -617,7 +615,7 @@ namespace Dental.CAD.ViewModels
 
             VestibularAddonR.Set(null);
      
-            _vestibularAddon = eDentalObject.Undefined;
+            _vestibularAddon = eDentalObject.Null;
 
             await SyncModesAsync();
         }

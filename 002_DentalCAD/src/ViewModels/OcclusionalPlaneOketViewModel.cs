@@ -1,6 +1,5 @@
 using System.Numerics;
 
-using Dental.CAD.Extensions;
 using Dental.Utils;
 using Dental.Utils.Core;
 using Dental.Utils.MVVM.ManagedProperties;
@@ -12,7 +11,6 @@ using Dental.VisLibPP.Core;
 using Dental.VisLibPP.XMLUtils;
 using Dental.CAD.Messages;
 using Dental.CAD.History;
-using Dental.VisLibPP.Application3D.D3DApp;
 using Dental.CAD.Tools;
 using System;
 using System.Diagnostics.CodeAnalysis;
@@ -66,11 +64,11 @@ namespace Dental.CAD.ViewModels
 
             // Slot 1 objects are destroyed on every uninitialize regardless of
             // cleanupVisualization, so they never outlive this step.
-            foreach (eDentalObject o in ConvertInputSlot(1, ETernary.True))
+            foreach (eDentalObject o in ConvertInputSlot(1, ETernary.Yes))
                 await App.Current.D3DMain.SafeDestroyObjectAsync(o, true);
         }
         protected override IEnumerable<eDentalObject> GetMeshes() =>
-            ConvertInputSlot(0, ETernary.True);
+            ConvertInputSlot(0, ETernary.Yes);
 
         protected override async Task<bool> ValidateAsync()
         {

@@ -3,7 +3,6 @@ using Dental.Utils;
 using Dental.Utils.Core.Async;
 using Dental.VisLib;
 using Dental.VisLib.Renderer;
-using Dental.VisLibPP.Application3D.D3DApp;
 using Dental.VisLibPP.Core;
 using Dental.VisLibPP.Renderers;
 using Dental.VisLibPP.XMLUtils;
@@ -47,7 +46,7 @@ namespace Dental.CAD.ViewModels
 
             // Grab-release handlers are added on show and removed on hide, so a point drag adds
             // exactly one history entry and none after the step is hidden.
-            foreach (eDentalObject obj in ConvertInputSlot(2, ETernary.True))
+            foreach (eDentalObject obj in ConvertInputSlot(2, ETernary.Yes))
             {
                 // Objects without a sphere renderer are skipped and get no handler.
                 if (App.Current.D3DMain.GetRenderer<SphereRenderer>(obj) is not { } r)

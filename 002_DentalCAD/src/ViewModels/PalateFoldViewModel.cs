@@ -5,7 +5,6 @@ using Dental.CAD.Messages;
 using Dental.CAD.Pages;
 using Dental.CAD.Tools;
 using Dental.Utils;
-using Dental.Utils.BusyMessage;
 using Dental.Utils.Core;
 using Dental.Utils.MVVM.ManagedProperties;
 using Dental.Utils.MVVM.RelayCommands;
@@ -14,7 +13,6 @@ using Dental.VisLib;
 using Dental.VisLib.Core;
 using Dental.VisLib.Renderer;
 using Dental.VisLibPP;
-using Dental.VisLibPP.Application3D.D3DApp;
 using Dental.VisLibPP.Core;
 using Dental.VisLibPP.XMLUtils;
 using Style = Dental.VisLibPP.XMLUtils.Style;
@@ -131,7 +129,7 @@ namespace Dental.CAD.ViewModels
         {
             await base.RestoreToolStateAsync(e);
             // A missing or unreadable tag gives None, which clears the backup reference.
-            e.ParseSafely(TagBackupCopy, out eDentalObject backupCopy, eDentalObject.None, VisLib.Extensions.ParseAseDentalObjectQ);
+            e.ParseSafely(TagBackupCopy, out eDentalObject backupCopy, eDentalObject.Null, VisLib.Extensions.ParseAseDentalObjectQ);
             // The old backup is destroyed only when the restored handle differs, so the copy in
             // use is never freed.
             if (_backupCopy != backupCopy)

@@ -23,11 +23,9 @@ using Dental.VisLibPP;
 using Dental.VisLibPP.Application3D;
 using Dental.VisLibPP.Core;
 using Dental.VisLibPP.DirectX;
-using Dental.VisLibPP.DirectX.Tools;
 using Dental.VisLibPP.FileFormats;
 using Dental.VisLibPP.Renderers;
 using Dental.VisLibPP.XMLUtils;
-using Dental.VisLibPP2;
 using Extensions = Dental.VisLibPP.Extensions;
 using Extensions2 = Dental.VisLibPP.Extensions2;
 
@@ -69,7 +67,7 @@ public class SelectMeshViewModelBase : StaticallyActivatedToolViewModelBase<eDen
 		// untouched.
 		SaveOnExit = Dental.Utils.Resources.AppModeProperty.Value switch {
 			Dental.Utils.Core.EAppMode.PrintStudioStandAlone => true,
-			Dental.Utils.Core.EAppMode.PrintStudio => true,
+			Dental.Utils.Core.EAppMode.PRS => true,
 			Dental.Utils.Core.EAppMode.PartialFramework => true,
 			_ => false
 		};

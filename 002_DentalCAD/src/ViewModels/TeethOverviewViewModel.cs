@@ -11,13 +11,11 @@ using Dental.Utils.MVVM.ManagedProperties;
 using Dental.Utils.MVVM.ManagedProperties.Chains.TypeSafe;
 using Dental.Utils.MVVM.RelayCommands;
 using Dental.Utils.Popups;
-using Dental.Utils.Resources.PrintStudioImport;
 using Dental.VisLib;
 using Dental.VisLib.Renderer;
 using Dental.VisLibPP.Application3D;
 using Dental.VisLibPP.DirectX.Controls;
 using Dental.VisLibPP.FileFormats;
-using Dental.VisLibPP.FileFormats.GeometryManager;
 using Dental.VisLibPP.Interaction;
 using Dental.VisLibPP.Managing;
 using Dental.VisLibPP.Renderers;
@@ -39,7 +37,7 @@ namespace Dental.CAD.ViewModels
         private static readonly Regex Regex = new Regex(@"\D*(\d+)\D*");
         public readonly UIPropertyS<bool> CanExtractGingiva;
         public readonly UIPropertyS<bool> CanImport;
-        public readonly ManagedCollections.FilteredObservableCollection<OnToothObject> SortedDynamicLegend;
+        public readonly FilteredObservableCollection<OnToothObject> SortedDynamicLegend;
         public readonly UIPropertyC<Brush> MirroredTooth;
         public readonly UIPropertyC<Brush> NormalTooth;
         public readonly UIPropertyS<bool> CanRotate;
@@ -104,7 +102,7 @@ namespace Dental.CAD.ViewModels
             // Expert interaction is skipped only when LoadMode is set and the app is in library
             // editor preparation mode.
             var expert = new Property<bool>(AutoCompute.Get<bool, bool, EAppMode>(LibraryEditorCore.Instance.LoadMode, Resources.AppModeProperty,
-                (a, am) => a && am == EAppMode.LibraryEditor_Preparation));
+                (a, am) => a && am == EAppMode.LibraryEditor));
             var expertSetter = new PropertyOneWaySetter<bool>(expert, SkipExpertInteraction);
 
             HolesDetected = new UIPropertyS<bool>(UID(nameof(HolesDetected)), UITypeSafeChain.Get<bool>(c => ((Teeth)EditableTeeth.ChainValue(c))?.AnyToothWithHoles.ChainValue(c) == true));

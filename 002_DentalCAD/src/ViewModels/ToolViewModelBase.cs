@@ -3,15 +3,11 @@ using Dental.CAD.History;
 using Dental.CAD.Manager;
 using Dental.CAD.Messages;
 using Dental.CAD.Models;
-using Dental.CAD.Tools.Tools;
-using Dental.Logging;
 using Dental.Utils;
-using Dental.Utils.BusyMessage;
 using Dental.Utils.Core;
 using Dental.Utils.Core.Async;
 using Dental.Utils.Core.IO;
 using Dental.Utils.DataServices;
-using Dental.Utils.File;
 using Dental.Utils.License;
 using Dental.Utils.Messages;
 using Dental.Utils.MVVM;
@@ -22,7 +18,6 @@ using Dental.Utils.WorkTypes.Json;
 using Dental.VisLib;
 using Dental.VisLib.Application3D;
 using Dental.VisLib.Core;
-using Dental.VisLib.File;
 using Dental.VisLib.Grammar;
 using Dental.VisLib.Managing;
 using Dental.VisLib.Renderer;
@@ -30,7 +25,6 @@ using Dental.VisLib.XMLUtils;
 using Dental.VisLibPP;
 using Dental.VisLibPP.Application3D;
 using Dental.VisLibPP.Core;
-using Dental.VisLibPP.Core.Effect;
 using Dental.VisLibPP.DirectX.Controls;
 using Dental.VisLibPP.Renderers;
 using Dental.VisLibPP.XMLUtils;
@@ -47,6 +41,7 @@ using System.Threading.Tasks;
 using System.Xml.Linq;
 using Windows.UI.Popups;
 using static Dental.VisLibPP.Core.eDentalObject;
+using ExportContext = Dental.CAD.Tools.Tools.ExportContext;
 
 namespace Dental.CAD.ViewModels
 {
@@ -216,7 +211,7 @@ namespace Dental.CAD.ViewModels
 
             #region License Management
 
-            if (AffineAppMode != EAppMode.Undefined)
+            if (AffineAppMode != EAppMode.NULL)
             {
                 if (show)
                 {
@@ -388,7 +383,7 @@ namespace Dental.CAD.ViewModels
             /// <summary>
             /// Shared marker instance; IsDefault can be set only through this private path.
             /// </summary>
-            public static CtorArgs Default = new(ETools.Undefined, null, true);
+            public static CtorArgs Default = new(ETools.Null, null, true);
             public readonly ETools ID;
             public readonly XMLTool Tool;
 
@@ -542,7 +537,7 @@ namespace Dental.CAD.ViewModels
             _outputsWithNull.AddRange(ss.Select(o => o.AsEnum<eDentalObject>().GetValueOrDefault()).ToList());
 
             _outputs.UnionWith(_outputsWithNull);
-            _outputs.Remove(eDentalObject.Undefined);
+            _outputs.Remove(eDentalObject.Null);
 
             OnOutputsChange();
 
@@ -550,7 +545,7 @@ namespace Dental.CAD.ViewModels
 
             // A tool with an Undefined id is not registered, so default instances do not replace
             // real ones.
-            if (id != ETools.Undefined) Instances.AddOrReplace(GetType(), this);
+            if (id != ETools.Null) Instances.AddOrReplace(GetType(), this);
 
             ID = id;
 
@@ -768,7 +763,7 @@ namespace Dental.CAD.ViewModels
 
         public virtual void AfterInitialization()
         {
-            if (AffineAppMode == EAppMode.Undefined)
+            if (AffineAppMode == EAppMode.NULL)
             {
                 AffineAppMode = Resources.AppModeProperty.Value;
             }
@@ -872,7 +867,7 @@ namespace Dental.CAD.ViewModels
             dentalObjectsToRender.Clear();
             for (int i = 0, n = _defaults.Length; i < n; i++)
             {
-                dentalObjectsToRender.UnionWith(ConvertInputSlot(i, ETernary.False));
+                dentalObjectsToRender.UnionWith(ConvertInputSlot(i, ETernary.No));
             }
             dentalObjectsToRender.UnionWith(_outputs);
         }
@@ -1493,23 +1488,23 @@ namespace Dental.CAD.ViewModels
             }
         }
 
-        public IEnumerable<eDentalObject> ConvertInputSlot(int i, ETernary fail = ETernary.Undefined, bool outputs = false)
+        public IEnumerable<eDentalObject> ConvertInputSlot(int i, ETernary fail = ETernary.Maybe, bool outputs = false)
         {
             // fail selects the answer for a missing or unmatched slot: False gives empty, True
             // gives a lone Undefined, Undefined throws.
             if (_defaults == null)
                 return fail switch
                 {
-                    ETernary.False => Array.Empty<eDentalObject>(),
-                    ETernary.True => new eDentalObject[] { Undefined },
+                    ETernary.No => Array.Empty<eDentalObject>(),
+                    ETernary.Yes => new eDentalObject[] { Undefined },
                     _ => throw new ArgumentNullException(nameof(_defaults))
                 };
 
             if (_defaults.Length <= i)
                 return fail switch
                 {
-                    ETernary.False => Array.Empty<eDentalObject>(),
-                    ETernary.True => new eDentalObject[] { Undefined },
+                    ETernary.No => Array.Empty<eDentalObject>(),
+                    ETernary.Yes => new eDentalObject[] { Undefined },
                     _ => throw new ArgumentOutOfRangeException(nameof(i))
                 };
 
@@ -1525,8 +1520,8 @@ namespace Dental.CAD.ViewModels
             {
                 return fail switch
                 {
-                    ETernary.False => _defaults[i].DefaultItems,
-                    ETernary.True => (ds.Any() ? ds : new eDentalObject[] { Undefined }),
+                    ETernary.No => _defaults[i].DefaultItems,
+                    ETernary.Yes => (ds.Any() ? ds : new eDentalObject[] { Undefined }),
                     _ =>
                         ds.Any() ? ds : throw new ArgumentException(nameof(i))
                 };
@@ -1534,13 +1529,13 @@ namespace Dental.CAD.ViewModels
 
             return fail switch
             {
-                ETernary.False => Array.Empty<eDentalObject>(),
-                ETernary.True => new eDentalObject[] { Undefined },
+                ETernary.No => Array.Empty<eDentalObject>(),
+                ETernary.Yes => new eDentalObject[] { Undefined },
                 _ => throw new ArgumentException(nameof(i))
             };
         }
 
-        public IEnumerable<RendererBase> ConvertInputSlotR(int i, ETernary fail = ETernary.Undefined, bool outputs = false)
+        public IEnumerable<RendererBase> ConvertInputSlotR(int i, ETernary fail = ETernary.Maybe, bool outputs = false)
         {
             var os = ConvertInputSlot(i, fail, outputs).ToArray();
 
@@ -1550,21 +1545,21 @@ namespace Dental.CAD.ViewModels
             return target.DList.ToArray().Where(pair => os.Contains(pair.Key)).Select(pair => pair.Value).Except([null]);
         }
 
-        public IEnumerable<eDentalObject> ConvertInputSlotWithNull(int i, ETernary fail = ETernary.Undefined, bool outputs = false)
+        public IEnumerable<eDentalObject> ConvertInputSlotWithNull(int i, ETernary fail = ETernary.Maybe, bool outputs = false)
         {
             if (_defaults == null)
                 return fail switch
                 {
-                    ETernary.False => Array.Empty<eDentalObject>(),
-                    ETernary.True => new eDentalObject[] { Undefined },
+                    ETernary.No => Array.Empty<eDentalObject>(),
+                    ETernary.Yes => new eDentalObject[] { Undefined },
                     _ => throw new ArgumentNullException(nameof(_defaults))
                 };
 
             if (_defaults.Length <= i)
                 return fail switch
                 {
-                    ETernary.False => Array.Empty<eDentalObject>(),
-                    ETernary.True => new eDentalObject[] { Undefined },
+                    ETernary.No => Array.Empty<eDentalObject>(),
+                    ETernary.Yes => new eDentalObject[] { Undefined },
                     _ => throw new ArgumentOutOfRangeException(nameof(i))
                 };
 
@@ -1578,8 +1573,8 @@ namespace Dental.CAD.ViewModels
             {
                 return fail switch
                 {
-                    ETernary.False => _defaults[i].DefaultItems,
-                    ETernary.True => (ds.Any() ? ds : new eDentalObject[] { Undefined }),
+                    ETernary.No => _defaults[i].DefaultItems,
+                    ETernary.Yes => (ds.Any() ? ds : new eDentalObject[] { Undefined }),
                     _ =>
                         ds.Any() ? ds : throw new ArgumentException(nameof(i))
                 };
@@ -1587,13 +1582,13 @@ namespace Dental.CAD.ViewModels
 
             return fail switch
             {
-                ETernary.False => Array.Empty<eDentalObject>(),
-                ETernary.True => new eDentalObject[] { Undefined },
+                ETernary.No => Array.Empty<eDentalObject>(),
+                ETernary.Yes => new eDentalObject[] { Undefined },
                 _ => throw new ArgumentException(nameof(i))
             };
         }
 
-        protected IEnumerable<HandleEx> ConvertInputSlotH(int i, ETernary fail = ETernary.Undefined, bool outputs = false)
+        protected IEnumerable<HandleEx> ConvertInputSlotH(int i, ETernary fail = ETernary.Maybe, bool outputs = false)
             => ConvertInputSlot(i, fail, outputs).Select(o => StateMachine.Instance.GetHandleExOf(o));
 
         public eDentalObject[] GetAllInputSlotItems()
@@ -1603,7 +1598,7 @@ namespace Dental.CAD.ViewModels
 
         public eDentalObject GetInputSlotItem(int i)
             => _defaults is null || i >= _defaults.Length || !_defaults[i].Matched
-                ? eDentalObject.Undefined
+                ? eDentalObject.Null
                 : _defaults[i].Inputs.Select(h => h.Handle).FirstOrDefault();
         public eDentalObject? GetReference()
         {
@@ -1768,7 +1763,7 @@ namespace Dental.CAD.ViewModels
         {
             var reference = GetReference().GetValueOrDefault();
 
-            foreach (var h in ConvertInputSlotH(slot, ETernary.False))
+            foreach (var h in ConvertInputSlotH(slot, ETernary.No))
             {
                 await RefreshStyleOfAsync(h, reference, slot);
             }
@@ -1838,7 +1833,7 @@ namespace Dental.CAD.ViewModels
         {
             get;
             protected set;
-        } = EAppMode.Undefined;
+        } = EAppMode.NULL;
 
         public static EAppMode InAppModeOrDefault(EAppMode app, EAppMode def) => Resources.AppModeProperty.Value == app ? app : def;
 
@@ -1855,7 +1850,7 @@ namespace Dental.CAD.ViewModels
         {
             if (HasLicenseOf(mode)) return;
 
-            var old = EAppMode.Undefined;
+            var old = EAppMode.NULL;
 
             // The update callback runs only when the mode is already present, so old stays
             // Undefined exactly when this call added the key; the grant modifier is then
@@ -1870,7 +1865,7 @@ namespace Dental.CAD.ViewModels
             // the description is rebuilt each time.
             LicenseProblem.Set(true, true);
 
-            if (old != EAppMode.Undefined) return;
+            if (old != EAppMode.NULL) return;
 
             StateMachine.Instance.AddGrantOnModification(GetModifier(mode));
         }

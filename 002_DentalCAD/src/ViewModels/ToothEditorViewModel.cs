@@ -9,36 +9,28 @@ using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.UI.Xaml.Media;
 using Windows.UI;
-using Dental.CAD.Extensions;
-using Dental.CAD.Services.Printers;
 using Dental.CAD.ViewModels.BaseClasses;
 using Dental.Utils;
 using Dental.Utils.Controls;
-using Dental.Utils.Controls.Editors;
 using Dental.Utils.Core;
 using Dental.Utils.Core.Async;
 using Dental.Utils.Core.IO;
-using Dental.Utils.Extensions;
 using Dental.Utils.LibraryReaders;
 using Dental.Utils.MVVM;
 using Dental.Utils.MVVM.LazyEvents;
 using Dental.Utils.MVVM.ManagedCollections;
 using Dental.Utils.MVVM.ManagedProperties;
-using Dental.Utils.MVVM.ManagedProperties.Chains.Object;
 using Dental.Utils.MVVM.ManagedProperties.Chains.TypeSafe;
 using Dental.Utils.MVVM.RelayCommands;
 using Dental.VisLib.Core;
-using Dental.VisLib.Labeling;
 using Dental.VisLib.LibraryReaders;
 using Dental.VisLib.LibraryReaders.Items;
 using Dental.VisLib.Renderer;
 using Dental.VisLibPP.Application3D;
 using Dental.VisLibPP.FileFormats;
-using Dental.VisLibPP.GeometryS;
 using Dental.VisLibPP.Interaction;
 using Dental.VisLibPP.Managing;
 using Dental.VisLibPP.Renderers;
-using Dental.VisLibPP.Renderers.Multivariate;
 using Dental.VisLibPP.Renderers.Primitive;
 using Dental.VisLibPP.XMLUtils;
 
@@ -106,8 +98,8 @@ public class ToothEditorViewModel : EditableToothToolViewModelBase, IFlipControl
         RotateOzMinusCmd = new AsyncRelayCommand(RCCA(nameof(RotateOzMinusCmd)), null, () => RotateImplAsync(3, -1));
         RotateOzPlusCmd = new AsyncRelayCommand(RCCA(nameof(RotateOzPlusCmd)), null, () => RotateImplAsync(3, +1));
 
-        CanRotate = new(UID(nameof(CanRotate)), UIAutoCompute.Get<bool, EAppMode>(Resources.AppModeProperty, static k => k == EAppMode.ToothEdit));
-        var useGingivaComputing = new Property<bool>(AutoCompute.Get<bool, EAppMode>(Resources.AppModeProperty, static am => am == EAppMode.ToothEdit));
+        CanRotate = new(UID(nameof(CanRotate)), UIAutoCompute.Get<bool, EAppMode>(Resources.AppModeProperty, static k => k == EAppMode.ToothEditor));
+        var useGingivaComputing = new Property<bool>(AutoCompute.Get<bool, EAppMode>(Resources.AppModeProperty, static am => am == EAppMode.ToothEditor));
         RecomputeGingivaCmd = new AsyncRelayCommand(RCCA(nameof(RecomputeGingivaCmd)), new AsyncRelayCommand.CA(true, useGingivaComputing), RecomputeGingivaImplAsync);
 
         MirrorCmd = new AsyncRelayCommand(RCCA(nameof(MirrorCmd)), null, MirrorImplAsync);
@@ -238,7 +230,7 @@ public class ToothEditorViewModel : EditableToothToolViewModelBase, IFlipControl
         var defaultTool = D3DApp.TranslationRotation;
         // In these app modes the fallback tool is read-only rather than translation and rotation.
         if (Resources.AppModeProperty.Value is
-            EAppMode.ToothEdit or
+            EAppMode.ToothEditor or
             EAppMode.PreGingivaLineEdit or
             EAppMode.PreAll)
         {

@@ -7,25 +7,19 @@ using Dental.CAD.Tools;
 using Dental.CAD.ViewModels.Expands;
 using Dental.CAD.ViewModels.LibEd;
 using Dental.Utils;
-using Dental.Utils.BusyMessage;
 using Dental.Utils.Core;
 using Dental.Utils.Core.Async;
 using Dental.Utils.Core.IO;
-using Dental.Utils.Core.Messaging;
 using Dental.Utils.LibraryReaders;
-using Dental.Utils.Logging;
 using Dental.Utils.MVVM;
 using Dental.Utils.MVVM.ManagedProperties;
 using Dental.Utils.MVVM.ManagedProperties.Chains.TypeSafe;
-using Dental.Utils.UIThread;
 using Dental.VisLib;
 using Dental.VisLib.LibraryReaders.Items;
 using Dental.VisLib.Renderer;
-using Dental.VisLib.Rendering;
 using Dental.VisLibPP;
 using Dental.VisLibPP.Application3D;
 using Dental.VisLibPP.Core;
-using Dental.VisLibPP.Logging;
 using Dental.VisLibPP.Renderers;
 using Dental.VisLibPP.Renderers.Primitive;
 using Dental.VisLibPP.XMLUtils;
@@ -218,8 +212,8 @@ namespace Dental.CAD.ViewModels
             this.ArticulatorSettingsExpand = new ArticulatorSettingsExpand(this, this.SwitchFAAsync, onCollideSlotsChanged: null)
             {
                 ExtKeepWorld = true,
-                ExtMovingObject = eDentalObject.NULL,
-                ExtFixedObject = eDentalObject.NULL,
+                ExtMovingObject = eDentalObject.Null,
+                ExtFixedObject = eDentalObject.Null,
                 ExtComputeCollisions = true,
                 ExternalVisibilityHandling = true,
             };
@@ -232,8 +226,8 @@ namespace Dental.CAD.ViewModels
             this.ArticulatorExpand = new ArticulatorExpand(this, this.SwitchFAAsync)
             {
                 ExtKeepWorld = true,
-                ExtMovingObject = eDentalObject.NULL,
-                ExtFixedObject = eDentalObject.NULL,
+                ExtMovingObject = eDentalObject.Null,
+                ExtFixedObject = eDentalObject.Null,
                 ExtComputeCollisions = true,
                 ExternalVisibilityHandling = true,
             };
@@ -421,8 +415,8 @@ namespace Dental.CAD.ViewModels
 
             if (show)
             {
-                target.GetRenderer<DentalMeshRenderer>(eDentalObject.UPPER_JAW)?.ResetWorldTransform();
-                target.GetRenderer<DentalMeshRenderer>(eDentalObject.LOWER_JAW)?.ResetWorldTransform();
+                target.GetRenderer<DentalMeshRenderer>(eDentalObject.Upper_Jaw_UMesh)?.ResetWorldTransform();
+                target.GetRenderer<DentalMeshRenderer>(eDentalObject.Lower_Jaw_UMesh)?.ResetWorldTransform();
 
                 target.AfterManipulatedAsync.Add(this.CallbackAsync);
                 // Per-manipulation undo tracking is off while this view is shown. History items
@@ -773,7 +767,7 @@ namespace Dental.CAD.ViewModels
                     CorelessMeshRenderer r = new CorelessMeshRenderer(target);
                     target.VList.Add(r);
                     r.CurrentToolObject = eToolObject.TOOLTOin_TeethConfiguration_Iso_Auto;
-                    r.OverrideIsUpper = Dental.Utils.Core.ETernary.F;
+                    r.OverrideIsUpper = Dental.Utils.Core.ETernary.No;
                     await r.RefreshToStyle(new Style());
                     this._lowerTeeth = r;
                 }
@@ -782,7 +776,7 @@ namespace Dental.CAD.ViewModels
                     CorelessMeshRenderer r = new CorelessMeshRenderer(target);
                     target.VList.Add(r);
                     r.CurrentToolObject = eToolObject.TOOLTOin_TeethConfiguration_Iso_Auto;
-                    r.OverrideIsUpper = Dental.Utils.Core.ETernary.T;
+                    r.OverrideIsUpper = Dental.Utils.Core.ETernary.Yes;
                     await r.RefreshToStyle(new Style());
                     this._upperTeeth = r;
                 }

@@ -1,3 +1,13 @@
+using System.Collections.Concurrent;
+using System.Collections.ObjectModel;
+using System.Numerics;
+using Dental.CAD.ViewModels.BaseClasses;
+using Dental.Utils.MVVM.ManagedProperties;
+using Dental.Utils.MVVM.RelayCommands;
+using Dental.VisLib.Renderer;
+using Dental.VisLibPP.Core;
+using Dental.VisLibPP.Renderers;
+
 namespace Dental.CAD.ViewModels
 {
   /// <summary>
@@ -118,7 +128,7 @@ namespace Dental.CAD.ViewModels
       await base.OnShowAsync();
 
       List<DentalMeshRenderer> rs = [];
-      foreach (var v in ConvertInputSlot(0, ETernary.True))
+      foreach (var v in ConvertInputSlot(0, ETernary.Yes))
       {
         if (v.IsNull()) continue;
         DentalMeshRenderer? r = App.Current.D3DMain.GetRenderer<DentalMeshRenderer>(v);

@@ -2,8 +2,6 @@ using Dental.Utils;
 using Dental.Utils.Core;
 using Dental.Utils.Graphics;
 using Dental.Utils.Interaction;
-using Dental.VisLibPP.Application3D.Dialogs;
-using Dental.VisLibPP.DataImport;
 using Dental.VisLibPP.DirectX;
 using Dental.VisLibPP.DirectX.Binding;
 using Dental.VisLibPP.DirectX.Buffers;
@@ -11,7 +9,6 @@ using Dental.VisLibPP.DirectX.Controls;
 using Dental.VisLibPP.DirectX._2D;
 using Dental.VisLibPP.Interaction;
 using Dental.VisLibPP.Renderers;
-using Dental.VisLibPP.Shapes;
 using Microsoft.UI.Xaml;
 using Newtonsoft.Json;
 using System;
@@ -21,10 +18,7 @@ using System.Linq;
 using System.Numerics;
 using Vortice.Mathematics;
 using Windows.Graphics.Display;
-using static Dental.VisLibPP.DirectX.HPModule;
-using static Dental.VisLibPP.DirectX.Renderers.RendererAntialiasing;
 using static System.Reflection.Metadata.BlobBuilder;
-using ColorDialog = Dental.VisLibPP.Application3D.Dialogs.ColorDialog;
 
 
 namespace Dental.VisLibPP.Application3D
@@ -298,7 +292,7 @@ namespace Dental.VisLibPP.Application3D
                     // through ExtFromScreenToObject.
                     var pos = new Vector3((x + 0.5f) / Width * 2 - 1, 1 - ((y) + 0.5f) / Height * 2, d);
 
-                    var posLocal = Vector4.Transform(new(pos, 1), r.ExtFromScreenToObject).XYZ();
+                    var posLocal = Vector4.Transform(new Vector4(pos, 1), r.ExtFromScreenToObject).XYZ();
 
                     var hit = new RayHit()
                     {
@@ -323,7 +317,7 @@ namespace Dental.VisLibPP.Application3D
         /// Region carries the scissor rectangle to the shaders. The aspect ratio uses the full-size
         /// Width and Height even when rendering at half size.
         /// </summary>
-        private void SetPerFrameData(Vector4 region, ERendererPosition pos = 0, bool allowTransparency = false)
+        private void SetPerFrameData(Vector4 region, ERendererPosition pos = 0, bool enableHitTransparency = false)
         {
             var vs = GetViewOf(pos);
 
@@ -338,7 +332,7 @@ namespace Dental.VisLibPP.Application3D
                 Scale = vs.Scale,
                 AspectRatio = (float)Width / Height,
                 ClippingPlanes = nPlanes,
-                AllowTransparency = allowTransparency ? 1 : 0,
+                AllowTransparency = enableHitTransparency ? 1 : 0,
             };
         }
 

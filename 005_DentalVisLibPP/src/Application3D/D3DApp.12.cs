@@ -12,33 +12,21 @@ using Windows.UI.Input;
 using Dental.Utils;
 using Dental.Utils.Core;
 using Dental.Utils.Core.Async;
-using Dental.Utils.GlobalStates;
 using Dental.Utils.Graphics;
 using Dental.Utils.Interaction;
-using Dental.Utils.Log;
 using Dental.Utils.MVVM.ManagedProperties;
-using Dental.Utils.Native;
-using Dental.Utils.Platform;
-using Dental.Utils.StopWatches;
-using Dental.Utils.Threads;
-using Dental.Utils.Xaml;
 using Dental.VisLibPP.Core;
 using Dental.VisLibPP.DirectX.Controls;
 using Dental.VisLibPP.DirectX.Utils;
 using Dental.VisLibPP.Interaction;
-using Dental.VisLibPP.Interaction.Data;
-using Dental.VisLibPP.Interaction.OnToothObject;
-using Dental.VisLibPP.Interaction.QuadProc;
+using static Dental.VisLibPP.Interaction.OnToothObject;
 using Dental.VisLibPP.Renderers;
-using Dental.VisLibPP.Renderers.Mesh;
 using Dental.VisLibPP.Renderers.Primitive;
-using Dental.VisLibPP.Transform;
 using Newtonsoft.Json;
 using Nito.AsyncEx;
 using Vortice;
 using Vortice.Mathematics;
 using WinRT;
-using RectInt = Dental.VisLibPP.Core.RectInt;
 
 // ReSharper disable InconsistentlySynchronizedField
 // ReSharper disable RedundantBoolCompare

@@ -1,8 +1,6 @@
 using Dental.Utils.Core;
 using Dental.Utils.Core.Async;
-using Dental.Utils.Data;
 using Dental.Utils.Graphics;
-using Dental.Utils.Input;
 using Dental.Utils.Interaction;
 using Dental.Utils.MVVM.ManagedProperties;
 using Dental.VisLibPP.Core;
@@ -11,9 +9,7 @@ using Dental.VisLibPP.DirectX._2D;
 using Dental.VisLibPP.DirectX.Binding;
 using Dental.VisLibPP.DirectX.Buffers;
 using Dental.VisLibPP.DirectX.Controls;
-using Dental.VisLibPP.DirectX.Helpers;
-using Dental.VisLibPP.Interaction.OnToothObject;
-using Dental.VisLibPP.PostEffects;
+using static Dental.VisLibPP.Interaction.OnToothObject;
 using Dental.VisLibPP.Renderers;
 using Dental.VisLibPP.Renderers.Primitive;
 using Dental.VisLibPP.XMLUtils;
@@ -30,12 +26,9 @@ using System.Threading.Tasks;
 using Vortice.DXGI;
 using Vortice.Mathematics;
 using Windows.ApplicationModel.Core;
-using Windows.Win32.Graphics.Dxgi;
 using WinRT;
-using static Dental.Utils.InterOp.Marshal;
-using Property = Dental.Utils.MVVM.ManagedProperties.Property;
-using RealTimeUtils = Dental.Utils.RealTimeUtils;
 
+using Style = Dental.VisLibPP.XMLUtils.Style;
 namespace Dental.VisLibPP.Application3D
 {
     public partial class D3DApp : D3DAppSwapChainPanelTarget, ID3DApp, IUndoRedoProvider

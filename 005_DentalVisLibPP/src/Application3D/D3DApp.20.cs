@@ -2,23 +2,14 @@ using Dental.Utils;
 using Dental.Utils.Core;
 using Dental.Utils.Graphics;
 using Dental.Utils.Interaction;
-using Dental.VisLibPP.Collections;
 using Dental.VisLibPP.Core;
 using Dental.VisLibPP.DirectX;
 using Dental.VisLibPP.DirectX._2D;
 using Dental.VisLibPP.DirectX.Binding;
 using Dental.VisLibPP.DirectX.Buffers;
 using Dental.VisLibPP.DirectX.Controls;
-using Dental.VisLibPP.DirectX.Cubemap;
-using Dental.VisLibPP.DirectX.Rendering;
-using Dental.VisLibPP.DirectX.Rendering.Target;
 using Dental.VisLibPP.Interaction;
 using Dental.VisLibPP.Renderers;
-using Dental.VisLibPP.Renderers.Graphs;
-using Dental.VisLibPP.Renderers.Graphs.DrawingObjects;
-using Dental.VisLibPP.Tools.ArcSpline;
-using Dental.VisLibPP.Tools.TimedTick;
-using Dental.VisLibPP.UWP.Window;
 using Dental.VisLibPP.XMLUtils;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Media;
@@ -41,10 +32,9 @@ using Windows.UI;
 using Windows.UI.Popups;
 using Windows.UI.WebUI;
 using static Dental.Utils.Graphics.ID3DApp;
-using static Vortice.D3DCompiler.D3DCompiler;
-using static Vortice.DirectX.Direct3D11.D3D11;
 using POINT = Windows.Foundation.Point;
 
+using Style = Dental.VisLibPP.XMLUtils.Style;
 namespace Dental.VisLibPP.Application3D
 {
     public partial class D3DApp : D3DAppSwapChainPanelTarget, ID3DApp, IUndoRedoProvider

@@ -1,14 +1,11 @@
 using Dental.Utils;
-using Dental.Utils.Collections;
 using Dental.Utils.Core;
 using Dental.Utils.Core.Async;
 using Dental.Utils.Graphics;
-using Dental.VisLibPP.Application3D.Arguments;
 using Dental.VisLibPP.DirectX;
 using Dental.VisLibPP.DirectX._2D;
 using Dental.VisLibPP.DirectX.Buffers;
 using Dental.VisLibPP.DirectX.Controls;
-using Dental.VisLibPP.DirectX.Settings;
 using Dental.VisLibPP.FileFormats;
 using Dental.VisLibPP.Renderers;
 using Dental.VisLibPP.Renderers.Primitive;
@@ -29,15 +26,13 @@ using Vortice.Direct3D11;
 using Vortice.DirectWrite;
 using Vortice.DXGI;
 using Vortice.Mathematics;
-using Vortice.WinUI;
-using static Dental.VisLibPP.DirectX.DX_Statics;
 using static Dental.VisLibPP.Extensions;
 using static Vortice.Direct3D11.D3D11;
 using AnyTexture2D = (Vortice.Direct3D11.ID3D11Texture2D texture, string name);
 
 namespace Dental.VisLibPP.Application3D
 {
-	public partial class D3DApp() : D3DAppSwapChainPanelTarget(), ID3DApp, IUndoRedoProvider
+	public partial class D3DApp : D3DAppSwapChainPanelTarget, ID3DApp, IUndoRedoProvider
 	{
 		#region Public Properties
 
@@ -383,7 +378,7 @@ namespace Dental.VisLibPP.Application3D
 			var vertices = new Vertex[outline.Sum(o => o.Count) * 2 + edgeTraces.Count * 6 + (generateShevron ? 7 : 0)];
 			var indices = new List<int>(outline.Sum(o => o.Count) * 6 + edgeTraces.Count * 6 + (generateShevron ? 9 : 0));
 
-			var white = new Color(Colors.White);
+			var white = new Vortice.Mathematics.Color(Colors.White);
 
 			int startIndex = 0;
 			foreach (var path in outline)

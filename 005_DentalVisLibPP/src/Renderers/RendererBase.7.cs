@@ -1,23 +1,10 @@
 using Dental.Utils;
-using Dental.Utils.Common;
 using Dental.Utils.Core;
-using Dental.Utils.Solver.Common;
 using Dental.Utils.Interaction;
-using Dental.Utils.MVVM.Command;
 using Dental.Utils.MVVM.ManagedProperties;
-using Dental.Utils.MVVM.Management;
 using Dental.VisLibPP.Application3D;
 using Dental.VisLibPP.DirectX;
 using Dental.VisLibPP.Managing;
-using Dental.VisLibPP.Renderers.Multipart;
-using Dental.VisLibPP.Tools.Context;
-using Dental.VisLibPP.Tools.Operationally;
-using Dental.VisLibPP.UI.DentalUI.RendererProperties;
-using Dental.VisLibPP.ProjectManagement;
-using Dental.VisLibPP.ProjectManagement.Legacy;
-using Dental.VisLibPP.ProjectManagement.Legacy.ProjectAction;
-using Dental.VisLibPP.ProjectManagement.Versioning;
-using Dental.VisLibPP.Utils;
 using Dental.VisLibPP.XMLUtils;
 using Newtonsoft.Json;
 using SharpGen.Runtime;
@@ -39,21 +26,9 @@ using Vortice.Direct3D11;
 using Vortice.Mathematics;
 using Vortice.DXGI;
 using Dental.VisLibPP.Core;
-using Dental.VisLibPP.DirectX.BDS;
 using Dental.VisLibPP.Interaction;
-using Dental.VisLibPP.Managing.Selection;
 using Dental.VisLibPP.Renderers.Primitive;
-using Dental.VisLibPP.Renderers.Cut;
-using Dental.VisLibPP.Tools.Hover;
-using Dental.VisLibPP.Renderers.OnCore;
-using SolverVisLib;
-using Overlays.Teeth;
 using Dental.Utils.MVVM;
-using Dental.VisLibPP.Renderers.Marker;
-using Dental.VisLibPP.Tools.Registration;
-using Dental.VisLibPP.Tools.Flow;
-using SolverVisLib.Menu;
-using Nice.Import;
 
 namespace Dental.VisLibPP.Renderers
 {
@@ -67,8 +42,8 @@ namespace Dental.VisLibPP.Renderers
             Vector2 half = new Vector2(Target.Width, Target.Height) / 2;
             half.Y *= -1;
 
-            Vector2 from = new Vector2(_lastGrab.ClickPointInterface.X, _lastGrab.ClickPointInterface.Y);
-            Vector2 to = new Vector2(source.ClickPointInterface.X, source.ClickPointInterface.Y);
+            Vector2 from = new Vector2((float)_lastGrab.ClickPointInterface.X, (float)_lastGrab.ClickPointInterface.Y);
+            Vector2 to = new Vector2((float)source.ClickPointInterface.X, (float)source.ClickPointInterface.Y);
             from /= half;
             to /= half;
             // The interface points are scaled by DPIScale after normalising, so diff is in scaled
@@ -80,8 +55,8 @@ namespace Dental.VisLibPP.Renderers
             // screen ([0;w],[0;h]) -> rendered ([0;1],[0;1]) -> clip ([-1;1],[-1;1])
             var size = new Vector2(Target.Width, Target.Height);
             var invertY = new Vector2(1, -1);
-            Vector2 rneded0 = new Vector2(_lastGrab.ClickPointRendering.X, _lastGrab.ClickPointRendering.Y);
-            Vector2 rneded1 = new Vector2(source.ClickPointRendering.X, source.ClickPointRendering.Y);
+            Vector2 rneded0 = new Vector2((float)_lastGrab.ClickPointRendering.X, (float)_lastGrab.ClickPointRendering.Y);
+            Vector2 rneded1 = new Vector2((float)source.ClickPointRendering.X, (float)source.ClickPointRendering.Y);
             // This converts rendering pixels to clip space: divide by size, double, subtract 1,
             // then flip Y. For example, with a width of 800, an X of 200 becomes 200/800*2-1 =
             // -0.5, and a Y of 0 becomes +1 (the top edge).
@@ -992,62 +967,7 @@ namespace Dental.VisLibPP.Renderers
             var vmStyle = doNotSearchVMStyles ? null : Styler.Instance.GetStyle(this) ?? Styler.Instance.GetStyle(tool) ?? Styler.Instance.GetStyle(dental);
             codeStyle = Style.Combine(codeStyle, vmStyle);
 
-            return ApplyStyleAsync(Style.Combine(codeStyle, applyableStyle));
-        }
-        private async Task ApplyStyleAsync(Style combinedStyle)
-        {
-            if (combinedStyle != null)
-            {
-                if (combinedStyle.Wireframe != null && combinedStyle.Wireframe.Value != ShowWireframe)
-                {
-                    ShowWireframe = combinedStyle.Wireframe.Value;
-                    RequestUpdate();
-                }
-                // A default color clears WireframeColor to null, even when it already is null.
-                if (combinedStyle.WireframeColor != null && (combinedStyle.WireframeColor.Value == default || combinedStyle.WireframeColor.Value != WireframeColor))
-                {
-                    WireframeColor = combinedStyle.WireframeColor.Value == default ? null : combinedStyle.WireframeColor.Value;
-                    RequestUpdate();
-                }
-                if (combinedStyle.PointCloud != null && combinedStyle.PointCloud.Value != ShowPointCloud)
-                {
-                    ShowPointCloud = combinedStyle.PointCloud.Value;
-                    RequestUpdate();
-                }
-                if (combinedStyle.FilledMesh != null && combinedStyle.FilledMesh.Value != ShowFilledMesh)
-                {
-                    ShowFilledMesh = combinedStyle.FilledMesh.Value;
-                    RequestUpdate();
-                }
-                if (combinedStyle.Outline != null && combinedStyle.Outline.Value != ShowOutline)
-                {
-                    ShowOutline = combinedStyle.Outline.Value;
-                    RequestUpdate();
-                }
-                if (combinedStyle.ScalePointCloud != null && combinedStyle.ScalePointCloud.Value != ScalePointCloud)
-                {
-                    ScalePointCloud = combinedStyle.ScalePointCloud.Value;
-                    RequestUpdate();
-                }
-
-                // SSAO is always taken from the style, with no null check.
-                ExtUseSSAO = combinedStyle.UseSSAO;
-                // A missing IdentifyAbutment keeps the current value.
-                IdentifyAbutment = combinedStyle.IdentifyAbutment ?? IdentifyAbutment;
-
-                // A style without Opacity sets opacity to 0, which hides the renderer.
-                await _opacity.SetAsync(combinedStyle.Opacity ?? 0);
-                await OrientationVisibilityStyle.SetAsync((OrientationVisibilityStyle?)combinedStyle.OrientationVisibilityEnum ?? OrientationVisibilityStyle.None);
-
-                Modifications = combinedStyle.Modifications;
-
-                // At last location in case postprocessing wants to change anything.
-                OnPostRefresh(combinedStyle);
-            }
-
-            await SetPartsVisualsAsync();
-            RequestUpdate();
-            return;
+            return ApplyStyleInternalAsync(Style.Combine(codeStyle, applyableStyle));
         }
         #endregion Derstellungstechnische Kleinigkeiten
     }

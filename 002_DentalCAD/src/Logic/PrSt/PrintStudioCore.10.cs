@@ -1,8 +1,6 @@
 namespace Dental.CAD.Logic.PrSt
 {
 	using System.Numerics;
-	using CommunityToolkit.WinUI.Controls;
-	using H.OxyPlot.Series;
 	using Microsoft.UI;
 	using Microsoft.UI.Dispatching;
 	using Microsoft.UI.Xaml;
@@ -11,13 +9,7 @@ namespace Dental.CAD.Logic.PrSt
 	using Newtonsoft.Json;
 	using OxyPlot;
 	using Windows.Foundation;
-	using Dental.Messaging;
-	using Messaging.PrintStudio;
-	using ColorCode.Compilation.Languages.RazorTemplates;
-	using Dental.UI.Platform.ApplicationTheme;
-	using Dental.UI.Dialogs.Wrapper;
 	using Dental.Utils;
-	using Dental.Utils.BusyMessage;
 	using Dental.Utils.Core;
 	using Dental.Utils.MVVM;
 	using Dental.Utils.MVVM.ManagedProperties;
@@ -289,7 +281,7 @@ namespace Dental.CAD.Logic.PrSt
 		private async Task AfterDuplicatingItemAsync(PrintStudioItem pi) {
 			// The mesh handle is reset so the duplicated item does not share the source item's
 			// mesh before it is assigned again.
-			await pi.MeshHandle.SetAsync(eDentalObject.NULL, charged: false);
+			await pi.MeshHandle.SetAsync(eDentalObject.Null, charged: false);
 			await pi.AssignAsync();
 			await pi.AnalysisIsPerformed.SetAsync(true);
 			await ComputeColliderAsync(pi);

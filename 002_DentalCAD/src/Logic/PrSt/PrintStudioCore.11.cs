@@ -1,35 +1,22 @@
 using Core3D_WinRT;
-using Dental.Interfaces;
 using Dental.Utils;
 using Dental.Utils.BrandManagement;
 using Dental.Utils.Core;
 using Dental.Utils.Core.Async;
 using Dental.Utils.Core.IO;
-using Dental.Utils.Core.Tasks;
-using Dental.Utils.EventArguments;
 using Dental.Utils.History;
-using Dental.Utils.LazyEvents;
 using Dental.Utils.License;
 using Dental.Utils.MVVM;
 using Dental.Utils.MVVM.ManagedProperties;
 using Dental.Utils.Themes;
-using Dental.Utils.Tools.Languages.Extensions.StringExtensions;
-using Dental.VisLib.Colors;
 using Dental.VisLib.Core;
-using Dental.VisLib.Extensions;
 using Dental.VisLib.Renderer;
 using Dental.VisLibPP;
 using Dental.VisLibPP.Application3D;
-using Dental.VisLibPP.Colors;
 using Dental.VisLibPP.Core;
-using Dental.VisLibPP.Core.BasicTypes;
-using Dental.VisLibPP.Core.EventArguments;
-using Dental.VisLibPP.Core.PropertyDescriptors;
-using Dental.VisLibPP.Managed;
 using Dental.VisLibPP.Renderers;
 using Dental.VisLibPP.Renderers.Primitive;
 using Dental.VisLibPP.Widget;
-using Dental.VisLibPP.XMLUtils.Extensions;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
@@ -56,9 +43,9 @@ namespace Dental.CAD.Logic.PrSt
         /// </summary>
         public async Task<bool> CheckDemoConsistencyAsync()
         {
-            switch (Resources.AppLicense) { case ELicense.SPDemo: case ELicense.FullDemo: return true; default: break; }
+            switch (Resources.AppLicense) { case ELicense.SPDemo: case ELicense.Demo: return true; default: break; }
             if (!Rectangular.Value) return true;
-            if (!BrandConfig.GetBrandConfigBooleanValue("Enable" + EAppMode.PrintStudio.ToString() + "DemoMode")) return true;
+            if (!BrandConfig.GetBrandConfigBooleanValue("Enable" + EAppMode.PRS.ToString() + "DemoMode")) return true;
             using (new BusyMessage.Region(Resources.GetString("Process_DemoMode_ConsistencyCheck")))
             {
                 try

@@ -18,7 +18,6 @@ using Dental.Utils.History;
 using Dental.Utils.LibraryReaders;
 using Dental.Utils.MVVM.ManagedCollections;
 using Dental.Utils.MVVM.ManagedProperties;
-using Dental.Utils.MVVM.Tasks;
 using Dental.Utils.WorkTypes.Json;
 using Dental.VisLib;
 using Dental.CAD.ViewModels;
@@ -423,7 +422,7 @@ namespace Dental.CAD.Logic.PrSt
 					await renderObject.RefreshToStyle(new Dental.VisLibPP.XMLUtils.Style(true));
 
 					renderObject.Undisposable = true;
-					renderObject.OverrideIsUpper = new ETernary?(ETernary.True);
+					renderObject.OverrideIsUpper = new ETernary?(ETernary.Yes);
 
 					float? focusBoxHeight = (float?)GetPercentOrFloat(printerWorkType, "FocusBoxHeight", null, true);
 					float? focusBoxWidth = (float?)GetPercentOrFloat(printerWorkType, "FocusBoxWidth", null, true);

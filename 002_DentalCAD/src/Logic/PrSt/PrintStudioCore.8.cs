@@ -1,7 +1,5 @@
 using Core3D_WinRT;
-using Dental.CAD.Logic.PrSt.LgModel;
 using Dental.Utils;
-using Dental.Utils.BusyMessage;
 using Dental.Utils.Core;
 using Dental.Utils.Core.Dispatching;
 using Dental.Utils.Core.IO;
@@ -9,26 +7,15 @@ using Dental.Utils.Graphics;
 using Dental.Utils.MVVM;
 using Dental.Utils.MVVM.ManagedCollections;
 using Dental.Utils.MVVM.ManagedProperties;
-using Dental.Utils.Rest;
 using Dental.VisLib;
 using Dental.VisLib.Core;
-using Dental.VisLib.Logging;
 using Dental.VisLib.Renderer;
-using Dental.VisLib.Renderer.Automation;
-using Dental.VisLib.Renderer.PrintL;
-using Dental.VisLib.Renderers.PrintL;
-using Dental.VisLibPP.Application3D.PrintL;
 using Dental.VisLibPP.Core;
 using Dental.VisLibPP.DirectX;
 using Dental.VisLibPP.DirectX.Controls;
-using Dental.VisLibPP.Geo;
-using Dental.VisLibPP.Geo.Colliders.GJK_EPA;
-using Dental.VisLibPP.Geo.Containers;
 using Dental.VisLibPP.Renderers;
-using Dental.VisLibPP.Renderers.Printer;
 using Dental.VisLibPP.Renderers.Primitive;
 using Dental.VisLibPP.Widget;
-using Dental.VisLibPP.Widgets.PrintL;
 using System;
 using System.Buffers;
 using System.Collections.Generic;
@@ -41,7 +28,7 @@ using System.Xml.Linq;
 
 namespace Dental.CAD.Logic.PrSt
 {
-    public partial class PrintStudioCore : SerializedPropertyChangedBase, IAsyncInitializable, Dental.VisLibPP.Renderers.Printer.IPrintStudioChecked
+    public partial class PrintStudioCore : SerializedPropertyChangedBase, IAsyncInitializable, IPrintStudioChecked
     {
         #region Generating Screenshot for item
         public async Task CreateScreenshotAsync(PrintStudioItem src, RendererBase r)

@@ -3,30 +3,22 @@ using Dental.Utils.Core;
 using Dental.Utils.Core.Async;
 using Dental.Utils.Core.Dispatching;
 using Dental.Utils.Core.IO;
-using Dental.Utils.Core.Version;
-using Dental.Utils.Dag;
 using Dental.Utils.Graphics;
 using Dental.Utils.History;
 using Dental.Utils.MVVM;
 using Dental.Utils.MVVM.LazyEvents;
 using Dental.Utils.MVVM.ManagedCollections;
 using Dental.Utils.MVVM.ManagedProperties;
-using Dental.Utils.MVVM.ManagedResources;
 using Dental.Utils.Parameters;
-using Dental.Utils.Resources;
 using Dental.Utils.WorkTypes.Json;
 using Dental.Utils.XMLUtils.ConstructionInfo;
 using Dental.VisLib;
 using Dental.VisLib.Renderer;
 using Dental.VisLibPP.Application3D;
 using Dental.VisLibPP.Core;
-using Dental.VisLibPP.Core.Math;
 using Dental.VisLibPP.FileFormats;
 using Dental.VisLibPP.Renderers;
 using Dental.VisLibPP.Renderers.Primitive;
-using Dental.VisLibPP.Text;
-using Dental.VisLibPP.TreeComponents.Node;
-using Dental.VisLibPP.TreeComponents.Tree;
 using Dental.VisLibPP.Widget;
 using Dental.VisLibPP.XMLUtils;
 using Newtonsoft.Json;
@@ -64,7 +56,7 @@ namespace Dental.CAD.Logic.PrSt
         /// Reads the global AppModeProperty on every call rather than caching it, so the result
         /// follows mode changes.
         /// </summary>
-        public static bool Trix4AllMode() => AppModeProperty.Value == EAppMode.Trix4All;
+        public static bool Trix4AllMode() => AppModeProperty.Value == EAppMode.T4A;
 
         /// <summary>
         /// A fraction slightly below 1, so a load measured against a capacity can reach full

@@ -1,39 +1,27 @@
 using Core3D_WinRT;
 using Dental.CAD.ViewModels;
-using Dental.CAD.ViewModels.Controls;
-using Dental.CAD.ViewModels.Controls.Sliders.Range;
-using Dental.CAD.ViewModels.PS_Pages;
-using Dental.Print;
 using Dental.Utils;
-using Dental.Utils.Collections;
 using Dental.Utils.Core;
 using Dental.Utils.Core.IO;
-using Dental.Utils.Core.Physics;
-using Dental.Utils.Extensions;
 using Dental.Utils.MVVM;
 using Dental.Utils.MVVM.ManagedProperties;
 using Dental.Utils.MVVM.SearchHost;
-using Dental.Utils.Resource_Strings.CAD;
 using Dental.VisLib;
 using Dental.VisLib.Core;
-using Dental.VisLib.Curves;
 using Dental.VisLibPP;
 using Dental.VisLibPP.Renderers;
 using Dental.VisLibPP.Renderers.Primitive;
-using Dental.VisLibPP.Shared;
 using Newtonsoft.Json;
 using OxyPlot;
 using OxyPlot.Annotations;
 using OxyPlot.Axes;
 using OxyPlot.Series;
-using ProductivityTool.Utils;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Numerics;
 using System.Threading.Tasks;
-using static Dental.VisLibPP.Core.Main;
 
 namespace Dental.CAD.Logic.PrSt
 {

@@ -1,17 +1,13 @@
 using DuetHttpClient.Models.SubTypes;
 using FenneMex;
-using ImageEx.Lib;
-using CommunityToolkit.WinUI.UI.Controls;
 using Dental.CAD;
 using Dental.Utils;
 using Dental.Utils.Core;
-using Dental.Utils.Core.SafeData;
 using Dental.Utils.MVVM;
 using Dental.Utils.MVVM.SearchHost;
 using Dental.Utils.XMLUtils.ConstructionInfo;
 using OxyPlot;
 using OxyPlot.Legends;
-using OxyPlot.WinUI;
 using OxyPlot.Series;
 using SkiaSharp;
 using System;
@@ -26,18 +22,13 @@ using System.Text.Json.Serialization;
 using System.Threading.Tasks;
 using System.Xml.Serialization;
 using WinRT.Interop;
-using Dental.Utils.ACL;
-using Dental.Utils.Core.Logging;
 using Dental.Utils.MVVM.ManagedProperties;
-using Dental.Utils.Log;
 using Newtonsoft.Json;
 using Dental.VisLib;
 using Dental.VisLibPP;
 using Windows.Storage;
-using Dental.UI.Windows;
 using Microsoft.UI.Dispatching;
 
-using Orientation = OxyPlot.Orientation;
 
 namespace Dental.CAD.Logic.PrSt;
 

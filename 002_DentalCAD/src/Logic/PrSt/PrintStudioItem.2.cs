@@ -1,19 +1,16 @@
 using Dental.Utils;
 using Dental.Utils.Core;
 using Dental.Utils.Core.IO;
-using Dental.Utils.JSONUtils;
 using Dental.Utils.MVVM.ManagedCollections;
 using Dental.Utils.MVVM.ManagedProperties;
 using Dental.Utils.MVVM.ManagedProperties.Chains.Multi;
 using Dental.Utils.MVVM.RelayCommands;
 using Dental.Utils.MVVM.SearchHost;
-using Dental.Utils.PeriodicTableSupport;
 using Dental.VisLib;
 using Dental.VisLibPP;
 using Dental.VisLibPP.Core;
 using Dental.VisLibPP.Managing;
 using Dental.VisLibPP.Renderers.Primitive;
-using Dental.VisLibPP.UI;
 using Microsoft.UI;
 using Microsoft.UI.Dispatching;
 using Newtonsoft.Json;
@@ -21,8 +18,6 @@ using Nito.AsyncEx;
 using System.Numerics;
 using Vortice.Mathematics;
 using Windows.UI;
-using CORE_VOERS = Dental.VisLibPP.Rendering.VOERSCore.SceneBased;
-using MORPH_VOERS = Dental.VisLibPP.Rendering.VOERSMorphed.SceneBased;
 using PLATFORM_IDS = Dental.VisLibPP.Renderers.Primitive.FW4Renderer.Platform;
 using PLUNGER_IDS = Dental.VisLibPP.Renderers.Primitive.FW4Renderer.Plunger;
 

@@ -1,36 +1,27 @@
 using Core3D_WinRT;
-using Dental.CAD.Logic.PrSt.DentalConnector;
 using Dental.CAD.Tools;
 using Dental.Utils;
 using Dental.Utils.Core;
 using Dental.Utils.Core.Async;
 using Dental.Utils.Core.IO;
-using Dental.Utils.JSONUtils;
 using Dental.Utils.MVVM;
 using Dental.Utils.MVVM.ManagedProperties;
-using Dental.Utils.MVVM.MetaInfo;
 using Dental.Utils.MVVM.RelayCommands;
 using Dental.Utils.MVVM.SearchHost;
-using Dental.Utils.Parsers;
-using Dental.Utils.Parsers.CargoProtocol;
 using Dental.VisLib;
 using Dental.VisLib.Application3D;
 using Dental.VisLib.Core;
-using Dental.VisLib.Renderers;
 using Dental.VisLibPP;
 using Dental.VisLibPP.Application3D;
 using Dental.VisLibPP.Core;
 using Dental.VisLibPP.FileFormats;
 using Dental.VisLibPP.Renderers;
 using Dental.VisLibPP.Renderers.Primitive;
-using Dental.VisLibPP.Renderers.Shaders;
-using Dental.VisLibPP.Renderers.Shaders.Constant;
 using DuetHttpClient;
 using DuetHttpClient.Types;
 using DuetHttpClient.Types.Extern;
 using Microsoft.UI.Xaml;
 using Microsoft.Windows.AppNotifications.Builder;
-using Microsoft.Windows.AppNotifications.Input;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Concurrent;
@@ -180,7 +171,7 @@ namespace Dental.CAD.Logic.PrSt
             // The 3D object is destroyed before the handle is reset, so the handle never points at
             // a freed object while the object still lives.
             await App.Current.D3DMain.SafeDestroyObjectAsync(MeshHandle.Value);
-            await MeshHandle.SetAsync(eDentalObject.NULL, false, true, true);
+            await MeshHandle.SetAsync(eDentalObject.Null, false, true, true);
         }
 
         private async Task UpdateConnectorAsync(RendererBase b)
@@ -246,7 +237,7 @@ namespace Dental.CAD.Logic.PrSt
             var res = await PrintStudioTasks.DrawConnectorChannelAsync(src, world, SegmentationMask, p1, p2, m == null);
             if (res == null) return null;
             // An unknown ternary result from the channel task marks a narrow connector.
-            NarrowConnectorDetected.Set(res.Item2 == ETernary.Unknown, false);
+            NarrowConnectorDetected.Set(res.Item2 == ETernary.Maybe, false);
             return res.Item1;
         }
 
@@ -385,9 +376,9 @@ namespace Dental.CAD.Logic.PrSt
             {
                 if (fail)
                 {
-                    await CylinderHandle.SetAsync(eDentalObject.NULL, false, true, true);
+                    await CylinderHandle.SetAsync(eDentalObject.Null, false, true, true);
                     await CylindersHandles.SetAsync(null, false, true, true);
-                    await TransformedHandle.SetAsync(eDentalObject.NULL, false, true, true);
+                    await TransformedHandle.SetAsync(eDentalObject.Null, false, true, true);
                 }
             }
         }

@@ -1,6 +1,3 @@
-using CommunityToolkit.WinUI.UI;
-using DicomUtility;
-using Dental.CAD.Logic.Emulators;
 using Dental.Utils;
 using Dental.Utils.Core.IO;
 using Dental.VisLibPP;
@@ -9,10 +6,7 @@ using Dental.VisLibPP.Core;
 using Dental.VisLibPP.DirectX;
 using Dental.VisLibPP.Managing;
 using Dental.VisLibPP.Renderers;
-using Dental.VisLibPP.Renderers.Core;
 using Dental.VisLibPP.Renderers.Primitive;
-using Dental.VisLibPP.Utility;
-using Dental.VisLibPP.Utility.UI;
 using Microsoft.UI.Xaml;
 using Newtonsoft.Json;
 using System;
@@ -25,7 +19,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using Vortice.Mathematics;
 using static Dental.CAD.Logic.PrSt.PrintStudioCore;
-using FileUtility = FileUtility.FileUtility;
 
 namespace Dental.CAD.Logic.PrSt
 {

@@ -1,28 +1,18 @@
-using CommunityToolkit.WinUI.Controls;
 using ColorCode.Common;
-using Dental.CAD.UI.Native;
-using Dental.Communication.Serial;
-using Dental.Communication.Web.DuetEx;
 using Dental.Utils;
 using Dental.Utils.Core;
 using Dental.Utils.MVVM;
-using Dental.Utils.MVVM.Binding;
 using Dental.Utils.MVVM.ManagedCollections;
 using Dental.Utils.MVVM.ManagedProperties;
 using Dental.VisLib;
 using Dental.VisLib.Core;
 using Dental.VisLib.Managing;
-using Dental.VisLib.Serialization;
-using Dental.VisLib.VisualObjects;
 using Dental.VisLib.XMLUtils;
 using Dental.VisLibPP;
 using Dental.VisLibPP.Application3D;
 using Dental.VisLibPP.Core;
 using Dental.VisLibPP.Managing;
-using Dental.VisLibPP.Managing.Drawers;
 using Dental.VisLibPP.Renderers;
-using Dental.VisLibPP.Renderers.InputDevices;
-using Dental.VisLibPP.Renderers.PostProcessors.DrawingItems;
 using Dental.VisLibPP.Renderers.Primitive;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
@@ -49,7 +39,6 @@ using static Dental.VisLibPP.Extensions;
 #nullable enable
 namespace Dental.CAD.Logic.PrSt;
 
-[JsonObject(MemberSerialization.OptIn)]
 public partial class PrintStudioPlatform : SerializedPropertyChangedBase, IPrintStudioChecked {
     /// <summary>
     /// Builds one thin vertical box per split line, dividing the platform width into n+1 equal

@@ -2,19 +2,15 @@ using Dental.Utils;
 using Dental.Utils.Core;
 using Dental.Utils.Core.Async;
 using Dental.Utils.Core.IO;
-using Dental.Utils.Core.Threads;
-using Dental.Utils.Extensions;
 using Dental.Utils.Graphics;
 using Dental.Utils.LibraryReaders;
 using Dental.Utils.MVVM;
 using Dental.Utils.MVVM.ManagedProperties;
-using Dental.Utils.Reflection;
 using Dental.Utils.WorkTypes.Json;
 using Dental.VisLibPP;
 using Dental.VisLibPP.Core;
 using Dental.VisLibPP.DirectX;
 using Dental.VisLibPP.DirectX.Controls;
-using Dental.VisLibPP.MaterialLib;
 using Dental.VisLibPP.Renderers;
 using Dental.VisLibPP.Renderers.Primitive;
 using Dental.VisLibPP.XMLUtils;
@@ -28,7 +24,6 @@ using System.Linq;
 using System.Numerics;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
-using Triangulator = Dental.VisLibPP.Core.Triangulator;
 
 namespace Dental.CAD.Logic.PrSt
 {

@@ -1,6 +1,4 @@
-using Dental.CAD.Windows.App.Pages;
 using Dental.Utils;
-using Dental.Utils.LibLaser;
 using Dental.Utils.MVVM;
 using Dental.VisLibPP.Renderers;
 using Dental.VisLibPP.Renderers.Primitive;
@@ -10,7 +8,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using ValueType = Dental.VisLibPP.ValueType;
 
 namespace Dental.CAD.Logic.PrSt
 {

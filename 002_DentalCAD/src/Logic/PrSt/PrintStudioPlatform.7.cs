@@ -1,24 +1,15 @@
-using Core3D;
 using Dental;
-using Dental.CAD.Logic.PrSt.Controls;
-using Dental.CAD.Modules.PrintStudio;
-using Dental.UI;
-using Dental.UI.Controls;
 using Dental.Utils;
 using Dental.Utils.Core;
+using Dental.Utils.MVVM;
 using Dental.Utils.MVVM.ManagedProperties;
-using Dental.Utils.OxyPlot;
 using Dental.VisLib;
 using Dental.VisLibPP;
 using Dental.VisLibPP.Application3D;
-using Dental.VisLibPP.Display3D;
 using Dental.VisLibPP.FileFormats;
 using Dental.VisLibPP.Renderers;
 using Dental.VisLibPP.Renderers.Primitive;
-using Dental.VisLibPP.Renderers.Special;
-using Dental.VisLibPP.Renderers.Volumetric;
 using Dental.VisLibPP.XMLUtils;
-using Dental.Windows;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Concurrent;
@@ -29,7 +20,7 @@ using System.Threading.Tasks;
 
 namespace Dental.CAD.Logic.PrSt
 {
-    public partial class PrintStudioPlatform : MVVM.SerializedPropertyChangedBase, IPrintStudioChecked
+    public partial class PrintStudioPlatform : SerializedPropertyChangedBase, IPrintStudioChecked
     {
         #region Properties
 

@@ -1,7 +1,6 @@
 using System.Threading.Tasks;
 using Dental.CAD.Logic.Baltic;
 using Dental.CAD.Manager;
-using Dental.CAD.ViewModels.Core;
 using Dental.Utils.Core;
 using Dental.VisLib;
 using Dental.VisLib.Core;
@@ -26,7 +25,7 @@ public class ExtractFromCRVM : GenericToolViewModel
     protected override async Task<bool> ExecuteCoreAsync()
     {
         var outputs = this.Outputs;
-        var inputs = this.ConvertInputSlot(0, ETernary.Dont, false).ToArray();
+        var inputs = this.ConvertInputSlot(0, ETernary.No, false).ToArray();
 
         var success = true;
 

@@ -5,12 +5,9 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading.Tasks;
 using Dental.CAD.Logic;
-using Dental.CAD.Logic.AdvID;
 using Dental.CAD.Logic.PrSt;
-using Dental.CAD.Logic.XMLModuleHandling;
 using Dental.CAD.Manager;
 using Dental.CAD.Models;
-using Dental.CAD.UI.Shared.Logic;
 using Dental.Utils;
 using Dental.Utils.Core;
 using Dental.Utils.Core.Async;
@@ -225,7 +222,7 @@ public abstract class HistorySelectionViewModelBase : PaneViewModelBase, IReturn
 		SceneInformation newScene = await CreateNewSceneAsync();
 		// A demo license fills the new scene with an empty demo project before the null check
 		// below, so this call receives the scene even when creation returned null.
-		if (Resources.AppLicenseProperty.Value.ActualLicense.Value == ELicense.DemoBase)
+		if (Resources.AppLicenseProperty.Value.ActualLicense.Value == ELicense.Demo)
 		{
 			await DemoSelectionViewModel.SetupDemoSceneAsync(newScene, newScene.Name.Value, new DemoSelectionViewModel.EmptyDemoProject());
 		}

@@ -17,8 +17,6 @@ using Dental.Utils.Popups;
 using Dental.VisLib.Core;
 using Dental.VisLibPP;
 using Dental.VisLibPP.Core;
-using Dental.VisLibPP.Math;
-using Dental.VisLibPP.Tools;
 using Dental.VisLibPP.XMLUtils;
 using System.Collections.ObjectModel;
 using System.IO;
@@ -115,12 +113,12 @@ namespace Dental.CAD.ViewModels.Encode
             ExportCADButtonHelper = new();
             ExportRawButtonHelper = new();
 
-            var _currentLicense = LicenseDataService.Instance.GetModuleLicenseMapNoWait(nameof(EAppMode.ENCODE)).Value.ActualLicense;
+            var _currentLicense = LicenseDataService.Instance.GetModuleLicenseMapNoWait(nameof(EAppMode.ENC)).Value.ActualLicense;
 
             // True when the module licence is None or Trial. It drives the licence error message
             // and the view condition below.
             Property<bool> modeLicensed = new(
-                AutoCompute.Get(_currentLicense, l => l == ELicense.None || l == ELicense.Trial));
+                AutoCompute.Get(_currentLicense, l => l == ELicense.Undefined || l == ELicense.Trial));
             UIPropertyC<string> exportError = new(UID(nameof(ExportError)), UIAutoCompute.Get(modeLicensed,
                                                                           UserAccount.Instance.IsLoggedIn,
                                                                           Manager.FeatureManager.ExportFeature,
@@ -217,7 +215,7 @@ namespace Dental.CAD.ViewModels.Encode
                     {
                         return new(isMarkerSupportedByCAD && marker.Visibility)
                         {
-                            Reference = eDentalObject.DENTALOBJECT_NULL,
+                            Reference = eDentalObject.Null,
                             World = instance.GetTransformation(marker.MarkerData.ID, true),
                         };
                     }
@@ -350,7 +348,7 @@ namespace Dental.CAD.ViewModels.Encode
                             }
 
                             var customMarkerHandle = Logic.Encode.AbutmentCollection.Instance.GetMarker(item3);
-                            var marker = customMarkerHandle?.CustomMarkerDentalObjectHandle ?? eDentalObject.DENTALOBJECT_NULL;
+                            var marker = customMarkerHandle?.CustomMarkerDentalObjectHandle ?? eDentalObject.Null;
 
                             var scanBodyFile = await Logic.Encode.AbutmentCollection.GenerateMarkerPathFromXMLString(customMarkerHandle?.ScanBodyFor3ShapeExport);
                             eDentalObject markerDentalObjectHandle;
@@ -363,7 +361,7 @@ namespace Dental.CAD.ViewModels.Encode
                             }
                             else
                             {
-                                var loaded = await VisLib.Core.Tools.SetMeshEx(scanBodyFile, App.Current.D3DMain.GeometryManager, eDentalObject.DENTALOBJECT_NULL, false, true, false)
+                                var loaded = await VisLib.Core.Tools.SetMeshEx(scanBodyFile, App.Current.D3DMain.GeometryManager, eDentalObject.Null, false, true, false)
                                     .WaitUntilFinishedAndGetResult($"{nameof(ExportAbutmentsAsync)} *** Error to load scan body for 3Shape export (file path: {scanBodyFile})");
                                 markerDentalObjectHandle = loaded.GetValueOrDefault();
                             }

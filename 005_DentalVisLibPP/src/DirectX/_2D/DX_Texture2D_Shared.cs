@@ -1,6 +1,5 @@
 using Vortice.Direct3D11;
 using Vortice.DXGI;
-using Dental.VisLibPP.DirectX._0D;
 using SampleDescription = Vortice.DXGI.SampleDescription;
 
 namespace Dental.VisLibPP.DirectX._2D;
@@ -33,7 +32,7 @@ namespace Dental.VisLibPP.DirectX._2D;
 
     protected override void GenTexture()=> Texture = Device.CreateTexture2D( new Texture2DDescription
     {
-        Width = W, Height = H, Format = Format,
+        Width = (uint)W, Height = (uint)H, Format = Format,
         BindFlags = SupportsUAV ? BindFlags.ShaderResource | BindFlags.UnorderedAccess : BindFlags.ShaderResource,
         MiscFlags = ResourceOptionFlags.Shared,
         ArraySize = 1, 

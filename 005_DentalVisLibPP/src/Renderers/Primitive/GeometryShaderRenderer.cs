@@ -1,5 +1,4 @@
 using Dental.Utils;
-using Dental.Utils.Math;
 using Dental.VisLibPP.Application3D;
 using Dental.VisLibPP.DirectX;
 using Dental.VisLibPP.DirectX.Buffers;
@@ -17,7 +16,7 @@ namespace Dental.VisLibPP.Renderers.Primitive;
 /// </summary>
 /// <typeparam name="TData">The CPU-side data representation (e.g. edge center + vector = dental impression marking).</typeparam>
 /// <typeparam name="TGPU">The GPU-processable data for rendering (e.g. the vertex from which to grow the geometry).</typeparam>
-public abstract class GeometryShaderRenderer<TData, TGPU> : RendererBase, IGeometryShaderRenderer
+public abstract class GeometryShaderRenderer<TData, TGPU> : RendererBase, IGeometryShaderRenderer, IJSONRenderer
     where TData : struct
     where TGPU : unmanaged
 {

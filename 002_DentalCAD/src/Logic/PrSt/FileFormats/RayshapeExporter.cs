@@ -5,9 +5,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Dental.CAD.ViewModels;
 using Dental.Utils.Core.IO;
-using Dental.Utils.Core.Math;
 using Dental.Utils.Graphics;
-using Dental.Utils.LTSDS.WorkTypes.Logic.Units;
 using Dental.Utils.MVVM;
 using Dental.Utils.WorkTypes.Json;
 
@@ -98,7 +96,7 @@ public class RayshapeExporter : IPrintStudioExporter
         {
             await projectInfoWriter.WriteAsync("[basic]\n");
             await projectInfoWriter.WriteAsync($"name={projectName}\n");
-            await projectInfoWriter.WriteAsync($"material={PrintStudioCore.Instance.PrintingMaterialShortName}\n");
+            await projectInfoWriter.WriteAsync($"material={PrintStudioCore.Instance.PrintingMaterialShortName.Value}\n");
         
             await projectInfoWriter.WriteAsync($"consumption=0\n");
         
