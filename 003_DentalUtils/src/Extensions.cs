@@ -460,6 +460,14 @@ namespace Dental.Utils
             linked.Links.Add(property);
         }
 
+        /// <summary>The tags held in a text property, separated by ";"; none for an empty text.</summary>
+        public static string[] GetTagsProperty(this UIPropertyC<string> property)
+            => (property.Value ?? string.Empty).Split(';', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
+
+        /// <summary>Stores the tags in the text property, separated by ";".</summary>
+        public static void SetTagsProperty(this UIPropertyC<string> property, string[] tags)
+            => property.Set(tags == null ? null : string.Join(";", tags));
+
         /// <summary>A name made from the current date and time, e.g. "2024-05-17 14-03-22".</summary>
         public static string GenerateDefaultName() => DateTime.Now.ToString("yyyy-MM-dd HH-mm-ss", CultureInfo.InvariantCulture);
 

@@ -847,7 +847,7 @@ namespace Dental.Utils.Core
 
 			LTSFile? file = FilterUtils.GetThumbnailStream(AssociatedFilesSnapshot);
 			// Stored lowercased; a missing thumbnail leaves the path null.
-			BitmapFilePath.Set(file?.Path?.ToLowerInvariant(), enforce: true, enforce: true);
+			BitmapFilePath.Set(file?.Path?.ToLowerInvariant(), enforce: true);
 		}
 
 		#endregion

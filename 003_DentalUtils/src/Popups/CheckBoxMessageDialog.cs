@@ -85,10 +85,10 @@ public static class CheckBoxMessageDialog
             return result switch
             {
                 ContentDialogResult.Primary => isChecked
-                    ? EDialogResult.ApplyToAllYes
+                    ? EDialogResult.YesToAll
                     : EDialogResult.Yes,
                 ContentDialogResult.Secondary => isChecked
-                    ? EDialogResult.ApplyToAllNo
+                    ? EDialogResult.NoToAll
                     : EDialogResult.No,
                 _ => EDialogResult.Cancel
             };
@@ -154,11 +154,11 @@ public static class CheckBoxMessageDialog
             return result switch
             {
                 ContentDialogResult.Primary => isChecked
-                    ? EDialogResult.Option1ApplyToAll
-                    : EDialogResult.Option1,
+                    ? EDialogResult.PrimaryToAll
+                    : EDialogResult.Primary,
                 ContentDialogResult.Secondary => isChecked
-                    ? EDialogResult.Option2ApplyToAll
-                    : EDialogResult.Option2,
+                    ? EDialogResult.SecondaryToAll
+                    : EDialogResult.Secondary,
                 _ => EDialogResult.Cancel,
             };
         });

@@ -97,19 +97,19 @@ namespace Dental.Utils.Popups
         {
             // The checkbox is read at click time, so each option maps to its plain or ApplyToAll
             // result from the box's state at that moment.
-            CustomResult = ApplyToAll ? EDialogResult.Option1_ApplyToAll : EDialogResult.Option1;
+            CustomResult = ApplyToAll ? EDialogResult.PrimaryToAll : EDialogResult.Primary;
             Hide();
         }
 
         private void btn2_Click(object sender, RoutedEventArgs e)
         {
-            CustomResult = ApplyToAll ? EDialogResult.Option2_ApplyToAll : EDialogResult.Option2;
+            CustomResult = ApplyToAll ? EDialogResult.SecondaryToAll : EDialogResult.Secondary;
             Hide();
         }
 
         private void btn3_Click(object sender, RoutedEventArgs e)
         {
-            CustomResult = ApplyToAll ? EDialogResult.Option3_ApplyToAll : EDialogResult.Option3;
+            CustomResult = ApplyToAll ? EDialogResult.TertiaryToAll : EDialogResult.Tertiary;
             Hide();
         }
 

@@ -652,7 +652,7 @@ public class DataTransferQueue : IDisposable
             {
                 // When stopWatching still holds, the move and the end notifications run inside
                 // ProjectFile.PerformIOAsync.
-                await ProjectFile.PerformIOAsync(_ => FinishTransferAsync(file2Move, pr, ex));
+                await Core.ProjectFile.PerformIOAsync(_ => FinishTransferAsync(file2Move, pr, ex));
             }
             else
             {
@@ -731,7 +731,7 @@ public class DataTransferQueue : IDisposable
 
             if (stopWatching)
             {
-                await ProjectFile.PerformIOAsync(_ => FinishTransferAsync(file2Move, pr, ex));
+                await Core.ProjectFile.PerformIOAsync(_ => FinishTransferAsync(file2Move, pr, ex));
             }
             else
             {

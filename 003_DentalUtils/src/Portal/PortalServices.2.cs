@@ -371,7 +371,7 @@ namespace Dental.Utils.Portal
 
             // The ID is set inside the PerformIOAsync callback, so the change and the save happen
             // in the same IO scope.
-            await ProjectFile.PerformIOAsync(async sf =>
+            await Core.ProjectFile.PerformIOAsync(async sf =>
             {
                 project.Id.Set(orderProjectID);
                 await sf(project, null, null, true);

@@ -191,17 +191,17 @@ namespace Dental.Utils.Portal
 
         #region DataTransfers
 
-        public Task<TOut> PutAction<TOut>(DataTransferQueueItem item, LTSFile file) => PutActionImpl<Guid, TOut>(item, file, item.ID, d => PortalRequests.Get(d));
+        public Task<TOut> PutAction<TOut>(DataTransferQueueItem item, LTSFile file) => SendRequestAsync<Guid, TOut>(d => PortalRequests.Get(d), item.ID, item, file);
 
-        public Task<TOut> PutAction<T, TOut>(DataTransferQueueItemWithPayload<T> item, LTSFile file, Func<T, PortalRequest<T>> setup) => PutActionImpl<T, TOut>(item, file, item.Payload, d => setup(d));
+        public Task<TOut> PutAction<T, TOut>(DataTransferQueueItemWithPayload<T> item, LTSFile file, Func<T, PortalRequest<T>> setup) => SendRequestAsync<T, TOut>(d => setup(d), item.Payload, item, file);
 
         #endregion
 
         #region FileUploads
 
-        public Task<LTSFile> PutAction(DataTransferQueueItem item, string filename) => PutActionImpl<Guid>(item, filename, item.ID, d => PortalRequests.Get(d));
+        public Task<LTSFile> PutAction(DataTransferQueueItem item, string filename) => SendRequestAsyncEx<Guid>(d => PortalRequests.Get(d), item.ID, item, filename);
 
-        public Task<LTSFile> PutAction<T>(DataTransferQueueItemWithPayload<T> item, string filename, Func<T, PortalRequest<T>> setup) => PutActionImpl<T>(item, filename, item.Payload, d => setup(d));
+        public Task<LTSFile> PutAction<T>(DataTransferQueueItemWithPayload<T> item, string filename, Func<T, PortalRequest<T>> setup) => SendRequestAsyncEx<T>(d => setup(d), item.Payload, item, filename);
 
         #endregion
 
