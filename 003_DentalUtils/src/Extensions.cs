@@ -36,6 +36,9 @@ namespace Dental.Utils
         /// <summary>The lines joined with Environment.NewLine.</summary>
         public static string JoinToText(this IEnumerable<string> lines) => string.Join(Environment.NewLine, lines);
 
+        /// <summary>A copy of the array that shares no storage with it.</summary>
+        public static T[] ToArrayCopy<T>(this T[] array) => (T[])array.Clone();
+
         /// <summary>
         /// Drops trailing zeros after the decimal separator, and the separator itself when nothing
         /// is left after it: "1.5000" gives "1.5", "2.0000" gives "2". Text without a separator is

@@ -32,7 +32,7 @@ public class StringToColorConverterBase : DataConverterBase<string, Color> {
     /// <summary>
     /// A null string gives dark gray, the same fallback the brush path uses.
     /// </summary>
-    public override Color SetImpl(string? value, object? parameter) => value is not null ? value.ToColor() : Colors.DarkGray;
+    public override Color SetImpl(string? value, object? parameter) => value?.ToColor() ?? Colors.DarkGray;
 
 }
 

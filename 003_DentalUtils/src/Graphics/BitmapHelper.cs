@@ -173,7 +173,7 @@ namespace Dental.Utils.Graphics
 					var nheight = img.Width < img.Height ? scaleTo.Value : ((scaleTo.Value * img.Height) / img.Width);
 
 					hdl = new(nwidth, nheight, img.ColorType, img.AlphaType, img.ColorSpace);
-					img.ScalePixels(hdl, SKFilterQuality.High);
+					img.ScalePixels(hdl, new SKSamplingOptions(SKCubicResampler.Mitchell));
 				}
 
 				// Create the writable bitmap
@@ -270,7 +270,7 @@ namespace Dental.Utils.Graphics
 				var nHeight = (int)(img.Height * ratio);
 
 				using var scaledBitmap = new SKBitmap(nWidth, nHeight, img.ColorType, img.AlphaType, img.ColorSpace);
-				img.ScalePixels(scaledBitmap, SKFilterQuality.High);
+				img.ScalePixels(scaledBitmap, new SKSamplingOptions(SKCubicResampler.Mitchell));
 				// The result is always PNG, whatever format the input had.
 				using var data = scaledBitmap.Encode(SKEncodedImageFormat.Png, quality: 100);
 

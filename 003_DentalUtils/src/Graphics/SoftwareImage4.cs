@@ -71,8 +71,8 @@ public class SoftwareImage4 : SoftwareImageByteBase
                 }
 
                 using (var resized = bmp.Resize(new SKSizeI(width, height), fast
-                           ? SKFilterQuality.Medium
-                           : SKFilterQuality.High)!)
+                           ? new SKSamplingOptions(SKFilterMode.Linear, SKMipmapMode.Linear)
+                           : new SKSamplingOptions(SKCubicResampler.Mitchell))!)
                     return new SoftwareImage4(resized.Bytes!, width, height, Empty);
             }
         }

@@ -17,7 +17,7 @@ namespace Dental.Utils.Core.Converters
         private readonly bool _covariant;
         private readonly bool _contravariant;
 
-        public CompositeConverter(IDataConverter[] converters)
+        public CompositeConverter(params IDataConverter[] converters)
         {
             _converters = converters;
             // When all converters share one input type, a null value matches any of them;

@@ -144,7 +144,7 @@ namespace Dental.Utils.MVVM.ManagedCollections
         protected override void ProcessItemsCore(CancellationToken ct)
         {
             // Cache selected item
-            var oldSelected = Args.Selection?.ReadonlyValue;
+            var oldSelected = Args.Selection != null ? Args.Selection.ReadonlyValue : default;
 
             // Create new item container
             var item = new List<TOut>();

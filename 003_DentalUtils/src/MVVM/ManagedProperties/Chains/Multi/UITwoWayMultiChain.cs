@@ -54,7 +54,8 @@ public static class UITwoWayMultiChain
 			{
 				// Later computation only reads. It never overwrites a value the user typed in by
 				// hand.
-				v = f.Invoke()?.ReadonlyValue;
+				var p = f.Invoke();
+				v = p != null ? p.ReadonlyValue : default;
 			}
 			catch (NullReferenceException e)
 			{

@@ -39,6 +39,13 @@ namespace Dental.Utils.MVVM.ManagedProperties.Chains.TypeSafe
         private IAsyncPropertyByType<T> _target = null;
         private readonly IAsyncPropertyByType<TIn>[]? _propertyStorage;
 
+        internal AsyncTypeSafeChainImpl(Func<ITypeSafeChain, TIn> chain, PropertyBase<T>.Validator compute, TIn[] storage, IAsyncPropertyByType<TIn>[] property) : base((AsyncProperty<T>.OnChangedAsync)null, compute)
+        {
+            _chain = chain;
+            _valueStorage = storage;
+            _propertyStorage = property;
+        }
+
         /// <summary>
         /// Under the lock, this records the target the first time, reruns the chain so it records
         /// the properties it reads, and rewires back-links to match. Only a call from the source

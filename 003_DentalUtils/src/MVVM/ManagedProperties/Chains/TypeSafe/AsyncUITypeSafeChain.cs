@@ -36,6 +36,13 @@ namespace Dental.Utils.MVVM.ManagedProperties.Chains.TypeSafe
         private IAsyncPropertyByType<T> _target = null;
         private readonly IAsyncPropertyByType<TIn>[]? _propertyStorage;
 
+        internal AsyncUITypeSafeChainImpl(Func<ITypeSafeChain, TIn> chain, PropertyBase<T>.Validator compute, TIn[] storage, IAsyncPropertyByType<TIn>[] property) : base((AsyncUIPropertyBase<T>.OnChangedAsync)null, compute)
+        {
+            _chain = chain;
+            _valueStorage = storage;
+            _propertyStorage = property;
+        }
+
         /// <summary>
         /// Under the lock, this records the first target, reruns the chain to collect the
         /// properties it reads, and rewires back-links. Only source-driven calls (p null) update
