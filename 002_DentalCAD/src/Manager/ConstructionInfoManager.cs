@@ -176,19 +176,19 @@ namespace Dental.CAD.Manager
         /// <summary>
         /// Parameters listed here take min/max from the tool in the step sequence and the value
         /// from stored project data. Because MilledBridgeThickness, MinServiceCuspThickness and
-        /// TrayOffset are listed here, their settings-based cases in GetParameter are never
+        /// CustomTrayOffset are listed here, their settings-based cases in GetParameter are never
         /// reached.
         /// </summary>
         public static readonly Dictionary<EParameterType, ParameterLookup> LookupTable = new()
         {
-            { EParameterType.MillingDepth, new ParameterLookup(ETools.DentureBorder, ENumericParameterEnum.DentureBorder_BaseThickness, EDataManagerDataType.MinBaseThickness_UpperJaw, EDataManagerDataType.MinBaseThickness_LowerJaw) },
-            { EParameterType.ToolDiameter, new ParameterLookup(ETools.MillingDepth, ENumericParameterEnum.MillingDiameter, EDataManagerDataType.MillingDiameter_UpperJaw, EDataManagerDataType.MillingDiameter_LowerJaw) },
-            { EParameterType.InsertionDirectionUCAngle, new ParameterLookup(ETools.InsertionDirectionUndercuts, ENumericParameterEnum.Undercuts_Angle, EDataManagerDataType.Undercuts_Angle_UpperJaw, EDataManagerDataType.Undercuts_Angle_LowerJaw) },
-            { EParameterType.InsertionDirectionUCOffset, new ParameterLookup(ETools.InsertionDirection, ENumericParameterEnum.Undercuts_Offset, EDataManagerDataType.Undercuts_Offset_UpperJaw, EDataManagerDataType.Undercuts_Offset_LowerJaw) },
-            { EParameterType.InsertionDirectionUCBlockout, new ParameterLookup(ETools.InsertionDirectionUndercuts, ENumericParameterEnum.Undercuts_Undercut, EDataManagerDataType.Undercuts_Undercut_UpperJaw, EDataManagerDataType.Undercuts_Undercut_LowerJaw) },
-            { EParameterType.MilledBridgeThickness, new ParameterLookup(ETools.DentureBorder, ENumericParameterEnum.DentureBorder_BaseThickness, EDataManagerDataType.MinBaseThickness_UpperJaw, EDataManagerDataType.MinBaseThickness_LowerJaw) },
-            { EParameterType.MinServiceCuspThickness, new ParameterLookup(ETools.DentureBorder, ENumericParameterEnum.DentureBorder_BaseThickness, EDataManagerDataType.MinBaseThickness_UpperJaw, EDataManagerDataType.MinBaseThickness_LowerJaw) },
-            { EParameterType.TrayOffset, new ParameterLookup(ETools.DentureBorder, ENumericParameterEnum.CustomTrayOffset, EDataManagerDataType.CustomTrayOffset_UpperJaw, EDataManagerDataType.CustomTrayOffset_LowerJaw) }
+            { EParameterType.MillingDepth, new ParameterLookup(ETools.BaseThickness, ENumericParameterEnum.DentureBorder_BaseThickness, EDataManagerDataType.MinBaseThickness_UpperJaw, EDataManagerDataType.MinBaseThickness_LowerJaw) },
+            { EParameterType.MillingDiameter, new ParameterLookup(ETools.MillingDiameter, ENumericParameterEnum.MillingDiameter, EDataManagerDataType.MillingDiameter_UpperJaw, EDataManagerDataType.MillingDiameter_LowerJaw) },
+            { EParameterType.InsertionDirectionUCAngle, new ParameterLookup(ETools.Undercuts, ENumericParameterEnum.Undercuts_Angle, EDataManagerDataType.Undercuts_Angle_UpperJaw, EDataManagerDataType.Undercuts_Angle_LowerJaw) },
+            { EParameterType.InsertionDirectionUCOffset, new ParameterLookup(ETools.Undercuts, ENumericParameterEnum.Undercuts_Offset, EDataManagerDataType.Undercuts_Offset_UpperJaw, EDataManagerDataType.Undercuts_Offset_LowerJaw) },
+            { EParameterType.InsertionDirectionUCBlockout, new ParameterLookup(ETools.Undercuts, ENumericParameterEnum.Undercuts_Undercut, EDataManagerDataType.Undercuts_Undercut_UpperJaw, EDataManagerDataType.Undercuts_Undercut_LowerJaw) },
+            { EParameterType.MilledBridgeThickness, new ParameterLookup(ETools.BaseThickness, ENumericParameterEnum.DentureBorder_BaseThickness, EDataManagerDataType.MinBaseThickness_UpperJaw, EDataManagerDataType.MinBaseThickness_LowerJaw) },
+            { EParameterType.MinServiceCuspThickness, new ParameterLookup(ETools.BaseThickness, ENumericParameterEnum.DentureBorder_BaseThickness, EDataManagerDataType.MinBaseThickness_UpperJaw, EDataManagerDataType.MinBaseThickness_LowerJaw) },
+            { EParameterType.CustomTrayOffset, new ParameterLookup(ETools.CustomTray, ENumericParameterEnum.CustomTrayOffset, EDataManagerDataType.CustomTrayOffset_UpperJaw, EDataManagerDataType.CustomTrayOffset_LowerJaw) }
         };
 
         public struct ParameterLookup
@@ -798,8 +798,8 @@ namespace Dental.CAD.Manager
 
             await GetScanFileInformation(eDentalObject.SmUnsegmentedJawFilteredU);
             await GetScanFileInformation(eDentalObject.SmUnsegmentedJawFilteredL);
-            await GetScanFileInformation(eDentalObject.StlVestibularScan);
-            await GetScanFileInformation(eDentalObject.StlAllInOne);
+            await GetScanFileInformation(eDentalObject.Vestibular_UMesh);
+            await GetScanFileInformation(eDentalObject.AllInOne_UMesh);
         }
 
         private async Task GetScanFileInformation(eDentalObject mesh)
@@ -818,11 +818,11 @@ namespace Dental.CAD.Manager
             {
                 scanFileData.FileName = DataManager.Instance.GetData(EDataManagerDataType.ScanFile_LowerJaw);
             }
-            else if (mesh == eDentalObject.StlAllInOne)
+            else if (mesh == eDentalObject.AllInOne_UMesh)
             {
                 scanFileData.FileName = DataManager.Instance.GetData(EDataManagerDataType.ScanFile_AllInOne);
             }
-            else if (mesh == eDentalObject.StlVestibularScan)
+            else if (mesh == eDentalObject.Vestibular_UMesh)
             {
                 scanFileData.FileName = DataManager.Instance.GetData(EDataManagerDataType.ScanFile_Vestibular);
             }
@@ -850,7 +850,7 @@ namespace Dental.CAD.Manager
             {
                 scanFileData.ToothNumbers = new List<int>(Teeth.TOOTH_NUMBERS_LOWER);
             }
-            else if (mesh == eDentalObject.StlAllInOne)
+            else if (mesh == eDentalObject.AllInOne_UMesh)
             {
                 scanFileData.ToothNumbers = new List<int>(Teeth.TOOTH_NUMBERS_ALL);
             }
@@ -1287,7 +1287,7 @@ namespace Dental.CAD.Manager
 
             // The numeric fields of the jaw's material supply min/max/step for any parameter that
             // lacks them. If the material is not found, cfgs is null and no values are filled in.
-            var cfgs = mat?.WorkType.GetNumericFieldsAssociated(EOverrideFilter.WorkTypeMaterial, mat)?.Select(x => new DentalNumericField(x))?.ToList();
+            var cfgs = mat?.WorkType.GetNumericFieldsAssociated(EOverrideFilter.WorkType, mat)?.Select(x => new DentalNumericField(x))?.ToList();
 
             List<Utils.Core.Parameter> ps = new List<Utils.Core.Parameter>();
 
@@ -1328,7 +1328,7 @@ namespace Dental.CAD.Manager
                     case Utils.Core.EParameterType.ToothNumberingOffset:
                     case Utils.Core.EParameterType.Color:
                     case Utils.Core.EParameterType.BaseThickness:
-                    case Utils.Core.EParameterType.TrayOffset:
+                    case Utils.Core.EParameterType.CustomTrayOffset:
                     // Any exception from the settings lookup drops the parameter rather than
                     // failing the export.
                     try

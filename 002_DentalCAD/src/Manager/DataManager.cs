@@ -551,7 +551,7 @@ namespace Dental.CAD.Manager
         /// </summary>
         public int CorrectionAreaMethodForCore()
         {
-            if (AppModeProperty.Value != EAppMode.Denture)
+            if (AppModeProperty.Value != EAppMode.BDS)
                 return -1;
 
             return CorrectionAreaMethod switch

@@ -62,8 +62,8 @@ namespace Dental.CAD.Manager
         }
 
         /// <summary>
-        /// Implant and Educational licences take the full rules, the trial and freemium licences
-        /// take the demo rules, and None or any unlisted licence enables every feature.
+        /// Valid and grace-period licences take the full rules, the demo and trial licences take
+        /// the demo rules, and Undefined or any unlisted licence enables every feature.
         /// </summary>
         private static bool CheckFeature(EFeature feature)
         {
@@ -71,12 +71,11 @@ namespace Dental.CAD.Manager
 
             switch (Resources.AppLicenseProperty.Value.ActualLicense.Value)
             {
-                case ELicense.Implant:
-                case ELicense.Educational:
+                case ELicense.Valid:
+                case ELicense.GracePeriod:
                     return LicenseValidFeatures(feature, mode);
-                case ELicense.Freemium:
+                case ELicense.Demo:
                 case ELicense.Trial:
-                case ELicense.TrialBuyNow:
                     return LicenseDemoFeatures(feature, mode);
                 case ELicense.Undefined:
                 default:
@@ -92,20 +91,8 @@ namespace Dental.CAD.Manager
         {
             switch (mode)
             {
-                case EAppMode.Model3DEditor:
-                case EAppMode.CrownBridgeDesign:
-                case EAppMode.EngineEditor:
-                case EAppMode.Teeth3DViewer:
-                case EAppMode.ScanAlign:
-                case EAppMode.Model3DConversion:
-                case EAppMode.JawSimulation:
-                case EAppMode.SimulationEditor:
-                case EAppMode.PlateBuilder:
-                case EAppMode.PlateDesigner:
-                case EAppMode.DrillHoleEditor:
-                case EAppMode.CraniofacialDefectRepair:
-                case EAppMode.CollisionDetection:
-                case EAppMode.AlignmentEditor:
+                case EAppMode.EDT:
+                case EAppMode.CAD:
                     switch (feature)
                     {
                         case EFeature.BreadcrumbNavigation:
@@ -114,25 +101,9 @@ namespace Dental.CAD.Manager
                             return true;
                     }
                     break;
-                // PlateEditor hides navigation and history even with a full licence, but it still
-                // allows export.
-                case EAppMode.PlateEditor:
-                    switch (feature)
-                    {
-                        case EFeature.BreadcrumbNavigation:
-                        case EFeature.BackNavigation:
-                        case EFeature.History:
-                            return false;
-                    }
-                    break;
                 case EAppMode.NULL:
-                case EAppMode.Model2DEditor:
-                case EAppMode.ImplantPlanningDesign:
-                case EAppMode.JawRotationDesign:
-                case EAppMode.Scan2DViewer:
-                case EAppMode.Scan3DViewer:
-                case EAppMode.FunctionalMotion:
-                case EAppMode.Denture:
+                case EAppMode.FCT:
+                case EAppMode.BDS:
                 default:
                     return true;
             }
@@ -148,11 +119,10 @@ namespace Dental.CAD.Manager
         {
             switch (mode)
             {
-                case EAppMode.Model3DEditor:
-                case EAppMode.EngineEditor:
-                case EAppMode.Teeth3DViewer:
+                case EAppMode.EDT:
+                case EAppMode.CAD:
                     // The brand key is built from the enum name, so renaming a mode also renames
-                    // the key. For example, Teeth3DViewer reads "EnableTeeth3DViewerDemoMode".
+                    // the key. For example, CAD reads "EnableCADDemoMode".
                     switch (feature)
                     {
                         case EFeature.BreadcrumbNavigation:
@@ -167,13 +137,7 @@ namespace Dental.CAD.Manager
 
                     break;
                 // These modes hide navigation, history and export for demo licences.
-                case EAppMode.PlateEditor:
-                case EAppMode.Model3DConversion:
-                case EAppMode.SimulationEditor:
-                case EAppMode.PlateDesigner:
-                case EAppMode.AlignmentEditor:
-                case EAppMode.CollisionDetection:
-                case EAppMode.FunctionalMotion:
+                case EAppMode.FCT:
                     switch (feature)
                     {
                         case EFeature.BreadcrumbNavigation:
@@ -184,54 +148,10 @@ namespace Dental.CAD.Manager
                     }
 
                     break;
-                // CrownBridgeDesign keeps all four features enabled under a demo licence.
-                case EAppMode.CrownBridgeDesign:
-                    switch (feature)
-                    {
-                        case EFeature.BreadcrumbNavigation:
-                        case EFeature.BackNavigation:
-                        case EFeature.History:
-                        case EFeature.Export:
-                            return true;
-                    }
-                    break;
-                case EAppMode.ScanAlign:
-                case EAppMode.CraniofacialDefectRepair:
-                    switch (feature)
-                    {
-                        case EFeature.BreadcrumbNavigation:
-                        case EFeature.BackNavigation:
-                        case EFeature.History:
-                            // This uses the same per-brand switch as the first demo group, with a
-                            // key such as "EnableScanAlignDemoMode".
-                            return BrandConfig.GetBrandConfigBooleanValue($"Enable{mode.ToString()}DemoMode");
-                        case EFeature.Export:
-                            return false;
-                    }
-                    break;
-                // JawSimulation, PlateBuilder and DrillHoleEditor also keep all four features
-                // enabled under a demo licence.
-                case EAppMode.JawSimulation:
-                case EAppMode.PlateBuilder:
-                case EAppMode.DrillHoleEditor:
-                    switch (feature)
-                    {
-                        case EFeature.BreadcrumbNavigation:
-                        case EFeature.BackNavigation:
-                        case EFeature.History:
-                        case EFeature.Export:
-                            return true;
-                    }
-                    break;
-                // FunctionalMotion is absent from this list because it is already handled in the
-                // restricted group above.
+                // FCT is absent from this list because it is already handled in the restricted
+                // group above.
                 case EAppMode.NULL:
-                case EAppMode.Model2DEditor:
-                case EAppMode.ImplantPlanningDesign:
-                case EAppMode.JawRotationDesign:
-                case EAppMode.Scan2DViewer:
-                case EAppMode.Scan3DViewer:
-                case EAppMode.Denture:
+                case EAppMode.BDS:
                 default:
                     return true;
             }

@@ -32,14 +32,14 @@ namespace Dental.CAD.Tools
         /// </summary>
         public static readonly Dictionary<EParameterType, ParameterLookup> LookupTable = new()
         {
-            { EParameterType.MinBaseThickness,  new(ETools.VirtualDevice, ENumericParameterEnum.DentureBorder_BaseThickness, EDataManagerDataType.MinBaseThickness_UpperJaw, EDataManagerDataType.MinBaseThickness_LowerJaw) },
-            { EParameterType.MillingDiameter,  new(ETools.FrameworkConstruction, ENumericParameterEnum.MillingDiameter, EDataManagerDataType.MillingDiameter_UpperJaw, EDataManagerDataType.MillingDiameter_LowerJaw) },
+            { EParameterType.MinBaseThickness,  new(ETools.BaseThickness, ENumericParameterEnum.DentureBorder_BaseThickness, EDataManagerDataType.MinBaseThickness_UpperJaw, EDataManagerDataType.MinBaseThickness_LowerJaw) },
+            { EParameterType.MillingDiameter,  new(ETools.MillingDiameter, ENumericParameterEnum.MillingDiameter, EDataManagerDataType.MillingDiameter_UpperJaw, EDataManagerDataType.MillingDiameter_LowerJaw) },
             { EParameterType.UndercutsAngle,  new(ETools.Undercuts, ENumericParameterEnum.Undercuts_Angle, EDataManagerDataType.Undercuts_Angle_UpperJaw, EDataManagerDataType.Undercuts_Angle_LowerJaw) },
-            { EParameterType.UndercutsOffset,  new(ETools.UndercutsOffset, ENumericParameterEnum.Undercuts_Offset, EDataManagerDataType.Undercuts_Offset_UpperJaw, EDataManagerDataType.Undercuts_Offset_LowerJaw) },
+            { EParameterType.UndercutsOffset,  new(ETools.Undercuts, ENumericParameterEnum.Undercuts_Offset, EDataManagerDataType.Undercuts_Offset_UpperJaw, EDataManagerDataType.Undercuts_Offset_LowerJaw) },
             { EParameterType.UndercutsUndercut,  new(ETools.Undercuts, ENumericParameterEnum.Undercuts_Undercut, EDataManagerDataType.Undercuts_Undercut_UpperJaw, EDataManagerDataType.Undercuts_Undercut_LowerJaw) },
-            { EParameterType.PostProcessingOverhangThicknessCEREC, new(ETools.VirtualDevice, ENumericParameterEnum.DentureBorder_BaseThickness, EDataManagerDataType.MinBaseThickness_UpperJaw, EDataManagerDataType.MinBaseThickness_LowerJaw) },
-            { EParameterType.PostProcessingBorderThicknessCEREC, new(ETools.VirtualDevice, ENumericParameterEnum.DentureBorder_BaseThickness, EDataManagerDataType.MinBaseThickness_UpperJaw, EDataManagerDataType.MinBaseThickness_LowerJaw) },
-            { EParameterType.DentureTrayOffset, new(ETools.VirtualDevice, ENumericParameterEnum.CustomTrayOffset, EDataManagerDataType.CustomTrayOffset_UpperJaw, EDataManagerDataType.CustomTrayOffset_LowerJaw) }
+            { EParameterType.PostProcessingOverhangThicknessCEREC, new(ETools.BaseThickness, ENumericParameterEnum.DentureBorder_BaseThickness, EDataManagerDataType.MinBaseThickness_UpperJaw, EDataManagerDataType.MinBaseThickness_LowerJaw) },
+            { EParameterType.PostProcessingBorderThicknessCEREC, new(ETools.BaseThickness, ENumericParameterEnum.DentureBorder_BaseThickness, EDataManagerDataType.MinBaseThickness_UpperJaw, EDataManagerDataType.MinBaseThickness_LowerJaw) },
+            { EParameterType.CustomTrayOffset, new(ETools.CustomTray, ENumericParameterEnum.CustomTrayOffset, EDataManagerDataType.CustomTrayOffset_UpperJaw, EDataManagerDataType.CustomTrayOffset_LowerJaw) }
         };
         public string FileName { get; private set; } = string.Empty;
 
@@ -207,9 +207,9 @@ namespace Dental.CAD.Tools
             scanFileData.PartType = "UnsegmentedJaw";
             // The upper-jaw flag is tested first, so a handle carrying both jaw flags is listed
             // with the upper tooth numbers only; a handle with neither gets all tooth numbers.
-            if (item.ObjectHandle.HasFlag(eDentalObject.ScanObjectUpperJaw))
+            if (item.ObjectHandle.HasFlag(eDentalObject.Upper_Jaw_UMesh))
                 scanFileData.ToothNumbers = new List<int>(Teeth.TOOTH_NUMBERS_UPPER);
-            else if (item.ObjectHandle.HasFlag(eDentalObject.ScanObjectLowerJaw))
+            else if (item.ObjectHandle.HasFlag(eDentalObject.Lower_Jaw_UMesh))
                 scanFileData.ToothNumbers = new List<int>(Teeth.TOOTH_NUMBERS_LOWER);
             else
                 scanFileData.ToothNumbers = new List<int>(Teeth.TOOTH_NUMBERS_ALL);

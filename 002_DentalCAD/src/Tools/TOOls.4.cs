@@ -173,8 +173,8 @@ namespace Dental.CAD.Tools
         private static string GetFileNameForExportXML(bool isUpper, string projectName, string exportSystemName, ExportContext ctx)
         {
             var lowerUpperString = isUpper
-                ? ctx.U.NF(eDentalObject.SM_UPPERJAW, ctx, false)
-                : ctx.L.NF(eDentalObject.SM_LOWERJAW, ctx, false);
+                ? ctx.U.NF(eDentalObject.Upper_Jaw_UMesh, ctx, false)
+                : ctx.L.NF(eDentalObject.Lower_Jaw_UMesh, ctx, false);
 
             if (!String.IsNullOrEmpty(lowerUpperString))
             {
@@ -391,11 +391,11 @@ namespace Dental.CAD.Tools
             dst.AddRange(margin);
         }
         public static Task GetDentureBordersAsync(bool isUpper, Matrix4x4 m, List<Vector3> dst) => GetPolylineDataAsync(
-            isUpper ? eDentalObject.ECSM_BORDERPOLYLINE : eDentalObject.ECSM_BORDERPOLYLINE_LOWERJAW,
-            isUpper ? eDentalObject.SM_UPPERJAW : eDentalObject.SM_LOWERJAW, m, dst);
+            isUpper ? eDentalObject.Upper_DentureBorders_UPolyline : eDentalObject.Lower_DentureBorders_UPolyline,
+            isUpper ? eDentalObject.Upper_Jaw_UMesh : eDentalObject.Lower_Jaw_UMesh, m, dst);
         public static Task GetAlveolarRidgeAsync(bool isUpper, Matrix4x4 m, List<Vector3> dst) => GetPolylineDataAsync(
-                            isUpper ? eDentalObject.ECSM_ALVEOLARRIDGE : eDentalObject.ECSM_ALVEOLARRIDGE_LOWERJAW,
-            isUpper ? eDentalObject.SM_UPPERJAW : eDentalObject.SM_LOWERJAW, m, dst);
+                            isUpper ? eDentalObject.Upper_AlveolarRidge_UPolyline : eDentalObject.Lower_AlveolarRidge_UPolyline,
+            isUpper ? eDentalObject.Upper_Jaw_UMesh : eDentalObject.Lower_Jaw_UMesh, m, dst);
         public async static Task<bool> ComputeMarginAsync(eDentalObject mask, Matrix4x4 transformation, List<Vector3> margin)
         {
             // The output list is always cleared first, so outside general CAD mode the caller gets
@@ -407,7 +407,7 @@ namespace Dental.CAD.Tools
             var temp = await((mask.IsUpper() ? eDentalObject.Upper_Jaw_UMesh : eDentalObject.Lower_Jaw_UMesh) | eDentalObject.SM).CreateObjectAsync();
             try
             {
-                var m1 = mask.IsUpper() ? eDentalObject.SM_UPPERJAW_ORIGINAL : eDentalObject.SM_LOWERJAW_ORIGINAL;
+                var m1 = mask.IsUpper() ? eDentalObject.Upper_OriginalJaw_UMesh : eDentalObject.Lower_OriginalJaw_UMesh;
                 var m2 = mask.IsUpper() ? eDentalObject.SM_UPPERJAW_ORIGINAL_BASEPLATE : eDentalObject.SM_LOWERJAW_ORIGINAL_BASEPLATE;
                 // When a separate baseplate mesh exists it is united with the original jaw;
                 // otherwise the original jaw alone is copied into the temporary object.

@@ -64,7 +64,7 @@ namespace Dental.CAD.Tools
         {
             // Only meshes flagged as upper or lower jaw are refined; any other cut part is left as
             // cut and counted as success.
-            if (!src.HasFlag(eDentalObject.JAW_UPPER) && !src.HasFlag(eDentalObject.JAW_LOWER))
+            if (!src.HasFlag(eDentalObject.Upper) && !src.HasFlag(eDentalObject.Lower))
                 return false;
 
             Int32[] boundaries;
@@ -329,7 +329,7 @@ namespace Dental.CAD.Tools
                 // non-null check matters below, and the lower jaw maps to the lower transform with
                 // everything else mapped to the upper one.
                 if (!jaw.IsNull())
-                    jaw = jaw == eDentalObject.JAW_LOWER ? eDentalObject.TRANSFORM_LOWERJAW_ORIGIN2MARKER : eDentalObject.TRANSFORM_UPPERJAW_ORIGIN2MARKER;
+                    jaw = jaw == eDentalObject.Lower ? eDentalObject.TRANSFORM_LOWERJAW_ORIGIN2MARKER : eDentalObject.TRANSFORM_UPPERJAW_ORIGIN2MARKER;
 
                 if (!jaw.IsNull())
                 {

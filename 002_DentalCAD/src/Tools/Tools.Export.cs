@@ -43,29 +43,29 @@ public static partial class Tools
             // The checks below run in order and each later match overwrites the name, so bridge
             // and monoblock names win over the generic milling name, and in incremental mode the
             // base and teeth names win over all of them.
-            if (o.HasIndexType(eDentalObject.FinalMeshBase) || o.HasIndexType(eDentalObject.InstantBase) || o.HasIndexType(eDentalObject.FinalMeshTooth))
+            if (o.HasIndexType(eDentalObject.Base_Mesh) || o.HasIndexType(eDentalObject.InstantBase) || o.HasIndexType(eDentalObject.Teeth_Mesh))
             {
                 fileName = ResourcesUtils.GetString("ExportMillingFile", projectName, jaw);
             }
 
-            if (o.HasIndexType(eDentalObject.FinalMeshBridge))
+            if (o.HasIndexType(eDentalObject.BridgedTeeth_Mesh))
             {
                 fileName = ResourcesUtils.GetString("ExportMillingFile_Bridge", projectName, trido);
             }
 
-            if (o.HasIndexType(eDentalObject.FinalMeshMonoblock))
+            if (o.HasIndexType(eDentalObject.Monoblock_Mesh))
             {
                 fileName = ResourcesUtils.GetString("ExportMillingFile_Monoblock", projectName, trido);
             }
 
             if (AppModeProperty.Value == Utils.Core.EAppMode.Incremental)
             {
-                if (o.HasIndexType(eDentalObject.FinalMeshBase) || o.HasIndexType(eDentalObject.InstantBase))
+                if (o.HasIndexType(eDentalObject.Base_Mesh) || o.HasIndexType(eDentalObject.InstantBase))
                 {
                     fileName = ResourcesUtils.GetString("ExportMillingFile_Base", projectName, trido);
                 }
 
-                if (o.HasIndexType(eDentalObject.FinalMeshTooth))
+                if (o.HasIndexType(eDentalObject.Teeth_Mesh))
                 {
                     fileName = ResourcesUtils.GetString("ExportMillingFile_Teeth", projectName, trido);
                 }

@@ -216,15 +216,15 @@ namespace Dental.CAD.ViewModels
                                     // original jaw before the polylines are compared. An
                                     // all-in-one scan uses the upper jaw's transform for both
                                     // polylines.
-                                    m = await VisLib.Core.Tools.GetTotalTransformAsync(eDentalObject.OriginalMesh_U);
+                                    m = await VisLib.Core.Tools.GetTotalTransformAsync(eDentalObject.Upper_OriginalJaw_UMesh);
                                     polies = new eDentalObject[] { eDentalObject.Poly_U };
                                 }
                                 if (isLower) {
-                                    m = await VisLib.Core.Tools.GetTotalTransformAsync(eDentalObject.OriginalMesh_L);
+                                    m = await VisLib.Core.Tools.GetTotalTransformAsync(eDentalObject.Lower_OriginalJaw_UMesh);
                                     polies = new eDentalObject[] { eDentalObject.Poly_L };
                                 }
                                 if (isAllInOne) {
-                                    m = await VisLib.Core.Tools.GetTotalTransformAsync(eDentalObject.OriginalMesh_U);
+                                    m = await VisLib.Core.Tools.GetTotalTransformAsync(eDentalObject.Upper_OriginalJaw_UMesh);
                                     polies = new eDentalObject[] { eDentalObject.Poly_U, eDentalObject.Poly_L };
                                 }
                                 if (m == null) return true;
@@ -476,7 +476,7 @@ namespace Dental.CAD.ViewModels
         {
             // Any original jaw object is mapped to the main original mesh of its side, whose
             // source file is the one backed up.
-            if (o.IsOriginalJawMesh()) o = o.IsUpper() ? eDentalObject.OriginalMesh_U : eDentalObject.OriginalMesh_L;
+            if (o.IsOriginalJawMesh()) o = o.IsUpper() ? eDentalObject.Upper_OriginalJaw_UMesh : eDentalObject.Lower_OriginalJaw_UMesh;
             HandleEx h = StateMachine.Instance.GetHandleExOf(o);
             string path = h?.Source;
             // When the loaded source is outside the destination, the file this export would write

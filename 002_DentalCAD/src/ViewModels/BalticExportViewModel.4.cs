@@ -257,7 +257,7 @@ public partial class BalticExportViewModel : ExportViewModelBase
 			EAppMode.UpperJaw => a2 ? EProjectType.Full : EProjectType.UpperJaw,
 			EAppMode.SplintingJaw => EProjectType.Splinting,
 			EAppMode.LowerJaw => a2 ? EProjectType.LowerAndAntagonist : EProjectType.LowerJaw,
-			_ => EProjectType.Unknown
+			_ => EProjectType.None
 		};
 	}
 

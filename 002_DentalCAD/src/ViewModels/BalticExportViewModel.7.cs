@@ -6,6 +6,7 @@ using Dental.Utils.Core;
 using Dental.Utils.Core.IO;
 using Dental.Utils.Library;
 using Dental.Utils.Library.ExternalApps;
+using Dental.Utils.MVVM;
 using Dental.VisLib.Core;
 using Dental.VisLibPP.Core;
 using Newtonsoft.Json;
@@ -32,7 +33,7 @@ public partial class BalticExportViewModel : ExportViewModelBase
 	/// conditional. InProgress is cleared in the finally block on every path, including the early
 	/// returns.
 	/// </summary>
-	public override async Task ExecuteExport(WizardContent.WizardContentExportContext ctx, ActiveBusyMessageHelper? helper)
+	private async Task ExportAsync(CadTools.ExportContext ctx, AsyncButtonHelper? helper)
 	{
 		try
 		{

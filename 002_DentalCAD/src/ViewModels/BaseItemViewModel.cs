@@ -177,7 +177,7 @@ public abstract partial class BaseItemViewModel<TItems, TItem> : MeshOrientation
 
     protected eDentalObject[] MillingBlanks() => ConvertInputSlot(4)
         .Union(ConvertInputSlot(5))
-        .Union(new[] { eDentalObject.BaseLowerBlank, eDentalObject.BaseUpperBlank }).ToArray();
+        .Union(new[] { eDentalObject.Lower_MillingBlank_UMesh, eDentalObject.Upper_MillingBlank_UMesh }).ToArray();
 
     private eDentalObject[] Colliders() => ConvertInputSlot(6)
         .Union(ConvertInputSlot(10))
@@ -620,7 +620,7 @@ public abstract partial class BaseItemViewModel<TItems, TItem> : MeshOrientation
         else
         {
             target.AfterInteractionMadeAsync.Remove(CallbackAsync);
-            target.Constraints.Set(D3DApp.EConstraints.None);
+            target.Constraints.Set(D3DApp.EConstraints.Default);
             target.Pivot.Set(D3DApp.EPivot.Origin);
         }
 
@@ -881,7 +881,7 @@ public abstract partial class BaseItemViewModel<TItems, TItem> : MeshOrientation
     {
         D3DApp target = App.Current.D3DMain;
         // Leaving or entering the step clears the constraints and the accumulated per-jaw offsets.
-        target.Constraints.Set(D3DApp.EConstraints.None);
+        target.Constraints.Set(D3DApp.EConstraints.Default);
         _accumulatedLower = Matrix4x4.Identity;
         _accumulatedUpper = Matrix4x4.Identity;
         if (show)

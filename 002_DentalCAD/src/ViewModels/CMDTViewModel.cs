@@ -103,8 +103,8 @@ public class CMDTViewModel : ToolViewModelBase
 
 		await new Task?[]
 		{
-			App.Current.D3DMain.GetRenderer<RendererBase>(eDentalObject.MESH_UUPPER)?.RefreshToStyle(null),
-			App.Current.D3DMain.GetRenderer<RendererBase>(eDentalObject.MESH_LOWER)?.RefreshToStyle(null)
+			App.Current.D3DMain.GetRenderer<RendererBase>(eDentalObject.Upper_Jaw_UMesh)?.RefreshToStyle(null),
+			App.Current.D3DMain.GetRenderer<RendererBase>(eDentalObject.Lower_Jaw_UMesh)?.RefreshToStyle(null)
 		}.WhenAllNonNull();
 
 		// The camera turns to the front view of the jaw being marked.
@@ -115,8 +115,8 @@ public class CMDTViewModel : ToolViewModelBase
 	
 	private DentalMeshRenderer? CurrentMeshRenderer =>
 		SelectedJaw.Value == EJaw.Upper ?
-			App.Current.D3DMain.GetRenderer<DentalMeshRenderer>(eDentalObject.MESH_UUPPER) :
-			App.Current.D3DMain.GetRenderer<DentalMeshRenderer>(eDentalObject.MESH_LOWER);
+			App.Current.D3DMain.GetRenderer<DentalMeshRenderer>(eDentalObject.Upper_Jaw_UMesh) :
+			App.Current.D3DMain.GetRenderer<DentalMeshRenderer>(eDentalObject.Lower_Jaw_UMesh);
 
 	public IRelayCommand PointerPressed { get; }
 	private async Task ToothPressedAsync(Button? selectedTooth)
@@ -377,8 +377,8 @@ public class CMDTViewModel : ToolViewModelBase
 		switch (o)
 		{
 			// Each jaw mesh is visible only while it is the selected jaw.
-			case eDentalObject.MESH_UUPPER: return XMLUtils.Style.Combine(new (SelectedJaw.Value == EJaw.Upper), XMLUtils.Style.Combine(xStyleO2G, xStyleO));
-			case eDentalObject.MESH_LOWER: return XMLUtils.Style.Combine(new (SelectedJaw.Value != EJaw.Upper), XMLUtils.Style.Combine(xStyleO2G, xStyleO));
+			case eDentalObject.Upper_Jaw_UMesh: return XMLUtils.Style.Combine(new (SelectedJaw.Value == EJaw.Upper), XMLUtils.Style.Combine(xStyleO2G, xStyleO));
+			case eDentalObject.Lower_Jaw_UMesh: return XMLUtils.Style.Combine(new (SelectedJaw.Value != EJaw.Upper), XMLUtils.Style.Combine(xStyleO2G, xStyleO));
 			
 			default: return XMLUtils.Style.Combine(xStyleO2G, o.HasFlag(eDentalObject.GRAPH) ? xStyleG : xStyleO);
 		}

@@ -417,13 +417,13 @@ namespace Dental.CAD.ViewModels
 			string? description = string.Empty;
 			switch (e.Action)
 			{
-				case EActionTaken.Move:
+				case EActionTaken.Changed:
 					description = "HistoryItem_Move_Point";
 					break;
-				case EActionTaken.Add:
+				case EActionTaken.Added:
 					description = "HistoryItem_Add_Point";
 					break;
-				case EActionTaken.Remove:
+				case EActionTaken.Deleted:
 					description = "HistoryItem_Delete_Point";
 					break;
 			}

@@ -70,13 +70,13 @@ public class MeshCuttingViewModel : SelectMeshViewModelBase
         var tagHistory = string.Empty;
         switch (e.Action)
         {
-            case VisLib.Messages.EActionTaken.Move:
+            case VisLib.Messages.EActionTaken.Changed:
                 tagHistory = "HistoryItem_Move_Point";
                 break;
-            case VisLib.Messages.EActionTaken.Add:
+            case VisLib.Messages.EActionTaken.Added:
                 tagHistory = "HistoryItem_Add_Point";
                 break;
-            case VisLib.Messages.EActionTaken.Remove:
+            case VisLib.Messages.EActionTaken.Deleted:
                 tagHistory = "HistoryItem_Delete_Point";
                 break;
         }

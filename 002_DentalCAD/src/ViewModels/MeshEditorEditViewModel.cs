@@ -151,9 +151,9 @@ public class MeshEditorEditViewModel : SelectMeshViewModelBase
             new AsyncRelayCommand.CA(CanExecute: CanFlip),
             FlipComponentsImplAsync);
 
-        // Saving history requires a Branded, Fully or Maximum license for the active app mode.
+        // Saving history requires a valid license for the active app mode.
         UIPropertyS<ELicense> activeModuleLicense = LicenseDataService.Instance.GetModuleLicenseMapNoWait(AffineAppMode.ToString()).Value.ActualLicense;
-        Property<bool> hasWritingLicense = new Property<bool>(AutoCompute.Get<bool, ELicense>(activeModuleLicense, (ELicense license) => license is ELicense.Branded or ELicense.Fully or ELicense.Maximum));
+        Property<bool> hasWritingLicense = new Property<bool>(AutoCompute.Get<bool, ELicense>(activeModuleLicense, (ELicense license) => license is ELicense.Valid));
         SaveHistoryCommand = new AsyncRelayCommand(RCCA(nameof(SaveHistoryCommand)),
             new AsyncRelayCommand.CA(CanExecute: hasWritingLicense),
             SaveHistoryImplAsync);

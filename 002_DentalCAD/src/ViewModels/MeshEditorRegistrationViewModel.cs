@@ -175,7 +175,7 @@ public sealed class MeshEditorRegistrationViewModel : RegistrationViewModelBase
         
         return i switch
         {
-            -1 or 0 => eDentalObject.Invalid,
+            -1 or 0 => eDentalObject.Null,
             _ => Objects[i].ObjectHandle
         };
     }
@@ -187,7 +187,7 @@ public sealed class MeshEditorRegistrationViewModel : RegistrationViewModelBase
         
         return i switch
         {
-            -1 or 0 => eDentalObject.Invalid,// when no element is selected: -1
+            -1 or 0 => eDentalObject.Null,// when no element is selected: -1
         _ => Objects[i].ObjectHandle
         };
     }
@@ -216,7 +216,7 @@ public sealed class MeshEditorRegistrationViewModel : RegistrationViewModelBase
     protected override IList<eDentalObject> GetObjects()
     {
         // Removes the placeholder's Invalid handle so only real meshes are returned.
-        return Objects.Select(o => o.ObjectHandle).Except(new []{eDentalObject.Invalid}).ToList();
+        return Objects.Select(o => o.ObjectHandle).Except(new []{eDentalObject.Null}).ToList();
     }
 
     /// <inheritdoc />

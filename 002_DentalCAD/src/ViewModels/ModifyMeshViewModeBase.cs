@@ -217,7 +217,7 @@ namespace Dental.CAD.ViewModels
                 // In side-by-side mode the preview moves to the right, with a small depth bias,
                 // and the source moves to the left.
                 r.LocalZBias = comparison == EMeshComparison.SideBySide ? -0.05f : 0;
-                r.Position = comparison == EMeshComparison.SideBySide ? ERendererPosition.Right : ERendererPosition.Center;
+                r.Position = comparison == EMeshComparison.SideBySide ? ERendererPosition.RightHalf : ERendererPosition.Center;
                 r.GrayscaleOnTexture = true;
                 var target = App.Current.D3DMain;
                 // The colour map texture is bound only in Shaded mode. An id of 0 turns both the
@@ -237,7 +237,7 @@ namespace Dental.CAD.ViewModels
             }
             else if (o == selection)
             {
-                r.Position = comparison == EMeshComparison.SideBySide ? ERendererPosition.Left : ERendererPosition.Center;
+                r.Position = comparison == EMeshComparison.SideBySide ? ERendererPosition.LeftHalf : ERendererPosition.Center;
                 await r.Registration2.SetAsync(comparison != EMeshComparison.Shaded);
                 await r.ActiveSelection.SetAsync(comparison == EMeshComparison.Shaded);
             }
@@ -249,7 +249,7 @@ namespace Dental.CAD.ViewModels
             var value = MeshComparison.Value;
             // In Difference mode both meshes are drawn at half opacity so they can be seen
             // overlapping.
-            float opacityOthers = (MeshComparison.Value == EMeshComparison.Difference) ? 0.50f : 1.0f;
+            float opacityOthers = (MeshComparison.Value == EMeshComparison.Distance) ? 0.50f : 1.0f;
             if (o == _newHandle)
             {
                 // The preview stays invisible until it has finished computing.

@@ -373,7 +373,7 @@ namespace Dental.CAD.ViewModels
 
                     if (mode == EAppMode.ENC)
                     {
-                        if (license == ELicense.Free)
+                        if (license == ELicense.Demo)
                         {
                             // Free Encode works from the root folder. When the activation check
                             // returns true, the switch stops there; otherwise the latest project
@@ -397,7 +397,7 @@ namespace Dental.CAD.ViewModels
                     }
 
                     // Regular views:
-                    if (license == ELicense.Free && FeatureManager.HistoryFeature.Value)
+                    if (license == ELicense.Demo && FeatureManager.HistoryFeature.Value)
                     {
                         await App.ToProjectSelectionAsync(); // overriden for encode to encode selection!
                         return;

@@ -53,7 +53,7 @@ namespace Dental.CAD.ViewModels
             // condition holds; it lies through the origin with normal +Z, and any failure clears
             // the returned status.
             if (status && DataManager.Instance.GetConditionValue("bdkeysize"))
-                status &= await VisLib.Core.Tools.SetPlane(eDentalObject.OcclusalPlane, new Plane(Vector3.UnitZ, 0f), true).WaitUntilFinishedAndReportStatus();
+                status &= await VisLib.Core.Tools.SetPlane(eDentalObject.Occlusal_UPlane, new Plane(Vector3.UnitZ, 0f), true).WaitUntilFinishedAndReportStatus();
 
             return status;
         }

@@ -36,7 +36,7 @@ namespace Dental.CAD.ViewModels
             {
                 // The failure notice appears only if a key exists and the "keyalignmentsuccess"
                 // condition is defined and false; an undefined condition shows nothing.
-                if ((eDentalObject.Upper_Key.ExistsInSm() || eDentalObject.Lower_Key.ExistsInSm())
+                if ((eDentalObject.Upper_DentureKey_UMesh.ExistsInSm() || eDentalObject.Lower_DentureKey_UMesh.ExistsInSm())
                     && DataManager.Instance.ConditionDefined("keyalignmentsuccess") && !DataManager.Instance.GetConditionValue("keyalignmentsuccess"))
                 {
                     await MainViewModel.InformationDialog(

@@ -207,7 +207,7 @@ namespace Dental.CAD.ViewModels
             // m maps the copy into the source jaw's space.
             if (jawMesh.HasIndexType(eDentalObject.Index_Duplicate))
             {
-                eDentalObject src = jawMesh.IsUpper() ? eDentalObject.Upper_Jaw : eDentalObject.Lower_Jaw;
+                eDentalObject src = jawMesh.IsUpper() ? eDentalObject.Upper_Jaw_UMesh : eDentalObject.Lower_Jaw_UMesh;
                 m = await VisLib.Core.Tools.GetTotalTransformAsync(src) ?? Matrix4x4.Identity;
                 Matrix4x4 srcM = await VisLib.Core.Tools.GetTotalTransformAsync(jawMesh) ?? Matrix4x4.Identity;
                 // Inverse of the copy's transform times the source transform; identical transforms
@@ -275,9 +275,9 @@ namespace Dental.CAD.ViewModels
             string optionalInformation = string.Empty;
             switch (e.Action)
             {
-                case VisLib.Messages.EActionTaken.SetGrabPoint: optionalInformation = "HistoryItem_Move_Point"; break;
-                case VisLib.Messages.EActionTaken.AddPoint: optionalInformation = "HistoryItem_Add_Point"; break;
-                case VisLib.Messages.EActionTaken.DeletePoint: optionalInformation = "HistoryItem_Delete_Point"; break;
+                case VisLib.Messages.EActionTaken.Changed: optionalInformation = "HistoryItem_Move_Point"; break;
+                case VisLib.Messages.EActionTaken.Added: optionalInformation = "HistoryItem_Add_Point"; break;
+                case VisLib.Messages.EActionTaken.Deleted: optionalInformation = "HistoryItem_Delete_Point"; break;
             }
 
             return HistoryManager.AddHistoryItemAsync(this, optionalInformation);

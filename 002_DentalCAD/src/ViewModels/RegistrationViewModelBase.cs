@@ -375,7 +375,7 @@ namespace Dental.CAD.ViewModels
                 if (hit.Renderer.CurrentDentalObject != GetMovingObject())
                     switch (hit.HitMedium)
                     {
-                        case EHitMedium.None: return;
+                        case EHitMedium.Nothing: return;
                         case EHitMedium.Hull: return;
                     }
             }

@@ -22,10 +22,10 @@ namespace Dental.CAD.ViewModels
 
             // The all-in-one mesh is taken out and repaired by itself with its own limit; if the
             // first repair fails it is not repaired at all.
-            if (dsts.Contains(eDentalObject.eAllInOneSTL))
+            if (dsts.Contains(eDentalObject.AllInOne_UMesh))
             {
-                bool rs = await Tools.Tools.Repair(dsts.Except([eDentalObject.eAllInOneSTL]).ToArray(), MaxHoleSize).WaitUntilFinishedAndReportStatus();
-                return rs && await Tools.Tools.Repair([eDentalObject.eAllInOneSTL], AllInOneMaxHoleSize).WaitUntilFinishedAndReportStatus();
+                bool rs = await Tools.Tools.Repair(dsts.Except([eDentalObject.AllInOne_UMesh]).ToArray(), MaxHoleSize).WaitUntilFinishedAndReportStatus();
+                return rs && await Tools.Tools.Repair([eDentalObject.AllInOne_UMesh], AllInOneMaxHoleSize).WaitUntilFinishedAndReportStatus();
             }
             return await Tools.Tools.Repair(dsts, MaxHoleSize).WaitUntilFinishedAndReportStatus();
         }

@@ -514,13 +514,13 @@ public class SegmentationViewModel : EditableToothToolViewModelBase
         {
             switch (args.Action)
             {
-                case EActionTaken.Move:
+                case EActionTaken.Changed:
                     description = "HistoryItem_Move_Point_Nr";
                     break;
-                case EActionTaken.Add:
+                case EActionTaken.Added:
                     description = "HistoryItem_Add_Point_Nr";
                     break;
-                case EActionTaken.Delete:
+                case EActionTaken.Deleted:
                     description = "HistoryItem_Delete_Point_Nr";
                     break;
             }

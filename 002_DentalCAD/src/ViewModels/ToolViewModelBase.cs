@@ -1839,11 +1839,11 @@ namespace Dental.CAD.ViewModels
 
         public static bool HasLicenseOf(EAppMode mode)
         {
-            // Note the inversion: this returns true for trial, undefined and not-installed licence
+            // Note the inversion: this returns true for trial and undefined licence
             // states, and in those cases AddLicenseValidation and CheckLicense treat the mode as
             // needing no check.
             return
-                App.Current.GetLicenseOf(mode) is ELicense.LimitedTrial or ELicense.UnlimitedTrial or ELicense.Undefined or ELicense.NotInstalled;
+                App.Current.GetLicenseOf(mode) is ELicense.Trial or ELicense.Undefined;
         }
 
         public void AddLicenseValidation(EAppMode mode)

@@ -151,7 +151,7 @@ public class ToothEditorViewModel : EditableToothToolViewModelBase, IFlipControl
         
         await target.SetGlobalCSAsync(show);
         // While shown, rotation and translation are not constrained. When hidden, both are.
-        target.Constraints.Set(show ? D3DApp.EConstraints.None : D3DApp.EConstraints.Rotation | D3DApp.EConstraints.Translation);
+        target.Constraints.Set(show ? D3DApp.EConstraints.Default : D3DApp.EConstraints.Rotation | D3DApp.EConstraints.Translation);
 
         if (show)
         {

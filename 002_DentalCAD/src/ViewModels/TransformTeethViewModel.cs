@@ -423,7 +423,7 @@ namespace Dental.CAD.ViewModels
                 // are written by CallbackAsync instead, and tracking is turned back on when the
                 // view hides.
                 D3DAppUndoRedoProvider.Instance.Track.Set(false, throwReadonly: true);
-                target.Constraints.Set(D3DApp.EConstraints.NONE, throwReadonly: true);
+                target.Constraints.Set(D3DApp.EConstraints.Default, throwReadonly: true);
             }
             else
             {
@@ -575,12 +575,12 @@ namespace Dental.CAD.ViewModels
                 // If there are none, the list is empty and the status stays as it was.
                 if (this.ShowUJ && (core.UpperBaseConfiguration.Value == EBaseConfiguration.MilledLoad || core.UpperBaseConfiguration.Value == EBaseConfiguration.MilledConfigurableLoad))
                 {
-                    tasks.Add(TeethmasterExportVM.ComputeCoverMeshAsync(eDentalObject.HOLDER_38, eDentalObject.UPPER_GINGIVA, offset));
+                    tasks.Add(TeethmasterExportVM.ComputeCoverMeshAsync(eDentalObject.HOLDER_38, eDentalObject.Upper_Gum_UMesh, offset));
                 }
 
                 if (this.ShowLJ && (core.LowerBaseConfiguration.Value == EBaseConfiguration.MilledLoad || core.LowerBaseConfiguration.Value == EBaseConfiguration.MilledConfigurableLoad))
                 {
-                    tasks.Add(TeethmasterExportVM.ComputeCoverMeshAsync(eDentalObject.HOLDER_37, eDentalObject.LOWER_GINGIVA, offset));
+                    tasks.Add(TeethmasterExportVM.ComputeCoverMeshAsync(eDentalObject.HOLDER_37, eDentalObject.Lower_Gum_UMesh, offset));
                 }
 
                 eDentalObject?[] results = await tasks.WhenAllNonNull();

@@ -412,8 +412,8 @@ namespace Dental.CAD.ViewModels
                 // Suggesting on the all-in-one scan toward an upper target stores the current
                 // view, turned half a turn about Y, as the view for the later lower pass.
                 if (from == MeshStamps.AllInOneX && 
-                    (to1.HasFlag(eDentalObject.UpperTeeth) ||
-                     to2.HasFlag(eDentalObject.UpperTeeth)))
+                    (to1.HasFlag(eDentalObject.Upper_Teeth_UMesh) ||
+                     to2.HasFlag(eDentalObject.Upper_Teeth_UMesh)))
                     _allInOneXLowerM = App.Current.D3DMain.GlobalView.View * Matrix4x4.CreateRotationY(MathF.PI);
 
                 await SaveHistoryAsync("UniCut_HistoryItem_Suggest");
@@ -579,13 +579,13 @@ namespace Dental.CAD.ViewModels
             if (args.Source.HasFlag(eDentalObject.Contour))
                 switch (args.Action)
                 {
-                    case EActionTaken.MovePoint:
+                    case EActionTaken.Changed:
                         message = "HistoryItem_Move_Point";
                         break;
-                    case EActionTaken.AddPoint:
+                    case EActionTaken.Added:
                         message = "HistoryItem_Add_Point";
                         break;
-                    case EActionTaken.DeletePoint:
+                    case EActionTaken.Deleted:
                         message = "HistoryItem_Delete_Point";
                         break;
                 }
@@ -841,16 +841,16 @@ namespace Dental.CAD.ViewModels
                 r.CurrentDentalObject = 
                     await Core.Tools.CreateObjectAsync(
                         eDentalObject.ToolData |
-                        (@do.IsLower() ? eDentalObject.LowerTeeth : 0) |
-                        (@do.IsUpper() ? eDentalObject.UpperTeeth : 0));
+                        (@do.IsLower() ? eDentalObject.Lower_Teeth_UMesh : 0) |
+                        (@do.IsUpper() ? eDentalObject.Upper_Teeth_UMesh : 0));
                 var m = set.CurrentDentalObject;
                 if (!m.IsNull())
                 {
                     await Core.Tools.UploadMeshToCoreAsync(set);
 
                     var inAllInOne = @do == MeshStamps.AllInOneX;
-                    var showAllInOneAsUpper = inAllInOne && to.HasFlag(eDentalObject.UpperTeeth);
-                    var showAllInOneAsLower = inAllInOne && to.HasFlag(eDentalObject.LowerTeeth);
+                    var showAllInOneAsUpper = inAllInOne && to.HasFlag(eDentalObject.Upper_Teeth_UMesh);
+                    var showAllInOneAsLower = inAllInOne && to.HasFlag(eDentalObject.Lower_Teeth_UMesh);
 
                     Matrix4x4 m44 = await Core.Tools.SuggestJawMeshViewEx(
                         new List<eDentalObject>() {m},

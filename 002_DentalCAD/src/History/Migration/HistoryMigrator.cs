@@ -374,8 +374,8 @@ namespace Dental.CAD.History.Migration
 						DataStorage.PackedHistoryData<HistoryInteraction> data = await DataStorage
 							.UnzipJsonDataAsync<HistoryInteraction>(dFolder, coreStateFileName);
 
-						// Only items whose core state belongs to the Holes tool are dropped.
-						if (data.CS != null && data.CS.ToolId == ETools.Holes)
+						// Only items whose core state belongs to the hole-repairing tool are dropped.
+						if (data.CS != null && data.CS.ToolId == ETools.Repair)
 						{
 							continue;
 						}

@@ -17,7 +17,7 @@ namespace Dental.CAD.Logic.PrSt
     {
         [JsonConstructor]
         public CarvingPreset()
-            : this(string.Empty, false, false, ECarving.None, default, default, default, default) { }
+            : this(string.Empty, false, false, ECarving.Undefined, default, default, default, default) { }
         public CarvingPreset(string name, bool builtIn, bool locked, ECarving kind, float anglePhase, float area, float percentage, float height) : base(name, builtIn, locked, kind, anglePhase, area, percentage, height)
         {
         }

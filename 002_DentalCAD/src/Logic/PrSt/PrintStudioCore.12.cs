@@ -398,7 +398,7 @@ namespace Dental.CAD.Logic.PrSt
 		{
 			var am = AppModeProperty.Value;
 			// Centring applies only in the print studio 3D, 2/3D and selection modes.
-			if (am != EAppMode.PrintStudio3D && am != EAppMode.PrintStudio23D && am != EAppMode.PrintStudioSel)
+			if (am != EAppMode.PRS && am != EAppMode.PrintStudio23D && am != EAppMode.PrintStudioSel)
 				return;
 
 			

@@ -43,7 +43,7 @@ namespace Dental.CAD.Logic.PrSt
             src.BitmapFilePath.Set(null);
             // The write below must not be reported back as an outside change to the watched source
             // file.
-            IgnoreChange(filePath, EFileChange.FileModified | EFileChange.Deleted);
+            IgnoreChange(filePath, EFileChange.Changed | EFileChange.Removed);
             if (r == null)
             {
                 // Without a renderer, a 1x1 image of zero bytes is written so the file still

@@ -239,7 +239,7 @@ namespace Dental.CAD.Logic.PrSt
                             // Watcher events for the copy and its precomputed side file are
                             // suppressed before writing, so the import is not picked up again as
                             // an outside change.
-                            IgnoreChange(Legacy.CombinePaths(wf, globalFN), EFileChange.Moved | EFileChange.Renamed | EFileChange.Created);
+                            IgnoreChange(Legacy.CombinePaths(wf, globalFN), EFileChange.Moved | EFileChange.Renamed | EFileChange.Added);
                             localF = await globalF.CopyAsync(wf, globalFN, NameCollisionOption.ReplaceExisting);
                             ltsf = localF!;
                             var parentF = await globalF.GetParentAsync();
@@ -261,7 +261,7 @@ namespace Dental.CAD.Logic.PrSt
                                 if (!m.IsIdentity || !mainData.M.HasValue) mainData.M = m;
                             }
                             else mainData.M = null;
-                            IgnoreChange(localF.Path + Constants.PRECOMPUTED_EXTENSION, EFileChange.Moved | EFileChange.Renamed | EFileChange.Created);
+                            IgnoreChange(localF.Path + Constants.PRECOMPUTED_EXTENSION, EFileChange.Moved | EFileChange.Renamed | EFileChange.Added);
                             await DataStorage.WriteFileAsync(wf, localF.Name + Constants.PRECOMPUTED_EXTENSION, mainData.Write(), UnicodeEncoding.Null);
                         }
                         else ltsf = localF;

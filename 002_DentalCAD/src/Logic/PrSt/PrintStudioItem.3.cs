@@ -124,7 +124,7 @@ namespace Dental.CAD.Logic.PrSt
             }
             // The item's own write is excluded from file-change handling so it does not trigger a
             // reload.
-            PrintStudioCore.Instance.IgnoreChange(fileName, EFileChange.Delete | EFileChange.Create | EFileChange.Modify);
+            PrintStudioCore.Instance.IgnoreChange(fileName, EFileChange.Removed | EFileChange.Added | EFileChange.Changed);
             await DataStorage.WriteFileAsync(fileName, f.Write());
         }
 

@@ -52,8 +52,8 @@ namespace Dental.CAD.ViewModels.Baltic
                     var gumAndBase = gumsAndBases.FirstOrDefault(h => h.IsLower() == tooth.IsLower() && h.IsUpper() == tooth.IsUpper());
                     var jaw = jaws.FirstOrDefault(h => h.IsLower() == tooth.IsLower() && h.IsUpper() == tooth.IsUpper());
                     if (gumAndBase.IsNull() || jaw.IsNull()) return false;
-                    var bridgedTeeth = outputs.FirstOrDefault(h => (h.IsLower() == tooth.IsLower()) && (h.IsUpper() == tooth.IsUpper()) && h.HasIndexType(eDentalObject.eGPBridgedTeeth));
-                    var pocket = outputs.FirstOrDefault(h => (h.IsLower() == tooth.IsLower()) && (h.IsUpper() == tooth.IsUpper()) && h.HasIndexType(eDentalObject.eGPJawTeethPocket));
+                    var bridgedTeeth = outputs.FirstOrDefault(h => (h.IsLower() == tooth.IsLower()) && (h.IsUpper() == tooth.IsUpper()) && h.HasIndexType(eDentalObject.BridgedTeeth_Mesh));
+                    var pocket = outputs.FirstOrDefault(h => (h.IsLower() == tooth.IsLower()) && (h.IsUpper() == tooth.IsUpper()) && h.HasIndexType(eDentalObject.Pocket_Mesh));
                     if (bridgedTeeth.IsNull() || pocket.IsNull()) return false;
 
                     // Inputs and outputs are declared to the task, presumably so it can order work

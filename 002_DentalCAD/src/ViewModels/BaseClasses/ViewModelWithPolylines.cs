@@ -45,13 +45,13 @@ namespace Dental.CAD.ViewModels.BaseClasses
             {
                 switch (args.Action)
                 {
-                    case VisLib.Messages.EActionTaken.Move:
+                    case VisLib.Messages.EActionTaken.Changed:
                         eventId = "HistoryItem_Move_Point";
                         break;
-                    case VisLib.Messages.EActionTaken.Add:
+                    case VisLib.Messages.EActionTaken.Added:
                         eventId = "HistoryItem_Add_Point";
                         break;
-                    case VisLib.Messages.EActionTaken.Delete:
+                    case VisLib.Messages.EActionTaken.Deleted:
                         eventId = "HistoryItem_Delete_Point";
                         break;
                 }

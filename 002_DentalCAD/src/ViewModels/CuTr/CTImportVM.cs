@@ -114,8 +114,8 @@ namespace Dental.CAD.ViewModels.CuTr
                         {
                             return Resources.GetString(
                              "CT_ImportVM_Missing2Meshes_Shortened",
-                             eDentalObject.Scan_UpperJaw.DisplayName(),
-                             eDentalObject.Scan_LowerJaw.DisplayName());
+                             eDentalObject.Upper_Jaw_UMesh.DisplayName(),
+                             eDentalObject.Lower_Jaw_UMesh.DisplayName());
                         }
                         else if(!u && !l && !v) 
                         { 
@@ -125,41 +125,41 @@ namespace Dental.CAD.ViewModels.CuTr
                         {
                             return Resources.GetString(
                               "CT_ImportVM_Missing3Meshes",
-                              eDentalObject.Scan_UpperJaw.DisplayName(),
-                              eDentalObject.Scan_LowerJaw.DisplayName(),
-                              eDentalObject.Scan_Vestibular.DisplayName());
+                              eDentalObject.Upper_Jaw_UMesh.DisplayName(),
+                              eDentalObject.Lower_Jaw_UMesh.DisplayName(),
+                              eDentalObject.Vestibular_UMesh.DisplayName());
                         }
                         else if (u && l)
                         {
                             return Resources.GetString(
                               "CT_ImportVM_Missing2Meshes",
-                              eDentalObject.Scan_UpperJaw.DisplayName(),
-                              eDentalObject.Scan_LowerJaw.DisplayName());
+                              eDentalObject.Upper_Jaw_UMesh.DisplayName(),
+                              eDentalObject.Lower_Jaw_UMesh.DisplayName());
                         }
                         else if (u && v)
                         {
                             return Resources.GetString(
                               "CT_ImportVM_Missing2Meshes",
-                              eDentalObject.Scan_UpperJaw.DisplayName(),
-                              eDentalObject.Scan_Vestibular.DisplayName());
+                              eDentalObject.Upper_Jaw_UMesh.DisplayName(),
+                              eDentalObject.Vestibular_UMesh.DisplayName());
                         }
                         else if (l && v)
                         {
                             return Resources.GetString(
                               "CT_ImportVM_Missing2Meshes",
-                              eDentalObject.Scan_LowerJaw.DisplayName(),
-                              eDentalObject.Scan_Vestibular.DisplayName());
+                              eDentalObject.Lower_Jaw_UMesh.DisplayName(),
+                              eDentalObject.Vestibular_UMesh.DisplayName());
                         }
                         else if (u)
                         {
-                            return Resources.GetString("CT_ImportVM_MissingMesh", eDentalObject.Scan_UpperJaw.DisplayName());
+                            return Resources.GetString("CT_ImportVM_MissingMesh", eDentalObject.Upper_Jaw_UMesh.DisplayName());
                         }
                         else if (l)
                         {
-                            return Resources.GetString("CT_ImportVM_MissingMesh", eDentalObject.Scan_LowerJaw.DisplayName());
+                            return Resources.GetString("CT_ImportVM_MissingMesh", eDentalObject.Lower_Jaw_UMesh.DisplayName());
                         }
                         // This is reached only when v alone is true.
-                        return Resources.GetString("CT_ImportVM_MissingMesh", eDentalObject.Scan_Vestibular.DisplayName());
+                        return Resources.GetString("CT_ImportVM_MissingMesh", eDentalObject.Vestibular_UMesh.DisplayName());
                     }),
                 transient: false);
 
@@ -213,33 +213,33 @@ namespace Dental.CAD.ViewModels.CuTr
                     {
                         // A mesh that already exists in the scene manager is not reloaded, but it
                         // still counts as content.
-                        if (!eDentalObject.Scan_UpperJaw.ExistsInSm())
+                        if (!eDentalObject.Upper_Jaw_UMesh.ExistsInSm())
                         {
-                            await LoadMeshAsync(fUpper, eDentalObject.Scan_UpperJaw, EDataManagerDataType.ScanFile_UpperJaw);
+                            await LoadMeshAsync(fUpper, eDentalObject.Upper_Jaw_UMesh, EDataManagerDataType.ScanFile_UpperJaw);
                         }
                         hadContent = true;
                     }
                     if (fLower is not null)
                     {
-                        if (!eDentalObject.Scan_LowerJaw.ExistsInSm())
+                        if (!eDentalObject.Lower_Jaw_UMesh.ExistsInSm())
                         {
-                            await LoadMeshAsync(fLower, eDentalObject.Scan_LowerJaw, EDataManagerDataType.ScanFile_UpperJaw);
+                            await LoadMeshAsync(fLower, eDentalObject.Lower_Jaw_UMesh, EDataManagerDataType.ScanFile_UpperJaw);
                         }
                         hadContent = true;
                     }
                     if (fVestibular is not null)
                     {
-                        if (!eDentalObject.Scan_Vestibular.ExistsInSm())
+                        if (!eDentalObject.Vestibular_UMesh.ExistsInSm())
                         {
-                            if (await LoadMeshAsync(eDentalObject.Scan_Vestibular, fVestibular)) SetStatus(false, eDentalObject.Scan_Vestibular);
+                            if (await LoadMeshAsync(eDentalObject.Vestibular_UMesh, fVestibular)) SetStatus(false, eDentalObject.Vestibular_UMesh);
                         }
                         hadContent = true;
                     }
                     if (fAllInOne is not null)
                     {
-                        if (!eDentalObject.Scan_AllInOne.ExistsInSm())
+                        if (!eDentalObject.AllInOne_UMesh.ExistsInSm())
                         {
-                            if (await LoadMeshAsync(eDentalObject.Scan_AllInOne, fAllInOne)) SetStatus(false, eDentalObject.Scan_AllInOne);
+                            if (await LoadMeshAsync(eDentalObject.AllInOne_UMesh, fAllInOne)) SetStatus(false, eDentalObject.AllInOne_UMesh);
                         }
                         hadContent = true;
                     }
@@ -334,7 +334,7 @@ namespace Dental.CAD.ViewModels.CuTr
                         // mesh.
                         if(Vestibular.Value == false)
                         {
-                            Tools.Copy(new[] { eDentalObject.Scan_UpperJaw }, new[] { eDentalObject.Scan_Vestibular }, false);
+                            Tools.Copy(new[] { eDentalObject.Upper_Jaw_UMesh }, new[] { eDentalObject.Vestibular_UMesh }, false);
                         }
                         break;
                     case 2:
@@ -342,7 +342,7 @@ namespace Dental.CAD.ViewModels.CuTr
                         DataManager.Instance.SetConditionField("antagonistlowerjaw", true);
                         if (Vestibular.Value == false)
                         {
-                            Tools.Copy(new[] { eDentalObject.Scan_LowerJaw }, new[] { eDentalObject.Scan_Vestibular }, false);
+                            Tools.Copy(new[] { eDentalObject.Lower_Jaw_UMesh }, new[] { eDentalObject.Vestibular_UMesh }, false);
                         }
                         break;
                     default:

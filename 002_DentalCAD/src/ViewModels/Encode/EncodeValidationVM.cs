@@ -144,7 +144,7 @@ namespace Dental.CAD.ViewModels.Encode
             target.AfterInteractionMadeAsync.Add(this.CallbackAsync);
 
             target.Constraints.Set(EConstraints.Proximity | EConstraints.Soft);
-            target.Pivot.Set(EPivot.WorldPivot);
+            target.Pivot.Set(EPivot.Origin);
             target.HideArrows.Set(value: true);
         }
 
@@ -158,8 +158,8 @@ namespace Dental.CAD.ViewModels.Encode
                 await r.IsInteractive.SetAsync(false);
             D3DApp target = App.Current.D3DMain;
             target.AfterInteractionMadeAsync.Remove(this.CallbackAsync);
-            target.Constraints.Set(EConstraints.None);
-            target.Pivot.Set(EPivot.None);
+            target.Constraints.Set(EConstraints.Default);
+            target.Pivot.Set(EPivot.Undefined);
             target.HideArrows.Set(value: false);
             
             await _widget.DisposeAsync();

@@ -386,8 +386,8 @@ namespace Dental.CAD.ViewModels.Encode
 
             var app = App.Current.D3DMain;
             app.SetViewProjection(OverviewView);
-            await app.RefreshStyleOfGroupAsync(eDentalObject.UPPER);
-            await app.RefreshStyleOfGroupAsync(eDentalObject.LOWER);
+            await app.RefreshStyleOfGroupAsync(eDentalObject.Upper);
+            await app.RefreshStyleOfGroupAsync(eDentalObject.Lower);
 
             CanSkip.Set(true);
 
@@ -904,8 +904,8 @@ namespace Dental.CAD.ViewModels.Encode
                 var app = App.Current.D3DMain;
                 app.SetViewProjection(OverviewView);
 
-                await app.RefreshStyleOfGroupAsync(eDentalObject.UPPER);
-                await app.RefreshStyleOfGroupAsync(eDentalObject.LOWER);
+                await app.RefreshStyleOfGroupAsync(eDentalObject.Upper);
+                await app.RefreshStyleOfGroupAsync(eDentalObject.Lower);
             }
             else
             {
@@ -1029,7 +1029,7 @@ namespace Dental.CAD.ViewModels.Encode
             _selectedToothIndex = selectedTooth;
 
             var app = App.Current.D3DMain;
-            await app.RefreshStyleOfGroupAsync(selectedTooth > 28 ? eDentalObject.UPPER : eDentalObject.LOWER);
+            await app.RefreshStyleOfGroupAsync(selectedTooth > 28 ? eDentalObject.Upper : eDentalObject.Lower);
             await app.RefreshStyleOfAsync(selectedTooth > 28 ? eDentalObject.DOWN_JAW_22 : eDentalObject.DOWN_JAW_21);
 
             if (selectedTooth < 31 && selectedTooth > 0)
@@ -1608,7 +1608,7 @@ namespace Dental.CAD.ViewModels.Encode
             int dim = Math.Min(w, h);
 
             ret.SetMatrixConversion();
-            var view = app.FromWorldToScreenZ(ERendererPosition.GLOBAL).InvertM();
+            var view = app.FromWorldToScreenZ(ERendererPosition.Global).InvertM();
             var axisScreenSpace = new Vector3(dim, 0, 0);
             var axisObjectSpace = Vector3.TransformNormal(axisScreenSpace, view);
             var distance = axisObjectSpace.Length();
@@ -1644,7 +1644,7 @@ namespace Dental.CAD.ViewModels.Encode
             // The jaw comes from the clicked object's UPPER/LOWER bits under the LegacyBridge
             // license, and from the tooth number otherwise.
             var jawType = Resources.AppLicense == ELicense.LegacyBridge
-                ? selectedH.Value & (eDentalObject.UPPER | eDentalObject.LOWER)
+                ? selectedH.Value & (eDentalObject.Upper | eDentalObject.Lower)
                 : selectedID2.Value.GetJawTypeFromTooth();
 
             var f = await ToolBox.GetFileOfLibrary(selectedAbutment.FileName);
@@ -1782,13 +1782,13 @@ namespace Dental.CAD.ViewModels.Encode
             {
                 bool? visibility = null;
                 bool? identity = null;
-                if (o.HasFlag(eDentalObject.LOWER))
+                if (o.HasFlag(eDentalObject.Lower))
                 {
                     visibility = (!_selectedToothIndex.HasValue || _selectedToothIndex.Value > 28);
 
                     identity = o.HasFlag(eDentalObject.LEAP_MOTION_DEVICE);
                 }
-                if (o.HasFlag(eDentalObject.UPPER))
+                if (o.HasFlag(eDentalObject.Upper))
                 {
                     visibility = (!_selectedToothIndex.HasValue || _selectedToothIndex.Value <= 28);
 
@@ -1952,8 +1952,8 @@ namespace Dental.CAD.ViewModels.Encode
 
                 var app = App.Current.D3DMain;
                 app.SetViewProjection(OverviewView);
-                await app.RefreshStyleOfGroupAsync(eDentalObject.UPPER);
-                await app.RefreshStyleOfGroupAsync(eDentalObject.LOWER);
+                await app.RefreshStyleOfGroupAsync(eDentalObject.Upper);
+                await app.RefreshStyleOfGroupAsync(eDentalObject.Lower);
             }
             else
             {

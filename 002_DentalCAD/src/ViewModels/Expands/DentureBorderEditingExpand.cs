@@ -168,7 +168,7 @@ namespace Dental.CAD.ViewModels.Expands
         public Task RestoreStateAsync(RestoreToolStateMessage e)
         {
             _jawMesh = _rootVM.GetInputSlotItem(0);
-            _dentureBorder = _jawMesh.IsUpper() ? eDentalObject.DentureBorderLineBU : eDentalObject.DentureBorderLineBO;
+            _dentureBorder = _jawMesh.IsUpper() ? eDentalObject.Upper_DentureBorders_UPolyline : eDentalObject.Lower_DentureBorders_UPolyline;
             D3DApp app = App.Current.D3DMain;
             _jawMeshRenderer = app.GetRenderer<RendererBase>(_jawMesh);
             _dbLineRenderer = app.GetRenderer<DentalLineRenderer>(_dentureBorder);
@@ -279,9 +279,9 @@ namespace Dental.CAD.ViewModels.Expands
             if (args.Source.HasFlag(eDentalObject.DentureBorderLineOutside))
                 switch (args.Action)
                 {
-                    case EActionTaken.MovePoint: message = "HistoryItem_Move_Point"; break;
-                    case EActionTaken.AddPoint: message = "HistoryItem_Add_Point"; break;
-                    case EActionTaken.DeletePoint: message = "HistoryItem_Delete_Point"; break;
+                    case EActionTaken.Changed: message = "HistoryItem_Move_Point"; break;
+                    case EActionTaken.Added: message = "HistoryItem_Add_Point"; break;
+                    case EActionTaken.Deleted: message = "HistoryItem_Delete_Point"; break;
                 }
             else if (args.Source.HasFlag(eDentalObject.DentureBorderLineTranslatedOutside))
             {
@@ -350,7 +350,7 @@ namespace Dental.CAD.ViewModels.Expands
                 // losing focus.
                 DentalLineRenderer.ContentChangedAsync.Add(ContentChangedAsync);
                 _jawMesh = _rootVM.GetInputSlotItem(0);
-                _dentureBorder = _jawMesh.IsUpper() ? eDentalObject.DentureBorderLineBU : eDentalObject.DentureBorderLineBO;
+                _dentureBorder = _jawMesh.IsUpper() ? eDentalObject.Upper_DentureBorders_UPolyline : eDentalObject.Lower_DentureBorders_UPolyline;
                 D3DApp? target = App.Current.D3DMain;
                 _jawMeshRenderer = target.GetRenderer<RendererBase>(_jawMesh);
                 _dbLineRenderer = target.GetRenderer<DentalLineRenderer>(_dentureBorder);

@@ -154,7 +154,7 @@ public partial class PSInteractVM : FlipControlledVMBase<Tuple<int, int>>, IGlob
 
     if (!ItemsInteractionMode.Value) {
       switch (Constraint.Value) {
-        case D3DApp.EConstraints.None:
+        case D3DApp.EConstraints.Default:
         case D3DApp.EConstraints.ItemMoveAndRotation:
           Constraint.Set(GetDefaultConstraint(), false, true, true);
           break;
@@ -162,7 +162,7 @@ public partial class PSInteractVM : FlipControlledVMBase<Tuple<int, int>>, IGlob
     }
     if (!ItemsInteractionMode.Value || Rectangular.Value) {
       switch (Constraint.Value) {
-        case D3DApp.EConstraints.None:
+        case D3DApp.EConstraints.Default:
         case D3DApp.EConstraints.ItemRotation:
         case D3DApp.EConstraints.ItemRotationFree:
         case D3DApp.EConstraints.RotationAroundAxis:
@@ -172,7 +172,7 @@ public partial class PSInteractVM : FlipControlledVMBase<Tuple<int, int>>, IGlob
     }
     if (!ItemsInteractionMode.Value || !Rectangular.Value) {
       switch (Constraint.Value) {
-        case D3DApp.EConstraints.None:
+        case D3DApp.EConstraints.Default:
         case D3DApp.EConstraints.ItemMove:
         case D3DApp.EConstraints.ItemRotationFreeAroundZ:
           Constraint.Set(GetDefaultConstraint(), false, true, true);
@@ -181,7 +181,7 @@ public partial class PSInteractVM : FlipControlledVMBase<Tuple<int, int>>, IGlob
     }
     if (!ItemFreeModificationMode.Value || !AdvancedModes.Value) {
       switch (Constraint.Value) {
-        case D3DApp.EConstraints.None:
+        case D3DApp.EConstraints.Default:
         case D3DApp.EConstraints.ConnectorEditing:
         case D3DApp.EConstraints.UpperPointTranslation:
         case D3DApp.EConstraints.LowerPointTranslation:
@@ -191,7 +191,7 @@ public partial class PSInteractVM : FlipControlledVMBase<Tuple<int, int>>, IGlob
     }
     if ((!ItemsInteractionMode.Value || !Rectangular.Value) && (!ItemFreeModificationMode.Value || !AdvancedModes.Value)) {
       switch (Constraint.Value) {
-        case D3DApp.EConstraints.None:
+        case D3DApp.EConstraints.Default:
         case D3DApp.EConstraints.HeightAdjustment:
         case D3DApp.EConstraints.RadiusAdjustment:
         case D3DApp.EConstraints.AngleAdjustment:
@@ -555,7 +555,7 @@ public partial class PSInteractVM : FlipControlledVMBase<Tuple<int, int>>, IGlob
       core.AfterItemDuplicatedAsync.Remove(AfterItemDuplicatedAsync);
       D3DApp.GetAttachedRenderersAsync = D3DApp.DefaultGetAttachedRenderers;
       _constraintsResponse.Switch(null, true);
-      target.Constraints.Set(D3DApp.EConstraints.None, false, true, true);
+      target.Constraints.Set(D3DApp.EConstraints.Default, false, true, true);
       await core.RefreshToStyleAsync(false);
       await core.InteractWithPlatformPlungerAsync(-1, -1);
       _widget.IsVisible = false;

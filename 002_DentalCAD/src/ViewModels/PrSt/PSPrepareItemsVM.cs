@@ -132,21 +132,21 @@ namespace Dental.CAD.ViewModels.PrSt
                     case EMode.Standard:
 
                         await target.EditingMode.SetAsync(null);
-                        target.Constraints.Set(D3DApp.EConstraints.None);
+                        target.Constraints.Set(D3DApp.EConstraints.Default);
 
                         break;
 
                     case EMode.AxisPoint:
 
                         await target.EditingMode.SetAsync(PrintStudioCore.AxisPointInteraction);
-                        target.Constraints.Set(D3DApp.EConstraints.None);
+                        target.Constraints.Set(D3DApp.EConstraints.Default);
 
                         break;
 
                     case EMode.ConnectorPoint:
 
                         await target.EditingMode.SetAsync(PrintStudioCore.ConnectorPointInteraction);
-                        target.Constraints.Set(D3DApp.EConstraints.None);
+                        target.Constraints.Set(D3DApp.EConstraints.Default);
 
                         break;
 
@@ -164,13 +164,13 @@ namespace Dental.CAD.ViewModels.PrSt
                         await core.ActivatePreparationLineAsync();
 
                         await target.EditingMode.SetAsync(PrintStudioCore.PreparationLineInteraction);
-                        target.Constraints.Set(D3DApp.EConstraints.None);
+                        target.Constraints.Set(D3DApp.EConstraints.Default);
 
                         break;
                     case EMode.ConnectorPoints:
 
                         await target.EditingMode.SetAsync(PrintStudioCore.ConnectorPointsInteraction);
-                        target.Constraints.Set(D3DApp.EConstraints.None);
+                        target.Constraints.Set(D3DApp.EConstraints.Default);
 
                         break;
 
