@@ -649,7 +649,7 @@ namespace Dental.CAD.Manager
                 }
                 else if (string.Equals(constructedFile.MaterialPostfix, "ProstheticGingiva", StringComparison.OrdinalIgnoreCase))
                 {
-                    material = DataManager.Instance.GetData(ctx.U.UsesLoads ? EDataManagerDataType.MaterialGingiva_UpperJaw : EDataManagerDataType.MaterialGingiva_UpperJaw_WithoutAntagonist);
+                    material = DataManager.Instance.GetData(ctx.U.UsesLoads ? EDataManagerDataType.MaterialProstheticGingiva_UpperJaw : EDataManagerDataType.MaterialProstheticGingiva_UpperJaw);
                 }
                 else if (string.Equals(constructedFile.MaterialPostfix, "ProstheticMonoblock", StringComparison.OrdinalIgnoreCase))
                 {
@@ -707,7 +707,7 @@ namespace Dental.CAD.Manager
                 }
                 else if (string.Equals(constructedFile.MaterialPostfix, "ProstheticGingiva", StringComparison.OrdinalIgnoreCase))
                 {
-                    material = DataManager.Instance.GetData(ctx.L.UsesLoads ? EDataManagerDataType.MaterialGingiva_LowerJaw : EDataManagerDataType.MaterialGingiva_LowerJaw_WithoutAntagonist);
+                    material = DataManager.Instance.GetData(ctx.L.UsesLoads ? EDataManagerDataType.MaterialProstheticGingiva_LowerJaw : EDataManagerDataType.MaterialProstheticGingiva_LowerJaw);
                 }
                 else if (string.Equals(constructedFile.MaterialPostfix, "ProstheticMonoblock", StringComparison.OrdinalIgnoreCase))
                 {

@@ -103,7 +103,19 @@ namespace Dental.CAD.Manager
         CustomTrayOffset_UpperJaw,
         CustomTrayOffset_LowerJaw,
         // Mode setting
-        AdvancedModelAnalysis
+        AdvancedModelAnalysis,
+        // Materials chosen in the material expander, per jaw
+        MaterialUpperColorSetGlobal,
+        MaterialLowerColorSetGlobal,
+        MaterialUpperGingivaAndBaseColorSetGlobal,
+        MaterialLowerGingivaAndBaseColorSetGlobal,
+        MaterialUpperToothColorSetGlobal,
+        MaterialLowerToothColorSetGlobal,
+        MaterialUpperMinimumThicknessSetGlobal,
+        MaterialLowerMinimumThicknessSetGlobal,
+        // Monoblock ratio choices
+        MonoRatio,
+        MonoColorRatio
     }
 
     /// <summary>

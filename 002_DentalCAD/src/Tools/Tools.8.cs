@@ -115,13 +115,13 @@ namespace Dental.CAD.Tools
                     case "Color":
                         if (useUpper)
                         {
-                            var color = DataManager.Instance.GetData(artegralMode ? EDataManagerDataType.Color_Upper_Artegral : EDataManagerDataType.Color_Upper_AG2);
+                            var color = DataManager.Instance.GetData(EDataManagerDataType.Color_UpperJaw);
                             if (!string.IsNullOrEmpty(color)) return color;
                         }
 
                         if (useLower)
                         {
-                            var color = DataManager.Instance.GetData(artegralMode ? EDataManagerDataType.Color_Lower_Artegral : EDataManagerDataType.Color_Lower_AG2);
+                            var color = DataManager.Instance.GetData(EDataManagerDataType.Color_LowerJaw);
                             if (!string.IsNullOrEmpty(color)) return color;
                         }
 

@@ -657,7 +657,7 @@ namespace Dental.CAD.ViewModels.Expands
                 var shortName = SelectedMaterial.Value?.Data?.ShortName;
                 var color = SelectedColor.Value;
 
-                DataManager.Instance.AddData(IsUpper ? EDataManagerDataType.MaterialUpper : EDataManagerDataType.MaterialLower, shortName);
+                DataManager.Instance.AddData(IsUpper ? EDataManagerDataType.Material_UpperJaw : EDataManagerDataType.Material_LowerJaw, shortName);
                 DataManager.Instance.AddData(IsUpper ? EDataManagerDataType.MaterialUpperColorSetGlobal : EDataManagerDataType.MaterialLowerColorSetGlobal, color);
             }
             else
