@@ -39,7 +39,7 @@ public class CircleJobCard : CircleData<JobCardXML>
 	public override string ToDataString()
 	{
 		// Serialized as UTF-8 XML. The false flag is passed through to AsXMLString unchanged.
-		return Data!.AsXMLString<JobCardXML>(UnicodeEncoding.UTF8, false);
+		return Data!.AsXMLString<JobCardXML>(UnicodeEncoding.Utf8, false);
 	}
 
 	public override void Empty()

@@ -186,7 +186,7 @@ namespace Dental.CAD.Models
                 // An empty marker file, named after the project folder and the lowercase mode, for
                 // example "Case1.standard". The trailing comment states it is needed to access the
                 // project folder from the dialog.
-                await DataStorage.WriteFileAsync(projectFile.LazyFolder.Value, $"{projectFolder.Name}.{mode.ToString().ToLower()}", string.Empty, UnicodeEncoding.UTF8WithoutBom); // required to access project folder from dialog.
+                await DataStorage.WriteFileAsync(projectFile.LazyFolder.Value, $"{projectFolder.Name}.{mode.ToString().ToLower()}", string.Empty, UnicodeEncoding.Utf8); // required to access project folder from dialog.
 
                 return projectFile;
             });

@@ -158,7 +158,7 @@ namespace Dental.CAD.Tools
                 // The hash is computed before ConstructionInfoFileHash is set, so it covers the
                 // object without its own hash field; the same object is then serialized with that
                 // field filled in, in the same UTF-16 encoding.
-                var (sha1, sha256) = ExportFileDataBase.HashXMLOfObjectSha1Sha256(ConstructionInfoData, UnicodeEncoding.UTF16);
+                var (sha1, sha256) = ExportFileDataBase.HashXMLOfObjectSha1Sha256(ConstructionInfoData, UnicodeEncoding.Utf16LE);
                 ConstructionInfoData.ConstructionInfoFileHash = new ConstructionInfoFileHash { Sha1 = sha1, Sha256 = sha256 };
 
                 // With no destination folder the file goes to the project folder under the same
@@ -168,10 +168,10 @@ namespace Dental.CAD.Tools
                     // ReplaceExisting overwrites an earlier construction-info file of the same
                     // project name.
                     var destFile = await destinationFolder.CreateFileAsync(FileName, CreationCollisionOption.ReplaceExisting);
-                    await DataStorage.SerializeXMLData(destFile, ConstructionInfoData, UnicodeEncoding.UTF16);
+                    await DataStorage.SerializeXMLData(destFile, ConstructionInfoData, UnicodeEncoding.Utf16LE);
                 }
                 else
-                    await DataStorage.SerializeXMLData<XMLConstructionInfo>(DataStorage.ProjectFolder.Value, FileName, ConstructionInfoData, UnicodeEncoding.UTF16);
+                    await DataStorage.SerializeXMLData<XMLConstructionInfo>(DataStorage.ProjectFolder.Value, FileName, ConstructionInfoData, UnicodeEncoding.Utf16LE);
 
                 return FileName;
             }

@@ -312,7 +312,7 @@ namespace Dental.CAD.Tools {
 
     public static async Task<TeethmasterFitInfo> FitOrEvaluateTeethmasterAsync(Matrix4x4 mLJ, uint idUJ, uint idLJ, Matrix4x4? mLT = null, Matrix4x4? mUT = null, bool cancellable = false, float maxTranslation = 5f) {
       float score = float.MaxValue;
-      eTeethmasterFitInfo result = eTeethmasterFitInfo.FAILED_TO_PREPARE;
+      eTeethmasterFitInfo result = eTeethmasterFitInfo.NotSuitable;
       var task = new DispatchedParallelTaskC<eDentalObject[]>(
         ExecuteC: (t) => {
           uint[] res = [idUJ, idLJ];
@@ -330,7 +330,7 @@ namespace Dental.CAD.Tools {
           score = tfr.score;
           // Colliders are returned only on SUCCESS; any other info still reports its score with an
           // empty collider set.
-          if (tfr.info == eTeethmasterFitInfo.SUCCESS) {
+          if (tfr.info == eTeethmasterFitInfo.Suitable) {
             t.SetTaskResult([.. tfr.colliders.Select(v => (eDentalObject)v)]);
           }
         }, null, null, null, true, cancellable ? nameof(FitOrEvaluateTeethmasterAsync) : null);
@@ -342,7 +342,7 @@ namespace Dental.CAD.Tools {
       // the maximum score.
       if (!task.Succeeded) {
         score = float.MaxValue;
-        result = eTeethmasterFitInfo.FAILED_TO_PREPARE;
+        result = eTeethmasterFitInfo.NotSuitable;
       } else if (colliders != null) {
         foreach (var obj in colliders) {
           colliderObjects.Add(obj);

@@ -101,7 +101,7 @@ namespace Dental.CAD.ViewModels
                 // not displayed.
                 this._lastExportDestination.Set((LTSFolder)null, false, true, true);
                 this.ExportButtonHelper.InProgress.Set(false, false, true, true);
-                this.ExportButtonHelper.State.Set(EState.Green, false, true, true);
+                this.ExportButtonHelper.State.Set(EState.Success, false, true, true);
                 this.ExportButtonHelper.Message.Set("", false, true, true);
                 await this.LicenseCheckAsync();
                 // Registered on show and removed on hide. Keeping both in step avoids duplicate or

@@ -101,7 +101,7 @@ namespace Dental.CAD.ViewModels
             }
             // The button state after ExportAsync decides success. When the export was skipped, the
             // state left by the previous run is read instead.
-            if (exportButtonHelper.State.Value == EState.Succeeded)
+            if (exportButtonHelper.State.Value == EState.Success)
             {
                 // The context is kept only after success, so the next call can skip writing files
                 // again.
@@ -144,7 +144,7 @@ namespace Dental.CAD.ViewModels
                             preparedFile = await PrepareFileForCAMAsync(context);
                             if (!preparedFile.Success)
                             {
-                                exportButtonHelper.State.Set(EState.Failed);
+                                exportButtonHelper.State.Set(EState.Error);
                                 exportButtonHelper.Message.Set(Resources.GetString("WizardContent_ExportBrokenFeedback2"));
                             }
                             else
@@ -161,12 +161,12 @@ namespace Dental.CAD.ViewModels
                                 context.DstFolder);
                             if (destination == null)
                             {
-                                exportButtonHelper.State.Set(EState.Failed);
+                                exportButtonHelper.State.Set(EState.Error);
                                 exportButtonHelper.Message.Set(Resources.GetString("WizardContent_ExportBrokenFeedback4"));
                             }
                             else
                             {
-                                exportButtonHelper.State.Set(EState.Succeeded);
+                                exportButtonHelper.State.Set(EState.Success);
                                 exportButtonHelper.Message.Set(Resources.GetString("ProjectCopySuccess"));
 
                                 if (cam.HasTemplate && templateFile != null)
@@ -190,7 +190,7 @@ namespace Dental.CAD.ViewModels
 
                             if (!await templateFile.LaunchAsync())
                             {
-                                exportButtonHelper.State.Set(EState.Failed);
+                                exportButtonHelper.State.Set(EState.Error);
                                 exportButtonHelper.Message.Set(Resources.GetString("WizardContent_ExportBrokenFeedback3"));
                             }
                         }

@@ -302,8 +302,8 @@ public abstract partial class BaseItemViewModel<TItems, TItem> : MeshOrientation
 
         static TeethMasterModel.Category ToCategory(eTeethmasterFitInfo fitInfo) => fitInfo switch
         {
-            eTeethmasterFitInfo.NO_FIT => TeethMasterModel.Category.NotFitting,
-            eTeethmasterFitInfo.PERFECT_SIZE => TeethMasterModel.Category.Perfect,
+            eTeethmasterFitInfo.NotSuitable => TeethMasterModel.Category.NotFitting,
+            eTeethmasterFitInfo.Suitable => TeethMasterModel.Category.Perfect,
             _ => TeethMasterModel.Category.Fitting
         };
     }
@@ -1251,7 +1251,7 @@ public abstract partial class BaseItemViewModel<TItems, TItem> : MeshOrientation
         TeethMasterMessage uMsg, TeethmasterFitInfo info)
     {
         // Default message values stand in when the subclass does not evaluate collisions.
-        lMsg.FitInfo = uMsg.FitInfo = eTeethmasterFitInfo.PERFECT_SIZE;
+        lMsg.FitInfo = uMsg.FitInfo = eTeethmasterFitInfo.Suitable;
         lMsg.Score = uMsg.Score = 100;
         lMsg.ColliderObjects = uMsg.ColliderObjects = new();
     } 
@@ -1261,7 +1261,7 @@ public abstract partial class BaseItemViewModel<TItems, TItem> : MeshOrientation
     /// Default evaluation reports a perfect fit with score 100, no colliders, and not cancelled.
     /// </summary>
     protected virtual Task<TeethmasterFitInfo> FitOrEvaluateTeethmasterAsync(uint idUJ, uint idLJ, Matrix4x4? mLT = null, Matrix4x4? mUT = null, bool cancellable=false)
-        => Task.FromResult(new TeethmasterFitInfo(eTeethmasterFitInfo.PERFECT_SIZE, 100, [], false));
+        => Task.FromResult(new TeethmasterFitInfo(eTeethmasterFitInfo.Suitable, 100, [], false));
 
     protected virtual async Task<bool> ExecuteAsync(TeethMasterModel teethmaster, Matrix4x4 allM)
     {

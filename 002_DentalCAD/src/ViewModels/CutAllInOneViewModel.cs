@@ -113,22 +113,22 @@ namespace Dental.CAD.ViewModels
 					// The view is chosen in layers: Back as the default, Frontal while the jaws
 					// are not both cut, and then the selection can override either. For NoCut, a
 					// missing _dst1 wins over a missing _dst2 because its check runs last.
-					D3DApp.EViewProjection pv = D3DApp.EViewProjection.Back;
+					D3DApp.EViewProjection pv = D3DApp.EViewProjection.BackView;
 					if (!BothJawsCut.Value)
-						pv = D3DApp.EViewProjection.Frontal;
+						pv = D3DApp.EViewProjection.FrontView;
 					switch (CutSelection.Value)
 					{
 						case ECutSelection.Lower:
-							pv = D3DApp.EViewProjection.Top;
+							pv = D3DApp.EViewProjection.TopView;
 							break;
 						case ECutSelection.Upper:
-							pv = D3DApp.EViewProjection.Frontal;
+							pv = D3DApp.EViewProjection.FrontView;
 							break;
 						case ECutSelection.NoCut:
 							if (!_dst2.ExistsInSm())
-								pv = D3DApp.EViewProjection.Top;
+								pv = D3DApp.EViewProjection.TopView;
 							if (!_dst1.ExistsInSm())
-								pv = D3DApp.EViewProjection.Frontal;
+								pv = D3DApp.EViewProjection.FrontView;
 							break;
 					}
 
@@ -223,7 +223,7 @@ namespace Dental.CAD.ViewModels
 		public override void ResetToStandardView()
 		{
 			base.ResetToStandardView();
-			PreferredView = D3DApp.EViewProjection.Frontal;
+			PreferredView = D3DApp.EViewProjection.FrontView;
 		}
 
 		/// <summary>
@@ -765,8 +765,8 @@ namespace Dental.CAD.ViewModels
 				}
 				else
 				{
-					App.Current.D3DMain.SetViewProjection(dst1.IsUpper() ? D3DApp.EViewProjection.Top :
-						dst1.IsLower() ? D3DApp.EViewProjection.Frontal : D3DApp.EViewProjection.Back);
+					App.Current.D3DMain.SetViewProjection(dst1.IsUpper() ? D3DApp.EViewProjection.TopView :
+						dst1.IsLower() ? D3DApp.EViewProjection.FrontView : D3DApp.EViewProjection.BackView);
 				}
 
 				CanCutMesh.Set(false);

@@ -411,7 +411,7 @@ namespace Dental.CAD.ViewModels
 
             // The view faces the jaw: top for upper and bottom for lower. With no reference, the
             // bottom view is used.
-            App.Current.D3DMain.SetViewProjection(IsUpperJaw ? D3DApp.EViewProjection.Top : D3DApp.EViewProjection.Bottom);
+            App.Current.D3DMain.SetViewProjection(IsUpperJaw ? D3DApp.EViewProjection.TopView : D3DApp.EViewProjection.BottomView);
 
             var planesSlot = ConvertInputSlot(1, ETernary.Yes);
 

@@ -12,7 +12,7 @@ public class FinalSetupLinesViewModel : ToolViewModelBase {
     /// </summary>
     public override void ResetToStandardView() {
         base.ResetToStandardView();
-        PreferredView = EViewProjection.Left;
+        PreferredView = EViewProjection.LeftView;
         PreferredZoom = 0.75f;
     }
 

@@ -310,7 +310,7 @@ public class FreeFormingViewModel : FlipJawsVMBase
     public override void ResetToStandardView()
     {
         base.ResetToStandardView();
-        PreferredView = D3DApp.EViewProjection.Front;
+        PreferredView = D3DApp.EViewProjection.FrontView;
     }
 
     protected override async Task InitializeAsync()

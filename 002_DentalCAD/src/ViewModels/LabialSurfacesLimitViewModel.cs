@@ -83,7 +83,7 @@ namespace Dental.CAD.ViewModels
             // Only the single-plane layout switches to the front view.
             if (!HasPlane2)
             {
-                PreferredView = D3DApp.EViewProjection.FRONT;
+                PreferredView = D3DApp.EViewProjection.FrontView;
             }
         }
 

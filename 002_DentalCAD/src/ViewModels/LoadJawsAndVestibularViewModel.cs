@@ -155,11 +155,11 @@ public partial class LoadJawsAndVestibularViewModel : LoadJawsViewModel {
         var facial = Facial.Value;
 
         // Required to properly recover state when resuming the workflow from the History Mode
-        SetInProgress(eDentalObject.AllInOne_UMesh, false, allInOne ? EState.Done : EState.Invalid);
-        SetInProgress(eDentalObject.Upper_Jaw_UMesh, false, upper ? EState.Done : EState.Invalid);
-        SetInProgress(eDentalObject.Lower_Jaw_UMesh, false, lower ? EState.Done : EState.Invalid);
-        SetInProgress(eDentalObject.Vestibular_UMesh, false, vestibular ? EState.Done : EState.Invalid);
-        SetInProgress(eDentalObject.FacialScan_UTexMesh, false, facial ? EState.Done : EState.Invalid);
+        SetInProgress(eDentalObject.AllInOne_UMesh, false, allInOne ? EState.Success : EState.Error);
+        SetInProgress(eDentalObject.Upper_Jaw_UMesh, false, upper ? EState.Success : EState.Error);
+        SetInProgress(eDentalObject.Lower_Jaw_UMesh, false, lower ? EState.Success : EState.Error);
+        SetInProgress(eDentalObject.Vestibular_UMesh, false, vestibular ? EState.Success : EState.Error);
+        SetInProgress(eDentalObject.FacialScan_UTexMesh, false, facial ? EState.Success : EState.Error);
 
         var target = App.Current.D3DMain;
 

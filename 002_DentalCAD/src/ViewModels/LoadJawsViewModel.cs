@@ -399,7 +399,7 @@ namespace Dental.CAD.ViewModels
         public override void ResetToStandardView()
         {
             base.ResetToStandardView();
-            PreferredView = D3DApp.EViewProjection.Front;
+            PreferredView = D3DApp.EViewProjection.FrontView;
         }
 
         /// <summary>
@@ -927,7 +927,7 @@ namespace Dental.CAD.ViewModels
             if (Vestibular.Value) SetWorld(eDentalObject.Vestibular_UMesh);
             if (Facial.Value) SetWorld(eDentalObject.FacialScan_UTexMesh);
 
-            target.SetViewProjection(D3DApp.EViewProjection.Front);
+            target.SetViewProjection(D3DApp.EViewProjection.FrontView);
             target.ToCenter = Vector3.Zero;
         }
 

@@ -239,7 +239,7 @@ public class MeshEditorEditViewModel : SelectMeshViewModelBase
             target.BoundarySelectionCancelledAsync.Remove(D3DMain_BoundarySelectionCancelledAsync);
             target.BoundarySelectionCompletedAsync.Remove(D3DMain_BoundarySelectionCompletedAsync);
 
-            await target.VertexSelectionMethod.SetAsync(EVertexSelectionMethod.None);
+            await target.VertexSelectionMethod.SetAsync(EVertexSelectionMethod.NoSelection);
 
             await ParallelAsyncTaskDispatcher.Instance.WaitUntilCompletedAsync();
         }
@@ -260,7 +260,7 @@ public class MeshEditorEditViewModel : SelectMeshViewModelBase
         // The saved method is cleared first so the save below records the current method rather
         // than an older value.
         _lastSelectionMethod = default;
-        await SaveAndSetLastSelectionMethodAsync(EVertexSelectionMethod.None);
+        await SaveAndSetLastSelectionMethodAsync(EVertexSelectionMethod.NoSelection);
 
         // Outstanding dispatched work is awaited before the base activation proceeds.
         await ParallelAsyncTaskDispatcher.Instance.WaitUntilCompletedAsync();
@@ -648,7 +648,7 @@ public class MeshEditorEditViewModel : SelectMeshViewModelBase
             case EHoleFillingMethod.Threshold:
                 LastOperation = "MeshEditor_History_HoleFilling_Threshold";
                 target.RequestedNumberOfPoints.Set(0);
-                await SaveAndSetLastSelectionMethodAsync(EVertexSelectionMethod.None);
+                await SaveAndSetLastSelectionMethodAsync(EVertexSelectionMethod.NoSelection);
                 // Threshold filling works on the whole mesh by diameter, so any existing vertex
                 // selection is cleared.
                 target.ResetVertexSelection(null);
@@ -668,7 +668,7 @@ public class MeshEditorEditViewModel : SelectMeshViewModelBase
         if (!_lastSelectionMethod.HasValue)
         {
             EVertexSelectionMethod current = App.Current.D3DMain.VertexSelectionMethod.Value;
-            if (current != EVertexSelectionMethod.None)
+            if (current != EVertexSelectionMethod.NoSelection)
             {
                 _lastSelectionMethod = current;
             }

@@ -263,10 +263,10 @@ public class MeshEditorExportViewModel : LoadSaveViewModel
                             DentalObject = helper.src,
                             Value = helper.ResultVertices
                         });
-                        SetAllInProgress(false, EState.eSuccess, Resources.GetString("WizardContent_ExportFeedback"));
+                        SetAllInProgress(false, EState.Success, Resources.GetString("WizardContent_ExportFeedback"));
                     }
                     else
-                        SetAllInProgress(false, EState.eFailed, Resources.GetString("WizardContent_ExportFeedback"));
+                        SetAllInProgress(false, EState.Error, Resources.GetString("WizardContent_ExportFeedback"));
 
                     // The single-file export is complete here, so skip the folder-wide export
                     // below.
@@ -302,7 +302,7 @@ public class MeshEditorExportViewModel : LoadSaveViewModel
             await ExportAllMeshesAsync(ExportFiles, destinationFolder, (success, info) =>
             {
                 if (!success)
-                    SetAllInProgress(false, EState.eFailed, Resources.GetString("WizardContent_ExportFeedback"));
+                    SetAllInProgress(false, EState.Error, Resources.GetString("WizardContent_ExportFeedback"));
                 else
                     ShowProgress?.Invoke(this, new ObjectValueChanged<uint>
                     {
@@ -316,7 +316,7 @@ public class MeshEditorExportViewModel : LoadSaveViewModel
             if (Resources.AppModeProperty.Value == eAppMode.ExportDesign)
                 await WriteConstructionInfoFileScanner(destinationFolder, ExportFiles.ToList());
 
-            SetAllInProgress(false, EState.eSuccess, Resources.GetString("WizardContent_ExportFeedback"));
+            SetAllInProgress(false, EState.Success, Resources.GetString("WizardContent_ExportFeedback"));
             // Clears the last per-mesh vertex hint once the whole export has succeeded.
             ExportHint.Set(null);
         }

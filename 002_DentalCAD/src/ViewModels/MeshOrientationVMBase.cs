@@ -364,7 +364,7 @@ public abstract class MeshOrientationVMBase : FlipJawsVMBase
 
             if (HighlightPendingChanges)
             {
-                r.CurrentToolObject = eToolObject.None;
+                r.CurrentToolObject = eToolObject.NULL;
                 await r.RefreshToStyle(null);
             }
         }
@@ -533,7 +533,7 @@ public abstract class MeshOrientationVMBase : FlipJawsVMBase
                 bool state = r.IsVisible;
                 // Meshes with an identity transform are not highlighted, so after a freeze or with
                 // zero sliders nothing shows as pending.
-                r.CurrentToolObject = rm.IsIdentity ? eToolObject.None : eToolObject.Osai;
+                r.CurrentToolObject = rm.IsIdentity ? eToolObject.NULL : eToolObject.Osai;
                 await r.RefreshToStyle(new(state));
             }
 
@@ -592,7 +592,7 @@ public abstract class MeshOrientationVMBase : FlipJawsVMBase
 
             if (HighlightPendingChanges)
             {
-                r.CurrentToolObject = eToolObject.None;
+                r.CurrentToolObject = eToolObject.NULL;
                 await r.RefreshToStyle(null);
             }
         }

@@ -181,7 +181,7 @@ namespace Dental.CAD.ViewModels
         public override void ResetToStandardView()
         {
             base.ResetToStandardView();
-            PreferredView = EViewProjection.TopViewInverted;
+            PreferredView = EViewProjection.TopAlternativeView;
         }
 
         public IRelayCommand ApplyCommand { get; }

@@ -64,7 +64,7 @@ namespace Dental.CAD.ViewModels
     public override void ResetToStandardView()
     {
       base.ResetToStandardView();
-      PreferredView = D3DApp.EViewProjection.Front;
+      PreferredView = D3DApp.EViewProjection.FrontView;
     }
 
     public override void AfterInitialization()

@@ -46,7 +46,7 @@ namespace Dental.CAD.ViewModels
         public override void ResetToStandardView()
         {
             base.ResetToStandardView();
-            PreferredView = EViewProjection.eViewTop;
+            PreferredView = EViewProjection.TopView;
         }
 
         public override void AfterInitialization()

@@ -145,7 +145,7 @@ namespace Dental.CAD.ViewModels
             D3DApp target = App.Current.D3DMain;
 
             LTSFolder folder = await DataStorage.GetFolderFromFutureAccessListRaw(FolderToken);
-            List<LTSFile> allFiles = await folder.GetFilesAsync(FolderDepth.TopDirectory, ".png", ".txt");
+            List<LTSFile> allFiles = await folder.GetFilesAsync(FolderDepth.Shallow, ".png", ".txt");
             // Sorting by name makes the load order repeatable, so the textures and the placements
             // come back in the same order on every load. The comparison is culture-aware string
             // ordering, not ordinal.
@@ -385,14 +385,14 @@ namespace Dental.CAD.ViewModels
 
                 {
                     var r = await RendererFactory.GetDentalRendererForAsync(target, os.Item3, eDentalObject.Null);
-                    r.CurrentToolObject = eToolObject.SMFaceGingiva;
+                    r.CurrentToolObject = eToolObject.SMGingiva;
                     await r.RefreshToStyle(new Style(), false);
                     _usedTeethmasterRenderers.Add(r);
                 }
 
                 {
                     var r = await RendererFactory.GetDentalRendererForAsync(target, os.Item4, eDentalObject.Null);
-                    r.CurrentToolObject = eToolObject.SMFaceGingiva;
+                    r.CurrentToolObject = eToolObject.SMGingiva;
                     await r.RefreshToStyle(new Style(), false);
                     _usedTeethmasterRenderers.Add(r);
                 }

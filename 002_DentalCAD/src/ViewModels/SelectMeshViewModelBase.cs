@@ -144,7 +144,7 @@ public class SelectMeshViewModelBase : StaticallyActivatedToolViewModelBase<eDen
 		}
 		else
 		{
-			await App.Current.D3DMain.VertexSelectionMethod.SetAsync (D3DApp.EVertexSelectionMethod.None, false);
+			await App.Current.D3DMain.VertexSelectionMethod.SetAsync (D3DApp.EVertexSelectionMethod.NoSelection, false);
 		}
 
 		if (!show)

@@ -115,7 +115,7 @@ namespace Dental.CAD.ViewModels
             var target = App.Current.D3DMain;
             if (show)
             {
-                target.SetViewProjection(D3DApp.EViewProjection.Orthonormal_Top);
+                target.SetViewProjection(D3DApp.EViewProjection.TopView);
                 target.SetZoomFactor(1.0f);
                 var normalColor = StyleManager.Instance["Tooth:Default"].Diffuse.Vector3;
                 var mirroredColor = StyleManager.Instance["*:Unused"].Diffuse.Vector3;

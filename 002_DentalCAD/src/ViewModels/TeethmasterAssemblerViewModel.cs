@@ -145,8 +145,8 @@ public class TeethmasterAssemblerViewModel : EditableToothToolViewModelBase
         // lingual side.
         switch (jaws)
         {
-            case EJaw.Upper: target.SetViewProjection(D3DApp.EViewProjection.FromTop); break;
-            case EJaw.Lower: target.SetViewProjection(D3DApp.EViewProjection.FromBottom); break;
+            case EJaw.Upper: target.SetViewProjection(D3DApp.EViewProjection.TopView); break;
+            case EJaw.Lower: target.SetViewProjection(D3DApp.EViewProjection.BottomView); break;
             default: target.SetViewProjection(D3DApp.EViewProjection.FromLingual); break;
         }
 

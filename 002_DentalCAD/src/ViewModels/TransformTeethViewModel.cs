@@ -324,7 +324,7 @@ namespace Dental.CAD.ViewModels
         public override void ResetToStandardView()
         {
             base.ResetToStandardView();
-            this.PreferredView = Dental.VisLibPP.Application3D.D3DApp.EViewProjection.Front;
+            this.PreferredView = Dental.VisLibPP.Application3D.D3DApp.EViewProjection.FrontView;
         }
 
         public override async Task OnVisibilityChanged(bool show)
@@ -928,14 +928,14 @@ namespace Dental.CAD.ViewModels
                 // mostly only the antagonist renderers are restored here.
                 foreach (RendererBase r in lowerDsts)
                 {
-                    r.CurrentToolObject = eToolObject.NONE;
+                    r.CurrentToolObject = eToolObject.NULL;
                     await r.RefreshToStyle(new Style());
                     await teeth.RestoreStyleAsync(r);
                 }
 
                 foreach (RendererBase r in upperDsts)
                 {
-                    r.CurrentToolObject = eToolObject.NONE;
+                    r.CurrentToolObject = eToolObject.NULL;
                     await r.RefreshToStyle(new Style());
                     await teeth.RestoreStyleAsync(r);
                 }

@@ -647,7 +647,7 @@ namespace Dental.CAD.ViewModels
                 // The picked vertices are read before the picker is reset. Resetting clears them.
                 int[] result = target.GetSelectedVertices().ToArray();
                 #pragma warning disable CS4014
-                await target.VertexSelectionMethod.SetAsync(D3DApp.EVertexSelectionMethod.None);
+                await target.VertexSelectionMethod.SetAsync(D3DApp.EVertexSelectionMethod.NoSelection);
                 target.StickySelection.Set(false);
                 target.VertexSelectionRenderer.Set(null!);
                 target.SetSelectedVertices(null!);

@@ -90,34 +90,34 @@ namespace Dental.CAD.ViewModels
 
     private void ShowBottomView()
     {
-      App.Current.D3DMain.SetViewProjection(D3DApp.EViewProjection.Bottom);
+      App.Current.D3DMain.SetViewProjection(D3DApp.EViewProjection.BottomView);
       // Each standard view also resets zoom to the default; the true argument applies it even when
       // the value is unchanged.
       SliderZoom.Set(DefaultSliderZoom.Value, true);
     }
     private void ShowTopView()
     {
-      App.Current.D3DMain.SetViewProjection(D3DApp.EViewProjection.Top);
+      App.Current.D3DMain.SetViewProjection(D3DApp.EViewProjection.TopView);
       SliderZoom.Set(DefaultSliderZoom.Value, true);
     }
     private void ShowLeftView()
     {
-      App.Current.D3DMain.SetViewProjection(D3DApp.EViewProjection.Left);
+      App.Current.D3DMain.SetViewProjection(D3DApp.EViewProjection.LeftView);
       SliderZoom.Set(DefaultSliderZoom.Value, true);
     }
     private void ShowRightView()
     {
-      App.Current.D3DMain.SetViewProjection(D3DApp.EViewProjection.Right);
+      App.Current.D3DMain.SetViewProjection(D3DApp.EViewProjection.RightView);
       SliderZoom.Set(DefaultSliderZoom.Value, true);
     }
     private void ShowFrontView()
     {
-      App.Current.D3DMain.SetViewProjection(D3DApp.EViewProjection.Front);
+      App.Current.D3DMain.SetViewProjection(D3DApp.EViewProjection.FrontView);
       SliderZoom.Set(DefaultSliderZoom.Value, true);
     }
     private void ShowBackView()
     {
-      App.Current.D3DMain.SetViewProjection(D3DApp.EViewProjection.Back);
+      App.Current.D3DMain.SetViewProjection(D3DApp.EViewProjection.BackView);
       SliderZoom.Set(DefaultSliderZoom.Value, true);
     }
 

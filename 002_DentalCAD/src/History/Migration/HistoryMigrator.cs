@@ -120,14 +120,14 @@ namespace Dental.CAD.History.Migration
 			// always returns true.
 			await toDelete.DeleteAsync();
 
-			await DataStorage.SerializeXMLData(dFolder, HistoryXMLModuleXmlFilePath_V0, module, UnicodeEncoding.UTF8);
+			await DataStorage.SerializeXMLData(dFolder, HistoryXMLModuleXmlFilePath_V0, module, UnicodeEncoding.Utf8);
 
 			return true;
 		}
 
 		private static async Task<bool> UpdateHistoryInteractionFilesFrom_V0_to_V1(LTSFolder folder)
 		{
-			List<LTSFile> toUpdate = await folder.GetFilesAsync(FolderDepth.TopDirectoryOnly, extensions: ".undo");
+			List<LTSFile> toUpdate = await folder.GetFilesAsync(FolderDepth.Shallow, extensions: ".undo");
 			bool result = true; // returns true if all files were successfully updated
 			foreach (LTSFile item in toUpdate)
 			{
@@ -296,7 +296,7 @@ namespace Dental.CAD.History.Migration
 		/// </summary>
 		private static async Task<bool> UpdateHistoryInteractionFilesFrom_V1_to_V2(LTSFolder folder)
 		{
-			List<LTSFile> toUpdate = await folder.GetFilesAsync(FolderDepth.TopDirectoryOnly, extensions: ".undo");
+			List<LTSFile> toUpdate = await folder.GetFilesAsync(FolderDepth.Shallow, extensions: ".undo");
 			bool result = true; // returns true if all files were successfully updated
 			foreach (LTSFile item in toUpdate)
 			{
@@ -326,7 +326,7 @@ namespace Dental.CAD.History.Migration
 			LTSFile toDelete = await dFolder.GetFileAsync(HistoryXMLModuleXmlFilePath_V0);
 			await toDelete.DeleteAsync();
 
-			await DataStorage.SerializeXMLData(dFolder, HistoryXMLModuleXmlFilePath_V0, module, UnicodeEncoding.UTF8);
+			await DataStorage.SerializeXMLData(dFolder, HistoryXMLModuleXmlFilePath_V0, module, UnicodeEncoding.Utf8);
 
 			return true;
 		}
@@ -443,7 +443,7 @@ namespace Dental.CAD.History.Migration
 			await sourceFolder.FilteredCopyAsync(dFolder);
 
 			// .bak files are removed from the copy only, and only at the top level.
-			List<LTSFile> toRemove = await dFolder.GetFilesAsync(FolderDepth.TopDirectoryOnly, extensions: ".bak");
+			List<LTSFile> toRemove = await dFolder.GetFilesAsync(FolderDepth.Shallow, extensions: ".bak");
 			foreach (LTSFile item in toRemove)
 				await item.DeleteAsync();
 		}

@@ -93,7 +93,7 @@ namespace Dental.CAD.Logic.LibEd
                 if (dataFolder is null)
                     return;
                 var types = GeometryManager.EnumSupportedExtensions().ToArray();
-                var projects = await dataFolder.GetFilesAsync(FolderDepth.Directories, [".tootheditor"]);
+                var projects = await dataFolder.GetFilesAsync(FolderDepth.Deep, [".tootheditor"]);
                 foreach (var project in projects)
                 {
                     var readPath = Legacy.GetDirectoryName(project.Path);
@@ -108,7 +108,7 @@ namespace Dental.CAD.Logic.LibEd
                     var folder = await LTSFolder.TryGetFolderFromPathAsync(readPath);
                     if (folder is null)
                         continue;
-                    var files = await folder.GetFilesAsync(FolderDepth.Directories, [..types]);
+                    var files = await folder.GetFilesAsync(FolderDepth.Deep, [..types]);
                     foreach (var file in files)
                     {
                         var actualTNum = 0;
@@ -186,7 +186,7 @@ namespace Dental.CAD.Logic.LibEd
                 var dataFolder = await DataStorage.GetRootFolderAsync();
                 if (dataFolder is null)
                     return;
-                var projects = await dataFolder.GetFilesAsync(FolderDepth.Directories, [".setupeditor"]);
+                var projects = await dataFolder.GetFilesAsync(FolderDepth.Deep, [".setupeditor"]);
                 foreach (var project in projects)
                 {
                     var readPath = Legacy.GetDirectoryName(project.Path);
@@ -201,7 +201,7 @@ namespace Dental.CAD.Logic.LibEd
                         continue;
                     // Only archives that sit directly next to the project file count as tooth
                     // sets; subfolders are not searched.
-                    var files = await path.GetFilesAsync(FolderDepth.CurrentOnly, [".zip"]);
+                    var files = await path.GetFilesAsync(FolderDepth.Shallow, [".zip"]);
                     foreach (var file in files)
                     {
                         var item = new TeethmasterItem();

@@ -414,7 +414,7 @@ namespace Dental.CAD.Logic.PrSt
 			_viewSupportPlatformsEditing = null;
 			if (view is null)
 			{
-				_target.SetViewProjection(D3DApp.EViewProjection.Top);
+				_target.SetViewProjection(D3DApp.EViewProjection.TopView);
 			}
 			_target.GlobalView.LightRestore(view);
 			await _target.EditingMode.SetAsync(PlatformsInteraction);

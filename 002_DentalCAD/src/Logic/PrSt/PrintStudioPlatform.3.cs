@@ -233,7 +233,7 @@ public partial class PrintStudioPlatform : SerializedPropertyChangedBase, IPrint
         // The ratio u / capacity maps to a state: 0 or below is Normal, below 0.9 is Warning, and
         // 0.9 and above is Error. For example, 150g of 200g gives 0.75, which is Warning, and 180g
         // of 200g gives 0.9, which is Error.
-        MassUsageState = new(UID(nameof(MassUsageState)), UIAutoCompute.Get(MassUsage, MassMaximum, ExtraIngots, (u, m, t) => u / (m * (t + 1))<=0f ? EState.Normal : u / (m * (t + 1))<0.9f ? EState.Warning : EState.Error));
+        MassUsageState = new(UID(nameof(MassUsageState)), UIAutoCompute.Get(MassUsage, MassMaximum, ExtraIngots, (u, m, t) => u / (m * (t + 1))<=0f ? EState.None : u / (m * (t + 1))<0.9f ? EState.Warning : EState.Error));
         // Shows the remaining grams. For example, 200g capacity with 150g used shows "50g", and
         // the value turns negative once usage exceeds capacity.
         MassUsageHelp = new(UID(nameof(MassUsageHelp)),UIAutoCompute.Get(MassUsage,MassMaximum,ExtraIngots,(u,m,t) => $"{(m * (t + 1) - u).ToString(Cultures.TheCulture)}g"));

@@ -29,9 +29,9 @@ namespace Dental.CAD.Logic.PrSt {
 			bool componentsVisible = ComponentsVisible ();
 			bool mufflesVisible = Parent.MufflesVisible.Value;
 			return
-			r == SupportStructuresOverhangGlyphs.Value ? (r.CurrentToolObject == eToolObject.PrintStudioPla_OverhangGlyphs ? new Style (visible && componentsVisible) : null) :
-			r == TextLabels.Value ? (r.CurrentToolObject == eToolObject.PrintStudioPla_TextLabels ? PrintStudioCore.GetBaseStyle (visible && componentsVisible) : null) :
-			PlungerRings.Value.IndexOf (check => r == check) is int j && j != -1 ? (r.CurrentToolObject == eToolObject.PrintStudioPla_PlungerRings ? PrintStudioCore.GetBaseStyle (visible && (Parent.PlungerIdx.Value == -1 || j + 1 == Parent.PlungerIdx.Value)) : null) :
+			r == SupportStructuresOverhangGlyphs.Value ? (r.CurrentToolObject == eToolObject.SupportStructuresOverhangGlyphs ? new Style (visible && componentsVisible) : null) :
+			r == TextLabels.Value ? (r.CurrentToolObject == eToolObject.TextLabels ? PrintStudioCore.GetBaseStyle (visible && componentsVisible) : null) :
+			PlungerRings.Value.IndexOf (check => r == check) is int j && j != -1 ? (r.CurrentToolObject == eToolObject.PlungerRings ? PrintStudioCore.GetBaseStyle (visible && (Parent.PlungerIdx.Value == -1 || j + 1 == Parent.PlungerIdx.Value)) : null) :
 			SelectedPlatformComponents.FirstOrDefault (check => check==r) is CorelessMeshRenderer r2 ? 
 				r2.CurrentToolObject == eToolObject.PrintStudioPla_Recesses ? new Style (visible && componentsVisible && Rectangular.Value) :
 				r2.CurrentToolObject == eToolObject.PrintStudioPla_CustomMufflePartVolume ? new Style (false) { OpacityFactor = .25f } :

@@ -406,8 +406,8 @@ public class PrintStudioPlunger : SerializedPropertyChangedBase, IPrintStudioChe
 				MassUsage,
 				MassMaximum,
 				(massUsage, massMaximum) => massUsage > (massMaximum ?? 0f) * 0.999f
-					? EState.Invalid
-					: EState.Valid));
+					? EState.Error
+					: EState.Success));
 		MassUsageHelp = new(
 			UID(nameof(MassUsageHelp)),
 			UIAutoCompute.Get(
@@ -431,8 +431,8 @@ public class PrintStudioPlunger : SerializedPropertyChangedBase, IPrintStudioChe
 				UnitsUsage,
 				Units,
 				(unitsUsage, units) => unitsUsage > units
-					? EState.Invalid
-					: EState.Valid));
+					? EState.Error
+					: EState.Success));
 		UnitsUsageHelp = new(
 			UID(nameof(UnitsUsageHelp)),
 			UIAutoCompute.Get(

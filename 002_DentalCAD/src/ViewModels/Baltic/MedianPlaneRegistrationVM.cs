@@ -309,7 +309,7 @@ public class MedianPlaneRegistrationVM : BaseRegistrationVM
 	public override void ResetToStandardView()
 	{
 		base.ResetToStandardView();
-		PreferredView = D3DApp.EViewProjection.FRONT;
+		PreferredView = D3DApp.EViewProjection.FrontView;
 	}
 	#endregion
 }

@@ -602,12 +602,12 @@ public class TeethmasterViewModel : BaseItemViewModel<Solbenor, Teethmaster> {
       await ArticulatorExpand.SetExtraMovingObjectsAsync();
 
       if (isLowerJawAntagonist)
-        lR.CurrentToolObject = eToolObject.___None___;
+        lR.CurrentToolObject = eToolObject.NULL;
       else
         lR.CurrentToolObject = lDst;
 
       if (isUpperJawAntagonist)
-        uR.CurrentToolObject = eToolObject.___None___;
+        uR.CurrentToolObject = eToolObject.NULL;
       else
         uR.CurrentToolObject = uDst;
 

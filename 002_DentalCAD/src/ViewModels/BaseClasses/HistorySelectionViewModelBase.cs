@@ -322,7 +322,7 @@ public abstract class HistorySelectionViewModelBase : PaneViewModelBase, IReturn
 			if (storageFolderAsync != null)
 			{
 				string[] exts = GeometryManager.EnumSupportedExtensions().ToArray();
-				List<LTSFile> files = await storageFolderAsync.GetFilesAsync(FolderDepth.Self, exts);
+				List<LTSFile> files = await storageFolderAsync.GetFilesAsync(FolderDepth.Shallow, exts);
 				// Clears the note when the folder holds no supported geometry files.
 				AdditionalMessage.Set(files.Any() ? Resources.GetString("PRS_Module_PendingFilesFound") : string.Empty);
 			}

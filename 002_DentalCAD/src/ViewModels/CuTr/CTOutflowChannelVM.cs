@@ -466,11 +466,11 @@ public class CTOutflowChannelVM: FlipControlledVMBase<EditableMeshRenderer>
                 eDentalObject o = _mapping.GetValueOrDefault( _activeRenderer );
                 if( o.IsUpper() )
                 {
-                    App.Current.D3DMain.SetViewProjection( D3DApp.EViewProjection.ExactlyFromAbove );
+                    App.Current.D3DMain.SetViewProjection( D3DApp.EViewProjection.TopView );
                 }
                 if( o.IsLower() )
                 {
-                    App.Current.D3DMain.SetViewProjection( D3DApp.EViewProjection.ExactlyFromBelow );
+                    App.Current.D3DMain.SetViewProjection( D3DApp.EViewProjection.BottomView );
                 }
             }
         }

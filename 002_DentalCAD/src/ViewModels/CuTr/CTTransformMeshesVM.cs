@@ -91,7 +91,7 @@ public class CTTransformMeshesVM : MeshOrientationVMBase
 				if (HighlightPendingChanges)
 				{
 					// reset the style and restore it in one step
-					r.CurrentToolObject = eToolObject.Unknown;
+					r.CurrentToolObject = eToolObject.NULL;
 					// Clearing the tool object first makes RefreshToStyle rebuild the style rather
 					// than keep the current one.
 					await r.RefreshToStyle();

@@ -52,7 +52,7 @@ namespace Dental.CAD.ViewModels.Encode
 
             helper.InProgress.Set(true);
             helper.Message.Set(string.Empty);
-            helper.State.Set(EState.UNSPECIFIED);
+            helper.State.Set(EState.Undefined);
 
             // The reset-to-zero option only applies to the design-program export. Raw export
             // always ignores it.
@@ -62,7 +62,7 @@ namespace Dental.CAD.ViewModels.Encode
             helper.Message.Set(string.Empty);
             // The result comes from the Exported property that ExportEncode sets, not from the
             // awaited call, so the state reflects whatever that export last wrote.
-            helper.State.Set(Exported.Value ? EState.COMPLETED : EState.FAILED);
+            helper.State.Set(Exported.Value ? EState.Success : EState.Error);
 
             if (!Exported.Value)
             {
@@ -189,7 +189,7 @@ namespace Dental.CAD.ViewModels.Encode
         public override void ResetToStandardView()
         {
             base.ResetToStandardView();
-            PreferredView = EViewProjection.VIEW_FRONT;
+            PreferredView = EViewProjection.FrontView;
         }
 
         /// <inheritdoc/>

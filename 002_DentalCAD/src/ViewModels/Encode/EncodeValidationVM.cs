@@ -125,8 +125,8 @@ namespace Dental.CAD.ViewModels.Encode
             // At most one of the two flags can be true. When both jaws are present, or neither is,
             // the free view is used.
             var view = EViewProjection.Free;
-            if (_onlyUpperJaw.Value) view = EViewProjection.Top;
-            if (_onlyLowerJaw.Value) view = EViewProjection.Bottom;
+            if (_onlyUpperJaw.Value) view = EViewProjection.TopView;
+            if (_onlyLowerJaw.Value) view = EViewProjection.BottomView;
 
             PreferredView = view;
             D3DApp target = App.Current.D3DMain;
@@ -308,8 +308,8 @@ namespace Dental.CAD.ViewModels.Encode
             // This repeats the view choice made in OnShowAsync, so the camera returns to top or
             // bottom for a single jaw after each freeze.
             EViewProjection view = EViewProjection.Free;
-            if (_onlyUpperJaw.Value) view = EViewProjection.Top;
-            if (_onlyLowerJaw.Value) view = EViewProjection.Bottom;
+            if (_onlyUpperJaw.Value) view = EViewProjection.TopView;
+            if (_onlyLowerJaw.Value) view = EViewProjection.BottomView;
 
             App.Current.D3DMain.SetViewProjection(view);
 

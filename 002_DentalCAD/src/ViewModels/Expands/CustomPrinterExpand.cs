@@ -377,10 +377,10 @@ namespace Dental.CAD.ViewModels.Expands
                 {
                     var subFolder = await srcFolder.CreateFolderAsync("Platforms");
                     subFolder = await subFolder.CreateFolderAsync("Printing");
-                    await DataStorage.WriteFileAsync(subFolder, shortName + Constants.WORKTYPE_DEFINITION_EXTENSION, JsonConvert.SerializeObject(copy), UnicodeEncoding.Utf8WithNoBom);
+                    await DataStorage.WriteFileAsync(subFolder, shortName + Constants.WORKTYPE_DEFINITION_EXTENSION, JsonConvert.SerializeObject(copy), UnicodeEncoding.Utf8);
                     var version = Package.Current.Id.Version;
                     var header = new LPLHeader { DisplayName = displayName, Modes = "PRS", Major = version.Major, Minor = version.Minor, Build = version.Build, Revision = version.Revision };
-                    await DataStorage.WriteFileAsync(subFolder, shortName + Constants.WORKTYPE_DEFINITION_EXTENSION + ".version.json", JsonConvert.SerializeObject(header), UnicodeEncoding.Utf8WithNoBom);
+                    await DataStorage.WriteFileAsync(subFolder, shortName + Constants.WORKTYPE_DEFINITION_EXTENSION + ".version.json", JsonConvert.SerializeObject(header), UnicodeEncoding.Utf8);
                     await srcFolder.ZipAsync(output.Path);
                 }
                 finally

@@ -327,7 +327,7 @@ namespace Dental.CAD.ViewModels.Expands
             {
                 // The painted vertices are copied before the selection is cleared below.
                 int[]? result = target.GetSelectedVertices().ToArray();
-                await target.VertexSelectionMethod.SetAsync(D3DApp.EVertexSelectionMethod.None, default, true, true);
+                await target.VertexSelectionMethod.SetAsync(D3DApp.EVertexSelectionMethod.NoSelection, default, true, true);
                 target.StickySelection.Set(false, default, true, true);
                 target.VertexSelectionRenderer.Set(default, default, true, true);
                 target.SetSelectedVertices(default);

@@ -33,7 +33,7 @@ namespace Dental.CAD.ViewModels.LibEd
 			var types = FileFormats.GeometryManager.EnumSupportedExtensions().ToArray();
 			Matrix4x4 mU = Matrix4x4.Identity;
 			Matrix4x4 mL = Matrix4x4.Identity;
-			var files = await folder.GetFilesAsync(FolderDepth.CURRENT_ONLY, types);
+			var files = await folder.GetFilesAsync(FolderDepth.Shallow, types);
 
 			// Returns the scene transform of edo, or null if its mesh or transform can't be read,
 			// in which case no file is touched.

@@ -25,7 +25,7 @@ namespace Dental.CAD.ViewModels.LibEd
             if (path == null) return false;
 
             var types = FileFormats.GeometryManager.EnumSupportedExtensions().ToArray();
-            var files = await path.GetFilesAsync(FolderDepth.CURRENT_ONLY, types);
+            var files = await path.GetFilesAsync(FolderDepth.Shallow, types);
 
             foreach (var file in files)
             {

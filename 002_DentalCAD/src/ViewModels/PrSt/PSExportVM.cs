@@ -172,13 +172,13 @@ public class PSExportVM : ToolViewModelBase, IPSExportRoot
 
     protected override async Task InitializeAsync() {
         if(PrintStudioCore.Instance.Rectangular.Value ) {
-            PreferredView = D3DApp.EViewProjection.Top;
+            PreferredView = D3DApp.EViewProjection.TopView;
             // Zoom is scaled inversely to platform width: an 80 mm platform gives 1.0, a 160 mm
             // one gives 0.5.
             PreferredZoom = 80f / (float) PrintStudioCore.Instance.XSizeMM.Value;
         }
         else {
-            PreferredView = D3DApp.EViewProjection.Front;
+            PreferredView = D3DApp.EViewProjection.FrontView;
         }
 
         // Registered here and removed in UninitializeAsync, so mesh edits reslice only while the

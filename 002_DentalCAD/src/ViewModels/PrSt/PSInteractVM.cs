@@ -1713,7 +1713,7 @@ public partial class PSInteractVM : FlipControlledVMBase<Tuple<int, int>>, IGlob
   /// 0.999), which leaves a 0.1% tolerance per ingot. Example: m = 10, p = 1 gives a limit of
   /// 19.99, so u = 19.995 is Error and u = 19.98 is Ok.
   /// </summary>
-  private static EState PlatformUsageStateOf(float u, float m, int p) => u > m * (p + 0.999f) ? EState.Error : EState.Ok;
+  private static EState PlatformUsageStateOf(float u, float m, int p) => u > m * (p + 0.999f) ? EState.Error : EState.Success;
   /// <summary>
   /// Capacity is at least the usage, so a gauge bound to usage/capacity never goes past full.
   /// Example: u = 25, m = 10, p = 1 gives max(25, 20) = 25.
@@ -1728,7 +1728,7 @@ public partial class PSInteractVM : FlipControlledVMBase<Tuple<int, int>>, IGlob
   /// The plunger limit has the same 0.1% tolerance. Example: m = 5 gives a limit of 4.995, so usage
   /// 4.996 is an Error.
   /// </summary>
-  private static EState PlungerUsageStateOf(float u, float m) => u > m * 0.999f ? EState.Error : EState.Ok;
+  private static EState PlungerUsageStateOf(float u, float m) => u > m * 0.999f ? EState.Error : EState.Success;
   private static string PlungerUsageTextOf(float u, float m) => Resources.GetString("Message_PS_PlungerUsageText", u, m);
   private static string PlungerUsageHelpOf(float u, float m) => Resources.GetString("Message_PS_PlungerUsageHelp", u, m);
 

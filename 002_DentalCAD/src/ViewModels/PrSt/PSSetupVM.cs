@@ -156,7 +156,7 @@ namespace Dental.CAD.ViewModels.PrSt
 
                 await core.RefreshToStyleAsync(true);
 
-                var preference = core.Rectangular.Value ? D3DApp.EViewProjection.Top : D3DApp.EViewProjection.Front;
+                var preference = core.Rectangular.Value ? D3DApp.EViewProjection.TopView : D3DApp.EViewProjection.FrontView;
                 PreferredView = preference;
                 App.Current.D3DMain.SetViewProjection(preference);
                 if (core.Rectangular.Value)
@@ -192,7 +192,7 @@ namespace Dental.CAD.ViewModels.PrSt
             {
                 var geos = GeometryManager.EnumSupportedExtensions();
                 var folder = await PrintStudioStatics.GetWatchedFolderAsync();
-                var files = await folder.GetFilesAsync(FolderDepth.TopOnly, geos.ToArray());
+                var files = await folder.GetFilesAsync(FolderDepth.Shallow, geos.ToArray());
                 mustSetAtImport = false;
             }
 

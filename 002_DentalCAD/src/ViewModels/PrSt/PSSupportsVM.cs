@@ -889,7 +889,7 @@ namespace Dental.CAD.ViewModels.PrSt
             }
             else
             {
-                PreferredView = D3DApp.EViewProjection.front;
+                PreferredView = D3DApp.EViewProjection.FrontView;
             }
 
             // value subscription
