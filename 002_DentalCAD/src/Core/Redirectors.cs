@@ -60,7 +60,7 @@ namespace Dental.CAD.Core
         }
 
         /// <summary>
-        /// Only Full, Subscription and Network pass. Any other licence, such as Trial, opens
+        /// Only Valid and GracePeriod pass. Any other licence, such as Trial, opens
         /// settings at the activation page unless OperateWithoutLicense is set. Module selection is
         /// always exempt.
         /// </summary>
@@ -72,8 +72,7 @@ namespace Dental.CAD.Core
             switch (Resources.AppLicense)
             {
                 case ELicense.Valid:
-                case ELicense.Subscription:
-                case ELicense.Network:
+                case ELicense.GracePeriod:
                     return null;
             }
 

@@ -1071,41 +1071,27 @@ namespace Dental.CAD.History
 
 			switch (m)
 			{
-				case EAppMode.Present:
-				case EAppMode.Model:
-				case EAppMode.Export:
+				case EAppMode.PRS:
+				case EAppMode.T4A:
 					RegisterHistoryProvider(PrintStudioCore.Instance);
 					break;
 				case EAppMode.BDS:
-				case EAppMode.Library:
 					RegisterHistoryProvider(BalticCore.Instance);
 					break;
-				case EAppMode.Healing:
+				case EAppMode.CUT:
 					RegisterHistoryProvider(BalticCore.Instance);
 					RegisterHistoryProvider(CustomTrayCore.Instance);
 					break;
 				case EAppMode.ENC:
 					RegisterHistoryProvider(AbutmentCollection.Instance);
 					break;
-				case EAppMode.Deliver:
+				case EAppMode.SMA:
 				{
 					break;
 				}
-				case EAppMode.Sculpt:
-				{
-					break;
-				}
-				case EAppMode.Smile:
-				{
-					break;
-				}
-				case EAppMode.Box:
-				{
-					break;
-				}
-				case EAppMode.QuickModel:
-				case EAppMode.Glue:
-				case EAppMode.Temp:
+				case EAppMode.LibraryEditor:
+				case EAppMode.ToothEditor:
+				case EAppMode.SetupEditor:
 					RegisterHistoryProvider(LibraryEditorCore.Instance);
 					break;
 			}

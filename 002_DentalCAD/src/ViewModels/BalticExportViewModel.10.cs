@@ -38,7 +38,7 @@ namespace Dental.CAD.ViewModels
         targets.Add(ToBlanks);
       }
 
-      var internalPrintingModule = App.Current.ModuleConfiguration.ModuleConfigurations.FirstOrDefault(o => o.Shortcut == EAppMode.InternalPrinting.ToString());
+      var internalPrintingModule = App.Current.ModuleConfiguration.ModuleConfigurations.FirstOrDefault(o => o.Shortcut == EAppMode.PRS.ToString());
       if (internalPrintingModule != null)
       {
         targets.Add(ToInternalPrinting);

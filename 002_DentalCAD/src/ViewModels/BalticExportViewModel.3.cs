@@ -154,13 +154,12 @@ namespace Dental.CAD.ViewModels
         private static async Task<bool> CheckDemoConsistencyAsync()
         {
             switch (Resources.AppLicense) {
-                case ELicense.BalticPremanufacturedSilverLicense:
-                case ELicense.BalticPremanufacturedSilverLimitedLincense:
+                case ELicense.Demo:
                     return true;
                 default:
                     break;
             }
-            if (!BrandConfig.GetBrandConfigBooleanValue("Enable" + EAppMode.Dentition.ToString() + "DemoMode")) return true;
+            if (!BrandConfig.GetBrandConfigBooleanValue("Enable" + EAppMode.BDS.ToString() + "DemoMode")) return true;
             using (new BusyMessage.Region(Resources.GetString("Process_DemoMode_ConsistencyCheck"), false)) {
                 try {
                     bool failed = true;
@@ -470,7 +469,7 @@ namespace Dental.CAD.ViewModels
             }
         }
 
-        private Task LicenseCheckAsync() => this.ValidateObjectLicensesAsync(EAppMode.RIFBaltic);
+        private Task LicenseCheckAsync() => this.ValidateObjectLicensesAsync(EAppMode.BDS);
 
         private async Task BackupAsync(eDentalObject o, Tools.Tools.ExportContext ctx)
         {

@@ -58,7 +58,7 @@ public partial class BalticExportViewModel : ExportViewModelBase
     /// </summary>
     private static bool Implies(bool condition, bool result) => !condition | result;
 
-    private static bool HasBalticLicense(ELicense license) => license == ELicense.Baltic;
+    private static bool HasBalticLicense(ELicense license) => license == ELicense.Valid;
 
     private static string GetCostText(GetCreditsV1? credits)
     {

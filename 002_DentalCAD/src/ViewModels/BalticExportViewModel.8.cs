@@ -38,7 +38,7 @@ namespace Dental.CAD.ViewModels
 
         private async Task ExportHandlerAsync(bool launchCAM)
         {
-            if (Resources.AppLicenseProperty.Value.ActualLicense.Value == ELicense.Credit)
+            if (Resources.AppLicenseProperty.Value.ActualLicense.Value == ELicense.PayPerUse)
             {
                 if (!await UseCredits()) { return; }
             }

@@ -141,7 +141,7 @@ namespace Dental.CAD.ViewModels
                     await SetupControl.SavePresetsAsync();
                     await DataStorage.SerializeXMLData(newFolder, Resources.GetString("HistoryStepSequenceXmlFile"), XMLModuleReader.LoadFromXml<Int32>(targetMode));
                     var augmentedParams = new Dictionary<string, Object?> { { "entrancehistory", "yes" } };
-                    var parametersData = new DataStorage.PackedHistoryData<HistoryInteraction>(new(ETools.PrintStudio) { Data = AugmentOptionalParametersString(augmentedParams) }, //PS checks whether this key was passed with value "yes", otherwise step by step history won't take the last step into account
+                    var parametersData = new DataStorage.PackedHistoryData<HistoryInteraction>(new(ETools.PSSetup) { Data = AugmentOptionalParametersString(augmentedParams) }, //PS checks whether this key was passed with value "yes", otherwise step by step history won't take the last step into account
                                                 null, Tools.Tools.GetEmptyState(), StateMachine.Instance.GetEmpty(),
                                                 new() { { printStudio.ID(), printStudio.Serialize() } });
                     // This is history file index 1 and matches FileIndex=1 of the

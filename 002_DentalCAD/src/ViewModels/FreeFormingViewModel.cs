@@ -418,7 +418,7 @@ public class FreeFormingViewModel : FlipJawsVMBase
         if (!HistoryManager.Instance.IsStateLessCoreRestore)
         {
             var blanks = ConvertInputSlot(6, ETernary.Yes).Union(ConvertInputSlot(7, ETernary.Yes)).ToArray();
-            bool gna = Resources.AppModeProperty.Value == EAppMode.CAD_Gnathology;
+            bool gna = Resources.AppModeProperty.Value == EAppMode.GNA;
             if (gna)
             {
                 blanks = ConvertInputSlot(4, ETernary.Yes).Union(ConvertInputSlot(5, ETernary.Yes)).ToArray();

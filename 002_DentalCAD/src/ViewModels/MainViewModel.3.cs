@@ -179,13 +179,13 @@ namespace Dental.CAD.ViewModels
       }
 
       // Check grace period and notify using the subscription dates
-      if (Resources.AppLicense == License.ELicense.Subscription && Resources.GracePeriodRemainingDays > 0)
+      if (Resources.AppLicense == License.ELicense.GracePeriod && Resources.GracePeriodRemainingDays > 0)
       {
         // Fetch the subscription grace period from the DS to see if the configuration has changed
         await AllDataServices.Instance.RefreshDSsAsync(true, LicenseDataService.Instance);
 
         // If the grace period is still positive
-        if (Resources.AppLicense == License.ELicense.Subscription && Resources.GracePeriodRemainingDays > 0)
+        if (Resources.AppLicense == License.ELicense.GracePeriod && Resources.GracePeriodRemainingDays > 0)
         {
           // Encompass production mode uses its own wording for the same warning.
           var errorMsg = Resources.GetString(Resources.AppModeProperty.Value == EAppMode.ProductionEncompass ?

@@ -32,7 +32,7 @@ namespace Dental.CAD.ViewModels
 
 			List<MergeDesc> mds = new();
 
-			var customTray = Resources.AppModeProperty.Value == EAppMode.Manufacturing;
+			var customTray = Resources.AppModeProperty.Value == EAppMode.CUT;
 			var ctc = CustomTrayCore.Instance;
 			// A merge is built only when every slot has an entry at this index; slot 3 is
 			// length-checked but never used.

@@ -242,11 +242,11 @@ namespace Dental.CAD.ViewModels
 		/// </summary>
 		private async Task LicenseCheckAsync()
 		{
-            await App.Current.FetchLicenseOfAsync(EAppMode.UDPE_PrintStudio);
+            await App.Current.FetchLicenseOfAsync(EAppMode.PRS);
 
-            await Root.ValidateObjectLicensesAsync(EAppMode.UDPE_PrintStudio);
+            await Root.ValidateObjectLicensesAsync(EAppMode.PRS);
 
-			CanExportMesh.Set(Resources.AppModeProperty.Value != EAppMode.UDPE_TRIX4ALL && ValidateLicenseOfMode(EAppMode.UDPE_PrintStudio));
+			CanExportMesh.Set(Resources.AppModeProperty.Value != EAppMode.T4A && ValidateLicenseOfMode(EAppMode.PRS));
         }
 
         #region ExportTo

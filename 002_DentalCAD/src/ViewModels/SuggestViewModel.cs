@@ -25,7 +25,7 @@ public class SuggestViewModel : GenericToolViewModel
             var foundMatch = false;
             // An output counts as matched if any automatic match lists it and its input slots can
             // be filled only from handles with a visible renderer.
-            foreach (var m in InputSlotsManager.Instance[ETools.Automatic].Matches)
+            foreach (var m in InputSlotsManager.Instance[ETools.Suggest].Matches)
             {
                 if (!m.ParsedResults().Contains(o)) 
                     continue;

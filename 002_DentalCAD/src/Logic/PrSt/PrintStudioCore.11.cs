@@ -43,7 +43,7 @@ namespace Dental.CAD.Logic.PrSt
         /// </summary>
         public async Task<bool> CheckDemoConsistencyAsync()
         {
-            switch (Resources.AppLicense) { case ELicense.SPDemo: case ELicense.Demo: return true; default: break; }
+            switch (Resources.AppLicense) { case ELicense.Demo: return true; default: break; }
             if (!Rectangular.Value) return true;
             if (!BrandConfig.GetBrandConfigBooleanValue("Enable" + EAppMode.PRS.ToString() + "DemoMode")) return true;
             using (new BusyMessage.Region(Resources.GetString("Process_DemoMode_ConsistencyCheck")))

@@ -24,7 +24,7 @@ public static class PrintStudioStatics
 
     public static IAsyncPropertyByType<LTSFolder?> GetWatchedFolderProperty() => PrintingWTDLPL.Transform(AppModeProperty.Value) switch
     {
-        EAppMode.PR => DataStorage.RootFolder,
+        EAppMode.PRS => DataStorage.RootFolder,
         _ => DataStorage.SceneFolder,
     };
     public static IAsyncPropertyByType<LTSFolder?> GetStorageFolderProperty() => DataStorage.RootFolder;
@@ -32,7 +32,7 @@ public static class PrintStudioStatics
 
     public static AsyncEventHandler<LTSFolder?> GetWatchedFolderEventHandler() => PrintingWTDLPL.Transform(AppModeProperty.Value) switch
     {
-        EAppMode.PR => DataStorage.OnRootFolderChangedAsync,
+        EAppMode.PRS => DataStorage.OnRootFolderChangedAsync,
         _ => DataStorage.OnSceneFolderChangedAsync,
     };
 
@@ -51,9 +51,9 @@ public static class PrintStudioStatics
             var suffix = string.Empty;
             folder = await folder!.CreateFolderAsync(GetStringOrDefault("WorkingFolder", "Working Folder") + suffix, CreationCollisionOption.OpenIfExists);
             res = folder!.Path;
-            // Only the DE, NC and PR modes take over files from a working folder left inside the
+            // Only the DE, NC and PRS modes take over files from a working folder left inside the
             // project.
-            if (appMode is EAppMode.DE or EAppMode.NC or EAppMode.PR)
+            if (appMode is EAppMode.DE or EAppMode.NC or EAppMode.PRS)
             {
                 var src = DataStorage.ProjectFolder?.ReadonlyValue;
                 if (src is not null) src = await src!.TryGetFolderAsync(GetStringOrDefault("WorkingFolder", "Working Folder") + suffix);
@@ -82,7 +82,7 @@ public static class PrintStudioStatics
         {
             // In PR mode the watched folder sits under RootFolder as the working folder name plus
             // ".CAM"; otherwise it matches the working folder under SceneFolder.
-            var suffix = PrintingWTDLPL.Transform(AppModeProperty.Value) == EAppMode.PR ? ".CAM" : string.Empty;
+            var suffix = PrintingWTDLPL.Transform(AppModeProperty.Value) == EAppMode.PRS ? ".CAM" : string.Empty;
             folder = await folder!.CreateFolderAsync(GetStringOrDefault("WorkingFolder", "Working Folder") + suffix, CreationCollisionOption.OpenIfExists);
             res = folder!.Path;
         }
@@ -97,7 +97,7 @@ public static class PrintStudioStatics
         {
             // The storage folder always gets a suffix, ".CAM" in PR mode and ".CAD" otherwise, so
             // it never shares a name with the working folder.
-            var suffix = PrintingWTDLPL.Transform(AppModeProperty.Value) == EAppMode.PR ? ".CAM" : ".CAD";
+            var suffix = PrintingWTDLPL.Transform(AppModeProperty.Value) == EAppMode.PRS ? ".CAM" : ".CAD";
             folder = await folder!.CreateFolderAsync(GetStringOrDefault("WorkingFolder", "Working Folder") + suffix, CreationCollisionOption.OpenIfExists);
         }
 

@@ -43,7 +43,7 @@ namespace Dental.CAD.Logic.PrSt
         protected override string GetPackageName() => "RALTAREN.Libraries.Platforms";
         protected override string GetLibraryName() => "Platforms";
         protected override string GetSubTypeName() => "Printing";
-        protected override EAppMode? GetMode() => EAppMode.DIGITAL_DENTURE;
+        protected override EAppMode? GetMode() => EAppMode.BDS;
 
         public PrintingWTDLPL()
         {
@@ -121,13 +121,13 @@ namespace Dental.CAD.Logic.PrSt
 
         /// <summary>
         /// Transforms appMode into a mode suitable for Printer identification/WTD comparison
-        /// DESIGN mode goes to DIGITAL_DENTURE mode
+        /// DESIGN mode goes to BDS mode
         /// </summary>
         /// <param name="m"></param>
         public static EAppMode Transform(EAppMode m) => m == EAppMode.DESIGN
                                                         || m == EAppMode.DESIGN_URM ||
                                                         m == EAppMode.NULL
-                                                            ? EAppMode.DIGITAL_DENTURE
+                                                            ? EAppMode.BDS
                                                             : m;
 
         public IReadOnlyList<WorkType> EnumeratePrinters(bool includeHidden = true)
@@ -185,7 +185,7 @@ namespace Dental.CAD.Logic.PrSt
             if (heap != null)
                 return heap;
 
-            // Uses the raw app mode without Transform, so DESIGN does not map to DIGITAL_DENTURE
+            // Uses the raw app mode without Transform, so DESIGN does not map to BDS
             // here, unlike in EnumeratePrinters.
             string appMode = Dental.Utils.Resources.AppModeProperty.Value.ToString();
             return Item?.GetWorkTypes().FirstOrDefault(f => f.GetTextFieldsAssociated(EOverrideFilter.ConsiderOverrides).Any(p =>
@@ -304,7 +304,7 @@ namespace Dental.CAD.Logic.PrSt
             // Everything below runs only in digital denture mode after Transform, which also
             // covers DESIGN, DESIGN_URM and UNKNOWN. In other modes GroupsToCopy keeps its
             // previous value, or null if it was never set.
-            if (currentAppMode != EAppMode.DIGITAL_DENTURE)
+            if (currentAppMode != EAppMode.BDS)
                 return;     // the disposable printer/material should be available only in digital denture mode
 
             var cfg = Item;

@@ -93,7 +93,7 @@ public class PSExportVM : ToolViewModelBase, IPSExportRoot
         // each change it is removed first, so it is never listed twice.
         new ChangeResponse<bool>(p => { VisibleExpands.RemoveAll((vm, _, _) => vm is CompensationExpand); if (p.ReadonlyValue) VisibleExpands.Add(CompensationExpand); }).Switch(new Property<bool>(AutoCompute.Get(SettingsStoreCAD.ExpertModeProperty, core.PreselectedEntities, (expert, pre) => expert && !pre)));
 
-        NoFinalStep = new(UID(), Manager.StepSequence.Instance.ModuleStepsVersion.Get(_ => Manager.StepSequence.Instance.ModuleSteps.All(s => -1 == s.Tools.IndexOf(t => t.Id.AsEnum<ETools>() == ETools.ExportTool))));
+        NoFinalStep = new(UID(), Manager.StepSequence.Instance.ModuleStepsVersion.Get(_ => Manager.StepSequence.Instance.ModuleSteps.All(s => -1 == s.Tools.IndexOf(t => t.Id.AsEnum<ETools>() == ETools.PSFinal))));
         IsSlicingExternal = new(UID(), AutoCompute.Get(()=> core.GetExportFormat().SlicingOption == ESlicingOption.External ));
         ShowPrintSettings = new(UID(), false);
 
@@ -468,7 +468,7 @@ public class PSExportVM : ToolViewModelBase, IPSExportRoot
 
     public Task GenerateHistoryAsync() => HistoryManager.AddHistoryItemAsync(this, "HistoryItem_"  + GetVMPrefix()  + "_Finish", CollectParameters(), notification: true);
 
-    public Property<bool> IsTrix4All { get; } = new(AutoCompute.Get(Resources.AppModeProperty, m => m == EAppMode.AppPrintStudioNet));
+    public Property<bool> IsTrix4All { get; } = new(AutoCompute.Get(Resources.AppModeProperty, m => m == EAppMode.T4A));
 
     /// <summary>
     /// This is here to queue a consistency check when entering the module; if there is a modal open that locks the module, the dialog would stack above tho modal.

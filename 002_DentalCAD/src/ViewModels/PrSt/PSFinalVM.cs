@@ -66,12 +66,12 @@ namespace Dental.CAD.ViewModels.PrSt
 			Platforms = PrintStudioCore.Instance.Platforms.Source;
 
 			ConsistencyCheck = new();
-			IsTrix4All = new(AutoCompute.Get<bool, EAppMode>(Resources.AppModeProperty, a => a == EAppMode.PressExport));
+			IsTrix4All = new(AutoCompute.Get<bool, EAppMode>(Resources.AppModeProperty, a => a == EAppMode.T4A));
 
 			var core = PrintStudioCore.Instance;
 			var appMode = Resources.AppModeProperty;
 
-			ShowPlatformSettings = new(UID(nameof(ShowPlatformSettings)), UIAutoCompute.Get<bool, EAppMode>(appMode, a => a == EAppMode.PressExport || a == EAppMode.Dentalmodell));
+			ShowPlatformSettings = new(UID(nameof(ShowPlatformSettings)), UIAutoCompute.Get<bool, EAppMode>(appMode, a => a == EAppMode.T4A || a == EAppMode.Dentalmodell));
 
 			var areItemsReady = new Property<bool>();
 			_ = new CollectionPropertyWatcher<PrintStudioPlatform>(
@@ -79,7 +79,7 @@ namespace Dental.CAD.ViewModels.PrSt
 				new CollectionPropertyWatcherBase<PrintStudioPlatform>.Binder<PrintStudioPlatform.ESetup>(pla => pla.ActualSetup, list => areItemsReady.Set(list.All(l => l is not PrintStudioPlatform.ESetup.Default and not PrintStudioPlatform.ESetup.Undefined)))
 			);
 
-			ShowPressSettings = new(UID(nameof(ShowPressSettings)), UIAutoCompute.Get<bool, EAppMode, bool>(appMode, areItemsReady, (a, b) => b && (a == EAppMode.PressExport || a == EAppMode.Dentalmodell)));
+			ShowPressSettings = new(UID(nameof(ShowPressSettings)), UIAutoCompute.Get<bool, EAppMode, bool>(appMode, areItemsReady, (a, b) => b && (a == EAppMode.T4A || a == EAppMode.Dentalmodell)));
 			// Selecting a program pushes the conservative flag to every platform; any program
 			// other than Conservative sets it to false.
 			SelectedPressProgram = new(UID(nameof(SelectedPressProgram)), new(new UIPropertyBase<EPressProgram>.OnChangedEx((enforce, code, self) =>
@@ -142,7 +142,7 @@ namespace Dental.CAD.ViewModels.PrSt
 
 			ShowCircleSettings = new(UID(nameof(ShowCircleSettings)), UIAutoCompute.Get<bool, EAppMode>(appMode, static a => a switch
 			{
-				EAppMode.PressExport or EAppMode.Dentalmodell or EAppMode.PRS => BrandConfig.GetBrandConfigBooleanValue("PrintCloudService"),
+				EAppMode.T4A or EAppMode.Dentalmodell or EAppMode.PRS => BrandConfig.GetBrandConfigBooleanValue("PrintCloudService"),
 				_ => false
 			}));
 			ShowAdditionalImage = new(UID(nameof(ShowAdditionalImage)), UIAutoCompute.Get<bool, EAppMode>(appMode, a => a == EAppMode.PRS));
