@@ -1,6 +1,5 @@
 using System.Dynamic;
 using System.Runtime.CompilerServices;
-using CommunityToolkit.WinUI.UI.Controls.Primitives;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Data;
