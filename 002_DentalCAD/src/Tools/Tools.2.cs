@@ -312,7 +312,7 @@ namespace Dental.CAD.Tools
         {
             // With the implant license the jaw comes from the marker's own object flags; otherwise
             // it is derived from the tooth ID.
-            eDentalObject jaw = Resources.AppLicense == ELicense.Implantologie ? (marker.DentalObject & eDentalObject.JAW_ANY) : marker.ID.GetJawTypeFromTooth();
+            eDentalObject jaw = Resources.AppLicense == ELicense.Implantologie ? (marker.DentalObject & (eDentalObject.Upper | eDentalObject.Lower)) : marker.ID.GetJawTypeFromTooth();
 
             eDentalObject? newMarkerHandle = await Dental.VisLib.Core.Tools.SetMeshEx(file, App.Current.D3DMain.GeometryManager, eDentalObject.MESH_ORIGINAL | jaw, false, true, false).WaitUntilFinishedAndGetResult();
 
@@ -329,7 +329,7 @@ namespace Dental.CAD.Tools
                 // non-null check matters below, and the lower jaw maps to the lower transform with
                 // everything else mapped to the upper one.
                 if (!jaw.IsNull())
-                    jaw = jaw == eDentalObject.Lower ? eDentalObject.TRANSFORM_LOWERJAW_ORIGIN2MARKER : eDentalObject.TRANSFORM_UPPERJAW_ORIGIN2MARKER;
+                    jaw = jaw.IsLower() ? eDentalObject.TRANSFORM_LOWERJAW_ORIGIN2MARKER : eDentalObject.TRANSFORM_UPPERJAW_ORIGIN2MARKER;
 
                 if (!jaw.IsNull())
                 {

@@ -141,8 +141,8 @@ public static partial class Tools
 
         // The lower jaw is only checked if no upper file was found; antagonist jaws are never
         // checked.
-        var exists = ctx.U.IsNotAntagonist && await CheckIfFilesExistAsync(localSrcs, eDentalObject.HandleFlagIndexUpper, ctx, ctx.U, path)
-                     || ctx.L.IsNotAntagonist && await CheckIfFilesExistAsync(localSrcs, eDentalObject.HandleFlagIndexLower, ctx, ctx.L, path);
+        var exists = ctx.U.IsNotAntagonist && await CheckIfFilesExistAsync(localSrcs, eDentalObject.Upper, ctx, ctx.U, path)
+                     || ctx.L.IsNotAntagonist && await CheckIfFilesExistAsync(localSrcs, eDentalObject.Lower, ctx, ctx.L, path);
 
         return exists;
     }

@@ -58,4 +58,30 @@ public class PrintFileTests
         Assert.Equal(5u, new PhotonSFile.LayerDefinitionSection { DataSize = 5 }.DataSize);
         Assert.Throws<InvalidOperationException>(() => PhotonSFileHelper.EncodeLayer(Array.Empty<byte>()));
     }
+
+    /// <summary>A CTB/CBDDLP file lays its sections back to back: 112-byte header, print and machine settings, machine name, previews, layer table, layer data.</summary>
+    [Fact]
+    public void ChituboxFileLaysSectionsBackToBack()
+    {
+        var ctb = new ChituboxFile
+        {
+            MachineConfig = { MachineTypeString = "AB" },
+            SmallPreview = { Data = new byte[3] },
+            LargePreview = { Data = new byte[5] },
+        };
+        ctb.LayerTable.Add(new ChituboxFile.LayerHeaderSection { Data = new byte[2] });
+        ctb.LayerTable.Add(new ChituboxFile.LayerHeaderSection { Data = new byte[4] });
+
+        ctb.ComputeParameters();
+
+        Assert.Equal((112u, 60u), (ctb.Header.PrintingConfigOffset, ctb.Header.PrintingConfigLength));
+        Assert.Equal((172u, 76u), (ctb.Header.MachineConfigOffset, ctb.Header.MachineConfigLength));
+        Assert.Equal((248u, 2u), (ctb.MachineConfig.MachineTypeOffset, ctb.MachineConfig.MachineTypeLength));
+        Assert.Equal((250u, 282u, 3u), (ctb.Header.SmallPreviewOffset, ctb.SmallPreview.DataOffset, ctb.SmallPreview.DataLength));
+        Assert.Equal((285u, 317u, 5u), (ctb.Header.LargePreviewOffset, ctb.LargePreview.DataOffset, ctb.LargePreview.DataLength));
+        Assert.Equal(322u, ctb.Header.LayerTableOffset);
+        // Two 36-byte layer entries, then the layer data in table order.
+        Assert.Equal((394u, 2u), (ctb.LayerTable[0].DataOffset, ctb.LayerTable[0].DataLength));
+        Assert.Equal((396u, 4u), (ctb.LayerTable[1].DataOffset, ctb.LayerTable[1].DataLength));
+    }
 }
