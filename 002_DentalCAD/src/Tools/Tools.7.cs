@@ -328,7 +328,7 @@ namespace Dental.CAD.Tools {
 
           result = tfr.info;
           score = tfr.score;
-          // Colliders are returned only on SUCCESS; any other info still reports its score with an
+          // Colliders are returned only when Suitable; any other info still reports its score with an
           // empty collider set.
           if (tfr.info == eTeethmasterFitInfo.Suitable) {
             t.SetTaskResult([.. tfr.colliders.Select(v => (eDentalObject)v)]);
@@ -338,7 +338,7 @@ namespace Dental.CAD.Tools {
       eDentalObject[] colliders = await task.WaitUntilFinishedAndGetResult();
       HashSet<eDentalObject> colliderObjects = [];
 
-      // A failed or cancelled task overrides whatever the core reported with FAILED_TO_PREPARE and
+      // A failed or cancelled task overrides whatever the core reported with NotSuitable and
       // the maximum score.
       if (!task.Succeeded) {
         score = float.MaxValue;

@@ -139,7 +139,7 @@ namespace Dental.CAD.ViewModels
                         if (cam.HasTemplate)
                         {
                             // The template is prepared only for CAMs that declare one. On failure
-                            // the state is set to Failed but flow continues, and the launch below
+                            // the state is set to Error but flow continues, and the launch below
                             // is then skipped.
                             preparedFile = await PrepareFileForCAMAsync(context);
                             if (!preparedFile.Success)
@@ -154,7 +154,7 @@ namespace Dental.CAD.ViewModels
                         }
 
                         // In-house mode copies the project to the CAM's folder. A successful copy
-                        // overwrites a Failed state set above with Succeeded.
+                        // overwrites an Error state set above with Success.
                         if (BrandConfig.GetBrandConfigBooleanValue("InHouseManufacturingSettings"))
                         {
                             LTSFolder destination = await CAMUtils.CopyDataForInhouseCAM(cam, DataStorage.ProjectFolder.Value?.DisplayName,

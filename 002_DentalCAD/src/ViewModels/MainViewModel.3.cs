@@ -301,7 +301,7 @@ namespace Dental.CAD.ViewModels
     {
       EDialogResult dlgResult = await MessageBox.ShowYesNoAsync(title, message,
         ContentDialogButton.Primary /* Just like IDYES is the default button of MessageBox on Windows */, dialogID);
-      return dlgResult == EDialogResult.Ok;
+      return dlgResult == EDialogResult.Yes;
     }
 
     public static Task InformationDialog(string title, string message, DialogID dialogID) =>
@@ -354,7 +354,7 @@ namespace Dental.CAD.ViewModels
             Resources.GetString("Message_ResellerHelpSetup_Message", helpID),
             ContentDialogButton.Primary,
             new DialogID(0)
-        ) == EDialogResult.Ok;
+        ) == EDialogResult.Yes;
       }
 
       if (shouldOpenHelp) await Help.OpenHelpAsync(helpID);

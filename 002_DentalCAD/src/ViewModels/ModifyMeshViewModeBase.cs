@@ -247,7 +247,7 @@ namespace Dental.CAD.ViewModels
         public override Style GetStyle(eDentalObject o)
         {
             var value = MeshComparison.Value;
-            // In Difference mode both meshes are drawn at half opacity so they can be seen
+            // In Distance mode both meshes are drawn at half opacity so they can be seen
             // overlapping.
             float opacityOthers = (MeshComparison.Value == EMeshComparison.Distance) ? 0.50f : 1.0f;
             if (o == _newHandle)
