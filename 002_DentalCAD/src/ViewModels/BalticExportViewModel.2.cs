@@ -80,8 +80,8 @@ public partial class BalticExportViewModel : ExportViewModelBase
 		EnabledL1 = new(UID(nameof(EnabledL1)), UIAutoCompute.Get(propAntagonistLowerJaw, enable => enable));
 		// The second slot needs a teeth configuration other than None as well as the first slot's
 		// antagonist.
-		EnabledU2 = new(UID(nameof(EnabledU2)), UIAutoCompute.Get(balticCore.UpperTeethConfiguration, EnabledU1, (upper, enabled) => upper != ETeethConfiguration.None && enabled));
-		EnabledL2 = new(UID(nameof(EnabledL2)), UIAutoCompute.Get(balticCore.LowerTeethConfiguration, EnabledL1, (lower, enabled) => lower != ETeethConfiguration.None && enabled));
+		EnabledU2 = new(UID(nameof(EnabledU2)), UIAutoCompute.Get(balticCore.UpperTeethConfiguration, EnabledU1, (upper, enabled) => upper != ETeethConfiguration.NoSelection && enabled));
+		EnabledL2 = new(UID(nameof(EnabledL2)), UIAutoCompute.Get(balticCore.LowerTeethConfiguration, EnabledL1, (lower, enabled) => lower != ETeethConfiguration.NoSelection && enabled));
 
 		CanSetupPrinting = new(UID(nameof(CanSetupPrinting)));
 		CouldSetupPrinting = new(UID(nameof(CouldSetupPrinting)));
@@ -98,7 +98,7 @@ public partial class BalticExportViewModel : ExportViewModelBase
 			// printing could be set up, either jaw has a teeth configuration, and either jaw uses
 			// the standard base. Otherwise they are shown.
 			ShowPrintButtons = new(UID(nameof(ShowPrintButtons)), UIAutoCompute.Get(balticCore.UpperBaseConfiguration, balticCore.UpperTeethConfiguration, balticCore.LowerBaseConfiguration, balticCore.LowerTeethConfiguration, _monoblock.Export, CouldSetupPrinting, (ul, u6, ll, l6, monoExp, cSP) =>
-				!(monoExp && cSP && (u6 != ETeethConfiguration.None || l6 != ETeethConfiguration.None) && (ul == EBaseConfiguration.StandardBase || ll == EBaseConfiguration.StandardBase))));
+				!(monoExp && cSP && (u6 != ETeethConfiguration.NoSelection || l6 != ETeethConfiguration.NoSelection) && (ul == EBaseConfiguration.StandardBase || ll == EBaseConfiguration.StandardBase))));
 			// The third layer of a jaw needs both monoblock export and the antagonist of that jaw.
 			// In other modes the EnabledU3 and EnabledL3 properties are left unbound.
 			EnabledU3 = new(UID(nameof(EnabledU3)), UIAutoCompute.Get(_monoblock.Export, EnabledU1, (export, enabled) => export && enabled));
@@ -108,7 +108,7 @@ public partial class BalticExportViewModel : ExportViewModelBase
 		{
 			// Outside Regular mode there is no monoblock, so only the base and teeth terms decide.
 			// Either jaw on a standard base plus any teeth configuration hides the buttons.
-			ShowPrintButtons = new(UID(nameof(ShowPrintButtons)), UIAutoCompute.Get(balticCore.UpperBaseConfiguration, balticCore.UpperTeethConfiguration, balticCore.LowerBaseConfiguration, balticCore.LowerTeethConfiguration, (upper, l6, lower, l7) => !((upper == EBaseConfiguration.StandardBase || lower == EBaseConfiguration.StandardBase) && (l6 != ETeethConfiguration.None || l7 != ETeethConfiguration.None))));
+			ShowPrintButtons = new(UID(nameof(ShowPrintButtons)), UIAutoCompute.Get(balticCore.UpperBaseConfiguration, balticCore.UpperTeethConfiguration, balticCore.LowerBaseConfiguration, balticCore.LowerTeethConfiguration, (upper, l6, lower, l7) => !((upper == EBaseConfiguration.StandardBase || lower == EBaseConfiguration.StandardBase) && (l6 != ETeethConfiguration.NoSelection || l7 != ETeethConfiguration.NoSelection))));
 			EnabledU3 = new(UID(nameof(EnabledU3)));
 			EnabledL3 = new(UID(nameof(EnabledL3)));
 		}

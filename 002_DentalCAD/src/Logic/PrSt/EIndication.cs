@@ -22,6 +22,10 @@ namespace Dental.CAD.Logic.PrSt
         Gingiva,
         Splint,
         SurgicalGuide,
-        Bar
+        Bar,
+        // Item sizes that PrintStudioItem.Units counts in
+        Small,
+        Regular,
+        Large
     }
 }
