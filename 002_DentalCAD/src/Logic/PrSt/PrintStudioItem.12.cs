@@ -1,4 +1,3 @@
-using DuetHttpClient.Models.SubTypes;
 using FenneMex;
 using Dental.CAD;
 using Dental.Utils;

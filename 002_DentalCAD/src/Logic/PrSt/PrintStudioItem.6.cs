@@ -18,8 +18,6 @@ using Dental.VisLibPP.FileFormats;
 using Dental.VisLibPP.Renderers;
 using Dental.VisLibPP.Renderers.Primitive;
 using DuetHttpClient;
-using DuetHttpClient.Types;
-using DuetHttpClient.Types.Extern;
 using Microsoft.UI.Xaml;
 using Microsoft.Windows.AppNotifications.Builder;
 using Newtonsoft.Json;
