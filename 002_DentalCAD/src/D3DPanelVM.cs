@@ -111,14 +111,14 @@ namespace Dental.CAD
 			// The see-through state picks the variant: see-through gives StraightThroughBrush,
 			// otherwise NormalBrush. The lasso commands below map it to Inclusive versus Exclusive
 			// the same way. D3DApp must be set before these run.
-			SetBrushCmd = new AsyncRelayCommand(c: new RCCA(null, nameof(SetBrushCmd), false, false, false, false), ca: null, ExecuteCallback: () => D3DApp.Value!.RegionVerticesSelection.SetAsync(IsStraightThrough.Value ? EVerticesSelection.StraightThroughBrush : EVerticesSelection.NormalBrush, ProcessDependentValue: true));
-			IsBrush = new(UID(nameof(IsBrush)), UITypeSafeChain.Get(c => D3DApp.ChainValue(c)?.RegionVerticesSelection.ChainValue(c) is EVerticesSelection.NormalBrush or EVerticesSelection.StraightThroughBrush));
-			SetLassoSLCmd = new AsyncRelayCommand(c: new RCCA(null, nameof(SetLassoSLCmd), false, false, false, false), ca: null, ExecuteCallback: () => D3DApp.Value!.RegionVerticesSelection.SetAsync(IsStraightThrough.Value ? EVerticesSelection.LassoSLInclusive : EVerticesSelection.LassoSLExclusive, ProcessDependentValue: true));
-			IsLassoSL = new(UID(nameof(IsLassoSL)), UITypeSafeChain.Get(c => D3DApp.ChainValue(c)?.RegionVerticesSelection.ChainValue(c) is EVerticesSelection.LassoSLExclusive or EVerticesSelection.LassoSLInclusive));
-			SetLassoNZCmd = new AsyncRelayCommand(c: new RCCA(null, nameof(SetLassoNZCmd), false, false, false, false), ca: null, ExecuteCallback: () => D3DApp.Value!.RegionVerticesSelection.SetAsync(IsStraightThrough.Value ? EVerticesSelection.LassoNZInclusive : EVerticesSelection.LassoNZExclusive, ProcessDependentValue: true));
-			IsLassoNZ = new(UID(nameof(IsLassoNZ)), UITypeSafeChain.Get(c => D3DApp.ChainValue(c)?.RegionVerticesSelection.ChainValue(c) is EVerticesSelection.LassoNZExclusive or EVerticesSelection.LassoNZInclusive));
-			SetLassoEOCmd = new AsyncRelayCommand(c: new RCCA(null, nameof(SetLassoEOCmd), false, false, false, false), ca: null, ExecuteCallback: () => D3DApp.Value!.RegionVerticesSelection.SetAsync(IsStraightThrough.Value ? EVerticesSelection.LassoEOInclusive : EVerticesSelection.LassoEOExclusive, ProcessDependentValue: true));
-			IsLassoEO = new(UID(nameof(IsLassoEO)), UITypeSafeChain.Get(c => D3DApp.ChainValue(c)?.RegionVerticesSelection.ChainValue(c) is EVerticesSelection.LassoEOExclusive or EVerticesSelection.LassoEOInclusive));
+			SetBrushCmd = new AsyncRelayCommand(c: new RCCA(null, nameof(SetBrushCmd), false, false, false, false), ca: null, ExecuteCallback: () => D3DApp.Value!.RegionVerticesSelection.SetAsync(IsStraightThrough.Value ? EVerticesSelection.BrushStraightThrough : EVerticesSelection.BrushVisible, ProcessDependentValue: true));
+			IsBrush = new(UID(nameof(IsBrush)), UITypeSafeChain.Get(c => D3DApp.ChainValue(c)?.RegionVerticesSelection.ChainValue(c) is EVerticesSelection.BrushVisible or EVerticesSelection.BrushStraightThrough));
+			SetLassoSLCmd = new AsyncRelayCommand(c: new RCCA(null, nameof(SetLassoSLCmd), false, false, false, false), ca: null, ExecuteCallback: () => D3DApp.Value!.RegionVerticesSelection.SetAsync(IsStraightThrough.Value ? EVerticesSelection.LassoStraightThroughScanLine : EVerticesSelection.LassoVisibleScanLine, ProcessDependentValue: true));
+			IsLassoSL = new(UID(nameof(IsLassoSL)), UITypeSafeChain.Get(c => D3DApp.ChainValue(c)?.RegionVerticesSelection.ChainValue(c) is EVerticesSelection.LassoVisibleScanLine or EVerticesSelection.LassoStraightThroughScanLine));
+			SetLassoNZCmd = new AsyncRelayCommand(c: new RCCA(null, nameof(SetLassoNZCmd), false, false, false, false), ca: null, ExecuteCallback: () => D3DApp.Value!.RegionVerticesSelection.SetAsync(IsStraightThrough.Value ? EVerticesSelection.LassoStraightThroughNonZero : EVerticesSelection.LassoVisibleNonZero, ProcessDependentValue: true));
+			IsLassoNZ = new(UID(nameof(IsLassoNZ)), UITypeSafeChain.Get(c => D3DApp.ChainValue(c)?.RegionVerticesSelection.ChainValue(c) is EVerticesSelection.LassoVisibleNonZero or EVerticesSelection.LassoStraightThroughNonZero));
+			SetLassoEOCmd = new AsyncRelayCommand(c: new RCCA(null, nameof(SetLassoEOCmd), false, false, false, false), ca: null, ExecuteCallback: () => D3DApp.Value!.RegionVerticesSelection.SetAsync(IsStraightThrough.Value ? EVerticesSelection.LassoStraightThroughEvenOdd : EVerticesSelection.LassoVisibleEvenOdd, ProcessDependentValue: true));
+			IsLassoEO = new(UID(nameof(IsLassoEO)), UITypeSafeChain.Get(c => D3DApp.ChainValue(c)?.RegionVerticesSelection.ChainValue(c) is EVerticesSelection.LassoVisibleEvenOdd or EVerticesSelection.LassoStraightThroughEvenOdd));
 			SwitchStraightThroughCmd = new AsyncRelayCommand(c: new RCCA(null, nameof(SwitchStraightThroughCmd), false, false, false, false), ca: null, ExecuteCallback: () =>
 			{
 				// The mode is flipped against the current state: if see-through is on, the same
@@ -126,17 +126,17 @@ namespace Dental.CAD
 				// When neither brush nor SL nor NZ is active, the EO lasso is the fallback, so a
 				// switch with no known tool still lands on a lasso.
 				var value = IsStraightThrough.Value ?
-				(IsBrush.Value ? EVerticesSelection.NormalBrush : IsLassoSL.Value ? EVerticesSelection.LassoSLExclusive : IsLassoNZ.Value ? EVerticesSelection.LassoNZExclusive : EVerticesSelection.LassoEOExclusive) :
-				(IsBrush.Value ? EVerticesSelection.StraightThroughBrush : IsLassoSL.Value ? EVerticesSelection.LassoSLInclusive : IsLassoNZ.Value ? EVerticesSelection.LassoNZInclusive : EVerticesSelection.LassoEOInclusive);
+				(IsBrush.Value ? EVerticesSelection.BrushVisible : IsLassoSL.Value ? EVerticesSelection.LassoVisibleScanLine : IsLassoNZ.Value ? EVerticesSelection.LassoVisibleNonZero : EVerticesSelection.LassoVisibleEvenOdd) :
+				(IsBrush.Value ? EVerticesSelection.BrushStraightThrough : IsLassoSL.Value ? EVerticesSelection.LassoStraightThroughScanLine : IsLassoNZ.Value ? EVerticesSelection.LassoStraightThroughNonZero : EVerticesSelection.LassoStraightThroughEvenOdd);
 				// The call passes !true (false) to the second parameter, where the Set*Cmd calls
 				// pass ProcessDependentValue: true; the third argument is true here only. The
 				// current value already holds the mode, so only the see-through half is flipped.
 				return D3DApp.Value!.RegionVerticesSelection.SetAsync(value, !true, true);
 			});
 			// See-through is derived from the selection mode: true for the brush and lasso
-			// variants marked StraightThroughBrush or Inclusive, so it has no state of its own and
+			// variants marked StraightThrough, so it has no state of its own and
 			// stays in step with the chosen tool.
-			IsStraightThrough = new(UID(nameof(IsStraightThrough)), UITypeSafeChain.Get(c => D3DApp.ChainValue(c)?.RegionVerticesSelection.ChainValue(c) is EVerticesSelection.LassoSLInclusive or EVerticesSelection.StraightThroughBrush or EVerticesSelection.LassoNZInclusive or EVerticesSelection.LassoEOInclusive));
+			IsStraightThrough = new(UID(nameof(IsStraightThrough)), UITypeSafeChain.Get(c => D3DApp.ChainValue(c)?.RegionVerticesSelection.ChainValue(c) is EVerticesSelection.LassoStraightThroughScanLine or EVerticesSelection.BrushStraightThrough or EVerticesSelection.LassoStraightThroughNonZero or EVerticesSelection.LassoStraightThroughEvenOdd));
 			// The brush size control shows only when the brush is active and the region menu is
 			// open.
 			IsBrushSizeVisible = new(UID(nameof(IsBrushSizeVisible)), UIAutoCompute.Get(IsBrush, RegionMenu, (a, b) => a & b));

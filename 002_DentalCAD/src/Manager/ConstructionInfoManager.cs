@@ -1287,7 +1287,7 @@ namespace Dental.CAD.Manager
 
             // The numeric fields of the jaw's material supply min/max/step for any parameter that
             // lacks them. If the material is not found, cfgs is null and no values are filled in.
-            var cfgs = mat?.WorkType.GetNumericFieldsAssociated(EOverrideFilter.WorkType, mat)?.Select(x => new DentalNumericField(x))?.ToList();
+            var cfgs = mat?.WorkType.GetNumericFieldsAssociated(EOverrideFilter.All, mat)?.Select(x => new DentalNumericField(x))?.ToList();
 
             List<Utils.Core.Parameter> ps = new List<Utils.Core.Parameter>();
 

@@ -297,7 +297,7 @@ public class MeshEditorEditViewModel : SelectMeshViewModelBase
                 await r.Unused.SetAsync(true);
                 await r.ActiveSelection.SetAsync(false);
             }
-            r.Position = ERendererPosition.Default;
+            r.Position = ERendererPosition.Global;
             await r.RefreshToStyle();
         }
         else

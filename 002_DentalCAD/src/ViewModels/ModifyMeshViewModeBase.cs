@@ -217,7 +217,7 @@ namespace Dental.CAD.ViewModels
                 // In side-by-side mode the preview moves to the right, with a small depth bias,
                 // and the source moves to the left.
                 r.LocalZBias = comparison == EMeshComparison.SideBySide ? -0.05f : 0;
-                r.Position = comparison == EMeshComparison.SideBySide ? ERendererPosition.RightHalf : ERendererPosition.Center;
+                r.Position = comparison == EMeshComparison.SideBySide ? ERendererPosition.RightHalf : ERendererPosition.Global;
                 r.GrayscaleOnTexture = true;
                 var target = App.Current.D3DMain;
                 // The colour map texture is bound only in Shaded mode. An id of 0 turns both the
@@ -237,7 +237,7 @@ namespace Dental.CAD.ViewModels
             }
             else if (o == selection)
             {
-                r.Position = comparison == EMeshComparison.SideBySide ? ERendererPosition.LeftHalf : ERendererPosition.Center;
+                r.Position = comparison == EMeshComparison.SideBySide ? ERendererPosition.LeftHalf : ERendererPosition.Global;
                 await r.Registration2.SetAsync(comparison != EMeshComparison.Shaded);
                 await r.ActiveSelection.SetAsync(comparison == EMeshComparison.Shaded);
             }

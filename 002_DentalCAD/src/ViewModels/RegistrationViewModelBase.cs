@@ -294,15 +294,15 @@ namespace Dental.CAD.ViewModels
             {
                 if (ShowAlignedPair.Value)
                 {
-                    await SetupViewAsync(ERendererPosition.Default, main, GetUpperViewObject());
-                    await SetupViewAsync(ERendererPosition.Default, main, GetLowerViewObject());
+                    await SetupViewAsync(ERendererPosition.Global, main, GetUpperViewObject());
+                    await SetupViewAsync(ERendererPosition.Global, main, GetLowerViewObject());
                     await ColorAsync();
                 }
                 else
                 {
                     foreach (var o in GetObjects())
                     {
-                        await SetupViewAsync(ERendererPosition.Default, main, o);
+                        await SetupViewAsync(ERendererPosition.Global, main, o);
                     }
                     await UncolorAsync();
                 }
@@ -311,8 +311,8 @@ namespace Dental.CAD.ViewModels
             {
                 if (ShowAlignedPair.Value)
                 {
-                    await SetupViewAsync(ERendererPosition.Top, main, GetUpperViewObject());
-                    await SetupViewAsync(ERendererPosition.Bottom, main, GetLowerViewObject());
+                    await SetupViewAsync(ERendererPosition.UpperHalf, main, GetUpperViewObject());
+                    await SetupViewAsync(ERendererPosition.LowerHalf, main, GetLowerViewObject());
                     await ColorAsync();
                 }
                 else
@@ -324,15 +324,15 @@ namespace Dental.CAD.ViewModels
                         !GetLowerViewObject().IsNull() &&
                         GetUpperViewObject() != GetLowerViewObject())
                     {
-                        await SetupViewAsync(ERendererPosition.Default, main, GetUpperViewObject());
-                        await SetupViewAsync(ERendererPosition.Default, main, GetLowerViewObject());
+                        await SetupViewAsync(ERendererPosition.Global, main, GetUpperViewObject());
+                        await SetupViewAsync(ERendererPosition.Global, main, GetLowerViewObject());
                         await ColorAsync();
                     }
                     else
                     {
                         foreach (var o in GetObjects())
                         {
-                            await SetupViewAsync(ERendererPosition.Default, main, o);
+                            await SetupViewAsync(ERendererPosition.Global, main, o);
                         }
                         await UncolorAsync();
                     }
@@ -444,7 +444,7 @@ namespace Dental.CAD.ViewModels
                 if (r == null)
                     continue;
 
-                r.Position = ERendererPosition.Default;
+                r.Position = ERendererPosition.Global;
                 r.ResetWorldTransform();
             }
 

@@ -356,28 +356,28 @@ namespace Dental.CAD.Logic.PrSt
         /// The add and remove lasso modes share one requirement name and differ only in the object
         /// instance; the same holds for the All, Brush and Assign pairs below.
         /// </summary>
-        public static readonly OnToothObject SupportsRemoveLassoVisibleInteraction = new OnToothObject("supportsremovelassorequirement") { VerticesSelection = OnToothObject.EVerticesSelection.LassoVisible };
-        public static readonly OnToothObject SupportsAddLassoVisibleInteraction = new OnToothObject("supportsaddlassorequirement") { VerticesSelection = OnToothObject.EVerticesSelection.LassoVisible };
-        public static readonly OnToothObject SupportsRemoveLassoAllInteraction = new OnToothObject("supportsremovelassorequirement") { VerticesSelection = OnToothObject.EVerticesSelection.LassoAll };
-        public static readonly OnToothObject SupportsAddLassoAllInteraction = new OnToothObject("supportsaddlassorequirement") { VerticesSelection = OnToothObject.EVerticesSelection.LassoAll };
+        public static readonly OnToothObject SupportsRemoveLassoVisibleInteraction = new OnToothObject("supportsremovelassorequirement") { VerticesSelection = OnToothObject.EVerticesSelection.LassoVisibleEvenOdd };
+        public static readonly OnToothObject SupportsAddLassoVisibleInteraction = new OnToothObject("supportsaddlassorequirement") { VerticesSelection = OnToothObject.EVerticesSelection.LassoVisibleEvenOdd };
+        public static readonly OnToothObject SupportsRemoveLassoAllInteraction = new OnToothObject("supportsremovelassorequirement") { VerticesSelection = OnToothObject.EVerticesSelection.LassoStraightThroughEvenOdd };
+        public static readonly OnToothObject SupportsAddLassoAllInteraction = new OnToothObject("supportsaddlassorequirement") { VerticesSelection = OnToothObject.EVerticesSelection.LassoStraightThroughEvenOdd };
         public static readonly OnToothObject SupportsRemovePlaneInteraction = new OnToothObject("supportsremoveplanerequirement") { Kind = OnToothObject.EKind.Plane };
         public static readonly OnToothObject SupportsAddPlaneInteraction = new OnToothObject("supportsaddplanerequirement") { Kind = OnToothObject.EKind.Plane };
         /// <summary>
         /// This static initializer reads Instance.PolylineClosure, so Instance must already exist
         /// when this type's static fields are initialized.
         /// </summary>
-        public static readonly OnToothObject SupportsDrawPolyInteraction = new OnToothObject("supportsdrawpolyrequirement") { VerticesSelection = OnToothObject.EVerticesSelection.LassoVisible, PolylineClosureProperty = Instance.PolylineClosure };
+        public static readonly OnToothObject SupportsDrawPolyInteraction = new OnToothObject("supportsdrawpolyrequirement") { VerticesSelection = OnToothObject.EVerticesSelection.LassoVisibleEvenOdd, PolylineClosureProperty = Instance.PolylineClosure };
         public static readonly OnToothObject SupportsRemovePolyInteraction = new OnToothObject("supportsremovepolyrequirement") { Kind = OnToothObject.EKind.RemovePolyline };
         public static readonly OnToothObject SupportsModifyPolyInteraction = new OnToothObject("supportsmodifypolyrequirement") { Kind = OnToothObject.EKind.ModifyPolyline };
         public static readonly OnToothObject SupportsAssignPlaneInteraction = new OnToothObject("supportsassignplanerequirement") { Kind = OnToothObject.EKind.Plane };
-        public static readonly OnToothObject SupportsAssignLassoVisibleInteraction = new OnToothObject("supportsassignlassorequirement") { VerticesSelection = OnToothObject.EVerticesSelection.LassoVisible };
-        public static readonly OnToothObject SupportsAssignLassoAllInteraction = new OnToothObject("supportsassignlassorequirement") { VerticesSelection = OnToothObject.EVerticesSelection.LassoAll };
+        public static readonly OnToothObject SupportsAssignLassoVisibleInteraction = new OnToothObject("supportsassignlassorequirement") { VerticesSelection = OnToothObject.EVerticesSelection.LassoVisibleEvenOdd };
+        public static readonly OnToothObject SupportsAssignLassoAllInteraction = new OnToothObject("supportsassignlassorequirement") { VerticesSelection = OnToothObject.EVerticesSelection.LassoStraightThroughEvenOdd };
         public static readonly OnToothObject SupportsRemoveBrushVisibleInteraction = new OnToothObject("supportsremovebrushrequirement") { VerticesSelection = OnToothObject.EVerticesSelection.BrushVisible };
         public static readonly OnToothObject SupportsAddBrushVisibleInteraction = new OnToothObject("supportsaddbrushrequirement") { VerticesSelection = OnToothObject.EVerticesSelection.BrushVisible };
-        public static readonly OnToothObject SupportsRemoveBrushAllInteraction = new OnToothObject("supportsremovebrushrequirement") { VerticesSelection = OnToothObject.EVerticesSelection.BrushAll };
-        public static readonly OnToothObject SupportsAddBrushAllInteraction = new OnToothObject("supportsaddbrushrequirement") { VerticesSelection = OnToothObject.EVerticesSelection.BrushAll };
+        public static readonly OnToothObject SupportsRemoveBrushAllInteraction = new OnToothObject("supportsremovebrushrequirement") { VerticesSelection = OnToothObject.EVerticesSelection.BrushStraightThrough };
+        public static readonly OnToothObject SupportsAddBrushAllInteraction = new OnToothObject("supportsaddbrushrequirement") { VerticesSelection = OnToothObject.EVerticesSelection.BrushStraightThrough };
         public static readonly OnToothObject SupportsAssignBrushVisibleInteraction = new OnToothObject("supportsassignbrushrequirement") { VerticesSelection = OnToothObject.EVerticesSelection.BrushVisible };
-        public static readonly OnToothObject SupportsAssignBrushAllInteraction = new OnToothObject("supportsassignbrushrequirement") { VerticesSelection = OnToothObject.EVerticesSelection.BrushAll };
+        public static readonly OnToothObject SupportsAssignBrushAllInteraction = new OnToothObject("supportsassignbrushrequirement") { VerticesSelection = OnToothObject.EVerticesSelection.BrushStraightThrough };
         public static readonly OnToothObject PlatformsInteraction = new OnToothObject("platformsrequirement") { Kind = OnToothObject.EKind.Plane };
         public static readonly Version Milestone1 = new Version(2, 1, 0, 0);
         public static readonly Version Milestone2 = new Version(2, 10, 0, 0);

@@ -96,7 +96,7 @@ namespace Dental.CAD.Logic.PrSt
                         result = new Tuple<Material, MaterialProperty[], NumericField[]>(
                             baseMat,
                             cfg.GetAssignedPropertiesForMaterial(baseMat).ToArray(),
-                            wt.GetNumericFieldsAssociated(EOverrideFilter.ConsiderOverrides, baseMat).ToArray());
+                            wt.GetNumericFieldsAssociated(EOverrideFilter.All, baseMat).ToArray());
                         // Misses are cached too (see below), so a name asked for before its
                         // material was loaded keeps returning the empty result until CleanUpAsync
                         // clears the cache.
@@ -137,7 +137,7 @@ namespace Dental.CAD.Logic.PrSt
             // Keeps work types whose "Requirements" text field override has a ShortName equal to
             // the transformed mode. The custom printer is sorted last, then the rest by OrderNr.
             var printers = Item?.GetSortedWorkTypes()
-                ?.Where(wt => wt.GetTextFieldsAssociated(EOverrideFilter.ConsiderOverrides).Any(f => string.Equals(f.ShortName, "Requirements", StringComparison.OrdinalIgnoreCase) &&
+                ?.Where(wt => wt.GetTextFieldsAssociated(EOverrideFilter.All).Any(f => string.Equals(f.ShortName, "Requirements", StringComparison.OrdinalIgnoreCase) &&
                     (f.GetValueOverride())?.ShortName is { } tShortName &&
                     string.Equals(tShortName, appModeS, StringComparison.OrdinalIgnoreCase)))
                 .OrderBy(x => string.Equals(x.ShortName, CustomPrinterShortName, StringComparison.OrdinalIgnoreCase) ? 1 : 0)
@@ -162,7 +162,7 @@ namespace Dental.CAD.Logic.PrSt
             var printers = EnumeratePrinters(includeHidden);
             // This fallback compares the override's Value with the mode, while EnumeratePrinters
             // filters on ShortName. It only finds a printer when both hold the mode name.
-            var defaultPrinter = printers.FirstOrDefault(pr => pr.GetTextFieldsAssociated(EOverrideFilter.ConsiderOverrides).Any(p => string.Equals(p.ShortName, "Requirements", wtdCmp) &&
+            var defaultPrinter = printers.FirstOrDefault(pr => pr.GetTextFieldsAssociated(EOverrideFilter.All).Any(p => string.Equals(p.ShortName, "Requirements", wtdCmp) &&
                 string.Equals(p.GetValueOverride()?.Value, appModeS, wtdCmp)));
             // Priority: exact short name (case-insensitive), then the mode-matched default, then
             // the first listed printer. The result is null only when the list is empty.
@@ -188,7 +188,7 @@ namespace Dental.CAD.Logic.PrSt
             // Uses the raw app mode without Transform, so DESIGN does not map to BDS
             // here, unlike in EnumeratePrinters.
             string appMode = Dental.Utils.Resources.AppModeProperty.Value.ToString();
-            return Item?.GetWorkTypes().FirstOrDefault(f => f.GetTextFieldsAssociated(EOverrideFilter.ConsiderOverrides).Any(p =>
+            return Item?.GetWorkTypes().FirstOrDefault(f => f.GetTextFieldsAssociated(EOverrideFilter.All).Any(p =>
                     string.Equals(p.ShortName, "Requirements", StringComparison.OrdinalIgnoreCase) &&
                     (p.GetValueOverride())?.ShortName is { } tShortName &&
                     string.Equals(tShortName, appMode, StringComparison.OrdinalIgnoreCase))) ??
@@ -211,7 +211,7 @@ namespace Dental.CAD.Logic.PrSt
             if (printer == null)
                 return null;
 
-            var tFields = printer.GetTextFieldsAssociated(EOverrideFilter.ConsiderOverrides).ToArray();
+            var tFields = printer.GetTextFieldsAssociated(EOverrideFilter.All).ToArray();
             if (!tFields.Any())
                 return null;
 
@@ -263,28 +263,28 @@ namespace Dental.CAD.Logic.PrSt
             List<DentalFieldBase> dl = new();
 
             // text fields
-            var printerTextFields = printer.GetTextFieldsAssociated(EOverrideFilter.ConsiderOverrides, material)
+            var printerTextFields = printer.GetTextFieldsAssociated(EOverrideFilter.All, material)
                 .Where(f => string.IsNullOrEmpty(group) || f.GroupShortName.Equals(group, StringComparison.OrdinalIgnoreCase))
                 .DistinctBy(f => f.Id)
                 .Select(f => new DentalTextField(f, material?.Id));
             dl.AddRange(printerTextFields);
 
             // boolean fields
-            var printerBoolFields = printer.GetBooleanFieldsAssociated(EOverrideFilter.ConsiderOverrides, material)
+            var printerBoolFields = printer.GetBooleanFieldsAssociated(EOverrideFilter.All, material)
                 .Where(f => string.IsNullOrEmpty(group) || f.GroupShortName.Equals(group, StringComparison.OrdinalIgnoreCase))
                 .DistinctBy(f => f.Id)
                 .Select(f => new DentalBooleanField(f));
             dl.AddRange(printerBoolFields);
 
             // numeric fields
-            var printerNumFields = printer.GetNumericFieldsAssociated(EOverrideFilter.ConsiderOverrides, material)
+            var printerNumFields = printer.GetNumericFieldsAssociated(EOverrideFilter.All, material)
                 .Where(f => string.IsNullOrEmpty(group) || f.GroupShortName.Equals(group, StringComparison.OrdinalIgnoreCase))
                 .DistinctBy(f => f.Id)
                 .Select(f => new DentalNumericField(f));
             dl.AddRange(printerNumFields);
 
             // numeric enumerative fields
-            var printerNumEnumFields = printer.GetNumericEnumerativeFieldsAssociated(EOverrideFilter.ConsiderOverrides, material)
+            var printerNumEnumFields = printer.GetNumericEnumerativeFieldsAssociated(EOverrideFilter.All, material)
                 .Where(f => string.IsNullOrEmpty(group) || f.GroupShortName.Equals(group, StringComparison.OrdinalIgnoreCase))
                 .DistinctBy(f => f.Id)
                 .Select(f => new DentalNumericEnumerativeField(f));
