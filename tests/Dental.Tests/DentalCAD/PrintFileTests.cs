@@ -3,7 +3,9 @@ namespace Dental.Tests.DentalCAD;
 using System;
 using System.Buffers.Binary;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Xml.Serialization;
 using Dental.CAD.Logic.PrSt;
 using Dental.CAD.Logic.PrSt.FileFormats;
 using Xunit;
@@ -83,5 +85,20 @@ public class PrintFileTests
         // Two 36-byte layer entries, then the layer data in table order.
         Assert.Equal((394u, 2u), (ctb.LayerTable[0].DataOffset, ctb.LayerTable[0].DataLength));
         Assert.Equal((396u, 4u), (ctb.LayerTable[1].DataOffset, ctb.LayerTable[1].DataLength));
+    }
+
+    /// <summary>A job card as the press service hands it back: platforms with their attributes and the rings on each.</summary>
+    [Fact]
+    public void JobCardReadsPlatformsAndRings()
+    {
+        const string xml = "<JobCard Version=\"2.0\"><Platforms><Platform name=\"P1\" material=\"M\" manufacturer=\"X\" size=\"60\">"
+            + "<Rings><Ring id=\"r1\" color=\"red\" /><Ring id=\"r2\" color=\"blue\" /></Rings></Platform></Platforms></JobCard>";
+
+        var card = (JobCardXML)new XmlSerializer(typeof(JobCardXML)).Deserialize(new StringReader(xml))!;
+
+        Assert.Equal("2.0", card.Version);
+        var platform = Assert.Single(card.Platforms);
+        Assert.Equal(("P1", "M", "X", "60"), (platform.Name, platform.Material, platform.Manufacturer, platform.Size));
+        Assert.Equal(new[] { ("r1", "red"), ("r2", "blue") }, platform.Plungers.Select(r => (r.ID, r.Color)));
     }
 }
