@@ -12,6 +12,9 @@ using System;
 using System.Linq;
 using System.Text;
 using Windows.Graphics.Printing3D;
+using Dental.Utils.MVVM;
+using Dental.Utils.ViewModels;
+using static Dental.Utils.MVVM.SmartNavigator;
 
 namespace Dental.CAD.Core
 {

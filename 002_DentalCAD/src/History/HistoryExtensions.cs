@@ -6,6 +6,7 @@ using Dental.VisLibPP.Core;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
+using Dental.Utils.JSONUtils;
 
 namespace Dental.CAD.History
 {

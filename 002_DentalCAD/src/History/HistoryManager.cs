@@ -7,6 +7,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
 using Nito.AsyncEx;
+using Dental.CAD.Logic.CuTr;
 using Dental.CAD.History.Migration;
 using Dental.CAD.Logic.Baltic;
 using Dental.CAD.Logic.Encode;

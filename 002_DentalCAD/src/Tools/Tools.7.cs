@@ -292,7 +292,7 @@ namespace Dental.CAD.Tools {
           // Vertices are flattened onto the XY plane, so the alignment moves only in X and Y and
           // keeps the source's Z placement from tm.
           Vector3[] vsD = [.. dmd.Vertices.SplitByIntoArray(3, (v) => v.ToVector3().XY0())];
-          Vector3 cD = Extensions2.ComputeBoundingBodyCenter(vsD);
+          Vector3 cD = v2.ComputeBoundingBodyCenter(vsD);
           if (t.FailTaskIf(API.getTotalTransform((ulong)src, out var tm), nameof(API.getTotalTransform), src) ||
               t.FailTaskIf(API.getMesh((ulong)src, out var smd), nameof(API.getMesh), src))
             return;
@@ -300,7 +300,7 @@ namespace Dental.CAD.Tools {
           // offset is applied ahead of tm in the matrix product.
           Matrix4x4 im = tm.ToMatrix4x4().InvertM();
           Vector3[] vsS = [.. smd.Vertices.SplitByIntoArray(3, (v) => Vector3.Transform(v.ToVector3(), im).XY0())];
-          Vector3 cS = Extensions2.ComputeBoundingBodyCenter(vsS);
+          Vector3 cS = v2.ComputeBoundingBodyCenter(vsS);
           Vector3 d = cS - cD;
           Matrix4x4 m = Matrix4x4.CreateTranslation(d) * tm.ToMatrix4x4();
           if (t.FailTaskIf(API.transform((ulong)dst, m.ToArray()), nameof(API.transform), dst))

@@ -1,3 +1,4 @@
+using Dental.CAD.Logic.CuTr;
 using Dental.CAD.Logic;
 using Dental.CAD.Manager;
 using Dental.CAD.Messages;

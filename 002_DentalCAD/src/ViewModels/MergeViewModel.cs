@@ -1,5 +1,6 @@
 using System.Linq;
 
+using Dental.CAD.Logic.CuTr;
 using Dental.VisLib;
 using Dental.VisLib.Core;
 using Dental.VisLibPP.Core;

@@ -13,6 +13,7 @@ using static Dental.Utils.Extensions;
 using static Dental.VisLibPP.Extensions;
 
 using Core3D_WinRT;
+using Dental.VisLib.Core;
 
 namespace Dental.CAD.ViewModels
 {

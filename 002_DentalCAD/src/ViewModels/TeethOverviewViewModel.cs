@@ -25,6 +25,7 @@ using System.Collections.ObjectModel;
 using System.Numerics;
 using System.Text.RegularExpressions;
 using Windows.UI;
+using Dental.CAD.Models;
 
 namespace Dental.CAD.ViewModels
 {

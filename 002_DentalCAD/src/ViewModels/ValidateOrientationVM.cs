@@ -7,6 +7,7 @@ using Dental.Utils.MVVM.RelayCommands;
 using Dental.VisLib.Renderer;
 using Dental.VisLibPP.Core;
 using Dental.VisLibPP.Renderers;
+using Dental.Utils;
 
 namespace Dental.CAD.ViewModels
 {

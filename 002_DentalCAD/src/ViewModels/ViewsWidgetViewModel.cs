@@ -4,6 +4,7 @@ using Dental.Utils.MVVM.RelayCommands;
 using Dental.VisLibPP.HID;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Media;
+using Dental.Utils.Controls;
 
 namespace Dental.CAD.ViewModels
 {

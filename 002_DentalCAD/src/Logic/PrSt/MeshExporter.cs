@@ -1,3 +1,12 @@
+using System.Numerics;
+using Dental.CAD.ViewModels;
+using Dental.Utils.Core;
+using Dental.Utils.Core.IO;
+using Dental.Utils.Parameters;
+using Dental.VisLibPP.DirectX;
+using Dental.VisLibPP.FileFormats;
+using Dental.VisLibPP.Renderers;
+
 namespace Dental.CAD.Logic.PrSt
 {
     /// <summary>
@@ -117,20 +126,20 @@ namespace Dental.CAD.Logic.PrSt
                 // A failed or empty union keeps the unmerged geometry, so export still proceeds.
                 if (_mergeMeshes)
                 {
-                    var originalMeshH = await Core.Tools.CreateObjectAsync(Dental.VisLibPP.Core.eDentalObject.Mesh, true);
-                    var unifiedMeshH = await Core.Tools.CreateObjectAsync(Dental.VisLibPP.Core.eDentalObject.Mesh, true);
-                    await Core.Tools.SetMesh(originalMeshH, geometry.ExportVerticesToCore(), geometry.ExportIndicesToCore(), true).WaitUntilFinished();
-                    var res = await Core.Tools.MeshUnion([originalMeshH], unifiedMeshH).WaitUntilFinishedAndGetResultEx();
+                    var originalMeshH = await VisLib.Core.Tools.CreateObjectAsync(Dental.VisLibPP.Core.eDentalObject.Mesh, true);
+                    var unifiedMeshH = await VisLib.Core.Tools.CreateObjectAsync(Dental.VisLibPP.Core.eDentalObject.Mesh, true);
+                    await VisLib.Core.Tools.SetMesh(originalMeshH, geometry.ExportVerticesToCore(), geometry.ExportIndicesToCore(), true).WaitUntilFinished();
+                    var res = await VisLib.Core.Tools.MeshUnion([originalMeshH], unifiedMeshH).WaitUntilFinishedAndGetResultEx();
                     if (res == Dental.Utils.Core.ETernary.Yes)
                     {
-                        var unifiedMeshData = await Core.Tools.GetMesh(unifiedMeshH).WaitUntilFinishedAndGetResultEx();
+                        var unifiedMeshData = await VisLib.Core.Tools.GetMesh(unifiedMeshH).WaitUntilFinishedAndGetResultEx();
                         if (unifiedMeshData != null)
                         {
                             geometry = unifiedMeshData.AsGeometry();
                         }
                     }
                     // Both core handles are released whether or not the union succeeded.
-                    Core.Tools.Destroy(unifiedMeshH, originalMeshH);
+                    VisLib.Core.Tools.Destroy(unifiedMeshH, originalMeshH);
                 }
 
                 var fileName = Legacy.GetFileNameWithoutExtension(_outputFile.Name);

@@ -1,4 +1,6 @@
 using SkiaSharp;
+using Dental.Utils.Core.IO;
+using Dental.CAD.Logic.PrSt.FileFormats;
 
 namespace Dental.CAD.Logic.PrSt
 {

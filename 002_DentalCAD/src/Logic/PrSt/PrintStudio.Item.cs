@@ -25,6 +25,7 @@ using Dental.VisLibPP.Renderers.Primitive;
 using Newtonsoft.Json;
 using Vortice.Mathematics;
 using static Dental.Utils.Core.Extensions;
+using Dental.Utils.JSONUtils;
 
 namespace Dental.CAD.Logic.PrSt
 {

@@ -6,6 +6,7 @@ using Dental.VisLib.Renderer;
 using System;
 using System.Numerics;
 using System.Threading.Tasks;
+using Dental.VisLibPP.FileFormats;
 
 namespace Dental.CAD.Logic.PrSt
 {

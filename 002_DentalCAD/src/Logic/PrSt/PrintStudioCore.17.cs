@@ -1,5 +1,8 @@
 using Dental.Utils.Core;
 using Dental.Utils.MVVM;
+using Dental.VisLib.Renderer;
+using Dental.VisLibPP.DirectX;
+using Dental.VisLibPP.Renderers;
 
 namespace Dental.CAD.Logic.PrSt;
 

@@ -15,6 +15,8 @@ using Microsoft.UI.Xaml.Media.Imaging;
 using Newtonsoft.Json;
 using Vortice.Mathematics;
 using Point = System.Numerics.Vector3;
+using Dental.Utils;
+using Dental.Utils.Core;
 using WatcherItemCollection =
 	Dental.Utils.MVVM.ManagedCollections.LazyUISynchronizedSortedCollection<Dental.CAD.Logic.PrSt.PrintStudioItem, Dental.Utils.MVVM.ManagedProperties.IProperty, Dental.Utils.MVVM.LazyEvents.LazyUICodeEvent>;
 

@@ -32,6 +32,7 @@ using Windows.Storage.AccessCache;
 using Dental.VisLibPP.Renderers;
 using System.ComponentModel.DataAnnotations;
 using Dental.VisLibPP.DirectX;
+using static Dental.Utils.MVVM.SmartNavigator;
 
 namespace Dental.CAD.Logic.PrSt;
 

@@ -25,6 +25,7 @@ using System.Numerics;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Xml.Linq;
+using Dental.VisLibPP.Application3D;
 
 namespace Dental.CAD.Logic.PrSt
 {

@@ -20,6 +20,7 @@ using Vortice.Mathematics;
 using Windows.UI;
 using PLATFORM_IDS = Dental.VisLibPP.Renderers.Primitive.FW4Renderer.Platform;
 using PLUNGER_IDS = Dental.VisLibPP.Renderers.Primitive.FW4Renderer.Plunger;
+using Dental.Utils.JSONUtils;
 
 namespace Dental.CAD.Logic.PrSt {
 

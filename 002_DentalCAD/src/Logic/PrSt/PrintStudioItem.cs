@@ -48,6 +48,7 @@ using static PrintStudioCore;
 using Windows.Foundation;
 using Microsoft.UI.Xaml.Controls;
 using SkiaSharp;
+using Dental.Utils.JSONUtils;
 
 // ReSharper disable UseCollectionExpression
 

@@ -24,6 +24,7 @@ using System.Linq;
 using System.Numerics;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
+using Dental.VisLibPP.Application3D;
 
 namespace Dental.CAD.Logic.PrSt
 {

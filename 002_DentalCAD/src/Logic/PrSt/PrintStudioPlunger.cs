@@ -21,6 +21,7 @@ using Dental.VisLibPP.Core;
 using Dental.VisLibPP.DirectX;
 using Dental.VisLibPP.Renderers;
 using Dental.VisLibPP.Renderers.Primitive;
+using Dental.Utils.Controls;
 
 namespace Dental.CAD.Logic.PrSt;
 

@@ -4,6 +4,7 @@ using System.Collections.ObjectModel;
 using System.Numerics;
 using System.Threading.Tasks;
 using OxyPlot;
+using Dental.CAD.Logic.CuTr;
 using Dental.VisLibPP.Application3D;
 using Dental.VisLibPP.Renderers;
 using Dental.CAD.Manager;

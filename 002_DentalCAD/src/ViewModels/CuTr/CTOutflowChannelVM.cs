@@ -1,4 +1,5 @@
 using Core3D_WinRT;
+using Dental.CAD.Logic.CuTr;
 using Dental.CAD.History;
 using Dental.CAD.Messages;
 using Dental.CAD.Tools;

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading.Tasks;
+using Dental.CAD.Logic.CuTr;
 using Dental.CAD.History;
 using Dental.CAD.Logic;
 using Dental.CAD.Messages;

@@ -1,3 +1,4 @@
+using Dental.CAD.Logic.CuTr;
 using Dental.Utils;
 using Dental.VisLib;
 using Dental.VisLib.LibraryReaders;

@@ -25,6 +25,7 @@ using System.Threading.Tasks;
 using Windows.ApplicationModel;
 using DentalFieldBase = Dental.Utils.WorkTypes.Json.DentalFieldBase;
 using WorkTypes = Dental.Utils.WorkTypes;
+using Dental.Utils.JSONUtils;
 
 namespace Dental.CAD.ViewModels.Expands
 {

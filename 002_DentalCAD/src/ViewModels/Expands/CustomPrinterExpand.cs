@@ -23,6 +23,7 @@ using Dental.VisLib;
 using Windows.ApplicationModel;
 using Windows.UI;
 using Microsoft.UI;
+using Dental.Utils.JSONUtils;
 
 namespace Dental.CAD.ViewModels.Expands
 {

@@ -29,6 +29,7 @@ using Dental.VisLibPP.FileFormats;
 using Newtonsoft.Json;
 
 using static Dental.Utils.MVVM.ManagedProperties.PropertyExtensions;
+using Dental.CAD.ViewModels.BaseClasses;
 
 #endregion
 

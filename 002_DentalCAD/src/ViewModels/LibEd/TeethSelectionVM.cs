@@ -34,6 +34,7 @@ using System.Reflection;
 using System.Threading.Tasks;
 using Windows.System;
 using Windows.UI;
+using Dental.CAD.ViewModels.BaseClasses;
 
 namespace Dental.CAD.ViewModels.LibEd;
 

@@ -29,6 +29,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Windows.System;
+using Dental.CAD.ViewModels.BaseClasses;
 
 namespace Dental.CAD.ViewModels.PrSt
 {

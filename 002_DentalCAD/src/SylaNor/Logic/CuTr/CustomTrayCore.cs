@@ -1,4 +1,4 @@
-using SylaNor.Logic;
+using Dental.CAD.Logic;
 using Dental.Utils;
 using Dental.Utils.Core;
 using Dental.Utils.History;
@@ -10,8 +10,9 @@ using Dental.VisLib;
 using Newtonsoft.Json;
 using System.Numerics;
 using System.Threading.Tasks;
+using Dental.CAD.Messages;
 
-namespace SylaNor.Logic.CuTr
+namespace Dental.CAD.Logic.CuTr
 {
     [Singleton]
     [JsonObject(MemberSerialization.OptIn)]

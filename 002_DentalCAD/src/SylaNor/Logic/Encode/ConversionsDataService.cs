@@ -1,11 +1,11 @@
-using SylaNor.Logic.Encode;
+using Dental.CAD.Logic.Encode;
 using Dental.Utils;
 using Dental.Utils.Core;
 using Dental.Utils.Core.IO;
 using Dental.Utils.Portal;
 using System.Collections.Concurrent;
 
-namespace SylaNor.Logic.Encode;
+namespace Dental.CAD.Logic.Encode;
 
 [Singleton]
 public class ConversionsDataService

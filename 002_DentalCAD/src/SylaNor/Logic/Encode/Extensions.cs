@@ -2,7 +2,7 @@ using Dental.Utils;
 using Dental.VisLibPP.Core;
 using Dental.VisLibPP;
 
-namespace SylaNor.Logic.Encode
+namespace Dental.CAD.Logic.Encode
 {
     public static class Extensions
     {

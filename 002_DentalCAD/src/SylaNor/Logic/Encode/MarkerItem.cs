@@ -5,8 +5,9 @@ using Dental.VisLibPP;
 using Dental.VisLibPP.Core;
 using Newtonsoft.Json;
 using System.Threading.Tasks;
+using Dental.CAD.Models;
 
-namespace SylaNor.Logic.Encode
+namespace Dental.CAD.Logic.Encode
 {
     /// <summary>
     /// Holds one marker's visibility for the 3D view; only MarkerData is written to JSON, so
