@@ -15,6 +15,7 @@ using Dental.Utils;
 using Dental.CAD.ViewModels.BaseClasses;
 using Dental.Utils.MVVM;
 using Dental.Utils.MVVM.RelayCommands;
+using EVerticesSelection = Dental.VisLibPP.Interaction.OnToothObject.EVerticesSelection;
 
 namespace Dental.CAD
 {

@@ -15,6 +15,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using static Dental.Utils.Resources;
+using ExportContext = Dental.CAD.Tools.Tools.ExportContext;
 
 namespace Dental.CAD.Manager
 {

@@ -16,6 +16,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using static Dental.Utils.BusyMessage;
 
 namespace Dental.CAD.Manager
 {

@@ -20,6 +20,7 @@ using System.Threading.Tasks;
 using System.Xml.Linq;
 using Dental.CAD.History;
 using Dental.Utils.MVVM.ManagedCollections;
+using static Dental.Utils.BusyMessage;
 
 namespace Dental.CAD.Models
 {

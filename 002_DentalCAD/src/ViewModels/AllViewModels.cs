@@ -7,6 +7,7 @@ using Dental.VisLib.Renderer;
 using Dental.VisLibPP.Core;
 using Dental.VisLibPP.Managing;
 using Dental.VisLibPP.Renderers;
+using static Dental.Utils.BusyMessage;
 
 namespace Dental.CAD.ViewModels;
 

@@ -27,6 +27,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Vortice.Mathematics;
 using static Dental.Utils.Core.IO.Legacy;
+using static Dental.Utils.BusyMessage;
 
 namespace Dental.CAD.ViewModels
 {

@@ -22,6 +22,7 @@ using Dental.Utils.WorkTypes;
 using Dental.Utils.WorkTypes.Json;
 
 using DataManager = Dental.CAD.Manager.DataManager;
+using ExportContext = Dental.CAD.Tools.Tools.ExportContext;
 
 namespace Dental.CAD.ViewModels;
 

@@ -23,6 +23,7 @@ using Point = Windows.Foundation.Point;
 using CadTools = Dental.CAD.Tools.Tools;
 using VisTools = Dental.VisLib.Core.Tools;
 using OrientationInfo = Dental.CAD.Tools.Tools.OrientationInfo;
+using static Dental.Utils.BusyMessage;
 
 namespace Dental.CAD.ViewModels;
 

@@ -29,6 +29,7 @@ using System.Diagnostics.CodeAnalysis;
 using Dental.Utils.BrandManagement;
 using Microsoft.UI.Xaml.Controls;
 using static Dental.CAD.Tools.Tools;
+using static Dental.Utils.BusyMessage;
 
 namespace Dental.CAD.ViewModels
 {

@@ -19,6 +19,7 @@ using Dental.VisLib.LibraryReaders.Items;
 using Microsoft.UI.Xaml;
 using Microsoft.Windows.Storage.Pickers;
 using System.Xml.Serialization;
+using ExportContext = Dental.CAD.Tools.Tools.ExportContext;
 
 namespace Dental.CAD.ViewModels;
 

@@ -25,6 +25,7 @@ using Dental.VisLibPP.Renderers;
 using Dental.VisLibPP.XMLUtils;
 using Nito.AsyncEx;
 using Vortice.DXGI;
+using static Dental.Utils.BusyMessage;
 
 namespace Dental.CAD.ViewModels
 {

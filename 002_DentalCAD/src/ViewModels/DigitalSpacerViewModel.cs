@@ -15,6 +15,7 @@ using Dental.VisLibPP.Core;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
+using static Dental.Utils.BusyMessage;
 
 namespace Dental.CAD.ViewModels
 {

@@ -20,6 +20,7 @@ using Dental.VisLibPP.Renderers;
 using Dental.VisLibPP.XMLUtils;
 using Microsoft.UI.Xaml.Media;
 using Newtonsoft.Json;
+using static Dental.Utils.BusyMessage;
 
 namespace Dental.CAD.ViewModels
 {

@@ -16,6 +16,7 @@ using Dental.Utils.Models;
 using Dental.Utils.DataServices;
 using Dental.Utils.MVVM;
 using Dental.Utils.Pages;
+using static Dental.Utils.BusyMessage;
 
 namespace Dental.CAD.ViewModels
 {

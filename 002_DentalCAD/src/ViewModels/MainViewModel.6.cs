@@ -2,6 +2,7 @@ using System.Threading.Tasks;
 
 using Dental.Utils;
 using Dental.Utils.Core;
+using static Dental.Utils.BusyMessage;
 
 namespace Dental.CAD.ViewModels
 {

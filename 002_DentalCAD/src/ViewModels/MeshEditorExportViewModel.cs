@@ -22,6 +22,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using static Dental.CAD.Tools.Tools;
 using eAppMode = Dental.Utils.Core.EAppMode;
+using static Dental.Utils.BusyMessage;
 
 namespace Dental.CAD.ViewModels;
 

@@ -17,6 +17,7 @@ using Dental.VisLib.Core;
 using Dental.VisLibPP.Core;
 using Dental.VisLibPP.FileFormats;
 using Dental.VisLibPP.Renderers;
+using EViewProjection = Dental.VisLibPP.Application3D.D3DApp.EViewProjection;
 
 
 

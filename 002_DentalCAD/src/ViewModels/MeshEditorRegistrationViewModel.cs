@@ -16,6 +16,7 @@ using Dental.VisLibPP.Core;
 using Dental.VisLibPP.Renderers;
 using Microsoft.Graphics.Display;
 using Dental.VisLibPP.Application3D;
+using static Dental.Utils.BusyMessage;
 using PCollection = Dental.VisLibPP.Core.eDentalObject[];
 
 

@@ -29,6 +29,7 @@ using Dental.CAD.ViewModels.BaseClasses;
 using Dental.CAD.Messages;
 using Dental.CAD.Manager;
 using Dental.CAD.History;
+using static Dental.Utils.BusyMessage;
 
 namespace Dental.CAD.ViewModels
 {

@@ -24,6 +24,7 @@ using Dental.VisLibPP.Renderers;
 using Dental.VisLibPP.XMLUtils;
 
 using static Dental.CAD.Tools.Tools;
+using static Dental.Utils.BusyMessage;
 
 namespace Dental.CAD.ViewModels
 {

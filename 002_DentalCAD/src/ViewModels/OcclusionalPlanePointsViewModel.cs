@@ -7,6 +7,7 @@ using Dental.VisLibPP.Core;
 using Dental.VisLibPP.Renderers;
 using Dental.VisLibPP.XMLUtils;
 using Dental.CAD.History;
+using EViewProjection = Dental.VisLibPP.Application3D.D3DApp.EViewProjection;
 
 namespace Dental.CAD.ViewModels
 {

@@ -17,6 +17,8 @@ using Dental.VisLibPP.Core;
 using Dental.VisLibPP.XMLUtils;
 using Style = Dental.VisLibPP.XMLUtils.Style;
 using Dental.CAD.History;
+using static Dental.Utils.BusyMessage;
+using EViewProjection = Dental.VisLibPP.Application3D.D3DApp.EViewProjection;
 
 namespace Dental.CAD.ViewModels
 {

@@ -15,6 +15,7 @@ using Dental.Utils.MVVM.ManagedProperties;
 using Dental.Utils.MVVM.RelayCommands;
 using Dental.Utils.Pages;
 using Dental.Utils.Popups;
+using static Dental.Utils.BusyMessage;
 
 namespace Dental.CAD.ViewModels;
 

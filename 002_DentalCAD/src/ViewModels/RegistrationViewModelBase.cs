@@ -16,6 +16,7 @@ using Dental.VisLibPP.Renderers;
 using Dental.VisLibPP.Renderers.Primitive;
 using Dental.VisLibPP.XMLUtils;
 using Dental.Utils.MVVM.RelayCommands;
+using static Dental.Utils.BusyMessage;
 
 namespace Dental.CAD.ViewModels
 {

@@ -13,6 +13,7 @@ using Dental.VisLib.Renderer;
 using Dental.VisLibPP.Core;
 using Dental.VisLibPP.Renderers;
 using Dental.VisLibPP.XMLUtils;
+using EViewProjection = Dental.VisLibPP.Application3D.D3DApp.EViewProjection;
 
 namespace Dental.CAD.ViewModels
 {

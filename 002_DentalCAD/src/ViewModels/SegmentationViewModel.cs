@@ -24,6 +24,7 @@ using System.Text;
 using Vortice.Mathematics;
 using DentalMeshRenderer = Dental.VisLib.Renderer.DentalMeshRenderer;
 using Dental.VisLib.Messages;
+using static Dental.Utils.BusyMessage;
 
 namespace Dental.CAD.ViewModels;
 

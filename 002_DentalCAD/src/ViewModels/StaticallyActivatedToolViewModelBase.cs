@@ -3,6 +3,7 @@ using System.Threading.Tasks;
 
 using Dental.CAD.Manager;
 using Dental.Utils.Core;
+using static Dental.Utils.BusyMessage;
 
 namespace Dental.CAD.ViewModels;
 

@@ -42,6 +42,7 @@ using System.Xml.Linq;
 using Windows.UI.Popups;
 using static Dental.VisLibPP.Core.eDentalObject;
 using ExportContext = Dental.CAD.Tools.Tools.ExportContext;
+using static Dental.Utils.BusyMessage;
 
 namespace Dental.CAD.ViewModels
 {

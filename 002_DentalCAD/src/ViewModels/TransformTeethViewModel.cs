@@ -23,6 +23,7 @@ using Dental.VisLibPP.Core;
 using Dental.VisLibPP.Renderers;
 using Dental.VisLibPP.Renderers.Primitive;
 using Dental.VisLibPP.XMLUtils;
+using static Dental.Utils.BusyMessage;
 
 #pragma warning disable CS1998
 

@@ -10,6 +10,7 @@ using Dental.VisLibPP.Core;
 using Dental.VisLibPP.Renderers;
 using Dental.VisLibPP.Renderers.Primitive;
 using Vortice.Mathematics;
+using static Dental.Utils.BusyMessage;
 
 namespace Dental.CAD.Logic.PrSt;
 

@@ -16,6 +16,7 @@ namespace Dental.CAD.Logic.PrSt
 	using Dental.VisLibPP.Application3D;
 	using Dental.VisLibPP.Core;
 	using Dental.VisLibPP.Managing;
+	using static Dental.Utils.BusyMessage;
 
 	public partial class PrintStudioCore : SerializedPropertyChangedBase, IAsyncInitializable, IPrintStudioChecked
 	{

@@ -7,6 +7,7 @@ using System;
 using System.Numerics;
 using System.Threading.Tasks;
 using Dental.VisLibPP.FileFormats;
+using static Dental.Utils.BusyMessage;
 
 namespace Dental.CAD.Logic.PrSt
 {

@@ -26,6 +26,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Xml.Linq;
 using Dental.VisLibPP.Application3D;
+using static Dental.Utils.BusyMessage;
 
 namespace Dental.CAD.Logic.PrSt
 {

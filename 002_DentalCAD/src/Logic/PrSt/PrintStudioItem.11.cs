@@ -18,6 +18,7 @@ using Dental.VisLibPP.Renderers;
 using Dental.VisLibPP.Renderers.Primitive;
 using Microsoft.UI.Xaml.Documents;
 using Nito.AsyncEx;
+using EConstraints = Dental.VisLibPP.Application3D.D3DApp.EConstraints;
 
 namespace Dental.CAD.Logic.PrSt;
 

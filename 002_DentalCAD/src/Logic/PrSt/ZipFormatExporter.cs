@@ -19,6 +19,7 @@ using System.Linq;
 using System.Net;
 using System.Numerics;
 using System.Threading.Tasks;
+using static Dental.Utils.BusyMessage;
 
 namespace Dental.CAD.Logic.PrSt
 {

@@ -34,6 +34,7 @@ using Microsoft.UI;
 namespace Dental.CAD.ViewModels.Baltic;
 
 using Tools = Dental.CAD.Tools.Tools;
+using static Dental.Utils.BusyMessage;
 
 public class TeethmasterViewModel : BaseItemViewModel<Solbenor, Teethmaster> {
 

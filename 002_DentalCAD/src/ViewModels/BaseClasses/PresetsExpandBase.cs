@@ -16,6 +16,7 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
+using static Dental.Utils.BusyMessage;
 
 namespace Dental.CAD.ViewModels.BaseClasses;
 

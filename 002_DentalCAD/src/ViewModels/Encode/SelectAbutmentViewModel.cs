@@ -55,6 +55,7 @@ using ToolBox = Dental.CAD.Tools.Tools;
 using CoreTools = Dental.VisLib.Core.Tools;
 using Style = Dental.VisLibPP.XMLUtils.Style;
 using Vector4 = System.Numerics.Vector4;
+using static Dental.Utils.BusyMessage;
 
 namespace Dental.CAD.ViewModels.Encode
 {

@@ -35,6 +35,7 @@ using System.Threading.Tasks;
 using Windows.System;
 using Windows.UI;
 using Dental.CAD.ViewModels.BaseClasses;
+using static Dental.Utils.BusyMessage;
 
 namespace Dental.CAD.ViewModels.LibEd;
 

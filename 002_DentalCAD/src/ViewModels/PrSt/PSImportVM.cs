@@ -30,6 +30,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Windows.System;
 using Dental.CAD.ViewModels.BaseClasses;
+using EViewProjection = Dental.VisLibPP.Application3D.D3DApp.EViewProjection;
 
 namespace Dental.CAD.ViewModels.PrSt
 {

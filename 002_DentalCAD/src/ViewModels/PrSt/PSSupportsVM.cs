@@ -37,6 +37,7 @@ using Vortice.Mathematics;
 using Dental.Utils.Managing;
 using System.Collections.Generic;
 using Dental.Utils.WorkTypes;
+using static Dental.Utils.BusyMessage;
 
 namespace Dental.CAD.ViewModels.PrSt
 {
