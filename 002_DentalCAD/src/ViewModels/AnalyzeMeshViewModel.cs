@@ -149,7 +149,7 @@ namespace Dental.CAD.ViewModels
                 var affectedFaces = new List<int>();
                 uint numCCs = 0;
                 // Components are collected with the task so the detection runs inside that task.
-                var ccs = Tools.GetMeshComponentsCore((eDentalObject)(long)handle, t);
+                var ccs = VisLib.Core.Tools.GetMeshComponentsCore((eDentalObject)(long)handle, t);
                 foreach (var cc in ccs)
                 {
                     // Only components with at most the threshold number of elements count. One

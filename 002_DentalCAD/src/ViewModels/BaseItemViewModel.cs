@@ -387,14 +387,14 @@ public abstract partial class BaseItemViewModel<TItems, TItem> : MeshOrientation
             if (edo.Equals(HandleL)) continue;
             if (edo.HasFlag(eDentalObject.Extension_Blue)) continue;
             if (blanks.Contains(edo)) continue;
-            await Tools.Transform(lJM, edo, false).WaitUntilFinished();
+            await VisLib.Core.Tools.Transform(lJM, edo, false).WaitUntilFinished();
         }
     }
 
     private async Task GenerateStopPlaneAsync(eDentalObject o)
     {
         if (!o.ExistsInSm()) return;
-        Vector3? result = await Tools.GetPoint(o);
+        Vector3? result = await VisLib.Core.Tools.GetPoint(o);
         if (result == null) return;
         RendererBase? oldR = App.Current.D3DMain.GetRenderer<RendererBase>(o);
         await (oldR?.DisposeAsync()).AwaitIfNonNull();
@@ -487,12 +487,12 @@ public abstract partial class BaseItemViewModel<TItems, TItem> : MeshOrientation
         }
 
         Patch(handle, info!, tf);
-        Matrix4x4? ctf = await Tools.GetTotalTransformAsync(handle);
+        Matrix4x4? ctf = await VisLib.Core.Tools.GetTotalTransformAsync(handle);
         if (ctf == null) return;
         Matrix4x4 tTMtf = ctf.Value;
         // The transform is skipped when the object already carries it, to avoid applying it twice.
         if (tTMtf == tf) return;
-        await Tools.Transform(tf, [handle]).WaitUntilFinished();
+        await VisLib.Core.Tools.Transform(tf, [handle]).WaitUntilFinished();
     }
 
     /// <summary>
@@ -559,17 +559,17 @@ public abstract partial class BaseItemViewModel<TItems, TItem> : MeshOrientation
             LTSFile? lFile =
                 await LTSFile.TryGetFileFromPathAsync(uPath);
 
-            usedFastRenderLogic &= await Tools.SetMesh(lFile!, HandleU).WaitUntilFinishedAndReportStatusEx();
+            usedFastRenderLogic &= await VisLib.Core.Tools.SetMesh(lFile!, HandleU).WaitUntilFinishedAndReportStatusEx();
             if (upperOcclusionPositionMatrix.HasValue && usedFastRenderLogic)
-                await Tools.Transform(upperOcclusionPositionMatrix.Value, [HandleU]).WaitUntilFinishedAndReportStatusEx();
+                await VisLib.Core.Tools.Transform(upperOcclusionPositionMatrix.Value, [HandleU]).WaitUntilFinishedAndReportStatusEx();
 
             lFile =
                 await LTSFile
                     .TryGetFileFromPathAsync(lPath);
 
-            usedFastRenderLogic &= await Tools.SetMesh(lFile!, HandleL).WaitUntilFinishedAndReportStatusEx();
+            usedFastRenderLogic &= await VisLib.Core.Tools.SetMesh(lFile!, HandleL).WaitUntilFinishedAndReportStatusEx();
             if (lowerOcclusionPositionMatrix.HasValue && usedFastRenderLogic)
-                await Tools.Transform(lowerOcclusionPositionMatrix.Value, [HandleL]).WaitUntilFinishedAndReportStatusEx();
+                await VisLib.Core.Tools.Transform(lowerOcclusionPositionMatrix.Value, [HandleL]).WaitUntilFinishedAndReportStatusEx();
         }
 
         (SolbeNorelectToolRenderer? lR, SolbeNorelectToolRenderer? uR) = GetTeethmasterRenderers();
@@ -577,7 +577,7 @@ public abstract partial class BaseItemViewModel<TItems, TItem> : MeshOrientation
         // told which package is bad, and the state is reset.
         if (!usedFastRenderLogic)
         {
-            await Tools.Destroy([HandleU, HandleL]).WaitUntilFinishedAndReportStatusEx();
+            await VisLib.Core.Tools.Destroy([HandleU, HandleL]).WaitUntilFinishedAndReportStatusEx();
             await Dental.Utils.Extensions.WhenAllNonNull(new[]
             {
                 uR?.SetTeethmasterAsync(new(this, 0, true, !ShowLJ, !ShowUJ, Matrix4x4.Identity), new List<eDentalObject>()),
@@ -1330,24 +1330,24 @@ public abstract partial class BaseItemViewModel<TItems, TItem> : MeshOrientation
         if (hasUpper)
         {
             LTSFile lFile = await upper!.LibraryFolder.GetFileAsync(upper.UpperJawFilename);
-            success &= await Tools.SetMesh(lFile, HandleU).WaitUntilFinishedAndReportStatusEx();
+            success &= await VisLib.Core.Tools.SetMesh(lFile, HandleU).WaitUntilFinishedAndReportStatusEx();
             // The library occlusion position is applied first, then the design transform below,
             // and the order matters for the final pose.
-            success &= await Tools.Transform(upper.U().OcclusionPositionMatrix.Matrix, [HandleU]).WaitUntilFinishedAndReportStatusEx();
+            success &= await VisLib.Core.Tools.Transform(upper.U().OcclusionPositionMatrix.Matrix, [HandleU]).WaitUntilFinishedAndReportStatusEx();
         }
         if (hasLower)
         {
             LTSFile lFile = await lower!.LibraryFolder.GetFileAsync(lower.LowerJawFilename);
-            success &= await Tools.SetMesh(lFile, HandleL).WaitUntilFinishedAndReportStatusEx();
-            success &= await Tools.Transform(lower.L().OcclusionPositionMatrix.Matrix, [HandleL]).WaitUntilFinishedAndReportStatusEx();
+            success &= await VisLib.Core.Tools.SetMesh(lFile, HandleL).WaitUntilFinishedAndReportStatusEx();
+            success &= await VisLib.Core.Tools.Transform(lower.L().OcclusionPositionMatrix.Matrix, [HandleL]).WaitUntilFinishedAndReportStatusEx();
         }
         if (hasUpper)
         {
-            success &= await Tools.Transform(upperT, [HandleU]).WaitUntilFinishedAndReportStatus();
+            success &= await VisLib.Core.Tools.Transform(upperT, [HandleU]).WaitUntilFinishedAndReportStatus();
         }
         if (hasLower)
         {
-            success &= await Tools.Transform(lowerT, [HandleL]).WaitUntilFinishedAndReportStatus();
+            success &= await VisLib.Core.Tools.Transform(lowerT, [HandleL]).WaitUntilFinishedAndReportStatus();
         }
         return success;
     }

@@ -106,7 +106,7 @@ namespace Dental.CAD.ViewModels
         /// the offset being applied.
         /// </summary>
         protected override bool ProcessingCore(DispatchedParallelTask t, eDentalObject dst)
-            => Tools.OffsetCore(t, dst, _lastOffset.Value);
+            => VisLib.Core.Tools.OffsetCore(t, dst, _lastOffset.Value);
 
         protected async Task<bool> ProcessAsync()
         {

@@ -943,7 +943,7 @@ public class SegmentationViewModel : EditableToothToolViewModelBase
     private async Task<bool> PreviewToothSegmentationAsync(DentalMeshRenderer src, Vector3 pt)
     {
         //triangle based
-        var task = Tools.PreviewToothSegmentation(src.CurrentDentalObject, pt);
+        var task = Tools.Tools.PreviewToothSegmentation(src.CurrentDentalObject, pt);
         var falseColors = await task.WaitUntilFinishedAndGetResult();
         if (!task.Succeeded) return false;
 
@@ -987,7 +987,7 @@ public class SegmentationViewModel : EditableToothToolViewModelBase
 
     private async Task<bool> SegmentTeethlineAsync(DentalMeshRenderer src, IList<Vector3> pts)
     {
-        var task = Tools.SegmentTeethline(src.CurrentDentalObject, pts);
+        var task = Tools.Tools.SegmentTeethline(src.CurrentDentalObject, pts);
         var result = await task.WaitUntilFinishedAndGetResult();
         if (!task.Succeeded) return false;
         uint[] final_Colors = result.Indices1, pixelColors = result.Indices2;
@@ -1036,7 +1036,7 @@ public class SegmentationViewModel : EditableToothToolViewModelBase
             polys.Add(toothList[toothIdx].PolylineHandle);
         }
 
-        var task = Tools.CalculateTeethBorders(src.CurrentDentalObject, polys, segments);
+        var task = Tools.Tools.CalculateTeethBorders(src.CurrentDentalObject, polys, segments);
         var result = await task.WaitUntilFinishedAndGetResult();
         if (!task.Succeeded) return false;
 
@@ -1065,7 +1065,7 @@ public class SegmentationViewModel : EditableToothToolViewModelBase
         var color = _assignedColors[src][toothIdx];
         var oldMask = _toothColors[src];
 
-        var task = Tools.AdjustSegmentation(polyline, src.CurrentDentalObject, color, oldMask);
+        var task = Tools.Tools.AdjustSegmentation(polyline, src.CurrentDentalObject, color, oldMask);
         var newColors = await task.WaitUntilFinishedAndGetResult();
         if (!task.Succeeded) return false;
 

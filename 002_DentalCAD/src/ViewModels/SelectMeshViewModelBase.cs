@@ -320,7 +320,7 @@ public class SelectMeshViewModelBase : StaticallyActivatedToolViewModelBase<eDen
 				failed.Add (r.DataPath);
 			}
 			PatchSlotRemove (0, h);
-			await Tools.Destroy (new[] { h }).WaitUntilFinished ();
+			await VisLib.Core.Tools.Destroy (new[] { h }).WaitUntilFinished ();
 		}
 
 		await DisplayFailureWarningAsync (failed);
@@ -391,7 +391,7 @@ public class SelectMeshViewModelBase : StaticallyActivatedToolViewModelBase<eDen
 
 			var vs = entry.ExtVertices.CombineUniformIntoArray (v => v.Position.ToArray ());
 
-			var createdObj = await Tools.CreateObjectAsync (eDentalObject.Mesh);
+			var createdObj = await VisLib.Core.Tools.CreateObjectAsync (eDentalObject.Mesh);
 			if (createdObj.IsNull ())
 			{
 				continue;
@@ -400,7 +400,7 @@ public class SelectMeshViewModelBase : StaticallyActivatedToolViewModelBase<eDen
 			var success = false;
 			try
 			{
-				success = await Tools.SetMesh (createdObj, vs, es).WaitUntilFinishedAndReportStatusEx ();
+				success = await VisLib.Core.Tools.SetMesh (createdObj, vs, es).WaitUntilFinishedAndReportStatusEx ();
 				if (success)
 				{
 					StateMachine.Instance.SetSourceOfHandleNoBlock (createdObj, dataPath);
@@ -413,7 +413,7 @@ public class SelectMeshViewModelBase : StaticallyActivatedToolViewModelBase<eDen
 				// copy in slot 0.
 				if (!success)
 				{
-					await Tools.Destroy (new[] { createdObj }).WaitUntilFinished ();
+					await VisLib.Core.Tools.Destroy (new[] { createdObj }).WaitUntilFinished ();
 				}
 				else
 				{
@@ -456,7 +456,7 @@ public class SelectMeshViewModelBase : StaticallyActivatedToolViewModelBase<eDen
 			}
 		}
 
-		var md = await Tools.GetMesh (h).WaitUntilFinishedAndGetResultEx ();
+		var md = await VisLib.Core.Tools.GetMesh (h).WaitUntilFinishedAndGetResultEx ();
 		if (null == md)
 		{
 			return false;
@@ -489,7 +489,7 @@ public class SelectMeshViewModelBase : StaticallyActivatedToolViewModelBase<eDen
 			// rewrite its geometry file.
 			if (dlgResult == EDialogResult.Yes)
 			{
-				await Tools.UploadMeshToCoreAsync (r, true);
+				await VisLib.Core.Tools.UploadMeshToCoreAsync (r, true);
 				return true;
 			}
 		}

@@ -39,7 +39,7 @@ namespace Dental.CAD.ViewModels
       if (selectedRenderer is null) return;
       var currentDentalObject = selectedRenderer.CurrentDentalObject;
 
-      _ = await Tools.FlipNormals([currentDentalObject], false).WaitUntilFinishedAndReportStatusEx();
+      _ = await VisLib.Core.Tools.FlipNormals([currentDentalObject], false).WaitUntilFinishedAndReportStatusEx();
 
       // After a flip, the stored view for this object is turned half a turn about its up axis so
       // the camera stays on the same side of the now-reversed surface. The live view is used if
@@ -95,7 +95,7 @@ namespace Dental.CAD.ViewModels
         }
         else
         {
-          Matrix4x4 suggestedView = await Tools.SuggestJawMeshViewEx([currentDentalObject], false);
+          Matrix4x4 suggestedView = await VisLib.Core.Tools.SuggestJawMeshViewEx([currentDentalObject], false);
           Matrix4x4 rot = suggestedView;
 
           // Suggested views are tilted a third of a half turn, 60 degrees, about X. Lower jaws are
@@ -172,11 +172,11 @@ namespace Dental.CAD.ViewModels
           // its partner, so it is flipped.
           if (Vector3.Dot(v0, n0) < 0)
           {
-            _ = await Tools.FlipNormals([cdo0], false).WaitUntilFinishedAndReportStatusEx();
+            _ = await VisLib.Core.Tools.FlipNormals([cdo0], false).WaitUntilFinishedAndReportStatusEx();
           }
           if (Vector3.Dot(v1, n1) < 0)
           {
-            _ = await Tools.FlipNormals([cdo1], false).WaitUntilFinishedAndReportStatusEx();
+            _ = await VisLib.Core.Tools.FlipNormals([cdo1], false).WaitUntilFinishedAndReportStatusEx();
           }
           await VerifyAllAsync();
           // Both meshes were checked and verified automatically, so the manual interaction may be

@@ -177,7 +177,7 @@ namespace Dental.CAD.Logic.PrSt
 			await r.ReloadGeometryAsync(FullSourcePath, -OriginalCenter.Value, OriginalOrActualScaling, recreateIndices);
 			if (!r.CurrentDentalObject.IsNull())
 			{
-				await Tools.UploadMeshToCoreAsync(r, preventFetching);
+				await VisLib.Core.Tools.UploadMeshToCoreAsync(r, preventFetching);
 			}
 
 			var offset = IndividualOffset.Value;
@@ -260,14 +260,14 @@ namespace Dental.CAD.Logic.PrSt
 				}
 				if (component != null)
 				{
-					useH = await Tools.CreateObjectAsync(eDentalObject.NonVisibleMesh, true, updateTransformations: false);
-					remapping = await Tools.CopySegmentAndMap(h, useH, component).WaitUntilFinishedAndGetResultEx();
-					await Tools.Transform(m, useH, true).WaitUntilFinished();
+					useH = await VisLib.Core.Tools.CreateObjectAsync(eDentalObject.NonVisibleMesh, true, updateTransformations: false);
+					remapping = await VisLib.Core.Tools.CopySegmentAndMap(h, useH, component).WaitUntilFinishedAndGetResultEx();
+					await VisLib.Core.Tools.Transform(m, useH, true).WaitUntilFinished();
 				}
 				else
 				{
-					useH = await Tools.CreateCopyAsync(eDentalObject.NonVisibleMesh, h, true, updateTransformations: false);
-					await Tools.Transform(m, useH, true).WaitUntilFinished();
+					useH = await VisLib.Core.Tools.CreateCopyAsync(eDentalObject.NonVisibleMesh, h, true, updateTransformations: false);
+					await VisLib.Core.Tools.Transform(m, useH, true).WaitUntilFinished();
 				}
 			}
 
@@ -331,7 +331,7 @@ namespace Dental.CAD.Logic.PrSt
 			{
 				// The temporary copy is only needed for the search and is destroyed here. When the
 				// caller's handle was used directly, nothing is destroyed.
-				await Tools.Destroy(useH).WaitUntilFinished();
+				await VisLib.Core.Tools.Destroy(useH).WaitUntilFinished();
 			}
 			// Indices found on the copied component are mapped back to vertex indices of the
 			// source mesh.

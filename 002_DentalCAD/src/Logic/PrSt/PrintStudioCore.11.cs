@@ -68,19 +68,19 @@ namespace Dental.CAD.Logic.PrSt
                         {
                             var unitedMesh = pla.UnitedMesh.Value;
                             if (unitedMesh == null) return true;
-                            var tempDO0 = await Tools.CreateObjectAsync();
+                            var tempDO0 = await VisLib.Core.Tools.CreateObjectAsync();
                             if (tempDO0.IsNull()) return true;
-                            var tempDO1 = await Tools.CreateObjectAsync();
+                            var tempDO1 = await VisLib.Core.Tools.CreateObjectAsync();
                             if (tempDO1.IsNull()) return true;
-                            var tempDO2 = await Tools.CreateObjectAsync();
+                            var tempDO2 = await VisLib.Core.Tools.CreateObjectAsync();
                             if (tempDO2.IsNull()) return true;
                             // The three temporary objects are destroyed in the finally block, so
                             // every early return inside still releases them.
                             try
                             {
-                                var code = await Tools.SetMesh(tempDO0, unitedMesh.ExtVertices.CombineUniformIntoArray(i => i.Position.ToArray()), unitedMesh.ExtIndices).WaitUntilFinishedAndReportStatusEx();
+                                var code = await VisLib.Core.Tools.SetMesh(tempDO0, unitedMesh.ExtVertices.CombineUniformIntoArray(i => i.Position.ToArray()), unitedMesh.ExtIndices).WaitUntilFinishedAndReportStatusEx();
                                 if (!code) return true;
-                                var ccs = await Tools.GetMeshComponents(tempDO0).WaitUntilFinishedAndGetResultEx();
+                                var ccs = await VisLib.Core.Tools.GetMeshComponents(tempDO0).WaitUntilFinishedAndGetResultEx();
                                 if (ccs == null) return true;
                                 // Records the indices of matched components; the count is compared
                                 // with the component count once all items are checked.
@@ -117,9 +117,9 @@ namespace Dental.CAD.Logic.PrSt
                                             if (diff1 > 0.001f) continue;
                                             float diff2 = (bb1.Max - bb2.Max).Length();
                                             if (diff2 > 0.001f) continue;
-                                            code = await Tools.SetMesh(tempDO1, [.. geo.ExportVerticesToCore()], [.. geo.ExportIndicesToCore()]).WaitUntilFinishedAndReportStatusEx();
+                                            code = await VisLib.Core.Tools.SetMesh(tempDO1, [.. geo.ExportVerticesToCore()], [.. geo.ExportIndicesToCore()]).WaitUntilFinishedAndReportStatusEx();
                                             if (!code) return true;
-                                            code = await Tools.CopySegment(tempDO0, tempDO2, cc, true).WaitUntilFinishedAndReportStatusEx();
+                                            code = await VisLib.Core.Tools.CopySegment(tempDO0, tempDO2, cc, true).WaitUntilFinishedAndReportStatusEx();
                                             if (!code) return true;
                                             var t = new DispatchedParallelTaskS<bool>(k =>
                                             {
@@ -146,7 +146,7 @@ namespace Dental.CAD.Logic.PrSt
                             }
                             finally
                             {
-                                await Tools.Destroy([tempDO0, tempDO1, tempDO2]).WaitUntilFinishedAndReportStatusEx();
+                                await VisLib.Core.Tools.Destroy([tempDO0, tempDO1, tempDO2]).WaitUntilFinishedAndReportStatusEx();
                             }
                         }
                         failed = false;

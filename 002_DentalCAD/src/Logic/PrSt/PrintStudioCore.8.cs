@@ -326,7 +326,7 @@ namespace Dental.CAD.Logic.PrSt
                 // The drawn channel object is only needed for its side effects on the item, so it
                 // is destroyed right away and the temporary endpoints are cleared.
                 if (!cy.IsNull())
-                    await Tools.Destroy(new[] { cy }).WaitUntilFinishedAndReportStatus();
+                    await VisLib.Core.Tools.Destroy(new[] { cy }).WaitUntilFinishedAndReportStatus();
                 pi.ConnectorA.Set(null);
                 pi.ConnectorB.Set(null);
             }
@@ -377,7 +377,7 @@ namespace Dental.CAD.Logic.PrSt
                         // so the item looks the same while its mesh now carries the real size.
                         preview.Transform(m);
                         preview.ModifyWorldM(mx => mx * mR);
-                        await Tools.SetMesh(pi.MeshHandle.Value,
+                        await VisLib.Core.Tools.SetMesh(pi.MeshHandle.Value,
                             preview.ExtVertices.CombineUniformIntoArray(i => i.Position.ToArray()), preview.ExtIndices,
                             sendNormals: true).WaitUntilFinished();
                         // Scaling accumulates, e.g. 1.5 followed by a baked 2 gives 3.

@@ -101,16 +101,16 @@ namespace Dental.CAD.Logic.PrSt
             {
                 // A sphere is created as a plain STL scan, and a loaded model is created as a
                 // teeth scan.
-                eDentalObject newObj = await Tools.CreateObjectAsync(balancingMass != null ? eDentalObject.scanSTL : eDentalObject.scanTeeth);
+                eDentalObject newObj = await VisLib.Core.Tools.CreateObjectAsync(balancingMass != null ? eDentalObject.scanSTL : eDentalObject.scanTeeth);
                 if (!newObj.IsNull())
                 {
                     created = newObj;
                     StateMachine.Instance.SetSourceOfHandleNoBlock(created, FullMeshPath);
-                    if (!await Tools.SetMesh(created, geo.Vertices.CombineUniformIntoArray((v) => v.Position.ToArray()), geo.Indices.ToArray(), true, false).WaitUntilFinishedAndReportStatus())
+                    if (!await VisLib.Core.Tools.SetMesh(created, geo.Vertices.CombineUniformIntoArray((v) => v.Position.ToArray()), geo.Indices.ToArray(), true, false).WaitUntilFinishedAndReportStatus())
                     {
-                        await Tools.Destroy(new[] { created }).WaitUntilFinished();
+                        await VisLib.Core.Tools.Destroy(new[] { created }).WaitUntilFinished();
                     }
-                    md = await Tools.GetMesh(created).WaitUntilFinishedAndGetResultEx();
+                    md = await VisLib.Core.Tools.GetMesh(created).WaitUntilFinishedAndGetResultEx();
                     // The core returns vertex coordinates as a flat x,y,z list, so dividing by
                     // three gives the vertex count.
                     var MeshVertexCount = md?.Vertices?.Count() / 3 ?? 0;
@@ -129,7 +129,7 @@ namespace Dental.CAD.Logic.PrSt
                             var res = await PrintStudioTasks.PreparePrintItemAsync(created);
                             if (res == true)
                             {
-                                var md1 = await Tools.GetMesh(created).WaitUntilFinishedAndGetResultEx();
+                                var md1 = await VisLib.Core.Tools.GetMesh(created).WaitUntilFinishedAndGetResultEx();
                                 var (pos, ind) = md1.ConvertFromCore();
 
                                 var file = FullMeshPath.ToLowerInvariant();
@@ -156,7 +156,7 @@ namespace Dental.CAD.Logic.PrSt
                                 OriginalCenter.Set(geo.OriginalCenter);
                                 OriginalScaling.Set(ActualScaling);
                                 ScaleGeometry(geo);
-                                await Tools.SetMesh(created, geo.Vertices.CombineUniformIntoArray((v) => v.Position.ToArray()), geo.Indices.ToArray(), true, false).WaitUntilFinishedAndReportStatus();
+                                await VisLib.Core.Tools.SetMesh(created, geo.Vertices.CombineUniformIntoArray((v) => v.Position.ToArray()), geo.Indices.ToArray(), true, false).WaitUntilFinishedAndReportStatus();
                                 pos = null;
                                 ind = null;
                                 file = null;

@@ -317,7 +317,7 @@ namespace Dental.CAD.Logic.PrSt {
 		public async Task SyncMeshBackAsync () {
 			#region Overwrite back:
 			eDentalObject h = MeshHandle.Value;
-			MeshData md = await Tools.GetMesh(h).WaitUntilFinishedAndGetResultEx ();
+			MeshData md = await VisLib.Core.Tools.GetMesh(h).WaitUntilFinishedAndGetResultEx ();
 			UnitedMeshBackup.Value?.DownloadMeshFromCore (md);
 			SummatedMeshBackup.Value?.DownloadMeshFromCore (md);
 			UnitedMesh.Value?.DownloadMeshFromCore (md);
@@ -371,10 +371,10 @@ namespace Dental.CAD.Logic.PrSt {
 				return false;
 			}
 
-			var newH = await Tools.CreateObjectAsync (eDentalObject.ePrintStudioPla, sendToCAD: true) ;
+			var newH = await VisLib.Core.Tools.CreateObjectAsync (eDentalObject.ePrintStudioPla, sendToCAD: true) ;
 			if (newH.IsNull ()) return false;
 
-			var res = await Tools.SetMesh (newH, src, inverse: true).WaitUntilFinishedAndGetResultEx();
+			var res = await VisLib.Core.Tools.SetMesh (newH, src, inverse: true).WaitUntilFinishedAndGetResultEx();
 			if (res != null) {
 				await MeshHandle.SetAsync (newH, false);
 				MeshHandleMapEx.Set (res.Item1, broadcast: false);

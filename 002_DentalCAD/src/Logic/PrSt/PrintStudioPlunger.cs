@@ -552,7 +552,7 @@ public class PrintStudioPlunger : SerializedPropertyChangedBase, IPrintStudioChe
 
 				await MeshHandle.SetAsync(plunger);
 
-				var msh1 = await Tools.GetMesh(plunger).WaitUntilFinishedAndGetResultEx();
+				var msh1 = await VisLib.Core.Tools.GetMesh(plunger).WaitUntilFinishedAndGetResultEx();
 				if (null == msh1)
 				{
 					dbg.WriteLine("{0} *** Acquisition of the united mesh failed", nameof(UniteGeometryAsync));
@@ -591,7 +591,7 @@ public class PrintStudioPlunger : SerializedPropertyChangedBase, IPrintStudioChe
 			pi.StartingIndex.Set(null);
 		}
 
-		var scene = await Tools.CreateObjectAsync(eDentalObjectTypes.D3O_SCENE);
+		var scene = await VisLib.Core.Tools.CreateObjectAsync(eDentalObjectTypes.D3O_SCENE);
 		if (scene.IsNull())
 		{
 			dbg.WriteLine("{0} *** Creation of a new mesh handle (plunger) failed", nameof(UniteGeometryAsync));
@@ -637,7 +637,7 @@ public class PrintStudioPlunger : SerializedPropertyChangedBase, IPrintStudioChe
 			}
 
 			// Overwrite replaces the scene's contents with the sum, rather than appending to them.
-			var operation = Tools.MeshSum(elements, scene, overwrite: true);
+			var operation = VisLib.Core.Tools.MeshSum(elements, scene, overwrite: true);
 			if (!await operation.WaitUntilFinishedAndReportStatusEx())
 			{
 				dbg.WriteLine("{0} *** Sum of meshes failed", nameof(UniteGeometryAsync));
@@ -645,7 +645,7 @@ public class PrintStudioPlunger : SerializedPropertyChangedBase, IPrintStudioChe
 				return;
 			}
 
-			var msh = await Tools.GetMesh(scene).WaitUntilFinishedAndGetResultEx();
+			var msh = await VisLib.Core.Tools.GetMesh(scene).WaitUntilFinishedAndGetResultEx();
 			if (null == msh)
 			{
 				dbg.WriteLine("{0} *** Acquisition of the united mesh failed", nameof(UniteGeometryAsync));
@@ -686,7 +686,7 @@ public class PrintStudioPlunger : SerializedPropertyChangedBase, IPrintStudioChe
 			return 0;
 		}
 
-		var plunger = await Tools.CreateObjectAsync(eDentalObjectTypes.D3O_SCENE);
+		var plunger = await VisLib.Core.Tools.CreateObjectAsync(eDentalObjectTypes.D3O_SCENE);
 		if (plunger.IsNull())
 		{
 			RunningLog.Instance.WriteLine("{0} *** Creation of a new plunger mesh handle failed", nameof(UniteGeometryAsync));
@@ -694,7 +694,7 @@ public class PrintStudioPlunger : SerializedPropertyChangedBase, IPrintStudioChe
 		}
 
 		var rendererM = renderer.VisibleWorld;
-		var ok = await Tools.SetMesh(
+		var ok = await VisLib.Core.Tools.SetMesh(
 			plunger,
 			renderer.ExtVertices.CombineUniformIntoArray(v => new[] {
 				v.Position.X,
@@ -705,7 +705,7 @@ public class PrintStudioPlunger : SerializedPropertyChangedBase, IPrintStudioChe
 				.WaitUntilFinishedAndReportStatusEx();
 		// The transform runs only if setting the mesh succeeded. It places the core copy where the
 		// renderer shows it.
-		ok = ok && await Tools.Transform(rendererM, [plunger]).WaitUntilFinishedAndReportStatusEx();
+		ok = ok && await VisLib.Core.Tools.Transform(rendererM, [plunger]).WaitUntilFinishedAndReportStatusEx();
 		if (!ok)
 		{
 			RunningLog.Instance.WriteLine("{0} *** Transfer of geometry to the plunger mesh handle failed", nameof(UniteGeometryAsync));
@@ -750,7 +750,7 @@ public class PrintStudioPlunger : SerializedPropertyChangedBase, IPrintStudioChe
 		foreach (var pi in Items)
 		{
 			// An unknown result from the hole check counts as a problem.
-			problem |= (await Tools.HasHolesAsync(pi.MeshHandle.Value)) ?? true;
+			problem |= (await VisLib.Core.Tools.HasHolesAsync(pi.MeshHandle.Value)) ?? true;
 		}
 		return problem;
 	}

@@ -50,14 +50,14 @@ public class ExtractFromCRVM : GenericToolViewModel
             foreach (var input in inputs)
             {
                 if (useLower && input.IsLower())
-                    m = (await Tools.GetTotalTransformAsync(input)) ?? Matrix4x4.Identity;
+                    m = (await VisLib.Core.Tools.GetTotalTransformAsync(input)) ?? Matrix4x4.Identity;
 
                 if (useUpper && input.IsUpper())
-                    m = (await Tools.GetTotalTransformAsync(input)) ?? Matrix4x4.Identity;
+                    m = (await VisLib.Core.Tools.GetTotalTransformAsync(input)) ?? Matrix4x4.Identity;
 
                 // Neutral outputs take the transform of an input that belongs to neither jaw.
                 if (!useLower && !input.IsLower() && !useUpper && !input.IsUpper())
-                    m = (await Tools.GetTotalTransformAsync(input)) ?? Matrix4x4.Identity;
+                    m = (await VisLib.Core.Tools.GetTotalTransformAsync(input)) ?? Matrix4x4.Identity;
             }
 
             var isLowerJawAntagonist = DataManager.Instance.GetConditionValue("antagonistlowerjaw");
@@ -82,12 +82,12 @@ public class ExtractFromCRVM : GenericToolViewModel
                 if (pts.Length > 0)
                 {
                     if (output == eDentalObject.srp_Mand1_MP)
-                        success = success & ((pts.Length > 0) && (await Tools.SetPoint(output, pts[0], true).WaitUntilFinishedAndReportStatusEx()));
+                        success = success & ((pts.Length > 0) && (await VisLib.Core.Tools.SetPoint(output, pts[0], true).WaitUntilFinishedAndReportStatusEx()));
                     if (output == eDentalObject.srp_Mand4_DP)
-                        success = success & ((pts.Length > 1) && (await Tools.SetPoint(output, pts[1], true).WaitUntilFinishedAndReportStatusEx()));
+                        success = success & ((pts.Length > 1) && (await VisLib.Core.Tools.SetPoint(output, pts[1], true).WaitUntilFinishedAndReportStatusEx()));
                     // Both outputs get the same third point.
                     if (output == eDentalObject.srp_Mand6_MBP || output == eDentalObject.srp_Mand6_DBP)
-                        success = success & ((pts.Length > 2) && (await Tools.SetPoint(output, pts[2], true).WaitUntilFinishedAndReportStatusEx()));
+                        success = success & ((pts.Length > 2) && (await VisLib.Core.Tools.SetPoint(output, pts[2], true).WaitUntilFinishedAndReportStatusEx()));
                 }
             }
 
@@ -98,11 +98,11 @@ public class ExtractFromCRVM : GenericToolViewModel
                 if (pts.Length > 0)
                 {
                     if (output == eDentalObject.srp_Max2_M)
-                        success = success & ((pts.Length > 0) && (await Tools.SetPoint(output, pts[0], true).WaitUntilFinishedAndReportStatusEx()));
+                        success = success & ((pts.Length > 0) && (await VisLib.Core.Tools.SetPoint(output, pts[0], true).WaitUntilFinishedAndReportStatusEx()));
                     if (output == eDentalObject.srp_Max4_D)
-                        success = success & ((pts.Length > 1) && (await Tools.SetPoint(output, pts[1], true).WaitUntilFinishedAndReportStatusEx()));
+                        success = success & ((pts.Length > 1) && (await VisLib.Core.Tools.SetPoint(output, pts[1], true).WaitUntilFinishedAndReportStatusEx()));
                     if (output == eDentalObject.srp_Max5_MB)
-                        success = success & ((pts.Length > 2) && (await Tools.SetPoint(output, pts[2], true).WaitUntilFinishedAndReportStatusEx()));
+                        success = success & ((pts.Length > 2) && (await VisLib.Core.Tools.SetPoint(output, pts[2], true).WaitUntilFinishedAndReportStatusEx()));
                 }
             }
 
@@ -117,20 +117,20 @@ public class ExtractFromCRVM : GenericToolViewModel
                     if (isLowerJawAntagonist)
                     {
                         if (output == eDentalObject.srp_Max2_M)
-                            success = success & ((pts.Length > 0) && (await Tools.SetPoint(output, pts[0], true)
+                            success = success & ((pts.Length > 0) && (await VisLib.Core.Tools.SetPoint(output, pts[0], true)
                                 .WaitUntilFinishedAndReportStatusEx()));
                         if (output == eDentalObject.srp_Max4_D)
-                            success = success & ((pts.Length > 1) && (await Tools.SetPoint(output, pts[1], true)
+                            success = success & ((pts.Length > 1) && (await VisLib.Core.Tools.SetPoint(output, pts[1], true)
                                 .WaitUntilFinishedAndReportStatusEx()));
                     }
 
                     if (isUpperJawAntagonist)
                     {
                         if (output == eDentalObject.srp_Mand1_MP)
-                            success = success & ((pts.Length > 0) && (await Tools.SetPoint(output, pts[0], true)
+                            success = success & ((pts.Length > 0) && (await VisLib.Core.Tools.SetPoint(output, pts[0], true)
                                 .WaitUntilFinishedAndReportStatusEx()));
                         if (output == eDentalObject.srp_Mand4_DP)
-                            success = success & ((pts.Length > 1) && (await Tools.SetPoint(output, pts[1], true)
+                            success = success & ((pts.Length > 1) && (await VisLib.Core.Tools.SetPoint(output, pts[1], true)
                                 .WaitUntilFinishedAndReportStatusEx()));
                     }
 
@@ -138,13 +138,13 @@ public class ExtractFromCRVM : GenericToolViewModel
                     // are.
                     if (output == eDentalObject.srp_Max5A_1_MB)
                         success = success & ((pts.Length > 0) &&
-                                              (await Tools.SetPoint(output, pts[0], true)
+                                              (await VisLib.Core.Tools.SetPoint(output, pts[0], true)
                                                   .WaitUntilFinishedAndReportStatusEx()));
                     if (output == eDentalObject.srp_Max5A_2_MB)
-                        success = success & ((pts.Length > 1) && (await Tools.SetPoint(output, pts[1], true)
+                        success = success & ((pts.Length > 1) && (await VisLib.Core.Tools.SetPoint(output, pts[1], true)
                             .WaitUntilFinishedAndReportStatusEx()));
                     if (output == eDentalObject.srp_Max6_MBP)
-                        success = success & ((pts.Length > 2) && (await Tools.SetPoint(output, pts[2], true)
+                        success = success & ((pts.Length > 2) && (await VisLib.Core.Tools.SetPoint(output, pts[2], true)
                             .WaitUntilFinishedAndReportStatusEx()));
                 }
             }

@@ -31,7 +31,7 @@ public class ExtractFromMPRVM : GenericToolViewModel
         {
             // Always uses the first input's transform; with no inputs FirstOrDefault yields null
             // for the call, and a null result falls back to identity.
-            var m = (await Tools.GetTotalTransformAsync(inputs.FirstOrDefault())) ?? Matrix4x4.Identity;
+            var m = (await VisLib.Core.Tools.GetTotalTransformAsync(inputs.FirstOrDefault())) ?? Matrix4x4.Identity;
             var b = BalticCore.Instance;
 
             // Basic model analysis points
@@ -39,10 +39,10 @@ public class ExtractFromMPRVM : GenericToolViewModel
             // The length check runs before the index, so too few points fail the step instead of
             // throwing.
             if(output==eDentalObject.srp_Mand2_ML)
-                success = success & ((pts.Length>0) && (await Tools.SetPoint(output, pts[0], true)
+                success = success & ((pts.Length>0) && (await VisLib.Core.Tools.SetPoint(output, pts[0], true)
                     .WaitUntilFinishedAndReportStatusEx()));
             if(output==eDentalObject.srp_Mand2_MLA)
-              success = success & ((pts.Length > 1) && (await Tools.SetPoint(output, pts[1], true)
+              success = success & ((pts.Length > 1) && (await VisLib.Core.Tools.SetPoint(output, pts[1], true)
                     .WaitUntilFinishedAndReportStatusEx()));
         }
 

@@ -334,7 +334,7 @@ namespace Dental.CAD.ViewModels.CuTr
                         // mesh.
                         if(Vestibular.Value == false)
                         {
-                            Tools.Copy(new[] { eDentalObject.Upper_Jaw_UMesh }, new[] { eDentalObject.Vestibular_UMesh }, false);
+                            VisLib.Core.Tools.Copy(new[] { eDentalObject.Upper_Jaw_UMesh }, new[] { eDentalObject.Vestibular_UMesh }, false);
                         }
                         break;
                     case 2:
@@ -342,7 +342,7 @@ namespace Dental.CAD.ViewModels.CuTr
                         DataManager.Instance.SetConditionField("antagonistlowerjaw", true);
                         if (Vestibular.Value == false)
                         {
-                            Tools.Copy(new[] { eDentalObject.Lower_Jaw_UMesh }, new[] { eDentalObject.Vestibular_UMesh }, false);
+                            VisLib.Core.Tools.Copy(new[] { eDentalObject.Lower_Jaw_UMesh }, new[] { eDentalObject.Vestibular_UMesh }, false);
                         }
                         break;
                     default:

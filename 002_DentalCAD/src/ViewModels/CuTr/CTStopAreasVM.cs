@@ -169,7 +169,7 @@ public class CTStopAreasVM : ViewModelWithPolylines
                     continue;
                 }
                 
-                bool? isIntersection = await Tools.ArePolylinesIntersecting(db, polyline.DO);
+                bool? isIntersection = await VisLib.Core.Tools.ArePolylinesIntersecting(db, polyline.DO);
                 // A null result counts as an intersection, so an undecided check fails validation.
                 if (isIntersection ?? true)
                 {
@@ -217,7 +217,7 @@ public class CTStopAreasVM : ViewModelWithPolylines
 
                     // Every ordered pair is checked, including a polyline with itself, so the
                     // result for self-pairs decides whether a single selected line passes.
-                    bool? isIntersection = await Tools.ArePolylinesIntersecting(polyline1.DO, polyline2.DO);
+                    bool? isIntersection = await VisLib.Core.Tools.ArePolylinesIntersecting(polyline1.DO, polyline2.DO);
                     if (isIntersection ?? true)
                     {
                         status = false;

@@ -139,7 +139,7 @@ public class CTTransformMeshesVM : MeshOrientationVMBase
 		if (status)
 		{
 			// set invalid plane
-			status &= await Tools.SetPlane(eDentalObject.Plane, new(System.Numerics.Vector3.UnitZ, 0), true).
+			status &= await VisLib.Core.Tools.SetPlane(eDentalObject.Plane, new(System.Numerics.Vector3.UnitZ, 0), true).
 				WaitUntilFinishedAndReportStatus();
 		}
 

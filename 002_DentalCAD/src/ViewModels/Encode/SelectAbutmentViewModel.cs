@@ -56,6 +56,7 @@ using CoreTools = Dental.VisLib.Core.Tools;
 using Style = Dental.VisLibPP.XMLUtils.Style;
 using Vector4 = System.Numerics.Vector4;
 using static Dental.Utils.BusyMessage;
+using Tooth = Dental.Utils.Core.Tooth;
 
 namespace Dental.CAD.ViewModels.Encode
 {

@@ -619,7 +619,7 @@ namespace Dental.CAD.ViewModels.Expands
                 }
                 if (selection.Length == 0)
                 {
-                    selection = await Tools.SegmentMeshComponent(handle, idx).WaitUntilFinishedAndGetResultEx() ?? Array.Empty<int>();
+                    selection = await VisLib.Core.Tools.SegmentMeshComponent(handle, idx).WaitUntilFinishedAndGetResultEx() ?? Array.Empty<int>();
                 }
             }
             if ((tool == ESelectionTool.Lasso || tool == ESelectionTool.Brush || tool == ESelectionTool.Component) && (mode == EInteractionMode.RemoveSelection || mode == EInteractionMode.AddSelection || mode == EInteractionMode.AssignSelection))

@@ -39,10 +39,10 @@ namespace Dental.CAD.ViewModels.LibEd
 			// in which case no file is touched.
 			async Task<Matrix4x4?> BakeTransformAsync(eDentalObject edo, LTSFile file)
 			{
-				var gc = await Tools.GetMesh(edo).WaitUntilFinishedAndGetResultEx();
+				var gc = await VisLib.Core.Tools.GetMesh(edo).WaitUntilFinishedAndGetResultEx();
 				if (gc == null)
 					return null;
-				var m = await Tools.GetTotalTransform(edo).WaitUntilFinishedAndGetResultEx();
+				var m = await VisLib.Core.Tools.GetTotalTransform(edo).WaitUntilFinishedAndGetResultEx();
 				if (m == null)
 					return null;
 
@@ -55,7 +55,7 @@ namespace Dental.CAD.ViewModels.LibEd
 				await FileFormats.TFM.WriteAsync(tfmFile, existingM);
 				// The scan object is destroyed before the file is written, so the mesh only
 				// survives in gc.
-				await Tools.Destroy(new[] { edo }).WaitUntilFinished();
+				await VisLib.Core.Tools.Destroy(new[] { edo }).WaitUntilFinished();
 
 				var g = new Geometry(string.Empty);
 				g.AppendMeshEx(gc, null);
@@ -107,11 +107,11 @@ namespace Dental.CAD.ViewModels.LibEd
 					continue;
 
 				eDentalObject edo = upper ? eDentalObject.blankUpperBackup : eDentalObject.blankLowerBackup;
-				MeshData gc = await Tools.GetMesh(edo).WaitUntilFinishedAndGetResultEx();
+				MeshData gc = await VisLib.Core.Tools.GetMesh(edo).WaitUntilFinishedAndGetResultEx();
 				if (gc == null)
 					continue;
 
-				await Tools.Destroy(new[] { edo }).WaitUntilFinished();
+				await VisLib.Core.Tools.Destroy(new[] { edo }).WaitUntilFinished();
 
 				var g = new Geometry(string.Empty);
 				g.AppendMeshEx(gc, null);

@@ -33,7 +33,7 @@ namespace Dental.CAD.ViewModels.LibEd
                 {
                     // A combined scan that fails to load stops the whole step, the same as any
                     // other load failure.
-                    eDentalObject? o = await Tools.SetMesh(file, eDentalObject.aResetterAligned, false).WaitUntilFinishedAndGetResultEx();
+                    eDentalObject? o = await VisLib.Core.Tools.SetMesh(file, eDentalObject.aResetterAligned, false).WaitUntilFinishedAndGetResultEx();
                     if (o != null)
                         continue;
 
@@ -49,13 +49,13 @@ namespace Dental.CAD.ViewModels.LibEd
                 // into both slots.
                 if (file.Name.Contains("JawScan", System.StringComparison.OrdinalIgnoreCase))
                 {
-                    eDentalObject? o = await Tools.SetMesh(file, upper ? eDentalObject.aScanUpperAligned : eDentalObject.aScanLowerAligned, false).WaitUntilFinishedAndGetResultEx();
+                    eDentalObject? o = await VisLib.Core.Tools.SetMesh(file, upper ? eDentalObject.aScanUpperAligned : eDentalObject.aScanLowerAligned, false).WaitUntilFinishedAndGetResultEx();
                     if (o == null)
                         return false;
                 }
                 if (file.Name.Contains("-blank", System.StringComparison.OrdinalIgnoreCase))
                 {
-                    eDentalObject? o = await Tools.SetMesh(file, upper ? eDentalObject.blankUpperBackup : eDentalObject.blankLowerBackup, false).WaitUntilFinishedAndGetResultEx();
+                    eDentalObject? o = await VisLib.Core.Tools.SetMesh(file, upper ? eDentalObject.blankUpperBackup : eDentalObject.blankLowerBackup, false).WaitUntilFinishedAndGetResultEx();
                     if (o == null)
                         return false;
                 }
