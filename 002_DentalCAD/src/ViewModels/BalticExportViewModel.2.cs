@@ -153,7 +153,7 @@ public partial class BalticExportViewModel : ExportViewModelBase
 		}
 		void UpdateIsStartableCAMSelected()
 		{
-			isStartableCAMSelected.Value = SelectExportTargetAnalisysService.ContainsExportTargetFromWorkflowType(Model.StateMachine.Instance.IsStartableCAMProperty.Value, SelectedExportTargets.Output, EBalticExportTargetWorkflowType.CAM);
+			isStartableCAMSelected.Value = SelectExportTargetAnalisysService.ContainsExportTargetFromWorkflowType(VisLib.Core.StateMachine.Instance.IsStartableCAMProperty.Value, SelectedExportTargets.Output, EBalticExportTargetWorkflowType.CAM);
 		}
 
 		// The filter is re-run whenever any slot selection or slot enabled flag changes. Each
@@ -185,7 +185,7 @@ public partial class BalticExportViewModel : ExportViewModelBase
 				exportTarget.CanEnterUnitSerialCAM = false;
 				exportTarget.HaveSerialCAM = false;
 			}
-			await Model.StateMachine.Instance.StartCAMFlagsSetterAsync();
+			await VisLib.Core.StateMachine.Instance.StartCAMFlagsSetterAsync();
 		});
 
 		_lastExportDestination = new Property<LTSFolder>();

@@ -355,19 +355,19 @@ public class CMDTViewModel : ToolViewModelBase
 		if (_toothList.Select(t => t.PointRenderer).Contains(r))
 		{
 			var isVisible = App.Current.D3DMain.GetRenderer<RendererBase>(r.ReferenceDentalObject)?.IsVisible ?? false;
-			return new XMLUtils.Style(isVisible);
+			return new VisLibPP.XMLUtils.Style(isVisible);
 		}
 
 		return base.GetStyle(r);
 	}
 	public override VisLibPP.XMLUtils.Style GetStyle(eDentalObject o)
 	{
-		var xStyleO = new XMLUtils.Style
+		var xStyleO = new VisLibPP.XMLUtils.Style
 		{
 			CanGrab = true,
 			NoGrabUndo = true
 		};
-		var xStyleG = new XMLUtils.Style
+		var xStyleG = new VisLibPP.XMLUtils.Style
 		{
 			CanGrab = true,
 			Reference = GetReference()
@@ -377,10 +377,10 @@ public class CMDTViewModel : ToolViewModelBase
 		switch (o)
 		{
 			// Each jaw mesh is visible only while it is the selected jaw.
-			case eDentalObject.Upper_Jaw_UMesh: return XMLUtils.Style.Combine(new (SelectedJaw.Value == EJaw.Upper), XMLUtils.Style.Combine(xStyleO2G, xStyleO));
-			case eDentalObject.Lower_Jaw_UMesh: return XMLUtils.Style.Combine(new (SelectedJaw.Value != EJaw.Upper), XMLUtils.Style.Combine(xStyleO2G, xStyleO));
+			case eDentalObject.Upper_Jaw_UMesh: return VisLibPP.XMLUtils.Style.Combine(new (SelectedJaw.Value == EJaw.Upper), VisLibPP.XMLUtils.Style.Combine(xStyleO2G, xStyleO));
+			case eDentalObject.Lower_Jaw_UMesh: return VisLibPP.XMLUtils.Style.Combine(new (SelectedJaw.Value != EJaw.Upper), VisLibPP.XMLUtils.Style.Combine(xStyleO2G, xStyleO));
 			
-			default: return XMLUtils.Style.Combine(xStyleO2G, o.HasFlag(eDentalObject.GRAPH) ? xStyleG : xStyleO);
+			default: return VisLibPP.XMLUtils.Style.Combine(xStyleO2G, o.HasFlag(eDentalObject.GRAPH) ? xStyleG : xStyleO);
 		}
 	}
 

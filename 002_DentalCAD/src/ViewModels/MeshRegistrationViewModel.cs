@@ -471,7 +471,7 @@ namespace Dental.CAD.ViewModels
                 case 4:
 
                     // Hide unused slots.
-                    return XMLUtils.Style.Invisible;
+                    return VisLibPP.XMLUtils.Style.Invisible;
             }
 
             return base.GetStyle(slot, o);

@@ -185,7 +185,7 @@ namespace Dental.CAD.ViewModels
                 var defaultSegment0 = _defaultSegment0;
                 eDentalObject from = selValue.Item1;
 
-                _ = await Core.Tools.FlipNormals([from], true).WaitUntilFinishedAndReportStatusEx();
+                _ = await VisLib.Core.Tools.FlipNormals([from], true).WaitUntilFinishedAndReportStatusEx();
 
                 await ContinueWithSelectionAsync(selValue, segment0);
                 _defaultSegment0 = defaultSegment0;
@@ -227,11 +227,11 @@ namespace Dental.CAD.ViewModels
                 if (to1.IsNull() || to2.IsNull())
                 {
                     if (destroy1 || destroy2)
-                        await Core.Tools.Destroy([from]).WaitUntilFinished();
+                        await VisLib.Core.Tools.Destroy([from]).WaitUntilFinished();
                 }
 
                 if (destroy3)
-                    await Core.Tools.Destroy([from]).WaitUntilFinished();
+                    await VisLib.Core.Tools.Destroy([from]).WaitUntilFinished();
 
                 if(result)
                 {
@@ -766,7 +766,7 @@ namespace Dental.CAD.ViewModels
                 to1 = selValue.Item2;
                 to2 = selValue.Item3;
 
-                var data = await Core.Tools.GetMesh(from).WaitUntilFinishedAndGetResultEx();
+                var data = await VisLib.Core.Tools.GetMesh(from).WaitUntilFinishedAndGetResultEx();
                 var unpacked = Extensions.ConvertFromCore(data);
                 r = new EditableMeshRenderer(target)
                 {
@@ -822,7 +822,7 @@ namespace Dental.CAD.ViewModels
                 // outlive its renderer.
                 var tmp = old.CurrentDentalObject;
                 if (!tmp.IsNull()) 
-                    await Core.Tools.Destroy([tmp]).WaitUntilFinishedAndReportStatusEx();
+                    await VisLib.Core.Tools.Destroy([tmp]).WaitUntilFinishedAndReportStatusEx();
                 await target.VList.RemoveAsync(old);
             }
             await Dental.Utils.Extensions.SafeDisposeAsync(ref old);
@@ -839,20 +839,20 @@ namespace Dental.CAD.ViewModels
                 // renderer's mesh is then uploaded into it, so cutting works on a copy and not on
                 // the scan object itself.
                 r.CurrentDentalObject = 
-                    await Core.Tools.CreateObjectAsync(
+                    await VisLib.Core.Tools.CreateObjectAsync(
                         eDentalObject.ToolData |
                         (@do.IsLower() ? eDentalObject.Lower_Teeth_UMesh : 0) |
                         (@do.IsUpper() ? eDentalObject.Upper_Teeth_UMesh : 0));
                 var m = set.CurrentDentalObject;
                 if (!m.IsNull())
                 {
-                    await Core.Tools.UploadMeshToCoreAsync(set);
+                    await VisLib.Core.Tools.UploadMeshToCoreAsync(set);
 
                     var inAllInOne = @do == MeshStamps.AllInOneX;
                     var showAllInOneAsUpper = inAllInOne && to.HasFlag(eDentalObject.Upper_Teeth_UMesh);
                     var showAllInOneAsLower = inAllInOne && to.HasFlag(eDentalObject.Lower_Teeth_UMesh);
 
-                    Matrix4x4 m44 = await Core.Tools.SuggestJawMeshViewEx(
+                    Matrix4x4 m44 = await VisLib.Core.Tools.SuggestJawMeshViewEx(
                         new List<eDentalObject>() {m},
                         inAllInOne);
                     var allInOneScan = DataManager.Instance.AllInOneScan;
@@ -981,7 +981,7 @@ namespace Dental.CAD.ViewModels
             {
                 var tmp = old.CurrentDentalObject;
                 if (!tmp.IsNull()) 
-                    await Core.Tools.Destroy([tmp]).WaitUntilFinishedAndReportStatusEx();
+                    await VisLib.Core.Tools.Destroy([tmp]).WaitUntilFinishedAndReportStatusEx();
                 await target.VList.RemoveAsync(old);
                 _segment0 = null;
                 _defaultSegment0 = null;

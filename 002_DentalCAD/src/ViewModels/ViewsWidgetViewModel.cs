@@ -49,7 +49,7 @@ namespace Dental.CAD.ViewModels
       ButtonBrush = new(UID(nameof(ButtonBrush)), App.Current.Resources["FixedSystemControlHighlightAltBaseHighBrush"] as Brush);
       // The brush changes with the disabled state. It is set through the UI thread because the
       // change may be raised elsewhere.
-      Property<bool> buttonsDisabled = new(AutoCompute.Get(mainVM.DisableViewButtons, d => d, (_, _, self) => Core.Async.AsyncTasks.RunInUINoWait(() => ButtonBrush.Set(
+      Property<bool> buttonsDisabled = new(AutoCompute.Get(mainVM.DisableViewButtons, d => d, (_, _, self) => Utils.Core.Async.AsyncTasks.RunInUINoWait(() => ButtonBrush.Set(
         App.Current.Resources[self.Value ? "FixedSystemControlDisabledBaseMediumLowBrush" : "FixedSystemControlHighlightAltBaseHighBrush"] as Brush))));
 
       Theme = new(UID(nameof(Theme)), Themer.Instance.GetConnector());

@@ -238,7 +238,7 @@ public class CTOutflowChannelVM: FlipControlledVMBase<EditableMeshRenderer>
                     {
                         // Impression mode engraves the label by subtracting it from the tray.
                         // Otherwise the label is merged in as raised text.
-                        success = ImpressionMode.Value ? await Core.Tools.SubtractFromMesh( o, g ) : await Core.Tools.MergeToMesh( o, g );
+                        success = ImpressionMode.Value ? await VisLib.Core.Tools.SubtractFromMesh( o, g ) : await VisLib.Core.Tools.MergeToMesh( o, g );
                         enableFlatShading = true;
                     }
                 }
@@ -273,7 +273,7 @@ public class CTOutflowChannelVM: FlipControlledVMBase<EditableMeshRenderer>
         _index.Clear();
         foreach( (eDentalObject o, int index) in ConvertInputSlot(0).ToArray().Indexed() )
         {
-            MeshData meshData = await Core.Tools.GetMesh( o ).WaitUntilFinishedAndGetResultEx();
+            MeshData meshData = await VisLib.Core.Tools.GetMesh( o ).WaitUntilFinishedAndGetResultEx();
             if( meshData == null)
                 continue;
             (var data, var indices) = meshData.ConvertFromCore();
@@ -373,13 +373,13 @@ public class CTOutflowChannelVM: FlipControlledVMBase<EditableMeshRenderer>
             const float eTop = 3.9f;
             // The outer safe region is sought between 0.2 and 1.5 times the tray thickness from
             // the inner region. For example, a thickness of 2 mm gives 0.4 to 3 mm.
-            int[] outsidePoly = await Core.Tools.SelectVerticesAsync( gumAndBase, insidePoly, 0.2f * thickness, 1.5f * thickness );
+            int[] outsidePoly = await VisLib.Core.Tools.SelectVerticesAsync( gumAndBase, insidePoly, 0.2f * thickness, 1.5f * thickness );
             if( outsidePoly == null )
             {
                 RunningLog.Instance.WriteLine( "{0} *** Couldn't segment a region outside the polyline", nameof( CTOutflowChannelVM ) );
                 continue;
             }
-            int[] same = await Core.Tools.FindSamePointsOn1stMeshAsync( gumAndBase, jaw, 0.1f );
+            int[] same = await VisLib.Core.Tools.FindSamePointsOn1stMeshAsync( gumAndBase, jaw, 0.1f );
             if( same == null )
             {
                 RunningLog.Instance.WriteLine( "{0} *** Couldn't find a same region between jaw and gum and base meshes", nameof(CTOutflowChannelVM) );

@@ -66,7 +66,7 @@ namespace Dental.CAD.ViewModels.PrSt
 			Arrow7		= new	();
 			Arrow8		= new	();
 
-			XMLUtils.Style	style	= StyleManager.Instance ["UnitedScene:Default"];
+			VisLibPP.XMLUtils.Style	style	= StyleManager.Instance ["UnitedScene:Default"];
 			Color			color	= style?.DiffuseFront?.Color ?? style?.Diffuse?.Color ?? new Color (Vortice.Mathematics.Colors.Red);
 
 			color		= new Color (color.R, color.G, color.B, 127);
