@@ -111,6 +111,18 @@ namespace Dental.Utils
             }
         }
 
+        /// <summary>
+        /// The path made from the name when isFree accepts it, otherwise the path made from the name
+        /// followed by the first free number in brackets: "Name (2)", "Name (3)", ...
+        /// </summary>
+        public static string GenUniqueName(this string name, Func<string, string> makePath, Func<string, bool> isFree)
+        {
+            var path = makePath(name);
+            for (var i = 2; !isFree(path); i++)
+                path = makePath($"{name} ({i})");
+            return path;
+        }
+
         #endregion
 
         #region JSON and XML
@@ -231,6 +243,13 @@ namespace Dental.Utils
         #endregion
 
         #region Collections
+
+        /// <summary>
+        /// The arrays that get gives for the items, one after the other in one array: points give
+        /// X, Y, Z, X, Y, Z, ...
+        /// </summary>
+        public static TOut[] CombineUniformIntoArray<T, TOut>(this IEnumerable<T> items, Func<T, TOut[]> get)
+            => items.SelectMany(get).ToArray();
 
         /// <summary>The index of the first item the predicate accepts; -1 when there is none.</summary>
         public static int IndexOf<T>(this IList<T> list, Func<T, bool> predicate)
@@ -477,6 +496,13 @@ namespace Dental.Utils
         #endregion
 
         #region Shell
+
+        /// <summary>
+        /// Makes the colour the app's accent: every brush and control that reads SystemAccentColor
+        /// takes it. Runs on the UI thread.
+        /// </summary>
+        public static void SetAppAccentColor(Windows.UI.Color color)
+            => Microsoft.UI.Xaml.Application.Current.Resources["SystemAccentColor"] = color;
 
         /// <summary>Opens the address with the program the system has for it (browser, mail, ...).</summary>
         public static async Task<bool> LaunchURIAsync(this Uri uri) => await Windows.System.Launcher.LaunchUriAsync(uri);

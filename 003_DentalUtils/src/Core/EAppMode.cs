@@ -65,5 +65,10 @@ namespace Dental.Utils.Core
         STC,
         [Display(Name = "trix™4all")]
         T4A,
+        /// <summary>
+        /// Not a mode the program runs in: it names a licence valid in every mode.
+        /// </summary>
+        [Display(Name = "All Modes")]
+        AllModes,
     }
 }

@@ -179,30 +179,26 @@ namespace Dental.Utils.Core
         {
             Description = new AsyncUIPropertyC<string>(UID(nameof(Description)), new AsyncUIPropertyCA<string>((enforce, _self) => DescriptionChangedEvent.InvokeAsync(this)), false);
             IsConnectorPossible = new(UID(nameof(IsConnectorPossible)));
-            IsEnabled = new(UID(nameof(IsEnabled)), new() { Value = true });
+            IsEnabled = new(UID(nameof(IsEnabled)), new UIPropertyCA<bool>(null, true));
             // Changing the library entry resets the type, and the type's handler in turn resets
             // the subtype, so a stale lower choice can never survive a change higher up.
-            SelectedImplantSelection = new(UID(nameof(SelectedImplantSelection)), new UIPropertyCA<ImplantSelectionItem>
-            {
-                OnSelfChanged = (enforce, self) => { SelectedImplantType.Set(null); },
-                IndexedBy = new IndexedOn<ImplantSelectionItem, string>(() => FilteredImplantSelection, a => a.ShortName.Value)
-            }, IsFast: false) { Trace = true };
-            SelectedImplantType = new(UID(nameof(SelectedImplantType)), new UIPropertyCA<ImplantSelectionItem>
-            {
-                OnSelfChanged = (enforce, self) => { SelectedImplantSubType.Set(null); },
-            }, IsFast: false) { Trace = true };
+            SelectedImplantSelection = new(UID(nameof(SelectedImplantSelection)), new UIPropertyCA<ImplantSelectionItem>(
+                (enforce, self) => { SelectedImplantType.Set(null); },
+                null, null, null, new IndexedOn<ImplantSelectionItem, string>(() => FilteredImplantSelection, a => a.ShortName.Value)
+            )) { Trace = true };
+            SelectedImplantType = new(UID(nameof(SelectedImplantType)), new UIPropertyCA<ImplantSelectionItem>(
+                (enforce, self) => { SelectedImplantSubType.Set(null); }
+            )) { Trace = true };
             SelectedImplantSubType = new(UID(nameof(SelectedImplantSubType)), javascriptUpdates: false);
             // A new supplier name clears the system. The system handler then clears or recomputes
             // SelectedImplantSelection, so the cascade runs name, then system, then selection,
             // then type, then subtype.
-            SelectedImplantSupplierName = new(UID(nameof(SelectedImplantSupplierName)), new UIPropertyCA<ImplantSelectionItem>
-            {
-                OnSelfChanged = (enforce, self) => { SelectedImplantSupplierSystem.Set(null); },
-                IndexedBy = new IndexedOn<ImplantSelectionItem, string>(() => ImplantSupplierNames, a => a.SupplierName.Value)
-            }, IsFast: false);
-            SelectedImplantSupplierSystem = new(UID(nameof(SelectedImplantSupplierSystem)), new UIPropertyCA<ImplantSelectionItem>
-            {
-                OnSelfChanged = (enforce, self) =>
+            SelectedImplantSupplierName = new(UID(nameof(SelectedImplantSupplierName)), new UIPropertyCA<ImplantSelectionItem>(
+                (enforce, self) => { SelectedImplantSupplierSystem.Set(null); },
+                null, null, null, new IndexedOn<ImplantSelectionItem, string>(() => ImplantSupplierNames, a => a.SupplierName.Value)
+            ));
+            SelectedImplantSupplierSystem = new(UID(nameof(SelectedImplantSupplierSystem)), new UIPropertyCA<ImplantSelectionItem>(
+                (enforce, self) =>
                 {
                     // In reorder mode the library is chosen before supplier and system. Once the
                     // system is picked, the selection is resolved from all three choices. In
@@ -224,11 +220,10 @@ namespace Dental.Utils.Core
                         SelectedImplantSelection.Set(null);
                     }
                 },
-                IndexedBy = new IndexedOn<ImplantSelectionItem, string>(() => ImplantSupplierSystems, a => a.SupplierSystem.Value)
-            }, IsFast: false);
-            SelectedImplantLibraryName = new(UID(nameof(SelectedImplantLibraryName)), new UIPropertyCA<ImplantSelectionItem>
-            {
-                OnSelfChanged = (enforce, self) =>
+                null, null, null, new IndexedOn<ImplantSelectionItem, string>(() => ImplantSupplierSystems, a => a.SupplierSystem.Value)
+            ));
+            SelectedImplantLibraryName = new(UID(nameof(SelectedImplantLibraryName)), new UIPropertyCA<ImplantSelectionItem>(
+                (enforce, self) =>
                 {
                     // In normal mode the library is picked last, so this is where the selection is
                     // resolved. In reorder mode that happens in the system handler instead.
@@ -240,8 +235,8 @@ namespace Dental.Utils.Core
                             string.Equals(f.SupplierSystem.Value, SelectedImplantSupplierSystem.Value?.SupplierSystem.Value)));
                     }
                 },
-                IndexedBy = new IndexedOn<ImplantSelectionItem, string>(() => FilteredImplantSelection, a => a.ShortName.Value)
-            }, IsFast: false);
+                null, null, null, new IndexedOn<ImplantSelectionItem, string>(() => FilteredImplantSelection, a => a.ShortName.Value)
+            ));
             ImplantSelectionDisplayName = new(UID(nameof(ImplantSelectionDisplayName)), javascriptUpdates: false);
             ImplantSelectionLibraryFilter = new(UID(nameof(ImplantSelectionLibraryFilter)), javascriptUpdates: false);
             ImplantSelectionSubType = new(UID(nameof(ImplantSelectionSubType)), javascriptUpdates: false);
@@ -254,24 +249,24 @@ namespace Dental.Utils.Core
             ImplantSelectionGeometry = new(UID(nameof(ImplantSelectionGeometry)), javascriptUpdates: false);
             ShiftedNumber = new();
             ShiftedName = new();
-            Name = new(UID(nameof(Name)), new(x => x.Get(ShiftedName, s => ToString())), javascriptUpdates: false);
+            Name = new(UID(nameof(Name)), UIAutoCompute.Get(ShiftedName, s => ToString()), javascriptUpdates: false);
             ImplantRowNumber = new(UID(nameof(ImplantRowNumber)));
             // A type with no subtypes counts as complete without a subtype. Otherwise all three
             // levels must be set.
-            IsEveryImplantSeleced = new(UID(nameof(IsEveryImplantSeleced)), new(x => x.Get(SelectedImplantSelection, SelectedImplantType, SelectedImplantSubType, (a, b, c) => a != null && b != null && (!b.SubTypes.Any() || c != null))));
+            IsEveryImplantSeleced = new(UID(nameof(IsEveryImplantSeleced)), UIAutoCompute.Get(SelectedImplantSelection, SelectedImplantType, SelectedImplantSubType, (a, b, c) => a != null && b != null && (!b.SubTypes.Any() || c != null)));
             ShowDefineImplantPositionButton = new(UID(nameof(ShowDefineImplantPositionButton)));
             ImplantSelectionCW = new CollectionWatcher<ImplantSelectionItem>(ImplantSelection);
             // The tooth still counts as having a selection when the item list is empty but a
             // display name was kept, for example when it was loaded without its library items.
-            HasImplantSelection = new(UID(nameof(HasImplantSelection)), new(x => x.Get(ImplantSelectionCW.Count, ImplantSelectionDisplayName, (c, dn) => c > 0 || !string.IsNullOrWhiteSpace(dn))));
+            HasImplantSelection = new(UID(nameof(HasImplantSelection)), UIAutoCompute.Get(ImplantSelectionCW.Count, ImplantSelectionDisplayName, (c, dn) => c > 0 || !string.IsNullOrWhiteSpace(dn)));
             IsManualImplantSelection = new(UID(nameof(IsManualImplantSelection)));
             ReorderImplantSelection = new(UID(nameof(ReorderImplantSelection)));
             IsReadOnlyImplantSelection = new(UID(nameof(IsReadOnlyImplantSelection)));
-            ManufacturerNameUiText = new(UID(nameof(ManufacturerNameUiText)), new(x => x.Get(ReorderImplantSelection, r => r? Resources.GetString("Caption_SupplierName_Text_SM") : Resources.GetString("Caption_SupplierName_Text"))), javascriptUpdates: false);
-            ManufacturerSystemUiText = new(UID(nameof(ManufacturerSystemUiText)), new(x => x.Get(ReorderImplantSelection, r => r ? Resources.GetString("Caption_SupplierSystem_Text_SM") : Resources.GetString("Caption_SupplierSystem_Text"))), javascriptUpdates: false);
-            LibraryTypeUiText = new(UID(nameof(LibraryTypeUiText)), new(x => x.Get(ReorderImplantSelection, r => r ? Resources.GetString("Caption_LibraryType_Text_SM") : Resources.GetString("Caption_LibraryType_Text"))), javascriptUpdates: false);
-            ProtheticTypeUiText = new(UID(nameof(ProtheticTypeUiText)), new(x => x.Get(ReorderImplantSelection, r => r ? Resources.GetString("Caption_ProtheticType_Text_SM") : Resources.GetString("Caption_ProtheticType_Text"))), javascriptUpdates: false);
-            ProtheticSubTypeUiText = new(UID(nameof(ProtheticSubTypeUiText)), new(x => x.Get(ReorderImplantSelection, r => r ? Resources.GetString("Caption_ProtheticSubType_Text_SM") : Resources.GetString("Caption_ProtheticSubType_Text"))), javascriptUpdates: false);
+            ManufacturerNameUiText = new(UID(nameof(ManufacturerNameUiText)), UIAutoCompute.Get(ReorderImplantSelection, r => r? Resources.GetString("Caption_SupplierName_Text_SM") : Resources.GetString("Caption_SupplierName_Text")), javascriptUpdates: false);
+            ManufacturerSystemUiText = new(UID(nameof(ManufacturerSystemUiText)), UIAutoCompute.Get(ReorderImplantSelection, r => r ? Resources.GetString("Caption_SupplierSystem_Text_SM") : Resources.GetString("Caption_SupplierSystem_Text")), javascriptUpdates: false);
+            LibraryTypeUiText = new(UID(nameof(LibraryTypeUiText)), UIAutoCompute.Get(ReorderImplantSelection, r => r ? Resources.GetString("Caption_LibraryType_Text_SM") : Resources.GetString("Caption_LibraryType_Text")), javascriptUpdates: false);
+            ProtheticTypeUiText = new(UID(nameof(ProtheticTypeUiText)), UIAutoCompute.Get(ReorderImplantSelection, r => r ? Resources.GetString("Caption_ProtheticType_Text_SM") : Resources.GetString("Caption_ProtheticType_Text")), javascriptUpdates: false);
+            ProtheticSubTypeUiText = new(UID(nameof(ProtheticSubTypeUiText)), UIAutoCompute.Get(ReorderImplantSelection, r => r ? Resources.GetString("Caption_ProtheticSubType_Text_SM") : Resources.GetString("Caption_ProtheticSubType_Text")), javascriptUpdates: false);
 
             ImplantSupplierNames = new FilteredObservableCollection<ImplantSelectionItem>(
                 new FilteredObservableCollection<ImplantSelectionItem>.CtorArgs(
@@ -307,16 +302,16 @@ namespace Dental.Utils.Core
                     false), this, ImplantSelection);
             // The non-short-circuit & is used here; with two bools the result is the same as with
             // &&.
-            ShowManufacturerName = new(UID(nameof(ShowManufacturerName)), new(x => x.Get(ReorderImplantSelection, SelectedImplantLibraryName, (r ,i) => (i != null) & r)));
-            ShowManufacturerSystem = new(UID(nameof(ShowManufacturerSystem)), new(x => x.Get(SelectedImplantSupplierName, (i) => i != null)));
-            ShowLibraryType = new(UID(nameof(ShowLibraryType)), new(x => x.Get(ReorderImplantSelection, SelectedImplantSupplierSystem, (r,i) => i != null && !r)));
+            ShowManufacturerName = new(UID(nameof(ShowManufacturerName)), UIAutoCompute.Get(ReorderImplantSelection, SelectedImplantLibraryName, (r ,i) => (i != null) & r));
+            ShowManufacturerSystem = new(UID(nameof(ShowManufacturerSystem)), UIAutoCompute.Get(SelectedImplantSupplierName, (i) => i != null));
+            ShowLibraryType = new(UID(nameof(ShowLibraryType)), UIAutoCompute.Get(ReorderImplantSelection, SelectedImplantSupplierSystem, (r,i) => i != null && !r));
             // Since && binds tighter than ||, this reads as (selection set and not reorder) or
             // (system set and reorder).
-            ShowProtheticType = new(UID(nameof(ShowProtheticType)), new(x => x.Get(ReorderImplantSelection, SelectedImplantSelection, SelectedImplantSupplierSystem, (bool r, ImplantSelectionItem? i, ImplantSelectionItem? s) => i != null && !r || s?.SupplierSystem.Value != null && r)));
-            ShowProtheticSubType = new (UID(nameof(ShowProtheticSubType)), new(x => x.Get(SelectedImplantType, i => i != null && i.SubTypes.Any())));
-            ShowFirstManufacturerName = new(UID(nameof(ShowFirstManufacturerName)), new(x => x.Get(ReorderImplantSelection, ImplantSupplierNames.CW.ContainsItems, (bool r, bool i) => i && !r)));
-            ShowFirstLibraryType = new(UID(nameof(ShowFirstLibraryType)), new(x => x.Get(ReorderImplantSelection, (r) => r)));
-            ManufacturerSystemColumn = new(UID(nameof(ManufacturerSystemColumn)), new(x => x.Get(ReorderImplantSelection, r => r? 2 : 1)));
+            ShowProtheticType = new(UID(nameof(ShowProtheticType)), UIAutoCompute.Get(ReorderImplantSelection, SelectedImplantSelection, SelectedImplantSupplierSystem, (bool r, ImplantSelectionItem? i, ImplantSelectionItem? s) => i != null && !r || s?.SupplierSystem.Value != null && r));
+            ShowProtheticSubType = new (UID(nameof(ShowProtheticSubType)), UIAutoCompute.Get(SelectedImplantType, i => i != null && i.SubTypes.Any()));
+            ShowFirstManufacturerName = new(UID(nameof(ShowFirstManufacturerName)), UIAutoCompute.Get(ReorderImplantSelection, ImplantSupplierNames.CW.ContainsItems, (bool r, bool i) => i && !r));
+            ShowFirstLibraryType = new(UID(nameof(ShowFirstLibraryType)), UIAutoCompute.Get(ReorderImplantSelection, (r) => r));
+            ManufacturerSystemColumn = new(UID(nameof(ManufacturerSystemColumn)), UIAutoCompute.Get(ReorderImplantSelection, r => r? 2 : 1));
         }
 
         /// <summary>
@@ -418,10 +413,9 @@ namespace Dental.Utils.Core
         /// </summary>
         public override string ToString() => ShiftedName.Value ?? Translation ?? Number.ToString();
         /// <summary>
-        /// Enforce and SkipIfChanged are both false, so the text is written as given even if the
-        /// value is unchanged.
+        /// Not enforced: setting the text the tooth already has changes nothing.
         /// </summary>
-        public async Task SetDescriptionDirectlyAsync(string text) => await Description.SetAsync(text, Enforce: false, SkipIfChanged: false);
+        public async Task SetDescriptionDirectlyAsync(string text) => await Description.SetAsync(text, enforce: false);
 
         public void UpdateToothBindings()
         {

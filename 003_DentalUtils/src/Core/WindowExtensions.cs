@@ -27,7 +27,7 @@ public static class WindowExtensions
             // ends.
             Task.Run(async () =>
             {
-                Resources.Init(); 
+                Resources.Init(null);
                 MessageDialog errorDialog = new(Resources.GetString("Dialog_AlreadyRunning"), Resources.GetString("Dialog_AlreadyRunning_Title"))
                 {
                     Commands = { new UICommand(Resources.GetString("OK")) },

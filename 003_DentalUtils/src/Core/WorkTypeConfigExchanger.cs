@@ -64,7 +64,7 @@ namespace Dental.Utils.Core
                 if (!file.HasTeethApplied())
                 {
                     // File hat noch keine Zähne => einfach Wechsel der Konfiguration in Projektdatei, kein weiterer Check notwendig
-                    file.WorkTypeDefinition.Set(targetWorktypeDefinition.Id, applyExisting: false, applyMissing: true, setCurrentId: true);
+                    file.WorkTypeDefinition.Set(targetWorktypeDefinition.Id);
 
                     // Dateien persistieren
                     await ProjectFile.PerformIOAsync(async sf =>
@@ -390,7 +390,7 @@ namespace Dental.Utils.Core
 
                     // The project must point at the target configuration before the model is
                     // applied and the file is written with that definition.
-                    projectFile.WorkTypeDefinition.Set(targetDefinition.Id, applyExisting: false, applyMissing: true, setCurrentId: true);
+                    projectFile.WorkTypeDefinition.Set(targetDefinition.Id);
                     await projectFile.ApplyToothModelAsync(targetToothModel);
 
                     // Dateien persistieren

@@ -17,7 +17,7 @@ public class CountryDataService : OfflineDataService<Country, Guid>
     /// </summary>
     public readonly ObservableCollection<Country> WithEmpty = new();
 
-    public CountryDataService() : base(c => c.ID.Value, storageKey: nameof(Country))
+    public CountryDataService() : base(c => c.ID.Value, null, nameof(Country))
     {
     }
 
@@ -26,9 +26,9 @@ public class CountryDataService : OfflineDataService<Country, Guid>
     protected override async Task<IReadOnlyCollection<Country>> OnlineRefreshImplAsync()
     {
         var result = await PortalServices.Instance.FastCall<List<Country>>(
-            "api/Service/Countries", PortalRequests.GetEmpty());
+            "api/Service/Countries", PortalRequests.Get());
         // A failed call yields null, which the base class is expected to treat as no fresh data.
-        return result.ServerResult == Portal.Result.Success ? result.Data : null;
+        return result.ServerResult == EResult.Success ? result.Data : null;
     }
 
     protected override void Close(DataSnapshot<Country> original)

@@ -24,9 +24,9 @@ public class LanguageDataService : OfflineDataService<Language, Guid>
 
     protected override async Task<IReadOnlyCollection<Language>> OnlineRefreshImplAsync()
     {
-        PortalResult<List<Language>> result = await PortalServices.Instance.FastCall<List<Language>>("api/Service/Languages", PortalRequests.GetEmpty());
-        // Any server result other than Ok yields null instead of a list.
-        return result.ServerResult == EServerMessageType.Ok ? result.Data : null;
+        PortalResult<List<Language>> result = await PortalServices.Instance.FastCall<List<Language>>("api/Service/Languages", PortalRequests.Get());
+        // Any server result other than Success yields null instead of a list.
+        return result.ServerResult == EResult.Success ? result.Data : null;
     }
 
     /// <summary>

@@ -130,7 +130,7 @@ public class LocalCacheDataService
                          {
                               LTSFile versionFile = file;
                               LTSFolder folder = await versionFile.GetParentAsync();
-                              LocalCachePackage package = new(folder);
+                              LocalCachePackage package = new(folder, null);
                               package.Type.Set(mutatedType);
                               package.DisplayName.Set(folder.Name);
                               package.Version.Set(version);
@@ -172,7 +172,7 @@ public class LocalCacheDataService
                                                  || string.Equals(f.Extension, ".wtu.version.json", StringComparison.OrdinalIgnoreCase)))
                          continue;
 
-                    LocalCachePackage package = new(folder);
+                    LocalCachePackage package = new(folder, null);
                     package.Type.Set(mangledType);
                     package.DisplayName.Set(folder.Name);
                     Version version = new();

@@ -51,7 +51,7 @@ namespace Dental.Utils.DataServices
 
 			// Passes the last update time stamp. A null Data result yields an empty list rather
 			// than a failure.
-			var result = await Order.FlowStatesV1(locale, UpdateTimeStampUTC);
+			var result = await SuiteAPI.Order.FlowStatesV1(locale, UpdateTimeStampUTC);
 			List<OrderStepDataModel> newFlows = new List<OrderStepDataModel>();
 			if (result.Data != null)
 				foreach (OrderStep model in result.Data)

@@ -3,6 +3,7 @@ using Dental.Utils.Core.DataServices;
 using Dental.Utils.Core.IO;
 using Dental.Utils.MVVM.ManagedProperties;
 using Dental.Utils.Portal;
+using Dental.Utils.ViewModels;
 using System.Linq;
 
 using Nito.AsyncEx;
@@ -36,7 +37,7 @@ public class RemoteCacheDataService : ManagedDataService<LPLHeader, string>
     protected override async Task<(IReadOnlyCollection<LPLHeader>, DateTime)> RefreshImplAsync()
     {
         // Cleared before each refresh so that a failed portal call leaves no stale update list.
-        AvailableUpdates.Set(string.Empty, initialization: true);
+        AvailableUpdates.Set(string.Empty);
 
         LocalCacheDataService local = LocalCacheDataService.Instance;
 
@@ -49,12 +50,12 @@ public class RemoteCacheDataService : ManagedDataService<LPLHeader, string>
         foreach (LocalCachePackage p in l)
         {
             var header = new LPLHeader();
-            header.Version.Set(p.Version.Value, initialization: true);
-            header.Type.Set(p.Type.Value, initialization: true);
-            header.DisplayName.Set(p.DisplayName.Value, initialization: true);
+            header.Version.Set(p.Version.Value);
+            header.Type.Set(p.Type.Value);
+            header.DisplayName.Set(p.DisplayName.Value);
             // Modes travel as one ';'-joined string; a null mode list becomes an empty string.
-            header.Modes.Set(p.SupportedModes.Value == null ? string.Empty : string.Join(';', p.SupportedModes.Value.Select(m => m.ToString())), initialization: true);
-            header.LicensedModuleName.Set(p.LicensedModuleName.Value, initialization: true);
+            header.Modes.Set(p.SupportedModes.Value == null ? string.Empty : string.Join(';', p.SupportedModes.Value.Select(m => m.ToString())));
+            header.LicensedModuleName.Set(p.LicensedModuleName.Value);
 
             casted.Add(header);
         }
@@ -78,7 +79,7 @@ public class RemoteCacheDataService : ManagedDataService<LPLHeader, string>
 
             if (newPkg.Any())
             {
-                AvailableUpdates.Set(string.Join(", ", newPkg.Select(p => p.GetDisplayName())), initialization: true);
+                AvailableUpdates.Set(string.Join(", ", newPkg.Select(p => p.GetDisplayName())));
             }
         }
 
@@ -114,7 +115,7 @@ public class RemoteCacheDataService : ManagedDataService<LPLHeader, string>
         {
             License lic = await LicenseDataService.Instance.CheckLicenseAsync(licensedModule);
                 
-            if (lic.ActualLicense.Value is ELicense.Demo or ELicense.Undefined)
+            if (lic.ActualLicense.Value is Dental.Utils.License.ELicense.Demo or Dental.Utils.License.ELicense.Undefined)
             {
                 string type = h.Type.Value;
 
@@ -163,7 +164,7 @@ public class RemoteCacheDataService : ManagedDataService<LPLHeader, string>
         PortalResult res;
         // The download reports only the first half of the caller's progress (value * 0.5); the
         // finally block sets it to 100 once the install step ends or fails.
-        using (var prop = new Property<float?>(self => progress?.Set(self.Value * 0.5f)))
+        using (var prop = new Property<float?>(new PropertyCA<float?>((_, _, self) => progress?.Set(self.Value * 0.5f))))
         {
             res = await PortalServices.Instance.LibraryDownload(h,  folder, FileName, prop);
         }
@@ -246,7 +247,7 @@ public class RemoteCacheDataService : ManagedDataService<LPLHeader, string>
                         // Maps this package's 0..100 progress onto its slot in a 0..300 range
                         // split evenly across the list; e.g. 4 packages, index 1, at 50% gives 300
                         // * 1.5 / 4 = 112.
-                        using var prop = new Property<float?>(self => globalProgress.Set((int)((300 * (index + self.Value / 100)) / packages.Count)));
+                        using var prop = new Property<float?>(new PropertyCA<float?>((_, _, self) => globalProgress.Set((int)((300 * (index + self.Value / 100)) / packages.Count))));
                         // One successful install is enough to make the whole call report true.
                         ret |= await InstallPackageAsync(toInstall, subFolder, null, false, false, prop);
                     }

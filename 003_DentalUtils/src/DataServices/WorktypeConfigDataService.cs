@@ -165,7 +165,7 @@ public class WorktypeConfigDataService
 	{
 		PortalResult<LoadedWorktypeConfiguration> result = new PortalResult<LoadedWorktypeConfiguration>();
 		LTSFile file = await DataStorage.PickFileAsync(new DialogID(), 
-			fileExt: new string[] { ".wtd" });
+			exts: new string[] { ".wtd" });
 		result.ServerResult = EResult.Success;
 		if (file == null)
 		{

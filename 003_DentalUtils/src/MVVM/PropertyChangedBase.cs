@@ -390,6 +390,13 @@ public abstract class PropertyChangedBase : IPropertyChanged, INotifyPropertyCha
         return new UniqueID(this, StringInterner.Instance.Intern(s));
     }
 
+    /// <summary>
+    /// Named after the member the property is stored in; see UniqueID.
+    /// </summary>
+    protected UniqueID UID() => new UniqueID(this);
+
+    protected RCCA RCCA() => new RCCA(new UniqueID(this));
+
     protected RCCA RCCA(string s, bool bypassFullLockScreen = false, bool bypassSoftLockScreen = false, bool reentrant = false, bool skipTAFAction = false)
     {
         return new RCCA(this, StringInterner.Instance.Intern(s), bypassFullLockScreen, bypassSoftLockScreen, reentrant, skipTAFAction);

@@ -426,6 +426,11 @@ namespace Dental.Utils.MVVM
         public virtual bool ProcessMouseWheel(int delta, bool ctrl, bool shift, bool alt) => false;
 
         protected UniqueID UID(string s) => new UniqueID(this, StringInterner.Instance.Intern(s));
+        /// <summary>
+        /// Named after the member the property is stored in; see UniqueID.
+        /// </summary>
+        protected UniqueID UID() => new UniqueID(this);
+        protected RCCA RCCA() => new RCCA(new UniqueID(this));
         protected RCCA RCCA(string s, 
                             bool bypassFullLockScreen = false,
                             bool bypassSoftLockScreen = false,

@@ -63,7 +63,7 @@ namespace Dental.Utils.Managing
                 {
                     // A missing or empty file yields null and is skipped. Versions are read with
                     // VersionConverter.
-                    var items = JsonConvert.DeserializeObject<T[]>(await ReadTextFileAsync(folder, _filePath), new VersionConverter());
+                    var items = JsonConvert.DeserializeObject<T[]>(await DataStorage.ReadTextFileAsync(folder, _filePath), new VersionConverter());
                     if (items != null)
                     {
                         result.AddRange(items);
@@ -95,7 +95,7 @@ namespace Dental.Utils.Managing
             try
             {
                 string s = JsonConvert.SerializeObject(items);
-                await WriteFileAsync(await FolderAsync, _filePath, s);
+                await DataStorage.WriteFileAsync(await FolderAsync, _filePath, s);
 
                 if (clean)
                 {

@@ -76,7 +76,7 @@ namespace Dental.Utils.Managing {
 
 
 			await _watcher.StartAsync(folder: await DataStorage.TryGetParentAsync(f), fileName: f.Name,
-				reset: () => {
+				cleanupTask: () => {
 					// Reset empties the list before each reload; without it, every reload would
 					// add duplicate entries.
 					AllXMLEntities<XMLAccentColorCustomization>.Instance.Clear();
@@ -93,7 +93,7 @@ namespace Dental.Utils.Managing {
 					return Task.CompletedTask;
 				},
 
-				reload: async (bool reloaded) => {
+				createTask: async (bool reloaded) => {
 					XMLThemeCustomization themeCustomization = await DataStorage.DeserializeXMLData<XMLThemeCustomization>(f);
 					// A missing or empty theme file leaves the current colour unchanged and skips
 					// the accent update.

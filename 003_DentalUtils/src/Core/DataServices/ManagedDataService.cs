@@ -7,7 +7,7 @@ namespace Dental.Utils.Core.DataServices;
 /// </summary>
 public abstract class ManagedDataService<TData, TKey> : DataService<TData, TKey> where TData : class, IPropertyChanged where TKey : IEquatable<TKey>
 {
-    protected ManagedDataService(Func<TData, TKey> key, Action onChange) : base(key, (srcI, dstI) => srcI.CopyTo(dstI), onChange)
+    protected ManagedDataService(Func<TData, TKey> key, Action onChange = null) : base(key, (srcI, dstI) => srcI.CopyTo(dstI), onChange)
     {
     }
 }

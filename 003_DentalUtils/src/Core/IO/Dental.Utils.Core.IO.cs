@@ -28,12 +28,12 @@ public partial class IOTest
             // Failure to create a file at the drive root is tolerated.
             try
             {
-                await cDrive.CreateFileAsync(_fileName, CreationCollisionOption.ReplaceExisting);
+                await cDrive.CreateFileAsync(_fileName, Windows.Storage.CreationCollisionOption.ReplaceExisting);
             }
             catch (Exception)
             {
             }
-            await cDrive.CreateFolderAsync(_exoticSourceFolderName, CreationCollisionOption.ReplaceExisting);
+            await cDrive.CreateFolderAsync(_exoticSourceFolderName, Windows.Storage.CreationCollisionOption.ReplaceExisting);
         }
 
         await _folderMove.CreateFolderAsync(_exoticSourceFolderName);
@@ -51,15 +51,15 @@ public partial class IOTest
 
         // GenerateUniqueName never collides, so each run adds a further renamed copy of
         // _folderToMove.
-        await _sourceFolder.CreateFolderAsync(_folderToMove, CreationCollisionOption.GenerateUniqueName);
-        await _sourceFolder.CreateFolderAsync(_folderToMove, CreationCollisionOption.OpenIfExists);
-        await _sourceFolder.CreateFolderAsync(_folderToMove, CreationCollisionOption.ReplaceExisting);
+        await _sourceFolder.CreateFolderAsync(_folderToMove, Windows.Storage.CreationCollisionOption.GenerateUniqueName);
+        await _sourceFolder.CreateFolderAsync(_folderToMove, Windows.Storage.CreationCollisionOption.OpenIfExists);
+        await _sourceFolder.CreateFolderAsync(_folderToMove, Windows.Storage.CreationCollisionOption.ReplaceExisting);
 
         try
         {
             // _folderToMove exists after the calls above, so FailIfExists is expected to throw
             // here.
-            await _sourceFolder.CreateFolderAsync(_folderToMove, CreationCollisionOption.FailIfExists);
+            await _sourceFolder.CreateFolderAsync(_folderToMove, Windows.Storage.CreationCollisionOption.FailIfExists);
         }
         catch (Exception)
         {
@@ -75,14 +75,14 @@ public partial class IOTest
         {
         }
 
-        await _sourceFolder.CreateFileAsync(_fileName, CreationCollisionOption.GenerateUniqueName);
-        await _sourceFolder.CreateFileAsync(_fileName, CreationCollisionOption.ReplaceExisting);
-        await _sourceFolder.CreateFileAsync(_fileName, CreationCollisionOption.OpenIfExists);
+        await _sourceFolder.CreateFileAsync(_fileName, Windows.Storage.CreationCollisionOption.GenerateUniqueName);
+        await _sourceFolder.CreateFileAsync(_fileName, Windows.Storage.CreationCollisionOption.ReplaceExisting);
+        await _sourceFolder.CreateFileAsync(_fileName, Windows.Storage.CreationCollisionOption.OpenIfExists);
 
         try
         {
             // _fileName exists after the calls above, so FailIfExists is expected to throw here.
-            await _sourceFolder.CreateFileAsync(_fileName, CreationCollisionOption.FailIfExists);
+            await _sourceFolder.CreateFileAsync(_fileName, Windows.Storage.CreationCollisionOption.FailIfExists);
         }
         catch (Exception)
         {
@@ -90,7 +90,7 @@ public partial class IOTest
 
         try
         {
-            await _sourceFolder.CreateFileAsync(_protectedFileName, CreationCollisionOption.FailIfExists);
+            await _sourceFolder.CreateFileAsync(_protectedFileName, Windows.Storage.CreationCollisionOption.FailIfExists);
         }
         catch (Exception)
         {
@@ -112,13 +112,13 @@ public partial class IOTest
 
         file = await _sourceFolder.GetFileAsync(_noExtensionFileName);
         // PermanentDelete skips the recycle bin; the other deletes use the default option.
-        await file.DeleteAsync(StorageDeleteOption.PermanentDelete);
+        await file.DeleteAsync(Windows.Storage.StorageDeleteOption.PermanentDelete);
 
         var exoticFile = await _exoticSourceFolder.GetFileAsync(_exoticFileName);
         await exoticFile.DeleteAsync();
 
         await _folderMoveWriteProtected.DeleteAsync();
         await _destinationEmptyFolder.DeleteAsync();
-        await _destinationConflictFolder.DeleteAsync(StorageDeleteOption.PermanentDelete);
+        await _destinationConflictFolder.DeleteAsync(Windows.Storage.StorageDeleteOption.PermanentDelete);
     }
 }

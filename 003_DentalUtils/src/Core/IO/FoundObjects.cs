@@ -10,7 +10,7 @@ public class FoundObjects
     public readonly bool Success;
     public readonly List<TimedObject<string>> Objects = new();
 
-    public FoundObjects(bool success)
+    public FoundObjects(bool success = false)
     {
         Success = success;
     }

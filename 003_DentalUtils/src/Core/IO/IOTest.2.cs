@@ -25,7 +25,7 @@ namespace Dental.Utils.Core.IO
                 // This deletes the root folder itself with all its contents, bypassing the Recycle
                 // Bin.
                 if (eraseData)
-                    await rootFolder.DeleteAsync(StorageDeleteOption.PermanentDelete);
+                    await rootFolder.DeleteAsync(Windows.Storage.StorageDeleteOption.PermanentDelete);
                 // CreateFolderAsync without an option fails if the name already exists, so a rerun
                 // without erasing stops at the first existing folder.
                 _destinationConflictFolder = await rootFolder.CreateFolderAsync(_destinationConflictFolderName);

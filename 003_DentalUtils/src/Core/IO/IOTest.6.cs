@@ -40,9 +40,9 @@ namespace Dental.Utils.Core.IO
                 await (await _exoticSourceFolder.GetFileAsync(_exoticFileName)).RenameAsync(_fileName);
                 // GenerateUniqueName lets the rename succeed even when the target name is already
                 // taken.
-                await _destinationEmptyFolder.RenameAsync(_destinationWriteProtectedFolderName, NameCollisionOption.GenerateUniqueName);
+                await _destinationEmptyFolder.RenameAsync(_destinationWriteProtectedFolderName, Windows.Storage.NameCollisionOption.GenerateUniqueName);
                 // ReplaceExisting overwrites the conflict folder's name instead of failing.
-                await _destinationWriteProtectedFolder.RenameAsync(_destinationConflictFolderName, NameCollisionOption.ReplaceExisting);
+                await _destinationWriteProtectedFolder.RenameAsync(_destinationConflictFolderName, Windows.Storage.NameCollisionOption.ReplaceExisting);
 
                 // An invalid name should throw, so the exception is swallowed on purpose.
                 try { await _exoticSourceFolder.RenameAsync(_invalidName); } catch { }
@@ -54,7 +54,7 @@ namespace Dental.Utils.Core.IO
             using (RegionTimeMeasurer rtm = new(TestOutputName("UWP_MoveFileTestAsync")))
             {
                 await (await _sourceFolder.GetFileAsync(_fileName)).MoveAsync(_destinationEmptyFolder);
-                await (await _sourceFolder.GetFileAsync(_noExtensionFileName)).MoveAsync(_destinationConflictFolder, _noExtensionFileName, NameCollisionOption.ReplaceExisting);
+                await (await _sourceFolder.GetFileAsync(_noExtensionFileName)).MoveAsync(_destinationConflictFolder, _noExtensionFileName, Windows.Storage.NameCollisionOption.ReplaceExisting);
                 StorageFile file = await _sourceFolder.GetFileAsync(_protectedFileName);
 
                 // Moving a protected file into a write-protected folder may throw; the failure is
@@ -62,7 +62,7 @@ namespace Dental.Utils.Core.IO
                 try { await file.MoveAsync(_destinationWriteProtectedFolder); } catch { }
 
                 // FailIfExists throws if the target name already exists in the destination.
-                await (await _exoticSourceFolder.GetFileAsync(_exoticFileName)).MoveAsync(_destinationWriteProtectedFolder, _noExtensionFileName, NameCollisionOption.FailIfExists);
+                await (await _exoticSourceFolder.GetFileAsync(_exoticFileName)).MoveAsync(_destinationWriteProtectedFolder, _noExtensionFileName, Windows.Storage.NameCollisionOption.FailIfExists);
             }
         }
     }

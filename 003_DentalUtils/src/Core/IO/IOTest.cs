@@ -202,12 +202,12 @@ public partial class IOTest      //class to run tests. The methods are divided i
             ├─➨ file1WriteProtected.txt
             ├─➨ file1
         */
-        StorageFolder SourceFolders = await root.CreateFolderAsync("SourceFolders", CreationCollisionOption.ReplaceExisting);
+        StorageFolder SourceFolders = await root.CreateFolderAsync("SourceFolders", Windows.Storage.CreationCollisionOption.ReplaceExisting);
         {
 
             // This "Source" folder is held in _sourceForDirectEditFolder for now. SetupUWPAsync
             // later points that field at "Source for Direct Edit" under the test folder.
-            _sourceForDirectEditFolder = await SourceFolders.CreateFolderAsync(_sourceFolderName, CreationCollisionOption.ReplaceExisting);
+            _sourceForDirectEditFolder = await SourceFolders.CreateFolderAsync(_sourceFolderName, Windows.Storage.CreationCollisionOption.ReplaceExisting);
             {
                 StorageFolder casesFolder = await _sourceForDirectEditFolder.CreateFolderAsync(@"cases");
                 StorageFolder profilesFolder = await _sourceForDirectEditFolder.CreateFolderAsync(@"profiles");
@@ -224,7 +224,7 @@ public partial class IOTest      //class to run tests. The methods are divided i
             }
 
 
-            _destinationEmptyFolder = await SourceFolders.CreateFolderAsync(_destinationEmptyFolderName, CreationCollisionOption.ReplaceExisting);
+            _destinationEmptyFolder = await SourceFolders.CreateFolderAsync(_destinationEmptyFolderName, Windows.Storage.CreationCollisionOption.ReplaceExisting);
             {
                 StorageFile protectedFile;
                 FileAttributes attributes;
@@ -236,13 +236,13 @@ public partial class IOTest      //class to run tests. The methods are divided i
                 // The conflict and write-protected destinations are siblings of "DestinationEmpty"
                 // even though they are created inside its block. Each gets the same three files,
                 // so later copies with the same names collide.
-                _destinationConflictFolder = await SourceFolders.CreateFolderAsync(_destinationConflictFolderName, CreationCollisionOption.ReplaceExisting);
+                _destinationConflictFolder = await SourceFolders.CreateFolderAsync(_destinationConflictFolderName, Windows.Storage.CreationCollisionOption.ReplaceExisting);
                 await _destinationConflictFolder.CreateFileAsync("file1.txt");
                 protectedFile = await _destinationConflictFolder.CreateFileAsync(_protectedFileName);
                 attributes = File.GetAttributes(protectedFile.Path);
                 await _destinationConflictFolder.CreateFileAsync(_noExtensionFileName);
 
-                _destinationWriteProtectedFolder = await SourceFolders.CreateFolderAsync(_destinationWriteProtectedFolderName, CreationCollisionOption.ReplaceExisting);
+                _destinationWriteProtectedFolder = await SourceFolders.CreateFolderAsync(_destinationWriteProtectedFolderName, Windows.Storage.CreationCollisionOption.ReplaceExisting);
                 await _destinationWriteProtectedFolder.CreateFileAsync("file1.txt");
                 protectedFile = await _destinationWriteProtectedFolder.CreateFileAsync(_protectedFileName);
                 attributes = File.GetAttributes(protectedFile.Path);
@@ -290,13 +290,13 @@ public partial class IOTest      //class to run tests. The methods are divided i
         {
             // ReplaceExisting throws away any earlier "MethodDependentSubFolders", so this tree is
             // rebuilt in full on each call.
-            _methodDependentSubFolder = await root.CreateFolderAsync("MethodDependentSubFolders", CreationCollisionOption.ReplaceExisting);
+            _methodDependentSubFolder = await root.CreateFolderAsync("MethodDependentSubFolders", Windows.Storage.CreationCollisionOption.ReplaceExisting);
             // Used both as a folder name and as a file name inside that folder, to exercise
             // characters from many scripts plus symbols and path-like sequences.
             string LiteralString = @"©ải £õ§ÏÏä©ĺĺĺ þå®Ì®Ì™ Þçě%?$* falló ñ文 字化 축하합니다 世代永承昌 Борс～(°Д°)～щ(´Д`щ)олг \\?\";
 
             {
-                StorageFolder methodDepSourceFolder = await _methodDependentSubFolder.CreateFolderAsync(_sourceFolderName, CreationCollisionOption.ReplaceExisting);
+                StorageFolder methodDepSourceFolder = await _methodDependentSubFolder.CreateFolderAsync(_sourceFolderName, Windows.Storage.CreationCollisionOption.ReplaceExisting);
                 await methodDepSourceFolder.CreateFolderAsync(@"cases");
                 // The interpolation yields the folder name "#Cases", next to "cases", to test a
                 // leading symbol on a name that is otherwise a case variant.
@@ -316,20 +316,20 @@ public partial class IOTest      //class to run tests. The methods are divided i
 
                 // Holds the only exotic file in the source tree. The setup methods look it up by
                 // _exoticSourceFolderName.
-                StorageFolder exoticSourceFolder = await methodDepSourceFolder.CreateFolderAsync(_exoticSourceFolderName, CreationCollisionOption.ReplaceExisting);
-                StorageFile exoticFile = await exoticSourceFolder.CreateFileAsync(_exoticFileName, CreationCollisionOption.ReplaceExisting);
+                StorageFolder exoticSourceFolder = await methodDepSourceFolder.CreateFolderAsync(_exoticSourceFolderName, Windows.Storage.CreationCollisionOption.ReplaceExisting);
+                StorageFile exoticFile = await exoticSourceFolder.CreateFileAsync(_exoticFileName, Windows.Storage.CreationCollisionOption.ReplaceExisting);
 
-                StorageFolder literalStringSourceFolder = await methodDepSourceFolder.CreateFolderAsync(LiteralString, CreationCollisionOption.ReplaceExisting);
+                StorageFolder literalStringSourceFolder = await methodDepSourceFolder.CreateFolderAsync(LiteralString, Windows.Storage.CreationCollisionOption.ReplaceExisting);
                 // The file inside has exactly the same name as its parent folder.
-                StorageFile literalStringFile = await literalStringSourceFolder.CreateFileAsync(LiteralString, CreationCollisionOption.ReplaceExisting);
+                StorageFile literalStringFile = await literalStringSourceFolder.CreateFileAsync(LiteralString, Windows.Storage.CreationCollisionOption.ReplaceExisting);
 
-                StorageFolder methodDepDestinationEmptyFolder = await _methodDependentSubFolder.CreateFolderAsync(_destinationEmptyFolderName, CreationCollisionOption.ReplaceExisting);
+                StorageFolder methodDepDestinationEmptyFolder = await _methodDependentSubFolder.CreateFolderAsync(_destinationEmptyFolderName, Windows.Storage.CreationCollisionOption.ReplaceExisting);
                 await methodDepDestinationEmptyFolder.CreateFileAsync("file1.txt");
                 protectedFile = await methodDepDestinationEmptyFolder.CreateFileAsync(_protectedFileName);
                 attributes = File.GetAttributes(protectedFile.Path);
                 await methodDepDestinationEmptyFolder.CreateFileAsync(_noExtensionFileName);
 
-                StorageFolder methodDepDestinationConflictFolder = await _methodDependentSubFolder.CreateFolderAsync(_destinationConflictFolderName, CreationCollisionOption.ReplaceExisting);
+                StorageFolder methodDepDestinationConflictFolder = await _methodDependentSubFolder.CreateFolderAsync(_destinationConflictFolderName, Windows.Storage.CreationCollisionOption.ReplaceExisting);
                 await methodDepDestinationConflictFolder.CreateFileAsync("file1.txt");
                 protectedFile = await methodDepDestinationConflictFolder.CreateFileAsync(_protectedFileName);
                 attributes = File.GetAttributes(protectedFile.Path);
@@ -341,7 +341,7 @@ public partial class IOTest      //class to run tests. The methods are divided i
                 // name collides with a file rather than with a folder.
                 await methodDepDestinationConflictFolder.CreateFileAsync(_folderToMove);
 
-                StorageFolder methodDepDestinationWriteProtectedFolder = await _methodDependentSubFolder.CreateFolderAsync(_destinationWriteProtectedFolderName, CreationCollisionOption.ReplaceExisting);
+                StorageFolder methodDepDestinationWriteProtectedFolder = await _methodDependentSubFolder.CreateFolderAsync(_destinationWriteProtectedFolderName, Windows.Storage.CreationCollisionOption.ReplaceExisting);
                 await methodDepDestinationWriteProtectedFolder.CreateFileAsync("file1.txt");
                 protectedFile = await methodDepDestinationWriteProtectedFolder.CreateFileAsync(_protectedFileName);
                 attributes = File.GetAttributes(protectedFile.Path);
@@ -352,7 +352,7 @@ public partial class IOTest      //class to run tests. The methods are divided i
                 attributes = File.GetAttributes(methodDepDestinationWriteProtectedFolder.Path);
                 await methodDepDestinationWriteProtectedFolder.SetReadOnlyAsync(true, recursive: true);
 
-                StorageFolder methodDepSourceForDirEditFolder = await _methodDependentSubFolder.CreateFolderAsync(_sourceForDirectEditFolderName, CreationCollisionOption.ReplaceExisting);
+                StorageFolder methodDepSourceForDirEditFolder = await _methodDependentSubFolder.CreateFolderAsync(_sourceForDirectEditFolderName, Windows.Storage.CreationCollisionOption.ReplaceExisting);
                 {
                     StorageFile file = await methodDepSourceForDirEditFolder.CreateFileAsync("input.txt");
                     // Copies through the wrapper, then renames the copy to "input3", which has no
@@ -360,14 +360,14 @@ public partial class IOTest      //class to run tests. The methods are divided i
                     // an extension.
                     StorageFile file2 = await LTSFile.CopyAsync(file, methodDepSourceForDirEditFolder, "input 2.txt", NameCollisionOption.ReplaceExisting);
                     StorageFile file3 = await LTSFile.RenameAsync(file2, "input3");
-                    StorageFolder manyFiles = await methodDepSourceForDirEditFolder.CreateFolderAsync("many", CreationCollisionOption.ReplaceExisting);
+                    StorageFolder manyFiles = await methodDepSourceForDirEditFolder.CreateFolderAsync("many", Windows.Storage.CreationCollisionOption.ReplaceExisting);
                     // Creates 100 files, input_m_0.txt to input_m_99.txt, for listing operations
                     // over a larger folder.
                     for (int i = 0; i < 100; i++)
                     {
-                        await manyFiles.CreateFileAsync($"input_m_{i}.txt", CreationCollisionOption.ReplaceExisting);
+                        await manyFiles.CreateFileAsync($"input_m_{i}.txt", Windows.Storage.CreationCollisionOption.ReplaceExisting);
                     }
-                    StorageFolder manyFolder = await methodDepSourceForDirEditFolder.CreateFolderAsync("lots", CreationCollisionOption.ReplaceExisting);
+                    StorageFolder manyFolder = await methodDepSourceForDirEditFolder.CreateFolderAsync("lots", Windows.Storage.CreationCollisionOption.ReplaceExisting);
                     int levelMax = 4;
 
                     // Local recursive builder. Each call creates two folders, folder_{level}_0 and
@@ -380,7 +380,7 @@ public partial class IOTest      //class to run tests. The methods are divided i
                             // The awaiter is blocked on synchronously because the local function
                             // isn't async. The tree is therefore finished before the enclosing
                             // method continues.
-                            StorageFolder nested_folder = folder.CreateFolderAsync($"folder_{level}_{i}", CreationCollisionOption.ReplaceExisting).GetAwaiter().GetResult();
+                            StorageFolder nested_folder = folder.CreateFolderAsync($"folder_{level}_{i}", Windows.Storage.CreationCollisionOption.ReplaceExisting).GetAwaiter().GetResult();
                             if (level <= levelMax)
                             {
                                 setSubfFolders(nested_folder, level + 1);
@@ -618,22 +618,22 @@ public partial class IOTest      //class to run tests. The methods are divided i
             }
 
             //Conflict scenarios
-            await file.CopyAsync(_destinationConflictFolder, _fileName, NameCollisionOption.ReplaceExisting);
+            await file.CopyAsync(_destinationConflictFolder, _fileName, Windows.Storage.NameCollisionOption.ReplaceExisting);
             // file1.txt is in the destination after the ReplaceExisting copy, so this copy has to
             // get a generated unique name.
-            await file.CopyAsync(_destinationConflictFolder, _fileName, NameCollisionOption.GenerateUniqueName);
+            await file.CopyAsync(_destinationConflictFolder, _fileName, Windows.Storage.NameCollisionOption.GenerateUniqueName);
 
             //Writeprotected scenarios
             await file.CopyAsync(_destinationWriteProtectedFolder);
             // The target folder and its files are read-only. These copies check how a protected
             // destination behaves under each collision option.
-            await file.CopyAsync(_destinationWriteProtectedFolder, _fileName, NameCollisionOption.GenerateUniqueName);
-            await file.CopyAsync(_destinationWriteProtectedFolder, _fileName, NameCollisionOption.ReplaceExisting);
+            await file.CopyAsync(_destinationWriteProtectedFolder, _fileName, Windows.Storage.NameCollisionOption.GenerateUniqueName);
+            await file.CopyAsync(_destinationWriteProtectedFolder, _fileName, Windows.Storage.NameCollisionOption.ReplaceExisting);
             try
             {
                 // file1.txt exists in the destination, so FailIfExists is expected to throw. The
                 // try keeps the rest of the run going.
-                await file.CopyAsync(_destinationWriteProtectedFolder, _fileName, NameCollisionOption.FailIfExists);
+                await file.CopyAsync(_destinationWriteProtectedFolder, _fileName, Windows.Storage.NameCollisionOption.FailIfExists);
 
             }
             catch
@@ -1418,8 +1418,8 @@ public partial class IOTest      //class to run tests. The methods are divided i
     /// <summary>
     /// Helper method to properly format profilers names.
     /// </summary>
-    /// <param name="name">The test's name.</param>
-    private string TestOutputName(string name)
+    /// <param name="name">The test's name; without one, the name of the calling test.</param>
+    private string TestOutputName([System.Runtime.CompilerServices.CallerMemberName] string name = "")
     {
         // A fixed prefix on every timing label, so the report lines of these tests can be grouped.
         return $" ~~~ IO Test Performance report: {name}";

@@ -124,7 +124,7 @@ namespace Dental.Utils.Core.IO
 				var content	= await _onAddingAsync(file, outdatedMode);
 
 				return new LTSContent<T>(
-					file: lts,
+					from: lts,
 
 					content: content
 				);

@@ -22,7 +22,7 @@ namespace Dental.Utils.Core.IO
 				exts:	exts,
 				recursive:	recursive,
 				id:		id,		
-				notifier:	IOWatchersState.Instance.InProcessMessage,
+				callback:	IOWatchersState.Instance.InProcessMessage,
 				content:	content,
 				fullDifference:	fullDifference
 			);
@@ -166,7 +166,7 @@ namespace Dental.Utils.Core.IO
 					id:		id,
 					fullDifference:	fullDifference,
 					paused:	paused,
-					isServiceMode: result.Result.Item2
+					inProcess: result.Result.Item2
 				);
 
 				var ret	= IOWatcherCallback.TryAdd(id, evt);

@@ -17,7 +17,7 @@ namespace Dental.Utils.MVVM.ManagedCollections {
         private readonly Property<bool>? _switch;
         private int _markedAsLazy;
 
-        public LazyObservableCollection(IPropertyChanged vm, IDataServiceType<T> dataService, CallbackAsync? onRefreshAsync = null) : base(dataService, onRefreshAsync, vm: vm, dataHook: new ObservableCollectionSafe<T>(dataService.DataHook)) {
+        public LazyObservableCollection(IPropertyChanged vm, IDataServiceType<T> dataService, CallbackAsync? onRefreshAsync = null) : base(dataService, onRefreshAsync, null, null, new ObservableCollectionSafe<T>(dataService.DataHook), vm) {
             _vm = vm as AsyncInitViewModel;
             _vm?.LazyDependenciesDD.Add(this);
             _switch = null;
@@ -26,7 +26,7 @@ namespace Dental.Utils.MVVM.ManagedCollections {
             Event.DirectExecuteNoWait();
         }
 
-        public LazyObservableCollection(IPropertyChanged vm, IDataServiceType<T> dataService, IPropertyByType<bool> @switch, CallbackAsync? onRefreshAsync = null, ISyncPropertyByType<bool>? indicator = null) : base(dataService, onRefreshAsync, vm: vm, dataHook: new ObservableCollectionSafe<T>(dataService.DataHook)) {
+        public LazyObservableCollection(IPropertyChanged vm, IDataServiceType<T> dataService, IPropertyByType<bool> @switch, CallbackAsync? onRefreshAsync = null, ISyncPropertyByType<bool>? indicator = null) : base(dataService, onRefreshAsync, null, null, new ObservableCollectionSafe<T>(dataService.DataHook), vm) {
             _vm = vm as AsyncInitViewModel;
             // When the switch is already on, the data is loaded at once (DD). Otherwise the
             // service is marked lazy and registered as DI until the switch turns on.
@@ -37,7 +37,7 @@ namespace Dental.Utils.MVVM.ManagedCollections {
                 _vm?.LazyDependenciesDI.Add(this);
                 _markedAsLazy = 1;
                 AllDataServices.Instance.MarkAsLazy(dataService);
-                _switch = new(AutoCompute.Get<bool, bool>(@switch, (bool activate) => activate, new(() => {
+                _switch = new(AutoCompute.Get<bool, bool>(@switch, (bool activate) => activate, new Property<bool>.OnChanged(() => {
                     // Reacts only to a true value. Later false values do not make the collection
                     // lazy again.
                     if (!_switch!.Value) return;

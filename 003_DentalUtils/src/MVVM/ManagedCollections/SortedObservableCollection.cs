@@ -70,6 +70,26 @@ namespace Dental.Utils.MVVM.ManagedCollections
 
         #region Constructor
 
+        /// <summary>
+        /// The sorting is an owner property, so a new sorting re-runs the sort; item properties
+        /// are watched unless the arguments turn that off.
+        /// </summary>
+        public SortedObservableCollection(
+            CtorArgs args,
+            IPropertyChanged vm,
+            ObservableCollection<T> source,
+            IDataServiceType<T> dataService = null)
+            : base(dataService, null, [args.Sorting], args.DisablePropertyWatching ? null : args.SortableProperties, vm)
+        {
+            Args = args;
+            _source = source;
+            _lookup = new Dictionary<string, Func<T, IProperty>>();
+            (vm as ViewModels.AsyncInitViewModel)?.DependenciesDD.Add(this);
+
+            Event.BindToObservableCollection(_source);
+            Event.DirectExecuteNoWait();
+        }
+
         public SortedObservableCollection(
             CtorArgs args,
             IPropertyChanged vm,

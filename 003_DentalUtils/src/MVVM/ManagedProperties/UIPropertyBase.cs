@@ -12,7 +12,7 @@ namespace Dental.Utils.MVVM.ManagedProperties;
 /// replay, and applies values replayed by test automation.
 /// </summary>
 [DebuggerDisplay("Value: {Value}")]
-public abstract class UIPropertyBase<T> : PropertyBase<T>, IUIPropertyByType<T>, IUIProperty, IProperty, IDisposable, IPropertyByType<T>
+public abstract class UIPropertyBase<T> : PropertyBase<T>, IUIPropertyByType<T>, IUIProperty, IProperty, IDisposable, IPropertyByType<T>, IHasUniqueID
 {
     /// <summary>
     /// Names starting with this prefix, compared case-insensitively, also raise PropertyChanged
@@ -238,6 +238,8 @@ public abstract class UIPropertyBase<T> : PropertyBase<T>, IUIPropertyByType<T>,
     }
 
     public string PropertyName => _uniqueID.Name;
+
+    UniqueID IHasUniqueID.UniqueID => _uniqueID;
 
     public override string? ToString()
         => _value?.ToString();

@@ -18,7 +18,7 @@ public abstract class SyncKeyAsyncValuePair<TKey, TValue>
         // The setter returns before the value changes, so reading Value right after may still give
         // the old value. The task is not awaited, so its exceptions do not reach the caller.
         set => Task.Run(() => Ex__Value.SetAsync(
-            value, notify_others: true));
+            value, callCallback: true));
     }
     /// <summary>
     /// Subclasses pick the key property to match the key type.

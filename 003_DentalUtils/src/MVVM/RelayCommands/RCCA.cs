@@ -11,8 +11,13 @@ namespace Dental.Utils.MVVM.RelayCommands
         public readonly bool SkipTAFAction;
 
         public RCCA(IPropertyChanged owner, string name, bool bypassFullLockScreen = false, bool bypassSoftLockScreen = false, bool reentrant = false, bool skipTAFAction = false)
+            : this(new UniqueID(owner, name), bypassFullLockScreen, bypassSoftLockScreen, reentrant, skipTAFAction)
         {
-            UniqueID = new UniqueID(owner, name);
+        }
+
+        public RCCA(UniqueID uniqueID, bool bypassFullLockScreen = false, bool bypassSoftLockScreen = false, bool reentrant = false, bool skipTAFAction = false)
+        {
+            UniqueID = uniqueID;
             BypassFullLockScreen = skipTAFAction || bypassFullLockScreen;
             BypassSoftLockScreen = skipTAFAction || bypassSoftLockScreen;
             Reentrant = reentrant;

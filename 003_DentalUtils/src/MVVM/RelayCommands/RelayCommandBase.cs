@@ -7,7 +7,7 @@ using System.Runtime.InteropServices;
 
 namespace Dental.Utils.MVVM.RelayCommands
 {
-    public abstract class RelayCommandBase<T> : IRelayCommand
+    public abstract class RelayCommandBase<T> : IRelayCommand, IHasUniqueID
     {
         public class TypedCtorArgs
         {
@@ -100,6 +100,8 @@ namespace Dental.Utils.MVVM.RelayCommands
             ;
 
         public RCCA Rcca { get; }
+
+        UniqueID IHasUniqueID.UniqueID => Rcca.UniqueID;
 
         protected RelayCommandBase(RCCA rcca, TypedCtorArgs? ca)
         {

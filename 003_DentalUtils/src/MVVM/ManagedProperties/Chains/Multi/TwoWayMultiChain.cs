@@ -34,10 +34,10 @@ namespace Dental.Utils.MVVM.ManagedProperties.Chains.Multi
             // the new value is pushed back into the source.
             try {
                 var target = f();
-                // fromChain marks the write as chain-driven. With setValueIfSelf false and
-                // throwIfSelf true, Set is told not to assign a source that is dst itself and to
-                // throw instead.
-                target?.Set(value, setValueIfSelf: false, throwIfSelf: true, fromChain: true);
+                // A source that is dst itself is not assigned: that throws instead.
+                if (ReferenceEquals(target, dst))
+                    throw new InvalidOperationException("A two-way chain cannot write back into the property it computes.");
+                target?.Set(value);
                 // With no source to hold the value, dst gets default(T) rather than the value the
                 // caller asked for.
                 return target != null ? value : default;
