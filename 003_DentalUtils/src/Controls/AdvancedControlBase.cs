@@ -58,6 +58,15 @@ namespace Dental.Utils.Controls
             Hold = false;
         }
 
+        /// <summary>
+        /// A part of the control lost focus: a drag or an edit ended without Enter, so the hold is
+        /// released.
+        /// </summary>
+        protected void ProcessLossOfFocus()
+        {
+            HoldOff();
+        }
+
         protected void HoldOn()
         {
             if (!HoldOffFeature)

@@ -12,7 +12,7 @@ namespace Dental.Utils.Controls
         {
             // The style is loaded from resources in the constructor rather than through
             // DefaultStyleKey.
-            Style = Resources.GetStaticResource<Style>("HeaderRowComboBoxStyle");
+            Style = Utils.Resources.GetStaticResource<Style>("HeaderRowComboBoxStyle");
         }
 
         // HeaderRowContentProperty Depenency Property =============================================
