@@ -64,6 +64,14 @@ namespace Dental.Utils.BrandManagement
             SettingsStoreBase.AllowMultipleInstances = GetBrandConfigBooleanValue("AllowMultipleInstances");
         }
 
+        /// <summary>
+        /// Names of BrandConfig keys, for lookups that name the key through a constant.
+        /// </summary>
+        public static class ConfigEntries
+        {
+            public const string ShowImplantGeometryDisplayName = nameof(ShowImplantGeometryDisplayName);
+        }
+
         ///<summary>Returns the value of a specific BrandConfig key as a boolean</summary>
         public static bool GetBrandConfigBooleanValue(string tagName)
         {

@@ -193,7 +193,7 @@ namespace Dental.Utils.External
             return document.ToString();
         }
 
-        public static async Task<string> CompleteTemplate(string template, ProjectFile projectFile, LTSFile dentalProjectFile, string language, string? worktype = null, bool caseSensitivePath = false)
+        public static async Task<string> CompleteTemplate(this string template, ProjectFile projectFile, LTSFile dentalProjectFile, string language, string? worktype = null, bool caseSensitivePath = false)
         {
             var ret = template;
             language = language.ToLower();

@@ -149,7 +149,7 @@ namespace Dental.Utils.LibraryReaders
                     return false;
                 }
 
-                await DataStorage.SerializeXMLData(packageFile, entity, Windows.Storage.Streams.UnicodeEncoding.Utf8);
+                await DataStorage.SerializeXMLData(packageFile, entity, UnicodeEncoding.Utf8);
 
                 return true;
             }
@@ -167,7 +167,7 @@ namespace Dental.Utils.LibraryReaders
         /// </summary>
         public static async Task ReadLanguagesAsync()
         {
-            var xmlFileContent = await DataStorage.ReadTextFileAsync(Legacy.PrependIfNotRooted("AppResources/Resources/languages.xml"), false, true, Windows.Storage.Streams.UnicodeEncoding.Utf8);
+            var xmlFileContent = await DataStorage.ReadTextFileAsync(Legacy.PrependIfNotRooted("AppResources/Resources/languages.xml"), false, true, UnicodeEncoding.Utf8);
             if (string.IsNullOrEmpty(xmlFileContent))
             {
                 // A missing or empty file leaves the current Languages untouched.

@@ -162,7 +162,7 @@ namespace Dental.Utils.LibraryReaders
 					return null;
 				}
 
-				var str = await DataStorage.ReadTextFileAsync(manifest, virtualized: true);
+				var str = await DataStorage.ReadTextFileAsync(manifest);
 				var manifestXml = XDocument.Parse(str);
 
 				// Matches on LocalName, so the manifest's XML namespace doesn't matter.

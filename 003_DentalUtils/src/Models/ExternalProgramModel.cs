@@ -217,7 +217,7 @@ namespace Dental.Utils.Models
 
         private async Task SelectProgramImplAsync()
         {
-            var path = await DataStorage.PickFileAsync(CodeDialog(), null, new[] { ".exe" },
+            var path = await DataStorage.PickFileAsync(new DialogID(), null, new[] { ".exe" },
                 PickerViewMode.List, PickerLocationId.DocumentsLibrary, $"FilePicker");
 
             // A null result means the picker was cancelled, and the current path stays unchanged.
@@ -278,7 +278,7 @@ namespace Dental.Utils.Models
 
                     // The library is only offered for relocation if it would be usable at the new
                     // location.
-                    if ((await library.LibraryValid(newLibPath, false)) != LibraryState.Error)
+                    if ((await library.LibraryValid(newLibPath, false)) != ExternalLibraryModel.ELibraryValid.Invalid)
                     {
                         var oldLibPath = Legacy.GetFullPath(Legacy.CombinePaths(Legacy.GetDirectoryName(oldExePath),
                             library.RelativeLibraryPath.Value));

@@ -52,7 +52,7 @@ public class ToothImplantInfo : MVVM.PropertyChangedBase
         ModelImplantLabAnalogOffsetHorizontalMM = new(UID(nameof(ModelImplantLabAnalogOffsetHorizontal)), UIAutoCompute.Get(ModelImplantLabAnalogOffsetHorizontal, (o) => o is null ? (decimal?)null : (decimal)o / 1000.0m));
         // Unknown shows as an empty string. Other values look up a resource key built from the
         // enum name, such as ScrewAngulation_<name>.
-        ScrewAngulationUI = new(UID(nameof(ScrewAngulationUI)), UIAutoCompute.Get(ScrewAngulation, (s) => s != EScrewAngulation.Unknown ? Resources.GetString($"ScrewAngulation_{ScrewAngulation.Value}") : string.Empty));
+        ScrewAngulationUI = new(UID(nameof(ScrewAngulationUI)), UIAutoCompute.Get(ScrewAngulation, (s) => s != EScrewAngulation.None ? Resources.GetString($"ScrewAngulation_{ScrewAngulation.Value}") : string.Empty));
     }
 }
 

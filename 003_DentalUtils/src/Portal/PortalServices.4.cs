@@ -414,7 +414,7 @@ namespace Dental.Utils.Portal
                             try
                             {
                                 // Check if file is actually available on the server
-                                if ((await DataDownload<PortalResult>(true, "api/Project/Download", new DownloadFileContext(file.ID.Value, projectID, folder, fName, file.Folder.Value, file.FileSize.Value, fName, null), sync, count++, ret.Data.Count())).success)
+                                if ((await DataDownload<PortalResult>(true, "api/Project/Download", new DownloadFileContext(file.ID.Value, projectID, folder, fName, file.Folder.Value, file.FileSize.Value, fName, null), sync, count++, ret.Data.Count())).Item1)
                                     continue;
                             }
                             catch

@@ -239,7 +239,7 @@ public partial class PortalServices
     internal async Task<string?> InternalRequestAsync(String request, HttpMethod method)
     {
         using var msg = GetServiceMessage(request, method);
-        HttpClient client = _Client;
+        HttpClient client = GetHttpClient();
         IAsyncOperationWithProgress<HttpResponseMessage, HttpProgress> res;
 
         // Only the start of the send is serialised on the shared client. The response is awaited
@@ -265,7 +265,7 @@ public partial class PortalServices
         // The caller's content becomes part of the message and is disposed with it at the end of
         // this method.
         msg.Content = content;
-        HttpClient client = _Client;
+        HttpClient client = GetHttpClient();
         IAsyncOperationWithProgress<HttpResponseMessage, HttpProgress> res;
 
         lock (client)

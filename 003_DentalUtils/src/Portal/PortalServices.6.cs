@@ -128,4 +128,15 @@ public partial class PortalServices
             throw;
         }
     }
+    /// <summary>
+    /// Reports the bytes sent so far as a fraction (0 to 1) of the total size.
+    /// </summary>
+    private void UploadProgressCallback(DataTransferQueueItem item, double totalSize, HttpProgress progress) =>
+        DataTransferProgressCallback?.Invoke(item, totalSize > 0 ? (float)Math.Min(1, progress.BytesSent / totalSize) : 0);
+
+    /// <summary>
+    /// Reports the bytes received so far as a fraction (0 to 1) of the total size.
+    /// </summary>
+    private void DownloadProgressCallback(DataTransferQueueItem item, double totalSize, HttpProgress progress) =>
+        DataTransferProgressCallback?.Invoke(item, totalSize > 0 ? (float)Math.Min(1, progress.BytesReceived / totalSize) : 0);
 }

@@ -77,9 +77,9 @@ namespace Dental.Utils.Portal
         private Task<Tuple<bool, IPortalResult, Exception>> DataUpload<TOut>(string request, UploadFileContext ctx, bool sync, bool suppressNotification = false, int pos = 0, int count = 1) where TOut : IPortalResult, new()
         {
             if (ctx.File == null)
-                return Queue.Add<TOut>(new DataTransferQueueItem(request, ctx.ID, ctx.ProjectID, ctx.DisplayName, ctx.SubFolder, ctx.DisplayName, pos, count, suppressNotification) { Progress = ctx.Progress }, sync, ctx.FileContent);
+                return Queue.Add<TOut>(new DataTransferQueueItem(request, ctx.ID, ctx.ProjectID, ctx.DisplayName, ctx.SubFolder, ctx.DisplayName, pos, count, suppressNotification) { Progress = ctx.Progress }, sync, ctx.FileContent, stopWatching: false);
 
-            return Queue.Add<TOut>(new DataTransferQueueItem(request, ctx.ID, ctx.ProjectID, ctx.File, ctx.SubFolder, ctx.DisplayName, pos, count, suppressNotification) { Progress = ctx.Progress }, sync, ctx.File);
+            return Queue.Add<TOut>(new DataTransferQueueItem(request, ctx.ID, ctx.ProjectID, ctx.File, ctx.SubFolder, ctx.DisplayName, pos, count, suppressNotification) { Progress = ctx.Progress }, sync, ctx.File, stopWatching: false);
         }
 
         /// <summary>
@@ -89,9 +89,9 @@ namespace Dental.Utils.Portal
         private Task<Tuple<bool, IPortalResult, Exception>> DataUpload<T, TOut>(string request, UploadFileContextWithPayload<T> ctx, bool suppressNotification = false, int pos = 0, int count = 1) where TOut : IPortalResult, new()
         {
             if (ctx.File == null)
-                return Queue.Add<T, TOut>(new DataTransferQueueItemWithPayload<T>(request, ctx.ID, ctx.ProjectID, ctx.DisplayName, ctx.SubFolder, ctx.DisplayName, ctx.Payload, pos, count, suppressNotification) { Progress = ctx.Progress }, ctx.FileContent);
+                return Queue.Add<T, TOut>(new DataTransferQueueItemWithPayload<T>(request, ctx.ID, ctx.ProjectID, ctx.DisplayName, ctx.SubFolder, ctx.DisplayName, ctx.Payload, pos, count, suppressNotification) { Progress = ctx.Progress }, ctx.FileContent, stopWatching: false);
 
-            return Queue.Add<T, TOut>(new DataTransferQueueItemWithPayload<T>(request, ctx.ID, ctx.ProjectID, ctx.File, ctx.SubFolder, ctx.DisplayName, ctx.Payload, pos, count, suppressNotification) { Progress = ctx.Progress }, ctx.File);
+            return Queue.Add<T, TOut>(new DataTransferQueueItemWithPayload<T>(request, ctx.ID, ctx.ProjectID, ctx.File, ctx.SubFolder, ctx.DisplayName, ctx.Payload, pos, count, suppressNotification) { Progress = ctx.Progress }, ctx.File, stopWatching: false);
         }
 
         /// <summary>

@@ -175,7 +175,7 @@ namespace Dental.Utils.Portal
 			try
 			{
 				var checkVersionResult = await GetAction<bool>("api/Service/CheckVersion?clientAPIVersion={0}", ClientAPIVersion);
-				_lastCheckVersion = checkVersionResult ? EResult.Success : EResult.VersionIncompatible;
+				_lastCheckVersion = checkVersionResult ? EResult.Success : EResult.IncorrectVersion;
 				return _lastCheckVersion.Value;
 			}
 			catch (Exception e)

@@ -70,14 +70,14 @@ namespace Dental.Utils.SuiteAPI
 
         /// <summary>
         /// OnSuccess will be called after the ServerCall job is done 
-        /// and the response from the service is EResult.OK.
+        /// and the response from the service is EResult.Success.
         /// Also the UI logic that should be called after the job is done.
         /// </summary>
         public Action<T> OnSuccess { get; set; }
 
         /// <summary>
         /// OnSuccess will be called after the ServerCall job is done 
-        /// and the response from the service is EResult.OK.
+        /// and the response from the service is EResult.Success.
         /// Use this method if an async method should be called after the success call.
         /// NOTE: When both OnSuccess and OnSuccessAsync are assigned both will be called.
         /// </summary>
@@ -85,14 +85,14 @@ namespace Dental.Utils.SuiteAPI
 
         /// <summary>
         /// OnError will be called after the ServerCall job is done 
-        /// and the response from the service is not EResult.OK.
+        /// and the response from the service is not EResult.Success.
         /// Also The UI logic that should be called after the error returns from service.
         /// </summary>
         public Action<T> OnError { get; set; }
 
         /// <summary>
         /// OnErrorAsync will be called after the ServerCall job is done 
-        /// and the response from the service is not EResult.OK.
+        /// and the response from the service is not EResult.Success.
         /// Use this method if an async method should be called after the error call.
         /// NOTE: When both OnError and OnErrorAsync are assigned both will be called.
         /// </summary>
@@ -164,7 +164,7 @@ namespace Dental.Utils.SuiteAPI
                 result = await ServerCall();
                 #region Catch Errors
 
-                if (result.ServerResult == EResult.OK)
+                if (result.ServerResult == EResult.Success)
                 {
                     if (progress != null)
                     {

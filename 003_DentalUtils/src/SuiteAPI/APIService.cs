@@ -12,6 +12,7 @@ using Dental.Utils.Core;
 using Dental.Utils.JSONUtils;
 using Dental.Utils.Portal;
 using Dental.Utils.SuiteAPI.Models;
+using EResult = Dental.Utils.SuiteAPI.Models.EResult;
 using Newtonsoft.Json;
 using Windows.System.Profile;
 using System.Runtime.InteropServices.WindowsRuntime;

@@ -4,6 +4,7 @@ using Dental.Utils;
 using Dental.Utils.Core;
 using Dental.Utils.Core.IO;
 using Dental.Utils.DataServices;
+using Dental.Utils.Library.FileFilter;
 using Dental.Utils.MVVM;
 using Dental.Utils.Popups;
 

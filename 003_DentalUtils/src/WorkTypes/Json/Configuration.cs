@@ -3121,7 +3121,7 @@ public class Configuration : PropertyChangedBase
             // Materials with the same ShortName overwrite each other's file.
             var dstF = await path.CreateFileAsync($"{m.ShortName}.wtd", CreationCollisionOption.ReplaceExisting);
             await DataStorage.WriteFileAsync(dstF, content, UnicodeEncoding.Utf8);
-            _ = await (await LTSFile.CreateFileFromPathAsync($"{dstF.Path}.version.json")).SerializeJsonDataAsync(new LPLHeader(v, m.DisplayName, modes, string.Empty));
+            _ = await (await LTSFile.CreateFileFromPathAsync($"{dstF.Path}.version.json")).SerializeJsonDataAsync(new Managing.LPLHeader(v, m.DisplayName, modes, string.Empty));
         }
 
         Materials.Clear();
@@ -3157,7 +3157,7 @@ public class Configuration : PropertyChangedBase
 
             var dstF = await path.CreateFileAsync($"{w.ShortName}.wtd", CreationCollisionOption.ReplaceExisting);
             await DataStorage.WriteFileAsync(dstF, content, UnicodeEncoding.Utf8);
-            _ = await (await LTSFile.CreateFileFromPathAsync($"{dstF.Path}.version.json")).SerializeJsonDataAsync(new LPLHeader(v, w.DisplayName, modes, string.Empty));
+            _ = await (await LTSFile.CreateFileFromPathAsync($"{dstF.Path}.version.json")).SerializeJsonDataAsync(new Managing.LPLHeader(v, w.DisplayName, modes, string.Empty));
         }
 
         WorkTypes.Clear();

@@ -128,7 +128,7 @@ public class DentalMaterialProperty : DentalFieldBase
     /// </summary>
     private void SetupChoicesWithTranslations(MaterialProperty property)
     {
-        var actualLanguage = Helpers.SettingsStoreBase.Language;
+        var actualLanguage = SettingsStoreBase.Language;
         var choices = new List<Choice>();
         foreach (var originalChoice in property.AllChoices)
         {

@@ -57,7 +57,7 @@ namespace Dental.Utils.WorkTypes.Json
                 }
             }
         }
-        public bool IsPreset => PresetType != ePresetType.none;
+        public bool IsPreset => PresetType != ePresetType.NoPreset;
         public double? MinValue
         {
             get => _minValue;

@@ -214,7 +214,7 @@ namespace Dental.Utils.WorkTypes.Json
                     mode = EAppMode.CAD;
                     break;
                 case "cam":
-                    mode = EAppMode.CAM;
+                    mode = EAppMode.PRS;
                     break;
             }
 

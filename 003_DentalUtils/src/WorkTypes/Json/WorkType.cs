@@ -431,9 +431,9 @@ public class WorkType : ConfigObject<string>
                   on field.Id equals wtbf.FieldId
                    select new BooleanField(field) { WorkTypeValue = wtbf.DefaultValue }).OrderBy(x => x.DisplayNameMUL).ToList();
 
-    // Filters ordered below WORKTYPE clear the work-type defaults just taken from the join, so
+    // Filters ordered below WorkType clear the work-type defaults just taken from the join, so
     // only the field's own defaults are left for ValueOverride to use.
-    if (filter < EOverrideFilter.WORKTYPE)
+    if (filter < EOverrideFilter.WorkType)
     {
       foreach (var field in fields)
       {
@@ -441,10 +441,10 @@ public class WorkType : ConfigObject<string>
       }
     }
 
-    // Material-level defaults apply only for filters ordered above WORKTYPE and only when the
+    // Material-level defaults apply only for filters ordered above WorkType and only when the
     // material is linked to this work type; otherwise MaterialValue is left as the field copy has
     // it.
-    if (material != null && filter > EOverrideFilter.WORKTYPE)
+    if (material != null && filter > EOverrideFilter.WorkType)
     {
       var wtm = Configuration.WorkTypeMaterials.FirstOrDefault(x => x.WorkTypeId == Id && x.MaterialId == material.Id);
       if (wtm != null)
@@ -492,7 +492,7 @@ public class WorkType : ConfigObject<string>
     // Text, enumerative and profile fields resolve their work-type default by matching the stored
     // default's ShortName against the field's own choices; if no choice matches, WorkTypeValue
     // becomes null.
-    if (filter > EOverrideFilter.DEFAULTS)
+    if (filter > EOverrideFilter.Global)
     {
       foreach (var field in fields)
       {
@@ -504,7 +504,7 @@ public class WorkType : ConfigObject<string>
       }
     }
 
-    if (material != null && filter > EOverrideFilter.WORKTYPE)
+    if (material != null && filter > EOverrideFilter.WorkType)
     {
       var wtm = Configuration.WorkTypeMaterials.FirstOrDefault(x => x.WorkTypeId == Id && x.MaterialId == material.Id);
       if (wtm != null)
@@ -547,7 +547,7 @@ public class WorkType : ConfigObject<string>
                 on field.Id equals wttf.FieldId
                 select new NumericEnumerativeField(field)).OrderBy(x => x.DisplayNameMUL).ToList();
 
-    if (filter > EOverrideFilter.DEFAULTS)
+    if (filter > EOverrideFilter.Global)
     {
       foreach (var field in fields)
       {
@@ -559,7 +559,7 @@ public class WorkType : ConfigObject<string>
       }
     }
 
-    if (material != null && filter > EOverrideFilter.WORKTYPE)
+    if (material != null && filter > EOverrideFilter.WorkType)
     {
       var wtm = Configuration.WorkTypeMaterials.FirstOrDefault(x => x.WorkTypeId == Id && x.MaterialId == material.Id);
       if (wtm != null)
@@ -604,7 +604,7 @@ public class WorkType : ConfigObject<string>
 
     // Numeric fields carry a default, a range and a step size per level, so all four work-type
     // values are cleared together to keep a min or max from a level that is being ignored.
-    if (filter < EOverrideFilter.WORKTYPE)
+    if (filter < EOverrideFilter.WorkType)
     {
       foreach (var field in fields)
       {
@@ -615,7 +615,7 @@ public class WorkType : ConfigObject<string>
       }
     }
 
-    if (material != null && filter > EOverrideFilter.WORKTYPE)
+    if (material != null && filter > EOverrideFilter.WorkType)
     {
       var wtm = Configuration.WorkTypeMaterials.FirstOrDefault(x => x.WorkTypeId == Id && x.MaterialId == material.Id);
       if (wtm != null)
@@ -661,7 +661,7 @@ public class WorkType : ConfigObject<string>
                   on field.Id equals wttf.FieldId
                    select new ProfileField(field)).OrderBy(x => x.DisplayNameMUL).ToList();
 
-    if (filter > EOverrideFilter.DEFAULTS)
+    if (filter > EOverrideFilter.Global)
     {
       foreach (var field in fields)
       {
@@ -673,7 +673,7 @@ public class WorkType : ConfigObject<string>
       }
     }
 
-    if (material != null && filter > EOverrideFilter.WORKTYPE)
+    if (material != null && filter > EOverrideFilter.WorkType)
     {
       var wtm = Configuration.WorkTypeMaterials.FirstOrDefault(x => x.WorkTypeId == Id && x.MaterialId == material.Id);
       if (wtm != null)

@@ -1,5 +1,6 @@
 using Dental.Utils.Core;
 using Dental.Utils.Core.IO;
+using Dental.Utils.License;
 using Dental.Utils.WorkTypes.Json;
 using System;
 using System.Collections.Generic;
@@ -31,6 +32,16 @@ public partial class XMLConstructionInfo : ExocadTreatment
     {
     }
 #pragma warning restore IDE2006 // Wrong Naming Style
+
+    /// <summary>
+    /// Keeps the licence state the program runs under while it fills the file; neither is written
+    /// to the XML.
+    /// </summary>
+    public XMLConstructionInfo(ELicense appLicense, int gracePeriodRemainingDays)
+    {
+        AppLicense = appLicense;
+        GracePeriodRemainingDays = gracePeriodRemainingDays;
+    }
 
     #endregion
 
@@ -125,6 +136,12 @@ public partial class XMLConstructionInfo : ExocadTreatment
 
     [XmlIgnore]
     public LTSFile File { get; set; }
+
+    [XmlIgnore]
+    public ELicense AppLicense { get; }
+
+    [XmlIgnore]
+    public int GracePeriodRemainingDays { get; }
 
 	[XmlArray(ElementName = "OrderAddonList")]
 	[XmlArrayItem(ElementName = "OrderAddon", Type = typeof(XMLOrderAddon))]
@@ -282,7 +299,7 @@ public partial class XMLConstructionInfo : ExocadTreatment
     /// </summary>
     public static async Task<XDocument> LoadConstructionInfoXDocumentAsync(LTSFile file)
     {
-        string xmlstr = await DataStorage.ReadTextFileAsync(file, true, false, Windows.Storage.Streams.UnicodeEncoding.Utf8);
+        string xmlstr = await DataStorage.ReadTextFileAsync(file, true, false, UnicodeEncoding.Utf8);
         XDocument doc = XDocument.Parse(xmlstr);
 
         return doc;
@@ -292,7 +309,7 @@ public partial class XMLConstructionInfo : ExocadTreatment
     {
         // Prevent double round-trip conversions by directly converting the XDocument to a string
         // and writing the string content to the file.
-        return DataStorage.WriteFileAsync(file, doc.ToString(), Windows.Storage.Streams.UnicodeEncoding.Utf8);
+        return DataStorage.WriteFileAsync(file, doc.ToString(), UnicodeEncoding.Utf8);
     }
 
     /// <summary>

@@ -77,7 +77,7 @@ namespace Dental.Utils.WorkTypes.ExternalResources.Extensions
             return false;
         }
 
-        public static bool ConvertToPng(byte[] input, out byte[] output)
+        public static bool ConvertToPng(this byte[] input, out byte[] output)
         {
             // Output stays the input when the content is not a known image, already PNG, or
             // conversion fails.

@@ -47,7 +47,7 @@ internal static class ExternalTranslationExtension
         }
     }
 
-	public static Dictionary<string, string> ReadResources(string content)
+	public static Dictionary<string, string> ReadResources(this string content)
 	{
 		var doc = XDocument.Parse(content);
 		var result = new Dictionary<string, string>();
@@ -72,7 +72,7 @@ internal static class ExternalTranslationExtension
 		return result;
 	}
 
-	public static string WriteResources(Dictionary<string, string> resources)
+	public static string WriteResources(this Dictionary<string, string> resources)
 	{
 		if(resources == null)
 		{

@@ -34,7 +34,7 @@ namespace Dental.Utils.WorkTypes.ExternalResources.Interfaces
         /// <summary>
         /// gets path to image for the given item
         /// </summary>
-        string GetImagePath(string category, string shortName, string item, string jsonData, string defaultData);
+        string GetImagePath(string category, string shortName, string item, string jsonData, string defaultData = null);
 
     }
 }

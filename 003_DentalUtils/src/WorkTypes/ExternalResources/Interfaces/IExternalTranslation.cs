@@ -11,7 +11,7 @@ namespace Dental.Utils.WorkTypes.ExternalResources.Interfaces
         /// displayNameJson is passed alongside defaultData, so both are available when resolving
         /// the display name.
         /// </summary>
-        string GetDisplayName(string category, string shortName, string displayNameJson, string defaultData);
+        string GetDisplayName(string category, string shortName, string displayNameJson, string defaultData = null);
         string SetDisplayName(string category, string shortname, string displayName, string defaultData);
 
     }
