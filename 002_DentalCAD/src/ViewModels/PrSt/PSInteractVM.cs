@@ -154,7 +154,7 @@ public partial class PSInteractVM : FlipControlledVMBase<Tuple<int, int>>, IGlob
 
     if (!ItemsInteractionMode.Value) {
       switch (Constraint.Value) {
-        case D3DApp.EConstraints.None:
+        case D3DApp.EConstraints.Default:
         case D3DApp.EConstraints.ItemMoveAndRotation:
           Constraint.Set(GetDefaultConstraint(), false, true, true);
           break;
@@ -162,7 +162,7 @@ public partial class PSInteractVM : FlipControlledVMBase<Tuple<int, int>>, IGlob
     }
     if (!ItemsInteractionMode.Value || Rectangular.Value) {
       switch (Constraint.Value) {
-        case D3DApp.EConstraints.None:
+        case D3DApp.EConstraints.Default:
         case D3DApp.EConstraints.ItemRotation:
         case D3DApp.EConstraints.ItemRotationFree:
         case D3DApp.EConstraints.RotationAroundAxis:
@@ -172,7 +172,7 @@ public partial class PSInteractVM : FlipControlledVMBase<Tuple<int, int>>, IGlob
     }
     if (!ItemsInteractionMode.Value || !Rectangular.Value) {
       switch (Constraint.Value) {
-        case D3DApp.EConstraints.None:
+        case D3DApp.EConstraints.Default:
         case D3DApp.EConstraints.ItemMove:
         case D3DApp.EConstraints.ItemRotationFreeAroundZ:
           Constraint.Set(GetDefaultConstraint(), false, true, true);
@@ -181,7 +181,7 @@ public partial class PSInteractVM : FlipControlledVMBase<Tuple<int, int>>, IGlob
     }
     if (!ItemFreeModificationMode.Value || !AdvancedModes.Value) {
       switch (Constraint.Value) {
-        case D3DApp.EConstraints.None:
+        case D3DApp.EConstraints.Default:
         case D3DApp.EConstraints.ConnectorEditing:
         case D3DApp.EConstraints.UpperPointTranslation:
         case D3DApp.EConstraints.LowerPointTranslation:
@@ -191,7 +191,7 @@ public partial class PSInteractVM : FlipControlledVMBase<Tuple<int, int>>, IGlob
     }
     if ((!ItemsInteractionMode.Value || !Rectangular.Value) && (!ItemFreeModificationMode.Value || !AdvancedModes.Value)) {
       switch (Constraint.Value) {
-        case D3DApp.EConstraints.None:
+        case D3DApp.EConstraints.Default:
         case D3DApp.EConstraints.HeightAdjustment:
         case D3DApp.EConstraints.RadiusAdjustment:
         case D3DApp.EConstraints.AngleAdjustment:
@@ -555,7 +555,7 @@ public partial class PSInteractVM : FlipControlledVMBase<Tuple<int, int>>, IGlob
       core.AfterItemDuplicatedAsync.Remove(AfterItemDuplicatedAsync);
       D3DApp.GetAttachedRenderersAsync = D3DApp.DefaultGetAttachedRenderers;
       _constraintsResponse.Switch(null, true);
-      target.Constraints.Set(D3DApp.EConstraints.None, false, true, true);
+      target.Constraints.Set(D3DApp.EConstraints.Default, false, true, true);
       await core.RefreshToStyleAsync(false);
       await core.InteractWithPlatformPlungerAsync(-1, -1);
       _widget.IsVisible = false;
@@ -1713,7 +1713,7 @@ public partial class PSInteractVM : FlipControlledVMBase<Tuple<int, int>>, IGlob
   /// 0.999), which leaves a 0.1% tolerance per ingot. Example: m = 10, p = 1 gives a limit of
   /// 19.99, so u = 19.995 is Error and u = 19.98 is Ok.
   /// </summary>
-  private static EState PlatformUsageStateOf(float u, float m, int p) => u > m * (p + 0.999f) ? EState.Error : EState.Ok;
+  private static EState PlatformUsageStateOf(float u, float m, int p) => u > m * (p + 0.999f) ? EState.Error : EState.Success;
   /// <summary>
   /// Capacity is at least the usage, so a gauge bound to usage/capacity never goes past full.
   /// Example: u = 25, m = 10, p = 1 gives max(25, 20) = 25.
@@ -1728,7 +1728,7 @@ public partial class PSInteractVM : FlipControlledVMBase<Tuple<int, int>>, IGlob
   /// The plunger limit has the same 0.1% tolerance. Example: m = 5 gives a limit of 4.995, so usage
   /// 4.996 is an Error.
   /// </summary>
-  private static EState PlungerUsageStateOf(float u, float m) => u > m * 0.999f ? EState.Error : EState.Ok;
+  private static EState PlungerUsageStateOf(float u, float m) => u > m * 0.999f ? EState.Error : EState.Success;
   private static string PlungerUsageTextOf(float u, float m) => Resources.GetString("Message_PS_PlungerUsageText", u, m);
   private static string PlungerUsageHelpOf(float u, float m) => Resources.GetString("Message_PS_PlungerUsageHelp", u, m);
 
