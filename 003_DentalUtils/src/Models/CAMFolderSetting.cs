@@ -42,7 +42,7 @@ namespace Dental.Utils.Models
             var newCAMFolder = await DataStorage.PickFolderAsync(
                 new DialogID(0),
                 PickerViewMode.List, PickerLocationId.DocumentsLibrary,
-                commitButtonText: "FolderPicker");
+                settingsID: "FolderPicker");
 
             // A cancelled picker leaves the folder and IsDirty unchanged.
             if (newCAMFolder == null)

@@ -115,7 +115,7 @@ public class ExternalLibraryModel: PropertyChangedBase
 
 	private async Task SelectLibraryFolderImplAsync()
 		{
-		LTSFolder folder = await DataStorage.PickFolderAsync();
+		LTSFolder folder = await DataStorage.PickFolderAsync(new DialogID());
 		if (folder != null)
 			{
 			var validity = await LibraryValid(folder.Path);

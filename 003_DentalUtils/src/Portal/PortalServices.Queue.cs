@@ -218,7 +218,7 @@ namespace Dental.Utils.Portal
         public async Task<Guid?> PictureUploader(DialogID dialogID, string recommendedFileSize = "0")
         {
             using var bmr = new BusyMessage.RegionByResource("BusyMessage_FileUpload", false);
-            var file = await DataStorage.PickFileAsync(dialogID, filter: new[] { ".png", ".jpg" }, viewMode: PickerViewMode.Thumbnail, locationId: PickerLocationId.PicturesLibrary);
+            var file = await DataStorage.PickFileAsync(dialogID, exts: new[] { ".png", ".jpg" }, view: PickerViewMode.Thumbnail, loc: PickerLocationId.PicturesLibrary);
             if (file == null)
                 return null;
 
