@@ -202,7 +202,7 @@ public static class Extensions2
         // Truncates rather than rounds, so 0.999 * 255 becomes 254.
         return new(Clamp((int)(r * 255.0)), Clamp((int)(g * 255.0)), Clamp((int)(b * 255.0)));
     }
-    public static Vortice.Mathematics.Color3 Desaturate(this Vortice.Mathematics.Color3 @this, float f)
+    public static Vortice.Mathematics.Color3 Desaturate(this Vortice.Mathematics.Color3 @this, float f = 0.5f)
     {
         var c = new Vortice.Mathematics.Color(@this.R, @this.G, @this.B, 1f);
         // Feeds HSL saturation and lightness into an HSV conversion, so desaturating with f = 1
@@ -210,7 +210,7 @@ public static class Extensions2
         c = HsvToColor(c.GetHue(), c.GetSaturation() * f, c.GetBrightness());
         return c.ToColor4().ToColor3();
     }
-    public static Vortice.Mathematics.Color4 Desaturate(this Vortice.Mathematics.Color4 @this, float f)
+    public static Vortice.Mathematics.Color4 Desaturate(this Vortice.Mathematics.Color4 @this, float f = 0.5f)
     {
         var c = new Vortice.Mathematics.Color(@this.R, @this.G, @this.B, 1f);
         c = HsvToColor(c.GetHue(), c.GetSaturation() * f, c.GetBrightness());

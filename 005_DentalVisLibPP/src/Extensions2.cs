@@ -83,7 +83,7 @@ namespace Dental.VisLibPP
 
 			var rawData = await DataStorage.ReadBinaryFileAsync(lfile);
 			// Stays Unknown when every pixel is fully opaque; it never becomes False.
-			var hasTransparency = ETernary.Unknown;
+			var hasTransparency = ETernary.Maybe;
 			var bgra = ImageFormats.Instance.GetBGRAImage(rawData);
 			if (bgra == null) return null;
 
@@ -102,7 +102,7 @@ namespace Dental.VisLibPP
 
 				if (a != 255)
 				{
-					hasTransparency = ETernary.True;
+					hasTransparency = ETernary.Yes;
 
 					// Premultiplies only when some channel exceeds alpha, i.e. when the pixel
 					// cannot already be premultiplied; e.g. r=200, a=128 gives 200*128/255 = 100.

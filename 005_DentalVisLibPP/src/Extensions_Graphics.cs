@@ -22,6 +22,8 @@ namespace Dental.VisLibPP
 		public static Task SaveAsync(this SoftwareImage1 @this, string path) => D3DApp.EncodeAsGrayScalePNG?.Invoke(@this) is { } png ? DataStorage.WriteFileAsync(path, png.Data) : Task.CompletedTask;
 		public static Task SaveAsync(SoftwareImage4 @this, string path) => D3DApp.EncodeAsPNG?.Invoke(@this) is { } png ? DataStorage.WriteFileAsync(path, png.Data) : Task.CompletedTask;
 
+		public static Color ToColor(this Color4 @this) => new(@this);
+
 		public static Vector3? NullZero(this Vector3? @this) => @this != null && @this.Value.IsZero() ? null : @this;
 
 		/// <summary>

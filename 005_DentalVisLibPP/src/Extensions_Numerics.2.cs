@@ -16,7 +16,7 @@ public static partial class Extensions
     /// <summary>
     /// Example: 180 degrees gives pi and 90 gives pi/2.
     /// </summary>
-    public static float Deg2Rad(float deg) => (float)(deg / 180f * Math.PI);
+    public static float Deg2Rad(this float deg) => (float)(deg / 180f * Math.PI);
 
     /// <summary>
     /// A singular matrix gives the default all-zero matrix, not null; only a missing input gives

@@ -179,7 +179,7 @@ namespace Dental.VisLibPP
 			result = Vector4.Transform(c, transform);
 			result.W = coordinate.W;
 		}
-		public static void TransformCoordinate3(Vector4 coordinate, ref Matrix4x4 transform, out Vector4 result)
+		public static void TransformCoordinate3(this Vector4 coordinate, ref Matrix4x4 transform, out Vector4 result)
 		{
 			var c = coordinate;
 			c.W = 1;
@@ -208,7 +208,7 @@ namespace Dental.VisLibPP
 			result = Vector4.Transform(c, transform);
 			result.Z = coordinate.Z; result.W = coordinate.W;
 		}
-		public static void TransformCoordinate2(Vector4 coordinate, ref Matrix4x4 transform, out Vector4 result)
+		public static void TransformCoordinate2(this Vector4 coordinate, ref Matrix4x4 transform, out Vector4 result)
 		{
 			var c = coordinate;
 			c.Z = 0; c.W = 1;
@@ -232,7 +232,7 @@ namespace Dental.VisLibPP
 			result = Vector3.Transform(c, transform);
 			result.Z = coordinate.Z;
 		}
-		public static void TransformCoordinate2(Vector3 coordinate, ref Matrix4x4 transform, out Vector3 result)
+		public static void TransformCoordinate2(this Vector3 coordinate, ref Matrix4x4 transform, out Vector3 result)
 		{
 			var c = coordinate;
 			c.Z = 0;

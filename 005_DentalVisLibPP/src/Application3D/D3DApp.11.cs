@@ -146,11 +146,11 @@ namespace Dental.VisLibPP.Application3D
 
                         var RTV_Binding = RTVBinding.Generate<uint>(_hitTestRT, ReconstructionShader);
                         var DSV_Binding = DSVBinding.Generate<float>(_hitTestDS, ReconstructionShader);
-                        var perObjectBinding = CBVBinding.Generate(_perObjectBuffer, ReconstructionShader);
-                        var perFrameBinding = CBVBinding.Generate(_perFrameBuffer, ReconstructionShader);
-                        var perMaterialBinding = CBVBinding.Generate(_perMaterialBuffer, ReconstructionShader);
-                        var ClippingPlanesBinding = SRVBinding.Generate(ClippingPlanesBuffer, ReconstructionShader);
-                        var perRunBinding = CBVBinding.Generate(_perRun, ReconstructionShader);
+                        var perObjectBinding = CBVBinding.Generate(_perObjectBuffer, ReconstructionShader, "PerObject");
+                        var perFrameBinding = CBVBinding.Generate(_perFrameBuffer, ReconstructionShader, "PerFrame");
+                        var perMaterialBinding = CBVBinding.Generate(_perMaterialBuffer, ReconstructionShader, "PerMaterial");
+                        var ClippingPlanesBinding = SRVBinding.Generate(ClippingPlanesBuffer, ReconstructionShader, "ClippingPlanes");
+                        var perRunBinding = CBVBinding.Generate(_perRun, ReconstructionShader, "PerRun");
 
                         ImmediateContext.SetStates(Device.RS_Fill, Device.DSS4Always);
                         ReconstructionShader.DrawTriangles(new("MainScreenspace", "MainScreenspace"), VB_Hit);

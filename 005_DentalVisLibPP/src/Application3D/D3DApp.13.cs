@@ -152,7 +152,7 @@ namespace Dental.VisLibPP.Application3D
 							_wasRightButtonPressed = false;
 							if ((EditingModeKind.Value == OnToothObject.EKind.Region ||
 							     EditingModeKind.Value == OnToothObject.EKind.Readonly ||
-							     EditingModeKind.Value == OnToothObject.EKind.None) && !source.IsCtrlPressed && !source.IsShiftPressed)
+							     EditingModeKind.Value == OnToothObject.EKind.Nothing) && !source.IsCtrlPressed && !source.IsShiftPressed)
 							{
 								var dx = source.ClickPointInterface.X - _lastClickedPoint.X;
 								var dy = source.ClickPointInterface.Y - _lastClickedPoint.Y;
@@ -318,11 +318,11 @@ namespace Dental.VisLibPP.Application3D
 			// yields no rotation.
 			GlobalView.View *=
 				Matrix4x4.CreateRotationX(
-					(action.Rotation.X).ToRadians() / (15 / RotationSpeed)) *
+					(action.Rotation.X).Deg2Rad() / (15 / RotationSpeed)) *
 				Matrix4x4.CreateRotationY(
-					action.Rotation.Z.ToRadians() / (15 / RotationSpeed)) *
+					action.Rotation.Z.Deg2Rad() / (15 / RotationSpeed)) *
 				Matrix4x4.CreateRotationZ(
-					action.Rotation.Y.ToRadians() / (15 / RotationSpeed));
+					action.Rotation.Y.Deg2Rad() / (15 / RotationSpeed));
 
 			GlobalView.SetCameraPosition(new Vector3(
 				(GlobalView.Position.X +
@@ -424,7 +424,7 @@ namespace Dental.VisLibPP.Application3D
 		{
 			// A pivot may only be picked in the Left view. A hit in any other view shows a message
 			// and is treated like a null hit, which clears the pivot.
-			if (hit?.Renderer != null && hit.Renderer.Position != ERendererPosition.Left)
+			if (hit?.Renderer != null && hit.Renderer.Position != ERendererPosition.Global)
 			{
 				AddPopup(GetString("Message_PivotWrongView"), 10000);
 				hit = null;
@@ -453,9 +453,9 @@ namespace Dental.VisLibPP.Application3D
 
 		public async Task SetPivotPointAsync(Vector3 w)
 		{
-			var r = GetRotationSpace(ERendererPosition.Left);
-			var v = GetViewOf(ERendererPosition.Left).View; //for demonstration purposes only take this one
-			var vp = GetViewProjection(ERendererPosition.Left); //and this one too
+			var r = GetRotationSpace(ERendererPosition.Global);
+			var v = GetViewOf(ERendererPosition.Global).View; //for demonstration purposes only take this one
+			var vp = GetViewProjection(ERendererPosition.Global); //and this one too
 
 			var pointInVisibleWorldSpace = w;
 			var pointInRotationSpace = Vector3.Transform(w, r);

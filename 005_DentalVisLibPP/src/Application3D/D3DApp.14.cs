@@ -118,16 +118,16 @@ public partial class D3DApp : D3DAppSwapChainPanelTarget, ID3DApp, IUndoRedoProv
 				if (modeX != null)
 					switch (modeX.Value)
 					{
-						case ETernary.Max:
+						case ETernary.Yes:
 							// Max moves the box's minimum onto the group minimum. For example,
 							// box.Min.X = 3 and qbb.Min.X = 1 gives a shift of -2. Min does the
 							// reverse with the maxima.
 							o *= Matrix4x4.CreateTranslation(-box.Min.X + qbb.Min.X, 0, 0);
 							break;
-						case ETernary.Mid:
+						case ETernary.Maybe:
 							o *= Matrix4x4.CreateTranslation(-box.Center.X + qbb.Center.X, 0, 0);
 							break;
-						case ETernary.Min:
+						case ETernary.No:
 							o *= Matrix4x4.CreateTranslation(-box.Max.X + qbb.Max.X, 0, 0);
 							break;
 					}
@@ -135,13 +135,13 @@ public partial class D3DApp : D3DAppSwapChainPanelTarget, ID3DApp, IUndoRedoProv
 				if (modeY != null)
 					switch (modeY.Value)
 					{
-						case ETernary.Max:
+						case ETernary.Yes:
 							o *= Matrix4x4.CreateTranslation(0, -box.Min.Y + qbb.Min.Y, 0);
 							break;
-						case ETernary.Mid:
+						case ETernary.Maybe:
 							o *= Matrix4x4.CreateTranslation(0, -box.Center.Y + qbb.Center.Y, 0);
 							break;
-						case ETernary.Min:
+						case ETernary.No:
 							o *= Matrix4x4.CreateTranslation(0, -box.Max.Y + qbb.Max.Y, 0);
 							break;
 					}
@@ -306,7 +306,7 @@ public partial class D3DApp : D3DAppSwapChainPanelTarget, ID3DApp, IUndoRedoProv
 		is EVertexSelectionMethod.LassoVisibleScanLine
 		or EVertexSelectionMethod.LassoStraightThroughScanLine;
 
-	protected bool ProcessLassoInteraction(InteractionSource s, bool start)
+	protected bool ProcessLassoInteraction(InteractionSource s, bool start = false)
 	{
 		if (LassoSelectionEnabled && s is { IsLeftMouseButtonClicked: true, IsRightMouseButtonClicked: false })
 		{
@@ -541,7 +541,7 @@ public partial class D3DApp : D3DAppSwapChainPanelTarget, ID3DApp, IUndoRedoProv
 			}
 		}
 
-		selectionRenderer.UpdateVertexBuffer(false, vbo: true, ibo: true);
+		selectionRenderer.UpdateVertexBuffer(false);
 		OnVertexSelectionChanged();
 
 		static Vector2? LineIntersect(Vector2 a1, Vector2 a2, Vector2 b1, Vector2 b2)

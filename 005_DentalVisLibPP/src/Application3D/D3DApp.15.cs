@@ -225,9 +225,9 @@ namespace Dental.VisLibPP.Application3D
         /// <returns></returns>
         private RendererBase[] GetVisibleItems()
         {
-            // Visible items are only computed for the Api visualization method; any other method
+            // Visible items are only computed for the Meshes visualization method; any other method
             // gets an empty array.
-            if (VisualizationMethod != EVisualizationMethod.Api) return Array.Empty<RendererBase>();
+            if (VisualizationMethod != EVisualizationMethod.Meshes) return Array.Empty<RendererBase>();
 
             var dentals = DList.ToArray();
             var tools = TList.ToArray();
@@ -272,16 +272,16 @@ namespace Dental.VisLibPP.Application3D
 
                 // An OverrideIsUpper value wins over IsUpperJaw; IsUpperJaw counts only when no
                 // override is set.
-                return item.Value.IsUpperJaw == ETernary.True && item.Value.OverrideIsUpper == null ||
-                       item.Value.OverrideIsUpper == ETernary.True;
+                return item.Value.IsUpperJaw == ETernary.Yes && item.Value.OverrideIsUpper == null ||
+                       item.Value.OverrideIsUpper == ETernary.Yes;
             }));
 
             HasLowerJawVisible.Set(allVisible.Any(item =>
             {
                 if (!item.Value.IsVisible) return false;
 
-                return item.Value.IsUpperJaw == ETernary.False && item.Value.OverrideIsUpper == null ||
-                       item.Value.OverrideIsUpper == ETernary.False;
+                return item.Value.IsUpperJaw == ETernary.No && item.Value.OverrideIsUpper == null ||
+                       item.Value.OverrideIsUpper == ETernary.No;
             }));
 
             var jaws = allVisible.Where(item => item.Value.IsVisible).Select(item =>
@@ -292,7 +292,7 @@ namespace Dental.VisLibPP.Application3D
 
             // Both jaws count only when the visible items include a False and a True jaw value;
             // any other ETernary value is ignored.
-            _bothJaws = jaws.Contains(ETernary.False) && jaws.Contains(ETernary.True);
+            _bothJaws = jaws.Contains(ETernary.No) && jaws.Contains(ETernary.Yes);
 
             // PriorToVisibility runs on every live renderer, visible or not, before
             // IsVisibleCompletely is read below.

@@ -175,7 +175,7 @@ namespace Dental.VisLibPP.Application3D {
                     bool success = true;
                     // SSAO and 8x MSAA are forced for the batch and restored in the finally, even
                     // if a capture throws.
-                    bool ssao = SSAO, msaa = MSAA;
+                    bool ssao = SSAO; int msaa = MSAA;
                     SSAO = true;
                     MSAA = 8;
                     try {

@@ -139,7 +139,7 @@ namespace Dental.VisLibPP.Application3D
             EKind kind = EditingModeKind.Value;
             // Arrows are hidden for editing modes other than sampling and read-only, for the
             // listed print-item constraints, and when HideArrows2 is set.
-            if (r is null || (kind != EKind.Sampling && kind != EKind.Readonly)
+            if (r is null || (kind != EKind.Nothing && kind != EKind.Readonly)
                 || con == EConstraints.PrintItemScaling || con == EConstraints.PrintItemArcRotation
                 || con == EConstraints.PrintItemAxisRotation || con == EConstraints.PrintItemClickAlign
                 || con == EConstraints.PrintItemConnectorPoint || con == EConstraints.PrintItemAddRemoveConnector
@@ -325,7 +325,7 @@ namespace Dental.VisLibPP.Application3D
             // interleave with other rendering on the same context.
             lock (RenderLock)
             {
-                Matrix4x4 toView = GetWorldViewProjection(ERendererPosition.Default);
+                Matrix4x4 toView = GetWorldViewProjection(ERendererPosition.Global);
                 Matrix4x4 invToView = toView.InvertM();
                 Vector3 viewOrigin = Vector3.Transform(origin, toView);
                 Vector3 viewRight = Vector3.TransformNormal(right, toView);

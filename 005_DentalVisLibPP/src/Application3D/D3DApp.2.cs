@@ -24,6 +24,7 @@ using Vortice.DirectWrite;
 using Vortice.Mathematics;
 using Color = Vortice.Mathematics.Color;
 using TextAlignment = Vortice.DirectWrite.TextAlignment;
+using FontStyle = Vortice.DirectWrite.FontStyle;
 
 
 
@@ -175,7 +176,7 @@ public partial class D3DApp : D3DAppSwapChainPanelTarget, ID3DApp, IUndoRedoProv
     }
 
 
-    public Plane GetSSPlaneNormal(ERendererPosition ofView = ERendererPosition.Front) {
+    public Plane GetSSPlaneNormal(ERendererPosition ofView = ERendererPosition.Global) {
         var pivot = _pivotPointW ?? Vector3.Zero;
 
         // The view direction (-Z in clip space) is mapped back through the inverse view projection

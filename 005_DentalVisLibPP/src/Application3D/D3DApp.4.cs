@@ -170,7 +170,7 @@ public partial class D3DApp : Dental.VisLibPP.DirectX.Controls.D3DAppSwapChainPa
     /// <param name="panel">Panel that hosts the swap chain.</param>
     public D3DApp(Microsoft.UI.Xaml.Controls.SwapChainPanel panel) : base(panel)
     {
-        RegionVerticesSelection = new AsyncProperty<OnToothObject.EVerticesSelection>(new AsyncPropertyCA<OnToothObject.EVerticesSelection>(OnVerticesSelectionChangedAsync, null, OnToothObject.EVerticesSelection.BrushVisible, false));
+        RegionVerticesSelection = new AsyncProperty<OnToothObject.EVerticesSelection>(new AsyncPropertyCA<OnToothObject.EVerticesSelection>(UpdateVertexSelectionMethodAsync, null, OnToothObject.EVerticesSelection.BrushVisible, false));
         ActualSplitUpperAndLower = new Property<bool>();
         InteractionPosition = new Property<System.Numerics.Vector4>(new PropertyCA<System.Numerics.Vector4>(RequestUpdate, null, default));
         ScalingMin = new Property<decimal?>();
@@ -263,7 +263,7 @@ public partial class D3DApp : Dental.VisLibPP.DirectX.Controls.D3DAppSwapChainPa
         // Both properties are derived from EditingMode. VerticesSelection shares its change
         // handler with RegionVerticesSelection.
         EditingModeKind = new AsyncProperty<OnToothObject.EKind>(AsyncAutoCompute.Get<OnToothObject.EKind, OnToothObject>(EditingMode, a => a.Kind, () => Task.CompletedTask));
-        VerticesSelection = new AsyncProperty<OnToothObject.EVerticesSelection>(AsyncAutoCompute.Get<OnToothObject.EVerticesSelection, OnToothObject>(EditingMode, a => a.VerticesSelection, OnVerticesSelectionChangedAsync));
+        VerticesSelection = new AsyncProperty<OnToothObject.EVerticesSelection>(AsyncAutoCompute.Get<OnToothObject.EVerticesSelection, OnToothObject>(EditingMode, a => a.VerticesSelection, UpdateVertexSelectionMethodAsync));
 
         D3DAppUndoRedoProvider undoRedoProvider = D3DAppUndoRedoProvider.Instance;
         // Undo and redo are exposed only while the provider is tracking. Otherwise they report
@@ -345,14 +345,14 @@ public partial class D3DApp : Dental.VisLibPP.DirectX.Controls.D3DAppSwapChainPa
         ViewMapping.Add(Utils.Interaction.ERendererPosition.Global, GlobalView);
         ViewMapping.Add(Utils.Interaction.ERendererPosition.LowerHalf, LowerHalfView);
         ViewMapping.Add(Utils.Interaction.ERendererPosition.UpperHalf, UpperHalfView);
-        ViewMapping.Add(Utils.Interaction.ERendererPosition.Left, new ViewSettings(this));
-        ViewMapping.Add(Utils.Interaction.ERendererPosition.Right, new ViewSettings(this));
-        ViewMapping.Add(Utils.Interaction.ERendererPosition.LowerLeft, new ViewSettings(this));
-        ViewMapping.Add(Utils.Interaction.ERendererPosition.UpperLeft, new ViewSettings(this));
-        ViewMapping.Add(Utils.Interaction.ERendererPosition.Front, new ViewSettings(this));
-        ViewMapping.Add(Utils.Interaction.ERendererPosition.LowerRight, new ViewSettings(this));
-        ViewMapping.Add(Utils.Interaction.ERendererPosition.UpperRight, new ViewSettings(this));
-        ViewMapping.Add(Utils.Interaction.ERendererPosition.Back, new ViewSettings(this));
+        ViewMapping.Add(Utils.Interaction.ERendererPosition.LeftHalf, new ViewSettings(this));
+        ViewMapping.Add(Utils.Interaction.ERendererPosition.RightHalf, new ViewSettings(this));
+        ViewMapping.Add(Utils.Interaction.ERendererPosition.LeftLowerQuadrant, new ViewSettings(this));
+        ViewMapping.Add(Utils.Interaction.ERendererPosition.LeftUpperQuadrant, new ViewSettings(this));
+        ViewMapping.Add(Utils.Interaction.ERendererPosition.ScannerSnapshot, new ViewSettings(this));
+        ViewMapping.Add(Utils.Interaction.ERendererPosition.RightLowerQuadrant, new ViewSettings(this));
+        ViewMapping.Add(Utils.Interaction.ERendererPosition.RightUpperQuadrant, new ViewSettings(this));
+        ViewMapping.Add(Utils.Interaction.ERendererPosition.RightLowerSedecimant, new ViewSettings(this));
 
         ForbidLeftMouseRotation = true;
         EventDispatcher = new Dental.VisLibPP.Interaction.EventDispatcher(this);

@@ -146,6 +146,8 @@ namespace Dental.VisLibPP.Application3D
 			_sliceSSQuad = new(ic, new SliceVertex[6]);
 			_blitSSQuad = new(ic, new ScreenVertex[6]);
 
+			CreateDrawingResources();
+
 			OIT_DSS = Device.Device.CreateDepthStencilState(new()
 			{
 				DepthEnable = false,
@@ -320,6 +322,7 @@ namespace Dental.VisLibPP.Application3D
 				Device.IC.SetScissorsRegion(new(0, 0, Width, Height));
 
 				UpdateOITBuffers();
+				CreateRenderTargets();
 			}
 
 			RequestUpdate();
@@ -328,8 +331,8 @@ namespace Dental.VisLibPP.Application3D
 			// recomputed after a resize.
 			if (_pivotPointR is not null)
 			{
-				var v = GetViewOf(Utils.Interaction.ERendererPosition.Center).View;
-				var vp = GetViewProjection(Utils.Interaction.ERendererPosition.Center);
+				var v = GetViewOf(Utils.Interaction.ERendererPosition.Global).View;
+				var vp = GetViewProjection(Utils.Interaction.ERendererPosition.Global);
 				_pivotPointSS = Vector3.Transform(_pivotPointR.Value, v * vp);
 			}
 		}

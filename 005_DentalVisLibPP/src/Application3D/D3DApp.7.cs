@@ -130,7 +130,7 @@ namespace Dental.VisLibPP.Application3D
 
                                 // An empty scene never queues a screenshot.
                                 takeScreenShot = visibleItems.Length > 0;
-                                var lastPosition = ERendererPosition.Position_Opaque;
+                                var lastPosition = ERendererPosition.Global;
 
                                 SetPerFrameData(new Vector4(0.0f, 0.0f, Width, Height), lastPosition, false);
 
@@ -324,8 +324,8 @@ namespace Dental.VisLibPP.Application3D
                                                                 if (_directInteractionCase.HasValue && _directInteractionCase != 1 && _directInteractionCase != 4)
                                                                     rendererColor = manipulatorColorX;
 
-                                                                DrawGeometry(ConeGeometry.Value, coneTransformMatrixX, rendererColor, ERendererPosition.Position_Opaque, ref lastPosition);
-                                                                DrawGeometry(CylinderGeometry.Value, cylinderTransformMatrixX, rendererColor, ERendererPosition.Position_Opaque, ref lastPosition);
+                                                                DrawGeometry(ConeGeometry.Value, coneTransformMatrixX, rendererColor, ERendererPosition.Global, ref lastPosition);
+                                                                DrawGeometry(CylinderGeometry.Value, cylinderTransformMatrixX, rendererColor, ERendererPosition.Global, ref lastPosition);
                                                             }
 
                                                             if (CanTranslateY.Value)
@@ -334,8 +334,8 @@ namespace Dental.VisLibPP.Application3D
                                                                 if (_directInteractionCase.HasValue && _directInteractionCase != 2 && _directInteractionCase != 5)
                                                                     rendererColor = manipulatorColorY;
 
-                                                                DrawGeometry(ConeGeometry.Value, coneTransformMatrixY, rendererColor, ERendererPosition.Position_Opaque, ref lastPosition);
-                                                                DrawGeometry(CylinderGeometry.Value, cylinderTransformMatrixY, rendererColor, ERendererPosition.Position_Opaque, ref lastPosition);
+                                                                DrawGeometry(ConeGeometry.Value, coneTransformMatrixY, rendererColor, ERendererPosition.Global, ref lastPosition);
+                                                                DrawGeometry(CylinderGeometry.Value, cylinderTransformMatrixY, rendererColor, ERendererPosition.Global, ref lastPosition);
                                                             }
 
                                                             if (CanTranslateZ.Value)
@@ -344,8 +344,8 @@ namespace Dental.VisLibPP.Application3D
                                                                 if (_directInteractionCase.HasValue && _directInteractionCase != 3 && _directInteractionCase != 6)
                                                                     rendererColor = manipulatorColorZ;
 
-                                                                DrawGeometry(ConeGeometry.Value, coneTransformMatrixZ, rendererColor, ERendererPosition.Position_Opaque, ref lastPosition);
-                                                                DrawGeometry(CylinderGeometry.Value, cylinderTransformMatrixZ, rendererColor, ERendererPosition.Position_Opaque, ref lastPosition);
+                                                                DrawGeometry(ConeGeometry.Value, coneTransformMatrixZ, rendererColor, ERendererPosition.Global, ref lastPosition);
+                                                                DrawGeometry(CylinderGeometry.Value, cylinderTransformMatrixZ, rendererColor, ERendererPosition.Global, ref lastPosition);
                                                             }
 
                                                             break;
@@ -368,7 +368,7 @@ namespace Dental.VisLibPP.Application3D
                                                                 if (_directInteractionCase.HasValue && _directInteractionCase != 1)
                                                                     rendererColor = manipulatorColorX;
 
-                                                                DrawGeometry(RingGeometry.Value, frameMatrixX, rendererColor, ERendererPosition.Position_Opaque, ref lastPosition);
+                                                                DrawGeometry(RingGeometry.Value, frameMatrixX, rendererColor, ERendererPosition.Global, ref lastPosition);
                                                             }
 
                                                             if (CanRotateY.Value)
@@ -377,7 +377,7 @@ namespace Dental.VisLibPP.Application3D
                                                                 if (_directInteractionCase.HasValue && _directInteractionCase != 2)
                                                                     rendererColor = manipulatorColorY;
 
-                                                                DrawGeometry(RingGeometry.Value, frameMatrixY, rendererColor, ERendererPosition.Position_Opaque, ref lastPosition);
+                                                                DrawGeometry(RingGeometry.Value, frameMatrixY, rendererColor, ERendererPosition.Global, ref lastPosition);
                                                             }
 
                                                             if (CanRotateZ.Value)
@@ -386,7 +386,7 @@ namespace Dental.VisLibPP.Application3D
                                                                 if (_directInteractionCase.HasValue && _directInteractionCase != 3)
                                                                     rendererColor = manipulatorColorZ;
 
-                                                                DrawGeometry(RingGeometry.Value, frameMatrixZ, rendererColor, ERendererPosition.Position_Opaque, ref lastPosition);
+                                                                DrawGeometry(RingGeometry.Value, frameMatrixZ, rendererColor, ERendererPosition.Global, ref lastPosition);
                                                             }
                                                             break;
                                                         case EConstraints.DirectInteractionScaling:
@@ -417,8 +417,8 @@ namespace Dental.VisLibPP.Application3D
                                                                 if (_directInteractionCase.HasValue && _directInteractionCase != 1 && _directInteractionCase != 4)
                                                                     rendererColor = manipulatorColorX;
 
-                                                                DrawGeometry(BoxGeometry.Value, boxTransformMatrixX, rendererColor, ERendererPosition.Position_Opaque, ref lastPosition);
-                                                                DrawGeometry(CylinderGeometry.Value, cylinderCTransformMatrixX, rendererColor, ERendererPosition.Position_Opaque, ref lastPosition);
+                                                                DrawGeometry(BoxGeometry.Value, boxTransformMatrixX, rendererColor, ERendererPosition.Global, ref lastPosition);
+                                                                DrawGeometry(CylinderGeometry.Value, cylinderCTransformMatrixX, rendererColor, ERendererPosition.Global, ref lastPosition);
                                                             }
 
                                                             if (CanScaleY.Value)
@@ -427,8 +427,8 @@ namespace Dental.VisLibPP.Application3D
                                                                 if (_directInteractionCase.HasValue && _directInteractionCase != 2 && _directInteractionCase != 5)
                                                                     rendererColor = manipulatorColorY;
 
-                                                                DrawGeometry(BoxGeometry.Value, boxTransformMatrixY, rendererColor, ERendererPosition.Position_Opaque, ref lastPosition);
-                                                                DrawGeometry(CylinderGeometry.Value, cylinderCTransformMatrixY, rendererColor, ERendererPosition.Position_Opaque, ref lastPosition);
+                                                                DrawGeometry(BoxGeometry.Value, boxTransformMatrixY, rendererColor, ERendererPosition.Global, ref lastPosition);
+                                                                DrawGeometry(CylinderGeometry.Value, cylinderCTransformMatrixY, rendererColor, ERendererPosition.Global, ref lastPosition);
                                                             }
 
                                                             if (CanScaleZ.Value)
@@ -437,11 +437,11 @@ namespace Dental.VisLibPP.Application3D
                                                                 if (_directInteractionCase.HasValue && _directInteractionCase != 3 && _directInteractionCase != 6)
                                                                     rendererColor = manipulatorColorZ;
 
-                                                                DrawGeometry(BoxGeometry.Value, boxTransformMatrixZ, rendererColor, ERendererPosition.Position_Opaque, ref lastPosition);
-                                                                DrawGeometry(CylinderGeometry.Value, cylinderCTransformMatrixZ, rendererColor, ERendererPosition.Position_Opaque, ref lastPosition);
+                                                                DrawGeometry(BoxGeometry.Value, boxTransformMatrixZ, rendererColor, ERendererPosition.Global, ref lastPosition);
+                                                                DrawGeometry(CylinderGeometry.Value, cylinderCTransformMatrixZ, rendererColor, ERendererPosition.Global, ref lastPosition);
                                                             }
                                                             break;
-                                                        case EConstraints.DirectInteractionNone:
+                                                        case EConstraints.Default:
                                                             break;
                                                     }
                                                 }

@@ -196,6 +196,9 @@ namespace Dental.VisLibPP.Application3D
 			GeometryManager.Dispose();
 			TextureManager.Dispose();
 			EventDispatcher.Dispose();
+			Clean();
+			DisposeShaders();
+			DisposeGeometries();
 
 			base.Dispose(disposeManagedResources);
 		}
@@ -416,17 +419,17 @@ namespace Dental.VisLibPP.Application3D
 			// To find center of this position, do world to screen transform after mapping.
 			switch (position)
 			{
-				case ERendererPosition.Upper:
+				case ERendererPosition.UpperHalf:
 				{
 					viewProjection = viewProjection * Matrix4x4.CreateTranslation(0, -0.3f, 0);
 					break;
 				}
-				case ERendererPosition.Lower:
+				case ERendererPosition.LowerHalf:
 				{
 					viewProjection = viewProjection * Matrix4x4.CreateTranslation(0, 0.3f, 0);
 					break;
 				}
-				case ERendererPosition.SubLower:
+				case ERendererPosition.RightLowerSedecimant:
 				{
 					// Places the pane near the right edge and slightly up. Horizontal offsets are
 					// multiplied by aspect because x spans the width ratio; with aspect 1.6, x =
@@ -440,41 +443,41 @@ namespace Dental.VisLibPP.Application3D
 					viewProjection = viewProjection * screenTransformation;
 					break;
 				}
-				case ERendererPosition.Quart1:
+				case ERendererPosition.RightUpperQuadrant:
 				{
 					// 1/4 Area
 					viewProjection = viewProjection * Matrix4x4.CreateTranslation(0.5f * aspect, 0.5f, 0);
 					break;
 				}
-				case ERendererPosition.Quart4:
+				case ERendererPosition.RightLowerQuadrant:
 				{
 					// 1/4 Area
 					viewProjection = viewProjection * Matrix4x4.CreateTranslation(0.5f * aspect, -0.5f, 0);
 					break;
 				}
-				case ERendererPosition.Quart2:
+				case ERendererPosition.LeftUpperQuadrant:
 				{
 					// 1/4 Area
 					viewProjection = viewProjection * Matrix4x4.CreateTranslation(-0.5f * aspect, 0.5f, 0);
 					break;
 				}
-				case ERendererPosition.Quart3:
+				case ERendererPosition.LeftLowerQuadrant:
 				{
 					// 1/4 Area
 					viewProjection = viewProjection * Matrix4x4.CreateTranslation(-0.5f * aspect, -0.5f, 0);
 					break;
 				}
-				case ERendererPosition.MiniLeft:
+				case ERendererPosition.LeftHalf:
 				{
 					viewProjection = viewProjection * Matrix4x4.CreateTranslation(0.4f * aspect, 0, 0);
 					break;
 				}
-				case ERendererPosition.MiniRight:
+				case ERendererPosition.RightHalf:
 				{
 					viewProjection = viewProjection * Matrix4x4.CreateTranslation(-0.4f * aspect, 0, 0);
 					break;
 				}
-				case ERendererPosition.MiniUpperLowerCutPane1:
+				case ERendererPosition.ScannerSnapshot:
 				{
 					viewProjection = viewProjection * Matrix4x4.CreateTranslation(0.5f * aspect, -0.5f, 0);
 					break;
@@ -504,7 +507,7 @@ namespace Dental.VisLibPP.Application3D
 			float scale = 1.0f;
 			// Later checks override earlier ones: any non-default pane gets 0.5, sedecimants 0.25,
 			// and upper/lower cut panes 0.4 even if they are also sedecimants.
-			if (position != ERendererPosition.Default)
+			if (position != ERendererPosition.Global)
 			{
 				scale = 0.5f;
 			}
@@ -533,7 +536,7 @@ namespace Dental.VisLibPP.Application3D
 			return GetRotationSpace(position) * GetViewOf(position).View;
 		}
 
-		public Matrix4x4 GetWorldViewProjection(ERendererPosition position)
+		public Matrix4x4 GetWorldViewProjection(ERendererPosition position = ERendererPosition.Global)
 		{
 			return GetWorld(position) * GetViewProjection(position);
 		}
@@ -546,7 +549,7 @@ namespace Dental.VisLibPP.Application3D
 		/// <summary>
 		/// World to Screen transform considering camera projections and directions.
 		/// </summary>
-		public Matrix4x4 FromWorldToScreen(ERendererPosition position)
+		public Matrix4x4 FromWorldToScreen(ERendererPosition position = ERendererPosition.Global)
 		{
 			// Maps clip x,y in [-1,1] to pixels. For example, with Width 800, x=-1 maps to 0 and
 			// x=1 maps to 800; y is flipped so +1 is the top row. Z is scaled by 0 here, so depth
@@ -560,7 +563,7 @@ namespace Dental.VisLibPP.Application3D
 		/// <summary>
 		/// World to Screen transform considering camera projections and directions.
 		/// </summary>
-		public Matrix4x4 FromWorldToScreenZ(ERendererPosition position)
+		public Matrix4x4 FromWorldToScreenZ(ERendererPosition position = ERendererPosition.Global)
 		{
 			// Same mapping as FromWorldToScreen, but depth is kept unchanged instead of being
 			// flattened.

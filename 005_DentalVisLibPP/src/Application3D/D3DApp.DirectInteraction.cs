@@ -46,7 +46,7 @@ namespace Dental.VisLibPP.Application3D {//designed for operations on solids (me
         // Moves the object so the combined bounding box center is the origin; slider transforms
         // then act about that center.
         _directInteractionToPivot.TryAdd(r, r.CurrentMoveWorld * Matrix4x4.CreateTranslation(-qbb.Center));
-        _ = r.PushWorldM();
+        r.PushWorldM();
       }
 
       // W holds the gizmo radius: half the largest box side, at least 2, plus 0.5.
@@ -118,7 +118,7 @@ namespace Dental.VisLibPP.Application3D {//designed for operations on solids (me
         // commit list.
         if (!r.Disposed) {
           _directInteractionUndoDelayed.Add(pair.Key, pair.Value);
-          _ = r.PeekModifyWorldM(_ => pair.Value);
+          r.PeekModifyWorldM(_ => pair.Value);
           await r.OnAfterMovingAsync(false);
         }
       }
@@ -145,7 +145,7 @@ namespace Dental.VisLibPP.Application3D {//designed for operations on solids (me
             // rather than the world origin.
             Matrix4x4 mphs = toPivot * m * toPivot.InvertM();
 
-            _ = r.PeekModifyWorldM(w => w * mphs);
+            r.PeekModifyWorldM(w => w * mphs);
             // Post-move work runs unawaited on the thread pool so the slider stays responsive.
             _ = Task.Run(() => r.OnAfterMovingAsync(false));
           }

@@ -186,7 +186,7 @@ public partial class D3DApp {
       }
 
       if (proc != null) {
-        _ = AsyncTasks.RunInUINoWait(() => proc(s, new HitTestResult {
+        AsyncTasks.RunInUINoWait(() => proc(s, new HitTestResult {
           HitMedium = EHitMedium.RotateScene
         }));
       }
@@ -215,7 +215,7 @@ public partial class D3DApp {
       }
 
       if (proc != null) {
-        _ = AsyncTasks.RunInUINoWait(() => proc(s, new HitTestResult {
+        AsyncTasks.RunInUINoWait(() => proc(s, new HitTestResult {
           HitMedium = EHitMedium.TranslateScene
         }));
       }
@@ -231,13 +231,13 @@ public partial class D3DApp {
 
   #region Common
 
-  public static bool IsGlobal(ERendererPosition e) => e == ERendererPosition.Left;
-  public static bool IsSnapshot(ERendererPosition e) => e == ERendererPosition.Snapshot;
+  public static bool IsGlobal(ERendererPosition e) => e == ERendererPosition.Global;
+  public static bool IsSnapshot(ERendererPosition e) => e == ERendererPosition.ScannerSnapshot;
   public static bool IsIndependentMini(ERendererPosition e) => IsSedecimant(e) || IsQuadrant(e);
-  public static bool IsQuadrant(ERendererPosition e) => e == ERendererPosition.UpperLeftQuadrant
-    || e == ERendererPosition.UpperRightQuadrant || e == ERendererPosition.LowerLeftQuadrant || e == ERendererPosition.LowerRightQuadrant;
-  public static bool IsSedecimant(ERendererPosition e) => e == ERendererPosition.Sedecimant;
-  public static bool IsUpperLowerCut(ERendererPosition e) => e == ERendererPosition.Upper || e == ERendererPosition.Lower;
+  public static bool IsQuadrant(ERendererPosition e) => e == ERendererPosition.LeftUpperQuadrant
+    || e == ERendererPosition.RightUpperQuadrant || e == ERendererPosition.LeftLowerQuadrant || e == ERendererPosition.RightLowerQuadrant;
+  public static bool IsSedecimant(ERendererPosition e) => e == ERendererPosition.RightLowerSedecimant;
+  public static bool IsUpperLowerCut(ERendererPosition e) => e == ERendererPosition.UpperHalf || e == ERendererPosition.LowerHalf;
 
   public Matrix4x4[] GetViews() => [.. ViewMapping.Select(view => view.Value.View)];
 
@@ -442,7 +442,7 @@ public partial class D3DApp {
     }
     ReleaseSelectionObjects(true);
 
-    ERendererPosition focus = IsIndependentMini(LastHoveredRendererPosition) ? LastHoveredRendererPosition : ERendererPosition.Left;
+    ERendererPosition focus = IsIndependentMini(LastHoveredRendererPosition) ? LastHoveredRendererPosition : ERendererPosition.Global;
     ViewSettings vs = GetViewOf(focus);
     float target = vs.Scale + delta;
     // Out-of-range steps are dropped whole rather than clamped, so the scale stays strictly inside

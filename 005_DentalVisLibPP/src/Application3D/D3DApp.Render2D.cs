@@ -55,7 +55,7 @@ public partial class D3DApp
 	/// through the inverse view-projection, and the ray direction is +Z mapped the same way. pt
 	/// must be in the space that viewMatrix*projMatrix maps to.
 	/// </summary>
-	private DX.Ray ComputeRayTo(Vector2 pt,Matrix4x4 model,ERendererPosition pos)
+	private DX.Ray ComputeRayTo(Vector2 pt,Matrix4x4 model,ERendererPosition pos = ERendererPosition.Global)
 	{
 		ComputeMatrices(pos,0f,model,out float length,out Matrix4x4 viewMatrix,out Matrix4x4 projMatrix);
 		Matrix4x4 mvpInv=(viewMatrix*projMatrix).InvertM();
@@ -106,7 +106,7 @@ public partial class D3DApp
 		}
 		if (directInteraction)
 		{
-			var vpMatrix=FromWorldToScreenZ(ERendererPosition.eDefault);
+			var vpMatrix=FromWorldToScreenZ(ERendererPosition.Global);
 			var c01=StyleManager.Instance[eToolObject.eMove.ToString()+":Default"].Diffuse.GetColor4(1f);
 			var c02=c01.Desaturate();
 			var c11=StyleManager.Instance[eToolObject.eRotate.ToString()+":Default"].Diffuse.GetColor4(1f);

@@ -76,12 +76,12 @@ namespace Dental.VisLibPP.Application3D
         private const float GlyphScaling = 0.1f;
 
         public readonly GeometryManager GeometryManager = new GeometryManager();
-        public readonly MaterialManager MaterialManager = new MaterialManager();
-        public readonly TextureManager TextureManager = new TextureManager();
+        public readonly MaterialManager MaterialManager;
+        public readonly TextureManager TextureManager;
 
-        public readonly ViewSettings GlobalView = new ViewSettings();
-        public readonly ViewSettings LowerHalfView = new ViewSettings();
-        public readonly ViewSettings UpperHalfView = new ViewSettings();
+        public readonly ViewSettings GlobalView;
+        public readonly ViewSettings LowerHalfView;
+        public readonly ViewSettings UpperHalfView;
 
         private volatile bool _suspendRenderingUser;
         private volatile bool _suspendRenderingCode;
@@ -120,7 +120,7 @@ namespace Dental.VisLibPP.Application3D
         #endregion
 
         #region Internals
-        private EVisualizationMethod _visualizationMethod = EVisualizationMethod.Outline;
+        private EVisualizationMethod _visualizationMethod = EVisualizationMethod.Meshes;
 
         private bool _isDisposed;
 
@@ -301,22 +301,22 @@ namespace Dental.VisLibPP.Application3D
         /// <summary>
         /// This stores all different Dental Object-Meshes (teeth or drill...)...
         /// </summary>
-        public readonly RenderDictionary<eDentalObject> DList = new RenderDictionary<eDentalObject>();
+        public readonly RenderDictionary<eDentalObject> DList;
 
         /// <summary>
         /// This stores all different Tool-Objects (such as arrows or simpler objects, that are not part of the DEDataFormat.*)
         /// </summary>
-        public readonly RenderDictionary<eToolObject> TList = new RenderDictionary<eToolObject>();
+        public readonly RenderDictionary<eToolObject> TList;
 
         /// <summary>
         /// This, in contrast, is a simple pool, for visualization and not e.g. selection...
         /// </summary>
-        public readonly RenderSet<RendererBase> VList = new RenderSet<RendererBase>();
+        public readonly RenderSet<RendererBase> VList;
 
         /// <summary>
         /// And this stores all widgets...
         /// </summary>
-        public readonly RenderSet<WidgetBase> WList = new RenderSet<WidgetBase>();
+        public readonly RenderSet<WidgetBase> WList;
 
         private RendererBase _grabbedRenderer;
         private RendererBase _lastClickedRenderer;
@@ -447,7 +447,7 @@ namespace Dental.VisLibPP.Application3D
         /// <param name="s"></param>
         /// <param name="start"></param>
         /// <returns>True if the interaction was consumed by the brush selection.</returns>
-        protected bool ProcessBrushInteraction(InteractionSource s, bool start)
+        protected bool ProcessBrushInteraction(InteractionSource s, bool start = false)
         {
             if (BrushSelectionEnabled && s.IsLeftMouseButtonClicked && !s.IsRightMouseButtonClicked)
             {

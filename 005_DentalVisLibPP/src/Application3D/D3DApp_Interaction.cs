@@ -1,6 +1,7 @@
 using Dental.Utils;
 using Dental.Utils.Core;
 using Dental.Utils.Interaction;
+using Dental.Utils.Keyboard;
 using Dental.VisLibPP.Core;
 using Dental.VisLibPP.DirectX.Utils;
 using Dental.VisLibPP.Interaction;
@@ -13,6 +14,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Windows.Foundation;
 using Ray = Vortice.Mathematics.Ray;
+using static Dental.Utils.Resources;
 namespace Dental.VisLibPP.Application3D
 {
 	public partial class D3DApp
@@ -168,7 +170,7 @@ namespace Dental.VisLibPP.Application3D
 											// is the drag distance along that axis.
 											Matrix4x4 h = ib * Matrix4x4.CreateTranslation(0, ix, 0) * Matrix4x4.CreateRotationZ((float)(-Math.PI * 0.5)) * im;
 											Matrix4x4 s1 = Matrix4x4.CreateTranslation(0, -0.5f, 0) * Matrix4x4.CreateScale(0.8f, ix * 2, 0.8f) * Matrix4x4.CreateRotationZ((float)(-Math.PI * 0.5)) * im;
-											if (GeometricPrimitives.IntersectCylinder(ComputeRayTo(source.PointScreenSpace, f == (int)EInteractionType.TranslateX ? h : s1, ERendererPosition.Center), 1000, 1, true, out Vector3? d).HasValue && d.HasValue)
+											if (GeometricPrimitives.IntersectCylinder(ComputeRayTo(source.PointScreenSpace, f == (int)EInteractionType.TranslateX ? h : s1, ERendererPosition.Global), 1000, 1, true, out Vector3? d).HasValue && d.HasValue)
 											{
 												Vector3 e = ii;
 
@@ -186,7 +188,7 @@ namespace Dental.VisLibPP.Application3D
 										{
 											Matrix4x4 h = ib * Matrix4x4.CreateTranslation(0, iy, 0) * im;
 											Matrix4x4 l1 = Matrix4x4.CreateTranslation(0, -0.5f, 0) * Matrix4x4.CreateScale(0.8f, iy * 2, 0.8f) * im;
-											if (GeometricPrimitives.IntersectCylinder(ComputeRayTo(source.PointScreenSpace, f == (int)EInteractionType.TranslateY ? h : l1, ERendererPosition.Center), 1000, 1, true, out Vector3? j).HasValue && j.HasValue)
+											if (GeometricPrimitives.IntersectCylinder(ComputeRayTo(source.PointScreenSpace, f == (int)EInteractionType.TranslateY ? h : l1, ERendererPosition.Global), 1000, 1, true, out Vector3? j).HasValue && j.HasValue)
 											{
 												Vector3 i = ii;
 
@@ -200,7 +202,7 @@ namespace Dental.VisLibPP.Application3D
 										{
 											Matrix4x4 h = ib * Matrix4x4.CreateTranslation(0, iz, 0) * Matrix4x4.CreateRotationX((float)(Math.PI * 0.5)) * im;
 											Matrix4x4 n1 = Matrix4x4.CreateTranslation(0, -0.5f, 0) * Matrix4x4.CreateScale(0.8f, iz * 2, 0.8f) * Matrix4x4.CreateRotationX((float)(Math.PI * 0.5)) * im;
-											if (GeometricPrimitives.IntersectCylinder(ComputeRayTo(source.PointScreenSpace, f == (int)EInteractionType.TranslateZ ? h : n1, ERendererPosition.Center), 1000, 1, true, out Vector3? l).HasValue && l.HasValue)
+											if (GeometricPrimitives.IntersectCylinder(ComputeRayTo(source.PointScreenSpace, f == (int)EInteractionType.TranslateZ ? h : n1, ERendererPosition.Global), 1000, 1, true, out Vector3? l).HasValue && l.HasValue)
 											{
 												Vector3 k = ii;
 
@@ -542,7 +544,7 @@ namespace Dental.VisLibPP.Application3D
 			return retVal;
 		}
 
-		private async Task UpdateHoverEffectAsync(RendererBase n, InteractionSource source)
+		private async Task UpdateHoverEffectAsync(RendererBase n = null, InteractionSource source = null)
 		{
 			// Swaps atomically, so that the renderer that loses hover receives exactly one hide,
 			// along with its focusable parent.
@@ -610,7 +612,7 @@ namespace Dental.VisLibPP.Application3D
 		{
 			RendererBase n = s.HitTestResult?.Renderer;
 
-			ERendererPosition rp = ERendererPosition.Center;
+			ERendererPosition rp = ERendererPosition.Global;
 			if (n != null)
 				rp = n.Position;
 

@@ -28,6 +28,20 @@ namespace Dental.VisLibPP.DirectX
 
         #endregion
 
+        #region Constructors
+
+        public DX_Shader_Pass()
+        {
+        }
+
+        public DX_Shader_Pass(string vertexShaderName, string pixelShaderName)
+        {
+            VertexShaderName = vertexShaderName;
+            PixelShaderName = pixelShaderName;
+        }
+
+        #endregion
+
         #region Properties
 
         /// <summary>

@@ -238,10 +238,10 @@ public class EventDispatcher : SynchronizedBase
                 var cc = ChangesCapture.Instance;
                 // LastOne tells handlers that no later move is waiting. During testing every event
                 // counts as last, so replays stay deterministic.
-                item.LastOne = cc.Testing.Value || _queue.IsEmpty || _queue.All(t => t.InteractionType != EInteractionType.Move);
+                item.LastOne = cc.Testing.Value || _queue.IsEmpty || _queue.All(t => t.InteractionType != EInteractionType.PointerMoved);
                 // Two or more queued wheel events mean more hovering is still on its way, so this
                 // one is not the last.
-                if (item.LastOne && item.InteractionType == EInteractionType.Wheel)
+                if (item.LastOne && item.InteractionType == EInteractionType.MouseCursor)
                     item.LastOne &= _queue.ToArray().Count(t => t.InteractionType == item.InteractionType) < 2;
 
                 // save data for capturing
@@ -268,8 +268,8 @@ public class EventDispatcher : SynchronizedBase
                     var center = _normalizationCenter;
                     // The view anchor is refreshed only on hover and on press, so a drag stays
                     // relative to the renderer it started on.
-                    if (item.InteractionType == EInteractionType.Wheel ||
-                         item.InteractionType == EInteractionType.Left)
+                    if (item.InteractionType == EInteractionType.MouseCursor ||
+                         item.InteractionType == EInteractionType.PointerPressed)
                     {
                         _normalizationPosition = view = item.HitTestResult?.Renderer?.Position ?? default;
                         _normalizationCenter = center = GetCenterOfView(view);
@@ -384,7 +384,7 @@ public class EventDispatcher : SynchronizedBase
         // them.
         var regionSize = _d3DApp.NeedsAreaTests ? 5 : 0;
         var anyButton = item.IsLeftMouseButtonClicked || item.IsMiddleMouseButtonClicked || item.IsRightMouseButtonClicked;
-        if (item.InteractionType == EInteractionType.Move & anyButton) _movedWithButtons = true;
+        if (item.InteractionType == EInteractionType.PointerMoved & anyButton) _movedWithButtons = true;
 
         if (ProcessButtonChanges(item)) // process manipulations with buttons
         {
@@ -393,7 +393,7 @@ public class EventDispatcher : SynchronizedBase
             if (_leftState || _rightState || _middleState)
             {
                 _d3DApp.StartInteraction();
-                item.InteractionType = EInteractionType.Left; // Mouse down
+                item.InteractionType = EInteractionType.PointerPressed; // Mouse down
             }
 
             // RMB
@@ -401,7 +401,7 @@ public class EventDispatcher : SynchronizedBase
             {
                 if (await _d3DApp.RightTapAsync(item, regionSize))
                 {
-                    item.InteractionType = EInteractionType.Tap;
+                    item.InteractionType = EInteractionType.Nothing;
 
                     SetTooltip(item);
                     _lastTestedPoint = item.ClickPointInterface;
@@ -414,13 +414,13 @@ public class EventDispatcher : SynchronizedBase
 
         // Hover events skip this wait during testing, so replayed hovering never blocks on
         // interaction becoming possible.
-        if (item.InteractionType != EInteractionType.Wheel
+        if (item.InteractionType != EInteractionType.MouseCursor
             && ChangesCapture.Instance.Testing.Value)
             await D3DApp.WaitUntilInteractionIsPossibleAsync();
 
         switch (item.InteractionType)
         {
-            case EInteractionType.Left: // Mouse down
+            case EInteractionType.PointerPressed: // Mouse down
                 _objectMoved = false;
                 var pressedResult=await _d3DApp.PointerPressedAsync(item, regionSize);
 
@@ -431,7 +431,7 @@ public class EventDispatcher : SynchronizedBase
                 LastPointRendering = item.ClickPointRendering;
                 break;
 
-            case EInteractionType.Move: //Mouse move
+            case EInteractionType.PointerMoved: //Mouse move
                 var f = await _d3DApp.PointerMovedAsync(item);
                 _objectMoved = f;
                 SetTooltip(item);
@@ -439,14 +439,14 @@ public class EventDispatcher : SynchronizedBase
                 LastPointRendering = item.ClickPointRendering;
                 break;
 
-            case EInteractionType.Release: //Mouse up
+            case EInteractionType.PointerReleased: //Mouse up
                 await _d3DApp.PointerReleasedAsync(item, item.ForceApply || _objectMoved);
                 SetTooltip(item);
                 _lastTestedPoint = item.ClickPointInterface;
                 LastPointRendering = item.ClickPointRendering;
                 break;
 
-            case EInteractionType.Wheel:
+            case EInteractionType.MouseCursor:
                 _d3DApp.MouseCursor(item);
 
                 // Reuses the last hit result only when both the last tested point and the point of
@@ -487,7 +487,7 @@ public class EventDispatcher : SynchronizedBase
 
         // Button activity and releases restart the idle clock; pure hovering does not delay
         // callbacks.
-        if (item.IsLeftMouseButtonClicked || item.IsRightMouseButtonClicked || item.InteractionType == EInteractionType.Release)
+        if (item.IsLeftMouseButtonClicked || item.IsRightMouseButtonClicked || item.InteractionType == EInteractionType.PointerReleased)
             _lastActiveMilliseconds = ElapsedMilliseconds;
         item.Completed = true;
     }
@@ -527,7 +527,7 @@ public class EventDispatcher : SynchronizedBase
         // During testing no events are merged, so each recorded step replays on its own.
         if (ChangesCapture.Instance.Testing.Value) return true;
         // Wheel (hover) events merge with any event type.
-        if (item1.InteractionType == EInteractionType.Wheel) return false;
+        if (item1.InteractionType == EInteractionType.MouseCursor) return false;
         
         return item1.InteractionType != item2.InteractionType || item1.KeyModifiers != item2.KeyModifiers;
     }

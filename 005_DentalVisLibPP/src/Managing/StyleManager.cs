@@ -19,6 +19,7 @@ using Windows.Storage;
 using Windows.Storage.Pickers;
 using Windows.UI;
 using Windows.UI.ViewManagement;
+using static Dental.Utils.Resources;
 
 namespace Dental.VisLibPP.Managing
 {
@@ -266,7 +267,7 @@ namespace Dental.VisLibPP.Managing
                 {
                   AsyncTasks.RunInUINoWait(() =>
                   {
-                    Extensions.SetAppAccentColor(
+                    Dental.Utils.Extensions.SetAppAccentColor(
                       Color.FromArgb(
                           255,
                           (byte)(accentColorStyle.Ambient.R * 255),
@@ -281,7 +282,7 @@ namespace Dental.VisLibPP.Managing
                 // existing objects.
                 if (reloaded)
                 {
-                  var refresh = D3DApplicationBase.BaseInstance?.RefreshStylesOfAllAsync();
+                  var refresh = Application3D.D3DApp.MainInstance?.RefreshStylesOfAllAsync();
                   if (refresh != null) await refresh;
                 }
               }

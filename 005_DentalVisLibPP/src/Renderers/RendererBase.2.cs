@@ -37,11 +37,11 @@ public abstract partial class RendererBase
                 Matrix4x4 c = Matrix4x4.Identity;
 
                 switch (IsUpperJaw) {
-                    case ETernary.True:
+                    case ETernary.Yes:
                         c = Matrix4x4.CreateTranslation(0, 0, -b.Min.Z + 5);
                         break;
 
-                    case ETernary.False:
+                    case ETernary.No:
                         c = Matrix4x4.CreateTranslation(0, 0, -b.Max.Z - 5);
                         break;
                 }
@@ -56,13 +56,13 @@ public abstract partial class RendererBase
                 float f = 1;
 
                 switch (IsUpperJaw) {
-                    case ETernary.True:
+                    case ETernary.Yes:
                         Vector3 vb = new Vector3(0, 0, b.Max.Z);
                         vb = Vector3.Transform(vb, vp);
                         f = Math.Abs(new Vector3(0, .8f, 0).Y / vb.Y);
                         break;
 
-                    case ETernary.False:
+                    case ETernary.No:
                         Vector3 vt = new Vector3(0, 0, b.Min.Z);
                         vt = Vector3.Transform(vt, vp);
                         f = Math.Abs(new Vector3(0, -.8f, 0).Y / vt.Y);

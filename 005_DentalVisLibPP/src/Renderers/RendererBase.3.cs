@@ -573,6 +573,32 @@ namespace Dental.VisLibPP.Renderers
 		#endregion
 		public virtual bool PrefersZBufferPrefetching() => false;
 		public virtual bool SupportSSAO(bool opaqueMode) => true;
+		/// <summary>
+		/// Keen ambient occlusion needs the approximate transparency buffers and a frame without
+		/// multisampling.
+		/// </summary>
+		public virtual bool UsesKeenAO() => false;
+		#region Transparency parts
+		/// <summary>
+		/// The base material's texture has pixels that are not fully opaque.
+		/// </summary>
+		public bool HasTransparentTexture => BaseMaterial is { TextureID: not 0 } m && Target?.TextureManager.GetValue(m.TextureID)?.HasTransparency == ETernary.Yes;
+		/// <summary>
+		/// The whole renderer is see-through (its opacity is below 1), so it has no opaque part.
+		/// </summary>
+		public bool UseOnlyTransparentPart => IsVisible && _opacity.Value < 1;
+		public bool UseOpaquePart => !UseOnlyTransparentPart;
+		/// <summary>
+		/// Nothing of the renderer is see-through: no opacity below 1, no transparent vertex or
+		/// texture.
+		/// </summary>
+		public bool UseOnlyOpaquePart => !HasTransparency;
+		/// <summary>
+		/// Set on a renderer drawn as opaque that may show through (its transparent pixels are
+		/// composed with the transparent pass).
+		/// </summary>
+		public bool C_Possibly_Transparent { get; set; }
+		#endregion
 		#region Load / Render Loop
 		public void PriorToVisibility()
 		{
@@ -586,7 +612,7 @@ namespace Dental.VisLibPP.Renderers
 				// Adjust by overriden Jaw and the usual ones:
 				ETernary? uc = OverrideIsUpper;
 				var upper = uc ?? IsUpperJaw;
-				if(upper == ETernary.Undefined)
+				if(upper == ETernary.Maybe)
 					localVis = true;
 				else
 				{
@@ -595,7 +621,7 @@ namespace Dental.VisLibPP.Renderers
 					// while it points above -ObscuranceAngle, so a model turned away from the
 					// viewer is hidden.
 					var outV = Vector3.TransformNormal((_upsideDown ? -1 : 1) * Vector3.UnitZ, VisibleWorld * Target.GetWorld(this.Position)).PatchedNormalize();
-					localVis = upper == ETernary.False ? outV.Z < ObscuranceAngle : outV.Z > -ObscuranceAngle;
+					localVis = upper == ETernary.No ? outV.Z < ObscuranceAngle : outV.Z > -ObscuranceAngle;
 				}
 			}
 			VisibleAtOrientation.Set(localVis, false);

@@ -158,16 +158,16 @@ namespace Dental.VisLibPP.Renderers
                 {
                     if (CurrentDentalObject.IsLower())
                     {
-                        return ERendererPosition.CenterLower;
+                        return ERendererPosition.LowerHalf;
                     }
                     else if (CurrentDentalObject.IsUpper())
                     {
-                        return ERendererPosition.CenterUpper;
+                        return ERendererPosition.UpperHalf;
                     }
                     else
                     {
                         // Anything not lower on the reference side is placed as upper.
-                        return ReferenceDentalObject.IsLower() ? ERendererPosition.CenterLower : ERendererPosition.CenterUpper;
+                        return ReferenceDentalObject.IsLower() ? ERendererPosition.LowerHalf : ERendererPosition.UpperHalf;
                     }
                 }
                 else
@@ -544,7 +544,7 @@ namespace Dental.VisLibPP.Renderers
                 Vertices[i] = v.Transform(ref mV, ref mN);
             }
             // Only vertex data changes; triangle order stays, so the index buffer is kept.
-            UpdateVertexBuffer(updateIndexBuffer: false, updateNormals: true);
+            UpdateVertexBuffer();
         }
 
         public bool DiagnoseAndCloseHoles(bool patch) => _universalMesh.Value.DiagnoseAndCloseHoles(patch);

@@ -404,7 +404,7 @@ public abstract partial class RendererBase : IRendererBase, IRenderer, Dental.Ut
 
             if (up == dwn)
             {
-                return ETernary.Indeterminate;
+                return ETernary.Maybe;
             }
 
             return up ? ETernary.Yes : ETernary.No;

@@ -15,12 +15,12 @@ public abstract class RTVBinding : BaseGPUBinding
 	{
 	}
 
-	public static RTVBinding<T> Generate<T>(DX_Texture2D_RT<T> res, DX_Shader_Base shader, string slot) where T : unmanaged
+	public static RTVBinding<T> Generate<T>(DX_Texture2D_RT<T> res, DX_Shader_Base shader, string slot = "0") where T : unmanaged
 	{
 		return new RTVBinding<T>(res, shader, slot);
 	}
 	
-	public static RTVBinding<T> Generate<T>(SafeDisposedHandle<DX_Texture2D_RT<T>> res, DX_Shader_Base shader, string slot) where T : unmanaged
+	public static RTVBinding<T> Generate<T>(SafeDisposedHandle<DX_Texture2D_RT<T>> res, DX_Shader_Base shader, string slot = "0") where T : unmanaged
 	{
 		// Reads the handle's value at construction; later changes to the handle do not affect this
 		// binding.

@@ -383,8 +383,8 @@ public class CorelessCurveRenderer : RendererBase
             // In curve-removal mode a line hit is reported as interaction with the model, not with
             // the curve.
             hT.HitMedium = Target.EditingModeKind.Value == EKind.RemoveCurves
-                ? EHitMedium.OnModelInteraction
-                : EHitMedium.Curve;
+                ? EHitMedium.Nothing
+                : EHitMedium.Line3D;
 
             var ind = hT.PrimitiveID;
             // With an index list built as segment pairs, primitive ind starts at Indices[ind * 2],
@@ -430,7 +430,7 @@ public class CorelessCurveRenderer : RendererBase
         }
 
         _loopID = null;
-        UpdateVertexBuffer(permitDeviceBusy: false, bufferRefreshNeeded: true, bufferBiggerSize: true);
+        UpdateVertexBufferShallow();
     }
 
     /// <summary>
@@ -450,7 +450,7 @@ public class CorelessCurveRenderer : RendererBase
             Vertices[i] = v;
         }
 
-        UpdateVertexBuffer(permitDeviceBusy: false, bufferRefreshNeeded: true, bufferBiggerSize: true);
+        UpdateVertexBufferShallow();
     }
 
     public HashSet<int>? GetSelectedLoop()
