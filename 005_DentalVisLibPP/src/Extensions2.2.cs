@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Numerics;
 using System.Runtime.CompilerServices;
 
@@ -279,6 +281,10 @@ public static class Extensions2
     {
         return new Vortice.Mathematics.Int4(@this.X * a, @this.Y * a, @this.Z * a, @this.W * a);
     }
+    /// <summary>
+    /// The items of this sequence followed by those of a.
+    /// </summary>
+    public static IEnumerable<T> Plus<T>(this IEnumerable<T> @this, IEnumerable<T> a) => @this.Concat(a);
     public static Vortice.Mathematics.Int3 Plus(this Vortice.Mathematics.Int3 @this, Vortice.Mathematics.Int3 a)
     {
         return new Vortice.Mathematics.Int3(@this.X + a.X, @this.Y + a.Y, @this.Z + a.Z);
@@ -507,7 +513,7 @@ public static class Extensions2
         return new Vector2(value.X * ilength, value.Y * ilength);
     }
 
-    public static Vector3 ComputeBoundingBodyCenter(System.Collections.Generic.IEnumerable<Vector3> pts)
+    public static Vector3 ComputeBoundingBodyCenter(this System.Collections.Generic.IEnumerable<Vector3> pts)
     {
         // With no points, min and max never change and the result is (MaxValue + MinValue) / 2 =
         // 0.

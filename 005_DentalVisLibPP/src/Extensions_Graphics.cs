@@ -24,6 +24,19 @@ namespace Dental.VisLibPP
 
 		public static Color ToColor(this Color4 @this) => new(@this);
 
+		/// <summary>
+		/// Maps every gray value through the lookup image: value v becomes the lookup's byte v. No
+		/// lookup leaves the image as it is.
+		/// </summary>
+		public static void ApplyLookup(this SoftwareImage1 @this, SoftwareImage1 lookup)
+		{
+			if (lookup == null) return;
+			var data = @this.Data;
+			var table = lookup.Data;
+			for (int i = 0; i < data.Length; i++)
+				data[i] = table[data[i]];
+		}
+
 		public static Vector3? NullZero(this Vector3? @this) => @this != null && @this.Value.IsZero() ? null : @this;
 
 		/// <summary>

@@ -159,8 +159,8 @@ namespace Dental.VisLibPP.Application3D {
             if (filesForScreenshots == null || !filesForScreenshots.Any()) {
                 files = await dst.GetFilesAsync();
                 var lib = LibraryLoader.Current.FileFilterLibrary;
-                var cadFilterBundle = lib.FilterBundles.FirstOrDefault((FileFilter.FilterBundle f) => f.Name.Value.Equals("CadData", StringComparison.OrdinalIgnoreCase));
-                var modelFilterBundle = lib.FilterBundles.FirstOrDefault((FileFilter.FilterBundle f) => f.Name.Value.Equals("ModelData", StringComparison.OrdinalIgnoreCase));
+                var cadFilterBundle = lib.FilterBundles.FirstOrDefault((Dental.Utils.Library.FileFilter.FilterBundle f) => f.Name.Value.Equals("CadData", StringComparison.OrdinalIgnoreCase));
+                var modelFilterBundle = lib.FilterBundles.FirstOrDefault((Dental.Utils.Library.FileFilter.FilterBundle f) => f.Name.Value.Equals("ModelData", StringComparison.OrdinalIgnoreCase));
                 // No Library => no filtering
                 if (cadFilterBundle == null || modelFilterBundle == null) return true;
                 files = files.Where((LTSFile file) => {
@@ -297,7 +297,7 @@ namespace Dental.VisLibPP.Application3D {
             decimal z = printVolumeInUMs.Z*(long)allAA.Z/printStepInUMs.Z;
             var zStepRatio = printStepInUMs.X / printStepInUMs.Y;
             decimal KernelToMorphSizeFactor = 80;
-            ulong maximum450G = Device.MaxM;
+            ulong maximum450G = (ulong)Device.MaxM;
             int downscaling = 1;
             // The border starts as the full Z slice count before any downscaling, so it is always
             // at least the final z.

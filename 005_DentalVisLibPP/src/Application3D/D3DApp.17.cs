@@ -208,7 +208,12 @@ namespace Dental.VisLibPP.Application3D
 							// The shared GPU output is downloaded only when some plane in the
 							// batch has content. Empty planes never read it.
 							if (nonzeroInThisBatch)
-								dstBuffer1.Download(p.SlicingRequest.GPUOutput.Data);
+							{
+								// The buffer holds one packed uint per pixel; the image takes them as its RGBA bytes.
+								var packed = new uint[cols * rows];
+								dstBuffer1.Download(packed);
+								System.Buffer.BlockCopy(packed, 0, p.SlicingRequest.GPUOutput.Data, 0, Math.Min(packed.Length * sizeof(uint), p.SlicingRequest.GPUOutput.Data.Length));
+							}
 
 							if (num8 == 1)
 							{

@@ -1,3 +1,4 @@
+using Dental.Utils;
 using Dental.Utils.Core;
 using Dental.Utils.Core.Async;
 using Dental.Utils.Graphics;

@@ -180,7 +180,7 @@ namespace Dental.VisLibPP.Application3D
 
 			_axisX = new(this, true)
 			{
-				CurrentToolObject = Utils.eToolObject.rotationArrowX,
+				CurrentToolObject = Utils.eToolObject.AxisX,
 				IsDecoration = true,
 				Readonly = true,
 			};
@@ -191,7 +191,7 @@ namespace Dental.VisLibPP.Application3D
 
 			_axisY = new(this, true)
 			{
-				CurrentToolObject = Utils.eToolObject.rotationArrowY,
+				CurrentToolObject = Utils.eToolObject.AxisY,
 				IsDecoration = true,
 				Readonly = true,
 			};
@@ -201,7 +201,7 @@ namespace Dental.VisLibPP.Application3D
 
 			_axisZ = new(this, true)
 			{
-				CurrentToolObject = Utils.eToolObject.rotationArrowZ,
+				CurrentToolObject = Utils.eToolObject.AxisZ,
 				IsDecoration = true,
 				Readonly = true,
 			};
@@ -211,7 +211,7 @@ namespace Dental.VisLibPP.Application3D
 
 			_rotationFromTo = new CorelessCurveRenderer(this)
 			{
-				CurrentToolObject = Utils.eToolObject.objectRotation,
+				CurrentToolObject = Utils.eToolObject.RotationFromTo,
 				IsDecoration = true,
 				Readonly = true,
 			};
@@ -231,7 +231,7 @@ namespace Dental.VisLibPP.Application3D
 
 			_pivotPointRenderer = new(null, Vector3.Zero, this)
 			{
-				CurrentToolObject = Utils.eToolObject.pivot,
+				CurrentToolObject = Utils.eToolObject.PivotPoint,
 				TooltipVisible = false,
 				IsDecoration = true,
 				Readonly = true,

@@ -582,7 +582,7 @@ namespace Dental.VisLibPP.Application3D
 		/// <summary>
 		/// Snapshot only texture is developed.
 		/// </summary>
-		public async Task<bool> CaptureScreenshotsAsync(IEnumerable<ScreenshotSettings> set)
+		public async Task<bool> CaptureScreenshotsAsync(params IEnumerable<ScreenshotSettings> set)
 		{
 			await WaitUntilShadersReadyAsync();
 			// Screenshot runs are serialized; the lock is taken only after shaders are ready.

@@ -376,7 +376,7 @@ namespace Dental.VisLibPP.Application3D
             // Each default pair holds a fresh HitTestResult rather than null, so the final
             // ordering always has three entries and never dereferences null.
             var eHitFinal = new KeyValuePair<eDentalObject, HitTestResult>(eDentalObject.Null, new HitTestResult());
-            var toolHitFinal = new KeyValuePair<eToolObject, HitTestResult>(eToolObject.Null, new HitTestResult());
+            var toolHitFinal = new KeyValuePair<eToolObject, HitTestResult>(eToolObject.NULL, new HitTestResult());
             var visualHitFinal = new KeyValuePair<RendererBase, HitTestResult>(null, new HitTestResult());
 
 

@@ -493,7 +493,7 @@ namespace Dental.VisLibPP.Application3D
         {
             RemovePopup(ref _messagePopupID);
             _boundarySelection.Clear();
-            await VertexSelectionMethod.SetAsync(_oldMethod, waitForRunningTasks: false, calledDueToUndo: true);
+            await VertexSelectionMethod.SetAsync(_oldMethod, fromCode: true);
 
             await BoundarySelectionCancelledAsync.InvokeAsync();
 

@@ -2,7 +2,7 @@ using System;
 using System.Numerics;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
-using Windows.Storage;
+using Dental.Utils.Core.IO;
 
 namespace Dental.VisLibPP.Application3D
 {
@@ -53,14 +53,15 @@ namespace Dental.VisLibPP.Application3D
         /// <summary>
         /// Stores the height map as JSON, to be read again by ReadAsync.
         /// </summary>
-        public Task WriteAsync(IStorageFile file) => FileIO.WriteTextAsync(file, JsonConvert.SerializeObject(this)).AsTask();
+        public Task<bool> WriteAsync(LTSFile file) => file.WriteFileAsync(JsonConvert.SerializeObject(this));
 
         /// <summary>
         /// Reads a height map stored as JSON; null when the file holds none.
         /// </summary>
-        public static async Task<HeightMap> ReadAsync(IStorageFile file)
+        public static async Task<HeightMap> ReadAsync(LTSFile file)
         {
-            var json = await FileIO.ReadTextAsync(file);
+            var json = await file.ReadTextFileAsync(noThrow: true);
+            if (string.IsNullOrEmpty(json)) return null;
             return JsonConvert.DeserializeObject<HeightMap>(json);
         }
     }

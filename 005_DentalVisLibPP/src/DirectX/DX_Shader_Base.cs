@@ -197,7 +197,7 @@ namespace Dental.VisLibPP.DirectX
                                         byte[] cache_rest = new byte[cache_rest_len];
                                         Array.Copy(bytecode_encrypted, hash_s_len, cache_rest, 0, cache_rest_len);
                                         var bytecode = SymmetricEncryption.Instance.Decrypt(cache_rest);
-                                        var blob = Compiler.CreateBlob(bytecode.Length);
+                                        var blob = Compiler.CreateBlob((nuint)bytecode.Length);
                                         Marshal.Copy(bytecode, 0, blob.BufferPointer, bytecode.Length);
                                         target.Bytecode = blob;
                                         ready = true;

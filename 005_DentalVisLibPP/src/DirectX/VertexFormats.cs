@@ -96,6 +96,15 @@ namespace Dental.VisLibPP.DirectX
             V3 = new Vector4(mV.M41, mV.M42, mV.M43, mV.M44);
             YShrink = yShrink;
         }
+
+        /// <summary>
+        /// The same instance with m applied after its transformation.
+        /// </summary>
+        public TransformedVertex Transform(ref Matrix4x4 m)
+        {
+            var mV = new Matrix4x4(V0.X, V0.Y, V0.Z, V0.W, V1.X, V1.Y, V1.Z, V1.W, V2.X, V2.Y, V2.Z, V2.W, V3.X, V3.Y, V3.Z, V3.W) * m;
+            return new TransformedVertex(ref mV, YShrink);
+        }
     }
 
     /// <summary>

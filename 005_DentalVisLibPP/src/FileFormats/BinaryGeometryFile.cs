@@ -16,8 +16,7 @@ public abstract class BinaryGeometryFile : GeometryFile
     var permissions = await file.GetAttributesAsync();
     // The file is treated as read-only when its attribute string contains "r".
     var @readonly = permissions.Contains("r");
-    // Newline conversion is applied even though the contents are read as binary.
-    var fileContents = await DataStorage.ReadBinaryFileAsync(file, convertToNewLine: true);
+    var fileContents = await DataStorage.ReadBinaryFileAsync(file);
     return await Read(path, fileContents, @readonly, defaultMaterialID);
   }
 

@@ -12,7 +12,7 @@ public abstract class CustomGeometryFile : GeometryFile
     var file = await LTSFile.GetFileFromPathAsync(path);
     var permissions = await file.GetAttributesAsync();
     var @readonly = permissions.Contains("r");
-    var fileContents = await DataStorage.ReadBinaryFileAsync(file, convertToNewLine: true);
+    var fileContents = await DataStorage.ReadBinaryFileAsync(file);
     // The stream is disposed only after the asynchronous read completes.
     using (var stream = new MemoryStream(fileContents))
       return await Read(path, stream, @readonly, defaultMaterialID);

@@ -29,7 +29,7 @@ namespace Dental.VisLibPP.FileFormats
 
             LTSFolder folder = await LTSFolder.GetFolderFromPathAsync(Legacy.GetDirectoryName(path));
             string name = Legacy.GetFileName(path);
-        LTSFile file = await folder.CreateFileAsync(name, CreationCollisionOption.OverwriteExisting);
+        LTSFile file = await folder.CreateFileAsync(name, CreationCollisionOption.ReplaceExisting);
         if (file == null)
         {
             return false;

@@ -519,7 +519,7 @@ public class EventDispatcher : SynchronizedBase
 
         // A message set on the item takes priority over the renderer's tooltip; an empty message
         // is stored as null on the item but is still passed through here.
-        ToolTipText?.Set(toolTip ?? item.HitTestResult?.Renderer?.TooltipText, noCallback: true, notify: true, uiThread: true);
+        ToolTipText?.Set(toolTip ?? item.HitTestResult?.Renderer?.TooltipText, callCallback: false);
     }
 
     private bool ContextChanged(InteractionSource item1, InteractionSource item2)

@@ -578,6 +578,11 @@ namespace Dental.VisLibPP.Renderers
 		/// multisampling.
 		/// </summary>
 		public virtual bool UsesKeenAO() => false;
+		/// <summary>
+		/// Set on a transparent renderer whose surfaces cross each other; its depth is laid down
+		/// first so the transparent pass draws only the front-most layer of it.
+		/// </summary>
+		public bool IsSelfIntersectable { get; set; }
 		#region Transparency parts
 		/// <summary>
 		/// The base material's texture has pixels that are not fully opaque.

@@ -521,7 +521,7 @@ public abstract partial class RendererBase : IRendererBase
 
                         world = world *
                                 (Matrix4x4.CreateTranslation(-centerScreenSpaceW) *
-                                RotateFromTo(shift2, first2, snapRotationTounit: optimal) *
+                                RotateFromTo(shift2, first2, snap: optimal) *
                                 Matrix4x4.CreateTranslation(centerScreenSpaceW));
                     }
 

@@ -810,7 +810,7 @@ namespace Dental.VisLibPP.Renderers
             if (dental.HasFlag(eDentalObject.Point)) name += "Point";
             if (dental.HasFlag(eDentalObject.Plane)) name += "Plane";
             if (dental.HasFlag(eDentalObject.Marker)) name += "Marker";
-            if (tool != eToolObject.None)
+            if (tool != eToolObject.NULL)
             {
                 partialName = tool.ToString();
                 name = string.Empty;

@@ -242,7 +242,7 @@ public class RendererBaseJSON : JsonConverter<RendererBase>
                 var saveIndex = 0;
 
                 // The version byte is read past without inspection.
-                _ = save[saveIndex++];
+                saveIndex++;
                 // Only the value 1 means short vertices; any other value means full vertices.
                 shortSerialization = save[saveIndex++] == 1;
 

@@ -889,10 +889,10 @@ public partial class UniversalMesh
                     isolateRect.Z - isolateRect.X + 1,
                     isolateRect.W - isolateRect.Y + 1);
 
-                var b1 = new SoftwareImage1(width: plateInPixels.X, height: plateInPixels.Y);
+                var b1 = new SoftwareImage1(data: null, width: plateInPixels.X, height: plateInPixels.Y);
 
                 RasterizeIntoHeightMap(b1, m, outerHeight * scaling3.Z, indices);
-                var b2 = new SoftwareImage1(width: plateInPixels.X, height: plateInPixels.Y);
+                var b2 = new SoftwareImage1(data: null, width: plateInPixels.X, height: plateInPixels.Y);
 
                 if (lines != null && lines.Any())
                     RasterizeIntoBitmap(lines, b2, m, 127);
@@ -901,7 +901,7 @@ public partial class UniversalMesh
                 // masks are derived from it.
                 b1.Max(b2);
 
-                var b3 = new SoftwareImage1(width: plateInPixels.X, height: plateInPixels.Y);
+                var b3 = new SoftwareImage1(data: null, width: plateInPixels.X, height: plateInPixels.Y);
                 b1.Data.CopyTo(b3.Data, 0);
 
                 // b3 keeps both the 127 and 255 strokes, so after filling it covers the whole
@@ -911,7 +911,7 @@ public partial class UniversalMesh
                 b3.Binarize();
                 FillInterior(b3, 255);
 
-                var b4 = new SoftwareImage1(width: plateInPixels.X, height: plateInPixels.Y);
+                var b4 = new SoftwareImage1(data: null, width: plateInPixels.X, height: plateInPixels.Y);
                 b1.Data.CopyTo(b4.Data, 0);
 
                 b4.Remap(127, 0);
@@ -986,7 +986,7 @@ public partial class UniversalMesh
                     }
                 }
 
-                var newBottomOuter = new SoftwareImage1(width: plateInPixels.X, height: plateInPixels.Y);
+                var newBottomOuter = new SoftwareImage1(data: null, width: plateInPixels.X, height: plateInPixels.Y);
 
                 var o22 = MathF.Sqrt(2) / 2;
 

@@ -21,8 +21,8 @@ public class ArcWidget : WidgetBase
 
     public ArcWidget(D3DApp target) : base(target)
     {
-        UpperOrLower = new Property<bool>(new PropertyCA<bool>(onChanged: Target.RequestUpdate, initialValue: true));
-        Show = new Property<bool>(new PropertyCA<bool>(onChanged: Target.RequestUpdate, initialValue: true));
+        UpperOrLower = new Property<bool>(new PropertyCA<bool>(callback: Target.RequestUpdate, defaultValue: true));
+        Show = new Property<bool>(new PropertyCA<bool>(callback: Target.RequestUpdate, defaultValue: true));
 
         Color3 color = StyleManager.Instance.GetColor3("ArcWidget:Default");
         _arcColor = new Color4(color.R, color.G, color.B, 1.0f);

@@ -24,7 +24,7 @@ public class CoordinatesWidget : WidgetBase
 
     public CoordinatesWidget(D3DApp target) : base(target)
     {
-        Size = new(new PropertyCA<float>(onChanged: () => { Target.RequestSlimUpdate(); }, initialValue: 80.0f));
+        Size = new(new PropertyCA<float>(callback: () => { Target.RequestSlimUpdate(); }, defaultValue: 80.0f));
         _xColor = StyleManager.Instance[eToolObject.AxisX.ToString() + ":Default"].Diffuse.GetColor4();
         _yColor = StyleManager.Instance[eToolObject.AxisY.ToString() + ":Default"].Diffuse.GetColor4();
         _zColor = StyleManager.Instance[eToolObject.AxisZ.ToString() + ":Default"].Diffuse.GetColor4();

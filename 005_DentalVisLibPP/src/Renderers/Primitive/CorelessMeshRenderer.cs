@@ -78,9 +78,9 @@ namespace Dental.VisLibPP.Renderers.Primitive
         {
             // Starts with an empty array rather than null, so readers of SelectedRegions.Value can
             // take Length directly.
-            SelectedRegions = new(new PropertyCA<VertexAttribute[]>(defaultv: Array.Empty<VertexAttribute>()));
+            SelectedRegions = new(new PropertyCA<VertexAttribute[]>(defaultValue: Array.Empty<VertexAttribute>()));
             CanGrabRegions = new(new PropertyCA<bool>(
-                onChanged: (_, _, self) =>
+                callback: (_, _, self) =>
                 {
                     // Turning grabbing off drops the current selection so no highlighted regions
                     // stay visible when they can no longer be edited.
@@ -497,7 +497,7 @@ namespace Dental.VisLibPP.Renderers.Primitive
                                              .Select(rv => Vertices[rv]));
             // A triangle is kept when its first vertex lies in the region; triangles crossing into
             // other regions would give out-of-range local indices.
-            var indices = (Indices as IList<int>).SplitBy(3)
+            var indices = (Indices as IList<int>).Chunk(3)
                                                  .Select(l => new Int3(l[0], l[1], l[2]))
                                                  .Where(f => r.From <= f.X && f.X <= r.To)
                                                  .Select(f => new Int3(f.X - r.From, f.Y - r.From, f.Z - r.From))

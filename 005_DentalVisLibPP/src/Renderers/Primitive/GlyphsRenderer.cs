@@ -1,5 +1,6 @@
 using Dental.Utils;
 using Dental.VisLibPP.Application3D;
+using Dental.VisLibPP.DirectX;
 using System.Collections.Generic;
 using System.Linq;
 using System.Numerics;

@@ -33,7 +33,7 @@ namespace Dental.VisLibPP.Renderers.Primitive
 			/// </summary>
 			public readonly float ZBias;
 			public readonly float YShrink;
-			public MaterialT ( T data, int materialID, int rendererID, float zBias, float yShrink ) {
+			public MaterialT ( T data, int materialID, int rendererID = -1, float zBias = 0, float yShrink = 1 ) {
 				Data = data;
 				MaterialID = materialID;
 				RendererID = rendererID;
