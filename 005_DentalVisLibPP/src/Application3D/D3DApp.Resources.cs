@@ -452,6 +452,12 @@ namespace Dental.VisLibPP.Application3D
         public void DrawIndexedInstancedTriangles<T>(DX_Buffer_Vertex<Vertex> v, DX_Buffer_Index i, DX_Buffer_Vertex<T> instances) where T : unmanaged =>
             BasicRenderingShader.DrawIndexedInstancedTriangles(MeshPass("Instanced", "MainMesh"), v, i, instances);
 
+        /// <summary>
+        /// Draws a shared shape once per instance.
+        /// </summary>
+        public void DrawInstancedGeometryBlock<T>(GeometryBlock block, DX_Buffer_Vertex<T> instances) where T : unmanaged =>
+            DrawIndexedInstancedTriangles(block.VertexBuffer, block.IndexBuffer, instances);
+
         public void DrawMaterialInstancedTriangles<T>(DX_Buffer_Vertex<Vertex> v, DX_Buffer_Vertex<T> instances) where T : unmanaged =>
             BasicRenderingShader.DrawInstancedTriangles(MeshPass("MaterialInstanced", "MainMesh"), v, instances);
 
@@ -519,6 +525,12 @@ namespace Dental.VisLibPP.Application3D
 
         #region Screenshots
         private readonly ConcurrentQueue<ScreenshotSettings> _requestedScreenshots = new();
+        private SoftwareImage4 _lastCapturedImage;
+
+        /// <summary>
+        /// The image of the last capture, once: a second call gives null.
+        /// </summary>
+        public SoftwareImage4 ConsumeLastCapturedImage() => System.Threading.Interlocked.Exchange(ref _lastCapturedImage, null);
 
         /// <summary>
         /// Saves the next complete frame as this screenshot.
@@ -550,7 +562,8 @@ namespace Dental.VisLibPP.Application3D
 
         /// <summary>
         /// Writes the last rendered frame (LastRenderedState_BGRA) as a PNG file to each
-        /// screenshot's folder, scaled down to its width and height where they are given.
+        /// screenshot's folder, scaled down to its width and height where they are given. The frame
+        /// is also kept for ConsumeLastCapturedImage.
         /// </summary>
         public async Task<bool> SaveScreenshotRGBAAsync(IEnumerable<ScreenshotSettings> set)
         {
@@ -563,6 +576,7 @@ namespace Dental.VisLibPP.Application3D
                 image = new SoftwareImage4(null, state.W, state.H, false);
                 state.ReadTexture(state.W, state.H, image.Data);
             }
+            _lastCapturedImage = image;
 
             var success = true;
             foreach (var s in set)
@@ -572,7 +586,7 @@ namespace Dental.VisLibPP.Application3D
                 var img = s.Width.HasValue || s.Height.HasValue
                     ? image.Resize(s.Width ?? image.Width, s.Height ?? image.Height, true)
                     : image;
-                var png = SoftwareImagePNG.FromImage(img);
+                var png = SoftwareImagePNG.FromImage(img, s.Fast);
                 success &= await s.Destination.WriteFileAsync(s.FileName, png.Data);
             }
 

@@ -282,7 +282,7 @@ namespace Dental.VisLibPP.Managing
                 // existing objects.
                 if (reloaded)
                 {
-                  var refresh = Application3D.D3DApp.MainInstance?.RefreshStylesOfAllAsync();
+                  var refresh = D3DApplicationBase.BaseInstance?.RefreshStylesOfAllAsync();
                   if (refresh != null) await refresh;
                 }
               }

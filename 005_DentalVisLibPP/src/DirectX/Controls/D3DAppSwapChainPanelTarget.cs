@@ -15,7 +15,7 @@ namespace Dental.VisLibPP.DirectX.Controls
     /// while one is set), and the device and size dependent resource hooks. Without a panel the
     /// target renders off screen.
     /// </summary>
-    public abstract class D3DAppSwapChainPanelTarget : IDisposable
+    public abstract class D3DAppSwapChainPanelTarget : D3DApplicationBase, IDisposable
     {
         private readonly SwapChainPanel _panel;
         private ISwapChainPanelNative _panelNative;
@@ -76,10 +76,6 @@ namespace Dental.VisLibPP.DirectX.Controls
                 SizeChanged(false);
             }
         }
-
-        public abstract void RequestUpdate();
-
-        public abstract Task RefreshStylesOfAllAsync();
 
         protected abstract Task RestoreVisibilityAsync();
 
