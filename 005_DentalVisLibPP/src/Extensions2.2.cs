@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Numerics;
 using System.Runtime.CompilerServices;
 
@@ -202,7 +204,7 @@ public static class Extensions2
         // Truncates rather than rounds, so 0.999 * 255 becomes 254.
         return new(Clamp((int)(r * 255.0)), Clamp((int)(g * 255.0)), Clamp((int)(b * 255.0)));
     }
-    public static Vortice.Mathematics.Color3 Desaturate(this Vortice.Mathematics.Color3 @this, float f)
+    public static Vortice.Mathematics.Color3 Desaturate(this Vortice.Mathematics.Color3 @this, float f = 0.5f)
     {
         var c = new Vortice.Mathematics.Color(@this.R, @this.G, @this.B, 1f);
         // Feeds HSL saturation and lightness into an HSV conversion, so desaturating with f = 1
@@ -210,7 +212,7 @@ public static class Extensions2
         c = HsvToColor(c.GetHue(), c.GetSaturation() * f, c.GetBrightness());
         return c.ToColor4().ToColor3();
     }
-    public static Vortice.Mathematics.Color4 Desaturate(this Vortice.Mathematics.Color4 @this, float f)
+    public static Vortice.Mathematics.Color4 Desaturate(this Vortice.Mathematics.Color4 @this, float f = 0.5f)
     {
         var c = new Vortice.Mathematics.Color(@this.R, @this.G, @this.B, 1f);
         c = HsvToColor(c.GetHue(), c.GetSaturation() * f, c.GetBrightness());
@@ -279,6 +281,10 @@ public static class Extensions2
     {
         return new Vortice.Mathematics.Int4(@this.X * a, @this.Y * a, @this.Z * a, @this.W * a);
     }
+    /// <summary>
+    /// The items of this sequence followed by those of a.
+    /// </summary>
+    public static IEnumerable<T> Plus<T>(this IEnumerable<T> @this, IEnumerable<T> a) => @this.Concat(a);
     public static Vortice.Mathematics.Int3 Plus(this Vortice.Mathematics.Int3 @this, Vortice.Mathematics.Int3 a)
     {
         return new Vortice.Mathematics.Int3(@this.X + a.X, @this.Y + a.Y, @this.Z + a.Z);
@@ -507,7 +513,7 @@ public static class Extensions2
         return new Vector2(value.X * ilength, value.Y * ilength);
     }
 
-    public static Vector3 ComputeBoundingBodyCenter(System.Collections.Generic.IEnumerable<Vector3> pts)
+    public static Vector3 ComputeBoundingBodyCenter(this System.Collections.Generic.IEnumerable<Vector3> pts)
     {
         // With no points, min and max never change and the result is (MaxValue + MinValue) / 2 =
         // 0.
