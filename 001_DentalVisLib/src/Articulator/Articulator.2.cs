@@ -502,7 +502,7 @@ namespace Dental.VisLib.Articulator
 
 				// Movement is set up inside the suspended region, after all transforms, so it sees
 				// the final geometry.
-				await SetupMovementAsync();
+				await MoveArticulator();
 			}
 		}
 

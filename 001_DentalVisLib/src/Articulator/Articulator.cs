@@ -46,13 +46,13 @@ namespace Dental.VisLib.Articulator
         #endregion
         #region Properties
 
-        public async Task SetHiddenDentalObjectsAsync(eDentalObject[] value)
+        public async Task SetHiddenDentalObjectsAsync(eDentalObject[] value = null)
         {
             _hiddenDentalObjects = value;
             await HideObjectsAsync().ConfigureAwait(true);
         }
 
-        public async Task SetHiddenToolObjectsAsync(eToolObject[] value)
+        public async Task SetHiddenToolObjectsAsync(eToolObject[] value = null)
         {
             _hiddenToolObjects = value;
             await HideObjectsAsync().ConfigureAwait(true);
@@ -239,7 +239,7 @@ namespace Dental.VisLib.Articulator
                 return;
             }
             // Each enable replaces any earlier saved world, so the kept world is always the pose
-            // at the most recent enable. This runs before SetupMovementAsync so the saved matrix
+            // at the most recent enable. This runs before MoveArticulator so the saved matrix
             // is the pose before the articulator moves it.
             foreach (RendererBase moving_ in moving)
             {
@@ -253,7 +253,7 @@ namespace Dental.VisLib.Articulator
             // Order matters: collision resources must exist before the movement setup and the
             // occlusion pass that uses them.
             InitCollision();
-            await SetupMovementAsync().ConfigureAwait(true);
+            await MoveArticulator().ConfigureAwait(true);
             await ComputeAndDisplayOcclusionAsync().ConfigureAwait(true);
         }
         public void Deinit()

@@ -22,6 +22,10 @@ namespace Dental.VisLib.Articulator
             Clear();
         }
         bool _isDirty = false;
+        /// <summary>
+        /// Set by GPUCollision: the map holds the moving jaw, in its unmoved place.
+        /// </summary>
+        internal bool OfMoving;
         internal void Clear()
         {
             // Cleared to 1 so that unwritten pixels read as far away.
