@@ -180,7 +180,7 @@ namespace Dental.VisLib.Core
             // numeric value; if that fails too the handle stays null and is marked invalid.
             if (_handle.IsNull())
             {
-                if (Core3D_WinRT.API.migrateDentalObject(sections[0].AsUInt() ?? 0, out ulong newHandle) == eStatus.Ok)
+                if (Core3D_WinRT.API.migrateDentalObject(sections[0].AsUInt() ?? 0, out ulong newHandle) == eStatus.Success)
                 {
                     _handle = newHandle.Cast();
                 }
@@ -370,26 +370,26 @@ namespace Dental.VisLib.Core
                 case "right":
                     return _handle.IsRight();
                 case "closed":
-                    return _handle.HasFlag(eDentalObject.OF__Closed);
+                    return _handle.HasFlag(eDentalObject.Closed);
                 case "inner":
-                    return _handle.HasFlag(eDentalObject.OF__Inner);
+                    return _handle.HasFlag(eDentalObject.Inner);
                 case "outer":
-                    return _handle.HasFlag(eDentalObject.OF__Outer);
+                    return _handle.HasFlag(eDentalObject.Outer);
                 case "front":
-                    return _handle.HasFlag(eDentalObject.OF__Front);
+                    return _handle.HasFlag(eDentalObject.Front);
 
                 case "marker":
-                    return _handle.HasFlag(eDentalObject.HF__Marker);
+                    return _handle.HasFlag(eDentalObject.Marker);
                 case "mesh":
-                    return _handle.HasFlag(eDentalObject.HF__Mesh);
+                    return _handle.HasFlag(eDentalObject.Mesh);
                 case "plane":
-                    return _handle.HasFlag(eDentalObject.HF__Plane);
+                    return _handle.HasFlag(eDentalObject.Plane);
                 case "polyline":
-                    return _handle.HasFlag(eDentalObject.HF__Polyline);
+                    return _handle.HasFlag(eDentalObject.Polyline);
                 case "point":
-                    return _handle.HasFlag(eDentalObject.HF__Point);
+                    return _handle.HasFlag(eDentalObject.Point);
                 case "polylinepoint":
-                    return _handle.HasFlag(eDentalObject.HF__PolylinePoint);
+                    return _handle.HasFlag(eDentalObject.PolylinePoint);
                 case "everything":
                     return true;
                 default:

@@ -21,7 +21,7 @@ namespace Dental.VisLib.Grammar
         /// expression throws from Stack.Pop.
         /// </summary>
         public bool Match(IReadOnlyList<string> evaluator,
-            List<List<Term>> matches,
+            List<List<Term>> matches = null,
             // this one is just for the term - used for getting all 2nd terms from element "same"
             int matchPos = -1)
         {
