@@ -95,4 +95,13 @@ public class GrammarMatchTests
         Assert.Throws<ArgumentException>(() => Match<Tooth>.MakeMatch(new[] { new Slot(teeth, "upper molar") }, teeth, _ => true));
         Assert.Throws<ArgumentException>(() => Match<Tooth>.MakeMatch(new[] { new Slot(teeth, "upper"), new Slot(teeth, "#0.some.upper") }, teeth, _ => true));
     }
+
+    [Fact]
+    public void ATermIsTestedAloneUnlessAQuantorNeedsTheMatchList()
+    {
+        var u16 = new Tooth("u16", "upper", "molar");
+        Assert.True(u16.Match(new[] { "upper", "molar", "&" }));
+        Assert.False(u16.Match(new[] { "lower", "molar", "&" }));
+        Assert.Throws<ArgumentException>(() => u16.Match(new[] { "#0.all.upper" }));
+    }
 }
