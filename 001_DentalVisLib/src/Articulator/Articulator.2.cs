@@ -17,7 +17,6 @@ using Dental.VisLibPP.XMLUtils;
 using Dental.VisLibPP.Renderers.Primitive;
 using Dental.VisLibPP.Application3D;
 using Dental.Utils.Core.Async;
-using static Dental.VisLibPP.PluggableManager;
 using Dental.Utils.Parameters;
 
 namespace Dental.VisLib.Articulator

@@ -13,7 +13,6 @@ using Vortice.Direct3D11;
 using System.Numerics;
 using Dental.VisLibPP;
 using Dental.VisLibPP.FileFormats;
-using static Dental.Utils.XmlExtensions;
 
 namespace Dental.VisLib.Articulator;
 

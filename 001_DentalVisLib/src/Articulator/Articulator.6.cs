@@ -181,7 +181,7 @@ namespace Dental.VisLib.Articulator
                 await RefreshVisibility1Async();
             }
 
-            r.OverrideIsUpper = isLower ? ETernary.False : ETernary.True;
+            r.OverrideIsUpper = isLower ? ETernary.No : ETernary.Yes;
 
             var srcMap = (isLower ? PreviewLowerMap : PreviewUpperMap)?.Value;
             if (srcMap != null)
@@ -220,9 +220,9 @@ namespace Dental.VisLib.Articulator
                     mC = mC.InvertM();
 
                     var mV1 = renderer.VisibleWorld;
-                    var mN1 = DirectX.Vertex.GetNormalTransformation(mV1);
+                    var mN1 = Vertex.GetNormalTransformation(mV1);
                     var mV2 = renderer.VisibleWorld * mS;
-                    var mN2 = DirectX.Vertex.GetNormalTransformation(mV2);
+                    var mN2 = Vertex.GetNormalTransformation(mV2);
                     mV3 = mV3 * mC;
 
                     var ps = renderer.ExtVertices;
@@ -231,13 +231,13 @@ namespace Dental.VisLib.Articulator
 
                     // If the parallel collision computation does not finish successfully, the
                     // preview mesh is emptied rather than showing stale data.
-                    bool draw = await new DispatchedParallelTask(X).WaitUntilFinishedAndReportStatusEx();
+                    bool draw = await new DispatchedParallelTask(_ => X()).WaitUntilFinishedAndReportStatusEx();
                     r.ExtIndices = draw ? es : [];
                     r.ExtVertices = draw ? ps
                         .Select(v =>
                         {
-                            var p = v.Position.ToVector3();
-                            var n = v.Normal.ToVector3();
+                            var p = v.Position;
+                            var n = v.Normal;
 
                             var cc = Vector3.TransformNormal(n, mN1);
                             var pp = Vector3.Transform(p, mV1);
@@ -250,20 +250,11 @@ namespace Dental.VisLib.Articulator
                             pp += cc;
                             ppp += ccc;
 
-                            // The offset position in preview-map space is packed into the second
-                            // UV set and UA so the shader can look it up against the map.
+                            // The offset position in preview-map space is packed into UV and
+                            // Value so the shader can look it up against the map.
                             var ppu = Vector3.Transform(pp, mV3);
 
-                            return new DirectX.Vertex
-                            {
-                                Position = new Vector4(ppp, 1),
-                                Normal = v.Normal,
-                                U = 0,
-                                V = 0,
-                                U2 = ppu.X,
-                                V2 = ppu.Y,
-                                UA = ppu.Z,
-                            };
+                            return new Vertex(ppp, v.Normal, v.Color, new Vector2(ppu.X, ppu.Y), v.MaterialID, ppu.Z);
                         }).ToArray() : [];
 
                     // Flat shading is used only when the source jaw is itself a coreless mesh.
@@ -279,24 +270,15 @@ namespace Dental.VisLib.Articulator
                         !isLower,
                         ps.Select(v =>
                         {
-                            var p = v.Position.ToVector3();
-                            var n = v.Normal.ToVector3();
+                            var p = v.Position;
+                            var n = v.Normal;
 
                             var cc = Vector3.TransformNormal(n, mN2);
                             var pp = Vector3.Transform(p, mV2);
 
                             pp += cc;
 
-                            return new DirectX.Vertex
-                            {
-                                Position = new Vector4(pp, 1),
-                                Normal = v.Normal,
-                                U = 0,
-                                V = 0,
-                                U2 = 0,
-                                V2 = 0,
-                                UA = 0,
-                            };
+                            return new Vertex(pp, v.Normal, v.Color, v.MaterialID);
                         }).ToArray(),
                         r.ExtIndices,
                         ref imageOut,

@@ -9,11 +9,12 @@ using Dental.Utils;
 using Dental.Utils.Core;
 using Dental.Utils.Core.Async;
 using Dental.Utils.Graphics;
-using Dental.Utils.GPURendering.Collision;
 using Dental.Utils.MVVM.LazyEvents;
 using Dental.Utils.MVVM.ManagedProperties;
 using Dental.Utils.MVVM.ManagedProperties.Chains.Multi;
 using Dental.Utils.Parameters;
+using Dental.VisLibPP.Core;
+using Dental.VisLibPP.FileFormats;
 using Dental.VisLibPP.Managing;
 using Dental.VisLibPP.Renderers;
 using Dental.VisLibPP.Renderers.Primitive;
@@ -268,6 +269,29 @@ public partial class Articulator : ManagedEntity
     }
 
     /// <summary>
+    /// The distance of each vertex (vs holds x, y, z of each) placed by mV1, at its closest over the
+    /// poses of dynamic, to the antagonist's surface in map, the preview map of the jaw that is not
+    /// cut. Fails for an index es names that vs does not hold. mV2 is where the preview shows it.
+    /// </summary>
+    private bool ComputeCollisionDM(bool isLower, float[] vs, int[] es, SoftwareImageF map,
+        System.Numerics.Matrix4x4 mV1, System.Numerics.Matrix4x4 mV2, List<List<System.Numerics.Matrix4x4>> dynamic, out float[] depths)
+    {
+        int n = vs.Length / 3;
+        if (es.Any(e => e < 0 || e >= n)) throw new ArgumentOutOfRangeException(nameof(es));
+        var poses = dynamic?.SelectMany(t => t).ToList() ?? [];
+        if (poses.Count == 0) poses.Add(System.Numerics.Matrix4x4.Identity);
+        depths = new float[n];
+        bool collides = false;
+        for (int i = 0; i < n; i++)
+        {
+            var p = new System.Numerics.Vector3(vs[3 * i], vs[3 * i + 1], vs[3 * i + 2]);
+            depths[i] = poses.Min(pose => _gpuCollRenderer.Distance(map, isLower, System.Numerics.Vector3.Transform(p, mV1 * pose)));
+            collides |= depths[i] < 0f;
+        }
+        return collides;
+    }
+
+    /// <summary>
     /// Marks a point of the last movement (0 incisal point, 1 and 2 the condyles) with a debug
     /// point renderer, created on first use; SetupVisibilityAsync keeps them invisible.
     /// </summary>
@@ -290,4 +314,13 @@ public partial class Articulator : ManagedEntity
         }
         await p.SetSpherePositionAsync(position);
     }
+}
+
+internal static class ArticulatorExtensions
+{
+    /// <summary>
+    /// The value stored under key, or null when there is none.
+    /// </summary>
+    public static TValue? GetOrDefault<TKey, TValue>(this IDictionary<TKey, TValue> dictionary, TKey key) where TValue : struct =>
+        dictionary.TryGetValue(key, out var value) ? value : null;
 }

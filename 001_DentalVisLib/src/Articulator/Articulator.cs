@@ -17,14 +17,12 @@ using Dental.VisLibPP.Renderers;
 using System.Linq;
 using Color = Vortice.Mathematics.Color;
 using Dental.Utils.Core;
-using Dental.Utils.GPURendering.Collision;
 using Dental.VisLibPP.XMLUtils;
 using Color3 = Vortice.Mathematics.Color3;
 using Color4 = Vortice.Mathematics.Color4;
 using Dental.VisLibPP.Renderers.Primitive;
 using Dental.VisLibPP.DirectX;
 using Nito.AsyncEx;
-using static Dental.VisLibPP.Renderers.Primitive.GeomUtils;
 using Dental.VisLibPP.DirectX._2D;
 using static Dental.VisLibPP.Renderers.Primitive.CorelessMeshRenderer;
 

@@ -54,7 +54,7 @@ namespace Dental.VisLib.Articulator
                     {
                         // Every file is still loaded after a match is found; the flag only records
                         // whether the default source was among them.
-                        hasData |= file.Path.IsEntityOf(this.DefaultDataSource);
+                        hasData |= ManagedEntity.IsEntityOf(file.Path, this.DefaultDataSource);
                         var _ = await this.Get(file.Path, methodAsync: methodAsync);
                         pd.Increment();
                     }

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Numerics;
 using System.Threading.Tasks;
 using Dental.Utils.Graphics;
-using Dental.VisLib.Articulator;
 using Dental.VisLibPP;
 using Dental.VisLibPP.Application3D;
 using Dental.VisLibPP.DirectX;
@@ -12,7 +11,7 @@ using Dental.VisLibPP.DirectX.Binding;
 using Dental.VisLibPP.DirectX.Buffers;
 using Vortice.Mathematics;
 
-namespace Dental.Utils.GPURendering.Collision;
+namespace Dental.VisLib.Articulator;
 
 /// <summary>
 /// The articulator's occlusion pipeline. The fixed and the moving jaw (vertices in world space) are
@@ -186,6 +185,22 @@ public sealed class GPUCollision : IDisposable
         var q = Vector3.Transform(p, WorldToMap(isUpper));
         // The map's first row is the top (y = 1) of the box.
         float d = dm.DepthAt(q.X, -q.Y);
+        if (d >= 1f) return float.MaxValue;
+        float z = isUpper ? _z0 + d * (_z1 - _z0) : _z1 - d * (_z1 - _z0);
+        return isUpper ? z - p.Z : p.Z - z;
+    }
+
+    /// <summary>
+    /// The signed distance of a world point to the surface in a map image from ComputeMaps, or
+    /// MaxValue outside the image or where it holds no surface.
+    /// </summary>
+    public float Distance(SoftwareImageF map, bool isUpper, Vector3 p)
+    {
+        var q = Vector3.Transform(p, WorldToMap(isUpper));
+        float x = 0.5f * (q.X + 1f) * map.Width;
+        float y = 0.5f * (1f - q.Y) * map.Height;
+        if (x < 0 || y < 0 || x > map.Width - 1 || y > map.Height - 1) return float.MaxValue;
+        float d = map.Sample(x, y);
         if (d >= 1f) return float.MaxValue;
         float z = isUpper ? _z0 + d * (_z1 - _z0) : _z1 - d * (_z1 - _z0);
         return isUpper ? z - p.Z : p.Z - z;

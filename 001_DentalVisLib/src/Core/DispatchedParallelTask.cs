@@ -119,9 +119,9 @@ public class DispatchedParallelTask : IDispatchedParallelTask
 
     // Normal Tasks 
     public DispatchedParallelTask(Execute? innerTask,
-        IEnumerable<eDentalObject>? inputsR,
-        IEnumerable<eDentalObject>? inputsRW,
-        IEnumerable<eDentalObject>? inputsC,
+        IEnumerable<eDentalObject>? inputsR = null,
+        IEnumerable<eDentalObject>? inputsRW = null,
+        IEnumerable<eDentalObject>? inputsC = null,
         bool threadUnsafe = false,
         string? cancellationID = null,
         bool failIfCannotStart = false,
@@ -137,9 +137,9 @@ public class DispatchedParallelTask : IDispatchedParallelTask
 
     // Await tasks (Those can return immediately when the awaitee returns immediately)
     public DispatchedParallelTask(ExecuteAsync? innerTaskAsync,
-        IEnumerable<eDentalObject>? inputsR,
-        IEnumerable<eDentalObject>? inputsRW,
-        IEnumerable<eDentalObject>? inputsC,
+        IEnumerable<eDentalObject>? inputsR = null,
+        IEnumerable<eDentalObject>? inputsRW = null,
+        IEnumerable<eDentalObject>? inputsC = null,
         bool threadUnsafe = false,
         string? cancellationID = null,
         bool failIfCannotStart = false,

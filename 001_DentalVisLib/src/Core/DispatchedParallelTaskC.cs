@@ -21,9 +21,9 @@ public class DispatchedParallelTaskC<T> : DispatchedParallelTask where T : class
 
     public DispatchedParallelTaskC(
         ExecuteC innerTask,
-        IEnumerable<eDentalObject> inputsR,
-        IEnumerable<eDentalObject> inputsRW,
-        IEnumerable<eDentalObject> inputsC,
+        IEnumerable<eDentalObject> inputsR = null,
+        IEnumerable<eDentalObject> inputsRW = null,
+        IEnumerable<eDentalObject> inputsC = null,
         bool threadUnsafe = false,
         string cancellationID = null,
         bool failIfCannotStart = false,
@@ -38,9 +38,9 @@ public class DispatchedParallelTaskC<T> : DispatchedParallelTask where T : class
 
     public DispatchedParallelTaskC(
         ExecuteAsyncC innerTaskAsyncC,
-        IEnumerable<eDentalObject> inputsR,
-        IEnumerable<eDentalObject> inputsRW,
-        IEnumerable<eDentalObject> inputsC,
+        IEnumerable<eDentalObject> inputsR = null,
+        IEnumerable<eDentalObject> inputsRW = null,
+        IEnumerable<eDentalObject> inputsC = null,
         bool threadUnsafe = false,
         string cancellationID = null,
         bool failIfCannotStart = false,

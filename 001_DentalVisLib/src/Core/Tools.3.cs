@@ -16,7 +16,6 @@ using static Dental.VisLibPP.Extensions2;
 using static Dental.VisLib.Core.DispatchedParallelTask;
 using static Dental.VisLib.Core.DispatchedParallelTaskC<float[]>;
 using static Dental.VisLib.Core.DispatchedParallelTaskS<Dental.VisLibPP.Core.eDentalObject>;
-using static Dental.VisLibPP.Render.Asserts.Checks;
 
 namespace Dental.VisLib.Core
 {

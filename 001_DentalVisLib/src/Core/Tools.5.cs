@@ -2,7 +2,6 @@ using Dental.VisLibPP.Renderers;
 using Dental.Utils.Graphics;
 using Core3D_WinRT;
 using System.Numerics;
-using static Dental.VisLibPP.Application3D.ShapeEngine;
 using Dental.Utils.Core;
 using Dental.VisLibPP.Application3D;
 using Dental.VisLibPP.DirectX;
@@ -10,7 +9,6 @@ using Dental.VisLibPP.Core;
 using Dental.VisLibPP;
 using Dental.Utils;
 using SkiaSharp;
-using static Dental.VisLibPP.Application3D.GraphicsEngine;
 
 namespace Dental.VisLib.Core
 {

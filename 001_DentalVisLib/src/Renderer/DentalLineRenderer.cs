@@ -17,6 +17,7 @@ using Dental.VisLib.Messages;
 using Dental.VisLibPP;
 using Dental.VisLibPP.Application3D;
 using Dental.VisLibPP.Core;
+using Dental.VisLibPP.Interaction;
 using Dental.VisLibPP.Renderers;
 using Dental.VisLibPP.XMLUtils;
 using Vortice.Mathematics;
