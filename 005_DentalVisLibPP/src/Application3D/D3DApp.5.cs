@@ -146,6 +146,8 @@ namespace Dental.VisLibPP.Application3D
 			_sliceSSQuad = new(ic, new SliceVertex[6]);
 			_blitSSQuad = new(ic, new ScreenVertex[6]);
 
+			CreateDrawingResources();
+
 			OIT_DSS = Device.Device.CreateDepthStencilState(new()
 			{
 				DepthEnable = false,
@@ -178,7 +180,7 @@ namespace Dental.VisLibPP.Application3D
 
 			_axisX = new(this, true)
 			{
-				CurrentToolObject = Utils.eToolObject.rotationArrowX,
+				CurrentToolObject = Utils.eToolObject.AxisX,
 				IsDecoration = true,
 				Readonly = true,
 			};
@@ -189,7 +191,7 @@ namespace Dental.VisLibPP.Application3D
 
 			_axisY = new(this, true)
 			{
-				CurrentToolObject = Utils.eToolObject.rotationArrowY,
+				CurrentToolObject = Utils.eToolObject.AxisY,
 				IsDecoration = true,
 				Readonly = true,
 			};
@@ -199,7 +201,7 @@ namespace Dental.VisLibPP.Application3D
 
 			_axisZ = new(this, true)
 			{
-				CurrentToolObject = Utils.eToolObject.rotationArrowZ,
+				CurrentToolObject = Utils.eToolObject.AxisZ,
 				IsDecoration = true,
 				Readonly = true,
 			};
@@ -209,7 +211,7 @@ namespace Dental.VisLibPP.Application3D
 
 			_rotationFromTo = new CorelessCurveRenderer(this)
 			{
-				CurrentToolObject = Utils.eToolObject.objectRotation,
+				CurrentToolObject = Utils.eToolObject.RotationFromTo,
 				IsDecoration = true,
 				Readonly = true,
 			};
@@ -229,7 +231,7 @@ namespace Dental.VisLibPP.Application3D
 
 			_pivotPointRenderer = new(null, Vector3.Zero, this)
 			{
-				CurrentToolObject = Utils.eToolObject.pivot,
+				CurrentToolObject = Utils.eToolObject.PivotPoint,
 				TooltipVisible = false,
 				IsDecoration = true,
 				Readonly = true,
@@ -320,6 +322,7 @@ namespace Dental.VisLibPP.Application3D
 				Device.IC.SetScissorsRegion(new(0, 0, Width, Height));
 
 				UpdateOITBuffers();
+				CreateRenderTargets();
 			}
 
 			RequestUpdate();
@@ -328,8 +331,8 @@ namespace Dental.VisLibPP.Application3D
 			// recomputed after a resize.
 			if (_pivotPointR is not null)
 			{
-				var v = GetViewOf(Utils.Interaction.ERendererPosition.Center).View;
-				var vp = GetViewProjection(Utils.Interaction.ERendererPosition.Center);
+				var v = GetViewOf(Utils.Interaction.ERendererPosition.Global).View;
+				var vp = GetViewProjection(Utils.Interaction.ERendererPosition.Global);
 				_pivotPointSS = Vector3.Transform(_pivotPointR.Value, v * vp);
 			}
 		}
