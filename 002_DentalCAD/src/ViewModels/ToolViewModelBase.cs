@@ -1007,7 +1007,7 @@ namespace Dental.CAD.ViewModels
             {
                 switch (v)
                 {
-                    case UpperJaw:
+                    case Upper_Jaw_UMesh:
                     case UpperJawModel:
                         {
                             var ss = $"{r}_UpperJaw";
@@ -1024,7 +1024,7 @@ namespace Dental.CAD.ViewModels
                             }
                             break;
                         }
-                    case LowerJaw:
+                    case Lower_Jaw_UMesh:
                     case LowerJawModel:
                         {
                             var ss = $"{r}_LowerJaw";
@@ -1491,13 +1491,13 @@ namespace Dental.CAD.ViewModels
 
         public IEnumerable<eDentalObject> ConvertInputSlot(int i, ETernary fail = ETernary.Maybe, bool outputs = false)
         {
-            // fail selects the answer for a missing or unmatched slot: False gives empty, True
-            // gives a lone Undefined, Undefined throws.
+            // fail selects the answer for a missing or unmatched slot: No gives empty, Yes
+            // gives a lone Null, Maybe throws.
             if (_defaults == null)
                 return fail switch
                 {
                     ETernary.No => Array.Empty<eDentalObject>(),
-                    ETernary.Yes => new eDentalObject[] { Undefined },
+                    ETernary.Yes => new eDentalObject[] { eDentalObject.Null },
                     _ => throw new ArgumentNullException(nameof(_defaults))
                 };
 
@@ -1505,7 +1505,7 @@ namespace Dental.CAD.ViewModels
                 return fail switch
                 {
                     ETernary.No => Array.Empty<eDentalObject>(),
-                    ETernary.Yes => new eDentalObject[] { Undefined },
+                    ETernary.Yes => new eDentalObject[] { eDentalObject.Null },
                     _ => throw new ArgumentOutOfRangeException(nameof(i))
                 };
 
@@ -1522,7 +1522,7 @@ namespace Dental.CAD.ViewModels
                 return fail switch
                 {
                     ETernary.No => _defaults[i].DefaultItems,
-                    ETernary.Yes => (ds.Any() ? ds : new eDentalObject[] { Undefined }),
+                    ETernary.Yes => (ds.Any() ? ds : new eDentalObject[] { eDentalObject.Null }),
                     _ =>
                         ds.Any() ? ds : throw new ArgumentException(nameof(i))
                 };
@@ -1531,7 +1531,7 @@ namespace Dental.CAD.ViewModels
             return fail switch
             {
                 ETernary.No => Array.Empty<eDentalObject>(),
-                ETernary.Yes => new eDentalObject[] { Undefined },
+                ETernary.Yes => new eDentalObject[] { eDentalObject.Null },
                 _ => throw new ArgumentException(nameof(i))
             };
         }
@@ -1552,7 +1552,7 @@ namespace Dental.CAD.ViewModels
                 return fail switch
                 {
                     ETernary.No => Array.Empty<eDentalObject>(),
-                    ETernary.Yes => new eDentalObject[] { Undefined },
+                    ETernary.Yes => new eDentalObject[] { eDentalObject.Null },
                     _ => throw new ArgumentNullException(nameof(_defaults))
                 };
 
@@ -1560,7 +1560,7 @@ namespace Dental.CAD.ViewModels
                 return fail switch
                 {
                     ETernary.No => Array.Empty<eDentalObject>(),
-                    ETernary.Yes => new eDentalObject[] { Undefined },
+                    ETernary.Yes => new eDentalObject[] { eDentalObject.Null },
                     _ => throw new ArgumentOutOfRangeException(nameof(i))
                 };
 
@@ -1575,7 +1575,7 @@ namespace Dental.CAD.ViewModels
                 return fail switch
                 {
                     ETernary.No => _defaults[i].DefaultItems,
-                    ETernary.Yes => (ds.Any() ? ds : new eDentalObject[] { Undefined }),
+                    ETernary.Yes => (ds.Any() ? ds : new eDentalObject[] { eDentalObject.Null }),
                     _ =>
                         ds.Any() ? ds : throw new ArgumentException(nameof(i))
                 };
@@ -1584,7 +1584,7 @@ namespace Dental.CAD.ViewModels
             return fail switch
             {
                 ETernary.No => Array.Empty<eDentalObject>(),
-                ETernary.Yes => new eDentalObject[] { Undefined },
+                ETernary.Yes => new eDentalObject[] { eDentalObject.Null },
                 _ => throw new ArgumentException(nameof(i))
             };
         }

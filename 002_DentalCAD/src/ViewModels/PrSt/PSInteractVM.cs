@@ -1656,12 +1656,12 @@ public partial class PSInteractVM : FlipControlledVMBase<Tuple<int, int>>, IGlob
     return App.Current.D3DMain.SpreadXAsync();
   }
 
-  private static Task AlignLeftAsync() => App.Current.D3DMain.AlignAsync(null, ETernary.Negative, PrintStudioCore.Instance.GetBoundingBox());
-  private static Task AlignRightAsync() => App.Current.D3DMain.AlignAsync(null, ETernary.Positive, PrintStudioCore.Instance.GetBoundingBox());
-  private static Task AlignMiddleAsync() => App.Current.D3DMain.AlignAsync(null, ETernary.Neutral, PrintStudioCore.Instance.GetBoundingBox());
-  private static Task AlignTopAsync() => App.Current.D3DMain.AlignAsync(ETernary.Negative, null, PrintStudioCore.Instance.GetBoundingBox());
-  private static Task AlignBottomAsync() => App.Current.D3DMain.AlignAsync(ETernary.Positive, null, PrintStudioCore.Instance.GetBoundingBox());
-  private static Task AlignCenterAsync() => App.Current.D3DMain.AlignAsync(ETernary.Neutral, null, PrintStudioCore.Instance.GetBoundingBox());
+  private static Task AlignLeftAsync() => App.Current.D3DMain.AlignAsync(null, ETernary.Yes, PrintStudioCore.Instance.GetBoundingBox());
+  private static Task AlignRightAsync() => App.Current.D3DMain.AlignAsync(null, ETernary.No, PrintStudioCore.Instance.GetBoundingBox());
+  private static Task AlignMiddleAsync() => App.Current.D3DMain.AlignAsync(null, ETernary.Maybe, PrintStudioCore.Instance.GetBoundingBox());
+  private static Task AlignTopAsync() => App.Current.D3DMain.AlignAsync(ETernary.Yes, null, PrintStudioCore.Instance.GetBoundingBox());
+  private static Task AlignBottomAsync() => App.Current.D3DMain.AlignAsync(ETernary.No, null, PrintStudioCore.Instance.GetBoundingBox());
+  private static Task AlignCenterAsync() => App.Current.D3DMain.AlignAsync(ETernary.Maybe, null, PrintStudioCore.Instance.GetBoundingBox());
   #endregion
 
   /// <summary>
