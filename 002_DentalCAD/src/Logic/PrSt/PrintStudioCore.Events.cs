@@ -120,7 +120,7 @@ public partial class PrintStudioCore
 		}
 	}
 
-	public async Task<bool> GenerateUnitedAsync(PrintStudioPlatform pla)
+	public async Task<bool> ComputeSlicedVolumeAsync(PrintStudioPlatform pla)
 	{
 		await GetAndCompensateOutputMeshAsync();
 

@@ -298,8 +298,8 @@ namespace Dental.CAD.ViewModels.CuTr
         /// </summary>
         private static void FixupAntagonists(ref bool um, ref bool lm, ref bool nm)
         {
-            bool uamode = DataManager.Instance.GetConditionValue(DataManager.EWCond.AntagonistLowerJaw.CondName());
-            bool lamode = DataManager.Instance.GetConditionValue(DataManager.EWCond.AntagonistUpperJaw.CondName());
+            bool uamode = DataManager.Instance.GetConditionValue("antagonistlowerjaw");
+            bool lamode = DataManager.Instance.GetConditionValue("antagonistupperjaw");
             // A pure upper object becomes front mode when lamode is set. Objects that are both
             // upper and lower are left unchanged.
             if ((um & !lm) & lamode)
