@@ -37,6 +37,8 @@ using Dental.Utils.WorkTypes.Json;
 using Dental.VisLibPP;
 using Dental.CAD.Models;
 using Windows.ApplicationModel;
+using XMLMatrix = Dental.Utils.XMLUtils.XMLMatrix;
+using XMLMargin = Dental.Utils.XMLUtils.ConstructionInfo.XMLMargin;
 
 namespace Dental.CAD.Manager
 {

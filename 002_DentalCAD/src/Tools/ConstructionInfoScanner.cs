@@ -20,6 +20,7 @@ using System.Text;
 using System.Threading.Tasks;
 using ExportFileData = Dental.CAD.Export.ExportFileData;
 using UnicodeEncoding = Dental.Utils.UnicodeEncoding;
+using XMLMatrix = Dental.Utils.XMLUtils.XMLMatrix;
 
 namespace Dental.CAD.Tools
 {

@@ -19,6 +19,7 @@ using Newtonsoft.Json;
 using System;
 using System.Linq;
 using System.Threading.Tasks;
+using ProjectFile = Dental.Utils.Core.ProjectFile;
 
 namespace Dental.CAD.ViewModels
 {

@@ -60,7 +60,7 @@ namespace Dental.CAD.ViewModels
           && ValidationErrors.Errors.ContainsKey("Email") == false)
         {
 
-          APICall<PortalResult<User>> call = new APICall<PortalResult<User>>("Login")
+          Utils.Portal.APICall<PortalResult<User>> call = new Utils.Portal.APICall<PortalResult<User>>("Login")
           {
             APIProgressMessageKey = "LoggingIn",
             ServerCall = async () => await PortalServices.Instance.Login(Email.Value, Password.Value),

@@ -428,7 +428,7 @@ namespace Dental.CAD.ViewModels
             // A project with a default name is created in the temporary long-term folder and then
             // used as the history folder for the new scene.
             var folder = await DataStorage.TemporaryFolder.GetLTSAsync();
-            var project = await HistorySelectionModel.CreateProjectAsync(Extensions.GenerateDefaultName(), folder);
+            var project = await HistorySelectionModel.CreateProjectAsync(Utils.Extensions.GenerateDefaultName(), folder);
             var historyFolder = project?.LazyFolder.Value;
             DataStorage.OverriddenHistoryFolder.Set(historyFolder!);
             await HistorySelectionViewModelBase.CreateNewSceneAndStartAsync(historyFolder!);

@@ -767,7 +767,7 @@ namespace Dental.CAD.ViewModels
                 to2 = selValue.Item3;
 
                 var data = await VisLib.Core.Tools.GetMesh(from).WaitUntilFinishedAndGetResultEx();
-                var unpacked = Extensions.ConvertFromCore(data);
+                var unpacked = VisLib.Extensions.ConvertFromCore(data);
                 r = new EditableMeshRenderer(target)
                 {
                     CurrentToolObject = eToolObject.Boundary,

@@ -23,6 +23,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Numerics;
 using System.Threading.Tasks;
+using ProjectFile = Dental.Utils.Core.ProjectFile;
 
 namespace Dental.CAD.Export.Implementations
 {

@@ -26,6 +26,7 @@ using Dental.Utils.Popups;
 using Dental.Utils.Portal;
 using Dental.VisLib.Core;
 using Dental.VisLibPP.FileFormats;
+using ProjectFile = Dental.Utils.Core.ProjectFile;
 
 namespace Dental.CAD.ViewModels.BaseClasses;
 

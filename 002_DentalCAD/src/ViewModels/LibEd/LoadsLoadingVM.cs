@@ -27,6 +27,7 @@ using System.Globalization;
 using System.Linq;
 using System.Numerics;
 using System.Threading.Tasks;
+using XMLMatrix = Dental.Utils.XMLUtils.XMLMatrix;
 
 namespace Dental.CAD.ViewModels.LibEd
 {

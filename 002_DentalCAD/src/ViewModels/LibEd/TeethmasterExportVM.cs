@@ -22,6 +22,7 @@ using System.Globalization;
 using System.Linq;
 using System.Numerics;
 using System.Threading.Tasks;
+using Tooth = Dental.VisLib.LibraryReaders.Items.Tooth;
 
 namespace Dental.CAD.ViewModels.LibEd
 {
