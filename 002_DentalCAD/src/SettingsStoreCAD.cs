@@ -74,7 +74,7 @@ namespace Dental.CAD
 
 		public static string? EncodeConversionHash
 		{
-			get => GetString(nameof(EncodeConversionHash));
+			get => GetString(nameof(EncodeConversionHash), null);
 			set => SetValue(nameof(SettingsStoreCAD.EncodeConversionHash), value);
 		}
 

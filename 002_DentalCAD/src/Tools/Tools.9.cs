@@ -11,6 +11,7 @@ using Dental.VisLib.Core;
 using Dental.VisLibPP;
 using Dental.VisLibPP.Core;
 using Dental.VisLibPP.FileFormats;
+using static Dental.Utils.Resources;
 
 namespace Dental.CAD.Tools
 {

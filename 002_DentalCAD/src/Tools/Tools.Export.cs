@@ -19,6 +19,7 @@ using Dental.VisLib.LibraryReaders.Items;
 using Dental.VisLibPP;
 using Dental.VisLibPP.Core;
 using Dental.VisLibPP.FileFormats;
+using static Dental.Utils.Resources;
 
 namespace Dental.CAD.Tools;
 

@@ -13,6 +13,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Windows.Storage;
+using static Dental.Utils.Resources;
 
 namespace Dental.CAD.ViewModels
 {

@@ -34,6 +34,7 @@ using Dental.VisLibPP.Core;
 using Dental.VisLibPP;
 
 using Newtonsoft.Json;
+using static Dental.Utils.Resources;
 
 /// <summary>
 /// All necessary information for the abutments

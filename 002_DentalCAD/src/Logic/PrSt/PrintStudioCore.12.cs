@@ -14,6 +14,7 @@ using Dental.VisLibPP.Renderers;
 using static Dental.VisLib.Core.Tools;
 using EConstraints = Dental.VisLibPP.Application3D.D3DApp.EConstraints;
 using Task = System.Threading.Tasks.Task;
+using static Dental.Utils.Resources;
 
 namespace Dental.CAD.Logic.PrSt
 {

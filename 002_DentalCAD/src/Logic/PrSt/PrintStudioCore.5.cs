@@ -23,6 +23,7 @@ using Dental.VisLibPP.FileFormats;
 using Dental.Utils.License;
 using Dental.VisLibPP.DirectX;
 using System.Runtime.InteropServices.ComTypes;
+using static Dental.Utils.Resources;
 
 #pragma warning disable IDE1006 // Naming Styles
 

@@ -31,6 +31,7 @@ using System.Runtime.InteropServices;
 using Vortice.Mathematics;
 using static Dental.CAD.Logic.PrSt.PrintStudioItem;
 using WF2D = System.Drawing;
+using static Dental.Utils.Resources;
 
 namespace Dental.CAD.Logic.PrSt
 {
