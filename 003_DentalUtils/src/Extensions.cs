@@ -27,6 +27,61 @@ namespace Dental.Utils
         #region Text
 
         /// <summary>
+        /// The longest start that every name shares: "mat1", "mat2" give "mat"; an empty name gives
+        /// "".
+        /// </summary>
+        public static string GetCommonRoot(this string[] names)
+        {
+            if (names.Length == 0)
+                return string.Empty;
+            var root = names[0] ?? string.Empty;
+            foreach (var name in names)
+            {
+                var n = name ?? string.Empty;
+                var i = 0;
+                while (i < root.Length && i < n.Length && root[i] == n[i])
+                    i++;
+                root = root[..i];
+            }
+            return root;
+        }
+
+        /// <summary>
+        /// Group 1 is everything before a final parenthesised run of digits, group 2 is that
+        /// "(digits)" part including the parentheses. The digits must run to the end of the name.
+        /// </summary>
+        private static readonly Regex UniqueNameMatcher = new("^(.*)(\\([0-9]+\\))$");
+
+        /// <summary>
+        /// Bumps a trailing "(n)" counter or appends " (2)". Example: "scan" becomes "scan (2)",
+        /// then "scan (3)"; "scan(7)" becomes "scan(8)". The space before the parenthesis is kept
+        /// inside group 1, so the existing spacing is preserved.
+        /// </summary>
+        public static string PatchName(string name) {
+            // "" and "abc" are possible
+            var m = UniqueNameMatcher.Match(name);
+
+            if (m.Success) {
+                // has a trailing " (nn)" part
+                var groups = m.Groups;
+
+                string main = groups[1].Value;
+                string suffix = groups[2].Value;
+                // Strips the opening and closing parenthesis from group 2 before parsing. The
+                // regex guarantees at least one digit, but a very long digit run does not fit in
+                // an int and Convert.ToInt32 throws.
+                int num = Convert.ToInt32(suffix.Substring(1, suffix.Length - 2));
+
+                name = main + '(' + (num + 1).ToString() + ')';
+            } else {
+                // just patch name
+                name += " (2)";
+            }
+
+            return name;
+        }
+
+        /// <summary>
         /// The lines of the text, split at "\r\n", "\n" or "\r"; empty lines are left out, so an
         /// empty text gives an empty list.
         /// </summary>
@@ -496,6 +551,46 @@ namespace Dental.Utils
         #endregion
 
         #region Shell
+
+        /// <summary>
+        /// Runs the command while a dialog with the title, the text and a Cancel button is shown, and
+        /// closes the dialog when the command ends. The command gets the dialog (null until it is
+        /// built) to show its progress in, and a token that is cancelled once the user closes the
+        /// dialog. Returns the command's result.
+        /// </summary>
+        public static async Task<T> CancelableCommandDialogAsync<T>(MVVM.DialogID? dialogID, string title, string content,
+            Func<Func<Microsoft.UI.Xaml.Controls.ContentDialog?>, CancellationToken, Task<T>> command)
+        {
+            var cts = new CancellationTokenSource();
+            var done = false;
+            Microsoft.UI.Xaml.Controls.ContentDialog? dialog = null;
+            var closed = AsyncTasks.ShowDialogAsync(() =>
+            {
+                dialog = new Microsoft.UI.Xaml.Controls.ContentDialog
+                {
+                    Title = title,
+                    Content = content,
+                    CloseButtonText = Resources.GetString("Cancel"),
+                };
+                // A command that ended before its dialog came up closes it at once.
+                dialog.Opened += (d, _) =>
+                {
+                    if (Volatile.Read(ref done))
+                        d.Hide();
+                };
+                return dialog;
+            }, dialogID);
+            _ = closed.ContinueWith(_ => cts.Cancel(), TaskScheduler.Default);
+            try
+            {
+                return await command(() => dialog, cts.Token);
+            }
+            finally
+            {
+                Volatile.Write(ref done, true);
+                AsyncTasks.RunInUINoWait(() => dialog?.Hide());
+            }
+        }
 
         /// <summary>
         /// Makes the colour the app's accent: every brush and control that reads SystemAccentColor

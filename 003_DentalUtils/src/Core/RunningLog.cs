@@ -46,6 +46,11 @@ namespace Dental.Utils.Core
         {
         }
 
+        /// <summary>
+        /// A line marked with its category, e.g. "[Communication] Request: ...".
+        /// </summary>
+        public void Add(LogItem.CategoryEnum category, string text) => WriteLine($"[{category}] {text}");
+
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         public void WriteLineIgnore(string format, params object[] args)
         {
@@ -261,5 +266,16 @@ namespace Dental.Utils.Core
         private readonly ConcurrentQueue<string> _additive = new();
         private readonly ConcurrentQueue<string> _additiveDiff = new();
         private readonly StringBuilder _diff = new();
+    }
+
+    /// <summary>
+    /// What a log line is about.
+    /// </summary>
+    public static class LogItem
+    {
+        public enum CategoryEnum
+        {
+            Communication,
+        }
     }
 }

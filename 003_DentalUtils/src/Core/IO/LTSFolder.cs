@@ -592,44 +592,10 @@ namespace Dental.Utils.Core.IO {
                     return fName + ext;
                 }
 
-                fName = PatchName(fName);
+                fName = Extensions.PatchName(fName);
             }
         }
 
-        /// <summary>
-        /// Group 1 is everything before a final parenthesised run of digits, group 2 is that
-        /// "(digits)" part including the parentheses. The digits must run to the end of the name.
-        /// </summary>
-        private static readonly Regex UniqueNameMatcher = new("^(.*)(\\([0-9]+\\))$");
-
-        /// <summary>
-        /// Bumps a trailing "(n)" counter or appends " (2)". Example: "scan" becomes "scan (2)",
-        /// then "scan (3)"; "scan(7)" becomes "scan(8)". The space before the parenthesis is kept
-        /// inside group 1, so the existing spacing is preserved.
-        /// </summary>
-        private static string PatchName(string name) {
-            // "" and "abc" are possible
-            var m = UniqueNameMatcher.Match(name);
-
-            if (m.Success) {
-                // has a trailing " (nn)" part
-                var groups = m.Groups;
-
-                string main = groups[1].Value;
-                string suffix = groups[2].Value;
-                // Strips the opening and closing parenthesis from group 2 before parsing. The
-                // regex guarantees at least one digit, but a very long digit run does not fit in
-                // an int and Convert.ToInt32 throws.
-                int num = Convert.ToInt32(suffix.Substring(1, suffix.Length - 2));
-
-                name = main + '(' + (num + 1).ToString() + ')';
-            } else {
-                // just patch name
-                name += " (2)";
-            }
-
-            return name;
-        }
 
         internal Task<Windows.Storage.StorageFolder> FolderAsync => Windows.Storage.StorageFolder.GetFolderFromPathAsync(Object.Replace('/', '\\')).AsTask();
 
