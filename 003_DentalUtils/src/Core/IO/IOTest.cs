@@ -1425,3 +1425,41 @@ public partial class IOTest      //class to run tests. The methods are divided i
         return $" ~~~ IO Test Performance report: {name}";
     }
 }
+
+/// <summary>
+/// The Windows.Storage steps the UWP half of the IO test takes: sub-items by name, and the
+/// read-only mark set or cleared on an item and, with recursive, on everything inside it.
+/// </summary>
+internal static class IOTestStorageExtensions
+{
+    public static async Task<StorageFolder> Get_StorageFolderAsync(this LTSFolder folder, string name)
+        => await (await folder.FolderAsync).GetFolderAsync(name);
+
+    public static async Task<StorageFolder> Get_StorageFolderAsync(this StorageFolder folder, string name)
+        => await folder.GetFolderAsync(name);
+
+    public static async Task<StorageFile> Get_StorageFileAsync(this StorageFolder folder, string name)
+        => await folder.GetFileAsync(name);
+
+    public static Task SetReadOnlyAsync(this IStorageItem item, bool readOnly, bool recursive = false)
+        => SetReadOnlyAsync(item.Path, readOnly, recursive);
+
+    public static Task SetReadOnlyAsync(this LTSFolder folder, bool readOnly, bool recursive = false)
+        => SetReadOnlyAsync(folder.Path, readOnly, recursive);
+
+    private static Task SetReadOnlyAsync(string path, bool readOnly, bool recursive) => Task.Run(() =>
+    {
+        void Mark(string p)
+        {
+            var attributes = File.GetAttributes(p);
+            File.SetAttributes(p, readOnly ? attributes | FileAttributes.ReadOnly : attributes & ~FileAttributes.ReadOnly);
+        }
+
+        Mark(path);
+        if (recursive && Directory.Exists(path))
+        {
+            foreach (var entry in Directory.EnumerateFileSystemEntries(path, "*", SearchOption.AllDirectories))
+                Mark(entry);
+        }
+    });
+}

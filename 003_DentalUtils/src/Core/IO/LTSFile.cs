@@ -72,6 +72,27 @@ public class LTSFile : TimedObject<string> {
         return CopyAsync(destinationFolder, desiredNewName, NameCollisionOption.FailIfExists);
     }
 
+    /// <summary>
+    /// Copies a Windows file through LTSFile and gives the copy back as a Windows file; null when
+    /// the copy failed.
+    /// </summary>
+    public static async Task<StorageFile?> CopyAsync(StorageFile file, StorageFolder destinationFolder, string desiredNewName, NameCollisionOption option) {
+        var source = await FromUWPAsync(file);
+        var destination = await LTSFolder.FromUWPAsync(destinationFolder);
+        var copy = source == null || destination == null ? null : await source.CopyAsync(destination, desiredNewName, option);
+        return copy == null ? null : await StorageFile.GetFileFromPathAsync(copy.Path);
+    }
+
+    /// <summary>
+    /// Renames a Windows file through LTSFile and gives the renamed file back as a Windows file;
+    /// null when the rename failed.
+    /// </summary>
+    public static async Task<StorageFile?> RenameAsync(StorageFile file, string desiredName) {
+        var source = await FromUWPAsync(file);
+        var renamed = source == null ? null : await source.RenameAsync(desiredName);
+        return renamed == null ? null : await StorageFile.GetFileFromPathAsync(renamed.Path);
+    }
+
     public Task<LTSFile?> CopyAsync(LTSFolder destinationFolder, string desiredNewName, NameCollisionOption option) {
         return CopyAsync(Combine(destinationFolder.Path, desiredNewName), option);
     }

@@ -303,6 +303,12 @@ namespace Dental.Utils.Core.IO {
             return [];
         }
 
+        /// <summary>
+        /// The Windows folder at the path, for code that works on Windows.Storage directly.
+        /// </summary>
+        public static Task<Windows.Storage.StorageFolder> StorageFolderFromPath(string path) =>
+            Windows.Storage.StorageFolder.GetFolderFromPathAsync(path.Replace('/', '\\')).AsTask();
+
         public static async Task<LTSFolder> GetFolderFromPathAsync(string path) {
             var ioResult = await DataStorage.OpenDirectoryAsync(path);
 
