@@ -179,13 +179,13 @@ namespace Dental.CAD.ViewModels
       }
 
       // Check grace period and notify using the subscription dates
-      if (Resources.AppLicense == License.ELicense.Subscription && Resources.GracePeriodRemainingDays > 0)
+      if (Resources.AppLicense == License.ELicense.GracePeriod && Resources.GracePeriodRemainingDays > 0)
       {
         // Fetch the subscription grace period from the DS to see if the configuration has changed
         await AllDataServices.Instance.RefreshDSsAsync(true, LicenseDataService.Instance);
 
         // If the grace period is still positive
-        if (Resources.AppLicense == License.ELicense.Subscription && Resources.GracePeriodRemainingDays > 0)
+        if (Resources.AppLicense == License.ELicense.GracePeriod && Resources.GracePeriodRemainingDays > 0)
         {
           // Encompass production mode uses its own wording for the same warning.
           var errorMsg = Resources.GetString(Resources.AppModeProperty.Value == EAppMode.ProductionEncompass ?
@@ -301,7 +301,7 @@ namespace Dental.CAD.ViewModels
     {
       EDialogResult dlgResult = await MessageBox.ShowYesNoAsync(title, message,
         ContentDialogButton.Primary /* Just like IDYES is the default button of MessageBox on Windows */, dialogID);
-      return dlgResult == EDialogResult.Ok;
+      return dlgResult == EDialogResult.Yes;
     }
 
     public static Task InformationDialog(string title, string message, DialogID dialogID) =>
@@ -354,7 +354,7 @@ namespace Dental.CAD.ViewModels
             Resources.GetString("Message_ResellerHelpSetup_Message", helpID),
             ContentDialogButton.Primary,
             new DialogID(0)
-        ) == EDialogResult.Ok;
+        ) == EDialogResult.Yes;
       }
 
       if (shouldOpenHelp) await Help.OpenHelpAsync(helpID);
