@@ -1588,15 +1588,14 @@ public static class EventCommandAdapter
 
 		if (obj is not Control cast) return;
 
-		// Subscribes to the new bool property so that each set to true moves focus here, even when
-		// the set is otherwise prevented. A value already true at attach time focuses at once.
+		// Subscribes to the new bool property so that each change notice with the value true moves
+		// focus here. A value already true at attach time focuses at once.
 		if (value is IPropertyByType<bool> newData)
-			_ = new ChangeResponse<bool>(newData, onSet: _ =>
+			_ = new ChangeResponse<bool>(newData, _ =>
 			{
 				if(_.ReadonlyValue)
 					cast.Focus(FocusState.Programmatic);
-			},
-			executeEvenIfPrevented: true);
+			});
 
 		if(value is IPropertyByType<bool> oldData && oldData.ReadonlyValue)
 			cast.Focus(FocusState.Programmatic);

@@ -6,7 +6,7 @@ using System.Threading.Tasks;
 using Dental.Utils.MVVM;
 using Dental.Utils.MVVM.ManagedCollections;
 using Dental.Utils.MVVM.ManagedProperties;
-using static Dental.Utils.Controls.Extensions;
+using static Dental.Utils.Extensions;
 
 namespace Dental.Utils.Controls
 {
@@ -53,7 +53,7 @@ namespace Dental.Utils.Controls
 
             // Helper must exist before SelectedItem and the text computation, because both of them
             // read it.
-            Helper = BindIndexAndCollection(Items, SelectedIndex);
+            Helper = Items.BindIndexAndCollection(SelectedIndex);
             SelectedItem = new(AutoCompute.Get(SelectedIndex, _ => Helper.GetValue()));
             _textComputation = UIAutoCompute.Get(SelectedIndex, MaxIndex, (selectedIndex, maxIndex) => indexText(Helper.GetValue(), selectedIndex, maxIndex));
             Text = new(UID(nameof(Text)), _textComputation);

@@ -370,7 +370,7 @@ public class ToothWorktypeViewControl : Control
                 }
                 else if (_container != null)
                 {
-                    _container.Background = new SolidColorBrush() { Color = treatment.WorkType.Color.Value.ToColor() };
+                    _container.Background = new SolidColorBrush() { Color = treatment.WorkType.Color.Value.ToColor().GetValueOrDefault() };
                 }
             }
 
@@ -414,7 +414,7 @@ public class ToothWorktypeViewControl : Control
                             if (!string.IsNullOrEmpty(fillColor))
                             {
                                 var b = new SolidColorBrush();
-                                b.Color = fillColor.ToColor();
+                                b.Color = fillColor.ToColor().GetValueOrDefault();
                                 path.Fill = b;
                             }
 

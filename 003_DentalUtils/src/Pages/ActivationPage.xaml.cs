@@ -24,7 +24,7 @@ public sealed partial class ActivationPage
         // the returned task, including any failure, is dropped.
         Task.Run(() =>
         {
-            return LicenseDataService.Instance.CheckLicenseAsync(AppModeProperty.Value.ToString());
+            return LicenseDataService.Instance.CheckLicenseAsync(Utils.Resources.AppModeProperty.Value.ToString());
         });
         base.OnNavigatedTo(e);
     }

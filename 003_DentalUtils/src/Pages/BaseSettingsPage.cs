@@ -11,7 +11,7 @@ public abstract class BaseSettingsPage : TypedPage<SettingsViewModelBase>
     /// <summary>
     /// Fixed, limited width; minimum width ignores window size.
     /// </summary>
-    protected BaseSettingsPage() : base(uses_full_width: false, adapt_min_width: false)
+    protected BaseSettingsPage() : base(false, false)
     {
     }
 }

@@ -27,7 +27,7 @@ public sealed partial class SettingsExportOptionsDialogControl : ContentDialog
         // stays disabled.
         ExportCADs.UIAddRange(Library.LibraryLoader.Current.ExportCADLibrary?.ExportCADList);
         // Any selection change turns the primary button on; nothing turns it off again.
-        SelectedCADIndex = new(nameof(SelectedCADIndex), ExportCADs.GetCA((_, _, _) => IsPrimaryButtonEnabled = true));
+        SelectedCADIndex = new(new UniqueID(null, nameof(SelectedCADIndex)), ExportCADs.GetCA((_, _, _) => IsPrimaryButtonEnabled = true));
         SelectedCADHelper = ExportCADs.BindIndexAndCollectionC(SelectedCADIndex);
         this.Title = Utils.Resources.GetString("Export_Target_System_Dialog_Text");
         this.PrimaryButtonText = Utils.Resources.GetString("OK");

@@ -14,7 +14,7 @@ namespace Dental.Utils.UserControls
     {
         protected override bool ConstructNewVM => true;
 
-        protected AccountActivationControlT() : base(addDependantControls: false)
+        protected AccountActivationControlT() : base(false)
         {
 
         }

@@ -12,6 +12,6 @@ public abstract class CADSelectionControlT : TypedUserControl<ExternalSoftwareVi
     /// Both flags off, so subclasses must push and refresh the view model themselves.
     /// </summary>
     protected CADSelectionControlT() : base(
-        subscribeToViewModelChange: false, 
-        implicitlyParseViewModel: false) { }
+        false, 
+        false) { }
 }

@@ -13,7 +13,7 @@ namespace Dental.Utils.UserControls;
 /// </summary>
 public abstract class CAMSelectionControlT : TypedUserControl<ExternalSoftwareViewModelBase>
 {
-    protected CAMSelectionControlT() : base(isSelfDataContext:false, isSelfAutoBinding: false)
+    protected CAMSelectionControlT() : base(false, false)
     {
     }
 }

@@ -19,7 +19,7 @@ public abstract class CustomTitleBarControlT : TypedUserControl<CustomTitleBarCo
     /// <summary>
     /// Passes false for self data context and self auto binding.
     /// </summary>
-    protected CustomTitleBarControlT() : base(isSelfDataContext:false, isSelfAutoBinding:false)
+    protected CustomTitleBarControlT() : base(false, false)
     {
     }
     #endregion Constructors

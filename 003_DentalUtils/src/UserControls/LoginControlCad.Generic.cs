@@ -17,7 +17,7 @@ public abstract class LoginControlCadT : TypedUserControl<DefaultLoginViewModel>
     /// <summary>
     /// Initializes a new instance of <see cref="LoginControlCadT"/>.
     /// </summary>
-    protected LoginControlCadT() : base(providingViewModel: false, waitForViewModelToBeSet: false)
+    protected LoginControlCadT() : base(false, false)
     {
 
     }

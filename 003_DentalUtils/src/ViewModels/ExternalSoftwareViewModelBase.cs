@@ -29,7 +29,7 @@ namespace Dental.Utils.ViewModels
     protected List<WorkType> _workTypes;
     public List<WorkType> WorkTypes { get => _workTypes; set => Set(ref _workTypes, value); }
 
-    public readonly UIPropertyC<ExternalProgramModel> SelectedCAD = new UIPropertyC<ExternalProgramModel>(UID(), null);
+    public readonly UIPropertyC<ExternalProgramModel> SelectedCAD;
     protected List<ExternalProgramModel> _availableCADsForWorktype;
     public virtual List<ExternalProgramModel> AvailableCADSForWorkType => _availableCADsForWorktype;
     protected List<ExternalProgramModel> _availableScanners;
@@ -59,14 +59,14 @@ namespace Dental.Utils.ViewModels
       }
     }
 
-    public readonly UIPropertyC<ExternalProgramModel> SelectedScanner = new UIPropertyC<ExternalProgramModel>(UID(), null);
-    public readonly UIPropertyC<ExternalProgramModel> SelectedModelCreator = new UIPropertyC<ExternalProgramModel>(UID(), null);
-    public readonly UIPropertyC<CAM> SelectedCAM = new UIPropertyC<CAM>(UID(), null);
+    public readonly UIPropertyC<ExternalProgramModel> SelectedScanner;
+    public readonly UIPropertyC<ExternalProgramModel> SelectedModelCreator;
+    public readonly UIPropertyC<CAM> SelectedCAM;
 
-    public readonly UIPropertyS<bool> MakeCADDefault = new UIPropertyS<bool>(UID());
-    public readonly UIPropertyS<bool> MakeScannerDefault = new UIPropertyS<bool>(UID());
-    public readonly UIPropertyS<bool> MakeModelCreatorDefault = new UIPropertyS<bool>(UID());
-    public readonly UIPropertyS<bool> MakeCAMDefault = new UIPropertyS<bool>(UID());
+    public readonly UIPropertyS<bool> MakeCADDefault;
+    public readonly UIPropertyS<bool> MakeScannerDefault;
+    public readonly UIPropertyS<bool> MakeModelCreatorDefault;
+    public readonly UIPropertyS<bool> MakeCAMDefault;
 
     public UIPropertyC<string> MakeDefaultText;
 
@@ -80,6 +80,14 @@ namespace Dental.Utils.ViewModels
     /// </summary>
     public ExternalSoftwareViewModelBase(List<WorkType> workTypes)
     {
+      SelectedCAD = new UIPropertyC<ExternalProgramModel>(UID(), null);
+      SelectedScanner = new UIPropertyC<ExternalProgramModel>(UID(), null);
+      SelectedModelCreator = new UIPropertyC<ExternalProgramModel>(UID(), null);
+      SelectedCAM = new UIPropertyC<CAM>(UID(), null);
+      MakeCADDefault = new UIPropertyS<bool>(UID());
+      MakeScannerDefault = new UIPropertyS<bool>(UID());
+      MakeModelCreatorDefault = new UIPropertyS<bool>(UID());
+      MakeCAMDefault = new UIPropertyS<bool>(UID());
       // Runs before the virtual init hooks, so overrides can already rely on MakeDefaultText.
       InitMembers();
 

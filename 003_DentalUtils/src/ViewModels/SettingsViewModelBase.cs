@@ -175,7 +175,7 @@ public class SettingsViewModelBase : AsyncInitViewModelWithHelp
         // The license page is hidden in manager and ENC modes and when licensing is off.
         this.ShowLicensePage = new(UID("ShowLicensePage"), UIAutoCompute.Get(appModeProperty, a => a != EAppMode.MGR && a != EAppMode.ENC && Resources.AppLicense != Utils.License.ELicense.NoLicensing));
 
-        this.DefaultScanner = new(UID("DefaultScanner"), new UIPropertyCA<ExternalProgramModel>(DefaultScannerChanged, indexedOns: new IndexedOn<ExternalProgramModel, Guid>(() => _availableScanners, c => c.Id)));
+        this.DefaultScanner = new(UID("DefaultScanner"), new UIPropertyCA<ExternalProgramModel>(DefaultScannerChanged, indexedOn: new IndexedOn<ExternalProgramModel, Guid>(() => _availableScanners, c => c.Id)));
 
 
 
@@ -194,8 +194,8 @@ public class SettingsViewModelBase : AsyncInitViewModelWithHelp
         }
 
 
-        this.DefaultModelCreator = new(UID("DefaultModelCreator"), new UIPropertyCA<ExternalProgramModel>(indexedOns: new IndexedOn<ExternalProgramModel, Guid>(() => _availableModelCreators, c => c.Id)));
-        this.DefaultCAM = new(UID("DefaultCAM"), new UIPropertyCA<CAM>(indexedOns: new IndexedOn<CAM, Guid>(() => _availableCAMs, c => c.Id)));
+        this.DefaultModelCreator = new(UID("DefaultModelCreator"), new UIPropertyCA<ExternalProgramModel>(indexedOn: new IndexedOn<ExternalProgramModel, Guid>(() => _availableModelCreators, c => c.Id)));
+        this.DefaultCAM = new(UID("DefaultCAM"), new UIPropertyCA<CAM>(indexedOn: new IndexedOn<CAM, Guid>(() => _availableCAMs, c => c.Id)));
 
         // Writes the theme at once and marks it dirty. SaveSettings reads the flag to report that
         // the theme changed, even though the store already holds the new value by then.
@@ -210,7 +210,7 @@ public class SettingsViewModelBase : AsyncInitViewModelWithHelp
 
         // The combo index is cast straight to SettingsStoreBase.EFormat. The order of
         // ExportFormatSettings below (system, ".", ",") must therefore match that enum's order.
-        this.ExportFormatSettingIndex = new(UID("ExportFormatSettingIndex"), new UIPropertyCA<int>((_, _, self) => SettingsStoreBase.ExportFormatSetting.Set((SettingsStoreBase.EFormat)this.ExportFormatSettingIndex.Value), value: (int)SettingsStoreBase.ExportFormatSetting.Value));
+        this.ExportFormatSettingIndex = new(UID("ExportFormatSettingIndex"), new UIPropertyCA<int>((_, _, self) => SettingsStoreBase.ExportFormatSetting.Set((SettingsStoreBase.EFormat)this.ExportFormatSettingIndex.Value), defaultValue: (int)SettingsStoreBase.ExportFormatSetting.Value));
         // The system separator is read once, here. A culture change while this view model is alive
         // is not reflected in the label or in ExportFormatSettingChar.
         var windowsDecimalSeparator = Convert.ToChar(CultureInfoHelper.GetCurrentCulture().NumberFormat.NumberDecimalSeparator);
@@ -241,14 +241,14 @@ public class SettingsViewModelBase : AsyncInitViewModelWithHelp
         var displayName = Package.Current.DisplayName;
         // The display name falls back to the resource string when the package has none. The build
         // shows all four parts of the package version.
-        this.AppNameVersion = new(UID("AppNameVersion"), new UIPropertyCA<string>(value: $"{displayName ?? Resources.GetString("DisplayName")} - Build: {packageVersion.Major}.{packageVersion.Minor}.{packageVersion.Build}.{packageVersion.Revision}"));
+        this.AppNameVersion = new(UID("AppNameVersion"), new UIPropertyCA<string>(defaultValue: $"{displayName ?? Resources.GetString("DisplayName")} - Build: {packageVersion.Major}.{packageVersion.Minor}.{packageVersion.Build}.{packageVersion.Revision}"));
 
         this.AppModule = new(UID("AppModule"));
         this.AppLicense = new(UID("AppLicense"));
 
-        this.DevelopedBy = new(UID("DevelopedBy"), new UIPropertyCA<string>(value: Resources.GetString("InfoPage_DevelopedBy", Resources.GetString("AuthorCompany"))));
-        this.ShowDevelopedBy = new(UID("ShowDevelopedBy"), new UIPropertyCA<bool>(value: !BrandConfig.GetBrandConfigBooleanValue("HideDevelopedBy")));
-        this.Copyright = new(UID("Copyright"), new UIPropertyCA<string>(value: Resources.GetString("InfoPage_Copyright", DateTime.Now.Year.ToString(), Resources.GetString("CopyrightCompany"))));
+        this.DevelopedBy = new(UID("DevelopedBy"), new UIPropertyCA<string>(defaultValue: Resources.GetString("InfoPage_DevelopedBy", Resources.GetString("AuthorCompany"))));
+        this.ShowDevelopedBy = new(UID("ShowDevelopedBy"), new UIPropertyCA<bool>(defaultValue: !BrandConfig.GetBrandConfigBooleanValue("HideDevelopedBy")));
+        this.Copyright = new(UID("Copyright"), new UIPropertyCA<string>(defaultValue: Resources.GetString("InfoPage_Copyright", DateTime.Now.Year.ToString(), Resources.GetString("CopyrightCompany"))));
 
 
         this.SelectedLanguage = new(UID("SelectedLanguage"), new UIPropertyCA<string>((enforce, code, self) =>
@@ -268,7 +268,7 @@ public class SettingsViewModelBase : AsyncInitViewModelWithHelp
             }
         }));
 
-        this.SelectedDentalNotationIndexed = new(UID("SelectedDentalNotationIndexed"), new UIPropertyCA<string>(OnSelectedDentalNotationIndexedChanged, indexedOns: new IndexedOn<string, string>(() => _dentalNotations, n => n)));
+        this.SelectedDentalNotationIndexed = new(UID("SelectedDentalNotationIndexed"), new UIPropertyCA<string>(OnSelectedDentalNotationIndexedChanged, indexedOn: new IndexedOn<string, string>(() => _dentalNotations, n => n)));
 
 
 
@@ -279,7 +279,7 @@ public class SettingsViewModelBase : AsyncInitViewModelWithHelp
 
         _editProgram = new ExternalProgramModel(this.CancelProgramSidebarImpl);
 
-        this.IsInHouseMillingBrandDefined = new(UID("IsInHouseMillingBrandDefined"), new UIPropertyCA<bool>(value: BrandConfig.GetBrandConfigBooleanValue("InHouseManufacturingSettings")));
+        this.IsInHouseMillingBrandDefined = new(UID("IsInHouseMillingBrandDefined"), new UIPropertyCA<bool>(defaultValue: BrandConfig.GetBrandConfigBooleanValue("InHouseManufacturingSettings")));
 
         this.IsManager = new(UID("IsManager"), UIAutoCompute.Get(appModeProperty, (a) => a == EAppMode.MGR));
 
@@ -296,7 +296,7 @@ public class SettingsViewModelBase : AsyncInitViewModelWithHelp
 
         BrandConfig.GetString("HelpDesk", out var helpDeskName);
         BrandConfig.GetString("SupportEmailAddress", out var supportEmailAddress);
-        this.IsHelpDeskBrandDefined = new(UID("IsInHouseMillingBrandDefined"), new UIPropertyCA<bool>(value: !string.IsNullOrWhiteSpace(helpDeskName) || !string.IsNullOrWhiteSpace(supportEmailAddress)));
+        this.IsHelpDeskBrandDefined = new(UID("IsInHouseMillingBrandDefined"), new UIPropertyCA<bool>(defaultValue: !string.IsNullOrWhiteSpace(helpDeskName) || !string.IsNullOrWhiteSpace(supportEmailAddress)));
 
         this.IsCAD = new(UID("IsCAD"), UIAutoCompute.Get(appModeProperty, ComputeIsCAD));
 
@@ -339,7 +339,7 @@ public class SettingsViewModelBase : AsyncInitViewModelWithHelp
 
         this.IsBaltic = new(UID("IsBaltic"), UIAutoCompute.Get(appModeProperty, (a) => a == EAppMode.BDS));
 
-        this.MSAAIndex = new(UID("MSAAIndex"), new UIPropertyCA<int>((_, _) => SetProfileIndex(), value: 0));
+        this.MSAAIndex = new(UID("MSAAIndex"), new UIPropertyCA<int>((_, _) => SetProfileIndex(), defaultValue: 0));
         this.SSAO = new(UID("SSAO"), new UIPropertyCA<bool>((_, _) => SetProfileIndex()));
         this.OIT = new(UID("OIT"), new UIPropertyCA<bool>((_, _) => SetProfileIndex()));
         this.GPUMemoryMB = new(UID("GPUMemoryMB"), new UIPropertyCA<float>((_, _) => SetProfileIndex()));
@@ -358,7 +358,7 @@ public class SettingsViewModelBase : AsyncInitViewModelWithHelp
             }
         }, value: 0));
         this.ShowAdvancedGPUSettings = new(UID("ShowAdvancedGPUSettings"));
-        this.ShowLanguageSettings = new(UID("ShowLanguageSettings"), new UIPropertyCA<bool>(value: true));
+        this.ShowLanguageSettings = new(UID("ShowLanguageSettings"), new UIPropertyCA<bool>(defaultValue: true));
         // Shown only in ENC mode and only while no notation override is set by the data service.
         this.ShowDentalNotationSettings = new(UID("ShowDentalNotationSettings"), UIAutoCompute.Get(IsENC, DentalNotationDataService.Instance.DentalNotationOverride, (a, b) =>
             a && b == null));
@@ -421,7 +421,7 @@ public class SettingsViewModelBase : AsyncInitViewModelWithHelp
         Guid camID = SettingsStoreBase.GetDefaultCAMId();
         this.DefaultCAM.Set(availableCAMs?.FirstOrDefault(x => x.Id == camID));
 
-        this.IsAMAEnabled = new(new PropertyCA<bool>(value: BrandConfig.GetBrandConfigBooleanValue("Feature_BasicModelAnalysis")));
+        this.IsAMAEnabled = new(new PropertyCA<bool>(defaultValue: BrandConfig.GetBrandConfigBooleanValue("Feature_BasicModelAnalysis")));
 
         // Visible only in BDS mode when the brand feature flag is on. The bitwise & on bools gives
         // the same result as &&.
@@ -470,9 +470,9 @@ public class SettingsViewModelBase : AsyncInitViewModelWithHelp
         this.AvailableModelCreatorPrograms = new(new FilteredObservableCollection<ExternalProgramModel>.CtorArgs(modelCreatorSegregatorFunc, keyGetters: [(p) => p.DisplayName], after: AvailableProgramsOrderAfter), this, DataServices.ExternalProgramsDataService.Instance.AvailableModelCreatorPrograms);
 
         this.SelectedProgram = new(UID("SelectedProgram"));
-        this.SelectedCADProgram = new(UID("SelectedCADProgram"), new UIPropertyCA<ExternalProgramModel>(AfterSelectedProgramChanged, indexedOns: new IndexedOn<ExternalProgramModel, Guid>(() => this.AvailableCADPrograms, m => m.Id)));
-        this.SelectedScannerProgram = new(UID("SelectedScannerProgram"), new UIPropertyCA<ExternalProgramModel>(AfterSelectedProgramChanged, indexedOns: new IndexedOn<ExternalProgramModel, Guid>(() => this.AvailableScannerPrograms, m => m.Id)));
-        this.SelectedModelCreatorProgram = new(UID("SelectedModelCreatorProgram"), new UIPropertyCA<ExternalProgramModel>(AfterSelectedProgramChanged, indexedOns: new IndexedOn<ExternalProgramModel, Guid>(() => this.AvailableModelCreatorPrograms, m => m.Id)));
+        this.SelectedCADProgram = new(UID("SelectedCADProgram"), new UIPropertyCA<ExternalProgramModel>(AfterSelectedProgramChanged, indexedOn: new IndexedOn<ExternalProgramModel, Guid>(() => this.AvailableCADPrograms, m => m.Id)));
+        this.SelectedScannerProgram = new(UID("SelectedScannerProgram"), new UIPropertyCA<ExternalProgramModel>(AfterSelectedProgramChanged, indexedOn: new IndexedOn<ExternalProgramModel, Guid>(() => this.AvailableScannerPrograms, m => m.Id)));
+        this.SelectedModelCreatorProgram = new(UID("SelectedModelCreatorProgram"), new UIPropertyCA<ExternalProgramModel>(AfterSelectedProgramChanged, indexedOn: new IndexedOn<ExternalProgramModel, Guid>(() => this.AvailableModelCreatorPrograms, m => m.Id)));
 
         // Closing the sidebar clears all three selections. Picking the same program again is then
         // a change and reopens it.
@@ -514,7 +514,7 @@ public class SettingsViewModelBase : AsyncInitViewModelWithHelp
         // printer mode.
         this.ShowAdvancedSlicingSettings = new(UID("ShowAdvancedSlicingSettings"), UIAutoCompute.Get(ShowAdvancedGPUSettings, IsPrinter, (a, b) =>
         a && b));
-        this.UseInHouseMilling = new(UID("UseInHouseMilling"), new UIPropertyCA<bool>(value: SettingsStoreBase.UseInHouseMilling));
+        this.UseInHouseMilling = new(UID("UseInHouseMilling"), new UIPropertyCA<bool>(defaultValue: SettingsStoreBase.UseInHouseMilling));
         var cam = new ExternalSoftwareViewModelBase();
         cam.MakeDefaultText.Set(Resources.GetString("MakeDefaultForUnassignedTreatments_Content"));
         // Equals !IsManager || UseInHouseMilling: the list is always shown outside manager mode,
@@ -539,7 +539,7 @@ public class SettingsViewModelBase : AsyncInitViewModelWithHelp
         // reports a result.
         this.RALTAREN_User = new(UID("RALTAREN_User"), raltarenLoginCA, false);
         this.RALTAREN_Pswd = new(UID("RALTAREN_Pswd"), raltarenLoginCA, false);
-        this.RALTAREN_LoggingIn = new(UID("RALTAREN_LoggingIn"), new UIPropertyCA<bool>(value: true));
+        this.RALTAREN_LoggingIn = new(UID("RALTAREN_LoggingIn"), new UIPropertyCA<bool>(defaultValue: true));
         this.RALTAREN_LoggedIn = new(UID("RALTAREN_LoggedIn"));
 
         // A printer selection by the user starts the debounced registration, in the same way as
@@ -552,7 +552,7 @@ public class SettingsViewModelBase : AsyncInitViewModelWithHelp
                 HORNETLoginEvent.NotifyStateChange();
             }
         }), false);
-        this.HORNET_LoggingIn = new(UID("HORNET_LoggingIn"), new UIPropertyCA<bool>(value: true));
+        this.HORNET_LoggingIn = new(UID("HORNET_LoggingIn"), new UIPropertyCA<bool>(defaultValue: true));
         this.HORNET_LoggedIn = new(UID("HORNET_LoggedIn"));
 
 
@@ -566,7 +566,7 @@ public class SettingsViewModelBase : AsyncInitViewModelWithHelp
         // The additional packages entry is limited to these modes and can be hidden by the brand.
         this.HasLocalCache = new(UID("HasLocalCache"), UIAutoCompute.Get(appModeProperty, am => !hideAdditionalPackagesMenuItem && (am == EAppMode.BDS || am == EAppMode.CUT || am == EAppMode.GNA || am == EAppMode.TRX || am == EAppMode.T4A || am == EAppMode.PRS || am == EAppMode.MGR)));
             
-        this.DownloadRootPath = new(UID("DownloadRootPath"), new UIPropertyCA<string>(value: SettingsStoreBase.DownloadRootPath), false);
+        this.DownloadRootPath = new(UID("DownloadRootPath"), new UIPropertyCA<string>(defaultValue: SettingsStoreBase.DownloadRootPath), false);
 
         this.IsExperted = new(UID("IsExperted"), UIAutoCompute.Get(appModeProperty, am => am == EAppMode.DSP || am == EAppMode.ToothEditor || am == EAppMode.EDT || am == EAppMode.T4A));
     }
