@@ -51,12 +51,12 @@ namespace Dental.Utils.ViewModels
       MaxShortFeedbackLength = new UIPropertyS<int>(UID(), new UIPropertyCA<int>(null, 150));
       ShortFeedback = new UIPropertyC<string>(UID());
       ShortFeedbackLength = new UIPropertyC<string>(UID(),
-                              new UIPropertyCA<string>(null, UIAutoCompute.Get(ShortFeedback, MaxShortFeedbackLength, (feedback, maxFeedbackLength) => $"{feedback?.Length ?? 0}/{maxFeedbackLength}")));
+                              UIAutoCompute.Get(ShortFeedback, MaxShortFeedbackLength, (feedback, maxFeedbackLength) => $"{feedback?.Length ?? 0}/{maxFeedbackLength}"));
 
       MaxLongFeedbackLength = new UIPropertyS<int>(UID(), new UIPropertyCA<int>(null, 1000));
       LongFeedback = new UIPropertyC<string>(UID());
       LongFeedbackLength = new UIPropertyC<string>(UID(),
-                             new UIPropertyCA<string>(null, UIAutoCompute.Get(LongFeedback, MaxLongFeedbackLength, (feedback, maxFeedbackLength) => $"{feedback?.Length ?? 0}/{maxFeedbackLength}")));
+                             UIAutoCompute.Get(LongFeedback, MaxLongFeedbackLength, (feedback, maxFeedbackLength) => $"{feedback?.Length ?? 0}/{maxFeedbackLength}"));
 
       CanSend = new UIPropertyS<bool>(UID(), UIAutoCompute.Get(ShortFeedback, LongFeedback, MaxShortFeedbackLength, MaxLongFeedbackLength, (shortFeedback, longFeedback, maxShortFeedbackLength, maxLongFeedbackLength) =>
       {
@@ -72,7 +72,7 @@ namespace Dental.Utils.ViewModels
       IsSuggestion.Set(true, false);
       AttachLogs.Set(true, false);
 
-      SendFeedbackCmd = new AsyncRelayCommand(RCCA(), AsyncRelayCommand.CA(true, CanSend), SendFeedbackCmdAsync);
+      SendFeedbackCmd = new AsyncRelayCommand(RCCA(), new AsyncRelayCommand.CA(true, CanSend), SendFeedbackCmdAsync);
 
       // Consumed once: the flag is cleared here so only the first view model created after it was
       // set opens as a problem report.

@@ -101,7 +101,7 @@ public class LPLHeaderVM : PropertyChangedBase, IDirectSearchable
 			}
 			DataServices.License generic = ((IPropertyByType<DataServices.License>)LicenseDataService.Instance.GetModuleLicenseMapNoWait(moduleName)).ChainValue(c);
 			// NO and Demo licenses both block installing; any other license level allows it.
-			return generic.ActualLicense.Value != License.ELicense.NO && generic.ActualLicense.Value != License.ELicense.Demo;
+			return generic.ActualLicense.Value != License.ELicense.Undefined && generic.ActualLicense.Value != License.ELicense.Demo;
 		}));
 		CanInstall = new UIPropertyS<bool>(UID("CanInstall"), UIAutoCompute.Get<bool, bool, bool, bool>((IPropertyByType<bool>)_hasSpace, (IPropertyByType<bool>)_hasLicense, (IPropertyByType<bool>)LocalCacheDataService.Instance.CanModify, (Func<bool, bool, bool, bool>)((bool a, bool b, bool c) => a && b && c)));
 		// Missing license is reported before missing space. The space figure is content size times
@@ -109,7 +109,7 @@ public class LPLHeaderVM : PropertyChangedBase, IDirectSearchable
 		// current app mode.
 		ProblemDescription = new UIPropertyC<string>(UID("ProblemDescription"), UIAutoCompute.Get<string, bool, string, bool, long, EAppMode>((IPropertyByType<bool>)_hasLicense, (IPropertyByType<string>)LicensedModuleName, (IPropertyByType<bool>)_hasSpace, (IPropertyByType<long>)ContentSize, Resources.AppModeProperty, (Func<bool, string, bool, long, EAppMode, string>)((bool a, string b, bool c, long d, EAppMode e) => a ? ((!c) ? Resources.GetString("Package_CannotInstall_NoSpace", d * 3 / 1024 / 1024) : null) : Resources.GetString("Package_CannotInstall_NoLicense", Extensions.GetDisplayName<EAppMode>(Conversions.AsEnum<EAppMode>(b) ?? e)))), javascriptUpdates: false);
 		Legacy = new UIPropertyS<bool>(UID("Legacy"));
-		InstallCmd = new AsyncRelayCommand(RCCA("InstallCmd"), new AsyncRelayCommand.CA(executeAsyncSelfProgress: true, CanInstall), InstallImplAsync);
+		InstallCmd = new AsyncRelayCommand(RCCA("InstallCmd"), new AsyncRelayCommand.CA(true, CanInstall), InstallImplAsync);
 		// Registers the plain properties with this object, the ones not created with a UID.
 		AttachProperties(Type, DisplayType, Version, SupportedModes, LicensedModuleName, ContentSize, _hasSpace, _hasLicense);
 	}

@@ -50,11 +50,11 @@ public class LocalCacheViewModel : AsyncInitViewModelWithHelp, IRefreshAsync {
             var appModeProp = Resources.AppModeProperty;
             
             FilteredLocalPackages = new SearchHost<LocalCachePackage>(new SearchHost<LocalCachePackage>.CtorArgs(
-                ShouldCopyPackage: (p, h) => p.MatchSearch(h) && !p.PreInstalled.SearchValue(h),
-                ChildProperties: [LocalSearch, appModeProp],
+                filter: (p, h) => p.MatchSearch(h) && !p.PreInstalled.SearchValue(h),
+                ownerProperties: [LocalSearch, appModeProp],
                 null,
                 null,
-                Pre: list => {
+                orderAfter: list => {
                     var appMode = Resources.AppModeProperty.Value;
                     
                     // Order is support rank, then type, then name; the type key also drives
@@ -86,9 +86,9 @@ public class LocalCacheViewModel : AsyncInitViewModelWithHelp, IRefreshAsync {
             ), this, localService.DataHook);
             
             GroupedLocalPackages = new GroupedObservableCollection<LocalCachePackage, string>(
-                Owner: this,
+                vm: this,
                 FilteredLocalPackages.Result.UI,
-                K: p => p.DisplayType.Value,
+                group: p => p.DisplayType.Value,
                 new Func<LocalCachePackage, IProperty>[] {
                     p => p.DisplayType,
                 }
@@ -106,7 +106,7 @@ public class LocalCacheViewModel : AsyncInitViewModelWithHelp, IRefreshAsync {
             var logCW = new CollectionWatcher<string>(Log);
             
             ShowLog = new UIPropertyS<bool>(UID(nameof(ShowLog)), UIAutoCompute.Get(logCW.ContainsItems));
-            ClearLogCmd = new RelayCommand(RCCA(nameof(ClearLogCmd)), after: () => Log.UIClear());
+            ClearLogCmd = new RelayCommand(RCCA(nameof(ClearLogCmd)), null, () => Log.UIClear());
             
             var localPackagesCW = new CollectionWatcher<LocalCachePackage>(localService.DataHook);
             
@@ -118,7 +118,7 @@ public class LocalCacheViewModel : AsyncInitViewModelWithHelp, IRefreshAsync {
             var coll = new CreatedObservableCollection<LPLHeader, LPLHeaderVM>(remoteService.DataHook, h => new LPLHeaderVM(this, h));
             
             FilteredRemotePackages = new SearchHost<LPLHeaderVM>(new SearchHost<LPLHeaderVM>.CtorArgs(
-                ShouldCopyPackage: (p, h) => {
+                filter: (p, h) => {
                     // A remote package is hidden when it supports any mode in FilterOut; packages
                     // with no mode list are always kept. An empty FilterOut keeps everything.
                     var checkFilterOut = FilterOut.Count == 0 || FilterOut.All(am => {
@@ -128,10 +128,10 @@ public class LocalCacheViewModel : AsyncInitViewModelWithHelp, IRefreshAsync {
                     
                     return p.MatchSearch(h) && checkFilterOut;
                 },
-                ChildProperties: [RemoteSearch, appModeProp, FilterVersion],
+                ownerProperties: [RemoteSearch, appModeProp, FilterVersion],
                 null,
                 null,
-                Pre: list => {
+                orderAfter: list => {
                     var appMode = Resources.AppModeProperty.Value;
                     
                     var orderedPackages = list
@@ -160,9 +160,9 @@ public class LocalCacheViewModel : AsyncInitViewModelWithHelp, IRefreshAsync {
             ), this, coll);
             
             GroupedRemotePackages = new GroupedObservableCollection<LPLHeaderVM, string>(
-                Owner: this,
+                vm: this,
                 FilteredRemotePackages.Result.UI,
-                K: p => p.DisplayType.Value,
+                group: p => p.DisplayType.Value,
                 new Func<LPLHeaderVM, IProperty>[] {
                     p => p.DisplayType,
                     p => p.SupportedModes,
@@ -207,9 +207,9 @@ public class LocalCacheViewModel : AsyncInitViewModelWithHelp, IRefreshAsync {
 
             var installedAny = false;
             
-            var files = await DataStorage.PickFilesAsync(new DialogID(1), key: "LocalCachePick", text: Resources.GetString("InstallPackage_Pick"),
-                filters: [".ziplib"],
-                viewMode: PickerViewMode.List, functionId: PickerLocationId.DocumentsLibrary);
+            var files = await DataStorage.PickFilesAsync(new DialogID(1), settingsID: "LocalCachePick", commitButtonText: Resources.GetString("InstallPackage_Pick"),
+                exts: [".ziplib"],
+                view: PickerViewMode.List, loc: PickerLocationId.DocumentsLibrary);
 
             try {
                 OperationProgress.Set(0);
@@ -261,9 +261,9 @@ public class LocalCacheViewModel : AsyncInitViewModelWithHelp, IRefreshAsync {
             
         var uploadedAny = false;
         
-        var files = await DataStorage.PickFilesAsync(new DialogID(1), key: "LocalCachePick", text: Resources.GetString("UploadPackage_Pick"),
-            filters: [".ziplib"],
-            viewMode: PickerViewMode.List, functionId: PickerLocationId.DocumentsLibrary);
+        var files = await DataStorage.PickFilesAsync(new DialogID(1), settingsID: "LocalCachePick", commitButtonText: Resources.GetString("UploadPackage_Pick"),
+            exts: [".ziplib"],
+            view: PickerViewMode.List, loc: PickerLocationId.DocumentsLibrary);
 
         try {
             OperationProgress.Set(0);
@@ -425,7 +425,7 @@ public class LocalCacheViewModel : AsyncInitViewModelWithHelp, IRefreshAsync {
             }));
 
             installedAny |= await RemoteCacheDataService.Instance.InstallPackageAsync(package, folder, log,
-                forceUpdate: forceUpdate, progressProperty: prop);
+                forceUpdate: forceUpdate, progress: prop);
 
             processed++;
         }

@@ -51,7 +51,7 @@ public abstract class LoginViewModel : ValidationBase
 		RegistrationCommand = new AsyncRelayCommand(RCCA("RegistrationCommand"), null, () => RegistrationExecutedAsync());
 		// The login command reports its own progress while running, so callers do not need to
 		// toggle ShowProgress around LoginImplAsync.
-		LoginCommand = new AsyncRelayCommand(RCCA("LoginCommand"), new AsyncRelayCommand.CA(executeAsyncSelfProgress: true, LoginCanExecute), () => LoginImplAsync());
+		LoginCommand = new AsyncRelayCommand(RCCA("LoginCommand"), new AsyncRelayCommand.CA(true, LoginCanExecute), () => LoginImplAsync());
 		ForgotPasswordCommand = new AsyncRelayCommand(RCCA("ForgotPasswordCommand"), null, () => ForgotPasswordExecutedAsync());
 		ActivateCommand = new AsyncRelayCommand(RCCA("ActivateCommand"), null, () => ActivateExecutedAsync());
 		ContinueWithoutLoginCommand = new AsyncRelayCommand(RCCA("ContinueWithoutLoginCommand"), null, () => ContinueWithoutLoginExecutedAsync());

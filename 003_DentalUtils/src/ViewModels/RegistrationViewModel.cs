@@ -120,7 +120,7 @@ public class ResetPasswordViewModel : ValidationBase
 
         // Starts in password-reset mode; switching the flag moves the title, description and
         // button text to the activation variants.
-        IsInPasswordResetMode = new(UID(nameof(IsInPasswordResetMode)), new(null, true));
+        IsInPasswordResetMode = new(UID(nameof(IsInPasswordResetMode)), new UIPropertyCA<bool>(null, true));
         PageTitle = new(UID(nameof(PageTitle)),
                         UIAutoCompute.Get(IsInPasswordResetMode, (a => Resources.GetString(a == true ? "Title_ResetPassword" :
                                                                                "Title_GetNewActivation"))));

@@ -356,7 +356,7 @@ public class SettingsViewModelBase : AsyncInitViewModelWithHelp
                 case 1: SetProfile(Default); break;
                 case 2: SetProfile(HighPerformance); break;
             }
-        }, value: 0));
+        }, defaultValue: 0));
         this.ShowAdvancedGPUSettings = new(UID("ShowAdvancedGPUSettings"));
         this.ShowLanguageSettings = new(UID("ShowLanguageSettings"), new UIPropertyCA<bool>(defaultValue: true));
         // Shown only in ENC mode and only while no notation override is set by the data service.
@@ -392,10 +392,10 @@ public class SettingsViewModelBase : AsyncInitViewModelWithHelp
         // publishes a snapshot, the default is re-resolved against it. An id with no matching
         // program, or a null snapshot, sets the default to null, which the handler stores as "no
         // default".
-        this._availableScanners = new(new FilteredObservableCollection<ExternalProgramModel>.CtorArgs(scannerIDSegregatorFunc, keyGetters: [(p) => p.DisplayName], after: AvailableProgramsOrderAfter, changePassThrough: false),
+        this._availableScanners = new(new FilteredObservableCollection<ExternalProgramModel>.CtorArgs(scannerIDSegregatorFunc, itemProperties: [(p) => p.DisplayName], orderAfter: AvailableProgramsOrderAfter),
             this,
             DataServices.ExternalProgramsDataService.Instance.AvailableScannerPrograms,
-            callback: (instance, snapshot) =>
+            onRefresh: (instance, snapshot) =>
             {
                 this.DefaultScanner.Set(snapshot?.FirstOrDefault(x => x.Id == scannerID));
             });
@@ -405,10 +405,10 @@ public class SettingsViewModelBase : AsyncInitViewModelWithHelp
         };
         // Same as for scanners: the stored model creator id is matched against each snapshot, and
         // no match clears the default.
-        this._availableModelCreators = new(new FilteredObservableCollection<ExternalProgramModel>.CtorArgs(modelCreatorIDSegregatorFunc, keyGetters: [(p) => p.DisplayName], after: AvailableProgramsOrderAfter, changePassThrough: false),
+        this._availableModelCreators = new(new FilteredObservableCollection<ExternalProgramModel>.CtorArgs(modelCreatorIDSegregatorFunc, itemProperties: [(p) => p.DisplayName], orderAfter: AvailableProgramsOrderAfter),
             this,
             DataServices.ExternalProgramsDataService.Instance.AvailableModelCreatorPrograms,
-            callback: (instance, snapshot) =>
+            onRefresh: (instance, snapshot) =>
             {
                 this.DefaultModelCreator.Set(snapshot?.FirstOrDefault(x => x.Id == modelCreatorID));
             });
@@ -459,15 +459,15 @@ public class SettingsViewModelBase : AsyncInitViewModelWithHelp
         Func<ExternalProgramModel, bool> cadSegregatorFunc = (paramProgram) => {
             return true;
         };
-        this.AvailableCADPrograms = new(new FilteredObservableCollection<ExternalProgramModel>.CtorArgs(cadSegregatorFunc, keyGetters: [(p) => p.DisplayName], after: AvailableProgramsOrderAfter), this, DataServices.ExternalProgramsDataService.Instance.AvailableCADPrograms);
+        this.AvailableCADPrograms = new(new FilteredObservableCollection<ExternalProgramModel>.CtorArgs(cadSegregatorFunc, itemProperties: [(p) => p.DisplayName], orderAfter: AvailableProgramsOrderAfter), this, DataServices.ExternalProgramsDataService.Instance.AvailableCADPrograms);
         Func<ExternalProgramModel, bool> scannerSegregatorFunc = (paramProgram) => {
             return true;
         };
-        this.AvailableScannerPrograms = new(new FilteredObservableCollection<ExternalProgramModel>.CtorArgs(scannerSegregatorFunc, keyGetters: [(p) => p.DisplayName], after: AvailableProgramsOrderAfter), this, DataServices.ExternalProgramsDataService.Instance.AvailableScannerPrograms);
+        this.AvailableScannerPrograms = new(new FilteredObservableCollection<ExternalProgramModel>.CtorArgs(scannerSegregatorFunc, itemProperties: [(p) => p.DisplayName], orderAfter: AvailableProgramsOrderAfter), this, DataServices.ExternalProgramsDataService.Instance.AvailableScannerPrograms);
         Func<ExternalProgramModel, bool> modelCreatorSegregatorFunc = (paramProgram) => {
             return true;
         };
-        this.AvailableModelCreatorPrograms = new(new FilteredObservableCollection<ExternalProgramModel>.CtorArgs(modelCreatorSegregatorFunc, keyGetters: [(p) => p.DisplayName], after: AvailableProgramsOrderAfter), this, DataServices.ExternalProgramsDataService.Instance.AvailableModelCreatorPrograms);
+        this.AvailableModelCreatorPrograms = new(new FilteredObservableCollection<ExternalProgramModel>.CtorArgs(modelCreatorSegregatorFunc, itemProperties: [(p) => p.DisplayName], orderAfter: AvailableProgramsOrderAfter), this, DataServices.ExternalProgramsDataService.Instance.AvailableModelCreatorPrograms);
 
         this.SelectedProgram = new(UID("SelectedProgram"));
         this.SelectedCADProgram = new(UID("SelectedCADProgram"), new UIPropertyCA<ExternalProgramModel>(AfterSelectedProgramChanged, indexedOn: new IndexedOn<ExternalProgramModel, Guid>(() => this.AvailableCADPrograms, m => m.Id)));
@@ -889,7 +889,7 @@ public class SettingsViewModelBase : AsyncInitViewModelWithHelp
     /// </summary>
     private async Task SelectFolderCmdAsync()
     {
-        var root = await DataStorage.PickFolderAsync();
+        var root = await DataStorage.PickFolderAsync(new DialogID());
         if (await DataStorage.SelectRootFolder(root, true))
         {
             var root2 = await DataStorage.GetRootFolderAsync();
@@ -902,7 +902,7 @@ public class SettingsViewModelBase : AsyncInitViewModelWithHelp
     /// </summary>
     private async Task SelectDownloadFolderAsync()
     {
-        var folder = await DataStorage.PickFolderAsync();
+        var folder = await DataStorage.PickFolderAsync(new DialogID());
         if (folder != null)
         {
             SettingsStoreBase.DownloadRootPath = folder.Path;

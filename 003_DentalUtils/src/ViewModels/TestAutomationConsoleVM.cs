@@ -82,7 +82,7 @@ namespace Dental.Utils.ViewModels {
             PlayCmd = new AsyncRelayCommand(RCCA(nameof(PlayCmd)), new AsyncRelayCommand.CA(true, hasFinishedRecording), () => cc.TestAsync());
 
             // The play icon has no source and keeps its default value.
-            PlayButtonIcon = new UIPropertyC<string>(UID(nameof(PlayButtonIcon)), new UIPropertyCA<string>(null, defaultValue: iconPlay)) {
+            PlayButtonIcon = new UIPropertyC<string>(UID(nameof(PlayButtonIcon)), new UIPropertyCA<string>(defaultValue: iconPlay)) {
                 IsTestAutomationFramework = true
             };
 

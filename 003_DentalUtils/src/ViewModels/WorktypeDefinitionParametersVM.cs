@@ -69,7 +69,7 @@ namespace Dental.Utils.ViewModels
         public WorktypeDefinitionParametersVM() : this(null, null, null, null, null, null, null) { }
         public WorktypeDefinitionParametersVM(Property<WorkType>.OnChanged onWorktypeChanged, UIPropertyBase<CamType>.OnChanged onMaterialCategoryChanged, UIPropertyBase<MaterialAbutmentType>.OnChanged onMaterialCategoryAbutmentChanged, Property<Material>.OnChanged onMaterialChanged, Func<bool, Task> backAsync, Favorites<Guid> favorites, ObservableCollection<Guid> usedIDs)
         {
-            CustomWorktypeTitle = new UIPropertyC<string>(UID(nameof(CustomWorktypeTitle)), new(null, "Manufacturers"), false);
+            CustomWorktypeTitle = new UIPropertyC<string>(UID(nameof(CustomWorktypeTitle)), new UIPropertyCA<string>(null, "Manufacturers"), false);
 
             GroupFeature = new UIPropertyS<bool>(UID(nameof(GroupFeature)));
 
@@ -88,8 +88,8 @@ namespace Dental.Utils.ViewModels
                 }
             }));
 
-            HasWorktypeChoice = new(UID(nameof(HasWorktypeChoice)), new(null, true));
-            HasWorktypes = new(UID(nameof(HasWorktypes)), new(null, true));
+            HasWorktypeChoice = new(UID(nameof(HasWorktypeChoice)), new UIPropertyCA<bool>(null, true));
+            HasWorktypes = new(UID(nameof(HasWorktypes)), new UIPropertyCA<bool>(null, true));
 
             HideParametersTab = new(UID(nameof(HideParametersTab)));
 
@@ -100,7 +100,7 @@ namespace Dental.Utils.ViewModels
                 // The selection is indexed by the Id of the wrapped data, looked up in
                 // FilteredContextedWorktypes through a lambda because that collection is assigned
                 // only after this line.
-                SelectedWorktype = new(UID(nameof(SelectedWorktype)), new(null, null, null, new IndexedOn<ContextedWorktype, Guid>(() => FilteredContextedWorktypes, (w) => w.Data.Id)));
+                SelectedWorktype = new(UID(nameof(SelectedWorktype)), new UIPropertyCA<ContextedWorktype>(null, null, null, new IndexedOn<ContextedWorktype, Guid>(() => FilteredContextedWorktypes, (w) => w.Data.Id)));
 
                 // Each WorkType is wrapped with the shared selection, favourites and used-ID
                 // watcher, so all entries report against the same state.
@@ -125,7 +125,7 @@ namespace Dental.Utils.ViewModels
             {
                 // Indexed by Id in FilteredContextedMaterials, which is read lazily for the same
                 // reason as the worktype selection.
-                SelectedMaterial = new(UID(nameof(SelectedMaterial)), new(null, null, null, new IndexedOn<ContextedMaterial, Guid>(() => FilteredContextedMaterials, (m) => m.Data.Id)));
+                SelectedMaterial = new(UID(nameof(SelectedMaterial)), new UIPropertyCA<ContextedMaterial>(null, null, null, new IndexedOn<ContextedMaterial, Guid>(() => FilteredContextedMaterials, (m) => m.Data.Id)));
 
                 ContextedMaterials = new(Materials, this, (a, b) => new(a, b, SelectedMaterial, favorites, usedCW));
                 FilteredContextedMaterials = new FilteredObservableCollection<ContextedMaterial>(
@@ -153,8 +153,8 @@ namespace Dental.Utils.ViewModels
             // fires from this computed value.
             _worktype = new(AutoCompute.Get(SelectedWorktype, (sw) => sw?.Data, onWorktypeChanged));
 
-            MaterialCategory = new(UID(nameof(MaterialCategory)), new(onMaterialCategoryChanged, null, null, null, new IndexedOn<CamType, Guid>(() => MaterialCategories, (c) => c.Id)));
-            MaterialAbutmentTypeCategory = new(UID(nameof(MaterialAbutmentTypeCategory)), new(onMaterialCategoryAbutmentChanged, null, null, null, new IndexedOn<MaterialAbutmentType, Guid>(() => MaterialAbutmentTypeCategories, (m) => m.Id)));
+            MaterialCategory = new(UID(nameof(MaterialCategory)), new UIPropertyCA<CamType>(onMaterialCategoryChanged, null, null, null, new IndexedOn<CamType, Guid>(() => MaterialCategories, (c) => c.Id)));
+            MaterialAbutmentTypeCategory = new(UID(nameof(MaterialAbutmentTypeCategory)), new UIPropertyCA<MaterialAbutmentType>(onMaterialCategoryAbutmentChanged, null, null, null, new IndexedOn<MaterialAbutmentType, Guid>(() => MaterialAbutmentTypeCategories, (m) => m.Id)));
             
             // Same pattern as the worktype: the material is null while no material entry is
             // selected.
