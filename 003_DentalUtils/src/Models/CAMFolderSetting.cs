@@ -26,7 +26,7 @@ namespace Dental.Utils.Models
                 SelectCAMFolderImplAsync); 
             CAMFolder = new UIPropertyC<string>(
                 UID(nameof(CAMFolder)),
-                new(callback: (_, _) => IsDirty = true, value: folderSetting));
+                new(callback: (_, _) => IsDirty = true, defaultValue: folderSetting));
             CAMID = new UIPropertyS<Guid>(UID(nameof(CAMID)), new(defaultValue: cam.Id));
             CAMName = new UIPropertyC<string>(
                 UID(nameof(CAMName)),

@@ -65,7 +65,7 @@ public class ExternalLibraryModel: PropertyChangedBase
 		// IsDirty is created after the handlers that set it; those handlers run only on later
 		// changes.
 		IsDirty = new(UID()) { Uncopyable = true };
-		SelectLibraryFolderCommand = new AsyncRelayCommand(RCCA(), SelectLibraryFolderImplAsync);
+		SelectLibraryFolderCommand = new AsyncRelayCommand(RCCA(), null, SelectLibraryFolderImplAsync);
 
 		DefaultLibraryPath = new AsyncUIPropertyC<string>(UID(),
 			new AsyncUIPropertyCA<string>(callback: async (enforce, self) =>

@@ -197,17 +197,17 @@ namespace Dental.Utils.Models
             IsDirty = new UIPropertyS<bool>(UID())
                 { Uncopyable = true }.SetAutoCompute(ExecutablePath, Parameters, DefaultExecutablePath, DefaultParameters, ComputeIsDirty);
 
-            SelectProgramCommand = new AsyncRelayCommand(SelectProgramImplAsync);
+            SelectProgramCommand = new AsyncRelayCommand(RCCA(nameof(SelectProgramCommand)), null, SelectProgramImplAsync);
             // Programs from the library can only be reset, never removed. User-defined programs
             // can only be removed, never reset.
-            RemoveProgramCommand = new AsyncRelayCommand(RemoveProgramImplAsync, () => !IsFromLibrary.Value);
-            ResetToDefaultsCommand = new AsyncRelayCommand(ResetToDefaultsImplAsync, () => IsFromLibrary.Value);
+            RemoveProgramCommand = new AsyncRelayCommand(RCCA(nameof(RemoveProgramCommand)), new(() => !IsFromLibrary.Value), RemoveProgramImplAsync);
+            ResetToDefaultsCommand = new AsyncRelayCommand(RCCA(nameof(ResetToDefaultsCommand)), new(() => IsFromLibrary.Value), ResetToDefaultsImplAsync);
 
             // Library programs keep their name from the library, so only user-defined ones need a
             // display name. Every program needs an executable path.
-            UpdateProgramCommand = new AsyncRelayCommand(UpdateProgramImplAsync, () =>
+            UpdateProgramCommand = new AsyncRelayCommand(RCCA(nameof(UpdateProgramCommand)), new(() =>
                     (IsFromLibrary.Value || !String.IsNullOrWhiteSpace(DisplayName.Value)) &&
-                    !String.IsNullOrWhiteSpace(ExecutablePath.Value));
+                    !String.IsNullOrWhiteSpace(ExecutablePath.Value)), UpdateProgramImplAsync);
 
             PackageName = new UIPropertyC<string>(UID());
             HasPackageName = new UIPropertyS<bool>(UID()).SetAutoCompute(PackageName, a => !String.IsNullOrWhiteSpace(a));

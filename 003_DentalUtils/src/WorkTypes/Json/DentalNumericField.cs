@@ -29,8 +29,8 @@ namespace Dental.Utils.WorkTypes.Json
         /// </summary>
         public DentalNumericField()
         {
-            IncrementCmd = new RelayCommand(() => { IncrementImpl(); }, () => { return CanIncrement(); });
-            DecrementCmd = new RelayCommand(() => { DecrementImpl(); }, () => { return CanDecrement(); });
+            IncrementCmd = new RelayCommand(RCCA(nameof(IncrementCmd)), new(() => { return CanIncrement(); }), () => { IncrementImpl(); });
+            DecrementCmd = new RelayCommand(RCCA(nameof(DecrementCmd)), new(() => { return CanDecrement(); }), () => { DecrementImpl(); });
         }
          public double? MaxValue
         {
@@ -113,8 +113,8 @@ namespace Dental.Utils.WorkTypes.Json
         /// </summary>
         public DentalNumericField(NumericField overrideModel) : base(overrideModel)
         {
-            IncrementCmd = new RelayCommand(() => { IncrementImpl(); }, () => { return CanIncrement(); });
-            DecrementCmd = new RelayCommand(() => { DecrementImpl(); }, () => { return CanDecrement(); });
+            IncrementCmd = new RelayCommand(RCCA(nameof(IncrementCmd)), new(() => { return CanIncrement(); }), () => { IncrementImpl(); });
+            DecrementCmd = new RelayCommand(RCCA(nameof(DecrementCmd)), new(() => { return CanDecrement(); }), () => { DecrementImpl(); });
 
             MaxValue = overrideModel.MaxValueOverride;
             MinValue = overrideModel.MinValueOverride;
@@ -151,8 +151,8 @@ namespace Dental.Utils.WorkTypes.Json
         /// </summary>
         public DentalNumericField(NumericField overrideModel, double value) : base(overrideModel)
         {
-            IncrementCmd = new RelayCommand(() => { IncrementImpl(); }, () => { return CanIncrement(); });
-            DecrementCmd = new RelayCommand(() => { DecrementImpl(); }, () => { return CanDecrement(); });
+            IncrementCmd = new RelayCommand(RCCA(nameof(IncrementCmd)), new(() => { return CanIncrement(); }), () => { IncrementImpl(); });
+            DecrementCmd = new RelayCommand(RCCA(nameof(DecrementCmd)), new(() => { return CanDecrement(); }), () => { DecrementImpl(); });
             MaxValue = overrideModel.MaxValueOverride;
             MinValue = overrideModel.MinValueOverride;
             StepSize = overrideModel.StepSizeOverride;
@@ -173,8 +173,8 @@ namespace Dental.Utils.WorkTypes.Json
         /// </summary>
         public DentalNumericField(DentalNumericField field, double value)
         {
-            IncrementCmd = new RelayCommand(() => { IncrementImpl(); }, () => { return CanIncrement(); });
-            DecrementCmd = new RelayCommand(() => { DecrementImpl(); }, () => { return CanDecrement(); });
+            IncrementCmd = new RelayCommand(RCCA(nameof(IncrementCmd)), new(() => { return CanIncrement(); }), () => { IncrementImpl(); });
+            DecrementCmd = new RelayCommand(RCCA(nameof(DecrementCmd)), new(() => { return CanDecrement(); }), () => { DecrementImpl(); });
             Id = field.Id;
             ShortName = field.ShortName;
             MaxValue = field.MaxValue!.Value;
