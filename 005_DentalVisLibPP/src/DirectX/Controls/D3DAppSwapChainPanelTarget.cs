@@ -204,6 +204,13 @@ namespace Dental.VisLibPP.DirectX.Controls
         }
 
         /// <summary>
+        /// Raised once when the device is found removed after a frame is shown.
+        /// </summary>
+        public event EventHandler DeviceFailed;
+
+        private bool _deviceFailed;
+
+        /// <summary>
         /// Shows the drawn frame in the panel.
         /// </summary>
         public void Present()
@@ -211,6 +218,11 @@ namespace Dental.VisLibPP.DirectX.Controls
             if (IsDisposed || _screenshotResolution != null)
                 return;
             ImmediateContext?.Present(Device.SwapChain);
+            if (!_deviceFailed && Device.Device.DeviceRemovedReason.Failure)
+            {
+                _deviceFailed = true;
+                DeviceFailed?.Invoke(this, EventArgs.Empty);
+            }
         }
 
         public void Dispose()
