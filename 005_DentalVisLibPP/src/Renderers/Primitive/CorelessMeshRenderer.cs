@@ -502,7 +502,7 @@ namespace Dental.VisLibPP.Renderers.Primitive
                                                  .Where(f => r.From <= f.X && f.X <= r.To)
                                                  .Select(f => new Int3(f.X - r.From, f.Y - r.From, f.Z - r.From))
                                                  .ToList();
-            fake.Indices.AddRange(indices.CombineUniformIntoArray(f => [f.X, f.Y, f.Z]));
+            fake.Indices.AddRange(indices.CombineUniformIntoArray(f => new[] { f.X, f.Y, f.Z }));
 
             var splits = fake.SplitIntoComponents(false);            
             // A region of one connected component cannot be split.
