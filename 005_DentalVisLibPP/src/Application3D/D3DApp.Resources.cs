@@ -488,6 +488,17 @@ namespace Dental.VisLibPP.Application3D
         /// Takes the size again (the panel's, or ScreenshotResolution while it is set).
         /// </summary>
         public void ExtUpdateSize() => SizeChanged(false);
+
+        /// <summary>
+        /// Takes the panel's effective DPI (96 per unit of its composition scale) for the 2D
+        /// drawing, makes the size dependent resources and asks for the first frame.
+        /// </summary>
+        public void Initialize(float dpi)
+        {
+            DPIScale = dpi / 96f;
+            SizeChanged(false);
+            RequestUpdate();
+        }
         #endregion
 
         #region Rotation arc

@@ -57,7 +57,7 @@ namespace Dental.VisLibPP.DirectX.Controls
         /// <summary>
         /// Physical pixels per view pixel of the panel.
         /// </summary>
-        public float DPIScale { get; private set; } = 1f;
+        public float DPIScale { get; protected set; } = 1f;
 
         public bool IsDisposed { get; private set; }
 
