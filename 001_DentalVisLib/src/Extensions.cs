@@ -592,7 +592,7 @@ public static partial class Extensions
    public static eDentalObject Migrate(this eDentalObject value)
    {
       // A failed migration returns 0 rather than throwing.
-      if (API.migrateDentalObject((uint)value, out var ret) != eStatus.Ok) return 0;
+      if (API.migrateDentalObject((uint)value, out var ret) != eStatus.Success) return 0;
       return ret.Cast();
    }
 

@@ -551,7 +551,7 @@ public class DispatchedParallelTask : IDispatchedParallelTask
         _lastStatus = s;
         log = string.Empty;
         TrackChanges(message);
-        if (Core3D_WinRT.API.getLog(ref log) != eStatus.OK) log = "Acquisition of log failed.";
+        if (Core3D_WinRT.API.getLog(out log) != eStatus.Success) log = "Acquisition of log failed.";
 
         // HandleExit decides the fixed statuses; any other status (null) goes on to HandleIssues.
         var exit = HandleExit(s);
@@ -607,7 +607,7 @@ public class DispatchedParallelTask : IDispatchedParallelTask
     {
         switch (s)
         {
-            case eStatus.OK:
+            case eStatus.Success:
                 return false;
             case eStatus.CANCELLED:
                 lock (_cancelLock)
@@ -616,7 +616,7 @@ public class DispatchedParallelTask : IDispatchedParallelTask
                 }
 
                 return true;
-            case eStatus.FAILURE:
+            case eStatus.Failure:
                 return false;
             case eStatus.BROKEN_OBJECT_HIERARCHY:
                 return true;
@@ -624,7 +624,7 @@ public class DispatchedParallelTask : IDispatchedParallelTask
 
         // These flag checks run only for statuses not matched in the switch above, and they do not
         // fail the task.
-        if (s.HasFlag(eStatus.ERROR)) return false;
+        if (s.HasFlag(eStatus.Error)) return false;
         if (s.HasFlag(eStatus.INFO)) return false;
         return null;
     }

@@ -79,6 +79,18 @@ namespace Dental.VisLib.Core
         private readonly Dictionary<eDentalObject, RuntimeInformation> _infos = new Dictionary<eDentalObject, RuntimeInformation>();
         private readonly System.Threading.ReaderWriterLockSlim _infoLock = new ReaderWriterLockSlim();
 
+        public static StateMachine Instance => Nested.SingletonInstance;
+
+        private class Nested
+        {
+            internal static readonly StateMachine SingletonInstance;
+
+            static Nested()
+            {
+                SingletonInstance = new StateMachine();
+            }
+        }
+
         private StateMachine()
         {
             _objectExistences = new OnceDictionary<eDentalObject, Property<bool>>(GetObjectExistence);

@@ -252,7 +252,7 @@ namespace Dental.VisLib.Core
         public static SoftwareImagePNG? OldEncodeAsPNG(SoftwareImage4 src)
         {
             // Returns null when the native encoder does not report success.
-            return API.encodeAsPNG(src.Data, (uint)src.Width, (uint)src.Height, out var res) == eStatus.Succeeded ? new SoftwareImagePNG(res, src.Width, src.Height, src.Empty) : null;
+            return API.encodeAsPNG(src.Data, (uint)src.Width, (uint)src.Height, out var res) == eStatus.Success ? new SoftwareImagePNG(res, src.Width, src.Height, src.Empty) : null;
         }
         public static async Task<int> SearchNearestVertexAsync(eDentalObject mesh, Vector3 direction)
         {

@@ -9,6 +9,8 @@ namespace Dental.VisLib.Managing;
 [Singleton]
 public class CustomTraysLPL : BaseItemsLPL<CustomTrays, CustomTray>
 {
+  public static CustomTraysLPL Instance { get; } = new();
+
   protected override string GetPackageName() => "Dental.Libraries.CustomTrays";
   protected override string GetLibraryName() => "CustomTrays";
 

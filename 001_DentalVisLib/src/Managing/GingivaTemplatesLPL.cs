@@ -10,6 +10,8 @@ namespace Dental.VisLib.Managing;
 [Singleton]
 public class GingivaTemplatesLPL : BaseItemsLPL<GingivaTemplates, GingivaTemplate>
 {
+  public static GingivaTemplatesLPL Instance { get; } = new();
+
   public string LibraryName => GetLibraryName();
 
    protected override string GetPackageName() => "Dental.Libraries.GingivaTemplates";

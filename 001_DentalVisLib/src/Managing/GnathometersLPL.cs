@@ -9,6 +9,8 @@ namespace Dental.VisLib.Managing;
 [Singleton]
 public class GnathometersLPL : BaseItemsLPL<Gnathometers, Gnathometer>
 {
+  public static GnathometersLPL Instance { get; } = new();
+
   protected override string GetPackageName() => "Dental.Libraries.Gnathometers";
   protected override string GetLibraryName() => "Gnathometers";
 

@@ -9,6 +9,8 @@ namespace Dental.VisLib.Managing;
 [Singleton]
 public class SolbenorLPL : BaseItemsLPL<Solbenor, Teethmaster>
 {
+  public static SolbenorLPL Instance { get; } = new();
+
   protected override string GetPackageName() => "Dental.Libraries.Solbenor";
   protected override string GetLibraryName() => "Solbenor";
 
