@@ -3,7 +3,9 @@ namespace Dental.Tests.DentalCAD;
 using System;
 using System.Buffers.Binary;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Xml.Serialization;
 using Dental.CAD.Logic.PrSt;
 using Dental.CAD.Logic.PrSt.FileFormats;
 using Xunit;
@@ -57,5 +59,46 @@ public class PrintFileTests
         Assert.Equal(new byte[] { 0xFE, 0x80, 0x81 }, PhotonSFileHelper.EncodeLayer(image));
         Assert.Equal(5u, new PhotonSFile.LayerDefinitionSection { DataSize = 5 }.DataSize);
         Assert.Throws<InvalidOperationException>(() => PhotonSFileHelper.EncodeLayer(Array.Empty<byte>()));
+    }
+
+    /// <summary>A CTB/CBDDLP file lays its sections back to back: 112-byte header, print and machine settings, machine name, previews, layer table, layer data.</summary>
+    [Fact]
+    public void ChituboxFileLaysSectionsBackToBack()
+    {
+        var ctb = new ChituboxFile
+        {
+            MachineConfig = { MachineTypeString = "AB" },
+            SmallPreview = { Data = new byte[3] },
+            LargePreview = { Data = new byte[5] },
+        };
+        ctb.LayerTable.Add(new ChituboxFile.LayerHeaderSection { Data = new byte[2] });
+        ctb.LayerTable.Add(new ChituboxFile.LayerHeaderSection { Data = new byte[4] });
+
+        ctb.ComputeParameters();
+
+        Assert.Equal((112u, 60u), (ctb.Header.PrintingConfigOffset, ctb.Header.PrintingConfigLength));
+        Assert.Equal((172u, 76u), (ctb.Header.MachineConfigOffset, ctb.Header.MachineConfigLength));
+        Assert.Equal((248u, 2u), (ctb.MachineConfig.MachineTypeOffset, ctb.MachineConfig.MachineTypeLength));
+        Assert.Equal((250u, 282u, 3u), (ctb.Header.SmallPreviewOffset, ctb.SmallPreview.DataOffset, ctb.SmallPreview.DataLength));
+        Assert.Equal((285u, 317u, 5u), (ctb.Header.LargePreviewOffset, ctb.LargePreview.DataOffset, ctb.LargePreview.DataLength));
+        Assert.Equal(322u, ctb.Header.LayerTableOffset);
+        // Two 36-byte layer entries, then the layer data in table order.
+        Assert.Equal((394u, 2u), (ctb.LayerTable[0].DataOffset, ctb.LayerTable[0].DataLength));
+        Assert.Equal((396u, 4u), (ctb.LayerTable[1].DataOffset, ctb.LayerTable[1].DataLength));
+    }
+
+    /// <summary>A job card as the press service hands it back: platforms with their attributes and the rings on each.</summary>
+    [Fact]
+    public void JobCardReadsPlatformsAndRings()
+    {
+        const string xml = "<JobCard Version=\"2.0\"><Platforms><Platform name=\"P1\" material=\"M\" manufacturer=\"X\" size=\"60\">"
+            + "<Rings><Ring id=\"r1\" color=\"red\" /><Ring id=\"r2\" color=\"blue\" /></Rings></Platform></Platforms></JobCard>";
+
+        var card = (JobCardXML)new XmlSerializer(typeof(JobCardXML)).Deserialize(new StringReader(xml))!;
+
+        Assert.Equal("2.0", card.Version);
+        var platform = Assert.Single(card.Platforms);
+        Assert.Equal(("P1", "M", "X", "60"), (platform.Name, platform.Material, platform.Manufacturer, platform.Size));
+        Assert.Equal(new[] { ("r1", "red"), ("r2", "blue") }, platform.Plungers.Select(r => (r.ID, r.Color)));
     }
 }
