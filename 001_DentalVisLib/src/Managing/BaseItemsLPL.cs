@@ -48,7 +48,7 @@ public abstract class BaseItemsLPL<TItems, TItem> : LocalPackageLibrary<TItem>, 
           Config = await LibraryReader.LoadFromXmlAsync<TItems>(type, GetPackageName());
           after = GetItems(Config, baseVersion);
           await MessageBox.ShowOkWithTitleAsync(Resources.GetString("Dialog_AutoInstallationComplete", type),
-            DialogID.Here());
+            new DialogID());
         }
       }
     }
@@ -70,7 +70,7 @@ public abstract class BaseItemsLPL<TItems, TItem> : LocalPackageLibrary<TItem>, 
       var val = license.ActualLicense.Value;
 
       // None and Trial licences both hide the item; any other licence value keeps it.
-      if (new[] { ELicense.License_None, ELicense.License_Trial }.Contains(val))
+      if (new[] { ELicense.Undefined, ELicense.Trial }.Contains(val))
         continue;
 
       filtered.Add(libraryItem);

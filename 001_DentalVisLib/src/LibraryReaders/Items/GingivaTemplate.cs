@@ -256,7 +256,7 @@ namespace Dental.VisLib.LibraryReaders.Items
             // Crops first and then resizes the cropped image to the exact width and height given.
             var si4 = SoftwareImage4.ReadImage(image);
             var cropped = si4.Crop(cropFactor);
-            var result = cropped.Resize(width, height);
+            var result = cropped.Resize(width, height, false);
             return SoftwareImagePNG.FromImage(result);
         }
 

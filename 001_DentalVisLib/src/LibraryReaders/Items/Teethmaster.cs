@@ -43,10 +43,10 @@ namespace Dental.VisLib.LibraryReaders.Items
         {
             get
             {
-                eAxis result = eAxis.eAxis_None;
-                if (AxisAsymmetric.X == 1) { result |= eAxis.eAxis_X; }
-                if (AxisAsymmetric.Y == 1) { result |= eAxis.eAxis_Y; }
-                if (AxisAsymmetric.Z == 1) { result |= eAxis.eAxis_Z; }
+                eAxis result = 0;
+                if (AxisAsymmetric.X == 1) { result |= eAxis.X; }
+                if (AxisAsymmetric.Y == 1) { result |= eAxis.Y; }
+                if (AxisAsymmetric.Z == 1) { result |= eAxis.Z; }
                 return result;
             }
         }
