@@ -29,6 +29,7 @@ using Dental.CAD.ViewModels.BaseClasses;
 using Dental.CAD.Messages;
 using Dental.CAD.Manager;
 using Dental.CAD.History;
+using static Dental.Utils.BusyMessage;
 
 namespace Dental.CAD.ViewModels
 {
@@ -470,7 +471,7 @@ namespace Dental.CAD.ViewModels
                 case 4:
 
                     // Hide unused slots.
-                    return XMLUtils.Style.Invisible;
+                    return VisLibPP.XMLUtils.Style.Invisible;
             }
 
             return base.GetStyle(slot, o);

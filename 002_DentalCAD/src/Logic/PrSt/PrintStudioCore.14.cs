@@ -6,6 +6,8 @@ using Dental.VisLib.Renderer;
 using System;
 using System.Numerics;
 using System.Threading.Tasks;
+using Dental.VisLibPP.FileFormats;
+using static Dental.Utils.BusyMessage;
 
 namespace Dental.CAD.Logic.PrSt
 {

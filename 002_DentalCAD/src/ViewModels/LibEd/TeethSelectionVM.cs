@@ -34,6 +34,8 @@ using System.Reflection;
 using System.Threading.Tasks;
 using Windows.System;
 using Windows.UI;
+using Dental.CAD.ViewModels.BaseClasses;
+using static Dental.Utils.BusyMessage;
 
 namespace Dental.CAD.ViewModels.LibEd;
 
