@@ -535,14 +535,14 @@ namespace Dental.CAD
         }
 
         /// <summary>
-        /// Encode runs for a signed-in user whose Encode licence is in force.
+        /// Encode runs for a signed-in user whose Encode licence is valid or in its grace period.
         /// </summary>
         public async Task<bool> IsEncodeActivated()
         {
             if (!UserAccount.Instance.IsLoggedIn.Value)
                 return false;
-            await FetchLicenseOfAsync(EAppMode.Encode);
-            return GetLicenseOf(EAppMode.Encode) is ELicense.Full or ELicense.Subscription or ELicense.Network;
+            await FetchLicenseOfAsync(EAppMode.ENC);
+            return GetLicenseOf(EAppMode.ENC) is ELicense.Valid or ELicense.GracePeriod;
         }
 
         /// <summary>
@@ -552,7 +552,7 @@ namespace Dental.CAD
         /// </summary>
         public async Task<bool> CheckEncodeActivation(string path = null, string email = null, bool allowExceptions = true, bool forceShow = true)
         {
-            if (AppResources.AppModeProperty.Value != EAppMode.Encode)
+            if (AppResources.AppModeProperty.Value != EAppMode.ENC)
                 return false;
             try
             {

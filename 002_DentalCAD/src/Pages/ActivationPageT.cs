@@ -1,7 +1,6 @@
 using Dental.CAD.ViewModels;
 using Dental.CAD.Logic;
 using Dental.Utils.Controls;
-using Dental.Utils.Views;
 using Windows.ApplicationModel.Core;
 using Windows.ApplicationModel.DataTransfer;
 using Microsoft.UI.Input;

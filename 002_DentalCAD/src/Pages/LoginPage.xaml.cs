@@ -3,7 +3,6 @@ using Windows.Foundation;
 using Windows.Foundation.Collections;
 using Dental.CAD.ViewModels;
 using Dental.Utils.Controls;
-using Dental.Utils.NativeHelpers;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Controls.Primitives;

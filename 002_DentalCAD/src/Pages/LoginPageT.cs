@@ -1,13 +1,11 @@
 using CommunityToolkit.WinUI.UI.Controls;
 using Dental.CAD.Logic;
 using Dental.CAD.ViewModels;
-using Dental.UI.Contracts.Services.ItemCollections;
 using Dental.Utils.Controls;
 using Windows.System;
 using Dental.Utils.MVVM;
 using Dental.Utils.MVVM.ManagedProperties;
 using Dental.Utils.MVVM.RelayCommands;
-using Dental.Utils.Services;
 using DuetHttpClient;
 using Microsoft.UI.Dispatching;
 using Microsoft.UI.Text;

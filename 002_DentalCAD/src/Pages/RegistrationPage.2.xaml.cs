@@ -1,9 +1,5 @@
 using Dental.Utils.Controls;
-using Dental.Utils.Info;
-using Dental.Utils.LogMessage;
-using Dental.Utils.Navigation;
 using Microsoft.UI.Xaml.Controls;
-using Dental.Utils.Settings;
 using Dental.CAD.ViewModels;
 
 namespace Dental.CAD.Pages

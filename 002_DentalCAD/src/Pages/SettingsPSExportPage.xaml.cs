@@ -1,10 +1,5 @@
-using Dental.CAD.ExternalExeApps;
-using Dental.CAD.Services;
 using Dental.CAD.ViewModels;
-using Dental.CAD.ViewModels.DataGridDefinitions;
 using Dental.Utils.MVVM;
-using Dental.Utils.Services;
-using Dental.Utils.Services.DataGridFilter;
 using Dental.Utils.WorkTypes.Json;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;

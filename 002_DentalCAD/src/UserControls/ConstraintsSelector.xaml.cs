@@ -2,23 +2,23 @@ using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Markup;
 using Dental.Utils;
-using Dental.VisLibPP.Application3D.D3DApp;
+using static Dental.VisLibPP.Application3D.D3DApp;
 
 namespace Dental.CAD.UserControls
 {
     /// <summary>
     /// A control to select constraints
     /// </summary>
-    public sealed partial class ConstraintsSelector : UserControl, IComponentConnector
+    public sealed partial class ConstraintsSelector : UserControl
     {
         #region UI_Properties
         /// <summary>
         /// The callback routes every change, including ones made by the binding or a style, back
-        /// through the Constraints setter, so the NONE filter applies to them too.
+        /// through the Constraints setter, so the Undefined filter applies to them too.
         /// </summary>
         public static readonly DependencyProperty ConstraintsProperty = DependencyProperty.Register(
             "Constraints", typeof(EConstraints), typeof(ConstraintsSelector),
-            new PropertyMetadata(EConstraints.NONE,
+            new PropertyMetadata(EConstraints.Undefined,
             new PropertyChangedCallback((o, args) =>
             {
                 // The callback is static, so the sender may not be this control type.
@@ -34,9 +34,9 @@ namespace Dental.CAD.UserControls
             get => (EConstraints)GetValue(ConstraintsProperty);
             set
             {
-                // NONE is ignored, so the last real choice stays checked when a radio button
+                // Undefined is ignored, so the last real choice stays checked when a radio button
                 // reports unchecked.
-                if (value == EConstraints.NONE) return;
+                if (value == EConstraints.Undefined) return;
                 // Set is an extension method; it is assumed to store the value into the dependency
                 // property.
                 this.Set(ConstraintsProperty, value);

@@ -1,4 +1,3 @@
-using Dental.Utils.MVVM.Bindings;
 using Microsoft.UI.Xaml;
 using System.Runtime.InteropServices.WindowsRuntime;
 using Windows.Foundation;

@@ -3,12 +3,10 @@
 using System.Diagnostics.CodeAnalysis;
 
 using Dental.CAD.History;
-using Dental.CAD.Utils;
 using Dental.CAD.ViewModels;
 using Dental.Utils;
 using Dental.Utils.Converters;
 using Dental.Utils.Controls;
-using Dental.Utils.Dispatch;
 using Dental.Utils.MVVM;
 
 using Microsoft.UI.Text;

@@ -1,4 +1,3 @@
-using Dental.Models.Api;
 using Dental.Utils;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;

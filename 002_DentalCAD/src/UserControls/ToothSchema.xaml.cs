@@ -1,4 +1,3 @@
-using Dental.CAD.Helpers;
 using Dental.CAD.ViewModels;
 using Dental.Utils.Controls;
 using Dental.Utils.MVVM.RelayCommands;

@@ -9,8 +9,6 @@ using System.Numerics;
 using Microsoft.UI.Xaml.Media;
 using Microsoft.UI.Input;
 using Dental.Utils;
-using Dental.CAD.IO;
-using Dental.CAD.VisLib;
 
 namespace Dental.CAD.Views;
 

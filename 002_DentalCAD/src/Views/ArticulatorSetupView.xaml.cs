@@ -1,4 +1,3 @@
-using Dental.CAD.DataBinding;
 using Dental.CAD.ViewModels;
 using Dental.CAD.ViewModels.Expands;
 using Dental.Utils;

@@ -10,11 +10,6 @@ using Microsoft.UI.Windowing;
 using static Dental.UI.UICommons;
 using Windows.Storage.Pickers;
 using Windows.Storage;
-using Dental.Utils.Warnings;
-using Dental.UI.Views;
-using Dental.CAD.ViewModels.Dialogs;
-using Dental.CAD.Utils;
-using Dental.CAD.Services;
 
 namespace Dental.CAD.Views;
 

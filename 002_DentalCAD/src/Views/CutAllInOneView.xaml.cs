@@ -1,14 +1,8 @@
-using Dental.CAD.Utils;
 using Dental.CAD.ViewModels;
-using Dental.CAD.ViewModels.Dialogs;
-using Dental.UI.Views;
 using Dental.Utils;
 using Dental.Utils.Controls;
 using Dental.Utils.MVVM;
-using Dental.Utils.MVVM.Commands;
-using Dental.Utils.MVVM.Contracts;
 using Dental.Utils.MVVM.ManagedProperties;
-using Dental.Utils.Serialization.ReflectionSerializer;
 using Microsoft.UI;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;

@@ -1,5 +1,4 @@
 using Dental.Utils.Controls;
-using Dental.CAD.Services;
 using Dental.CAD.ViewModels;
 using Dental.Utils;
 using Dental.Utils.MVVM;

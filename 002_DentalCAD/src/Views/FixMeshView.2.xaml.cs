@@ -1,8 +1,6 @@
 using Dental.CAD.Models;
 using Dental.CAD.ViewModels;
-using Dental.CAD.Views.Dialogs;
 using Dental.CAD.Views.Expands;
-using Dental.Utils.Dispatching;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
 using Windows.Foundation;

@@ -1,30 +1,15 @@
-using Dental.CAD.Stereolithography;
-using Dental.UI.Platform;
-using Dental.Utils.RemotingPlugin.Api;
-using Dental.VisLib.Data;
-using Dental.VisLib.General;
 using Dental.VisLib.LibraryReaders.Items;
-using Dental.VisLib.Plugins;
 using Dental.VisLib.Renderer;
-using Dental.VisLib.Renderer.Camera;
-using Dental.VisLib.Renderer.Extensions;
-using Dental.VisLib.Renderer.Light;
-using Dental.VisLib.Renderer.Model;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Input;
 using Windows.Foundation;
 using Windows.Foundation.Collections;
 using ViewModels = Dental.CAD.ViewModels;
-using Dental.VisLib.Constants;
-using Dental.UI.Platform.Dialogs;
 using Windows.Foundation.Metadata;
 using Windows.UI;
 using Microsoft.UI.Text;
-using Dental.CAD.Utils;
-using Dental.Utils.Extensions;
 using System.Buffers;
-using Dental.VisLib.Renderer.Extensions.NodeRenderer;
 using static System.Runtime.InteropServices.JavaScript.JSType;
 
 namespace Dental.CAD.Views

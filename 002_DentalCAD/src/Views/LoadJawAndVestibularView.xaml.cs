@@ -1,5 +1,4 @@
 using Dental.CAD.ViewModels;
-using Dental.Utils.MVVM.Messages;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Navigation;

@@ -1,12 +1,5 @@
-using Dental.CAD.Controls;
-using Dental.CAD.Controls.ConnectionFinding;
-using Dental.CAD.Controls.LibOjbEd;
-using Dental.CAD.Extensions;
 using Dental.CAD.ViewModels;
-using Dental.Image;
-using Dental.Plan.Worker;
 using Dental.Utils;
-using Dental.Utils.Smart;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Data;

@@ -1,10 +1,7 @@
 using System.Net.NetworkInformation;
 using Dental.CAD.ViewModels;
-using Dental.Graphics;
-using Dental.IO.Format.Baltic.FoldData;
 using Dental.Utils;
 using Dental.Utils.Controls;
-using Dental.Utils.I18N;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
 using Vortice.Mathematics;

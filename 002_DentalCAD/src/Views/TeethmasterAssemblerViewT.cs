@@ -1,4 +1,3 @@
-using Dental.CAD.Effects;
 using Dental.CAD.ViewModels;
 using Dental.Utils.Controls;
 

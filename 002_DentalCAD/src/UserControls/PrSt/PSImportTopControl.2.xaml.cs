@@ -3,8 +3,6 @@ using System.Timers;
 
 using Dental.Utils;
 using Dental.Utils.Controls;
-using Dental.VisLibPP.Extended.ViewModelHandler.VisLibCpp;
-using Dental_CAD.BusinessServices.Import.GenericImports;
 using Dental.Utils.MVVM.RelayCommands;
 using Microsoft.UI.Windowing;
 using Microsoft.UI.Xaml.Controls;

@@ -1,5 +1,4 @@
 using WinRT;
-using Dental.CAD.Views.Base;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Navigation;

@@ -1,11 +1,8 @@
 using Dental.CAD.Logic.PrSt;
-using Dental.CAD.Logic.PrStSelection;
 using Dental.CAD.ViewModels.PrSt;
 using Dental.CAD.Views.PrSt;
 using Dental.Utils.Controls;
 using Microsoft.UI.Xaml.Controls.Primitives;
-using Dental.Utils.Dental;
-using Dental.Utils.Parameters.ParameterDatas;
 using System.Numerics;
 using Windows.Foundation;
 using Windows.Storage.Streams;
@@ -23,8 +20,6 @@ using Dental.Utils.MVVM.RelayCommands;
 using Microsoft.UI.Xaml.Input;
 using Windows.UI.Core;
 using Microsoft.UI.Dispatching;
-using Dental.CAD.Colors;
-using Dental.CAD.Views.Windows;
 using CommunityToolkit.WinUI.UI.Controls;
 
 namespace Dental.CAD.Views.Expands;

@@ -1,5 +1,3 @@
-using Dental.CAD.Gpu;
-using Dental.CAD.Gpu.Scenes;
 using Dental.CAD.ViewModels;
 using Dental.CAD.ViewModels.Expands;
 using Dental.Utils;

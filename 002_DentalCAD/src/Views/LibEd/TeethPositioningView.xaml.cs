@@ -1,5 +1,4 @@
 using Dental.CAD.ViewModels;
-using Dental.CAD.ViewModels.Base;
 using Dental.CAD.ViewModels.LibEd;
 using Dental.Utils.MVVM.ManagedProperties;
 using Microsoft.UI.Xaml.Controls;

@@ -3,14 +3,12 @@
 using Dental.Utils.MVVM.ManagedProperties;
 using Dental.CAD.Logic.PrSt;
 using Dental.CAD.ViewModels.PrSt;
-using Dental.GfxApplication.D3DApp;
 using Declarations = Dental.Utils.Controls.Declarations;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Controls.Primitives;
 using Microsoft.UI.Xaml.Data;
 using System;
-using Dental.i18n;
 using Windows.System;
 using Windows.UI.ViewManagement;
 

@@ -1,11 +1,7 @@
 using System.ComponentModel;
 using Microsoft.UI.Xaml.Controls;
-using Dental.Utils.MVVM.Helpers;
 using Dental.Utils.MVVM;
-using Dental.Utils.MVVM.Wrappers;
 using Dental.Utils.MVVM.ManagedProperties;
-using Dental.Utils.MVVM.WinUI;
-using Dental.Utils.MVVM.WinUI.Helpers;
 using Microsoft.UI.Xaml.Navigation;
 
 using PercentageConverter = Dental.Utils.MVVM.WinUI.Resources.Converters.PercentageConverter;

@@ -2,7 +2,6 @@ using System.CodeDom.Compiler;
 using Dental.CAD.Logic.PrSt;
 using Dental.Utils;
 using Dental.Utils.Controls;
-using Dental.Utils.MaterialColorset;
 using Dental.Utils.MVVM.RelayCommands;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
