@@ -141,6 +141,8 @@ namespace Dental.CAD
 
             WindowExtensions.SetIcon(AppWindow);
             _window.Activate();
+            // Closing the window asks the exit checks (e.g. unsaved work) before the program ends.
+            AppLifetime.InstallClosingHook();
 
             await AppInitializer.Instance.InitAsync(EAppMode.NULL, async _ => await AfterInitAsync(activation), null, null);
         }
