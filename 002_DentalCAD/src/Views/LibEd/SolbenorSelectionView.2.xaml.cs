@@ -4,9 +4,7 @@ namespace Dental.CAD.Views.LibEd;
 
 using Microsoft.UI.Xaml;
 
-using Controls;
 using Logic.LibEd;
-using Logic.SetupEd;
 
 public sealed partial class SolbenorSelectionView : SolbenorSelectionViewT
 {

@@ -1,5 +1,4 @@
 using Dental.Utils.Controls;
-using HV = CD3D.HudView;
 
 namespace Dental.CAD.Views.PrSt {
 
