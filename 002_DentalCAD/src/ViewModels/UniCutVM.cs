@@ -698,8 +698,8 @@ namespace Dental.CAD.ViewModels
         {
             return o switch
             {
-                eToolObject.Boundary => Style.Visible,
-                eToolObject.Mesh => Style.GrabbableVisible,
+                eToolObject.UniCutLine => Style.Visible,
+                eToolObject.UniCutMesh => Style.GrabbableVisible,
                 _ => base.GetStyle(o)
             };
         }
@@ -770,7 +770,7 @@ namespace Dental.CAD.ViewModels
                 var unpacked = VisLib.Extensions.ConvertFromCore(data);
                 r = new EditableMeshRenderer(target)
                 {
-                    CurrentToolObject = eToolObject.Boundary,
+                    CurrentToolObject = eToolObject.UniCutLine,
                     SuppressMessages = true,
                     ExtVertices = unpacked.Item1.ToArray(),
                     ExtIndices = unpacked.Item2.ToArray()
@@ -830,7 +830,7 @@ namespace Dental.CAD.ViewModels
             if (set != null)
             {
                 target.VList.Add(set);
-                set.CurrentToolObject = eToolObject.Boundary;
+                set.CurrentToolObject = eToolObject.UniCutLine;
                 await set.RefreshToStyle();
                 target.ToCenterOverride = -set.CentroidW;
 
@@ -994,7 +994,7 @@ namespace Dental.CAD.ViewModels
                 _segment0 = segmentation;
                 _defaultSegment0 = segmentation;
                 UpdateSegmentationMask(mesh, segmentation!);
-                set.CurrentToolObject = eToolObject.Mesh;
+                set.CurrentToolObject = eToolObject.UniCutMesh;
                 await set.RefreshToStyle();
             }
         }

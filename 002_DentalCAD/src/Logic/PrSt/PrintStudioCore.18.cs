@@ -110,7 +110,7 @@ public partial class PrintStudioCore : SerializedPropertyChangedBase,
 
       var axisShaft = new CorelessMeshRenderer(_target, _target.CylinderGeometry.Value)
       {
-         CurrentToolObject = eToolObject.PrintChannelAxis,
+         CurrentToolObject = eToolObject.ChannelAxis,
          CanBeClicked = false,
          IsDecoration = true
       };
@@ -123,7 +123,7 @@ public partial class PrintStudioCore : SerializedPropertyChangedBase,
 
       var axisHead = new CorelessMeshRenderer(_target, _target.ConeGeometry.Value)
       {
-         CurrentToolObject = eToolObject.PrintChannelAxis,
+         CurrentToolObject = eToolObject.ChannelAxis,
          CanBeClicked = false,
          IsDecoration = true
       };

@@ -56,7 +56,7 @@ public partial class PrintStudioCore : SerializedPropertyChangedBase, IAsyncInit
         CorelessMeshRenderer[] basesRs = await Task.WhenAll(bases.Select(c => {
             PlatformLibraryPosition d = c.Position;
             Vector3 correction = new Vector3(d.X, d.Y, d.Z);
-            return CreateRendererAsync(target, srcPath, c, shiftInLibrary, correction, eToolObject.PlatformBaseAndRibH2, false);
+            return CreateRendererAsync(target, srcPath, c, shiftInLibrary, correction, eToolObject.PlatformLibraryComponent, false);
         }));
         foreach (CorelessMeshRenderer baseR in basesRs) baseR.OverrideIsUpper = ETernary.Yes;
         return basesRs;
@@ -71,7 +71,7 @@ public partial class PrintStudioCore : SerializedPropertyChangedBase, IAsyncInit
         CorelessMeshRenderer[] shellRs = await Task.WhenAll(shells.Select(c => {
             PlatformLibraryPosition d = c.Position;
             Vector3 correction = new Vector3(d.X, d.Y, d.Z);
-            return CreateRendererAsync(target, srcPath, c, shiftInLibrary, correction, c.Occluder == true ? eToolObject.PlatformOccluder : eToolObject.PlatformRibH1, false);
+            return CreateRendererAsync(target, srcPath, c, shiftInLibrary, correction, c.Occluder == true ? eToolObject.PlatformLibraryMuffleOccluder : eToolObject.PlatformLibraryMuffle, false);
         }));
         return shellRs;
     }
@@ -90,7 +90,7 @@ public partial class PrintStudioCore : SerializedPropertyChangedBase, IAsyncInit
             // The plus-in-history value 1 marks layouts whose library had no per-component
             // positions, so the library shift alone places the plunger.
             if (1 == h) correction = Vector3.Zero; // the older history ones had a specific library with identical geometry but without the separate positions
-            return CreateRendererAsync(target, srcPath, c, shiftInLibrary, correction, eToolObject.PlatformRib, true);
+            return CreateRendererAsync(target, srcPath, c, shiftInLibrary, correction, eToolObject.PlatformLibraryPlunger, true);
         }));
         return plungerRs;
     }
