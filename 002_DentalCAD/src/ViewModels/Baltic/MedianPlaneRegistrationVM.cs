@@ -219,7 +219,7 @@ public class MedianPlaneRegistrationVM : BaseRegistrationVM
 		var plane = new PlaneRenderer(app);
 		plane.Initialize();
 		plane.FillBuffers();
-		plane.CurrentToolObject = eToolObject.EDIT_ANALYSIS_BASIC_MODEL_MEDIANPLANE_AESTHETIC;
+		plane.CurrentToolObject = eToolObject.AestheticMidlinePlane;
 		plane.Position = ERendererPosition.EXTENSION_CTR1;
 		plane.PostWorld = Matrix4x4.CreateScale(size)
 			* Matrix4x4.CreateRotationX(Angle.PI / 2)
@@ -240,7 +240,7 @@ public class MedianPlaneRegistrationVM : BaseRegistrationVM
 		var plane = new PlaneRenderer(app);
 		plane.Initialize();
 		plane.FillBuffers();
-		plane.CurrentToolObject = eToolObject.EDIT_ANALYSIS_BASIC_MODEL_MEDIANPLANE_ANATOMIC;
+		plane.CurrentToolObject = eToolObject.AnatomicalMidlinePlane;
 		plane.Position = ERendererPosition.EXTENSION_CTR1;
 		plane.PostWorld = Matrix4x4.CreateScale(size)
 			* Matrix4x4.CreateRotationY(Angle.PI / 2)

@@ -307,7 +307,7 @@ namespace Dental.CAD.ViewModels.CuTr
 		{
 			if (r.CurrentToolObject == eToolObject.CustomRegistrationUpper ||
 				r.CurrentToolObject == eToolObject.CustomRegistrationLower ||
-				r.CurrentToolObject == eToolObject.CustomRegistrationVoid)
+				r.CurrentToolObject == eToolObject.CustomRegistrationPlane)
 			{
 				return new(_preview.Value);
 			}
@@ -329,7 +329,7 @@ namespace Dental.CAD.ViewModels.CuTr
 			var plane = new PlaneRenderer(target);
 			plane.Initialize();
 			plane.FillBuffers();
-			plane.CurrentToolObject = eToolObject.CustomRegistrationVoid;
+			plane.CurrentToolObject = eToolObject.CustomRegistrationPlane;
 			plane.Position = ERendererPosition.Preview;
 			target.VList.Add(plane);
 
