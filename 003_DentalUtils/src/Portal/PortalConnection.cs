@@ -74,23 +74,6 @@ namespace Dental.Utils.Portal
 	}
 
 	/// <summary>
-	/// A log line of a given category.
-	/// </summary>
-	public class LogItem
-	{
-		public enum CategoryEnum
-		{
-			General,
-			Communication,
-		}
-	}
-
-	internal static class RunningLogExtensions
-	{
-		public static void Add(this RunningLog log, LogItem.CategoryEnum category, string text) => log.WriteLine($"[{category}] {text}");
-	}
-
-	/// <summary>
 	/// Debug checks of the application: a failed check is logged and stops the debugger.
 	/// </summary>
 	internal static class Appl
