@@ -54,7 +54,7 @@ namespace Dental.Utils.Portal
 		{
 			// Changing the ID raises a change for FullInfo, since ToString depends on whether the
 			// ID is empty.
-			ID = new(UID(nameof(ID)) ,new(validator: null, Guid.Empty, notify: [nameof(FullInfo)]));
+			ID = new(UID(nameof(ID)) ,new(validator: null, defaultValue: Guid.Empty, derivedProperties: [nameof(FullInfo)]));
 
 			Name = new(UID(nameof(Name)), false);
 			VAT = new(UID(nameof(VAT)), false);

@@ -28,7 +28,7 @@ public class Carrier : PropertyChangedBase, IDifferential
             return res;
         }
         // Initials is recomputed from Name, so it is left out of JSON.
-        Initials = new UIPropertyC<string>(UID(nameof(Initials)), Name.Get(ComputeInitials));
+        Initials = new UIPropertyC<string>(UID(nameof(Initials)), UIAutoCompute.Get<string, string>(Name, ComputeInitials));
     }
     /// <summary>
     /// Copy constructor: builds the default properties first, then copies the source's values over

@@ -49,9 +49,9 @@ public class Contact : User, IDirectSearchable
         IncludeTax        = new UIPropertyS<bool>(UID(nameof(IncludeTax)), false);
         OrderingWithoutPrices = new UIPropertyS<bool>(UID(nameof(OrderingWithoutPrices)));
         // IsGroup must exist before the two names below, because they are computed from it.
-        IsGroup           = new UIPropertyS<bool>(UID(nameof(IsGroup)), GroupID.Get(ComputeIsGroup));
-        DisplaySortName   = new UIPropertyC<string>(UID(nameof(DisplaySortName)), IsGroup.Get(Lastname, Firstname, ComputeDisplaySortName));
-        FullName          = new UIPropertyC<string>(UID(nameof(FullName)), IsGroup.Get(Lastname, Firstname, ComputeFullName));
+        IsGroup           = new UIPropertyS<bool>(UID(nameof(IsGroup)), UIAutoCompute.Get<bool, Guid?>(GroupID, ComputeIsGroup));
+        DisplaySortName   = new UIPropertyC<string>(UID(nameof(DisplaySortName)), UIAutoCompute.Get<string, bool, string, string>(IsGroup, Lastname, Firstname, ComputeDisplaySortName));
+        FullName          = new UIPropertyC<string>(UID(nameof(FullName)), UIAutoCompute.Get<string, bool, string, string>(IsGroup, Lastname, Firstname, ComputeFullName));
     }
     /// <summary>
     /// Copies field by field from the source contact into a freshly built instance.

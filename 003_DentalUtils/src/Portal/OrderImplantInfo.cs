@@ -72,7 +72,7 @@ public class OrderImplantInfo : MVVM.PropertyChangedBase
         ImplantList = new List<ToothImplantInfo>();
         // Version starts as "1" with no validator, so a new object serializes with that version
         // unless incoming JSON sets another.
-        Version = new(new PropertyCA<string>(validator: null, Default: "1"));
+        Version = new(new PropertyCA<string>(validator: null, defaultValue: "1"));
     }
 
     public string JSON() => JsonConvert.SerializeObject(this);
