@@ -26,11 +26,11 @@ namespace Dental.Utils.Models
                 SelectCAMFolderImplAsync); 
             CAMFolder = new UIPropertyC<string>(
                 UID(nameof(CAMFolder)),
-                new(callback: (_, _) => IsDirty = true, defaultValue: folderSetting));
-            CAMID = new UIPropertyS<Guid>(UID(nameof(CAMID)), new(defaultValue: cam.Id));
+                new UIPropertyCA<string>(callback: (_, _) => IsDirty = true, defaultValue: folderSetting));
+            CAMID = new UIPropertyS<Guid>(UID(nameof(CAMID)), new UIPropertyCA<Guid>(defaultValue: cam.Id));
             CAMName = new UIPropertyC<string>(
                 UID(nameof(CAMName)),
-                new(defaultValue: Resources.GetString("SettingsCAMFolder", cam.DisplayName)));
+                new UIPropertyCA<string>(defaultValue: Resources.GetString("SettingsCAMFolder", cam.DisplayName)));
         }
 
         public IRelayCommand SelectCAMFolderCommand { get; }

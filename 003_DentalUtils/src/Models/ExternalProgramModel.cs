@@ -194,8 +194,8 @@ namespace Dental.Utils.Models
             DefaultParameters = new UIPropertyC<string>(UID());
             // IsDirty recomputes whenever any of the four inputs changes. It is marked uncopyable
             // so a copy keeps its own computed value rather than a stale one.
-            IsDirty = new UIPropertyS<bool>(UID())
-                { Uncopyable = true }.SetAutoCompute(ExecutablePath, Parameters, DefaultExecutablePath, DefaultParameters, ComputeIsDirty);
+            IsDirty = new UIPropertyS<bool>(UID(), UIAutoCompute.Get<bool, string, string, string, string>(ExecutablePath, Parameters, DefaultExecutablePath, DefaultParameters, ComputeIsDirty))
+                { Uncopyable = true };
 
             SelectProgramCommand = new AsyncRelayCommand(RCCA(nameof(SelectProgramCommand)), null, SelectProgramImplAsync);
             // Programs from the library can only be reset, never removed. User-defined programs
@@ -210,7 +210,7 @@ namespace Dental.Utils.Models
                     !String.IsNullOrWhiteSpace(ExecutablePath.Value)), UpdateProgramImplAsync);
 
             PackageName = new UIPropertyC<string>(UID());
-            HasPackageName = new UIPropertyS<bool>(UID()).SetAutoCompute(PackageName, a => !String.IsNullOrWhiteSpace(a));
+            HasPackageName = new UIPropertyS<bool>(UID(), UIAutoCompute.Get<bool, string>(PackageName, a => !String.IsNullOrWhiteSpace(a)));
             OldLaunchProcess = new UIPropertyS<bool>(UID());
         }
 

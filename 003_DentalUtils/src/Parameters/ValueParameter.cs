@@ -90,12 +90,12 @@ public class ValueParameter<T> : PropertyChangedBase, IValueParameter
             }
 
             // Sync object
-            _attachedPropertySync?.Set(value, isFromCode: false, markAsCached: true, force: true);
+            _attachedPropertySync?.Set(value, enforce: true, fromCode: false);
 
             // Async object
             if (_attachedPropertyAsync is { } asyncRef)
             {
-                await asyncRef.SetAsync(value, isFromCode: false, markAsCached: true, force: true)
+                await asyncRef.SetAsync(value, enforce: true, fromCode: false)
                     .ConfigureAwait(false);
             }
 
@@ -456,9 +456,8 @@ public class ValueParameter<T> : PropertyChangedBase, IValueParameter
     public void AttachToProperty(ISyncPropertyByType<T> p)
     {
         _attachedPropertySync = p;
-        // The attached property takes the current value at once, without being marked as cached,
-        // unlike updates made later in SetValueAsync.
-        _attachedPropertySync.Set(Value, isFromCode: false, markAsCached: false, force: true);
+        // The attached property takes the current value at once.
+        _attachedPropertySync.Set(Value, enforce: true, fromCode: false);
     }
 
     public void AttachToProperty(IAsyncPropertyByType<T> p)
@@ -470,9 +469,8 @@ public class ValueParameter<T> : PropertyChangedBase, IValueParameter
         {
             await _attachedPropertyAsync.SetAsync(
                     Value,
-                    isFromCode: false,
-                    markAsCached: false,
-                    force: true)
+                    enforce: true,
+                    fromCode: false)
                 .ConfigureAwait(false);
         });
     }

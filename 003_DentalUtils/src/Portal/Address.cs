@@ -54,21 +54,21 @@ namespace Dental.Utils.Portal
 		{
 			// Changing the ID raises a change for FullInfo, since ToString depends on whether the
 			// ID is empty.
-			ID = new(UID(nameof(ID)) ,new(validator: null, defaultValue: Guid.Empty, derivedProperties: [nameof(FullInfo)]));
+			ID = new(UID(nameof(ID)) ,new UIPropertyCA<Guid>(validator: null, defaultValue: Guid.Empty, derivedProperties: [nameof(FullInfo)]));
 
-			Name = new(UID(nameof(Name)), false);
-			VAT = new(UID(nameof(VAT)), false);
-			Street = new(UID(nameof(Street)), false);
-			Zip = new(UID(nameof(Zip)), false);
-			City = new(UID(nameof(City)), false);
+			Name = new(UID(nameof(Name)), javascriptUpdates: false);
+			VAT = new(UID(nameof(VAT)), javascriptUpdates: false);
+			Street = new(UID(nameof(Street)), javascriptUpdates: false);
+			Zip = new(UID(nameof(Zip)), javascriptUpdates: false);
+			City = new(UID(nameof(City)), javascriptUpdates: false);
 			CountryID = new(UID(nameof(CountryID)));
-			Country = new(UID(nameof(Country)), false);
-			Phone = new(UID(nameof(Phone)), false);
-			EMail = new(UID(nameof(EMail)), false);
+			Country = new(UID(nameof(Country)), javascriptUpdates: false);
+			Phone = new(UID(nameof(Phone)), javascriptUpdates: false);
+			EMail = new(UID(nameof(EMail)), javascriptUpdates: false);
 
-			IsBillingAddress = new(UID(nameof(IsBillingAddress)), new(validator: null, defaultValue: false));
+			IsBillingAddress = new(UID(nameof(IsBillingAddress)), new UIPropertyCA<bool?>(validator: null, defaultValue: false));
 			// New addresses default to shipping and not billing.
-			IsShippingAddress = new(UID(nameof(IsShippingAddress)), new(validator: null, defaultValue: true));
+			IsShippingAddress = new(UID(nameof(IsShippingAddress)), new UIPropertyCA<bool?>(validator: null, defaultValue: true));
 
 			UICountryID = new(UID(nameof(UICountryID)));
 

@@ -19,20 +19,20 @@ public class ArticleSpecificMapping : MVVM.PropertyChangedBase
         // sets Modified by itself.
         DefaultArticleID = new UIPropertyS<Guid>(UID(nameof(DefaultArticleID)));
         DefaultArticle = new UIPropertyC<string>(UID(nameof(DefaultArticle)));
-        Geometry = new UIPropertyC<string>(UID(nameof(Geometry)), ValueChanged);
+        Geometry = new UIPropertyC<string>(UID(nameof(Geometry)), new UIPropertyCA<string>(ValueChanged));
         // Colour starts as an empty string rather than null.
-        Color = new UIPropertyC<string>(UID(nameof(Color)), ValueChanged, "");
-        MinCount = new UIPropertyN<int>(UID(nameof(MinCount)), ValueChanged);
-        MaxCount = new UIPropertyN<int>(UID(nameof(MaxCount)), ValueChanged);
-        MinGeo = new UIPropertyN<int>(UID(nameof(MinGeo)), ValueChanged);
-        MaxGeo = new UIPropertyN<int>(UID(nameof(MaxGeo)), ValueChanged);
-        Article1ID = new UIPropertyN<Guid>(UID(nameof(Article1ID)), ValueChanged);
-        Article2ID = new UIPropertyN<Guid>(UID(nameof(Article2ID)), ValueChanged);
-        Article3ID = new UIPropertyN<Guid>(UID(nameof(Article3ID)), ValueChanged);
-        Article4ID = new UIPropertyN<Guid>(UID(nameof(Article4ID)), ValueChanged);
-        Article5ID = new UIPropertyN<Guid>(UID(nameof(Article5ID)), ValueChanged);
+        Color = new UIPropertyC<string>(UID(nameof(Color)), new UIPropertyCA<string>(ValueChanged, defaultValue: ""));
+        MinCount = new UIPropertyN<int>(UID(nameof(MinCount)), new UIPropertyCA<int?>(ValueChanged));
+        MaxCount = new UIPropertyN<int>(UID(nameof(MaxCount)), new UIPropertyCA<int?>(ValueChanged));
+        MinGeo = new UIPropertyN<int>(UID(nameof(MinGeo)), new UIPropertyCA<int?>(ValueChanged));
+        MaxGeo = new UIPropertyN<int>(UID(nameof(MaxGeo)), new UIPropertyCA<int?>(ValueChanged));
+        Article1ID = new UIPropertyN<Guid>(UID(nameof(Article1ID)), new UIPropertyCA<Guid?>(ValueChanged));
+        Article2ID = new UIPropertyN<Guid>(UID(nameof(Article2ID)), new UIPropertyCA<Guid?>(ValueChanged));
+        Article3ID = new UIPropertyN<Guid>(UID(nameof(Article3ID)), new UIPropertyCA<Guid?>(ValueChanged));
+        Article4ID = new UIPropertyN<Guid>(UID(nameof(Article4ID)), new UIPropertyCA<Guid?>(ValueChanged));
+        Article5ID = new UIPropertyN<Guid>(UID(nameof(Article5ID)), new UIPropertyCA<Guid?>(ValueChanged));
         // Flagging for deletion also counts as a modification.
-        Delete = new UIPropertyS<bool>(UID(nameof(Delete)), ValueChanged);
+        Delete = new UIPropertyS<bool>(UID(nameof(Delete)), new UIPropertyCA<bool>(ValueChanged));
         Modified = new UIPropertyS<bool>(UID(nameof(Modified)));
     }
 

@@ -46,7 +46,7 @@ public class Contact : User, IDirectSearchable
         SalesChannelCustomerNumber = new UIPropertyC<string>(UID(nameof(SalesChannelCustomerNumber)));
         IsInternalContact = new UIPropertyS<bool>(UID(nameof(IsInternalContact)));
         // Tax is excluded unless it is turned on.
-        IncludeTax        = new UIPropertyS<bool>(UID(nameof(IncludeTax)), false);
+        IncludeTax        = new UIPropertyS<bool>(UID(nameof(IncludeTax)), new UIPropertyCA<bool>(defaultValue: false));
         OrderingWithoutPrices = new UIPropertyS<bool>(UID(nameof(OrderingWithoutPrices)));
         // IsGroup must exist before the two names below, because they are computed from it.
         IsGroup           = new UIPropertyS<bool>(UID(nameof(IsGroup)), UIAutoCompute.Get<bool, Guid?>(GroupID, ComputeIsGroup));

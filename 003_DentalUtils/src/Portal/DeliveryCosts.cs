@@ -35,8 +35,8 @@ namespace Dental.Utils.Portal
 
 			// Prices and express delivery are shown by default; these flags are not serialized, so
 			// every new or deserialized instance starts with them set to true.
-			ShowPrices = new(UID(nameof(ShowPrices)), true);
-			ShowExpressDelivery = new(UID(nameof(ShowExpressDelivery)), true);
+			ShowPrices = new(UID(nameof(ShowPrices)), new UIPropertyCA<bool>(defaultValue: true));
+			ShowExpressDelivery = new(UID(nameof(ShowExpressDelivery)), new UIPropertyCA<bool>(defaultValue: true));
 
 			static string ComputePrice(decimal? price) => price?.ToString("0.00") ?? string.Empty;
 			// A null currency is replaced by "?" so the header still has a value to format.

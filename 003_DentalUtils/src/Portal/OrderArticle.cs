@@ -91,15 +91,15 @@ namespace Dental.Utils.Portal
 			void AfterPricingChanged(bool enforce, UIPropertyBase<decimal> self) => PriceChanged?.Invoke(null, EventArgs.Empty);
 			// Count is clamped up to MinAmount, so with MinAmount 2 a value of 1 is stored as 2.
 			// When MinAmount has no value, the floor is 0.
-			Count = new(UID(nameof(Count)), new(AfterCountChanged, (value, self) => Math.Max(value, MinAmount.Value ?? 0)));
+			Count = new(UID(nameof(Count)), new UIPropertyCA<int>(AfterCountChanged, (value, self) => Math.Max(value, MinAmount.Value ?? 0)));
 			// Price and Vat may go down to -1 but no lower, so -1 survives validation. Discount is
 			// floored at 0 instead.
 			static decimal ValidatePrice(decimal value, PropertyBase<decimal> self) => Math.Max(value, -1);
 			static decimal ValidateDiscount(decimal value, PropertyBase<decimal> self) => Math.Max(value, 0);
 			static decimal ValidateVat(decimal value, PropertyBase<decimal> self) => Math.Max(value, -1);
-			Price = new(UID(nameof(Price)), new(AfterPricingChanged, ValidatePrice));
-			Discount = new(UID(nameof(Discount)), new(AfterPricingChanged, ValidateDiscount));
-			Vat = new(UID(nameof(Vat)), new(AfterPricingChanged, ValidateVat));
+			Price = new(UID(nameof(Price)), new UIPropertyCA<decimal>(AfterPricingChanged, ValidatePrice));
+			Discount = new(UID(nameof(Discount)), new UIPropertyCA<decimal>(AfterPricingChanged, ValidateDiscount));
+			Vat = new(UID(nameof(Vat)), new UIPropertyCA<decimal>(AfterPricingChanged, ValidateVat));
 			VatIndex = new(UID(nameof(VatIndex)));
 			// Gross unit price: Price 100 with Vat 19 gives 100 * 1.19 = 119. Vat is a percentage,
 			// not a fraction.

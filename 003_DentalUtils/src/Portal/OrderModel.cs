@@ -55,7 +55,7 @@ namespace Dental.Utils.Portal
                                                        // A null ChargeNumber means "no charge number", so
                                                        // NoChargeNumber mirrors it. An empty string is not
                                                        // null and leaves NoChargeNumber false.
-                                                       NoChargeNumber.Set(self.Value == null, enforce: false, touch: true, enforceNotify: true);
+                                                       NoChargeNumber.Set(self.Value == null, enforce: false);
                                                    }), javascriptUpdates: false);
             NoChargeNumber = new UIPropertyS<bool>(UID(nameof(NoChargeNumber)),
                                                    new UIPropertyCA<bool>(callback: (enforce, self) =>
@@ -68,7 +68,7 @@ namespace Dental.Utils.Portal
                                                        // dependants call each other, and each one only sets
                                                        // the value the other already holds.
                                                        ChargeNumber.Set(self.Value ? null : ChargeNumber.Value ?? string.Empty,
-                                                                        enforce: false, touch: true, enforceNotify: true);
+                                                                        enforce: false);
                                                    }));
             Weight = new UIPropertyN<decimal>(UID(nameof(Weight)));
 

@@ -23,7 +23,7 @@ public class FilterBundle : PropertyChangedBase
     public FilterBundle()
     {
         IsFixed = new UIPropertyS<bool>(UID(nameof(IsFixed)));
-        Name = new UIPropertyC<string>(UID(nameof(Name)), string.Empty);
+        Name = new UIPropertyC<string>(UID(nameof(Name)), new UIPropertyCA<string>(defaultValue: string.Empty));
         // DisplayName is recomputed from the resource "FilterBundle_" + Name whenever Name
         // changes.
         DisplayName = new UIPropertyC<string>(UID(nameof(DisplayName)), 

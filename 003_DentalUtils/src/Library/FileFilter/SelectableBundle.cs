@@ -17,7 +17,7 @@ public class SelectableBundle : PropertyChangedBase
     public SelectableBundle(Action selectionChangedCallback = null)
     {
         Bundle = new UIPropertyC<FilterBundle>(UID(nameof(Bundle)));
-        IsSelected = new UIPropertyS<bool>(UID(nameof(IsSelected)), new((_, _) => selectionChangedCallback?.Invoke()));
+        IsSelected = new UIPropertyS<bool>(UID(nameof(IsSelected)), new UIPropertyCA<bool>((_, _) => selectionChangedCallback?.Invoke()));
     }
 
     public SelectableBundle(FilterBundle bundle, Action selectionChangedCallback = null) : this(selectionChangedCallback)
