@@ -131,16 +131,16 @@ public static partial class Extensions
       prefix.Append('*');
 
 #pragma warning disable 1522
-      StripDentalObjectFlag(ref o, eDentalObject.LowerJaw, prefix, "Lower");
-      StripDentalObjectFlag(ref o, eDentalObject.UpperJaw, prefix, "Upper");
-      StripDentalObjectFlag(ref o, eDentalObject.LeftSide, prefix, "Left");
-      StripDentalObjectFlag(ref o, eDentalObject.RightSide, prefix, "Right");
-      StripDentalObjectFlag(ref o, eDentalObject.ClosedVariant, prefix, "Closed");
-      StripDentalObjectFlag(ref o, eDentalObject.InnerAuxiliaryObject, prefix, "Inner");
-      StripDentalObjectFlag(ref o, eDentalObject.OuterAuxiliaryObject, prefix, "Outer");
-      StripDentalObjectFlag(ref o, eDentalObject.FrontalTooth, prefix, "Front");
-      StripDentalObjectFlag(ref o, eDentalObject.StaticTooth, prefix, "U");
-      StripDentalObjectFlag(ref o, eDentalObject.SelectedTooth, prefix, "S");
+      StripDentalObjectFlag(ref o, eDentalObject.Lower, prefix, "Lower");
+      StripDentalObjectFlag(ref o, eDentalObject.Upper, prefix, "Upper");
+      StripDentalObjectFlag(ref o, eDentalObject.Left, prefix, "Left");
+      StripDentalObjectFlag(ref o, eDentalObject.Right, prefix, "Right");
+      StripDentalObjectFlag(ref o, eDentalObject.Closed, prefix, "Closed");
+      StripDentalObjectFlag(ref o, eDentalObject.Inner, prefix, "Inner");
+      StripDentalObjectFlag(ref o, eDentalObject.Outer, prefix, "Outer");
+      StripDentalObjectFlag(ref o, eDentalObject.Front, prefix, "Front");
+      StripDentalObjectFlag(ref o, eDentalObject.Unique, prefix, "U");
+      StripDentalObjectFlag(ref o, eDentalObject.Special, prefix, "S");
 
       // The mapper entries are stripped after the side and state flags and before the generic kind
       // flags. This way an indexed object is named by its specific type first. Reordering these
@@ -180,35 +180,35 @@ public static partial class Extensions
       // Removes the index bits in the 0xFFFF_0000 range and the top byte that this mapper entry
       // carries, by subtraction rather than masking. This assumes HasIndexType already confirmed
       // those bits are present in o; otherwise the subtraction would borrow into other bits.
-      o -= ((long)stripAttrib & 0xFFFF_0000);
-      o -= ((long)stripAttrib & unchecked((long)0xFF00_0000_0000_0000));
+      o -= ((ulong)stripAttrib & 0xFFFF_0000);
+      o -= ((ulong)stripAttrib & 0xFF00_0000_0000_0000);
    }
 
    /// <summary>
-   /// Disambiguates a tooth to its jaw, returning <see cref="eDentalObject.LowerJaw"/>,
-   /// <see cref="eDentalObject.UpperJaw"/>, or <see cref="eDentalObject.None"/>
+   /// Disambiguates a tooth to its jaw, returning <see cref="eDentalObject.Lower"/>,
+   /// <see cref="eDentalObject.Upper"/>, or <see cref="eDentalObject.Null"/>
    /// </summary>
    /// <param name="teeth">Tooth in question</param>
    /// <returns>Jaw type</returns>
    public static eDentalObject GetJawTypeFromTooth(int teeth) =>
       teeth is >= 21 and <= 28 or >= 11 and <= 18
-         ? eDentalObject.UpperJaw
+         ? eDentalObject.Upper
          : teeth is >= 41 and <= 48 or >= 31 and <= 38
-            ? eDentalObject.LowerJaw
-            : eDentalObject.None;
+            ? eDentalObject.Lower
+            : eDentalObject.Null;
 
    /// <summary>
-   /// Disambiguates a tooth to its jaw, returning <see cref="eDentalObject.LowerJawMesh"/>,
-   /// <see cref="eDentalObject.UpperJawMesh"/>, or <see cref="eDentalObject.None"/>
+   /// Disambiguates a tooth to its jaw, returning <see cref="eDentalObject.Lower_Jaw_UMesh"/>,
+   /// <see cref="eDentalObject.Upper_Jaw_UMesh"/>, or <see cref="eDentalObject.Null"/>
    /// </summary>
    /// <param name="teeth">Tooth in question</param>
    /// <returns>Object type</returns>
    public static eDentalObject GetJawMeshFromTooth(int teeth) =>
       teeth is >= 21 and <= 28 or >= 11 and <= 18 
-         ? eDentalObject.UpperJawMesh
+         ? eDentalObject.Upper_Jaw_UMesh
          : teeth is >= 41 and <= 48 or >= 31 and <= 38
-            ? eDentalObject.LowerJawMesh
-            : eDentalObject.None;
+            ? eDentalObject.Lower_Jaw_UMesh
+            : eDentalObject.Null;
 
    /// <summary>
    /// Tries to decode a <see cref="Vector3"/> from an <see cref="XElement"/>
@@ -329,7 +329,7 @@ public static partial class Extensions
       // restored.
       foreach(var param in parameters.Values)
          if (!(paramData?.ContainsKey(param.Name) ?? false))
-            await param.ResetToDefaultAsync(); // If the stored value is not within the dictionary we reset it to the default value
+            await param.ResetToDefaultAsync(true); // If the stored value is not within the dictionary we reset it to the default value
 
       if (paramData == null) return true;
 
