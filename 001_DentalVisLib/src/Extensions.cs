@@ -60,7 +60,7 @@ public static partial class Extensions
 
    /// <summary>
    /// Shortcut for establishing a one-of-list of flags or instances that can occupy a single flag.
-   /// <see cref="eDentalObject.JawMesh"/> and <see cref="eDentalObject.MonoblockMesh"/>, for example.
+   /// <see cref="eDentalObject.Jaw_Mesh"/> and <see cref="eDentalObject.Monoblock_Mesh"/>, for example.
    /// </summary>
    /// <param name="flag">The flag to analyze</param>
    /// <returns>An <see cref="Array"/> of flags with additional information included</returns>

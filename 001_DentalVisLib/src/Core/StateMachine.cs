@@ -447,7 +447,7 @@ namespace Dental.VisLib.Core
                 RemoveFromLocalState(o);
                 // Removing a polyline invalidates every remaining object whose polyline is the
                 // removed one; invalid handles are skipped by serialization and attribute updates.
-                if (o.HasFlag(eDentalObject.POLYLINE))
+                if (o.HasFlag(eDentalObject.Polyline))
                 {
                     foreach (eDentalObject subO in _localState)
                     {

@@ -215,8 +215,8 @@ public class CurveRenderer : RendererBase, IInfoRenderer
 
         // The handle is replaced before the control points are read, so the new core object starts
         // from the current points.
-        _handle = await Tools.CreateObjectAsync(Closed.Value ? eDentalObject.PolyLine : eDentalObject.OpenPolyLine, enterWorkerCM: true, disableCaching: true);
-        var meshDo = OnMeshAsync.Value ?? Parent?.CurrentDentalObject ?? eDentalObject.__Null;
+        _handle = await Tools.CreateObjectAsync(Closed.Value ? eDentalObject.Polyline : eDentalObject.OpenPolyLine, enterWorkerCM: true, disableCaching: true);
+        var meshDo = OnMeshAsync.Value ?? Parent?.CurrentDentalObject ?? eDentalObject.Null;
         if (!meshDo.IsNull())
         {
             float[] points;
@@ -245,7 +245,7 @@ public class CurveRenderer : RendererBase, IInfoRenderer
 
         // The field is cleared before the await, so concurrent callers see no handle and do not
         // destroy it twice.
-        _handle = eDentalObject.__Null;
+        _handle = eDentalObject.Null;
 
         await Tools.Destroy([handle]).WaitUntilFinished(); // there is no point to queue for caching
     }
@@ -321,7 +321,7 @@ public class CurveRenderer : RendererBase, IInfoRenderer
         PointRenderer[] points;
         lock (_lock)
             points = _points.ToArray();
-        var meshDo = OnMeshAsync.Value ?? Parent?.CurrentDentalObject ?? eDentalObject.__Null;
+        var meshDo = OnMeshAsync.Value ?? Parent?.CurrentDentalObject ?? eDentalObject.Null;
         if (!meshDo.IsNull() && updateCurve)
         {
             if (_handle.IsNull())
@@ -389,7 +389,7 @@ public class CurveRenderer : RendererBase, IInfoRenderer
 
     private async Task UpdateCurveAsync()
     {
-        var meshDo = OnMeshAsync.Value ?? Parent?.CurrentDentalObject ?? eDentalObject.__Null;
+        var meshDo = OnMeshAsync.Value ?? Parent?.CurrentDentalObject ?? eDentalObject.Null;
         var colorWhite = Colors.White;
         var c = new Color(colorWhite);
         lock (_lock)
@@ -649,7 +649,7 @@ public class CurveRenderer : RendererBase, IInfoRenderer
 
                 pts.Add(p);
             }
-            var editableMesh = OnMeshAsync.Value ?? Parent?.CurrentDentalObject ?? eDentalObject.__Null;
+            var editableMesh = OnMeshAsync.Value ?? Parent?.CurrentDentalObject ?? eDentalObject.Null;
             // One SetPoints replaces the whole core polyline. Each point was added with
             // updateCurve false, so no per-point injection ran.
             _operations.Enqueue(new SetPoints(pts.ToArray(), editableMesh));
