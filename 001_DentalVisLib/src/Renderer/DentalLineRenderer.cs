@@ -306,7 +306,7 @@ namespace Dental.VisLib.Renderer
         private async Task AddDentalPointAsync(eDentalObject addedPoint, eDentalObject referenceDentalObject)
         {
             // Unlike AddRegionAsync, p is linked before the null check.
-            eToolObject tool = addedPoint == eDentalObject.Null ? eToolObject.NONE : eToolObject.PLINE;
+            eToolObject tool = addedPoint == eDentalObject.Null ? eToolObject.NULL : eToolObject.PLINE;
             DentalPointRenderer p = await InitRendererAsync(new DentalPointRenderer(addedPoint, referenceDentalObject, Target, SphereRenderer.EType.Normal)
             {
                 CurrentToolObject = tool
@@ -408,7 +408,7 @@ namespace Dental.VisLib.Renderer
                 }
                 else
                 {
-                    eToolObject tool = pt == eDentalObject.Null ? eToolObject.NONE : eToolObject.PLINE;
+                    eToolObject tool = pt == eDentalObject.Null ? eToolObject.NULL : eToolObject.PLINE;
                     p = await InitRendererAsync(new DentalPointRenderer(pt, referenceDentalObject, Target, SphereRenderer.EType.Normal)
                     {
                         CurrentToolObject = tool

@@ -306,7 +306,7 @@ namespace Dental.VisLib.Renderer
           {
             // In PolylineSelect, a point hit reports NoHit so that clicks act on curves rather
             // than on single points.
-            res.HitMedium = kind == OnToothObject.EKind.PolylineSelect ? EHitMedium.NoHit : EHitMedium.Sphere;
+            res.HitMedium = kind == OnToothObject.EKind.PolylineSelect ? EHitMedium.Nothing : EHitMedium.Sphere;
             res.ProjectTo(this);
             return res;
           }
@@ -626,7 +626,7 @@ namespace Dental.VisLib.Renderer
       PointRenderer p2 = null;
       OnToothObject m = Target.EditingMode.Value;
       OnToothObject.EKind kind = m.Kind;
-      if(kind == OnToothObject.EKind.NoEdit) return EHitMedium.NoHit;
+      if(kind == OnToothObject.EKind.NoEdit) return EHitMedium.Nothing;
       if(source.IsLeftMouseButtonClicked && kind != OnToothObject.EKind.NoContact)
       {
         // Left-clicking a hovered point starts a drag of that point. Nothing new is added.
@@ -866,7 +866,7 @@ namespace Dental.VisLib.Renderer
                 (this != source.HitTestResult?.OriginalProjection && source.HitTestResult?.OriginalProjection is not null)
               )
               {
-                return EHitMedium.NoHit;
+                return EHitMedium.Nothing;
               }
               OnToothObject pointDef = m;
               while(pointDef.PointObject is not null) pointDef = pointDef.PointObject;
@@ -899,7 +899,7 @@ namespace Dental.VisLib.Renderer
               }
             }
           }
-          return EHitMedium.NoHit;
+          return EHitMedium.Nothing;
         }
         if(m.Kind == OnToothObject.EKind.PolylineSelect || source.IsCtrlPressed)
         {
@@ -913,7 +913,7 @@ namespace Dental.VisLib.Renderer
             }
             if(curve1 is null)
             {
-              return EHitMedium.NoHit;
+              return EHitMedium.Nothing;
             }
             BeforeContentsChanged?.Invoke(this, EChange.RemovedPolyline);
 
@@ -922,7 +922,7 @@ namespace Dental.VisLib.Renderer
             AfterContentsChanged?.Invoke(this, EChange.RemovedPolyline);
             Edited.Set(true);
             _deletedAnything = true;
-            return EHitMedium.NoHit;
+            return EHitMedium.Nothing;
           }
         }
         // A right click with no hovered point falls through to view rotation.
@@ -1007,7 +1007,7 @@ namespace Dental.VisLib.Renderer
         await SetSelectedPointAsync(null);
         RequestUpdate();
         _deletedAnything = true;
-        return EHitMedium.NoHit;
+        return EHitMedium.Nothing;
       }
       return await base.MouseGrabStartAsync(source);
     }

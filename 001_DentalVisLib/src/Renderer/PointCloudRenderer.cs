@@ -12,7 +12,7 @@ public class PointCloudRenderer : RendererBase
     private ulong _snapshot;
     private bool _requiresHighQuality = true;
 
-    public PointCloudRenderer(D3DApp target) : base(target) => CurrentToolObject = eToolObject.NONE;
+    public PointCloudRenderer(D3DApp target) : base(target) => CurrentToolObject = eToolObject.NULL;
 
     public ulong Snapshot { get => _snapshot; set => _snapshot = value; }
     public bool RequiresHighQuality
