@@ -420,7 +420,7 @@ namespace Dental.VisLib.Core
             return AllDispatchedParallelTasks.Batch(srcs.ToArray(), (t, o, i) => t.FailTaskIf(releaseCollidableMesh((ulong)o), "releaseCollidableMesh", o), ss: false);
         }
 
-        public static DispatchedParallelTask DoNotSave(eDentalObject[] srcs)
+        public static DispatchedParallelTask DoNotSave(params eDentalObject[] srcs)
         {
             return AllDispatchedParallelTasks.Batch(srcs, (t, o, i) =>
             {

@@ -78,6 +78,8 @@ public static partial class Tools
     /// </summary>
     /// <param name="dsts"></param>
     /// <returns></returns>
+    public static DispatchedParallelTask Destroy(params eDentalObject[] dsts) => Destroy((IEnumerable<eDentalObject>)dsts);
+
     public static DispatchedParallelTask Destroy(IEnumerable<eDentalObject> dsts)
     {
         // unary does not harm
