@@ -1,3 +1,4 @@
+using Dental.CAD.Logic.CuTr;
 using Dental.CAD.Logic;
 using Dental.CAD.Manager;
 using Dental.CAD.Messages;
@@ -14,6 +15,7 @@ using Dental.VisLibPP.Core;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
+using static Dental.Utils.BusyMessage;
 
 namespace Dental.CAD.ViewModels
 {
@@ -104,7 +106,7 @@ namespace Dental.CAD.ViewModels
         /// the offset being applied.
         /// </summary>
         protected override bool ProcessingCore(DispatchedParallelTask t, eDentalObject dst)
-            => Tools.OffsetCore(t, dst, _lastOffset.Value);
+            => VisLib.Core.Tools.OffsetCore(t, dst, _lastOffset.Value);
 
         protected async Task<bool> ProcessAsync()
         {
