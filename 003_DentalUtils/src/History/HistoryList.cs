@@ -24,9 +24,9 @@ namespace Dental.Utils.History
         public string? Data { get; set; }
 
         /// <summary>
-        /// Null when the file holds no list; readers then restore nothing.
+        /// Starts empty, so a migrated list can be filled entry by entry.
         /// </summary>
-        public List<HistoryObject> HistoryObjects { get; set; }
+        public List<HistoryObject> HistoryObjects { get; set; } = new();
     }
 
     /// <summary>
