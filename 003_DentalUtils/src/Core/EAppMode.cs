@@ -70,5 +70,9 @@ namespace Dental.Utils.Core
         /// </summary>
         [Display(Name = "All Modes")]
         AllModes,
+        [Display(Name = "trix™CAD 3D")]
+        TRX3D,
+        [Display(Name = "trix™CAD Plus")]
+        TRXPlus,
     }
 }
