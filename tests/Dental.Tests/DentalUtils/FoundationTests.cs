@@ -1,13 +1,16 @@
 using System;
+using System.IO;
 using System.Linq;
+using System.Xml.Serialization;
 using Dental.Utils.Core;
+using Dental.Utils.MVVM.ManagedProperties;
 using Xunit;
 
 namespace Dental.Tests.DentalUtils;
 
 /// <summary>
-/// The foundation jobs: ordering services by what they depend on, sorting, and checking an e-mail
-/// address before it is sent to the portal.
+/// The foundation jobs: ordering services by what they depend on, sorting, checking an e-mail
+/// address before it is sent to the portal, computed properties, and the milling machine's part file.
 /// </summary>
 public class FoundationTests
 {
@@ -79,4 +82,29 @@ public class FoundationTests
     [InlineData("two@@example.com", false)]
     public void IsValidEmail_AcceptsOnlyAddresses(string address, bool valid)
         => Assert.Equal(valid, RegexUtilities.IsValidEmail(address));
+
+    [Fact]
+    public void AutoCompute_FollowsItsSources()
+    {
+        var a = new Property<int>(new PropertyCA<int>(null, 2));
+        var b = new Property<int>(new PropertyCA<int>(null, 3));
+        var sum = new Property<int>(AutoCompute.Get(a, b, (x, y) => x + y));
+        Assert.Equal(5, sum.Value);
+
+        a.Set(10);
+        Assert.Equal(13, sum.Value);
+    }
+
+    [Fact]
+    public void MachinePartFile_ReadsMarginPointsInFileOrder()
+    {
+        // The part file's margins, as they stand under <restauration>; the part itself is not read
+        // here, as its creator entry asks the Windows package for the program version.
+        const string xml = """<margin type="alveolarridge"><points><p>1 2 3</p><p>4.5 -5 6.25</p></points></margin>""";
+        var margin = (XMLMargin)new XmlSerializer(typeof(XMLMargin), new XmlRootAttribute("margin")).Deserialize(new StringReader(xml))!;
+
+        Assert.Equal(XMLMargin.ALVEOLARRIDGE, margin.Type);
+        Assert.Equal(new[] { 1f, 2f, 3f, 4.5f, -5f, 6.25f }, margin.PointsAsFloatArray());
+        Assert.Equal("1.2346 2.5 2", new XMLPoint(1.23456f, 2.5f, 2f).XMLPointText);
+    }
 }
