@@ -87,7 +87,7 @@ public class RegistrationViewModel : ValidationBase
 
         // Runs after the format checks and overwrites any earlier Email message, so "already
         // registered" takes precedence for that field.
-        if ((await PortalServices.Instance.UserExists(Email.Value)).ServerResult == PortalResultServer.RESULT_USER_ALREADY_EXISTS)
+        if ((await PortalServices.Instance.UserExists(Email.Value)).ServerResult == EResult.ExistsAlready)
         {
             ValidationErrors[nameof(Email)] = Resources.GetString("EmailAlreadyRegistered");
         }
