@@ -58,8 +58,9 @@ public class LosslessCodecS<T> : LosslessCodec<T>
 public class LosslessCodecString: LosslessCodecC<string>
 {
     /// <summary>
-    /// Null and empty both encode as "default" and decode to an empty string, so null does not
-    /// survive a round trip. Other text is Base64, which keeps '?' separators out of the payload.
+    /// Null is written as "null" by LosslessCodecC and reads back as null; empty text encodes as
+    /// "default" and decodes to an empty string. Other text is Base64, which keeps '?' separators
+    /// out of the payload.
     /// </summary>
     public LosslessCodecString() : base(a => string.IsNullOrEmpty(a) ? Default : a.EncodeBase64(), 
         s => string.Equals(s, Default, StringComparison.OrdinalIgnoreCase) 
