@@ -194,11 +194,11 @@ namespace Dental.VisLib.Renderer
                     // write into them without null checks.
                     _teethmaster.InformationLowerJaw = new BDSInformationJaw
                     {
-                        OcclusionPositionMatrix = new XMLMatrix()
+                        OcclusionPositionMatrix = new Dental.Utils.XMLUtils.XMLMatrix()
                     };
                     _teethmaster.InformationUpperJaw = new BDSInformationJaw
                     {
-                        OcclusionPositionMatrix = new XMLMatrix()
+                        OcclusionPositionMatrix = new Dental.Utils.XMLUtils.XMLMatrix()
                     };
                 }
             }
