@@ -1359,15 +1359,15 @@ public partial class Teeth
                             if (string.Equals(newTooth.SaveSTLAtFile, pairedTooth.SaveSTLAtFile, StringComparison.OrdinalIgnoreCase))
                             {
                                 var isUpperJaw = (side == 2 || side == 3);
-                                await newTooth.Unused.SetAsync(isUpperJaw, code: true);
-                                await pairedTooth.Unused.SetAsync(!isUpperJaw, code: true);
+                                await newTooth.Unused.SetAsync(isUpperJaw, fromCode: true);
+                                await pairedTooth.Unused.SetAsync(!isUpperJaw, fromCode: true);
                                 pairedTooth.IsPaired.Set(true);
                                 newTooth.IsPaired.Set(true);
                             }
                             else
                             {
-                                await pairedTooth.Unused.SetAsync(false, code: true);
-                                await newTooth.Unused.SetAsync(false, code: true);
+                                await pairedTooth.Unused.SetAsync(false, fromCode: true);
+                                await newTooth.Unused.SetAsync(false, fromCode: true);
                                 pairedTooth.IsPaired.Set(false);
                                 newTooth.IsPaired.Set(false);
                             }
@@ -1377,10 +1377,10 @@ public partial class Teeth
                     default:
                         if (pairedTooth != null)
                         {
-                            await pairedTooth.Unused.SetAsync(false, code: true);
+                            await pairedTooth.Unused.SetAsync(false, fromCode: true);
                             pairedTooth.IsPaired.Set(false);
                         }
-                        await newTooth.Unused.SetAsync(false, code: true);
+                        await newTooth.Unused.SetAsync(false, fromCode: true);
                         newTooth.IsPaired.Set(false);
                         break;
                 }
