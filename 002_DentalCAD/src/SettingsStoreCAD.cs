@@ -162,6 +162,10 @@ namespace Dental.CAD
 		}
 		public static Property<int> Slicing_MSAAProperty = new(new PropertyCA<int>(null, Slicing_MSAA));
 
+		private const string PressTempDeltaTag = nameof(PressTempDelta);
+		// How far the press temperature may go from the press program's default; 30 when unset.
+		public static Property<int> PressTempDelta = new(new PropertyCA<int>(null, GetInt(PressTempDeltaTag, 30)));
+
 		/// <summary>
 		/// Plain serializable shape of one export profile; the view model's observable members are
 		/// flattened to their values before saving.

@@ -83,5 +83,65 @@ namespace Dental.Utils.Core
         Unknown,
         [XmlEnum(Name = "CustomTrayOffset")]
         CustomTrayOffset,
+        [XmlEnum(Name = "AbutmentType")]
+        AbutmentType,
+        [XmlEnum(Name = "AdvancedModelAnalysis")]
+        AdvancedModelAnalysis,
+        [XmlEnum(Name = "AssemblyType")]
+        AssemblyType,
+        [XmlEnum(Name = "AxialOffsetOpposingAreasFineSurface")]
+        AxialOffsetOpposingAreasFineSurface,
+        [XmlEnum(Name = "AxialOffsetOpposingAreasRoughSurface")]
+        AxialOffsetOpposingAreasRoughSurface,
+        [XmlEnum(Name = "BaseThickness")]
+        BaseThickness,
+        [XmlEnum(Name = "Color")]
+        Color,
+        [XmlEnum(Name = "CorrectOpposingAreasVolumetricDogLeash")]
+        CorrectOpposingAreasVolumetricDogLeash,
+        [XmlEnum(Name = "FeatherEdges")]
+        FeatherEdges,
+        [XmlEnum(Name = "InsertionDirectionUCAngle")]
+        InsertionDirectionUCAngle,
+        [XmlEnum(Name = "InsertionDirectionUCBlockout")]
+        InsertionDirectionUCBlockout,
+        [XmlEnum(Name = "InsertionDirectionUCOffset")]
+        InsertionDirectionUCOffset,
+        [XmlEnum(Name = "JointSpace")]
+        JointSpace,
+        [XmlEnum(Name = "MarginLineMode")]
+        MarginLineMode,
+        [XmlEnum(Name = "Material")]
+        Material,
+        [XmlEnum(Name = "MaterialProstheticGingiva")]
+        MaterialProstheticGingiva,
+        [XmlEnum(Name = "MaxOffsetOnTiltedImplants")]
+        MaxOffsetOnTiltedImplants,
+        [XmlEnum(Name = "MilledBridgeThickness")]
+        MilledBridgeThickness,
+        [XmlEnum(Name = "MillingDepth")]
+        MillingDepth,
+        [XmlEnum(Name = "MinBaseThickness")]
+        MinBaseThickness,
+        [XmlEnum(Name = "MinExtrusionLength")]
+        MinExtrusionLength,
+        [XmlEnum(Name = "MinServiceCuspThickness")]
+        MinServiceCuspThickness,
+        [XmlEnum(Name = "ModellationHelp")]
+        ModellationHelp,
+        [XmlEnum(Name = "PostProcessingBorderThicknessCEREC")]
+        PostProcessingBorderThicknessCEREC,
+        [XmlEnum(Name = "PostProcessingOverhangThicknessCEREC")]
+        PostProcessingOverhangThicknessCEREC,
+        [XmlEnum(Name = "TeethLineFit_FitDegree")]
+        TeethLineFit_FitDegree,
+        [XmlEnum(Name = "ToothNumberingOffset")]
+        ToothNumberingOffset,
+        [XmlEnum(Name = "UndercutsAngle")]
+        UndercutsAngle,
+        [XmlEnum(Name = "UndercutsOffset")]
+        UndercutsOffset,
+        [XmlEnum(Name = "UndercutsUndercut")]
+        UndercutsUndercut,
     }
 }

@@ -2,6 +2,7 @@ using FenneMex;
 using Dental.CAD;
 using Dental.Utils;
 using Dental.Utils.Core;
+using Dental.Utils.Core.IO;
 using Dental.Utils.MVVM;
 using Dental.Utils.MVVM.SearchHost;
 using Dental.Utils.XMLUtils.ConstructionInfo;
@@ -35,15 +36,21 @@ public partial class PrintStudioItem : TileItem,
     Dental.Utils.MVVM.SearchHost.IDirectSearchable,
     IPrintStudioChecked
 {
-    private async Task<(
+    /// <summary>
+    /// Reads the side files of a source part among the given files: its construction, model or
+    /// surgical-guide info, its preview image, precomputed data and printed marker. Image and
+    /// precomputed files older than sourceTime (by default the source's own time) are ignored.
+    /// </summary>
+    public static async Task<(
         List<int> toothNumbers,
         bool hasScanConstructionData,
         bool preclinical,
         string imageFile,
         CacheData cacheConstructionInfo,
         CacheData cachePrecomputedInfo
-    )> RefreshCacheAsync(string fileName)
+    )> LoadSideInfoAsync(LTSFile source, IReadOnlyList<LTSFile> files, string fileName, DateTimeOffset? sourceTime = null, float? balancingMass = null)
     {
+        sourceTime ??= source.UtcDateTime;
         List<int> toothNumbers = null;
 
         bool hasScanFile = false;
