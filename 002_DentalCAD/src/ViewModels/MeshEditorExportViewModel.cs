@@ -332,7 +332,7 @@ public class MeshEditorExportViewModel : LoadSaveViewModel
     /// With no arguments this marks the export as running, with an empty message. Pass false plus a
     /// final state to end it.
     /// </summary>
-    private void SetAllInProgress(bool inProgress = true, EState state = EState.eInProgress, string stateMessage = "")
+    private void SetAllInProgress(bool inProgress = true, EState state = EState.None, string stateMessage = "")
     {
         ExportAllInProgress.Set(inProgress);
         ExportAllState.Set(state);
