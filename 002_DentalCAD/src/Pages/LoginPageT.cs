@@ -17,8 +17,6 @@ using System.Timers;
 using Windows.Security.Credentials.UI;
 using WinRT.Interop;
 using DispatcherQueuePriority = Microsoft.UI.Dispatching.DispatcherQueuePriority;
-using static Dental.UI.SystemFunctions.SystemFunctions;
-using static Dental.UI.UserInterface.UIFunctions;
 
 namespace Dental.CAD.Pages
 {

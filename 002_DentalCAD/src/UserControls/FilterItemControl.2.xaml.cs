@@ -8,7 +8,6 @@ using Microsoft.UI.Xaml.Controls.Primitives;
 using Microsoft.UI.Xaml.Media;
 using Windows.ApplicationModel;
 using Windows.Foundation;
-using ColorHelper = Dental.VisLib.ColorSchemeHelpers.ColorHelper;
 
 namespace Dental.CAD.UserControls
 {

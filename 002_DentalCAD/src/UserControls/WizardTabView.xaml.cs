@@ -19,10 +19,6 @@ using System;
 using System.ComponentModel.DataAnnotations;
 using System.Runtime.CompilerServices;
 using WinRT;
-using static Dental.CAD.Factory;
-using static Dental.CAD.Globals;
-using static Dental.UI.Helper.Helper;
-using static Dental.Utils.Controls.ControlHelper;
 
 namespace Dental.CAD.UserControls
 {

@@ -7,7 +7,6 @@ using Microsoft.UI.Xaml.Input;
 using Microsoft.UI.Xaml.Media;
 using Windows.Foundation;
 using Microsoft.UI.Windowing;
-using static Dental.UI.UICommons;
 using Windows.Storage.Pickers;
 using Windows.Storage;
 

@@ -11,7 +11,6 @@ using Microsoft.UI.Xaml.Input;
 using Microsoft.UI.Xaml.Media;
 
 using Path = System.IO.Path;
-using VisWindow3D = Dental.VisLibPP.VisWindow3D;
 using Windows.Foundation;
 
 namespace Dental.CAD.Views;

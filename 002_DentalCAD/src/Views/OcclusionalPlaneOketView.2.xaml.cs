@@ -5,7 +5,6 @@ using Dental.Utils.Controls;
 using Microsoft.UI.Xaml.Controls;
 using Nito.AsyncEx;
 using Vortice.Mathematics;
-using Point3 = Dental.Graphics.Point3;
 
 namespace Dental.CAD.Views;
 

@@ -12,8 +12,6 @@ using Microsoft.UI.Xaml.Controls.Primitives;
 using Microsoft.UI.Xaml.Input;
 using Microsoft.UI.Xaml.Data;
 using Microsoft.UI.Xaml.Navigation;
-using static Dental.CAD.Utils.Helper;
-using static Dental.Utils.Helper;
 
 namespace Dental.CAD.Views.CuTr
 {

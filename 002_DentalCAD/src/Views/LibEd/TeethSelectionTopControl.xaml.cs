@@ -1,7 +1,6 @@
 using Windows.Foundation;
 using Windows.Foundation.Collections;
 using Dental.Utils;
-using static Dental.Utils.UtilEnums;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Controls.Primitives;

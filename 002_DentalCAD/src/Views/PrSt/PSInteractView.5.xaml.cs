@@ -3,7 +3,6 @@
 using Dental.Utils.MVVM.ManagedProperties;
 using Dental.CAD.Logic.PrSt;
 using Dental.CAD.ViewModels.PrSt;
-using Declarations = Dental.Utils.Controls.Declarations;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Controls.Primitives;

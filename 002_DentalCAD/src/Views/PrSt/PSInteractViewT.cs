@@ -3,7 +3,6 @@ using Dental.CAD.ViewModels.PrSt;
 using Dental.Utils.Controls;
 using Microsoft.UI.Xaml;
 using PixelSize = System.Drawing.Size;
-using Plane = Dental.Utils.Plane;
 using Point = System.Drawing.Point;
 using Rectangle = System.Drawing.Rectangle;
 
