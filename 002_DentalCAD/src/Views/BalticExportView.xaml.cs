@@ -3,7 +3,6 @@ using Dental.Utils;
 using Dental.Utils.MVVM;
 using Dental.Utils.MVVM.ManagedProperties;
 using SkiaSharp;
-using SkiaSharp.Views.Windows;
 using Microsoft.UI;
 using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Controls.Primitives;

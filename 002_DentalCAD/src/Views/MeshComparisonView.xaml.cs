@@ -1,4 +1,3 @@
-using Microsoft.Extensions.DependencyInjection;
 using Dental.CAD.ViewModels;
 using Dental.Utils.Controls;
 using Microsoft.UI;
