@@ -75,9 +75,9 @@ public class LPLHeaderVM : PropertyChangedBase, IDirectSearchable
 		Version = new Property<Version>();
 		SVersion = new UIPropertyC<string>(UID("SVersion"), UIAutoCompute.Get<string, Version>((IPropertyByType<Version>)Version, (Func<Version, string>)((Version v) => (v ?? new Version()).ToString())), javascriptUpdates: false);
 		SupportedModes = new PropertyA<EAppMode>();
-		// Resource key picks a suffix: _PRS when several modes include PRS, _TRX when TRX is
-		// present, otherwise just DisplayType_ plus the type.
-		DisplayType = new Property<string>(AutoCompute.Get<string, string, EAppMode[]>((IPropertyByType<string>)Type, (IPropertyByType<EAppMode[]>)SupportedModes, (Func<string, EAppMode[], string>)((string t, EAppMode[] ms) => (ms != null && ms.Length > 1 && ms.Contains(EAppMode.PRS)) ? Resources.GetString("DisplayType_" + t + "_" + EAppMode.PRS) : ((ms == null || !ms.Contains(EAppMode.TRX)) ? Resources.GetString("DisplayType_" + t) : Resources.GetString("DisplayType_" + t + "_" + EAppMode.TRX)))));
+		// Resource key picks a suffix: _PRS when several modes include PRS, _TRX when TRX or
+		// TRXPlus is present, otherwise just DisplayType_ plus the type.
+		DisplayType = new Property<string>(AutoCompute.Get<string, string, EAppMode[]>((IPropertyByType<string>)Type, (IPropertyByType<EAppMode[]>)SupportedModes, (Func<string, EAppMode[], string>)((string t, EAppMode[] ms) => (ms != null && ms.Length > 1 && ms.Contains(EAppMode.PRS)) ? Resources.GetString("DisplayType_" + t + "_" + EAppMode.PRS) : ((ms == null || !(ms.Contains(EAppMode.TRX) || ms.Contains(EAppMode.TRXPlus))) ? Resources.GetString("DisplayType_" + t) : Resources.GetString("DisplayType_" + t + "_" + EAppMode.TRX)))));
 		MangledName = new UIPropertyC<string>(UID("MangledName"), UIAutoCompute.Get<string, string, EAppMode[]>((IPropertyByType<string>)DisplayName, (IPropertyByType<EAppMode[]>)SupportedModes, (Func<string, EAppMode[], string>)delegate(string name, EAppMode[] modes)
 		{
 			if (BrandConfig.GetBrandConfigBooleanValue("Feature_NameMangling") && modes != null && modes.Any((EAppMode mode) => mode == EAppMode.PRS))

@@ -60,9 +60,9 @@ public class LocalCachePackage : PropertyChangedBase, IDirectSearchable, ILPLPac
 		SVersion = new UIPropertyC<string>(UID("SVersion"), UIAutoCompute.Get(Version, (Version v) => (v ?? new Version()).ToString()), javascriptUpdates: false);
 		UninstallCmd = new AsyncRelayCommand(RCCA("UninstallCmd"), new AsyncRelayCommand.CA(true, LocalCacheDataService.Instance.CanModify), UninstallImplAsync);
 		SupportedModes = new PropertyA<EAppMode>();
-		// PRS wins only when more than one mode is listed; otherwise a TRX mode picks the TRX
-		// label, else the plain type label.
-		DisplayType = new Property<string>(AutoCompute.Get(Type, SupportedModes, (string t, EAppMode[] ms) => (ms != null && ms.Length > 1 && ms.Contains(EAppMode.PRS)) ? Resources.GetString("DisplayType_" + t + "_" + EAppMode.PRS) : ((ms != null && ms.Contains(EAppMode.TRX)) ? Resources.GetString("DisplayType_" + t + "_" + EAppMode.TRX) : Resources.GetString("DisplayType_" + t))));
+		// PRS wins only when more than one mode is listed; otherwise any TRX or TRX3D mode picks
+		// the TRX label, else the plain type label.
+		DisplayType = new Property<string>(AutoCompute.Get(Type, SupportedModes, (string t, EAppMode[] ms) => (ms != null && ms.Length > 1 && ms.Contains(EAppMode.PRS)) ? Resources.GetString("DisplayType_" + t + "_" + EAppMode.PRS) : ((ms != null && (ms.Contains(EAppMode.TRX) || ms.Contains(EAppMode.TRX3D))) ? Resources.GetString("DisplayType_" + t + "_" + EAppMode.TRX) : Resources.GetString("DisplayType_" + t))));
 		PreInstalled = new Property<bool>();
 		LicensedModuleName = new Property<string>();
 		// No licensed module name means the package is usable; otherwise the module's licence must
