@@ -54,5 +54,17 @@ namespace Dental.Tests.DentalUtils
             Assert.Null(c.ConvertBack("", typeof(double?), null, null));
             Assert.Null(c.ConvertBack("abc", typeof(double?), null, null));
         }
+
+        [Fact]
+        public void NonNullBoolTakesBoolsTextAndObjects()
+        {
+            var c = new NonNullBoolConverter();
+
+            Assert.Equal(true, c.Convert(true, typeof(bool), null, null));
+            Assert.Equal(false, c.Convert("", typeof(bool), null, null));
+            Assert.Equal(true, c.Convert("x", typeof(bool), null, null));
+            Assert.Equal(true, c.Convert(new object(), typeof(bool), null, null));
+            Assert.Equal(true, c.Convert(null, typeof(bool), "!", null));
+        }
     }
 }
