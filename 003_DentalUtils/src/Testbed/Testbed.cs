@@ -58,7 +58,7 @@ namespace Dental.Utils.Testbed
             LTSFolder inputFolder = await LTSFolder.TryGetFolderFromPathAsync(@"c:\ZALNOTOR\Dev\AppResources\Theme");
             if (inputFolder == null)
                 return;
-            var icons = await inputFolder.GetFilesAsync(depth: FolderDepth.Deep, fileTypes: new[] { ".xaml" });
+            var icons = await inputFolder.GetFilesAsync(depth: FolderDepth.Deep, extensions: new[] { ".xaml" });
             XDocument newDoc = new();
             XElement newRoot = new("root");
             newDoc.Add(newRoot);
