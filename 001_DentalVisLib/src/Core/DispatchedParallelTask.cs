@@ -609,7 +609,7 @@ public class DispatchedParallelTask : IDispatchedParallelTask
         {
             case eStatus.Success:
                 return false;
-            case eStatus.CANCELLED:
+            case eStatus.General_InterruptedProc_Warning:
                 lock (_cancelLock)
                 {
                     _codeCancelled = true;
@@ -618,33 +618,17 @@ public class DispatchedParallelTask : IDispatchedParallelTask
                 return true;
             case eStatus.Failure:
                 return false;
-            case eStatus.BROKEN_OBJECT_HIERARCHY:
-                return true;
         }
 
         // These flag checks run only for statuses not matched in the switch above, and they do not
         // fail the task.
         if (s.HasFlag(eStatus.Error)) return false;
-        if (s.HasFlag(eStatus.INFO)) return false;
         return null;
     }
 
     private bool HandleIssues(eStatus s)
     {
-        switch (s)
-        {
-            case eStatus.PREVIOUSLY_USED_ID_MIGRATION_FORCED:
-            case eStatus.RENAME_ISSUE_DURING_LOAD:
-            case eStatus.RENAMING_AFTER_DELETION_ISSUE:
-                return false;
-            case eStatus.DUPLICATED_OBJECT_IDENTIFIERS:
-                // Duplicate identifiers trigger a re-enumeration of objects, but the task still
-                // fails.
-                StateMachine.Instance.EnumObjects();
-                return true;
-        }
-
-        // Any status not listed above fails the task.
+        // Any other status fails the task.
         return true;
     }
 
