@@ -236,7 +236,7 @@ namespace Dental.CAD.Logic.PrSt
             return false;
         }
 
-        public static EIndication MapToIndication(string? partType, string?[] recTypes, string fileName, bool? isMultiTeeth, bool? isSolid, bool? isFullJaw)
+        public static EIndication MapToIndication(string? partType, string?[] recTypes, string fileName, bool? isMultiTeeth = null, bool? isSolid = null, bool? isFullJaw = null)
         {
             // The key is the part type followed by one comma per recognition type, so empty
             // entries still keep their position; "Crown" with ["", "Inlay"] gives "Crown,,Inlay".
