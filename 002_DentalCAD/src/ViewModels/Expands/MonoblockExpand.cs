@@ -10,6 +10,7 @@ using Dental.Utils.MVVM.ManagedProperties;
 using Dental.Utils.MVVM.RelayCommands;
 using Dental.Utils.WorkTypes.Json;
 using Dental.VisLib.Core;
+using Dental.VisLibPP.Core;
 
 namespace Dental.CAD.ViewModels.Expands
 {
@@ -32,8 +33,8 @@ namespace Dental.CAD.ViewModels.Expands
 
 			var existAntUpperJaw = DataManager.Instance.GetConditionalProperty("antagonistupperjaw");
 			var existAntLowerJaw = DataManager.Instance.GetConditionalProperty("antagonistlowerjaw");
-			var existModelUpperJaw = StateMachine.Instance.GetExistenceProperty(Core.UpperModel);
-			var existModelLowerJaw = StateMachine.Instance.GetExistenceProperty(Core.LowerModel);
+			var existModelUpperJaw = StateMachine.Instance.GetExistenceProperty(eDentalObject.Upper_Jaw_UMesh);
+			var existModelLowerJaw = StateMachine.Instance.GetExistenceProperty(eDentalObject.Lower_Jaw_UMesh);
 
 			// Export needs both jaws, and each jaw counts if either its antagonist or its model
 			// exists.
