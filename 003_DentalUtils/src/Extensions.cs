@@ -229,6 +229,13 @@ namespace Dental.Utils
 
         #region Conversions
 
+        /// <summary>The type, then its base type, and so on up to object.</summary>
+        public static IEnumerable<Type> GetTypeHierarchy(this Type type)
+        {
+            for (var t = type; t != null; t = t.BaseType)
+                yield return t;
+        }
+
         /// <summary>The encoding name the file helpers take: "utf8", "utf16le" or "utf16be".</summary>
         public static string SetEncoding(this UnicodeEncoding encoding) => encoding switch
         {
