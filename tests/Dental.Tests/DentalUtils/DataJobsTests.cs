@@ -1,0 +1,88 @@
+using System.IO;
+using System.Linq;
+using System.Xml.Serialization;
+using Dental.Utils.Graphics;
+using Dental.Utils.LibraryReaders;
+using Dental.Utils.XMLUtils;
+using Xunit;
+
+namespace Dental.Tests.DentalUtils
+{
+    /// <summary>
+    /// The data jobs of Dental.Utils: image codecs, library readers, work type settings.
+    /// </summary>
+    public class DataJobsTests
+    {
+        [Fact]
+        public void PngImageIsEncodedAndDecodedBack()
+        {
+            // 2x2 opaque BGRA pixels
+            var pixels = new byte[] { 10, 20, 30, 255, 40, 50, 60, 255, 70, 80, 90, 255, 100, 110, 120, 255 };
+
+            var png = ImageFormats.Instance.PNG.EncodeBGRAImage(new SoftwareImage4(pixels, 2, 2));
+            var read = ImageFormats.Instance.GetBGRAImage(png.Data);
+
+            Assert.Equal(new byte[] { 0x89, 0x50, 0x4E, 0x47 }, png.Data.Take(4));
+            Assert.Equal((2, 2), (read.Width, read.Height));
+            Assert.Equal(pixels, read.Data);
+        }
+
+        [Fact]
+        public void CodecIsPickedByExtensionAndNonImagesDecodeToNull()
+        {
+            Assert.Same(ImageFormats.Instance.PNG, ImageFormats.Instance.GetCodec(@"C:\x\preview.PNG"));
+            Assert.Same(ImageFormats.Instance.JPEG, ImageFormats.Instance.GetCodec("photo.jpeg"));
+            Assert.Null(ImageFormats.Instance.GetCodec("notes.txt"));
+            Assert.Null(ImageFormats.Instance.GetBGRAImage(new byte[] { 1, 2, 3, 4, 5 }));
+        }
+
+        private static ExternalApps ReadLibrary(string xml) =>
+            (ExternalApps)new XmlSerializer(typeof(ExternalApps)).Deserialize(new StringReader(xml));
+
+        [Fact]
+        public void ExternalAppsLibraryIsReadAndMerged()
+        {
+            var main = ReadLibrary(
+                "<ExternalProgramEntry><SupportsLocalCache>true</SupportsLocalCache>" +
+                "<CAD><Id>6f1c2d8e-0000-4000-8000-000000000001</Id><DisplayInformation>Lab CAD</DisplayInformation>" +
+                "<Worktypes><Worktype>Crown</Worktype><Worktype>Bridge</Worktype></Worktypes></CAD>" +
+                "<AutoInstallPackage>Base</AutoInstallPackage></ExternalProgramEntry>");
+            var sub = ReadLibrary(
+                "<ExternalProgramEntry><CAD><DisplayInformation>Other CAD</DisplayInformation></CAD></ExternalProgramEntry>");
+
+            Assert.True(main.SupportsLocalCache);
+            Assert.Equal(new[] { "Base" }, main.PackagesToAutoInstall);
+            var cad = Assert.Single(main.CADList);
+            Assert.Equal("Lab CAD", cad.DisplayInformation);
+            Assert.True(cad.SupportsWorkType("Crown"));
+            Assert.False(cad.SupportsWorkType("crown"));
+
+            main.AddLibraryEntries(sub);
+            Assert.Equal(new[] { "Lab CAD", "Other CAD" }, main.CADList.Select(c => c.DisplayInformation));
+        }
+
+        [Fact]
+        public void ThemeCustomizationIsWrittenAndReadBackWithItsAccentColours()
+        {
+            var theme = new XMLThemeCustomization
+            {
+                ListOfAccentColorCustomizations =
+                [
+                    new XMLAccentColorCustomization { Name = "CAD:AppAccentColor", ColorValue = "#102030" },
+                    new XMLAccentColorCustomization { Name = "*:AppAccentColor", ColorValue = "blue" },
+                ],
+            };
+            var serializer = new XmlSerializer(typeof(XMLThemeCustomization));
+            var writer = new StringWriter();
+            serializer.Serialize(writer, theme);
+            var read = (XMLThemeCustomization)serializer.Deserialize(new StringReader(writer.ToString()));
+
+            Assert.Contains("<AccentColorCustomization Name=\"CAD:AppAccentColor\" Color=\"#102030\" />", writer.ToString());
+            Assert.Equal(new[] { "CAD:AppAccentColor", "*:AppAccentColor" }, read.ListOfAccentColorCustomizations.Select(c => c.Name));
+            // "#RRGGBB" is read as opaque; a value that is no hex colour gives no colour.
+            var colour = read.ListOfAccentColorCustomizations[0].Color.Value;
+            Assert.Equal((255, 0x10, 0x20, 0x30), (colour.A, colour.R, colour.G, colour.B));
+            Assert.Null(read.ListOfAccentColorCustomizations[1].Color);
+        }
+    }
+}
