@@ -27,14 +27,6 @@ namespace Dental.Utils.MVVM.ManagedProperties
             Initialize(overridden);
         }
         
-        /// <summary>
-        /// A plain null (no arguments) lands here too and makes an ordinary property.
-        /// </summary>
-        [Obsolete("The property must be asynchronous too.")]
-        public Property(AsyncPropertyCA<T> a)
-            : this((PropertyCA<T>?)null, false)
-        {
-        }
         
         /// <summary>
         /// Returns false when the validated value equals the current one and enforce is false. In

@@ -17,15 +17,6 @@ namespace Dental.Utils.MVVM.ManagedProperties
             Initialize(false);
         }
 
-        /// <summary>
-        /// Asynchronous arguments belong to the asynchronous property; a plain null (no arguments)
-        /// also lands here and makes an ordinary property.
-        /// </summary>
-        [Obsolete("The property must be asynchronous too.")]
-        public UIPropertyC(UniqueID a, AsyncUIPropertyCA<T> __, bool ___ = false)
-            : this(a, (UIPropertyCA<T>)__, ___)
-        {
-        }
 
         public bool Set(T? value, bool enforce = false, bool callCallback = true, bool fromCode = true) => SetCore(value, enforce, callCallback, fromCode);
         public bool HasValue => _hasValue;

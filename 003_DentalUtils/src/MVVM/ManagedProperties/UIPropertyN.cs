@@ -12,15 +12,6 @@ namespace Dental.Utils.MVVM.ManagedProperties
             Initialize(false);
         }
 
-        /// <summary>
-        /// Asynchronous arguments belong to the asynchronous property; a plain null (no arguments)
-        /// also lands here and makes an ordinary property.
-        /// </summary>
-        [Obsolete("The property must be asynchronous too.")]
-        public UIPropertyN(UniqueID a, AsyncUIPropertyCA<T?> __)
-            : this(a, (UIPropertyCA<T?>)__)
-        {
-        }
 
         /// <summary>
         /// As with UIPropertyC, the obsolete-as-error constructor blocks direct use of this

@@ -13,15 +13,6 @@ namespace Dental.Utils.MVVM.ManagedProperties
             Initialize(false);
         }
 
-        /// <summary>
-        /// Asynchronous arguments belong to the asynchronous property; a plain null (no arguments)
-        /// also lands here and makes an ordinary property.
-        /// </summary>
-        [Obsolete("The property must be asynchronous too.")]
-        public UIPropertyS(UniqueID a, AsyncUIPropertyCA<T> __)
-            : this(a, (UIPropertyCA<T>)__)
-        {
-        }
 
         /// <summary>
         /// Stays null for non-enum T and for enums where lookup of "undefined" returns null; then
