@@ -27,7 +27,6 @@ namespace Dental.Utils.MVVM.ManagedProperties
             Initialize(overridden);
         }
         
-        
         /// <summary>
         /// Returns false when the validated value equals the current one and enforce is false. In
         /// that case no callbacks run.

@@ -17,7 +17,6 @@ namespace Dental.Utils.MVVM.ManagedProperties
             Initialize(false);
         }
 
-
         public bool Set(T? value, bool enforce = false, bool callCallback = true, bool fromCode = true) => SetCore(value, enforce, callCallback, fromCode);
         public bool HasValue => _hasValue;
 

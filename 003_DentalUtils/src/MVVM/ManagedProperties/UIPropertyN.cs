@@ -12,11 +12,6 @@ namespace Dental.Utils.MVVM.ManagedProperties
             Initialize(false);
         }
 
-
-        /// <summary>
-        /// As with UIPropertyC, the obsolete-as-error constructor blocks direct use of this
-        /// nullable-struct property.
-        /// </summary>
         public bool Set(T? value, bool enforce = false, bool callCallback = true, bool fromCode = true) => SetCore(value, enforce, callCallback, fromCode);
         /// <summary>
         /// Returns default(T) while the value is null, for example 0 for int.

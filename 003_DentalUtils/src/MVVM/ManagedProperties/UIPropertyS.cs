@@ -13,7 +13,6 @@ namespace Dental.Utils.MVVM.ManagedProperties
             Initialize(false);
         }
 
-
         /// <summary>
         /// Stays null for non-enum T and for enums where lookup of "undefined" returns null; then
         /// no enum check is applied.
