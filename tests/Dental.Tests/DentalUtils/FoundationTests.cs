@@ -1,7 +1,9 @@
 using System;
+using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
 using System.Xml.Serialization;
+using Dental.Utils;
 using Dental.Utils.Core;
 using Dental.Utils.MVVM.ManagedProperties;
 using Xunit;
@@ -106,5 +108,28 @@ public class FoundationTests
         Assert.Equal(XMLMargin.ALVEOLARRIDGE, margin.Type);
         Assert.Equal(new[] { 1f, 2f, 3f, 4.5f, -5f, 6.25f }, margin.PointsAsFloatArray());
         Assert.Equal("1.2346 2.5 2", new XMLPoint(1.23456f, 2.5f, 2f).XMLPointText);
+    }
+
+    [Fact]
+    public async Task IndexSelection_FollowsTheCollection()
+    {
+        var items = new ObservableCollection<string> { "a", "b", "c" };
+        var index = new Property<int>(new PropertyCA<int>(Extensions.GetIndexValidatorWithNoSelection(items), -1));
+        var selected = new Property<string>();
+        var helper = items.BindIndexAndCollectionC(index, selected);
+
+        await helper.SelectAsync(x => x == "c");
+        Assert.Equal(2, index.Value);
+        Assert.Equal("c", selected.Value);
+
+        // The selected item goes: the index falls back onto the new last item.
+        items.RemoveAt(2);
+        Assert.Equal(1, index.Value);
+        Assert.Equal("b", helper.Selected.Value.Value);
+
+        // Nothing matches: no selection.
+        await helper.SelectAsync(x => x == "z");
+        Assert.Equal(-1, index.Value);
+        Assert.Null(helper.GetValue());
     }
 }
