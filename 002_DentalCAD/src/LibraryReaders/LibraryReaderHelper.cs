@@ -1,4 +1,5 @@
 using System.Numerics;
+using Vortice.Mathematics;
 using Dental.VisLib.LibraryReaders.Items;
 
 namespace Dental.CAD.LibraryReaders

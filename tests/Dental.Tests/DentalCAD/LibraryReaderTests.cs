@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Numerics;
 using System.Xml.Serialization;
 using Dental.CAD.LibraryReaders;
 using Xunit;
@@ -46,5 +47,18 @@ public class LibraryReaderTests
         Assert.Equal(new[] { "Soft", "Hard" }, lib.BrushList.ConvertAll(b => b.DisplayInformation));
         Assert.Equal("soft.xml", lib.BrushList[0].Filename);
         Assert.Throws<NotImplementedException>(() => lib.AddLibraryEntries(lib));
+    }
+
+    /// <summary>A brush's axis turns it: +Y a quarter about X, +Z not at all, -X minus a quarter about Y; any other axis is refused.</summary>
+    [Fact]
+    public void BrushAxisGivesItsRotation()
+    {
+        Matrix4x4 Rotation(string axis) => LibraryReaderHelper.getRotationMatrixFrom(Read<FreeFormingBrushes>(
+            $"<FreeFormingBrushLibraryEntry><FreeFormingBrush><AxisAsymmetric>{axis}</AxisAsymmetric></FreeFormingBrush></FreeFormingBrushLibraryEntry>").BrushList[0].AxisAsymmetric);
+
+        Assert.Equal(Matrix4x4.CreateRotationX(MathF.PI / 2), Rotation("<x>0</x><y>1</y><z>0</z>"));
+        Assert.Equal(Matrix4x4.Identity, Rotation("<x>0</x><y>0</y><z>1</z>"));
+        Assert.Equal(Matrix4x4.CreateRotationY(-MathF.PI / 2), Rotation("<x>-1</x><y>0</y><z>0</z>"));
+        Assert.Throws<NotImplementedException>(() => Rotation("<x>1</x><y>0</y><z>0</z>"));
     }
 }
