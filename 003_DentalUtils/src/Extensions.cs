@@ -313,6 +313,15 @@ namespace Dental.Utils
         public static TOut[] CombineUniformIntoArray<T, TOut>(this IEnumerable<T> items, Func<T, TOut[]> get)
             => items.SelectMany(get).ToArray();
 
+        /// <summary>Cuts the items into runs of n and makes one result of each run.</summary>
+        public static TOut[] SplitByIntoArray<T, TOut>(this IEnumerable<T> items, int n, Func<T[], TOut> make)
+            => items.Chunk(n).Select(make).ToArray();
+
+        public static T[][] SplitByIntoArray<T>(this IEnumerable<T> items, int n) => items.SplitByIntoArray(n, c => c);
+
+        /// <summary>Lets a null-conditional call be awaited: a null task is a completed one.</summary>
+        public static Task AwaitIfNonNull(this Task? task) => task ?? Task.CompletedTask;
+
         /// <summary>The index of the first item the predicate accepts; -1 when there is none.</summary>
         public static int IndexOf<T>(this IList<T> list, Func<T, bool> predicate)
         {

@@ -74,5 +74,21 @@ namespace Dental.Utils.Core
         TRX3D,
         [Display(Name = "trix™CAD Plus")]
         TRXPlus,
+        /// <summary>
+        /// Modes that the drawing code tells apart; no licence or start of this program selects them.
+        /// </summary>
+        Main,
+        Show,
+        AgentCAD,
+        S5U,
+        EditS5U,
+        LowerJawModelS5GEB,
+        SmileDesign,
+        DesignModification_Merged,
+        ImplantLibraryModel,
+        ManualRegistration,
+        TubeRegistration,
+        BiteRegistration,
+        eMovingCurveMode,
     }
 }
