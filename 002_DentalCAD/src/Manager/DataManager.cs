@@ -185,14 +185,14 @@ namespace Dental.CAD.Manager
 
         private void TriggerConditionFieldsStateUpdate()
         {
-            // forceSetting with an incremented value makes sure listeners fire even when the same
+            // enforce with an incremented value makes sure listeners fire even when the same
             // flag is written twice.
-            ConditionFieldsState.Set(ConditionFieldsState.Value + 1, notify: true, forceSetting: true);
+            ConditionFieldsState.Set(ConditionFieldsState.Value + 1, enforce: true, callCallback: true);
         }
 
         private void TriggerDataFieldsStateUpdate()
         {
-            DataFieldsState.Set(DataFieldsState.Value + 1, notify: true, forceSetting: true);
+            DataFieldsState.Set(DataFieldsState.Value + 1, enforce: true, callCallback: true);
         }
 
         /// <summary>
