@@ -65,4 +65,11 @@ public class LibraryReadersTests
         Assert.Empty(item.Files);
         Assert.Null(item.UpperOcclusalFilename);
     }
+
+    [Fact]
+    public void AFileOfAnUnknownTypeFailsTheRead()
+    {
+        var xml = Library(Entry("G1", "")).Replace("<Type>gingiva</Type>", "<Type>Gingiva</Type>");
+        Assert.Throws<InvalidOperationException>(() => xml.FromXMLString<Gnathometers>());
+    }
 }
