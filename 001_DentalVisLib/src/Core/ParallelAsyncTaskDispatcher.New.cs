@@ -350,7 +350,7 @@ public class ParallelAsyncTaskDispatcher : IDisposable
         {
             // Cleanup order matters: resources and progress entries are released before
             // SetFinished and the loop signal, so the woken loop sees the freed resources.
-            task.Track(force: true, release: false);
+            task.Track(finish: false, forcePolling: true);
             task.SetException(exception);
 
             var fail1 = task.CodeCancelled;
