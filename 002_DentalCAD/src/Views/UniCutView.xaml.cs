@@ -8,5 +8,7 @@ namespace Dental.CAD.Views
         public UniCutView()
         {
         }
+
+        protected override void InitComponents() => InitializeComponent();
     }
 }
