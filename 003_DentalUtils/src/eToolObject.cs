@@ -121,7 +121,6 @@ namespace Dental.Utils
         Ellipse3D,
         ImplantInDesign,
         ImplantInDesignArrow,
-        IsMesh,
         MeshBoundary,
         NegativeCurveCutter,
         Platform,

@@ -84,6 +84,8 @@ namespace Dental.VisLibPP
 		public static bool IsLeft(this eDentalObject o) => o.HasFlag(eDentalObject.Left);
 		public static bool IsRight(this eDentalObject o) => o.HasFlag(eDentalObject.Right);
 		public static bool IsMesh(this eDentalObject o) => o.HasFlag(eDentalObject.Mesh);
+		/// <summary>Tool objects that are meshes carry it in their name (CustomTrayMesh, UniCutMesh, ...).</summary>
+		public static bool IsMesh(this eToolObject o) => o.ToString().EndsWith("Mesh");
 
 		public static bool IsAlveolar(this eDentalObject o) =>
 			o == eDentalObject.Upper_AlveolarRidge_UPolyline ||

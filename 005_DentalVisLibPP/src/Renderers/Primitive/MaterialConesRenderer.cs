@@ -1,3 +1,4 @@
+using Dental.Utils;
 using Dental.VisLibPP.Application3D;
 using Dental.VisLibPP.DirectX;
 using Dental.VisLibPP.DirectX.Utils;
