@@ -24,6 +24,7 @@ using Microsoft.UI.Dispatching;
 using Microsoft.UI.Xaml;
 using AppResources = Dental.Utils.Resources;
 using ELicense = Dental.Utils.License.ELicense;
+using License = Dental.Utils.DataServices.License;
 
 namespace Dental.CAD.ViewModels
 {

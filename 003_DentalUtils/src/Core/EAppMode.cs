@@ -90,5 +90,7 @@ namespace Dental.Utils.Core
         TubeRegistration,
         BiteRegistration,
         eMovingCurveMode,
+        Prescan,
+        Edit,
     }
 }

@@ -101,4 +101,34 @@ public class PrintFileTests
         Assert.Equal(("P1", "M", "X", "60"), (platform.Name, platform.Material, platform.Manufacturer, platform.Size));
         Assert.Equal(new[] { ("r1", "red"), ("r2", "blue") }, platform.Plungers.Select(r => (r.ID, r.Color)));
     }
+
+    /// <summary>A Photon Workshop file from two layers: sections at the addresses the meta section names, each layer's record pointing at its run-length data.</summary>
+    [Fact]
+    public void PhotonWorkshopFileHoldsSectionsAndLayers()
+    {
+        var image = Enumerable.Repeat((byte)255, 3).Concat(Enumerable.Repeat((byte)0, 200)).ToArray();
+        var layer = PhotonWorkshopHelper.EncodeLayer(image, 1);
+        Assert.Equal(new byte[] { 0x83, 0x7F, 0x49 }, layer);
+
+        var file = new PhotonWorkshopFile();
+        file.Header.LayerHeight = 0.05f;
+        file.Preview.Data = new byte[8];
+        file.LayerImage.Data = new List<byte[]> { layer, new byte[] { 0x7F, 0x7F } };
+        file.LayerDefinition.Layers.Add(new PhotonWorkshopFile.LayerParameters { ExposureTime = 2f });
+        file.LayerDefinition.Layers.Add(new PhotonWorkshopFile.LayerParameters { ExposureTime = 3f });
+        var bytes = PhotonWorkshopHelper.Serialize(file);
+
+        Assert.Equal("ANYCUBIC", System.Text.Encoding.ASCII.GetString(bytes, 0, 8));
+        uint U(int at) => BinaryPrimitives.ReadUInt32LittleEndian(bytes.AsSpan(at));
+        var header = (int)U(20);
+        Assert.Equal("HEADER", System.Text.Encoding.ASCII.GetString(bytes, header, 6));
+        Assert.Equal(0.05f, BitConverter.ToSingle(bytes, header + 12 + 4 + 4));
+        var layerDef = (int)U(36);
+        Assert.Equal("LAYERDEF", System.Text.Encoding.ASCII.GetString(bytes, layerDef, 8));
+        Assert.Equal(2u, U(layerDef + 16));
+        var second = layerDef + 20 + 32;
+        Assert.Equal(3f, BitConverter.ToSingle(bytes, second + 16));
+        Assert.Equal(layer, bytes.AsSpan((int)U(layerDef + 20), (int)U(layerDef + 24)).ToArray());
+        Assert.Equal(bytes.Length, (int)(U(second) + U(second + 4)));
+    }
 }

@@ -10,6 +10,7 @@ namespace Dental.Utils.MVVM.RelayCommands
         Func<Task> executeFuncAsync)
             : InternalAsyncRelayCommand<int>(_ => executeFuncAsync(), rcca, ca)
     {
+        public AsyncRelayCommand(RCCA rcca, Func<Task> executeFuncAsync) : this(rcca, null!, executeFuncAsync) { }
 
         public class CA : TypedCtorArgs
         {
@@ -25,6 +26,7 @@ namespace Dental.Utils.MVVM.RelayCommands
         Func<T, Task> executeFuncAsync)
             : InternalAsyncRelayCommand<T>(executeFuncAsync, rcca, ca)
     {
+        public AsyncRelayCommand(RCCA rcca, Func<T, Task> executeFuncAsync) : this(rcca, null!, executeFuncAsync) { }
 
         public new class CA : TypedCtorArgs
         {

@@ -9,6 +9,7 @@ namespace Dental.Utils.MVVM.RelayCommands
         Action executeFunc)
             : InternalSyncRelayCommand<int>(_ => executeFunc(), rcca, ca)
     {
+        public RelayCommand(RCCA rcca, Action executeFunc) : this(rcca, null!, executeFunc) { }
         public class CA : TypedCtorArgs
         {
             public CA(Func<bool>? canExecuteFunc = null) : base(canExecuteFunc) { }
@@ -23,6 +24,7 @@ namespace Dental.Utils.MVVM.RelayCommands
         Action<T> executeFunc)
             : InternalSyncRelayCommand<T>(executeFunc, rcca, ca)
     {
+        public RelayCommand(RCCA rcca, Action<T> executeFunc) : this(rcca, null!, executeFunc) { }
 
         public new class CA : TypedCtorArgs
         {
