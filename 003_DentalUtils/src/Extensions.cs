@@ -322,6 +322,17 @@ namespace Dental.Utils
         /// <summary>Lets a null-conditional call be awaited: a null task is a completed one.</summary>
         public static Task AwaitIfNonNull(this Task? task) => task ?? Task.CompletedTask;
 
+        /// <summary>Sets the value under the key; an entry whose key differs only in case is replaced.</summary>
+        public static void AddOrReplaceNoCase<T>(this IDictionary<string, T> dict, string key, T value)
+        {
+            var existing = dict.Keys.FirstOrDefault(k => string.Equals(k, key, StringComparison.OrdinalIgnoreCase));
+            if (existing != null) dict.Remove(existing);
+            dict[key] = value;
+        }
+
+        /// <summary>The builder's text; empty for no builder.</summary>
+        public static string ToSafeString(this StringBuilder? sb) => sb?.ToString() ?? string.Empty;
+
         /// <summary>The index of the first item the predicate accepts; -1 when there is none.</summary>
         public static int IndexOf<T>(this IList<T> list, Func<T, bool> predicate)
         {
