@@ -333,6 +333,10 @@ namespace Dental.Utils
         /// <summary>The builder's text; empty for no builder.</summary>
         public static string ToSafeString(this StringBuilder? sb) => sb?.ToString() ?? string.Empty;
 
+        /// <summary>Stores the value into the dependency property.</summary>
+        public static void Set<T>(this Microsoft.UI.Xaml.DependencyObject @this, Microsoft.UI.Xaml.DependencyProperty property, T value)
+            => @this.SetValue(property, value);
+
         /// <summary>The index of the first item the predicate accepts; -1 when there is none.</summary>
         public static int IndexOf<T>(this IList<T> list, Func<T, bool> predicate)
         {
