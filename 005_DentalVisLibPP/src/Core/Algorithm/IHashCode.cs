@@ -11,3 +11,33 @@ namespace Dental.VisLibPP.Core.Algorithm
         int NiceHashCode { get; }
     }
 }
+
+namespace Dental.VisLibPP.Core.Algorithm
+{
+    /// <summary>
+    /// Builds an <see cref="IHashCode"/> over a few values, joined in order with
+    /// <see cref="HashCode.JoinHashCodes"/>.
+    /// </summary>
+    public static class HashCodes
+    {
+        public static IHashCode Create(params object[] values) => new Joined(values);
+
+        private readonly struct Joined : IHashCode
+        {
+            private readonly object[] _values;
+
+            public Joined(object[] values) { _values = values; }
+
+            public int NiceHashCode
+            {
+                get
+                {
+                    int hash = 17;
+                    foreach (object value in _values)
+                        hash = hash.JoinHashCodes(value?.GetHashCode() ?? 0);
+                    return hash;
+                }
+            }
+        }
+    }
+}
