@@ -1,0 +1,55 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Numerics;
+using System.Threading.Tasks;
+using Dental.VisLibPP.DirectX;
+using Dental.VisLibPP.FileFormats;
+using Vortice.Mathematics;
+using Xunit;
+
+namespace Dental.Tests.DentalVisLibPP;
+
+/// <summary>
+/// Writing a mesh to a file and reading it back, and a malformed file's error path.
+/// </summary>
+public class MeshFileTests
+{
+    // A relative folder: the storage layer writes rooted paths the Windows way.
+    private static string NewFolder() => Directory.CreateDirectory("mesh-" + Guid.NewGuid().ToString("N")).Name;
+
+    private static readonly Vector3[] Triangle = { new(0, 0, 0), new(1, 0, 0), new(0, 2, 1) };
+
+    [Fact]
+    public async Task StlWrittenIsReadBackAndTooShortBinaryFails()
+    {
+        var dir = NewFolder();
+        var g = new Geometry("crown.stl");
+        g.Vertices.AddRange(Triangle.Select(p => new Vertex(p, new Color(1f, 1f, 1f, 1f))));
+        g.Indices.AddRange(new[] { 0, 1, 2 });
+
+        Assert.True(await new STL().Write(dir + "/crown.stl", g));
+        var read = await new STL().Read(dir + "/crown.stl");
+        Assert.Equal(Triangle, read!.Vertices.Select(v => v.Position));
+
+        var bytes = File.ReadAllBytes(dir + "/crown.stl");
+        File.WriteAllBytes(dir + "/cut.stl", bytes[..^10]);
+        await Assert.ThrowsAsync<EndOfStreamException>(() => new STL().Read(dir + "/cut.stl"));
+        Directory.Delete(dir, true);
+    }
+
+    [Fact]
+    public async Task TextStlAndOffAreReadAndAnOffFaceOutOfRangeFails()
+    {
+        var dir = NewFolder();
+        File.WriteAllText(dir + "/a.stl", "solid a\nfacet normal 0 0 1\nouter loop\nvertex 0 0 0\nvertex 1 0 0\nvertex 0 2 1\nendloop\nendfacet\nendsolid a\n");
+        File.WriteAllText(dir + "/a.off", "OFF\n3 1 0\n0 0 0\n1 0 0\n0 2 1\n3 0 1 2\n");
+        File.WriteAllText(dir + "/bad.off", "OFF\n3 1 0\n0 0 0\n1 0 0\n0 2 1\n3 0 1 3\n");
+
+        Assert.Equal(Triangle, (await new STL().Read(dir + "/a.stl"))!.Vertices.Select(v => v.Position));
+        var off = await new OFF().Read(dir + "/a.off");
+        Assert.Equal(Triangle, off.Indices.Select(i => off.Vertices[i].Position));
+        await Assert.ThrowsAsync<InvalidDataException>(() => new OFF().Read(dir + "/bad.off"));
+        Directory.Delete(dir, true);
+    }
+}
