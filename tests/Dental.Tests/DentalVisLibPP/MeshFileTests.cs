@@ -52,4 +52,20 @@ public class MeshFileTests
         await Assert.ThrowsAsync<InvalidDataException>(() => new OFF().Read(dir + "/bad.off"));
         Directory.Delete(dir, true);
     }
+
+    [Fact]
+    public void ObjHoldsOneVertexNormalAndTexelPerVertexAndOneBasedFaces()
+    {
+        // Reading an OBJ roots its path at the install folder, which only Windows has.
+        var g = new Geometry("crown.obj");
+        g.Vertices.AddRange(Triangle.Select(p => new Vertex(p, Vector3.UnitZ, new Color(1f, 1f, 1f, 1f))));
+        g.Indices.AddRange(new[] { 0, 1, 2 });
+
+        var lines = OBJ.Serialize(g).Split("\r\n", StringSplitOptions.RemoveEmptyEntries);
+
+        Assert.Equal(10, lines.Length);
+        Assert.StartsWith("v 0 2 1 ", lines[6]);
+        Assert.Equal("vn 0 0 1", lines[7]);
+        Assert.Equal("f 1/1/1 2/2/2 3/3/3", lines[9]);
+    }
 }
