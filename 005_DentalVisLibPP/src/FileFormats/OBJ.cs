@@ -48,7 +48,7 @@ namespace Dental.VisLibPP.FileFormats
             builder.AppendFormat(CultureInfo.InvariantCulture, "v {0} {1} {2} {3} {4} {5}\r\n",
                 v.Position.X / scaleback + offset.X, v.Position.Y / scaleback + offset.Y,
                 v.Position.Z / scaleback + offset.Z,
-                v.Color.R, v.Color.G, v.Color.B);
+                v.Color.R / 255f, v.Color.G / 255f, v.Color.B / 255f);
             builder.AppendFormat(CultureInfo.InvariantCulture, "vn {0} {1} {2}\r\n", v.Normal.X, v.Normal.Y, v.Normal.Z);
             builder.AppendFormat(CultureInfo.InvariantCulture, "vt {0} {1}\r\n", v.UV.X, v.UV.Y);
         }

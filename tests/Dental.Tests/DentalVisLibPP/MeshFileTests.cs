@@ -64,7 +64,8 @@ public class MeshFileTests
         var lines = OBJ.Serialize(g).Split("\r\n", StringSplitOptions.RemoveEmptyEntries);
 
         Assert.Equal(10, lines.Length);
-        Assert.StartsWith("v 0 2 1 ", lines[6]);
+        // Vertex colours are written as the 0 to 1 fractions the reader takes.
+        Assert.Equal("v 0 2 1 1 1 1", lines[6]);
         Assert.Equal("vn 0 0 1", lines[7]);
         Assert.Equal("f 1/1/1 2/2/2 3/3/3", lines[9]);
     }
