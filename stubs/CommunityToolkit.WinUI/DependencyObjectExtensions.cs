@@ -1,4 +1,5 @@
 // Stand-in for CommunityToolkit.WinUI (not served): the visual tree helpers the code calls.
+using System.Linq;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Media;
 
@@ -8,22 +9,7 @@ namespace CommunityToolkit.WinUI
     {
         /// <summary>The first descendant of type T, breadth first, or null.</summary>
         public static T FindDescendant<T>(this DependencyObject element) where T : class
-        {
-            var queue = new Queue<DependencyObject>();
-            queue.Enqueue(element);
-            while (queue.Count > 0)
-            {
-                var current = queue.Dequeue();
-                var count = VisualTreeHelper.GetChildrenCount(current);
-                for (var i = 0; i < count; i++)
-                {
-                    var child = VisualTreeHelper.GetChild(current, i);
-                    if (child is T match) return match;
-                    queue.Enqueue(child);
-                }
-            }
-            return null;
-        }
+            => element.FindChildren().OfType<T>().FirstOrDefault();
     
         /// <summary>All descendants in the visual tree, breadth first.</summary>
         public static IEnumerable<DependencyObject> FindChildren(this DependencyObject element)
