@@ -25,7 +25,7 @@ using TextAlignment = Microsoft.UI.Xaml.TextAlignment;
 
 namespace Dental.Utils
 {
-	public static class Resources
+	public static partial class Resources
 	{
 		#region ResourceLoaders
 		private static ResourceLoader _strings;

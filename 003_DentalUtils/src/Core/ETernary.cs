@@ -5,5 +5,12 @@ namespace Dental.Utils.Core
     /// unsured.  This kind of value could be used to answer a question (boolean based)
     /// or possibly just to specify a tristate.
     /// </summary>
-    public enum ETernary { Yes, No, Maybe }
+    public enum ETernary
+    {
+        Yes, No, Maybe,
+        /// <summary>
+        /// Task results: a success is yes, a failure no and a partial success maybe.
+        /// </summary>
+        Success = Yes, Failure = No, PartialSuccess = Maybe, TRUE = Yes
+    }
 }

@@ -45,7 +45,9 @@ namespace Dental.VisLibPP.Application3D
     {
         Nothing,
         ToBackground,
-        ToForeground
+        ToForeground,
+        dilated = ToForeground,
+        volumeKeeping,
     }
 
     public class MorphologyKernel

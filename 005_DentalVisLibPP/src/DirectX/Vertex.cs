@@ -146,6 +146,27 @@ public struct Vertex {
         : this(position, normal, color, NoTexture, materialID, value, flatShading, selected, false) {
     }
 
+    /// <summary>
+    /// Builds vertices from the engine's flat xyz arrays (and uv pairs when given). A false colour,
+    /// where one is given, replaces the base colour; hasTransparent tells whether any colour has
+    /// alpha below 255.
+    /// </summary>
+    public static Vertex[] FromFloatArray(out bool hasTransparent, float[] positions, float[] normals, Color baseColor,
+        uint[] falseColors, float[] values, bool flatShading, uint materialID, float[] texCoords = null) {
+        var result = new Vertex[(positions?.Length ?? 0) / 3];
+        hasTransparent = false;
+        for (int i = 0; i < result.Length; i++) {
+            var color = falseColors != null && i < falseColors.Length ? new Color(falseColors[i]) : baseColor;
+            hasTransparent |= color.A < 255;
+            var normal = normals != null && normals.Length >= 3 * i + 3
+                ? new Vector3(normals[3 * i], normals[3 * i + 1], normals[3 * i + 2]) : Vector3.Zero;
+            var uv = texCoords != null && texCoords.Length >= 2 * i + 2 ? new Vector2(texCoords[2 * i], texCoords[2 * i + 1]) : NoTexture;
+            result[i] = new Vertex(new Vector3(positions[3 * i], positions[3 * i + 1], positions[3 * i + 2]), normal, color, uv,
+                materialID, values != null && i < values.Length ? values[i] : NoValue, flatShading);
+        }
+        return result;
+    }
+
     public Vertex(Vector3 position, Vector3 normal, Color color, Vector2 uv, uint materialID = 0,
         float value = NoValue, bool flatShading = false, bool selected = false, bool hatching = false) {
         // A zero normal cannot be lit, so flat shading is forced whatever the caller passed.

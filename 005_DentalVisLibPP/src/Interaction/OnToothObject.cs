@@ -32,6 +32,39 @@ public class OnToothObject : IComparable<OnToothObject>
     VertexSelection,
     RemoveCurves,
     PickCurve,
+    /// <summary>
+    /// Kinds that the renderers and view models name; None stands for Nothing.
+    /// </summary>
+    AnnotationRulerDistance,
+    Arch,
+    Artefact,
+    Bleaching,
+    Composite,
+    Default,
+    DoubleEntity,
+    Edit,
+    EditEx,
+    FixObject,
+    Gum,
+    Line,
+    MandibularDensity,
+    ModifyPolyline,
+    MultiplePoints,
+    NoContact,
+    NoEdit,
+    OcclusionAssistant,
+    Path,
+    Plane,
+    Polyline,
+    Polyline2,
+    PolylineClosed,
+    PolylineOpen,
+    PolylineSelect,
+    PrintStudioImport,
+    RemovePolyline,
+    RootPivot,
+    Void,
+    None = Nothing,
   }
 
   public enum EVerticesSelection
@@ -45,7 +78,10 @@ public class OnToothObject : IComparable<OnToothObject>
     LassoVisibleScanLine,
     BrushStraightThrough,
     BrushVisible,
-    INTERNAL_Region
+    INTERNAL_Region,
+    CropTooth,
+    Region = INTERNAL_Region,
+    None = Nothing,
   }
 
   public const StringComparison NameComparison = StringComparison.OrdinalIgnoreCase;

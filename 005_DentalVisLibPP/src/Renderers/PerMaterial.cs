@@ -25,6 +25,7 @@ public struct PerMaterial
 		FresnelTransparency = 1 << 6,
 		ZShadow = 1 << 7,
 		ForceBinaryTransparency = 1 << 8,
+		HAS_TEX_DIFFUSE = 1 << 9,
 	}
 
 	public Color3 DiffuseFront;

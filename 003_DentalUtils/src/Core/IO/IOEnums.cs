@@ -29,6 +29,7 @@ namespace Dental.Utils.Core.IO
     {
         Shallow = 0,
         Deep = 1,
+        CurrentLevel = Shallow,
     }
 
     public enum KnownLibraryId
