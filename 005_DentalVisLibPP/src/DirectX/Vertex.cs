@@ -151,12 +151,12 @@ public struct Vertex {
     /// where one is given, replaces the base colour; hasTransparent tells whether any colour has
     /// alpha below 255.
     /// </summary>
-    public static Vertex[] FromFloatArray(out bool hasTransparent, float[] positions, float[] normals, Color baseColor,
+    public static Vertex[] FromFloatArray(out bool hasTransparent, float[] positions, float[] normals, Color4 baseColor,
         uint[] falseColors, float[] values, bool flatShading, uint materialID, float[] texCoords = null) {
         var result = new Vertex[(positions?.Length ?? 0) / 3];
         hasTransparent = false;
         for (int i = 0; i < result.Length; i++) {
-            var color = falseColors != null && i < falseColors.Length ? new Color(falseColors[i]) : baseColor;
+            var color = falseColors != null && i < falseColors.Length ? new Color(falseColors[i]) : new Color(baseColor);
             hasTransparent |= color.A < 255;
             var normal = normals != null && normals.Length >= 3 * i + 3
                 ? new Vector3(normals[3 * i], normals[3 * i + 1], normals[3 * i + 2]) : Vector3.Zero;
