@@ -422,7 +422,7 @@ namespace Dental.VisLib.Renderer
                 _rotation *= part;
                 // Repeated multiplication builds up floating-point drift, so the accumulated
                 // rotation is fixed after every committed drag.
-                _rotation.Fix();
+                Dental.VisLibPP.Extensions.Fix(ref _rotation);
 
                 _grabObjRenderer1.PeekModifyWorldM(m => m * part);
                 _grabObjRenderer2.PeekModifyWorldM(m => m * part);

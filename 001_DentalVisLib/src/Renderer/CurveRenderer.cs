@@ -107,7 +107,7 @@ public class CurveRenderer : RendererBase, IInfoRenderer
 
     #endregion
 
-    public readonly AsyncEventHandler SelectedIndexChanged = [];
+    public readonly AsyncEventHandler SelectedIndexChanged = new();
 
     private readonly List<HashSet<int>> _loops = [];
     private int? _loopID;
@@ -300,7 +300,7 @@ public class CurveRenderer : RendererBase, IInfoRenderer
         var newP = await PointRenderer.ParseXMLAsync(this, Target, e);
         if (newP == null)
         {
-            var center = e.ParseXML2Vector3();
+            var center = Dental.VisLib.Extensions.ParseXML2Vector3(e);
             if (!center.HasValue)
                 return false;
             lock (_lock)
@@ -436,13 +436,13 @@ public class CurveRenderer : RendererBase, IInfoRenderer
                 // TickDistance is positive; otherwise ticks stays null and no tick marks are kept.
                 if (t.FailTaskIf(refinePolyline((ulong)polyHandle, DefaultRefinement), nameof(refinePolyline), polyHandle)
                     || t.FailTaskIf(getSimplifiedRefinedPolyline((ulong)polyHandle, out var qp, SimplificationError), nameof(getSimplifiedRefinedPolyline), polyHandle)
-                    || (samplingRate > 0 && !IsEditable.Value && t.FailTaskIf(getEquidistPolyline((ulong)polyHandle, samplingRate, Vector3.UnitZ.ToArray(), ref ticks), nameof(getEquidistPolyline), polyHandle)))
+                    || (samplingRate > 0 && !IsEditable.Value && t.FailTaskIf(getEquidistPolyline((ulong)polyHandle, samplingRate, Vector3.UnitZ.ToArray(), out ticks), nameof(getEquidistPolyline), polyHandle)))
                 {
                     return;
                 }
                 // The core returns flat float triples; a buffer of 3n floats becomes n points.
                 t.SetTaskResult(new(qp.SplitByIntoArray(3, p => p.ToVector3()).ToArray(), ticks?.SplitByIntoArray(3, p => p.ToVector3())?.ToArray()));
-            }, eDentalObjects: [polyHandle]);
+            }, inputsRW: [polyHandle]);
             refined = await prc.WaitUntilFinishedAndGetResult();
         }
 
@@ -564,7 +564,7 @@ public class CurveRenderer : RendererBase, IInfoRenderer
         var tasks = new List<Task>();
         var con = Context.Value;
         lock (_lock)
-            tasks.AddRange(_points.Select(p => p.Context.SetAsync(con, false, hard: true)));
+            tasks.AddRange(_points.Select(p => p.Context.SetAsync(con, false)));
         return tasks.WhenAllNonNull();
     }
 
@@ -1017,7 +1017,7 @@ public class CurveRenderer : RendererBase, IInfoRenderer
             // Each tick is a sphere at a quarter of unit size, placed at the tick point in visible
             // world space.
             var world = Matrix4x4.CreateScale(0.25f) * Matrix4x4.CreateTranslation(tickLocs[i]) * c;
-            Vertex.GetNormalTransformation(ref world, ref normal);
+            Vertex.GetNormalTransformation(ref world, out normal);
             instances[i] = new(ref world, ref normal, 1f);
         }
         _instanceBuffer.Value.Upload(instances);

@@ -306,7 +306,7 @@ namespace Dental.VisLib.Renderer
                 {
                     // disable editing in base renderer (preserving changes)
                     // set old geometry as unvisble, etc.
-                    if (t.FailTaskIf(API.requestEditableMesh((ulong)src, currentToolID, _colliders?.Select(c => (ulong)c).ToArray(), 1.0f, ref _editingID), nameof(API.requestEditableMesh), src))
+                    if (t.FailTaskIf(API.requestEditableMesh((ulong)src, currentToolID, _colliders?.Select(c => (ulong)c).ToArray(), 1.0f, out _editingID), nameof(API.requestEditableMesh), src))
                     {
                         return;
                     }

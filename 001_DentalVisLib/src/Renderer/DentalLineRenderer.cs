@@ -535,12 +535,12 @@ namespace Dental.VisLib.Renderer
         public override async Task MouseMoveAsync(InteractionSource source)
         {
             if (!IsVisible || !CanGrab) return;
-            await IsHovered.SetAsync(true, setLocally: false);
+            await IsHovered.SetAsync(true);
         }
 
         public override async Task MouseHideAsync()
         {
-            await IsHovered.SetAsync(false, setLocally: false);
+            await IsHovered.SetAsync(false);
         }
 
         public override void AdjustInScreenSpace(Ray r)

@@ -145,7 +145,7 @@ namespace Dental.VisLib.Renderer
             float actualErrorRange = errorRange / 2;
 
             D3DApp target = Target;
-            target.ColorLegendTextureID = LookupTextureID = (await Target.TextureManager.LoadOnceAndGetAsync(PrependIfNotRooted(@"AppResources\icons\ReliefScheme.png"))).ToSingleId();
+            target.ColorLegendTextureID = LookupTextureID = (await Target.TextureManager.LoadOnceAndGetAsync(Legacy.PrependIfNotRooted(@"AppResources\icons\ReliefScheme.png"))).ToSingleId();
             target.LegendOrientation = D3DApp.ELegendOrientation.Horizontal;
             target.ColorLegendBounds = D3DApp.DefaultLegendBoundsH;
             target.LegendMin = -actualErrorRange;

@@ -123,9 +123,8 @@ namespace Dental.VisLib.Renderer
       target.SelectionChangedAsync.Add(UpdateContentOpacityAsync);
       target.VertexSelectionDoneAsync.Add(OnVertexSelectionDoneAsync);
       PointInfoToSet = new Property<string>(null);
-      Edited = new Property<bool>(new()
-      {
-        OnChanged = delegate
+      Edited = new Property<bool>(new PropertyCA<bool>(
+        () =>
         {
           if((Edited.Value == true) && (_suppressMessages == false))
           {
@@ -137,12 +136,11 @@ namespace Dental.VisLib.Renderer
           }
           EditedChanged?.Invoke(this, this);
         }
-      });
+      ));
 
-      IsEditable = new AsyncProperty<bool>(new AsyncPropertyCA<bool>
-      {
-        InitialValue = true,
-        OnChangedAsync = async () =>
+      IsEditable = new AsyncProperty<bool>(new AsyncPropertyCA<bool>(
+        defaultValue: true,
+        callback: async () =>
         {
           CurveRenderer[] curves;
           lock (_lockG)
@@ -151,11 +149,10 @@ namespace Dental.VisLib.Renderer
           }
           await Task.WhenAll(curves.Select(curve => curve.IsEditable.SetAsync(IsEditable.Value)));
         }
-      });
-      CurveThickness = new Property<float>(new()
-      {
-        InitialValue = 1f,
-        OnChanged = () =>
+      ));
+      CurveThickness = new Property<float>(new PropertyCA<float>(
+        defaultValue: 1f,
+        callback: () =>
         {
           CurveRenderer[] curves;
           lock (_lockG)
@@ -167,18 +164,17 @@ namespace Dental.VisLib.Renderer
             curve.Thickness.Set(CurveThickness.Value);
           }
         }
-      });
-      CurveTickDistance = new AsyncProperty<float>(new AsyncPropertyCA<float>
-      {
-        InitialValue = 0f,
-        OnChangedAsync = async () =>
+      ));
+      CurveTickDistance = new AsyncProperty<float>(new AsyncPropertyCA<float>(
+        defaultValue: 0f,
+        callback: async () =>
         {
           if(_selectedCurve is not null)
           {
             await _selectedCurve.TickDistance.SetAsync(CurveTickDistance.Value);
           }
         }
-      });
+      ));
       _editingModeChangeResponder = new Property<OnToothObject>((PropertyCA<OnToothObject>)AutoCompute.Get<OnToothObject, OnToothObject>(target.EditingMode, m => m, new Property<OnToothObject>.OnChanged(() =>
       {
         if(IsVisible == false) return;
@@ -209,7 +205,7 @@ namespace Dental.VisLib.Renderer
             }
           }
         }
-        Windows.UI.Color t = Dental.Utils.Extensions.ToColor(m.Color);
+        Windows.UI.Color t = Dental.Utils.Extensions.ToColor(m.Color).GetValueOrDefault();
         // The packed colour is laid out as A, B, G, R from the high byte to the low byte.
         Target.SelectionColor.Set(t.A << 24 | t.B << 16 | t.G << 8 | t.R);
         Target.SetSelectedVertices(idx);
@@ -477,7 +473,7 @@ namespace Dental.VisLib.Renderer
       OnToothObject m = Target.EditingMode.Value;
       if(m is null || m.Kind != OnToothObject.EKind.Region) return Task.CompletedTask;
       string nm = m.Name;
-      Windows.UI.Color col = m.Color.ToColor();
+      Windows.UI.Color col = m.Color.ToColor().GetValueOrDefault();
       bool handled = false;
       bool removed = false;
       lock (_lockG)
@@ -640,7 +636,7 @@ namespace Dental.VisLib.Renderer
           case OnToothObject.EKind.Vector:
           {
             string nm = m.Name;
-            Windows.UI.Color col = m.Color.ToColor();
+            Windows.UI.Color col = m.Color.ToColor().GetValueOrDefault();
             // The vector is the screen's view direction (−Z) mapped into object space, so a vector
             // points away from the viewer. Each name holds only one vector, and a repeat click
             // replaces it.
@@ -711,7 +707,7 @@ namespace Dental.VisLib.Renderer
                     // GPU area tests are enabled only for this one hit test with an inflated
                     // radius. The finally block turns them off even if the test throws.
                     _needsAreaTests = true;
-                    Target.HitTestOnGPU(source, [this], extInflateRadius: 5);
+                    Target.HitTestOnGPU(source, [this], regionSize: 5);
                   }
                   finally
                   {
@@ -1095,8 +1091,8 @@ namespace Dental.VisLib.Renderer
         // and World then becomes identity.
         Vertices[i] = Vertices[i].Transform(ref originalWorld, ref originalWorldIT);
       }
-      UpdateVertexBuffer(updateRW: false, updateRO: true);
-      await Tools.UploadMeshToCoreAsync(this, useCollide: true);
+      UpdateVertexBuffer();
+      await Tools.UploadMeshToCoreAsync(this);
 
       MeshVector[] vs;
       PointRenderer[] prs;
@@ -1187,7 +1183,7 @@ namespace Dental.VisLib.Renderer
     {
       // apply the negative point position in object space
       Transform(Matrix4x4.CreateTranslation(-p));
-      await Tools.UploadMeshToCoreAsync(this, useCollide: true);
+      await Tools.UploadMeshToCoreAsync(this);
       if(setEdited) Edited.Set(true);
     }
     public async Task<CurveRenderer> GetCurveAsync(string name, bool canGenerate = true)
@@ -1647,7 +1643,7 @@ namespace Dental.VisLib.Renderer
       OnToothObject m = OnToothObjects.Instance.Get(newP.Name);
       if(m is not null)
       {
-        Windows.UI.Color col = m.Color.ToColor();
+        Windows.UI.Color col = m.Color.ToColor().GetValueOrDefault();
         newP.ForcedDiffuseColor = new Color3(col.R / 255.0f, col.G / 255.0f, col.B / 255.0f);
 	      await AddToLegendAsync(m);
       }
@@ -1680,7 +1676,7 @@ namespace Dental.VisLib.Renderer
       OnToothObject m = OnToothObjects.Instance.Get(newC.Name);
       if(m is not null)
       {
-        Windows.UI.Color col = m.Color.ToColor();
+        Windows.UI.Color col = m.Color.ToColor().GetValueOrDefault();
         newC.ForcedDiffuseColor = new Color3(col.R / 255.0f, col.G / 255.0f, col.B / 255.0f);
 	      await AddToLegendAsync(m);
       }
@@ -1691,7 +1687,7 @@ namespace Dental.VisLib.Renderer
     {
       await newC.InitializeAsync();
       newC.Initialize();
-      await newC.RefreshToStyle(style: null);
+      await newC.RefreshToStyle(codeStyle: null);
       newC.Name = name;
       await newC.Closed.SetAsync(closed);
       await AddCurveAsync(newC);
@@ -1736,14 +1732,14 @@ namespace Dental.VisLib.Renderer
 
       List<int> indices = await new DispatchedParallelTaskC<List<int>>(delegate (DispatchedParallelTaskC<List<int>> t)
       {
-        using TemporaryDentalHandle t2 = new(t);
+        using TemporaryDentalHandle t2 = new(t, eDentalObject.Polyline);
         List<int> insideVertices = new();
         int[] meshSegment2 = null;
         if(t.FailTaskIf(API.setPolyline(t2.Cast, (ulong)src, ctrPointsSerial), "setPolyline", src) ||
            t.FailTaskIf(API.refinePolyline(t2.Cast, 0.5f), "refinePolyline", t2.Handle) ||
            t.FailTaskIf(API.segmentMeshRegion(t2.Cast, insideVertex, out int[] meshSegment), "segmentMeshRegion", t2.Handle) ||
            ((meshSegment.Length >= (numVertices / 2)) &&
-            t.FailTaskIf(API.invertMeshSegment((ulong)src, meshSegment, ref meshSegment2), "invertMeshSegment", src))
+            t.FailTaskIf(API.invertMeshSegment((ulong)src, meshSegment, out meshSegment2), "invertMeshSegment", src))
           )
         {
           return;
@@ -1793,12 +1789,12 @@ namespace Dental.VisLib.Renderer
       // The outline comes back in world space, so it is mapped into this renderer's object space
       // before it is stored on the curve.
       Matrix4x4 t0 = GetTransform().InvertM();
-      meshOutline.TransformPolyline(t0);
+      Extensions.TransformPolyline(meshOutline, t0);
       await curve.SetPointsAsync(meshOutline.ToArray());
     }
     public async Task<List<int>> ComputeGingivaIntersectionAsync(eDentalObject gingivaMeshHandle)
     {
-      Tools.CollisionResult cr = await Tools.CollideMeshes(gingivaMeshHandle, CurrentDentalObject, GetTransform(), cancelOnIntersectionFound: false);
+      Tools.CollisionResult cr = await Tools.CollideMeshes(gingivaMeshHandle, CurrentDentalObject, GetTransform(), cancellable: false);
       // The result is null when the collision was cancelled or produced no weights. Otherwise it
       // keeps the tooth-side indices whose weight is negative.
       return cr.Cancelled ? null : (cr.Weight1 == null ? null : cr.Indices1.Where((t, i) => cr.Weight1[i] < 0).ToList());
@@ -1833,7 +1829,7 @@ namespace Dental.VisLib.Renderer
           // kept.
           eDentalObject mesh = before.IsNull() ? await Tools.CreateObjectAsync(eDentalObject.TypeTriangularMesh, true, true, false, null) : before;
           CurrentDentalObject = mesh;
-          await Tools.UploadMeshToCoreAsync(this, useCollide: true);
+          await Tools.UploadMeshToCoreAsync(this);
           try
           {
             Vector3[] ps = await SuggestGingivaLineAsync(mesh, Vector3.UnitZ);
@@ -1869,7 +1865,7 @@ namespace Dental.VisLib.Renderer
           // is computed.
           await Tools.RequestCollideableMeshAsync(CurrentDentalObject, 0.3f, 0f, true, false);
           await ComputeGingivaLineAsync(gingiva);
-          await Tools.ReleaseCollideableMeshes(CurrentDentalObject).WaitUntilFinished();
+          await Tools.ReleaseCollideableMeshes([CurrentDentalObject]).WaitUntilFinished();
           break;
       }
     }
@@ -1877,7 +1873,7 @@ namespace Dental.VisLib.Renderer
     {
       return new DispatchedParallelTaskC<Vector3[]>(delegate (DispatchedParallelTaskC<Vector3[]> t)
       {
-        using TemporaryDentalHandle t2 = new(t);
+        using TemporaryDentalHandle t2 = new(t, eDentalObject.Polyline);
         // The polyline is initialised empty on the mesh so that suggestGingivaLine can fill it.
         if(t.FailTaskIf(API.setPolyline(t2.Cast, (ulong)mesh, []), "setPolyline", mesh) ||
            t.FailTaskIf(API.suggestGingivaLine((ulong)mesh, up.ToArray(), SimplificationErr, t2.Cast), "suggestGingivaLine", mesh) ||
@@ -1893,7 +1889,7 @@ namespace Dental.VisLib.Renderer
     public static async Task DropGingivaComputationAsync()
     {
       if(_lastGingivaObject is null) return;
-      await Tools.ReleaseCollideableMeshes(_lastGingivaObject.Value).WaitUntilFinished();
+      await Tools.ReleaseCollideableMeshes([_lastGingivaObject.Value]).WaitUntilFinished();
       _lastGingivaObject = null;
     }
 
@@ -1978,7 +1974,7 @@ namespace Dental.VisLib.Renderer
     {
       if(await Target.GeometryManager.Write(_saveSTLAtFile, this) == false) return false;
       // The core copy is refreshed after writing so that it matches the saved geometry.
-      if(CurrentDentalObject.IsNull() == false) await Tools.UploadMeshToCoreAsync(this, useCollide: true);
+      if(CurrentDentalObject.IsNull() == false) await Tools.UploadMeshToCoreAsync(this);
       return true;
     }
     #endregion
@@ -1986,8 +1982,8 @@ namespace Dental.VisLib.Renderer
     public async Task CopyOfAsync(EditableMeshRenderer t, int number)
     {
       t.ExtVertices.CopyTo(ExtVertices, 0);
-      UpdateVertexBuffer(updateRW: false, updateRO: true);
-      await Tools.UploadMeshToCoreAsync(this, useCollide: true);
+      UpdateVertexBuffer();
+      await Tools.UploadMeshToCoreAsync(this);
       await CopyContentOfAsync(t, number);
     }
     public async Task CopyContentOfAsync(EditableMeshRenderer t, int number)
@@ -2218,7 +2214,7 @@ namespace Dental.VisLib.Renderer
     {
       if(TraceDynamicLegend && string.IsNullOrEmpty(m?.Name) == false)
       {
-        DynamicLegend.UIAdd(m, false, false);
+        DynamicLegend.UIAdd(m);
       }
     }
     private async Task DeleteFromLegendAsync(RendererBase r)
@@ -2233,7 +2229,7 @@ namespace Dental.VisLib.Renderer
     }
     private void DeleteFromLegendNoWait(string nm)
     {
-      if(TraceDynamicLegend && string.IsNullOrEmpty(nm) == false) DynamicLegend.UIRemoveAll((to, _, _) => string.Equals(to.Name, nm, StringComparison.OrdinalIgnoreCase), false);
+      if(TraceDynamicLegend && string.IsNullOrEmpty(nm) == false) _ = DynamicLegend.UIRemoveAllAsync((to, _, _) => string.Equals(to.Name, nm, StringComparison.OrdinalIgnoreCase), false);
     }
 
     #region Hole diagnosis for outline meshes

@@ -41,7 +41,7 @@ public class EditableTeeth : Teeth
             // this layout.
             for (int i = 0, side = 1; side <= 4; ++side)
                 for (int tooth = 1; tooth <= 7; ++tooth)
-                    await UpdateToothPropertiesAsync(side, tooth, AllTeeth[i++], withWorld: false);//as teethmaster can overrule world matrices, updating the world matrix here makes no sense
+                    await UpdateToothPropertiesAsync(side, tooth, AllTeeth[i++], doNotRestoreMatrices: true);//as teethmaster can overrule world matrices, updating the world matrix here makes no sense
 
             //Update state of solbenor pendants
             Matrix4x4 uM = Matrix4x4.Identity;
@@ -63,7 +63,7 @@ public class EditableTeeth : Teeth
 
             // Only the teethmaster meshes are made non-interactive; gingiva and cover just follow
             // the same world matrix.
-            var r = this.Teethmaster?.UpperTeethmaster; if (r != null) { r.World = uM; await r.IsInteractive.SetAsync(false); }
+            RendererBase r = this.Teethmaster?.UpperTeethmaster; if (r != null) { r.World = uM; await r.IsInteractive.SetAsync(false); }
             r = this.Teethmaster?.LowerTeethmaster; if (r != null) { r.World = lM; await r.IsInteractive.SetAsync(false); }
             r = this.Teethmaster?.UpperGingiva; if (r != null) r.World = uM;
             r = this.Teethmaster?.LowerGingiva; if (r != null) r.World = lM;
@@ -124,7 +124,7 @@ public class EditableTeeth : Teeth
 
     private async Task UpdateShownToothAsync(bool zShadowState)
     {
-        var appMode = AppModeProperty.Value;
+        var appMode = Resources.AppModeProperty.Value;
         bool contextMode = (appMode == EAppMode.EditData || appMode == EAppMode.Superimpose) && ShowContext.Value;
 
         EditableMeshRenderer? selection = null;
@@ -212,7 +212,7 @@ public class EditableTeeth : Teeth
                 Matrix4x4 uM = invSelectionM;
                 Matrix4x4 lM = invSelectionM;
                 
-                var r = this.Teethmaster?.UpperTeethmaster; if (r != null) r.World = uM;
+                RendererBase r = this.Teethmaster?.UpperTeethmaster; if (r != null) r.World = uM;
                 r = this.Teethmaster?.LowerTeethmaster; if (r != null) r.World = lM;
                 r = this.Teethmaster?.UpperGingiva; if (r != null) r.World = uM;
                 r = this.Teethmaster?.LowerGingiva; if (r != null) r.World = lM;
@@ -322,10 +322,10 @@ public class EditableTeeth : Teeth
             int side2 = ((_showTooth / 7) ^ 1) + 1;
             if (source != null)
             {
-                r1 = await this.LoadToothAsync(side1, tooth, stlFileName, source, assignImmediately: true, updatePropertiesImmediately: false, toothmaster: null);
+                r1 = await this.LoadToothAsync(side1, tooth, stlFileName, source, setEditingFlag: true, justLoad: false, substitute: null);
                 // The pendant is loaded only if the first load returned a renderer, so a failed
                 // load never replaces just one side.
-                if (r1 != null) r2 = await this.LoadToothAsync(side2, tooth, stlFileName, source, assignImmediately: true, updatePropertiesImmediately: false, toothmaster: null);
+                if (r1 != null) r2 = await this.LoadToothAsync(side2, tooth, stlFileName, source, setEditingFlag: true, justLoad: false, substitute: null);
                 await this.ExternalizeFilePathsAsync();
             }
             else
@@ -450,7 +450,7 @@ public class EditableTeeth : Teeth
                             float[] outPolylinesMax = new float[0];
                             int k = 0; foreach (var l in outPolylineCounts)
                             {
-                                if (l == maxLength) outPolylinesMax = outPolylines.SubArray(k, l);
+                                if (l == maxLength) outPolylinesMax = outPolylines[k..(k + l)];
                                 k += l;
                             }
 
@@ -470,7 +470,7 @@ public class EditableTeeth : Teeth
                         {
                             // The gingiva line is preferred, and the equator is used only if the
                             // tooth has no gingiva line.
-                            var c1 = await t.GetCurveAsync("Gingiva Line") ?? await t.GetCurveAsync("Equator", twoLines: true);
+                            var c1 = await t.GetCurveAsync("Gingiva Line") ?? await t.GetCurveAsync("Equator", canGenerate: true);
                             var c = c1; if (c != null) await c.SetPointsAsync(r);
                             t.Edited.Set(true);
                             this.Edited.Set(true);
@@ -496,9 +496,9 @@ public class EditableTeeth : Teeth
                             var otherT = this.AllTeeth[(tooth - 1) + (otherSide - 1) * 7];
                             if (otherT != null)
                             {
-                                var c1 = await t.GetCurveAsync("Gingiva Line") ?? await t.GetCurveAsync("Equator", twoLines: true);
+                                var c1 = await t.GetCurveAsync("Gingiva Line") ?? await t.GetCurveAsync("Equator", canGenerate: true);
                                 var c = c1;
-                                var c2 = await otherT.GetCurveAsync("Gingiva Line") ?? await otherT.GetCurveAsync("Equator", twoLines: true);
+                                var c2 = await otherT.GetCurveAsync("Gingiva Line") ?? await otherT.GetCurveAsync("Equator", canGenerate: true);
                                 var otherC = c2;
                                 if (c != null && otherC != null) await c.SetPointsAsync(otherC.GetOriginalPoints());//use original points here (only if existent)
                             }

@@ -64,7 +64,7 @@ namespace Dental.VisLib.Renderer
             // an empty model never shows the saving-required popup. The change callback adds the
             // popup, or removes it when Edited goes false or messages are suppressed.
             Edited = new Property<bool>(new PropertyCA<bool>(
-                (_, _) =>
+                () =>
                 {
                     if (Edited.Value && !_suppressMessages)
                         _editedPopupID = D3DApp.AddPopup(Resources.GetString("ToothManager_SavingRequired"));
@@ -253,7 +253,7 @@ namespace Dental.VisLib.Renderer
                         return;
                     // The flat float array is grouped in threes into points. For example, 9 floats
                     // give 3 vertices.
-                    t.SetTaskResult(floats.Map(3, Extensions2.ToVector3).ToArray());
+                    t.SetTaskResult(floats.SplitByIntoArray(3, Extensions2.ToVector3).ToArray());
                 }, new[] { gumAndTeeth });
             var points = await t.WaitUntilFinishedAndGetResult();
             if (points == null)

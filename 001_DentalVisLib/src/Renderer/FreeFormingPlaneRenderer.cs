@@ -188,9 +188,9 @@ namespace Dental.VisLib.Renderer
                 (IEnumerable<eDentalObject>?)null,
                 (IEnumerable<eDentalObject>?)null,
                 (IEnumerable<eDentalObject>?)null,
-                collectionIsInWorkingSpace: false,
+                threadUnsafe: false,
                 (string?)null,
-                caseWasSuspendedHere: false,
+                failIfCannotStart: false,
                 (string?)null).WaitUntilFinishedAndGetResult();
                 // A failed mesh build leaves the disc as it was and caches nothing, so the next
                 // call tries again.

@@ -1,6 +1,7 @@
 using Core3D_WinRT;
 using Dental.Utils;
 using Dental.VisLib.Core;
+using Dental.VisLibPP;
 using Dental.VisLibPP.Application3D;
 using Dental.VisLibPP.Core;
 using Dental.VisLibPP.DirectX;
@@ -101,7 +102,7 @@ public class GingivaDeformer
             // SetResult
             t.SetTaskResult(i);
         },
-        executionTargets: [source]).WaitUntilFinishedAndGetResult();
+        inputsRW: [source]).WaitUntilFinishedAndGetResult();
 
         // Store
         var oldDeformationIndex = Interlocked.Exchange(ref _deformationIndex, task1 ?? InvalidDeformationIndex);
@@ -118,7 +119,7 @@ public class GingivaDeformer
         }
     }
 
-    public async Task ProcessAsync(EditableMeshRenderer[] teeth, bool cancellable = true)
+    public async Task ProcessAsync(IEnumerable<EditableMeshRenderer> teeth, bool cancellable = true)
     {
         // Check
         var defIndex = _deformationIndex;
@@ -182,7 +183,7 @@ public class GingivaDeformer
             // SetResult
             t.SetTaskResult(vd);
         },
-        cancellationEntry: cancellable ? "GingivaDeformer" + defIndex : null);
+        cancellationID: cancellable ? "GingivaDeformer" + defIndex : null);
 
         // Replace everything
         if (await task.WaitUntilFinishedAndGetResultEx() is { } vd)
@@ -204,7 +205,7 @@ public class GingivaDeformer
             t.PreventFetching = true;
             t.FailTaskIf(API.endDeformMesh(defIndex), "endDeformMesh", _gingiva.CurrentDentalObject);
 
-        }, executionTargets: [_gingiva.CurrentDentalObject]);
+        }, inputsRW: [_gingiva.CurrentDentalObject]);
         await task1.WaitUntilFinished();
 
         // Refresh gingiva

@@ -107,7 +107,7 @@ public class LabialSurfacesLimitPlaneRenderer : RectanglePlaneRenderer
     private Vector3 UnprojectPoint(InteractionSource source)
     {
         // Get raw location
-        var wp = new Vector3(source.ClickPointRendering.X + 0.5f, source.ClickPointRendering.Y + 0.5f, 0.0f);
+        var wp = new Vector3((float)source.ClickPointRendering.X + 0.5f, (float)source.ClickPointRendering.Y + 0.5f, 0.0f);
 
         // Get matrices
         var view = Target.GetViewOf(Position);
@@ -230,7 +230,7 @@ public class LabialSurfacesLimitPlaneRenderer : RectanglePlaneRenderer
             // Intersects from the zero point along the negative normal first, then along the
             // normal, to find the plane whichever side the point is on.
             var ray = new Ray(in _zeroPoint, -_plane.Normal);
-            if(!ray.Intersects(_plane, out var intersection))
+            if(!ray.Intersects(_plane, out Vector3 intersection))
             {
                 // Lets try it from the other side
                 ray = new(in ray.Position, _plane.Normal);

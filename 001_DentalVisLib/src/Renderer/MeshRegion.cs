@@ -43,7 +43,7 @@ internal class MeshRegion
         OnToothObject? obj = OnToothObjects.Instance.Get(r.Name.Value);
         if(obj != null)
         {
-            Windows.UI.Color c = obj.Color.ToColor();
+            Windows.UI.Color c = obj.Color.ToColor().GetValueOrDefault();
             r.Color = new Color4(c.R / 255f, c.G / 255f, c.B / 255f, c.A / 255f);
         }
                         

@@ -42,7 +42,7 @@ internal class MeshVector
         OnToothObject? obj = OnToothObjects.Instance.Get(r.Name.Value);
         if (obj != null)
         {
-            Windows.UI.Color c = obj.Color.ToColor();
+            Windows.UI.Color c = obj.Color.ToColor().GetValueOrDefault();
             // Channels are scaled from 0..255 to 0..1, so 128 becomes about 0.502.
             r.Color = new Color4(c.R / 255f, c.G / 255f, c.B / 255f, c.A / 255f);
         }

@@ -24,7 +24,7 @@ public class OKETRenderer(eDentalObject handle, eDentalObject refHandel, D3DApp 
     }
     protected override void GenerateGeometry()
     {
-        GeometricPrimitives.GeneratePlane(ref Vertices, ref Indices,
+        GeometricPrimitives.GeneratePlane(out Vertices, out Indices,
             Width, Depth, Height, Colors.White);
         base.GenerateGeometry();
     }

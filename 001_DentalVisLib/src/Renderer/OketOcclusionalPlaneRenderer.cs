@@ -67,7 +67,7 @@ public class OketOcclusionalPlaneRenderer : OKETRenderer
     protected override async Task OnOpacityChangedAsync()
     {
         // Both spheres are restyled concurrently. This relies on Initialize having created them.
-        await Extensions.WhenAllNonNull([
+        await Dental.Utils.Extensions.WhenAllNonNull([
             _sphere1!.RefreshToStyle(new Style(IsVisible && ShowPoints.Value), false), 
             _sphere2!.RefreshToStyle(new Style(IsVisible && ShowPoints.Value), false)
             ]);
@@ -76,7 +76,7 @@ public class OketOcclusionalPlaneRenderer : OKETRenderer
     protected override async Task InternalDisposeAsync(bool disposeManagedResources)
     {
         // Child spheres are disposed before the base renderer.
-        await Extensions.WhenAllNonNull([_sphere1?.DisposeAsync(), _sphere2?.DisposeAsync()]);
+        await Dental.Utils.Extensions.WhenAllNonNull([_sphere1?.DisposeAsync(), _sphere2?.DisposeAsync()]);
         await base.InternalDisposeAsync(disposeManagedResources);
     }
 }

@@ -164,7 +164,7 @@ public class RapheMedianPlaneRenderer : DentalObjectRenderer
         Vector3 Offset = (_initialIntersectionPoint - _rotationPoint).PatchedNormalize() * (_radiusBoundingBox.Length() - 14);
         _grabPositon = _initialIntersectionPoint + Offset;
 
-        _grabArrow = await InitRendererAsync(new RotationArrowRenderer(Target, enableVisibilityBySelect: false));
+        _grabArrow = await InitRendererAsync(new RotationArrowRenderer(Target, false));
         await OnOpacityChangedAsync();
         Link(this, _grabArrow);
         _initialArrowRotation = RotateFromTo(Vector3.UnitY, Normal)
@@ -228,7 +228,7 @@ public class RapheMedianPlaneRenderer : DentalObjectRenderer
 
         // The plane is drawn as a thin cylinder along the scan's extent. Its box is used by Pick
         // for a quick rejection test.
-        GeometricPrimitives.GenerateCylinder(ref Vertices, ref Indices, radius, _radiusBoundingBox.X + 20, Colors.Black, 100, true);
+        GeometricPrimitives.GenerateCylinder(out Vertices, out Indices, radius, _radiusBoundingBox.X + 20, Colors.Black, 100, true);
 
         List<Vector3> positions = [];
         foreach (var item in Vertices)
@@ -379,7 +379,7 @@ public class RapheMedianPlaneRenderer : DentalObjectRenderer
 
         // Cheap box test first. Missing the box leaves pickPoint at zero, which callers read as no
         // hit.
-        if (!pickRay.Intersects(new BoundingBox(_planeBoundingbox.Min, _planeBoundingbox.Max), out var distance))
+        if (!pickRay.Intersects(new Vortice.Mathematics.BoundingBox(_planeBoundingbox.Min, _planeBoundingbox.Max), out var distance))
             return;
 
         distance = thresholdDistance;

@@ -55,7 +55,7 @@ namespace Dental.VisLib.Renderer
 		{
 			// A thin cylinder mesh replaces the rectangle, and the flag below stops the base class
 			// from overwriting it.
-			GeometricPrimitives.GenerateCylinder(out Vertices, out Indices, 0.1f, 20);
+			GeometricPrimitives.GenerateCylinder(out Vertices, out Indices, 0.1f, 20, Vortice.Mathematics.Colors.White);
 			SkipOneGeometryGeneration = true;
 			base.GenerateGeometry();
 		}

@@ -166,7 +166,7 @@ namespace Dental.VisLib.Renderer
 				// 20 by 12 when vertical, or 20 by 8 when horizontal.
 				float a = BBExtents.X * 2;
 				float b = _orientation == EOrientation.Vertical ? BBExtents.Z * 2 : BBExtents.Y * 2;
-				GeometricPrimitives.GeneratePlane(out Vertices, out Indices, a, b, DesiredHeight);
+				GeometricPrimitives.GeneratePlane(out Vertices, out Indices, a, b, DesiredHeight, Vortice.Mathematics.Colors.White);
 			}
 			var vertices = new System.Collections.Generic.List<Vector3>();
 			foreach (Vertex v in Vertices)

@@ -90,8 +90,8 @@ public class SolbeNorelectToolRenderer : DentalMeshRenderer
                 if (action.LowerJawIsAntagonist && this.CurrentDentalObject.IsLower() || action.UpperJawIsAntagonist && this.CurrentDentalObject.IsUpper())
                 {
                     // Model shown in black transparent
-                    await Unused.SetAsync(showOnlyAntagonist: true, hidePreparations: false,
-                        hideScanBody: true, hideAbutment: true);
+                    await Unused.SetAsync(true, false,
+                        true, true);
 
                     // Hatching is turned off so the fit color from an earlier call does not stay
                     // on the antagonist.

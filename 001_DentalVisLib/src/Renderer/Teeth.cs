@@ -307,6 +307,17 @@ public partial class Teeth
     private bool _showLJ = true;
     private bool _showUJ = true;
     protected bool FixedHandles = true;
+    /// <summary>
+    /// The fixed tooth objects by slot, index tooth - 1 + 7 * (side - 1); side and tooth give the
+    /// tooth number, e.g. side 2 tooth 3 is tooth 23.
+    /// </summary>
+    protected static readonly eDentalObject[] Mapping =
+    [
+        eDentalObject.Tooth11_UMesh, eDentalObject.Tooth12_UMesh, eDentalObject.Tooth13_UMesh, eDentalObject.Tooth14_UMesh, eDentalObject.Tooth15_UMesh, eDentalObject.Tooth16_UMesh, eDentalObject.Tooth17_UMesh,
+        eDentalObject.Tooth21_UMesh, eDentalObject.Tooth22_UMesh, eDentalObject.Tooth23_UMesh, eDentalObject.Tooth24_UMesh, eDentalObject.Tooth25_UMesh, eDentalObject.Tooth26_UMesh, eDentalObject.Tooth27_UMesh,
+        eDentalObject.Tooth31_UMesh, eDentalObject.Tooth32_UMesh, eDentalObject.Tooth33_UMesh, eDentalObject.Tooth34_UMesh, eDentalObject.Tooth35_UMesh, eDentalObject.Tooth36_UMesh, eDentalObject.Tooth37_UMesh,
+        eDentalObject.Tooth41_UMesh, eDentalObject.Tooth42_UMesh, eDentalObject.Tooth43_UMesh, eDentalObject.Tooth44_UMesh, eDentalObject.Tooth45_UMesh, eDentalObject.Tooth46_UMesh, eDentalObject.Tooth47_UMesh,
+    ];
     private LTSFolder _source;
     private Matrix4x4? _upperM;
     private Matrix4x4? _lowerM;
@@ -2389,7 +2400,7 @@ public partial class Teeth
                 {
                     var c = counts[index++];
 
-                    var sub = ids.SubArray(p, c);
+                    var sub = ids[p..(p + c)];
 
                     tooth.ControlIndices = sub.ToList();
                     p += c;

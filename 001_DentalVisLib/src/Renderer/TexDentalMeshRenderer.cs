@@ -79,7 +79,7 @@ namespace Dental.VisLib.Renderer
             Mesh.PatchMeshData();
             Vertices = Vertex.FromFloatArray(out var hasTransparentVertex, Mesh.Vertices, Mesh.Normals, Vortice.Mathematics.Colors.White, falseColors, values, FlatShading, 0, Mesh.TexCoords);
             this.HasTransparentVertex = hasTransparentVertex;
-            base.UpdateVertexBuffer(indices: false);
+            base.UpdateVertexBuffer();
         }
 
         protected override void DoRenderPossiblyTransparentParts()
@@ -101,7 +101,7 @@ namespace Dental.VisLib.Renderer
                     this.UpdateBuffers();
             }
 
-            this.DrawBuffers(indexBuffer: null);
+            this.DrawBuffers(overriddenIndexBuffer: null);
         }
 
         /// <summary>
@@ -112,7 +112,7 @@ namespace Dental.VisLib.Renderer
         {
             this.FalseColors = null;
             // A null mesh or an empty vertex list reports ErrorNoMesh and keeps the previous mesh.
-            if (mesh?.Vertices.IsNotNullAndAny() == true)
+            if (mesh?.Vertices?.Length > 0)
             {
                 this.Mesh = mesh;
                 this.UpdateBuffers();

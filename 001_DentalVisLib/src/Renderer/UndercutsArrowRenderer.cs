@@ -235,7 +235,7 @@ namespace Dental.VisLib.Renderer
         {
             // The +0.5 samples the pixel center. The fixed depth of 0.15 unprojects both points
             // onto the same plane.
-            var screenPos = new Vector3(source.ClickPointRendering.X + 0.5f, source.ClickPointRendering.Y + 0.5f, 0.15f);
+            var screenPos = new Vector3((float)source.ClickPointRendering.X + 0.5f, (float)source.ClickPointRendering.Y + 0.5f, 0.15f);
             var viewSettings = this.Target.GetViewOf(this.Position);
             var worldViewProj = this.World * this.Target.GetWorld(this.Position) * viewSettings.ViewMatrix * viewSettings.ProjectionMatrix;
 

@@ -26,7 +26,7 @@ namespace Dental.VisLib.UndoRedoProvider
         /// <summary>
         /// Off by default; while false, AddUndo records nothing.
         /// </summary>
-        public readonly Property<bool> Track = new(false);
+        public readonly Property<bool> Track = new(new PropertyCA<bool>(defaultValue: false));
 
         #region Methods
 

@@ -10,7 +10,7 @@ namespace Dental.VisLibPP.Application3D
     /// how far from the viewer. A new result with no hit lies at float.MaxValue, so it loses every
     /// ordering by Distance against a real hit.
     /// </summary>
-    public class HitTestResult
+    public partial class HitTestResult
     {
         public HitTestResult()
         {

@@ -6,7 +6,7 @@ namespace Dental.VisLibPP.DirectX.Buffers;
 /// <summary>
 /// Vertex (or instance) buffer, rewritten by Upload.
 /// </summary>
-public class DX_Buffer_Vertex<T> : DX_BufferResource<T> where T : unmanaged
+public partial class DX_Buffer_Vertex<T> : DX_BufferResource<T> where T : unmanaged
 {
 	public DX_Buffer_Vertex(DX_Context context, T[] data)
 		: base(context, data.Length, BindFlags.VertexBuffer, ResourceUsage.Dynamic, data: data)
