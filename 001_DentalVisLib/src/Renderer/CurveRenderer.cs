@@ -215,7 +215,7 @@ public class CurveRenderer : RendererBase, IInfoRenderer
 
         // The handle is replaced before the control points are read, so the new core object starts
         // from the current points.
-        _handle = await Tools.CreateObjectAsync(Closed.Value ? eDentalObject.Polyline : eDentalObject.OpenPolyLine, enterWorkerCM: true, disableCaching: true);
+        _handle = await Tools.CreateObjectAsync(Closed.Value ? eDentalObject.Polyline : eDentalObject.OpenPolyLine, preventFetching: true);
         var meshDo = OnMeshAsync.Value ?? Parent?.CurrentDentalObject ?? eDentalObject.Null;
         if (!meshDo.IsNull())
         {

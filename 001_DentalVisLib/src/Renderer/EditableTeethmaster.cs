@@ -103,7 +103,7 @@ namespace Dental.VisLib.Renderer
             // Reinitializing drops all previously loaded renderers and also the loaded
             // configuration.
             await DisposeRenderersAsync();
-            var r = await RendererFactory.GetToolRendererForAsync(_target, eToolObject.TeethmasterObject);
+            var r = await RendererFactory.GetToolRendererForAsync(_target, eToolObject.TeethmasterObject, eDentalObject.None);
             _OKET = r as OKETRenderer;
             await SetOKETVisibilityAsync();
 

@@ -281,7 +281,7 @@ public class RendererFactory
     public static event EventHandler MappingUpdated;
 
     public static async Task<RendererBase> GetDentalRendererForAsync(D3DApp d3DApp, eDentalObject o,
-        eDentalObject refO)
+        eDentalObject refO = eDentalObject.Null)
     {
         var renderer = d3DApp.GetRenderer<RendererBase>(o);
 
@@ -521,14 +521,14 @@ public class RendererFactory
                     Vector3[] points;
                     if (o.IsLeft())
                     {
-                        points = await Tools.GetPoints(eDentalObject.point_lower_left_04,
-                            eDentalObject.point_lower_left_15);
+                        points = await Tools.GetPoints([eDentalObject.point_lower_left_04,
+                            eDentalObject.point_lower_left_15]);
                         point = d3DApp.GetRenderer<DentalPointRenderer>(eDentalObject.point_lower_left_04);
                     }
                     else
                     {
-                        points = await Tools.GetPoints(eDentalObject.point_lower_right_04,
-                            eDentalObject.point_lower_right_15);
+                        points = await Tools.GetPoints([eDentalObject.point_lower_right_04,
+                            eDentalObject.point_lower_right_15]);
                         point = d3DApp.GetRenderer<DentalPointRenderer>(eDentalObject.point_lower_right_04);
                     }
 
