@@ -129,7 +129,7 @@ namespace Dental.VisLibPP
 		/// Translation is removed first so orthogonalizing touches only the 3x3 rotation part, then
 		/// it is restored unchanged.
 		/// </summary>
-		public static void Fix(ref Matrix4x4 m)
+		public static void Fix(this ref Matrix4x4 m)
 		{
 			var tr = m.Translation;
 			m.Translation = Vector3.Zero;

@@ -31,6 +31,11 @@ namespace Dental.Utils.MVVM.ManagedProperties
         }
 
         /// <summary>
+        /// Lets a property be created from its start value alone, as in new Property&lt;bool&gt;(false).
+        /// </summary>
+        public static implicit operator PropertyCA<T>(T defaultValue) => new(defaultValue: defaultValue);
+
+        /// <summary>
         /// HasCustomCallback depends on whether a callback was given, so a null delegate leaves it
         /// false.
         /// </summary>
