@@ -221,5 +221,16 @@ namespace Dental.Utils.Core
         dentalDesigner,
         pipstop,
         protrusion,
+        SingleUnite,
+        SingleUniteFreeForming,
+        Crossbite,
+        MidlineMovement,
+        MolarKey,
+        ArchAnalysis,
+        FreeForming,
+        RestorationCompare,
+        SegmentMove,
+        ToothFilling,
+        EndGame,
     }
 }

@@ -370,7 +370,7 @@ namespace Dental.VisLibPP.Core
         /// that end in a number carry that index, so point_left_01 is Left_OcclusalPlane_UPoint;
         /// every other object takes its own index from 64 up, shared by its lower and upper
         /// variants, and is unique. Abstract, the two source flags and the region group use the
-        /// free property bits 40, 47, 48 and 50.
+        /// free property bits 40, 47, 48 and 50, and a loaded mesh bit 49.
         /// </summary>
         ACTIVE_OBJECTS = Mesh | Unique | (64UL << 16),
         ALLUNIQUE = Unique,
@@ -660,6 +660,7 @@ namespace Dental.VisLibPP.Core
         group_mesh = Mesh,
         group_point = Point,
         group_region = 1UL << 50,
+        Mesh_Loaded = 1UL << 49,
         jaw_model_lower = Lower_Jaw_UMesh,
         jaw_model_upper = Upper_Jaw_UMesh,
         left_teeth_master_select = Mesh | Unique | Left | (226UL << 16),
