@@ -137,20 +137,20 @@ public static partial class Extensions
          if ((object)n == (object)o) return;
 
          // Dispose the previous instance
-         if (!o.IsNull())
+         if (o is not null)
          {
             // CONCEPT Condition will be true in almost every case; but when not things go rogue:
             // Did you create the target paired with a temporary link (e.g. NO INSERTION)? If yes -> Trouble
-            var res = D3DApp.MainInstance.GetRenderer<RendererBase>(o);
+            var res = o;
             if (res != null) await res.DisposeAsync();
-            await Tools.Destroy(o).WaitUntilFinished();
+            // A renderer holds no core object; disposing it also takes it out of the view list.
          }
 
          // Ensure the item is no where to be found
-         if (!n.IsNull())
+         if (n is not null)
          {
             // The renderer is added to the view list before setup, so setup can find it there.
-            if (addToVList) D3DApp.MainInstance.AddRenderer(n);
+            if (addToVList) D3DApp.MainInstance.Register(n as RendererBase);
 
             if (setup != null)
                await setup(n);
@@ -177,14 +177,14 @@ public static partial class Extensions
          foreach (var o in os.Where(o => !(ns != null && ns.Any(check => (object)check == (object)o))))
          {
             // Ensure the item is no where to be found
-            if (o.IsNull()) continue;
+            if (o is null) continue;
             // CONCEPT Condition will be true in almost every case; but when not things go rogue:
             // Did you create the target paired with a temporary link (e.g. NO INSERTION)? If yes -> Trouble
-            var res = D3DApp.MainInstance.GetRenderer<RendererBase>(o);
+            var res = o;
             if (res != null)
                await res.DisposeAsync();
 
-            await Tools.Destroy(o).WaitUntilFinished();
+            // A renderer holds no core object; disposing it also takes it out of the view list.
          }
          
          if (ns is { Length: > 0 })
@@ -195,10 +195,10 @@ public static partial class Extensions
             if (os != null && os.Any(check => (object)check == (object)n)) continue;
 
             // Ensure the item is no where to be found
-            if (n.IsNull()) continue;
+            if (n is null) continue;
 
             if (addToVList)
-               D3DApp.MainInstance.AddRenderer(n);
+               D3DApp.MainInstance.Register(n as RendererBase);
 
             if (setup != null)
                await setup(n);

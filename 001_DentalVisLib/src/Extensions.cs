@@ -567,7 +567,7 @@ public static partial class Extensions
    /// <returns>Converted <see cref="eDentalObject"/></returns>
    public static eDentalObject Cast(this ulong u) => (eDentalObject)u;
 
-   public static T[][] Roll<T>(IReadOnlyList<T> indices, IReadOnlyList<int> lengths, bool duplicateStart = true)
+   public static T[][] Roll<T>(this IReadOnlyList<T> indices, IReadOnlyList<int> lengths, bool duplicateStart = true)
    {
       if (indices == null || lengths == null) return null;
       T[][] rolled;

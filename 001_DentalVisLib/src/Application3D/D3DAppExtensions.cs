@@ -33,7 +33,7 @@ public static class D3DAppExtensions {
 
         // when rendering behind make sure that the renderer exists
         if(r is null && opacity > 0) {
-            r = await RendererFactory.GetDentalRendererForAsync(@this, o);
+            r = await RendererFactory.GetDentalRendererForAsync(@this, o, eDentalObject.Undefined);
         }
 
         if(r is not null) {
@@ -68,7 +68,7 @@ public static class D3DAppExtensions {
     public static async Task<IReadOnlyDictionary<eDentalObject, RendererBase>> FetchObjectsAsync(this D3DApp @this,
         IEnumerable<eDentalObject> dentalObjects) {
 
-        foreach(eDentalObject o in dentalObjects.Where(ExistsInSm)) {
+        foreach(eDentalObject o in dentalObjects.Where(Extensions.ExistsInSm)) {
 
             var style = Styler.Instance.GetStyle(o);
             // A style reference lets the renderer be built against another object; without one,
@@ -186,12 +186,12 @@ public static class D3DAppExtensions {
 
     public static async Task SafeDestroyObjectAsync(this D3DApp @this, eDentalObject o, bool cleanUpCore = true) {
 
-        if(IsNull(o)) {
+        if(o.IsNull()) {
             return;
         }
 
         // The core object is destroyed only when asked and only when the state machine knows it.
-        if(cleanUpCore && ExistsInSm(o)) {
+        if(cleanUpCore && o.ExistsInSm()) {
             await Tools.Destroy(o).WaitUntilFinished();
         }
 
@@ -203,7 +203,7 @@ public static class D3DAppExtensions {
 
         // These modes always center at the origin; other modes shift 20 units on X when the
         // occlpos attribute is set.
-        switch(AppModeProperty.Value) {
+        switch(Resources.AppModeProperty.Value) {
             case SingleUnite:
             case SingleUniteFreeForming:
             case Crossbite:

@@ -26,7 +26,7 @@ public abstract class CoreComputationCache<T> : ComputationCache<eDentalObject, 
 
         // If the copy fails, the fresh object is destroyed before returning 0, so no half-built
         // result is left behind.
-        if (!await Tools.Copy([o], [result], preserveProperties: true).WaitUntilFinishedAndReportStatusEx()) {
+        if (!await Tools.Copy([o], [result]).WaitUntilFinishedAndReportStatusEx()) {
             await Tools.Destroy([result]).WaitUntilFinishedAndReportStatusEx();
             return 0;
         }

@@ -16,4 +16,12 @@ public class TemporaryDentalCopy : TemporaryDentalHandle
             t.FailTaskIf(Core3D_WinRT.API.copy((ulong)src, Cast), nameof(Core3D_WinRT.API.copy), src);
         }
     }
+
+    /// <summary>
+    /// A copy of o in a temporary handle of the same type as o.
+    /// </summary>
+    public TemporaryDentalCopy(DispatchedParallelTask t, Dental.VisLibPP.Core.eDentalObject o)
+        : this(t, o & Dental.VisLibPP.Core.eDentalObject.TypeMask, o)
+    {
+    }
 }

@@ -26,8 +26,8 @@ public class TemporaryDentalHandle : IDisposable
     /// Creates a new temporary dental handle with the specified flags.
     /// </summary>
     /// <param name="t">The task that will own this handle</param>
-    /// <param name="flags">The dental object type flags</param>
-    public TemporaryDentalHandle(DispatchedParallelTask t, Dental.VisLibPP.Core.eDentalObject flags)
+    /// <param name="flags">The dental object type flags; a plain mesh when none are given</param>
+    public TemporaryDentalHandle(DispatchedParallelTask t, Dental.VisLibPP.Core.eDentalObject flags = Dental.VisLibPP.Core.eDentalObject.Mesh)
     {
         var result = t.FailTaskIf(Core3D_WinRT.API.createCustomHandle((ulong)flags, out ulong handle), nameof(Core3D_WinRT.API.createCustomHandle), flags);
         // FailTaskIf returns true on failure; the handle stays zero and construction throws, so no

@@ -300,7 +300,7 @@ namespace Dental.VisLib.Core
         }
         public static DispatchedParallelTask RequestCollideableMeshes(eDentalObject[] srcs, float cellSize, float collisionRadius)
         {
-            return AllDispatchedParallelTasks.Batch(srcs, (t, o, i) => t.FailTaskIf(requestCollidableMesh((ulong)o, cellSize, collisionRadius), "requestCollidableMesh", o), ss: false);
+            return AllDispatchedParallelTasks.Batch(srcs, (t, o, i) => t.FailTaskIf(requestCollidableMesh((ulong)o, cellSize, collisionRadius), "requestCollidableMesh", o), threadUnsafe: false);
         }
         public static async Task<bool> RequestCollideableMeshAsync(eDentalObject src, float cellSize, float collisionRadius, bool fullAcc = true, bool invert = false)
         {
@@ -354,7 +354,7 @@ namespace Dental.VisLib.Core
                 // Null index or distance arrays from the native call are replaced with empty
                 // arrays.
                 t.SetTaskResult(new CollisionResult(collider1, inds1 ?? Array.Empty<int>(), ds1 ?? Array.Empty<float>(), collider2, inds2 ?? Array.Empty<int>(), ds2 ?? Array.Empty<float>(), mm, (int)trc1, (int)trc2, false));
-            }, new[] { collider1, collider2 }, null, null, true, cancellableSession: cancellable ? $"{nameof(CollideMeshes)}{collider1}{collider2}" : null);
+            }, new[] { collider1, collider2 }, null, null, true, cancellationID: cancellable ? $"{nameof(CollideMeshes)}{collider1}{collider2}" : null);
 
             var r = await task.WaitUntilFinishedAndGetResultEx();
 
@@ -380,7 +380,7 @@ namespace Dental.VisLib.Core
                     return;
 
                 t.SetTaskResult(new CollisionResult(collider1, collider2, mm, inds));
-            }, new[] { collider1, collider2 }, null, null, true, cancellableSession: cancellable ? $"{nameof(CollideMeshesFast)}{collider1}{collider2}" : null) { MB_HACK_AMAZING = true };
+            }, new[] { collider1, collider2 }, null, null, true, cancellationID: cancellable ? $"{nameof(CollideMeshesFast)}{collider1}{collider2}" : null) { MB_HACK_AMAZING = true };
 
             var r = await task.WaitUntilFinishedAndGetResultEx();
 
@@ -412,12 +412,12 @@ namespace Dental.VisLib.Core
                 // The dependency list is the distinct set of all colliders, so an object used in
                 // several queries is listed once.
                 t.SetTaskResult(ret);
-            }, queries.SelectMany(q => new[] { q.Collider1, q.Collider2 }).Distinct(), null, null, true, cancellableSession: null) { MB_HACK_AMAZING = true }.WaitUntilFinishedAndGetResultEx();
+            }, queries.SelectMany(q => new[] { q.Collider1, q.Collider2 }).Distinct(), null, null, true, cancellationID: null) { MB_HACK_AMAZING = true }.WaitUntilFinishedAndGetResultEx();
         }
 
         public static DispatchedParallelTask ReleaseCollideableMeshes(IEnumerable<eDentalObject> srcs)
         {
-            return AllDispatchedParallelTasks.Batch(srcs.ToArray(), (t, o, i) => t.FailTaskIf(releaseCollidableMesh((ulong)o), "releaseCollidableMesh", o), ss: false);
+            return AllDispatchedParallelTasks.Batch(srcs.ToArray(), (t, o, i) => t.FailTaskIf(releaseCollidableMesh((ulong)o), "releaseCollidableMesh", o), threadUnsafe: false);
         }
 
         public static DispatchedParallelTask DoNotSave(params eDentalObject[] srcs)
@@ -437,7 +437,7 @@ namespace Dental.VisLib.Core
                 }
 
                 return res;
-            }, ss: false);
+            }, threadUnsafe: false);
         }
 
         public static DispatchedParallelTask DoSave(eDentalObject[] srcs)
@@ -457,7 +457,7 @@ namespace Dental.VisLib.Core
                 }
 
                 return res;
-            }, ss: false);
+            }, threadUnsafe: false);
         }
     }
 }

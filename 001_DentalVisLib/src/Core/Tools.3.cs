@@ -25,7 +25,7 @@ namespace Dental.VisLib.Core
 		    => await new DispatchedParallelTask(t =>
 		    {
 			    t.PreventFetching = true;
-			    t.FailTaskIf(refinePolyline(dst, desiredSegmentLength), nameof(refinePolyline), dst);
+			    t.FailTaskIf(refinePolyline((ulong)dst, desiredSegmentLength), nameof(refinePolyline), dst);
 		    }, null, new[] { dst }).WaitUntilFinishedAndReportStatusEx();
 
 		public  static async Task<System.Numerics.Vector3[]> RefineAndSimplify
@@ -36,12 +36,12 @@ namespace Dental.VisLib.Core
 			    t.UseStandardTracing = false;
 			    // The || short-circuits, so the simplification only runs after refinePolyline
 			    // succeeded. If either call fails, no result is set.
-			    if (t.FailTaskIf(refinePolyline(dst, desiredSegmentLength), nameof(refinePolyline), dst) ||
-			        t.FailTaskIf(getSimplifiedRefinedPolyline(dst, out var points, simplificationError),
+			    if (t.FailTaskIf(refinePolyline((ulong)dst, desiredSegmentLength), nameof(refinePolyline), dst) ||
+			        t.FailTaskIf(getSimplifiedRefinedPolyline((ulong)dst, out var points, simplificationError),
 				        nameof(getSimplifiedRefinedPolyline), dst)) return;
 			    // The kernel returns a flat float array that is grouped into triples, so 6 floats
 			    // become 2 points.
-			    t.SetTaskResult(points.Map(3,  subSeq => subSeq.ToVector3()).ToArray());
+			    t.SetTaskResult(points.SplitByIntoArray(3,  subSeq => subSeq.ToVector3()).ToArray());
 		    }, null, new[] { dst }).WaitUntilFinishedAndGetResult();
 
 		public  static async Task<System.Numerics.Vector3[]> Simplify(eDentalObject dst, float simplificationError = 0.001f)
@@ -49,17 +49,17 @@ namespace Dental.VisLib.Core
 		    {
 			    t.PreventFetching = true;
 			    t.UseStandardTracing = false;
-			    if (t.FailTaskIf(getSimplifiedRefinedPolyline(dst, out var points, simplificationError),
+			    if (t.FailTaskIf(getSimplifiedRefinedPolyline((ulong)dst, out var points, simplificationError),
 				        nameof(getSimplifiedRefinedPolyline), dst)) return;
 			    // Grouped into triples as well, e.g. 9 floats give 3 points. The polyline is not
 			    // refined first here.
-			    t.SetTaskResult(points.Map(3,  subSeq => subSeq.ToVector3()).ToArray());
+			    t.SetTaskResult(points.SplitByIntoArray(3,  subSeq => subSeq.ToVector3()).ToArray());
 		    }, null, new[] { dst }).WaitUntilFinishedAndGetResult();
 
 		public  static async Task<System.Numerics.Plane?> GetPlane(eDentalObject src)
 		    => src.ExistsInSm() ? await new DispatchedParallelTaskS<System.Numerics.Plane>(t =>
 		    {
-			    if (t.FailTaskIf(getPlane(src, out var eqn), nameof(getPlane), src)) return;
+			    if (t.FailTaskIf(getPlane((ulong)src, out var eqn), nameof(getPlane), src)) return;
 			    t.SetTaskResult(eqn.ToPlane());
 		    }, new[] { src }).WaitUntilFinishedAndGetResult() : null;
 
@@ -67,7 +67,7 @@ namespace Dental.VisLib.Core
 		    => new DispatchedParallelTask(t =>
 		    {
 			    t.PreventFetching = preventFetching;
-			    t.FailTaskIf(setPlane(dst, p.ToArray()), nameof(setPlane), dst);
+			    t.FailTaskIf(setPlane((ulong)dst, p.ToArray()), nameof(setPlane), dst);
 		    }, null, null, new[] { dst });
 
 		public  static DispatchedParallelTaskC<eDentalObject[]> GetPolylinePointHandles(eDentalObject src)
@@ -75,7 +75,7 @@ namespace Dental.VisLib.Core
 		    {
 			    t.PreventFetching = true;
 			    t.UseStandardTracing = false;
-			    if (t.FailTaskIf(getPolylinePointHandles(src, out var handles), nameof(getPolylinePointHandles), src)) return;
+			    if (t.FailTaskIf(getPolylinePointHandles((ulong)src, out var handles), nameof(getPolylinePointHandles), src)) return;
 			    // A null handle list from the kernel becomes an empty array, so callers and the
 			    // output loop never see null.
 			    var o = handles?.Select(p => p.Cast()).ToArray() ?? Array.Empty<eDentalObject>();
@@ -97,14 +97,14 @@ namespace Dental.VisLib.Core
 		    => new DispatchedParallelTask(t =>
 		    {
 			    t.PreventFetching = true;
-			    t.FailTaskIf(removeTeethCollisions(src, dst, m.ToArray()), nameof(removeTeethCollisions), dst);
+			    t.FailTaskIf(removeTeethCollisions((ulong)src, (ulong)dst, m.ToArray()), nameof(removeTeethCollisions), dst);
 		    }, new[] { src }, new[] { dst });
 
 		public  static DispatchedParallelTaskS<eDentalObject> AddPolylinePoint(eDentalObject polyline, System.Numerics.Vector3 p)
 		    => new DispatchedParallelTaskS<eDentalObject>(t =>
 		    {
 			    t.PreventFetching = true;
-			    if (t.FailTaskIf(addPolylinePoint(polyline, p.ToArray(), out var sc), nameof(addPolylinePoint), polyline)) return;
+			    if (t.FailTaskIf(addPolylinePoint((ulong)polyline, p.ToArray(), out var sc), nameof(addPolylinePoint), polyline)) return;
 			    var o = sc.Cast();
 			    t.SetTaskResult(o);
 			    t.AddOutput(o);
@@ -114,7 +114,7 @@ namespace Dental.VisLib.Core
 		    => new DispatchedParallelTaskC<int[][]>(t =>
 		    {
 			    // A negative diameter is clamped to 0 before it reaches the kernel.
-			    if (t.FailTaskIf(getMeshBoundaries(o, Max(diameter, 0), out var vs, out var sizes), nameof(getMeshBoundaries), o)) return;
+			    if (t.FailTaskIf(getMeshBoundaries((ulong)o, Max(diameter, 0), out var vs, out var sizes), nameof(getMeshBoundaries), o)) return;
 			    // The flat vertex list vs is split into one array per boundary, using sizes.
 			    t.SetTaskResult(vs.Roll(sizes, true));
 		    }, new[] { o }, null, null, false, "GetMeshBoundariesSMALLWAIT");
@@ -122,7 +122,7 @@ namespace Dental.VisLib.Core
 		public  static async Task<eDentalObject[]> GetDependencies(eDentalObject o)
 		    => await new DispatchedParallelTaskC<eDentalObject[]>(t =>
 		    {
-			    if (t.FailTaskIf(getDependentLinkedObjects(o, out var dependencies), nameof(getDependentLinkedObjects), o)) return;
+			    if (t.FailTaskIf(getDependentLinkedObjects((ulong)o, out var dependencies), nameof(getDependentLinkedObjects), o)) return;
 			    t.SetTaskResult(dependencies?.Select(e => e.Cast()).ToArray());
 		    }, new[] { o }).WaitUntilFinishedAndGetResult() ?? Array.Empty<eDentalObject>();
 
@@ -175,6 +175,14 @@ namespace Dental.VisLib.Core
 		    (byte[] content, eDentalObject o = 0, bool preventFetching = false)
 		    => content != null ? SetMeshInternal(() => Task.FromResult(content), o, preventFetching) : GetFailedTaskS();
 
+		/// <summary>
+		/// Loads the mesh file's bytes into the core; the file is kept as the object's source so
+		/// ReloadAsync can read it again.
+		/// </summary>
+		public  static DispatchedParallelTaskS<eDentalObject> SetMesh
+		    (LTSFile file, eDentalObject o = 0, bool preventFetching = false)
+		    => file != null ? SetMeshInternal(() => file.ReadBinaryFileAsync(), o, preventFetching, (t, r) => t.RuntimeInformation.Add(new(r, new StateMachine.RuntimeInformation {Source = file}))) : GetFailedTaskS();
+
 		public static DispatchedParallelTask UpdateFunctionalLinks()
 		    => new DispatchedParallelTask(t => t.FailTaskIf(updateFunctionalLinks(), nameof(updateFunctionalLinks)),
 			    null, null, null, true, nameof(UpdateFunctionalLinks));
@@ -202,7 +210,7 @@ namespace Dental.VisLib.Core
 				if (t.FailTaskIf(createCustomHandle((ulong) eDentalObject.CustomMesh | (ulong) o, out var sc),
 					    nameof(createCustomHandle))) return;
 				var oo = sc.Cast();
-				if (t.FailTaskIf(OpenMeshBinary(oo, vs, inds), nameof(OpenMeshBinary), oo) || SetMeshImpl(t, oo, cleanMesh))
+				if (SetMeshImpl(t, oo, vs, inds, cleanMesh))
 				{
 					// On failure, both a failed binary open and a SetMeshImpl that reports failure
 					// destroy the freshly created handle, for the same ownership reason as the
@@ -226,8 +234,7 @@ namespace Dental.VisLib.Core
 				}
 				// On an already loaded object, a failed binary open stops here, and o is left for
 				// its owner.
-				if (t.FailTaskIf(OpenMeshBinary(o, vs, inds), nameof(OpenMeshBinary), o)) return;
-				if (SetMeshImpl(t, o, cleanMesh)) return;
+				if (SetMeshImpl(t, o, vs, inds, cleanMesh)) return;
 				t.SetTaskResult(o);
 				riProvider?.Invoke(t, o);
 			}
@@ -241,34 +248,23 @@ namespace Dental.VisLib.Core
 		    (LTSFile file, GeometryManager gManager, eDentalObject o = 0, bool preventFetching = false, bool dropCache = true, bool cleanMesh = false)
 		    => SetMeshInternal(async () =>
 		    {
-			    // The scope taken from DentalInfo is held for the whole file acquisition and
-			    // geometry read, and is released when the delegate returns.
-			    using var info = DentalInfo.Instance.TryEnter();
-			    var local = await file.FileName.AcquireLocal(dropCache: dropCache);
-			    // A file that could not be made local becomes (null, null), which the caller turns
-			    // into a failed task.
-			    if (local is null) return (null, null);
-			    var oo = gManager.GetGeometry(local);
 			    // Positions are flattened to x,y,z floats in vertex order, so the index array
-			    // keeps referring to the same vertices.
-			    return (oo.Vertices.SelectMany(v => v.Position.ToArray()).ToArray(), oo.Indices.ToArray());
-		    }, o, preventFetching, cleanMesh, (t, r) => t.RuntimeInformation.Add((r, new StateMachine.RuntimeInformation {ExReading = true})));
+			    // keeps referring to the same vertices. A file without geometry becomes
+			    // (null, null), which the caller turns into a failed task.
+			    var oo = await GetPairFromFlippedLTS(file, null, gManager, dropCache);
+			    return (oo.Item1, oo.Item2);
+		    }, o, preventFetching, cleanMesh, (t, r) => t.RuntimeInformation.Add(new(r, new StateMachine.RuntimeInformation {ExReading = true})));
 
 		public  static DispatchedParallelTaskS<eDentalObject> SetMeshEx
 		    (LTSFolder folder, string file, GeometryManager gManager, eDentalObject o = 0, bool preventFetching = false, bool dropCache = true, bool cleanMesh = false)
 		{
-			// The single-slot array hands the file to folder.AcquireLocal, and slot 0 is read back
-			// afterwards for the geometry lookup.
-			LTSFile[] local = new LTSFile[1];
+			// The file is looked up in the folder; a missing file becomes (null, null).
 			return SetMeshInternal(async () =>
 			{
-				using var info = DentalInfo.Instance.TryEnter();
-				local[0] = file;
-				var msh = await folder.AcquireLocal(local, dropCache: dropCache);
-				if (msh is null) return (null, null);
-				var oo = gManager.GetGeometry(local[0]);
-				return (oo.Vertices.SelectMany(v => v.Position.ToArray()).ToArray(), oo.Indices.ToArray());
-			}, o, preventFetching, cleanMesh, (t, r) => t.RuntimeInformation.Add((r, new StateMachine.RuntimeInformation {ExReading = true})));
+				var oo = await GetPairFromHonestLTS(file, folder, gManager, dropCache);
+				if (oo is null) return (null, null);
+				return (oo.Item1, oo.Item2);
+			}, o, preventFetching, cleanMesh, (t, r) => t.RuntimeInformation.Add(new(r, new StateMachine.RuntimeInformation {ExReading = true})));
 		}
 
 		public  static DispatchedParallelTaskS<eDentalObject> FakeBlankMeshEx
@@ -285,18 +281,15 @@ namespace Dental.VisLib.Core
 				    : geometry.Vertices.CombineUniformIntoArray(v => System.Numerics.Vector3.Transform(v.Position, m.Value).ToArray());
 			    var inds = geometry.Indices.ToArray();
 			    return Task.FromResult((vs, inds));
-		    }, o, preventFetching, cleanMesh, (t, r) => t.RuntimeInformation.Add((r, new StateMachine.RuntimeInformation{ExReading = true})));
+		    }, o, preventFetching, cleanMesh, (t, r) => t.RuntimeInformation.Add(new(r, new StateMachine.RuntimeInformation{ExReading = true})));
 		
 		public  static DispatchedParallelTaskS<eDentalObject> RefreshMeshEx
 		(LTSFile file, GeometryManager gManager, eDentalObject o = 0, bool preventFetching = false, bool dropCache = true, bool cleanMesh = false)
 		=> SetMeshInternal(async () =>
 		{
-			using var info = DentalInfo.Instance.TryEnter();
-			var local = (await file.AcquireLocal(dropCache: dropCache))!;
-			if (local is null) return (null, null);
-			var oo = gManager.GetGeometry(local);
-			return (oo.Vertices.SelectMany(v => v.Position.ToArray()).ToArray(), oo.Indices.ToArray());
-		}, o, preventFetching, cleanMesh, (t, r) => t.RuntimeInformation.Add((r, new StateMachine.RuntimeInformation {ExReading = true})));
+			var oo = await GetPairFromFlippedLTS(file, null, gManager, dropCache);
+			return (oo.Item1, oo.Item2);
+		}, o, preventFetching, cleanMesh, (t, r) => t.RuntimeInformation.Add(new(r, new StateMachine.RuntimeInformation {ExReading = true})));
 		
 		public  static DispatchedParallelTask Copy(eDentalObject[] srcs, eDentalObject[] dsts, bool preventFetching = false)
 		    => srcs.Length != dsts.Length
@@ -306,11 +299,11 @@ namespace Dental.VisLib.Core
 			    t.PreventFetching = preventFetching;
 			    // The return value of FailTaskIf is ignored, so later pairs are still copied after
 			    // an earlier pair fails.
-			    for (var i = 0; i < srcs.Length; i++) t.FailTaskIf(copy(srcs[i], dsts[i]), nameof(copy), dsts[i]);
+			    for (var i = 0; i < srcs.Length; i++) t.FailTaskIf(copy((ulong)srcs[i], (ulong)dsts[i]), nameof(copy), dsts[i]);
 		    }, srcs, null, dsts);
 
 		public  static DispatchedParallelTask CleanMeshes(IEnumerable<eDentalObject> dsts, bool preventFetching = false)
-		    => dsts.Batch((t, o, i) => t.FailTaskIf(cleanMesh(o), nameof(cleanMesh), o), preventFetching: preventFetching);
+		    => AllDispatchedParallelTasks.Batch(dsts, (t, o, i) => t.FailTaskIf(cleanMesh((ulong)o), nameof(cleanMesh), o), preventFetching: preventFetching);
 
 		public  static DispatchedParallelTaskC<System.Numerics.Vector3[]> BuildMeshBridgePath
 		    (eDentalObject src, int v0, int v1, int[] bdr0, int[] bdr1)
@@ -319,13 +312,13 @@ namespace Dental.VisLib.Core
 			    // CheckBridge returns true when the bridge must not be built, so the kernel path
 			    // call only runs after a passing check.
 			    if (CheckBridge(src, v0, v1, bdr0, bdr1, t)) return;
-			    if (t.FailTaskIf(buildMeshBridgePath(src, v0, v1, out var points, 1u), nameof(buildMeshBridgePath), src)) return;
+			    if (t.FailTaskIf(buildMeshBridgePath((ulong)src, v0, v1, out var points, 1u), nameof(buildMeshBridgePath), src)) return;
 			    t.SetTaskResult(points.SplitByIntoArray(3, pt => pt.ToVector3()).ToArray());
 		    }, null, new[] { src }, null, false, "BuildMeshBridgePathTINYWAIT");
 
 		public static bool CheckBridge(eDentalObject src, int v0, int v1, int[] bdr0, int[] bdr1, DispatchedParallelTask t)
 		{
-			if (t.FailTaskIf(checkMeshBridge(src, v0, v1, bdr0, bdr1, out var m), nameof(checkMeshBridge), src)) return true;
+			if (t.FailTaskIf(checkMeshBridge((ulong)src, v0, v1, bdr0, bdr1, out var m), nameof(checkMeshBridge), src)) return true;
 			// Any earlier bridge warning is removed before the new result is shown. A passing
 			// check therefore leaves no stale popup, and at most one bridge popup is visible at a
 			// time.

@@ -200,7 +200,7 @@ namespace Dental.VisLib.Core
             data = null;
             float[] normal = [0, 0, 1];
             return t.FailTaskIf(API.refinePolyline((ulong)src, .1f), nameof(API.refinePolyline), src) ||
-                t.FailTaskIf(API.getEquidistPolyline((ulong)src, dist, normal, ref data), nameof(API.getEquidistPolyline), src);
+                t.FailTaskIf(API.getEquidistPolyline((ulong)src, dist, normal, out data), nameof(API.getEquidistPolyline), src);
         }
         /// <summary>
         /// Width, height and depth come from the full slicing extent; the IJK2XYZ matrix maps voxel

@@ -188,7 +188,7 @@ namespace Dental.VisLib.Core
                     // either way, because of the using declarations.
                     t.FailTaskIf(Core3D_WinRT.API.meshUnion([h.Cast, h2.Cast], false, (ulong)o),
                         nameof(Core3D_WinRT.API.meshUnion), o);
-                }, o: [o]).WaitUntilFinishedAndReportStatusEx();
+                }, inputsRW: [o]).WaitUntilFinishedAndReportStatusEx();
         /// <summary>
         /// Subtracts a mesh from another.
         /// </summary>
@@ -209,7 +209,7 @@ namespace Dental.VisLib.Core
                     // would reverse the subtraction.
                     t.FailTaskIf(Core3D_WinRT.API.meshBooleanOp(h2.Cast, h.Cast, 2, (ulong)o),
                         nameof(Core3D_WinRT.API.meshBooleanOp), o);
-                }, o: [o]).WaitUntilFinishedAndReportStatusEx();
+                }, inputsRW: [o]).WaitUntilFinishedAndReportStatusEx();
         /// <summary>
         /// Calculates the average normal (in local space) of a mesh.
         /// </summary>
@@ -229,7 +229,7 @@ namespace Dental.VisLib.Core
                 // this task.
                 t.PreventFetching = preventFetching;
                 method(t, dst, arg);
-            }, o: [dst]);
+            }, inputsRW: [dst]);
         /// <summary>
         /// Checks whether a set of points lies on a mesh.
         /// </summary>

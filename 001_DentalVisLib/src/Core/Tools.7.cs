@@ -143,7 +143,7 @@ namespace Dental.VisLib.Core
             var local = new LTSFile[1];
             return Run((DispatchedParallelTask t, eDentalObject r) =>
             {
-                t.RuntimeInformation.Add(new Tuple<eDentalObject, RuntimeInformation>(r, new RuntimeInformation() { Source = local[0], ExReading = true }));
+                t.RuntimeInformation.Add(new Tuple<eDentalObject, StateMachine.RuntimeInformation>(r, new StateMachine.RuntimeInformation() { Source = local[0], ExReading = true }));
             });
 
             async Task<Tuple<float[], int[]>> Run(AddRuntimeInformation runtimeInformationAdder)
@@ -187,7 +187,7 @@ namespace Dental.VisLib.Core
         {
             return Run((DispatchedParallelTask t, eDentalObject r) =>
             {
-                t.RuntimeInformation.Add(new Tuple<eDentalObject, RuntimeInformation>(r, new RuntimeInformation() { Source = file, ExReading = true }));
+                t.RuntimeInformation.Add(new Tuple<eDentalObject, StateMachine.RuntimeInformation>(r, new StateMachine.RuntimeInformation() { Source = file, ExReading = true }));
             });
 
             async Task<Tuple<float[], int[]>> Run(AddRuntimeInformation runtimeInformationAdder)

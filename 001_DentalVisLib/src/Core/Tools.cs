@@ -459,7 +459,7 @@ public static partial class Tools
 
             returns[i] = package.ToVector3();
             return true;
-        }, waitUntilFinished: true).WaitUntilFinished();
+        }).WaitUntilFinished();
 
         // A single failed point makes the whole result null rather than returning a partial array.
         if (failures.Any(failure => failure))

@@ -28,7 +28,7 @@ namespace Dental.VisLib.Core
             if (!matrix.IsIdentity)
             {
                 // The placement is applied to the input object itself, before its mesh is read.
-                var applyPlacement = Tools.Transform(matrix, new[] { input }, isAbsolute: true);
+                var applyPlacement = Tools.Transform(matrix, new[] { input });
                 if (!await applyPlacement.WaitUntilFinishedAndReportStatusEx())
                 {
                     return false;
@@ -55,7 +55,7 @@ namespace Dental.VisLib.Core
 
             // Example: Item3 = 0.2 gives 0.2 × 0.25 × 1000 = 50; the cast truncates toward zero.
             var maxAxialD = (int)(param.Item3 * 0.25f * 1000f);
-            var rq = new SlicingRequest(ebb, ePreciseMeasure: new(maxAxialD), Layers: null, MainLayer: null, isBinaryConversionRequested: false)
+            var rq = new SlicingRequest(ebb, new(maxAxialD), null, null, false)
             {
                 StorePlanes = false,
                 StoreTriangles = false,
