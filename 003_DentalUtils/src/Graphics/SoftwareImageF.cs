@@ -1,6 +1,6 @@
 namespace Dental.Utils.Graphics;
 
-public class SoftwareImageF : TypedSoftwareImage<float>
+public partial class SoftwareImageF : TypedSoftwareImage<float>
 {
     public SoftwareImageF(float[] data, int width, int height) : base(data, width, height) { }
     
