@@ -85,15 +85,30 @@ namespace Dental.VisLib.Core
             // For a U-shaped view of a lower jaw the first two rows swap, which pairs with the
             // SWAP_X_NZ method chosen above. The third row always stays last.
             if (isUshaped)
-                return new(meshes[0].IsUpper() ? new System.Numerics.Vector3(v.X1, v.Y1, v.Z1) :
+                return Columns(meshes[0].IsUpper() ? new System.Numerics.Vector3(v.X1, v.Y1, v.Z1) :
                     new System.Numerics.Vector3(v.X2, v.Y2, v.Z2),
                 meshes[0].IsUpper() ? new System.Numerics.Vector3(v.X2, v.Y2, v.Z2) :
                     new System.Numerics.Vector3(v.X1, v.Y1, v.Z1),
                 new System.Numerics.Vector3(v.X3, v.Y3, v.Z3));
-            else return new(new System.Numerics.Vector3(v.X1, v.Y1, v.Z1),
+            else return Columns(new System.Numerics.Vector3(v.X1, v.Y1, v.Z1),
                 new System.Numerics.Vector3(v.X2, v.Y2, v.Z2),
                 new System.Numerics.Vector3(v.X3, v.Y3, v.Z3));
         }
+        /// <summary>The rotation whose first three columns are c1, c2 and c3.</summary>
+        private static System.Numerics.Matrix4x4 Columns(System.Numerics.Vector3 c1, System.Numerics.Vector3 c2, System.Numerics.Vector3 c3)
+        {
+            var m = System.Numerics.Matrix4x4.Identity;
+            m.SetColumn1(new System.Numerics.Vector4(c1, 0));
+            m.SetColumn2(new System.Numerics.Vector4(c2, 0));
+            m.SetColumn3(new System.Numerics.Vector4(c3, 0));
+            return m;
+        }
+        /// <summary>The first two columns of a rotation dumped by Columns.</summary>
+        private static (System.Numerics.Vector3, System.Numerics.Vector3) Decouple3x3(this System.Numerics.Matrix4x4 m)
+            => (new(m.M11, m.M21, m.M31), new(m.M12, m.M22, m.M32));
+        /// <summary>A suggested pair of axes as a rotation; the third column is their cross product.</summary>
+        private static System.Numerics.Matrix4x4 ReadOut(this Tuple<System.Numerics.Vector3, System.Numerics.Vector3> axes)
+            => Columns(axes.Item1, axes.Item2, System.Numerics.Vector3.Cross(axes.Item1, axes.Item2));
         /// <summary>Snaps vectors to their closest unit vectors.</summary>
         public static void Snap(ref System.Numerics.Vector3 forward, ref System.Numerics.Vector3 right)
         {
@@ -163,7 +178,7 @@ namespace Dental.VisLib.Core
             Snap(ref forward, ref right);
             // After snapping, forward and right are distinct signed unit axes. Their cross product
             // is therefore a unit axis too, so the three rows form an axis-aligned rotation.
-            return new(forward, right, System.Numerics.Vector3.Cross(forward, right));
+            return Columns(forward, right, System.Numerics.Vector3.Cross(forward, right));
         }
         /// <summary>
         /// Merges a mesh into another.

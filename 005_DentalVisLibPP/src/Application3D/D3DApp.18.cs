@@ -50,7 +50,7 @@ namespace Dental.VisLibPP.Application3D
         volumeKeeping,
     }
 
-    public class MorphologyKernel
+    public partial class MorphologyKernel
     {
         public MorphologyKernel()
         {
