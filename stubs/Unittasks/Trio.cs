@@ -18,7 +18,7 @@ public enum CoreMethod
 }
 
 /// <summary>
-/// Three axes, one per row: (X1, Y1, Z1), (X2, Y2, Z2), (X3, Y3, Z3).
+/// Three axes: (X1, Y1, Z1), (X2, Y2, Z2), (X3, Y3, Z3).
 /// </summary>
 public sealed record Axes(float X1, float Y1, float Z1, float X2, float Y2, float Z2, float X3, float Y3, float Z3);
 

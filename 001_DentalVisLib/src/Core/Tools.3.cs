@@ -212,9 +212,8 @@ namespace Dental.VisLib.Core
 				var oo = sc.Cast();
 				if (SetMeshImpl(t, oo, vs, inds, cleanMesh))
 				{
-					// On failure, both a failed binary open and a SetMeshImpl that reports failure
-					// destroy the freshly created handle, for the same ownership reason as the
-					// byte overload.
+					// On failure, a failed setMesh or clean destroys the freshly created handle, for
+					// the same ownership reason as the byte overload.
 					t.SafeDestroyObject(oo);
 					return;
 				}
@@ -232,8 +231,8 @@ namespace Dental.VisLib.Core
 					t.FailTask(new NullReferenceException("f"));
 					return;
 				}
-				// On an already loaded object, a failed binary open stops here, and o is left for
-				// its owner.
+				// On an already loaded object, a failed setMesh or clean stops here, and o is left
+				// for its owner.
 				if (SetMeshImpl(t, o, vs, inds, cleanMesh)) return;
 				t.SetTaskResult(o);
 				riProvider?.Invoke(t, o);
