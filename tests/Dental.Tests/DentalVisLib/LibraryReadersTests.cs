@@ -2,6 +2,7 @@ using System;
 using Dental.Utils;
 using Dental.VisLib.LibraryReaders;
 using Dental.VisLib.LibraryReaders.Items;
+using System.Linq;
 using Xunit;
 
 namespace Dental.Tests.DentalVisLib;
@@ -71,5 +72,22 @@ public class LibraryReadersTests
     {
         var xml = Library(Entry("G1", "")).Replace("<Type>gingiva</Type>", "<Type>Gingiva</Type>");
         Assert.Throws<InvalidOperationException>(() => xml.FromXMLString<Gnathometers>());
+    }
+
+    [Fact]
+    public void TeethmasterCombinationsPairAnUpperAndALowerEntry()
+    {
+        var combination = "<Combination><DisplayInformation>Pair</DisplayInformation><FamilyName>F</FamilyName><TeethShape>S</TeethShape>" +
+            "<UpperJawDisplayInformation>TU</UpperJawDisplayInformation><LowerJawDisplayInformation>TL</LowerJawDisplayInformation></Combination>";
+        var broken = combination.Replace("Pair", "Broken").Replace(">TL<", ">Missing<");
+        var lib = Library(Entry("TU", ""), Entry("TL", ""), combination, broken).FromXMLString<Solbenor>();
+
+        var (u, l) = lib.Match("pair");
+        Assert.Same(lib.AllItems[0], u);
+        Assert.Same(lib.AllItems[1], l);
+        var (single, same) = lib.Match("TL");
+        Assert.Same(single, same);
+        // A combination whose lower entry is missing is not listed.
+        Assert.Equal(new[] { "Pair" }, lib.Enumerate().Select(e => e.Memory).ToArray());
     }
 }
