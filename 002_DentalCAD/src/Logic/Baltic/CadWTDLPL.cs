@@ -140,5 +140,13 @@ namespace Dental.CAD.Logic.Baltic
             }
         }
 
+        public static CadWTDLPL Instance => Nested.SingletonInstance;
+
+        private class Nested
+        {
+            internal static readonly CadWTDLPL SingletonInstance;
+
+            static Nested() => SingletonInstance = new CadWTDLPL();
+        }
     }
 }

@@ -23,13 +23,13 @@ namespace Dental.CAD.Logic.Baltic
         {
             // Initial favorite state comes from favorites.CW; with no favorites object the
             // material starts as not favorite.
-            IsFavorite = new UIPropertyS<bool>(UID("IsFavorite"), UIAutoCompute.Get(favorites?.CW.Contains(Data.Id) ?? false));
+            IsFavorite = new UIPropertyS<bool>(UID("IsFavorite"), UIAutoCompute.Get(favorites?.CW.Contains(Data.Id) ?? new Property<bool>(false)));
             // Glyph codes follow IsFavorite, one for a marked and one for an unmarked star.
             FavoriteContent = new UIPropertyC<string>(UID("FavoriteContent"), UIAutoCompute.Get(IsFavorite, f => f ? "\uEB52" : "\uEB51"));
 
             // The toggle edits favorites.IDs, not CW; IsFavorite is not set here, so the displayed
             // state depends on how those collections are linked.
-            ToggleFavoriteCmd = new AsyncRelayCommand(RCCA("ToggleFavoriteCmd"), sync: () =>
+            ToggleFavoriteCmd = new RelayCommand(RCCA("ToggleFavoriteCmd"), () =>
             {
                 var id = Data.Id;
                 if (IsFavorite.Value)

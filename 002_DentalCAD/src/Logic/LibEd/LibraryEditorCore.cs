@@ -43,7 +43,7 @@ namespace Dental.CAD.Logic.LibEd
         public readonly Property<string> TeethsetName = new();
 
         [JsonProperty]
-        public readonly Property<float> CoverMeshRadius = new(defaultValue: 0.25f);
+        public readonly Property<float> CoverMeshRadius = new(0.25f);
 
         [JsonProperty]
         public readonly Property<string> TeethProjectPath = new();
@@ -65,7 +65,7 @@ namespace Dental.CAD.Logic.LibEd
         public readonly Property<string> TeethShape = new();
 
         [JsonProperty]
-        public readonly Property<float> Depth = new(defaultValue: 6.5f);
+        public readonly Property<float> Depth = new(6.5f);
 
         public const string TagCustomTrayCoreData = "LibraryEditorCoreData";
 

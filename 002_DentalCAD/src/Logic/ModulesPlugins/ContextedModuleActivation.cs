@@ -23,7 +23,7 @@ public class ContextedModuleActivation : ContextedPlus<ModuleActivation, ModuleS
     }
 
     public IRelayCommand OpenCmd { get; }
-    private Task OpenImplAsync() => Context.SelectModuleAsync(Data);
+    private Task OpenImplAsync() => Context.SelectModuleAsync(Data, false);
 
     public IRelayCommand LicenseCmd { get; }
     private async Task LicenseImplAsync()

@@ -31,7 +31,7 @@ namespace Dental.CAD.Logic.PrSt
             // its size. An empty list throws here.
             var imageWidth = LayerImages.FirstOrDefault().Width;
             var imageHeight = LayerImages.FirstOrDefault().Height;
-            var thumbnailImage = printStudioCore.Image.Value.Resize(224, 120);
+            var thumbnailImage = printStudioCore.Image.Value.Resize(224, 120, false);
 
             uint layerCount = (uint)LayerImages.Count;
 
@@ -41,8 +41,8 @@ namespace Dental.CAD.Logic.PrSt
                 SkiaSharp.SKBitmap.Decode(img.Data)
             ).ToList();
 
-            var largePreviewImage = printStudioCore.Image.Value.Resize(400, 300);
-            var smallPreviewImage = printStudioCore.Image.Value.Resize(200, 125);
+            var largePreviewImage = printStudioCore.Image.Value.Resize(400, 300, false);
+            var smallPreviewImage = printStudioCore.Image.Value.Resize(200, 125, false);
 
             FormatVariant variant = _variant;
             // The header's LevelSetCount and the machine AntiAliasingLevel both get this value,
@@ -78,9 +78,9 @@ namespace Dental.CAD.Logic.PrSt
                 Header =
                 {
                     Magic = magic,
-                    BedSizeX = (float)printStudioCore.YSizeMM,
-                    BedSizeY = (float)printStudioCore.XSizeMM,
-                    BedSizeZ = (float)printStudioCore.ZSizeMM,
+                    BedSizeX = (float)printStudioCore.YSizeMM.Value,
+                    BedSizeY = (float)printStudioCore.XSizeMM.Value,
+                    BedSizeZ = (float)printStudioCore.ZSizeMM.Value,
                     ModelHeight = modelThickness * layerCount,
                     LayerHeight = modelThickness,
                     NormalExposure = printStudioCore.GetFloatParameter("NormalExposure", "0"),

@@ -60,7 +60,7 @@ namespace Dental.CAD.Logic.PrSt
                 var imageContent = await DataStorage.ReadAsBinaryRawAsync(imageFile);
                 // An unreadable or empty thumbnail leaves image64 empty, so $$Thumbnail$$ stays
                 // unreplaced in the output.
-                if (!imageContent.IsNullOrEmpty())
+                if (imageContent is { Length: > 0 })
                 {
                     image64 = Convert.ToBase64String(imageContent);
                 }
@@ -162,7 +162,7 @@ namespace Dental.CAD.Logic.PrSt
 
             if (xdds == null)
             {
-                await MainViewModel.InformationDialogByResources("PrintStudio_Title_FailedDownload", "PrintStudio_Message_FailedDownload");
+                await MainViewModel.InformationDialogByResources("PrintStudio_Title_FailedDownload", "PrintStudio_Message_FailedDownload", new Dental.Utils.MVVM.DialogID(1));
                 return false;
             }
 
@@ -199,7 +199,7 @@ namespace Dental.CAD.Logic.PrSt
 
             if (xjc == null)
             {
-                await MainViewModel.InformationDialogByResources("PrintStudio_Title_FailedCreate", "PrintStudio_Message_FailedCreate");
+                await MainViewModel.InformationDialogByResources("PrintStudio_Title_FailedCreate", "PrintStudio_Message_FailedCreate", new Dental.Utils.MVVM.DialogID(2));
                 return false;
             }
 
@@ -223,7 +223,7 @@ namespace Dental.CAD.Logic.PrSt
 
                 if (!success)
                 {
-                    await MainViewModel.InformationDialogByResources("PrintStudio_Title_FailedFileOpen", "PrintStudio_Message_FailedFileOpen");
+                    await MainViewModel.InformationDialogByResources("PrintStudio_Title_FailedFileOpen", "PrintStudio_Message_FailedFileOpen", new Dental.Utils.MVVM.DialogID(3));
                     return false;
                 }
             }
@@ -244,7 +244,7 @@ namespace Dental.CAD.Logic.PrSt
 
                 if (!success)
                 {
-                    await MainViewModel.InformationDialogByResources("PrintStudio_Title_FailedUpload", "PrintStudio_Message_FailedUpload");
+                    await MainViewModel.InformationDialogByResources("PrintStudio_Title_FailedUpload", "PrintStudio_Message_FailedUpload", new Dental.Utils.MVVM.DialogID(4));
                     return false;
                 }
 
@@ -260,7 +260,7 @@ namespace Dental.CAD.Logic.PrSt
 
                 if (!success)
                 {
-                    await MainViewModel.InformationDialogByResources("PrintStudio_Title_FailedUpload", "PrintStudio_Message_FailedUpload");
+                    await MainViewModel.InformationDialogByResources("PrintStudio_Title_FailedUpload", "PrintStudio_Message_FailedUpload", new Dental.Utils.MVVM.DialogID(5));
                     return false;
                 }
             }
@@ -290,7 +290,7 @@ namespace Dental.CAD.Logic.PrSt
 
             if (!success)
             {
-                await MainViewModel.InformationDialogByResources("PrintStudio_Title_FailedCreate", "PrintStudio_Message_FailedCreate");
+                await MainViewModel.InformationDialogByResources("PrintStudio_Title_FailedCreate", "PrintStudio_Message_FailedCreate", new Dental.Utils.MVVM.DialogID(6));
                 return success;
             }
 
@@ -311,7 +311,7 @@ namespace Dental.CAD.Logic.PrSt
 
             if (!success)
             {
-                await MainViewModel.InformationDialogByResources("PrintStudio_Title_FailedFileOpen", "PrintStudio_Message_FailedFileOpen");
+                await MainViewModel.InformationDialogByResources("PrintStudio_Title_FailedFileOpen", "PrintStudio_Message_FailedFileOpen", new Dental.Utils.MVVM.DialogID(7));
                 return success;
             }
 
@@ -329,7 +329,7 @@ namespace Dental.CAD.Logic.PrSt
 
             if (!success)
             {
-                await MainViewModel.InformationDialogByResources("PrintStudio_Title_FailedUpload", "PrintStudio_Message_FailedUpload");
+                await MainViewModel.InformationDialogByResources("PrintStudio_Title_FailedUpload", "PrintStudio_Message_FailedUpload", new Dental.Utils.MVVM.DialogID(8));
                 return success;
             }
             return success;

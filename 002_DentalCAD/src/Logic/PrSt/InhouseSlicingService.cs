@@ -307,7 +307,7 @@ public class InhouseSlicingService : ISlicingService
                     // The displayed range never goes past the slices the volume actually has.
                     core._actualSliceRange = Math.Min(volume.Results.Slices, finalSliceNum);
 
-                    await core._slicePosition.SetValueAsync(1, minimizeEvents: true);
+                    await core._slicePosition.SetValueAsync(1);
                 }
             }
         }

@@ -1,5 +1,7 @@
 using System.Numerics;
 using Dental.CAD.ViewModels;
+using Dental.Utils;
+using Dental.VisLib;
 using Dental.Utils.Core;
 using Dental.Utils.Core.IO;
 using Dental.Utils.Parameters;
@@ -205,7 +207,7 @@ namespace Dental.CAD.Logic.PrSt
 
             if (request == null)
             {
-                await MainViewModel.InformationDialogByResources("PrintStudio_Title_FailedFTPOpen", "PrintStudio_Message_FailedFTPOpen");
+                await MainViewModel.InformationDialogByResources("PrintStudio_Title_FailedFTPOpen", "PrintStudio_Message_FailedFTPOpen", new Dental.Utils.MVVM.DialogID(1));
                 return false;
             }
 
@@ -225,7 +227,7 @@ namespace Dental.CAD.Logic.PrSt
 
             if (fileContents == null)
             {
-                await MainViewModel.InformationDialogByResources("PrintStudio_Title_FailedFileOpen", "PrintStudio_Message_FailedFileOpen");
+                await MainViewModel.InformationDialogByResources("PrintStudio_Title_FailedFileOpen", "PrintStudio_Message_FailedFileOpen", new Dental.Utils.MVVM.DialogID(2));
                 return false;
             }
 
@@ -252,7 +254,7 @@ namespace Dental.CAD.Logic.PrSt
 
             if (!success)
             {
-                await MainViewModel.InformationDialogByResources("PrintStudio_Title_FailedFTPOpen", "PrintStudio_Message_FailedFTPOpen");
+                await MainViewModel.InformationDialogByResources("PrintStudio_Title_FailedFTPOpen", "PrintStudio_Message_FailedFTPOpen", new Dental.Utils.MVVM.DialogID(3));
             }
 
             return success;

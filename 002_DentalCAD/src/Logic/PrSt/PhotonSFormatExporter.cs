@@ -38,7 +38,7 @@ namespace Dental.CAD.Logic.PrSt
             // ModelThickness is an integer in thousandths, so 50 becomes a layer height of 0.05.
             var RealLayerHeight = pla.GetIntParameter("ModelThickness", "0") * 0.001f;
             var ModelExpositionTimeBefore = pla.GetFloatParameter("ModelExposureTimeBefore", "0") * 0.001f;
-            var preview = pla.Image.Value.Resize(224, 120);
+            var preview = pla.Image.Value.Resize(224, 120, false);
             var layerImages = LayerImages.Select(img => SKBitmap.Decode(img.Data)).ToList();
             // One scale factor for all layers, taken from the first image, so the image fits the
             // 1440x2560 canvas after a quarter turn. A 2560x1440 source gives min(1440/1440,

@@ -24,7 +24,7 @@ using Dental.VisLibPP.Renderers;
 using Dental.VisLibPP.Renderers.Primitive;
 using Newtonsoft.Json;
 using Vortice.Mathematics;
-using static Dental.Utils.Core.Extensions;
+using static Dental.Utils.Extensions;
 using Dental.Utils.JSONUtils;
 
 namespace Dental.CAD.Logic.PrSt

@@ -79,8 +79,8 @@ namespace Dental.CAD.Logic.PrSt
 					// remapped mode the failure is only logged.
 					if (appMode == transformedMode)
 					{
-						if (string.IsNullOrEmpty(printerShortName)) await MainViewModel.InformationDialog(Resources.GetString("Warning_PS_NoPrinters_Title"), Resources.GetString("Warning_PS_NoPrinters", printerShortName));
-						else await MainViewModel.InformationDialog(Resources.GetString("Warning_PS_NoPrinter_Title"), Resources.GetString("Warning_PS_NoPrinter", printerShortName));
+						if (string.IsNullOrEmpty(printerShortName)) await MainViewModel.InformationDialog(Resources.GetString("Warning_PS_NoPrinters_Title"), Resources.GetString("Warning_PS_NoPrinters", printerShortName), new Dental.Utils.MVVM.DialogID(1));
+						else await MainViewModel.InformationDialog(Resources.GetString("Warning_PS_NoPrinter_Title"), Resources.GetString("Warning_PS_NoPrinter", printerShortName), new Dental.Utils.MVVM.DialogID(2));
 					}
 
 					RunningLog.Instance.WriteLine("Issue with a library: cannot find the necessary printer!");

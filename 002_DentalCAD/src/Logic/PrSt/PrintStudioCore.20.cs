@@ -35,10 +35,10 @@ public partial class PrintStudioCore
         Default = 0,
         USB = 1,
         Network = 2,
+        Circle = 3,
         /// <summary>
-        /// Highest value; a range check against the last member needs updating when a target is
-        /// appended.
+        /// No file is sent: the job's workflow files are not generated and nothing is uploaded.
         /// </summary>
-        Circle = 3
+        Skip = 4
     }
 }

@@ -17,8 +17,9 @@ using Vortice.Mathematics;
 using Point = System.Numerics.Vector3;
 using Dental.Utils;
 using Dental.Utils.Core;
-using WatcherItemCollection =
-	Dental.Utils.MVVM.ManagedCollections.LazyUISynchronizedSortedCollection<Dental.CAD.Logic.PrSt.PrintStudioItem, Dental.Utils.MVVM.ManagedProperties.IProperty, Dental.Utils.MVVM.LazyEvents.LazyUICodeEvent>;
+using Dental.Utils.MVVM;
+using Dental.Utils.MVVM.RelayCommands;
+using Dental.VisLibPP.Renderers;
 
 namespace Dental.CAD.Logic.PrSt;
 

@@ -294,6 +294,13 @@ public partial class PrintStudioCore : SerializedPropertyChangedBase, IAsyncInit
 
     public static PrintStudioCore Instance => Nested.SingletonInstance;
 
+    private class Nested
+    {
+        internal static readonly PrintStudioCore SingletonInstance;
+
+        static Nested() => SingletonInstance = new PrintStudioCore();
+    }
+
 
     /// <summary>
     /// Coordinates the merging process for multiple platforms

@@ -141,7 +141,7 @@ namespace Dental.CAD.Logic.PrSt
                                 // the original is lost.
                                 await GeomMng.Write(bakName, geo);
                                 await MainViewModel.InformationDialog(Resources.GetString("PrintStudio_Message_Title_Processed"),
-                                    Resources.GetString("PrintStudio_Message_Content_Processed", FullMeshPath, bakName));
+                                    Resources.GetString("PrintStudio_Message_Content_Processed", FullMeshPath, bakName), new Dental.Utils.MVVM.DialogID(1));
 
                                 geo.SetFromMeshData(pos.ToArray(), ind.ToArray());
                                 await GeomMng.Write(FullMeshPath, geo);

@@ -1,5 +1,6 @@
 using Dental.Utils;
 using Dental.Utils.Core.IO;
+using Dental.Utils.MVVM.SearchHost;
 using Dental.VisLibPP;
 using Dental.VisLibPP.Application3D;
 using Dental.VisLibPP.Core;

@@ -1,6 +1,7 @@
 using Core3D_WinRT;
 using Dental.Utils;
 using Dental.Utils.Core;
+using Dental.Utils.MVVM;
 using Dental.Utils.MVVM.ManagedProperties;
 using Dental.VisLib;
 using Dental.VisLib.Core;

@@ -23,7 +23,7 @@ namespace Dental.CAD.Logic.PrSt
             Selected = new UIPropertyS<bool>(UID(nameof(Selected)),null);
             Name = new UIPropertyC<string>(UID(nameof(Name)),
                 new UIPropertyCA<string>(
-                    displayName:p.DisplayName),false);
+                    defaultValue:p.DisplayName),false);
         }
 
         public PrinterMaterialAssociation(Material m)
@@ -32,7 +32,7 @@ namespace Dental.CAD.Logic.PrSt
             Selected = new UIPropertyS<bool>(UID(nameof(Selected)),null);
             Name = new UIPropertyC<string>(UID(nameof(Name)),
                 new UIPropertyCA<string>(
-                    displayName:m.DisplayName),false);
+                    defaultValue:m.DisplayName),false);
         }
     }
 }

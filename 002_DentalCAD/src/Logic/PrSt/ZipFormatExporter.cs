@@ -187,15 +187,15 @@ namespace Dental.CAD.Logic.PrSt
         {
             if (_print?.Target != PrintStudioCore.EExportTarget.USB && _print?.DestinationFile1 is not null)
             {
-                await DataStorage.TryDeleteAsync(_print.DestinationFile1);
+                await DataStorage.TryDeleteAsync(_print.DestinationFile1, StorageDeleteOption.Default);
             }
             if (_press?.Target != PrintStudioCore.EExportTarget.USB && _press?.DestinationFile1 is not null)
             {
-                await DataStorage.TryDeleteAsync(_press.DestinationFile1);
+                await DataStorage.TryDeleteAsync(_press.DestinationFile1, StorageDeleteOption.Default);
             }
             if (_press?.Target != PrintStudioCore.EExportTarget.USB && _press?.DestinationFile2 is not null)
             {
-                await DataStorage.TryDeleteAsync(_press.DestinationFile2);
+                await DataStorage.TryDeleteAsync(_press.DestinationFile2, StorageDeleteOption.Default);
             }
             return true;
         }
@@ -318,7 +318,7 @@ namespace Dental.CAD.Logic.PrSt
 
                 // The thumbnail is always removed, even after a failed step.
                 if (imageFile is not null)
-                    await DataStorage.TryDeleteAsync(imageFile);
+                    await DataStorage.TryDeleteAsync(imageFile, StorageDeleteOption.Default);
             }
             catch (Exception ex)
             {

@@ -44,7 +44,7 @@ public abstract class BinaryFormatExporter : IPrintStudioExporter
         await DataStorage.WriteFileRawAsync(_outputFile, data);
 
         await MainViewModel.InformationDialogByResources("PrintStudio_Title_SuccessfulExport_Thirdparty",
-            "PrintStudio_Message_SuccessfulExport_Thirdparty");
+            "PrintStudio_Message_SuccessfulExport_Thirdparty", new Dental.Utils.MVVM.DialogID(1));
         return true;
     }
 }

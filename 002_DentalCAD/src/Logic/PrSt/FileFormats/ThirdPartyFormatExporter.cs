@@ -37,7 +37,7 @@ public abstract class ThirdPartyFormatExporter : IPrintStudioExporter
         bool success = await ExportInternalAsync();
         string title = success ? "PrintStudio_Title_SuccessfulExport_Thirdparty" : "PrintStudio_Title_FailedExport_Thirdparty";
         string message = success ? "PrintStudio_Message_SuccessfulExport_Thirdparty" : "PrintStudio_Message_FailedExport_Thirdparty";
-        await MainViewModel.InformationDialogByResources(title, message);
+        await MainViewModel.InformationDialogByResources(title, message, new Dental.Utils.MVVM.DialogID(1));
         return success;
     }
 
@@ -84,14 +84,14 @@ public abstract class ThirdPartyFormatExporter : IPrintStudioExporter
             throw new ArgumentNullException("image", "PrintStudioCore contains a null image to be exported");
         }
 
-        SoftwareImage4 largePreview = previewImage.Resize(400, 300);
+        SoftwareImage4 largePreview = previewImage.Resize(400, 300, false);
         ZipArchiveEntry entry = zip.CreateEntry("largePreview.png");
         using (BinaryWriter writer = new BinaryWriter(entry.Open()))
         {
             writer.Write(ImageFormats.Instance.PNG.EncodeBGRAImage(largePreview).Data);
         }
 
-        SoftwareImage4 smallPreview = previewImage.Resize(200, 125);
+        SoftwareImage4 smallPreview = previewImage.Resize(200, 125, false);
         entry = zip.CreateEntry("smallPreview.png");
         using BinaryWriter writer2 = new BinaryWriter(entry.Open());
         writer2.Write(ImageFormats.Instance.PNG.EncodeBGRAImage(smallPreview).Data);
