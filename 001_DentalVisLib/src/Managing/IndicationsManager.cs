@@ -11,7 +11,7 @@ namespace Dental.VisLib.Managing;
 /// indication.
 /// </summary>
 [Singleton]
-public class IndicationsManager
+public partial class IndicationsManager
 {
   readonly List<XMLIndication> _indications = new();
   readonly List<XMLDefaultPreset> _defaultPresets = new();

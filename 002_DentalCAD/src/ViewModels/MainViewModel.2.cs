@@ -47,7 +47,7 @@ public partial class MainViewModel : PaneViewModelBase
         // Registers this instance globally before any property below is built, so code reached
         // from the initializers that goes through App.Current.MainViewModel finds it.
         App.Current.MainViewModel = this;
-        UndoRedo.AllUndoRedoProviders.CleanRedo = CleanRedo;
+        Dental.Utils.Core.UndoRedo.AllUndoRedoProviders.CleanRedo = CleanRedo;
         ChangesCapture.Instance.DragNDropAsync = DragNDropAsync;
 
         NavigationFunctionality = new UIPropertyS<bool>(UID(@"NavigationFunctionality"), UIAutoCompute.Get<bool>(StepSequence.Instance.NavigationFunctionality));
@@ -149,7 +149,7 @@ public partial class MainViewModel : PaneViewModelBase
         // value recomputes the result.
         CanGoNextOptional = new Property<bool>(AutoCompute.Get<bool, bool, int>(_canGoNextOptional,
                                                                                 _inStaticActivation,
-                                                                                ComputeCanGoNextOptional));
+                                                                                CombineOptionalCanGoNext));
 
         BreadcrumbStepVisible = new UIPropertyS<bool>(UID(@"BreadcrumbStepVisible"),
                                                       UIAutoCompute.Get<bool, bool, bool>(NavigationFunctionality, FeatureManager.HistoryFeature, (nf, hf) => nf && hf));
@@ -568,7 +568,7 @@ public partial class MainViewModel : PaneViewModelBase
                                                                                                                                   OptionalVM,
                                                                                                                                   NavigationFunctionality,
                                                                                                                                   FeatureManager.BackNavigationFeature,
-                                                                                                                                  ComputeBackButtonShown));
+                                                                                                                                  HasBackButton));
 
         // With the back button shown, the next button sits in column 1 with span 1. Without it,
         // the next button sits in column 0 and spans both columns.
@@ -581,15 +581,15 @@ public partial class MainViewModel : PaneViewModelBase
                                                                                                                                              : 2));
 
         NextButtonShown = new UIPropertyS<bool>(UID(@"NextButtonShown"),
-                                                UIAutoCompute.Get<bool, ToolViewModelBase, bool>(OptionalVM, NavigationFunctionality, ComputeNextButtonShown));
+                                                UIAutoCompute.Get<bool, ToolViewModelBase, bool>(OptionalVM, NavigationFunctionality, HasNextButton));
 
         OptionalVMButtonShown = new UIPropertyS<bool>(UID(@"OptionalVMButtonShown"),
-                                                      UIAutoCompute.Get<bool, ToolViewModelBase>(OptionalVM, ComputeOptionalVMButtonShown));
+                                                      UIAutoCompute.Get<bool, ToolViewModelBase>(OptionalVM, HasCancelButton));
 
         BusyPopupText = new UIPropertyC<string>(UID(@"BusyPopupText"), UIAutoCompute.Get<string>(BusyMessage.Message), false);
         // The busy popup is open exactly while a busy message has text. IsUIEnabled is its
         // inverse, so the UI is disabled for as long as a message is shown.
-        IsBusyPopupOpen = new UIPropertyS<bool>(UID(@"IsBusyPopupOpen"), UIAutoCompute.Get<bool, string>(BusyPopupText, HasText));
+        IsBusyPopupOpen = new UIPropertyS<bool>(UID(@"IsBusyPopupOpen"), UIAutoCompute.Get<bool, string>(BusyPopupText, HasValue));
 
         IsUIEnabled = new UIPropertyS<bool>(UID(@"IsUIEnabled"), UIAutoCompute.Get<bool, bool>(IsBusyPopupOpen, a => !a));
 
@@ -597,7 +597,7 @@ public partial class MainViewModel : PaneViewModelBase
         // Popup text comes from the 3D application event. Setting empty text closes the info popup
         // again.
         D3DApp.PopupTextChanged += (s, e) => InfoPopupText.Set(e);
-        IsInfoPopupOpen = new UIPropertyS<bool>(UID(@"IsInfoPopupOpen"), UIAutoCompute.Get<bool, string>(InfoPopupText, HasText));
+        IsInfoPopupOpen = new UIPropertyS<bool>(UID(@"IsInfoPopupOpen"), UIAutoCompute.Get<bool, string>(InfoPopupText, HasValue));
 
         NextCommand = new AsyncRelayCommand(RCCA(@"NextCommand", false, false, false, false),
                                             new AsyncRelayCommand.CA(true, CanGoNextMain),
@@ -665,7 +665,7 @@ public partial class MainViewModel : PaneViewModelBase
         SideControl = new UIPropertyC<UIElement>(UID(@"SideControl"), null, false);
 
         Display3DArea = new UIPropertyS<bool>(UID(@"Display3DArea"),
-                                              UIAutoCompute.Get<bool, UIElement, bool>(OverlayControl, DisplayGlobalAction, ComputeDisplay3DArea));
+                                              UIAutoCompute.Get<bool, UIElement, bool>(OverlayControl, DisplayGlobalAction, HasHeader));
 
         // Undo/redo stays visible while anything can be undone or redone, or while the back button
         // is shown and the current step is not the last one. For example, at step 3 of 5 it is
@@ -680,7 +680,7 @@ public partial class MainViewModel : PaneViewModelBase
                                                                                                                        && breadcrumbs.CurrentStepPosition(CurrentStep.Value) != breadcrumbs.TotalSteps)));
 
         NextButtonCaption = new UIPropertyC<string>(UID(@"NextButtonCaption"),
-                                                    UIAutoCompute.Get<string, string, string>(_nextButtonCustomCaption, _nextButtonCodeCaption, ComputeNextButtonCaption),
+                                                    UIAutoCompute.Get<string, string, string>(_nextButtonCustomCaption, _nextButtonCodeCaption, NextButtonLabel),
                                                     false);
 
         WizardVisible = new UIPropertyS<bool>(UID(@"WizardVisible"), new UIPropertyCA<bool>(null, true, null, null));

@@ -179,13 +179,13 @@ namespace Dental.CAD.ViewModels
       }
 
       // Check grace period and notify using the subscription dates
-      if (Resources.AppLicense == License.ELicense.GracePeriod && Resources.GracePeriodRemainingDays > 0)
+      if (Resources.AppLicense == Dental.Utils.License.ELicense.GracePeriod && Resources.GracePeriodRemainingDays > 0)
       {
         // Fetch the subscription grace period from the DS to see if the configuration has changed
         await AllDataServices.Instance.RefreshDSsAsync(true, LicenseDataService.Instance);
 
         // If the grace period is still positive
-        if (Resources.AppLicense == License.ELicense.GracePeriod && Resources.GracePeriodRemainingDays > 0)
+        if (Resources.AppLicense == Dental.Utils.License.ELicense.GracePeriod && Resources.GracePeriodRemainingDays > 0)
         {
           // Encompass production mode uses its own wording for the same warning.
           var errorMsg = Resources.GetString(Resources.AppModeProperty.Value == EAppMode.ProductionEncompass ?
@@ -223,9 +223,9 @@ namespace Dental.CAD.ViewModels
       if (CurrentStep.Value is null) return;
       switch (DataStorage.Location.Value)
       {
-        case DataStorage.ELocation.Local:
-        case DataStorage.ELocation.Auto:
-          // Auto-load runs only for local or automatic storage; other locations leave the step to
+        case DataStorage.ELocation.AppLocal:
+        case DataStorage.ELocation.Shared:
+          // Auto-load runs only for app-local or shared storage; other locations leave the step to
           // be loaded by the user.
           var tool = CurrentStep.Value?.IAutoLoad;
           if (tool is not null) await tool!.AutoLoadAsync();
@@ -297,28 +297,28 @@ namespace Dental.CAD.ViewModels
       AppInitializer.Instance.SN.NavigateTo<ModuleSelectionPage>();
     }
 
-    public static async Task<bool> ConfirmationDialog(string title, string message, DialogID dialogID)
+    public static async Task<bool> ConfirmationDialog(string title, string message, DialogID dialogID = null)
     {
       EDialogResult dlgResult = await MessageBox.ShowYesNoAsync(title, message,
         ContentDialogButton.Primary /* Just like IDYES is the default button of MessageBox on Windows */, dialogID);
       return dlgResult == EDialogResult.Yes;
     }
 
-    public static Task InformationDialog(string title, string message, DialogID dialogID) =>
+    public static Task InformationDialog(string title, string message, DialogID dialogID = null) =>
       MessageBox.ShowOkAsync(title, message, dialogID);
 
-    public static void InformationDialogNoWait(string title, string message, DialogID dialogID)
+    public static void InformationDialogNoWait(string title, string message, DialogID dialogID = null)
     {
       AsyncTasks.FireAndForget(MessageBox.ShowOkAsync(title, message, dialogID));
     }
 
-    public static Task InformationDialogByResource(string titleResource, string message, DialogID dialogID) =>
+    public static Task InformationDialogByResource(string titleResource, string message, DialogID dialogID = null) =>
       InformationDialog(Resources.GetString(titleResource), message, dialogID);
 
-    public static Task InformationDialogByResources(string titleResource, string messageResource, DialogID dialogID) =>
+    public static Task InformationDialogByResources(string titleResource, string messageResource, DialogID dialogID = null) =>
       InformationDialog(Resources.GetString(titleResource), Resources.GetString(messageResource), dialogID);
 
-    public static void InformationDialogByResourcesNoWait(string titleResource, string messageResource, DialogID dialogID)
+    public static void InformationDialogByResourcesNoWait(string titleResource, string messageResource, DialogID dialogID = null)
     {
       AsyncTasks.FireAndForget(InformationDialog(Resources.GetString(titleResource), Resources.GetString(messageResource), dialogID));
     }
@@ -491,7 +491,7 @@ namespace Dental.CAD.ViewModels
     {
       // Undo stamp of the current history step, with the redo stamp one step ahead of it. Each
       // provider aligns its own stack to these bounds.
-      var undoUTC = _historyManager.GetStepTimestampUTC(HistoryManager.EHistoryAction.Undo); // returns MinTimestampUTC when empty
+      var undoUTC = _historyManager.GetStepTimestampUTC(HistoryManager.EHistoryAction.Undo, 0); // returns MinTimestampUTC when empty
       var redoUTC = _historyManager.GetStepTimestampUTC(HistoryManager.EHistoryAction.Redo, 1); // compensate the current index offset
       // With history events suppressed, the provider is bounded by redo and undo stamps. Otherwise
       // both bounds are the undo stamp, so nothing past the current step survives.

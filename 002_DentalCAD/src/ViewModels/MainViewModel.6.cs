@@ -12,7 +12,7 @@ namespace Dental.CAD.ViewModels
 		/// Shows a tool as the optional pane only while its extension view is hidden, and hides the
 		/// wizard while that view is shown.
 		/// </summary>
-		private async Task OnMainVMChangedAsync(ToolViewModelBase toolVM)
+		public async Task ToggleOptionalToolAsync(ToolViewModelBase toolVM)
 		{
 			using var _ = new RegionByResource(toolVM != null ? "Message_VMActivation" : "Message_VMDeactivation", false);
 

@@ -96,7 +96,7 @@ public class MeshCuttingViewModel : SelectMeshViewModelBase
 
     private async Task<eDentalObject> GetPolylineAsync()
     {
-        _cutLine = await VisLib.Core.Tools.CreateObjectAsync(eDentalObject.Polyline, forceNew: true);
+        _cutLine = await VisLib.Core.Tools.CreateObjectAsync(eDentalObject.Polyline);
         return _cutLine;
     }
 
@@ -252,7 +252,7 @@ public class MeshCuttingViewModel : SelectMeshViewModelBase
         if (refO.IsNull()) return;
 
         using var busy = new BusyMessage.RegionByResource("MessageCutMesh_Segmentation");
-        var task1 = Tools.Tools.SegmentMeshBottom(refO);
+        var task1 = Tools.Tools.SegmentMeshBottom(App.Current.D3DMain.GetRenderer<RendererBase>(refO));
         var r1 = await task1.WaitUntilFinishedAndGetResult();
 
         if (!task1.Succeeded)
@@ -334,7 +334,7 @@ public class MeshCuttingViewModel : SelectMeshViewModelBase
 
         using (new BusyMessage.RegionByResource("MessageCutMesh_Cutting"))
         {
-            var result = await Tools.Tools.CutAsync(refO, _cutRegion, _cutLine, refO);
+            var result = await Tools.Tools.CutAsync(refO, _cutRegion, _cutLine, refO, eDentalObject.Null);
 
             if (result is null)
             {

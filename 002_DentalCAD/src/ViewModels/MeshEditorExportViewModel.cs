@@ -62,9 +62,9 @@ public class MeshEditorExportViewModel : LoadSaveViewModel
         AffineAppMode = InAppModeOrDefault(eAppMode.ExportDesign, eAppMode.Customization);
         ShowProgress += Tool_ShowProgress;
         ExportAllCommand = new AsyncRelayCommand(RCCA(), new AsyncRelayCommand.CA(CanExportAll), ExecuteExportAllImplAsync);
-        SelectAllCommand = new RelayCommand(RCCA(), action: SelectAllImpl);
-        SelectNoneCommand = new RelayCommand(RCCA(), action: SelectNoneImpl);
-        SelectInvertCommand = new RelayCommand(RCCA(), action: SelectInvertImpl);
+        SelectAllCommand = new RelayCommand(RCCA(), SelectAllImpl);
+        SelectNoneCommand = new RelayCommand(RCCA(), SelectNoneImpl);
+        SelectInvertCommand = new RelayCommand(RCCA(), SelectInvertImpl);
         ExportAllInProgress = new UIPropertyS<bool>(UID());
         ExportAllState = new UIPropertyS<EState>(UID(), new UIPropertyCA<EState>(validator: (value, _) => value));
         ExportAllStateMessage = new UIPropertyC<string>(UID());

@@ -51,7 +51,7 @@ public class MeshEditorImportViewModel : LoadMeshViewModel
             DragNDropText.Set(Utils.Resources.GetString("PrintStudio_DND_Message"), false,true);
             DragNDropImageURI.Set("ms-appx:///Theme/Default/Images/Icons/DragDrop.png", false,true);
             
-            AffineAppMode = InAppModeOrDefault(EAppMode.EDT);
+            AffineAppMode = InAppModeOrDefault(EAppMode.EDT, EAppMode.NULL);
 
             var formats = GeometryManager.EnumSupportedExtensions().ToArray();
             
@@ -131,7 +131,7 @@ public class MeshEditorImportViewModel : LoadMeshViewModel
         {
             // Showing the view loads the meshes already in the input slot, so the list is filled
             // before live state changes arrive.
-            SyncFiles(ConvertInputSlotH());
+            SyncFiles(ConvertInputSlotH(0));
 
             // The handler is subscribed only while visible and removed on hide, so a hidden view
             // does not keep rebuilding its list.

@@ -52,7 +52,7 @@ public sealed class MeshEditorRegistrationViewModel : RegistrationViewModelBase
     /// <inheritdoc />
     public MeshEditorRegistrationViewModel(CtorArgs args) : base(args)
     {
-        AffineAppMode = InAppModeOrDefault(EAppMode.EDT);
+        AffineAppMode = InAppModeOrDefault(EAppMode.EDT, EAppMode.NULL);
         
         BypassClickCheck = true;
 
@@ -124,7 +124,7 @@ public sealed class MeshEditorRegistrationViewModel : RegistrationViewModelBase
 
     private async Task FetchElementsAsync()
     {
-        var slot0 = ConvertInputSlotH();
+        var slot0 = ConvertInputSlotH(0);
 
         var entries = slot0.Select(s => new FileListElement(s)).ToList();
         

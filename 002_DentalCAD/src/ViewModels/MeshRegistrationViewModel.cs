@@ -163,7 +163,7 @@ namespace Dental.CAD.ViewModels
         private async Task LoadVestibularAddonImplAsync()
         {
             var file = 
-                await DataStorage.PickFileAsync(new(), formats: [".stl"]);
+                await DataStorage.PickFileAsync(new(), exts: [".stl"]);
 
             using var _ = new RegionByResource("MessageStep_Registration_LoadingVestibular", false);
             // Any earlier addon is destroyed even if the file picker was cancelled, so a cancelled

@@ -69,13 +69,13 @@ namespace Dental.CAD.ViewModels
             // Example: 70% gives 70 iterations, and 0% still runs 1.
             int secIterations = (int)System.Math.Max(iterations * strength, 1);
             if (sele == null || sele.Count == 0)
-                return t.FailTaskIf(Core3D.smoothMesh(ooDst, preservation, secIterations, (uint)Dental.VisLibPP.Core.eAlgorithmType.SCALE_DEPENDENT), nameof(Core3D.smoothMesh), dst.CurrentDentalObject);
+                return t.FailTaskIf(Core3D.smoothMesh(ooDst, preservation, secIterations, (int)Dental.VisLibPP.Core.eAlgorithmType.SCALE_DEPENDENT), nameof(Core3D.smoothMesh), dst.CurrentDentalObject);
             else
             {
                 int[] vertices = new int[sele.Count];
                 sele.CopyTo(vertices);
 
-                return t.FailTaskIf(Core3D.smoothMesh(ooDst, preservation, secIterations, (uint)Dental.VisLibPP.Core.eAlgorithmType.SCALE_DEPENDENT, vertices), nameof(Core3D.smoothMesh), dst.CurrentDentalObject);
+                return t.FailTaskIf(Core3D.smoothMesh(ooDst, preservation, secIterations, (int)Dental.VisLibPP.Core.eAlgorithmType.SCALE_DEPENDENT, vertices), nameof(Core3D.smoothMesh), dst.CurrentDentalObject);
             }
         }
 

@@ -92,7 +92,7 @@ namespace Dental.CAD.ViewModels
 
             // Changes in colour are previewed live only while the sidebar is open and an object is
             // bound.
-            PickerColor = new AsyncUIPropertyS<Color>(UID(nameof(PickerColor)),CA("PickerColor",
+            PickerColor = new AsyncUIPropertyS<Color>(UID(nameof(PickerColor)),new AsyncUIPropertyCA<Color>(
                                                                 async (enforce, self) =>
                                                                 {
                                                                     if (!ShowPickerSidebar.Value)
@@ -105,9 +105,8 @@ namespace Dental.CAD.ViewModels
                                                                     var color = self.Value;
                                                                     vm.OverriddenColor.Set(color);
                                                                     await vm.Renderer.PatchStyleAsync(color);
-                                                                })
-                                                            .Color("FF000000"));
-            ShowPickerSidebar = new UIPropertyS<bool>(UID(nameof(ShowPickerSidebar)), CA(nameof(ShowPickerSidebar),
+                                                                }, null, Color.FromArgb(0xFF, 0x00, 0x00, 0x00)));
+            ShowPickerSidebar = new UIPropertyS<bool>(UID(nameof(ShowPickerSidebar)), new UIPropertyCA<bool>(
                                                                         (enforce, self) =>
                                                                             {
                                                                                 // Opening the sidebar creates a new lock and closing

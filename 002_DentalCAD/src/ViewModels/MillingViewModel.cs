@@ -79,7 +79,7 @@ namespace Dental.CAD.ViewModels
                     {
                         _millingDiameterParameter.Value,
                     };
-                    string historyMeassage = Extensions.FormatResourceStringWithValues("HistoryItem_Milling_Diameter", values);
+                    string historyMeassage = Dental.Utils.Extensions.FormatResourceStringWithValues("HistoryItem_Milling_Diameter", values);
                     await HistoryManager.AddHistoryItemAsync(this, historyMeassage);
                 }
             }

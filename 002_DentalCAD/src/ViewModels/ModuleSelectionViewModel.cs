@@ -379,7 +379,7 @@ namespace Dental.CAD.ViewModels
                             // Free Encode works from the root folder. When the activation check
                             // returns true, the switch stops there; otherwise the latest project
                             // is loaded.
-                            await DataStorage.Location.SetAsync(DataStorage.ELocation.RootFolder);
+                            await DataStorage.Location.SetAsync(DataStorage.ELocation.AppLocal);
                             
                             var folder = await DataStorage.GetRootFolderAsync();
 

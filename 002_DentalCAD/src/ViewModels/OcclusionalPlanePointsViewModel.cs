@@ -1,5 +1,6 @@
 using Dental.CAD.Manager;
 using Dental.Utils;
+using Dental.Utils.Core;
 using Dental.Utils.Core.Async;
 using Dental.VisLib;
 using Dental.VisLib.Renderer;

@@ -52,9 +52,8 @@ namespace Dental.CAD.ViewModels
 		{
 			bool result = false;
 
-            // These flags are set with triggerSave off, so the transient login state is not
-            // persisted.
-            HORNET_LoggingIn.Set(true, triggerSave: false);
+            // These flags hold the transient login state only; nothing of it is persisted.
+            HORNET_LoggingIn.Set(true);
 
 			try
 			{				
@@ -66,9 +65,9 @@ namespace Dental.CAD.ViewModels
 			}
 			finally
 			{
-				HORNET_LoggingIn.Set(false, triggerSave: false);
+				HORNET_LoggingIn.Set(false);
 
-				HORNET_LoggedIn.Set(result, triggerSave: false);
+				HORNET_LoggedIn.Set(result);
 			}
 		}
 

@@ -8,6 +8,7 @@ using System;
 namespace Dental.CAD.ViewModels
 {
     using Dental.CAD.ViewModels.PrSt;
+    using static Dental.CAD.ViewModels.SettingsPSExportViewModel;
 
     /// <summary>
     /// Button view model for one export destination; the single-argument constructor gives a plain

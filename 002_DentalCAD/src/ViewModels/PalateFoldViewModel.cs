@@ -111,7 +111,7 @@ namespace Dental.CAD.ViewModels
                         // edits survive reopening.
                         if (o.ExistsInSm()) continue;
 
-                        await Tools.Tools.Suggest(o, 0.5f, false).WaitUntilFinished();
+                        await Tools.Tools.Suggest(new[] { o }, 0.5f, false).WaitUntilFinished();
                     }
                 }
             }
@@ -260,7 +260,7 @@ namespace Dental.CAD.ViewModels
             _backupCopy = await VisLib.Core.Tools.CreateObjectAsync(eDentalObject.Tmp, false, true);
             if (_backupCopy.IsNull() == false)
             {
-                await VisLib.Core.Tools.Copy(GetInputSlotItem(0), _backupCopy).WaitUntilFinished();
+                await VisLib.Core.Tools.Copy(new[] { GetInputSlotItem(0) }, new[] { _backupCopy }).WaitUntilFinished();
             }
 
         }

@@ -40,13 +40,13 @@ namespace Dental.CAD.ViewModels
                 IsCommandPaneOpen.Set(!IsCommandPaneOpen.Value);
             });
 
-            SettingsPageCommand = new RelayCommand(RCCA(false), () =>
+            SettingsPageCommand = new RelayCommand(RCCA(nameof(SettingsPageCommand), false), () =>
             {
-                AppInitializer.Instance.SN.NavigateTo<SettingsPage>();
+                AppInitializer.Instance.SN.NavigateTo<Dental.Utils.Pages.SettingsPage>();
             });
 
 
-            LoginPageCommand = new RelayCommand(RCCA(false), () =>
+            LoginPageCommand = new RelayCommand(RCCA(nameof(LoginPageCommand), false), () =>
             {
                 AppInitializer.Instance.SN.NavigateTo<Pages.LoginPage>();
             });

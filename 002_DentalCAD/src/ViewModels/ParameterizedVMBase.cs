@@ -40,7 +40,7 @@ public abstract class ParameterizedVMBase : SizeableVMBase
     protected void DeregisterParameter(IValueParameter p, bool expose = false)
     {
         _allParameters.Remove(p);
-        if (expose) Parameters.UIRemove(p, false);
+        if (expose) Parameters.UIRemove(p);
     }
 
     /// <summary>

@@ -1,3 +1,4 @@
+using Dental.VisLibPP.Application3D;
 using Dental.CAD.History;
 using Dental.CAD.Manager;
 using Dental.Utils;
@@ -70,7 +71,7 @@ namespace Dental.CAD.ViewModels
     public override void AfterInitialization()
     {
       base.AfterInitialization();
-      _ = GetNameAndIcon("ButtonSymbol_ReliefZone");
+      GetNameAndIcon("ButtonSymbol_ReliefZone");
     }
 
     /// <summary>
@@ -93,7 +94,7 @@ namespace Dental.CAD.ViewModels
             _reliefThicknessParameter.Value,
             _torusThicknessParameter.Value
           };
-          var historyString = Extensions.FormatResourceStringWithValues("HistoryItem_Posterior_Palatal_Seal_Design", parameterValues);
+          var historyString = Dental.Utils.Extensions.FormatResourceStringWithValues("HistoryItem_Posterior_Palatal_Seal_Design", parameterValues);
 
           await HistoryManager.AddHistoryItemAsync(this, historyString);
         }

@@ -69,7 +69,7 @@ namespace Dental.CAD.ViewModels
             // Get global preferences
             var preferredMedianLimit = SettingsManager.Instance.GetNumericParameter(ENumericParameterEnum.RapheMedianLimit_Slider, this);
 
-            _positionParameter = new SingleRangeParameter(DefaultPrefix(args) + "Raphe", preferredMedianLimit, minValue: 0f, maxValue: 10f, defaultValue: 8f, stepSize: 0.5f)
+            _positionParameter = new SingleRangeParameter(DefaultPrefix(args) + "Raphe", preferredMedianLimit, 0f, 10f, 8f, 0.5f)
             {
                 Unit = Resources.GetString("Unit_MM"),
                 DisplayName = string.Empty
@@ -155,7 +155,7 @@ namespace Dental.CAD.ViewModels
             CalculateLeftRightValues();
 
             // Only the end of a drag is recorded in history, not every intermediate move.
-            if (e.Action == RapheMedianPlaneMessage.EAction.Stop)
+            if (e.Action == RapheMedianPlaneMessage.EAction.EndMovement)
                 await HistoryManager.AddHistoryItemAsync(this, "HistoryItem_MovePlane");
         }
 
@@ -173,7 +173,7 @@ namespace Dental.CAD.ViewModels
         {
             await base.InitializeAsync();
 
-            DerivePreferredViewFromReference(zoom: false);
+            DerivePreferredViewFromReference(false);
         }
 
         public override Style GetStyle(int slot, eDentalObject o)

@@ -23,7 +23,7 @@ namespace Dental.CAD.ViewModels
         /// </summary>
         protected override async System.Threading.Tasks.Task<bool> ExecuteCoreAsync()
         {
-            var ret = await Tools.Tools.ReduceToLargestCCAsync(ConvertInputSlot(0));
+            var ret = await Tools.ReduceToLargestCCAsync(ConvertInputSlot(0));
             // The second tuple item lists the critically reduced objects; no message box is shown
             // when it is empty.
             if (ret.Item2.Any())

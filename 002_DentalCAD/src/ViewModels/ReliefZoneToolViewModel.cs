@@ -36,7 +36,7 @@ namespace Dental.CAD.ViewModels
             var srcParameter = SettingsManager.Instance.GetNumericParameter(ENumericParameterEnum.DentureBorder_ReliefAreas, this);
             // Relief is limited to 0 to 3 mm in 0.5 mm steps; the key is the args prefix plus the
             // tag, so each prefix keeps its own value.
-            _reliefParameter = new SingleRangeParameter(DefaultPrefix(args) + TagReliefZones, srcParameter, Min: 0, Max: 3, Step: 0.5f, MinRange: 0.1f)
+            _reliefParameter = new SingleRangeParameter(DefaultPrefix(args) + TagReliefZones, srcParameter, 0, 3, 0.1f, 0.5f)
             {
                 Unit = Resources.GetString("Unit_MM")
             };

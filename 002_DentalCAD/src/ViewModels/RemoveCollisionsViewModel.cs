@@ -15,14 +15,13 @@ namespace Dental.CAD.ViewModels
         }
 
         /// <summary>
-        /// Tooth pairs up to 0.6 apart and tooth to jaw up to 30 apart are passed as limits to the
-        /// collision removal.
+        /// A margin of 0.6 and an angle of 30 are passed as limits to the collision removal.
         /// </summary>
         protected override async Task<bool> ExecuteCoreAsync()
             => await Tools.Tools.RemoveTeethCollisions(
                     GetInputSlotItem( 0), GetInputSlotItem( 1), GetInputSlotItem( 2), GetInputSlotItem( 3),
                     GetInputSlotItem( 4), GetInputSlotItem( 5), GetInputSlotItem( 6), GetInputSlotItem( 7),
-                    maxToothToothDistance: 0.6f, maxToothJawDistance: 30)
+                    0.6f, 30)
                 .WaitUntilFinishedAndReportStatus();
     }
 }

@@ -19,7 +19,7 @@ public class ResetPasswordPageViewModel : ViewModelBase
 {
     public ResetPasswordPageViewModel()
     {
-        BackCommand = new RelayCommand(RCCA(nameof(BackCommand), false, true, false, false), action: static () => AppInitializer.Instance.SN.NavigateBack(true));
+        BackCommand = new RelayCommand(RCCA(nameof(BackCommand), false, true, false, false), static () => AppInitializer.Instance.SN.NavigateBack(true));
         ResetPasswordVM = new(ResetImplAsync, RegisterExecuted);
     }
 
@@ -49,7 +49,7 @@ public class ResetPasswordPageViewModel : ViewModelBase
             string brandID = null;
             // The brand ID from the brand config is sent with the request; Guid.Parse throws if it
             // is missing or not a GUID.
-            BrandConfig.GetString("BrandID", ref brandID);
+            BrandConfig.GetString("BrandID", out brandID);
             var model = new ActivationPageViewModel();
 
             APICall<PortalResult<string>> caller = new(nameof(PortalServices.PasswordReset))
@@ -71,7 +71,7 @@ public class ResetPasswordPageViewModel : ViewModelBase
                     // server message under the general error key.
                     ResetPasswordVM.ValidationErrors["GeneralError"] = result.ServerResult switch
                     {
-                        EResult.EmailNotExisting => Resources.GetString(nameof(EResult.EmailNotExisting)),
+                        EResult.InvalidLogin => Resources.GetString("EmailNotExisting"),
                         _ => result.Message
                     };
                     // Changing a dictionary entry raises no notification by itself, so the view is

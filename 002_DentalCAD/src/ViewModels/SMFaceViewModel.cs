@@ -72,7 +72,7 @@ namespace Dental.CAD.ViewModels
         {
             this.SelectFolderCommand = new AsyncRelayCommand(this.RCCA(nameof(SelectFolderCommand)), null, async delegate
             {
-                LTSFolder f = await DataStorage.PickFolderAsync(this.DID(), PickerViewMode.List, PickerLocationId.Desktop);
+                LTSFolder f = await DataStorage.PickFolderAsync(new Dental.Utils.MVVM.DialogID(), PickerViewMode.List, PickerLocationId.Desktop);
                 // The old token is removed before the picker result is checked. If the picker is
                 // cancelled, no folder remains, and the next texture load returns immediately.
                 if (global::Windows.Storage.AccessCache.StorageApplicationPermissions.FutureAccessList.ContainsItem(FolderToken))
@@ -89,7 +89,7 @@ namespace Dental.CAD.ViewModels
 
             this.LoadTexturesCommand = new AsyncRelayCommand(this.RCCA(nameof(LoadTexturesCommand)), null, this.LoadTexturesAsync);
             
-            this.SelectedTeethmaster = new AsyncUIPropertyC<string>(this.UID(nameof(SelectedTeethmaster)), new AsyncUIPropertyCA<string>(async delegate 
+            this.SelectedTeethmaster = new AsyncUIPropertyC<string>(this.UID(nameof(SelectedTeethmaster)), new AsyncUIPropertyCA<string>(async (enforce, self) =>
             {
                 await this.LoadSelectedTeethmasterAsync();
             }));
@@ -176,7 +176,7 @@ namespace Dental.CAD.ViewModels
                                 // spaces, and repeated spaces are ignored. Lines 0, 5-6 and 11-12
                                 // are not read. A file shorter than 21 lines, or a row with too
                                 // few values, throws an index exception.
-                                string[] fileContent = File.ReadAllLines(fname);
+                                string[] fileContent = System.IO.File.ReadAllLines(fname);
                                 string[][] upperTeethAxis = new string[4][];
                                 upperTeethAxis[0] = fileContent[1].Split(separator, StringSplitOptions.RemoveEmptyEntries);
                                 upperTeethAxis[1] = fileContent[2].Split(separator, StringSplitOptions.RemoveEmptyEntries);
@@ -252,7 +252,7 @@ namespace Dental.CAD.ViewModels
                 }
             }
 
-            var plane = new RectanglePlaneRenderer(eDentalObject.Null, eDentalObject.Null, target, RectanglePlaneRenderer.EOrientation.YZ);
+            var plane = new RectanglePlaneRenderer(eDentalObject.Null, eDentalObject.Null, target, RectanglePlaneRenderer.EOrientation.Vertical);
             plane.CurrentToolObject = eToolObject.SMFaceLower;
             // The plane is sized by a 200-unit cube centred on the origin, before the world
             // transform moves it.

@@ -41,8 +41,8 @@ public class SettingsPSExportViewModel : AsyncInitViewModel
                 p => PSExportList.Remove(p.Data));            
             ManageLPLsCmd = new RelayCommand(RCCA(nameof(ManageLPLsCmd)), null, () =>
             {
-                AppInitializer.Instance.SN.NavigateTo<SettingsPage>();
-                SettingsPage.NavigateTo<SettingsLocalCachePage>();                
+                AppInitializer.Instance.SN.NavigateTo<Dental.Utils.Pages.SettingsPage>();
+                Dental.Utils.Pages.SettingsPage.NavigateTo<SettingsLocalCachePage>();                
             });
         }
 
@@ -233,7 +233,7 @@ public class SettingsPSExportViewModel : AsyncInitViewModel
                 LoginEvent = new LazyAsyncEvent(LoginEventAsync) {Delay = 2000 };
 
                 IsTargetValid = new UIPropertyS<bool>(UID(nameof(IsTargetValid)),
-                    new UIPropertyCA<bool>(validate: null!));
+                    new UIPropertyCA<bool>(validator: null));
                 var ccComm = new UIPropertyCA<string>((_, invoked, _) =>
                 {
                     // Ignores changes that come from invoking the property itself and reacts only
@@ -259,7 +259,7 @@ public class SettingsPSExportViewModel : AsyncInitViewModel
 
                 PrinterMUL = printer?.Item1;
                 PrinterID = printer?.Item2;
-                PrinterName = new UIProperty<string>(UID(nameof(PrinterName)), new UIPropertyCA<string>(validate: null!));
+                PrinterName = new UIProperty<string>(UID(nameof(PrinterName)), new UIPropertyCA<string>(validator: null));
                 User = new UIProperty<string>(UID(nameof(User)), ccComm);
                 
                 Pswd = new UIProperty<string>(UID(nameof(Pswd)), ccComm);

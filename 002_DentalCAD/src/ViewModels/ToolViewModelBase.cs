@@ -607,7 +607,7 @@ namespace Dental.CAD.ViewModels
                         // ----------------------------------------
                         if (string.Equals(lookup, "FreeForming_TeethRemovalOffset", StringComparison.OrdinalIgnoreCase))
                         {
-                            lookup = nameof(ETreatment.ProstheticBaseToothPocketOffset);
+                            lookup = "ProstheticBaseToothPocketOffset";
                         }
                         // ----------------------------------------
 
@@ -652,7 +652,7 @@ namespace Dental.CAD.ViewModels
 
                             var w = md?.Configuration.Value?.GetWorkTypes().FirstOrDefault(x => string.Equals(x.ShortName, shortNameWindow, StringComparison.OrdinalIgnoreCase));
 
-                            var f = w?.GetNumericFieldsAssociated(EOverrideFilter.None).FirstOrDefault(x => string.Equals(x.ShortName, lookup, StringComparison.OrdinalIgnoreCase));
+                            var f = w?.GetNumericFieldsAssociated(EOverrideFilter.All).FirstOrDefault(x => string.Equals(x.ShortName, lookup, StringComparison.OrdinalIgnoreCase));
 
                             if (f != null)
                             {
@@ -1242,7 +1242,7 @@ namespace Dental.CAD.ViewModels
             else
             {
                 // The handle must exist; an unknown object throws instead of being added as null.
-                var h = StateMachine.Instance.GetHandleExOf(o) ?? throw new ArgumentNullException(nameof(h));
+                var h = StateMachine.Instance.GetHandleExOf(o) ?? throw new ArgumentNullException("h");
 
                 for (int i = 0; i < _defaults.Length; i++)
                 {
@@ -1277,7 +1277,7 @@ namespace Dental.CAD.ViewModels
             }
             else
             {
-                var h = StateMachine.Instance.GetHandleExOf(o) ?? throw new ArgumentNullException(nameof(h));
+                var h = StateMachine.Instance.GetHandleExOf(o) ?? throw new ArgumentNullException("h");
 
                 for (int i = 0; i < _defaults.Length; i++)
                 {
@@ -2093,14 +2093,14 @@ namespace Dental.CAD.ViewModels
 
             if (r is {} v && v.IsUpper())
             {
-                PreferredView = D3DApp.EViewProjection.FrontUpperJaw;
+                PreferredView = D3DApp.EViewProjection.FrontView;
             }
 
             // When the reference is on the lower jaw, the lower-jaw view replaces any upper-jaw
             // view.
             if (r is { } w && w.IsLower())
             {
-                PreferredView = alternative ? D3DApp.EViewProjection.RightLowerJaw : D3DApp.EViewProjection.FrontLowerJaw;
+                PreferredView = alternative ? D3DApp.EViewProjection.RightView : D3DApp.EViewProjection.FrontView;
             }
         }
 

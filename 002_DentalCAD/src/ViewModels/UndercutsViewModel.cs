@@ -24,6 +24,7 @@ using Dental.VisLibPP.DirectX;
 using Dental.VisLibPP.DirectX._2D;
 using Dental.VisLibPP.FileFormats;
 using Dental.VisLibPP.XMLUtils;
+using static Dental.Utils.BusyMessage;
 
 
 namespace Dental.CAD.ViewModels;
@@ -113,7 +114,7 @@ public class UndercutsViewModel : ToolViewModelBase
             Unit = Resources.GetString("Unit_DEG"),
         };
         _angleParameter.ValueChangedAsync.Add(async_valueChanged);
-        RegisterParameter(_angleParameter, shownInUI: true);
+        RegisterParameter(_angleParameter, true);
 
         // Retention Parameter
         NumericParameter numericRetention = settingsManager.GetNumericParameter(ENumericParameterEnum.Undercuts_Undercut, this);
@@ -124,7 +125,7 @@ public class UndercutsViewModel : ToolViewModelBase
             Unit = Resources.GetString("Unit_MM"),
         };
         _retentionParameter.ValueChangedAsync.Add(async_valueChanged);
-        RegisterParameter(_retentionParameter, shownInUI: true);
+        RegisterParameter(_retentionParameter, true);
 
         // Managed properties
         CanRemoveUndercuts = new(UID(nameof(CanRemoveUndercuts)), null);
@@ -151,7 +152,7 @@ public class UndercutsViewModel : ToolViewModelBase
         // first restore.
         InsertionDirection.Set(DefaultInsertionDirection);
 
-        DerivePreferredViewFromReference(backwardPass: false);
+        DerivePreferredViewFromReference(false);
     }
 
     /// <summary>

@@ -11,6 +11,7 @@ using Dental.Utils.MVVM.RelayCommands;
 using Dental.VisLib;
 using Dental.VisLib.Messages;
 using Dental.VisLib.Renderer;
+using Dental.VisLibPP;
 using Dental.VisLibPP.Application3D;
 using Dental.VisLibPP.Core;
 using Dental.VisLibPP.FileFormats;
@@ -191,7 +192,7 @@ namespace Dental.CAD.ViewModels
                 _defaultSegment0 = defaultSegment0;
 
                 await SaveHistoryAsync(
-                    FormatResourceStringWithValues("UniCut_HistoryItem_FlipOrientation",
+                    Dental.Utils.Extensions.FormatResourceStringWithValues("UniCut_HistoryItem_FlipOrientation",
                         null,
                         [from.DisplayName()]), saveCoreState: true);
             }
@@ -259,7 +260,7 @@ namespace Dental.CAD.ViewModels
                         if (destroy1)
                         {
                             await SaveHistoryAsync(
-                                FormatResourceStringWithValues("UniCut_HistoryItem_TrimMesh2",
+                                Dental.Utils.Extensions.FormatResourceStringWithValues("UniCut_HistoryItem_TrimMesh2",
                                     null,
                                     [
                                         from.DisplayName(), 
@@ -271,7 +272,7 @@ namespace Dental.CAD.ViewModels
                             if (destroy2)
                             {
                                 await SaveHistoryAsync(
-                                    FormatResourceStringWithValues("UniCut_HistoryItem_TrimMesh2",
+                                    Dental.Utils.Extensions.FormatResourceStringWithValues("UniCut_HistoryItem_TrimMesh2",
                                         null,
                                         [
                                             from.DisplayName(), 
@@ -281,7 +282,7 @@ namespace Dental.CAD.ViewModels
                             else
                             {
                                 await SaveHistoryAsync(
-                                    FormatResourceStringWithValues("UniCut_HistoryItem_TrimMesh",
+                                    Dental.Utils.Extensions.FormatResourceStringWithValues("UniCut_HistoryItem_TrimMesh",
                                         null,
                                         [
                                             from.DisplayName()
@@ -292,7 +293,7 @@ namespace Dental.CAD.ViewModels
                     else
                     {
                         await SaveHistoryAsync(
-                            FormatResourceStringWithValues("UniCut_HistoryItem_CutMesh",
+                            Dental.Utils.Extensions.FormatResourceStringWithValues("UniCut_HistoryItem_CutMesh",
                                 null,
                                 [
                                     from.DisplayName(), 

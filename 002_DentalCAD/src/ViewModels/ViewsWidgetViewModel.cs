@@ -1,6 +1,8 @@
 using Dental.Utils.MVVM;
 using Dental.Utils.MVVM.ManagedProperties;
 using Dental.Utils.MVVM.RelayCommands;
+using Dental.VisLib.Core;
+using Dental.VisLibPP.Application3D;
 using Dental.VisLibPP.HID;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Media;
@@ -21,14 +23,14 @@ namespace Dental.CAD.ViewModels
 
     public ViewsWidgetViewModel(MainViewModel mainVM) 
     {
-      DefaultSliderZoom = new(new PropertyCA<double>(Value.RangeClamp(10d, 1000d), 100d));
+      DefaultSliderZoom = new(new PropertyCA<double>((value, _) => Math.Clamp(value, 10d, 1000d), 100d));
       // Dividing by 100 turns the percent into the renderer factor, so 250 sets 2.5.
       SliderZoom = new(UID(nameof(SliderZoom)), new(
-        onChanged: (_, self) => App.Current.D3DMain?.SetZoomFactor((float)(self.Value / 100d)),
-        valueCorrector: Value.RangeClamp(10d, 1000d),
-        initialValue: DefaultSliderZoom.Value));
+        (_, self) => App.Current.D3DMain?.SetZoomFactor((float)(self.Value / 100d)),
+        (value, _) => Math.Clamp(value, 10d, 1000d),
+        DefaultSliderZoom.Value));
 
-      AssignPivotPoint = new(UID(nameof(AssignPivotPoint)), new(onChanged: (_, self) => {
+      AssignPivotPoint = new(UID(nameof(AssignPivotPoint)), new((_, self) => {
         var d3dApp = App.Current.D3DMain;
         if (d3dApp is not null) d3dApp.AssignPivotPoint = self.Value;
       }));
@@ -36,17 +38,17 @@ namespace Dental.CAD.ViewModels
       // One shared condition, so all six view buttons are disabled together while
       // DisableViewButtons is set.
       var commandCA = new RelayCommand.CA(false, mainVM.DisableViewButtons);
-      FrontViewCommand = new(RCCA(nameof(FrontViewCommand), false, true), customCA: commandCA, execute: ShowFrontView);
-      BackViewCommand = new(RCCA(nameof(BackViewCommand), false, true), customCA: commandCA, execute: ShowBackView);
-      LeftViewCommand = new(RCCA(nameof(LeftViewCommand), false, true), customCA: commandCA, execute: ShowLeftView);
-      RightViewCommand = new(RCCA(nameof(RightViewCommand), false, true), customCA: commandCA, execute: ShowRightView);
-      TopViewCommand = new(RCCA(nameof(TopViewCommand), false, true), customCA: commandCA, execute: ShowTopView);
-      BottomViewCommand = new(RCCA(nameof(BottomViewCommand), false, true), customCA: commandCA, execute: ShowBottomView);
+      FrontViewCommand = new RelayCommand(RCCA(nameof(FrontViewCommand), false, true), commandCA, ShowFrontView);
+      BackViewCommand = new RelayCommand(RCCA(nameof(BackViewCommand), false, true), commandCA, ShowBackView);
+      LeftViewCommand = new RelayCommand(RCCA(nameof(LeftViewCommand), false, true), commandCA, ShowLeftView);
+      RightViewCommand = new RelayCommand(RCCA(nameof(RightViewCommand), false, true), commandCA, ShowRightView);
+      TopViewCommand = new RelayCommand(RCCA(nameof(TopViewCommand), false, true), commandCA, ShowTopView);
+      BottomViewCommand = new RelayCommand(RCCA(nameof(BottomViewCommand), false, true), commandCA, ShowBottomView);
 
-      StopTasksCommand = new(RCCA(nameof(StopTasksCommand), true, true, true), execute: () => ParallelAsyncTaskDispatcher.Instance.TryToStop());
-      HelpCommand = new AsyncRelayCommand(HelpCommandRCCA, execute: () => Help.OpenHelpAsync("Help_Views"));
+      StopTasksCommand = new RelayCommand(RCCA(nameof(StopTasksCommand), true, true, true), () => ParallelAsyncTaskDispatcher.Instance.TryToStop());
+      HelpCommand = new AsyncRelayCommand(HelpCommandRCCA, () => Help.OpenHelpAsync("Help_Views"));
 
-      ButtonBrush = new(UID(nameof(ButtonBrush)), App.Current.Resources["FixedSystemControlHighlightAltBaseHighBrush"] as Brush);
+      ButtonBrush = new(UID(nameof(ButtonBrush)), new UIPropertyCA<Brush?>(defaultValue: App.Current.Resources["FixedSystemControlHighlightAltBaseHighBrush"] as Brush));
       // The brush changes with the disabled state. It is set through the UI thread because the
       // change may be raised elsewhere.
       Property<bool> buttonsDisabled = new(AutoCompute.Get(mainVM.DisableViewButtons, d => d, (_, _, self) => Utils.Core.Async.AsyncTasks.RunInUINoWait(() => ButtonBrush.Set(
@@ -69,7 +71,7 @@ namespace Dental.CAD.ViewModels
       SliderZoom.Set(App.Current.D3DMain.GetZoomFactor() * 100);
       AssignPivotPoint.Set(App.Current.D3DMain.AssignPivotPoint);
 
-      HIDManager.HIDEvent += (s, e) => ReceiveMessage(e);
+      VisLibPP.HID.HIDManager.HIDEvent += (s, e) => ReceiveMessage(e);
     }
 
     /// <summary>
@@ -80,12 +82,9 @@ namespace Dental.CAD.ViewModels
     {
       switch (action.Button)
       {
-        case HIDMessage.EButtons.View0: ShowRightView(); break;
-        case HIDMessage.EButtons.View1: ShowLeftView(); break;
-        case HIDMessage.EButtons.View2: ShowTopView(); break;
-        case HIDMessage.EButtons.View3: ShowBottomView(); break;
-        case HIDMessage.EButtons.View4: ShowFrontView(); break;
-        case HIDMessage.EButtons.View5: ShowBackView(); break;
+        case HIDMessage.EButtons.ViewRight: ShowRightView(); break;
+        case HIDMessage.EButtons.ViewTop: ShowTopView(); break;
+        case HIDMessage.EButtons.ViewFront: ShowFrontView(); break;
       }
     }
 

@@ -59,7 +59,7 @@ namespace Dental.CAD.ViewModels
 
 		public readonly SafeEventHandler OnChange;
 
-		public VisibilityWidgetViewModel(MainViewModel root) : base(root, new UIPropertyCA<string>(Resources.GetResource("ShowHide")), new UIPropertyCA<bool>(true)) 
+		public VisibilityWidgetViewModel(MainViewModel root) : base(root, new UIPropertyCA<string>(defaultValue: Resources.GetResource("ShowHide")), new UIPropertyCA<bool>(defaultValue: true)) 
 		{
 #pragma warning disable IDE0090
 			_groupUJ = new VisibilityItem(this, null, "VisibilityGroup_UpperJaw", "VisibilityGroup_UpperJaw", null, 0, 0, null, null);

@@ -10,7 +10,7 @@ public class WizardTabVM : TabViewModelBase
 {
     public WizardTabVM(MainViewModel root) : base(root,
         UIAutoCompute.Get<string>(root.ActiveVMIconPath),
-        new UIPropertyCA<bool>(value: true))
+        new UIPropertyCA<bool>(defaultValue: true))
     {
     }
 }

@@ -176,6 +176,9 @@ namespace Dental.Utils.Core
         //
         // Total Prosthetic System
         //
-        CutTeethByJaw
+        CutTeethByJaw,
+        ModelCheck,
+        Save_States,
+        Custom_Tray_Visualization
     }
 }

@@ -777,6 +777,8 @@ namespace Dental.VisLibPP.Core
         vhdo_two_pieces_preparation = Mesh | Unique | (248UL << 16),
         vhdo_two_pieces_preparation_abs = Mesh | Unique | (249UL << 16),
         vhdo_two_pieces_preparation_lowerjaw = Mesh | Unique | Lower | (248UL << 16),
-        vhdo_two_pieces_preparation_lowerjaw_abs = Mesh | Unique | Lower | (249UL << 16)
+        vhdo_two_pieces_preparation_lowerjaw_abs = Mesh | Unique | Lower | (249UL << 16),
+        LowerJawModel = Mesh | Unique | Lower | (250UL << 16),
+        UpperJawModel = Mesh | Unique | Upper | (250UL << 16)
     }
 }
