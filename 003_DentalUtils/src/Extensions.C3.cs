@@ -2,7 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using System.Threading.Tasks;
 using Dental.Utils.Core.Async;
+using Dental.Utils.MVVM;
+using Microsoft.UI.Xaml.Controls;
 
 namespace Dental.Utils
 {
@@ -18,6 +21,23 @@ namespace Dental.Utils
             IEnumerable<object> numbers = (values ?? Enumerable.Empty<float>()).Select(v => (object)v.ToString("0.##", CultureInfo.CurrentCulture));
             return Resources.GetString(resourceKey, numbers.Concat(texts ?? []).ToArray());
         }
+
+        public static float Abs(this float value) => MathF.Abs(value);
+
+        /// <summary>
+        /// The later of two optional dates; a missing date gives way to the other one.
+        /// </summary>
+        public static DateTime? MaxN(this DateTime? a, DateTime? b) => a is null ? b : b is null || a >= b ? a : b;
+
+        /// <summary>
+        /// Every value of an enum, in declaration order.
+        /// </summary>
+        public static T[] GetValues<T>() where T : struct, Enum => Enum.GetValues<T>();
+
+        /// <summary>
+        /// Inserts the item at the index on the UI thread.
+        /// </summary>
+        public static Task UIInsertAsync<T>(this IList<T> collection, int index, T item) => AsyncTasks.RunInUIAsync(() => collection.Insert(index, item));
 
         /// <summary>
         /// Removes, on the UI thread, every item the criterion picks, like UIRemove does for one.
@@ -40,5 +60,32 @@ namespace Dental.Utils
             collection.Clear();
             foreach (var item in items ?? []) collection.Add(item);
         });
-    }
+    
+        /// <summary>
+        /// Asks for a line of text in a dialog whose text box starts with defaultText, all of it
+        /// selected so typing replaces it, and at most maxLength long. Gives the text on the
+        /// primary button and null on close; a blank text gives null too unless allowEmpty.
+        /// </summary>
+        public static async Task<string> AcceleratedTextInputAsync(DialogID dialogID, string title, string primaryButtonText, string closeButtonText,
+            string header, int maxLength, string defaultText, bool allowEmpty = false)
+        {
+            TextBox box = null;
+            var result = await AsyncTasks.ShowDialogAsync(() =>
+            {
+                box = new TextBox { Header = header, MaxLength = maxLength, Text = defaultText ?? string.Empty };
+                box.SelectAll();
+                return new ContentDialog
+                {
+                    Title = title,
+                    Content = box,
+                    PrimaryButtonText = primaryButtonText,
+                    CloseButtonText = closeButtonText,
+                    DefaultButton = Microsoft.UI.Xaml.Controls.ContentDialogButton.Primary,
+                    RequestedTheme = Themer.Instance.GetAppTheme(),
+                };
+            }, dialogID);
+            var text = result == Popups.ContentDialogResult.Primary ? box?.Text : null;
+            return !allowEmpty && string.IsNullOrWhiteSpace(text) ? null : text;
+        }
+}
 }

@@ -11,6 +11,7 @@ namespace Dental.VisLib.Core
 		Undefined = -1,
 		Distance = 0,
 		SideBySide = 1,
-		Overlaid = 2
+		Overlaid = 2,
+		Shaded = 3
 	};
 }

@@ -1,3 +1,4 @@
+using Dental.VisLibPP;
 using System.Linq;
 
 using Dental.CAD.Logic.CuTr;

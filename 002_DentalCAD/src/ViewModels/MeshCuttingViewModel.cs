@@ -261,7 +261,7 @@ public class MeshCuttingViewModel : SelectMeshViewModelBase
             return;
         }
 
-        var indices = r1.Indices;
+        var indices = r1;
         // A true result means the outline failed and the dialog was already shown, so no history
         // item is added.
         if (await GetSegmentationFromIndicesAsync(indices, refO))

@@ -91,16 +91,16 @@ public class MeshEditorEditViewModel : SelectMeshViewModelBase
 
         #region Commands
 
-        MeshSmoothingCommand = new AsyncRelayCommand(RCCA(nameof(MeshSmoothingCommand)), new AsyncRelayCommand.CA(CanExecute: HasSelection), MeshSmoothingImplAsync);
-        MeshDecimateCommand = new AsyncRelayCommand(RCCA(nameof(MeshDecimateCommand)), new AsyncRelayCommand.CA(CanExecute: HasSelection), MeshDecimateImplAsync);
-        MeshRemeshingCommand = new AsyncRelayCommand(RCCA(nameof(MeshRemeshingCommand)), new AsyncRelayCommand.CA(CanExecute: HasSelection), MeshRemeshingImplAsync);
-        MeshRelaxingCommand = new AsyncRelayCommand(RCCA(nameof(MeshRelaxingCommand)), new AsyncRelayCommand.CA(CanExecute: HasSelection), MeshRelaxingImplAsync);
-        MeshCuttingCommand = new AsyncRelayCommand(RCCA(nameof(MeshCuttingCommand)), new AsyncRelayCommand.CA(CanExecute: HasSelection), MeshCuttingImplAsync);
-        MeshComparisonCommand = new AsyncRelayCommand(RCCA(nameof(MeshComparisonCommand)), new AsyncRelayCommand.CA(CanExecute: HasSelection), MeshComparisonImplAsync);
-        RegisterMeshCommand = new AsyncRelayCommand(RCCA(nameof(RegisterMeshCommand)), new AsyncRelayCommand.CA(CanExecute: HasSelection), RegisterMeshImplAsync);
-        ImportMeshCommand = new AsyncRelayCommand(RCCA(nameof(ImportMeshCommand)), new AsyncRelayCommand.CA(Multiple: false, CanExecute: InSimplifiedMode), ImportMeshImplAsync);
+        MeshSmoothingCommand = new AsyncRelayCommand(RCCA(nameof(MeshSmoothingCommand)), new AsyncRelayCommand.CA(true, HasSelection), MeshSmoothingImplAsync);
+        MeshDecimateCommand = new AsyncRelayCommand(RCCA(nameof(MeshDecimateCommand)), new AsyncRelayCommand.CA(true, HasSelection), MeshDecimateImplAsync);
+        MeshRemeshingCommand = new AsyncRelayCommand(RCCA(nameof(MeshRemeshingCommand)), new AsyncRelayCommand.CA(true, HasSelection), MeshRemeshingImplAsync);
+        MeshRelaxingCommand = new AsyncRelayCommand(RCCA(nameof(MeshRelaxingCommand)), new AsyncRelayCommand.CA(true, HasSelection), MeshRelaxingImplAsync);
+        MeshCuttingCommand = new AsyncRelayCommand(RCCA(nameof(MeshCuttingCommand)), new AsyncRelayCommand.CA(true, HasSelection), MeshCuttingImplAsync);
+        MeshComparisonCommand = new AsyncRelayCommand(RCCA(nameof(MeshComparisonCommand)), new AsyncRelayCommand.CA(true, HasSelection), MeshComparisonImplAsync);
+        RegisterMeshCommand = new AsyncRelayCommand(RCCA(nameof(RegisterMeshCommand)), new AsyncRelayCommand.CA(true, HasSelection), RegisterMeshImplAsync);
+        ImportMeshCommand = new AsyncRelayCommand(RCCA(nameof(ImportMeshCommand)), new AsyncRelayCommand.CA(true, InSimplifiedMode), ImportMeshImplAsync);
         SelectAllCommand = new RelayCommand(RCCA(nameof(SelectAllCommand)),
-            new RelayCommand.CA(CanExecute: HasSelection),
+            new RelayCommand.CA(true, HasSelection),
             () =>
             {
                 LastOperation = "MeshEditor_History_SelectAll";
@@ -108,7 +108,7 @@ public class MeshEditorEditViewModel : SelectMeshViewModelBase
             });
 
         SelectNoneCommand = new RelayCommand(RCCA(nameof(SelectNoneCommand)),
-            new RelayCommand.CA(CanExecute: HasSelection),
+            new RelayCommand.CA(true, HasSelection),
             () =>
             {
                 LastOperation = "MeshEditor_History_SelectNone";
@@ -116,7 +116,7 @@ public class MeshEditorEditViewModel : SelectMeshViewModelBase
             });
 
         InvertSelectionCommand = new RelayCommand(RCCA(nameof(InvertSelectionCommand)),
-            new RelayCommand.CA(CanExecute: HasSelection),
+            new RelayCommand.CA(true, HasSelection),
             () =>
             {
                 LastOperation = "MeshEditor_History_SelectInvert";
@@ -124,19 +124,19 @@ public class MeshEditorEditViewModel : SelectMeshViewModelBase
             });
 
         DeleteSelectedCommand = new AsyncRelayCommand(RCCA(nameof(DeleteSelectedCommand)),
-            new AsyncRelayCommand.CA(CanExecute: CanCutAndCrop),
+            new AsyncRelayCommand.CA(true, CanCutAndCrop),
             DeleteSelectedImplAsync);
 
         CropSelectedCommand = new AsyncRelayCommand(RCCA(nameof(CropSelectedCommand)),
-            new AsyncRelayCommand.CA(CanExecute: CanCutAndCrop),
+            new AsyncRelayCommand.CA(true, CanCutAndCrop),
             CropSelectedImplAsync);
 
         SplitSelectedCommand = new AsyncRelayCommand(RCCA(nameof(SplitSelectedCommand)),
-            new AsyncRelayCommand.CA(CanExecute: CanSplit),
+            new AsyncRelayCommand.CA(true, CanSplit),
             SplitSelectedMeshImplAsync);
 
         AddCommand = new AsyncRelayCommand(RCCA(nameof(AddCommand)),
-            new AsyncRelayCommand.CA(Multiple: false, CanExecute: InSimplifiedMode),
+            new AsyncRelayCommand.CA(true, InSimplifiedMode),
             AddMeshImplAsync);
 
         CancelHoleFillingCommand = new AsyncRelayCommand(RCCA(nameof(CancelHoleFillingCommand)),
@@ -148,14 +148,14 @@ public class MeshEditorEditViewModel : SelectMeshViewModelBase
             });
 
         FlipComponentsCommand = new AsyncRelayCommand(RCCA(nameof(FlipComponentsCommand)),
-            new AsyncRelayCommand.CA(CanExecute: CanFlip),
+            new AsyncRelayCommand.CA(true, CanFlip),
             FlipComponentsImplAsync);
 
         // Saving history requires a valid license for the active app mode.
         UIPropertyS<ELicense> activeModuleLicense = LicenseDataService.Instance.GetModuleLicenseMapNoWait(AffineAppMode.ToString()).Value.ActualLicense;
         Property<bool> hasWritingLicense = new Property<bool>(AutoCompute.Get<bool, ELicense>(activeModuleLicense, (ELicense license) => license is ELicense.Valid));
         SaveHistoryCommand = new AsyncRelayCommand(RCCA(nameof(SaveHistoryCommand)),
-            new AsyncRelayCommand.CA(CanExecute: hasWritingLicense),
+            new AsyncRelayCommand.CA(true, hasWritingLicense),
             SaveHistoryImplAsync);
 
         HoleFillingThresholdApplyCommand = new AsyncRelayCommand(RCCA(nameof(HoleFillingThresholdApplyCommand)),
@@ -223,7 +223,7 @@ public class MeshEditorEditViewModel : SelectMeshViewModelBase
             InSimplifiedMode.Set(IsStaticOrOptionalActivation);
             await AddingIndex.SetAsync(0, true);
 
-            await target.VertexSelectionMethod.SetAsync(EVertexSelectionMethod.Surface);
+            await target.VertexSelectionMethod.SetAsync(EVertexSelectionMethod.BrushVisible);
 
             target.BoundarySelectionCancelledAsync.Add(D3DMain_BoundarySelectionCancelledAsync);
             target.BoundarySelectionCompletedAsync.Add(D3DMain_BoundarySelectionCompletedAsync);
@@ -273,7 +273,7 @@ public class MeshEditorEditViewModel : SelectMeshViewModelBase
         await base.OnReactivationAsync();
 
         UpdateEditingMeshInfo();
-        await RestoreLastSelectionMethodAsync(EVertexSelectionMethod.Surface);
+        await RestoreLastSelectionMethodAsync(EVertexSelectionMethod.BrushVisible);
 
         // History is not written while a history restore is in progress, so restoring does not
         // create new entries.
@@ -525,8 +525,8 @@ public class MeshEditorEditViewModel : SelectMeshViewModelBase
         bool join = ri1 != null && ri2 != null && string.Equals(ri1.FileSource, ri2.FileSource, StringComparison.OrdinalIgnoreCase);
 
         DispatchedParallelTask task = join
-            ? Tools.Tools.JoinMeshes(oldItem.ObjectHandle, newItem.ObjectHandle, resultingObject: newItem.ObjectHandle)
-            : Tools.Tools.AddMeshes(oldItem.ObjectHandle, newItem.ObjectHandle, resultingObject: newItem.ObjectHandle);
+            ? Tools.Tools.JoinMeshes(oldItem.ObjectHandle, newItem.ObjectHandle, newItem.ObjectHandle)
+            : Tools.Tools.AddMeshes(oldItem.ObjectHandle, newItem.ObjectHandle, newItem.ObjectHandle);
 
         await task.WaitUntilFinished();
         // On failure nothing is removed or destroyed, so both meshes stay in Objects unchanged.
@@ -622,7 +622,7 @@ public class MeshEditorEditViewModel : SelectMeshViewModelBase
                 // method to NoHoleFilling again. The same value is not expected to trigger this
                 // handler a second time.
                 await HoleFillingMode.SetAsync(false);
-                await RestoreLastSelectionMethodAsync(EVertexSelectionMethod.Surface);
+                await RestoreLastSelectionMethodAsync(EVertexSelectionMethod.BrushVisible);
                 break;
             case EHoleFillingMethod.Partial:
                 LastOperation = "MeshEditor_History_HoleFilling_Partial";
@@ -630,19 +630,19 @@ public class MeshEditorEditViewModel : SelectMeshViewModelBase
                 // filling (read back as e[0] and e[1]), one for complete filling, and none for
                 // threshold filling.
                 target.RequestedNumberOfPoints.Set(2);
-                await SaveAndSetLastSelectionMethodAsync(EVertexSelectionMethod.Ring);
+                await SaveAndSetLastSelectionMethodAsync(EVertexSelectionMethod.Boundary);
                 await HoleFillingMode.SetAsync(true);
                 break;
             case EHoleFillingMethod.Bridge:
                 LastOperation = "MeshEditor_History_HoleFilling_Bridge";
                 target.RequestedNumberOfPoints.Set(2);
-                await SaveAndSetLastSelectionMethodAsync(EVertexSelectionMethod.Ring);
+                await SaveAndSetLastSelectionMethodAsync(EVertexSelectionMethod.Boundary);
                 await HoleFillingMode.SetAsync(true);
                 break;
             case EHoleFillingMethod.Complete:
                 LastOperation = "MeshEditor_History_HoleFilling_Complete";
                 target.RequestedNumberOfPoints.Set(1);
-                await SaveAndSetLastSelectionMethodAsync(EVertexSelectionMethod.Ring);
+                await SaveAndSetLastSelectionMethodAsync(EVertexSelectionMethod.Boundary);
                 await HoleFillingMode.SetAsync(true);
                 break;
             case EHoleFillingMethod.Threshold:
@@ -663,7 +663,7 @@ public class MeshEditorEditViewModel : SelectMeshViewModelBase
 
     private async Task SaveAndSetLastSelectionMethodAsync(EVertexSelectionMethod newMethod)
     {
-        // Only the first method seen is remembered, so a chain of switches such as Ring then None
+        // Only the first method seen is remembered, so a chain of switches such as Boundary then None
         // still restores the user's original method. A current value of None is never stored.
         if (!_lastSelectionMethod.HasValue)
         {
@@ -765,16 +765,16 @@ public class MeshEditorEditViewModel : SelectMeshViewModelBase
         LastOperation = null;
         await base.RestoreToolStateAsync(e);
 
-        e.ParseSafely(TagSelectionMethodIndex, out EVertexSelectionMethod vMode, EVertexSelectionMethod.Surface, AsEnum<EVertexSelectionMethod>);
+        e.ParseSafely(TagSelectionMethodIndex, out EVertexSelectionMethod vMode, EVertexSelectionMethod.BrushVisible, Conversions.AsEnum<EVertexSelectionMethod>);
         await VertexSelectionMethod.SetAsync(vMode);
 
         // The method is restored after the selection method because changing it changes the
         // selection method again.
-        e.ParseSafely(TagHoleFillingMethod, out EHoleFillingMethod fMode, EHoleFillingMethod.NoHoleFilling, AsEnum<EHoleFillingMethod>);
+        e.ParseSafely(TagHoleFillingMethod, out EHoleFillingMethod fMode, EHoleFillingMethod.NoHoleFilling, Conversions.AsEnum<EHoleFillingMethod>);
         await HoleFillingMethod.SetAsync(fMode);
 
         // A missing adding index defaults to -1.
-        e.ParseSafely(TagAddingIndex, out int addingIndex, -1, AsInt);
+        e.ParseSafely(TagAddingIndex, out int addingIndex, -1, Conversions.AsInt);
         await AddingIndex.SetAsync(addingIndex);
 
         App.Current.D3DMain.SetSelectedVertices(e?.GetBinaryData<int>());

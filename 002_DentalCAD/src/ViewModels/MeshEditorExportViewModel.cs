@@ -236,7 +236,7 @@ public class MeshEditorExportViewModel : LoadSaveViewModel
                         foreach (var ext in filetypes)
                             choices.FileTypes.Add(ext);
                         var c = new[] { choices };
-                        destinationFile = await DataStorage.PickSaveFileAsync(MethodContext(), c, destinationFileName);
+                        destinationFile = await DataStorage.PickSaveFileAsync(new DialogID(), c, destinationFileName);
                     }
 
                     // A cancelled picker yields null. Return quietly without changing the progress
@@ -256,7 +256,7 @@ public class MeshEditorExportViewModel : LoadSaveViewModel
 
                     // The single mesh is exported with the identity transform, so it keeps its own
                     // coordinates.
-                    var result = await new[] { helper }.ExportStl(Matrix4x4.Identity).WaitUntilFinishedAndGetResult();
+                    var result = await ExportStl(new[] { helper }, Matrix4x4.Identity).WaitUntilFinishedAndGetResult();
                     if (result != null)
                     {
                         ShowProgress?.Invoke(this, new ObjectValueChanged<uint>
@@ -277,7 +277,7 @@ public class MeshEditorExportViewModel : LoadSaveViewModel
                 // No project folder in use, so the user picks one. Cancelling ends the export.
                 if (destinationFolder == null)
                 {
-                    destinationFolder = await DataStorage.PickFolderAsync(MethodContext());
+                    destinationFolder = await DataStorage.PickFolderAsync(new DialogID());
                     if (destinationFolder == null)
                         return;
                 }

@@ -46,7 +46,7 @@ public class MeshEditorImportViewModel : LoadMeshViewModel
     public MeshEditorImportViewModel(CtorArgs args) : base(args)
     {
         {
-            PreferredView = EViewProjection.Upper;
+            PreferredView = EViewProjection.TopView;
             SupportDragNDrop.Set(true, false, true);
             DragNDropText.Set(Utils.Resources.GetString("PrintStudio_DND_Message"), false,true);
             DragNDropImageURI.Set("ms-appx:///Theme/Default/Images/Icons/DragDrop.png", false,true);
@@ -56,10 +56,10 @@ public class MeshEditorImportViewModel : LoadMeshViewModel
             var formats = GeometryManager.EnumSupportedExtensions().ToArray();
             
             LoadFileCommand = new AsyncRelayCommand(RCCA(),
-                                                 inner: async () =>
+                                                 async () =>
                                                  {
                                                      var files = await
-                                                         LoadSaveViewModel.PickMultipleFilesAsync(string.Empty,formats);
+                                                         LoadSaveViewModel.PickMultipleFilesAsync(new DialogID(), string.Empty,formats);
 
                                                      await LoadGeometriesAsync(files);
                                                  });
@@ -67,7 +67,7 @@ public class MeshEditorImportViewModel : LoadMeshViewModel
         
         
         RemoveFileCommand = new AsyncRelayCommand(RCCA(),
-                                                  inner: RemoveSTLImplAsync);
+                                                  RemoveSTLImplAsync);
 
         SelectedIndex = new UIPropertyS<int>(UID(), Files.GetCA());
 
@@ -148,7 +148,7 @@ public class MeshEditorImportViewModel : LoadMeshViewModel
     {
         base.ResetToStandardView();
         
-        PreferredView = EViewProjection.Upper;
+        PreferredView = EViewProjection.TopView;
     }
 
     #endregion
@@ -168,7 +168,8 @@ public class MeshEditorImportViewModel : LoadMeshViewModel
     {
         // Selection moves to the last entry once the range is added, so the newest file ends up
         // selected; with an empty list this sets -1.
-        Files.UIAddRange(handles.Select(h => new FileListElement(h)),postAction:() =>
+        Files.UIAddRange(handles.Select(h => new FileListElement(h)));
+        Dental.Utils.Core.Async.AsyncTasks.RunInUI(() =>
         {
             var c = Files.Count;
             SelectedIndex.Set(c-1);

@@ -94,7 +94,7 @@ public sealed class MeshEditorRegistrationViewModel : RegistrationViewModelBase
     {
         base.AfterInitialization();
 
-        GetNameAndIcon(nameof(Dental.CAD.Icons.SymbolImageRegistration));
+        GetNameAndIcon("SymbolImageRegistration");
     }
 
     /// <inheritdoc />
@@ -135,9 +135,9 @@ public sealed class MeshEditorRegistrationViewModel : RegistrationViewModelBase
         
         // Forced notification runs OnIndexChangedAsync even if the index was already 0, so stale
         // Src and Dst are cleared after a refetch.
-        await MovingIndex.SetAsync(DefaultIndex,forceNotification:true);
+        await MovingIndex.SetAsync(DefaultIndex,enforce: true);
 
-        await FixedIndex.SetAsync(DefaultIndex,forceNotification:true);
+        await FixedIndex.SetAsync(DefaultIndex,enforce: true);
     }
 
     private async Task OnIndexChangedAsync()
@@ -242,7 +242,7 @@ public sealed class MeshEditorRegistrationViewModel : RegistrationViewModelBase
 
             return History.HistoryManager.AddHistoryItemAsync(this,
                 GetHistoryCode(reason),
-                parameters:parameters);
+                dict: parameters);
         }
         return Task.CompletedTask;
     }
@@ -314,9 +314,9 @@ public sealed class MeshEditorRegistrationViewModel : RegistrationViewModelBase
     {
         // The +1 skips the placeholder: activation data 0 selects the first mesh at index 1, and a
         // missing value also gives 1. The fixed side is cleared to the placeholder.
-        await MovingIndex.SetAsync(ActivationData.GetValueOrDefault() + 1,forceNotification:true);
+        await MovingIndex.SetAsync(ActivationData.GetValueOrDefault() + 1,enforce: true);
 
-        await FixedIndex.SetAsync(0,forceNotification:true);
+        await FixedIndex.SetAsync(0,enforce: true);
     }
     
     #endregion

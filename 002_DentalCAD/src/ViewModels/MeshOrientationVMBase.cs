@@ -167,7 +167,7 @@ public abstract class MeshOrientationVMBase : FlipJawsVMBase
             };
 
         SettingsManager manager = SettingsManager.Instance;
-        MoveX = new(DefaultPrefix(args) + TagForBack, manager.GetNumericParameter(ParForBack, this), min: -10, max: 10, def: 0, step: 0.1F)
+        MoveX = new(DefaultPrefix(args) + TagForBack, manager.GetNumericParameter(ParForBack, this), min: -10, max: 10, value: 0, step: 0.1F)
         {
             Unit = movementUnit,
             DisplayName = string.Empty
@@ -175,7 +175,7 @@ public abstract class MeshOrientationVMBase : FlipJawsVMBase
         MoveX.ValueChangedAsync.Add(UpdateSelfAndDependentAndRefreshView);
         RegisterParameter(MoveX);
 
-        MoveY = new(DefaultPrefix(args) + TagLeftRight, manager.GetNumericParameter(ParLeftRight, this), min: -10, max: 10, def: 0, step: 0.1F)
+        MoveY = new(DefaultPrefix(args) + TagLeftRight, manager.GetNumericParameter(ParLeftRight, this), min: -10, max: 10, value: 0, step: 0.1F)
         {
             Unit = movementUnit,
             DisplayName = string.Empty
@@ -183,7 +183,7 @@ public abstract class MeshOrientationVMBase : FlipJawsVMBase
         MoveY.ValueChangedAsync.Add(UpdateSelfAndDependentAndRefreshView);
         RegisterParameter(MoveY);
 
-        MoveZ = new(DefaultPrefix(args) + TagUpDown, manager.GetNumericParameter(ParUpDown, this), min: -10, max: 10, def: 0, step: 0.1F)
+        MoveZ = new(DefaultPrefix(args) + TagUpDown, manager.GetNumericParameter(ParUpDown, this), min: -10, max: 10, value: 0, step: 0.1F)
         {
             Unit = movementUnit,
             DisplayName = string.Empty
@@ -191,7 +191,7 @@ public abstract class MeshOrientationVMBase : FlipJawsVMBase
         MoveZ.ValueChangedAsync.Add(UpdateSelfAndDependentAndRefreshView);
         RegisterParameter(MoveZ);
 
-        RotateX = new(DefaultPrefix(args) + TagLeftRightRot, manager.GetNumericParameter(ParLeftRightRot, this), min: -10, max: 10, def: 0, step: 0.1F)
+        RotateX = new(DefaultPrefix(args) + TagLeftRightRot, manager.GetNumericParameter(ParLeftRightRot, this), min: -10, max: 10, value: 0, step: 0.1F)
         {
             Unit = rotationUnit,
             DisplayName = string.Empty
@@ -199,7 +199,7 @@ public abstract class MeshOrientationVMBase : FlipJawsVMBase
         RotateX.ValueChangedAsync.Add(UpdateSelfAndDependentAndRefreshView);
         RegisterParameter(RotateX);
 
-        RotateY = new(DefaultPrefix(args) + TagUpDownRot, manager.GetNumericParameter(ParUpDownRot, this), min: -10, max: 10, def: 0, step: 0.1F)
+        RotateY = new(DefaultPrefix(args) + TagUpDownRot, manager.GetNumericParameter(ParUpDownRot, this), min: -10, max: 10, value: 0, step: 0.1F)
         {
             Unit = rotationUnit,
             DisplayName = string.Empty
@@ -207,7 +207,7 @@ public abstract class MeshOrientationVMBase : FlipJawsVMBase
         RotateY.ValueChangedAsync.Add(UpdateSelfAndDependentAndRefreshView);
         RegisterParameter(RotateY);
 
-        RotateZ = new(DefaultPrefix(args) + TagAroundRot, manager.GetNumericParameter(ParAroundRot, this), min: -10, max: 10, def: 0, step: 0.1F)
+        RotateZ = new(DefaultPrefix(args) + TagAroundRot, manager.GetNumericParameter(ParAroundRot, this), min: -10, max: 10, value: 0, step: 0.1F)
         {
             Unit = rotationUnit,
             DisplayName = string.Empty
@@ -217,7 +217,7 @@ public abstract class MeshOrientationVMBase : FlipJawsVMBase
 
         if (WithBiteOpening)
         {
-            ActualBiteOpening = new(DefaultPrefix(args) + "@UCAT_BiteOpening", manager.GetNumericParameter(ENumericParameterEnum.OcclusionalPlane_BiteOpening, this), min: -10, max: 10, def: 0, step: 0.1F)
+            ActualBiteOpening = new(DefaultPrefix(args) + "@UCAT_BiteOpening", manager.GetNumericParameter(ENumericParameterEnum.OcclusionalPlane_BiteOpening, this), min: -10, max: 10, value: 0, step: 0.1F)
             {
                 Unit = movementUnit
             };
@@ -245,7 +245,7 @@ public abstract class MeshOrientationVMBase : FlipJawsVMBase
 
         manager = SettingsManager.Instance;
         // Opacity is clamped to the range 0 to 1 and defaults to 0.
-        FacialMeshOpacity = new(DefaultPrefix(args) + "@FacialMeshOpacity", manager.GetNumericParameter(ENumericParameterEnum.FacialMeshOpacity, this), min: 0, max: 1, def: 0, step: 0.01F)
+        FacialMeshOpacity = new(DefaultPrefix(args) + "@FacialMeshOpacity", manager.GetNumericParameter(ENumericParameterEnum.FacialMeshOpacity, this), min: 0, max: 1, value: 0, step: 0.01F)
         {
             Unit = movementUnit
         };
@@ -270,7 +270,7 @@ public abstract class MeshOrientationVMBase : FlipJawsVMBase
     private async Task SetFacialMeshOpacityAsync()
     {
         var target = App.Current.D3DMain;
-        var r = target.GetRenderer<RendererBase>(MeshType.FaceMesh.ToValue());
+        var r = target.GetRenderer<RendererBase>(eDentalObject.FacialScan_UTexMesh);
 
         if (r != null)
             await r.RefreshToStyle(new Style() { Opacity = FacialMeshOpacity.Value });
@@ -307,7 +307,7 @@ public abstract class MeshOrientationVMBase : FlipJawsVMBase
 
         // Most mesh orientation tools should be looking at the occlusal plane
         // for orientation.
-        PreferredView = D3DApp.EViewProjection.OCC;
+        PreferredView = D3DApp.EViewProjection.TopView;
     }
 
     public override Style GetRefinedStyle(eToolObject o)
@@ -439,11 +439,11 @@ public abstract class MeshOrientationVMBase : FlipJawsVMBase
         if (show)
         {
             var target = App.Current.D3DMain!;
-            var meshExists = StateMachine.Instance.GetExistenceProperty(MeshType.FaceMesh);
+            var meshExists = StateMachine.Instance.GetExistenceProperty(eDentalObject.FacialScan_UTexMesh);
 
             if (meshExists.Value)
             {
-                var r = await RendererFactory.GetDentalRendererForAsync(target, MeshType.FaceMesh);
+                var r = await RendererFactory.GetDentalRendererForAsync(target, eDentalObject.FacialScan_UTexMesh);
 
                 bool hasFaceMesh = r != null;
                 // HasFacialMesh is only ever set to a value here, and only when the face mesh

@@ -66,24 +66,24 @@ namespace Dental.CAD.ViewModels
             this.ApplyCommand = new AsyncRelayCommand
             (
                 this.RCCA(nameof(this.ApplyCommand)),
-                new AsyncRelayCommand.CA( CanExecuteBasedOn: this.SuccessOperation ),
+                new AsyncRelayCommand.CA( true, this.SuccessOperation ),
                 this.ApplyCommandImplAsync
             );
 
             this.MeshComparison = new AsyncUIPropertyS<EMeshComparison>
             (
                 this.UID(nameof(this.MeshComparison)),
-                async (_, _) =>
+                new AsyncUIPropertyCA<EMeshComparison>(async (_, _) =>
                 {
                     var src = EditingMesh;
                     await SetVisualPropertiesAsync(src);
                     await SetVisualPropertiesAsync(this._newRenderer);
                     App.Current.D3DMain.RequestUpdate();
-                }
+                })
 
             );
 
-            this.FinishedPreview = new UIPropertyS<bool>( this.UID(nameof(FinishedPreview)), (_, _) =>
+            this.FinishedPreview = new UIPropertyS<bool>( this.UID(nameof(FinishedPreview)), new UIPropertyCA<bool>((_, _) =>
             {
                 this._computation?.Dispose();
                 this._computation = null;
@@ -91,10 +91,10 @@ namespace Dental.CAD.ViewModels
                 {
                     // The busy region exists exactly while FinishedPreview is false. Any previous
                     // one is disposed on every change, so at most one is open.
-                    this._computation = new RegionByResource(nameof(ToolModePropertyWindowBase.MessageEditorComputation));
+                    this._computation = new RegionByResource("MessageEditorComputation");
                 }
             }
-            , _finishedPreview==1
+            , null, _finishedPreview==1)
             );
 
             this.AddCondition(this.FinishedPreview);
@@ -157,7 +157,7 @@ namespace Dental.CAD.ViewModels
             App.Current.D3DMain.SynchronousRotation = show;
             if (show)
             {
-                var tmp = await Dental.VisLib.Core.Tools.CreateObjectAsync(eDentalObject.COUNTER_EXTERN_MESH, onlyHandle: true);
+                var tmp = await Dental.VisLib.Core.Tools.CreateObjectAsync(eDentalObject.COUNTER_EXTERN_MESH);
                 // No preview can be shown without a separate handle, so this is treated as fatal.
                 if (tmp.IsNull()) throw new Exception($"{nameof(ModifyMeshViewModeBase)} *** Severe *** Couldn't create custom handles anymore!");
                 this._newHandle = tmp;
@@ -230,8 +230,8 @@ namespace Dental.CAD.ViewModels
                 target.LegendMax = (double)DifferenceRange;
                 target.LegendBias = 0;
                 target.LegendScale = 1;
-                target.LegendTitle = Dental.Utils.Resources.GetString(nameof(Strings.Value_2MeshesDistance));
-                target.LegendUnit = Dental.Utils.Resources.GetString(nameof(Strings.Unit_MM));
+                target.LegendTitle = Dental.Utils.Resources.GetString("Value_2MeshesDistance");
+                target.LegendUnit = Dental.Utils.Resources.GetString("Unit_MM");
                 // Registration display is on in every mode except Shaded, which shows the distance
                 // colours instead.
                 await r.Registration1.SetAsync(comparison != EMeshComparison.Shaded);
@@ -316,7 +316,7 @@ namespace Dental.CAD.ViewModels
                     if (Process(t, src, dst)) return;
                 }
                 if (t.ReturnIfCancelled()) return;
-                dst.DownloadMeshFromCore(t, dst.CurrentDentalObject);
+                dst.DownloadMeshFromCore(t, dst.CurrentDentalObject, string.Empty);
                 if (t.ReturnIfFailed()) return;
                 UpdateMeshInfoAfter(dst: dst, src: src);
                 // Distances are clamped against DifferenceRange, the same 0.05 bound the legend
@@ -335,10 +335,10 @@ namespace Dental.CAD.ViewModels
                     v.Value = D3DApp.LegendNormalize(n, -DifferenceRange, DifferenceRange);
                     ext[i] = v;
                 }
-                // Texture coordinates are recalculated so the new per-vertex values reach the
-                // colour map.
-                dst.UpdateVertexBuffer(tangent: false, recalculateTextureCoords: true);
-            }, sources: new[] { src.CurrentDentalObject }, destinations: new[] { dst.CurrentDentalObject }, comment: nameof(StartPreviewAsync) + @"WAIT"
+                // The vertex buffer is uploaded again so the new per-vertex values reach the colour
+                // map.
+                dst.UpdateVertexBuffer();
+            }, inputsR: new[] { src.CurrentDentalObject }, inputsRW: new[] { dst.CurrentDentalObject }
             );
 
 

@@ -22,12 +22,13 @@ using Dental.Utils.Portal;
 using Dental.VisLib.XMLUtils;
 using Microsoft.UI.Dispatching;
 using Microsoft.UI.Xaml;
-using AppResources = Dental.Utils.Resources;
 using ELicense = Dental.Utils.License.ELicense;
 using License = Dental.Utils.DataServices.License;
 
 namespace Dental.CAD.ViewModels
 {
+    using AppResources = Dental.Utils.Resources;
+
     /// <summary>
     /// Note: if this ViewModel is part of the navigation stack (e.g. SettingsPage.xaml is
     /// open), then this ViewModel never gets garbage collected, and these timers
@@ -109,7 +110,7 @@ namespace Dental.CAD.ViewModels
                     .ToList();
 
                 var payPerUse = licenses.Any(f =>
-                    f.LicenseType.Value == ELicenseType.ByRequest);
+                    f.LicenseType.Value == ELicenseType.PayPerUse);
                 
                 var firstLicense = licenses.FirstOrDefault();
 
@@ -136,9 +137,9 @@ namespace Dental.CAD.ViewModels
                 }
             
                 var isOwnedLicense = licenses.Any(f =>
-                    f.LicenseType.Value == ELicenseType.Subscription);
+                    f.LicenseType.Value == ELicenseType.Trial);
                 
-                // A subscription is shown as a trial; it counts as ended as soon as any of its
+                // A trial licence is shown as a trial; it counts as ended as soon as any of its
                 // licences has a grace end before today, even if another one is still valid.
                 bool trial = isOwnedLicense;
                 
@@ -300,7 +301,7 @@ namespace Dental.CAD.ViewModels
                 }
             }
 
-            _modules.UIAddRange(newModules, clear: true);
+            _modules.UIAddRange(newModules, replaceExisting: true);
         }
 
         /// <summary>

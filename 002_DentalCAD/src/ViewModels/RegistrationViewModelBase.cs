@@ -136,7 +136,7 @@ namespace Dental.CAD.ViewModels
             // Alignment needs complete pairs and at least three of them. With 6 or 8 points
             // CanAlign is true; with 5 or 7 it is false, because the last point has no partner
             // yet.
-            await CanAlign.SetAsync(PointRenderers.Count % 2 == 0 && PointRenderers.Count >= 6, enforce: false, force: true, refresh: true);
+            await CanAlign.SetAsync(PointRenderers.Count % 2 == 0 && PointRenderers.Count >= 6, enforce: false);
             var colorIndex = 0;
             foreach (var pointRenderer in PointRenderers)
             {
@@ -289,7 +289,7 @@ namespace Dental.CAD.ViewModels
             var main = App.Current.D3DMain;
             if (suggest)
             {
-                main.SetViewProjection(D3DApp.EViewProjection.Perspective);
+                main.SetViewProjection(D3DApp.EViewProjection.FrontView);
             }
             if (AlignmentSelected.Value)
             {
@@ -458,7 +458,7 @@ namespace Dental.CAD.ViewModels
         {
             // Started stays true only when points are cleared during a restore. Otherwise clearing
             // puts the tool back in its not-started state.
-            Started.Set(IsRestoring, enforce: false, force: true, refresh: true);
+            Started.Set(IsRestoring, enforce: false);
 
             var hadPoint = false;
             var oldSkipHistoryGeneration = SkipHistoryGeneration;
@@ -797,11 +797,11 @@ namespace Dental.CAD.ViewModels
         {
             var main = App.Current.D3DMain;
             
-            e.ParseSafely(TagView, out Matrix4x4 m);
+            e.ParseSafely(TagView, out Matrix4x4 m, main.GlobalView.View);
             main.GlobalView.View = m;
-            e.ParseSafely(TagView1, out m);
+            e.ParseSafely(TagView1, out m, main.LowerHalfView.View);
             main.LowerHalfView.View = m;
-            e.ParseSafely(TagView2, out m);
+            e.ParseSafely(TagView2, out m, main.UpperHalfView.View);
             main.UpperHalfView.View = m;
 
             var view1 = main.GetRenderer<DentalMeshRenderer>(GetUpperViewObject());

@@ -124,7 +124,7 @@ public class SelectMeshViewModelBase : StaticallyActivatedToolViewModelBase<eDen
 				await DisplayFailureWarningAsync (failed);
 			}
 			await SetUIAsync (null);
-			await EditingIndex.SetAsync (-1, trigger: false);
+			await EditingIndex.SetAsync (-1, callCallback: false);
 			Objects.UIClear ();
 			await SyncAdditionalEntriesAsync (Array.Empty<RendererBase> ());
 			foreach (var r in AdditionalRenderers)
@@ -238,7 +238,7 @@ public class SelectMeshViewModelBase : StaticallyActivatedToolViewModelBase<eDen
 				await r.Unused.SetAsync (false, false);
 				await r.ActiveSelection.SetAsync (true, false);
 			}
-			r.Position = ERendererPosition.Save;
+			r.Position = ERendererPosition.Global;
 			await r.RefreshToStyle (null, false);
 		}
 		else
@@ -250,7 +250,7 @@ public class SelectMeshViewModelBase : StaticallyActivatedToolViewModelBase<eDen
 					await r.ActiveSelection.SetAsync (false, false);
 					await r.Unused.SetAsync (false, false);
 				}
-				r.Position = ERendererPosition.Save;
+				r.Position = ERendererPosition.Global;
 				await r.RefreshToStyle (null, false);
 			}
 			else
@@ -260,7 +260,7 @@ public class SelectMeshViewModelBase : StaticallyActivatedToolViewModelBase<eDen
 					await r.ActiveSelection.SetAsync (false, false);
 					await r.Unused.SetAsync (true, false);
 				}
-				r.Position = ERendererPosition.Save;
+				r.Position = ERendererPosition.Global;
 				await r.RefreshToStyle (null, false);
 			}
 		}
@@ -268,7 +268,7 @@ public class SelectMeshViewModelBase : StaticallyActivatedToolViewModelBase<eDen
 
 	protected async Task ReloadObjectsListAsync ()
 	{
-		await UpdateSlotMatchesAsync (trigger: true);
+		await UpdateSlotMatchesAsync ();
 
 		var slot0 = ConvertInputSlotH (0);
 		var entries = slot0.Select (s => new FileListElement (s)).ToList ();
@@ -483,7 +483,7 @@ public class SelectMeshViewModelBase : StaticallyActivatedToolViewModelBase<eDen
 		if (source.IsPathRooted ())
 		{
 			var dlgResult = await MessageBox.ShowYesNoAsync (Dental.Utils.Resources.GetString ("MeshEditing_SaveChangesTitle"),
-				Dental.Utils.Resources.GetString ("MeshEditing_SaveChanges", source), ContentDialogButton.No);
+				Dental.Utils.Resources.GetString ("MeshEditing_SaveChanges", source), ContentDialogButton.Secondary);
 			// On Yes the edited mesh is uploaded into the renderer and saving ends here; on No or
 			// a dismissed dialog the code goes on to refresh the renderer from the core mesh and
 			// rewrite its geometry file.

@@ -161,7 +161,7 @@ namespace Dental.CAD.ViewModels
         }
         private async Task MarkMeshAsReadyAsync(bool self)
         {
-            int index = Adapter.SelectedIndex;
+            int index = Adapter.SelectedIndex.Value;
             var elem = _pairs.ElementAtOrDefault(index);
             if (elem != null)
             {
@@ -238,9 +238,9 @@ namespace Dental.CAD.ViewModels
                 {
                     var core = BalticCore.Instance;
                     if (from.IsUpper())
-                        core.CutUpperJaw.Set(true, coreNotify: true, log: true);
+                        core.CutUpperJaw.Set(true);
                     if (from.IsLower())
-                        core.CutLowerJaw.Set(true, coreNotify: true, log: true);
+                        core.CutLowerJaw.Set(true);
 
                     // After any cut that creates new objects, the slot matches and pairs are
                     // rebuilt, and the first remaining pair is taken up. A plain in-place trim
@@ -412,7 +412,7 @@ namespace Dental.CAD.ViewModels
 
                 // Suggesting on the all-in-one scan toward an upper target stores the current
                 // view, turned half a turn about Y, as the view for the later lower pass.
-                if (from == MeshStamps.AllInOneX && 
+                if (from == eDentalObject.AllInOne_UMesh && 
                     (to1.HasFlag(eDentalObject.Upper_Teeth_UMesh) ||
                      to2.HasFlag(eDentalObject.Upper_Teeth_UMesh)))
                     _allInOneXLowerM = App.Current.D3DMain.GlobalView.View * Matrix4x4.CreateRotationY(MathF.PI);
@@ -472,8 +472,7 @@ namespace Dental.CAD.ViewModels
 
             // The selection is reset to -1 before the pairs are rebuilt, so that setting index 0
             // later fires a real change and loads the first mesh.
-            await Adapter.SelectedIndex.SetAsync(-1,
-                    coreNotify: true, log: true);
+            await Adapter.SelectedIndex.SetAsync(-1);
             var color1 = StyleManager.Instance.GetColor("UniCut:Color1",
                 new Color(78, 112, 60));
             var color2 = StyleManager.Instance.GetColor("UniCut:Color2",
@@ -502,7 +501,7 @@ namespace Dental.CAD.ViewModels
                     _pairs[i] =
                         new(_pairs[i].Item1, _pairs[i].Item2, _pairs[i].Item3, false);
 
-                _ = await Adapter.SelectedIndex.SetAsync(0);
+                await Adapter.SelectedIndex.SetAsync(0);
             }
 
             DentalLineRenderer.ContentChangedAsync.Add(ContentChangedAsync);
@@ -661,7 +660,7 @@ namespace Dental.CAD.ViewModels
             if (l != null)
             {
                 // The outline is hidden while vertices are being picked directly.
-                await l.RefreshToStyle(new(visible: !self.ReadonlyValue));
+                await l.RefreshToStyle(new(!self.ReadonlyValue));
             }
         }
 
@@ -752,7 +751,7 @@ namespace Dental.CAD.ViewModels
         {
             // Loads the stored ready flag of the current pair into IsMeshReady before its mesh is
             // shown.
-            int index = Adapter.SelectedIndex;
+            int index = Adapter.SelectedIndex.Value;
             if (index >= 0 && index < _pairs.Count)
             {
                 await IsMeshReady.SetAsync(_pairs[index].Item4);
@@ -849,7 +848,7 @@ namespace Dental.CAD.ViewModels
                 {
                     await VisLib.Core.Tools.UploadMeshToCoreAsync(set);
 
-                    var inAllInOne = @do == MeshStamps.AllInOneX;
+                    var inAllInOne = @do == eDentalObject.AllInOne_UMesh;
                     var showAllInOneAsUpper = inAllInOne && to.HasFlag(eDentalObject.Upper_Teeth_UMesh);
                     var showAllInOneAsLower = inAllInOne && to.HasFlag(eDentalObject.Lower_Teeth_UMesh);
 
@@ -1039,7 +1038,7 @@ namespace Dental.CAD.ViewModels
             RestoreToolStateMessage e)
         {
             e.ParseSafely<int>(TagIndex, out var index, 
-                conv: Conversions.AsInt, def: 0);
+                0, Conversions.AsInt);
             e.ParseSafely<int[]>(TagSegment0, out var segment0);
             e.ParseSafely<int[]>(TagDefaultSegment0, out var defaultSegment0);
             e.ParseSafely<Matrix4x4>(TagAllInOneXLowerM, out var m);
@@ -1058,7 +1057,7 @@ namespace Dental.CAD.ViewModels
             }
             else
             {
-                _ = await Adapter.SelectedIndex.SetAsync(0, forceNotify: true);
+                await Adapter.SelectedIndex.SetAsync(0, enforce: true);
             }
         }
 

@@ -4,7 +4,11 @@ using System.Numerics;
 using Dental.CAD.ViewModels.BaseClasses;
 using Dental.Utils.MVVM.ManagedProperties;
 using Dental.Utils.MVVM.RelayCommands;
+using Dental.Utils.Core;
+using Dental.VisLib;
+using Dental.VisLib.Core;
 using Dental.VisLib.Renderer;
+using Dental.VisLibPP;
 using Dental.VisLibPP.Core;
 using Dental.VisLibPP.Renderers;
 using Dental.Utils;
@@ -198,7 +202,7 @@ namespace Dental.CAD.ViewModels
     public override void AfterInitialization()
     {
       base.AfterInitialization();
-      _ = GetNameAndIcon("SymbolImage_ValidateOrientation");
+      GetNameAndIcon("SymbolImage_ValidateOrientation");
     }
   }
 }

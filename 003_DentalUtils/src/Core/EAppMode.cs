@@ -232,5 +232,7 @@ namespace Dental.Utils.Core
         SegmentMove,
         ToothFilling,
         EndGame,
+        ExportDesign,
+        Customization,
     }
 }

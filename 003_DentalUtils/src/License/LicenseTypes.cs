@@ -15,6 +15,7 @@ namespace Dental.Utils.License
         NoLicensing = 4,
         Trial = 5,
         PayPerUse = 6,
+        Superadmin = 7,
     }
 
     /// <summary>

@@ -130,7 +130,8 @@ public partial class D3DApp : D3DAppSwapChainPanelTarget, ID3DApp, IUndoRedoProv
         LassoVisibleNonZero,
         LassoStraightThroughScanLine,
         LassoVisibleScanLine, BrushStraightThrough,
-        BrushVisible
+        BrushVisible,
+        Custom
     }
 
     public enum EPivot
