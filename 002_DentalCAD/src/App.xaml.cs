@@ -34,10 +34,10 @@ using WinRT.Interop;
 using ELicense = Dental.Utils.License.ELicense;
 using LicenseTools = Dental.Utils.License.LicenseTools;
 using ProjectFile = Dental.Utils.Core.ProjectFile;
-using AppResources = Dental.Utils.Resources;
 
 namespace Dental.CAD
 {
+    using AppResources = Dental.Utils.Resources;
     /// <summary>
     /// The start of the program: reads the command line, opens the main window and leads through
     /// module, project and history selection into the steps of the chosen module. Every page it

@@ -147,8 +147,8 @@ namespace Dental.CAD {
 				_ when value == ECursorType.Cross      => ECursor.Cross,
 				_ when value == ECursorType.SizeAll         ||
 				       value == ECursorType.MoveAll   => ECursor.SizeAll,
-				_ when value == ECursorType.MoveLeftRight => ECursor.SizeWE,
-				_ when value == ECursorType.MoveUpDown  => ECursor.SizeNS,
+				_ when value == ECursorType.MoveLeftRight => ECursor.SizeWestEast,
+				_ when value == ECursorType.MoveUpDown  => ECursor.SizeNorthSouth,
 				_ when value == ECursorType.Pointer    => ECursor.Arrow,
 				_ when value == ECursorType.Hand       => ECursor.Hand,
 				
@@ -294,7 +294,7 @@ namespace Dental.CAD {
 		private bool ProcessMouseWheel(bool ctrl, bool shift, bool alt, int delta, Point pt) {
 			// With Shift held, a brush selection method turns the wheel into a brush resize of one
 			// step per notch, whatever the size of delta.
-			if (shift && _d3DApp.VertexSelectionMethod.Value is D3DApp.EVertexSelectionMethod.PointBrush or D3DApp.EVertexSelectionMethod.CircleBrush) {
+			if (shift && _d3DApp.VertexSelectionMethod.Value is D3DApp.EVertexSelectionMethod.BrushStraightThrough or D3DApp.EVertexSelectionMethod.BrushVisible) {
 				_d3DApp.BrushSize.Set(_d3DApp.BrushSize.Value + (delta > 0 ? 1 : -1));
 				return true;
 			}
@@ -338,7 +338,7 @@ namespace Dental.CAD {
 			_toolTip4MouseHover.Set(null);
 
 			// In these modes no hover tooltip or hit-specific cursor is shown.
-			switch (AppModeProperty.Value) {
+			switch (Dental.Utils.Resources.AppModeProperty.Value) {
 				case EAppMode.STLAdjustmentMode:
 				case EAppMode.ImplantMode:
 				case EAppMode.DentalMode:

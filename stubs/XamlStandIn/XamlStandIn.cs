@@ -1,8 +1,9 @@
 // Stand-in for the WinUI XAML compiler, which runs on Windows only. Off Windows this source
 // generator writes, for each XAML file with x:Class, the other half of the partial class: the root
 // element's type as base class, one field per x:Name with its element's type, and
-// InitializeComponent() that loads the file with Application.LoadComponent. Nothing else: x:Bind
-// and events are only checked by the real XAML compiler on Windows.
+// InitializeComponent() that loads the file with Application.LoadComponent, and for an Application
+// root the Main that starts it. Nothing else: x:Bind and events are only checked by the real XAML
+// compiler on Windows.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -101,6 +102,25 @@ namespace XamlStandIn
             sb.AppendLine("        global::Microsoft.UI.Xaml.Application.LoadComponent(this, new global::System.Uri(\"" + uri + "\"));");
             sb.AppendLine("    }");
             sb.AppendLine("}");
+            // The application class also gets the start the XAML compiler writes for it.
+            if (root.Name.LocalName == "Application" && root.Name.NamespaceName == PresentationNs)
+            {
+                sb.AppendLine("#if !DISABLE_XAML_GENERATED_MAIN");
+                sb.AppendLine("public static class Program");
+                sb.AppendLine("{");
+                sb.AppendLine("    [global::System.STAThread]");
+                sb.AppendLine("    static void Main(string[] args)");
+                sb.AppendLine("    {");
+                sb.AppendLine("        global::WinRT.ComWrappersSupport.InitializeComWrappers();");
+                sb.AppendLine("        global::Microsoft.UI.Xaml.Application.Start(p =>");
+                sb.AppendLine("        {");
+                sb.AppendLine("            global::System.Threading.SynchronizationContext.SetSynchronizationContext(new global::Microsoft.UI.Dispatching.DispatcherQueueSynchronizationContext(global::Microsoft.UI.Dispatching.DispatcherQueue.GetForCurrentThread()));");
+                sb.AppendLine("            new " + className + "();");
+                sb.AppendLine("        });");
+                sb.AppendLine("    }");
+                sb.AppendLine("}");
+                sb.AppendLine("#endif");
+            }
             if (ns != null) sb.AppendLine("}");
             return sb.ToString();
         }

@@ -5,7 +5,7 @@ namespace Dental.VisLibPP.Application3D
     /// <summary>
     /// The panel the thumbnail generation's D3DViewerApp is made on.
     /// </summary>
-    public class D3DViewerPanel : SwapChainPanel
+    public partial class D3DViewerPanel : SwapChainPanel
     {
         public D3DViewerApp? App { get; private set; }
 
