@@ -14,6 +14,7 @@ using Dental.Utils.Popups;
 using Dental.Utils.Portal;
 using Dental.Utils.Project.Exocad;
 using static Dental.Utils.Resources;
+using static Dental.Utils.BusyMessage;
 using Dental.VisLib;
 using Dental.VisLib.Core;
 using Dental.VisLibPP;
@@ -117,7 +118,7 @@ namespace Dental.CAD.Export.Implementations
                 abutCollection.IsConversionInfoStored.Set(true);
 
 
-                var selectedItems = EncodeSave.ConvertInputSlot().ToArray();
+                var selectedItems = EncodeSave.ConvertInputSlot(0).ToArray();
                 System.Numerics.Matrix4x4[] globals = new System.Numerics.Matrix4x4[selectedItems.Length];
 
                 // Get first meshes centroid => global translation vector
@@ -231,7 +232,7 @@ namespace Dental.CAD.Export.Implementations
         {
             try
             {
-                ManagedProperties.Property<LTSFile>? scanFileProp = null;
+                Dental.Utils.MVVM.ManagedProperties.Property<LTSFile>? scanFileProp = null;
                 // Any jaw other than lower or upper leaves the property null, and nothing is
                 // copied.
                 if (jaw == eDentalObject.Lower)
@@ -339,7 +340,7 @@ namespace Dental.CAD.Export.Implementations
                     return false;
                 }
 
-                file = await DataStorage.SafeCreateFileAsync(folder, "enc_conversion.json", generateNewIfExists: true);
+                file = await DataStorage.SafeCreateFileAsync(folder, "enc_conversion.json", CreationCollisionOption.GenerateUniqueName);
 
                 if (write)
                 {

@@ -800,7 +800,7 @@ namespace Dental.CAD.Logic.Baltic
         {
             var src = OcclusalCorrectionAreas;
             var conf = mask.IsUpper() ? UpperBaseConfiguration : LowerBaseConfiguration;
-            if (src != null && mask.IsCoverCut() && (conf.Value == EBaseConfiguration.MilledLoad || conf.Value == EBaseConfiguration.MilledConfigurableLoad))
+            if (src != null && Tools.Tools.IsCoverCut(mask) && (conf.Value == EBaseConfiguration.MilledLoad || conf.Value == EBaseConfiguration.MilledConfigurableLoad))
             {
                 return src.Select(area => new Tuple<List<Vector3>, Vector3>(area.Item1.Select(pt => Vector3.Transform(pt, m)).ToList(), Vector3.TransformNormal(area.Item2, m))).ToList();
             }
