@@ -50,22 +50,21 @@ public class AbutmentCollection
     {
         // The file path is mirrored into a serialized string property whenever the file changes,
         // because the LTSFile itself is marked JsonIgnore.
-        this.UpperJawFile = new Property<LTSFile>((enforce, code, self) => this._upperJawFilePath.Set(self.Value?.Path), initialValue: null);
-        this.LowerJawFile = new Property<LTSFile>((enforce, code, self) => this._lowerJawFilePath.Set(self.Value?.Path), initialValue: null);
+        this.UpperJawFile = new Property<LTSFile>(new PropertyCA<LTSFile>((enforce, code, self) => this._upperJawFilePath.Set(self.Value?.Path)));
+        this.LowerJawFile = new Property<LTSFile>(new PropertyCA<LTSFile>((enforce, code, self) => this._lowerJawFilePath.Set(self.Value?.Path)));
         // An empty Guid is replaced by the stored EncodeTargetCAD setting, so resetting to
         // Guid.Empty falls back to the configured target.
-        this.SelectedTargetCADGuid = new Property<Guid>((value, self) => value == Guid.Empty ? SettingsStoreCAD.EncodeTargetCAD : value);
+        this.SelectedTargetCADGuid = new Property<Guid>(new PropertyCA<Guid>((value, self) => value == Guid.Empty ? SettingsStoreCAD.EncodeTargetCAD : value));
         // Resolves to null when the library is missing or has no entry with that Id.
-        this.SelectedTargetCAD = this
-            .UID(nameof(this.SelectedTargetCAD))
-            .Get<ExportCAD, Guid>(
+        this.SelectedTargetCAD = new UIPropertyC<ExportCAD>(
+            this.UID(nameof(this.SelectedTargetCAD)),
+            UIAutoCompute.Get<ExportCAD, Guid>(
                 this.SelectedTargetCADGuid,
                 guid => LibraryLoader.Current.ExportCADLibrary?.ExportCADList.FirstOrDefault(o => o.Id == guid)
-            )
-            .AsReadOnly();
+            ));
         // Only properties attached here take part in reset and serialization handling, so any new
         // Property field must be added to this list.
-        _ = this.AttachProperties(this.IsConversionInfoStored, this.IsGeneratedProjectFile, this._upperJawFilePath, this._lowerJawFilePath, this.UpperJawFile, this.LowerJawFile, this.SelectedTargetCADGuid, this.UpperM, this.LowerM);
+        this.AttachProperties(this.IsConversionInfoStored, this.IsGeneratedProjectFile, this._upperJawFilePath, this._lowerJawFilePath, this.UpperJawFile, this.LowerJawFile, this.SelectedTargetCADGuid, this.UpperM, this.LowerM);
     }
 
     #endregion
@@ -102,8 +101,8 @@ public class AbutmentCollection
         await base.AfterDeserializingAsync();
         // The files are rebuilt from the restored path strings after population, since only the
         // paths are serialized.
-        _ = await this._upperJawFilePath.RegenerateFileAsync(this.UpperJawFile);
-        _ = await this._lowerJawFilePath.RegenerateFileAsync(this.LowerJawFile);
+        this.UpperJawFile.Set(string.IsNullOrEmpty(this._upperJawFilePath.Value) ? null : await LTSFile.TryGetFileFromPathAsync(this._upperJawFilePath.Value));
+        this.LowerJawFile.Set(string.IsNullOrEmpty(this._lowerJawFilePath.Value) ? null : await LTSFile.TryGetFileFromPathAsync(this._lowerJawFilePath.Value));
     }
     #endregion
 
@@ -446,7 +445,7 @@ public class AbutmentCollection
 
         var markerPath = await GenerateMarkerPathFromXMLString(library);
 
-        if ((await Tools.Tools.LoadMarker(markerPath, marker)) is not null)
+        if ((await Tools.LoadMarker(markerPath, marker)) is not null)
         {
             this.AddMarkerHandle(marker.ID);
         }
