@@ -68,7 +68,7 @@ namespace Dental.CAD.Logic.PrSt
 
             pwsLayer.Data = _variant switch
             {
-                FormatVariant.Pws => layers.Select(img => PhotonWorkshopHelper.EncodeLayer(img.Bytes, 1)).ToList(),
+                FormatVariant.Pws => layers.Select(img => PhotonWorkshopHelper.EncodeLayer(img.Bytes, pws.Header.AntiAliasingGrade)).ToList(),
                 FormatVariant.Pw0 => layers.Select(img => PhotonWorkshopHelper.EncodeSingleLayerPw0(img.Bytes)).ToList(),
                 _ => throw new ArgumentOutOfRangeException()
             };
