@@ -12,7 +12,7 @@ namespace Dental.VisLib.Managing;
 /// Holds input slot definitions per tool, loaded from XML files under a reader-writer lock.
 /// </summary>
 [Singleton]
-public class InputSlotsManager
+public partial class InputSlotsManager
 {
   readonly ReaderWriterLockSlim _lock = new();
   readonly List<XMLVMInputSlots> _slots = new();

@@ -22,17 +22,22 @@ namespace Dental.CAD.ViewModels
 	public class ActivationPageViewModel : Utils.Controls.ValidationBase
 	{
 		public readonly ObservableCollection<Country> Countries = new();
-		public readonly UIPropertyS<bool> IsActivationOnlyMode = new(UID(), null);
-		public readonly UIPropertyC<string> CustomerNumber = new(UID(), null, AllowSyncAutoCompute: false);
-		public readonly UIPropertyC<string> ContactPerson = new(UID(), null, AllowSyncAutoCompute: false);
+		public readonly UIPropertyS<bool> IsActivationOnlyMode;
+		public readonly UIPropertyC<string> CustomerNumber;
+		public readonly UIPropertyC<string> ContactPerson;
 		public readonly UIPropertyN<Guid> SelectedCountryID;
-		public readonly UIPropertyC<string> ActivationDescription = new(UID(), new UIPropertyCA<string>(null, string.Format(Resources.GetString("Activation_Description"), UserAccount.Instance.User.Value?.EMail.Value)), false);
-		public readonly UIPropertyS<bool> IsEncode = new(UID(), UIAutoCompute.Get(Resources.AppModeProperty, a => a == EAppMode.ENC));
+		public readonly UIPropertyC<string> ActivationDescription;
+		public readonly UIPropertyS<bool> IsEncode;
 
 		private static readonly AsyncLock Lock = new();
 
 		public ActivationPageViewModel()
 		{
+			IsActivationOnlyMode = new(UID(nameof(IsActivationOnlyMode)), null);
+			CustomerNumber = new(UID(nameof(CustomerNumber)), null, false);
+			ContactPerson = new(UID(nameof(ContactPerson)), null, false);
+			ActivationDescription = new(UID(nameof(ActivationDescription)), new UIPropertyCA<string>(null, string.Format(Resources.GetString("Activation_Description"), UserAccount.Instance.User.Value?.EMail.Value)), false);
+			IsEncode = new(UID(nameof(IsEncode)), UIAutoCompute.Get(Resources.AppModeProperty, a => a == EAppMode.ENC));
 			// Changing the country re-evaluates whether ActivateCommand can run.
 			SelectedCountryID = new(UID(nameof(SelectedCountryID)), new UIPropertyCA<Guid?>(new UIPropertyBase<Guid?>.OnChanged((enforce, self) => { ActivateCommand.RaiseCanExecuteChanged(); })));
 			ActivateCommand = new AsyncRelayCommand(RCCA(nameof(ActivateCommand)), ActivateImplAsync);
@@ -181,7 +186,7 @@ namespace Dental.CAD.ViewModels
 							var msg = result.Message;
 							// A duplicate activation is reported with a local message instead of
 							// the server text.
-							if (result.ServerResult == EResult.ActivationExistsAlready)
+							if (result.ServerResult == EResult.AlreadyActivated)
 								msg = Resources.GetString("Activation_ExistsAlready");
 							ValidationErrors["GeneralError"] = msg;
 							RaisePropertyChanged(nameof(ValidationErrors));
@@ -196,7 +201,7 @@ namespace Dental.CAD.ViewModels
 					await App.Current.CheckLicenseAndUpdates();
 
 					/* message to Encoder */
-					if (Resources.AppLicense == License.ELicense.Encode)
+					if (Resources.AppLicense == Utils.License.ELicense.Encode)
 					{
 						await MessageBox.ShowOkWithTitleAsync(Resources.GetString("Encode_ActivationPending"));
 					}
@@ -220,7 +225,7 @@ namespace Dental.CAD.ViewModels
 		{
 			try
 			{
-				var ret = await PortalServices.Instance.PutAction<PortalResult<List<Country>>>("api/Encode/Countries", PortalRequests.GetEmpty());
+				var ret = await PortalServices.Instance.PutAction<PortalResult<List<Country>>>("api/Encode/Countries", PortalRequests.Get());
 
 				if (ret.ServerResult == EResult.Success)
 					return ret.Data!;

@@ -34,7 +34,7 @@ public static class AllViewModels
             _optionalActivation = true;
         }
         App.Current.MainViewModel.EnterStaticActivation();
-        App.Current.MainViewModel.WizardVisible.Set(false, show_simulated: true);
+        App.Current.MainViewModel.WizardVisible.Set(false, fromCode: false);
         _callee!.ResetToStandardView();
         await _callee.DoNotSavePersistentCoreObjectsAsync();
         await _callee.CodeInitializeAsync();
@@ -76,7 +76,7 @@ public static class AllViewModels
                 caller       = _caller!;
             }
             App.Current.MainViewModel.LeaveStaticActivation();
-            App.Current.MainViewModel.WizardVisible.Set(true, show_simulated: true);
+            App.Current.MainViewModel.WizardVisible.Set(true, fromCode: false);
             // The caller's slot matches are refreshed before it is told it is active again, so its
             // reactivation logic sees current data.
             await caller.UpdateSlotMatchesAsync(true, true);

@@ -68,7 +68,7 @@ public class AlveolarJawViewModel : ViewModelWithPolylines
     {
         if (BasicModelAnalysis)
         {
-            foreach (var o in ConvertInputSlot(1, creator: false))
+            foreach (var o in ConvertInputSlot(1, outputs: false))
             {
                 var r = App.Current.D3DMain.GetRenderer<DentalLineRenderer>(o);
                 // Assumes every slot-1 object has a line renderer and dereferences it without a
@@ -93,7 +93,7 @@ public class AlveolarJawViewModel : ViewModelWithPolylines
                 }
             }
         }
-        foreach (var o in ConvertInputSlot(2, creator: false))
+        foreach (var o in ConvertInputSlot(2, outputs: false))
         {
             var r = App.Current.D3DMain.GetRenderer<SphereRenderer>(o);
             // Slot-2 objects without a sphere renderer get no history hook.

@@ -102,8 +102,7 @@ public class AnalysisModule : PropertyChangedBase
             // Concurrent callers share the running task, so a second call with other face indices
             // waits for the first computation instead of starting its own.
             task = _runningTask ??= new DispatchedParallelTaskC<Tuple<int[], int[][], uint>>(
-                t => _processor(t, (ulong)handle, faceIndices), new[] { handle },
-                name: "AnalysisModule:" + Kind
+                t => _processor(t, (ulong)handle, faceIndices), new[] { handle }
             );
         }
         var result = await task.WaitUntilFinishedAndGetResult();

@@ -376,7 +376,7 @@ namespace Dental.CAD.ViewModels
             // overlapping recompute (defects or histogram) is still running. It turns off only
             // when the matching decrement brings the counter back to 0.
             InProcessing.Set(Interlocked.Increment(ref _entranceLevel) != 0); //Activate spinner.
-            await App.Current.D3DMain.ShowBoundariesOfAsync();
+            await App.Current.D3DMain.ShowBoundariesOfAsync(null, false);
             var entry = EditingElement;
             var mesh = EditingMesh;
             if (entry != null && mesh != null)
@@ -406,7 +406,7 @@ namespace Dental.CAD.ViewModels
             InProcessing.Set(Interlocked.Increment(ref _entranceLevel) != 0); //Activate spinner.
             // The neighbourhood-size parameter applies only to density and irregularity.
             ShowHistogramParameters.Set(StatisticsKind.Value == EStatisticsKind.Density || StatisticsKind.Value == EStatisticsKind.Irregularity);
-            await App.Current.D3DMain.ShowBoundariesOfAsync();
+            await App.Current.D3DMain.ShowBoundariesOfAsync(null, false);
             var entry = EditingElement;
             if (entry != null)
             {
@@ -432,7 +432,7 @@ namespace Dental.CAD.ViewModels
 
         private async Task UpdateVisualizationAsync()
         {
-            await (App.Current.D3DMain).ShowBoundariesOfAsync();
+            await (App.Current.D3DMain).ShowBoundariesOfAsync(null, false);
 
             float? minVal = null, maxVal = null;
             uint[] histogram = null;
@@ -652,7 +652,7 @@ namespace Dental.CAD.ViewModels
             {
                 await RecomputeDefectsAsync(true);
 
-                uint[] buffer = await App.Current.D3DMain.TextureManager.LoadOnceAndGetAsync(PrependIfNotRooted(@"AppResources\icons\ColorScheme.png"));
+                uint[] buffer = await App.Current.D3DMain.TextureManager.LoadOnceAndGetAsync(@"AppResources\icons\ColorScheme.png".PrependIfNotRooted());
                 _textureID = buffer.ToSingleId();
             }
             else

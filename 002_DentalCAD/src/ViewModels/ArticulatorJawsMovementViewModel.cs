@@ -38,7 +38,7 @@ namespace Dental.CAD.ViewModels
         public override void ResetToStandardView()
         {
             base.ResetToStandardView();
-            this.PreferredView = new VisLibPP.Application3D.D3DApp.EViewProjection?(VisLibPP.Application3D.D3DApp.EViewProjection.eVP_Crown);
+            this.PreferredView = new VisLibPP.Application3D.D3DApp.EViewProjection?(VisLibPP.Application3D.D3DApp.EViewProjection.FrontView);
         }
 
         /// <summary>

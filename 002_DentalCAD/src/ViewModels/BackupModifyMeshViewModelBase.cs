@@ -63,11 +63,11 @@ namespace Dental.CAD.ViewModels
                 {
                     // If the restore fails, the failure is recovered and a fresh backup of the
                     // current mesh is pushed and used from then on.
-                    if (t.FailTaskIf(Core3D_WinRT.API.restoreBackup((ulong)o, this._undoIndex.Value), "restoreBackup", (object)o))
+                    if (t.FailTaskIf(Core3D_WinRT.API.restoreBackup((ulong)o, this._undoIndex.Value), "restoreBackup", o))
                     {
                         t.Recover();
                         uint index;
-                        if (t.FailTaskIf(Core3D_WinRT.API.pushBackup((ulong)o, out index), "pushBackup", (object)o))
+                        if (t.FailTaskIf(Core3D_WinRT.API.pushBackup((ulong)o, out index), "pushBackup", o))
                             return;
                         this._undoIndex = new uint?(index);
                     }
@@ -75,7 +75,7 @@ namespace Dental.CAD.ViewModels
                 else
                 {
                     uint index;
-                    if (t.FailTaskIf(Core3D_WinRT.API.pushBackup((ulong)o, out index), "pushBackup", (object)o))
+                    if (t.FailTaskIf(Core3D_WinRT.API.pushBackup((ulong)o, out index), "pushBackup", o))
                         return;
                     this._undoIndex = new uint?(index);
                 }
@@ -103,7 +103,7 @@ namespace Dental.CAD.ViewModels
             // skipped if no backup was ever taken.
             if (this._undoIndex.HasValue)
             {
-                DispatchedParallelTask task = new DispatchedParallelTask((DispatchedParallelTask.Execute)(t => t.FailTaskIf(Core3D_WinRT.API.destroyBackupsAfter((ulong)o, this._undoIndex.Value), "destroyBackupsAfter", (object)o)), (IEnumerable<eDentalObject>)null, (IEnumerable<eDentalObject>)new eDentalObject[1]
+                DispatchedParallelTask task = new DispatchedParallelTask((DispatchedParallelTask.Execute)(t => t.FailTaskIf(Core3D_WinRT.API.destroyBackupsAfter((ulong)o, this._undoIndex.Value), "destroyBackupsAfter", o)), (IEnumerable<eDentalObject>)null, (IEnumerable<eDentalObject>)new eDentalObject[1]
                 {
           o
                 });

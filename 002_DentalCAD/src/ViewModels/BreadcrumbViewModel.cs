@@ -80,7 +80,7 @@ public class BreadcrumbViewModel : ViewModelBase
                     // CTCloudRegular license lacks the history feature, or when the module is not
                     // restartable.
                     if (Resources.AppLicenseProperty.Value is null
-                    || (Resources.AppLicenseProperty.Value.ActualLicense.Value == License.ELicense.CTCloudRegular && !FeatureManager.HistoryFeature.Value)
+                    || (Resources.AppLicenseProperty.Value.ActualLicense.Value == Utils.License.ELicense.CTCloudRegular && !FeatureManager.HistoryFeature.Value)
                     || (App.Current.XMLModule.Restartable is not true))
                         return;
 

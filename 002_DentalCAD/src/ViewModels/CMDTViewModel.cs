@@ -107,10 +107,8 @@ public class CMDTViewModel : ToolViewModelBase
 			App.Current.D3DMain.GetRenderer<RendererBase>(eDentalObject.Lower_Jaw_UMesh)?.RefreshToStyle(null)
 		}.WhenAllNonNull();
 
-		// The camera turns to the front view of the jaw being marked.
-		App.Current.D3DMain.SetViewProjection(SelectedJaw.Value == EJaw.Upper ?
-			D3DApp.EViewProjection.VP_FRONT_UPPER :
-			D3DApp.EViewProjection.VP_FRONT_LOWER);
+		// The camera turns to the front view of the jaws being marked.
+		App.Current.D3DMain.SetViewProjection(D3DApp.EViewProjection.FrontView);
 	}
 	
 	private DentalMeshRenderer? CurrentMeshRenderer =>

@@ -13,10 +13,12 @@ using Dental.Utils.Core.Async;
 using Dental.Utils.MVVM;
 using Dental.Utils.MVVM.ManagedProperties;
 using Dental.Utils.MVVM.RelayCommands;
+using Dental.VisLib;
 using Dental.VisLib.Application3D;
 using Dental.VisLib.Core;
 using Dental.VisLib.Messages;
 using Dental.VisLib.Renderer;
+using Dental.VisLibPP;
 using Dental.VisLibPP.Application3D;
 using Dental.VisLibPP.Core;
 using Dental.VisLibPP.DirectX._2D;
@@ -55,7 +57,7 @@ namespace Dental.CAD.ViewModels
 			Destination2Name = new UIPropertyC<string>(base.UID(nameof(Destination2Name)));
 
 			CurrentDentalObject = new(new PropertyCA<eDentalObject>(
-				onChanged: () =>
+				callback: () =>
 				{
 					SourceName.Set(CurrentDentalObject.Value == eDentalObject.Null ? Resources.GetString("Cut_SrcEmpty") : CurrentDentalObject.Value.DisplayName());
 					UpdateDestinations();
@@ -462,7 +464,7 @@ namespace Dental.CAD.ViewModels
 			await base.InitializeAsync();
 			// The raw antagonist is preferred over the scanned antagonist as the starting source.
 			// If neither is an input, no source is selected.
-			var inputs = ConvertInputSlot(0, input: false).ToArray();
+			var inputs = ConvertInputSlot(0, outputs: false).ToArray();
 			CurrentDentalObject.Set(inputs.Contains(eDentalObject.RawAntagonist)
 				? eDentalObject.RawAntagonist
 				: inputs.Contains(eDentalObject.ScannedAntagonist)

@@ -56,8 +56,8 @@ namespace Dental.CAD.ViewModels
 
             // Both flags recompute whenever SelectedIndex changes and drive the enabled state of
             // the next and previous commands.
-            Property<bool> CanNext = new(SelectedIndex.AutoCompute(i => i < _currentContent.Count - 1));
-            Property<bool> CanPrev = new(SelectedIndex.AutoCompute(i => i > 0));
+            Property<bool> CanNext = new(AutoCompute.Get(SelectedIndex, i => i < _currentContent.Count - 1));
+            Property<bool> CanPrev = new(AutoCompute.Get(SelectedIndex, i => i > 0));
 
 
 
@@ -70,15 +70,15 @@ namespace Dental.CAD.ViewModels
 
             // InRange guards the lookups because the index can be 0 while the filtered list is
             // empty, and then an empty string is shown.
-            SelectedImage = new(UID(nameof(SelectedImage)), SelectedIndex.UIAutoCompute(i => InRange(i) ? _currentContent[i].ImagePath : string.Empty));
-            SelectedImageText = new(UID(nameof(SelectedImageText)), SelectedIndex.UIAutoCompute(i => InRange(i) ? _currentContent[i].ImageText : string.Empty));
-            SelectedDescription = new(UID(nameof(SelectedDescription)), SelectedIndex.UIAutoCompute(i => InRange(i) ? _currentContent[i].ContentDescription : string.Empty));
+            SelectedImage = new(UID(nameof(SelectedImage)), UIAutoCompute.Get(SelectedIndex, i => InRange(i) ? _currentContent[i].ImagePath : string.Empty));
+            SelectedImageText = new(UID(nameof(SelectedImageText)), UIAutoCompute.Get(SelectedIndex, i => InRange(i) ? _currentContent[i].ImageText : string.Empty));
+            SelectedDescription = new(UID(nameof(SelectedDescription)), UIAutoCompute.Get(SelectedIndex, i => InRange(i) ? _currentContent[i].ContentDescription : string.Empty));
 
             #endregion
             #region Commands
 
-            SliderNextCommand = new RelayCommand(RCCA(nameof(SliderNextCommand)), RelayCommand.CA.Enable(CanNext), GoNext);
-            SliderPreviousCommand = new RelayCommand(RCCA(nameof(SliderPreviousCommand)), RelayCommand.CA.Enable(CanPrev), GoPrevious);
+            SliderNextCommand = new RelayCommand(RCCA(nameof(SliderNextCommand)), new RelayCommand.CA(true, CanNext), GoNext);
+            SliderPreviousCommand = new RelayCommand(RCCA(nameof(SliderPreviousCommand)), new RelayCommand.CA(true, CanPrev), GoPrevious);
 
             #endregion
             #region SkipExpertInteraction
@@ -90,7 +90,7 @@ namespace Dental.CAD.ViewModels
 
             // The slider width follows the widget panel minus a 20-pixel margin, with a floor of
             // 100. For example, 300 gives 280 and 90 gives 100.
-            ShrunkWidth = new(UID(nameof(ShrunkWidth)), App.Current.MainViewModel.WidgetsWidth.UIAutoCompute(ww => Math.Max(100, ww - 20)));
+            ShrunkWidth = new(UID(nameof(ShrunkWidth)), UIAutoCompute.Get(App.Current.MainViewModel.WidgetsWidth, ww => Math.Max(100, ww - 20)));
 
             #endregion
         }
@@ -296,7 +296,7 @@ namespace Dental.CAD.ViewModels
 
                
                 SetMediaElements();
-            }, Undefined: ECorrectionPlanesMethod.Undefined));
+            }, defaultValue: ECorrectionPlanesMethod.Undefined));
         }
 
         public override async Task OnVisibilityChanged(bool show)

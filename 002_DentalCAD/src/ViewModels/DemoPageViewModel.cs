@@ -35,7 +35,7 @@ namespace Dental.CAD.ViewModels
                 new AsyncRelayCommand.CA(true, SelectFolderEnabled), 
                 SetRootDirectoryAndSetUpMainPageAsync);
 
-            NavigatedToCmd = new RelayCommand<string[]>(RCCA(), execute: NavigatedToImpl);
+            NavigatedToCmd = new RelayCommand<string[]>(RCCA(), NavigatedToImpl);
         }
 
         #endregion

@@ -89,8 +89,8 @@ namespace Dental.CAD.ViewModels
                     (a, b) => new ILPLPackage[] { DefaultDemoPackage }.Union(a).Union(b).ToList(),
                     null, null, null);
 
-                SelectedPackage = new UIPropertyC<ILPLPackage>(UID(), DefaultDemoPackage,
-                    indexedOn: new IndexedOn<ILPLPackage>(() => DemoPackages.Result.UI));
+                SelectedPackage = new UIPropertyC<ILPLPackage>(UID(), new UIPropertyCA<ILPLPackage>(defaultValue: DefaultDemoPackage,
+                    indexedOn: new IndexedOn<ILPLPackage>(() => DemoPackages.Result.UI)));
 
                 // Creating a project is allowed only while no busy popup is open and a package is
                 // selected.

@@ -85,7 +85,7 @@ namespace Dental.CAD.ViewModels
 
             // Starts at 0 so that apply is enabled for any non-zero offset.
             _lastOffset.Set(0f);
-            DerivePreferredViewFromReference(reinitialize: false);
+            DerivePreferredViewFromReference();
         }
 
         protected override Task<bool> ExecuteCoreAsync()

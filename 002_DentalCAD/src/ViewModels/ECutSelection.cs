@@ -4,7 +4,6 @@ using Dental.Utils.MVVM.ManagedProperties;
 using Dental.CAD.Logic;
 using Dental.CAD.Manager;
 using Dental.CAD.Messages;
-using static Dental.VisLib.Color;
 using Dental.Utils.MVVM.RelayCommands;
 using Windows.Storage;
 using Dental.Utils.Core;

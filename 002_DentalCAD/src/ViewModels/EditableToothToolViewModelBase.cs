@@ -244,7 +244,7 @@ namespace Dental.CAD.ViewModels
                 else
                 {
                     LinkOverriddenBrush(iMesh, new Property<Brush>(AutoCompute.Get(TeethState[iTeeth],
-                        (c) => c != null? c.Value ? normal : mirrored : transparent)));
+                        (c) => (Brush)(c != null? c.Value ? normal : mirrored : transparent))));
                 }
             }
         }

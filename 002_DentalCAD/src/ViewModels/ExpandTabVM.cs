@@ -15,9 +15,9 @@ namespace Dental.CAD.ViewModels
         public ExpandTabVM(MainViewModel root, IExpandVM expand)
             :base(root, "@Ico_" + (expand.ExpandIcon ?? expand.ExpandType), 
                   expand.License.HasValue? UIAutoCompute.Get(LicenseDataService.Instance.GetModuleLicenseMapNoWait(expand.License.Value.ToString()), 
-                    (l) => l.ActualLicense.Value != Utils.License.ELicense.Undefined) : new UIPropertyCA<bool>(true))
+                    (l) => l.ActualLicense.Value != Utils.License.ELicense.Undefined) : new UIPropertyCA<bool>(defaultValue: true))
         {
-            Expand = new UIPropertyC<IExpandVM>(UID(), expand, false);
+            Expand = new UIPropertyC<IExpandVM>(UID(), new UIPropertyCA<IExpandVM>(defaultValue: expand), false);
             // Links back to the tab after Expand is set, so the expand object finds a fully built
             // tab.
             expand.LinkTabVM(this);

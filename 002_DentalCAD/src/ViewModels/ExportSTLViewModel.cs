@@ -49,12 +49,12 @@ namespace Dental.CAD.ViewModels
                     await ExecuteAsync();
                     if (!await MakeScreenshotsAsync())
                     {
-                        ExportState.State.Set(Utils.Controls.EState.Inactive);
+                        ExportState.State.Set(Utils.Controls.EState.Error);
                         ExportState.Message.Set(Resources.GetString("WizardContent_ExportFeedback_Error1"));
                     }
                     else
                     {
-                        ExportState.State.Set(Utils.Controls.EState.Active);
+                        ExportState.State.Set(Utils.Controls.EState.Success);
                         ExportState.Message.Set(Resources.GetString("WizardContent_ExportFeedback"));
                     }
                 }

@@ -22,7 +22,7 @@ public class FilterItemVM : PropertyChangedBase {
         IsCheckedByDefault = new(UID(nameof(IsCheckedByDefault)), isCheckedByDefault);
         Label = new(UID(nameof(Label)), label);
         TileColorHex = new(UID(nameof(TileColorHex)), colorHex);
-        ClickCmd = new AsyncRelayCommand(RCCA(nameof(ClickCmd)), action: action);
+        ClickCmd = new AsyncRelayCommand(RCCA(nameof(ClickCmd)), action);
         // Visibility wraps the caller's shared property, so the tile shows and hides with it.
         IsVisible = new(UID(nameof(IsVisible)), isVisible);
     }

@@ -1,6 +1,7 @@
 using System;
 using System.Threading.Tasks;
 using Dental.VisLib.Core;
+using Dental.VisLib.Application3D;
 using Dental.VisLibPP.Core;
 using Dental.VisLibPP.DirectX;
 using Dental.VisLibPP.Renderers;
@@ -28,9 +29,9 @@ public class FixMeshViewModel : SelectMeshViewModelBase
     {
         // Each command maps to one detector: Action1 self-intersections, Action2 sharp edges,
         // Action3 high curvature.
-        Action1Command = new AsyncRelayCommand(RCCA(nameof(Action1Command)), executeAsync: ActionDetectSelfIntersectionsAsync);
-        Action2Command = new AsyncRelayCommand(RCCA(nameof(Action2Command)), executeAsync: ActionDetectSharpEdgesAsync);
-        Action3Command = new AsyncRelayCommand(RCCA(nameof(Action3Command)), executeAsync: ActionDetectSpikesAsync);
+        Action1Command = new AsyncRelayCommand(RCCA(nameof(Action1Command)), ActionDetectSelfIntersectionsAsync);
+        Action2Command = new AsyncRelayCommand(RCCA(nameof(Action2Command)), ActionDetectSharpEdgesAsync);
+        Action3Command = new AsyncRelayCommand(RCCA(nameof(Action3Command)), ActionDetectSpikesAsync);
     }
     #endregion //ctor
 
@@ -49,14 +50,14 @@ public class FixMeshViewModel : SelectMeshViewModelBase
         if (editingElt != null)
         {
             var dst = editingElt.ObjectHandle;
-            // The detector runs off the UI thread; dstEntries names the object it works on.
+            // The detector runs off the UI thread; inputsR names the object it works on.
             var c1 = new DispatchedParallelTaskC<int[]>(t =>
             {
                 // On a failed core call the task is marked failed and no result is set, so result
                 // stays null below and nothing is recoloured.
                 if (t.FailTaskIf(API.detectMeshSelfIntersections((ulong)dst, out var pData, out var nData), nameof(API.detectMeshSelfIntersections), dst)) return;
                 t.SetTaskResult(pData);
-            }, dstEntries: new eDentalObject[] { dst });
+            }, inputsR: new eDentalObject[] { dst });
 
             var result = await c1.WaitUntilFinishedAndGetResult();
 
@@ -96,7 +97,7 @@ public class FixMeshViewModel : SelectMeshViewModelBase
 
                 // Colours only reach the GPU after this upload; skipping it leaves the old colours
                 // on screen.
-                mr.UpdateVertexBuffer(bClear: true, bDynamic: true);
+                mr.UpdateVertexBuffer();
             }
         }
     }
@@ -113,7 +114,7 @@ public class FixMeshViewModel : SelectMeshViewModelBase
                 float angleThreshold = 5.0f;
                 if (t.FailTaskIf(API.detectSharpMeshEdges((ulong)dst, angleThreshold, out var pData, out var nData), nameof(API.detectSharpMeshEdges), dst)) return;
                 t.SetTaskResult(pData);
-            }, dstEntries: new eDentalObject[] { dst });
+            }, inputsR: new eDentalObject[] { dst });
 
             var result = await c1.WaitUntilFinishedAndGetResult();
 
@@ -143,7 +144,7 @@ public class FixMeshViewModel : SelectMeshViewModelBase
                     vertices[vertexIndex] = vertex;
                 }
 
-                mr.UpdateVertexBuffer(bClear: true, bDynamic: true);
+                mr.UpdateVertexBuffer();
             }
         }
     }
@@ -160,7 +161,7 @@ public class FixMeshViewModel : SelectMeshViewModelBase
                 float curvatureThreshold = 0.5f;
                 if (t.FailTaskIf(API.detectHighMeshCurvatures((ulong)dst, curvatureThreshold, out var pData, out var nData), nameof(API.detectHighMeshCurvatures), dst)) return;
                 t.SetTaskResult(pData);
-            }, dstEntries: new eDentalObject[] { dst });
+            }, inputsR: new eDentalObject[] { dst });
 
             var result = await c1.WaitUntilFinishedAndGetResult();
 
@@ -190,7 +191,7 @@ public class FixMeshViewModel : SelectMeshViewModelBase
                     vertices[vertexIndex] = vertex;
                 }
 
-                mr.UpdateVertexBuffer(bClear: true, bDynamic: true);
+                mr.UpdateVertexBuffer();
             }
         }
     }

@@ -52,7 +52,7 @@ namespace Dental.CAD.ViewModels
                     if (Result is null)
                         return;
                     Discard();
-                    await _stateChangedAsync(false);
+                    await _stateChangedAsync(false, null!);
                 }
             };
         public class HistogramResult

@@ -7,6 +7,7 @@ using Dental.Utils.MVVM.RelayCommands;
 using Dental.Utils;
 using Dental.Utils.Controls;
 using Dental.Utils.MVVM.ManagedCollections;
+using Dental.Utils.MVVM.ManagedProperties;
 
 namespace Dental.CAD.ViewModels
 {
@@ -26,11 +27,11 @@ namespace Dental.CAD.ViewModels
             // An item is shown when it is not hidden, or when it is a step item that can still be
             // returned to. The filter is re-run when IsHidden or CanReturn changes.
             FilteredHistory = new (
-                item => !item.IsHidden.Value || item.CanReturn.Value && item is StepHistoryItem,
+                new FilteredObservableCollection<HistoryItem>.CtorArgs(
+                    filter: item => !item.IsHidden.Value || item.CanReturn.Value && item is StepHistoryItem,
+                    itemProperties: new Func<HistoryItem, IProperty>[] { item => item.IsHidden, item => item.CanReturn }),
                 this,
-                HistoryManager.Instance.History,
-                item => item.IsHidden,
-                item => item.CanReturn);
+                HistoryManager.Instance.History);
 
             TabTooltipKey.Set("Tab_History_Tooltip");
 

@@ -47,7 +47,7 @@ public partial class LoadJawsAndVestibularViewModel : LoadJawsViewModel {
     public override void ResetToStandardView() {
         base.ResetToStandardView();
 
-        PreferredView = D3DApp.EViewProjection.Occlusion;
+        PreferredView = D3DApp.EViewProjection.FrontView;
     }
 
 

@@ -30,7 +30,7 @@ public abstract class LoadSaveViewModel(ToolViewModelBase.CtorArgs args) : Stati
 	/// Lists supported geometry files in the project folder, or the projects folder when none is
 	/// set; any failure is logged and gives null instead of throwing.
 	/// </summary>
-	protected async Task<List<LTSFile>> QueryGeometryFiles(FolderDepth folderDepth)
+	protected async Task<List<LTSFile>> QueryGeometryFiles(FolderDepth folderDepth = FolderDepth.Shallow)
 	{
 		try
 		{

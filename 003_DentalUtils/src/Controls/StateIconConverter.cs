@@ -12,7 +12,7 @@ namespace Dental.Utils.Controls
     /// a check mark, a warning sign, an error sign or an info sign, none for None and Undefined.
     /// The brushes are the theme's status colours, read again by SetTheme when the theme changes.
     /// </summary>
-    public class StateIconConverter : IValueConverter
+    public partial class StateIconConverter : IValueConverter
     {
         private static readonly Dictionary<EState, Brush> Brushes = new();
 

@@ -15,6 +15,8 @@ namespace Dental.Utils.License
         NoLicensing = 4,
         Trial = 5,
         PayPerUse = 6,
+        Encode = 7,
+        CTCloudRegular = 8,
     }
 
     /// <summary>

@@ -7,7 +7,7 @@ namespace Dental.Utils.MVVM.ManagedProperties
     /// Holds constructor arguments for a synchronous UI property: an optional change callback, the
     /// derived property names to notify, and an optional index source.
     /// </summary>
-    public class UIPropertyCA<T> : PropertyCtorArgs<T>
+    public partial class UIPropertyCA<T> : PropertyCtorArgs<T>
     {
         private readonly UIPropertyBase<T>.OnChanged _callback;
         private readonly UIPropertyBase<T>.OnChangedEx _callbackEx;
