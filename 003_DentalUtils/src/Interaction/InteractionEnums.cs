@@ -25,5 +25,7 @@ namespace Dental.Utils.Interaction
         LeftHalf = 8,
         RightHalf = 9,
         RightLowerSedecimant = 10,
+        Preview = 11,
+        EXTENSION_CTR1 = 12,
     }
 }

@@ -1,3 +1,4 @@
+using Dental.VisLibPP;
 using Dental.CAD.Logic;
 using Dental.CAD.LibraryReaders;
 using Dental.CAD.Managing;

@@ -1,3 +1,4 @@
+using Dental.VisLibPP;
 using Dental.CAD.Logic.Baltic;
 using Dental.VisLibPP.Core;
 using Dental.VisLib.Core;

@@ -515,7 +515,7 @@ namespace Dental.CAD.ViewModels.Baltic
 			}
 			// forceAction makes the AutoPreview action run even when the value is already true.
 			// That action rebuilds the phase list and runs ComputeAsync.
-			await AutoPreview.SetAsync(true, forceAction: true);
+			await AutoPreview.SetAsync(true, enforce: true);
 			await UpdatePossibilitiesAsync();
 		}
 

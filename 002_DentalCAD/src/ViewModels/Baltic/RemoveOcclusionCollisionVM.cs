@@ -63,7 +63,7 @@ namespace Dental.CAD.ViewModels.Baltic
         public override void ResetToStandardView()
         {
             base.ResetToStandardView();
-            PreferredView = EViewProjection.Standard;
+            PreferredView = EViewProjection.FrontView;
         }
 
         public override async Task OnShowAsync()
@@ -147,9 +147,9 @@ namespace Dental.CAD.ViewModels.Baltic
 
         private async Task PreviewAsync()
         {
-            var teeth = ConvertInputSlot(0, ConvertCreatedIfInvalid: ETernary.Yes).ToArray();
-            var gingiva = ConvertInputSlot(1, ConvertCreatedIfInvalid: ETernary.Yes).ToArray();
-            var cover = ConvertInputSlot(2, ConvertCreatedIfInvalid: ETernary.Yes).ToArray();
+            var teeth = ConvertInputSlot(0, ETernary.Yes).ToArray();
+            var gingiva = ConvertInputSlot(1, ETernary.Yes).ToArray();
+            var cover = ConvertInputSlot(2, ETernary.Yes).ToArray();
 
             // The comparison mesh is only built for interactive use; auto execution has no viewer
             // to blend against.
@@ -170,8 +170,8 @@ namespace Dental.CAD.ViewModels.Baltic
                 newRenderer.FillBuffers();
                 d3dMain.VList.Add(newRenderer);
                 // The overlay is for display only, so it must not pick up selection or pinning.
-                await newRenderer.IsInteractive.SetAsync(false, skipNotification: false, synchronous: true, blockUpdate: true);
-                await newRenderer.Pinned.SetAsync(false, skipNotification: false, synchronous: true, blockUpdate: true);
+                await newRenderer.IsInteractive.SetAsync(false);
+                await newRenderer.Pinned.SetAsync(false);
                 await newRenderer.RefreshToStyle();
             }
 

@@ -23,9 +23,9 @@ namespace Dental.CAD.ViewModels.Baltic
         /// </summary>
         protected override async Task<bool> ExecuteCoreAsync()
         {
-            var teeth = ConvertInputSlot(0, ConvertCreatedIfInvalid: ETernary.Yes).ToArray();
-            var gumsAndBases = ConvertInputSlot(1, ConvertCreatedIfInvalid: ETernary.Yes).ToArray();
-            var jaws = ConvertInputSlot(2, ConvertCreatedIfInvalid: ETernary.Yes).ToArray();
+            var teeth = ConvertInputSlot(0, ETernary.Yes).ToArray();
+            var gumsAndBases = ConvertInputSlot(1, ETernary.Yes).ToArray();
+            var jaws = ConvertInputSlot(2, ETernary.Yes).ToArray();
             var outputs = Outputs;
             var core = BalticCore.Instance;
 

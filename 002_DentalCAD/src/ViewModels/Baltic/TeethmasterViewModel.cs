@@ -166,8 +166,8 @@ public class TeethmasterViewModel : BaseItemViewModel<Solbenor, Teethmaster> {
       float[] bBoxMax = [MoveX.Max, MoveY.Max, 0f];
       float stepSize = Math.Min(MoveX.Step, MoveY.Step);
 
-      Tools.Tools.BestFitInfo res =
-        await Tools.Tools.GetBestFitPositionAsync(SelectedTeethmaster.Value, ComputeDeltaTransformation(), bBoxMin, bBoxMax, stepSize);
+      Tools.BestFitInfo res =
+        await Tools.GetBestFitPositionAsync(SelectedTeethmaster.Value, ComputeDeltaTransformation(), bBoxMin, bBoxMax, stepSize);
 
       if (res.Success) {
         // Only the X/Y translation of the result is taken over. Z and all rotations are reset to
@@ -217,11 +217,11 @@ public class TeethmasterViewModel : BaseItemViewModel<Solbenor, Teethmaster> {
 
   protected override IBaseItemsLPL<Solbenor, Teethmaster> GetLibrary() => SolbenorLPL.Instance;
 
-  protected override Task BlankMadness1Async(Solbenor config, TeethMasterModel model) => Tools.Tools.LoadMillingBlanksAsync(config, model, this);
+  protected override Task BlankMadness1Async(Solbenor config, TeethMasterModel model) => Tools.LoadMillingBlanksAsync(config, model, this);
 
   protected override async Task TransformAdditionalObjectsAsync(Matrix4x4 lM, Matrix4x4 uM) {
-    await Tools.Tools.TransformMillingBlankAsync(false, lM);
-    await Tools.Tools.TransformMillingBlankAsync(true, uM);
+    await Tools.TransformMillingBlankAsync(false, lM);
+    await Tools.TransformMillingBlankAsync(true, uM);
   }
 
   protected override void RefreshFilterList() {
@@ -330,7 +330,7 @@ public class TeethmasterViewModel : BaseItemViewModel<Solbenor, Teethmaster> {
     uint idLJ,
     Matrix4x4? mLT = null,
     Matrix4x4? mUT = null,
-    bool cancellable = false) => Tools.Tools.FitOrEvaluateTeethmasterAsync(ComputeDeltaTransformation(), idUJ, idLJ, mLT, mUT, cancellable, 5f);
+    bool cancellable = false) => Tools.FitOrEvaluateTeethmasterAsync(ComputeDeltaTransformation(), idUJ, idLJ, mLT, mUT, cancellable, 5f);
 
   protected override async Task<bool> ExecuteAsync(TeethMasterModel teethmaster, Matrix4x4 allM) {
     bool status = await base.ExecuteAsync(teethmaster, allM);
@@ -437,13 +437,13 @@ public class TeethmasterViewModel : BaseItemViewModel<Solbenor, Teethmaster> {
 
     // Places both milling blanks under the full transform m, not under lM/uM. The returned
     // matrices are the previous blank transforms, kept so the move can be undone below.
-    Matrix4x4 backupTransformLower = await Tools.Tools.TransformMillingBlankAsync(false, m);
-    Matrix4x4 backupTransformUpper = await Tools.Tools.TransformMillingBlankAsync(true, m);
+    Matrix4x4 backupTransformLower = await Tools.TransformMillingBlankAsync(false, m);
+    Matrix4x4 backupTransformUpper = await Tools.TransformMillingBlankAsync(true, m);
 
     // Looks for overlaps between the set's meshes and the milling blank meshes. Both blanks were
     // temporarily moved into the current set transformation just above.
-    bool upperIntersection = await Tools.Tools.DoMeshesIntersect((eDentalObject)288234842917830656L, (eDentalObject)288234842918223872L);
-    bool lowerIntersection = await Tools.Tools.DoMeshesIntersect((eDentalObject)288234911637307392L, (eDentalObject)288234911637700608L);
+    bool upperIntersection = await Tools.DoMeshesIntersect((eDentalObject)288234842917830656L, (eDentalObject)288234842918223872L);
+    bool lowerIntersection = await Tools.DoMeshesIntersect((eDentalObject)288234911637307392L, (eDentalObject)288234911637700608L);
 
     // A set with neither plain nor configurable gingiva loads never raises the outside-blank
     // warning. The meshes are still tested, but the result is discarded.
@@ -454,8 +454,8 @@ public class TeethmasterViewModel : BaseItemViewModel<Solbenor, Teethmaster> {
     // Moves each blank back by applying the inverse of the matrix it returned before. This step
     // has to run before any dialog returns, so the blanks are back in place even when the user
     // cancels.
-    await Tools.Tools.TransformMillingBlankAsync(false, m, backupTransformLower.InvertM());
-    await Tools.Tools.TransformMillingBlankAsync(true, m, backupTransformUpper.InvertM());
+    await Tools.TransformMillingBlankAsync(false, m, backupTransformLower.InvertM());
+    await Tools.TransformMillingBlankAsync(true, m, backupTransformUpper.InvertM());
 
     // Each warning is a separate confirmation. Declining either one stops execution (returns
     // false), and the base warning is asked first.

@@ -264,7 +264,7 @@ namespace Dental.CAD.ViewModels.BaseClasses
             _propertiesHashCode.UpdateSelfAndDependent();
         }
 
-        int HashCodeEvaluator() => new HashCode(_hashed.Select(static (p) => p.GetValueHash())).NiceHashCode;
+        int HashCodeEvaluator() => HashCodes.Create([.. _hashed.Select(static (p) => (object)p.GetValueHash())]).NiceHashCode;
         #endregion
     }
 }

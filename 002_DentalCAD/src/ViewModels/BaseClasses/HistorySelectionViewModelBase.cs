@@ -124,7 +124,7 @@ public abstract class HistorySelectionViewModelBase : PaneViewModelBase, IReturn
 		DataStorage.ProjectFolderChangedAsync.Add(OnProjectsFolderChangeAsync);
 		ContextedProjects = new Contexter<ProjectFile, HistorySelectionViewModelBase, ContextedProjectFile>(Projects, this, (ProjectFile a, HistorySelectionViewModelBase b) => new ContextedProjectFile(a, b));
 		ContextedHistories = new Contexter<SceneInformation, HistorySelectionViewModelBase, ContextedSceneInformation>(Histories, this, (SceneInformation a, HistorySelectionViewModelBase b) => new ContextedSceneInformation(a, b));
-		SelectedHistory = new AsyncUIPropertyC<ContextedSceneInformation>(UID(), new AsyncUIPropertyCA<ContextedSceneInformation>(AfterSelectedHistoryChangedAsync, null, null, null, synchronized: false, new IndexedOn<ContextedSceneInformation, string>(() => ContextedHistories, (ContextedSceneInformation h) => h.Data.Folder)));
+		SelectedHistory = new AsyncUIPropertyC<ContextedSceneInformation>(UID(), new AsyncUIPropertyCA<ContextedSceneInformation>(AfterSelectedHistoryChangedAsync, null, default, null, false, new IndexedOn<ContextedSceneInformation, string>(() => ContextedHistories, (ContextedSceneInformation h) => h.Data.Folder)));
 		BusyPopupText = new UIPropertyC<string>(UID(), UIAutoCompute.Get<string>(BusyMessage.Message));
 		// The busy popup is open exactly while the busy message holds non-whitespace text.
 		IsBusyPopupOpen = new UIPropertyS<bool>(UID(), UIAutoCompute.Get<bool, string>(BusyPopupText, IsNotBlank));
@@ -154,7 +154,7 @@ public abstract class HistorySelectionViewModelBase : PaneViewModelBase, IReturn
 				await DataStorage.SceneFolder.SetAsync(null);
 				await GetHistoriesAsync(p.LazyFile.Value);
 			}
-		}, null, null, null, synchronized: false, new IndexedOn<ContextedProjectFile, string>(() => ContextedProjects, (ContextedProjectFile p) => p.Data.LazyFilePath)));
+		}, null, default, null, false, new IndexedOn<ContextedProjectFile, string>(() => ContextedProjects, (ContextedProjectFile p) => p.Data.LazyFilePath)));
 		AddLazyDSDependency(RemoteCacheDataService.Instance);
 		ProgressValue = new UIPropertyS<double>(UID());
 		ProgressVisible = new UIPropertyS<bool>(UID());
@@ -169,21 +169,21 @@ public abstract class HistorySelectionViewModelBase : PaneViewModelBase, IReturn
 				// the bar switches to indeterminate and the last percentage is kept.
 				if (float.IsNaN(num.Value))
 				{
-					ProgressIsIndeterminate.Set(newValue: true, enforce: false);
+					ProgressIsIndeterminate.Set(true, enforce: false);
 				}
 				else
 				{
-					ProgressIsIndeterminate.Set(newValue: false, enforce: false);
+					ProgressIsIndeterminate.Set(false, enforce: false);
 					// The dispatcher reports a fraction; for example 0.42 becomes 42 on the
 					// progress bar.
 					ProgressValue.Set((double)(num.Value * 100f));
 				}
-				ProgressVisible.Set(newValue: true, enforce: false);
+				ProgressVisible.Set(true, enforce: false);
 			}
 			else
 			{
 				// A null report means nothing is running, so the bar is hidden.
-				ProgressVisible.Set(newValue: false, enforce: false);
+				ProgressVisible.Set(false, enforce: false);
 			}
 		}, new TimeSpan(0, 0, 0, 0, 200))
 		{
@@ -194,7 +194,7 @@ public abstract class HistorySelectionViewModelBase : PaneViewModelBase, IReturn
 		Property<bool> b = new Property<bool>(TypeSafeChain.Get((ITypeSafeChain c) => SelectedHistory.ChainValue(c)?.Data?.CanMigrate.ChainValueOrNull(c) == true));
 		// Migration is also blocked while a busy message is shown.
 		CanMigrate = new UIPropertyS<bool>(UID(), UIAutoCompute.Get<bool, bool, bool>(b, IsBusyPopupOpen, (bool a, bool b) => a && !b));
-		MigrateHistoryCommand = new AsyncRelayCommand(RCCA(), new AsyncRelayCommand.CA(synchronized: true, CanMigrate), MigrateHistoryExecuteAsync);
+		MigrateHistoryCommand = new AsyncRelayCommand(RCCA(), new AsyncRelayCommand.CA(true, CanMigrate), MigrateHistoryExecuteAsync);
 		ToModuleSelectionCmd = new AsyncRelayCommand(RCCA(), null, App.Current.ToModuleSelectionAsync);
 		RefreshListCmd = new AsyncRelayCommand(RCCA(), null, RefreshListImplAsync);
 		CanClickButtons = new UIProperty<bool>(UID(), UIAutoCompute.Get<bool, bool>(IsBusyPopupOpen, (bool a) => !a));
@@ -368,14 +368,14 @@ public abstract class HistorySelectionViewModelBase : PaneViewModelBase, IReturn
 		using (new BusyMessage.Region(Resources.GetString("MessageUpgrade")))
 		{
 			SceneInformation si = SelectedHistory.Value?.Data;
-			if (await MessageBox.ShowYesNoWithTitleAsync(Resources.GetString("MessageUpdateContent", si.Name.Value), ContentDialogButton.Yes, new DialogID(0)) == EDialogResult.Yes)
+			if (await MessageBox.ShowYesNoWithTitleAsync(Resources.GetString("MessageUpdateContent", si.Name.Value), ContentDialogButton.Primary, new DialogID(0)) == EDialogResult.Yes)
 			{
 				SceneInformation scene = await HistorySelectionModel.MigrateHistory(si.Folder, si.SceneName, si.Name.Value);
 				if (scene != null)
 				{
 					// The migrated history goes to the top of the list, and resetting the
 					// selection then selects it.
-					await Histories.UIInsertAsync(0, scene);
+					await AsyncTasks.RunInUIAsync(() => Histories.Insert(0, scene));
 					await ResetHistorySelectionAsync();
 				}
 			}

@@ -17,6 +17,7 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using static Dental.Utils.BusyMessage;
+using static Dental.Utils.Extensions;
 
 namespace Dental.CAD.ViewModels.BaseClasses;
 
@@ -115,14 +116,14 @@ public abstract class PresetsExpandBase<T, TItem> : SizeableVMBase, IExpandVM wh
         Property<bool> selectedBuiltIn = new Property<bool>(AutoCompute.Get<bool, T>(PresetsHelper.Selected.Value, (T pr) => pr?.BuiltIn ?? false));
         // Lock is enabled only for a preset that is neither locked nor built-in; enabledWhenBusy
         // lets the command run while a busy region is shown.
-        LockCmd = new AsyncRelayCommand(RCCA("LockCmd"), new AsyncRelayCommand.CA(enabledWhenBusy: true, new Property<bool>(AutoCompute.Get<bool, bool, bool>(selectedLocked, selectedBuiltIn, (bool locked, bool builtIn) => !locked && !builtIn))), LockImplAsync);
-        DeleteCmd = new AsyncRelayCommand(RCCA("DeleteCmd"), new AsyncRelayCommand.CA(enabledWhenBusy: true, new Property<bool>(AutoCompute.Get<bool, bool>(selectedBuiltIn, (bool builtIn) => !builtIn))), DeleteImplAsync);
+        LockCmd = new AsyncRelayCommand(RCCA("LockCmd"), new AsyncRelayCommand.CA(true, new Property<bool>(AutoCompute.Get<bool, bool, bool>(selectedLocked, selectedBuiltIn, (bool locked, bool builtIn) => !locked && !builtIn))), LockImplAsync);
+        DeleteCmd = new AsyncRelayCommand(RCCA("DeleteCmd"), new AsyncRelayCommand.CA(true, new Property<bool>(AutoCompute.Get<bool, bool>(selectedBuiltIn, (bool builtIn) => !builtIn))), DeleteImplAsync);
         FromEditingCmd = new AsyncRelayCommand(RCCA("FromEditingCmd"), null, () => App.Current.MainViewModel.FocusToTabAsync(0));
         ObservableCollectionAdapter<T> root2 = new ObservableCollectionAdapter<T>(this, UsedPresets);
         ObservableCollectionAdapter<T> dependent = new ObservableCollectionAdapter<T>(this, Manager.Entities);
         // Deletable presets are the manager's entities that are not in use and not built-in.
         LogicObservableCollection<T> ccw = new LogicObservableCollection<T>(this, root2, dependent, (List<T> lA, List<T> lB) => ((IEnumerable<T>)lB).Where((T p) => -1 == lA.IndexOf(p) && !p.BuiltIn).ToList());
-        DeletablePresets = new Contexter<T, PresetsExpandBase<T, TItem>, TItem>(ccw.Result.UI, this, GenItem, useCachedContexts: false);
+        DeletablePresets = new Contexter<T, PresetsExpandBase<T, TItem>, TItem>(ccw.Result.UI, this, GenItem);
         CollectionWatcher<TItem> deletablePresetsWatcher = new CollectionWatcher<TItem>(DeletablePresets.Result);
         // The deletable list is shown only while it contains at least one item.
         ShowDeletablePresets = new UIPropertyS<bool>(UID("ShowDeletablePresets"), UIAutoCompute.Get<bool>(deletablePresetsWatcher.ContainsItems));
@@ -137,7 +138,7 @@ public abstract class PresetsExpandBase<T, TItem> : SizeableVMBase, IExpandVM wh
             DataManager<T> manager = Manager;
 
             using IDisposable _ = await _cs.LockAsync();
-            using RegionByResource __ = new(GetResourceNameSpace() + "Locking", saveable: false);
+            using RegionByResource __ = new(GetResourceNameSpace() + "Locking");
 
             try
             {
@@ -226,7 +227,7 @@ public abstract class PresetsExpandBase<T, TItem> : SizeableVMBase, IExpandVM wh
             DataManager<T> manager = Manager;
 
             using IDisposable _ = await _cs.LockAsync();
-            using RegionByResource __ = new(GetResourceNameSpace() + "Deleting", saveable: false);
+            using RegionByResource __ = new(GetResourceNameSpace() + "Deleting");
 
             try
             {
@@ -275,7 +276,7 @@ public abstract class PresetsExpandBase<T, TItem> : SizeableVMBase, IExpandVM wh
             if (o != null)
             {
                 using (await _cs.LockAsync())
-                using (new RegionByResource(GetResourceNameSpace() + "Applying", saveable: false))
+                using (new RegionByResource(GetResourceNameSpace() + "Applying"))
                 {
                     // prop stays true for the whole apply and is reset in finally, guarding
                     // against nested change handling even when patching throws.

@@ -114,7 +114,7 @@ namespace Dental.CAD.ViewModels.BaseClasses
     protected ProjectListViewModel(CtorArgs args) : base(args)
     {
       SearchFeature = new UIPropertyS<bool>(UID(nameof(SearchFeature)), null);
-      SearchText = new UIPropertyC<string>(UID(nameof(SearchText)), string.Empty, false);
+      SearchText = new UIPropertyC<string>(UID(nameof(SearchText)), new UIPropertyCA<string>(defaultValue: string.Empty), false);
 
       // SelectedItems is read here, inside the base constructor. An override must be able to
       // return its collection before its own constructor body has run.
@@ -163,10 +163,10 @@ namespace Dental.CAD.ViewModels.BaseClasses
 
       // Size updates are always delayed and written with forceUnlocked, so the width is stored
       // even when the property is locked.
-      GridViewSizeChangedCmd = new RelayCommand<Size>(RCCA(nameof(GridViewSizeChangedCmd), alwaysDelayed: true), null, s => GridViewWidth.Set(s.Width, forceUnlocked: true));
+      GridViewSizeChangedCmd = new RelayCommand<Size>(RCCA(nameof(GridViewSizeChangedCmd)), null, s => GridViewWidth.Set(s.Width, enforce: true));
 
       UCGridHeight = new UIPropertyS<double>(UID(nameof(UCGridHeight)), null);
-      ControlSizeChangedCmd = new RelayCommand<Size>(RCCA(nameof(ControlSizeChangedCmd), alwaysDelayed: true), null, s => UCGridHeight.Set(s.Height, forceUnlocked: true));
+      ControlSizeChangedCmd = new RelayCommand<Size>(RCCA(nameof(ControlSizeChangedCmd)), null, s => UCGridHeight.Set(s.Height, enforce: true));
 
       // Only filters whose IsVisible is true are exposed. Listing IsVisible as a dependency
       // re-filters the list when that flag changes.

@@ -281,7 +281,7 @@ namespace Dental.CAD.ViewModels.CuTr
 				return string.Empty;
 
 			// A renderer with no mapping shows the name of the default enum value.
-			var s1 = _dataLock.Use(() => _mapping.GetValueOrDefaultS(selValue).GetValueOrDefault().DisplayName());
+			var s1 = _dataLock.Use(() => _mapping.GetValueOrDefault(selValue).DisplayName());
 			return Resources.GetString("CuTr_CustomRegistrationOf", s1);
 		}
 

@@ -1,3 +1,4 @@
+using Dental.VisLibPP;
 using Dental.Utils.MVVM.ManagedProperties;
 using Dental.Utils.MVVM;
 using System;
@@ -55,23 +56,23 @@ namespace Dental.CAD.ViewModels.CuTr
                 GetRegistrationMode(o, out _, out _, out var nm);
                 return nm;
             }));
-            LowerAntagonistMode = AutoCompute.Get((IPropertyByType<EditableMeshRenderer>)Adapter.SelectedItem, selectedItem =>
+            LowerAntagonistMode = new(AutoCompute.Get((IPropertyByType<EditableMeshRenderer>)Adapter.SelectedItem, selectedItem =>
             {
                 eDentalObject o;
                 lock (_dataLock)
                     if (selectedItem is null || !_mapping.TryGetValue(selectedItem, out o)) return false;
                 GetRegistrationMode(o, out _, out _, out var nm);
                 return nm && o.IsLower();
-            });
-            UpperAntagonistMode = AutoCompute.Get((IPropertyByType<EditableMeshRenderer>)Adapter.SelectedItem, selectedItem =>
+            }));
+            UpperAntagonistMode = new(AutoCompute.Get((IPropertyByType<EditableMeshRenderer>)Adapter.SelectedItem, selectedItem =>
             {
                 eDentalObject o;
                 lock (_dataLock)
                     if (selectedItem is null || !_mapping.TryGetValue(selectedItem, out o)) return false;
                 GetRegistrationMode(o, out _, out _, out var nm);
                 return nm && o.IsUpper();
-            });
-            _displayedImagePrefix = AutoCompute.Get(UpperMode, LowerMode, NeutralMode, UpperAntagonistMode, LowerAntagonistMode, (um, lm, nm, uam, lam) =>
+            }));
+            _displayedImagePrefix = new(AutoCompute.Get(UpperMode, LowerMode, NeutralMode, UpperAntagonistMode, LowerAntagonistMode, (um, lm, nm, uam, lam) =>
             {
                 // Antagonist modes come first because they also set the front flag.
                 return lam ? "CustomRegistration_LowerAntagonist"
@@ -82,8 +83,8 @@ namespace Dental.CAD.ViewModels.CuTr
             }, (enforce, fromCode, self) =>
             {
                 StepSequence.Instance.CurrentStep.ContentSlider?.FilterContent(self.Value);
-            });
-            _displayedImageFullName = AutoCompute.Get(_displayedImagePrefix, Mode, (prefix, mode) =>
+            }));
+            _displayedImageFullName = new(AutoCompute.Get(_displayedImagePrefix, Mode, (prefix, mode) =>
             {
                 Dictionary<EMode, string> dict = new()
                 {
@@ -99,8 +100,8 @@ namespace Dental.CAD.ViewModels.CuTr
             }, (enforce, fromCode, self) =>
             {
                 StepSequence.Instance.CurrentStep.ContentSlider?.ShowSliderImage(self.Value);
-            });
-            _canGoNext = AutoCompute.Get(() =>
+            }));
+            _canGoNext = new(AutoCompute.Get(() =>
             {
                 bool r = true;
                 lock (_dataLock)
@@ -124,7 +125,7 @@ namespace Dental.CAD.ViewModels.CuTr
                         ) { r = false; break; }
                     }
                 return r;
-            });
+            }));
             AddCondition(_canGoNext);
             AddCanSwitchCondition(_canGoNext);
         }

@@ -62,7 +62,7 @@ namespace Dental.CAD.ViewModels.CuTr
             AntagonistAvailable = new UIPropertyS<bool>(
                 UID(nameof(AntagonistAvailable)),
                 UIAutoCompute.Get(Resources.AppModeProperty, a => a != Dental.Utils.Core.EAppMode.TeethOther));
-            BDKey = new UIPropertyC<string>(UID(nameof(BDKey)), transient: false);
+            BDKey = new UIPropertyC<string>(UID(nameof(BDKey)));
             ShowBDKeySetup = new UIPropertyS<bool>(
                 UID(nameof(ShowBDKeySetup)));
 
@@ -160,8 +160,7 @@ namespace Dental.CAD.ViewModels.CuTr
                         }
                         // This is reached only when v alone is true.
                         return Resources.GetString("CT_ImportVM_MissingMesh", eDentalObject.Vestibular_UMesh.DisplayName());
-                    }),
-                transient: false);
+                    }));
 
         }
 
@@ -172,8 +171,8 @@ namespace Dental.CAD.ViewModels.CuTr
             
             // The initial values read in the constructor are refreshed here, with forceTouch, so
             // dependent computations rerun with current settings.
-            _needsUpperJaw.Set(SettingsManager.Instance.IsUpperJawToothDefined, preprocessor: false, clearTouchedResult: true, forceTouch: true);
-            _needsLowerJaw.Set(SettingsManager.Instance.IsLowerJawToothDefined, preprocessor: false, clearTouchedResult: true, forceTouch: true);
+            _needsUpperJaw.Set(SettingsManager.Instance.IsUpperJawToothDefined, enforce: true);
+            _needsLowerJaw.Set(SettingsManager.Instance.IsLowerJawToothDefined, enforce: true);
 
         }
 
@@ -181,18 +180,18 @@ namespace Dental.CAD.ViewModels.CuTr
         {
             await base.OnShowAsync();
 
-            ScansType.Set(DataManager.Instance.FunctionalImpression ? EScansType.Impression : EScansType.Model, preprocessor: false, clearTouchedResult: true, forceTouch: true);
-            MeshesRegisteredTogether.Set(SettingsManager.Instance.ScansRegistered, preprocessor: false, clearTouchedResult: true, forceTouch: true);
+            ScansType.Set(DataManager.Instance.FunctionalImpression ? EScansType.Impression : EScansType.Model, enforce: true);
+            MeshesRegisteredTogether.Set(SettingsManager.Instance.ScansRegistered, enforce: true);
             
             // If both conditions are set, the second line overwrites the first, so the lower jaw
             // (2) wins. If neither is set, AntagonistIndex keeps whatever value it already had.
-            if (DataManager.Instance.GetConditionValue("antagonistupperjaw")) AntagonistIndex.Set(1, preprocessor: false, clearTouchedResult: true, forceTouch: true);
-            if (DataManager.Instance.GetConditionValue("antagonistlowerjaw")) AntagonistIndex.Set(2, preprocessor: false, clearTouchedResult: true, forceTouch: true);
+            if (DataManager.Instance.GetConditionValue("antagonistupperjaw")) AntagonistIndex.Set(1, enforce: true);
+            if (DataManager.Instance.GetConditionValue("antagonistlowerjaw")) AntagonistIndex.Set(2, enforce: true);
             
             string? size = SettingsManager.Instance.KeySize;
             // A null key size shows the localized "NoBDKey" text in place of an empty value.
             BDKey.Set(size ?? Resources.GetString("NoBDKey"), false, true, true);
-            ShowBDKeySetup.Set(SettingsManager.Instance.BDKeysCanBeUsed, preprocessor: false, clearTouchedResult: true, forceTouch: true);
+            ShowBDKeySetup.Set(SettingsManager.Instance.BDKeysCanBeUsed, enforce: true);
 
             bool hadContent = false;
             LTSFolder? folder = DataStorage.SceneFolder.Value;
@@ -250,11 +249,11 @@ namespace Dental.CAD.ViewModels.CuTr
                         XMLDemoProject? content = await DataStorage.DeserializeXMLData<XMLDemoProject>(fInfo);
                         if (content is not null)
                         {
-                            ScansType.Set(content.IsImpression ? EScansType.Impression : EScansType.Model, preprocessor: false, clearTouchedResult: true, forceTouch: true);
-                            MeshesRegisteredTogether.Set(SettingsManager.Instance.ScansRegistered, preprocessor: false, clearTouchedResult: true, forceTouch: true);
+                            ScansType.Set(content.IsImpression ? EScansType.Impression : EScansType.Model, enforce: true);
+                            MeshesRegisteredTogether.Set(SettingsManager.Instance.ScansRegistered, enforce: true);
                             if (string.IsNullOrEmpty(content.Antagonist))
                             {
-                                AntagonistIndex.Set(0, preprocessor: false, clearTouchedResult: true, forceTouch: true);
+                                AntagonistIndex.Set(0, enforce: true);
                             }
                             else 
                             {
@@ -275,7 +274,7 @@ namespace Dental.CAD.ViewModels.CuTr
                                         break;
                                 }
                             }
-                            BDKey.Set(string.IsNullOrEmpty(content.BDKey) ? Resources.GetString("NoBDKey") : content.BDKey, preprocessor: false, clearTouchedResult: true, forceTouch: true);
+                            BDKey.Set(string.IsNullOrEmpty(content.BDKey) ? Resources.GetString("NoBDKey") : content.BDKey, enforce: true);
                             // This overwrites the registration value set a few lines above, so the
                             // flag from info.xml is the one that takes effect.
                             MeshesRegisteredTogether.Set(content.IsRegistered, false, true, true);
@@ -286,7 +285,7 @@ namespace Dental.CAD.ViewModels.CuTr
             }
             // The expert interaction is skipped as soon as any demo file was found, even if the
             // file was already loaded or its content could not be read.
-            SkipExpertInteraction.Set(hadContent, preprocessor: false, clearTouchedResult: true, forceTouch: true);
+            SkipExpertInteraction.Set(hadContent, enforce: true);
         }
 
         /// <summary>
@@ -320,9 +319,9 @@ namespace Dental.CAD.ViewModels.CuTr
                 // The order of these three lines matters. A missing upper jaw forces index 1 and a
                 // missing lower jaw forces index 2, so if both are missing, 2 wins. All-in-one
                 // runs last and always resets the index to 0.
-                if (!UpperJaw.Value) AntagonistIndex.Set(1, preprocessor: false, clearTouchedResult: true, forceTouch: true);
-                if (!LowerJaw.Value) AntagonistIndex.Set(2, preprocessor: false, clearTouchedResult: true, forceTouch: true);
-                if (allInOne) AntagonistIndex.Set(0, preprocessor: false, clearTouchedResult: true, forceTouch: true);
+                if (!UpperJaw.Value) AntagonistIndex.Set(1, enforce: true);
+                if (!LowerJaw.Value) AntagonistIndex.Set(2, enforce: true);
+                if (allInOne) AntagonistIndex.Set(0, enforce: true);
 
                 switch (AntagonistIndex.Value)
                 {

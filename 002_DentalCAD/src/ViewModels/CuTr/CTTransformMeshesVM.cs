@@ -51,7 +51,7 @@ public class CTTransformMeshesVM : MeshOrientationVMBase
 	{
 		// The checkbox callback re-renders the item and then refreshes its style, so the opacity
 		// picks up the new choice.
-		TransformMeshItem v = new(new UIPropertyCA<string>(e.DisplayName()), new AsyncUIPropertyCA<bool>(
+		TransformMeshItem v = new(new UIPropertyCA<string>(defaultValue: e.DisplayName()), new AsyncUIPropertyCA<bool>(
 			async (enforce, code, self) =>
 			{
 				// A callback whose owner is not a TransformMeshItem is ignored.
@@ -118,7 +118,7 @@ public class CTTransformMeshesVM : MeshOrientationVMBase
 		{
 			// Meshes not in the list count as checked and stay opaque; unchecked ones drop to 0.1
 			// opacity but remain visible.
-			case 0: return new(opacity: AllObjects.FirstOrDefault(d => d.DO == o)?.Value ?? true ? 1 : 0.1f);
+			case 0: return new(true) { Opacity = AllObjects.FirstOrDefault(d => d.DO == o)?.Value ?? true ? 1 : 0.1f };
 			case 1:
 			case 2: return Style.Invisible;
 			default: return base.GetRefinedStyle(slot, o);
@@ -195,7 +195,7 @@ public class CTTransformMeshesVM : MeshOrientationVMBase
 		// model analysis steps run.
 		if (mode == EAppMode.Simple && DataManager.Instance.AskShortFlow)
 		{
-			bool modelAnalyse = await MainViewModel.ConfirmationDialog(Resources.GetString("QuestionShortFlowTitle"), Resources.GetString("QuestionShortFlow"));
+			bool modelAnalyse = await MainViewModel.ConfirmationDialog(Resources.GetString("QuestionShortFlowTitle"), Resources.GetString("QuestionShortFlow"), new Dental.Utils.MVVM.DialogID());
 			DataManager.Instance.ModelAnalysisStepsActive = modelAnalyse;
 		}
 

@@ -47,7 +47,7 @@ namespace Dental.CAD.ViewModels.Encode
 
             // Eligible items are jaw-type items with at least one implant-based treatment, or any
             // item with a nested work type treatment.
-            return proj.WorkObjects.Where( w => ( w.ApplyType == JsonApplyType.Jaw && w.Treatments.Count > 0 && w.Treatments.FirstOrDefault( t => t.WorkType.IsImplantBased ) is not null )
+            return proj.WorkObjects.Where( w => ( w.ApplyType != JsonApplyType.Tooth && w.Treatments.Count > 0 && w.Treatments.FirstOrDefault( t => t.WorkType.IsImplantBased ) is not null )
                                                  || w.Treatments.FirstOrDefault( t => t.WorkType.IsNestedWorktype ) is not null );
         }
     }

@@ -33,7 +33,7 @@ namespace Dental.CAD.ViewModels.Encode
             AddCondition( Aligned );
             // Defaults to true; every change re-runs the alignment because the placement strategy
             // depends on it.
-            MeshesRegisteredTogether = P( nameof( MeshesRegisteredTogether ), true, async ( _, _, _ ) => await AlignAsync() );
+            MeshesRegisteredTogether = new AsyncUIPropertyS<bool>( UID( nameof( MeshesRegisteredTogether ) ), new AsyncUIPropertyCA<bool>( async ( _, _, _ ) => await AlignAsync(), null, true ) );
         }
 
         /// <summary>
@@ -190,7 +190,7 @@ namespace Dental.CAD.ViewModels.Encode
             }
 
             // After either path the scene is viewed from above and centred on the origin.
-            d3d.SetViewProjection( D3DApp.EViewProjection.Up );
+            d3d.SetViewProjection( D3DApp.EViewProjection.TopView );
             d3d.ToCenter = Vector3.Zero;
         }
     }

@@ -127,8 +127,8 @@ namespace Dental.CAD.ViewModels.Encode
             // Both export commands share this flag, so neither can run while an error text is set.
             Property<bool> NoErrorOccured = new(AutoCompute.Get(exportError, string.IsNullOrEmpty));
 
-            ExportCADCmd = new AsyncRelayCommand(RCCA(nameof(ExportCADCmd)), new(CanExecute: NoErrorOccured), () => ExportImplAsync(false));
-            ExportRawCmd = new AsyncRelayCommand(RCCA(nameof(ExportRawCmd)), new(CanExecute: NoErrorOccured), () => ExportImplAsync(true));
+            ExportCADCmd = new AsyncRelayCommand(RCCA(nameof(ExportCADCmd)), new(true, NoErrorOccured), () => ExportImplAsync(false));
+            ExportRawCmd = new AsyncRelayCommand(RCCA(nameof(ExportRawCmd)), new(true, NoErrorOccured), () => ExportImplAsync(true));
 
             OpenExportFolderCommand = new AsyncRelayCommand(RCCA(nameof(OpenExportFolderCommand)), default, OpenExportFolderImplAsync);
             ChangeExportLocationCommand = new AsyncRelayCommand(RCCA(nameof(ChangeExportLocationCommand)), default, ChangeExportLocationImplAsync);

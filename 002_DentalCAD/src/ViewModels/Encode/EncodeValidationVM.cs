@@ -115,7 +115,7 @@ namespace Dental.CAD.ViewModels.Encode
             await base.OnShowAsync();
             _skipDirectly = false;
             
-            var meshes = ConvertInputSlot(slot: 0).ToArray();
+            var meshes = ConvertInputSlot(0).ToArray();
             var hasLower = meshes.Any(mesh => mesh.IsLower()); 
             var hasUpper = meshes.Any(mesh => mesh.IsUpper());
 
@@ -136,7 +136,7 @@ namespace Dental.CAD.ViewModels.Encode
 
             await SyncTargetAsync();
 
-            var rs = ConvertInputSlotR(slot: 0).ToArray();
+            var rs = ConvertInputSlotR(0).ToArray();
             foreach (var r in rs) 
                 await r.IsInteractive.SetAsync(true);
             // This registration must be removed in OnHideAsync. If it is not, each later show adds
@@ -153,7 +153,7 @@ namespace Dental.CAD.ViewModels.Encode
         {
             // Interaction and the constraint, pivot and arrow settings are undone here in the
             // reverse of OnShowAsync, before the widget is disposed and the base hides.
-            var rs = ConvertInputSlotR(slot: 0).ToArray();
+            var rs = ConvertInputSlotR(0).ToArray();
             foreach (var r in rs) 
                 await r.IsInteractive.SetAsync(false);
             D3DApp target = App.Current.D3DMain;

@@ -18,12 +18,12 @@ public class ExportCADInVM : Contexted<ExportItem , EncodeSaveViewModel>
     {
         // Starts from the item's default selection; toggling refreshes slot 1 of the save view
         // model's style.
-        IsSelected = P( nameof( IsSelected ) , m.Default , async ( _ , _ , _ ) =>
+        IsSelected = new AsyncUIPropertyS<bool>( UID( nameof( IsSelected ) ) , new AsyncUIPropertyCA<bool>( async ( _ , _ , _ ) =>
         {
             await Context!.RefreshStyleOnSlotAsync( 1 );
-        } );
+        } , null , m.Default ) );
 
         // The label comes from a resource key built from the export type name.
-        DisplayName = P( nameof( DisplayName ) , Resources.GetString( $"EncodeExportType_{m.Type}" ) );
+        DisplayName = new UIPropertyC<string>( UID( nameof( DisplayName ) ) , new UIPropertyCA<string>( defaultValue: Resources.GetString( $"EncodeExportType_{m.Type}" ) ) );
     }
 }

@@ -161,13 +161,13 @@ namespace Dental.CAD.ViewModels.Expands
             ResetOverrides();
 
             // Defaults are fractions and the sliders take percent, hence the factor of 100.
-            await _scaling.SetValueAsync(_defaultScaling2Use.Value * 100f, suppressAll: false);
-            await _scalingXY.SetValueAsync(_defaultScalingXY2Use.Value * 100f, suppressAll: false);
-            await _scalingX.SetValueAsync(_defaultScalingX2Use.Value * 100f, suppressAll: false);
-            await _scalingY.SetValueAsync(_defaultScalingY2Use.Value * 100f, suppressAll: false);
-            await _offsetXY.SetValueAsync(_defaultOffsetXY2Use.Value, suppressAll: false);
-            await _upperCompensation.SetValueAsync(_defaultUpperCompensation2Use.Value, suppressAll: false);
-            await _lowerCompensation.SetValueAsync(_defaultLowerCompensation2Use.Value, suppressAll: false);
+            await _scaling.SetValueAsync(_defaultScaling2Use.Value * 100f);
+            await _scalingXY.SetValueAsync(_defaultScalingXY2Use.Value * 100f);
+            await _scalingX.SetValueAsync(_defaultScalingX2Use.Value * 100f);
+            await _scalingY.SetValueAsync(_defaultScalingY2Use.Value * 100f);
+            await _offsetXY.SetValueAsync(_defaultOffsetXY2Use.Value);
+            await _upperCompensation.SetValueAsync(_defaultUpperCompensation2Use.Value);
+            await _lowerCompensation.SetValueAsync(_defaultLowerCompensation2Use.Value);
 
             // Called once with null after all seven values are set, so dependent work sees the
             // final state.
@@ -266,21 +266,15 @@ namespace Dental.CAD.ViewModels.Expands
             // Inverse of ApplyOverrides: factor × material × 100 gives the slider percent, e.g.
             // 1.01 × 0.99 × 100 = 99.99%. With reset the factor is taken as 1, so the slider shows
             // the material value.
-            await _scaling.SetValueAsync((reset ? 1f : core.ScalingInteractive.Value) * core.Scaling.Value * 100f,
-                suppressAll: false);
-            await _scalingXY.SetValueAsync((reset ? 1f : core.ScalingXYInteractive.Value) * core.ScalingXY.Value * 100f,
-                suppressAll: false);
-            await _scalingX.SetValueAsync((reset ? 1f : core.GlobalScalingXInteractive.Value) * core.GlobalScalingX.Value * 100f,
-                suppressAll: false);
-            await _scalingY.SetValueAsync((reset ? 1f : core.GlobalScalingYInteractive.Value) * core.GlobalScalingY.Value * 100f,
-                suppressAll: false);
+            await _scaling.SetValueAsync((reset ? 1f : core.ScalingInteractive.Value) * core.Scaling.Value * 100f);
+            await _scalingXY.SetValueAsync((reset ? 1f : core.ScalingXYInteractive.Value) * core.ScalingXY.Value * 100f);
+            await _scalingX.SetValueAsync((reset ? 1f : core.GlobalScalingXInteractive.Value) * core.GlobalScalingX.Value * 100f);
+            await _scalingY.SetValueAsync((reset ? 1f : core.GlobalScalingYInteractive.Value) * core.GlobalScalingY.Value * 100f);
             // Offsets and compensations are absolute millimetres, not factors, so reset picks the
             // material value directly instead of scaling it.
-            await _offsetXY.SetValueAsync(reset ? core.OffsetXY.Value : core.OffsetXYInteractive.Value, suppressAll: false);
-            await _upperCompensation.SetValueAsync(reset ? core.UpperCompensation.Value : core.UpperCompensationInteractive.Value,
-                suppressAll: false);
-            await _lowerCompensation.SetValueAsync(reset ? core.LowerCompensation.Value : core.LowerCompensationInteractive.Value,
-                suppressAll: false);
+            await _offsetXY.SetValueAsync(reset ? core.OffsetXY.Value : core.OffsetXYInteractive.Value);
+            await _upperCompensation.SetValueAsync(reset ? core.UpperCompensation.Value : core.UpperCompensationInteractive.Value);
+            await _lowerCompensation.SetValueAsync(reset ? core.LowerCompensation.Value : core.LowerCompensationInteractive.Value);
         }
 
         /// <summary>

@@ -45,16 +45,16 @@ namespace Dental.CAD.ViewModels.Expands
         public DentureBorderEditingExpand(ToolViewModelBase root)
         {
             _rootVM = root;
-            EditDirectly = new(UID(nameof(EditDirectly)), new(onChanged: OnEditDirectlyChangedAsync, default, default, default, default, default));
+            EditDirectly = new(UID(nameof(EditDirectly)), new(OnEditDirectlyChangedAsync));
             // Delete, re-suggest, shrink and grow are enabled only while direct painting is off.
-            var deleteOrResuggestCanExecute = new Property<bool>(EditDirectly.Get(a => !a));
+            var deleteOrResuggestCanExecute = new Property<bool>(AutoCompute.Get(EditDirectly, a => !a));
             BackCmd = new AsyncRelayCommand(RCCA(nameof(BackCmd)), default, () => App.Current.MainViewModel.FocusToTabAsync(0));
             ResuggestCmd = new AsyncRelayCommand(RCCA(nameof(ResuggestCmd)), new(true, deleteOrResuggestCanExecute), RessuggestImplAsync);
             DeleteCmd = new AsyncRelayCommand(RCCA(nameof(DeleteCmd)), new(true, deleteOrResuggestCanExecute), DeleteImplAsync);
             SegmentLessCmd = new AsyncRelayCommand(RCCA(nameof(SegmentLessCmd), false, true), new(true, deleteOrResuggestCanExecute), SegmentLessImplAsync);
             SegmentMoreCmd = new AsyncRelayCommand(RCCA(nameof(SegmentMoreCmd), false, true), new(true, deleteOrResuggestCanExecute), SegmentMoreImplAsync);
-            SelectionMode = new(UID(nameof(SelectionMode)), new(onChanged: (enforce, code, self) => App.Current.D3DMain.InvertedSelectionMode.Set(self.ReadonlyValue == UniCutVM.EMode.Inverted, default, true, true)));
-            Focused = new(UID(nameof(Focused)), new(onChanged: OnFocusedChangedAsync));
+            SelectionMode = new(UID(nameof(SelectionMode)), new((enforce, code, self) => App.Current.D3DMain.InvertedSelectionMode.Set(self.ReadonlyValue == UniCutVM.EMode.Inverted, default, true, true)));
+            Focused = new(UID(nameof(Focused)), new(OnFocusedChangedAsync));
             LineIsEmpty = new();
             LineIsEmpty.Set(false, default, true, true);
         }
@@ -316,7 +316,7 @@ namespace Dental.CAD.ViewModels.Expands
                 target.SelectionColor.Set(color2.ToRgba(), default, true, true);
                 // Clears the colored mask so only the painted selection is visible while painting.
                 _jawMeshRenderer!.HighlightVertices([], 1f, -1f);
-                await target.VertexSelectionMethod.SetAsync(D3DApp.EVertexSelectionMethod.MeshPaintingSingular, default, true, true);
+                await target.VertexSelectionMethod.SetAsync(D3DApp.EVertexSelectionMethod.BrushVisible, default, true, true);
                 target.StickySelection.Set(true, default, true, true);
                 target.VertexSelectionRenderer.Set(_jawMeshRenderer, default, true, true);
                 // Seeds the painting selection with the current segment so painting continues from

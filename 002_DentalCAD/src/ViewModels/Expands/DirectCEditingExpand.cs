@@ -71,7 +71,7 @@ public class DirectCEditingExpand : PresetsExpandBase<CarvingPreset, DeletablePr
         Focused = new
         (
             UID(nameof(Focused)),
-            onChangedAsync: async (_, self) =>
+            new AsyncUIPropertyCA<bool>(async (_, self) =>
             {
                 // Gaining focus activates the platforms, clears the dirty flag and turns off
                 // region grabbing so clicks select carving regions.
@@ -95,7 +95,7 @@ public class DirectCEditingExpand : PresetsExpandBase<CarvingPreset, DeletablePr
                     }
                     core.SetCanGrabRegions();
                 }
-            }
+            })
         );
 
         SaveCmd = new AsyncRelayCommand(RCCA(nameof(SaveCmd)), null, SaveImplAsync);
@@ -214,7 +214,9 @@ public class DirectCEditingExpand : PresetsExpandBase<CarvingPreset, DeletablePr
     public override DataManager<CarvingPreset> Manager => CarvingPresetManager.Instance;
     protected override async Task OnPresetIndexChangedAsync()
     {
-        using var _ = _inSetting.Set(true);
+        _inSetting.Set(true);
+        try
+        {
         var preset = PresetsHelper?.GetValue();
         // The flag stays false while values load and when no preset is selected, so parameter
         // callbacks cannot trigger a change without a preset to apply it to.
@@ -239,10 +241,15 @@ public class DirectCEditingExpand : PresetsExpandBase<CarvingPreset, DeletablePr
         ECarving? kind = preset?.Kind;
         // Only these kinds expose tunable parameters; any other kind, or no preset, leaves the
         // parameter list empty.
-        if (kind is ECarving.Checkerboard or ECarving.Lines or ECarving.Pillars)
+        if (kind is ECarving.Checkerboard or ECarving.Hatching or ECarving.Hilbert)
             await CarvingParameters.UIAddRangeAsync([_anglePhase, _size, _percentage, _height]);
         else
             await CarvingParameters.UIClearAsync();
+        }
+        finally
+        {
+            _inSetting.Set(false);
+        }
     }
 
     public override ObservableCollection<CarvingPreset> Presets => CarvingPresetManager.Instance.Entities;

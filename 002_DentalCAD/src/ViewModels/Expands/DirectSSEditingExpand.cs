@@ -135,7 +135,7 @@ namespace Dental.CAD.ViewModels.Expands
             // Keeps the renderer's integer brush size and the float parameter in step; float
             // values are rounded to whole pixels, so 12.6 becomes 13.
             var brush = new TypeCast<int, float>(App.Current.D3DMain.BrushSize, auxUI,
-                i => { BrushSize.SetValueAsync(i, UnnotifiedThreadAccess: false); return i; },
+                i => { BrushSize.SetValueAsync(i); return i; },
                 f => (int)Math.Round(f));
             BrushSize.AttachToProperty(auxUI);
 
@@ -173,7 +173,7 @@ namespace Dental.CAD.ViewModels.Expands
                 }
                 // The 0.01 tolerance avoids a needless set caused by float rounding.
                 return Math.Abs(angle - newAngle) > 0.01f
-                    ? _maxInclinationAngle.SetValueAsync(newAngle, UnnotifiedThreadAccess: false)
+                    ? _maxInclinationAngle.SetValueAsync(newAngle)
                     : Task.CompletedTask;
             }, null, 1));
 
@@ -183,10 +183,10 @@ namespace Dental.CAD.ViewModels.Expands
                 if (p == null) return;
                 // The method is applied before the angle, because its change handler may overwrite
                 // the angle with 45 or 70; the preset's own angle is then set last and wins.
-                await ArealDistributionMethod.SetAsync(p.ArealDistributionMethod, UnnotifiedThreadAccess: false, SelfOnly: true, ensureInvocationInUIThread: true);
-                await _maxInclinationAngle.SetValueAsync(p.MaxInclinationAngle, UnnotifiedThreadAccess: false);
-                await _distanceHexGrid.SetValueAsync(p.DistanceInMethod, UnnotifiedThreadAccess: false);
-                await _distanceSmart.SetValueAsync(p.DistanceInMethod, UnnotifiedThreadAccess: false);
+                await ArealDistributionMethod.SetAsync(p.ArealDistributionMethod);
+                await _maxInclinationAngle.SetValueAsync(p.MaxInclinationAngle);
+                await _distanceHexGrid.SetValueAsync(p.DistanceInMethod);
+                await _distanceSmart.SetValueAsync(p.DistanceInMethod);
             }));
             PointPresetsHelper = new IndexCollectionHelperC<SupportStructurePreset>(PointPresets.Result.UI, PointPresetIndex);
 
@@ -216,7 +216,7 @@ namespace Dental.CAD.ViewModels.Expands
             {
                 var kind = Kind.ReadonlyValue;
                 if (kind != EKind.Supports) return;
-                await Mode.SetAsync(EInteractionMode.Edit, UnnotifiedThreadAccess: false, SelfOnly: false, ensureInvocationInUIThread: true);
+                await Mode.SetAsync(EInteractionMode.Edit);
             }));
             _ = new AsyncPropertyOneWaySetter<EKind>(App.Current.D3DMain.EditingModeKind, Kind);
 
@@ -225,7 +225,7 @@ namespace Dental.CAD.ViewModels.Expands
             // changed.
             Focused = new AsyncUIPropertyS<bool>(UID("Focused"), new AsyncUIPropertyCA<bool>(async (_, __) =>
             {
-                core.HighlightPreset.Set(null, UnnotifiedThreadAccess: false, SelfOnly: true, ensureInvocationInUIThread: true);
+                core.HighlightPreset.Set(null);
                 if (Focused.Value)
                 {
                     // Point Presets
@@ -248,9 +248,9 @@ namespace Dental.CAD.ViewModels.Expands
                     await CurvePresets.WaitOperationsCompletionAsync();
                     await CurvePresetsHelper.SelectAsync(d => string.Equals(d?.Name, curvePreset), false, true, true);
 
-                    await Mode.SetAsync(EInteractionMode.Edit, UnnotifiedThreadAccess: true, SelfOnly: true, ensureInvocationInUIThread: true);
-                    await core.PreviewIsTransparent.SetAsync(VisibilityMode.Value && ModesWithTransparency(Mode.Value, Tool.Value), UnnotifiedThreadAccess: false, SelfOnly: true, ensureInvocationInUIThread: true);
-                    await core.PreviewCurveTickDistance.SetAsync(_supportStructureCurveSamplingRate.Value, UnnotifiedThreadAccess: false, SelfOnly: true, ensureInvocationInUIThread: true);
+                    await Mode.SetAsync(EInteractionMode.Edit);
+                    await core.PreviewIsTransparent.SetAsync(VisibilityMode.Value && ModesWithTransparency(Mode.Value, Tool.Value));
+                    await core.PreviewCurveTickDistance.SetAsync(_supportStructureCurveSamplingRate.Value);
                     await core.ActivateSupportStructuresAsync(SelectCurveAsync);
                     // The hash is taken after activation, so it is the baseline for comparison
                     // when focus is lost.
@@ -405,11 +405,11 @@ namespace Dental.CAD.ViewModels.Expands
                 // Transparency is set first, then editability, then the interaction, and last the
                 // selection renderer and stickiness. Only lasso, brush and polyline drawing target
                 // the preview for vertex selection, and those are the non-sticky ones.
-                await core.PreviewIsTransparent.SetAsync(visibilityMode && ModesWithTransparency(mode, tool), UnnotifiedThreadAccess: false, SelfOnly: true, ensureInvocationInUIThread: true);
-                await core.PreviewIsEditable.SetAsync(previewIsEditable, UnnotifiedThreadAccess: false, SelfOnly: true, ensureInvocationInUIThread: true);
-                await target.EditingMode.SetAsync(interaction, UnnotifiedThreadAccess: false, SelfOnly: true, ensureInvocationInUIThread: true);
-                target.VertexSelectionRenderer.Set(r, UnnotifiedThreadAccess: false, SelfOnly: true, ensureInvocationInUIThread: true);
-                target.StickySelection.Set(sticky, UnnotifiedThreadAccess: false, SelfOnly: true, ensureInvocationInUIThread: true);
+                await core.PreviewIsTransparent.SetAsync(visibilityMode && ModesWithTransparency(mode, tool));
+                await core.PreviewIsEditable.SetAsync(previewIsEditable);
+                await target.EditingMode.SetAsync(interaction);
+                target.VertexSelectionRenderer.Set(r);
+                target.StickySelection.Set(sticky);
             }
         }
 
@@ -493,7 +493,7 @@ namespace Dental.CAD.ViewModels.Expands
             {
                 defaultArealDistributionMethod = 2;
             }
-            await ArealDistributionMethod.SetAsync(defaultArealDistributionMethod, UnnotifiedThreadAccess: false, SelfOnly: true, ensureInvocationInUIThread: true);
+            await ArealDistributionMethod.SetAsync(defaultArealDistributionMethod);
         }
 
         /// <summary>
@@ -517,7 +517,7 @@ namespace Dental.CAD.ViewModels.Expands
             app.VertexSelectionDoneAsync.Add(VertexSelectionDoneAsync);
             app.LassoDrawnAsync.Add(LassoDrawnAsync);
             core.ControlWidget(core.Rectangular.Value);
-            return core.PreviewIsTransparent.SetAsync(VisibilityMode.Value && ModesWithTransparency(Mode.Value, Tool.Value), UnnotifiedThreadAccess: false, SelfOnly: true, ensureInvocationInUIThread: true);
+            return core.PreviewIsTransparent.SetAsync(VisibilityMode.Value && ModesWithTransparency(Mode.Value, Tool.Value));
         }
 
         public Task RestoreStateAsync(Messages.RestoreToolStateMessage e) => Task.CompletedTask;
@@ -733,7 +733,7 @@ namespace Dental.CAD.ViewModels.Expands
             var r = core.Preview;
             if (r == null) return Task.CompletedTask;
             EditableMeshRendererURP.Instance.AddUndo(r, Resources.GetString("PrintStudio_Event_ModifiedPolyline"));
-            return core.PreviewCurveTickDistance.SetAsync(_supportStructureCurveSamplingRate.Value, UnnotifiedThreadAccess: false, SelfOnly: true, ensureInvocationInUIThread: true);
+            return core.PreviewCurveTickDistance.SetAsync(_supportStructureCurveSamplingRate.Value);
         }
 
         /// <summary>
@@ -743,7 +743,7 @@ namespace Dental.CAD.ViewModels.Expands
         private Task SelectCurveAsync(CurveRenderer r)
         {
             if (r == null) return Task.CompletedTask;
-            return _supportStructureCurveSamplingRate.SetValueAsync(r.TickDistance.Value, UnnotifiedThreadAccess: false);
+            return _supportStructureCurveSamplingRate.SetValueAsync(r.TickDistance.Value);
         }
 
         #endregion

@@ -61,7 +61,7 @@ public class OffsetExpand : SizeableVMBase, IExpandVM, IFlipControlledVM
         var core = PrintStudioCore.Instance;
 
         Focused = new AsyncUIPropertyS<bool>(UID(nameof(Focused)),
-            async (enforce, self) =>
+            new AsyncUIPropertyCA<bool>(async (enforce, self) =>
             {
                 if (self.Value)
                 {
@@ -116,13 +116,13 @@ public class OffsetExpand : SizeableVMBase, IExpandVM, IFlipControlledVM
                     await target.EditingMode.SetAsync(_previousMode);
                     _previousMode = null;
                 }
-            });
+            }));
 
         Adapter = new FlipControlAdapter<PrintStudioItem>(_items,
             async (a, _) => await SetVisualizationAsync(), AdapterText);
 
         Mode = new AsyncUIPropertyS<EMode>(UID(nameof(Mode)),
-            async (enforce, code, self) => { await SetVisualizationAsync(); });
+            new AsyncUIPropertyCA<EMode>(async (enforce, code, self) => { await SetVisualizationAsync(); }));
 
         Translator = TranslatorInit;
 
@@ -259,8 +259,8 @@ public class OffsetExpand : SizeableVMBase, IExpandVM, IFlipControlledVM
                 continue;
             // A zero or negative value is stored as null, meaning "use the default", so reset and
             // an untouched item look the same.
-            pi.IndividualOffset.Set(offset > 0 ? offset : null);
-            pi.IndividualScale.Set(scale > 0 ? scale : null);
+            pi.IndividualOffset.Set(offset > 0 ? offset : (float?)null);
+            pi.IndividualScale.Set(scale > 0 ? scale : (float?)null);
             // Geometry must be rebuilt before the view is refreshed, so the refresh reflects the
             // new offset and scale.
             await pi.ReloadGeometryAsync();

@@ -83,7 +83,7 @@ namespace Dental.CAD.ViewModels.Expands
                         l.Clear();
                         l.AddRange(newL);
                     },
-                    selectedAuxProp: SelectedMaterial),
+                    selection: SelectedMaterial),
                 this,
                 _contextedMaterials2);
 
@@ -100,7 +100,7 @@ namespace Dental.CAD.ViewModels.Expands
                 new(
                     UID(nameof(SelectedColor2)),
                     new UIPropertyCA<string>(
-                        Extensions.GetContextFreeValidator<string>(),
+                        null,
                         null,
                         null,
                         new IndexedOn<string>(() => Colors2)));

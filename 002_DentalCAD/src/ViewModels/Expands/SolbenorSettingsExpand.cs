@@ -70,7 +70,7 @@ namespace Dental.CAD.ViewModels.Expands
             {
                 if (self.ReadonlyValue == EBaseConfiguration.MilledLoad || self.ReadonlyValue == EBaseConfiguration.MilledConfigurableLoad)
                 {
-                    UpperTeethConfiguration.Set(ETeethConfiguration.PremanufacturedTeeth, raise: false, force: true, userAction: true);
+                    UpperTeethConfiguration.Set(ETeethConfiguration.PremanufacturedTeeth, enforce: true, callCallback: false, fromCode: false);
                 }
             }
             // Builds a resource key from the enum name, for example
@@ -106,7 +106,7 @@ namespace Dental.CAD.ViewModels.Expands
             {
                 if (self.ReadonlyValue == EBaseConfiguration.MilledLoad || self.ReadonlyValue == EBaseConfiguration.MilledConfigurableLoad)
                 {
-                    LowerTeethConfiguration.Set(ETeethConfiguration.PremanufacturedTeeth, raise: false, force: true, userAction: true);
+                    LowerTeethConfiguration.Set(ETeethConfiguration.PremanufacturedTeeth, enforce: true, callCallback: false, fromCode: false);
                 }
             }
             LowerBaseExplanationKey = new UIPropertyC<string>(UID("LowerBaseExplanationKey"), UIAutoCompute.Get(LowerBaseConfiguration, bc => ("Description_BaseConfiguration_" + bc.ToString())), false);
@@ -146,18 +146,18 @@ namespace Dental.CAD.ViewModels.Expands
                 // shows a combination the constraints would reject.
                 core.EnsureBaseConfigConstrains(Root?.Teeth.Value);
                 core.EnsureTeethConfigConstraints(Root?.ArticulatorExpand);
-                UpperTeethConfiguration.Set(core.UpperTeethConfiguration.Value, raise: false, force: true, userAction: true);
-                UpperBaseConfiguration.Set(core.UpperBaseConfiguration.Value, raise: false, force: true, userAction: true);
-                LowerTeethConfiguration.Set(core.LowerTeethConfiguration.Value, raise: false, force: true, userAction: true);
-                LowerBaseConfiguration.Set(core.LowerBaseConfiguration.Value, raise: false, force: true, userAction: true);
+                UpperTeethConfiguration.Set(core.UpperTeethConfiguration.Value, enforce: true, callCallback: false, fromCode: false);
+                UpperBaseConfiguration.Set(core.UpperBaseConfiguration.Value, enforce: true, callCallback: false, fromCode: false);
+                LowerTeethConfiguration.Set(core.LowerTeethConfiguration.Value, enforce: true, callCallback: false, fromCode: false);
+                LowerBaseConfiguration.Set(core.LowerBaseConfiguration.Value, enforce: true, callCallback: false, fromCode: false);
             }
             else 
             {
                 bool changed = false;
-                changed |= core.UpperTeethConfiguration.Set(UpperTeethConfiguration.Value, raise: false, force: true, userAction: true);
-                changed |= core.UpperBaseConfiguration.Set(UpperBaseConfiguration.Value, raise: false, force: true, userAction: true);
-                changed |= core.LowerTeethConfiguration.Set(LowerTeethConfiguration.Value, raise: false, force: true, userAction: true);
-                changed |= core.LowerBaseConfiguration.Set(LowerBaseConfiguration.Value, raise: false, force: true, userAction: true);
+                changed |= core.UpperTeethConfiguration.Set(UpperTeethConfiguration.Value, enforce: true, callCallback: false, fromCode: false);
+                changed |= core.UpperBaseConfiguration.Set(UpperBaseConfiguration.Value, enforce: true, callCallback: false, fromCode: false);
+                changed |= core.LowerTeethConfiguration.Set(LowerTeethConfiguration.Value, enforce: true, callCallback: false, fromCode: false);
+                changed |= core.LowerBaseConfiguration.Set(LowerBaseConfiguration.Value, enforce: true, callCallback: false, fromCode: false);
                 // Adds a history entry only when at least one of the four shared settings actually
                 // changed, so closing the panel with nothing edited leaves the history alone.
                 if (changed) await Root.AddConfigHistoryAsync();
@@ -165,7 +165,7 @@ namespace Dental.CAD.ViewModels.Expands
             // Teeth are editable only while the panel is hidden. Opening the panel locks editing,
             // and closing it unlocks editing. A null teeth object is skipped, and the
             // configuration is still synced.
-            if (teeth != null) await teeth.Editable.SetAsync(!show, raise: false, force: true, userAction: true);
+            if (teeth != null) await teeth.Editable.SetAsync(!show, enforce: true, callCallback: false, fromCode: false);
         }
 
         #region IExpand

@@ -4,8 +4,6 @@ using System.Numerics;
 using Util = Dental.Utils;
 using UVM = Dental.Utils.MVVM.ManagedProperties;
 using RC = Dental.Utils.MVVM.RelayCommands;
-using VM = Dental.VisLib.ViewModels;
-using VMCd = Dental.VisLibPP.ViewModels.CuTr;
 using CtVM = Dental.CAD.ViewModels.CuTr;
 using LibEdVM = Dental.CAD.ViewModels.LibEd;
 using VMLib = Dental.VisLibPP;

@@ -30,7 +30,7 @@ namespace Dental.CAD.ViewModels.LibEd
 			if (folder == null)
 				return false;
 			var target = App.Current.D3DMain;
-			var types = FileFormats.GeometryManager.EnumSupportedExtensions().ToArray();
+			var types = GeometryManager.EnumSupportedExtensions().ToArray();
 			Matrix4x4 mU = Matrix4x4.Identity;
 			Matrix4x4 mL = Matrix4x4.Identity;
 			var files = await folder.GetFilesAsync(FolderDepth.Shallow, types);
@@ -47,12 +47,12 @@ namespace Dental.CAD.ViewModels.LibEd
 					return null;
 
 				var tfmFile = await LTSFile.TryGetFileFromPathAsync(file.Path.GetFilePathWithoutExtension() + ".tfm");
-				Matrix4x4 existingM = (await FileFormats.TFM.ReadAsync(tfmFile)) ?? Matrix4x4.Identity;
+				Matrix4x4 existingM = (await TFM.ReadAsync(tfmFile)) ?? Matrix4x4.Identity;
 
 				// Multiplies onto any transform already stored in the .tfm file, so running this
 				// again keeps adding to the stored value.
 				existingM = existingM * m.Value;
-				await FileFormats.TFM.WriteAsync(tfmFile, existingM);
+				await TFM.WriteAsync(tfmFile, existingM);
 				// The scan object is destroyed before the file is written, so the mesh only
 				// survives in gc.
 				await VisLib.Core.Tools.Destroy(new[] { edo }).WaitUntilFinished();

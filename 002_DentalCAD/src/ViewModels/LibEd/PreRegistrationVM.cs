@@ -24,7 +24,7 @@ namespace Dental.CAD.ViewModels.LibEd
             var path = DataStorage.ProjectFolder.Value;
             if (path == null) return false;
 
-            var types = FileFormats.GeometryManager.EnumSupportedExtensions().ToArray();
+            var types = GeometryManager.EnumSupportedExtensions().ToArray();
             var files = await path.GetFilesAsync(FolderDepth.Shallow, types);
 
             foreach (var file in files)
@@ -63,7 +63,7 @@ namespace Dental.CAD.ViewModels.LibEd
             // Both flags are only set if every matching file loaded.
             StateMachine.Instance.AddAttribute("meshesregisteredtogether");
 
-            DataManager.Instance.SetConditionField(nameof(Condition_Fields.antagonistlowerjaw), true);
+            DataManager.Instance.SetConditionField("antagonistlowerjaw", true);
             return true;
         }
     }

@@ -251,7 +251,7 @@ namespace Dental.CAD.ViewModels.LibEd
                     var mL = teethmaster.InformationLowerJaw.OcclusionPositionMatrix.Matrix;
 
                     var target = App.Current.D3DMain;
-                    var g = await target.GeometryManager.GetGeometryAsync(file.Path, target, isPrepGeom: false, isStaticMesh: true, isForWrite: false);
+                    var g = await target.GeometryManager.GetGeometryAsync(file.Path, target, false, true, false);
                     // The occlusion matrix is baked into the copied mesh and the result is written
                     // back over the copy. For jaws, the same matrix is also stored in the .tfm. A
                     // combined scan is passed isUpper = false, so it gets the lower jaw matrix.
@@ -275,10 +275,10 @@ namespace Dental.CAD.ViewModels.LibEd
                 // suppressed, so deleting names that do not exist is harmless. Gingiva prefixes go
                 // through the same list, including the .tfm, even though a .tfm is never written
                 // for gingiva.
-                await folder.DeleteFileAsync(prefix + type, StorageDeleteOption.SuppressExceptions);
-                await folder.DeleteFileAsync(prefix + LoadSuffix + type, StorageDeleteOption.SuppressExceptions);
+                await folder.DeleteFileAsync(prefix + type, StorageDeleteOption.PermanentDelete);
+                await folder.DeleteFileAsync(prefix + LoadSuffix + type, StorageDeleteOption.PermanentDelete);
             }
-            await folder.DeleteFileAsync(prefix + ".tfm", StorageDeleteOption.SuppressExceptions);
+            await folder.DeleteFileAsync(prefix + ".tfm", StorageDeleteOption.PermanentDelete);
             await SetMeshAsync(null, dstP);
         }
         /// <summary>
@@ -294,7 +294,7 @@ namespace Dental.CAD.ViewModels.LibEd
                 return;
             }
 
-            var r = await target.GeometryManager.ReadAsync(f.Path, target, () => new CorelessMeshRenderer(target), isPrepGeom: false, isStaticMesh: true);
+            var r = await target.GeometryManager.ReadAsync(f.Path, target, () => new CorelessMeshRenderer(target), false, true);
             await dstP.SetAsync(r, false, true, true);
         }
     }

@@ -88,12 +88,12 @@ public class TeethPositioningVM : TeethmasterAssemblerViewModel
         Matrix4x4 mL = await TFM.ReadAsync(dstFolder, "LowerJawScan.tfm") ?? Matrix4x4.Identity;
 
         D3DApp target = App.Current.D3DMain;
-        Geometry gU = await target.GeometryManager.GetGeometryAsync(fU.Path, target, isCutting: false, isPiercing: true);
+        Geometry gU = await target.GeometryManager.GetGeometryAsync(fU.Path, target, false, true);
         gU.Transform(mU);
         await target.GeometryManager.Write(Legacy.CombinePaths(f, "UpperGingiva.stl"), gU);
 
 
-        Geometry gL = await target.GeometryManager.GetGeometryAsync(fL.Path, target, isCutting: false, isPiercing: true);
+        Geometry gL = await target.GeometryManager.GetGeometryAsync(fL.Path, target, false, true);
         gL.Transform(mL);
         await target.GeometryManager.Write(Legacy.CombinePaths(f, "LowerGingiva.stl"), gL);
 

@@ -101,11 +101,11 @@ public class TeethSelectionVM : ProjectListViewModel<ToothItem, ProjectListUserC
         _setupComplete = new Property<bool>();
         _activeID = new Property<int>(-1);
 
-        FilterFeature.Set(true, reentrant: false);
-        DropFeature.Set(true, reentrant: false);
+        FilterFeature.Set(true);
+        DropFeature.Set(true);
 
         var core = LibraryEditorCore.Instance;
-        core.RootVM1.Set(this, reentrant : false, managed : true);
+        core.RootVM1.Set(this);
 
         _dropChoices = new ObservableCollection<string>();
 

@@ -83,7 +83,7 @@ namespace Dental.CAD.ViewModels.LibEd
                     // text back to a valid value.
                     CoverMeshRadius.Set(self.Value.AsDouble() ?? CoverMeshRadius.Value);
 
-                }),isRequired:false);
+                }));
 
             FamilyName = new(UID(nameof(FamilyName)));
             TeethShape = new(UID(nameof(TeethShape)));
@@ -446,7 +446,7 @@ namespace Dental.CAD.ViewModels.LibEd
                 t.SetTaskResult(dOut);
                 // The result stays in the native scene instead of being fetched back.
                 t.PreventFetching = true;
-            }, input: [teethmaster, load], output: [dOut, dCopy]);
+            }, inputsR: [teethmaster, load], inputsC: [dOut, dCopy]);
 
             return cover.WaitUntilFinishedAndGetResultEx(null);
         }
@@ -476,7 +476,7 @@ namespace Dental.CAD.ViewModels.LibEd
             {
                 if (ComputeMarginPolylineCore(teeth, offset, out float[] result, t)) return;
                 t.SetTaskResult(result.SplitByIntoArray(2, f => new Vector3(f[0], f[1], 0f)).ToArray());
-            }, input: [teeth]);
+            }, inputsR: [teeth]);
             return task.WaitUntilFinishedAndGetResultEx();
         }
 

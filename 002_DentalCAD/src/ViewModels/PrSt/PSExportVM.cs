@@ -35,8 +35,8 @@ public class PSExportVM : ToolViewModelBase, IPSExportRoot
         var core = PrintStudioCore.Instance;
 
         SetupControl = new(this);
-        SetupControl.HidePrinterSetup.Set(true, raise: true);
-        SetupControl.HidePlatformSetup.Set(true, raise: true);
+        SetupControl.HidePrinterSetup.Set(true, enforce: true);
+        SetupControl.HidePlatformSetup.Set(true, enforce: true);
 
         OutOfBounds = new(UID());
         CompensationExpand = new(this);
@@ -201,7 +201,7 @@ public class PSExportVM : ToolViewModelBase, IPSExportRoot
     public override async Task OnVisibilityChanged(bool show) {
         await base.OnVisibilityChanged(show);
 
-        App.Current.D3DMain.HideArrows.Set(show, raise: true);
+        App.Current.D3DMain.HideArrows.Set(show, enforce: true);
         var core = PrintStudioCore.Instance;
 
         await SetVisibilityStateAsync(show);
@@ -228,10 +228,10 @@ public class PSExportVM : ToolViewModelBase, IPSExportRoot
                     core.UnitedMesh.SyncBoundingBodies([bb]);
                     // Out of bounds when any mesh part crosses the build-volume bounding body;
                     // only rectangular platforms are checked.
-                    OutOfBounds.Set(core.UnitedMesh.ComputeBBCounts() != 0, raise: true);
+                    OutOfBounds.Set(core.UnitedMesh.ComputeBBCounts() != 0, enforce: true);
                 }
                 else {
-                    OutOfBounds.Set(false, raise: true);
+                    OutOfBounds.Set(false, enforce: true);
                 }
             }
             // The support platform flag is cleared once and the user is told about the migration.
@@ -260,7 +260,7 @@ public class PSExportVM : ToolViewModelBase, IPSExportRoot
 
     public async Task SetVisibilityStateAsync(bool show) {
         var core = PrintStudioCore.Instance;
-        core.MufflesVisible.Set(show, raise: true);
+        core.MufflesVisible.Set(show, enforce: true);
         await core.RefreshToStyleAsync(show);
 
         if(show) {
@@ -299,7 +299,7 @@ public class PSExportVM : ToolViewModelBase, IPSExportRoot
         // is built instead.
         var hasSlicing = format.SlicingOption != ESlicingOption.None && format.SlicingOption != ESlicingOption.External;
 
-        ShowSlicingControls.Set(hasSlicing, raise: true);
+        ShowSlicingControls.Set(hasSlicing, enforce: true);
         if(!ShowSlicingControls.Value) await core.GetAndCompensateOutputMeshAsync();
         var methodBefore = App.Current.D3DMain.VisualizationMethod;
         if (ShowSlicingControls.Value) {
@@ -317,8 +317,8 @@ public class PSExportVM : ToolViewModelBase, IPSExportRoot
         }
         await VisualizationMethod.SetAsync(methodBefore, forceRefresh:true);
         // Assumes the united mesh exists on rectangular platforms; a null mesh throws here.
-        if(core.Rectangular.Value) OutOfBounds.Set(core.UnitedMesh!.ComputeBBCounts() != 0, raise: true);
-        else OutOfBounds.Set(false, raise: true);
+        if(core.Rectangular.Value) OutOfBounds.Set(core.UnitedMesh!.ComputeBBCounts() != 0, enforce: true);
+        else OutOfBounds.Set(false, enforce: true);
     }
 
     private async Task OpenExternalGcodeViewer() {
@@ -452,12 +452,12 @@ public class PSExportVM : ToolViewModelBase, IPSExportRoot
         var f = core.GetExportFormat();
 
         // A choice list is offered only when more than one material or profile exists.
-        _hasMaterials.Set(SetupControl.FilteredContextedMaterials.Result.UI.Count > 1, raise: true );
-        _hasProfiles.Set( SetupControl.Profiles.Count > 1, raise: true );
+        _hasMaterials.Set(SetupControl.FilteredContextedMaterials.Result.UI.Count > 1, enforce: true);
+        _hasProfiles.Set( SetupControl.Profiles.Count > 1, enforce: true);
 
         var m = SetupControl.SelectedMaterial.Value;
-        _currentMaterial.Set(m?.Data, raise: true);
-        _currentProfile.Set(SetupControl.GetProfile(), raise: true);
+        _currentMaterial.Set(m?.Data, enforce: true);
+        _currentProfile.Set(SetupControl.GetProfile(), enforce: true);
     }
 
     #endregion Change vm

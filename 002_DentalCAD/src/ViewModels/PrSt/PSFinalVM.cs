@@ -103,7 +103,7 @@ namespace Dental.CAD.ViewModels.PrSt
 
 			ExportVM = new(this);
 
-			RALTAREN_LoggingIn = new(UID(nameof(RALTAREN_LoggingIn)), true);
+			RALTAREN_LoggingIn = new(UID(nameof(RALTAREN_LoggingIn)), new(defaultValue: true));
 			RALTAREN_LoggedIn = new(UID(nameof(RALTAREN_LoggedIn)));
 
 			// The 2000 ms delay lets a burst of notifications (typing credentials, connectivity
@@ -236,7 +236,8 @@ namespace Dental.CAD.ViewModels.PrSt
 
 					await MainViewModel.InformationDialog(
 						Resources.GetString("PrintStudio_Dialog_SupportPlatformMigration_Title"),
-						Resources.GetString("PrintStudio_Dialog_SupportPlatformMigration")
+						Resources.GetString("PrintStudio_Dialog_SupportPlatformMigration"),
+						new DialogID()
 					);
 				}
 			}

@@ -1,3 +1,4 @@
+using Dental.VisLibPP;
 using Windows.System;
 using Windows.UI;
 

@@ -177,7 +177,7 @@ namespace Dental.CAD.ViewModels.PrSt
                 Unit = _unitDEG
             };
             // Values are 0 for random, 1 for grid and 2 for smart placement, and the default is 1.
-            ArealDistributionMethod = new AsyncUIPropertyS<int>(UID("ArealDistributionMethod"), async (enforce, self) =>
+            ArealDistributionMethod = new AsyncUIPropertyS<int>(UID("ArealDistributionMethod"), new AsyncUIPropertyCA<int>(async (enforce, self) =>
             {
                 // While ActivePresetAsync is loading, the loaded MaxInclinationAngle must not be
                 // rewritten by the method switch, and the callback must not fire mid-load.
@@ -216,7 +216,7 @@ namespace Dental.CAD.ViewModels.PrSt
                 // same, so listeners always see the new method. It passes null because no single
                 // parameter changed.
                 await _parCallbackAsync(null);
-            }, null, 1);
+            }, null, 1));
             MaxInclinationAngleVisible = new UIPropertyS<bool>(UID(nameof(MaxInclinationAngleVisible)), UIAutoCompute.Get(ArealDistributionMethod, m => m != 0));
             _distanceHexGrid = new SingleRangeParameter("@PrintStudio_DistanceHexGrid_ParamName", 1.5f, 10f, 4f, PrintStudioCore.StepMinDistance)
             {

@@ -50,7 +50,7 @@ namespace Dental.CAD.ViewModels.PrSt
 		public readonly Property<double>			TipLength	= new	(null);
 		public readonly Property<double>			MinDepth	= new	(null);
 		public readonly Property<double>			MinDiameter = new	(null);
-		public readonly Property<double>			Scale		= new	(null, 1);
+		public readonly Property<double>			Scale		= new	(1.0);
 		public readonly Property<double>			CrossbarH	= new	(null);
 		public readonly Property<double>			CrossbarV	= new	(null);
 
@@ -69,9 +69,9 @@ namespace Dental.CAD.ViewModels.PrSt
 			VisLibPP.XMLUtils.Style	style	= StyleManager.Instance ["UnitedScene:Default"];
 			Color			color	= style?.DiffuseFront?.Color ?? style?.Diffuse?.Color ?? new Color (Vortice.Mathematics.Colors.Red);
 
-			color		= new Color (color.R, color.G, color.B, 127);
-			SupportColor	= new (UID("SupportColor"),	"#FF0000");
-			MeshColor		= new (UID("MeshColor"),	color.ToAlphaHexString ());
+			color		= new Color (color.R, color.G, color.B, (byte)127);
+			SupportColor	= new (UID("SupportColor"),	new (defaultValue: "#FF0000"));
+			MeshColor		= new (UID("MeshColor"),	new (defaultValue: color.ToAlphaHexString ()));
 
 			SupportPoints	= new (UID("SupportPoints"),	Get (Diameter, Height1, Height2, Angle, TipLength, MinDiameter, Scale, CrossbarH,								(Double d, Double h1, Double h2, Double a, Double tl, Double md, Double s, Double ch)=>	{
 				// Preset angle is in degrees; cosa and sina use PI - angle, so at 90° the shaft is

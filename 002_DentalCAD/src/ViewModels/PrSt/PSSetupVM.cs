@@ -123,9 +123,9 @@ namespace Dental.CAD.ViewModels.PrSt
         {
             await base.OnVisibilityChanged(show);
 
-            _ = App.Current.D3DMain.HideArrows.Set(newValue: show);
+            _ = App.Current.D3DMain.HideArrows.Set(show);
             var core = PrintStudioCore.Instance;
-            _ = core.ShowConnectors.Set(newValue: show);
+            _ = core.ShowConnectors.Set(show);
 
             if (show)
             {

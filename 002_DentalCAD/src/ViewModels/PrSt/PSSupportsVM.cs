@@ -359,7 +359,7 @@ namespace Dental.CAD.ViewModels.PrSt
         public override async Task OnVisibilityChanged(bool show)
         {
             await base.OnVisibilityChanged(show);
-            App.Current.D3DMain.HideArrows.Set(show, fore: true);
+            App.Current.D3DMain.HideArrows.Set(show, enforce: true);
 
             var core = PrintStudioCore.Instance;
             await core.RefreshToStyleAsync(show);
@@ -486,16 +486,16 @@ namespace Dental.CAD.ViewModels.PrSt
                 Vortice.Mathematics.Color selectionBase =
                     StyleManager.Instance.GetColor("System:Selection", new(255, 255, 0) /*yellow*/);
                 // The style colour is used, falling back to yellow.
-                target.SelectionColor.Set(selectionBase.ToRgba(), fore: true);
-                target.SelectionColorOverride.Set(true, fore: true);
+                target.SelectionColor.Set(selectionBase.ToRgba(), enforce: true);
+                target.SelectionColorOverride.Set(true, enforce: true);
             }
             else
             {
                 core.ResetCanGrabRegions();
 
                 // rollback selection color
-                target.SelectionColor.Set(-16776961, fore: true);
-                target.SelectionColorOverride.Set(false, fore: true);
+                target.SelectionColor.Set(-16776961, enforce: true);
+                target.SelectionColorOverride.Set(false, enforce: true);
             }
         }
 
@@ -845,13 +845,13 @@ namespace Dental.CAD.ViewModels.PrSt
             var core = PrintStudioCore.Instance;
             // The interactive controls are reset to neutral or stored values so that no pending
             // debounced edit is applied after finishing.
-            core.ScalingInteractive.Set(1, fore: true);
-            core.ScalingXYInteractive.Set(1, fore: true);
-            core.GlobalScalingXInteractive.Set(1, fore: true);
-            core.GlobalScalingYInteractive.Set(1, fore: true);
-            core.OffsetXYInteractive.Set(core.OffsetXY.Value, fore: true);
-            core.UpperCompensationInteractive.Set(core.UpperCompensation.Value, fore: true);
-            core.LowerCompensationInteractive.Set(core.LowerCompensation.Value, fore: true);
+            core.ScalingInteractive.Set(1, enforce: true);
+            core.ScalingXYInteractive.Set(1, enforce: true);
+            core.GlobalScalingXInteractive.Set(1, enforce: true);
+            core.GlobalScalingYInteractive.Set(1, enforce: true);
+            core.OffsetXYInteractive.Set(core.OffsetXY.Value, enforce: true);
+            core.UpperCompensationInteractive.Set(core.UpperCompensation.Value, enforce: true);
+            core.LowerCompensationInteractive.Set(core.LowerCompensation.Value, enforce: true);
             // reset support platform
             core.SupportPlatform = false;
             // save input mesh for supports mappers - temporary

@@ -109,7 +109,7 @@ public partial class VisibilityItem : PropertyChangedBase
         _parent = parent;
 
         // Attached to the parent before rebinding so the item is already in the tree.
-        parent?.Objects.UIAdd(this, false, false);
+        parent?.Objects.UIAdd(this);
 
         _dentalObject = d;
         _toolObject   = t;
@@ -191,9 +191,9 @@ public partial class VisibilityItem : PropertyChangedBase
         if (previous == parent)
             return;
 
-        previous?._fieldObjects.UIRemove(this, false);
+        previous?._fieldObjects.UIRemove(this);
         if (!skipAdding)
-            parent?._fieldObjects.UIAdd(this, false, false);
+            parent?._fieldObjects.UIAdd(this);
     }
 
     public void AddItems(IEnumerable<VisibilityItem> items)
@@ -281,7 +281,7 @@ public partial class VisibilityItem : PropertyChangedBase
             foreach (var d in desc)
                 await d.IsChecked.SetAsync(vis);
 
-            Root.OnChange();
+            Root.OnChange.Invoke();
         }
     }
 
