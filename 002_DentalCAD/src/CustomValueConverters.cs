@@ -61,15 +61,15 @@ namespace Dental.CAD {
             var resources = AsyncTasks.GetResources();
 
             switch (value) {
-                case TeethMasterModel.Category.Bad:
+                case TeethMasterModel.Category.NotSuitable:
                     brush = resources["FittingScoreNotSuitableBrush"] as SolidColorBrush;
                     break;
 
-                case TeethMasterModel.Category.Almost:
+                case TeethMasterModel.Category.AlmostSuitable:
                     brush = resources["FittingScoreAlmostSuitableBrush"] as SolidColorBrush;
                     break;
 
-                case TeethMasterModel.Category.Good:
+                case TeethMasterModel.Category.Suitable:
                     brush = resources["FittingScoreSuitableBrush"] as SolidColorBrush;
                     break;
 

@@ -78,49 +78,49 @@ namespace Dental.CAD
 
 			// The four object commands are enabled only through ExtendedMeshCmds, and each returns
 			// a completed task when nothing is selected.
-			AnalyzeObjectCmd = new AsyncRelayCommand(c: new RCCA(null, nameof(AnalyzeObjectCmd), false, false, false, false), ca: new(IsEnabled: ExtendedMeshCmds), ExecuteCallback: () => SelectedObjectRenderer.Value is null ? Task.CompletedTask : StaticallyActivatedToolViewModelBase<eDentalObject>.ActivateInstanceAsync<AnalyzeMeshViewModel>(null, SelectedObjectRenderer.Value.CurrentDentalObject));
-			ReloadObjectCmd = new AsyncRelayCommand(c: new RCCA(null, nameof(ReloadObjectCmd), false, false, false, false), ca: new(IsEnabled: ExtendedMeshCmds), ExecuteCallback: () => SelectedObjectRenderer.Value?.ReloadAsync() ?? Task.CompletedTask);
+			AnalyzeObjectCmd = new AsyncRelayCommand(new RCCA(null, nameof(AnalyzeObjectCmd), false, false, false, false), new AsyncRelayCommand.CA(true, ExtendedMeshCmds), () => SelectedObjectRenderer.Value is null ? Task.CompletedTask : StaticallyActivatedToolViewModelBase<eDentalObject>.ActivateInstanceAsync<AnalyzeMeshViewModel>(null, SelectedObjectRenderer.Value.CurrentDentalObject));
+			ReloadObjectCmd = new AsyncRelayCommand(new RCCA(null, nameof(ReloadObjectCmd), false, false, false, false), new AsyncRelayCommand.CA(true, ExtendedMeshCmds), () => SelectedObjectRenderer.Value?.ReloadAsync() ?? Task.CompletedTask);
 			// D3DApp must be set when removal runs with a selection.
-			RemoveObjectCmd = new AsyncRelayCommand(c: new RCCA(null, nameof(RemoveObjectCmd), false, false, false, false), ca: new(IsEnabled: ExtendedMeshCmds), ExecuteCallback: () => (SelectedObjectRenderer.Value is null) ? Task.CompletedTask : D3DApp.Value!.SafeDestroyObjectAsync(SelectedObjectRenderer.Value.CurrentDentalObject, true));
-			HideObjectCmd = new AsyncRelayCommand(c: new RCCA(null, nameof(HideObjectCmd), false, false, false, false), ca: new(IsEnabled: ExtendedMeshCmds), ExecuteCallback: () => SelectedObjectRenderer.Value?.RefreshToStyle(Style.Invisible, true) ?? Task.CompletedTask);
+			RemoveObjectCmd = new AsyncRelayCommand(new RCCA(null, nameof(RemoveObjectCmd), false, false, false, false), new AsyncRelayCommand.CA(true, ExtendedMeshCmds), () => (SelectedObjectRenderer.Value is null) ? Task.CompletedTask : D3DApp.Value!.SafeDestroyObjectAsync(SelectedObjectRenderer.Value.CurrentDentalObject, true));
+			HideObjectCmd = new AsyncRelayCommand(new RCCA(null, nameof(HideObjectCmd), false, false, false, false), new AsyncRelayCommand.CA(true, ExtendedMeshCmds), () => SelectedObjectRenderer.Value?.RefreshToStyle(Style.Invisible, true) ?? Task.CompletedTask);
 
 			// Each style command toggles one flag by sending the negation of the displayed value;
 			// Opacity = null leaves other style parts alone as far as this code shows. The command
 			// is a no-op when nothing is selected.
-			ShowFilledMeshCmd = new AsyncRelayCommand(c: new RCCA(null, nameof(ShowFilledMeshCmd), false, false, false, false), ca: null, ExecuteCallback: () => SelectedObjectRenderer.Value is null ? Task.CompletedTask : SelectedObjectRenderer.Value.RefreshToStyle(new Style { Opacity = null, ShowFilledMesh = !IsFilledMesh.Value }, true));
+			ShowFilledMeshCmd = new AsyncRelayCommand(new RCCA(null, nameof(ShowFilledMeshCmd), false, false, false, false), null, () => SelectedObjectRenderer.Value is null ? Task.CompletedTask : SelectedObjectRenderer.Value.RefreshToStyle(new Style { Opacity = null, ShowFilledMesh = !IsFilledMesh.Value }, true));
 			IsFilledMesh = new(UID(nameof(IsFilledMesh)), UIAutoCompute.Get(renderer, r => r?.ShowFilledMesh ?? false));
 
-			ShowWireframeCmd = new AsyncRelayCommand(c: new RCCA(null, nameof(ShowWireframeCmd), false, false, false, false), ca: null, ExecuteCallback: () => SelectedObjectRenderer.Value is null ? Task.CompletedTask : SelectedObjectRenderer.Value.RefreshToStyle(new Style { Opacity = null, ShowWireframe = !IsWireframe.Value }, true));
+			ShowWireframeCmd = new AsyncRelayCommand(new RCCA(null, nameof(ShowWireframeCmd), false, false, false, false), null, () => SelectedObjectRenderer.Value is null ? Task.CompletedTask : SelectedObjectRenderer.Value.RefreshToStyle(new Style { Opacity = null, ShowWireframe = !IsWireframe.Value }, true));
 			IsWireframe = new(UID(nameof(IsWireframe)), UIAutoCompute.Get(renderer, r => r?.ShowWireframe ?? false));
 
-			ShowPointCloudCmd = new AsyncRelayCommand(c: new RCCA(null, nameof(ShowPointCloudCmd), false, false, false, false), ca: null, ExecuteCallback: () => SelectedObjectRenderer.Value is null ? Task.CompletedTask : SelectedObjectRenderer.Value.RefreshToStyle(new Style { Opacity = null, ShowPointCloud = !IsPointCloud.Value }, true));
+			ShowPointCloudCmd = new AsyncRelayCommand(new RCCA(null, nameof(ShowPointCloudCmd), false, false, false, false), null, () => SelectedObjectRenderer.Value is null ? Task.CompletedTask : SelectedObjectRenderer.Value.RefreshToStyle(new Style { Opacity = null, ShowPointCloud = !IsPointCloud.Value }, true));
 			IsPointCloud = new(UID(nameof(IsPointCloud)), UIAutoCompute.Get(renderer, r => r?.ShowPointCloud ?? false));
 
 			// Flat shading is offered only while the filled mesh is shown and the renderer is not
 			// flat-only.
 			CanFlatMesh = new(UID(nameof(CanFlatMesh)), UIAutoCompute.Get(IsFilledMesh, IsFlatOnly, (a, b) => a && !b));
-			FlatShadingCmd = new AsyncRelayCommand(c: new RCCA(null, nameof(FlatShadingCmd), false, false, false, false), ca: null, ExecuteCallback: () => SelectedObjectRenderer.Value is null ? Task.CompletedTask : SelectedObjectRenderer.Value.RefreshToStyle(new Style { Opacity = null, FlatShading = !IsFlatMesh.Value }, true));
+			FlatShadingCmd = new AsyncRelayCommand(new RCCA(null, nameof(FlatShadingCmd), false, false, false, false), null, () => SelectedObjectRenderer.Value is null ? Task.CompletedTask : SelectedObjectRenderer.Value.RefreshToStyle(new Style { Opacity = null, FlatShading = !IsFlatMesh.Value }, true));
 			IsFlatMesh = new(UID(nameof(IsFlatMesh)), UIAutoCompute.Get(renderer, r => r?.FlatShading ?? false));
 
-			ScalePointCloudCmd = new AsyncRelayCommand(c: new RCCA(null, nameof(ScalePointCloudCmd), false, false, false, false), ca: null, ExecuteCallback: () => SelectedObjectRenderer.Value is null ? Task.CompletedTask : SelectedObjectRenderer.Value.RefreshToStyle(new Style { Opacity = null, ScalePointCloud = !ScalePointCloud.Value }, true));
+			ScalePointCloudCmd = new AsyncRelayCommand(new RCCA(null, nameof(ScalePointCloudCmd), false, false, false, false), null, () => SelectedObjectRenderer.Value is null ? Task.CompletedTask : SelectedObjectRenderer.Value.RefreshToStyle(new Style { Opacity = null, ScalePointCloud = !ScalePointCloud.Value }, true));
 			ScalePointCloud = new(UID(nameof(ScalePointCloud)), UIAutoCompute.Get(renderer, r => r?.ScalePointCloud ?? false));
 
-			ShowOutlineCmd = new AsyncRelayCommand(c: new RCCA(null, nameof(ShowOutlineCmd), false, false, false, false), ca: null, ExecuteCallback: () => SelectedObjectRenderer.Value is null ? Task.CompletedTask : SelectedObjectRenderer.Value.RefreshToStyle(new Style { Opacity = null, ShowOutline = !IsOutline.Value }, true));
+			ShowOutlineCmd = new AsyncRelayCommand(new RCCA(null, nameof(ShowOutlineCmd), false, false, false, false), null, () => SelectedObjectRenderer.Value is null ? Task.CompletedTask : SelectedObjectRenderer.Value.RefreshToStyle(new Style { Opacity = null, ShowOutline = !IsOutline.Value }, true));
 			IsOutline = new(UID(nameof(IsOutline)), UIAutoCompute.Get(renderer, r => r?.ShowOutline ?? false));
 
 			RegionMenu = new(UID(nameof(RegionMenu)), null);
 			// The see-through state picks the variant: see-through gives StraightThroughBrush,
 			// otherwise NormalBrush. The lasso commands below map it to Inclusive versus Exclusive
 			// the same way. D3DApp must be set before these run.
-			SetBrushCmd = new AsyncRelayCommand(c: new RCCA(null, nameof(SetBrushCmd), false, false, false, false), ca: null, ExecuteCallback: () => D3DApp.Value!.RegionVerticesSelection.SetAsync(IsStraightThrough.Value ? EVerticesSelection.BrushStraightThrough : EVerticesSelection.BrushVisible, ProcessDependentValue: true));
+			SetBrushCmd = new AsyncRelayCommand(new RCCA(null, nameof(SetBrushCmd), false, false, false, false), null, () => D3DApp.Value!.RegionVerticesSelection.SetAsync(IsStraightThrough.Value ? EVerticesSelection.BrushStraightThrough : EVerticesSelection.BrushVisible));
 			IsBrush = new(UID(nameof(IsBrush)), UITypeSafeChain.Get(c => D3DApp.ChainValue(c)?.RegionVerticesSelection.ChainValue(c) is EVerticesSelection.BrushVisible or EVerticesSelection.BrushStraightThrough));
-			SetLassoSLCmd = new AsyncRelayCommand(c: new RCCA(null, nameof(SetLassoSLCmd), false, false, false, false), ca: null, ExecuteCallback: () => D3DApp.Value!.RegionVerticesSelection.SetAsync(IsStraightThrough.Value ? EVerticesSelection.LassoStraightThroughScanLine : EVerticesSelection.LassoVisibleScanLine, ProcessDependentValue: true));
+			SetLassoSLCmd = new AsyncRelayCommand(new RCCA(null, nameof(SetLassoSLCmd), false, false, false, false), null, () => D3DApp.Value!.RegionVerticesSelection.SetAsync(IsStraightThrough.Value ? EVerticesSelection.LassoStraightThroughScanLine : EVerticesSelection.LassoVisibleScanLine));
 			IsLassoSL = new(UID(nameof(IsLassoSL)), UITypeSafeChain.Get(c => D3DApp.ChainValue(c)?.RegionVerticesSelection.ChainValue(c) is EVerticesSelection.LassoVisibleScanLine or EVerticesSelection.LassoStraightThroughScanLine));
-			SetLassoNZCmd = new AsyncRelayCommand(c: new RCCA(null, nameof(SetLassoNZCmd), false, false, false, false), ca: null, ExecuteCallback: () => D3DApp.Value!.RegionVerticesSelection.SetAsync(IsStraightThrough.Value ? EVerticesSelection.LassoStraightThroughNonZero : EVerticesSelection.LassoVisibleNonZero, ProcessDependentValue: true));
+			SetLassoNZCmd = new AsyncRelayCommand(new RCCA(null, nameof(SetLassoNZCmd), false, false, false, false), null, () => D3DApp.Value!.RegionVerticesSelection.SetAsync(IsStraightThrough.Value ? EVerticesSelection.LassoStraightThroughNonZero : EVerticesSelection.LassoVisibleNonZero));
 			IsLassoNZ = new(UID(nameof(IsLassoNZ)), UITypeSafeChain.Get(c => D3DApp.ChainValue(c)?.RegionVerticesSelection.ChainValue(c) is EVerticesSelection.LassoVisibleNonZero or EVerticesSelection.LassoStraightThroughNonZero));
-			SetLassoEOCmd = new AsyncRelayCommand(c: new RCCA(null, nameof(SetLassoEOCmd), false, false, false, false), ca: null, ExecuteCallback: () => D3DApp.Value!.RegionVerticesSelection.SetAsync(IsStraightThrough.Value ? EVerticesSelection.LassoStraightThroughEvenOdd : EVerticesSelection.LassoVisibleEvenOdd, ProcessDependentValue: true));
+			SetLassoEOCmd = new AsyncRelayCommand(new RCCA(null, nameof(SetLassoEOCmd), false, false, false, false), null, () => D3DApp.Value!.RegionVerticesSelection.SetAsync(IsStraightThrough.Value ? EVerticesSelection.LassoStraightThroughEvenOdd : EVerticesSelection.LassoVisibleEvenOdd));
 			IsLassoEO = new(UID(nameof(IsLassoEO)), UITypeSafeChain.Get(c => D3DApp.ChainValue(c)?.RegionVerticesSelection.ChainValue(c) is EVerticesSelection.LassoVisibleEvenOdd or EVerticesSelection.LassoStraightThroughEvenOdd));
-			SwitchStraightThroughCmd = new AsyncRelayCommand(c: new RCCA(null, nameof(SwitchStraightThroughCmd), false, false, false, false), ca: null, ExecuteCallback: () =>
+			SwitchStraightThroughCmd = new AsyncRelayCommand(new RCCA(null, nameof(SwitchStraightThroughCmd), false, false, false, false), null, () =>
 			{
 				// The mode is flipped against the current state: if see-through is on, the same
 				// tool's non-see-through variant is chosen, otherwise its see-through variant.

@@ -33,7 +33,7 @@ namespace Dental.CAD
         {
             if (EncodeTargetCAD != Guid.Empty)
                 return;
-            var selectedCAD = (await AsyncTasks.ShowDialogReturnResultAsync(() => new SettingsExportOptionsDialogControl(), selections: d => d.SelectedCADHelper.GetValue()?.Id ?? Guid.Empty))
+            var selectedCAD = (await AsyncTasks.ShowDialogReturnResultAsync(() => new SettingsExportOptionsDialogControl(), d => d.SelectedCADHelper.GetValue()?.Id ?? Guid.Empty, null))
             .Item1;
             EncodeTargetCAD = selectedCAD;
         }
@@ -48,13 +48,13 @@ namespace Dental.CAD
 
         public static bool SpacemouseIsOn
         {
-            get => GetBoolean(nameof(SpacemouseIsOn));
+            get => GetBoolean(nameof(SpacemouseIsOn), false);
             set => SetValue( nameof(SettingsStoreCAD.SpacemouseIsOn), value);
         }
 
         public static bool AdvancedModelAnalysisIsOn
         {
-            get => GetBoolean(nameof(AdvancedModelAnalysisIsOn));
+            get => GetBoolean(nameof(AdvancedModelAnalysisIsOn), false);
             set => SetValue( nameof(SettingsStoreCAD.AdvancedModelAnalysisIsOn), value);
         }
 
@@ -80,7 +80,7 @@ namespace Dental.CAD
 
 		public static bool EncodeContactValid
 		{
-			get => GetBoolean(nameof(EncodeContactValid));
+			get => GetBoolean(nameof(EncodeContactValid), false);
 			set => SetValue( nameof(SettingsStoreCAD.EncodeContactValid), value);
 		}
 
@@ -93,7 +93,7 @@ namespace Dental.CAD
         private const string ExpertModeTag = nameof(ExpertMode);
         public static bool ExpertMode
         {
-            get => GetBoolean(ExpertModeTag);
+            get => GetBoolean(ExpertModeTag, false);
             set
             {
                 SetValue(ExpertModeTag, value);

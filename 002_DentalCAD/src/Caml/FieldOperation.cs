@@ -24,6 +24,6 @@ namespace Dental.CAD.Caml
 		/// <summary>
 		/// Read anew on each evaluation, not cached.
 		/// </summary>
-		public override bool ToResult() => DataManager.Instance.GetConditionValue(_name);
+		public override bool ToResult() => Dental.CAD.Manager.DataManager.Instance.GetConditionValue(_name);
 	}
 }

@@ -59,7 +59,7 @@ namespace Dental.CAD.Core
             if (t == typeof(ModuleSelectionPage) || t == typeof(ResetPasswordPage) || t == typeof(Dental.CAD.Pages.RegistrationPage) || t == typeof(Dental.CAD.Pages.ActivationPage)) return null;
             if (Dental.Utils.Resources.AppModeProperty.Value != EAppMode.ENC) return null;
             if (UserAccount.Instance.IsLoggedIn.Value) return null;
-            return new Redirect(true, new Navigation(typeof(LoginPage)));
+            return new Redirect(true, new Navigation(typeof(LoginPage), null));
         }
 
         /// <summary>
@@ -79,7 +79,7 @@ namespace Dental.CAD.Core
                     return null;
             }
 
-            return new Redirect(true, new Navigation(typeof(SettingsPage)), SettingsPage.NavigateTo<Dental.Utils.Pages.ActivationPage>);
+            return new Redirect(true, new Navigation(typeof(Dental.Utils.Pages.SettingsPage), null), Dental.Utils.Pages.SettingsPage.NavigateTo<Dental.Utils.Pages.ActivationPage>);
         }
 
         /// <summary>
@@ -95,7 +95,7 @@ namespace Dental.CAD.Core
                                !GeometryManager.EnumSupportedExtensions().Any(ext => string.Equals(f.Extension, ext, StringComparison.OrdinalIgnoreCase)))
                                && !string.Equals(f.Extension, ".zvw", StringComparison.OrdinalIgnoreCase)
                 ) ?
-                new Redirect(true, new Navigation(typeof(DemoPage))) : null;
+                new Redirect(true, new Navigation(typeof(DemoPage), null)) : null;
         }
 
         /// <summary>
@@ -117,7 +117,7 @@ namespace Dental.CAD.Core
                     // A trial without the history feature stays on the requested page only when
                     // running without a licence is allowed.
                     if (Resources.OperateWithoutLicense.Value) return null;
-                    return new Redirect(true, new Navigation(typeof(SettingsPage)), SettingsPage.NavigateTo<Dental.Utils.Pages.ActivationPage>);
+                    return new Redirect(true, new Navigation(typeof(Dental.Utils.Pages.SettingsPage), null), Dental.Utils.Pages.SettingsPage.NavigateTo<Dental.Utils.Pages.ActivationPage>);
                 }
 
             }

@@ -16,6 +16,13 @@ namespace Dental.CAD.History
 	{
 		public readonly UIPropertyC<string> Title;
 
+		//*****************************************************************
+		public StepHistoryItem(Step step) : base(step?.DisplayInformation.Value, step)
+		{
+			// The step's translated display name is the title shown in the history list.
+			Title = new(UID(nameof(Title)), UIAutoCompute.Get(Step.ViewDisplayName, n => n), false);
+		}
+
 
 		//*****************************************************************
 		internal List<ToolHistoryItem> ToolItems
@@ -34,7 +41,7 @@ namespace Dental.CAD.History
 		//*****************************************************************
 		internal void AddItem(ToolHistoryItem t)
 		{
-			SubItems.UIAdd(t, false);
+			SubItems.UIAdd(t);
 		}
 
 		//*****************************************************************

@@ -115,7 +115,21 @@ namespace Dental.CAD.Manager
         MaterialLowerMinimumThicknessSetGlobal,
         // Monoblock ratio choices
         MonoRatio,
-        MonoColorRatio
+        MonoColorRatio,
+        // Export parameters kept per jaw (GetParameterDataFromSettings)
+        AdvancedModelAnalysis_LowerJaw,
+        AxialOffsetOpposingAreasFineSurface_UpperJaw,
+        AxialOffsetOpposingAreasFineSurface_LowerJaw,
+        AxialOffsetOpposingAreasRoughSurface_UpperJaw,
+        AxialOffsetOpposingAreasRoughSurface_LowerJaw,
+        CorrectOpposingAreasVolumetricDogLeash_UpperJaw,
+        CorrectOpposingAreasVolumetricDogLeash_LowerJaw,
+        FeatherEdges_UpperJaw,
+        FeatherEdges_LowerJaw,
+        JointSpace_UpperJaw,
+        JointSpace_LowerJaw,
+        MarginLineMode_UpperJaw,
+        MarginLineMode_LowerJaw
     }
 
     /// <summary>

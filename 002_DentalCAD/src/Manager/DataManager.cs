@@ -22,6 +22,15 @@ namespace Dental.CAD.Manager
     [Singleton]
     public class DataManager
     {
+        public static DataManager Instance => Nested.SingletonInstance;
+
+        private class Nested
+        {
+            internal static readonly DataManager SingletonInstance = new DataManager();
+
+            static Nested() { }
+        }
+
         public enum eCorrectionAreaMethod
         {
             TIF,

@@ -25,7 +25,8 @@ public static class Extensions
         // AsEnum is nullable; GetValueOrDefault turns a failed parse into the enum's default,
         // which is logged below and returned as is. Both a failed parse and a name that parses to
         // NULL take the logging path.
-        if (value.AsEnum<ENumericParameterEnum>().GetValueOrDefault() is var pme and not ENumericParameterEnum.NULL) return pme;
+        var pme = value.AsEnum<ENumericParameterEnum>().GetValueOrDefault();
+        if (pme is not ENumericParameterEnum.NULL) return pme;
         RunningLog.Instance.WriteLine("{0}.{1} *** Unknown tool object: {2}", nameof(SettingsManager), nameof(ToNumericParameterEnum), value);
         return pme;
     }
@@ -35,7 +36,8 @@ public static class Extensions
         if (string.IsNullOrWhiteSpace(value))
             return EReconstructionType.NULL;
         // A name that fails to parse is logged and its default value returned.
-        if (value.AsEnum<EReconstructionType>().GetValueOrDefault() is var ret and not EReconstructionType.NULL) return ret;
+        var ret = value.AsEnum<EReconstructionType>().GetValueOrDefault();
+        if (ret is not EReconstructionType.NULL) return ret;
         RunningLog.Instance.WriteLine("{0}.{1} *** Unknown reconstruction type: {2}", nameof(SettingsManager), nameof(ToReconstructionTypeEnum), value);
         return ret;
     }

@@ -46,7 +46,7 @@ namespace Dental.CAD.Manager
                         RequestedTheme = Themer.Instance.GetAppTheme(),
                         Background = Resources.GetResource<Microsoft.UI.Xaml.Media.Brush>("ApplicationPageBackgroundThemeBrush"),
                         PrimaryButtonText = Resources.GetString("OK"),
-                        PrimaryButtonCommand = new RelayCommand(() =>
+                        PrimaryButtonCommand = new RelayCommand(rcca: new RCCA(null, "PrimaryButtonCommand"), executeFunc: () =>
                         {
                             // When storing as default, the value is read back from settings so the
                             // returned object comes from the available list.
@@ -60,9 +60,9 @@ namespace Dental.CAD.Manager
                                 selectedScanner = ctrlModel.SelectedScanner.Value;
                             }
                         },
-                        () => ctrlModel.SelectedScanner.Value is not null),
+                        ca: new(() => ctrlModel.SelectedScanner.Value is not null)),
                         SecondaryButtonText = Resources.GetString("Cancel"),
-                        SecondaryButtonCommand = new RelayCommand(() => { })
+                        SecondaryButtonCommand = new RelayCommand(new RCCA(null, "SecondaryButtonCommand"), () => { })
                     };
                 });
             }
@@ -97,7 +97,7 @@ namespace Dental.CAD.Manager
                         RequestedTheme = Themer.Instance.GetAppTheme(),
                         Background = Resources.GetResource<Microsoft.UI.Xaml.Media.Brush>("ApplicationPageBackgroundThemeBrush"),
                         PrimaryButtonText = Resources.GetString("OK"),
-                        PrimaryButtonCommand = new RelayCommand(() =>
+                        PrimaryButtonCommand = new RelayCommand(rcca: new RCCA(null, "PrimaryButtonCommand"), executeFunc: () =>
                         {
                             if (ctrlModel.MakeCAMDefault.Value)
                             {
@@ -109,9 +109,9 @@ namespace Dental.CAD.Manager
                                 selectedCAM = ctrlModel.SelectedCAM.Value;
                             }
                         },
-                        () => ctrlModel.SelectedCAM.Value is not null),
+                        ca: new(() => ctrlModel.SelectedCAM.Value is not null)),
                         SecondaryButtonText = Resources.GetString("Cancel"),
-                        SecondaryButtonCommand = new RelayCommand(() => { })
+                        SecondaryButtonCommand = new RelayCommand(new RCCA(null, "SecondaryButtonCommand"), () => { })
                     };
                 });
             }

@@ -194,7 +194,7 @@ namespace Dental.CAD.Manager
 				case EParameterType.FeatherEdges:
 					type = isUJ
 						? EDataManagerDataType.FeatherEdges_UpperJaw
-						: EDataManagerDataType.FeatherBorder_LowerJaw;
+						: EDataManagerDataType.FeatherEdges_LowerJaw;
 					partype = typeof(double);
 					break;
 				// JointSpace sets no type, so it keeps the int default chosen above.

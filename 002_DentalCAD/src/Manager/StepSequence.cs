@@ -7,6 +7,7 @@ using Dental.Utils.Core;
 using Dental.Utils.Core.Async;
 using Dental.Utils.Core.IO;
 using Dental.Utils.MVVM.ManagedProperties;
+using Dental.Utils.MVVM;
 using Dental.Utils.Messages;
 using Dental.Utils.License;
 using Dental.VisLib.Core;
@@ -152,7 +153,7 @@ namespace Dental.CAD.Manager
                     await hm.ShouldReloadCoreAsync(historyId);
                     if (!hm.IsStateLessCoreRestore)
                     {
-                        await CurrentStep.HideAndDeinitAsync(useWidget: true);
+                        await CurrentStep.HideAndDeinitAsync(true);
                     }
 
                     failure |= !await hm.RestoreCoreStateAsync(step: step, historyId, isStart);
@@ -169,7 +170,7 @@ namespace Dental.CAD.Manager
                     await MainViewModel.OptionalVM.SetAsync(MainViewModel.OptionalVMs.FirstOrDefault(f => f.ExtIsVisible.Value));
                     if (failure)
                     {
-                        await CurrentStep.HideAndDeinitAsync(useWidget: false);
+                        await CurrentStep.HideAndDeinitAsync(false);
                     }
                 }
             }
@@ -187,7 +188,7 @@ namespace Dental.CAD.Manager
 
             if (failure)
             {
-                MainViewModel.InformationDialogByResourcesNoWait("CoreRestorationFailure_Title", "CoreRestorationFailure_Text");
+                MainViewModel.InformationDialogByResourcesNoWait("CoreRestorationFailure_Title", "CoreRestorationFailure_Text", new DialogID(1));
             }
 
             if (!failure)
@@ -611,7 +612,7 @@ namespace Dental.CAD.Manager
 
                     if (null != step.ConfirmMessage?.Message)
                     {
-                        bool confirmGoToNextStep = await Dental.CAD.ViewModels.MainViewModel.ConfirmationDialog(step.ConfirmMessage.Title, step.ConfirmMessage.Message);
+                        bool confirmGoToNextStep = await Dental.CAD.ViewModels.MainViewModel.ConfirmationDialog(step.ConfirmMessage.Title, step.ConfirmMessage.Message, new DialogID(1));
                         // When a deny message is set, the dialog answer is inverted, so pressing
                         // confirm means staying on this step.
                         if (null != step.DenyMessage?.Message)
@@ -638,7 +639,7 @@ namespace Dental.CAD.Manager
                     // is overwritten. Declining stops without changing steps.
                     if (hm.HasFutureSteps(step))
                     {
-                        if (!await Dental.CAD.ViewModels.MainViewModel.ConfirmationDialog(Resources.GetString("HistoryDeleteTitle"), Resources.GetString("HistoryDeleteDescription")))
+                        if (!await Dental.CAD.ViewModels.MainViewModel.ConfirmationDialog(Resources.GetString("HistoryDeleteTitle"), Resources.GetString("HistoryDeleteDescription"), new DialogID(2)))
                         {
                             return status;
                         }
@@ -748,7 +749,7 @@ namespace Dental.CAD.Manager
 
                 if (!result)
                 {
-                    await MainViewModel.InformationDialogByResources("VMExecFailure_Title", "VMExecFailure_Description");
+                    await MainViewModel.InformationDialogByResources("VMExecFailure_Title", "VMExecFailure_Description", new DialogID(1));
                 }
 
                 if (result)
@@ -887,7 +888,7 @@ namespace Dental.CAD.Manager
         private async Task FinalizeHistory()
         {
             var h = HistoryManager.Instance;
-            await h.CleanActionsWhenGoingNextFor(CurrentStep, isCurrentStepDone: true);
+            await h.CleanActionsWhenGoingNextFor(CurrentStep, true);
             await h.MarkAsArchived();
         }
         #endregion

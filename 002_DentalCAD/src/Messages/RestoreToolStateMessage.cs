@@ -195,7 +195,7 @@ namespace Dental.CAD.Messages
             }
 
             // Missing or unparsable history versions read as 0.
-            this.ParseSafely("historyversion", out ulong v, 0, Conversions.AsULong);
+            this.ParseSafely("historyversion", out ulong v, 0UL, Conversions.AsULong);
             _historyVersion = v;
         }
 

@@ -99,7 +99,7 @@ namespace Dental.CAD.Models
                 });
 
             //Default values.
-            DisplayInformation.Set(nameof(StepToHome));
+            DisplayInformation.Set("StepToHome");
             // IconPath and ViewDisplayName are derived from DisplayInformation, so they must be
             // built after it exists and follow every later Set on it.
             IconPath = new UIPropertyC<string>(UID(nameof(IconPath)), UIAutoCompute.Get(DisplayInformation, di => AsyncTasks.GetImagePath("Image_" + di)));

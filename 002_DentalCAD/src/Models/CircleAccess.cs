@@ -47,7 +47,7 @@ public static class CircleAccess
 		var res = string.Empty;
 		HttpStatusCode status;
 
-		using (var response = (HttpWebResponse)await request.GetResponseAsync(ct))
+		using (var response = (HttpWebResponse)await request.GetResponseAsync().WaitAsync(ct))
 		{
 			status = response.StatusCode;
 			using (var dataStream = response.GetResponseStream())

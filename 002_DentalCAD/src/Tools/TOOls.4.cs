@@ -404,7 +404,7 @@ namespace Dental.CAD.Tools
             if (Resources.AppModeProperty.Value != Core.AppModes.MODEGENERALCAD)
                 return true;
 
-            var temp = await((mask.IsUpper() ? eDentalObject.Upper_Jaw_UMesh : eDentalObject.Lower_Jaw_UMesh) | eDentalObject.SM).CreateObjectAsync();
+            var temp = await Dental.VisLib.Core.Tools.CreateObjectAsync((mask.IsUpper() ? eDentalObject.Upper_Jaw_UMesh : eDentalObject.Lower_Jaw_UMesh) | eDentalObject.SM);
             try
             {
                 var m1 = mask.IsUpper() ? eDentalObject.Upper_OriginalJaw_UMesh : eDentalObject.Lower_OriginalJaw_UMesh;

@@ -57,7 +57,7 @@ namespace Dental.CAD.Tools
 
                 t.AddOutput(dst1);
                 t.AddOutput(dst2);
-            }, outputObjectsMain: new eDentalObject[] { dst1, dst2 }, inputObjectsXor: new eDentalObject[] { src, srcPoly });
+            }, inputsC: new eDentalObject[] { dst1, dst2 }, inputsRW: new eDentalObject[] { src, srcPoly });
         }
 
         private static bool RefineMeshAfterCut(eDentalObject src, DispatchedParallelTask t)
@@ -198,7 +198,7 @@ namespace Dental.CAD.Tools
                 // Each Vector3 is flattened to three floats, so the native side receives 3 * N
                 // floats for N tops and the same for the bottoms, in the given order.
                 t.FailTaskIf(Core3D_WinRT.API.pierceCustomTrayOutflowChannels((ulong)src, tops.SelectMany(p => p.ToArray()).ToArray(), bottoms.SelectMany(p => p.ToArray()).ToArray(), rTop, rBottom), "pierceCustomTrayOutflowChannels", src);
-            }, inputObjectsXor: new eDentalObject[] { src }).WaitUntilFinishedAndReportStatusEx();
+            }, inputsRW: new eDentalObject[] { src }).WaitUntilFinishedAndReportStatusEx();
         }
 
         public static async Task<CutMeshResult> CutAsync(eDentalObject src, int[] vertices, eDentalObject srcPoly, eDentalObject dst1, eDentalObject dst2)
@@ -312,7 +312,7 @@ namespace Dental.CAD.Tools
         {
             // With the implant license the jaw comes from the marker's own object flags; otherwise
             // it is derived from the tooth ID.
-            eDentalObject jaw = Resources.AppLicense == ELicense.Implantologie ? (marker.DentalObject & (eDentalObject.Upper | eDentalObject.Lower)) : marker.ID.GetJawTypeFromTooth();
+            eDentalObject jaw = Resources.AppLicense == ELicense.Implantologie ? (marker.DentalObject & (eDentalObject.Upper | eDentalObject.Lower)) : Dental.VisLib.Extensions.GetJawTypeFromTooth(marker.ID);
 
             eDentalObject? newMarkerHandle = await Dental.VisLib.Core.Tools.SetMeshEx(file, App.Current.D3DMain.GeometryManager, eDentalObject.MESH_ORIGINAL | jaw, false, true, false).WaitUntilFinishedAndGetResult();
 
@@ -355,7 +355,7 @@ namespace Dental.CAD.Tools
             {
                 DispatchedParallelTaskS<uint> task = new DispatchedParallelTaskS<uint>((t) =>
                 {
-                    if (t.FailTaskIf(Core3D_WinRT.API.registerAbutment((int)abutment.Code, abutment.DiameterNominal, (int)abutment.ScrewSystem, out uint abutmentID), "registerAbutment"))
+                    if (t.FailTaskIf(Core3D_WinRT.API.registerAbutment((byte)abutment.Code, abutment.DiameterNominal, (int)abutment.ScrewSystem, out uint abutmentID), "registerAbutment"))
                         return;
                     t.SetTaskResult(abutmentID);
                 });
@@ -392,7 +392,7 @@ namespace Dental.CAD.Tools
                 abutment.LikeliHoodSystem = (float)system * 100;
                 abutment.LikeliHoodRadius = (float)radius * 100;
                 abutment.LikeliHoodCode = (float)code * 100;
-            }, allWaitHandles: true).WaitUntilFinishedAndReportStatus();
+            }, threadUnsafe: true).WaitUntilFinishedAndReportStatus();
         }
 
         public static async Task<float[]> ComputeDeviationsAsync(eDentalObject abutment, Matrix4x4 pose) => await new DispatchedParallelTaskC<float[]>((t) =>
@@ -401,7 +401,7 @@ namespace Dental.CAD.Tools
             {
                 t.SetTaskResult(result);
             }
-        }, new eDentalObject[] { abutment }, allWaitHandles: true).WaitUntilFinishedAndGetResult();
+        }, new eDentalObject[] { abutment }, threadUnsafe: true).WaitUntilFinishedAndGetResult();
 
         public static async Task<Matrix4x4?> FitAbutmentAsync(uint abutmentID, eDentalObject abutment)
         {
@@ -415,7 +415,7 @@ namespace Dental.CAD.Tools
                     return;
                 }
                 t.SetTaskResult(result.ToMatrix4x4());
-            }, new eDentalObject[] { abutment }, allWaitHandles: true).WaitUntilFinishedAndGetResult();
+            }, new eDentalObject[] { abutment }, threadUnsafe: true).WaitUntilFinishedAndGetResult();
         }
 
         public async static Task<LTSFile> GetFileOfLibrary(string fileName)
@@ -441,7 +441,7 @@ namespace Dental.CAD.Tools
             DispatchedParallelTask task = new DispatchedParallelTask((t) =>
             {
                 t.FailTaskIf(Core3D_WinRT.API.cutOutAbutment((ulong)abutment, totalTrafo.ToArray(), distanceToGum), "cutOutAbutment", abutment);
-            }, new eDentalObject[] { abutment }, inputObjectsXor: new eDentalObject[] { jaw });
+            }, new eDentalObject[] { abutment }, inputsRW: new eDentalObject[] { jaw });
 
             // The outcome of the task is not returned; callers only know that it has finished.
             await task.WaitUntilFinished();

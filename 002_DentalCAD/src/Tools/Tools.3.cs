@@ -298,6 +298,6 @@ namespace Dental.CAD.Tools {
             return result;
         }
 
-        private static Task<List<LTSFile>> GetFileListAsync(string fileExt, LTSFolder srcFolder) => srcFolder.GetFilesAsync(filePatterns: new[] { fileExt });
+        private static Task<List<LTSFile>> GetFileListAsync(string fileExt, LTSFolder srcFolder) => srcFolder.GetFilesAsync(FolderDepth.Shallow, fileExt);
     }
 }

@@ -5,6 +5,7 @@ using System.Numerics;
 using System.Threading.Tasks;
 using Dental.Utils;
 using Dental.Utils.Core.IO;
+using Dental.VisLib;
 using Dental.VisLib.Core;
 using Dental.VisLibPP.Application3D;
 using Dental.VisLibPP.Core;
@@ -12,6 +13,7 @@ using Dental.VisLibPP.FileFormats;
 using static Core3D_WinRT.API;
 using static Dental.Utils.Extensions;
 using static Dental.VisLib.Core.Tools;
+using static Dental.VisLib.Core.AllDispatchedParallelTasks;
 using static Dental.VisLibPP.Extensions;
 using static Dental.VisLibPP.Extensions2;
 
@@ -40,7 +42,7 @@ namespace Dental.CAD.Tools
       {
          return new DispatchedParallelTaskS<TeethPocketsResult>((t) =>
          {
-            t.FailTaskIf(createToothPockets(srcs.ToArray(), (ulong) dst, offset), nameof(createToothPockets), new[] {dst}.Concat(srcs));
+            t.FailTaskIf(createToothPockets((ulong) dst, srcs.Select(o => (ulong) o).ToArray(), offset, out _, out _), nameof(createToothPockets), dst);
          }, srcs, new[] {dst});
       }
 
@@ -63,10 +65,14 @@ namespace Dental.CAD.Tools
       
       public static DispatchedParallelTaskC<Tuple<byte[], string>> SaveState(bool saveCoreState, bool snapshot, bool cleanAfterwards)
       {
-         return new DispatchedParallelTaskC<Tuple<byte[], string>>((t, c) =>
+         return new DispatchedParallelTaskC<Tuple<byte[], string>>((t) =>
          {
-            if (t.FailTaskIf(saveState(saveCoreState, snapshot, cleanAfterwards, out var state, out var history), nameof(saveState))) return;
-            c.SetResult(new Tuple<byte[], string>(state, history));
+            // The engine keeps no separate history text; a snapshot is the full state, otherwise only
+            // the changes are saved, and without saveCoreState no core state is taken at all.
+            byte[] state = null;
+            string history = null;
+            if (saveCoreState && t.FailTaskIf(snapshot ? saveState(out state, cleanAfterwards) : saveStateChanges(out state, cleanAfterwards), nameof(saveState))) return;
+            t.SetTaskResult(new Tuple<byte[], string>(state, history));
          }, null, null, null, true);
       }
 
@@ -87,7 +93,7 @@ namespace Dental.CAD.Tools
             var border1 = bridgeStart.SelectedLoop?.ToArray();
             var border2 = bridgeEnd.SelectedLoop?.ToArray();
             // CheckBridge returning true ends the task before the mesh is touched.
-            if (dst.CheckBridge(hole1, hole2, border1, border2, t)) return;
+            if (CheckBridge(dst, hole1, hole2, border1, border2, t)) return;
             t.FailTaskIf(fillMeshHole((ulong) dst, hole1, hole2, 1), nameof(fillMeshHole), dst);
          }, null, new[] {dst});
       }
@@ -100,7 +106,7 @@ namespace Dental.CAD.Tools
             var hole2 = bridgeEnd.SelectedIndex;
             var border1 = bridgeStart.SelectedLoop?.ToArray();
             var border2 = bridgeEnd.SelectedLoop?.ToArray();
-            if (dst.CheckBridge(hole1, hole2, border1, border2, t)) return;
+            if (CheckBridge(dst, hole1, hole2, border1, border2, t)) return;
             t.FailTaskIf(addMeshBridge((ulong) dst, hole1, hole2, 1), nameof(addMeshBridge), dst);
          }, null, new[] {dst});
       }
@@ -192,14 +198,14 @@ namespace Dental.CAD.Tools
             }
 
             // The same matrix is applied to every object in os, so they move together with moveO.
-            t.InputsRW.InternalBatch((t1, dst, i) => t1.FailTaskIf(transform((ulong) dst, matrixRet), nameof(transform), dst), t);
+            InternalBatch(t.InputsRW, (t1, dst, i) => t1.FailTaskIf(transform((ulong) dst, matrixRet), nameof(transform), dst), t, false, false, false);
             t.SetTaskResult(true);
          }, new[] {refO}, os);
       }
       
       public static DispatchedParallelTask ReduceToLargestCC(IEnumerable<eDentalObject> dsts)
       {
-         return dsts.Batch((t, dst, i) => t.FailTaskIf(
+         return Batch(dsts, (t, dst, i) => t.FailTaskIf(
                                    reduceToLargestComponent((ulong) dst), nameof(reduceToLargestComponent), dst));
       }
       
@@ -210,7 +216,7 @@ namespace Dental.CAD.Tools
       public static async Task<Tuple<bool, List<eDentalObject>>> ReduceToLargestCCAsync(IEnumerable<eDentalObject> dsts)
       {
          var criticallyReduced = new List<eDentalObject>();
-         var t = dsts.Batch((task, dst, i) =>
+         var t = Batch(dsts, (task, dst, i) =>
                             {
                                if (task.FailTaskIf(getMeshCounts((ulong) dst, out uint beforeVertices,  out _), nameof(getMeshCounts), dst)) return true;
                                if (task.FailTaskIf(reduceToLargestComponent((ulong) dst), nameof(reduceToLargestComponent), dst)) return true;
@@ -289,7 +295,7 @@ namespace Dental.CAD.Tools
       
       public static DispatchedParallelTask FlipByOKET(IEnumerable<eDentalObject> dsts, bool flip = true)
       {
-         return dsts.Batch((t, dst, i) => 
+         return Batch(dsts, (t, dst, i) => 
                            {
                               if (t.FailTaskIf(estimateTopViewDirection((ulong) dst, out float[] normal), nameof(estimateTopViewDirection), dst)) return true;
                               // Normals are flipped only when the estimated top view points
@@ -325,72 +331,5 @@ namespace Dental.CAD.Tools
          }, new[] {src}, new[] {dst});
       }
 
-      public static DispatchedParallelTaskS<System.Numerics.Matrix4x4> FineAlign(eDentalObject src, eDentalObject dst, float[] m)
-      {
-         return new DispatchedParallelTaskS<System.Numerics.Matrix4x4>((t) =>
-         {
-            t.SafeExecute(() =>
-            {
-               uint beforeSrc = 0, beforeDst = 0;
-               if (t.FailTaskIf(getMeshCounts((ulong) src, out var v1, out var t1), nameof(getMeshCounts), src)) return;
-               if (t.FailTaskIf(getMeshCounts((ulong) dst, out var v2, out var t2), nameof(getMeshCounts), dst)) return;
-               if (!t.FailTaskIf(
-                      estimateWrappingDiameter((ulong) src, (ulong) dst, m, out uint sDiam, out uint dDiam), nameof(estimateWrappingDiameter), src, dst))
-               {
-                  // These values are passed to icpRegistration only when the wrapping diameter
-                  // estimate succeeds; otherwise both stay 0.
-                  beforeSrc = 160;
-                  // Antagonists always get 0 for dst and skip the triangle checks.
-                  if (dst == eDentalObject.AntagonistLower || dst == eDentalObject.AntagonistUpper)
-                  {
-                     beforeDst = 0;
-                  }
-                  else
-                  {
-                     var run = 0;
-                     do
-                     {
-                        if (t.FailTaskIf(getMeshCounts((ulong) dst, out var v3, out var t3), nameof(getMeshCounts), dst)) return;
-                        // The test compares the current triangle count with the count taken before
-                        // the loop; when it passes, normals are rebuilt if they are missing and
-                        // dst gets 80 more than src.
-                        if ((float) // how many triangles are uniquely adjacent
-                            (t3 * 3 - (t2 - 20) * 2 - 20) < t3 * .5f)
-                        {
-                           t.FailTaskIf(getMesh((ulong) dst, out var m1), nameof(getMeshCounts), dst);
-                           if (new MeshAnalysis(m1).HasNoNormals)
-                           {
-                              if (t.FailTaskIf(buildMeshNormals((ulong) dst, 0, true), nameof(buildMeshNormals), dst)) return;
-                           }
-
-                           beforeDst = beforeSrc + 80;
-                           break;
-                        }
-
-                        if (t3 * 3 != t2 - 20) //  there are more triangles than points, suspicious
-                        {
-                           // At most one flip is tried; on the second pass the loop falls through
-                           // with dst set to 0.
-                           if (++run < 2)
-                           {
-                              t.FailTaskIf(flipNormals((ulong) dst), nameof(flipNormals), dst);
-                              continue;
-                           }
-                        }
-
-                        beforeDst = 0;
-                        break;
-                     } while (true);
-                  }
-               }
-
-               // The ICP runs with 300 as its iteration-style limit and the chosen src and dst
-               // values, starting from m.
-               if (t.FailTaskIf(icpRegistration((ulong) src, (ulong) dst, m, out var icpM, 300, beforeSrc, beforeDst, 2, false), nameof(icpRegistration), src, dst)) return;
-
-               t.SetTaskResult(icpM.ToMatrix4x4());
-            }, true);
-         }, new[] {src}, new[] {dst});
-      }
    }
 }

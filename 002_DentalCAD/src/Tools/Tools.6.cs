@@ -234,75 +234,6 @@ namespace Dental.CAD.Tools
 			}, null, false, null, false, null);
 		}
 
-		public static async Task<bool> RemoveOcclusionCollisionAsync(eDentalObject teeth, eDentalObject gingiva, eDentalObject cover, float margin = 0.6f, float angle = 30f)
-		{
-			BalticCore core = BalticCore.Instance;
-			// When removal is switched off, the cut flag is cleared and the correction is still
-			// marked done, so later steps proceed as if no cut were needed.
-			bool flag = !core.OcclusionCollisionRemove.Value;
-			bool result;
-			if (flag)
-			{
-				core.OcclusionCollisionCut.Set(false, false, true, true);
-				OcclusionCollisionCorrectionDone(core, teeth);
-				result = true;
-			}
-			else
-			{
-				bool isLower = teeth.IsLower();
-				Property<SoftwareImageF> property = isLower ? core.OcclusionCollisionLowerMap : core.OcclusionCollisionUpperMap;
-				SoftwareImageF srcMap = ((property != null) ? property.Value : null);
-				bool flag2 = srcMap == null;
-				if (flag2)
-				{
-					// A missing collision map or matrix for this jaw is treated as success with
-					// nothing to remove.
-					result = true;
-				}
-				else
-				{
-					Property<Matrix4x4?> property2 = isLower ? core.OcclusionCollisionLowerMatrix : core.OcclusionCollisionUpperMatrix;
-					Matrix4x4? srcM = ((property2 != null) ? property2.Value : null);
-					bool flag3 = srcM == null;
-					if (flag3)
-					{
-						result = true;
-					}
-					else
-					{
-						// curve is always default here, so whether it is passed as an output
-						// depends only on what IsNull reports for the default value.
-						eDentalObject curve = default(eDentalObject);
-						DispatchedParallelTask task = new DispatchedParallelTask(delegate (DispatchedParallelTask t)
-						{
-							ExecuteOcclusionCollisionRemoval(t, teeth, gingiva, cover, curve, srcMap, srcM.Value, margin, angle);
-						}, null, cover.IsNull() ? new eDentalObject[]
-						{
-							teeth,
-							gingiva
-						} : new eDentalObject[]
-						{
-							teeth,
-							gingiva,
-							cover
-						}, curve.IsNull() ? null : new eDentalObject[]
-						{
-							curve
-						}, false, null, false, null);
-						bool res = await task.WaitUntilFinishedAndReportStatusEx(null);
-						// The cut flag records the outcome whether or not the removal succeeded.
-						// The completion handler runs only on success.
-						core.OcclusionCollisionCut.Set(res, false, true, true);
-						if (res)
-						{
-							OcclusionCollisionCorrectionDone(core, teeth);
-						}
-						result = res;
-					}
-				}
-			}
-			return result;
-		}
 
 		public static DispatchedParallelTask RemoveTeethCollisions(eDentalObject gingivaL, eDentalObject gingivaU, eDentalObject jawL, eDentalObject jawU, eDentalObject teethL, eDentalObject teethU, eDentalObject coverL, eDentalObject coverU, float margin = 0.6f, float angle = 30f)
 		{
@@ -404,7 +335,7 @@ namespace Dental.CAD.Tools
                     int[] pos2 = null;
                     // pos holds the indices of all components back to back, and pos2 holds each
                     // component's length. num walks through pos as the running offset.
-                    bool flag3 = t.FailTaskIf(Core3D.clusterMeshSegmentComponents(teeth2, ext, ref pos, ref pos2), "clusterMeshSegmentComponents", teeth);
+                    bool flag3 = t.FailTaskIf(Core3D.clusterMeshSegmentComponents(teeth2, ext, out pos, out pos2), "clusterMeshSegmentComponents", teeth);
                     if (flag3)
                     {
                         result = null;
@@ -427,7 +358,7 @@ namespace Dental.CAD.Tools
                                     // For example, with pos2 = {3, 2} the first slice is pos[0..3)
                                     // and the second is pos[3..5).
                                     int[] idx = pos.SubArray(num, num2);
-                                    if (t.FailTaskIf(Core3D.computeMeshSegmentOutline(teeth2, idx, simplificationErr, temporaryDentalHandle.Cast), "computeMeshSegmentOutline", teeth) || t.FailTaskIf(Core3D.suggestInsertDirection(teeth2, idx, ref array), "suggestInsertDirection", teeth) || t.FailTaskIf(Core3D.refinePolyline(temporaryDentalHandle.Cast, refinementLength), "refinePolyline", temporaryDentalHandle.Handle))
+                                    if (t.FailTaskIf(Core3D.computeMeshSegmentOutline(teeth2, idx, simplificationErr, temporaryDentalHandle.Cast), "computeMeshSegmentOutline", teeth) || t.FailTaskIf(Core3D.suggestInsertDirection(teeth2, idx, out array), "suggestInsertDirection", teeth) || t.FailTaskIf(Core3D.refinePolyline(temporaryDentalHandle.Cast, refinementLength), "refinePolyline", temporaryDentalHandle.Handle))
                                     {
                                         result = null;
                                         return result;
@@ -467,7 +398,7 @@ namespace Dental.CAD.Tools
                                 return result;
                             }
                             float[] pts = null;
-                            bool flag9 = t.FailTaskIf(Core3D.getSimplifiedRefinedPolyline((ulong)curve, ref pts, (float)1 / 1000f), "getSimplifiedRefinedPolyline", curve);
+                            bool flag9 = t.FailTaskIf(Core3D.getSimplifiedRefinedPolyline((ulong)curve, out pts, (float)1 / 1000f), "getSimplifiedRefinedPolyline", curve);
                             if (flag9)
                             {
                                 result = null;

@@ -6,11 +6,13 @@ using Dental.CAD.ViewModels.Baltic;
 using Dental.Utils;
 using Dental.Utils.Core;
 using Dental.Utils.LibraryReaders;
+using Dental.VisLib;
 using Dental.VisLib.Core;
 using Dental.VisLib.LibraryReaders;
 using Dental.VisLib.LibraryReaders.Items;
 using Dental.VisLib.Models;
 using Dental.VisLib.Renderer;
+using Dental.VisLibPP;
 using Dental.VisLibPP.Core;
 using Dental.VisLibPP.FileFormats;
 using Newtonsoft.Json;
@@ -70,18 +72,6 @@ namespace Dental.CAD.Tools {
         );
     }
 
-    [Obsolete("It always returns no intersection from the core!")]
-    public static DispatchedParallelTaskS<eDentalObject> TestPolylineSelfIntersection(IEnumerable<eDentalObject> srcs) {
-      return new DispatchedParallelTaskS<eDentalObject>(
-        (t, o, i) => {
-          if (t.FailTaskIf(API.testPolylineSelfIntersection((ulong)o, out bool intersects), nameof(API.testPolylineSelfIntersection), o))
-            return false;
-          // Returns true only when the core call succeeds and reports no self-intersection.
-          if (intersects)
-            return false;
-          return true;
-        }, srcs);
-    }
 
     public static DispatchedParallelTask Suggest(IEnumerable<eDentalObject> dsts, float desiredSegmentLength = 0.5f, bool preventFetching = true) {
       DataManager dm = DataManager.Instance;
@@ -269,7 +259,7 @@ namespace Dental.CAD.Tools {
       core.NoLowerConfigurableLoad.Set(deleteLowerConfigurableLoad);
       // Flags are set before the constraint check, so the check sees the state of the library that
       // was just loaded.
-      core.EnsureBaseConfigConstrains();
+      core.EnsureBaseConfigConstrains(null);
       // A jaw with no blank from the library gets a fake one, aligned to its source jaw so it is
       // not left at the origin.
       if (deleteUpperBlank) {
@@ -280,12 +270,12 @@ namespace Dental.CAD.Tools {
         await c.WhenAllNonNull(r.FakeBlankMeshEx(lDst, null, true));
         await c.WhenAllNonNull(AlignToTeethmaster(lSrc, lDst));
       }
-      await Extensions.WhenAllNonNull(App.Current.D3DMain.GetRenderer<DentalMeshRenderer>(uDst)?.RefreshMeshFromCoreAsync(), App.Current.D3DMain.GetRenderer<DentalMeshRenderer>(lDst)?.RefreshMeshFromCoreAsync());
+      await c.WhenAllNonNull(App.Current.D3DMain.GetRenderer<DentalMeshRenderer>(uDst)?.RefreshMeshFromCoreAsync(), App.Current.D3DMain.GetRenderer<DentalMeshRenderer>(lDst)?.RefreshMeshFromCoreAsync());
     }
 
     public static DispatchedParallelTask AlignToTeethmaster(eDentalObject src, eDentalObject dst) {
       return new DispatchedParallelTask(
-        ExecuteF: (t) => {
+        (t) => {
           t.PreventFetching = true;
           if (t.FailTaskIf(API.getMesh((ulong)dst, out var dmd), nameof(API.getMesh), dst))
             return;
@@ -305,99 +295,8 @@ namespace Dental.CAD.Tools {
           Matrix4x4 m = Matrix4x4.CreateTranslation(d) * tm.ToMatrix4x4();
           if (t.FailTaskIf(API.transform((ulong)dst, m.ToArray()), nameof(API.transform), dst))
             return;
-        }, srcs: [src], dsts: [dst]);
+        }, [src], null, [dst]);
     }
 
-    #region fit
-
-    public static async Task<TeethmasterFitInfo> FitOrEvaluateTeethmasterAsync(Matrix4x4 mLJ, uint idUJ, uint idLJ, Matrix4x4? mLT = null, Matrix4x4? mUT = null, bool cancellable = false, float maxTranslation = 5f) {
-      float score = float.MaxValue;
-      eTeethmasterFitInfo result = eTeethmasterFitInfo.NotSuitable;
-      var task = new DispatchedParallelTaskC<eDentalObject[]>(
-        ExecuteC: (t) => {
-          uint[] res = [idUJ, idLJ];
-          // All three matrices are passed only when both tooth matrices are set and mLJ is not the
-          // identity; otherwise only mLJ is passed.
-          if (t.FailTaskIf(API.showSolbenor(0.0f, 2.0f, 0.5f, 30.0f, res, [.. (((mUT != null && mLT != null) && mLJ != Matrix4x4.Identity) ? mUT.ToFloatArray().Concat(mLT.ToFloatArray()).Concat(mLJ.ToFloatArray()) : mLJ.ToFloatArray())], DataManager.Instance.AntagonistJawInfoForCore().GetFilename()), nameof(API.showSolbenor)))
-            return;
-
-          // A missing tooth matrix loosens nothing. It switches that jaw to the 0 and 6 limits,
-          // while a given matrix uses 999 and 30.
-          if (t.FailTaskIf(API.teethmasterFit((float)(mLT == null ? 0f : 999f), (float)(mUT == null ? 0.0f : 999f), (float)(mLT == null ? 6f : 30.0f), (float)(mUT == null ? 6f : 30.0f), (float)(mLT == null ? 6f : 30.0f), maxTranslation, MathF.PI, 1E-6f, out Tools.TeethmasterFitResult tfr), nameof(API.teethmasterFit)))
-            return;
-
-          result = tfr.info;
-          score = tfr.score;
-          // Colliders are returned only when Suitable; any other info still reports its score with an
-          // empty collider set.
-          if (tfr.info == eTeethmasterFitInfo.Suitable) {
-            t.SetTaskResult([.. tfr.colliders.Select(v => (eDentalObject)v)]);
-          }
-        }, null, null, null, true, cancellable ? nameof(FitOrEvaluateTeethmasterAsync) : null);
-
-      eDentalObject[] colliders = await task.WaitUntilFinishedAndGetResult();
-      HashSet<eDentalObject> colliderObjects = [];
-
-      // A failed or cancelled task overrides whatever the core reported with NotSuitable and
-      // the maximum score.
-      if (!task.Succeeded) {
-        score = float.MaxValue;
-        result = eTeethmasterFitInfo.NotSuitable;
-      } else if (colliders != null) {
-        foreach (var obj in colliders) {
-          colliderObjects.Add(obj);
-        }
-      }
-
-      return new TeethmasterFitInfo(result, score, colliderObjects, task.CodeCancelled);
-    }
-
-    public static async Task<BestFitInfo> GetBestFitPositionAsync(TeethMasterModel teethmaster, Matrix4x4 mLJ, float[] bBoxMin, float[] bBoxMax, float stepSize) {
-      float score = 0f;
-      float[]? m = null;
-      var task = new DispatchedParallelTask(
-        ExecuteF: (t) => {
-          (eDentalObject uj, eDentalObject lj, eDentalObject ab) upperTeeth = (eDentalObject.TEETH_MODEL_UJ_0, eDentalObject.TEETH_MODEL_LJ_0, eDentalObject.ANTAGONIST_UJ_0);
-          (eDentalObject uj, eDentalObject lj, eDentalObject ab) lowerTeeth = (eDentalObject.TEETH_MODEL_UJ_1, eDentalObject.TEETH_MODEL_LJ_1, eDentalObject.ANTAGONIST_UJ_1);
-          List<uint> scoresList = [];
-
-          uint uiStep = 0; // from = 0
-          float angleFrom = -10.0f;
-          float angleStep = 1.0f;
-          int angleCount = 21; // to = angleCount - 1
-
-          // Sweeps three rotation angles over 21 steps each, from -10 to +10 in 1-unit steps,
-          // giving 21*21*21 = 9261 calls to the core; any single failure aborts the whole sweep.
-          for (int i1 = 0; i1 < angleCount; i1++) {
-            for (int j = 0; j < angleCount; j++) {
-              for (int k = 0; k < angleCount; k++) {
-                uint[]? obstructions = null;
-                if (t.FailTaskIf(API.teethmasterFitResult((uint)lowerTeeth.lj, [lowerTeeth.uj, lowerTeeth.lj, lowerTeeth.ab], 30.0f, angleFrom + i1 * angleStep, angleFrom + j * angleStep, angleFrom + k * angleStep, out obstructions), nameof(API.teethmasterFitResult)))
-                  return;
-                // Scores are stored as flat pairs of step index followed by obstruction count, so
-                // 9261 steps give 18522 entries; processTeeth receives them in this layout.
-                scoresList.Add(uiStep++);
-                // A null or empty obstruction list both count as zero, so every step always adds
-                // exactly two entries.
-                if (obstructions != null&& obstructions.Length > 0)
-                  scoresList.Add((uint)obstructions.Length);
-                else
-                  scoresList.Add(0);
-              }
-            }
-          }
-          uint[] scores = [.. scoresList];
-          if (t.FailTaskIf(API.processTeeth(upperTeeth.uj, lowerTeeth.uj, (uint)0, scores, out score, out m), nameof(API.processTeeth)))
-            return;
-        }, null, null, null, true);
-
-      await task.WaitUntilFinished();
-      // m is set only after processTeeth succeeds, so it is read only in that case. Failure
-      // returns the identity matrix with the maximum score.
-      if (task.Succeeded)
-        return new BestFitInfo(true, score, m!.ToMatrix4x4());
-      return new BestFitInfo(false, float.MaxValue, Matrix4x4.Identity);
-    }
-    #endregion
   }
 }

@@ -37,23 +37,23 @@ namespace Dental.CAD.Tools
                 // An antagonist jaw has no placement of its own, so identity keeps its geometry
                 // where it is.
                 var upper_acp_anchor_mx = ctx.U.IsNotAntagonist
-                    ? await upper_acp.GetTotalTransformAsync()
+                    ? await VisLib.Core.Tools.GetTotalTransformAsync(upper_acp)
                     : Matrix4x4.Identity;
                 var lower_acp_anchor_mx = ctx.L.IsNotAntagonist
-                    ? await lower_acp.GetTotalTransformAsync()
+                    ? await VisLib.Core.Tools.GetTotalTransformAsync(lower_acp)
                     : Matrix4x4.Identity;
 
-                var upper_new_mx = cam.MatrixU?.ToArray();
-                var lower_new_mx = cam.MatrixL?.ToArray();
+                var upper_new_mx = cam.MatrixU?.Matrix.ToArray();
+                var lower_new_mx = cam.MatrixL?.Matrix.ToArray();
 
-                // Proceeds when at least one profile matrix exists; ToMatrix4x4 receives the
-                // other, possibly null array unchanged.
+                // Proceeds when at least one profile matrix exists; ToMatrixOrIdentity turns the
+                // other, possibly null array into the identity.
                 if ((lower_new_mx ?? upper_new_mx) is not null
                     && upper_acp_anchor_mx is not null
                     && lower_acp_anchor_mx is not null)
                 {
-                    var upper_orient_matrix = ToMatrix4x4(upper_new_mx);
-                    var lower_orient_matrix = ToMatrix4x4(lower_new_mx);
+                    var upper_orient_matrix = ToMatrixOrIdentity(upper_new_mx);
+                    var lower_orient_matrix = ToMatrixOrIdentity(lower_new_mx);
 
                     // The first pair is the profile orientation alone; the second pair is the
                     // scene placement followed by that orientation.
@@ -79,11 +79,11 @@ namespace Dental.CAD.Tools
                 // Null when the transform is unavailable, which makes the blank route skip its
                 // return.
                 var upper_static_anchor_inv = ctx.U.IsNotAntagonist
-                    ? (await upper_static.GetTotalTransformAsync())?.GetInverted()
+                    ? (await VisLib.Core.Tools.GetTotalTransformAsync(upper_static))?.GetInverted()
                     : Matrix4x4.Identity;
 
                 var lower_static_anchor_inv = ctx.L.IsNotAntagonist
-                    ? (await lower_static.GetTotalTransformAsync())?.GetInverted()
+                    ? (await VisLib.Core.Tools.GetTotalTransformAsync(lower_static))?.GetInverted()
                     : Matrix4x4.Identity;
 
                 var compensation_upper_mx = Matrix4x4.Identity;
@@ -107,13 +107,13 @@ namespace Dental.CAD.Tools
                         var upper_geom = new Geometry(string.Empty, false);
                         if (ctx.U.IsNotAntagonist)
                         {
-                            var visMesh = await upper_static.GetMesh().WaitUntilFinishedAndGetResult();
+                            var visMesh = await VisLib.Core.Tools.GetMesh(upper_static).WaitUntilFinishedAndGetResult();
                             upper_geom = visMesh?.AsGeometry() ?? upper_geom;
                         }
                         var lower_geom = new Geometry(string.Empty, false);
                         if (ctx.L.IsNotAntagonist)
                         {
-                            var visMesh = await lower_static.GetMesh().WaitUntilFinishedAndGetResult();
+                            var visMesh = await VisLib.Core.Tools.GetMesh(lower_static).WaitUntilFinishedAndGetResult();
                             lower_geom = visMesh?.AsGeometry() ?? lower_geom;
                         }
 
@@ -168,10 +168,10 @@ namespace Dental.CAD.Tools
                 var lower_ex_static = eDentalObject.ExternalJawScanPrep;
 
                 var upper_acp_anchor_mx = ctx.U.IsNotAntagonist
-                    ? await upper_acp.GetTotalTransformAsync()
+                    ? await VisLib.Core.Tools.GetTotalTransformAsync(upper_acp)
                     : Matrix4x4.Identity;
                 var lower_acp_anchor_mx = ctx.L.IsNotAntagonist
-                    ? await lower_acp.GetTotalTransformAsync()
+                    ? await VisLib.Core.Tools.GetTotalTransformAsync(lower_acp)
                     : Matrix4x4.Identity;
 
                 var upper_new_mx = Matrix4x4.Identity;
@@ -188,7 +188,7 @@ namespace Dental.CAD.Tools
                 // scan sets both jaws, then each external jaw scan replaces its own jaw.
                 if (bitescan.ExistsInSm())
                 {
-                    var bitescan_anchor_inv = (await bitescan.GetTotalTransformAsync())?.GetInverted();
+                    var bitescan_anchor_inv = (await VisLib.Core.Tools.GetTotalTransformAsync(bitescan))?.GetInverted();
                     if (bitescan_anchor_inv is not null)
                     {
                         upper_new_mx = lower_new_mx = bitescan_anchor_inv.Value;
@@ -196,7 +196,7 @@ namespace Dental.CAD.Tools
                 }
                 if (upper_ex_static.ExistsInSm())
                 {
-                    var upper_ex_static_anchor_inv = (await upper_ex_static.GetTotalTransformAsync())?.GetInverted();
+                    var upper_ex_static_anchor_inv = (await VisLib.Core.Tools.GetTotalTransformAsync(upper_ex_static))?.GetInverted();
                     if (upper_ex_static_anchor_inv is not null)
                     {
                         upper_new_mx = upper_ex_static_anchor_inv.Value;
@@ -204,7 +204,7 @@ namespace Dental.CAD.Tools
                 }
                 if (lower_ex_static.ExistsInSm())
                 {
-                    var lower_ex_static_anchor_inv = (await lower_ex_static.GetTotalTransformAsync())?.GetInverted();
+                    var lower_ex_static_anchor_inv = (await VisLib.Core.Tools.GetTotalTransformAsync(lower_ex_static))?.GetInverted();
                     if (lower_ex_static_anchor_inv is not null)
                         lower_new_mx = lower_ex_static_anchor_inv.Value;
                 }
@@ -226,10 +226,10 @@ namespace Dental.CAD.Tools
                 var lower_acp = eDentalObject.AnatomLower;
 
                 var upper_acp_anchor_mx = ctx.U.IsNotAntagonist
-                    ? await upper_acp.GetTotalTransformAsync()
+                    ? await VisLib.Core.Tools.GetTotalTransformAsync(upper_acp)
                     : Matrix4x4.Identity;
                 var lower_acp_anchor_mx = ctx.L.IsNotAntagonist
-                    ? await lower_acp.GetTotalTransformAsync()
+                    ? await VisLib.Core.Tools.GetTotalTransformAsync(lower_acp)
                     : Matrix4x4.Identity;
 
                 if (AppModeProperty.Value == EAppMode.Stat || AppModeProperty.Value == EAppMode.Dyna)

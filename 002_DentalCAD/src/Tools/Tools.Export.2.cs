@@ -121,7 +121,7 @@ namespace Dental.CAD.Tools {
                 if (packageFolder != null) {
                     var packageFileRef = await packageFolder.GetFileAsync(file_name);
                     if (packageFileRef != null) {
-                        var xml = await Utils.Core.IO.DataStorage.ReadTextFileAsync(packageFileRef, keep_open: true, encoding: Utils.UnicodeEncoding.Utf8);
+                        var xml = await Utils.Core.IO.DataStorage.ReadTextFileAsync(packageFileRef, encoding: Utils.UnicodeEncoding.Utf8);
                         BRIVAZA = XDocument.Parse(xml);
                     }
                 }
@@ -131,11 +131,11 @@ namespace Dental.CAD.Tools {
 
             // Whitespace-only results are normalised to empty so the summary never carries stray
             // blanks.
-            string upper_material_ref = GetRefNrFromLoad(load: GetLoad(BRIVAZA, vendorId: upperJawVendorId), color: upper_tooth_color, material: upper_tooth_material);
+            string upper_material_ref = GetRefNrFromLoad(GetLoad(BRIVAZA, upperJawVendorId), upper_tooth_color, upper_tooth_material);
             if (string.IsNullOrWhiteSpace(upper_material_ref))
                 upper_material_ref = string.Empty;
 
-            string lower_material_ref = GetRefNrFromLoad(load: GetLoad(BRIVAZA, vendorId: lowerJawVendorId), color: lower_tooth_color, material: lower_tooth_material);
+            string lower_material_ref = GetRefNrFromLoad(GetLoad(BRIVAZA, lowerJawVendorId), lower_tooth_color, lower_tooth_material);
             if (string.IsNullOrWhiteSpace(lower_material_ref))
                 lower_material_ref = string.Empty;
 
@@ -186,17 +186,17 @@ namespace Dental.CAD.Tools {
                 // Failure statuses each show a five-second popup and yield null; any other status
                 // counts as success.
                 switch (t.LastStatus) {
-                    case Core3D_WinRT.eStatus.DetectingAbutmentCodeFailed:
+                    case Core3D_WinRT.eStatus.Abutment_CodeDetection_Failure:
                         _abutmentMessageID = D3DApp.AddPopup (@"@Message_Abutment_CodeDetection_Failure", 5000);
                         t.SetTaskResult ((AbutmentDetection)null);
                         break;
 
-                    case Core3D_WinRT.eStatus.DetectingAbutmentFailed:
+                    case Core3D_WinRT.eStatus.Abutment_Localization_Failure:
                         _abutmentMessageID = D3DApp.AddPopup (@"@Message_Abutment_Localization_Failure", 5000);
                         t.SetTaskResult ((AbutmentDetection)null);
                         break;
 
-                    case Core3D_WinRT.eStatus.RegistrateAbutmentFailed:
+                    case Core3D_WinRT.eStatus.Abutment_Registration_Failure:
                         _abutmentMessageID = D3DApp.AddPopup (@"@Message_Abutment_Registration_Failure", 5000);
                         t.SetTaskResult ((AbutmentDetection)null);
                         break;

@@ -46,29 +46,29 @@ public static partial class Tools
             // base and teeth names win over all of them.
             if (o.HasIndexType(eDentalObject.Base_Mesh) || o.HasIndexType(eDentalObject.InstantBase) || o.HasIndexType(eDentalObject.Teeth_Mesh))
             {
-                fileName = ResourcesUtils.GetString("ExportMillingFile", projectName, jaw);
+                fileName = Resources.GetString("ExportMillingFile", projectName, jaw);
             }
 
             if (o.HasIndexType(eDentalObject.BridgedTeeth_Mesh))
             {
-                fileName = ResourcesUtils.GetString("ExportMillingFile_Bridge", projectName, trido);
+                fileName = Resources.GetString("ExportMillingFile_Bridge", projectName, trido);
             }
 
             if (o.HasIndexType(eDentalObject.Monoblock_Mesh))
             {
-                fileName = ResourcesUtils.GetString("ExportMillingFile_Monoblock", projectName, trido);
+                fileName = Resources.GetString("ExportMillingFile_Monoblock", projectName, trido);
             }
 
             if (AppModeProperty.Value == Utils.Core.EAppMode.Incremental)
             {
                 if (o.HasIndexType(eDentalObject.Base_Mesh) || o.HasIndexType(eDentalObject.InstantBase))
                 {
-                    fileName = ResourcesUtils.GetString("ExportMillingFile_Base", projectName, trido);
+                    fileName = Resources.GetString("ExportMillingFile_Base", projectName, trido);
                 }
 
                 if (o.HasIndexType(eDentalObject.Teeth_Mesh))
                 {
-                    fileName = ResourcesUtils.GetString("ExportMillingFile_Teeth", projectName, trido);
+                    fileName = Resources.GetString("ExportMillingFile_Teeth", projectName, trido);
                 }
             }
 
@@ -87,7 +87,7 @@ public static partial class Tools
                 }
                 else
                 {
-                    fileName = ResourcesUtils.GetString("ExportTransformedFile", projectName, jaw);
+                    fileName = Resources.GetString("ExportTransformedFile", projectName, jaw);
                 }
             }
 
@@ -104,12 +104,25 @@ public static partial class Tools
                 }
                 else
                 {
-                    fileName = ResourcesUtils.GetString("ExportVestibularFile", projectName);
+                    fileName = Resources.GetString("ExportVestibularFile", projectName);
                 }
             }
         }
 
         return fileName;
+    }
+
+    /// <summary>
+    /// Full path of the scan file the jaw was loaded from, as copied into the project folder; an
+    /// empty string when none is recorded.
+    /// </summary>
+    private static string ExportFileName(eDentalObject o, ref ExportContext ctx)
+    {
+        var name = DataManager.Instance.GetData(o == eDentalObject.OriginalJawMeshVestibular ? EDataManagerDataType.ScanFile_Vestibular
+            : o.IsUpper() ? EDataManagerDataType.ScanFile_UpperJaw : EDataManagerDataType.ScanFile_LowerJaw);
+        return string.IsNullOrEmpty(name) || DataStorage.ProjectFolder.Value is null
+            ? string.Empty
+            : Legacy.CombinePaths(DataStorage.ProjectFolder.Value, name);
     }
 
     private static async Task<bool> CheckIfFilesExistAsync(IEnumerable<eDentalObject> srcs, eDentalObject filter, ExportContext ctx, ExportJawContext jawCtx, string path)
@@ -122,7 +135,7 @@ public static partial class Tools
         {
             // Names are built with overwrite off, so the check looks for the regular export names
             // rather than asking for a save path.
-            var fullName = path.CombinePaths(jawCtx.NF(src, ctx, false));
+            var fullName = Legacy.CombinePaths(path, jawCtx.NF(src, ctx, false));
             var f = await LTSFile.TryGetFileFromPathAsync(fullName);
             if (f is not null)
             {
@@ -396,7 +409,7 @@ public static partial class Tools
             return;
 
         string projName = DataManager.Instance.GetData(EDataManagerDataType.ProjectName);
-        LTSFolder outputFolder = await zipFolder.CreateFolderAsync($"{projName}-{(isUpperJaw ? ResourcesUtils.GetString("UpperJawFileNaming") : ResourcesUtils.GetString("LowerJawFileNaming"))}");
+        LTSFolder outputFolder = await zipFolder.CreateFolderAsync($"{projName}-{(isUpperJaw ? Resources.GetString("UpperJawFileNaming") : Resources.GetString("LowerJawFileNaming"))}");
 
         List<ExportFileData> filtered = new();
         foreach (var export in exportFileData)
@@ -425,7 +438,7 @@ public static partial class Tools
             }
         }
 
-        await WriteWorkNCDentalInfo(ctx, outputFolder, isUpperJaw, system, filtered);
+        await SaveCAMExportXMLFile(ctx, outputFolder, isUpperJaw, system, filtered);
     }
 
     public static async Task WriteWorkNCDentalFile(ExportContext ctx, List<ExportFileData> exportFileData)
@@ -490,11 +503,8 @@ public static partial class Tools
 
     public static async Task WriteConstructionInfoFileScanner(LTSFolder destinationFolder, List<ExportFileListElement> files)
     {
-        var ci = new ConstructionInfoManager();
-        ci.ProjectName = DataManager.Instance.GetData(EDataManagerDataType.ProjectName);
-
-        await ci.GenerateConstructionInfoFileScanner(files);
-        await ci.WriteConstructionInfoFileAsync(destinationFolder);
+        // The scanner writes the file for a plain list of exported scans (see Tools.9).
+        await WriteConstructionInfoFile(destinationFolder, files);
     }
 
     public static async Task WriteHyperDentMillingInfo(ExportContext ctx, bool upper, string dentureSystem, Matrix4x4 transform, List<ExportFileData> exportFileData)

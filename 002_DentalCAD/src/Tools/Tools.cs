@@ -73,25 +73,6 @@ namespace Dental.CAD.Tools
             return modulus;
         }
 
-        public static Task<int[]> CreateBaseExAsync(eDentalObject src, eDentalObject srcDentureBorder, eDentalObject[] srcStopAreas, eDentalObject dst, eDentalObject dstDentureBorder, float offset, float thickness)
-        {
-            return new DispatchedParallelTaskC<int[]>((t) =>
-            {
-                // Sixteen floats, the size of a 4x4 matrix, which the native call fills. It is not
-                // read again here.
-                float[] totalTransform = new float[16];
-                Request request;
-                int requestID;
-                if (t.FailTaskIf(API.createBaseEx((ulong)src, (ulong)srcDentureBorder, srcStopAreas.Select(x => (ulong)x).ToArray(), offset,
-                        thickness, (ulong)dst, (ulong)dstDentureBorder, totalTransform, out request, out requestID), nameof(API.createBaseEx), src))
-                    return;
-
-                // The result is the displayed-area changes followed by the changed margin indices
-                // in one flat array, so a caller cannot tell where one list ends from the result
-                // alone.
-                t.SetTaskResultEx([..(int[])request.simDisplayedAreaChanges, ..(int[])request.changedMarginIndices]);
-            }, [src, srcDentureBorder], null, [dst, dstDentureBorder]).WaitUntilFinishedAndGetResultEx();
-        }
     
         public static DispatchedParallelTask Center(IEnumerable<eDentalObject> os)
         {
@@ -182,7 +163,7 @@ namespace Dental.CAD.Tools
 
                 // Every read-write input is transformed, including the landmark points themselves,
                 // because they were passed in through the Union.
-                InternalBatch(t.InputsRW, (t1, dst, i) => t.FailTaskIf(API.transform((ulong)dst, (totalTransformation * rotation).ToArray()), nameof(API.transform), dst), t);
+                InternalBatch(t.InputsRW, (t1, dst, i) => t.FailTaskIf(API.transform((ulong)dst, (totalTransformation * rotation).ToArray()), nameof(API.transform), dst), t, false, false, false);
             }, null, dsts.Union(localPts), null);
         }
 

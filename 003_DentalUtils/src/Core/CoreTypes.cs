@@ -66,6 +66,8 @@ namespace Dental.Utils.Core
         UpperJaw = 1,
         LowerJaw = 2,
         BothJaws = 3,
+        TwoSidedApplyHalf = 4,
+        TwoSidedApplyWhole = 5,
     }
 
     public enum JsonContactType

@@ -176,6 +176,18 @@ namespace Dental.Utils.Core
         //
         // Total Prosthetic System
         //
-        CutTeethByJaw
+        CutTeethByJaw,
+        //
+        // Tools every step asks the factory for (Step.AlwaysCreate) and optional patches
+        //
+        ToggleVisibilityTool,
+        EmptyVisTool,
+        ExpressModeActionChainTool,
+        ModelCropTool,
+        RestoreBackupTool,
+        VisualizationTool,
+        VisualizationTool2,
+        VisualizationTool3,
+        CutTool
     }
 }

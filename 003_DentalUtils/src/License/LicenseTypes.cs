@@ -15,6 +15,9 @@ namespace Dental.Utils.License
         NoLicensing = 4,
         Trial = 5,
         PayPerUse = 6,
+        One = 7,
+        Basedesign = 8,
+        Implantologie = 9,
     }
 
     /// <summary>

@@ -120,7 +120,7 @@ namespace Dental.CAD.History.Migration
 			// always returns true.
 			await toDelete.DeleteAsync();
 
-			await DataStorage.SerializeXMLData(dFolder, HistoryXMLModuleXmlFilePath_V0, module, UnicodeEncoding.Utf8);
+			await DataStorage.SerializeXMLData(dFolder, HistoryXMLModuleXmlFilePath_V0, module, Dental.Utils.UnicodeEncoding.Utf8);
 
 			return true;
 		}
@@ -145,7 +145,7 @@ namespace Dental.CAD.History.Migration
 					continue;
 				}
 				
-				var strTmp = bTmp.GetString();
+				var strTmp = Encoding.UTF8.GetString(bTmp);
 				HistoryInteractionV0 temp = JsonConvert.DeserializeObject<HistoryInteractionV0>(strTmp);
 				// Only ToolId and Data carry over; the V0 Settings value is dropped.
 				HistoryInteraction updated = new HistoryInteraction(temp.ToolId, 1) { Data = temp.Data };
@@ -326,7 +326,7 @@ namespace Dental.CAD.History.Migration
 			LTSFile toDelete = await dFolder.GetFileAsync(HistoryXMLModuleXmlFilePath_V0);
 			await toDelete.DeleteAsync();
 
-			await DataStorage.SerializeXMLData(dFolder, HistoryXMLModuleXmlFilePath_V0, module, UnicodeEncoding.Utf8);
+			await DataStorage.SerializeXMLData(dFolder, HistoryXMLModuleXmlFilePath_V0, module, Dental.Utils.UnicodeEncoding.Utf8);
 
 			return true;
 		}
@@ -372,7 +372,7 @@ namespace Dental.CAD.History.Migration
 						// e.g. FileIndex 7 reads "7.CoreState".
 						var coreStateFileName = $"{item.FileIndex}.CoreState";
 						DataStorage.PackedHistoryData<HistoryInteraction> data = await DataStorage
-							.UnzipJsonDataAsync<HistoryInteraction>(dFolder, coreStateFileName);
+							.UnzipJsonDataAsync<HistoryInteraction>(dFolder, coreStateFileName, Array.Empty<IHistoryProvider>());
 
 						// Only items whose core state belongs to the hole-repairing tool are dropped.
 						if (data.CS != null && data.CS.ToolId == ETools.Repair)

@@ -11,5 +11,8 @@ public enum ArticulatorType
 {
 	SAM2,
 	SAM2P,
-	SAM3
+	SAM3,
+	ArtCadOriginal,
+	ArtCadNew,
+	ArtCadBig
 }

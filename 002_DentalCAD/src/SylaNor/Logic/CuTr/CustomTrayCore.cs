@@ -11,6 +11,7 @@ using Newtonsoft.Json;
 using System.Numerics;
 using System.Threading.Tasks;
 using Dental.CAD.Messages;
+using Dental.CAD.History;
 
 namespace Dental.CAD.Logic.CuTr
 {
