@@ -179,6 +179,18 @@ namespace Dental.Utils.Core
         CutTeethByJaw,
         ModelCheck,
         Save_States,
-        Custom_Tray_Visualization
+        Custom_Tray_Visualization,
+        //
+        // Tools every step asks the factory for (Step.AlwaysCreate) and optional patches
+        //
+        ToggleVisibilityTool,
+        EmptyVisTool,
+        ExpressModeActionChainTool,
+        ModelCropTool,
+        RestoreBackupTool,
+        VisualizationTool,
+        VisualizationTool2,
+        VisualizationTool3,
+        CutTool
     }
 }
