@@ -15,7 +15,13 @@ namespace Dental.Utils.License
         NoLicensing = 4,
         Trial = 5,
         PayPerUse = 6,
-        Superadmin = 7,
+        One = 7,
+        Basedesign = 8,
+        Implantologie = 9,
+        Encode = 10,
+        CTCloudRegular = 11,
+        DentalPCMini = 12,
+        Superadmin = 13,
     }
 
     /// <summary>
