@@ -478,50 +478,12 @@ namespace Dental.CAD.Tools
                 if (t.FailTaskIf(Core3D_WinRT.API.identifyUndercuts((ulong)o, insertionDirection.ToArray(), angle, retention, out var ds), "identifyUndercuts", o))
                     return;
 
-                // The result is true only when every vertex stays under the retention. An empty
-                // array also gives true, but the percentile step after it then throws.
+                // The result is true only when every vertex stays under the retention; an empty
+                // array also gives true.
                 t.SetTaskResult(ds.All(d => d < retention));
 
-                var ll = new List<float>(ds);
-                ll.Sort();
-                // Picks the value at the 99.5th percentile as the top of the colour scale, so a
-                // few extreme vertices do not squash every other vertex into the lowest colours.
-                // With 1000 values the index is 994. With fewer than 201 values the index is -1
-                // and the lookup throws, and an empty result throws as well.
-                var over = ll[(int)(ll.Count * 0.995f) - 1];
-
-                // The scale is never smaller than the retention, so the division below can't blow
-                // up the values when undercuts are shallow.
-                over = Math.Max(over, retention);
-
-                // Maps each depth to the range [-1, 1] relative to the retention. With retention
-                // 0.1 and over 0.5, a depth of 0.35 becomes 0.5 and a depth of 0.0 becomes -0.2.
-                ds = ds.Select(d => Math.Max(Math.Min((d - retention) / over, 1.0f), -1.0f)).ToArray();
-
-                var m = App.Current.D3DMain;
-                var r = m.GetRenderer<DentalMeshRenderer>(o);
-
-                if (r != null)
-                {
-                    r.SetVertexValues(ds);
-                    r.LookupTextureID = textureID;
-                    r.GrayscaleOnTexture = true;
-                }
-
-                m.LegendOrientation = D3DApp.ELegendOrientation.Vertical;
-                m.ColorLegendBounds = D3DApp.DefaultLegendBoundsV;
-                m.LegendMin = 0;
-                m.LegendMax = 1;
-                // Bias and scale undo the mapping above, so the legend labels show depths in
-                // millimetres and not normalised values.
-                m.LegendBias = -retention / over;
-                m.LegendScale = over;
-                m.LegendLog = null;
-                m.LegendReverse = false;
-                m.LegendTitle = Resources.GetString("Undercuts_Legend_Title");
-                m.LegendUnit = Resources.GetString("Unit_MM");
-
-                m.ColorLegendTextureID = textureID;
+                // The colouring is the one a kept UndercutInfo shows again later.
+                new UndercutInfo(ds, retention).ApplyToRenderer(o, textureID);
             }, new[] { o }, null, null, false, nameof(CalculateUndercuts));
         }
 

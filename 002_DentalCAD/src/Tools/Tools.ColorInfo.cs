@@ -32,17 +32,23 @@ namespace Dental.CAD.Tools
             public bool HasUndercuts => Depths.Any(d => d >= Retention);
 
             /// <summary>
-            /// Colours the renderer of o and sets the vertical legend the way CalculateUndercuts
-            /// does.
+            /// Colours the renderer of o and sets the shared vertical legend; CalculateUndercuts
+            /// shows its result through this as well.
             /// </summary>
             public void ApplyToRenderer(eDentalObject o, uint textureID)
             {
                 var ll = new List<float>(Depths);
                 ll.Sort();
-                // Top of the colour scale at the 99.5th percentile, never below the retention.
+                // Picks the value at the 99.5th percentile as the top of the colour scale, so a
+                // few extreme vertices do not squash every other vertex into the lowest colours.
+                // With 1000 values the index is 994.
                 var over = ll.Count == 0 ? Retention : ll[Math.Max((int)(ll.Count * 0.995f) - 1, 0)];
+                // The scale is never smaller than the retention, so the division below can't blow
+                // up the values when undercuts are shallow.
                 over = Math.Max(over, Retention);
 
+                // Maps each depth to the range [-1, 1] relative to the retention. With retention
+                // 0.1 and over 0.5, a depth of 0.35 becomes 0.5 and a depth of 0.0 becomes -0.2.
                 var values = Depths.Select(d => Math.Max(Math.Min((d - Retention) / over, 1.0f), -1.0f)).ToArray();
 
                 var m = App.Current.D3DMain;
@@ -59,6 +65,8 @@ namespace Dental.CAD.Tools
                 m.ColorLegendBounds = D3DApp.DefaultLegendBoundsV;
                 m.LegendMin = 0;
                 m.LegendMax = 1;
+                // Bias and scale undo the mapping above, so the legend labels show depths in
+                // millimetres and not normalised values.
                 m.LegendBias = -Retention / over;
                 m.LegendScale = over;
                 m.LegendLog = null;
