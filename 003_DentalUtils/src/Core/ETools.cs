@@ -177,6 +177,9 @@ namespace Dental.Utils.Core
         // Total Prosthetic System
         //
         CutTeethByJaw,
+        ModelCheck,
+        Save_States,
+        Custom_Tray_Visualization,
         //
         // Tools every step asks the factory for (Step.AlwaysCreate) and optional patches
         //
