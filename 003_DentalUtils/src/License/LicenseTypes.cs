@@ -18,6 +18,9 @@ namespace Dental.Utils.License
         One = 7,
         Basedesign = 8,
         Implantologie = 9,
+        Encode = 10,
+        CTCloudRegular = 11,
+        DentalPCMini = 12,
     }
 
     /// <summary>
