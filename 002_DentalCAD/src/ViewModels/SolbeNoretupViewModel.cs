@@ -1,5 +1,6 @@
 using System.Threading.Tasks;
 
+using Dental.Utils;
 using Dental.Utils.MVVM.ManagedProperties;
 using Dental.Utils.MVVM.RelayCommands;
 using Dental.Utils.Core.IO;
@@ -17,13 +18,13 @@ public class SolbeNoretupViewModel : EditableToothToolViewModelBase
     public SolbeNoretupViewModel(CtorArgs args) : base(args)
     {
         // Toggling shell objects has an effect only while a teethmaster is loaded.
-        ShowShellObjects = new AsyncUIPropertyS<bool>(UID(nameof(ShowShellObjects)), async (_, _) =>
+        ShowShellObjects = new AsyncUIPropertyS<bool>(UID(nameof(ShowShellObjects)), new AsyncUIPropertyCA<bool>(async (_, _) =>
         {
             if (Teethmaster.Value is not null)
             {
                 await Teethmaster.Value.SetShowShellObjectsAsync(ShowShellObjects.Value);
             }
-        });
+        }));
         
         LoadCommand = new AsyncRelayCommand(RCCA(nameof(LoadCommand)), null, LoadCmd);
         SaveCommand = new AsyncRelayCommand(RCCA(nameof(SaveCommand)), new AsyncRelayCommand.CA(true, IsSavingNecessary), SaveCmd);
@@ -51,7 +52,7 @@ public class SolbeNoretupViewModel : EditableToothToolViewModelBase
     {
         base.ResetToStandardView();
 
-        PreferredView = D3DApp.EViewProjection.FromLingual;
+        PreferredView = D3DApp.EViewProjection.BackView;
     }
     
     protected override Task PointerPressedImplAsync(string index) => Task.CompletedTask;
@@ -119,7 +120,7 @@ public class SolbeNoretupViewModel : EditableToothToolViewModelBase
         // The current teethmaster is hidden and the teeth closed before a new one is opened, so
         // the old one does not stay displayed.
         await SetTeethmasterPropertiesAsync(false);
-        await CloseTeethAsync();
+        await AllEditableToothToolViewModelBases.CloseTeethAsync();
 
         var folder = DataStorage.ProjectFolder.Value;
         
@@ -132,7 +133,7 @@ public class SolbeNoretupViewModel : EditableToothToolViewModelBase
         
         // Replaces the current teethmaster with whatever the open call returns, which becomes
         // visible in the next step.
-        Teethmaster.Set(await OpenTeethmaster(folder));
+        Teethmaster.Set(await AllEditableToothToolViewModelBases.OpenTeethmaster(folder));
         
         await SetTeethmasterPropertiesAsync(true);
     }
@@ -141,9 +142,9 @@ public class SolbeNoretupViewModel : EditableToothToolViewModelBase
     {
         // Teeth and teethmaster are closed before the root library folder is requested, then file
         // paths of any loaded teeth are externalized.
-        await CloseTeethAsync();
-        await CloseTeethmasterAsync();
-        await Teeth.GetRootLibraryFolderAsync();
+        await AllEditableToothToolViewModelBases.CloseTeethAsync();
+        await AllEditableToothToolViewModelBases.CloseTeethmasterAsync();
+        await VisLib.Renderer.Teeth.GetRootLibraryFolderAsync();
 
         await (EditableTeeth.Value?.ExternalizeFilePathsAsync()).AwaitIfNonNull();
     }

@@ -113,7 +113,7 @@ namespace Dental.CAD.ViewModels
 
             // The jaw/teeth collision warning is suppressed for milled or printed teeth, for a
             // MilledLoad base, and while the upper jaw is hidden.
-            this.WarningUpperJawTeeth = new UIPropertyS<bool>(this.UID(nameof(WarningUpperJawTeeth)), compute: UITypeSafeChain.Get<bool>(c =>
+            this.WarningUpperJawTeeth = new UIPropertyS<bool>(this.UID(nameof(WarningUpperJawTeeth)), UITypeSafeChain.Get<bool>(c =>
             {
                 Teeth? teeth = this.Teeth.ChainValue(c);
                 if (teeth == null) return false;
@@ -129,7 +129,7 @@ namespace Dental.CAD.ViewModels
                 return teeth.HasCollidingUpperJawTeeth.ChainValue(c);
             }));
 
-            this.WarningLowerJawTeeth = new UIPropertyS<bool>(this.UID(nameof(WarningLowerJawTeeth)), compute: UITypeSafeChain.Get<bool>(c =>
+            this.WarningLowerJawTeeth = new UIPropertyS<bool>(this.UID(nameof(WarningLowerJawTeeth)), UITypeSafeChain.Get<bool>(c =>
             {
                 Teeth? teeth = this.Teeth.ChainValue(c);
                 if (teeth == null) return false;
@@ -145,7 +145,7 @@ namespace Dental.CAD.ViewModels
                 return teeth.HasCollidingLowerJawTeeth.ChainValue(c);
             }));
 
-            this.WarningUpperTeeth = new UIPropertyS<bool>(this.UID(nameof(WarningUpperTeeth)), compute: UITypeSafeChain.Get<bool>(c =>
+            this.WarningUpperTeeth = new UIPropertyS<bool>(this.UID(nameof(WarningUpperTeeth)), UITypeSafeChain.Get<bool>(c =>
             {
                 Teeth? teeth = this.Teeth.ChainValue(c);
                 if (teeth == null) return false;
@@ -158,7 +158,7 @@ namespace Dental.CAD.ViewModels
                 return teeth.HasCollidingUpperTeeth.ChainValue(c);
             }));
 
-            this.WarningLowerTeeth = new UIPropertyS<bool>(this.UID(nameof(WarningLowerTeeth)), compute: UITypeSafeChain.Get<bool>(c =>
+            this.WarningLowerTeeth = new UIPropertyS<bool>(this.UID(nameof(WarningLowerTeeth)), UITypeSafeChain.Get<bool>(c =>
             {
                 Teeth? teeth = this.Teeth.ChainValue(c);
                 if (teeth == null) return false;
@@ -173,7 +173,7 @@ namespace Dental.CAD.ViewModels
 
             // Unlike the same-jaw warnings, this one is also silenced for MilledConfigurableLoad
             // bases.
-            this.WarningUpperTeethLowerJaw = new UIPropertyS<bool>(this.UID(nameof(WarningUpperTeethLowerJaw)), compute: UITypeSafeChain.Get<bool>(c =>
+            this.WarningUpperTeethLowerJaw = new UIPropertyS<bool>(this.UID(nameof(WarningUpperTeethLowerJaw)), UITypeSafeChain.Get<bool>(c =>
             {
                 Teeth? teeth = this.Teeth.ChainValue(c);
                 if (teeth == null) return false;
@@ -189,7 +189,7 @@ namespace Dental.CAD.ViewModels
                 return teeth.HasCollidingUpperTeethLowerJaw.ChainValue(c);
             }));
 
-            this.WarningLowerTeethUpperJaw = new UIPropertyS<bool>(this.UID(nameof(WarningLowerTeethUpperJaw)), compute: UITypeSafeChain.Get<bool>(c =>
+            this.WarningLowerTeethUpperJaw = new UIPropertyS<bool>(this.UID(nameof(WarningLowerTeethUpperJaw)), UITypeSafeChain.Get<bool>(c =>
             {
                 Teeth? teeth = this.Teeth.ChainValue(c);
                 if (teeth == null) return false;
@@ -210,7 +210,7 @@ namespace Dental.CAD.ViewModels
             // Articulator panels keep the world transform, have no fixed or moving object of their
             // own, and leave visibility to this view model. SwitchFAAsync wires the actual
             // renderers in when focus changes.
-            this.ArticulatorSettingsExpand = new ArticulatorSettingsExpand(this, this.SwitchFAAsync, onCollideSlotsChanged: null)
+            this.ArticulatorSettingsExpand = new ArticulatorSettingsExpand(this, this.SwitchFAAsync)
             {
                 ExtKeepWorld = true,
                 ExtMovingObject = eDentalObject.Null,
@@ -218,11 +218,11 @@ namespace Dental.CAD.ViewModels
                 ExtComputeCollisions = true,
                 ExternalVisibilityHandling = true,
             };
-            this.ArticulatorSettingsExpand.DesiredOpacity.Set(1f, throwReadonly: true);
-            this.ArticulatorSettingsExpand.VisibleDesiredOpacity.Set(1f, throwReadonly: true);
+            this.ArticulatorSettingsExpand.DesiredOpacity.Set(1f);
+            this.ArticulatorSettingsExpand.VisibleDesiredOpacity.Set(1f);
 
             Expands.Add(ArticulatorSettingsExpand);
-            VisibleExpands.UIAdd(ArticulatorSettingsExpand, enforce: false, code: false);
+            VisibleExpands.UIAdd(ArticulatorSettingsExpand);
 
             this.ArticulatorExpand = new ArticulatorExpand(this, this.SwitchFAAsync)
             {
@@ -234,15 +234,15 @@ namespace Dental.CAD.ViewModels
             };
             // The articulator starts hidden (opacity 0) while its settings panel starts opaque.
             // Their visible opacities are both 1.
-            this.ArticulatorExpand.DesiredOpacity.Set(0f, throwReadonly: true);
-            this.ArticulatorExpand.VisibleDesiredOpacity.Set(1f, throwReadonly: true);
+            this.ArticulatorExpand.DesiredOpacity.Set(0f);
+            this.ArticulatorExpand.VisibleDesiredOpacity.Set(1f);
 
             Expands.Add(ArticulatorExpand);
-            VisibleExpands.UIAdd(ArticulatorExpand, enforce: false, code: false);
+            VisibleExpands.UIAdd(ArticulatorExpand);
 
             Expands.Add(this.SolbenorSettingsExpand);
 
-            VisibleExpands.UIAdd(this.SolbenorSettingsExpand, enforce: false, code: false);
+            VisibleExpands.UIAdd(this.SolbenorSettingsExpand);
 
             Property<int> upperLoadKey = new Property<int>(TypeSafeChain.Get<int>(c =>
             {
@@ -266,26 +266,26 @@ namespace Dental.CAD.ViewModels
             // > 0 yields InactiveTag, so the milled load option looks unavailable as soon as any
             // upper tooth number above zero is modified. The non-short-circuit "|" has the same
             // result as "||" here because both sides are plain bools.
-            this.UpperLoadKey = new UIPropertyC<string>(this.UID(nameof(UpperLoadKey)), compute: UIAutoCompute.Get(upperLoadKey, core.NoUpperLoad, (n, c) => n > 0 | c ? this.InactiveTag : this.ActiveTag), syncCode: false);
+            this.UpperLoadKey = new UIPropertyC<string>(this.UID(nameof(UpperLoadKey)), UIAutoCompute.Get(upperLoadKey, core.NoUpperLoad, (n, c) => n > 0 | c ? this.InactiveTag : this.ActiveTag));
             // The NoUpperLoad reason wins over the modified-tooth reason. When neither applies the
             // tooltip is null, so no tooltip is shown.
-            this.TooltipUpperLoad = new UIPropertyC<string>(this.UID(nameof(TooltipUpperLoad)), compute: UIAutoCompute.Get(upperLoadKey, core.NoUpperLoad, (n, c) => c ? Dental.Utils.Resources.GetString("Blocked_BaseConfiguration_NoLoad") : n > 0 ? Dental.Utils.Resources.GetString("Blocked_BaseConfiguration_MilledLoad") : null), syncCode: false);
+            this.TooltipUpperLoad = new UIPropertyC<string>(this.UID(nameof(TooltipUpperLoad)), UIAutoCompute.Get(upperLoadKey, core.NoUpperLoad, (n, c) => c ? Dental.Utils.Resources.GetString("Blocked_BaseConfiguration_NoLoad") : n > 0 ? Dental.Utils.Resources.GetString("Blocked_BaseConfiguration_MilledLoad") : null));
 
             // The configurable load only blocks above 3. For example, MaxNumberModifiedUpperTooth
             // = 3 leaves it active while 4 makes it inactive, whereas the plain load already
             // blocks at 1.
-            this.UpperConfigurableLoadKey = new UIPropertyC<string>(this.UID(nameof(UpperConfigurableLoadKey)), compute: UIAutoCompute.Get(upperLoadKey, core.NoUpperConfigurableLoad, (n, c) => n > 3 | c ? this.InactiveTag : this.ActiveTag), syncCode: false);
-            this.TooltipUpperConfigurableLoad = new UIPropertyC<string>(this.UID(nameof(TooltipUpperConfigurableLoad)), compute: UIAutoCompute.Get(upperLoadKey, core.NoUpperConfigurableLoad, (n, c) => c ? Dental.Utils.Resources.GetString("Blocked_BaseConfiguration_NoLoad") : n > 3 ? Dental.Utils.Resources.GetString("Blocked_BaseConfiguration_MilledConfigurableLoad") : null), syncCode: false);
+            this.UpperConfigurableLoadKey = new UIPropertyC<string>(this.UID(nameof(UpperConfigurableLoadKey)), UIAutoCompute.Get(upperLoadKey, core.NoUpperConfigurableLoad, (n, c) => n > 3 | c ? this.InactiveTag : this.ActiveTag));
+            this.TooltipUpperConfigurableLoad = new UIPropertyC<string>(this.UID(nameof(TooltipUpperConfigurableLoad)), UIAutoCompute.Get(upperLoadKey, core.NoUpperConfigurableLoad, (n, c) => c ? Dental.Utils.Resources.GetString("Blocked_BaseConfiguration_NoLoad") : n > 3 ? Dental.Utils.Resources.GetString("Blocked_BaseConfiguration_MilledConfigurableLoad") : null));
 
-            this.BadUpperConfiguration = new UIPropertyS<bool>(this.UID(nameof(BadUpperConfiguration)), compute: UIAutoCompute.Get(SolbenorSettingsExpand.BadUpperConfiguration));
+            this.BadUpperConfiguration = new UIPropertyS<bool>(this.UID(nameof(BadUpperConfiguration)), UIAutoCompute.Get(SolbenorSettingsExpand.BadUpperConfiguration));
 
-            this.LowerLoadKey = new UIPropertyC<string>(this.UID(nameof(LowerLoadKey)), compute: UIAutoCompute.Get(lowerLoadKey, core.NoLowerLoad, (n, c) => n > 0 | c ? this.InactiveTag : this.ActiveTag), syncCode: false);
-            this.TooltipLowerLoad = new UIPropertyC<string>(this.UID(nameof(TooltipLowerLoad)), compute: UIAutoCompute.Get(lowerLoadKey, core.NoLowerLoad, (n, c) => c ? Dental.Utils.Resources.GetString("Blocked_BaseConfiguration_NoLoad") : n > 0 ? Dental.Utils.Resources.GetString("Blocked_BaseConfiguration_MilledLoad") : null), syncCode: false);
+            this.LowerLoadKey = new UIPropertyC<string>(this.UID(nameof(LowerLoadKey)), UIAutoCompute.Get(lowerLoadKey, core.NoLowerLoad, (n, c) => n > 0 | c ? this.InactiveTag : this.ActiveTag));
+            this.TooltipLowerLoad = new UIPropertyC<string>(this.UID(nameof(TooltipLowerLoad)), UIAutoCompute.Get(lowerLoadKey, core.NoLowerLoad, (n, c) => c ? Dental.Utils.Resources.GetString("Blocked_BaseConfiguration_NoLoad") : n > 0 ? Dental.Utils.Resources.GetString("Blocked_BaseConfiguration_MilledLoad") : null));
 
-            this.LowerConfigurableLoadKey = new UIPropertyC<string>(this.UID(nameof(LowerConfigurableLoadKey)), compute: UIAutoCompute.Get(lowerLoadKey, core.NoLowerConfigurableLoad, (n, c) => n > 3 | c ? this.InactiveTag : this.ActiveTag), syncCode: false);
-            this.TooltipLowerConfigurableLoad = new UIPropertyC<string>(this.UID(nameof(TooltipLowerConfigurableLoad)), compute: UIAutoCompute.Get(lowerLoadKey, core.NoLowerConfigurableLoad, (n, c) => c ? Dental.Utils.Resources.GetString("Blocked_BaseConfiguration_NoLoad") : n > 3 ? Dental.Utils.Resources.GetString("Blocked_BaseConfiguration_MilledConfigurableLoad") : null), syncCode: false);
+            this.LowerConfigurableLoadKey = new UIPropertyC<string>(this.UID(nameof(LowerConfigurableLoadKey)), UIAutoCompute.Get(lowerLoadKey, core.NoLowerConfigurableLoad, (n, c) => n > 3 | c ? this.InactiveTag : this.ActiveTag));
+            this.TooltipLowerConfigurableLoad = new UIPropertyC<string>(this.UID(nameof(TooltipLowerConfigurableLoad)), UIAutoCompute.Get(lowerLoadKey, core.NoLowerConfigurableLoad, (n, c) => c ? Dental.Utils.Resources.GetString("Blocked_BaseConfiguration_NoLoad") : n > 3 ? Dental.Utils.Resources.GetString("Blocked_BaseConfiguration_MilledConfigurableLoad") : null));
 
-            this.BadLowerConfiguration = new UIPropertyS<bool>(this.UID(nameof(BadLowerConfiguration)), compute: UIAutoCompute.Get(SolbenorSettingsExpand.BadLowerConfiguration));
+            this.BadLowerConfiguration = new UIPropertyS<bool>(this.UID(nameof(BadLowerConfiguration)), UIAutoCompute.Get(SolbenorSettingsExpand.BadLowerConfiguration));
 
             // The step is only allowed when the app is not in AutoSave mode or both arches have a
             // valid configuration. In AutoSave, a bad configuration on either arch blocks the
@@ -297,17 +297,17 @@ namespace Dental.CAD.ViewModels
             // Every change of Opacity restyles the teethmaster set. This assumes _teethmaster is
             // non-null whenever Opacity is changed.
             this.Opacity = new AsyncUIPropertyS<float>(this.UID(nameof(Opacity)),
-                (enforce, code, self) => this._teethmaster!.TeethSet.RefreshStyleAsync(),
-                compareExch: 1f);
+                new AsyncUIPropertyCA<float>((enforce, code, self) => this._teethmaster!.TeethSet.RefreshStyleAsync(),
+                null, 1f));
 
             Property<bool> hasAntagonistUpperJaw = DataManager.Instance.GetConditionalProperty("antagonistupperjaw");
             Property<bool> hasAntagonistLowerJaw = DataManager.Instance.GetConditionalProperty("antagonistlowerjaw");
 
             // A jaw is only shown when it is not an antagonist.
-            this.ShowUpperJaw = new UIPropertyS<bool>(this.UID(nameof(ShowUpperJaw)), compute: UIAutoCompute.Get(hasAntagonistUpperJaw, a => !a));
-            this.ShowLowerJaw = new UIPropertyS<bool>(this.UID(nameof(ShowLowerJaw)), compute: UIAutoCompute.Get(hasAntagonistLowerJaw, a => !a));
+            this.ShowUpperJaw = new UIPropertyS<bool>(this.UID(nameof(ShowUpperJaw)), UIAutoCompute.Get(hasAntagonistUpperJaw, a => !a));
+            this.ShowLowerJaw = new UIPropertyS<bool>(this.UID(nameof(ShowLowerJaw)), UIAutoCompute.Get(hasAntagonistLowerJaw, a => !a));
 
-            this.IsTeethmasterAsymmetric = new UIPropertyS<bool>(this.UID(nameof(IsTeethmasterAsymmetric)), compute: UITypeSafeChain.Get<bool>(c =>
+            this.IsTeethmasterAsymmetric = new UIPropertyS<bool>(this.UID(nameof(IsTeethmasterAsymmetric)), UITypeSafeChain.Get<bool>(c =>
             {
                 Teeth? teeth = this.Teeth.ChainValue(c);
                 if (teeth == null) return false;
@@ -318,7 +318,7 @@ namespace Dental.CAD.ViewModels
             // The flow configuration counts as never visited when the upper arch is neither an
             // antagonist nor configured, or when the lower arch is not an antagonist and still
             // unconfigured. Both default and Undefined count as unconfigured.
-            NeverVisitedFlowConfig = new UIPropertyS<bool>(this.UID(nameof(NeverVisitedFlowConfig)), compute: UIAutoCompute.Get(hasAntagonistUpperJaw, hasAntagonistLowerJaw, core.UpperBaseConfiguration, core.LowerBaseConfiguration,
+            NeverVisitedFlowConfig = new UIPropertyS<bool>(this.UID(nameof(NeverVisitedFlowConfig)), UIAutoCompute.Get(hasAntagonistUpperJaw, hasAntagonistLowerJaw, core.UpperBaseConfiguration, core.LowerBaseConfiguration,
                 (a, b, c, d) => !(a || (c != default(EBaseConfiguration) && c != EBaseConfiguration.Undefined)) || (!b && (d == default(EBaseConfiguration) || d == EBaseConfiguration.Undefined))));
         }
 
@@ -423,13 +423,13 @@ namespace Dental.CAD.ViewModels
                 // Per-manipulation undo tracking is off while this view is shown. History items
                 // are written by CallbackAsync instead, and tracking is turned back on when the
                 // view hides.
-                D3DAppUndoRedoProvider.Instance.Track.Set(false, throwReadonly: true);
-                target.Constraints.Set(D3DApp.EConstraints.Default, throwReadonly: true);
+                D3DAppUndoRedoProvider.Instance.Track.Set(false);
+                target.Constraints.Set(D3DApp.EConstraints.Default);
             }
             else
             {
                 target.AfterManipulatedAsync.Remove(this.CallbackAsync);
-                D3DAppUndoRedoProvider.Instance.Track.Set(true, throwReadonly: true);
+                D3DAppUndoRedoProvider.Instance.Track.Set(true);
             }
 
             // Edits collected but not yet flushed are dropped on every visibility change, so they
@@ -642,7 +642,7 @@ namespace Dental.CAD.ViewModels
 
         protected override async Task RestoreToolStateAsync(RestoreToolStateMessage e)
         {
-            e.ParseSafely(TagSymmetry, out bool parsedSymmetry);
+            e.ParseSafely(TagSymmetry, out bool parsedSymmetry, false);
             await this.Symmetry.SetAsync(parsedSymmetry);
 
             // Stored tooth matrices are reapplied. If no teeth are loaded, this does nothing.
