@@ -101,7 +101,7 @@ public abstract partial class BaseItemViewModel<TItems, TItem> : MeshOrientation
         HasLowerObjects = new(UID(nameof(HasLowerObjects)), UIAutoCompute.Get(()
             => GetAllInputSlotItems().Any(o => o.IsMesh() && o.IsLower())));
 
-        DirectInteractionMode = new AsyncUIPropertyS<bool>(UID(nameof(DirectInteractionMode)), async (enforce, fromCode, self) =>
+        DirectInteractionMode = new AsyncUIPropertyS<bool>(UID(nameof(DirectInteractionMode)), new AsyncUIPropertyCA<bool>(async (enforce, fromCode, self) =>
         {
             // A user toggle first carries positions across modes. A change from code, such as a
             // restore, sets matrices itself. The teethmaster is reloaded in both cases.
@@ -110,22 +110,22 @@ public abstract partial class BaseItemViewModel<TItems, TItem> : MeshOrientation
                 await SwitchDirectionInteractionModeAsync();
             }
             await SetSelectedTeethmasterAsync(true);
-        });
+        }));
         IndirectInteractionMode = new(UID(nameof(IndirectInteractionMode)), UIAutoCompute.Get(DirectInteractionMode, dim => !dim));
         CanAccumulateUpper = new UIPropertyS<bool>(UID(nameof(CanAccumulateUpper)), UIAutoCompute.Get(HasUpperObjects, IndirectInteractionMode, (has, ind) => has && ind));
         CanAccumulateLower = new UIPropertyS<bool>(UID(nameof(CanAccumulateLower)), UIAutoCompute.Get(HasLowerObjects, IndirectInteractionMode, (has, ind) => has && ind));
-        AccumulateUpper = new AsyncUIPropertyS<bool>(UID(nameof(AccumulateUpper)),
-            onChangedAsync: async (enforce, code, self) => await RefreshViewAsync(),
-            validator: null, true);
-        AccumulateLower = new AsyncUIPropertyS<bool>(UID(nameof(AccumulateLower)),
-            onChangedAsync: async (enforce, code, self) => await RefreshViewAsync(),
-            validator: null, true);
+        AccumulateUpper = new AsyncUIPropertyS<bool>(UID(nameof(AccumulateUpper)), new AsyncUIPropertyCA<bool>(
+            async (enforce, code, self) => await RefreshViewAsync(),
+            validator: null, true));
+        AccumulateLower = new AsyncUIPropertyS<bool>(UID(nameof(AccumulateLower)), new AsyncUIPropertyCA<bool>(
+            async (enforce, code, self) => await RefreshViewAsync(),
+            validator: null, true));
 
         SelectedTeethmaster = new AsyncUIPropertyC<TeethMasterModel?>(
-            UID(nameof(SelectedTeethmaster)),
-            onChangedAsync: async (enforce, self) => await SetSelectedTeethmasterAsync(true),
+            UID(nameof(SelectedTeethmaster)), new AsyncUIPropertyCA<TeethMasterModel?>(
+            async (enforce, self) => await SetSelectedTeethmasterAsync(true),
             validator: null, null, null, false,
-            new IndexedOn<TeethMasterModel, string>(() => Solbenor, o => o.Key));
+            new IndexedOn<TeethMasterModel, string>(() => Solbenor, o => o.Key)));
         // The step cannot proceed until a teethmaster is selected.
         HasSolbeNoret = new(AutoCompute.Get(SelectedTeethmaster, a => a != null));
         AddCondition(HasSolbeNoret);
@@ -297,14 +297,14 @@ public abstract partial class BaseItemViewModel<TItems, TItem> : MeshOrientation
             }
         }
         Models.Clear();
-        await Models.UIAddRangeAsync(models, allowMerge: false);
+        await Models.UIAddRangeAsync(models);
         RefreshFilterList();
 
         static TeethMasterModel.Category ToCategory(eTeethmasterFitInfo fitInfo) => fitInfo switch
         {
-            eTeethmasterFitInfo.NotSuitable => TeethMasterModel.Category.NotFitting,
-            eTeethmasterFitInfo.Suitable => TeethMasterModel.Category.Perfect,
-            _ => TeethMasterModel.Category.Fitting
+            eTeethmasterFitInfo.NotSuitable => TeethMasterModel.Category.NotSuitable,
+            eTeethmasterFitInfo.Suitable => TeethMasterModel.Category.Suitable,
+            _ => TeethMasterModel.Category.AlmostSuitable
         };
     }
 
@@ -399,7 +399,7 @@ public abstract partial class BaseItemViewModel<TItems, TItem> : MeshOrientation
         RendererBase? oldR = App.Current.D3DMain.GetRenderer<RendererBase>(o);
         await (oldR?.DisposeAsync()).AwaitIfNonNull();
         RectanglePlaneRenderer p = new(0, o, App.Current.D3DMain);
-        await p.SetBBAsync(new QuickBoundingBox(new(-10), new(10)));
+        await p.SetBBAsync(new QuickBoundingBox(new Vector3(-10), new Vector3(10)));
         p = await RendererBase.InitRendererAsync(p);
         App.Current.D3DMain.Register(o, p);
         p.World = Matrix4x4.CreateRotationZ(MathF.PI / 2) * Matrix4x4.CreateTranslation(result.Value);
@@ -549,7 +549,7 @@ public abstract partial class BaseItemViewModel<TItems, TItem> : MeshOrientation
                 lowerOcclusionPositionMatrix = item.L().OcclusionPositionMatrix.Matrix;
             }
         }
-        using RegionByResource rbr = new("Message_Teethmaster_Load");
+        using BusyMessage.RegionByResource rbr = new("Message_Teethmaster_Load");
 
         // Stays true only if every SetMesh and Transform succeeded. The occlusion transform is
         // skipped once loading has failed.
@@ -612,10 +612,10 @@ public abstract partial class BaseItemViewModel<TItems, TItem> : MeshOrientation
         if (canSplit)
         {
             target.AfterInteractionMadeAsync.Add(CallbackAsync);
-            // Dragging is limited to the X and Y axes around the camera pivot while the sets are
-            // moved individually.
-            target.Constraints.Set(D3DApp.EConstraints.AxialX | D3DApp.EConstraints.AxialY);
-            target.Pivot.Set(D3DApp.EPivot.Camera);
+            // Dragging is limited to the X or the Y axis, pivoting on the centroid, while the
+            // sets are moved individually.
+            target.Constraints.Set(D3DApp.EConstraints.MesialDistalBuccalLingual);
+            target.Pivot.Set(D3DApp.EPivot.Centroid);
         }
         else
         {
@@ -887,8 +887,8 @@ public abstract partial class BaseItemViewModel<TItems, TItem> : MeshOrientation
         if (show)
         {
             // Stale teethmaster handles are removed before the base shows the step again.
-            await target.SafeDestroyObjectAsync(HandleU, sync: false);
-            await target.SafeDestroyObjectAsync(HandleL, sync: false);
+            await target.SafeDestroyObjectAsync(HandleU);
+            await target.SafeDestroyObjectAsync(HandleL);
         }
         await base.OnVisibilityChanged(show);
         if (show)

@@ -206,7 +206,7 @@ public class FreeFormingViewModel : FlipJawsVMBase
         PocketedUJ = new(UID(nameof(PocketedUJ)), UIAutoCompute.Get(AntagonistUJ, ShowPocketing, theCore.PocketedUpper, theCore.UpperTeethConfiguration, theCore.UpperBaseConfiguration, (a, b, c, d, e) => !a & b & c && !(d == ETeethConfiguration.PremanufacturedTeeth && e == EBaseConfiguration.MilledLoad)));
         PocketedLJ = new(UID(nameof(PocketedLJ)), UIAutoCompute.Get(AntagonistLJ, ShowPocketing, theCore.PocketedLower, theCore.LowerTeethConfiguration, theCore.LowerBaseConfiguration, (a, b, c, d, e) => !a & b & c && !(d == ETeethConfiguration.PremanufacturedTeeth && e == EBaseConfiguration.MilledLoad)));
 
-        ToggleApplyGTScope = new(UID(nameof(ToggleApplyGTScope)), ucab: null);
+        ToggleApplyGTScope = new(UID(nameof(ToggleApplyGTScope)));
         CanEditGingivaUJ = new(UID(nameof(CanEditGingivaUJ)), UIAutoCompute.Get(AntagonistUJ, PocketedUJ, (a, b) => !a && !b));
         CanEditGingivaLJ = new(UID(nameof(CanEditGingivaLJ)), UIAutoCompute.Get(AntagonistLJ, PocketedLJ, (a, b) => !a && !b));
 
@@ -215,12 +215,12 @@ public class FreeFormingViewModel : FlipJawsVMBase
         var strengthParam = settings.GetNumericParameter(ENumericParameterEnum.FreeForming_Add_Strength, this);
         // Both the strength and radius parameters resend the brush settings to the renderers
         // whenever their value changes.
-        _strengthParameter = new(DefaultPrefix(args) + TagFreeformingStrength, strengthParam, min: 0, max: 100, defaultValue: 10, step: 1);
+        _strengthParameter = new(DefaultPrefix(args) + TagFreeformingStrength, strengthParam, min: 0, max: 100, value: 10, step: 1);
         _strengthParameter.ValueChangedAsync.Add(HandleValueChangedAsync);
         RegisterParameter(_strengthParameter);
 
         var brushSizeParam = settings.GetNumericParameter(ENumericParameterEnum.FreeForming_BrushSize, this);
-        _brushSizeParameter = new(DefaultPrefix(args) + TagFreeformingRadius, brushSizeParam, min: 0.1f, max: 5, defaultValue: 2, step: 0.1f);
+        _brushSizeParameter = new(DefaultPrefix(args) + TagFreeformingRadius, brushSizeParam, min: 0.1f, max: 5, value: 2, step: 0.1f);
         _brushSizeParameter.ValueChangedAsync.Add(HandleValueChangedAsync);
         RegisterParameter(_brushSizeParameter);
 
@@ -238,9 +238,9 @@ public class FreeFormingViewModel : FlipJawsVMBase
             (count, s, canUJ, canLJ) => count > 0
                 && ((canUJ && canLJ && s == EApplyGTScope.Both) || (canUJ && s == EApplyGTScope.Upper) || (canLJ && s == EApplyGTScope.Lower))));
 
-        SelectedGingivaTemplateIndex = new(UID(nameof(SelectedGingivaTemplateIndex)), defaultValue: 0);
+        SelectedGingivaTemplateIndex = new(UID(nameof(SelectedGingivaTemplateIndex)), 0);
         StartGingivaRecordingCmd = new AsyncRelayCommand(RCCA(nameof(StartGingivaRecordingCmd)), null, StartGingivaRecordingCmdAsync);
-        StopGingivaRecordingCmd = new AsyncRelayCommand(RCCA(nameof(StopGingivaRecordingCmd)), new(isExecutable: true, IsGingivaRecordingActive), StopGingivaRecordingCmdAsync);
+        StopGingivaRecordingCmd = new AsyncRelayCommand(RCCA(nameof(StopGingivaRecordingCmd)), new(true, IsGingivaRecordingActive), StopGingivaRecordingCmdAsync);
         ManageLPLsCmd = new RelayCommand(RCCA(nameof(ManageLPLsCmd)), null, ManageLPLsImpl);
         // The apply strength runs from 5 to 200 percent, with a default of 100 and a step of 1.
         _applyStrengthParameter = new(
@@ -249,7 +249,7 @@ public class FreeFormingViewModel : FlipJawsVMBase
             200,
             100,
             1) { Unit = Resources.GetString("Unit_PCT") };
-        RegisterParameter(_applyStrengthParameter, isLocal: false);
+        RegisterParameter(_applyStrengthParameter);
         ApplyGingivaTemplateCmd = new AsyncRelayCommand(RCCA(nameof(ApplyGingivaTemplateCmd)), null, ApplyGingivaTemplateCmdAsync);
 
         #region Mode (Add/Remove)
@@ -291,10 +291,10 @@ public class FreeFormingViewModel : FlipJawsVMBase
                 break;
 
             default:
-                ShowThicknessWarningUpperJaw = new(UID(nameof(ShowThicknessWarningUpperJaw)), ucab: null);
-                ShowThicknessWarningLowerJaw = new(UID(nameof(ShowThicknessWarningLowerJaw)), ucab: null);
-                ShowMaterialInfoUpperJaw = new(UID(nameof(ShowMaterialInfoUpperJaw)), ucab: null);
-                ShowMaterialInfoLowerJaw = new(UID(nameof(ShowMaterialInfoLowerJaw)), ucab: null);
+                ShowThicknessWarningUpperJaw = new(UID(nameof(ShowThicknessWarningUpperJaw)));
+                ShowThicknessWarningLowerJaw = new(UID(nameof(ShowThicknessWarningLowerJaw)));
+                ShowMaterialInfoUpperJaw = new(UID(nameof(ShowMaterialInfoUpperJaw)));
+                ShowMaterialInfoLowerJaw = new(UID(nameof(ShowMaterialInfoLowerJaw)));
                 break;
         }
 
@@ -440,7 +440,7 @@ public class FreeFormingViewModel : FlipJawsVMBase
                             // Each blank is copied into the store of its own jaw, and then its
                             // normals are flipped. The flipped copy collides from the opposite
                             // side of the original blank.
-                            var invertedBlank = await CoreTools.CreateCopyAsync((blank.IsUpper() ? eDentalObject.Upper_Jaw_UMesh : eDentalObject.Lower_Jaw_UMesh) | eDentalObject.Store, blank, pasteIntoCache: true);
+                            var invertedBlank = await CoreTools.CreateCopyAsync((blank.IsUpper() ? eDentalObject.Upper_Jaw_UMesh : eDentalObject.Lower_Jaw_UMesh) | eDentalObject.Store, blank);
                             if (invertedBlank.IsNull()) continue;
                             await CoreTools.FlipNormals([invertedBlank], true).WaitUntilFinished();
                             _invertedColliders.Add(invertedBlank);
@@ -713,9 +713,8 @@ public class FreeFormingViewModel : FlipJawsVMBase
             {
                 renderer.ExtVertices[i].Color = new Color(red: 255, green: 255, blue: 255);
             }
-            // keepColors is set even though the colours were just changed. The buffer is refreshed
-            // so that the white vertices are what the screenshot renders.
-            renderer.UpdateVertexBuffer(partiallyDiscarding: false, keepPositions: true, keepColors: true);
+            // The buffer is refreshed so that the white vertices are what the screenshot renders.
+            renderer.UpdateVertexBuffer();
         }
 
         var target = App.Current.D3DMain;
@@ -731,7 +730,7 @@ public class FreeFormingViewModel : FlipJawsVMBase
             // This puts back the saved clone in place of the painted array. The clone is taken
             // from ExtVertices just before painting, so only the colours differ.
             renderer.ExtVertices = copyVertices[i];
-            renderer.UpdateVertexBuffer(partiallyDiscarding: false, keepPositions: true, keepColors: true);
+            renderer.UpdateVertexBuffer();
         }
 
         return success;
@@ -781,7 +780,7 @@ public class FreeFormingViewModel : FlipJawsVMBase
             // The base mesh handle is passed to the parallel task, and the texture file bytes are
             // passed as read.
             await new DispatchedParallelTask(t => { t.FailTaskIf(Core3D_WinRT.API.applyGingivaTemplate((ulong)teethH, texture, magnitudeFactor * magnitude, (ulong)baseH), nameof(Core3D_WinRT.API.applyGingivaTemplate)); },
-                handles: [baseH]
+                inputsRW: [baseH]
             ).WaitUntilFinished();
         }
 
@@ -812,8 +811,8 @@ public class FreeFormingViewModel : FlipJawsVMBase
     {
         // The copies hold the gum meshes as they were when recording started. A nonzero handle in
         // either one is what makes IsGingivaRecordingActive true.
-        _lowerMeshHandleOnRecordStart.Set(await CoreTools.CreateCopyAsync(destinationObject: eDentalObject.Store, GetInputSlotItem(0), pasteIntoCache: false));
-        _upperMeshHandleOnRecordStart.Set(await CoreTools.CreateCopyAsync(destinationObject: eDentalObject.Store, GetInputSlotItem(1), pasteIntoCache: false));
+        _lowerMeshHandleOnRecordStart.Set(await CoreTools.CreateCopyAsync(eDentalObject.Store, GetInputSlotItem(0)));
+        _upperMeshHandleOnRecordStart.Set(await CoreTools.CreateCopyAsync(eDentalObject.Store, GetInputSlotItem(1)));
     }
     #endregion
 
@@ -963,7 +962,7 @@ public class FreeFormingViewModel : FlipJawsVMBase
             if (r is not null) await r.FinalizeOperationsAsync();
 
             bool success = await CoreTools.CleanMeshes([dst], false).WaitUntilFinishedAndReportStatus();
-            if (success) success = await Tools.Tools.Remesh(dst, forUseInCommonSynchronization: true).WaitUntilFinishedAndReportStatus();
+            if (success) success = await Tools.Tools.Remesh(dst).WaitUntilFinishedAndReportStatus();
             if (success)
             {
                 var values = new List<string> { side };
@@ -1134,10 +1133,10 @@ public class FreeFormingViewModel : FlipJawsVMBase
 
         var tasks = new List<DispatchedParallelTask>();
 
-        var ucs = ConvertInputSlot(0, single: ETernary.Yes);
-        var ujs = ConvertInputSlot(1, single: ETernary.Yes);
-        var ulp = ConvertInputSlot(4, single: ETernary.Yes);
-        var uup = ConvertInputSlot(5, single: ETernary.Yes);
+        var ucs = ConvertInputSlot(0, ETernary.Yes);
+        var ujs = ConvertInputSlot(1, ETernary.Yes);
+        var ulp = ConvertInputSlot(4, ETernary.Yes);
+        var uup = ConvertInputSlot(5, ETernary.Yes);
         bool isFullDentureMode = Resources.AppModeProperty.Value == EAppMode.BDS;
 
         if (ShowUJ)

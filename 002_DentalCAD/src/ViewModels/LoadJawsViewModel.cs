@@ -198,13 +198,13 @@ namespace Dental.CAD.ViewModels
         public LoadJawsViewModel(CtorArgs args) : base(args)
         {
             ShortenedMode = new UIPropertyS<bool>(UID(nameof(ShortenedMode)),
-                ManagedProperties.UIAutoCompute.Get(Resources.AppModeProperty, new Func<EAppMode, bool>(mode => mode == EAppMode.DistalJig || mode == EAppMode.Bridging)));
+                UIAutoCompute.Get(Resources.AppModeProperty, new Func<EAppMode, bool>(mode => mode == EAppMode.DistalJig || mode == EAppMode.Bridging)));
 
             NeedsBothJawsAndVestibular = new Property<bool>(AutoCompute.Get(Resources.AppModeProperty,
                 am => am == EAppMode.Wizard || am == EAppMode.DentalTutor || am == EAppMode.Bridging));
             NeedsBothJaws = new Property<bool>(AutoCompute.Get(Resources.AppModeProperty, NeedsBothJawsAndVestibular,
                 (am, precondition) => precondition || am == EAppMode.Bridging));
-            IsFacialVisEnabled = new Property<bool>(new PropertyCA<bool>(null, BrandManagement.BrandConfig.GetBrandConfigBooleanValue("Feature_FacialVis")));
+            IsFacialVisEnabled = new Property<bool>(new PropertyCA<bool>(null, Dental.Utils.BrandManagement.BrandConfig.GetBrandConfigBooleanValue("Feature_FacialVis")));
 
             Aligned = new Property<bool>(null);
 
@@ -541,7 +541,7 @@ namespace Dental.CAD.ViewModels
                     // The copy is skipped for this license and for silent history, but the scan
                     // file entry is still recorded under the new name. A failed copy is logged and
                     // does not stop the load.
-                    if (Resources.AppLicense != License.ELicense.DentalPCMini)
+                    if (Resources.AppLicense != Utils.License.ELicense.DentalPCMini)
                         if (!App.Current.XMLModule.SilentHistory.GetValueOrDefault())
                         {
                             try
