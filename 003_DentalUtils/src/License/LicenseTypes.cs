@@ -21,6 +21,7 @@ namespace Dental.Utils.License
         Encode = 10,
         CTCloudRegular = 11,
         DentalPCMini = 12,
+        Superadmin = 13,
     }
 
     /// <summary>
