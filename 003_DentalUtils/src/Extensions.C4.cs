@@ -1,5 +1,3 @@
-using System.Collections;
-using System.Linq;
 using System.Threading.Tasks;
 using Dental.Utils.Core.Async;
 using Dental.Utils.MVVM;
@@ -9,16 +7,6 @@ namespace Dental.Utils
 {
     public static partial class Extensions
     {
-        /// <summary>
-        /// The resource text of the key, its placeholders filled with the numbers first and the
-        /// strings after them ({0}.. for the numbers, then the strings).
-        /// </summary>
-        public static string FormatResourceStringWithValues(this string resourceKey, IEnumerable? values = null, params string[]? strings)
-        {
-            object[] args = [.. (values ?? Enumerable.Empty<object>()).Cast<object>(), .. strings ?? []];
-            return Resources.GetString(resourceKey, args);
-        }
-
         /// <summary>Runs the action while holding the lock object.</summary>
         public static void Use(this object lockObject, System.Action action)
         {

@@ -12,6 +12,7 @@ using Dental.VisLibPP.Core;
 using Dental.VisLibPP.Renderers;
 using Dental.VisLibPP.Renderers.Primitive;
 using Dental.VisLibPP.XMLUtils;
+using System;
 using System.Numerics;
 
 namespace Dental.CAD.ViewModels.Baltic;
@@ -37,7 +38,7 @@ public class MedianPlaneRegistrationVM : BaseRegistrationVM
 			EMode.Point1 => "MedianPlaneRegistration_UpperJaw1",
 			EMode.Point2 => "MedianPlaneRegistration_UpperJaw2",
 			_ => "MedianPlaneRegistration_UpperJawBase",
-			}, onChangedEx: static (enforce, fromCode, self) => {
+			}, callback: static (enforce, fromCode, self) => {
 				StepSequence.Instance.CurrentStep.ContentSlider?.ShowSliderImage(self.Value);
 			}));
 		IsReviewMode = new(UID(nameof(IsReviewMode)), null);
@@ -91,7 +92,7 @@ public class MedianPlaneRegistrationVM : BaseRegistrationVM
 		if (data[0] == null && data[1] == null && data[2] == null && data[3] == null && data[4] == null && !canPreview)
 		{
 			canPreview = true;
-			var apply = r.VisibleWorld * Matrix4x4.CreateRotationX(Angle.PI) * Matrix4x4.CreateRotationZ(Angle.PI / 2);
+			var apply = r.VisibleWorld * Matrix4x4.CreateRotationX(MathF.PI) * Matrix4x4.CreateRotationZ(MathF.PI / 2);
 			_plane.World = oketS;
 			_meshPreview.World = (oketT * apply).InvertM();
 			_meshPreview.PostWorld = Matrix4x4.Identity;
@@ -222,8 +223,8 @@ public class MedianPlaneRegistrationVM : BaseRegistrationVM
 		plane.CurrentToolObject = eToolObject.AestheticMidlinePlane;
 		plane.Position = ERendererPosition.EXTENSION_CTR1;
 		plane.PostWorld = Matrix4x4.CreateScale(size)
-			* Matrix4x4.CreateRotationX(Angle.PI / 2)
-			* Matrix4x4.CreateRotationY(Angle.PI / 2)
+			* Matrix4x4.CreateRotationX(MathF.PI / 2)
+			* Matrix4x4.CreateRotationY(MathF.PI / 2)
 			* Matrix4x4.CreateTranslation(-displacement, 0, 0);
 		app.VList.Add(plane);
 		return plane;
@@ -243,7 +244,7 @@ public class MedianPlaneRegistrationVM : BaseRegistrationVM
 		plane.CurrentToolObject = eToolObject.AnatomicalMidlinePlane;
 		plane.Position = ERendererPosition.EXTENSION_CTR1;
 		plane.PostWorld = Matrix4x4.CreateScale(size)
-			* Matrix4x4.CreateRotationY(Angle.PI / 2)
+			* Matrix4x4.CreateRotationY(MathF.PI / 2)
 			* Matrix4x4.CreateTranslation(0, -displacement, 0)
 			* m.Value;
 		app.VList.Add(plane);
@@ -266,7 +267,7 @@ public class MedianPlaneRegistrationVM : BaseRegistrationVM
 
 	protected override Matrix4x4? GenFinalSolution(eDentalObject o, Vector3?[] data)
 	{
-		var extra = Matrix4x4.CreateRotationY(Angle.PI);
+		var extra = Matrix4x4.CreateRotationY(MathF.PI);
 		if (GenSolution(data) is not { } sol) return null;
 		// The inverse of the preview solution, followed by a half turn about Y, gives the stored
 		// final transform.

@@ -36,8 +36,8 @@ namespace Dental.CAD.ViewModels.BaseClasses
         {
             ViewportCmd = new RelayCommand<Size>(RCCA(nameof(ViewportCmd)), null, ViewportImpl);
 
-            TabTooltipKey = new UIPropertyC<string>(UID(nameof(TabTooltipKey)), new UIPropertyCA<string>(validatorMethod: null, value: string.Empty), commitChanges: false);
-            WizardWidth = new UIPropertyS<double>(UID(nameof(WizardWidth)), new UIPropertyCA<double>(validatorMethod: null, value: App.Current.MainViewModel.WidgetsWidth.Value - 18));
+            TabTooltipKey = new UIPropertyC<string>(UID(nameof(TabTooltipKey)), new UIPropertyCA<string>(null, string.Empty));
+            WizardWidth = new UIPropertyS<double>(UID(nameof(WizardWidth)), new UIPropertyCA<double>(null, App.Current.MainViewModel.WidgetsWidth.Value - 18));
             Button1Width = new UIPropertyS<double>(UID(nameof(Button1Width)), UIAutoCompute.Get(WizardWidth, (ww) => ww));
             // Each button width leaves a 12-unit gap between neighbours plus 1 spare unit, then
             // floors. For example, ww = 300 gives 143 for two buttons and 91 for three.
@@ -46,10 +46,10 @@ namespace Dental.CAD.ViewModels.BaseClasses
             Button4Width = new UIPropertyS<double>(UID(nameof(Button4Width)), UIAutoCompute.Get(WizardWidth, (ww) => Math.Floor((ww - 36 - 1) / 4)));
             Button5Width = new UIPropertyS<double>(UID(nameof(Button5Width)), UIAutoCompute.Get(WizardWidth, (ww) => Math.Floor((ww - 48 - 1) / 5)));
 
-            Root = new UIPropertyC<MainViewModel>(UID(nameof(Root)), new UIPropertyCA<MainViewModel>(validatorMethod: null, value: root), commitChanges: false);
-            TabIcon = new UIPropertyC<string>(UID(nameof(TabIcon)), tabIconCa, commitChanges: false);
+            Root = new UIPropertyC<MainViewModel>(UID(nameof(Root)), new UIPropertyCA<MainViewModel>(null, root));
+            TabIcon = new UIPropertyC<string>(UID(nameof(TabIcon)), tabIconCa);
             Licensed = new UIPropertyS<bool>(UID(nameof(Licensed)), licensedCa);
-            Visible = new UIPropertyS<bool>(UID(nameof(Visible)), new UIPropertyCA<bool>(validatorMethod: null, value: true));
+            Visible = new UIPropertyS<bool>(UID(nameof(Visible)), new UIPropertyCA<bool>(null, true));
             Selected = new UIPropertyS<bool>(UID(nameof(Selected)), null);
 
             string textSelectedBrush = "SystemControlForegroundAccentBrush";
@@ -62,10 +62,10 @@ namespace Dental.CAD.ViewModels.BaseClasses
 
             // Brush values are resource keys with the theme appended after '#', so every brush
             // changes when the selection or the theme changes.
-            TextBrush = new UIPropertyC<string>(UID(nameof(TextBrush)), UIAutoCompute.Get(Selected, RequestedTheme, (s, t) => ((s) ? textSelectedBrush : textUnselectedBrush) + "#" + t.ToString()), commitChanges: false);
+            TextBrush = new UIPropertyC<string>(UID(nameof(TextBrush)), UIAutoCompute.Get(Selected, RequestedTheme, (s, t) => ((s) ? textSelectedBrush : textUnselectedBrush) + "#" + t.ToString()));
             // An unselected tab gets a transparent indicator rather than a hidden one.
-            IndicatorBrush = new UIPropertyC<string>(UID(nameof(IndicatorBrush)), UIAutoCompute.Get(Selected, RequestedTheme, (s, t) => ((s) ? textSelectedBrush : transparent) + "#" + t.ToString()), commitChanges: false);
-            BackgroundBrush = new UIPropertyC<string>(UID(nameof(BackgroundBrush)), UIAutoCompute.Get(Selected, RequestedTheme, (s, t) => ((s) ? backgroundSelectedBrush : backgroundUnselectedBrush) + "#" + t.ToString()), commitChanges: false);
+            IndicatorBrush = new UIPropertyC<string>(UID(nameof(IndicatorBrush)), UIAutoCompute.Get(Selected, RequestedTheme, (s, t) => ((s) ? textSelectedBrush : transparent) + "#" + t.ToString()));
+            BackgroundBrush = new UIPropertyC<string>(UID(nameof(BackgroundBrush)), UIAutoCompute.Get(Selected, RequestedTheme, (s, t) => ((s) ? backgroundSelectedBrush : backgroundUnselectedBrush) + "#" + t.ToString()));
         }
 
         public override bool NeedsThemeUpdates => true;

@@ -81,7 +81,7 @@ public class CTOutflowChannelVM: FlipControlledVMBase<EditableMeshRenderer>
     public  readonly    BoolValueParameter          ImpressionMode;
     public readonly     SingleRangeParameter        FontSize, Depth;
     public readonly     IValueParameter[]           LabelParameters;
-    readonly    string  _unitMM = Resources.GetString(nameof(Resources.Unit_MM));
+    readonly    string  _unitMM = Resources.GetString("Unit_MM");
 
     static CTOutflowChannelVM()
     {
@@ -94,7 +94,7 @@ public class CTOutflowChannelVM: FlipControlledVMBase<EditableMeshRenderer>
 
     public CTOutflowChannelVM( CtorArgs args ) : base( args )
     {
-        string unitMM = Resources.GetString( nameof( Resources.Unit_MM ) );
+        string unitMM = Resources.GetString( "Unit_MM" );
         _innerRadius = new SingleRangeParameter( DefaultPrefix( args ) + "@CustomTray_InnerRadius_ParamName", 0.1f, Distance, RBottom, 0.1f ) { Unit = unitMM };
         RegisterParameter( _innerRadius, true );
         _innerRadius.ValueChangedAsync.Add( _ => CallbackAsync( false ) );
@@ -109,7 +109,7 @@ public class CTOutflowChannelVM: FlipControlledVMBase<EditableMeshRenderer>
                       addRegion = new OnToothObject( "outflowchanneladdrequirement" ) { VerticesSelection = OnToothObject.EVerticesSelection.Region },
                       removeRegion = new OnToothObject( "outflowchannelremoverequirement" ) { VerticesSelection = OnToothObject.EVerticesSelection.Region };
 
-        Mode = new AsyncUIPropertyS<EMode>( UID( nameof( Mode ) ), async ( _, self ) => {
+        Mode = new AsyncUIPropertyS<EMode>( UID( nameof( Mode ) ), new AsyncUIPropertyCA<EMode>(async ( _, self ) => {
             D3DApp target = App.Current.D3DMain;
             switch( self.Value )
             {
@@ -119,13 +119,13 @@ public class CTOutflowChannelVM: FlipControlledVMBase<EditableMeshRenderer>
                 case EMode.AddRegion : await target.EditingMode.SetAsync( addRegion ); break;
                 case EMode.RemoveRegion : await target.EditingMode.SetAsync( removeRegion ); break;
             }
-        } );
+        } ));
 
         _currentTo = new Property<eToolObject>( AutoCompute.Get<eToolObject, EAppMode>( Resources.AppModeProperty, ToolObjectOf ) );
 
         ShowSafeRegions = new AsyncUIPropertyS<bool>( UID( TagShowSafeRegions ), new AsyncUIPropertyCA<bool>( ( _, code, self )  => {
             UpdateShowSafeRegions();
-            return code ? Task.CompletedTask : SaveHistoryAsync( nameof( Resources.HistoryItem_CTOutflowChannel_SafeMargins ) );
+            return code ? Task.CompletedTask : SaveHistoryAsync( "HistoryItem_CTOutflowChannel_SafeMargins" );
         }, null, true ) );
 
         Text = new StringValueParameter( DefaultPrefix( args ) + "@CustomTray_Text_ParamName", string.Empty );
@@ -137,7 +137,7 @@ public class CTOutflowChannelVM: FlipControlledVMBase<EditableMeshRenderer>
                 return;
             // The second argument is a name that no other history item uses, so each label edit is
             // kept as its own history entry.
-            await SaveHistoryAsync( nameof(Resources.HistoryItem_CTOutflowChannel_ModifyText).FormatResourceStringWithValues( null, new[] { Text.Value } ), "Text##wait##NO_ONE_WILL_MATCH_THIS STRING" );
+            await SaveHistoryAsync( "HistoryItem_CTOutflowChannel_ModifyText".FormatResourceStringWithValues( null, new[] { Text.Value } ), "Text##wait##NO_ONE_WILL_MATCH_THIS STRING" );
         } );
 
         ImpressionMode = new BoolValueParameter( DefaultPrefix( args ) + "@CustomTray_ImpressionMode_ParamName", true );
@@ -146,7 +146,7 @@ public class CTOutflowChannelVM: FlipControlledVMBase<EditableMeshRenderer>
             await RefreshTextAsync();
             if( _.Hold )
                 return;
-            await SaveHistoryAsync( ImpressionMode.Value ? nameof(Resources.HistoryItem_CTOutflowChannel_SetImpression) : nameof(Resources.HistoryItem_CTOutflowChannel_SetExtrusion), "Text##wait##NO_ONE_WILL_MATCH_THIS STRING" );
+            await SaveHistoryAsync( ImpressionMode.Value ? "HistoryItem_CTOutflowChannel_SetImpression" : "HistoryItem_CTOutflowChannel_SetExtrusion", "Text##wait##NO_ONE_WILL_MATCH_THIS STRING" );
         } );
 
         FontSize = new SingleRangeParameter( DefaultPrefix( args ) + "@CustomTray_FontSize_ParamName", 0.1f, 5f, 1f, 0.1f ) { Unit = _unitMM };
@@ -157,7 +157,7 @@ public class CTOutflowChannelVM: FlipControlledVMBase<EditableMeshRenderer>
             if( _.Hold )
                 return;
             await RefreshTextAsync();
-            await SaveHistoryAsync( nameof(Resources.HistoryItem_CTOutflowChannel_ModifyFontSize).FormatResourceStringWithValues( new[] { FontSize.Value }, null ), "Text##wait##NO_ONE_WILL_MATCH_THIS STRING" );
+            await SaveHistoryAsync( "HistoryItem_CTOutflowChannel_ModifyFontSize".FormatResourceStringWithValues( new[] { FontSize.Value }, null ), "Text##wait##NO_ONE_WILL_MATCH_THIS STRING" );
         } );
 
         Depth = new SingleRangeParameter( DefaultPrefix( args ) + "@CustomTray_Depth_ParamName", 0.05f, 5f, 1.5f, 0.05f ) { Unit = _unitMM };
@@ -166,12 +166,12 @@ public class CTOutflowChannelVM: FlipControlledVMBase<EditableMeshRenderer>
             if( _.Hold )
                 return;
             await RefreshTextAsync();
-            await SaveHistoryAsync( nameof(Resources.HistoryItem_CTOutflowChannel_ModifyDepth).FormatResourceStringWithValues( new[] { Depth.Value }, null ), "Text##wait##NO_ONE_WILL_MATCH_THIS STRING" );
+            await SaveHistoryAsync( "HistoryItem_CTOutflowChannel_ModifyDepth".FormatResourceStringWithValues( new[] { Depth.Value }, null ), "Text##wait##NO_ONE_WILL_MATCH_THIS STRING" );
         } );
 
         LabelParameters = new IValueParameter[] { Text, ImpressionMode, FontSize, Depth };
 
-        GenerateOutflowChannels = new AsyncUIPropertyS<bool>( UID( TagGenerateOutflowChannels ), async ( _, code, self) => {
+        GenerateOutflowChannels = new AsyncUIPropertyS<bool>( UID( TagGenerateOutflowChannels ), new AsyncUIPropertyCA<bool>(async ( _, code, self) => {
             // Switching to null and back to the same renderer forces SwitchToRendererAsync past
             // its same-renderer shortcut. This reapplies interactivity, visibility and bodies for
             // the new flag value.
@@ -180,16 +180,16 @@ public class CTOutflowChannelVM: FlipControlledVMBase<EditableMeshRenderer>
             await SwitchToRendererAsync( r );
             if( !code )
             {
-                await SaveHistoryAsync( nameof(Resources.HistoryItem_CTOutflowChannel_CreateChannels) );
+                await SaveHistoryAsync( "HistoryItem_CTOutflowChannel_CreateChannels" );
             }
-        } );
+        } ));
 
         AddCondition( VerifiedEverything );
     }
 
     protected override ObservableCollection<EditableMeshRenderer> GetAdapterDataOnce() => _renderers;
     protected override Task AdapterCallbackImplAsync( EditableMeshRenderer selValue, int selIndex ) => SwitchToRendererAsync( selValue );
-    protected override string AdapterText( EditableMeshRenderer selValue, int selIndex, int a ) => -1 == selIndex ? string.Empty : Resources.GetString( nameof( Resources.CuTr_OutflowChannelOn ), _mapping.GetValueOrDefault(selValue).DisplayName() );
+    protected override string AdapterText( EditableMeshRenderer selValue, int selIndex, int a ) => -1 == selIndex ? string.Empty : Resources.GetString( "CuTr_OutflowChannelOn", _mapping.GetValueOrDefault(selValue).DisplayName() );
 
     public override bool AllowReiteration => false;
     public override bool AllowNoSelection => false;
@@ -208,7 +208,7 @@ public class CTOutflowChannelVM: FlipControlledVMBase<EditableMeshRenderer>
     {
         String text = Text.Value;
         bool success = true;
-        foreach( (eDentalObject o, int index) in ConvertInputSlot(0).ToArray().Indexed() )
+        foreach( (eDentalObject o, int index) in ConvertInputSlot(0).ToArray().Select((o, i) => (o, i)) )
         {
             if( _outflowChannels.TryGetValue(index, out Vector3[] data) )
             {
@@ -271,7 +271,7 @@ public class CTOutflowChannelVM: FlipControlledVMBase<EditableMeshRenderer>
         await _textRenderer.SetAsync( textRenderer );
         target.VList.Add( textRenderer );
         _index.Clear();
-        foreach( (eDentalObject o, int index) in ConvertInputSlot(0).ToArray().Indexed() )
+        foreach( (eDentalObject o, int index) in ConvertInputSlot(0).ToArray().Select((o, i) => (o, i)) )
         {
             MeshData meshData = await VisLib.Core.Tools.GetMesh( o ).WaitUntilFinishedAndGetResultEx();
             if( meshData == null)
@@ -567,7 +567,7 @@ public class CTOutflowChannelVM: FlipControlledVMBase<EditableMeshRenderer>
         if( induced )
             return;
         UpdateStorageData( r );
-        await SaveHistoryAsync( nameof(Resources.HistoryItem_CTOutflowChannel_Modify) );
+        await SaveHistoryAsync( "HistoryItem_CTOutflowChannel_Modify" );
     }
 
     public bool Restriction( HitTestResult h, bool oddEven )
@@ -591,7 +591,7 @@ public class CTOutflowChannelVM: FlipControlledVMBase<EditableMeshRenderer>
         bool c = vertex.Color == _color1, _c = vertex.Color == _color2, n = ( c != oddEven && _c == oddEven), _n = ( _c != oddEven && c == oddEven);
         if( !( n || _n ) )
         {
-            _messageID = D3DApp.AddPopup( Resources.GetString( oddEven ? nameof(Resources.CustomTray_Text_WarningPt1) : nameof(Resources.CustomTray_Text_WarningPt2) ), 5000 );
+            _messageID = D3DApp.AddPopup( Resources.GetString( oddEven ? "CustomTray_Text_WarningPt1" : "CustomTray_Text_WarningPt2" ), 5000 );
         }
         return n;
     }
@@ -682,8 +682,8 @@ public class CTOutflowChannelVM: FlipControlledVMBase<EditableMeshRenderer>
         if( allowedIndices1 == null ) return;
         e.ParseSafely( TagAllowedIndices2, out Dictionary<int, int[]> allowedIndices2 );
         if( allowedIndices2 == null ) return;
-        e.ParseSafely( TagShowSafeRegions, out bool showSafeRegions, true, AsBool );
-        e.ParseSafely( TagGenerateOutflowChannels, out bool generateOutflowChannels, false, AsBool );
+        e.ParseSafely( TagShowSafeRegions, out bool showSafeRegions, true, Conversions.AsBool );
+        e.ParseSafely( TagGenerateOutflowChannels, out bool generateOutflowChannels, false, Conversions.AsBool );
         // The active renderer is detached before the stored maps are replaced, and reattached
         // afterwards. UpdateStorageData on detach writes the current points first, and the
         // restored data then overwrites them. The reattach then reloads the points from the

@@ -50,7 +50,7 @@ public class CTStopAreasVM : ViewModelWithPolylines
             case 3:
                 // Slots 1 to 3 show a polyline only while it is selected; one not in AllPolylines
                 // is shown. Only slot 1 can be grabbed as a whole.
-                return new Style(AllPolylines.FirstOrDefault(d => d.DO == o)?.Value.ReadonlyValue ?? true)
+                return new Style(AllPolylines.FirstOrDefault(d => d.DO == o)?.Ex__Value.ReadonlyValue ?? true)
                 {
                     CanGrab = true, 
                     Reference = GetReference(),
@@ -93,7 +93,7 @@ public class CTStopAreasVM : ViewModelWithPolylines
 
         // Syncs into the existing collection rather than replacing it, so bindings on AllPolylines
         // stay attached.
-        await allObjects.SyncCollectionAsync(AllPolylines);
+        await AllPolylines.SyncCollectionAsync(allObjects);
     }
 
     protected override async Task<bool> ExecuteCoreAsync()
@@ -138,7 +138,7 @@ public class CTStopAreasVM : ViewModelWithPolylines
         // At the start state every polyline is selected; otherwise only those stored for this jaw.
         foreach (StopAreasPolylineItem p in AllPolylines)
         {
-            await p.Value.SetAsync(e.IsStart || l.Contains(p.DO));
+            await p.Ex__Value.SetAsync(e.IsStart || l.Contains(p.DO));
         }
         
         // Each item's set already refreshes its own object; these calls also refresh the slots'
@@ -158,7 +158,7 @@ public class CTStopAreasVM : ViewModelWithPolylines
 
             foreach (StopAreasPolylineItem polyline in AllPolylines)
             {
-                if (!polyline.Value.ReadonlyValue)
+                if (!polyline.Ex__Value.ReadonlyValue)
                 {
                     continue;
                 }
@@ -169,7 +169,7 @@ public class CTStopAreasVM : ViewModelWithPolylines
                     continue;
                 }
                 
-                bool? isIntersection = await VisLib.Core.Tools.ArePolylinesIntersecting(db, polyline.DO);
+                bool? isIntersection = await VisLib.Core.Tools.ArePolylinesIntersecting(db, polyline.DO, 0f);
                 // A null result counts as an intersection, so an undecided check fails validation.
                 if (isIntersection ?? true)
                 {
@@ -191,7 +191,7 @@ public class CTStopAreasVM : ViewModelWithPolylines
         {
             foreach (StopAreasPolylineItem polyline1 in AllPolylines)
             {
-                if (!polyline1.Value.ReadonlyValue)
+                if (!polyline1.Ex__Value.ReadonlyValue)
                 {
                     continue;
                 }
@@ -204,7 +204,7 @@ public class CTStopAreasVM : ViewModelWithPolylines
 
                 foreach (StopAreasPolylineItem polyline2 in AllPolylines)
                 {
-                    if (!polyline2.Value.ReadonlyValue)
+                    if (!polyline2.Ex__Value.ReadonlyValue)
                     {
                         continue;
                     }
@@ -217,7 +217,7 @@ public class CTStopAreasVM : ViewModelWithPolylines
 
                     // Every ordered pair is checked, including a polyline with itself, so the
                     // result for self-pairs decides whether a single selected line passes.
-                    bool? isIntersection = await VisLib.Core.Tools.ArePolylinesIntersecting(polyline1.DO, polyline2.DO);
+                    bool? isIntersection = await VisLib.Core.Tools.ArePolylinesIntersecting(polyline1.DO, polyline2.DO, 0f);
                     if (isIntersection ?? true)
                     {
                         status = false;

@@ -30,6 +30,8 @@ namespace Dental.CAD.ViewModels.Encode
 {
     public class EncodeSaveViewModel : ToolViewModelBase
     {
+        /// <summary>The input slots of the step: the jaws, the markers and the rest.</summary>
+        private enum eSlot { PRIMARY, SECONDARY, TERTIARY }
 
         #region Commands
 
@@ -412,7 +414,7 @@ namespace Dental.CAD.ViewModels.Encode
 
                         var outStlFileName = Resources.GetString("3ShapeMarkerFile",
                             implantName, jawToSave.IsUpper() ? Resources.GetString("UpperJawFileNaming") : Resources.GetString("LowerJawFileNaming"));
-                        if (!await Tools.Tools.WriteStlToFileAsync(destObject, destination, outStlFileName, false, globalT: globalT))
+                        if (!await Tools.Tools.WriteStlToFileAsync(destObject, destination, outStlFileName, false, m: globalT))
                         {
                             return false;
                         }

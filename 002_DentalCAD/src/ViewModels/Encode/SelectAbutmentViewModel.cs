@@ -570,7 +570,7 @@ namespace Dental.CAD.ViewModels.Encode
                     if (newC[i] != uint.MaxValue)
                     {
                         var c = new Vortice.Mathematics.Color(newC[i]);
-                        var pc = new Vortice.Mathematics.Color(c.R, c.G, c.B, 0);
+                        var pc = new Vortice.Mathematics.Color(c.R, c.G, c.B, (byte)0);
                         newC[i] = (uint)pc.ToRgba();
                     }
                 }
@@ -1340,7 +1340,7 @@ namespace Dental.CAD.ViewModels.Encode
                 // clears the selection state that this step reads.
                 await MarkerPositioningAsync(_rotationParameter.Value, selectedID, _toolPose);
 
-                var jaw = selectedID.GetJawMeshFromTooth();
+                var jaw = Dental.VisLib.Extensions.GetJawMeshFromTooth(selectedID);
 
                 await ToolBox.CutOutAbutmentAsync(selectedID, h, jaw, _toolPose,
                     _rotationParameter.Value, DeviationScale);
@@ -1373,7 +1373,7 @@ namespace Dental.CAD.ViewModels.Encode
 
                 await GoToNextToothAsync();
 
-                await HistoryManager.AddHistoryItemAsync(this, Dental.Utils.Extensions.FormatResourceStringWithValues("Encode_SelectAbutment_Stencil", new[] { selectedID }, null));
+                await HistoryManager.AddHistoryItemAsync(this, Dental.Utils.Extensions.FormatResourceStringWithValues("Encode_SelectAbutment_Stencil", new float[] { selectedID }, null));
 
                 await _rotationParameter.ResetToDefaultAsync();
             }
@@ -1499,7 +1499,7 @@ namespace Dental.CAD.ViewModels.Encode
                 return;
             AbutmentCollection.Instance.ToolToothList[selectedID].Skipped = true;
             await GoToNextToothAsync();
-            await HistoryManager.AddHistoryItemAsync(this, Dental.Utils.Extensions.FormatResourceStringWithValues("Encode_SelectAbutment_Skip", new[] { selectedID }, null));
+            await HistoryManager.AddHistoryItemAsync(this, Dental.Utils.Extensions.FormatResourceStringWithValues("Encode_SelectAbutment_Skip", new float[] { selectedID }, null));
         }
 
         internal async Task UpdateLikelihoodsAsync()
@@ -1561,7 +1561,7 @@ namespace Dental.CAD.ViewModels.Encode
             if (_selectedID is not int selected)
                 return;
 
-            var jaw = selected.GetJawMeshFromTooth();
+            var jaw = Dental.VisLib.Extensions.GetJawMeshFromTooth(selected);
 
             var meshM = await CoreTools.GetTotalTransformAsync(jaw) ?? Matrix4x4.Identity;
 
@@ -1647,7 +1647,7 @@ namespace Dental.CAD.ViewModels.Encode
             // license, and from the tooth number otherwise.
             var jawType = Resources.AppLicense == ELicense.LegacyBridge
                 ? selectedH.Value & (eDentalObject.Upper | eDentalObject.Lower)
-                : selectedID2.Value.GetJawTypeFromTooth();
+                : Dental.VisLib.Extensions.GetJawTypeFromTooth(selectedID2.Value);
 
             var f = await ToolBox.GetFileOfLibrary(selectedAbutment.FileName);
 
@@ -1804,7 +1804,7 @@ namespace Dental.CAD.ViewModels.Encode
                     {
                         Reference = 0,
                         World = AbutmentCollection.Instance.GetTransformation(marker.MarkerData.ID),
-                        Link2Parent = App.Current.D3DMain.GetRenderer<RendererBase>(marker.MarkerData.ID.GetJawTypeFromTooth() 
+                        Link2Parent = App.Current.D3DMain.GetRenderer<RendererBase>(Dental.VisLib.Extensions.GetJawTypeFromTooth(marker.MarkerData.ID) 
                             | eDentalObject.LB_Abutment | eDentalObject.M_False_Color)
                     };
                 }

@@ -129,7 +129,7 @@ public abstract class MaterialSettingsExpand : SizeableVMBase, IExpandVM
 		}
 
 		// An index of -1 clears the selection when nothing matches.
-		await SelectedMaterialIndex.SetAsync(idx, conclude: true);
+		await SelectedMaterialIndex.SetAsync(idx);
 		await AfterChangingSelectedMaterialAsync();
 		// Without a matched material, any shade parsed from the name is dropped.
 		if (-1 == idx)
@@ -140,7 +140,7 @@ public abstract class MaterialSettingsExpand : SizeableVMBase, IExpandVM
 		if (SetColor)
 		{
 			// "---" is the shade shown when none was given or matched.
-			SelectedColor.Set(color ?? "---", conclude: true);
+			SelectedColor.Set(color ?? "---");
 		}
 	}
 
@@ -162,16 +162,16 @@ public abstract class MaterialSettingsExpand : SizeableVMBase, IExpandVM
 
 		var l = new List<DentalFieldBase>();
 
-		l.AddRange(wt.GetNumericFieldsAssociated(values: mat)
+		l.AddRange(wt.GetNumericFieldsAssociated(material: mat)
 			.Where(x => !x.IsHiddenFromUser.Value)
 			.Select(x => new DentalNumericField(x)));
-		l.AddRange(wt.GetBooleanFieldsAssociated(values: mat)
+		l.AddRange(wt.GetBooleanFieldsAssociated(material: mat)
 			.Where(x => !x.IsHiddenFromUser.Value)
 			.Select(x => new DentalBooleanField(x)));
-		l.AddRange(wt.GetTextFieldsAssociated(values: mat)
+		l.AddRange(wt.GetTextFieldsAssociated(material: mat)
 			.Where(x => !x.IsHiddenFromUser.Value)
 			.Select(x => new DentalTextField(x, mat?.Id)));
-		l.AddRange(wt.GetNumericEnumerativeFieldsAssociated(values: mat)
+		l.AddRange(wt.GetNumericEnumerativeFieldsAssociated(material: mat)
 			.Where(x => !x.IsHiddenFromUser.Value)
 			.Select(x => new DentalNumericEnumerativeField(x)));
 
@@ -183,21 +183,21 @@ public abstract class MaterialSettingsExpand : SizeableVMBase, IExpandVM
 		{
 			var secondaryWT = secondaryMat.WorkType;
 
-			l.RemoveAll(x => secondaryWT.GetNumericFieldsAssociated(values: secondaryMat, name: x.ShortName).Any());
-			l.RemoveAll(x => secondaryWT.GetBooleanFieldsAssociated(values: secondaryMat, name: x.ShortName).Any());
-			l.RemoveAll(x => secondaryWT.GetTextFieldsAssociated(values: secondaryMat, name: x.ShortName).Any());
-			l.RemoveAll(x => secondaryWT.GetNumericEnumerativeFieldsAssociated(values: secondaryMat, name: x.ShortName).Any());
+			l.RemoveAll(x => secondaryWT.GetNumericFieldsAssociated(material: secondaryMat, shortName: x.ShortName).Any());
+			l.RemoveAll(x => secondaryWT.GetBooleanFieldsAssociated(material: secondaryMat, shortName: x.ShortName).Any());
+			l.RemoveAll(x => secondaryWT.GetTextFieldsAssociated(material: secondaryMat, shortName: x.ShortName).Any());
+			l.RemoveAll(x => secondaryWT.GetNumericEnumerativeFieldsAssociated(material: secondaryMat, shortName: x.ShortName).Any());
 
-			l.AddRange(secondaryWT.GetNumericFieldsAssociated(values: secondaryMat)
+			l.AddRange(secondaryWT.GetNumericFieldsAssociated(material: secondaryMat)
 				.Where(x => !x.IsHiddenFromUser.Value)
 				.Select(x => new DentalNumericField(x)));
-			l.AddRange(secondaryWT.GetBooleanFieldsAssociated(values: secondaryMat)
+			l.AddRange(secondaryWT.GetBooleanFieldsAssociated(material: secondaryMat)
 				.Where(x => !x.IsHiddenFromUser.Value)
 				.Select(x => new DentalBooleanField(x)));
-			l.AddRange(secondaryWT.GetTextFieldsAssociated(values: secondaryMat)
+			l.AddRange(secondaryWT.GetTextFieldsAssociated(material: secondaryMat)
 				.Where(x => !x.IsHiddenFromUser.Value)
 				.Select(x => new DentalTextField(x, secondaryMat?.Id)));
-			l.AddRange(secondaryWT.GetNumericEnumerativeFieldsAssociated(values: secondaryMat)
+			l.AddRange(secondaryWT.GetNumericEnumerativeFieldsAssociated(material: secondaryMat)
 				.Where(x => !x.IsHiddenFromUser.Value)
 				.Select(x => new DentalNumericEnumerativeField(x)));
 		}
@@ -205,7 +205,7 @@ public abstract class MaterialSettingsExpand : SizeableVMBase, IExpandVM
 		// Runs after the merge so derived classes see the final field set.
 		AttachValues(l);
 
-		await WTDParameters.UIAddRangeAsync(l, conclude: true);
+		await WTDParameters.UIAddRangeAsync(l);
 
 		await AfterChangingSelectedMaterialAsync();
 	}
@@ -256,14 +256,14 @@ public abstract class MaterialSettingsExpand : SizeableVMBase, IExpandVM
 		// rest (key 2) and each group keeps its order. The list is refilled in place because the
 		// sort action works on the list it is given.
 		FilteredContextedMaterials = new(
-			args: new(m => true, selectHelpers: m => m.IsFavorite, sortAction: (l)
+			args: new(m => true, itemProperties: [m => m.IsFavorite], orderAfter: (l)
 				=> {
 					var list = l.OrderBy(m => m.IsFavorite.Value ? 1 : 2).ToList();
 					l.Clear();
 					l.AddRange(list);
-				}, reselectProperties: SelectedMaterial),
-			changeSource: this,
-			collection: _contextedMaterials);
+				}, selection: SelectedMaterial),
+			vm: this,
+			source: _contextedMaterials);
 
 		SelectedMaterialIndex = new(
 			UID("SelectedMaterialIndex"),
@@ -277,8 +277,8 @@ public abstract class MaterialSettingsExpand : SizeableVMBase, IExpandVM
 			new Func<DentalFieldBase, IProperty>[] { p => p.Ex__GroupShortName });
 
 		SelectedColor = new(UID("SelectedColor"),
-			new UIPropertyCA<string>(validator: GetContextFreeValidator<string>(),
-				items: new IndexedOn<string>(() => Colors)));
+			new UIPropertyCA<string>(validator: null,
+				indexedOn: new IndexedOn<string>(() => Colors)));
 	}
 	#endregion // LIFECYCLE
 

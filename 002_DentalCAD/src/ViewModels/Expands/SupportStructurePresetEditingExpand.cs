@@ -134,9 +134,9 @@ namespace Dental.CAD.ViewModels.Expands
     /// </summary>
     protected override string GetDefaultName( SupportStructurePreset o ) => o.IsCurvePreset ? "Polyline" : "Medium";
 
-    protected override Task OnLockingAsync( SupportStructurePreset o ) => _root.ExternalCallbackAsync( "HistoryItem_PSSupports_Parameter_LockedPreset".FormatResourceStringWithValues( values: [o.DisplayName.Value] ), SPOnly, COnly );
+    protected override Task OnLockingAsync( SupportStructurePreset o ) => _root.ExternalCallbackAsync( "HistoryItem_PSSupports_Parameter_LockedPreset".FormatResourceStringWithValues( null, o.DisplayName.Value ), SPOnly, COnly );
 
-    protected override Task OnDeletingAsync( SupportStructurePreset o ) => _root.ExternalCallbackAsync( "HistoryItem_PSSupports_DeletedPreset".FormatResourceStringWithValues( values: [o.DisplayName.Value] ), SPOnly, COnly );
+    protected override Task OnDeletingAsync( SupportStructurePreset o ) => _root.ExternalCallbackAsync( "HistoryItem_PSSupports_DeletedPreset".FormatResourceStringWithValues( null, o.DisplayName.Value ), SPOnly, COnly );
 
     protected override DeletablePresetBase<SupportStructurePreset> GenItem( SupportStructurePreset data, PresetsExpandBase<SupportStructurePreset, DeletablePresetBase<SupportStructurePreset>> context ) => new DeletableSSPreset(data, context);
 

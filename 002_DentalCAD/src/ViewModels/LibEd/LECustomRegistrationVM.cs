@@ -23,14 +23,14 @@ namespace Dental.CAD.ViewModels.LibEd
         public LECustomRegistrationVM() : this(CtorArgs.Default) { }
         public LECustomRegistrationVM(CtorArgs args) : base(args)
         {
-            this.RotateOxPlusCmd = new AsyncRelayCommand(this.RCCA(autoInvokeCanExecuteChanged: false), this.CanRotate, this.RotateOxPlusImplAsync);
-            this.RotateOxMinusCmd = new AsyncRelayCommand(this.RCCA(autoInvokeCanExecuteChanged: false), this.CanRotate, this.RotateOxMinusImplAsync);
-            this.RotateOyPlusCmd = new AsyncRelayCommand(this.RCCA(autoInvokeCanExecuteChanged: false), this.CanRotate, this.RotateOyPlusImplAsync);
-            this.RotateOyMinusCmd = new AsyncRelayCommand(this.RCCA(autoInvokeCanExecuteChanged: false), this.CanRotate, this.RotateOyMinusImplAsync);
-            this.RotateOzPlusCmd = new AsyncRelayCommand(this.RCCA(autoInvokeCanExecuteChanged: false), this.CanRotate, this.RotateOzPlusImplAsync);
-            this.RotateOzMinusCmd = new AsyncRelayCommand(this.RCCA(autoInvokeCanExecuteChanged: false), this.CanRotate, this.RotateOzMinusImplAsync);
-            this.ResetCmd = new AsyncRelayCommand(this.RCCA(autoInvokeCanExecuteChanged: false), this.CanRotate, this.ResetImplAsync);
-            this.EnforceSymmetry = new(this.UID(), new(async (enforce, self) => await this.CallbackAsync()));
+            this.RotateOxPlusCmd = new AsyncRelayCommand(this.RCCA(), new AsyncRelayCommand.CA(true, this.CanRotate), this.RotateOxPlusImplAsync);
+            this.RotateOxMinusCmd = new AsyncRelayCommand(this.RCCA(), new AsyncRelayCommand.CA(true, this.CanRotate), this.RotateOxMinusImplAsync);
+            this.RotateOyPlusCmd = new AsyncRelayCommand(this.RCCA(), new AsyncRelayCommand.CA(true, this.CanRotate), this.RotateOyPlusImplAsync);
+            this.RotateOyMinusCmd = new AsyncRelayCommand(this.RCCA(), new AsyncRelayCommand.CA(true, this.CanRotate), this.RotateOyMinusImplAsync);
+            this.RotateOzPlusCmd = new AsyncRelayCommand(this.RCCA(), new AsyncRelayCommand.CA(true, this.CanRotate), this.RotateOzPlusImplAsync);
+            this.RotateOzMinusCmd = new AsyncRelayCommand(this.RCCA(), new AsyncRelayCommand.CA(true, this.CanRotate), this.RotateOzMinusImplAsync);
+            this.ResetCmd = new AsyncRelayCommand(this.RCCA(), new AsyncRelayCommand.CA(true, this.CanRotate), this.ResetImplAsync);
+            this.EnforceSymmetry = new(this.UID(), new(async (enforce, self) => await this.CallbackAsync(false)));
             this.ReadTFMCmd = new AsyncRelayCommand(this.RCCA(), this.ReadTFMImplAsync);
         }
         /// <summary>
@@ -60,7 +60,7 @@ namespace Dental.CAD.ViewModels.LibEd
                 m.Translation = Vector3.Zero;
                 // With System.Numerics row vectors, m * R applies m first and then R, so the
                 // correction acts in world axes.
-                m *= RendererBase.RotateFromTo(diag, Vector3.UnitX, applyRotation: false);
+                m *= RendererBase.RotateFromTo(diag, Vector3.UnitX, false);
                 // The saved translation is restored with X already zeroed, and it is never
                 // rotated.
                 m.Translation = translation;
@@ -76,7 +76,7 @@ namespace Dental.CAD.ViewModels.LibEd
                 var translation = m.Translation;
                 translation.X = 0;
                 m.Translation = Vector3.Zero;
-                m *= RendererBase.RotateFromTo(diag, Vector3.UnitX, applyRotation: false);
+                m *= RendererBase.RotateFromTo(diag, Vector3.UnitX, false);
                 m.Translation = translation;
                 return m;
             }
@@ -90,7 +90,7 @@ namespace Dental.CAD.ViewModels.LibEd
                 var translation = m.Translation;
                 translation.X = 0;
                 m.Translation = Vector3.Zero;
-                m *= RendererBase.RotateFromTo(diag, Vector3.UnitX, applyRotation: false);
+                m *= RendererBase.RotateFromTo(diag, Vector3.UnitX, false);
                 m.Translation = translation;
                 return m;
             }
@@ -117,7 +117,7 @@ namespace Dental.CAD.ViewModels.LibEd
         public RC.IRelayCommand ReadTFMCmd { get; }
         protected async Task ReadTFMImplAsync()
         {
-            var file = await DataStorage.PickFileAsync(new(), fileTypes: [".tfm"]);
+            var file = await DataStorage.PickFileAsync(new(), exts: [".tfm"]);
             // A cancelled picker leaves the transformation unchanged.
             if (file is null)
                 return;

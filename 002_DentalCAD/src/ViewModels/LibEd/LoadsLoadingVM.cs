@@ -213,7 +213,7 @@ namespace Dental.CAD.ViewModels.LibEd
             var target = App.Current.D3DMain;
             if (f is null)
             {
-                _ = await dstP.SetAsync(null, false);
+                await dstP.SetAsync(null, false);
                 return;
             }
 
@@ -221,7 +221,7 @@ namespace Dental.CAD.ViewModels.LibEd
             if (dstP == _blankL || dstP == _blankU)
             {
                 r.AddReaction(SetWorldReaction);
-                _ = await r.IsInteractive.SetAsync(true);
+                await r.IsInteractive.SetAsync(true);
             }
 
             if (dstP == _configurableBlankL || dstP == _configurableBlankU)
@@ -229,7 +229,7 @@ namespace Dental.CAD.ViewModels.LibEd
                 r.IsDecoration = true;
             }
 
-            _ = await dstP.SetAsync(r, false);
+            await dstP.SetAsync(r, false);
         }
 
         private async Task DeleteMeshAsync(string prefix, AsyncProperty<RendererBase> dstP)
@@ -395,11 +395,11 @@ namespace Dental.CAD.ViewModels.LibEd
 
                 var arrowsU = new CoordinateAxisXZYRenderer(target);
                 arrowsU.Initialize();
-                _ = await _arrowsU.SetAsync(arrowsU, false);
+                await _arrowsU.SetAsync(arrowsU, false);
 
                 var arrowsL = new CoordinateAxisXZYRenderer(target);
                 arrowsL.Initialize();
-                _ = await _arrowsL.SetAsync(arrowsL, false);
+                await _arrowsL.SetAsync(arrowsL, false);
 
                 var mU = _matrixU ?? Matrix4x4.Identity;
                 var mL = _matrixL ?? Matrix4x4.Identity;
@@ -409,16 +409,16 @@ namespace Dental.CAD.ViewModels.LibEd
             }
             else
             {
-                _ = await _teethmasterU.SetAsync(null, false);
-                _ = await _teethmasterL.SetAsync(null, false);
-                _ = await _blankU.SetAsync(null, false);
-                _ = await _blankL.SetAsync(null, false);
-                _ = await _configurableBlankU.SetAsync(null, false);
-                _ = await _configurableBlankL.SetAsync(null, false);
+                await _teethmasterU.SetAsync(null, false);
+                await _teethmasterL.SetAsync(null, false);
+                await _blankU.SetAsync(null, false);
+                await _blankL.SetAsync(null, false);
+                await _configurableBlankU.SetAsync(null, false);
+                await _configurableBlankL.SetAsync(null, false);
                 _matrixU = null;
                 _matrixL = null;
-                _ = await _arrowsU.SetAsync(null, false);
-                _ = await _arrowsL.SetAsync(null, false);
+                await _arrowsU.SetAsync(null, false);
+                await _arrowsL.SetAsync(null, false);
             }
 
             if (show)

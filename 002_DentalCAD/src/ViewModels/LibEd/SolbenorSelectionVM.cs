@@ -49,13 +49,13 @@ namespace Dental.CAD.ViewModels.LibEd
             LibraryEditorCore.Instance.RootVM2.Set(this, false, true, true);
 
             new CollectionPropertyWatcher<TeethmasterItem>(LibraryEditorCore.Instance.TeethmasterItems.Result.UI,
-                new CollectionPropertyWatcherBase<TeethmasterItem>.Binder<string>(ti => ti.Project, data =>
+                [new CollectionPropertyWatcherBase<TeethmasterItem>.Binder<string>(ti => ti.Project, data =>
                 {
                     var dropChoices = new List<string>(data);
                     dropChoices.Sort();
                     dropChoices.Insert(0, Resources.GetString("LibraryEditor_ResetDropChoice"));
                     _dropChoices.SyncCollection(dropChoices);
-                }));
+                })]);
 
             BulkAssignCmd = new AsyncRelayCommand(RCCA(nameof(BulkAssignCmd), false), null, BulkAssignImplAsync);
             RefreshCmd = new AsyncRelayCommand(RCCA(nameof(RefreshCmd), false), null, LibraryEditorCore.Instance.FetchTeethmasterItemsAsync);
@@ -147,7 +147,7 @@ namespace Dental.CAD.ViewModels.LibEd
             var dstFolder1 = await dstFolder.CreateFolderAsync("Teeth", CreationCollisionOption.OpenIfExists);
             var dstFolder2 = await dstFolder.CreateFolderAsync("Solbenor", CreationCollisionOption.OpenIfExists);
 
-            var files = await pFolder.GetFilesAsync(FolderDepth.Shallow, exts: ".zip");
+            var files = await pFolder.GetFilesAsync(FolderDepth.Shallow, ".zip");
             using (var progress = new ProgressRegion(files.Count))
             {
                 foreach (var file in files)
@@ -227,7 +227,7 @@ namespace Dental.CAD.ViewModels.LibEd
                     var pHeader = new LPLHeader(version, $"{teethmaster.FamilyName} {teethmaster.TeethShape} {teethmaster.DisplayName}", EAppMode.Development.ToString(), LicensedModuleName.Value);
                     // The header is written into the setup folder next to config.xml, as UTF-16
                     // text with a byte order mark.
-                    await DataStorage.WriteFileAsync(srcFolder2, "version.json", JsonConvert.SerializeObject(pHeader), UnicodeEncoding.Write_With_BOM);
+                    await DataStorage.WriteFileAsync(srcFolder2, "version.json", JsonConvert.SerializeObject(pHeader), UnicodeEncoding.Utf8);
 
                     // FailIfExists throws when two archives contain setup folders with the same
                     // name, which stops the whole run.
@@ -242,7 +242,7 @@ namespace Dental.CAD.ViewModels.LibEd
             await pFolder.DeleteFolderAsync("analysis", StorageDeleteOption.PermanentDelete);
             // The archive is named after DisplayName, which UpdateStateAsync derives from the
             // shared prefix of the archive names.
-            await dstFolder.ZipAsync(pFolder.CombinePaths($"{DisplayName.Value}.ziplib"));
+            await dstFolder.ZipAsync(Legacy.CombinePaths(pFolder, $"{DisplayName.Value}.ziplib"));
             await dstFolder.DeleteAsync(StorageDeleteOption.PermanentDelete);
 
             return true;
@@ -253,7 +253,7 @@ namespace Dental.CAD.ViewModels.LibEd
             static async Task<bool> EqualDirs(LTSFolder f1, LTSFolder f2)
             {
                 var target = App.Current.D3DMain;
-                var exts = FileFormats.GeometryManager.EnumSupportedExtensions().ToArray();
+                var exts = GeometryManager.EnumSupportedExtensions().ToArray();
                 var files1 = await f1.GetFilesAsync(FolderDepth.Shallow, exts);
                 foreach (var file1 in files1)
                 {
@@ -366,7 +366,7 @@ namespace Dental.CAD.ViewModels.LibEd
                     return;
 
                 var displayNames = new List<string>();
-                var files = await folder.GetFilesAsync(FolderDepth.Shallow, exts: ".zip");
+                var files = await folder.GetFilesAsync(FolderDepth.Shallow, ".zip");
                 foreach (var file in files)
                 {
                     var item = new TeethmasterItem();

@@ -114,7 +114,7 @@ public class TeethSelectionVM : ProjectListViewModel<ToothItem, ProjectListUserC
         // comes first, then sorted projects, then sorted groups. Union also drops duplicate names,
         // keeping the first.
         var helper = new CollectionPropertyWatcher<ToothItem>(core.ToothItems.Result.UI,
-            new CollectionPropertyWatcherBase<ToothItem>.Binder2<string, string>(ti => ti.Group, ti => ti.Project,
+            [new CollectionPropertyWatcherBase<ToothItem>.Binder2<string, string>(ti => ti.Group, ti => ti.Project,
                 data =>
                 {
                     var alephs = new List<string> (data.Select(d => d.Item1));
@@ -123,7 +123,7 @@ public class TeethSelectionVM : ProjectListViewModel<ToothItem, ProjectListUserC
                     teths.Sort();
                     teths.Insert(0, Resources.GetString("SetupEditor_ResetDropChoice"));
                     _dropChoices.SyncCollection(teths.Union(alephs));
-                }));
+                })]);
 
         _transparent = new SolidColorBrush(Microsoft.UI.Colors.Transparent);
 
@@ -148,38 +148,38 @@ public class TeethSelectionVM : ProjectListViewModel<ToothItem, ProjectListUserC
             (byte)(255 * selectedColor.Y),
             (byte)(255 * selectedColor.Z)));
 
-        T11Brush = new UIPropertyC<Brush>(UID(nameof(T11Brush)), _transparent);
-        T12Brush = new UIPropertyC<Brush>(UID(nameof(T12Brush)), _transparent);
-        T13Brush = new UIPropertyC<Brush>(UID(nameof(T13Brush)), _transparent);
-        T14Brush = new UIPropertyC<Brush>(UID(nameof(T14Brush)), _transparent);
-        T15Brush = new UIPropertyC<Brush>(UID(nameof(T15Brush)), _transparent);
-        T16Brush = new UIPropertyC<Brush>(UID(nameof(T16Brush)), _transparent);
-        T17Brush = new UIPropertyC<Brush>(UID(nameof(T17Brush)), _transparent);
-        T18Brush = new UIPropertyC<Brush>(UID(nameof(T18Brush)), _transparent);
-        T21Brush = new UIPropertyC<Brush>(UID(nameof(T21Brush)), _transparent);
-        T22Brush = new UIPropertyC<Brush>(UID(nameof(T22Brush)), _transparent);
-        T23Brush = new UIPropertyC<Brush>(UID(nameof(T23Brush)), _transparent);
-        T24Brush = new UIPropertyC<Brush>(UID(nameof(T24Brush)), _transparent);
-        T25Brush = new UIPropertyC<Brush>(UID(nameof(T25Brush)), _transparent);
-        T26Brush = new UIPropertyC<Brush>(UID(nameof(T26Brush)), _transparent);
-        T27Brush = new UIPropertyC<Brush>(UID(nameof(T27Brush)), _transparent);
-        T28Brush = new UIPropertyC<Brush>(UID(nameof(T28Brush)), _transparent);
-        T31Brush = new UIPropertyC<Brush>(UID(nameof(T31Brush)), _transparent);
-        T32Brush = new UIPropertyC<Brush>(UID(nameof(T32Brush)), _transparent);
-        T33Brush = new UIPropertyC<Brush>(UID(nameof(T33Brush)), _transparent);
-        T34Brush = new UIPropertyC<Brush>(UID(nameof(T34Brush)), _transparent);
-        T35Brush = new UIPropertyC<Brush>(UID(nameof(T35Brush)), _transparent);
-        T36Brush = new UIPropertyC<Brush>(UID(nameof(T36Brush)), _transparent);
-        T37Brush = new UIPropertyC<Brush>(UID(nameof(T37Brush)), _transparent);
-        T38Brush = new UIPropertyC<Brush>(UID(nameof(T38Brush)), _transparent);
-        T41Brush = new UIPropertyC<Brush>(UID(nameof(T41Brush)), _transparent);
-        T42Brush = new UIPropertyC<Brush>(UID(nameof(T42Brush)), _transparent);
-        T43Brush = new UIPropertyC<Brush>(UID(nameof(T43Brush)), _transparent);
-        T44Brush = new UIPropertyC<Brush>(UID(nameof(T44Brush)), _transparent);
-        T45Brush = new UIPropertyC<Brush>(UID(nameof(T45Brush)), _transparent);
-        T46Brush = new UIPropertyC<Brush>(UID(nameof(T46Brush)), _transparent);
-        T47Brush = new UIPropertyC<Brush>(UID(nameof(T47Brush)), _transparent);
-        T48Brush = new UIPropertyC<Brush>(UID(nameof(T48Brush)), _transparent);
+        T11Brush = new UIPropertyC<Brush>(UID(nameof(T11Brush)), new(defaultValue: _transparent));
+        T12Brush = new UIPropertyC<Brush>(UID(nameof(T12Brush)), new(defaultValue: _transparent));
+        T13Brush = new UIPropertyC<Brush>(UID(nameof(T13Brush)), new(defaultValue: _transparent));
+        T14Brush = new UIPropertyC<Brush>(UID(nameof(T14Brush)), new(defaultValue: _transparent));
+        T15Brush = new UIPropertyC<Brush>(UID(nameof(T15Brush)), new(defaultValue: _transparent));
+        T16Brush = new UIPropertyC<Brush>(UID(nameof(T16Brush)), new(defaultValue: _transparent));
+        T17Brush = new UIPropertyC<Brush>(UID(nameof(T17Brush)), new(defaultValue: _transparent));
+        T18Brush = new UIPropertyC<Brush>(UID(nameof(T18Brush)), new(defaultValue: _transparent));
+        T21Brush = new UIPropertyC<Brush>(UID(nameof(T21Brush)), new(defaultValue: _transparent));
+        T22Brush = new UIPropertyC<Brush>(UID(nameof(T22Brush)), new(defaultValue: _transparent));
+        T23Brush = new UIPropertyC<Brush>(UID(nameof(T23Brush)), new(defaultValue: _transparent));
+        T24Brush = new UIPropertyC<Brush>(UID(nameof(T24Brush)), new(defaultValue: _transparent));
+        T25Brush = new UIPropertyC<Brush>(UID(nameof(T25Brush)), new(defaultValue: _transparent));
+        T26Brush = new UIPropertyC<Brush>(UID(nameof(T26Brush)), new(defaultValue: _transparent));
+        T27Brush = new UIPropertyC<Brush>(UID(nameof(T27Brush)), new(defaultValue: _transparent));
+        T28Brush = new UIPropertyC<Brush>(UID(nameof(T28Brush)), new(defaultValue: _transparent));
+        T31Brush = new UIPropertyC<Brush>(UID(nameof(T31Brush)), new(defaultValue: _transparent));
+        T32Brush = new UIPropertyC<Brush>(UID(nameof(T32Brush)), new(defaultValue: _transparent));
+        T33Brush = new UIPropertyC<Brush>(UID(nameof(T33Brush)), new(defaultValue: _transparent));
+        T34Brush = new UIPropertyC<Brush>(UID(nameof(T34Brush)), new(defaultValue: _transparent));
+        T35Brush = new UIPropertyC<Brush>(UID(nameof(T35Brush)), new(defaultValue: _transparent));
+        T36Brush = new UIPropertyC<Brush>(UID(nameof(T36Brush)), new(defaultValue: _transparent));
+        T37Brush = new UIPropertyC<Brush>(UID(nameof(T37Brush)), new(defaultValue: _transparent));
+        T38Brush = new UIPropertyC<Brush>(UID(nameof(T38Brush)), new(defaultValue: _transparent));
+        T41Brush = new UIPropertyC<Brush>(UID(nameof(T41Brush)), new(defaultValue: _transparent));
+        T42Brush = new UIPropertyC<Brush>(UID(nameof(T42Brush)), new(defaultValue: _transparent));
+        T43Brush = new UIPropertyC<Brush>(UID(nameof(T43Brush)), new(defaultValue: _transparent));
+        T44Brush = new UIPropertyC<Brush>(UID(nameof(T44Brush)), new(defaultValue: _transparent));
+        T45Brush = new UIPropertyC<Brush>(UID(nameof(T45Brush)), new(defaultValue: _transparent));
+        T46Brush = new UIPropertyC<Brush>(UID(nameof(T46Brush)), new(defaultValue: _transparent));
+        T47Brush = new UIPropertyC<Brush>(UID(nameof(T47Brush)), new(defaultValue: _transparent));
+        T48Brush = new UIPropertyC<Brush>(UID(nameof(T48Brush)), new(defaultValue: _transparent));
         BulkAssignCmd = new AsyncRelayCommand(RCCA(nameof(BulkAssignCmd), false, false, false, false), null, BulkAssignImplAsync);
 
         Preview11 = new UIPropertyC<string>(UID(nameof(Preview11)));
@@ -196,8 +196,8 @@ public class TeethSelectionVM : ProjectListViewModel<ToothItem, ProjectListUserC
         Flip23 = new UIPropertyS<bool>(UID(nameof(Flip23)));
         ToothPressedCmd = new AsyncRelayCommand<string>(RCCA(nameof(ToothPressedCmd), false, false, false, false), null, ToothPressedImplAsync);
 
-        Selection12Brush = new UIPropertyC<Brush>(UID(nameof(Selection12Brush)), _transparent);
-        Selection22Brush = new UIPropertyC<Brush>(UID(nameof(Selection22Brush)), _transparent);
+        Selection12Brush = new UIPropertyC<Brush>(UID(nameof(Selection12Brush)), new(defaultValue: _transparent));
+        Selection22Brush = new UIPropertyC<Brush>(UID(nameof(Selection22Brush)), new(defaultValue: _transparent));
 
         var deleteConditionProviding = new Property<bool>(AutoCompute.Get<bool, int>(_activeID, id => id >= 0));
         DeleteSelectionCmd = new AsyncRelayCommand(RCCA(nameof(DeleteSelectionCmd), false, false, false, false), new AsyncRelayCommand.CA(true, deleteConditionProviding), DeleteSelectionImplAsync);
@@ -214,7 +214,7 @@ public class TeethSelectionVM : ProjectListViewModel<ToothItem, ProjectListUserC
                     FilterParameter.Set(string.Empty);
                     return Task.CompletedTask;
                 },
-                true, true),
+                new(defaultValue: true), true),
             new(
                 $"{UniqueID}_ready",
                 "SetupEditor_Category_Ready",
@@ -224,7 +224,7 @@ public class TeethSelectionVM : ProjectListViewModel<ToothItem, ProjectListUserC
                     FilterParameter.Set("1");
                     return Task.CompletedTask;
                 },
-                true),
+                new(defaultValue: true)),
             new(
                 $"{UniqueID}unready",
                 "SetupEditor_Category_Unready",
@@ -234,7 +234,7 @@ public class TeethSelectionVM : ProjectListViewModel<ToothItem, ProjectListUserC
                     FilterParameter.Set("2");
                     return Task.CompletedTask;
                 },
-                true)
+                new(defaultValue: true))
         };
         AllFilters.UIAddRange(filters);
 
@@ -253,7 +253,7 @@ public class TeethSelectionVM : ProjectListViewModel<ToothItem, ProjectListUserC
 
     protected override IProperty[] GetVMProperties ()
     {
-        FilterParameter = new UIPropertyC<string> (UID(nameof(FilterParameter)), string.Empty);
+        FilterParameter = new UIPropertyC<string> (UID(nameof(FilterParameter)), new(defaultValue: string.Empty));
         return [
             SearchText,
             FilterParameter,
@@ -1345,9 +1345,9 @@ public class TeethSelectionVM : ProjectListViewModel<ToothItem, ProjectListUserC
             var assembly = App.Current.GetType().GetTypeInfo().Assembly;
             using var moduleStream = assembly.GetManifestResourceStream(
                 $"Dental.CAD.ModuleConfig.{info.ModuleFilename}");
-            var serializer = Dental.Utils.Extensions.GetXmlSerializer(typeof(XMLModule));
+            var serializer = new System.Xml.Serialization.XmlSerializer(typeof(XMLModule));
             var data = (XMLModule)serializer.Deserialize(moduleStream);
-            await DataStorage.WriteFileAsync(historyFolder, "Sequence.xml", data.AsXMLString());
+            await DataStorage.WriteFileAsync(historyFolder, "Sequence.xml", data.AsXMLBytesArray(Dental.Utils.UnicodeEncoding.Utf8, false));
         }
 
         // 2. Create data file

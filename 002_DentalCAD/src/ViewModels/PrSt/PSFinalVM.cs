@@ -76,7 +76,7 @@ namespace Dental.CAD.ViewModels.PrSt
 			var areItemsReady = new Property<bool>();
 			_ = new CollectionPropertyWatcher<PrintStudioPlatform>(
 				core.Platforms.Source,
-				new CollectionPropertyWatcherBase<PrintStudioPlatform>.Binder<PrintStudioPlatform.ESetup>(pla => pla.ActualSetup, list => areItemsReady.Set(list.All(l => l is not PrintStudioPlatform.ESetup.Default and not PrintStudioPlatform.ESetup.Undefined)))
+				[new CollectionPropertyWatcherBase<PrintStudioPlatform>.Binder<PrintStudioPlatform.ESetup>(pla => pla.ActualSetup, list => areItemsReady.Set(list.All(l => l is not PrintStudioPlatform.ESetup.Default and not PrintStudioPlatform.ESetup.Undefined)))]
 			);
 
 			ShowPressSettings = new(UID(nameof(ShowPressSettings)), UIAutoCompute.Get<bool, EAppMode, bool>(appMode, areItemsReady, (a, b) => b && (a == EAppMode.T4A || a == EAppMode.Dentalmodell)));

@@ -49,7 +49,7 @@ namespace Dental.CAD.ViewModels.PrSt
             // The watcher recomputes canGoNext whenever any item's NotReady changes; an empty list
             // makes All true, so the step can advance.
             Checker = new CollectionPropertyWatcher<PrintStudioItem>(Adapter.Items,
-                new CollectionPropertyWatcherBase<PrintStudioItem>.Binder<bool>(pi => pi.NotReady, l => canGoNext.Set(l.All(b => !b)))
+                [new CollectionPropertyWatcherBase<PrintStudioItem>.Binder<bool>(pi => pi.NotReady, l => canGoNext.Set(l.All(b => !b)))]
                 );
 
             // An item is listed when it is not ready, has a narrow connector, or has an

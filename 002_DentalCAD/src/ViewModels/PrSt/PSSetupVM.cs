@@ -1,3 +1,4 @@
+using Dental.Utils.JSONUtils;
 using Dental.CAD.History;
 using Dental.CAD.Logic.PrSt;
 using Dental.CAD.Logic.PrSt.FileFormats;
@@ -110,7 +111,7 @@ namespace Dental.CAD.ViewModels.PrSt
             );
 
             // The step can only be left once canProceed holds.
-            _ = AddCondition(canProceed);
+            AddCondition(canProceed);
 
             CustomPrinterExpand = new(SetupControl);
             Expands.Add(CustomPrinterExpand);
@@ -146,7 +147,7 @@ namespace Dental.CAD.ViewModels.PrSt
                 {
                     if (Resources.AppModeProperty.Value == EAppMode.Additive)
                     {
-                        _ = await SetupControl.SelectedMaterialIndex.SetAsync(-1);
+                        await SetupControl.SelectedMaterialIndex.SetAsync(-1);
                     }
                 }
                 else
@@ -171,8 +172,8 @@ namespace Dental.CAD.ViewModels.PrSt
             }
             else
             {
-                _ = await CustomPrinterExpand.Focused.SetAsync(false);
-                _ = await CustomMaterialExpand.Focused.SetAsync(false);
+                await CustomPrinterExpand.Focused.SetAsync(false);
+                await CustomMaterialExpand.Focused.SetAsync(false);
 
                 // Removes only the two expands this view model owns. Other visible expands are
                 // left in place.
@@ -334,7 +335,7 @@ namespace Dental.CAD.ViewModels.PrSt
                         filesToLoad.AddRange(files);
                     }
 
-                    _ = await DataStorage.TryDeleteAsync(startFile, StorageDeleteOption.PermanentDelete);
+                    await DataStorage.TryDeleteAsync(startFile, StorageDeleteOption.PermanentDelete);
                     App.Current.StartFile = null;
                 }
 
@@ -356,7 +357,7 @@ namespace Dental.CAD.ViewModels.PrSt
                         filesToLoad.AddRange(files);
                     }
 
-                    _ = await DataStorage.TryDeleteAsync(startFile, StorageDeleteOption.PermanentDelete);
+                    await DataStorage.TryDeleteAsync(startFile, StorageDeleteOption.PermanentDelete);
                     App.Current.StartFile = null;
                 }
             }
@@ -412,7 +413,7 @@ namespace Dental.CAD.ViewModels.PrSt
                 // comma-separated list of paths.
                 if (failures.Any())
                 {
-                    _ = await MainViewModel.InformationDialog(Resources.GetString("PrintStudio_ImportFailed_Title"),
+                    await MainViewModel.InformationDialog(Resources.GetString("PrintStudio_ImportFailed_Title"),
                         Resources.GetString("PrintStudio_ImportFailed_Text", string.Join(", ", failures)));
                 }
             }
