@@ -15,6 +15,12 @@ namespace Dental.Utils.License
         NoLicensing = 4,
         Trial = 5,
         PayPerUse = 6,
+        One = 7,
+        Basedesign = 8,
+        Implantologie = 9,
+        Encode = 10,
+        CTCloudRegular = 11,
+        DentalPCMini = 12,
     }
 
     /// <summary>
