@@ -21,7 +21,7 @@ namespace Dental.CAD.ViewModels
     {
       BackCommand =
         new RelayCommand(RCCA("BackCommand", false, true, false, false), null,
-          action: App.Current.GoBack);
+          App.Current.GoBack);
     }
 
 
@@ -161,7 +161,7 @@ namespace Dental.CAD.ViewModels
         }
         // A failed request leaves Data unset, so the launched address starts with whatever Data
         // yields.
-        getURL = getURL ?? new APIResult<string>() { ServerResult = EResult.RuntimeError | Utils.SuiteAPI.Models.EResult.ClientRetry };
+        getURL = getURL ?? new APIResult<string>() { ServerResult = Utils.SuiteAPI.Models.EResult.ClientError };
         var PortalURL = getURL;
         var url2 = $"{PortalURL.Data}/Account/Register";
         await url2.LaunchURIAsync();
