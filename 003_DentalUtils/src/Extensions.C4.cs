@@ -1,3 +1,6 @@
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
 using System.Threading.Tasks;
 using Dental.Utils.Core.Async;
 using Dental.Utils.MVVM;
@@ -7,6 +10,17 @@ namespace Dental.Utils
 {
     public static partial class Extensions
     {
+        /// <summary>
+        /// The resource text for a history entry, filled with the numeric values first and the texts
+        /// after them: with values [2.5] and texts ["Upper jaw"], "{0} mm on {1}" gives
+        /// "2.5 mm on Upper jaw". Values show at most two decimals.
+        /// </summary>
+        public static string FormatResourceStringWithValues(this string resourceKey, IEnumerable<float>? values = null, params string[]? texts)
+        {
+            IEnumerable<object> numbers = (values ?? Enumerable.Empty<float>()).Select(v => (object)v.ToString("0.##", CultureInfo.CurrentCulture));
+            return Resources.GetString(resourceKey, numbers.Concat(texts ?? []).ToArray());
+        }
+
         /// <summary>Runs the action while holding the lock object.</summary>
         public static void Use(this object lockObject, System.Action action)
         {

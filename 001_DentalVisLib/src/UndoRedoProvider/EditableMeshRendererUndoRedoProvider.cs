@@ -21,7 +21,7 @@ namespace Dental.VisLib.UndoRedoProvider
     }
 
     [Singleton]
-    public class EditableMeshRendererURP : UndoRedoProviderBase<EditableMeshRendererContent, EditableMeshRenderer>
+    public partial class EditableMeshRendererURP : UndoRedoProviderBase<EditableMeshRendererContent, EditableMeshRenderer>
     {
         /// <summary>
         /// Off by default; while false, AddUndo records nothing.

@@ -64,6 +64,7 @@ public class OnToothObject : IComparable<OnToothObject>
     RemovePolyline,
     RootPivot,
     Void,
+    Supports,
     None = Nothing,
   }
 

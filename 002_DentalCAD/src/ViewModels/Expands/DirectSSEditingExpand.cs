@@ -91,9 +91,9 @@ namespace Dental.CAD.ViewModels.Expands
                     {
                         // Fill passes every preview vertex index as the region, so the whole model
                         // is distributed at once.
-                        if (t.FailTaskIf(Core3D_WinRT.API.computeSupportPoints(handle, Enumerable.Range(0, r.NumVertices).ToArray(), avoid, (uint)ArealDistributionMethod.Value, MinDistance, _maxInclinationAngle.Value, out var pa), "computeSupportPoints", handle)) return;
+                        if (t.FailTaskIf(Core3D_WinRT.API.computeSupportPoints((ulong)handle, Enumerable.Range(0, r.NumVertices).ToArray(), avoid, (uint)ArealDistributionMethod.Value, MinDistance, _maxInclinationAngle.Value, out var pa), "computeSupportPoints", handle)) return;
                         t.SetTaskResult(pa.SplitByIntoArray<float, Vector3>(3, p => p.ToVector3()).ToArray());
-                    }, handle);
+                    }, [handle]);
                     var pts = await task.WaitUntilFinishedAndGetResultEx();
                     foreach (var pt in pts)
                     {
@@ -602,9 +602,9 @@ namespace Dental.CAD.ViewModels.Expands
                 var pt = r.ExtVertices[selection[0]].Position;
                 var task = new DispatchedParallelTaskC<int[]>(t =>
                 {
-                    if (t.FailTaskIf(Core3D_WinRT.API.segmentMeshRegion(handle, pt.ToArray(), 5, out var m), "segmentMeshRegion", handle)) return;
+                    if (t.FailTaskIf(Core3D_WinRT.API.segmentMeshRegion((ulong)handle, pt.ToArray(), 5, out var m), "segmentMeshRegion", handle)) return;
                     t.SetTaskResult(m ?? Array.Empty<int>());
-                }, handle);
+                }, [handle]);
                 selection = await task.WaitUntilFinishedAndGetResultEx() ?? Array.Empty<int>();
             }
             // A component pick starts from the preview's attached regions and falls back to mesh
@@ -627,16 +627,16 @@ namespace Dental.CAD.ViewModels.Expands
                 // Lasso, brush and component selections are in preview indices and are mapped back
                 // to platform mesh indices through the map; plane selections come from the
                 // platform mesh segmentation and are not remapped.
-                if (!backMap.IsNullOrEmpty()) selection = new List<int>(selection.Select(i => backMap[i])).ToArray();
+                if (backMap is { Length: > 0 }) selection = new List<int>(selection.Select(i => backMap[i])).ToArray();
             }
             bool pointsEditing = tool == ESelectionTool.Lasso || tool == ESelectionTool.Brush || tool == ESelectionTool.Plane || tool == ESelectionTool.Component;
             {
                 var allPts = core.GetSupportPoints();
                 var task = new DispatchedParallelTaskC<Vector3[]>(t =>
                 {
-                    if (t.FailTaskIf(Core3D_WinRT.API.matchPointsToMeshSegment(handle, selection, allPts.CombineUniformIntoArray(v => v.ToArray()), out var matched), "matchPointsToMeshSegment", handle)) return;
+                    if (t.FailTaskIf(Core3D_WinRT.API.matchPointsToMeshSegment((ulong)handle, selection, allPts.CombineUniformIntoArray(v => v.ToArray()), out var matched), "matchPointsToMeshSegment", handle)) return;
                     t.SetTaskResult(matched.SplitByIntoArray<float, Vector3>(3, p => p.ToVector3()).ToArray());
-                }, handle);
+                }, [handle]);
                 // The matching task is only awaited inside the mode checks, so in Edit or a
                 // polyline mode its result is never consumed.
                 if (pointsEditing && (mode == EInteractionMode.AddSelection || mode == EInteractionMode.RemoveSelection))
@@ -662,9 +662,9 @@ namespace Dental.CAD.ViewModels.Expands
             {
                 var task = new DispatchedParallelTaskC<Vector3[]>(t =>
                 {
-                    if (t.FailTaskIf(Core3D_WinRT.API.computeSupportPoints(handle, selection, avoid, (uint)ArealDistributionMethod.Value, MinDistance, _maxInclinationAngle.Value, out var pa), "computeSupportPoints", handle)) return;
+                    if (t.FailTaskIf(Core3D_WinRT.API.computeSupportPoints((ulong)handle, selection, avoid, (uint)ArealDistributionMethod.Value, MinDistance, _maxInclinationAngle.Value, out var pa), "computeSupportPoints", handle)) return;
                     t.SetTaskResult(pa.SplitByIntoArray<float, Vector3>(3, p => p.ToVector3()).ToArray());
-                }, handle);
+                }, [handle]);
                 var pts = await task.WaitUntilFinishedAndGetResultEx();
                 foreach (var pt in pts)
                 {
@@ -706,13 +706,13 @@ namespace Dental.CAD.ViewModels.Expands
                 // bit that is set only when the polyline is closed, so closure is fixed when the
                 // handle is created.
                 using var tmp = new TemporaryDentalHandle(t, (eDentalObject)(0x0200000000000000L | (closed ? 0x0000020000000000L : 0L)));
-                if (t.FailTaskIf(Core3D_WinRT.API.drawPolyline(selection.CombineUniformIntoArray(p => new float[] { p.X, h - p.Y }), m.ToArray(), handle, 1.2f, tmp.Cast), "drawPolyline", handle) ||
+                if (t.FailTaskIf(Core3D_WinRT.API.drawPolyline(selection.CombineUniformIntoArray(p => new float[] { p.X, h - p.Y }), m.ToArray(), (ulong)handle, 1.2f, tmp.Cast), "drawPolyline", handle) ||
                     t.FailTaskIf(Core3D_WinRT.API.getPolyline(tmp.Cast, out var points), "getPolyline", tmp.Cast))
                 {
                     return;
                 }
                 t.SetTaskResult(points.SplitByIntoArray<float, Vector3>(3, p => p.ToVector3()).ToArray());
-            }, handle);
+            }, [handle]);
             // A failed task or an empty polyline adds no curve, so a stroke that misses the mesh
             // leaves the scene unchanged.
             var pts = await task.WaitUntilFinishedAndGetResultEx();
