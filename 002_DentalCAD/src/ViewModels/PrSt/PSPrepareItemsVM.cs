@@ -153,7 +153,7 @@ namespace Dental.CAD.ViewModels.PrSt
                     case EMode.Scaling:
 
                         await target.EditingMode.SetAsync(null);
-                        target.Constraints.Set(D3DApp.EConstraints.Scale);
+                        target.Constraints.Set(D3DApp.EConstraints.PrintItemScaling);
 
                         break;
 
@@ -335,7 +335,7 @@ namespace Dental.CAD.ViewModels.PrSt
         protected override async Task InitializeAsync()
         {
             PrintStudioCore core = PrintStudioCore.Instance;
-            PreferredView = D3DApp.EViewProjection.Standard;
+            PreferredView = D3DApp.EViewProjection.FrontView;
             PreferredZoom = 5;
 
             // The saving callback and the undo provider added here are removed again in
@@ -380,7 +380,7 @@ namespace Dental.CAD.ViewModels.PrSt
                 {
                     foreach (PrintStudioItem pi in pla.EnumItems())
                     {
-                        eDentalObject mhand = pi.MeshHandle.Value;
+                        eDentalObject mhand = pi.MeshHandle.Value ?? eDentalObject.Null;
                         if (!mhand.IsNull())
                         {
                             // Item meshes are fetched into the 3D view before the legend, style
