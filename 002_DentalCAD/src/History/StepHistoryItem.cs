@@ -23,6 +23,13 @@ namespace Dental.CAD.History
 			Title = new(UID(nameof(Title)), UIAutoCompute.Get(Step.ViewDisplayName, n => n), false);
 		}
 
+		//*****************************************************************
+		// Two entries are the same when they stand for equal steps, so the history holds one entry
+		// per step.
+		public override bool Equals(object? obj) => obj is StepHistoryItem other && Step.Equals(other.Step);
+
+		public override int GetHashCode() => Step.DisplayInformation.Value?.GetHashCode() ?? 0;
+
 
 		//*****************************************************************
 		internal List<ToolHistoryItem> ToolItems
