@@ -10,6 +10,7 @@ using Dental.Utils.MVVM.ManagedProperties;
 using Dental.Utils.MVVM.RelayCommands;
 using Dental.Utils.Parameters;
 using Dental.VisLib.Core;
+using Dental.VisLibPP;
 using Dental.VisLibPP.Core;
 using Dental.VisLibPP.Managing;
 using Dental.VisLibPP.XMLUtils;
@@ -61,7 +62,7 @@ namespace Dental.CAD.ViewModels
             var op = new Property<float>();
 
             // 3D‑param definitions -----------------------------------------------------------------
-            var un = Resources.GetString(ResourceStrings.Unit_MM);
+            var un = Resources.GetString("Unit_MM");
 
             _thicknessParameter = new SingleRangeParameter(
                 DefaultPrefix(args) + TagDentureBorderBaseThickness,
@@ -82,7 +83,7 @@ namespace Dental.CAD.ViewModels
             _offsetParameter.AttachToProperty(op);
             RegisterParameter(_offsetParameter, false);
 
-            AdvancedParameters.UIAdd(_offsetParameter, false, false);
+            AdvancedParameters.UIAdd(_offsetParameter);
 
             // UI helper‑props ------------------------------------------------------------------------
             AdvancedBaseCreation = new UIPropertyS<bool>(UID(nameof(AdvancedBaseCreation)), UIAutoCompute.Get(Resources.AppModeProperty, a => a == EAppMode.CUT));
@@ -125,7 +126,7 @@ namespace Dental.CAD.ViewModels
         {
             // The busy message stays visible until the calculation ends, because disposing it
             // removes it.
-            using var _ = new BusyMessage.RegionByResource(ResourceStrings.MessageCalcBase);
+            using var _ = new BusyMessage.RegionByResource("MessageCalcBase");
             await ApplyAsync();
         }
 
@@ -153,9 +154,9 @@ namespace Dental.CAD.ViewModels
                 // If the mesh is neither upper nor lower, dstPoly stays default and no jaw data is
                 // updated afterwards.
                 if (srcMesh.IsUpper())
-                    dstPoly = await GeneratePolylineAsync(ctc.UpperBaseDentureBorderPolyline, EDentalObject.CustomTrayBaseDentureBorder);
+                    dstPoly = await GeneratePolylineAsync(ctc.UpperBaseDentureBorderPolyline, eDentalObject.CustomTrayBaseDentureBorder);
                 if (srcMesh.IsLower())
-                    dstPoly = await GeneratePolylineAsync(ctc.LowerBaseDentureBorderPolyline, EDentalObject.CustomTrayBaseDentureBorder2);
+                    dstPoly = await GeneratePolylineAsync(ctc.LowerBaseDentureBorderPolyline, eDentalObject.CustomTrayBaseDentureBorder2);
 
                 // Subtract the digital spacer offset from the offset
                 if (srcMesh.IsUpper())
@@ -243,7 +244,7 @@ namespace Dental.CAD.ViewModels
 
         protected override Task SaveHistoryAsync()
         {
-            string txt = ResourceStrings.HistoryItem_Denture_Base.FormatResourceStringWithValues(new List<float> { _thicknessParameter.Value });
+            string txt = "HistoryItem_Denture_Base".FormatResourceStringWithValues(new List<float> { _thicknessParameter.Value });
             return HistoryManager.AddHistoryItemAsync(this, txt);
         }
 
@@ -306,7 +307,7 @@ namespace Dental.CAD.ViewModels
             // reuse the same object.
             if (poly.IsNull())
             {
-                poly = await Dental.VisLib.Core.Tools.CreateObjectAsync(mask | EDentalObject.Polyline | EDentalObject._3D);
+                poly = await Dental.VisLib.Core.Tools.CreateObjectAsync(mask | eDentalObject.Polyline | eDentalObject._3D);
                 await prop.SetAsync(poly);
             }
             return poly;

@@ -779,6 +779,12 @@ namespace Dental.VisLibPP.Core
         vhdo_two_pieces_preparation_lowerjaw = Mesh | Unique | Lower | (248UL << 16),
         vhdo_two_pieces_preparation_lowerjaw_abs = Mesh | Unique | Lower | (249UL << 16),
         LowerJawModel = Mesh | Unique | Lower | (250UL << 16),
-        UpperJawModel = Mesh | Unique | Upper | (250UL << 16)
+        UpperJawModel = Mesh | Unique | Upper | (250UL << 16),
+        /// <summary>
+        /// Marks a three-dimensional polyline; it takes the free property bit 51.
+        /// </summary>
+        _3D = 1UL << 51,
+        CustomTrayBaseDentureBorder = Polyline | Unique | Upper | (78UL << 16),
+        CustomTrayBaseDentureBorder2 = Polyline | Unique | Lower | (78UL << 16)
     }
 }

@@ -11,7 +11,7 @@ using Dental.VisLibPP.Renderers;
 namespace Dental.VisLibPP.XMLUtils
 {
     [XmlRoot("Style")]
-    public class Style
+    public partial class Style
     {
         public static Style Empty { get { return new Style() { Opacity = null }; } }
         public static Style Visible { get { return new Style() { Opacity = 1.0f }; } }
