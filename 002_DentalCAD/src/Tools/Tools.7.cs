@@ -72,6 +72,18 @@ namespace Dental.CAD.Tools {
         );
     }
 
+    [Obsolete("It always returns no intersection from the core!")]
+    public static DispatchedParallelTaskS<eDentalObject> TestPolylineSelfIntersection(IEnumerable<eDentalObject> srcs) {
+      return AllDispatchedParallelTasks.Batch<eDentalObject>(srcs,
+        (t, o, i) => {
+          if (t.FailTaskIf(API.computePolylineSelfIntersection((ulong)o, out bool intersects), nameof(API.computePolylineSelfIntersection), o))
+            return false;
+          // Returns true only when the core call succeeds and reports no self-intersection.
+          if (intersects)
+            return false;
+          return true;
+        });
+    }
 
     public static DispatchedParallelTask Suggest(IEnumerable<eDentalObject> dsts, float desiredSegmentLength = 0.5f, bool preventFetching = true) {
       DataManager dm = DataManager.Instance;

@@ -152,20 +152,6 @@ namespace Dental.CAD.Tools
     }
     #endregion
 
-        // from Tools.7.cs
-    [Obsolete("It always returns no intersection from the core!")]
-    public static DispatchedParallelTaskS<eDentalObject> TestPolylineSelfIntersection(IEnumerable<eDentalObject> srcs) {
-      return AllDispatchedParallelTasks.Batch<eDentalObject>(srcs,
-        (t, o, i) => {
-          if (t.FailTaskIf(API.testPolylineSelfIntersection((ulong)o, out bool intersects), nameof(API.testPolylineSelfIntersection), o))
-            return false;
-          // Returns true only when the core call succeeds and reports no self-intersection.
-          if (intersects)
-            return false;
-          return true;
-        });
-    }
-
         // from Tools.5.cs
       public static DispatchedParallelTaskS<System.Numerics.Matrix4x4> FineAlign(eDentalObject src, eDentalObject dst, float[] m)
       {
