@@ -21,6 +21,25 @@ using System.Diagnostics.CodeAnalysis;
 
 namespace Dental.CAD.Views.Expands;
 
+/// <inheritdoc cref="ArticulatorExpandViewT" />
+public sealed partial class ArticulatorExpandView : ArticulatorExpandViewT
+{
+    /// <inheritdoc />
+    public ArticulatorExpandView()
+    {
+        // Subscribed before InitializeComponent so the handler is in place whenever the control
+        // loads; every later load, not just the first, makes this panel the current view again.
+        Loaded += delegate
+        {
+            // Publishes this instance as the open panel so the rest of the application can find
+            // it.
+            ViewModel.CurrentViewManager.CurrentView = this;
+        };
+
+        InitializeComponent();
+    }
+}
+
 /// <inheritdoc cref="ArticulatorSettingsExpandView" />
 public abstract class ArticulatorSettingsExpandViewT : TypedUserControl<ArticulatorSettingsExpand>
 {
