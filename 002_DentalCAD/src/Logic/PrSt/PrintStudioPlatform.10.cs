@@ -137,16 +137,16 @@ public partial class PrintStudioPlatform : SerializedPropertyChangedBase, IPrint
     /// problem.
     /// </summary>
     public async Task<bool> CheckMeshesAsync() {
-        bool problem = (await MeshHandle.Value.HasHolesAsync()) ?? true;
-        problem |= (await UnitedMesh.Value.HasHolesAsync()) ?? true;
-        problem |= (await UnitedMeshBackup.Value.HasHolesAsync()) ?? true;
-        problem |= (await SummatedMeshBackup.Value.HasHolesAsync()) ?? true;
+        bool problem = (await VisLib.Core.Tools.HasHolesAsync(MeshHandle.Value)) ?? true;
+        problem |= (await VisLib.Core.Tools.HasHolesAsync(UnitedMesh.Value)) ?? true;
+        problem |= (await VisLib.Core.Tools.HasHolesAsync(UnitedMeshBackup.Value)) ?? true;
+        problem |= (await VisLib.Core.Tools.HasHolesAsync(SummatedMeshBackup.Value)) ?? true;
 
         foreach (PrintStudioPlunger plu in Plungers) {
-            problem |= (await plu.MeshHandle.Value.HasHolesAsync()) ?? true;
-            problem |= (await plu.UnitedMesh.Value.HasHolesAsync()) ?? true;
-            problem |= (await plu.UnitedMeshBackup.Value.HasHolesAsync()) ?? true;
-            problem |= (await plu.SummatedMeshBackup.Value.HasHolesAsync()) ?? true;
+            problem |= (await VisLib.Core.Tools.HasHolesAsync(plu.MeshHandle.Value)) ?? true;
+            problem |= (await VisLib.Core.Tools.HasHolesAsync(plu.UnitedMesh.Value)) ?? true;
+            problem |= (await VisLib.Core.Tools.HasHolesAsync(plu.UnitedMeshBackup.Value)) ?? true;
+            problem |= (await VisLib.Core.Tools.HasHolesAsync(plu.SummatedMeshBackup.Value)) ?? true;
             problem |= await plu.CheckMeshesAsync();
         }
 
@@ -323,8 +323,8 @@ public partial class PrintStudioPlatform : SerializedPropertyChangedBase, IPrint
         // later ones win on shared fields.
         foreach (SupportStructurePreset preset in presets) preset.ApplyToRequest(req);
 
-        SupportD.Set(req.SupportD, notify: false);
-        SupportMinD.Set(req.SupportMinD, notify: false);
+        SupportD.Set(req.SupportD, callCallback: false);
+        SupportMinD.Set(req.SupportMinD, callCallback: false);
 
         (SupportPoint[] overhangs, Vector3[] overhangPos) = await UpdateOverhangsAsync(h, req);
 

@@ -41,8 +41,8 @@ namespace Dental.CAD.Logic.PrSt
         {
             PrintStudioCore core = PrintStudioCore.Instance;
             float rDiff = core.ThickeningR.Value;
-            int start = core.GetIntParameter("ThickeningStart", defaultValue: "0");
-            int end = core.GetIntParameter("ThickeningEnd", defaultValue: "0");
+            int start = core.GetIntParameter("ThickeningStart", "0");
+            int end = core.GetIntParameter("ThickeningEnd", "0");
 
             // Zero for both the start and the end switches thickenings off.
             if (start == 0 && end == 0)
@@ -74,7 +74,7 @@ namespace Dental.CAD.Logic.PrSt
         {
             // A flood fill is used only when it is not turned off and MSAA is at most 2. With no
             // united mesh, the result is false.
-            var closeHoles = () => UnitedMesh.Value?.DiagnoseAndCloseHoles(doFloodFill: !Parent.NoFloodFill.Value && SettingsStoreCAD.Slicing_MSAAProperty.Value <= 2) ?? false;
+            var closeHoles = () => UnitedMesh.Value?.DiagnoseAndCloseHoles(!Parent.NoFloodFill.Value && SettingsStoreCAD.Slicing_MSAAProperty.Value <= 2) ?? false;
             HadHoles.Set(await Task.Run(closeHoles));
             // Overhang glyphs are cleared because they belong to the mesh as it was before the
             // holes were closed.

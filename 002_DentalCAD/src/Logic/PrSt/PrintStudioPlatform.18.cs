@@ -35,7 +35,7 @@ namespace Dental.CAD.Logic.PrSt
         /// returns it unchanged. On any failure the platform's mesh state is cleared rather than
         /// left half built.
         /// </summary>
-        private async Task<int> UniteGeometryAsync(int counter)
+        internal async Task<int> UniteGeometryAsync(int counter)
         {
             var scale = PrintStudioCore.Instance.ScalingXY.Value;
             var items = this.Items.ToArray();
@@ -53,7 +53,7 @@ namespace Dental.CAD.Logic.PrSt
                 try
                 {
                     // Step 1: Create and set an empty united mesh for plungers
-                    var plungerMesh = await VisLib.Core.Tools.CreateObjectAsync(ObjectType.MESH);
+                    var plungerMesh = await VisLib.Core.Tools.CreateObjectAsync(eDentalObject.MESH);
                     if (plungerMesh.IsNull())
                     {
                         RunningLog.Instance.WriteLine("{0} *** Creation of a new plunger mesh handle failed", nameof(this.UniteGeometryAsync));
@@ -62,7 +62,7 @@ namespace Dental.CAD.Logic.PrSt
                     }
 
                     // The new handle is published first. finally resets it if a later step fails.
-                    await this.MeshHandle.SetAsync(plungerMesh, finishCycle: false, manualStall: true, reloadSceneIfNotFinished: true);
+                    await this.MeshHandle.SetAsync(plungerMesh);
 
                     // Step 2: Reload plungers
                     var rs = new bool[items.Length];
@@ -86,7 +86,7 @@ namespace Dental.CAD.Logic.PrSt
                         // This is read before unpacking, so it is the offset where this item's
                         // vertices begin in the shared list.
                         var startingIndex = meshPoints.Count;
-                        plunger.StartingIndex.Set(startingIndex, finishCycle: false, manualStall: true, reloadSceneIfNotFinished: true);
+                        plunger.StartingIndex.Set(startingIndex);
 
                         PrintStudioCore.UnpackMeshData(renderer, meshPoints, meshTriangles);
                         // The range end is inclusive. If the first item unpacks 100 vertices, it
@@ -113,9 +113,9 @@ namespace Dental.CAD.Logic.PrSt
                     }
 
                     // Step 5: Create and set the united mesh
-                    await PrintStudioCore.CreateAndSetRendererAsync(this.UnitedMesh, meshPoints, meshTriangles, attributes: vertexAttributes, attributesPressing: vertexAttributesPressing);
+                    await PrintStudioCore.CreateAndSetRendererAsync(this.UnitedMesh, meshPoints, meshTriangles, vertexAttributes, vertexAttributesPressing);
                     // The backup is built from the same scaled lists, so both start identical.
-                    await PrintStudioCore.CreateAndSetRendererAsync(this.UnitedMeshBackup, meshPoints, meshTriangles, attributes: vertexAttributes, attributesPressing: vertexAttributesPressing);
+                    await PrintStudioCore.CreateAndSetRendererAsync(this.UnitedMeshBackup, meshPoints, meshTriangles, vertexAttributes, vertexAttributesPressing);
 
                     {
                         // Step 6: Set the united mesh to the plunger mesh handle
@@ -127,8 +127,8 @@ namespace Dental.CAD.Logic.PrSt
                             return counter;
                         }
 
-                        this.MeshHandleMapEx.Set(result.Item1, finishCycle: false, manualStall: true, reloadSceneIfNotFinished: true);
-                        this.MeshIndicesMapEx.Set(result.Item2, finishCycle: false, manualStall: true, reloadSceneIfNotFinished: true);
+                        this.MeshHandleMapEx.Set(result.Item1);
+                        this.MeshIndicesMapEx.Set(result.Item2);
                         // This cached reverse map is derived from the maps just set, so it must be
                         // rebuilt.
                         this._indicesMeshMap = null;
@@ -141,22 +141,22 @@ namespace Dental.CAD.Logic.PrSt
                     // This clears everything set so far, so that no partial merge stays visible.
                     if (withErrors)
                     {
-                        await this.UnitedMesh.SetAsync(null, finishCycle: false, manualStall: true, reloadSceneIfNotFinished: true);
-                        await this.UnitedMeshBackup.SetAsync(null, finishCycle: false, manualStall: true, reloadSceneIfNotFinished: true);
-                        await this.MeshHandle.SetAsync(default(eDentalObject), finishCycle: false, manualStall: true, reloadSceneIfNotFinished: true);
-                        this.MeshHandleMapEx.Set(null, finishCycle: false, manualStall: true, reloadSceneIfNotFinished: true);
-                        this.MeshIndicesMapEx.Set(null, finishCycle: false, manualStall: true, reloadSceneIfNotFinished: true);
+                        await this.UnitedMesh.SetAsync(null);
+                        await this.UnitedMeshBackup.SetAsync(null);
+                        await this.MeshHandle.SetAsync(default(eDentalObject));
+                        this.MeshHandleMapEx.Set(null);
+                        this.MeshIndicesMapEx.Set(null);
                         this._indicesMeshMap = null;
-                        this.AvoidVerticesEx.Set(null, finishCycle: false, manualStall: true, reloadSceneIfNotFinished: true);
+                        this.AvoidVerticesEx.Set(null);
                     }
                     foreach (var plunger in items)
                     {
                         // Item handles are always released once the united mesh has been set.
-                        await plunger.MeshHandle.SetAsync(default(eDentalObject), finishCycle: false, manualStall: true, reloadSceneIfNotFinished: true);
+                        await plunger.MeshHandle.SetAsync(default(eDentalObject));
 
                         // Offsets survive on success, because they index into the new united mesh.
                         if (withErrors)
-                            plunger.StartingIndex.Set(null, finishCycle: false, manualStall: true, reloadSceneIfNotFinished: true);
+                            plunger.StartingIndex.Set(null);
                     }
                 }
 
@@ -165,10 +165,10 @@ namespace Dental.CAD.Logic.PrSt
             else
             {
                 // Step 1: Reset plunger rendering
-                this.MeshHandleMapEx.Set(null, finishCycle: false, manualStall: true, reloadSceneIfNotFinished: true);
-                this.MeshIndicesMapEx.Set(null, finishCycle: false, manualStall: true, reloadSceneIfNotFinished: true);
+                this.MeshHandleMapEx.Set(null);
+                this.MeshIndicesMapEx.Set(null);
                 this._indicesMeshMap = null;
-                this.AvoidVerticesEx.Set(null, finishCycle: false, manualStall: true, reloadSceneIfNotFinished: true);
+                this.AvoidVerticesEx.Set(null);
 
 
                 // Step 2: Unite all plunger geometries (split in orthogonal plungers during conversion)
@@ -183,7 +183,7 @@ namespace Dental.CAD.Logic.PrSt
                     await plunger.UniteGeometryAsync();
 
                     // This branch keeps no per-item vertex ranges, so the offsets are cleared.
-                    plunger.StartingIndex.Set(null, finishCycle: false, manualStall: true, reloadSceneIfNotFinished: true);
+                    plunger.StartingIndex.Set(null);
                 }
                 var Shift = this.Shift.Value ?? Vector3.Zero;
                 // This scales about Shift rather than the origin, using System.Numerics row
@@ -220,16 +220,16 @@ namespace Dental.CAD.Logic.PrSt
 
                     // The platform takes over the plunger's handle and meshes. The plunger's
                     // references are cleared afterwards, so only the platform holds them.
-                    await this.MeshHandle.SetAsync(plunger.MeshHandle.Value, finishCycle: false, manualStall: true, reloadSceneIfNotFinished: true);
+                    await this.MeshHandle.SetAsync(plunger.MeshHandle.Value);
 
-                    await this.UnitedMesh.SetAsync(plunger.UnitedMesh.Value, finishCycle: false, manualStall: true, reloadSceneIfNotFinished: true);
-                    await this.UnitedMeshBackup.SetAsync(plunger.UnitedMeshBackup.Value, finishCycle: false, manualStall: true, reloadSceneIfNotFinished: true);
-                    await this.SummatedMeshBackup.SetAsync(plunger.SummatedMeshBackup.Value, finishCycle: false, manualStall: true, reloadSceneIfNotFinished: true);
+                    await this.UnitedMesh.SetAsync(plunger.UnitedMesh.Value);
+                    await this.UnitedMeshBackup.SetAsync(plunger.UnitedMeshBackup.Value);
+                    await this.SummatedMeshBackup.SetAsync(plunger.SummatedMeshBackup.Value);
 
-                    await plunger.MeshHandle.SetAsync(default(eDentalObject), finishCycle: false, manualStall: false, reloadSceneIfNotFinished: true);
-                    await plunger.UnitedMesh.SetAsync(null, finishCycle: false, manualStall: false, reloadSceneIfNotFinished: true);
-                    await plunger.UnitedMeshBackup.SetAsync(null, finishCycle: false, manualStall: false, reloadSceneIfNotFinished: true);
-                    await plunger.SummatedMeshBackup.SetAsync(null, finishCycle: false, manualStall: false, reloadSceneIfNotFinished: true);
+                    await plunger.MeshHandle.SetAsync(default(eDentalObject));
+                    await plunger.UnitedMesh.SetAsync(null);
+                    await plunger.UnitedMeshBackup.SetAsync(null);
+                    await plunger.SummatedMeshBackup.SetAsync(null);
                 }
 
                 // Zero plungers skip merging entirely. Only the maps cleared above change.
@@ -245,7 +245,7 @@ namespace Dental.CAD.Logic.PrSt
                     {
 
                         var hasSummated = plungers.Any(p => p.SummatedMeshBackup.Value != null);
-                        var n = await VisLib.Core.Tools.CreateObjectAsync(ObjectType.MESH);
+                        var n = await VisLib.Core.Tools.CreateObjectAsync(eDentalObject.MESH);
                         if (n.IsNull())
                         {
                             RunningLog.Instance.WriteLine("{0} *** Creation of a new plunger mesh handle failed", nameof(this.UniteGeometryAsync));
@@ -253,7 +253,7 @@ namespace Dental.CAD.Logic.PrSt
                             return counter;
                         }
 
-                        await this.MeshHandle.SetAsync(n, finishCycle: false, manualStall: true, reloadSceneIfNotFinished: true);
+                        await this.MeshHandle.SetAsync(n);
 
                         // > Top and middle plate
                         var scene = new List<eDentalObject>();
@@ -299,7 +299,7 @@ namespace Dental.CAD.Logic.PrSt
                             // meshopping for muffle base from T4APipeline
 
                             var muffleWorld = this._T4AMuffleBaseRenderer.World;
-                            var baseHandle = await VisLib.Core.Tools.CreateObjectAsync(ObjectType.MESH, t4aPlate: true);
+                            var baseHandle = await VisLib.Core.Tools.CreateObjectAsync(eDentalObject.MESH, t4aPlate: true);
 
                             this._T4AMuffleBaseRenderer.CurrentDentalObject = baseHandle;
 
@@ -378,27 +378,27 @@ namespace Dental.CAD.Logic.PrSt
                         await VisLib.Core.Tools.Destroy(grabage).WaitUntilFinished();
                         if (withErrors)
                         {
-                            await this.MeshHandle.SetAsync(default(eDentalObject), finishCycle: false, manualStall: true, reloadSceneIfNotFinished: true);
-                            this.MeshHandleMapEx.Set(null, finishCycle: false, manualStall: true, reloadSceneIfNotFinished: true);
-                            this.MeshIndicesMapEx.Set(null, finishCycle: false, manualStall: true, reloadSceneIfNotFinished: true);
+                            await this.MeshHandle.SetAsync(default(eDentalObject));
+                            this.MeshHandleMapEx.Set(null);
+                            this.MeshIndicesMapEx.Set(null);
                             this._indicesMeshMap = null;
-                            this.AvoidVerticesEx.Set(null, finishCycle: false, manualStall: true, reloadSceneIfNotFinished: true);
+                            this.AvoidVerticesEx.Set(null);
                         }
                         // Plunger meshes are always released, since the platform now holds the
                         // merged copy.
                         foreach (var plunger in plungers)
                         {
-                            await plunger.MeshHandle.SetAsync(default(eDentalObject), finishCycle: false, manualStall: true, reloadSceneIfNotFinished: true);
-                            await plunger.UnitedMesh.SetAsync(null, finishCycle: false, manualStall: true, reloadSceneIfNotFinished: true);
-                            await plunger.UnitedMeshBackup.SetAsync(null, finishCycle: false, manualStall: true, reloadSceneIfNotFinished: true);
-                            await plunger.SummatedMeshBackup.SetAsync(null, finishCycle: false, manualStall: true, reloadSceneIfNotFinished: true);
+                            await plunger.MeshHandle.SetAsync(default(eDentalObject));
+                            await plunger.UnitedMesh.SetAsync(null);
+                            await plunger.UnitedMeshBackup.SetAsync(null);
+                            await plunger.SummatedMeshBackup.SetAsync(null);
                         }
                         // Item connector and transform handles are consumed by the sum, so the
                         // references are dropped.
                         foreach (var item in items)
                         {
-                            await item.CylindersHandles.SetAsync(null, finishCycle: false, manualStall: true, reloadSceneIfNotFinished: true);
-                            await item.TransformedHandle.SetAsync(default(eDentalObject), finishCycle: false, manualStall: true, reloadSceneIfNotFinished: true);
+                            await item.CylindersHandles.SetAsync(null);
+                            await item.TransformedHandle.SetAsync(default(eDentalObject));
                         }
 
                         // UnitedMesh and its backup are built only on success, from the already

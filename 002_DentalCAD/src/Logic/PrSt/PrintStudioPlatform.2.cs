@@ -2,6 +2,7 @@ using Dental.CAD.History;
 using Dental.Utils;
 using Dental.Utils.MVVM;
 using Dental.Utils.MVVM.ManagedProperties;
+using static Dental.Utils.BusyMessage;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;

@@ -48,7 +48,7 @@ public partial class PrintStudioPlatform : SerializedPropertyChangedBase, IPrint
         _coreReverse = new Dictionary<uint, string>();
         _group1 = new Property<string>();
         _group2 = new Property<string>();
-        PlatformToOutline = new Dictionary<SupportPlatform, OutlineMesh>();
+        PlatformToOutline = new Dictionary<SupportPlatform, Dental.VisLibPP.OutlineMesh>();
         Imbalance = new Property<float>();
         ExactImbalance = new Property<float>();
         SupportLines = new(() => Vector3.Zero);
@@ -144,8 +144,8 @@ public partial class PrintStudioPlatform : SerializedPropertyChangedBase, IPrint
                     // do not want to lose last settings...
                     await ManagedProperty.ChangingAsync(chain,CancellationToken.None);
                     // delete setup variables, set to default
-                    DefaultPressTemperature.Value = default;
-                    IsDefaultPressTemperature.Value = default;
+                    DefaultPressTemperature.Set(default);
+                    IsDefaultPressTemperature.Set(default);
                     PressTemperature.Value = default;
                     PressTemperatureText.Value = default;
                     await ManagedProperty.ChangedAsync(chain,CancellationToken.None); //NOTE: that value HeatingRate must not be reset to default - we want to keep the value
@@ -165,10 +165,10 @@ public partial class PrintStudioPlatform : SerializedPropertyChangedBase, IPrint
         // default of 0 gives 200..200.
         MinPressTemperature = new(UID(nameof(MinPressTemperature)), UIAutoCompute.Get(DefaultPressTemperature,dPT => Math.Clamp(dPT-SettingsStoreCAD.PressTempDelta.Value,200,1920)));
         MaxPressTemperature = new(UID(nameof(MaxPressTemperature)), UIAutoCompute.Get(DefaultPressTemperature,dPT => Math.Clamp(dPT+SettingsStoreCAD.PressTempDelta.Value,200,1920)));
-        ResetHeatingRateCmd = new(RCCA(nameof(ResetHeatingRateCmd)),new RelayCommand.CA(false,IsDefaultHeatingRate),ResetHeatingRate);
-        ResetPressTemperatureCmd = new(RCCA(nameof(ResetPressTemperatureCmd)),new RelayCommand.CA(false,IsDefaultPressTemperature),ResetPressTemperature);
-        DestroyCmd = new(RCCA(nameof(DestroyCmd)),executeAsync:async()=> await Parent.DestroyPlatform(this));
-        AddPlungerCmd = new(RCCA(nameof(AddPlungerCmd)),executeAsync:() => Parent.AddPlunger());
+        ResetHeatingRateCmd = new RelayCommand(RCCA(nameof(ResetHeatingRateCmd)),new RelayCommand.CA(false,IsDefaultHeatingRate),ResetHeatingRate);
+        ResetPressTemperatureCmd = new RelayCommand(RCCA(nameof(ResetPressTemperatureCmd)),new RelayCommand.CA(false,IsDefaultPressTemperature),ResetPressTemperature);
+        DestroyCmd = new AsyncRelayCommand(RCCA(nameof(DestroyCmd)),executeFuncAsync:async()=> await Parent.DestroyPlatform(this));
+        AddPlungerCmd = new AsyncRelayCommand(RCCA(nameof(AddPlungerCmd)),executeFuncAsync:() => Parent.AddPlunger());
         ExpertMode = new(UID(nameof(ExpertMode)));
         _copier = new PropertyOneWaySetter<bool>(SettingsStoreCAD.ExpertModeProperty, ExpertMode);
         SupportsComputed = new();
@@ -236,19 +236,19 @@ public partial class PrintStudioPlatform : SerializedPropertyChangedBase, IPrint
         MassUsageState = new(UID(nameof(MassUsageState)), UIAutoCompute.Get(MassUsage, MassMaximum, ExtraIngots, (u, m, t) => u / (m * (t + 1))<=0f ? EState.None : u / (m * (t + 1))<0.9f ? EState.Warning : EState.Error));
         // Shows the remaining grams. For example, 200g capacity with 150g used shows "50g", and
         // the value turns negative once usage exceeds capacity.
-        MassUsageHelp = new(UID(nameof(MassUsageHelp)),UIAutoCompute.Get(MassUsage,MassMaximum,ExtraIngots,(u,m,t) => $"{(m * (t + 1) - u).ToString(Cultures.TheCulture)}g"));
+        MassUsageHelp = new(UID(nameof(MassUsageHelp)),UIAutoCompute.Get(MassUsage,MassMaximum,ExtraIngots,(u,m,t) => $"{(m * (t + 1) - u).ToString(CultureInfoHelper.GetCurrentCulture())}g"));
         // The denominator is MassMaximum without extra ingots, unlike MassCapacity.
-        MassUsageText = new (UID(nameof(MassUsageText)),UIAutoCompute.Get(MassUsage,MassMaximum,ExtraIngots,(u,m,t) => $"{u.ToString(Cultures.TheCulture)}g / {m.ToString(Cultures.TheCulture)}g"));
+        MassUsageText = new (UID(nameof(MassUsageText)),UIAutoCompute.Get(MassUsage,MassMaximum,ExtraIngots,(u,m,t) => $"{u.ToString(CultureInfoHelper.GetCurrentCulture())}g / {m.ToString(CultureInfoHelper.GetCurrentCulture())}g"));
         // Each binder re-aggregates one plunger property across all plungers whenever that
         // property or the collection changes. Mass values are summed, and flags are combined with
         // any or all.
         _plungersWatcher = new(Plungers.Source,
             new CollectionPropertyWatcher<PrintStudioPlunger>.Binder<float?>(p => p.TotalItemMass, 
-                list => SingleToothItemsMassUsage.Value = list.Sum() ?? 0,
+                list => SingleToothItemsMassUsage.Set(list.Sum() ?? 0),
                 false,MultiTeethItemsMaterial
             ),
             new CollectionPropertyWatcher<PrintStudioPlunger>.Binder<float>(p => p.TotalItemExactMass, 
-                list => SingleToothItemsExactMassUsage.Value = list.Sum()
+                list => SingleToothItemsExactMassUsage.Set(list.Sum())
             ),
             new CollectionPropertyWatcher<PrintStudioPlunger>.Binder<float>(p => p.MaxMass, 
                 list => MassMaximum.Value = list.Sum()
@@ -257,75 +257,75 @@ public partial class PrintStudioPlatform : SerializedPropertyChangedBase, IPrint
                 list => HasMultiTeethItems.Value = list.AnyTrue()
             ),
             new CollectionPropertyWatcher<PrintStudioPlunger>.Binder<string>(p => p.Material,
-                list => MultiTeethItemsMaterial.Value = list.FirstOrDefault()!
+                list => MultiTeethItemsMaterial.Set(list.FirstOrDefault()!)
             ),
             new CollectionPropertyWatcher<PrintStudioPlunger>.Binder<bool>(p => p.ComputeCollisions,
                 list => ComputeCollisions.Value = list.AnyTrue()
             ),
             new CollectionPropertyWatcher<PrintStudioPlunger>.Binder<string>(p => p.Configuration,
-                list => Configuration.Value = list.First()
+                list => Configuration.Set(list.First())
             ),
             new CollectionPropertyWatcher<PrintStudioPlunger>.Binder<bool>(p => p.IsPressProgramConservative,
-                list => IsPressProgramConservative.Value = list.AnyTrue()
+                list => IsPressProgramConservative.Set(list.AnyTrue())
             ),
             new CollectionPropertyWatcher<PrintStudioPlunger>.Binder<bool>(p => p.SupportsComputed,
-                list => SupportsComputed.Value = list.AllTrue()
+                list => SupportsComputed.Set(list.AllTrue())
             ),
             new CollectionPropertyWatcher<PrintStudioPlunger>.Binder<bool>(p => p.OverhangsDetected1, 
-                list => _overhangsDetected1.Value = list.AnyTrue()
+                list => _overhangsDetected1.Set(list.AnyTrue())
             ),
             new CollectionPropertyWatcher<PrintStudioPlunger>.Binder<bool>(p => p.AirBubblesDetected1, 
-                list => _airBubblesDetected1.Value = list.AnyTrue()
+                list => _airBubblesDetected1.Set(list.AnyTrue())
             ),
             new CollectionPropertyWatcher<PrintStudioPlunger>.Binder<bool>(p => p.CollisionsDetected1, 
-                list => _collisionsDetected1.Value = list.AnyTrue()
+                list => _collisionsDetected1.Set(list.AnyTrue())
             ),
             new CollectionPropertyWatcher<PrintStudioPlunger>.Binder<bool>(p => p.PartialCollisionsDetected1, 
-                list => _partialCollisionsDetected1.Value = list.AnyTrue()
+                list => _partialCollisionsDetected1.Set(list.AnyTrue())
             ),
             new CollectionPropertyWatcher<PrintStudioPlunger>.Binder<bool>(p => p.SeamLineCollisionsDetected1, 
-                list => _seamLineCollisionsDetected1.Value = list.AnyTrue()
+                list => _seamLineCollisionsDetected1.Set(list.AnyTrue())
             ),
             new CollectionPropertyWatcher<PrintStudioPlunger>.Binder<bool>(p => p.NarrowConnectorDetected1, 
-                list => _narrowConnectorDetected1.Value = list.AnyTrue()
+                list => _narrowConnectorDetected1.Set(list.AnyTrue())
             ),
             new CollectionPropertyWatcher<PrintStudioPlunger>.Binder<bool>(p => p.BadConnectorDetected1, 
-                list => _badConnectorDetected1.Value = list.AnyTrue()
+                list => _badConnectorDetected1.Set(list.AnyTrue())
             ),
             new CollectionPropertyWatcher<PrintStudioPlunger>.Binder<bool>(p => p.NotReady1, 
-                list => _notReady1.Value = list.AnyTrue()
+                list => _notReady1.Set(list.AnyTrue())
             ),
             new CollectionPropertyWatcher<PrintStudioPlunger>.Binder<bool>(p => p.OverhangsDetected2, 
-                list => _overhangsDetected2.Value = list.AnyTrue()
+                list => _overhangsDetected2.Set(list.AnyTrue())
             ),
             new CollectionPropertyWatcher<PrintStudioPlunger>.Binder<bool>(p => p.AirBubblesDetected2, 
-                list => _airBubblesDetected2.Value = list.AnyTrue()
+                list => _airBubblesDetected2.Set(list.AnyTrue())
             ),
             new CollectionPropertyWatcher<PrintStudioPlunger>.Binder<bool>(p => p.CollisionsDetected2, 
-                list => _collisionsDetected2.Value = list.AnyTrue()
+                list => _collisionsDetected2.Set(list.AnyTrue())
             ),
             new CollectionPropertyWatcher<PrintStudioPlunger>.Binder<bool>(p => p.PartialCollisionsDetected2, 
-                list => _partialCollisionsDetected2.Value = list.AnyTrue()
+                list => _partialCollisionsDetected2.Set(list.AnyTrue())
             ),
             new CollectionPropertyWatcher<PrintStudioPlunger>.Binder<bool>(p => p.SeamLineCollisionsDetected2, 
-                list => _seamLineCollisionsDetected2.Value = list.AnyTrue()
+                list => _seamLineCollisionsDetected2.Set(list.AnyTrue())
             ),
             new CollectionPropertyWatcher<PrintStudioPlunger>.Binder<bool>(p => p.NarrowConnectorDetected2, 
-                list => _narrowConnectorDetected2.Value = list.AnyTrue()
+                list => _narrowConnectorDetected2.Set(list.AnyTrue())
             ),
             new CollectionPropertyWatcher<PrintStudioPlunger>.Binder<bool>(p => p.BadConnectorDetected2, 
-                list => _badConnectorDetected2.Value = list.AnyTrue()
+                list => _badConnectorDetected2.Set(list.AnyTrue())
             ),
             new CollectionPropertyWatcher<PrintStudioPlunger>.Binder<bool>(p => p.NotReady2, 
-                list => _notReady2.Value = list.AnyTrue()
+                list => _notReady2.Set(list.AnyTrue())
             ),
             new CollectionPropertyWatcher<PrintStudioPlunger>.Binder<bool>(p => p.HasUncontrolledPrepLine1, 
-                list => _hasUncontrolledPrepLine1.Value = list.AnyTrue()
+                list => _hasUncontrolledPrepLine1.Set(list.AnyTrue())
             ),
             new CollectionPropertyWatcher<PrintStudioPlunger>.Binder<bool>(p => p.HasUncontrolledPrepLine2, 
-                list => _hasUncontrolledPrepLine2.Value = list.AnyTrue()
+                list => _hasUncontrolledPrepLine2.Set(list.AnyTrue())
             ),
-            new CollectionPropertyWatcher<PrintStudioPlunger>.Binder<int>(p => p.SelectedIndex,a => SelectedPlungerIndex.Value = a.FirstOrDefault(i => i >= 0, -1))
+            new CollectionPropertyWatcher<PrintStudioPlunger>.Binder<int>(p => p.SelectedIndex,a => SelectedPlungerIndex.Set(a.FirstOrDefault(i => i >= 0, -1)))
         );
         DirectMaterialUI = new UIPropertyC<string>(UID(nameof(DirectMaterialUI)), s);
         DirectToothColor = new UIPropertyC<string>(UID(nameof(DirectToothColor)), s);
@@ -333,85 +333,85 @@ public partial class PrintStudioPlatform : SerializedPropertyChangedBase, IPrint
         // configuration, flags), so whichever collection notifies last sets the shared value.
         _itemsWatcher = new(Items.Source,
             new CollectionPropertyWatcher<PrintStudioItem>.Binder<float?>(i => i.MassUsage,
-                list => MultiTeethItemsMassUsage.Value = list.Sum() ?? 0
+                list => MultiTeethItemsMassUsage.Set(list.Sum() ?? 0)
             ),
             new CollectionPropertyWatcher<PrintStudioItem>.Binder<float>(i => i.ExactMassUsage,
-                list => MultiTeethItemsExactMassUsage.Value = list.Sum()
+                list => MultiTeethItemsExactMassUsage.Set(list.Sum())
             ),
             new CollectionPropertyWatcher<PrintStudioItem>.Binder<string>(i => i.Material,
-                list => MultiTeethItemsMaterial.Value = list.FirstOrDefault()!,
+                list => MultiTeethItemsMaterial.Set(list.FirstOrDefault()!),
                 true,MultiTeethItemsMaterial),
             new CollectionPropertyWatcher<PrintStudioItem>.Binder<bool>(i => i.ComputeCollisions,
                 list => ComputeCollisions.Value = list.AnyTrue()
             ),
             new CollectionPropertyWatcher<PrintStudioItem>.Binder<string>(i => i.Configuration,
-                list => Configuration.Value = list.First()
+                list => Configuration.Set(list.First())
             ),
             new CollectionPropertyWatcher<PrintStudioItem>.Binder<bool>(i => i.IsPressProgramConservative,
-                list => IsPressProgramConservative.Value = list.AnyTrue()
+                list => IsPressProgramConservative.Set(list.AnyTrue())
             ),
             new CollectionPropertyWatcher<PrintStudioItem>.Binder<bool>(i => i.SupportsComputed,
-                list => SupportsComputed.Value = list.AllTrue()
+                list => SupportsComputed.Set(list.AllTrue())
             ),
             new CollectionPropertyWatcher<PrintStudioItem>.Binder<bool>(i => i.OverhangsDetected1,
-                list => _overhangsDetected1.Value = list.AnyTrue()
+                list => _overhangsDetected1.Set(list.AnyTrue())
             ),
             new CollectionPropertyWatcher<PrintStudioItem>.Binder<bool>(i => i.AirBubblesDetected1,
-                list => _airBubblesDetected1.Value = list.AnyTrue()
+                list => _airBubblesDetected1.Set(list.AnyTrue())
             ),
             new CollectionPropertyWatcher<PrintStudioItem>.Binder<bool>(i => i.CollisionsDetected1,
-                list => _collisionsDetected1.Value = list.AnyTrue()
+                list => _collisionsDetected1.Set(list.AnyTrue())
             ),
             new CollectionPropertyWatcher<PrintStudioItem>.Binder<bool>(i => i.PartialCollisionsDetected1,
-                list => _partialCollisionsDetected1.Value = list.AnyTrue()
+                list => _partialCollisionsDetected1.Set(list.AnyTrue())
             ),
             new CollectionPropertyWatcher<PrintStudioItem>.Binder<bool>(i => i.SeamLineCollisionsDetected1,
-                list => _seamLineCollisionsDetected1.Value = list.AnyTrue()
+                list => _seamLineCollisionsDetected1.Set(list.AnyTrue())
             ),
             new CollectionPropertyWatcher<PrintStudioItem>.Binder<bool>(i => i.NarrowConnectorDetected1,
-                list => _narrowConnectorDetected1.Value = list.AnyTrue()
+                list => _narrowConnectorDetected1.Set(list.AnyTrue())
             ),
             new CollectionPropertyWatcher<PrintStudioItem>.Binder<bool>(i => i.BadConnectorDetected1,
-                list => _badConnectorDetected1.Value = list.AnyTrue()
+                list => _badConnectorDetected1.Set(list.AnyTrue())
             ),
             new CollectionPropertyWatcher<PrintStudioItem>.Binder<bool>(i => i.NotReady1,
-                list => _notReady1.Value = list.AnyTrue()
+                list => _notReady1.Set(list.AnyTrue())
             ),
             new CollectionPropertyWatcher<PrintStudioItem>.Binder<bool>(i => i.OverhangsDetected2,
-                list => _overhangsDetected2.Value = list.AnyTrue()
+                list => _overhangsDetected2.Set(list.AnyTrue())
             ),
             new CollectionPropertyWatcher<PrintStudioItem>.Binder<bool>(i => i.AirBubblesDetected2,
-                list => _airBubblesDetected2.Value = list.AnyTrue()
+                list => _airBubblesDetected2.Set(list.AnyTrue())
             ),
             new CollectionPropertyWatcher<PrintStudioItem>.Binder<bool>(i => i.CollisionsDetected2,
-                list => _collisionsDetected2.Value = list.AnyTrue()
+                list => _collisionsDetected2.Set(list.AnyTrue())
             ),
             new CollectionPropertyWatcher<PrintStudioItem>.Binder<bool>(i => i.PartialCollisionsDetected2,
-                list => _partialCollisionsDetected2.Value = list.AnyTrue()
+                list => _partialCollisionsDetected2.Set(list.AnyTrue())
             ),
             new CollectionPropertyWatcher<PrintStudioItem>.Binder<bool>(i => i.SeamLineCollisionsDetected2,
-                list => _seamLineCollisionsDetected2.Value = list.AnyTrue()
+                list => _seamLineCollisionsDetected2.Set(list.AnyTrue())
             ),
             new CollectionPropertyWatcher<PrintStudioItem>.Binder<bool>(i => i.NarrowConnectorDetected2,
-                list => _narrowConnectorDetected2.Value = list.AnyTrue()
+                list => _narrowConnectorDetected2.Set(list.AnyTrue())
             ),
             new CollectionPropertyWatcher<PrintStudioItem>.Binder<bool>(i => i.BadConnectorDetected2,
-                list => _badConnectorDetected2.Value = list.AnyTrue()
+                list => _badConnectorDetected2.Set(list.AnyTrue())
             ),
             new CollectionPropertyWatcher<PrintStudioItem>.Binder<bool>(i => i.NotReady2,
-                list => _notReady2.Value = list.AnyTrue()
+                list => _notReady2.Set(list.AnyTrue())
             ),
             new CollectionPropertyWatcher<PrintStudioItem>.Binder<string>(i => i.NeuralNetworkOutput,
                 hashes => {
                     // Empty outputs are skipped and only the first remaining one is used. The hash
                     // is null when none remain or when that first entry is not an integer.
                     var stacked = hashes.Where(a => !string.IsNullOrEmpty(a)).ToArray();
-                    _cacheOverhangsHash.Value = stacked.Length == 0 || !int.TryParse(stacked.First(), out var hash) ? null : hash;
+                    _cacheOverhangsHash.Set(stacked.Length == 0 || !int.TryParse(stacked.First(), out var hash) ? null : hash);
                 }),
             new CollectionPropertyWatcher<PrintStudioItem>.Binder<string>(i => i.NeuralNetworkOutputStability,
                 hashes => {
                     var stacked = hashes.Where(a => !string.IsNullOrEmpty(a)).ToArray();
-                    _cacheStabilitiesHash.Value = stacked.Length == 0 || !int.TryParse(stacked.First(), out var hash) ? null : hash;
+                    _cacheStabilitiesHash.Set(stacked.Length == 0 || !int.TryParse(stacked.First(), out var hash) ? null : hash);
                 }),
             new CollectionPropertyWatcher<PrintStudioItem>.Binder<bool>(i => i.DisablePreSetSupports,
                 disables => PreDefinedSupportsEffective.Value = !disables.First())
@@ -512,7 +512,7 @@ public partial class PrintStudioPlatform : SerializedPropertyChangedBase, IPrint
         }, false), VisLibExtensions.GetPropertyANonNullValidator<IGeometryShaderRenderer>()));
         UnitedMeshBackup = new(new AsyncPropertyCA<CorelessMeshRenderer>(VisLibExtensions.GetRendererPropertyCallback<CorelessMeshRenderer>(() => UnitedMeshBackup, false, _ => Task.CompletedTask, false)));
         SummatedMeshBackup = new(new AsyncPropertyCA<CorelessMeshRenderer>(VisLibExtensions.GetRendererPropertyCallback<CorelessMeshRenderer>(() => SummatedMeshBackup, false, _ => Task.CompletedTask, false)));
-        ClickCmd = new AsyncRelayCommand(RCCA(nameof(ClickCmd)),executeAsync:async()=>{ await Parent.ClickPlatformAsync(this); });
+        ClickCmd = new AsyncRelayCommand(RCCA(nameof(ClickCmd)),executeFuncAsync:async()=>{ await Parent.ClickPlatformAsync(this); });
         ChannelsMassUsage = new();
         TotalExactMassUsage = new(AutoCompute.Get(MultiTeethItemsExactMassUsage,SingleToothItemsExactMassUsage,ChannelsMassUsage,(m,s,c) => m+ s+ c));
         // DoubleLoadOnPlungers is true once the exact total exceeds the plunger maximum. For
@@ -532,7 +532,7 @@ public partial class PrintStudioPlatform : SerializedPropertyChangedBase, IPrint
         // Imbalance is reported only after import, on rectangular platforms, and when either
         // imbalance value passes ImbalanceThreshold.
         HasImbalance = new(UID(nameof(HasImbalance)), UIAutoCompute.Get(PrintStudioCore.Instance.AfterImport, Imbalance, ExactImbalance, Rectangular, (p1, p2, p3,p4) => p1 && (p2 > PrintStudioCore.ImbalanceThreshold || p3 > PrintStudioCore.ImbalanceThreshold) && p4));
-        BalanceCmd = new AsyncRelayCommand(RCCA(nameof(BalanceCmd)),new AsyncRelayCommand.CA(false,Rectangular), executeAsync: async () => { await Parent.Balance(); });
+        BalanceCmd = new AsyncRelayCommand(RCCA(nameof(BalanceCmd)),new AsyncRelayCommand.CA(false,Rectangular), executeFuncAsync: async () => { await Parent.Balance(); });
         //monitor properties and keep cache up to date
         AttachProperties(MassUsageError,ExtraIngots,ChannelsMassUsage,TotalExactMassUsage,DoubleLoadOnPlungers, TripleOrMoreLoadOnPlungers,_group1,_group2,MultiTeethItemsMaterial,SingleToothItemsMassUsage,SingleToothItemsExactMassUsage,MultiTeethItemsMassUsage,MultiTeethItemsExactMassUsage,_outputFinalMesh,HadHoles,SupportMinD,SupportD,SupportStructuresHash,MeshHash,MaxPlungers,Configuration,ActualConfiguration,Material,IsPressProgramConservative,ActualPressProgram,PressProgram,SupportsComputed,_overhangsDetected1,_airBubblesDetected1,_collisionsDetected1,_partialCollisionsDetected1,_narrowConnectorDetected1,_notReady1,_badConnectorDetected1,_overhangsDetected2,_airBubblesDetected2,_collisionsDetected2,_partialCollisionsDetected2,_narrowConnectorDetected2,_badConnectorDetected2,_notReady2,_hasUncontrolledPrepLine1,_hasUncontrolledPrepLine2,_cacheOverhangsHash,_cacheStabilitiesHash,LaidOit,SelectedPlungerIndex,Rectangular,Height,Width,Depth,Radius,Shift,MeshHandle,SupportStructuresCylinders,SupportStructuresCones,SupportStructuresConesBackup,SupportStructuresConesBackupEx,SupportStructuresSpheres,SupportStructuresOverhangGlyphs,TextLabels,PlungerRings,SupportPlatforms,SupportPlatforms2,Carvings,Carvings2,UnitedMesh,UnitedMeshBackup,SummatedMeshBackup,_computedSupportPlatforms,_computedCarvings,Imbalance,ExactImbalance,AvoidVertices,AvoidVerticesEx,MeshHandleMapEx, MeshIndicesMapEx,_seamLineCollisionsDetected1,_seamLineCollisionsDetected1 );
     }

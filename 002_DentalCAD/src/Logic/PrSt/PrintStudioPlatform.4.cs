@@ -313,7 +313,7 @@ namespace Dental.CAD.Logic.PrSt
 							GeometricPrimitives.GenerateTorus(vs, @is, Matrix4x4.Identity, Colors.White, radius, 0.25f, Parent.RingsHeight.Value, 50, 0, false, arc[0], arc[1]);
 						}
 					}
-					else GeometricPrimitives.GenerateTorus(vs, @is, Matrix4x4.Identity, Colors.White, radius, 0.25f, Parent.RingsHeight.Value, 50, 0, true);
+					else GeometricPrimitives.GenerateTorus(vs, @is, Matrix4x4.Identity, Colors.White, radius, 0.25f, Parent.RingsHeight.Value, 50, 0, true, 0, 0);
 				}
 
 				// Create renderer or update the existing one
@@ -362,6 +362,11 @@ namespace Dental.CAD.Logic.PrSt
 			while (a >= MathF.PI * 2) a -= MathF.PI * 2;
 			return a;
 		}
+
+		private static float ToRad(int deg) => deg * MathF.PI / 180f;
+
+		// Which side of the edge a-b the point p lies on (the 2D cross product).
+		private static float Sign(Vector2 p, Vector2 a, Vector2 b) => (p.X - b.X) * (a.Y - b.Y) - (a.X - b.X) * (p.Y - b.Y);
 
 		private List<float[]> SplitArc(float a0, float a1, float c0, float c1)
 		{

@@ -49,33 +49,33 @@ namespace Dental.CAD.Logic.PrSt {
 		protected override async Task AfterUpdateAsync () {
 			await base.AfterUpdateAsync ();
 
-			BitmapBase64.Set (null, broadcast: false);
-			BitmapBase64_100.Set (null, broadcast: false);
-			BitmapBase64_200.Set (null, broadcast: false);
+			BitmapBase64.Set (null, callCallback: false);
+			BitmapBase64_100.Set (null, callCallback: false);
+			BitmapBase64_200.Set (null, callCallback: false);
 
 			// The old cones backup is read before it is cleared; only a non-empty value is
 			// converted into the Ex field.
 			string s = SupportStructuresConesBackup.Value;
-			SupportStructuresConesBackup.Set (null, broadcast: false);
+			SupportStructuresConesBackup.Set (null, callCallback: false);
 			if (!string.IsNullOrEmpty (s)) {
-				SupportStructuresConesBackupEx.Set (MaterialConesRenderer.Fix (s), broadcast: false);
+				SupportStructuresConesBackupEx.Set (MaterialConesRenderer.Fix (s), callCallback: false);
 			}
 
 			int[] avoidVertices = AvoidVertices.Value;
-			AvoidVertices.Set (null, broadcast: false);
+			AvoidVertices.Set (null, callCallback: false);
 			if (avoidVertices != null) {
-				AvoidVerticesEx.Set (avoidVertices, broadcast: false);
+				AvoidVerticesEx.Set (avoidVertices, callCallback: false);
 			}
 
 			#pragma warning disable CS0618
 			int[] meshHandleMap = MeshHandleMap; MeshHandleMap = null;
 			if (meshHandleMap != null) {
-				MeshHandleMapEx.Set (meshHandleMap, broadcast: false);
+				MeshHandleMapEx.Set (meshHandleMap, callCallback: false);
 			}
 
 			int[] meshIndicesMap = MeshIndicesMap; MeshIndicesMap = null;
 			if (meshIndicesMap != null) {
-				MeshIndicesMapEx.Set (meshIndicesMap, broadcast: false);
+				MeshIndicesMapEx.Set (meshIndicesMap, callCallback: false);
 			}
 			#pragma warning restore CS0618
 
@@ -111,7 +111,7 @@ namespace Dental.CAD.Logic.PrSt {
 			// Each item's owner is set before its own update runs, so the update can already reach
 			// this platform.
 			foreach (var pi in Items) {
-				pi.OwnerPla.Set (this, broadcast: false);
+				pi.OwnerPla.Set (this, callCallback: false);
 
 				await pi.UpdateAfterDeserializationAsync ();
 			}
@@ -140,8 +140,8 @@ namespace Dental.CAD.Logic.PrSt {
 			UsedOpenPolylines.Clear ();
 			UsedSupportPlatforms.Clear ();
 			UsedCarvings.Clear ();
-			AllowOneExtraIngot.Set (false, broadcast: false);
-			ChannelsMassUsage.Set(0f, broadcast: false);
+			AllowOneExtraIngot.Set (false, callCallback: false);
+			ChannelsMassUsage.Set(0f, callCallback: false);
 
 			foreach (var plu in Plungers) {
 				await plu.BeforeDeserializingAsync (flag);
@@ -157,29 +157,29 @@ namespace Dental.CAD.Logic.PrSt {
 
 			Shift.Set (null, false, false);
 
-			Configuration.Set (null, broadcast: false);
-			ActualConfiguration.Set (null, broadcast: false);
+			Configuration.Set (null, callCallback: false);
+			ActualConfiguration.Set (null, callCallback: false);
 
 			await MeshHandle.SetAsync (eDentalObject.Null, false, false);
 
 			#pragma warning disable CS0618
 			MeshHandleMap = null;
 			#pragma warning restore CS0618
-			MeshHandleMapEx.Set (null, broadcast: false);
+			MeshHandleMapEx.Set (null, callCallback: false);
 
 			#pragma warning disable CS0618
 			MeshIndicesMap = null;
 			#pragma warning restore CS0618
-			MeshIndicesMapEx.Set (null, broadcast: false);
+			MeshIndicesMapEx.Set (null, callCallback: false);
 
 			_indicesMeshMap = null;
 
 
-			AvoidVertices.Set (null, broadcast: false);
-			AvoidVerticesEx.Set (null, broadcast: false);
+			AvoidVertices.Set (null, callCallback: false);
+			AvoidVerticesEx.Set (null, callCallback: false);
 
-			_computedSupportPlatforms.Set (false, broadcast: false);
-			_computedCarvings.Set (false, broadcast: false);
+			_computedSupportPlatforms.Set (false, callCallback: false);
+			_computedCarvings.Set (false, callCallback: false);
 
 			PlatformToOutline.Clear ();
 		}
@@ -331,8 +331,8 @@ namespace Dental.CAD.Logic.PrSt {
 			UnitedMesh.Value?.SetAttachedAttributes (null);
 			UnitedMesh.Value?.SetAttachedRegions (null);
 
-			MeshHandleMapEx.Set (null, broadcast: false);
-			MeshIndicesMapEx.Set (null, broadcast: false);
+			MeshHandleMapEx.Set (null, callCallback: false);
+			MeshIndicesMapEx.Set (null, callCallback: false);
 			_indicesMeshMap = null;
 
 			await ComputePreparationAreasAsync ();
@@ -351,12 +351,12 @@ namespace Dental.CAD.Logic.PrSt {
 			#endregion
 		}
 		private async Task DeleteMeshAsync () {
-			await MeshHandle.SetAsync (eDentalObject.Null, sendToCAD: false);
-			MeshHandleMapEx.Set (null, broadcast: false);
-			MeshIndicesMapEx.Set (null, broadcast: false);
+			await MeshHandle.SetAsync (eDentalObject.Null, callCallback: false);
+			MeshHandleMapEx.Set (null, callCallback: false);
+			MeshIndicesMapEx.Set (null, callCallback: false);
 			_indicesMeshMap = null;
 
-			AvoidVerticesEx.Set (null, broadcast: false);
+			AvoidVerticesEx.Set (null, callCallback: false);
 		}
 		/// <summary>
 		/// Returns true straight away if a mesh handle already exists; otherwise it rebuilds the
@@ -371,14 +371,14 @@ namespace Dental.CAD.Logic.PrSt {
 				return false;
 			}
 
-			var newH = await VisLib.Core.Tools.CreateObjectAsync (eDentalObject.ePrintStudioPla, sendToCAD: true) ;
+			var newH = await VisLib.Core.Tools.CreateObjectAsync (eDentalObject.ePrintStudioPla) ;
 			if (newH.IsNull ()) return false;
 
 			var res = await VisLib.Core.Tools.SetMesh (newH, src, inverse: true).WaitUntilFinishedAndGetResultEx();
 			if (res != null) {
 				await MeshHandle.SetAsync (newH, false);
-				MeshHandleMapEx.Set (res.Item1, broadcast: false);
-				MeshIndicesMapEx.Set (res.Item2, broadcast: false);
+				MeshHandleMapEx.Set (res.Item1, callCallback: false);
+				MeshIndicesMapEx.Set (res.Item2, callCallback: false);
 				_indicesMeshMap = null;
 
 				await ComputePreparationAreasAsync ();

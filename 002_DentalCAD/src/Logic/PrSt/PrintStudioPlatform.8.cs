@@ -231,11 +231,11 @@ public partial class PrintStudioPlatform
             var rs = app.SelectedObjects.ToArray();
             pis = [.. this.Items.Where(pi => rs.Any(r => r == pi.MeshRenderer))];
         }
-        this.Center(pis, bb, i => i.GetBoundingBox(), (pi, shift) =>
+        Center(pis, bb, i => i.GetBoundingBox(), (pi, shift) =>
         {
             var m0 = pi.MeshRendererPostWorld.Value.Cvt();
             var m = m0 *= Matrix4x4.CreateTranslation(shift);
-            pi.MeshRendererPostWorld.Set(m.Cvt(), notify: true);
+            pi.MeshRendererPostWorld.Set(m.Cvt(), callCallback: true);
             if (pi.MeshRenderer is RendererBase r)
             {
                 r.CurrentMoveWorld = m;

@@ -236,8 +236,8 @@ namespace Dental.CAD.Logic.PrSt
                 // The existing world and post-world transforms are folded into one matrix with its
                 // translation dropped, then the chosen rotation and shift are applied, so the
                 // post-world matrix is reset to identity right after.
-                pi.MeshRendererWorld.Set((matrix * new Matrix4x4(rotations[item.RotationIndex]) * Matrix4x4.CreateTranslation(new Vector3(item.Translation, 0))).Cvt(), haveToReRender: false);
-                pi.MeshRendererPostWorld.Set(Matrix4x4.Identity.Cvt(), haveToReRender: false);
+                pi.MeshRendererWorld.Set((matrix * new Matrix4x4(rotations[item.RotationIndex]) * Matrix4x4.CreateTranslation(new Vector3(item.Translation, 0))).Cvt(), callCallback: false);
+                pi.MeshRendererPostWorld.Set(Matrix4x4.Identity.Cvt(), callCallback: false);
 
 
 
@@ -254,7 +254,7 @@ namespace Dental.CAD.Logic.PrSt
             var matrices = SimpleNestingGlobal(pis.ToArray(), projFields.ToList(), itemD);
             foreach (var pi in pis)
             {
-                pi.MeshRendererPostWorld.Set(matrices[pi].Cvt(), haveToReRender: false);
+                pi.MeshRendererPostWorld.Set(matrices[pi].Cvt(), callCallback: false);
             }
 
         }
@@ -266,7 +266,7 @@ namespace Dental.CAD.Logic.PrSt
             var core = PrintStudioCore.Instance;
             SimpleNesting(fixedItems, freeItems, projFields, itemD, core.AvoidSeamLine.Value,
                 pi => pi.GetBoundingBox(true),
-                (pi, shift) => pi.MeshRendererPostWorld.Set((pi.MeshRendererPostWorld.Value.Cvt() * Matrix4x4.CreateTranslation(shift)).Cvt(), haveToReRender: false));
+                (pi, shift) => pi.MeshRendererPostWorld.Set((pi.MeshRendererPostWorld.Value.Cvt() * Matrix4x4.CreateTranslation(shift)).Cvt(), callCallback: false));
         }
 
 
@@ -501,7 +501,7 @@ namespace Dental.CAD.Logic.PrSt
 
             foreach (var pi in pis)
             {
-                pi.MeshRendererPostWorld.Set((matrices[pi]).Cvt(), haveToReRender: false);
+                pi.MeshRendererPostWorld.Set((matrices[pi]).Cvt(), callCallback: false);
             }
         }
 
@@ -522,14 +522,14 @@ namespace Dental.CAD.Logic.PrSt
                     switch (pi.Orientation.Value)
                     {
                         case EOrientation.FromFile:
-                            pi.MeshRendererWorld.Set(Matrix4x4.Identity.Cvt(), haveToReRender: false);
+                            pi.MeshRendererWorld.Set(Matrix4x4.Identity.Cvt(), callCallback: false);
                             continue;
                         case EOrientation.FromMetadata:
                             var m = pi.M.Value ?? pi.CI_M.Value ?? Matrix4x4.Identity.Cvt();
                             var xm = m.Cvt();
                             xm.Translation = System.Numerics.Vector3.Zero;
                             m = xm.Cvt();
-                            pi.MeshRendererWorld.Set(m, haveToReRender: false);
+                            pi.MeshRendererWorld.Set(m, callCallback: false);
                             continue;
                     }
                 }
@@ -537,7 +537,7 @@ namespace Dental.CAD.Logic.PrSt
                 // Items with a custom orientation keep their current world matrix.
                 if (pi.CustomOrientation.Value) continue;
 
-                pi.MeshRendererWorld.Set((ms[i] ?? Matrix4x4.Identity).Cvt(), haveToReRender: false);
+                pi.MeshRendererWorld.Set((ms[i] ?? Matrix4x4.Identity).Cvt(), callCallback: false);
             }
         }
 
