@@ -174,7 +174,7 @@ namespace Dental.CAD.Logic.PrSt
 							{
 								defConnIts.Add(item);
 								connItems.Add(item);
-								defSharpness.Add(mesh);
+								defSharpness.Add(mesh.Value);
 								defInitDir.Add((axisPoint.Value - connPoint.Value).NormalizeVector());
 								await item.ComputeSegmentationAsync(false);
 								defTasks.Add(PrintStudioTasks.SuggestItemOrientationAsync(mesh, item.Indication.Value.ToString(), item.SegmentationMask, connPoint.Value, axisPoint.Value, movingDown));

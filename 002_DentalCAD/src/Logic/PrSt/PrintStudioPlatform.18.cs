@@ -289,9 +289,9 @@ namespace Dental.CAD.Logic.PrSt
                         foreach (var p in items)
                         {
                             // Null cylinder handles are left out so the sum only sees real meshes.
-                            scene.AddRange(p.CylindersHandles.Value.Where(cylinder => !cylinder.IsNull())); // inter-plunger cylinders
+                            scene.AddRange(p.CylindersHandles.Value.Where(cylinder => !cylinder.IsNull()).Select(cylinder => cylinder!.Value)); // inter-plunger cylinders
                             var centroidTransformed = p.TransformedHandle.Value;
-                            if (!centroidTransformed.IsNull()) scene.Add(centroidTransformed); // transformed
+                            if (!centroidTransformed.IsNull()) scene.Add(centroidTransformed.Value); // transformed
                         }
 
                         if (Trix4AllMode())

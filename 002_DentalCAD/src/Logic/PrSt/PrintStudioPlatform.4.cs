@@ -368,6 +368,13 @@ namespace Dental.CAD.Logic.PrSt
 		// Which side of the edge a-b the point p lies on (the 2D cross product).
 		private static float Sign(Vector2 p, Vector2 a, Vector2 b) => (p.X - b.X) * (a.Y - b.Y) - (a.X - b.X) * (p.Y - b.Y);
 
+		// The common part of [a0, a1] and [b0, b1]: none, or one range (zero length when they only touch).
+		private static List<float[]> IntersectRanges(float a0, float a1, float b0, float b1)
+		{
+			float lo = MathF.Max(a0, b0), hi = MathF.Min(a1, b1);
+			return lo <= hi ? new() { new[] { lo, hi } } : new();
+		}
+
 		private List<float[]> SplitArc(float a0, float a1, float c0, float c1)
 		{
 			a0 = NormalizeAngle(a0); a1 = NormalizeAngle(a1);

@@ -6,7 +6,7 @@ namespace Dental.Utils.MVVM.ManagedCollections {
     /// <summary>
     /// UI-bound counterpart of ManagedList. The methods ending in UI must run on the UI thread.
     /// </summary>
-    public class ManagedObservableCollection<TSource> : IManagedObservableCollection, ISafeUIEnvelope<TSource> {
+    public partial class ManagedObservableCollection<TSource> : IManagedObservableCollection, ISafeUIEnvelope<TSource> {
         public readonly ObservableCollection<TSource> Source = [];
         private readonly Func<TSource> _generator;
 
