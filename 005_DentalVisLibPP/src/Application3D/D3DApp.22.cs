@@ -180,7 +180,8 @@ public partial class D3DApp : D3DAppSwapChainPanelTarget, ID3DApp, IUndoRedoProv
         PrintItemConnectorPoint,
         PrintItemAddRemoveConnector,
         DirectInteractionTranslation, DirectInteractionRotation,
-        DirectInteractionScaling
+        DirectInteractionScaling,
+        X, Y, Z, vertical, horizontal12to15s, horizontal48, ScaleN
     }
 
     public enum EViewProjection

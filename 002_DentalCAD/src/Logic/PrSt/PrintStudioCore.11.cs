@@ -68,11 +68,11 @@ namespace Dental.CAD.Logic.PrSt
                         {
                             var unitedMesh = pla.UnitedMesh.Value;
                             if (unitedMesh == null) return true;
-                            var tempDO0 = await VisLib.Core.Tools.CreateObjectAsync();
+                            var tempDO0 = await VisLib.Core.Tools.CreateObjectAsync(eDentalObject.Mesh);
                             if (tempDO0.IsNull()) return true;
-                            var tempDO1 = await VisLib.Core.Tools.CreateObjectAsync();
+                            var tempDO1 = await VisLib.Core.Tools.CreateObjectAsync(eDentalObject.Mesh);
                             if (tempDO1.IsNull()) return true;
-                            var tempDO2 = await VisLib.Core.Tools.CreateObjectAsync();
+                            var tempDO2 = await VisLib.Core.Tools.CreateObjectAsync(eDentalObject.Mesh);
                             if (tempDO2.IsNull()) return true;
                             // The three temporary objects are destroyed in the finally block, so
                             // every early return inside still releases them.

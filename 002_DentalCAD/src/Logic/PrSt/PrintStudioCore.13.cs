@@ -268,7 +268,7 @@ namespace Dental.CAD.Logic.PrSt
             // vertices that were already in the list. With 10 existing vertices, index 0 becomes
             // 10.
             var n = additionalVs.Count;
-            additionalVs.AddRange(exVs.Select(vx => vx.Transform(mV, mN)));
+            additionalVs.AddRange(exVs.Select(vx => vx.Transform(ref mV, ref mN)));
             additionalEs.AddRange(exIs.Select(it => it + n));
         }
 

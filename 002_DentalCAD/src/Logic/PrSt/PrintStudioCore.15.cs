@@ -39,6 +39,8 @@ namespace Dental.CAD.Logic.PrSt
 	{
 		private sealed partial class ShortNameMatcher
 		{
+			public string shortName;
+
 			internal bool IsMatch(IDentalField x)
 			{
 				return string.Equals(x.ShortName, shortName, StringComparison.OrdinalIgnoreCase);
@@ -165,7 +167,7 @@ namespace Dental.CAD.Logic.PrSt
 						num3 = 0u;
 					}
 					uint num4 = 0u;
-					if (t.FailTaskIf(API.addSupportPoint((ulong)src, supportPoint.Position.ToArray(), num3, ref num4), "addSupportPoint", (eDentalObject)src))
+					if (t.FailTaskIf(API.addSupportPoint((ulong)src, supportPoint.Position.ToArray(), num3, out num4), "addSupportPoint", (eDentalObject)src))
 					{
 						return;
 					}

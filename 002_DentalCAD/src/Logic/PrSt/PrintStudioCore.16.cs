@@ -129,7 +129,7 @@ namespace Dental.CAD.Logic.PrSt
                 foreach (PrintStudioPlatform platform in platforms)
                 {
                     tessellation = platform.Tessellation;
-                    eor(platform.UnitedMesh.Value, vertices, indices);
+                    AppendExtendedGeometry(platform.UnitedMesh.Value, vertices, indices);
                     Matrix4x4 world = platform.UnitedMesh.Value.VisibleWorld;
                     MaterialConesRenderer conesRenderer = platform.SupportStructuresCones.Value;
                     if (conesRenderer != null)
@@ -140,9 +140,9 @@ namespace Dental.CAD.Logic.PrSt
                     MaterialSpheresRenderer spheresRenderer = platform.SupportStructuresSpheres.Value;
                     if (spheresRenderer != null)
                         spheres.AddRange(spheresRenderer.GetTransformedData(world));
-                    eor(platform.TextLabels.Value, extraVertices, extraIndices);
+                    AppendExtendedGeometry(platform.TextLabels.Value, extraVertices, extraIndices);
                     foreach (CorelessMeshRenderer ring in platform.PlungerRings.Value)
-                        eor(ring, extraVertices, extraIndices);
+                        AppendExtendedGeometry(ring, extraVertices, extraIndices);
                     foreach (IInstancedRenderer supportPlatform in platform.SupportPlatforms.Value)
                         supportPlatform.ToLists(extraVertices, extraIndices, world);
                     foreach (IGeometryShaderRenderer supportPlatform in platform.SupportPlatforms2.Value)
@@ -215,7 +215,7 @@ namespace Dental.CAD.Logic.PrSt
             }
             else
             {
-                eor(platforms[0].UnitedMesh.Value, vertices, indices);
+                AppendExtendedGeometry(platforms[0].UnitedMesh.Value, vertices, indices);
             }
 
             await CreateAndSetRendererAsync(_outputFinalMesh, vertices, indices, null, null);

@@ -1,3 +1,7 @@
+using Dental.Utils;
+using Dental.VisLibPP;
+using System.Numerics;
+using Dental.Utils.WorkTypes.Json;
 using Dental.Utils.Core;
 using Dental.Utils.MVVM;
 using Dental.VisLib.Renderer;
@@ -30,19 +34,19 @@ public partial class PrintStudioCore : SerializedPropertyChangedBase, IAsyncInit
 					await platforms[0].CompensateAsync(new(0, -10, 0));
 					await platforms[1].CompensateAsync(new(0, MultiTeethTrunkLength, 0));
 				}
-				HistoryVersion.Set(Milestone1.ToString(), ignore: false, force: true);
+				HistoryVersion.Set(Milestone1.ToString(), enforce: true);
 			}
 			if (history < Milestone2)
 			{
-				HistoryVersion.Set(Milestone2.ToString(), ignore: false, force: true);
+				HistoryVersion.Set(Milestone2.ToString(), enforce: true);
 			}
 			if (history < Milestone3)
 			{
-				HistoryVersion.Set(Milestone3.ToString(), ignore: false, force: true);
+				HistoryVersion.Set(Milestone3.ToString(), enforce: true);
 			}
 			if (history < Milestone4)
 			{
-				HistoryVersion.Set(Milestone4.ToString(), ignore: false, force: true);
+				HistoryVersion.Set(Milestone4.ToString(), enforce: true);
 			}
 			if (history < Milestone5)
 			{
@@ -54,13 +58,13 @@ public partial class PrintStudioCore : SerializedPropertyChangedBase, IAsyncInit
 					{
 						if (material.DisplayName.Contains("cast", StringComparison.OrdinalIgnoreCase))
 						{
-							PrintingMaterialShortName.Set(material.ShortName, ignore: false, force: true);
+							PrintingMaterialShortName.Set(material.ShortName, enforce: true);
 							// A short name that does not parse as an integer stores 0.
-							PrintingMaterialID.Set(material.ShortName.AsInt() ?? 0, ignore: false, force: true);
+							PrintingMaterialID.Set(material.ShortName.AsInt() ?? 0, enforce: true);
 						}
 					}
 				}
-				HistoryVersion.Set(Milestone5.ToString(), ignore: false, force: true);
+				HistoryVersion.Set(Milestone5.ToString(), enforce: true);
 			}
 			if (history < Milestone6)
 			{
@@ -69,13 +73,13 @@ public partial class PrintStudioCore : SerializedPropertyChangedBase, IAsyncInit
 				{
 					Parameters.Add(new DentalTextField { ShortName = "SupportedFormat", TextValue  = "DPF" });
 				}
-				HistoryVersion.Set(Milestone6.ToString(), ignore: false, force: true);
+				HistoryVersion.Set(Milestone6.ToString(), enforce: true);
 			}
 			if (history < Milestone7)
 			{
 				// This step records no history milestone, so the profile is reset again on every
 				// load until a later step writes the version.
-				SelectedProfileID.Set(0, ignore: false, force: true);
+				SelectedProfileID.Set(0, enforce: true);
 			}
 		}
 	}
@@ -115,10 +119,10 @@ public partial class PrintStudioCore : SerializedPropertyChangedBase, IAsyncInit
 								// applied in world space after the item's existing transform.
 								meshWorldTransformation = meshWorldTransformation*Matrix4x4.CreateTranslation(shift);
 								targetRenderer.CurrentMoveWorld = meshWorldTransformation;
-								target.MeshRendererPostWorld.Set(meshWorldTransformation.Cvt(), ignore: false, force: true);
+								target.MeshRendererPostWorld.Set(meshWorldTransformation.Cvt(), enforce: true);
 								targetRenderer.GlobalPivotPoint = plunger.WorldShift;
 								if (target.PlungerPoint.Value is Vector3 plungerPoint)
-									target.PlungerPoint.Set(plungerPoint+shift, ignore: false, force: true);
+									target.PlungerPoint.Set(plungerPoint+shift, enforce: true);
 								await target.UpdateConnectorAsync();
 							}
 							HashSet<PrintStudioItem> updated = new();
@@ -137,10 +141,10 @@ public partial class PrintStudioCore : SerializedPropertyChangedBase, IAsyncInit
 									Vector3?[] plungerPoints = target.PlungersPoints.Value ?? null!;
 									if (plungerPoints is not null)
 									{
-										Dental.Utils.Extensions.EnsureCapacity(ref plungerPoints, numPlungers);
+										Dental.Utils.Extensions.EnsureArrayCount(ref plungerPoints, numPlungers);
 										if (plungerPoints[plungerIndex] is not null)
 											plungerPoints[plungerIndex] = plungerPoints[plungerIndex]!.Value+shift;
-										target.PlungersPoints.Set(plungerPoints, ignore: false, force: true);
+										target.PlungersPoints.Set(plungerPoints, enforce: true);
 									}
 									// The set gathers items first, so an item tied to several
 									// connectors of this plunger updates its connector only once.

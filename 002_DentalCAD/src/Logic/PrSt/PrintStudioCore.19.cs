@@ -193,10 +193,10 @@ namespace Dental.CAD.Logic.PrSt
 				}
 			}
 
-			bool rectangular = GetBoolValue(printerWorkType, nameof(Rectangular), !nonRectangular);
+			bool rectangular = GetBoolParameter(printerWorkType, nameof(Rectangular), !nonRectangular);
 
 			// Used when the printer lacks a field: 81 x 144 x 160 mm.
-			decimal xSizeMM = (decimal)GetNumericValue(printerWorkType, nameof(XSizeMM), 81), ySizeMM = (decimal)GetNumericValue(printerWorkType, nameof(YSizeMM), 144), zSizeMM = (decimal)GetNumericValue(printerWorkType, nameof(ZSizeMM), 160);
+			decimal xSizeMM = (decimal)GetDoubleParameter(printerWorkType, nameof(XSizeMM), 81), ySizeMM = (decimal)GetDoubleParameter(printerWorkType, nameof(YSizeMM), 144), zSizeMM = (decimal)GetDoubleParameter(printerWorkType, nameof(ZSizeMM), 160);
 
 			var batches = new List<Batch>();
 
@@ -285,23 +285,23 @@ namespace Dental.CAD.Logic.PrSt
 
 			// Non-rectangular layouts use fixed compression bounds of 1.7 and 28.1; rectangular
 			// ones read them from the printer, or null.
-			CompressionStart.Set(nonRectangular ? 1.7m : (decimal?)GetPercentOrFloat(printerWorkType, nameof(CompressionStart), null, true));
-			CompressionEnd.Set(nonRectangular ? 28.1m : (decimal?)GetPercentOrFloat(printerWorkType, nameof(CompressionEnd), null, true));
+			CompressionStart.Set(nonRectangular ? 1.7m : (decimal?)GetOptionalDoubleParameter(printerWorkType, nameof(CompressionStart), null, true));
+			CompressionEnd.Set(nonRectangular ? 28.1m : (decimal?)GetOptionalDoubleParameter(printerWorkType, nameof(CompressionEnd), null, true));
 
 			XSizeMM.Set(xSizeMM);
 			YSizeMM.Set(ySizeMM);
 			ZSizeMM.Set(zSizeMM);
 
-			XResolutionPX.Set((int)GetNumericValue(printerWorkType, nameof(XResolutionPX), 1080));
-			YResolutionPX.Set((int)GetNumericValue(printerWorkType, nameof(YResolutionPX), 1920));
+			XResolutionPX.Set((int)GetDoubleParameter(printerWorkType, nameof(XResolutionPX), 1080));
+			YResolutionPX.Set((int)GetDoubleParameter(printerWorkType, nameof(YResolutionPX), 1920));
 
-			XMarginPX.Set((int)GetNumericValue(printerWorkType, nameof(XMarginPX), 0));
-			YMarginPX.Set((int)GetNumericValue(printerWorkType, nameof(YMarginPX), 0));
+			XMarginPX.Set((int)GetDoubleParameter(printerWorkType, nameof(XMarginPX), 0));
+			YMarginPX.Set((int)GetDoubleParameter(printerWorkType, nameof(YMarginPX), 0));
 
-			NoFloodFill.Set(GetBoolValue(printerWorkType, nameof(NoFloodFill), false));
+			NoFloodFill.Set(GetBoolParameter(printerWorkType, nameof(NoFloodFill), false));
 
-			XSplitNumber.Set((int)GetNumericValue(printerWorkType, nameof(XSplitNumber), 0));
-			XSplitMargin.Set((int)GetNumericValue(printerWorkType, "XSplitMarginPX", 0));
+			XSplitNumber.Set((int)GetDoubleParameter(printerWorkType, nameof(XSplitNumber), 0));
+			XSplitMargin.Set((int)GetDoubleParameter(printerWorkType, "XSplitMarginPX", 0));
 
 			// Resolutions more than 5% above 1920x1080 pixels force flood fill off. 1080x1920 =
 			// 2,073,600 stays under the 2,177,280 limit; 2560x1440 = 3,686,400 goes over it.
@@ -424,12 +424,12 @@ namespace Dental.CAD.Logic.PrSt
 					renderObject.Undisposable = true;
 					renderObject.OverrideIsUpper = new ETernary?(ETernary.Yes);
 
-					float? focusBoxHeight = (float?)GetPercentOrFloat(printerWorkType, "FocusBoxHeight", null, true);
-					float? focusBoxWidth = (float?)GetPercentOrFloat(printerWorkType, "FocusBoxWidth", null, true);
-					float? platformFocusCylinderRadius = (float?)GetPercentOrFloat(printerWorkType, "FocusCylinderRadius", null, true);
+					float? focusBoxHeight = (float?)GetOptionalDoubleParameter(printerWorkType, "FocusBoxHeight", null, true);
+					float? focusBoxWidth = (float?)GetOptionalDoubleParameter(printerWorkType, "FocusBoxWidth", null, true);
+					float? platformFocusCylinderRadius = (float?)GetOptionalDoubleParameter(printerWorkType, "FocusCylinderRadius", null, true);
 
-					decimal? xSplitNumber = (decimal?)GetPercentOrFloat(printerWorkType, nameof(XSplitNumber), null, false);
-					decimal? xSplitMargin = (decimal?)GetPercentOrFloat(printerWorkType, "XSplitMarginPX", null, false);
+					decimal? xSplitNumber = (decimal?)GetOptionalDoubleParameter(printerWorkType, nameof(XSplitNumber), null, false);
+					decimal? xSplitMargin = (decimal?)GetOptionalDoubleParameter(printerWorkType, "XSplitMarginPX", null, false);
 
 					Vector2? focusBox = null;
 
@@ -585,7 +585,7 @@ namespace Dental.CAD.Logic.PrSt
 			}
 
 			// Centering runs once, after every platform has been rebuilt.
-			await SetToCenterOverrideAsync(Platforms.FirstOrDefault());
+			await SetToCenterOverrideAsync(Platforms.FirstOrDefault(), null, null);
 		}
 	}
 }

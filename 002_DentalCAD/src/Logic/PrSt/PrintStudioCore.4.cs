@@ -1,3 +1,7 @@
+using Dental.VisLibPP;
+using System.Numerics;
+using System.Text.RegularExpressions;
+using Dental.VisLibPP.XMLUtils;
 using System.Drawing.Drawing2D;
 using Dental.Utils.Core.Async;
 using Dental.Utils.Core.IO;
@@ -366,7 +370,7 @@ public partial class PrintStudioCore : SerializedPropertyChangedBase, IAsyncInit
 		// expected to run them once after a batch.
 		if (!automatic) {
 			await AfterSetupManipulationAsync();
-			await OnItemsChangedAsync();
+			await OnItemsChangedAsync(false);
 		}
 
 		return true;
@@ -400,7 +404,7 @@ public partial class PrintStudioCore : SerializedPropertyChangedBase, IAsyncInit
 
 		if (!automatic) {
 			await AfterSetupManipulationAsync();
-			await OnItemsChangedAsync();
+			await OnItemsChangedAsync(false);
 		}
 
 		return true;

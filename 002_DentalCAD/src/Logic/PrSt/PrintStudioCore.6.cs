@@ -115,7 +115,7 @@ public partial class PrintStudioCore : SerializedPropertyChangedBase, IAsyncInit
 
     #region RemoveEmptyEntities
     public async Task RemoveEmptyEntitiesAsync(bool relayout = false) {
-        RemoveEmpty.Set(true, dummy: false);
+        RemoveEmpty.Set(true, enforce: false);
         bool changed = false;
         var rerun = new List<PrintStudioPlatform>();
         foreach (var pla in Platforms) {
@@ -163,7 +163,7 @@ public partial class PrintStudioCore : SerializedPropertyChangedBase, IAsyncInit
     public async Task DisableAnalysisAsync() {
         foreach (PrintStudioPlatform pla in Platforms) {
             foreach (PrintStudioItem pi in pla.EnumItems()) {
-                await pi.AnalysisIsPerformed.SetAsync(false, dummy: false);
+                await pi.AnalysisIsPerformed.SetAsync(false, enforce: false);
             }
         }
     }
@@ -177,14 +177,14 @@ public partial class PrintStudioCore : SerializedPropertyChangedBase, IAsyncInit
     }
     #endregion
 
-    public void SignalChanges() => _hasUnsavedChanges.Set(true, dummy: false);
+    public void SignalChanges() => _hasUnsavedChanges.Set(true, enforce: false);
     /// <summary>
     /// Reads the unsaved-changes flag and resets it, so a second call returns false until
     /// SignalChanges runs again.
     /// </summary>
     public bool IfChanged() {
         bool val = _hasUnsavedChanges.Value;
-        _hasUnsavedChanges.Set(false, dummy: false);
+        _hasUnsavedChanges.Set(false, enforce: false);
         return val;
     }
 
@@ -203,8 +203,8 @@ public partial class PrintStudioCore : SerializedPropertyChangedBase, IAsyncInit
     private static async Task<System.Version> GetLibraryVersionAsync() 
         => (await OptionalPackages.FindPackageAsync(Dependency))?.Version ?? new System.Version(0, 0, 0, 0);
     public async Task SetVersionAsync() {
-        HistoryVersion.Set((await GetLibraryVersionAsync()).ToString(), dummy: false);
-        Version.Set(1, dummy: false);
+        HistoryVersion.Set((await GetLibraryVersionAsync()).ToString(), enforce: false);
+        Version.Set(1, enforce: false);
     }
 
     public PrintStudioItem FindItemWithFile(LTSFile f) => WatcherItems.Source.FirstOrDefault(pi => string.Equals(pi.FullSourcePath, f.Path, StringComparison.OrdinalIgnoreCase)) ?? Platforms.FirstNonNullOrDefault(pla => pla.FindItemWithFile(f));
@@ -223,7 +223,7 @@ public partial class PrintStudioCore : SerializedPropertyChangedBase, IAsyncInit
     }
 
     public async Task ResetLayoutAsync() {
-        LayoutCreated.Set(false, dummy: false);
+        LayoutCreated.Set(false, enforce: false);
         await Platforms.UIRemoveAllAsync((p, i, j) => true);
     }
 
@@ -254,9 +254,9 @@ public partial class PrintStudioCore : SerializedPropertyChangedBase, IAsyncInit
         }
         if (success) {
             var image = _target.ConsumeLastCapturedImage();
-            Image.Set(image, dummy: false);
+            Image.Set(image, enforce: false);
         }
-        else Image.Set(default, dummy: false);
+        else Image.Set(default, enforce: false);
     }
     public IEnumerable<PrintStudioItem> EnumerateItemsOf(IList<RendererBase> rs) {
         foreach (var pla in Platforms.Source) foreach (var pi in pla.EnumItems()) if (rs.Any(r => pi.MeshRenderer == r)) yield return pi;

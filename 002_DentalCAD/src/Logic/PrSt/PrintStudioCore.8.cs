@@ -1,3 +1,4 @@
+using Dental.VisLibPP;
 using Core3D_WinRT;
 using Dental.Utils;
 using Dental.Utils.Core;

@@ -84,7 +84,7 @@ namespace Dental.CAD.Logic.PrSt
 				{
 					// The |= keeps success true once any item was assigned, and every item is
 					// still attempted.
-					success |= await pi.TryAutomaticAssignmentAsync();
+					success |= await pi.TryAutomaticAssignmentAsync(true);
 				}
 				if (success)
 				{
@@ -146,7 +146,7 @@ namespace Dental.CAD.Logic.PrSt
 			try
 			{
 				var target = m.Target;
-				await target.GeometryManager.Write(dstFolder.Path.CombinePaths(fName), m);
+				await target.GeometryManager.Write(Legacy.CombinePaths(dstFolder.Path, fName), m);
 				// Datei als "bereits gedruckt" markieren
 				await DataStorage.ZeroFileAsync(dstFolder, fName.GetFileName() + Dental.Utils.Core.Constants.PRINTED_EXTENSION);
 			}
@@ -161,7 +161,7 @@ namespace Dental.CAD.Logic.PrSt
 			if (string.IsNullOrEmpty(fName)) return;
 			try
 			{
-				await _target.GeometryManager.Write(dstFolder.Path.CombinePaths(fName), g);
+				await _target.GeometryManager.Write(Legacy.CombinePaths(dstFolder.Path, fName), g);
 				// Datei als "bereits gedruckt" markieren
 				await DataStorage.ZeroFileAsync(dstFolder, fName.GetFileName() + Dental.Utils.Core.Constants.PRINTED_EXTENSION);
 			}
@@ -257,7 +257,7 @@ namespace Dental.CAD.Logic.PrSt
 			var es = new List<int>();
 			var points = new List<SupportPoint>();
 			var curves = new List<SupportCurve>();
-			eDentalObject plaDO = Unspecified;
+			eDentalObject plaDO = eDentalObject.Null;
 			var overhangPos = new List<Vector3>();
 			var avoidVertices = new List<int>();
 			float z = 0.05f;
@@ -470,7 +470,7 @@ namespace Dental.CAD.Logic.PrSt
 			await AsyncTasks.RunInUIAsync(() => SyncLegendUI(infos));
 		}
 		private void BeforeContentsChanged(object _, EditableMeshRenderer.EChange e)
-			=> BeforeSupportsChanged(e);
+			=> BeforeSupportsChanged.Invoke(e);
 
 
 		public async Task AddSupportPointAsync(Vector3 pt)

@@ -21,6 +21,8 @@ namespace Dental.Utils.Core.IO
         Added = 1,
         Changed = 2,
         Removed = 4,
+        Moved = 8,
+        Renamed = 16,
         All = 7,
         AddedOrChanged = 3,
     }

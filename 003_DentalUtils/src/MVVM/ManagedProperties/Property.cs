@@ -3,7 +3,7 @@ using Dental.Utils.MVVM.LazyEvents;
 namespace Dental.Utils.MVVM.ManagedProperties
 {
     [System.Diagnostics.DebuggerDisplay("Value: {Value}")]
-    public class Property<T> : PropertyBase<T>, ISyncPropertyByType<T>
+    public partial class Property<T> : PropertyBase<T>, ISyncPropertyByType<T>
     {
         public delegate void OnChanged();
         public delegate void OnChangedEx(bool enforce, bool fromCode, Property<T> self);

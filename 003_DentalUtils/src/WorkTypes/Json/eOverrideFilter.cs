@@ -7,6 +7,8 @@ namespace Dental.Utils.WorkTypes.Json
         /// </summary>
         Global,
         WorkType,
-        All
+        All,
+        Printer,
+        _OnlyOverride
     }
 }
