@@ -13,7 +13,7 @@ using Nito.AsyncEx;
 namespace Dental.VisLib.Core
 {
     [Singleton]
-    public class VolumeCollisionsCC : CoreComputationCache<Tuple<Matrix4x4, float, float, float>>
+    public partial class VolumeCollisionsCC : CoreComputationCache<Tuple<Matrix4x4, float, float, float>>
     {
         public float OffsetTolerance = 0.00001f;
         VolumeCollisionsCC() { }

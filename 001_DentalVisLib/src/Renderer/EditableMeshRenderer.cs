@@ -1910,6 +1910,10 @@ namespace Dental.VisLib.Renderer
       MovedPolylinePoint,
       RemovedPolylinePoint,
       AddedPolyline,
+      Task,
+      Region,
+      Configuration,
+      CameraView,
     }
     public event EventHandler<EChange> BeforeContentsChanged, AfterContentsChanged;
 

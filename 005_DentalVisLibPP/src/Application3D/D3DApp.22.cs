@@ -191,6 +191,7 @@ public partial class D3DApp : D3DAppSwapChainPanelTarget, ID3DApp, IUndoRedoProv
         LeftView,
         RightView,
         TopAlternativeView,
-        BottomAlternativeView
+        BottomAlternativeView,
+        AssemblyEditing
     }
 }

@@ -267,7 +267,7 @@ namespace Dental.CAD.Logic.PrSt
 						foreach (var pi in pla.Items.Source)
 							await AfterDuplicatingItemAsync(pi);
 					await Platforms.UIAddAsync(dst);
-					await SyncConfigurationAsync(charged: true);
+					await SyncConfigurationAsync(true);
 					await RefreshToStyleAsync(charged: true);
 					await dst.AfterAutomaticLayoutAsync();
 					foreach (var pla in Platforms.Source)

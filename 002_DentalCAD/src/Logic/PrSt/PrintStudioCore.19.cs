@@ -41,7 +41,7 @@ namespace Dental.CAD.Logic.PrSt
 {
 	public partial class PrintStudioCore : SerializedPropertyChangedBase, IAsyncInitializable, IPrintStudioChecked
 	{
-		public async Task SyncConfigurationAsync()
+		public async Task SyncConfigurationAsync(bool restoreCustomPrinter = false)
 		{
 			var appMode = Resources.AppModeProperty.Value;
 

@@ -1,3 +1,4 @@
+using Dental.VisLib.Core;
 using Dental.VisLibPP;
 using System.Numerics;
 using System.Text.RegularExpressions;

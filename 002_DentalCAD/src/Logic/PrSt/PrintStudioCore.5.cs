@@ -1,3 +1,4 @@
+using Dental.VisLibPP;
 using Dental.CAD.Logic.PrSt.FileFormats;
 using Dental.Utils;
 using Dental.Utils.Core;

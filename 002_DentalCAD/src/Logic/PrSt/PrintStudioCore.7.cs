@@ -434,7 +434,7 @@ public partial class PrintStudioCore : SerializedPropertyChangedBase, IAsyncInit
         var connector = pi.ConnectorPoint.ValueOrDefault;
         var axis = pi.AxisPoint.ValueOrDefault;
         // Ensure the item has a segmentation prepared
-        await pi.ComputeSegmentationAsync(forceRecomputation: false);
+        await pi.ComputeSegmentationAsync(enforce: false);
         // This is the plunger's height above the platform: the parent platform's height minus the
         // plunger's height.
         var heightAbovePlatform = pi.OwnerPlu.Value.Parent.Height.Value - pi.OwnerPlu.Value.Height.Value;

@@ -148,7 +148,7 @@ namespace Dental.CAD.Logic.PrSt
             {
                 task.FailTaskIf(API.requestSupportStructure((UInt64)src, vol.AsGridBuffer()),
                         nameof(API.requestSupportStructure), src);
-            }, new[] { src }, familyId: GetFamilyLock(src)).WaitUntilFinishedAndReportStatusEx();
+            }, new[] { src }, familyLock: GetFamilyLock(src)).WaitUntilFinishedAndReportStatusEx();
 
         }
         public static async Task SetSupportStructureSceneComponentsAsync(eDentalObject src, Int32[] components)
@@ -176,7 +176,7 @@ namespace Dental.CAD.Logic.PrSt
                 var r = API.setSupportStructureBuildParameters((UInt64)src, presetID, req.SupportD, req.TipLength,
                         req.SupportMinD, req.SupportAngle, req.SupportMaxWeight, req.VerticalCrossbarDist, req.CrossbarConnectR, req.AvoidMesh);
                 task.FailTaskIf(r, nameof(API.setSupportStructureBuildParameters), src);
-            }, new[] { src }, familyId: GetFamilyLock(src)).WaitUntilFinishedAndReportStatusEx();
+            }, new[] { src }, familyLock: GetFamilyLock(src)).WaitUntilFinishedAndReportStatusEx();
         }
         public static async Task ReleaseSupportStructureAsync(eDentalObject src)
         {
@@ -185,7 +185,7 @@ namespace Dental.CAD.Logic.PrSt
                 var r = API.releaseSupportStructure((UInt64)src);
                 task.FailTaskIf(r, nameof(API.releaseSupportStructure), src);
             },
-            new[] { src }, familyId: GetFamilyLock(src)).WaitUntilFinishedAndReportStatusEx();
+            new[] { src }, familyLock: GetFamilyLock(src)).WaitUntilFinishedAndReportStatusEx();
         }
         public static async Task<SupportStructures> BuildSupportStructureAsync(eDentalObject src)
         {
@@ -402,7 +402,7 @@ namespace Dental.CAD.Logic.PrSt
         }
         public Task EqualizeHeightPlatformAsync(PrintStudioPlatform pla)
         {
-            var itemsAll = pla.EnumItems(includeOptional: false).ToArray();
+            var itemsAll = pla.EnumItems(false).ToArray();
             return EqualizeHeightCoreAsync(itemsAll, itemsAll, default);
         }
 

@@ -121,7 +121,7 @@ namespace Dental.CAD.Logic.PrSt
 			// Normals need their own transformation derived from the world matrix, not the world
 			// matrix itself.
 			var mN = Vertex.GetNormalTransformation(mV);
-			vs.AddRange(r.ExtVertices.Select(v => new Vertex(mV, mN, v)));
+			vs.AddRange(r.ExtVertices.Select(v => v.Transform(ref mV, ref mN)));
 			es.AddRange(r.ExtIndices.Select(i => i + baseEs));
 		}
 
@@ -269,7 +269,7 @@ namespace Dental.CAD.Logic.PrSt
 				var baseE = vs.Count;
 				Matrix4x4 mV = origin.VisibleWorld;
 				Matrix4x4 mN = Vertex.GetNormalTransformation(mV);
-				vs.AddRange(origin.ExtVertices.Select(v => new Vertex(mV, mN, v)));
+				vs.AddRange(origin.ExtVertices.Select(v => v.Transform(ref mV, ref mN)));
 				es.AddRange(origin.ExtIndices.Select(i => i + baseE));
 				// Only points whose X is NaN or infinite are taken, and each one's Position is
 				// overwritten in place with its world position, so the platform's own SupportPoint
