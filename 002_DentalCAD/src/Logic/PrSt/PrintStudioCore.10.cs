@@ -467,7 +467,7 @@ namespace Dental.CAD.Logic.PrSt
 
 		public string ValidateMaterial(string mat) {
 			if (Rectangular.Value) {
-				var appMode = AppModeProperties.Transform(Resources.AppModeProperty.Value).ToString();
+				var appMode = PrintingWTDLPL.Transform(Resources.AppModeProperty.Value).ToString();
 				var wt = PrintingWTDLPL.Instance.Item?
 					.GetWorkTypes()
 					.Where(wt => string.Equals(wt.ShortName, appMode, StringComparison.OrdinalIgnoreCase));

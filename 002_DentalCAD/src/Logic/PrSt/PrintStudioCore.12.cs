@@ -173,7 +173,7 @@ namespace Dental.CAD.Logic.PrSt
 				}
 			}
 
-			var results = await queries.CollideMeshesFast();
+			var results = await CollideMeshesFast(queries);
 
 			for(int i=0;i< results.Length;++i)
 			{

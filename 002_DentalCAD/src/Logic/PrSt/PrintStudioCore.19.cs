@@ -573,7 +573,7 @@ namespace Dental.CAD.Logic.PrSt
 				{
 					var labelRenderer = new CorelessMeshRenderer(target);
 
-					await (index == 0 ? PrintStudioAux.Instance.Platform1 : PrintStudioAux.Instance.Platform2).ApplyAsync(labelRenderer, target);
+					await (index == 0 ? PrintStudioAux.Instance.Platform1 : PrintStudioAux.Instance.Platform2).ApplyAsync(labelRenderer, target, 0U);
 
 					await platformItem.TextLabels.SetAsync(labelRenderer);
 				}

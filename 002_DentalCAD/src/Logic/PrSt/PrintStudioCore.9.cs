@@ -280,7 +280,7 @@ namespace Dental.CAD.Logic.PrSt
 				curves.AddRange(pla.UsedCurves.Select(c => { c.Points = c.Points.Select(p => Vector3.Transform(p, mV)).ToArray(); return c; }));
 				overhangPos.AddRange(pla.DisplayedOverhangs.Where(o => o.X.IsNanOrInfinity()).Select(v => Vector3.Transform(v, mV)));
 				regions.AddRange(origin.GetAttachedRegions().Select(a => new CorelessMeshRenderer.VertexAttribute() { ID = regionID++, IDRange = a.IDRange }));
-				await pla.RefreshToStyleAsync();
+				await pla.RefreshToStyleAsync(true);
 				plaDO = pla.MeshHandle.Value;
 				// Sammle alle Vertices, welche fuer Supportsetzung unzugaenglich sein muessen
 				// => bereits von Platformen bedeckt
