@@ -267,7 +267,7 @@ namespace Dental.CAD.Logic.PrSt
 						foreach (var pi in pla.Items.Source)
 							await AfterDuplicatingItemAsync(pi);
 					await Platforms.UIAddAsync(dst);
-					await SyncConfigurationAsync(charged: true);
+					await SyncConfigurationAsync(true);
 					await RefreshToStyleAsync(charged: true);
 					await dst.AfterAutomaticLayoutAsync();
 					foreach (var pla in Platforms.Source)
@@ -467,7 +467,7 @@ namespace Dental.CAD.Logic.PrSt
 
 		public string ValidateMaterial(string mat) {
 			if (Rectangular.Value) {
-				var appMode = AppModeProperties.Transform(Resources.AppModeProperty.Value).ToString();
+				var appMode = PrintingWTDLPL.Transform(Resources.AppModeProperty.Value).ToString();
 				var wt = PrintingWTDLPL.Instance.Item?
 					.GetWorkTypes()
 					.Where(wt => string.Equals(wt.ShortName, appMode, StringComparison.OrdinalIgnoreCase));

@@ -84,7 +84,7 @@ namespace Dental.CAD.Logic.PrSt
 				{
 					// The |= keeps success true once any item was assigned, and every item is
 					// still attempted.
-					success |= await pi.TryAutomaticAssignmentAsync();
+					success |= await pi.TryAutomaticAssignmentAsync(true);
 				}
 				if (success)
 				{
@@ -121,7 +121,7 @@ namespace Dental.CAD.Logic.PrSt
 			// Normals need their own transformation derived from the world matrix, not the world
 			// matrix itself.
 			var mN = Vertex.GetNormalTransformation(mV);
-			vs.AddRange(r.ExtVertices.Select(v => new Vertex(mV, mN, v)));
+			vs.AddRange(r.ExtVertices.Select(v => v.Transform(ref mV, ref mN)));
 			es.AddRange(r.ExtIndices.Select(i => i + baseEs));
 		}
 
@@ -146,7 +146,7 @@ namespace Dental.CAD.Logic.PrSt
 			try
 			{
 				var target = m.Target;
-				await target.GeometryManager.Write(dstFolder.Path.CombinePaths(fName), m);
+				await target.GeometryManager.Write(Legacy.CombinePaths(dstFolder.Path, fName), m);
 				// Datei als "bereits gedruckt" markieren
 				await DataStorage.ZeroFileAsync(dstFolder, fName.GetFileName() + Dental.Utils.Core.Constants.PRINTED_EXTENSION);
 			}
@@ -161,7 +161,7 @@ namespace Dental.CAD.Logic.PrSt
 			if (string.IsNullOrEmpty(fName)) return;
 			try
 			{
-				await _target.GeometryManager.Write(dstFolder.Path.CombinePaths(fName), g);
+				await _target.GeometryManager.Write(Legacy.CombinePaths(dstFolder.Path, fName), g);
 				// Datei als "bereits gedruckt" markieren
 				await DataStorage.ZeroFileAsync(dstFolder, fName.GetFileName() + Dental.Utils.Core.Constants.PRINTED_EXTENSION);
 			}
@@ -257,7 +257,7 @@ namespace Dental.CAD.Logic.PrSt
 			var es = new List<int>();
 			var points = new List<SupportPoint>();
 			var curves = new List<SupportCurve>();
-			eDentalObject plaDO = Unspecified;
+			eDentalObject plaDO = eDentalObject.Null;
 			var overhangPos = new List<Vector3>();
 			var avoidVertices = new List<int>();
 			float z = 0.05f;
@@ -269,7 +269,7 @@ namespace Dental.CAD.Logic.PrSt
 				var baseE = vs.Count;
 				Matrix4x4 mV = origin.VisibleWorld;
 				Matrix4x4 mN = Vertex.GetNormalTransformation(mV);
-				vs.AddRange(origin.ExtVertices.Select(v => new Vertex(mV, mN, v)));
+				vs.AddRange(origin.ExtVertices.Select(v => v.Transform(ref mV, ref mN)));
 				es.AddRange(origin.ExtIndices.Select(i => i + baseE));
 				// Only points whose X is NaN or infinite are taken, and each one's Position is
 				// overwritten in place with its world position, so the platform's own SupportPoint
@@ -280,7 +280,7 @@ namespace Dental.CAD.Logic.PrSt
 				curves.AddRange(pla.UsedCurves.Select(c => { c.Points = c.Points.Select(p => Vector3.Transform(p, mV)).ToArray(); return c; }));
 				overhangPos.AddRange(pla.DisplayedOverhangs.Where(o => o.X.IsNanOrInfinity()).Select(v => Vector3.Transform(v, mV)));
 				regions.AddRange(origin.GetAttachedRegions().Select(a => new CorelessMeshRenderer.VertexAttribute() { ID = regionID++, IDRange = a.IDRange }));
-				await pla.RefreshToStyleAsync();
+				await pla.RefreshToStyleAsync(true);
 				plaDO = pla.MeshHandle.Value;
 				// Sammle alle Vertices, welche fuer Supportsetzung unzugaenglich sein muessen
 				// => bereits von Platformen bedeckt
@@ -470,7 +470,7 @@ namespace Dental.CAD.Logic.PrSt
 			await AsyncTasks.RunInUIAsync(() => SyncLegendUI(infos));
 		}
 		private void BeforeContentsChanged(object _, EditableMeshRenderer.EChange e)
-			=> BeforeSupportsChanged(e);
+			=> BeforeSupportsChanged.Invoke(e);
 
 
 		public async Task AddSupportPointAsync(Vector3 pt)
