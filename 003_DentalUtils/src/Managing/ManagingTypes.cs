@@ -20,6 +20,11 @@ namespace Dental.Utils.Managing
         EnforcedSupports = 2,
         ConedSupports = 3,
         Smooth = 4,
+        Solid,
+        Type6,
+        Round,
+        Narrow,
+        Crossbar,
     }
 
     /// <summary>

@@ -98,7 +98,7 @@ public class PrintStudioPlunger : SerializedPropertyChangedBase, IPrintStudioChe
 			// Without a plunger mesh the fallback is a plain translation, so any rotation from
 			// ComputeWorldTransformation is ignored.
 			var matrix = PlungerMesh?.VisibleWorld ?? Matrix4x4.CreateTranslation(WorldShift);
-			return (new Vector3(0, 0, Height.Value), Vector3.UnitZ).ToPlane().Transform(matrix);
+			return Plane.Transform(new Vector3(0, 0, Height.Value).ToPlane(Vector3.UnitZ), matrix);
 		}
 	}
 
@@ -286,13 +286,13 @@ public class PrintStudioPlunger : SerializedPropertyChangedBase, IPrintStudioChe
 			Items.Source,
 			new CollectionPropertyWatcher<PrintStudioItem>.Binder<float?>(
 				p => p.MassWithConnector,
-				list => MassUsage.Set(list.Sum(f => f ?? 0), preventCollect: true)),
+				list => MassUsage.Set(list.Sum(f => f ?? 0), fromCode: true)),
 			new CollectionPropertyWatcher<PrintStudioItem>.Binder<float?>(
 				p => p.ExactMassWithConnector,
-				list => ExactMassUsage.Set(list.Sum(f => f ?? 0), preventCollect: true)),
+				list => ExactMassUsage.Set(list.Sum(f => f ?? 0), fromCode: true)),
 			new CollectionPropertyWatcher<PrintStudioItem>.Binder<float>(
 				p => p.Units,
-				list => UnitsUsage.Set(list.Sum(), preventCollect: true)),
+				list => UnitsUsage.Set(list.Sum(), fromCode: true)),
 			new CollectionPropertyWatcher<PrintStudioItem>.Binder<string>(
 				p => p.Material,
 				list =>
@@ -302,7 +302,7 @@ public class PrintStudioPlunger : SerializedPropertyChangedBase, IPrintStudioChe
 					var material = (list.Any()
 						? list.FirstOrDefault()
 						: parent.MultiTeethItemsMaterial.Value) ?? string.Empty;
-					Material.Set(material, preventCollect: true);
+					Material.Set(material, fromCode: true);
 					// The material-based maximum is seeded only for an empty plunger that has a
 					// material and no maximum yet. A maximum that is already set is never
 					// overwritten here.
@@ -324,7 +324,7 @@ public class PrintStudioPlunger : SerializedPropertyChangedBase, IPrintStudioChe
 					var material = (list.Any()
 						? list.FirstOrDefault()
 						: parent.MultiTeethItemsMaterialUI.Value) ?? string.Empty;
-					MaterialUI.Set(material, preventCollect: true);
+					MaterialUI.Set(material, fromCode: true);
 				},
 				false,
 				[
@@ -337,7 +337,7 @@ public class PrintStudioPlunger : SerializedPropertyChangedBase, IPrintStudioChe
 					var color = (list.Any()
 						? list.FirstOrDefault()
 						: parent.MultiTeethItemsMaterialColor.Value) ?? string.Empty;
-					MaterialColor.Set(color, preventCollect: true);
+					MaterialColor.Set(color, fromCode: true);
 				},
 				false,
 				[
@@ -350,7 +350,7 @@ public class PrintStudioPlunger : SerializedPropertyChangedBase, IPrintStudioChe
 					var manufacturer = (list.Any()
 						? list.FirstOrDefault()
 						: parent.MultiTeethItemsManufacturerUI.Value) ?? string.Empty;
-					ManufacturerUI.Set(manufacturer, preventCollect: true);
+					ManufacturerUI.Set(manufacturer, fromCode: true);
 				},
 				false,
 				[
@@ -358,44 +358,44 @@ public class PrintStudioPlunger : SerializedPropertyChangedBase, IPrintStudioChe
 				]),
 			new CollectionPropertyWatcher<PrintStudioItem>.Binder<string>(
 				p => p.Group,
-				list => Group.Set(list.FirstOrDefault() ?? string.Empty, preventCollect: true)),
+				list => Group.Set(list.FirstOrDefault() ?? string.Empty, fromCode: true)),
 			new CollectionPropertyWatcher<PrintStudioItem>.Binder<bool>(
 				p => p.OverhangsDetected,
-				list => OverhangsDetected.Set(list.Any(b => b), preventCollect: true)),
+				list => OverhangsDetected.Set(list.Any(b => b), fromCode: true)),
 			new CollectionPropertyWatcher<PrintStudioItem>.Binder<bool>(
 				p => p.AirBubblesDetected,
-				list => AirBubblesDetected.Set(list.Any(b => b), preventCollect: true)),
+				list => AirBubblesDetected.Set(list.Any(b => b), fromCode: true)),
 			new CollectionPropertyWatcher<PrintStudioItem>.Binder<bool>(
 				p => p.CollisionsDetected,
-				list => CollisionsDetected.Set(list.Any(b => b), preventCollect: true)),
+				list => CollisionsDetected.Set(list.Any(b => b), fromCode: true)),
 			new CollectionPropertyWatcher<PrintStudioItem>.Binder<bool>(
 				p => p.PartialCollisionsDetected,
-				list => PartialCollisionsDetected.Set(list.Any(b => b), preventCollect: true)),
+				list => PartialCollisionsDetected.Set(list.Any(b => b), fromCode: true)),
 			new CollectionPropertyWatcher<PrintStudioItem>.Binder<bool>(
 				p => p.SeamLineCollisionsDetected,
-				list => SeamLineCollisionsDetected.Set(list.Any(b => b), preventCollect: true)),
+				list => SeamLineCollisionsDetected.Set(list.Any(b => b), fromCode: true)),
 			new CollectionPropertyWatcher<PrintStudioItem>.Binder<bool>(
 				p => p.NarrowConnectorDetected,
-				list => NarrowConnectorDetected.Set(list.Any(b => b), preventCollect: true)),
+				list => NarrowConnectorDetected.Set(list.Any(b => b), fromCode: true)),
 			new CollectionPropertyWatcher<PrintStudioItem>.Binder<bool>(
 				p => p.BadConnectorDetected,
-				list => BadConnectorDetected.Set(list.Any(b => b), preventCollect: true)),
+				list => BadConnectorDetected.Set(list.Any(b => b), fromCode: true)),
 			new CollectionPropertyWatcher<PrintStudioItem>.Binder<bool>(
 				p => p.NotReady,
-				list => NotReady.Set(list.Any(b => b), preventCollect: true)),
+				list => NotReady.Set(list.Any(b => b), fromCode: true)),
 			new CollectionPropertyWatcher<PrintStudioItem>.Binder<bool>(
 				p => p.HasUncontrolledPrepLine,
-				list => HasUncontrolledPrepLine.Set(list.Any(b => b), preventCollect: true)),
+				list => HasUncontrolledPrepLine.Set(list.Any(b => b), fromCode: true)),
 			new CollectionPropertyWatcher<PrintStudioItem>.Binder<string>(
 				p => p.PlungerNr,
 				list => { },
 				true),
 			new CollectionPropertyWatcher<PrintStudioItem>.Binder<bool>(
 				p => p.CoreChanges,
-				list => CoreChanges.Set(list.Any(b => b), preventCollect: true)),
+				list => CoreChanges.Set(list.Any(b => b), fromCode: true)),
 			new CollectionPropertyWatcher<PrintStudioItem>.Binder<float?>(
 				p => p.BalancingMass,
-				list => HasBalancingItems.Set(list.Any(b => b.HasValue), preventCollect: true))
+				list => HasBalancingItems.Set(list.Any(b => b.HasValue), fromCode: true))
 			);
 
 		MassCapacity = new(
@@ -591,7 +591,7 @@ public class PrintStudioPlunger : SerializedPropertyChangedBase, IPrintStudioChe
 			pi.StartingIndex.Set(null);
 		}
 
-		var scene = await VisLib.Core.Tools.CreateObjectAsync(eDentalObjectTypes.D3O_SCENE);
+		var scene = await VisLib.Core.Tools.CreateObjectAsync(eDentalObject.TypeTriangularMesh);
 		if (scene.IsNull())
 		{
 			dbg.WriteLine("{0} *** Creation of a new mesh handle (plunger) failed", nameof(UniteGeometryAsync));
@@ -622,7 +622,7 @@ public class PrintStudioPlunger : SerializedPropertyChangedBase, IPrintStudioChe
 				{
 					continue;
 				}
-				elements.Add(element);
+				elements.Add(element.Value);
 			}
 			for (var i = 0; i < items.Length; i++)
 			{
@@ -633,11 +633,11 @@ public class PrintStudioPlunger : SerializedPropertyChangedBase, IPrintStudioChe
 					continue;
 				}
 
-				elements.Add(element);
+				elements.Add(element.Value);
 			}
 
-			// Overwrite replaces the scene's contents with the sum, rather than appending to them.
-			var operation = VisLib.Core.Tools.MeshSum(elements, scene, overwrite: true);
+			// The sum replaces the scene's contents with the sum, rather than appending to them (SetMeshImpl).
+			var operation = VisLib.Core.Tools.MeshSum(elements, scene);
 			if (!await operation.WaitUntilFinishedAndReportStatusEx())
 			{
 				dbg.WriteLine("{0} *** Sum of meshes failed", nameof(UniteGeometryAsync));
@@ -686,7 +686,7 @@ public class PrintStudioPlunger : SerializedPropertyChangedBase, IPrintStudioChe
 			return 0;
 		}
 
-		var plunger = await VisLib.Core.Tools.CreateObjectAsync(eDentalObjectTypes.D3O_SCENE);
+		var plunger = await VisLib.Core.Tools.CreateObjectAsync(eDentalObject.TypeTriangularMesh);
 		if (plunger.IsNull())
 		{
 			RunningLog.Instance.WriteLine("{0} *** Creation of a new plunger mesh handle failed", nameof(UniteGeometryAsync));
@@ -750,7 +750,7 @@ public class PrintStudioPlunger : SerializedPropertyChangedBase, IPrintStudioChe
 		foreach (var pi in Items)
 		{
 			// An unknown result from the hole check counts as a problem.
-			problem |= (await VisLib.Core.Tools.HasHolesAsync(pi.MeshHandle.Value)) ?? true;
+			problem |= (await VisLib.Core.Tools.HasHolesAsync(pi.MeshHandle.Value ?? eDentalObject.Null)) ?? true;
 		}
 		return problem;
 	}
@@ -903,7 +903,7 @@ public class PrintStudioPlunger : SerializedPropertyChangedBase, IPrintStudioChe
 		{
 			await core.SyncConfigurationAsync();
 			await core.AfterSetupManipulationAsync();
-			await core.OnPlungersChangedAsync();
+			await core.OnPlungersChangedAsync(true);
 		}
 
 		Dispose();

@@ -2,7 +2,9 @@ using Dental.CAD;
 using Dental.Utils;
 using Dental.Utils.Core;
 using Dental.Utils.MVVM.ManagedProperties;
+using Dental.VisLib;
 using Dental.VisLib.Core;
+using Dental.VisLibPP;
 using Dental.VisLibPP.Core;
 using Core3D_WinRT;
 using System;
@@ -26,11 +28,11 @@ namespace Dental.CAD.Logic.PrSt
         {
             return await new DispatchedParallelTaskC<byte[]>(t =>
             {
-                if (t.FailTaskIf(API.detectOverhangsAndAirBubbleTraps(src,
+                if (t.FailTaskIf(API.detectOverhangsAndAirBubbleTraps((ulong)src,
                     upDir.ToArray(), connP.CombineUniformIntoArray(p => p.ToArray()),
                     connR, out var bytes), nameof(API.detectOverhangsAndAirBubbleTraps), src)) return;
                 t.SetTaskResult(bytes);
-            }, src).WaitUntilFinishedAndGetResultEx();
+            }, new[] { src }).WaitUntilFinishedAndGetResultEx();
         }
 
         public static async Task<Matrix4x4?> SuggestItemOrientationAsync(eDentalObject src, string indication,
@@ -40,10 +42,10 @@ namespace Dental.CAD.Logic.PrSt
             {
                 // The direction argument is the unit vector from pt1 to pt2. If the two points are
                 // equal, normalizing that zero vector gives an undefined direction.
-                if (t.FailTaskIf(API.suggestItemOrientation(src, indication, segmentation, pt1.ToArray(),
+                if (t.FailTaskIf(API.suggestItemOrientation((ulong)src, indication, segmentation, pt1.ToArray(),
                     (pt2 - pt1).NormalizeVector().ToArray(), maxHeight, minChLength, out var m), nameof(API.suggestItemOrientation), src)) return;
                 t.SetTaskResult(m.ToMatrix4x4());
-            }, src).WaitUntilFinishedAndGetResult();
+            }, new[] { src }).WaitUntilFinishedAndGetResult();
         }
 
         public static async Task<Matrix4x4?> SuggestItemOrientationAsync(eDentalObject src, string indication,
@@ -53,11 +55,11 @@ namespace Dental.CAD.Logic.PrSt
             {
                 // No segmentation is passed here, and the direction is fixed to +Z instead of
                 // being derived from two points.
-                if (t.FailTaskIf(API.suggestItemOrientation(src, indication, [],
+                if (t.FailTaskIf(API.suggestItemOrientation((ulong)src, indication, [],
                     pts.CombineUniformIntoArray(pt => pt.ToArray()),
                     new[] { 0, 0, 1f }, maxHeight, minChLength, out var m), nameof(API.suggestItemOrientation), src)) return;
                 t.SetTaskResult(m.ToMatrix4x4());
-            }, src).WaitUntilFinishedAndGetResult();
+            }, new[] { src }).WaitUntilFinishedAndGetResult();
         }
 
         public static async Task<Matrix4x4?> SuggestItemOrientationAsync(eDentalObject src, string indication,
@@ -66,9 +68,9 @@ namespace Dental.CAD.Logic.PrSt
             return await new DispatchedParallelTaskS<Matrix4x4>(t =>
             {
                 if (t.FailTaskIf(API.suggestPrintOrientation(
-                    src, indication, avoidVs, insDir.ToArray(), out var m), nameof(API.suggestPrintOrientation), src)) return;
+                    (ulong)src, indication, avoidVs, insDir.ToArray(), out var m), nameof(API.suggestPrintOrientation), src)) return;
                 t.SetTaskResult(m.ToMatrix4x4());
-            }, src).WaitUntilFinishedAndGetResult();
+            }, new[] { src }).WaitUntilFinishedAndGetResult();
         }
 
         public static Task<long> TransformOffsetAndCollideAsync(eDentalObject src,
@@ -86,9 +88,9 @@ namespace Dental.CAD.Logic.PrSt
             {
                 t.PreventFetching = true;
                 if (t.FailTaskIf(API.preparePrintItemMesh(
-                    itm, out bool changedMesh), nameof(API.preparePrintItemMesh))) return;
+                    (ulong)itm, out bool changedMesh), nameof(API.preparePrintItemMesh))) return;
                 t.SetTaskResult(changedMesh);
-            }, itm).WaitUntilFinishedAndGetResult();
+            }, new[] { itm }).WaitUntilFinishedAndGetResult();
         }
 
         public static async Task<Matrix4x4[]> SuggestPlungerLayoutAsync(eDentalObject[] tmps,
@@ -156,7 +158,7 @@ namespace Dental.CAD.Logic.PrSt
             }
             float maxPrepDist2Mesh = RefineParam;
             float minPropPrepPointsOnMesh = 0.8f;
-            var src = pi.MeshHandle.Value;
+            var src = pi.MeshHandle.Value ?? eDentalObject.Null;
             var prepLine1 = pi.PreparationLineA.Value.ToList();
             var prepLine2 = pi.PreparationLineExA.Value.ToList();
             // The line counts as uncontrolled only when neither the stored line nor the extended
@@ -168,7 +170,7 @@ namespace Dental.CAD.Logic.PrSt
                 // This polyline handle is disposed when the task body exits, including on every
                 // early return after a failure.
                 using var cpl = new TemporaryDentalHandle(t, eDentalObject.CAD_POLYLINE);
-                if (t.FailTaskIf(API.getTotalTransform(src,
+                if (t.FailTaskIf(API.getTotalTransform((ulong)src,
                     out var t1), nameof(API.getTotalTransform), src)) return;
                 Matrix4x4 m2 = t1.ToMatrix4x4();
                 var m = m1 * m2;
@@ -183,13 +185,13 @@ namespace Dental.CAD.Logic.PrSt
                         var ls = pl.CombineUniformIntoArray(p => p.ToArray());
                         // A loop is accepted when at least 80% of its points lie within
                         // RefineParam (0.1) of the mesh.
-                        if (t.FailTaskIf(API.isOnMesh(ls, src, minPropPrepPointsOnMesh,
+                        if (t.FailTaskIf(API.isOnMesh(ls, (ulong)src, minPropPrepPointsOnMesh,
                             maxPrepDist2Mesh, out bool onMesh), nameof(API.isOnMesh), src)) return;
                         if (keepLine) onMesh = true;
                         if (!onMesh) continue;
                         // Each loop is sent through the polyline object before its points are read
                         // back. The points that come back replace the input points in the result.
-                        if (t.FailTaskIf(API.setPolyline(cpl.Cast, src, ls),
+                        if (t.FailTaskIf(API.setPolyline(cpl.Cast, (ulong)src, ls),
                             nameof(API.setPolyline), src) || t.FailTaskIf(API.getPolyline(
                                 cpl.Cast, out var bretto), nameof(API.getPolyline), src))
                             return;
@@ -200,11 +202,11 @@ namespace Dental.CAD.Logic.PrSt
                     foreach (var pl in prepLine2.Select(p => Vector3.Transform(p.XYZ(), m)).SplitIntoLoops())
                     {
                         var ls = pl.CombineUniformIntoArray(p => p.ToArray());
-                        if (t.FailTaskIf(API.isOnMesh(ls, src, minPropPrepPointsOnMesh,
+                        if (t.FailTaskIf(API.isOnMesh(ls, (ulong)src, minPropPrepPointsOnMesh,
                             maxPrepDist2Mesh, out bool onMesh), nameof(API.isOnMesh), src)) return;
                         if (keepLine) onMesh = true;
                         if (!onMesh) continue;
-                        if (t.FailTaskIf(API.setPolyline(cpl.Cast, src, ls),
+                        if (t.FailTaskIf(API.setPolyline(cpl.Cast, (ulong)src, ls),
                             nameof(API.setPolyline), src) || t.FailTaskIf(API.getPolyline(
                                 cpl.Cast, out var bretto), nameof(API.getPolyline), src))
                             return;
@@ -217,7 +219,7 @@ namespace Dental.CAD.Logic.PrSt
                 {
                     pi.HasBadPrepLine.Set(true);
                     res.Clear();
-                    if (t.FailTaskIf(API.estimatePreparationLine(src, cpl.Cast),
+                    if (t.FailTaskIf(API.estimatePreparationLine((ulong)src, cpl.Cast),
                         nameof(API.estimatePreparationLine), src) || t.FailTaskIf(API.getPolyline(
                             cpl.Cast, out var lins), nameof(API.getPolyline), src))
                         return;
@@ -237,7 +239,7 @@ namespace Dental.CAD.Logic.PrSt
                     pi.PreparationLineExA.Set(pl2.ToArray());
                 }
                 t.SetTaskResult(res.SplitByIntoArray(3, cs => cs.ToVector3()).ToArray());
-            }, src).WaitUntilFinishedAndGetResultEx();
+            }, new[] { src }).WaitUntilFinishedAndGetResultEx();
         }
 
         public static async Task<Vector3?> SuggestConnectorChannelDirectionAsync(eDentalObject src, Vector3? pt)
@@ -247,10 +249,10 @@ namespace Dental.CAD.Logic.PrSt
             return await new DispatchedParallelTaskS<Vector3>(t =>
             {
                 t.PreventFetching = true;
-                if (t.FailTaskIf(API.suggestConnectorChannelDir(src, pt.Value.ToArray(),
+                if (t.FailTaskIf(API.suggestConnectorChannelDir((ulong)src, pt.Value.ToArray(),
                     out var cdir), nameof(API.suggestConnectorChannelDir), src)) return;
                 t.SetTaskResult(cdir.ToVector3());
-            }, src).WaitUntilFinishedAndGetResultEx();
+            }, new[] { src }).WaitUntilFinishedAndGetResultEx();
         }
 
         public static async Task<Tuple<eDentalObject, ETernary>> DrawConnectorChannelAsync(eDentalObject src,
@@ -262,7 +264,7 @@ namespace Dental.CAD.Logic.PrSt
                 // modified.
                 using var temp = new TemporaryDentalCopy(t, eDentalObject.CAD_MESH, src);
                 if (t.FailTaskIf(API.transform(temp.Cast, m.ToArray()), nameof(API.transform), temp.Handle) ||
-                    t.FailTaskIf(API.createCustomHandle(eDentalObject.CAD_MESH,
+                    t.FailTaskIf(API.createCustomHandle((ulong)eDentalObject.CAD_MESH,
                         out var resH), nameof(API.createCustomHandle))) return;
                 // Note that the end points are passed as b and then a, the reverse of the
                 // parameter order.
@@ -276,7 +278,7 @@ namespace Dental.CAD.Logic.PrSt
                 // The second tuple value tells the caller what happened: LOGICAL_FALSE means a
                 // clean result, and NULL means a result that was recovered from a PROBLEM status.
                 // For any other status no result is set.
-                if (st == eStatus.OK)
+                if (st == eStatus.Success)
                 {
                     var res = resH.Cast();
                     t.SetTaskResult(Tuple.Create(res, ETernary.No));
@@ -289,7 +291,7 @@ namespace Dental.CAD.Logic.PrSt
                     t.SetTaskResult(Tuple.Create(res, ETernary.Maybe));
                     t.AddOutput(res);
                 }
-            }, src).WaitUntilFinishedAndGetResultEx();
+            }, new[] { src }).WaitUntilFinishedAndGetResultEx();
         }
 
         public static async Task<int[]> SegmentMeshRegionAsync(eDentalObject mesh, Vector3[] poly, Vector3 refN, float refinement = RefineParam)
@@ -300,23 +302,23 @@ namespace Dental.CAD.Logic.PrSt
                 // fails stops the chain and leaves no result.
                 using (var h = new TemporaryDentalHandle(t, eDentalObject.CAD_POLYLINE))
                     if (t.FailTaskIf(API.setPolyline(
-                        h.Cast, mesh, poly.CombineUniformIntoArray(p => p.ToArray())),
+                        h.Cast, (ulong)mesh, poly.CombineUniformIntoArray(p => p.ToArray())),
                         nameof(API.setPolyline), mesh) ||
                         t.FailTaskIf(API.refinePolyline(h.Cast, refinement), nameof(API.refinePolyline), h.Cast) ||
                         t.FailTaskIf(API.segmentMeshRegion(h.Cast, refN.ToArray(), out var res),
                         nameof(API.segmentMeshRegion), mesh)) return;
                     else t.SetTaskResult(res);
-            }, mesh).WaitUntilFinishedAndGetResultEx();
+            }, new[] { mesh }).WaitUntilFinishedAndGetResultEx();
         }
 
         public static async Task<int[]> SegmentMeshRegionAsync(eDentalObject mesh, eDentalObject poly, Vector3 refN)
         {
             return await new DispatchedParallelTaskC<int[]>(t =>
             {
-                if (t.FailTaskIf(API.segmentMeshRegion(poly, refN.ToArray(), out var res),
+                if (t.FailTaskIf(API.segmentMeshRegion((ulong)poly, refN.ToArray(), out var res),
                         nameof(API.segmentMeshRegion), poly)) return;
                 else t.SetTaskResult(res);
-            }, mesh, poly).WaitUntilFinishedAndGetResultEx();
+            }, new[] { mesh, poly }).WaitUntilFinishedAndGetResultEx();
         }
 
         public static async Task<bool> TestFTPAsync(string ftp, CancellationToken ct = default)
@@ -328,7 +330,7 @@ namespace Dental.CAD.Logic.PrSt
                 var request = (FtpWebRequest)WebRequest.Create(url);
                 // The address counts as reachable when a name listing gets any response.
                 request.Method = "NLST";
-                using var x = await request.GetResponseAsync(ct);
+                using var x = await request.GetResponseAsync().WaitAsync(ct);
                 return true;
             }
             catch

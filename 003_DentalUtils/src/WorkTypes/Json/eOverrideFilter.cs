@@ -7,6 +7,7 @@ namespace Dental.Utils.WorkTypes.Json
         /// </summary>
         Global,
         WorkType,
-        All
+        All,
+        Hidden
     }
 }
