@@ -284,7 +284,7 @@ public class PrintStudioPlunger : SerializedPropertyChangedBase, IPrintStudioChe
 		// Empty lists give 0 sums and false flags.
 		_itemsWatcher = new(
 			Items.Source,
-			new CollectionPropertyWatcher<PrintStudioItem>.Binder<float?>(
+			[new CollectionPropertyWatcher<PrintStudioItem>.Binder<float?>(
 				p => p.MassWithConnector,
 				list => MassUsage.Set(list.Sum(f => f ?? 0), fromCode: true)),
 			new CollectionPropertyWatcher<PrintStudioItem>.Binder<float?>(
@@ -395,7 +395,7 @@ public class PrintStudioPlunger : SerializedPropertyChangedBase, IPrintStudioChe
 				list => CoreChanges.Set(list.Any(b => b), fromCode: true)),
 			new CollectionPropertyWatcher<PrintStudioItem>.Binder<float?>(
 				p => p.BalancingMass,
-				list => HasBalancingItems.Set(list.Any(b => b.HasValue), fromCode: true))
+				list => HasBalancingItems.Set(list.Any(b => b.HasValue), fromCode: true))]
 			);
 
 		MassCapacity = new(

@@ -271,12 +271,12 @@ namespace Dental.CAD.Logic.PrSt
                 var st = API.drawConnectorChannel(temp.Cast, segmentation, b.ToArray(), a.ToArray(),
                     1.5f, 30f,
                     dipInPlun, resH);
-                // The failure is recorded first. The PROBLEM branch below then calls Recover, so a
+                // The failure is recorded first. The warning branch below then calls Recover, so a
                 // partial channel is still returned.
                 t.FailTaskIf(st, nameof(API.drawConnectorChannel), resH);
-                const eStatus pro = eStatus.PROBLEM;
+                const eStatus pro = eStatus.Warning;
                 // The second tuple value tells the caller what happened: LOGICAL_FALSE means a
-                // clean result, and NULL means a result that was recovered from a PROBLEM status.
+                // clean result, and NULL means a result that was recovered from a warning status.
                 // For any other status no result is set.
                 if (st == eStatus.Success)
                 {
