@@ -9,6 +9,7 @@ namespace Dental.Utils.WorkTypes.Json
         WorkType,
         All,
         Printer,
-        _OnlyOverride
+        _OnlyOverride,
+        Hidden
     }
 }
