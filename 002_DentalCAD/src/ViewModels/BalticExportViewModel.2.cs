@@ -64,13 +64,13 @@ public partial class BalticExportViewModel : ExportViewModelBase
 		CanExportVestibular = new(UID(nameof(CanExportVestibular)), UIAutoCompute.Get(StateMachine.Instance.GetExistenceProperty(eDentalObject.Implant), IsViewSplit, (implExists, viewSplit) => implExists && !viewSplit));
 
 		// SetupControl
-		ExportTargets = new(_exportTargets, this, id => new ExportTargetInVM(id, this), false);
-		SelectedExportTargetU1 = new AsyncProperty<Guid>(UpdateSelectionAsync);
-		SelectedExportTargetL1 = new AsyncProperty<Guid>(UpdateSelectionAsync);
-		SelectedExportTargetU2 = new AsyncProperty<Guid>(UpdateSelectionAsync);
-		SelectedExportTargetL2 = new AsyncProperty<Guid>(UpdateSelectionAsync);
-		SelectedExportTargetU3 = new AsyncProperty<Guid>(UpdateSelectionAsync);
-		SelectedExportTargetL3 = new AsyncProperty<Guid>(UpdateSelectionAsync);
+		ExportTargets = new(_exportTargets, this, (id, _) => new ExportTargetInVM(id, this), false);
+		SelectedExportTargetU1 = new AsyncProperty<Guid>(new AsyncPropertyCA<Guid>(UpdateSelectionAsync));
+		SelectedExportTargetL1 = new AsyncProperty<Guid>(new AsyncPropertyCA<Guid>(UpdateSelectionAsync));
+		SelectedExportTargetU2 = new AsyncProperty<Guid>(new AsyncPropertyCA<Guid>(UpdateSelectionAsync));
+		SelectedExportTargetL2 = new AsyncProperty<Guid>(new AsyncPropertyCA<Guid>(UpdateSelectionAsync));
+		SelectedExportTargetU3 = new AsyncProperty<Guid>(new AsyncPropertyCA<Guid>(UpdateSelectionAsync));
+		SelectedExportTargetL3 = new AsyncProperty<Guid>(new AsyncPropertyCA<Guid>(UpdateSelectionAsync));
 
 		var balticCore = BalticCore.Instance;
 		var propAntagonistUpperJaw = DataManager.Instance.GetConditionalProperty("antagonistupperjaw");
@@ -118,12 +118,12 @@ public partial class BalticExportViewModel : ExportViewModelBase
 		// A single missing antagonist disables it.
 		CanMakeDefault = new(UID(nameof(CanMakeDefault)), UITypeSafeChain.Get<bool>(tsc =>
 		{
-			return tsc.Get(nameof(EnabledU1), EnabledU1) &&
-			tsc.Get(nameof(EnabledU2), EnabledU2) &&
-			tsc.Get(nameof(EnabledU3), EnabledU3) &&
-			tsc.Get(nameof(EnabledL1), EnabledL1) &&
-			tsc.Get(nameof(EnabledL2), EnabledL2) &&
-			tsc.Get(nameof(EnabledL3), EnabledL3);
+			return EnabledU1.ChainValue(tsc) &&
+			EnabledU2.ChainValue(tsc) &&
+			EnabledU3.ChainValue(tsc) &&
+			EnabledL1.ChainValue(tsc) &&
+			EnabledL2.ChainValue(tsc) &&
+			EnabledL3.ChainValue(tsc);
 		}));
 		MakeDefault = new(UID(nameof(MakeDefault)));
 
@@ -141,7 +141,7 @@ public partial class BalticExportViewModel : ExportViewModelBase
 		// not all skippable. With no material or no profile chosen, they are not locked.
 		var designsLocked = new Property<bool>(AutoCompute.Get(SetupControl.SelectedMaterial, SetupControl.SelectedProfile, CanSetupPrinting, OnlySkip, TooManyCAMs, (m, p, cSP, oS, tMC) => tMC || !oS && cSP && m is not null && p is not null));
 		CanExport = new(UID(nameof(CanExport)), UIAutoCompute.Get(IsDemoLicense, designsLocked, (idl, dl) => !idl && !dl));
-		ExportCmd = new AsyncRelayCommand(RCCA(nameof(ExportCmd)), null, ExportBalticAllAsync);
+		ExportCmd = new AsyncRelayCommand(RCCA(nameof(ExportCmd)), null, ExportAsync);
 
 		// SelectExportTargetAnalisysService
 		var isCAMSelected = new Property<bool>();
@@ -194,8 +194,8 @@ public partial class BalticExportViewModel : ExportViewModelBase
 		HaveLastExportDestination = new(UID(nameof(HaveLastExportDestination)), UIAutoCompute.Get(_lastExportDestination, ExportButtonHelper.InProgress, (v, p) => v != null && !p));
 		OpenLastFolderCmd = new AsyncRelayCommand(RCCA(nameof(OpenLastFolderCmd)), null, OpenLastFolderImplAsync);
 
-		OverwriteOriginalFiles = new(UID(nameof(OverwriteOriginalFiles)), OnOverwriteOriginalFilesChanged);
-		CanOverwriteOriginalFiles = new(UID(nameof(CanOverwriteOriginalFiles)), UITypeSafeChain.Get<bool>(tsc => tsc.Get(nameof(EnabledU1), EnabledU1) || tsc.Get(nameof(EnabledL1), EnabledL1)));
+		OverwriteOriginalFiles = new(UID(nameof(OverwriteOriginalFiles)), new UIPropertyCA<bool>((_, self) => OnOverwriteOriginalFilesChanged(self.Value)));
+		CanOverwriteOriginalFiles = new(UID(nameof(CanOverwriteOriginalFiles)), UITypeSafeChain.Get<bool>(tsc => EnabledU1.ChainValue(tsc) || EnabledL1.ChainValue(tsc)));
 		ExportComponents = new(UID(nameof(ExportComponents)), UIAutoCompute.Get(Dental.Utils.Resources.AppModeProperty, appMode => appMode == EAppMode.Regular));
 
 		TextU1 = new(UID(nameof(TextU1)), UIAutoCompute.Get(balticCore.UpperTeethConfiguration, balticCore.UpperBaseConfiguration, (u, ub) => BalticExportTeethTypeTextConverter.Convert(u, ub)));
@@ -231,7 +231,7 @@ public partial class BalticExportViewModel : ExportViewModelBase
 		CustomMaterialExpand = new CustomMaterialExpand(SetupControl);
 		Expands.Add(CustomMaterialExpand);
 		ProjectName = new(UID(nameof(ProjectName)), OnProjectNameChanged);
-		MaterialConfigurations = new(_materialConfigurations, this, m => new MaterialConfigurationInVM(m, this), false);
+		MaterialConfigurations = new(_materialConfigurations, this, (m, _) => new MaterialConfigurationInVM(m, this), false);
 
 		StartCAMIconKey = new(UID(nameof(StartCAMIconKey)), UITypeSafeChain.Get<string>(GetStartCAMIconKey));
 

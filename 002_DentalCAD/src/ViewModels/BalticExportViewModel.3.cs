@@ -79,7 +79,7 @@ namespace Dental.CAD.ViewModels
                 }
                 // All six slots are reset to the same target returned by the refresh, so no slot
                 // keeps an id that may no longer be listed.
-                Guid id = await this.UpdateExportTargetsAsync();
+                Guid id = await this.DefaultExportTargetAsync();
                 await this.SelectedExportTargetU1.SetAsync(id, false, true, true);
                 await this.SelectedExportTargetL1.SetAsync(id, false, true, true);
                 await this.SelectedExportTargetU2.SetAsync(id, false, true, true);

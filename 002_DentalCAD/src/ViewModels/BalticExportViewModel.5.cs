@@ -60,7 +60,7 @@ namespace Dental.CAD.ViewModels
             return targets.Count > 1;
         }
 
-        private Task ExportAsync() => ExportImplAsync(false);
+        private Task ExportAsync() => ExportHandlerAsync(false);
 
         /// <summary>
         /// Only the current Value of each slot is read here, not a chain value. The target must
@@ -81,7 +81,7 @@ namespace Dental.CAD.ViewModels
         private void OnActiveCamTargetsChanged(List<ExportTargetInVM> vms, ObservableCollection<ExportTargetInVM> _)
             => CouldSetupPrinting.Set(vms.Any());
 
-        private Task ExportWithOptionAsync() => ExportImplAsync(true);
+        private Task ExportWithOptionAsync() => ExportHandlerAsync(true);
 
         /// <summary>
         /// Turning a slot on or off makes the previous export result stale.

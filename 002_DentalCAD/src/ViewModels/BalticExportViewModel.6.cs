@@ -91,7 +91,7 @@ public partial class BalticExportViewModel : ExportViewModelBase
     {
         // Fire-and-forget. The changed property itself is not used, and every change triggers a
         // full target refresh.
-        Task.Run<Guid>(this.UpdateExportTargetsAsync);
+        Task.Run<Guid>(this.DefaultExportTargetAsync);
     }
 
     private static bool IsBlanksTarget(List<CAM> cams, Guid target)

@@ -38,7 +38,7 @@ namespace Dental.CAD.ViewModels
     {
         /* ---------- SUB BALTIC / OTHER ACT ---------- */
 
-        public async Task ExportAsync(bool launchCAM, bool lastConfig)
+        public async Task StartPrintingAsync(Dental.CAD.Tools.Tools.ExportContext ctx, Dental.Utils.MVVM.AsyncButtonHelper helper, bool launchCAM, bool lastConfig)
         {
             // Sends a design to print preparation. With lastConfig the scene folder and start file
             // cached by the previous successful run are reused, so no files are copied again.
@@ -143,7 +143,7 @@ namespace Dental.CAD.ViewModels
                     var augmentedParams = new Dictionary<string, Object?> { { "entrancehistory", "yes" } };
                     var parametersData = new DataStorage.PackedHistoryData<HistoryInteraction>(new(ETools.PSSetup) { Data = AugmentOptionalParametersString(augmentedParams) }, //PS checks whether this key was passed with value "yes", otherwise step by step history won't take the last step into account
                                                 null, Tools.Tools.GetEmptyState(), StateMachine.Instance.GetEmpty(),
-                                                new() { { printStudio.ID(), printStudio.Serialize() } });
+                                                new() { { printStudio.ID(), printStudio.Serialize() } }, null);
                     // This is history file index 1 and matches FileIndex=1 of the
                     // "HistoryItem_PSSetup_Finish" entry in the history list written next.
                     await DataStorage.ZipHistoryDataAsync(parametersData, newFolder, HistoryManager.GetHistoryFileName(1, "CoreState"));

@@ -16,5 +16,6 @@ namespace Dental.Utils.Controls
         Warning = 2,
         Error = 3,
         Info = 4,
+        InProgress = 5,
     }
 }

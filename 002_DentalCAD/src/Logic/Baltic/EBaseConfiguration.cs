@@ -5,6 +5,6 @@ namespace Dental.CAD.Logic.Baltic
 		/// <summary>
 		/// Undefined is -1, so default(EBaseConfiguration) is NoSelection (0).
 		/// </summary>
-		Undefined = -1, NoSelection, Printed, MilledLoad, MilledConfigurableLoad, MilledGeneric
+		Undefined = -1, NoSelection, Printed, MilledLoad, MilledConfigurableLoad, MilledGeneric, StandardBase, MilledInj
 	}
 }

@@ -4,7 +4,7 @@ using System.Diagnostics;
 namespace Dental.Utils.MVVM.ManagedProperties
 {
     [DebuggerDisplay("Value: {Value}")]
-    public class UIPropertyC<T> : UIPropertyBase<T>, ISyncUIPropertyByType<T> where T : class
+    public partial class UIPropertyC<T> : UIPropertyBase<T>, ISyncUIPropertyByType<T> where T : class
     {
         public UIPropertyC(UniqueID uniqueID, UIPropertyCA<T>? dependencies = null, bool javascriptUpdates = false)
             : base(uniqueID, dependencies ?? new UIPropertyCA<T>(), null, true)

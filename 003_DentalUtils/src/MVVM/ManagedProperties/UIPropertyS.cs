@@ -5,7 +5,7 @@ using static Dental.Utils.Conversions;
 namespace Dental.Utils.MVVM.ManagedProperties
 {
     [DebuggerDisplay("Value: {Value}")]
-    public sealed class UIPropertyS<T> : UIPropertyBase<T>, ISyncUIPropertyByType<T> where T : struct
+    public sealed partial class UIPropertyS<T> : UIPropertyBase<T>, ISyncUIPropertyByType<T> where T : struct
     {
         public UIPropertyS(UniqueID uniqueID, UIPropertyCA<T>? args = null)
             : base(uniqueID, args ?? new UIPropertyCA<T>(), EnumValidator, true)

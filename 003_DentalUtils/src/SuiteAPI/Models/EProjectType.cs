@@ -13,6 +13,11 @@ namespace Dental.Utils.SuiteAPI.Models
         UnimaxProthesis = 2,
         Gnathofinder = 3,
         CustomTrayUL = 4,
-        CustomTrayOne = 5
+        CustomTrayOne = 5,
+        Full = 6,
+        UpperJaw = 7,
+        LowerJaw = 8,
+        LowerAndAntagonist = 9,
+        Splinting = 10
     }
 }

@@ -2,7 +2,7 @@ using System;
 
 namespace Dental.Utils.SuiteAPI.Models;
 
-public class GetCreditsV1
+public partial class GetCreditsV1
 {
     public int Costs;
     public int? CurrentCredits;
