@@ -149,11 +149,11 @@ public partial class BalticExportViewModel : ExportViewModelBase
 
 		void UpdateIsCAMSelected()
 		{
-			isCAMSelected.Value = SelectExportTargetAnalisysService.ContainsExportTargetFromWorkflowType(SelectedExportTargets.Output, EBalticExportTargetWorkflowType.CAM);
+			isCAMSelected.Set(SelectExportTargetAnalisysService.ContainsExportTargetFromWorkflowType(SelectedExportTargets.Output, EBalticExportTargetWorkflowType.CAM));
 		}
 		void UpdateIsStartableCAMSelected()
 		{
-			isStartableCAMSelected.Value = SelectExportTargetAnalisysService.ContainsExportTargetFromWorkflowType(VisLib.Core.StateMachine.Instance.IsStartableCAMProperty.Value, SelectedExportTargets.Output, EBalticExportTargetWorkflowType.CAM);
+			isStartableCAMSelected.Set(SelectExportTargetAnalisysService.ContainsExportTargetFromWorkflowType(VisLib.Core.StateMachine.Instance.IsStartableCAMProperty.Value, SelectedExportTargets.Output, EBalticExportTargetWorkflowType.CAM));
 		}
 
 		// The filter is re-run whenever any slot selection or slot enabled flag changes. Each
