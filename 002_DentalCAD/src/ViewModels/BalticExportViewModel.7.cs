@@ -160,7 +160,7 @@ public partial class BalticExportViewModel : ExportViewModelBase
 								eDentalObject upperBase = ConvertInputSlot(inputSlot).FirstOrDefault();
 								if (!upperBase.IsNull() && ctx.U.ExportCfg1 != ToSkip)
 								{
-									await CadTools.ExportStlAsync(ctx.U.ExportCfg1, upperBase, 100f, ctx.U.NF(upperBase, ctx, false), orientationInfo.ResultU, null, ctx.DstFolder, files, "ProstheticGingiva", "AdaptedProstheticBase", "Teeth 17-...-27 - Denture base (adapted)", bridgeSlot.HasValue, forCorrective: false, BalticCore.Instance.UpperBaseConfiguration.Value, ctx.ExportedFiles);
+									await CadTools.ExportStlAsync(ctx.U.ExportCfg1, upperBase, 100f, ctx.U.NF(upperBase, ctx, false), orientationInfo.ResultU, null, ctx.DstFolder, files, "ProstheticGingiva", "AdaptedProstheticBase", "Teeth 17-...-27 - Denture base (adapted)", bridgeSlot.HasValue, isOnAdaptedProstheticBase: false, BalticCore.Instance.UpperBaseConfiguration.Value, ctx.ExportedFiles);
 								}
 							}
 							if (-1 != exportSlot)
@@ -177,7 +177,7 @@ public partial class BalticExportViewModel : ExportViewModelBase
 										ctx.IsViewSplit |= orientationInfo.ResultU != upperBridgeOrientation.ResultU;
 										if (!skipBaseExport)
 										{
-											await CadTools.ExportStlAsync(ctx.U.ExportCfg2, upperBridge, 100f, ctx.U.NF(upperBridge, ctx, false), upperBridgeOrientation.ResultU, null, ctx.DstFolder, files, "MergedBridgeSLM", "MergedBridgeSLM", "Teeth 17-...-27 - Merged Bridge", writeMetaData: false, bridgeSlot.HasValue, EBaseConfiguration.Undefined, ctx.ExportedFiles);
+											await CadTools.ExportStlAsync(ctx.U.ExportCfg2, upperBridge, 100f, ctx.U.NF(upperBridge, ctx, false), upperBridgeOrientation.ResultU, null, ctx.DstFolder, files, "MergedBridgeSLM", "MergedBridgeSLM", "Teeth 17-...-27 - Merged Bridge", prostheticBaseIsUnderBridge: false, bridgeSlot.HasValue, EBaseConfiguration.Undefined, ctx.ExportedFiles);
 										}
 									}
 									else
@@ -197,7 +197,7 @@ public partial class BalticExportViewModel : ExportViewModelBase
 											try
 											{
 												await CadTools.SecureDentureUnion(new eDentalObject[2] { mergedBase, upperBridge }, mergedBase).WaitUntilFinished();
-												await CadTools.ExportStlAsync(ctx.U.ExportCfg1, mergedBase, 100f, ctx.U.NF(mergedBase, ctx, false), orientationInfo.ResultU, null, ctx.DstFolder, files, "ProstheticGingiva", "AdaptedProstheticBase", "Teeth 17-...-27 - Denture base (adapted)", writeMetaData: false, forCorrective: false, EBaseConfiguration.MilledLoad, ctx.ExportedFiles);
+												await CadTools.ExportStlAsync(ctx.U.ExportCfg1, mergedBase, 100f, ctx.U.NF(mergedBase, ctx, false), orientationInfo.ResultU, null, ctx.DstFolder, files, "ProstheticGingiva", "AdaptedProstheticBase", "Teeth 17-...-27 - Denture base (adapted)", prostheticBaseIsUnderBridge: false, isOnAdaptedProstheticBase: false, EBaseConfiguration.MilledLoad, ctx.ExportedFiles);
 											}
 											finally
 											{
@@ -230,7 +230,7 @@ public partial class BalticExportViewModel : ExportViewModelBase
 									// success and config 3 is not ToSkip.
 									if (await task.WaitUntilFinishedAndReportStatusEx() && ctx.U.ExportCfg3 != ToSkip)
 									{
-										await CadTools.ExportStlAsync(ctx.U.ExportCfg3, combineObj, 100f, ctx.U.NF(combineObj, ctx, false), orientationInfo.ResultU, null, ctx.DstFolder, files, "ProstheticMonoblock", "ProstheticMonoblock", "Teeth 17-...-27 - Monoblock/Try-in", writeMetaData: false, forCorrective: false, EBaseConfiguration.Undefined, ctx.ExportedFiles);
+										await CadTools.ExportStlAsync(ctx.U.ExportCfg3, combineObj, 100f, ctx.U.NF(combineObj, ctx, false), orientationInfo.ResultU, null, ctx.DstFolder, files, "ProstheticMonoblock", "ProstheticMonoblock", "Teeth 17-...-27 - Monoblock/Try-in", prostheticBaseIsUnderBridge: false, isOnAdaptedProstheticBase: false, EBaseConfiguration.Undefined, ctx.ExportedFiles);
 									}
 								}
 							}
@@ -266,7 +266,7 @@ public partial class BalticExportViewModel : ExportViewModelBase
 								eDentalObject lowerBase = ConvertInputSlot(inputSlot2).FirstOrDefault();
 								if (!lowerBase.IsNull() && ctx.L.ExportCfg1 != ToSkip)
 								{
-									await CadTools.ExportStlAsync(ctx.L.ExportCfg1, lowerBase, 100f, ctx.L.NF(lowerBase, ctx, false), orientationInfo.ResultL, null, ctx.DstFolder, files, "ProstheticGingiva", "AdaptedProstheticBase", "Teeth 37-...-47 - Denture base (adapted)", lowerBridgeSlot.HasValue, forCorrective: false, BalticCore.Instance.LowerBaseConfiguration.Value, ctx.ExportedFiles);
+									await CadTools.ExportStlAsync(ctx.L.ExportCfg1, lowerBase, 100f, ctx.L.NF(lowerBase, ctx, false), orientationInfo.ResultL, null, ctx.DstFolder, files, "ProstheticGingiva", "AdaptedProstheticBase", "Teeth 37-...-47 - Denture base (adapted)", lowerBridgeSlot.HasValue, isOnAdaptedProstheticBase: false, BalticCore.Instance.LowerBaseConfiguration.Value, ctx.ExportedFiles);
 								}
 							}
 							if (-1 != exportSlot2)
@@ -280,7 +280,7 @@ public partial class BalticExportViewModel : ExportViewModelBase
 										ctx.IsViewSplit |= orientationInfo.ResultL != lowerBridgeOrientation.ResultL;
 										if (!skipLowerBaseExport)
 										{
-											await CadTools.ExportStlAsync(ctx.L.ExportCfg2, lowerBridge, 100f, ctx.L.NF(lowerBridge, ctx, false), lowerBridgeOrientation.ResultL, null, ctx.DstFolder, files, "MergedBridgeSLM", "MergedBridgeSLM", "Teeth 37-...-47 - Merged Bridge", writeMetaData: false, lowerBridgeSlot.HasValue, EBaseConfiguration.Undefined, ctx.ExportedFiles);
+											await CadTools.ExportStlAsync(ctx.L.ExportCfg2, lowerBridge, 100f, ctx.L.NF(lowerBridge, ctx, false), lowerBridgeOrientation.ResultL, null, ctx.DstFolder, files, "MergedBridgeSLM", "MergedBridgeSLM", "Teeth 37-...-47 - Merged Bridge", prostheticBaseIsUnderBridge: false, lowerBridgeSlot.HasValue, EBaseConfiguration.Undefined, ctx.ExportedFiles);
 										}
 									}
 									else
@@ -292,7 +292,7 @@ public partial class BalticExportViewModel : ExportViewModelBase
 											try
 											{
 												await CadTools.SecureDentureUnion(new eDentalObject[2] { mergedLowerBase, lowerBridge }, mergedLowerBase).WaitUntilFinished();
-												await CadTools.ExportStlAsync(ctx.L.ExportCfg1, mergedLowerBase, 100f, ctx.L.NF(mergedLowerBase, ctx, false), orientationInfo.ResultL, null, ctx.DstFolder, files, "ProstheticGingiva", "AdaptedProstheticBase", "Teeth 37-...-47 - Denture base (adapted)", writeMetaData: false, forCorrective: false, EBaseConfiguration.MilledLoad, ctx.ExportedFiles);
+												await CadTools.ExportStlAsync(ctx.L.ExportCfg1, mergedLowerBase, 100f, ctx.L.NF(mergedLowerBase, ctx, false), orientationInfo.ResultL, null, ctx.DstFolder, files, "ProstheticGingiva", "AdaptedProstheticBase", "Teeth 37-...-47 - Denture base (adapted)", prostheticBaseIsUnderBridge: false, isOnAdaptedProstheticBase: false, EBaseConfiguration.MilledLoad, ctx.ExportedFiles);
 											}
 											finally
 											{
@@ -317,7 +317,7 @@ public partial class BalticExportViewModel : ExportViewModelBase
 									DispatchedParallelTask? task2 = new DispatchedParallelTask((eDentalObject[] objects) => VisTools.CombineAndReplace(objects, combineObj2), combine2.ToArray(), null, new eDentalObject[1] { combineObj2 });
 									if (await task2.WaitUntilFinishedAndReportStatusEx() && ctx.L.ExportCfg3 != ToSkip)
 									{
-										await CadTools.ExportStlAsync(ctx.L.ExportCfg3, combineObj2, 100f, ctx.L.NF(combineObj2, ctx, false), orientationInfo.ResultL, null, ctx.DstFolder, files, "ProstheticMonoblock", "ProstheticMonoblock", "Teeth 37-...-47 - Monoblock/Try-in", writeMetaData: false, forCorrective: false, EBaseConfiguration.Undefined, ctx.ExportedFiles);
+										await CadTools.ExportStlAsync(ctx.L.ExportCfg3, combineObj2, 100f, ctx.L.NF(combineObj2, ctx, false), orientationInfo.ResultL, null, ctx.DstFolder, files, "ProstheticMonoblock", "ProstheticMonoblock", "Teeth 37-...-47 - Monoblock/Try-in", prostheticBaseIsUnderBridge: false, isOnAdaptedProstheticBase: false, EBaseConfiguration.Undefined, ctx.ExportedFiles);
 									}
 								}
 							}
