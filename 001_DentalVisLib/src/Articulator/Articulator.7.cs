@@ -30,6 +30,7 @@ namespace Dental.VisLib.Articulator
 			None = 0,
 			OnlyCollisions,
 			Full,
+			RIGHT,
 		}
 
 		/// <summary>

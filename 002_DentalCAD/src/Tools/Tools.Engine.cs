@@ -238,7 +238,7 @@ namespace Dental.CAD.Tools
                 // The result is the displayed-area changes followed by the changed margin indices
                 // in one flat array, so a caller cannot tell where one list ends from the result
                 // alone.
-                t.SetTaskResultEx([..(int[])request.simDisplayedAreaChanges, ..(int[])request.changedMarginIndices]);
+                t.SetTaskResult([..(int[])request.simDisplayedAreaChanges, ..(int[])request.changedMarginIndices]);
             }, [src, srcDentureBorder], null, [dst, dstDentureBorder]).WaitUntilFinishedAndGetResultEx();
         }
 

@@ -62,7 +62,7 @@ public class TeethmasterViewModel : BaseItemViewModel<Solbenor, Teethmaster> {
 
     // The settings articulator starts fully opaque and the preview articulator fully transparent.
     // SwitchFAAsync changes these opacities when focus changes.
-    ArticulatorSettingsExpand = new ArticulatorSettingsExpand(this, SwitchFAAsync, dummyAction: HackAsync) {
+    ArticulatorSettingsExpand = new ArticulatorSettingsExpand(this, SwitchFAAsync, hackAsync: HackAsync) {
       ExtKeepWorld = true,
       ExtMovingObject = 0L,
       ExtFixedObject = 0L,
@@ -75,7 +75,7 @@ public class TeethmasterViewModel : BaseItemViewModel<Solbenor, Teethmaster> {
     Expands.Add(ArticulatorSettingsExpand);
     VisibleExpands.UIAdd(ArticulatorSettingsExpand);
 
-    ArticulatorExpand = new ArticulatorExpand(this, SwitchFAAsync, null, dummyAction: HackAsync) {
+    ArticulatorExpand = new ArticulatorExpand(this, SwitchFAAsync, null, hackAsync: HackAsync) {
       ExtKeepWorld = true,
       ExtMovingObject = 0L,
       ExtFixedObject = 0L,
@@ -91,7 +91,7 @@ public class TeethmasterViewModel : BaseItemViewModel<Solbenor, Teethmaster> {
     NoArticulatorEnhancements = new UIPropertyS<bool>(UID(nameof(NoArticulatorEnhancements)),
       UIAutoCompute.Get(
         LicenseDataService.Instance.GetModuleLicenseMapNoWait(EAppMode.Fitting.ToString()),
-        a => a.ActualLicense.Value == ELicense.NotSigned));
+        a => a.ActualLicense.Value == ELicense.Undefined));
 
     // Refresh is enabled only while the current bite opening differs from the one last applied.
     Property<bool> isBiteOpeningChanged = new(AutoCompute.Get(CurrentBiteOpening,
@@ -675,16 +675,16 @@ public class TeethmasterViewModel : BaseItemViewModel<Solbenor, Teethmaster> {
     var (lMsg, uMsg) = GetNewMessages(resetCollidersVisibility);
     var selectedTeethmaster = SelectedTeethmaster.Value;
 
-    await AugmentMessagesAsync(lMsg, uMsg, selectedTeethmaster);
+    await AugmentMessagesAsync(lMsg, uMsg, selectedTeethmaster, false);
 
     eDentalObject[] millingBlanks = MillingBlanks();
     await UpdateCollidersAsync(lMsg.ColliderObjects);
 
     var (lowerJawRenderer, upperJawRenderer) = GetTeethmasterRenderers();
 
-    await Dental.Utils.Extensions.WhenAllNonNull(
+    await Dental.Utils.Extensions.WhenAllNonNull(new[] {
       upperJawRenderer?.SetTeethmasterAsync(uMsg, millingBlanks),
-      lowerJawRenderer?.SetTeethmasterAsync(lMsg, millingBlanks));
+      lowerJawRenderer?.SetTeethmasterAsync(lMsg, millingBlanks) });
   }
 
   private Task OnFamilyFilterIndexChangedAsync(bool enforce, bool code, AsyncUIPropertyBase<int> self) => FilterTeethmasterResultAsync();

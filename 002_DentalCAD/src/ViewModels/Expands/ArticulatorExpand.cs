@@ -32,7 +32,7 @@ namespace Dental.CAD.ViewModels.Expands
     {
 
         public const string TagArticulatorData = "articulatordata";
-        public virtual string HelpIDOverride => nameof(STEP.Step_CollisionRemoval);
+        public virtual string HelpIDOverride => "Step_CollisionRemoval";
 
         public bool ExternalVisibilityHandling = false;
 
@@ -148,10 +148,9 @@ namespace Dental.CAD.ViewModels.Expands
             // articulator and attaches the new one; the trailing false is passed through to the
             // property.
             SelectedArticulator = new AsyncUIPropertyC<Articulator>(UID(nameof(SelectedArticulator)),
-               new AsyncUIPropertyCA<Articulator>
-               {
-                   OnChangedAsync = (_, _) => SetArticulatorAsync()
-               }, false);
+               new AsyncUIPropertyCA<Articulator>(
+                   (_, _) => SetArticulatorAsync()
+               ), false);
 
             // These chains follow SelectedArticulator, so they re-resolve whenever the articulator
             // is swapped; a null articulator gives null renderers and false flags.
@@ -175,12 +174,12 @@ namespace Dental.CAD.ViewModels.Expands
                new FilteredObservableCollection<IArticulatorValueParameter>.CtorArgs(p => p.Category.HasFlag(EArticulatorParameterCategory.Patient) || p.Category.HasFlag(EArticulatorParameterCategory.Movement), null, null, null, null, Ordering<IArticulatorValueParameter>, null, false),
                this, AllArticulatorParameters, null);
             MovementArticulationParameters = new FilteredObservableCollection<IArticulatorValueParameter>(
-               new FilteredObservableCollection<IArticulatorValueParameter>.CtorArgs(p => p.Category.HasFlag(EArticulatorParameterCategory.Movement) || p.Category.HasFlag(EArticulatorParameterCategory.Attack), null, null, null, null, Ordering<IArticulatorValueParameter>, null, false),
+               new FilteredObservableCollection<IArticulatorValueParameter>.CtorArgs(p => p.Category.HasFlag(EArticulatorParameterCategory.Movement) || p.Category.HasFlag(EArticulatorParameterCategory.Articulation), null, null, null, null, Ordering<IArticulatorValueParameter>, null, false),
                this, AllArticulatorParameters, null);           // combine the bound lists for MovementArticulationParameters
-            // Keeps only min/max range parameters flagged Attack and exposes them typed as
+            // Keeps only min/max range parameters flagged Articulation and exposes them typed as
             // ArticulatorSingleMinMaxRangeParameter.
             ArticulationParameters = new FilteredObservableCollection<IArticulatorValueParameter, ArticulatorSingleMinMaxRangeParameter>(
-               new FilteredObservableCollection<IArticulatorValueParameter, ArticulatorSingleMinMaxRangeParameter>.CtorArgs(p => new Tuple<bool, ArticulatorSingleMinMaxRangeParameter>(p is ArticulatorSingleMinMaxRangeParameter a && a.Category.HasFlag(EArticulatorParameterCategory.Attack), p as ArticulatorSingleMinMaxRangeParameter), null, null, null, null, Ordering<ArticulatorSingleMinMaxRangeParameter>, null, false),
+               new FilteredObservableCollection<IArticulatorValueParameter, ArticulatorSingleMinMaxRangeParameter>.CtorArgs(p => new Tuple<bool, ArticulatorSingleMinMaxRangeParameter>(p is ArticulatorSingleMinMaxRangeParameter a && a.Category.HasFlag(EArticulatorParameterCategory.Articulation), p as ArticulatorSingleMinMaxRangeParameter), null, null, null, null, Ordering<ArticulatorSingleMinMaxRangeParameter>, null, false),
                this, AllArticulatorParameters, null);
             MovementParameters = new FilteredObservableCollection<IArticulatorValueParameter>(
                new FilteredObservableCollection<IArticulatorValueParameter>.CtorArgs(p => p.Category.HasFlag(EArticulatorParameterCategory.Movement), null, null, null, null, Ordering<IArticulatorValueParameter>, null, false),
@@ -194,9 +193,8 @@ namespace Dental.CAD.ViewModels.Expands
             CastedMovementParameters = new CastedObservableCollection<IArticulatorValueParameter, IValueParameter>(MovementParameters, this);                 // movement
             CastedArticulationParameters = new CastedObservableCollection<ArticulatorSingleMinMaxRangeParameter, IValueParameter>(ArticulationParameters, this); // attack
 
-            Focused = new AsyncUIPropertyS<bool>(UID(nameof(Focused)), new AsyncUIPropertyCA<bool>
-            {
-                OnChangedAsync = async (enforce, self) => {
+            Focused = new AsyncUIPropertyS<bool>(UID(nameof(Focused)), new AsyncUIPropertyCA<bool>(
+                async (enforce, self) => {
                     // The help ID is set only while focused and cleared on blur.
                     Root.HelpID = self.Value ? HelpIDOverride : string.Empty;
                     await App.Current.D3DMain.ClearSelectionAsync();
@@ -251,13 +249,12 @@ namespace Dental.CAD.ViewModels.Expands
                         _lowerSetter = new PropertyOneWaySetter<bool, bool?>(_lowerRemoval, BalticCore.Instance.CutCollisionsFromLower, b => b);
                     }
                 }
-            });
+            ));
             NotFocused = new UIPropertyS<bool>(UID(nameof(NotFocused)), UIAutoCompute.Get(Focused, a => !a));
 
-            IsOcclusionDynamic = new AsyncUIPropertyS<bool>(UID(nameof(IsOcclusionDynamic)), new AsyncUIPropertyCA<bool>
-            {
-                OnChangedAsyncEx = (enforce, code, self) => ComputeOcclusionAsync()
-            });
+            IsOcclusionDynamic = new AsyncUIPropertyS<bool>(UID(nameof(IsOcclusionDynamic)), new AsyncUIPropertyCA<bool>(
+                (enforce, code, self) => ComputeOcclusionAsync()
+            ));
 
             //###################################################################################################################################
             // transparency
@@ -265,10 +262,9 @@ namespace Dental.CAD.ViewModels.Expands
             OpacityIsThreeState = new UIPropertyS<bool>(UID(nameof(OpacityIsThreeState)), UIAutoCompute.Get(DesiredOpacity, f => f > 0f && f < 1f));
             // Null means a partial opacity, which applies DesiredOpacity; true applies 1 and false
             // applies 0.
-            OpacityThreeState = new AsyncUIPropertyN<bool>(UID(nameof(OpacityThreeState)), new AsyncUIPropertyCA<bool?>
-            {
-                OnChangedAsyncEx = (enforce, code, self) => SetOpacityAsync(self.Value.HasValue ? (self.Value.Value ? 1f : 0f) : DesiredOpacity.Value)
-            });
+            OpacityThreeState = new AsyncUIPropertyN<bool>(UID(nameof(OpacityThreeState)), new AsyncUIPropertyCA<bool?>(
+                (enforce, code, self) => SetOpacityAsync(self.Value.HasValue ? (self.Value.Value ? 1f : 0f) : DesiredOpacity.Value)
+            ));
             // Mirrors articulator opacity back into the three-state toggle. Example: 0.3 gives
             // null, 1 gives true, 0 gives false. It runs on Task.Run so the change handler does
             // not wait on the async set.
@@ -283,7 +279,7 @@ namespace Dental.CAD.ViewModels.Expands
             //###################################################################################################################################
             // remove collision from the jaws
             //###################################################################################################################################
-            RemoveOcclusionCollision = new AsyncUIPropertyS<bool>(UID(nameof(RemoveOcclusionCollision)), new AsyncUIPropertyCA<bool>() { OnChangedAsyncEx = async (enforce, code, self) =>
+            RemoveOcclusionCollision = new AsyncUIPropertyS<bool>(UID(nameof(RemoveOcclusionCollision)), new AsyncUIPropertyCA<bool>(async (enforce, code, self) =>
             {
                 // With no articulator, BlendingParameters is empty and the toggle has no effect.
                 var p = BlendingParameters.FirstOrDefault();
@@ -296,7 +292,7 @@ namespace Dental.CAD.ViewModels.Expands
                 if (a is null)
                     return;
                 await a.UpdatePreviewStateAsync();
-            } });
+            } ));
             ShowOnlyRanges = new UIPropertyS<bool>(UID(nameof(ShowOnlyRanges)),
                 UIAutoCompute.Get(IsOcclusionDynamic, StaticPreviewInDynamic,
                     (a, b) => a & !b));
@@ -307,7 +303,7 @@ namespace Dental.CAD.ViewModels.Expands
                 UIAutoCompute.Get(_lowerAntagonist, _upperAntagonist,
                     (a,b) => !a & !b));
             RemoveOcclusionFromLowerOverride = new AsyncUIPropertyS<bool>(UID(nameof(RemoveOcclusionFromLowerOverride)),
-                new AsyncUIPropertyCA<bool> { OnChangedAsyncEx = async (enforce, code, self) => await PreviewOcclusionCollisionRemovalAsync(), Default = true });
+                new AsyncUIPropertyCA<bool>(async (enforce, code, self) => await PreviewOcclusionCollisionRemovalAsync(), null, true ));
             ShowDynamicOutOfRangeWarning = new UIPropertyS<bool>(UID(nameof(ShowDynamicOutOfRangeWarning)),
                 UIAutoCompute.Get(DynamicInRange, IsOcclusionDynamic, StaticPreviewInDynamic,
                     (a, b, c) => !a && b && c));
@@ -330,10 +326,10 @@ namespace Dental.CAD.ViewModels.Expands
                 (r, cfg) => r && cfg != EBaseConfiguration.MilledLoad && cfg != EBaseConfiguration.MilledConfigurableLoad));
             var lowerPremanufactured = new Property<bool>(AutoCompute.Get<bool, bool, EBaseConfiguration>(_lowerRemoval, baltic.LowerBaseConfiguration,
                 (r, cfg) => r && cfg != EBaseConfiguration.MilledLoad && cfg != EBaseConfiguration.MilledConfigurableLoad));
-            UpperPremanufacturedKey = new UIPropertyC<string>(UID(nameof(UpperPremanufacturedKey)), UIAutoCompute.Get<string, bool>(upperPremanufactured, a => a ? InactiveTag : ActiveTag), managedTranslation: false);
-            LowerPremanufacturedKey = new UIPropertyC<string>(UID(nameof(LowerPremanufacturedKey)), UIAutoCompute.Get<string, bool>(lowerPremanufactured, a => a ? InactiveTag : ActiveTag), managedTranslation: false);
-            TooltipUpperPremanufactured = new UIPropertyC<string>(UID(nameof(TooltipUpperPremanufactured)), UIAutoCompute.Get<string, bool>(upperPremanufactured, a => a ? Resources.GetString("Blocked_TeethConfiguration_Premanufactured") : null), managedTranslation: false);
-            TooltipLowerPremanufactured = new UIPropertyC<string>(UID(nameof(TooltipLowerPremanufactured)), UIAutoCompute.Get<string, bool>(lowerPremanufactured, a => a ? Resources.GetString("Blocked_TeethConfiguration_Premanufactured") : null), managedTranslation: false);
+            UpperPremanufacturedKey = new UIPropertyC<string>(UID(nameof(UpperPremanufacturedKey)), UIAutoCompute.Get<string, bool>(upperPremanufactured, a => a ? InactiveTag : ActiveTag));
+            LowerPremanufacturedKey = new UIPropertyC<string>(UID(nameof(LowerPremanufacturedKey)), UIAutoCompute.Get<string, bool>(lowerPremanufactured, a => a ? InactiveTag : ActiveTag));
+            TooltipUpperPremanufactured = new UIPropertyC<string>(UID(nameof(TooltipUpperPremanufactured)), UIAutoCompute.Get<string, bool>(upperPremanufactured, a => a ? Resources.GetString("Blocked_TeethConfiguration_Premanufactured") : null));
+            TooltipLowerPremanufactured = new UIPropertyC<string>(UID(nameof(TooltipLowerPremanufactured)), UIAutoCompute.Get<string, bool>(lowerPremanufactured, a => a ? Resources.GetString("Blocked_TeethConfiguration_Premanufactured") : null));
             // Manual removal is offered only while automatic removal is off and collisions may
             // still exist.
             ManuallyRemoveCollisions = new UIPropertyS<bool>(UID(nameof(ManuallyRemoveCollisions)), UIAutoCompute.Get(RemoveOcclusionCollision, NoCollisions, (a, b) => !a && !(b ?? false)));
@@ -344,8 +340,8 @@ namespace Dental.CAD.ViewModels.Expands
             ShowLowerJaw = new UIPropertyS<bool>(UID(nameof(ShowLowerJaw)), UIAutoCompute.Get(DM.Instance.GetConditionalProperty("antagonistlowerjaw"), a => !a));
             InPreviewMode = new UIPropertyS<bool>(UID(nameof(InPreviewMode)));
 
-            UpperIcon = new UIPropertyC<string>(UID(nameof(UpperIcon)), root is TeethmasterViewModel ? ":CutUpperJaw_Visualitation" : ":CutUpperJaw", managedTranslation: false);
-            LowerIcon = new UIPropertyC<string>(UID(nameof(LowerIcon)), root is TeethmasterViewModel ? ":CutLowerJaw_Visualitation" : ":CutLowerJaw", managedTranslation: false);
+            UpperIcon = new UIPropertyC<string>(UID(nameof(UpperIcon)), root is TeethmasterViewModel ? ":CutUpperJaw_Visualitation" : ":CutUpperJaw");
+            LowerIcon = new UIPropertyC<string>(UID(nameof(LowerIcon)), root is TeethmasterViewModel ? ":CutLowerJaw_Visualitation" : ":CutLowerJaw");
         }
 
         /// <summary>
@@ -366,7 +362,7 @@ namespace Dental.CAD.ViewModels.Expands
         /// <summary>
         /// Sorts by Order, then by Name ignoring case.
         /// </summary>
-        private void Ordering<T>(List<T> list) where T : IArticulatorValueParameter => list.Sort(Dental.Utils.Extensions.Comparer<T, int>(a => a.Order, (a, b) => string.Compare(a.Name, b.Name, StringComparison.OrdinalIgnoreCase)));
+        private void Ordering<T>(List<T> list) where T : IArticulatorValueParameter => list.Sort((a, b) => Dental.Utils.Extensions.Comparer<T, int>(p => p.Order)(a, b) is var c && c != 0 ? c : string.Compare(a.Name, b.Name, StringComparison.OrdinalIgnoreCase));
 
         public async Task InitializeAsync()
         {
@@ -398,7 +394,7 @@ namespace Dental.CAD.ViewModels.Expands
             target.ColorLegendTextureID = 0;
 
             var all = Articulator.Articulators.GetAllArticulators();                                        // Update global articulator data
-            await Articulators.UIAddRangeAsync(all.Select(p => new KeyValuePair<int, string>(p.Key, p.Value)), forceNotify: true);// UI: Update Presets
+            await Articulators.UIAddRangeAsync(all.Select(p => new KeyValuePair<int, string>(p.Key, p.Value)));// UI: Update Presets
             var art = await Articulator.Articulators.GetSelectedAsync(a =>                                  // async&UI: Update selected articulator
             {
                 a.Target = App.Current.D3DMain;
@@ -464,8 +460,8 @@ namespace Dental.CAD.ViewModels.Expands
         }
         public Task UndoExecuteAsync() => Task.CompletedTask;
 
-        public virtual string ExpandType => nameof(INTERFACETEXT.Expand_ArticulatorExpand);
-        public virtual string ExpandIcon => Root is TeethmasterViewModel ? nameof(INTERFACETEXT.Expand_ArticulatorExpand2) : nameof(INTERFACETEXT.Expand_ArticulatorExpand);
+        public virtual string ExpandType => "Expand_ArticulatorExpand";
+        public virtual string ExpandIcon => Root is TeethmasterViewModel ? "Expand_ArticulatorExpand2" : "Expand_ArticulatorExpand";
 
         public void SaveSettings()
         {
@@ -504,7 +500,7 @@ namespace Dental.CAD.ViewModels.Expands
 
         public AsyncUIPropertyS<bool> Focused { get; }
 
-        public async Task SetCollidingObjectsAsync(RendererBase[] movingOs, RendererBase[] fixedOs)
+        public async Task SetCollidingObjectsAsync(RendererBase[] movingOs = null, RendererBase[] fixedOs = null)
         {
             Articulator a = SelectedArticulator.Value;
             if (a is null)
@@ -517,7 +513,7 @@ namespace Dental.CAD.ViewModels.Expands
             await a.SetComputeCollisionsAsync(ExtComputeCollisions);
         }
 
-        public Task SetExtraMovingObjectsAsync(RendererBase[] extraOs)
+        public Task SetExtraMovingObjectsAsync(RendererBase[] extraOs = null)
         {
             Articulator a = SelectedArticulator.Value;
             return a?.MovingExtras.SetAsync(extraOs) ?? Task.CompletedTask;
@@ -617,12 +613,12 @@ namespace Dental.CAD.ViewModels.Expands
 
                 if (ExtExposeOpacity)
                 {
-                    await AllArticulatorParameters.UIAddRangeAsync(newArticulator.Parameters, forceNotify: true);
+                    await AllArticulatorParameters.UIAddRangeAsync(newArticulator.Parameters);
                 }
                 else
                 {
                     // Opacity is left out of the parameter lists unless ExtExposeOpacity is set.
-                    await AllArticulatorParameters.UIAddRangeAsync(newArticulator.Parameters.Where(p => !string.Equals(p.Name, "Opacity", StringComparison.OrdinalIgnoreCase)), forceNotify: true);
+                    await AllArticulatorParameters.UIAddRangeAsync(newArticulator.Parameters.Where(p => !string.Equals(p.Name, "Opacity", StringComparison.OrdinalIgnoreCase)));
                 }
 
                 //Link OpacityParameter
@@ -745,5 +741,12 @@ namespace Dental.CAD.ViewModels.Expands
         protected virtual Task RefreshVisibilityAsync(Articulator a) => a.RefreshVisibility1Async();
         protected virtual bool PreviewCollisionRemoval => true;
         protected virtual bool DynamicOcclusionAllowed => true;
+
+        /// <summary>State machine attributes telling which jaw the occlusion collision is cut from.</summary>
+        private static class StateMachineAttributes
+        {
+            public const string RemoveOcclusionUpper = "removeocclusionupper";
+            public const string RemoveOcclusionLower = "removeocclusionlower";
+        }
     }
 }
