@@ -70,7 +70,7 @@ namespace Dental.CAD.Tools
           uint[] res = [idUJ, idLJ];
           // All three matrices are passed only when both tooth matrices are set and mLJ is not the
           // identity; otherwise only mLJ is passed.
-          if (t.FailTaskIf(API.showSolbenor(0.0f, 2.0f, 0.5f, 30.0f, res, [.. (((mUT != null && mLT != null) && mLJ != Matrix4x4.Identity) ? mUT.ToFloatArray().Concat(mLT.ToFloatArray()).Concat(mLJ.ToFloatArray()) : mLJ.ToFloatArray())], DataManager.Instance.AntagonistJawInfoForCore().GetFilename()), nameof(API.showSolbenor)))
+          if (t.FailTaskIf(API.showSolbenor(0.0f, 2.0f, 0.5f, 30.0f, res, [.. (((mUT != null && mLT != null) && mLJ != Matrix4x4.Identity) ? mUT.Value.ToArray().Concat(mLT.Value.ToArray()).Concat(mLJ.ToArray()) : mLJ.ToArray())], DataManager.Instance.AntagonistJawInfoForCore().GetFilename()), nameof(API.showSolbenor)))
             return;
 
           // A missing tooth matrix loosens nothing. It switches that jaw to the 0 and 6 limits,

@@ -335,6 +335,8 @@ namespace Dental.VisLibPP.Application3D
 				var vp = GetViewProjection(Utils.Interaction.ERendererPosition.Global);
 				_pivotPointSS = Vector3.Transform(_pivotPointR.Value, v * vp);
 			}
+
+			RaiseSizeChanged();
 		}
 
 		#endregion Abstract Methods

@@ -632,6 +632,26 @@ namespace Dental.CAD.ViewModels.Expands
             newArticulator?.ParameterRangeMaxChangedAsync.Add(ArticulatorParameterRangeMaxChangedAsync);
         }
 
+        /// <summary>
+        /// Shows the articulator in the main view: the current zoom is saved for ResetSceneAsync,
+        /// the view is zoomed to the articulator on every resize, and its opacity and visibility
+        /// are applied.
+        /// </summary>
+        private async Task SetSceneAsync(Articulator a = null)
+        {
+            var target = App.Current.D3DMain;
+
+            a ??= SelectedArticulator.Value;
+            if (a != null)
+            {
+                _savedZoom ??= target.GetZoomFactor();
+                target.AddSizeChanged(a.SetZoom); //add zoom event
+                a.SetZoom();
+                await a.Opacity.SetAsync(DesiredOpacity.Value);
+                await RefreshVisibilityAsync(a);
+            }
+        }
+
         private async Task ResetSceneAsync(Articulator a = null)
         {
             var target = App.Current.D3DMain;
