@@ -5,9 +5,6 @@ namespace Dental.Utils
 {
     public static partial class Extensions
     {
-        /// <summary>True for a missing or empty array.</summary>
-        public static bool IsNullOrEmpty<T>(this T[]? array) => array == null || array.Length == 0;
-
         /// <summary>The first non-null result the selector gives over the items, or null when none gives one.</summary>
         public static TResult? FirstNonNullOrDefault<T, TResult>(this IEnumerable<T> source, Func<T, TResult?> selector) where TResult : class
         {
