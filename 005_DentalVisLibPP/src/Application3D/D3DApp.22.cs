@@ -180,7 +180,10 @@ public partial class D3DApp : D3DAppSwapChainPanelTarget, ID3DApp, IUndoRedoProv
         PrintItemConnectorPoint,
         PrintItemAddRemoveConnector,
         DirectInteractionTranslation, DirectInteractionRotation,
-        DirectInteractionScaling
+        DirectInteractionScaling,
+        MOVE_X, MOVE_Y, MOVE_Z, W_Row,
+        TooltipOrContextConnector,
+        CreateMesh_CreatorFront, CreateMesh_CreatorBack
     }
 
     public enum EViewProjection

@@ -125,20 +125,20 @@ namespace Dental.CAD.Logic.PrSt
 
 			// Every persisted field is set back to its default before loading, so values that are
 			// absent from the file do not survive from an earlier state.
-			PreparationLineA.SetA(null);
-			PreparationLineExA.SetA(null);
+			PreparationLineA.Set(null);
+			PreparationLineExA.Set(null);
 			InsertionDirection.Set(Vector3.UnitZ);
-			OverriddenInsertionDirection.SetA(null);
+			OverriddenInsertionDirection.Set(null);
 			PreparationArea.Clear();
-			PreparationAreaEx.SetA(null);
-			IndividualScale.SetA(null);
-			IndividualOffset.SetA(null);
+			PreparationAreaEx.Set(null);
+			IndividualScale.Set(null);
+			IndividualOffset.Set(null);
 			IndividualDefaultScale.Set(0);
 			IndividualDefaultOffset.Set(0);
 			CustomOrientation.Set(false);
-			ConnectorPoints.SetA(null);
-			ConnectorPointsXML.SetA(null);
-			AxisPoints.SetA(null);
+			ConnectorPoints.Set(null);
+			ConnectorPointsXML.Set(null);
+			AxisPoints.Set(null);
 			ConstrainedMode.Set(false);
 			InsertionDirectionFactor.Set(false);
 			PrintOnSurface.Set(false);
@@ -150,7 +150,7 @@ namespace Dental.CAD.Logic.PrSt
 			}
 			MultiTeethExactMassUsage.Set(0);
 			MainHandle.Set(null);
-			OriginalScaling.SetA(null);
+			OriginalScaling.Set(null);
 			await MeshHandle.SetAsync(eDentalObject.Null).ConfigureAwait(false);
 			await CylinderHandle.SetAsync(eDentalObject.Null).ConfigureAwait(false);
 			await CylindersHandles.SetAsync(null).ConfigureAwait(false);
@@ -158,10 +158,10 @@ namespace Dental.CAD.Logic.PrSt
 			await DestroyConnectorAsync();
 			Indication.Set(EIndication.Default);
 			OpenBoundaries.Clear();
-			OpenBoundariesEx.SetA(null);
+			OpenBoundariesEx.Set(null);
 			Orientation.Set(EOrientation.Automatic);
-			BalancingMass.SetA(null);
-			StartingIndex.SetA(null);
+			BalancingMass.Set(null);
+			StartingIndex.Set(null);
 		}
 
 		/// <remarks>provides coordinates in core coordinate system</remarks>
@@ -206,14 +206,14 @@ namespace Dental.CAD.Logic.PrSt
 		}
 		public async Task ComputePreparationAreaAsync()
 		{
-			PreparationAreaEx.SetA(null);
+			PreparationAreaEx.Set(null);
 			var h = MeshHandle.Value;
 			if (h.IsNull())
 				return;
 			var (id, l) = await ComputePreparationAreaAsync(h, Matrix4x4.Identity);
 			if (l.Any())
 			{
-				PreparationAreaEx.SetA(l.ToArray());
+				PreparationAreaEx.Set(l.ToArray());
 			}
 		}
 		public async Task<(Vector3 id, HashSet<int> result)> ComputePreparationAreaAsync(eDentalObject h, Matrix4x4 extraM, bool forceCopy = false, MeshCopy mc = null)
@@ -304,8 +304,8 @@ namespace Dental.CAD.Logic.PrSt
 			{
 				var t = new DispatchedParallelTask(a =>
 				{
-					var zs = line2.Select(o => Vector3.Transform(new Vector3(o.X(), o.Y(), o.Z()) + id * maxPrepDist2Mesh, mP)).ToArray();
-					var hs = line2.Select(o => o.W()).ToArray();
+					var zs = line2.Select(o => Vector3.Transform(new Vector3(o.X, o.Y, o.Z) + id * maxPrepDist2Mesh, mP)).ToArray();
+					var hs = line2.Select(o => o.W).ToArray();
 					var thz2 = hs.Sum();
 					// A total weight of zero would make the threshold below zero, so the weighted
 					// pass is skipped.

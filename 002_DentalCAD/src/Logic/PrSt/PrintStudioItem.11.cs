@@ -151,8 +151,8 @@ public partial class PrintStudioItem : TileItem, IDirectSearchable, IPrintStudio
                 var connectorsB = ConnectorsB.Value;
                 // The array is grown to hold index c, then trimmed to NumConnectors. If c is not
                 // below NumConnectors, the write that follows goes out of range.
-                Extensions.EnsureCapacity(ref connectorsB, c + 1);
-                Extensions.ShrinkCapacity(ref connectorsB, NumConnectors);
+                Dental.Utils.Extensions.EnsureCapacity(ref connectorsB, c + 1);
+                Dental.Utils.Extensions.ShrinkCapacity(ref connectorsB, NumConnectors);
                 connectorsB[c] = cB;
                 ConnectorsB.Set(connectorsB);
             }

@@ -217,9 +217,9 @@ public partial class PrintStudioItem : TileItem,
                         .SelectMany(t =>
                         {
                             List<Vector4> v = t.Margins.Select(pt => new Vector4(
-                                                pt.x,
-                                                pt.y,
-                                                pt.z,
+                                                pt.X,
+                                                pt.Y,
+                                                pt.Z,
                                                 (float)t.ToothNumber)).ToList();
 
                             if (v.Any()) v.Add(v[0]);
@@ -269,9 +269,9 @@ public partial class PrintStudioItem : TileItem,
                         .SelectMany(t =>
                         {
                             var v = t.Margins.Select(pt => new Vector4(
-                                                pt.x,
-                                                pt.y,
-                                                pt.z,
+                                                pt.X,
+                                                pt.Y,
+                                                pt.Z,
                                                 (float)t.ToothNumber)).ToList();
 
                             if (v.Any()) v.Add(v[0]);
@@ -299,9 +299,9 @@ public partial class PrintStudioItem : TileItem,
                         .SelectMany(t =>
                         {
                             var v = t.Margins.Select(pt => new Vector4(
-                                                pt.x,
-                                                pt.y,
-                                                pt.z,
+                                                pt.X,
+                                                pt.Y,
+                                                pt.Z,
                                                 (float)t.ToothNumber)).ToList();
 
                             if (v.Any()) v.Add(v[0]);
@@ -336,9 +336,9 @@ public partial class PrintStudioItem : TileItem,
                             .SelectMany(t =>
                             {
                                 var v = t.Margins.Select(pt => new Vector4(
-                                                    (float)pt.x,
-                                                    (float)pt.y,
-                                                    (float)pt.z,
+                                                    (float)pt.X,
+                                                    (float)pt.Y,
+                                                    (float)pt.Z,
                                                     (float)t.ToothNumber)).ToList();
 
                                 if (v.Any()) v.Add(v[0]);

@@ -101,7 +101,7 @@ namespace Dental.CAD.Logic.PrSt {
 			PrintOnSurface = new(new(null, false));
 			DataCorruption = new(null);
 			OverriddenSkipItem = new(null);
-			ClickCmd = new(RCCA("ClickCmd"), null, async () => {
+			ClickCmd = new AsyncRelayCommand(RCCA("ClickCmd"), null, async () => {
 				await OpenClickReviewAsync();
 			});
 			ConnectorPointBackup = new(null);
@@ -258,7 +258,7 @@ namespace Dental.CAD.Logic.PrSt {
 			// Watches the core's selected items on the UI collection. It must stay alive as long
 			// as the item does, or selection changes stop arriving.
 			_selectedProjectsCW = new(core.SelectedItems.Result.UI, OnSelectedProjectsChanged);
-			OpenFolderCmd = new(RCCA("OpenFolderCmd"), null, OpenFolderAsync);
+			OpenFolderCmd = new AsyncRelayCommand(RCCA("OpenFolderCmd"), null, OpenFolderAsync);
 			DefaultScaling = new(UID(nameof(DefaultScaling)), new(null, 1.0F));
 			Scaling = new(UID(nameof(Scaling)), new(null, 1.0F));
 			InsertionDirectionFactor = new(null);
@@ -274,11 +274,11 @@ namespace Dental.CAD.Logic.PrSt {
 			// has not run yet. The links further down clear AnalysisIsPerformed so that results
 			// are redone.
 			AnalysisPrintAngle = new(new(async (_, _) => {
-				if (!AnalysisIsPerformed.GetValue(this))
+				if (!AnalysisIsPerformed.Value)
 					await PerformAnalysisAsync();
 			}, null, 90.0F));
 			AnalysisMinD = new(new(async (_, _) => {
-				if (!AnalysisIsPerformed.GetValue(this))
+				if (!AnalysisIsPerformed.Value)
 					await PerformAnalysisAsync();
 			}, null, 1.0F));
 			Volume = new(null);
@@ -357,10 +357,10 @@ namespace Dental.CAD.Logic.PrSt {
 			}, Validate, desc?.Path));
 			// A change of the source path also refreshes the handle, the source and the corruption
 			// flag. A change of Scaling also refreshes the path.
-			SourcePath.AddLinkedProperty(MainHandle);
-			SourcePath.AddLinkedProperty(Source);
-			SourcePath.AddLinkedProperty(DataCorruption);
-			Scaling.AddLinkedProperty(SourcePath);
+			Dental.Utils.Extensions.AddLinkedProperty(SourcePath, MainHandle);
+			Dental.Utils.Extensions.AddLinkedProperty(SourcePath, Source);
+			Dental.Utils.Extensions.AddLinkedProperty(SourcePath, DataCorruption);
+			Dental.Utils.Extensions.AddLinkedProperty(Scaling, SourcePath);
 			ConnectorA = new(null);
 			ConnectorB = new(null);
 			ConnectorsB = new(new(Dental.VisLib.Extensions.GetPropertyANonNullValidator<Vector3>(), null));
@@ -387,7 +387,7 @@ namespace Dental.CAD.Logic.PrSt {
 						return connectorPoints.Length == 0;
 					return connectorPoint is null || axisPoint is null;
 				}));
-			MeshHandle = new(new(Dental.VisLib.Extensions.GetCoreObjectPropertyCallback(() => MeshHandle, false, OnMeshHandleChangedAsync, true))) {
+			MeshHandle = new(new(Dental.VisLib.Extensions.GetCoreObjectPropertyCallback(() => MeshHandle, false, MeshHandleAsync, true))) {
 				Uncopyable = true,
 			};
 			// Only full and partial collisions are listed. The string is empty when neither is
@@ -413,16 +413,16 @@ namespace Dental.CAD.Logic.PrSt {
 			// Setting AnalysisIsPerformed to true runs the analysis. Resetting it to false by the
 			// links below does not run it.
 			AnalysisIsPerformed = new(new(async (_, _) => {
-				if (AnalysisIsPerformed.GetValue(this))
+				if (AnalysisIsPerformed.Value)
 					await PerformAnalysisAsync();
 			}));
 			// A new mesh, a new angle or a new minimum distance resets the analysis flag. A new
 			// flag in turn resets the overhang and air-bubble results.
-			MeshHandle.AddLinkedProperty(AnalysisIsPerformed);
-			AnalysisPrintAngle.AddLinkedProperty(AnalysisIsPerformed);
-			AnalysisMinD.AddLinkedProperty(AnalysisIsPerformed);
-			AnalysisIsPerformed.AddLinkedProperty(OverhangsDetected);
-			AnalysisIsPerformed.AddLinkedProperty(AirBubblesDetected);
+			Dental.Utils.Extensions.AddLinkedProperty(MeshHandle, AnalysisIsPerformed);
+			Dental.Utils.Extensions.AddLinkedProperty(AnalysisPrintAngle, AnalysisIsPerformed);
+			Dental.Utils.Extensions.AddLinkedProperty(AnalysisMinD, AnalysisIsPerformed);
+			Dental.Utils.Extensions.AddLinkedProperty(AnalysisIsPerformed, OverhangsDetected);
+			Dental.Utils.Extensions.AddLinkedProperty(AnalysisIsPerformed, AirBubblesDetected);
 			CylinderHandle = new(new(Dental.VisLib.Extensions.GetCoreObjectPropertyCallback(() => CylinderHandle, false)));
 			CylindersHandles = new(new(Dental.VisLib.Extensions.GetCoreObjectsPropertyCallback(() => CylindersHandles, false),
 				Dental.VisLib.Extensions.GetPropertyANonNullValidator<eDentalObject>()));
@@ -445,7 +445,7 @@ namespace Dental.CAD.Logic.PrSt {
 			// The unassign step runs on the UI dispatcher and returns how many items are left.
 			// Each item is pinned in a RootPtr while the list is built, and the pins are released
 			// before the layout is redone from that list.
-			UnassignCmd = new(RCCA("UnassignCmd"), null, async () => {
+			UnassignCmd = new AsyncRelayCommand(RCCA("UnassignCmd"), null, async () => {
 				List<PrintStudioItem> pis;
 				RootPtr<PrintStudioItem>[] roots;
 				uint numOfItems;
@@ -463,7 +463,7 @@ namespace Dental.CAD.Logic.PrSt {
 					roots[i].ForceDispose();
 				core.ProjectLayoutNew(pis);
 			});
-			OpenMeshEditorCommand = new(RCCA("OpenMeshEditorCommand"), null, OpenMeshEditorImplAsync);
+			OpenMeshEditorCommand = new AsyncRelayCommand(RCCA("OpenMeshEditorCommand"), null, OpenMeshEditorImplAsync);
 			// The null-forgiving operators assume that all six connector issue strings are set
 			// before the chain is built.
 			ConnectorIssues = new(AutoCompute.Get(TooLongConnector, TooShortConnector, BadAngleConnector, ForcedConnectorMin, ForcedConnectorMax, ForcedConnectorBounds,
@@ -529,8 +529,8 @@ namespace Dental.CAD.Logic.PrSt {
 			// Sets the color, hardness and material from the dialog, then raises a change on the
 			// volume and runs its default action, so the values derived from it are worked out
 			// again for the new material.
-			ModifyMaterialCmd = new(RCCA("ModifyMaterialCmd"), null, async () => {
-				(PrMtInfo? res, string prevColor) = PrintStudioMVVM.OpenMaterialSelection(CAD.MainWindow, Material.GetValue(this), ToothColor.GetValue(this));
+			ModifyMaterialCmd = new AsyncRelayCommand(RCCA("ModifyMaterialCmd"), null, async () => {
+				(PrMtInfo? res, string prevColor) = PrintStudioMVVM.OpenMaterialSelection(CAD.MainWindow, Material.Value, ToothColor.Value);
 				if (res is null)
 					return;
 				ToothColor.Value = res.ToothColor;
@@ -559,7 +559,7 @@ namespace Dental.CAD.Logic.PrSt {
 			IsAssigned = new(UID(nameof(IsAssigned)), UIAutoCompute.Get(OwnerPla, OwnerPlu, (platform, plunger) => {
 				return platform is not null || plunger is not null;
 			}));
-			DeleteCmd = new(RCCA("DeleteCmd"), null, async () => {
+			DeleteCmd = new AsyncRelayCommand(RCCA("DeleteCmd"), null, async () => {
 				await core!.DeleteImportAsync(core.GetProjectJSONPath(this));
 			});
 			PressProgramsGroup = new(AutoCompute.Get(Material, MoldingWTDLPL.Instance.RuntimeVersion, (material, _) => {
@@ -589,22 +589,22 @@ namespace Dental.CAD.Logic.PrSt {
 		public readonly Property<float> MultiTeethExactMassUsage = new(null);
 
 		[JsonProperty]
-		public readonly ManagedList<int> ToothNumbers = new ManagedList<int>();
+		public readonly ManagedList<int> ToothNumbers = new ManagedList<int>(() => 0);
 
 		[JsonProperty]
-		public readonly ManagedList<Vector3> PreparationLine = new ManagedList<Vector3>();
+		public readonly ManagedList<Vector3> PreparationLine = new ManagedList<Vector3>(() => new Vector3());
 
 		[JsonProperty]
-		public readonly ManagedList<Vector4> PreparationLineEx = new ManagedList<Vector4>();
+		public readonly ManagedList<Vector4> PreparationLineEx = new ManagedList<Vector4>(() => new Vector4());
 
 		[JsonProperty]
-		public readonly ManagedList<int> Segmentation = new ManagedList<int>();
+		public readonly ManagedList<int> Segmentation = new ManagedList<int>(() => 0);
 
 		[JsonProperty]
-		public readonly ManagedList<int> PreparationArea = new ManagedList<int>();
+		public readonly ManagedList<int> PreparationArea = new ManagedList<int>(() => 0);
 
 		[JsonProperty]
-		public readonly ManagedList<int> OpenBoundaries = new ManagedList<int>();
+		public readonly ManagedList<int> OpenBoundaries = new ManagedList<int>(() => 0);
 
 		[JsonProperty]
 		public readonly Property<EOrientation> Orientation = new(new(null, EOrientation.Automatic));

@@ -14,6 +14,7 @@ using Dental.VisLibPP.Renderers;
 using Dental.VisLibPP.Renderers.Primitive;
 using Dental.VisLibPP.XMLUtils;
 using Newtonsoft.Json;
+using Dental.Utils.JSONUtils;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -110,8 +111,8 @@ namespace Dental.CAD.Logic.PrSt
                 Volume.Set(f.Volume);
                 Material.Set(f.Material);
                 ToothColor.Set(f.ToothColor);
-                M.Set(f.M?.Cvt());
-                CI_M.Set(f.CI_M?.Cvt());
+                M.Set(f.M?.NumCvt());
+                CI_M.Set(f.CI_M?.NumCvt());
                 // A cache without an insertion direction falls back to +Z, and without a
                 // multi-tooth flag to false.
                 InsertionDirection.Set(f.V ?? Vector3.UnitZ);

@@ -159,7 +159,7 @@ namespace Dental.CAD.Logic.PrSt
             {
               int nc = this.NumConnectors;
               var val = this.ConnectorPoints.Value;
-              Extensions.EnsureCapacity( ref val, nc );
+              Dental.Utils.Extensions.EnsureCapacity( ref val, nc );
               val[c] = p;
               this.ConnectorPoints.Set( val );
               this.ConnectorPointsXML.Set( PointRenderer.GenerateXML(
@@ -232,7 +232,7 @@ namespace Dental.CAD.Logic.PrSt
               // the total start-to-end offset to it; without it offsets would pile up on every
               // event. It is written only when still empty and cleared on release.
               var val = this.PlungersPointsBackup.Value;
-              Extensions.EnsureCapacity( ref val, c + 1 );
+              Dental.Utils.Extensions.EnsureCapacity( ref val, c + 1 );
               if ( !val[c].HasValue )
               {
                 val[c] = new Vector3( globalPP.X, globalPP.Y, globalPP.Z );
@@ -596,7 +596,7 @@ namespace Dental.CAD.Logic.PrSt
       {
         return;
       }
-      await ComputeConnectorPointAsync( cp, ap, pp, r, plu, c, dst, isVisible, false );
+      await DrawConnectorAsync( cp, ap, pp, r, plu, c, dst, isVisible, false );
     }
 
 
@@ -661,7 +661,7 @@ namespace Dental.CAD.Logic.PrSt
             continue;
           }
 
-          await ComputeConnectorPointAsync( cp.Value, ap.Value, default, r, plu, c, dst, true, true );
+          await DrawConnectorAsync( cp.Value, ap.Value, default, r, plu, c, dst, true, true );
         }
       }
       else
@@ -690,7 +690,7 @@ namespace Dental.CAD.Logic.PrSt
           return false;
         }
 
-        await ComputeConnectorPointAsync( cp.Value, ap.Value, default, r, plu, -1, dst, true, true );
+        await DrawConnectorAsync( cp.Value, ap.Value, default, r, plu, -1, dst, true, true );
       }
 
       // Light-calculation

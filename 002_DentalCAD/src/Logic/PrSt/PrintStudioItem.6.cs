@@ -75,7 +75,7 @@ namespace Dental.CAD.Logic.PrSt
 
         private async Task ComputeConnectorPointsAsync(Vector3 cp, Vector3 ap, Vector3? pp, RendererBase r, PrintStudioPlunger plu,
             int c, CorelessMeshRenderer dst)
-            => await ComputeConnectorPointAsync(cp, ap, pp, r, plu, c, dst, IsConnectorVisible(), true);
+            => await DrawConnectorAsync(cp, ap, pp, r, plu, c, dst, IsConnectorVisible(), true);
 
         /// <summary>
         /// Returns world connector point, adjusted axis point, core origin, three error flags (too
@@ -554,7 +554,7 @@ namespace Dental.CAD.Logic.PrSt
             MeshData geo1 = await Dental.VisLib.Core.Tools.GetMesh(MeshHandle.Value).WaitUntilFinishedAndGetResultEx();
             D3DApp target = App.Current.D3DMain;
             Geometry g = new(string.Empty,false);
-            g.AppendPolyline(prepLine);
+            g.AppendPolyline(prepLine, true);
             g.AppendPoint(new Vector3(10, 0, 0));
             g.AppendLine(new Vector3(10, 0, 0), new Vector3(10, 0, 0) + insertion);
             g.AppendMeshEx(geo1);

@@ -33,8 +33,8 @@ namespace Dental.CAD.Logic.PrSt
             var multiTeeth = MultiTeeth.Value;
             if (resetPts)
             {
-                PlungerPoint.Set(null, checkEquality: false, raiseChanged: true, refreshUI: true);
-                PlungersPoints.Set(null, checkEquality: false, raiseChanged: true, refreshUI: true);
+                PlungerPoint.Set(null, enforce: true);
+                PlungersPoints.Set(null, enforce: true);
                 // In free mode, each plunger point is derived again from the current connector
                 // geometry rather than left null. In constrained mode it stays cleared.
                 if (!ConstrainedMode.Value)
@@ -69,12 +69,12 @@ namespace Dental.CAD.Logic.PrSt
                     }
                 }
             }
-            TooShortConnector.Set(string.Empty, checkEquality: false, raiseChanged: true, refreshUI: true);
-            TooLongConnector.Set(string.Empty, checkEquality: false, raiseChanged: true, refreshUI: true);
-            BadAngleConnector.Set(string.Empty, checkEquality: false, raiseChanged: true, refreshUI: true);
-            ForcedConnectorMin.Set(string.Empty, checkEquality: false, raiseChanged: true, refreshUI: true);
-            ForcedConnectorMax.Set(string.Empty, checkEquality: false, raiseChanged: true, refreshUI: true);
-            ForcedConnectorBounds.Set(string.Empty, checkEquality: false, raiseChanged: true, refreshUI: true);
+            TooShortConnector.Set(string.Empty, enforce: true);
+            TooLongConnector.Set(string.Empty, enforce: true);
+            BadAngleConnector.Set(string.Empty, enforce: true);
+            ForcedConnectorMin.Set(string.Empty, enforce: true);
+            ForcedConnectorMax.Set(string.Empty, enforce: true);
+            ForcedConnectorBounds.Set(string.Empty, enforce: true);
             // The mass accumulator is reset under the same lock that guards it later. The
             // connector computations below add their share to it, and the total is published only
             // after all of them have finished.
@@ -112,7 +112,7 @@ namespace Dental.CAD.Logic.PrSt
             {
                 contribution = _multiTeethExactMassUsage;
             }
-            MultiTeethExactMassUsage.Set(contribution, checkEquality: false, raiseChanged: true, refreshUI: true);
+            MultiTeethExactMassUsage.Set(contribution, enforce: true);
         }
 
         public int NumConnectors => ConnectorPoints.Value?.Length ?? 0;
@@ -136,11 +136,11 @@ namespace Dental.CAD.Logic.PrSt
                 // even when the stored array is shorter or null.
                 Dental.Utils.Extensions.EnsureCapacity(ref arr, c + 1);
                 arr[c] = ppl;
-                PlungersPoints.Set(arr, checkEquality: false, raiseChanged: true, refreshUI: true);
+                PlungersPoints.Set(arr, enforce: true);
             }
             else
             {
-                PlungerPoint.Set(ppl, checkEquality: false, raiseChanged: true, refreshUI: true);
+                PlungerPoint.Set(ppl, enforce: true);
             }
         }
 
@@ -217,7 +217,7 @@ namespace Dental.CAD.Logic.PrSt
         public bool CollideWithPlatform(bool updateBBVis, bool updateCounts = true)
         {
             var r = MeshRenderer;
-            if (r is null) { PartialCollisionsDetected.Set(false, checkEquality: false, raiseChanged: true, refreshUI: true); if (updateBBVis) UpdateBoundingBodies(); return false; }
+            if (r is null) { PartialCollisionsDetected.Set(false, enforce: true); if (updateBBVis) UpdateBoundingBodies(); return false; }
             // The renderer holds one set of bounding bodies at a time. This sync replaces them
             // with the platform bodies alone, so the count that follows reflects only platform
             // collisions.
@@ -227,20 +227,20 @@ namespace Dental.CAD.Logic.PrSt
             // PartialCollisionsDetected keeps its old value until then.
             if (!updateCounts) { Interlocked.Increment(ref _needsCompleteCA); if (updateBBVis) UpdateBoundingBodies(); return false; }
             var pcd = r.ComputeBBCounts() != 0;
-            PartialCollisionsDetected.Set(pcd, checkEquality: false, raiseChanged: true, refreshUI: true);
+            PartialCollisionsDetected.Set(pcd, enforce: true);
             if (updateBBVis) UpdateBoundingBodies();
             return pcd;
         }
         public bool CollideWithSeamLine(bool updateBBVis)
         {
             var r = MeshRenderer;
-            if (r is null) { SeamLineCollisionsDetected.Set(false, checkEquality: false, raiseChanged: true, refreshUI: true); if (updateBBVis) UpdateBoundingBodies(); return false; }
+            if (r is null) { SeamLineCollisionsDetected.Set(false, enforce: true); if (updateBBVis) UpdateBoundingBodies(); return false; }
             // This replaces the bodies with the avoidance zones alone, so the count is about the
             // seam line only. Call UpdateBoundingBodies afterwards to restore the combined set for
             // display.
             r.SyncBoundingBodies(GetAvoidanceZoneBodies(true));
             var slcd = r.ComputeBBCounts() != 0;
-            SeamLineCollisionsDetected.Set(slcd, checkEquality: false, raiseChanged: true, refreshUI: true);
+            SeamLineCollisionsDetected.Set(slcd, enforce: true);
             if (updateBBVis) UpdateBoundingBodies();
             return slcd;
         }
@@ -355,25 +355,25 @@ namespace Dental.CAD.Logic.PrSt
             {
                 var world = MeshRendererPostWorld.Value.Cvt();
                 world *= Matrix4x4.CreateTranslation(shift);
-                MeshRendererPostWorld.Set(world.Cvt(), checkEquality: false, raiseChanged: true, refreshUI: true);
+                MeshRendererPostWorld.Set(world.Cvt(), enforce: true);
             }
             if (PlungerPoint.Value is { } ppl)
             {
-                PlungerPoint.Set(ppl + shift, checkEquality: false, raiseChanged: true, refreshUI: true);
+                PlungerPoint.Set(ppl + shift, enforce: true);
             }
             if (PlungerPointBackup.Value is { } pplBackup)
             {
-                PlungerPointBackup.Set(pplBackup + shift, checkEquality: false, raiseChanged: true, refreshUI: true);
+                PlungerPointBackup.Set(pplBackup + shift, enforce: true);
             }
             if (PlungersPoints.Value is { Length: > 0 } ppd)
             {
                 var arr = ppd.Select(p => p is { } p2 ? p2 + shift : (Vector3?)null).ToArray();
-                PlungersPoints.Set(arr, checkEquality: false, raiseChanged: true, refreshUI: true);
+                PlungersPoints.Set(arr, enforce: true);
             }
             if (PlungersPointsBackup.Value is { Length: > 0 } ppdBackup)
             {
                 var arr = ppdBackup.Select(p => p is { } p2 ? p2 + shift : (Vector3?)null).ToArray();
-                PlungersPointsBackup.Set(arr, checkEquality: false, raiseChanged: true, refreshUI: true);
+                PlungersPointsBackup.Set(arr, enforce: true);
             }
             if (MeshRenderer is { } r)
             {
@@ -440,29 +440,29 @@ namespace Dental.CAD.Logic.PrSt
                 // The pending suggestions are moved into their published property and the buffer
                 // is cleared. An empty buffer leaves the earlier published value in place.
                 var sug = PreparationArea.ToArray(); PreparationArea.Clear();
-                if (sug.Length > 0) PreparationAreaEx.Set(sug, checkEquality: false, raiseChanged: true, refreshUI: true);
+                if (sug.Length > 0) PreparationAreaEx.Set(sug, enforce: true);
             }
 
             {
                 var sug = PreparationLine.ToArray(); PreparationLine.Clear();
-                if (sug.Length > 0) PreparationLineA.Set(sug, checkEquality: false, raiseChanged: true, refreshUI: true);
+                if (sug.Length > 0) PreparationLineA.Set(sug, enforce: true);
             }
 
             {
                 var sug = PreparationLineEx.ToArray(); PreparationLineEx.Clear();
-                if (sug.Length > 0) PreparationLineExA.Set(sug, checkEquality: false, raiseChanged: true, refreshUI: true);
+                if (sug.Length > 0) PreparationLineExA.Set(sug, enforce: true);
             }
 
             {
                 var sug = OpenBoundaries.ToArray(); OpenBoundaries.Clear();
-                if (sug.Length > 0) OpenBoundariesEx.Set(sug, checkEquality: false, raiseChanged: true, refreshUI: true);
+                if (sug.Length > 0) OpenBoundariesEx.Set(sug, enforce: true);
             }
 
-            BitmapFilePath.Set(null, checkEquality: false, raiseChanged: true, refreshUI: true);
-            MainHandle.Set(Source.Value, checkEquality: false, raiseChanged: true, refreshUI: true);
+            BitmapFilePath.Set(null, enforce: true);
+            MainHandle.Set(Source.Value, enforce: true);
             // A single-tooth item is forced into constrained mode unless free editing is enabled
             // globally.
-            if (!MultiTeeth.Value && !PrintStudioCore.Instance.FreeEditing.Value) ConstrainedMode.Set(true, checkEquality: false, raiseChanged: true, refreshUI: true);
+            if (!MultiTeeth.Value && !PrintStudioCore.Instance.FreeEditing.Value) ConstrainedMode.Set(true, enforce: true);
             await DiscoverExtFilesAsync(false);
         }
         public IEnumerable<eDentalObject> EnumDentalObjects()
@@ -483,7 +483,7 @@ namespace Dental.CAD.Logic.PrSt
             var pSC = PrintStudioCore.Instance;
             // The flag is true when this item is not among the selected items, despite its name.
             var isEmpty = !pSC.SelectedItems.Result.UI.Any(o => o == this);
-            IsSingleActionButtonEnabled.Set(isEmpty, checkEquality: false, raiseChanged: true, refreshUI: true);
+            IsSingleActionButtonEnabled.Set(isEmpty, enforce: true);
         }
 
         #endregion
@@ -495,8 +495,8 @@ namespace Dental.CAD.Logic.PrSt
             // The copy is flagged as new and as having a custom orientation, so it is treated as a
             // separate placement.
             base.FullCopyTo(ret);
-            ret.NewItem.Set(true, checkEquality: false, raiseChanged: true, refreshUI: true);
-            ret.CustomOrientation.Set(true, checkEquality: false, raiseChanged: true, refreshUI: true);
+            ret.NewItem.Set(true, enforce: true);
+            ret.CustomOrientation.Set(true, enforce: true);
             return ret;
         }
 

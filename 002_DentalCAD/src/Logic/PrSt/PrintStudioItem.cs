@@ -24,7 +24,6 @@ using Task = System.Threading.Tasks.Task;
 using static Dental.Utils.Core.IO.Legacy;
 using Nito.AsyncEx;
 using System.Runtime.InteropServices.ComTypes;
-using AppResources = Dental.Utils.Resources;
 
 using String = System.String;
 using System.IO.Compression;
@@ -45,6 +44,7 @@ using Windows.UI.Text;
 namespace Dental.CAD.Logic.PrSt;
 
 using static PrintStudioCore;
+using AppResources = Dental.Utils.Resources;
 using Windows.Foundation;
 using Microsoft.UI.Xaml.Controls;
 using SkiaSharp;
@@ -227,7 +227,7 @@ public partial class PrintStudioItem : TileItem, IDirectSearchable, IPrintStudio
               // Null, empty, whitespace or rooted paths are returned unchanged. Only relative
               // paths are joined to the folder chosen by GetItemPath, so the same stored value can
               // resolve differently once the item is assigned.
-              if (string.IsNullOrWhiteSpace(str) || IsPathRooted(str)) return str;
+              if (string.IsNullOrWhiteSpace(str) || str.IsPathRooted()) return str;
               else return CombinePaths(GetItemPath(), str);
             }
       }
