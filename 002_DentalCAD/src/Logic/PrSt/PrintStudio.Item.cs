@@ -196,7 +196,7 @@ namespace Dental.CAD.Logic.PrSt
 				// follows the printer's Z axis.
 				up = Vector3.TransformNormal(up, m).PatchedNormalize();
 				var h = r.CurrentDentalObject;
-				var t = new DispatchedParallelTask(a => a.FailTaskIf(API.shrinkMeshSegmentForPrinting(h, vs, up.ToArray(), 1 - (float)nScale / 100, nOffset), "shrinkMeshSegmentForPrinting", h), objectivesPre: h);
+				var t = new DispatchedParallelTask(a => a.FailTaskIf(API.shrinkMeshSegmentForPrinting((ulong)h, vs, up.ToArray(), 1 - (float)nScale / 100, nOffset), "shrinkMeshSegmentForPrinting", h), inputsRW: new[] { h });
 				var res = await t.WaitUntilFinishedAndReportStatusEx();
 				if (!res)
 					return false;
@@ -502,13 +502,13 @@ namespace Dental.CAD.Logic.PrSt
 			}
 			var t = new DispatchedParallelTask(d =>
 			{
-				if (d.FailTaskIf(API.toVertexIndices(h, cvt.ToArray(), 0.8f, out var map), "toVertexIndices", h)) return;
+				if (d.FailTaskIf(API.toVertexIndices((ulong)h, cvt.ToArray(), 0.8f, out var map), "toVertexIndices", h)) return;
 				if (map != null)
 					itemResult.UnionWith(map);
 				// The value -1 marks a point with no matching vertex within the tolerance, so it
 				// is removed.
 				itemResult.Remove(-1);
-			}, h);
+			}, new[] { h });
 			await t.WaitUntilFinishedAndReportStatusEx();
 			return itemResult;
 		}
