@@ -154,10 +154,10 @@ public partial class PrintStudioItem : TileItem, IDirectSearchable, IPrintStudio
       /// The mesh and cylinder handles are serialized together with the item, so a restored item
       /// carries the same handles.
       /// </summary>
-      [JsonProperty] public readonly AsyncProperty<eDentalObject?>          MeshHandle;
-      [JsonProperty] public readonly AsyncProperty<eDentalObject?>          CylinderHandle;
-      [JsonProperty] public readonly AsyncPropertyA<eDentalObject?>         CylindersHandles;
-      [JsonProperty] public readonly AsyncProperty<eDentalObject?>          TransformedHandle;
+      [JsonProperty] public readonly AsyncProperty<eDentalObject>           MeshHandle;
+      [JsonProperty] public readonly AsyncProperty<eDentalObject>           CylinderHandle;
+      [JsonProperty] public readonly AsyncPropertyA<eDentalObject>          CylindersHandles;
+      [JsonProperty] public readonly AsyncProperty<eDentalObject>           TransformedHandle;
       [JsonProperty] public readonly UIPropertyN<Vector3>   ConnectorPoint;
       [JsonProperty] public readonly UIPropertyC<string?>   ConnectorPointXML;
       [JsonProperty] public readonly UIPropertyA<Vector3>   ConnectorPoints;
