@@ -181,7 +181,10 @@ public partial class D3DApp : D3DAppSwapChainPanelTarget, ID3DApp, IUndoRedoProv
         PrintItemAddRemoveConnector,
         DirectInteractionTranslation, DirectInteractionRotation,
         DirectInteractionScaling,
-        X, Y, Z, vertical, horizontal12to15s, horizontal48, ScaleN
+        X, Y, Z, vertical, horizontal12to15s, horizontal48, ScaleN,
+        MOVE_X, MOVE_Y, MOVE_Z, W_Row,
+        TooltipOrContextConnector,
+        CreateMesh_CreatorFront, CreateMesh_CreatorBack
     }
 
     public enum EViewProjection
