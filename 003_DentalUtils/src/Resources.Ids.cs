@@ -1,10 +1,14 @@
 namespace Dental.Utils
 {
 	/// <summary>
-	/// More ids of texts that the code looks up by name; each returns its text.
+	/// Ids of texts that the code looks up by name; each returns its text.
 	/// </summary>
 	public static partial class Resources
 	{
+		public static string Message_BridgeFailure_Interior => GetString(nameof(Message_BridgeFailure_Interior));
+		public static string Message_BridgeFailure_OppositeSides => GetString(nameof(Message_BridgeFailure_OppositeSides));
+		public static string Message_BridgeFailure_TooSharp => GetString(nameof(Message_BridgeFailure_TooSharp));
+		public static string Message_BridgeFailure_TwoBoundaries => GetString(nameof(Message_BridgeFailure_TwoBoundaries));
 		public static string HistoryItem_ApplyGingivaTemplate => GetString(nameof(HistoryItem_ApplyGingivaTemplate));
 		public static string HistoryItem_Morph_Add => GetString(nameof(HistoryItem_Morph_Add));
 		public static string HistoryItem_Morph_Flatten => GetString(nameof(HistoryItem_Morph_Flatten));
