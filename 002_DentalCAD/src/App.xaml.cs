@@ -88,7 +88,7 @@ namespace Dental.CAD
 
         public D3DApp D3DMain { get; set; }
 
-        public MainViewModel MainViewModel { get; private set; }
+        public MainViewModel MainViewModel { get; internal set; }
 
         public readonly Property<ProjectFile> ProjectFile = new();
 

@@ -20,7 +20,7 @@ using System.Threading.Tasks;
 namespace Dental.VisLib.Core
 {
     [Singleton]
-    public class StateMachine : Alphabet<HandleEx>
+    public partial class StateMachine : Alphabet<HandleEx>
     {
         public readonly static HashSet<string> PerHandleAttributes = new HashSet<string> { "occlpos", "frommesheditor" };
         public readonly static HashSet<string> PerHandleAttributePrefixes = new HashSet<string> { "nolicense" };

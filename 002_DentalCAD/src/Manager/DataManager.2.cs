@@ -129,7 +129,8 @@ namespace Dental.CAD.Manager
         JointSpace_UpperJaw,
         JointSpace_LowerJaw,
         MarginLineMode_UpperJaw,
-        MarginLineMode_LowerJaw
+        MarginLineMode_LowerJaw,
+        CombinedHash
     }
 
     /// <summary>

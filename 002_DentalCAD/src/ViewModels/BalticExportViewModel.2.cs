@@ -58,8 +58,8 @@ public partial class BalticExportViewModel : ExportViewModelBase
 
 		DemoLicenseText = new(UID(nameof(DemoLicenseText)), UIAutoCompute.Get(IsDemoLicense, Dental.Utils.Resources.AppModeProperty, (IsDemoLicense, appMode) => IsDemoLicense ? "DEMO EXPORT\r\nREQUIRED CAD LICENSE" : (appMode == EAppMode.Enhanced ? "LEARNING EXPORT" : string.Empty)));
 		ShowDemoLicense = new(UID(nameof(ShowDemoLicense)), UIAutoCompute.Get(LicenseProblem, IsDemoLicense, (licenseProblem, isDemoLicense) => licenseProblem && isDemoLicense));
-		ExportOriginalMeshes = new(UID(nameof(ExportOriginalMeshes)), OnExportOriginalMeshesChanged);
-		ExportVestibular = new(UID(nameof(ExportVestibular)), OnCheckBoxToggled);
+		ExportOriginalMeshes = new(UID(nameof(ExportOriginalMeshes)), new UIPropertyCA<bool>(OnOptionChanged));
+		ExportVestibular = new(UID(nameof(ExportVestibular)), new UIPropertyCA<bool>(OnOptionChanged));
 		// Vestibular export is offered only when an implant exists and the view is not split.
 		CanExportVestibular = new(UID(nameof(CanExportVestibular)), UIAutoCompute.Get(StateMachine.Instance.GetExistenceProperty(eDentalObject.Implant), IsViewSplit, (implExists, viewSplit) => implExists && !viewSplit));
 
@@ -129,13 +129,13 @@ public partial class BalticExportViewModel : ExportViewModelBase
 
 		ExportButtonHelper = new();
 		SetupControl = new(this, true, PrinterResponseAsync, MaterialResponseAsync, ProfileResponseAsync);
-		TooManyObjects = new(UID(nameof(TooManyObjects)), UITypeSafeChain.Get<bool>(tsc => tsc.Get<bool>(SetupControl.DesignsLimitQP, dlqp => dlqp.Visibility == Visibility.Visible)));
+		TooManyObjects = new(UID(nameof(TooManyObjects)), UITypeSafeChain.Get<bool>(tsc => SetupControl.DesignsLimitQP.ChainValue(tsc).Visibility == Visibility.Visible));
 		// True only when there is at least one designs-limit problem and the ignorable list has
 		// the same count. Only the counts are compared, not the items. Two empty lists give false.
-		OnlySkip = new(UID(nameof(OnlySkip)), UITypeSafeChain.Get<bool>(tsc => tsc.Get(SetupControl.DesignsLimitQP, SetupControl.IgnorableProblemsQP, (p, i) => p.Count > 0 && i.Count == p.Count)));
+		OnlySkip = new(UID(nameof(OnlySkip)), UITypeSafeChain.Get<bool>(tsc => SetupControl.DesignsLimitQP.ChainValue(tsc) is var p && SetupControl.IgnorableProblemsQP.ChainValue(tsc) is var i && p.Count > 0 && i.Count == p.Count));
 		// This is true only when SendCAM counts as not licensed and is also listed among the
 		// licence problems.
-		TooManyCAMs = new(UID(nameof(TooManyCAMs)), UITypeSafeChain.Get<bool>(tsc => tsc.Get<bool>(SetupControl.LicenseProblemsQP, qp => ELCB.SendCAM == EDesignsLimit.NotLicensed && qp.Problems.Contains(ELCB.SendCAM))));
+		TooManyCAMs = new(UID(nameof(TooManyCAMs)), UITypeSafeChain.Get<bool>(tsc => SetupControl.LicenseProblemsQP.ChainValue(tsc) is var qp && ELCB.SendCAM == EDesignsLimit.NotLicensed && qp.Problems.Contains(ELCB.SendCAM)));
 		// Designs are locked whenever TooManyCAMs is set. Otherwise they are locked only when
 		// printing can be set up, a material and a profile are both chosen, and the problems are
 		// not all skippable. With no material or no profile chosen, they are not locked.
@@ -149,27 +149,27 @@ public partial class BalticExportViewModel : ExportViewModelBase
 
 		void UpdateIsCAMSelected()
 		{
-			isCAMSelected.Set(SelectExportTargetAnalisysService.ContainsExportTargetFromWorkflowType(SelectedExportTargets.Output, EBalticExportTargetWorkflowType.CAM));
+			isCAMSelected.Set(SelectExportTargetAnalisysService.ContainsExportTargetFromWorkflowType(SelectedExportTargets.Result.UI, EBalticExportTargetWorkflowType.CAM));
 		}
 		void UpdateIsStartableCAMSelected()
 		{
-			isStartableCAMSelected.Set(SelectExportTargetAnalisysService.ContainsExportTargetFromWorkflowType(VisLib.Core.StateMachine.Instance.IsStartableCAMProperty.Value, SelectedExportTargets.Output, EBalticExportTargetWorkflowType.CAM));
+			isStartableCAMSelected.Set(SelectExportTargetAnalisysService.ContainsExportTargetFromWorkflowType(VisLib.Core.StateMachine.Instance.IsStartableCAMProperty.Value, SelectedExportTargets.Result.UI, EBalticExportTargetWorkflowType.CAM));
 		}
 
 		// The filter is re-run whenever any slot selection or slot enabled flag changes. Each
 		// re-run also refreshes both CAM flags, so CanCAMBeStarted follows the selection.
 		var exportTargetsFilterArgs = new FilteredObservableCollection<ExportTargetInVM>.CtorArgs(exp => exp.IsSelected,
-			[SelectedExportTargetU1, SelectedExportTargetL1, SelectedExportTargetU2, SelectedExportTargetL2, SelectedExportTargetU3, SelectedExportTargetL3, EnabledU1, EnabledL1, EnabledU2, EnabledL2, EnabledU3, EnabledL3],
-			effectOnFilter: (_, _) =>
+			[SelectedExportTargetU1, SelectedExportTargetL1, SelectedExportTargetU2, SelectedExportTargetL2, SelectedExportTargetU3, SelectedExportTargetL3, EnabledU1, EnabledL1, EnabledU2, EnabledL2, EnabledU3, EnabledL3]);
+
+		SelectedExportTargets = new FilteredObservableCollection<ExportTargetInVM>(exportTargetsFilterArgs, this, ExportTargets.Output,
+			(_, _) =>
 			{
 				UpdateIsCAMSelected();
 				UpdateIsStartableCAMSelected();
 			});
 
-		var selectedExportTargets = new FilteredObservableCollection<ExportTargetInVM>(exportTargetsFilterArgs, this, ExportTargets.Output);
-
-		var coArgs = new FilteredObservableCollection<ExportTargetInVM>.CtorArgs(exp => exp.IsCAMSetterBtnChecked, effectOnFilter: OnCAMStateTargetsFiltered);
-		var coToChangeCAMState = new FilteredObservableCollection<ExportTargetInVM>(coArgs, this, ExportTargets.Output);
+		var coArgs = new FilteredObservableCollection<ExportTargetInVM>.CtorArgs(exp => exp.IsCAMSetterBtnChecked);
+		var coToChangeCAMState = new FilteredObservableCollection<ExportTargetInVM>(coArgs, this, ExportTargets.Output, OnCAMStateTargetsFiltered);
 
 		// CAM can start only when a startable CAM target is selected and no plain CAM target is.
 		// It also requires no demo state and no lock on the designs.
@@ -179,7 +179,7 @@ public partial class BalticExportViewModel : ExportViewModelBase
 		{
 			// The per-target CAM buttons are cleared before the state machine call, so no target
 			// still shows as checked or open for serial entry once the flags are set.
-			foreach (ExportTargetInVM exportTarget in coToChangeCAMState.Output)
+			foreach (ExportTargetInVM exportTarget in coToChangeCAMState.Result.UI)
 			{
 				exportTarget.IsCAMSetterBtnChecked = false;
 				exportTarget.CanEnterUnitSerialCAM = false;
@@ -230,10 +230,10 @@ public partial class BalticExportViewModel : ExportViewModelBase
 		Expands.Add(CustomPrinterExpand);
 		CustomMaterialExpand = new CustomMaterialExpand(SetupControl);
 		Expands.Add(CustomMaterialExpand);
-		ProjectName = new(UID(nameof(ProjectName)), OnProjectNameChanged);
+		ProjectName = new(UID(nameof(ProjectName)), new UIPropertyCA<string>(OnTextChanged));
 		MaterialConfigurations = new(_materialConfigurations, this, (m, _) => new MaterialConfigurationInVM(m, this), false);
 
-		StartCAMIconKey = new(UID(nameof(StartCAMIconKey)), UITypeSafeChain.Get<string>(GetStartCAMIconKey));
+		StartCAMIconKey = new(UID(nameof(StartCAMIconKey)), UITypeSafeChain.Get<string>(GetCamAppKey));
 
 		// The UI is disabled while there is a licence problem or while the consistency check flag
 		// is set.

@@ -12,6 +12,7 @@ using Dental.Utils.External;
 using Dental.Utils.License;
 using Dental.Utils.Library.ExternalApps;
 using Dental.Utils.MVVM;
+using Dental.Utils.MVVM.ManagedCollections;
 using Dental.Utils.MVVM.ManagedProperties;
 using Dental.Utils.MVVM.ManagedProperties.Chains.TypeSafe;
 using Dental.Utils.MVVM.RelayCommands;
@@ -33,12 +34,15 @@ public partial class BalticExportViewModel : ExportViewModelBase
 	public static readonly Guid ToBlanks = new("826468e2-07dd-4025-894d-ec819d3aacbb");
 	public static readonly Guid ToInternalPrinting = new("826468e2-07dd-4025-894d-ec819d3eecbb");
 	public static readonly Guid ToSkip = new("826468e2-07ff-4025-894d-ec819d3eecbb");
+	public static readonly Guid ToSTL = new("826468e2-07dd-4025-894d-ec819d3aacbc");
 
 	private string GetDemoLicenseMessage(bool isDemo, Dental.Utils.Core.EAppMode mode) => isDemo ? Resources.GetString("Message_Demo" + AffineAppMode + "License") : string.Empty;
 
 	private void OnSelectionChanged(bool value, bool previous, UIPropertyBase<bool> property) => ResetLastExport();
 
 	private void OnOptionChanged(bool value, bool previous, UIPropertyBase<bool> property) => ResetLastExport();
+
+	private void OnCAMStateTargetsFiltered(ObservableCollectionBase<ExportTargetInVM, ExportTargetInVM, IProperty> _, List<ExportTargetInVM> __) => ResetLastExport();
 
 	private bool DiffersFromDefaultTarget(ITypeSafeChain chain)
 	{

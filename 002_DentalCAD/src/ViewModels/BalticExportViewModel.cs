@@ -9,6 +9,7 @@ using Dental.Utils;
 using Dental.Utils.Core;
 using Dental.Utils.Core.IO;
 using Dental.Utils.MVVM;
+using Dental.Utils.MVVM.ManagedCollections;
 using Dental.Utils.MVVM.ManagedProperties;
 using Dental.Utils.SuiteAPI;
 using Dental.Utils.SuiteAPI.Models;
@@ -59,7 +60,7 @@ public partial class BalticExportViewModel : ExportViewModelBase
     
     public readonly UIPropertyS<bool> ShowDemoLicense = new(false);
 
-    public readonly UIPropertyC<string> DemoLicenseText = new(AppResources.T0153);
+    public readonly UIPropertyC<string> DemoLicenseText;
     /// <summary>
     /// The cost is kept as display text, starting at "1", not as a number.
     /// </summary>
@@ -78,23 +79,24 @@ public partial class BalticExportViewModel : ExportViewModelBase
     /// Export targets are keyed by Guid, the same key type the slot selections and
     /// DefaultExportTarget hold.
     /// </summary>
-    public readonly Contexter<Guid, BalticExportViewModel, ExportTargetInVM> ExportTargets = new();       
+    public readonly Contexter<Guid, BalticExportViewModel, ExportTargetInVM> ExportTargets;
+    public readonly FilteredObservableCollection<ExportTargetInVM> SelectedExportTargets;       
     
     /// <summary>
     /// Each arch slot starts at Guid.Empty, so no export target is selected until one is assigned.
     /// The slot pairs run from 1 to 3, with upper (U) and lower (L) in each pair.
     /// </summary>
-    public readonly AsyncProperty<Guid> SelectedExportTargetU1 = new(Guid.Empty, ToStringExtenders.TryToString);
-    public readonly AsyncProperty<Guid> SelectedExportTargetL1 = new(Guid.Empty, ToStringExtenders.TryToString);
-    public readonly AsyncProperty<Guid> SelectedExportTargetU2 = new(Guid.Empty, ToStringExtenders.TryToString);
-    public readonly AsyncProperty<Guid> SelectedExportTargetL2 = new(Guid.Empty, ToStringExtenders.TryToString);
-    public readonly AsyncProperty<Guid> SelectedExportTargetU3 = new(Guid.Empty, ToStringExtenders.TryToString);
-    public readonly AsyncProperty<Guid> SelectedExportTargetL3 = new(Guid.Empty, ToStringExtenders.TryToString);
+    public readonly AsyncProperty<Guid> SelectedExportTargetU1;
+    public readonly AsyncProperty<Guid> SelectedExportTargetL1;
+    public readonly AsyncProperty<Guid> SelectedExportTargetU2;
+    public readonly AsyncProperty<Guid> SelectedExportTargetL2;
+    public readonly AsyncProperty<Guid> SelectedExportTargetU3;
+    public readonly AsyncProperty<Guid> SelectedExportTargetL3;
 
     /// <summary>
     /// This starts at Guid.Empty, so nothing counts as the default target until one is set.
     /// </summary>
-    public readonly Property<Guid> DefaultExportTarget = new(Guid.Empty, ToStringExtenders.TryToString);
+    public readonly Property<Guid> DefaultExportTarget;
     public readonly UIPropertyS<bool> CanMakeDefault  = new(true);
     public readonly UIPropertyS<bool> MakeDefault = new(false);
         
@@ -155,21 +157,21 @@ public partial class BalticExportViewModel : ExportViewModelBase
     public readonly UIPropertyS<bool> ShowPayPerUse = new();        
     private int _libRuntimeVersion;        
     
-    public readonly PSSetupControl SetupControl = new();                
+    public readonly PSSetupControl SetupControl;                
     public readonly CustomPrinterExpand CustomPrinterExpand;
     public readonly CustomMaterialExpand CustomMaterialExpand;            
     
     /// <summary>
     /// Material configurations are keyed by string, unlike export targets, which are keyed by Guid.
     /// </summary>
-    public readonly Contexter<string, BalticExportViewModel, MaterialConfigurationInVM> MaterialConfigurations = new();
+    public readonly Contexter<string, BalticExportViewModel, MaterialConfigurationInVM> MaterialConfigurations;
      
     public readonly UIPropertyS<bool> ShowPrintButtons = new();
         
     /// <summary>
     /// This holds a resource key, taken from nameof, not the icon itself.
     /// </summary>
-    public readonly UIPropertyC<string> StartCAMIconKey = new(nameof(PackIconInstancesM.StartCAM));
+    public readonly UIPropertyC<string> StartCAMIconKey;
 
     /// <summary>
     /// These remember the last context, scene folder and start file. They stay null until they are

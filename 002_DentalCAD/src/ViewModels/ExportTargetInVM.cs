@@ -13,7 +13,7 @@ namespace Dental.CAD.ViewModels
     /// One export target (by Guid) offered for six jaw parts: U and L for upper and lower, with
     /// parts 1 to 3 each holding their own selection in the context.
     /// </summary>
-    public class ExportTargetInVM : Contexted<Guid, BalticExportViewModel>
+    public partial class ExportTargetInVM : Contexted<Guid, BalticExportViewModel>
     {
         public readonly UIPropertyS<bool> IsActiveU1;
         public readonly UIPropertyS<bool> IsActiveL1;

@@ -229,6 +229,28 @@ public partial class LoadJawsAndVestibularViewModel : LoadJawsViewModel {
     }
 
 
+    /// <summary>
+    /// Hashes the loaded scan files together (the SHA-1 of each, in slot order) and stores the
+    /// result as the combined hash; a scan not loaded or not in the project folder adds nothing.
+    /// </summary>
+    private static async Task ComputeAndSetCombinedHash() {
+        var dm = DataManager.Instance;
+        var hashes = new List<string>();
+        foreach (var key in new[] { EDataManagerDataType.ScanFile_UpperJaw, EDataManagerDataType.ScanFile_LowerJaw,
+                     EDataManagerDataType.ScanFile_Vestibular, EDataManagerDataType.ScanFile_AllInOne, EDataManagerDataType.ScanFile_Facial }) {
+            var name = dm.ContainsKey(key) ? dm.GetData(key) : null;
+            var folder = DataStorage.ProjectFolder.Value;
+            var file = string.IsNullOrEmpty(name) || folder == null ? null : await folder.TryGetFileAsync(name);
+            if (file != null) {
+                hashes.Add(await file.HashFileSha1Async());
+            }
+        }
+
+        dm.AddData(EDataManagerDataType.CombinedHash,
+            Convert.ToHexString(System.Security.Cryptography.SHA1.HashData(System.Text.Encoding.UTF8.GetBytes(string.Join(";", hashes)))));
+    }
+
+
     private static async Task UnloadExcessMeshesAsync(eDentalObject dentalObject) {
         // When loading the all-in-one the jaws and vestibular must be destroyed and vice-versa
         switch (dentalObject) {

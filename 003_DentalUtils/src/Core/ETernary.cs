@@ -7,7 +7,7 @@ namespace Dental.Utils.Core
     /// </summary>
     public enum ETernary
     {
-        Yes, No, Maybe, Base,
+        Yes, No, Maybe, Base, Other,
         /// <summary>
         /// Task results: a success is yes, a failure no and a partial success maybe.
         /// </summary>

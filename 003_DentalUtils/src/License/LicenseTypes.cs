@@ -22,6 +22,11 @@ namespace Dental.Utils.License
         CTCloudRegular = 11,
         DentalPCMini = 12,
         Superadmin = 13,
+        Goods,
+        Blue,
+        ImplantFlag,
+        GoodsImplant,
+        LegacyBridge,
     }
 
     /// <summary>

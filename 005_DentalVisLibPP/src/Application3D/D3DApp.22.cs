@@ -184,7 +184,9 @@ public partial class D3DApp : D3DAppSwapChainPanelTarget, ID3DApp, IUndoRedoProv
         X, Y, Z, vertical, horizontal12to15s, horizontal48, ScaleN,
         MOVE_X, MOVE_Y, MOVE_Z, W_Row,
         TooltipOrContextConnector,
-        CreateMesh_CreatorFront, CreateMesh_CreatorBack
+        CreateMesh_CreatorFront, CreateMesh_CreatorBack,
+        // Bits above every other member, so the two combine without meeting another one.
+        Proximity = 0x10000, Soft = 0x20000
     }
 
     public enum EViewProjection
@@ -195,6 +197,7 @@ public partial class D3DApp : D3DAppSwapChainPanelTarget, ID3DApp, IUndoRedoProv
         RightView,
         TopAlternativeView,
         BottomAlternativeView,
-        AssemblyEditing
+        AssemblyEditing,
+        Free, Buccal, Lingual, Panorama, Eie_0_Degree
     }
 }

@@ -964,7 +964,7 @@ namespace Dental.CAD.ViewModels.Encode
                         teeth.Add(t);
                     }
                     var (dialogResult, _) = await AsyncTasks.ShowDialogReturnResultAsync(() => new EncodeMissingTeethDetectiosMessageDialog(teeth),
-                        d => d.Result);
+                        d => d.Result, null);
                     var result = dialogResult;
                     switch (result)
                     {

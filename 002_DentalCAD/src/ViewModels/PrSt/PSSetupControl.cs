@@ -30,7 +30,7 @@ using static Dental.Utils.Resources;
 
 namespace Dental.CAD.ViewModels.PrSt
 {
-    public class PSSetupControl : ViewModelBase
+    public partial class PSSetupControl : ViewModelBase
     {
         #region TAGS
         private const string TagPrinterIndex = "printerindex";
