@@ -427,7 +427,7 @@ public class TeethmasterViewModel : BaseItemViewModel<Solbenor, Teethmaster> {
       // transformation.
       var colObjs = (await ComputeFittingScoreAndColliders(SelectedTeethmaster.Value, false)).Colliders;
       // Intersection with either base slot (Base3 or Base4) counts as a base collision.
-      var bases = ConvertInputSlot((uint)ESlot.Base3, ETernary.Base).Union(ConvertInputSlot((uint)ESlot.Base4, ETernary.Base));
+      var bases = ConvertInputSlot((int)ESlot.Base3, ETernary.Base).Union(ConvertInputSlot((int)ESlot.Base4, ETernary.Base));
 
       return colObjs.Intersect(bases).Any();
     }
