@@ -158,7 +158,7 @@ public partial class BalticExportViewModel : ExportViewModelBase
 
 		// The filter is re-run whenever any slot selection or slot enabled flag changes. Each
 		// re-run also refreshes both CAM flags, so CanCAMBeStarted follows the selection.
-		var exportTargetsFilterArgs = new FilteredObservableCollection<ExportTargetInVM>.CtorArgs(exp => exp.IsSelected,
+		var exportTargetsFilterArgs = new FilteredObservableCollection<ExportTargetInVM>.CtorArgs(IsActiveCamTarget,
 			[SelectedExportTargetU1, SelectedExportTargetL1, SelectedExportTargetU2, SelectedExportTargetL2, SelectedExportTargetU3, SelectedExportTargetL3, EnabledU1, EnabledL1, EnabledU2, EnabledL2, EnabledU3, EnabledL3]);
 
 		SelectedExportTargets = new FilteredObservableCollection<ExportTargetInVM>(exportTargetsFilterArgs, this, ExportTargets.Output,
@@ -177,15 +177,15 @@ public partial class BalticExportViewModel : ExportViewModelBase
 
 		StartCAMCommand = new AsyncRelayCommand(RCCA(nameof(StartCAMCommand)), null, async () =>
 		{
-			// The per-target CAM buttons are cleared before the state machine call, so no target
-			// still shows as checked or open for serial entry once the flags are set.
+			// The per-target CAM buttons are cleared before the export that starts the CAM, so no
+			// target still shows as checked or open for serial entry once it runs.
 			foreach (ExportTargetInVM exportTarget in coToChangeCAMState.Result.UI)
 			{
 				exportTarget.IsCAMSetterBtnChecked = false;
 				exportTarget.CanEnterUnitSerialCAM = false;
 				exportTarget.HaveSerialCAM = false;
 			}
-			await VisLib.Core.StateMachine.Instance.StartCAMFlagsSetterAsync();
+			await ExportWithOptionAsync();
 		});
 
 		_lastExportDestination = new Property<LTSFolder>();

@@ -225,7 +225,7 @@ public partial class BalticExportViewModel : ExportViewModelBase
 								combine.RemoveAll((eDentalObject o) => o.IsNull());
 								if (combine.Count > 0)
 								{
-									DispatchedParallelTask? task = new DispatchedParallelTask(t => VisTools.CombineAndReplace(t, combineObj), combine.ToArray(), null, new eDentalObject[1] { combineObj });
+									DispatchedParallelTask? task = new DispatchedParallelTask(t => SecureDentureUnion(t, combine, combineObj), combine.ToArray(), null, new eDentalObject[1] { combineObj });
 									// The monoblock is written only if the combine task reports
 									// success and config 3 is not ToSkip.
 									if (await task.WaitUntilFinishedAndReportStatusEx() && ctx.U.ExportCfg3 != ToSkip)
@@ -314,7 +314,7 @@ public partial class BalticExportViewModel : ExportViewModelBase
 								combine2.RemoveAll((eDentalObject o) => o.IsNull());
 								if (combine2.Count > 0)
 								{
-									DispatchedParallelTask? task2 = new DispatchedParallelTask(t => VisTools.CombineAndReplace(t, combineObj2), combine2.ToArray(), null, new eDentalObject[1] { combineObj2 });
+									DispatchedParallelTask? task2 = new DispatchedParallelTask(t => SecureDentureUnion(t, combine2, combineObj2), combine2.ToArray(), null, new eDentalObject[1] { combineObj2 });
 									if (await task2.WaitUntilFinishedAndReportStatusEx() && ctx.L.ExportCfg3 != ToSkip)
 									{
 										await CadTools.ExportStlAsync(ctx.L.ExportCfg3, combineObj2, 100f, ctx.L.NF(combineObj2, ctx, false), orientationInfo.ResultL, null, ctx.DstFolder, files, "ProstheticMonoblock", "ProstheticMonoblock", "Teeth 37-...-47 - Monoblock/Try-in", prostheticBaseIsUnderBridge: false, isOnAdaptedProstheticBase: false, EBaseConfiguration.Undefined, ctx.ExportedFiles);
