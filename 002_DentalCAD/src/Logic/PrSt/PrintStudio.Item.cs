@@ -260,13 +260,13 @@ namespace Dental.CAD.Logic.PrSt
 				}
 				if (component != null)
 				{
-					useH = await VisLib.Core.Tools.CreateObjectAsync(eDentalObject.NonVisibleMesh, true, updateTransformations: false);
+					useH = await VisLib.Core.Tools.CreateObjectAsync(eDentalObject.NonVisibleMesh, true);
 					remapping = await VisLib.Core.Tools.CopySegmentAndMap(h, useH, component).WaitUntilFinishedAndGetResultEx();
 					await VisLib.Core.Tools.Transform(m, useH, true).WaitUntilFinished();
 				}
 				else
 				{
-					useH = await VisLib.Core.Tools.CreateCopyAsync(eDentalObject.NonVisibleMesh, h, true, updateTransformations: false);
+					useH = await VisLib.Core.Tools.CreateCopyAsync(eDentalObject.NonVisibleMesh, h, true);
 					await VisLib.Core.Tools.Transform(m, useH, true).WaitUntilFinished();
 				}
 			}

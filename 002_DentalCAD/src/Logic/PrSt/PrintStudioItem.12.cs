@@ -120,11 +120,11 @@ public partial class PrintStudioItem : TileItem,
                 foreach (var ciFile in ci.ConstructionFile)
                 {
                     //is ci file a scan file
-                    bool isScanItem = ci.ScanFiles.Any(scan => scan.ConstructionFileName == fileName);
+                    bool isScanItem = ci.ScanFiles.Any(scan => scan.FileName == fileName);
                     bool isScanTooth = ci.Teeth
                         .Where(x => ciFile.ToothNumbers.Contains(x.ToothNumber))
                         .ToArray()
-                        .Any(x => x.ReconstructionType == "scan" && x.BonyAntagonistFile == fileName);
+                        .Any(x => x.ReconstructionType == "scan" && x.ToothScanFileName == fileName);
 
                     // A construction file matches by its own name, by a scan file naming this
                     // part, or by a "scan" tooth whose bony antagonist file is this part. Only the
@@ -140,12 +140,12 @@ public partial class PrintStudioItem : TileItem,
                 foreach (var ciFile in ci.ConstructionFile)
                 {
                     //is ci file a scan file
-                    hasScanFile |= ci.ScanFiles.Any(scan => scan.ConstructionFileName == fileName);
+                    hasScanFile |= ci.ScanFiles.Any(scan => scan.FileName == fileName);
                     var fileTeeth = ci.Teeth
                         .Where(x => ciFile.ToothNumbers.Contains(x.ToothNumber))
                         .ToArray();
                     hasScanFile |= fileTeeth
-                        .Any(x => x.ReconstructionType == "scan" && x.BonyAntagonistFile == fileName);
+                        .Any(x => x.ReconstructionType == "scan" && x.ToothScanFileName == fileName);
 
                     // hasScanFile carries over between construction files and between info files,
                     // so once one scan match is found, every later construction file also counts

@@ -53,30 +53,13 @@ namespace Dental.CAD.Logic.PrSt {
 			core = PrintStudioCore.Instance;
 
 			ConstrainedMode = new(null);
-			// The connector renderers redraw with UpdateRendering(-1) whenever the collection
+			// The connector renderers redraw with RefreshToStyle() whenever the collection
 			// changes. The validator rejects null entries.
-			_connectors = new(new(Dental.VisLib.Extensions.GetRenderersPropertyCallback(() => _connectors, true, x => x.UpdateRendering(-1)),
+			_connectors = new(new(Dental.VisLib.Extensions.GetRenderersPropertyCallback(() => _connectors, true, x => x.RefreshToStyle()),
 				Dental.VisLib.Extensions.GetPropertyANonNullValidator<CorelessMeshRenderer>()));
-			_connector = new(new(Dental.VisLib.Extensions.GetRendererPropertyCallback(() => _connector, true, x => x.UpdateRendering(-1))));
+			_connector = new(new(Dental.VisLib.Extensions.GetRendererPropertyCallback(() => _connector, true, x => x.RefreshToStyle())));
 			MultiTeeth = new(UID(nameof(MultiTeeth)));
-			// Maps the bitmap file name, without its extension, to a material and returns that
-			// material's STL path. A null or empty path, or an unknown material, gives an empty
-			// string and never an exception.
-			BitmapFilePath = new(UID(nameof(BitmapFilePath)), new((_, bitmapFilePath) => {
-				if (string.IsNullOrEmpty(bitmapFilePath))
-					return string.Empty;
-
-				PrMtManager mtManager;
-				PrMtInfo? mtInfo;
-
-				mtManager = PrintStudioCore.Instance.MaterialsManager;
-				mtInfo = mtManager.GetMaterial(Path.GetFileNameWithoutExtension(bitmapFilePath));
-
-				if (mtInfo is null)
-					return string.Empty;
-
-				return mtInfo.StlPath;
-			}));
+			BitmapFilePath = new(UID(nameof(BitmapFilePath)));
 			HasBadPrepLine = new(UID(nameof(HasBadPrepLine)));
 			// Counts as CI only when both the prep line points and the extended prep line points
 			// are non-empty. One list alone is not enough.
@@ -102,7 +85,7 @@ namespace Dental.CAD.Logic.PrSt {
 			DataCorruption = new(null);
 			OverriddenSkipItem = new(null);
 			ClickCmd = new AsyncRelayCommand(RCCA("ClickCmd"), null, async () => {
-				await OpenClickReviewAsync();
+				await OnClickAsync();
 			});
 			ConnectorPointBackup = new(null);
 			AxisPointBackup = new(null);
@@ -140,106 +123,19 @@ namespace Dental.CAD.Logic.PrSt {
 			NarrowConnectorDetected = new(UID(nameof(NarrowConnectorDetected)));
 			PlungerCollisionsDetected = new(UID(nameof(PlungerCollisionsDetected)));
 			HasUncontrolledPrepLine = new(UID(nameof(HasUncontrolledPrepLine)));
-			// PlatformNr and PlungerNr use the same lambda over the same inputs, so they always
-			// produce the same string. A change to one must be copied to the other. With no
-			// platform, both show "-".
-			PlatformNr = new(UID(nameof(PlatformNr)), UIMultiChain.Get(() => OwnerPla, () => PLATFORM_NR_I, () => OwnerPlu, () => PLUNGER_NR_I,
-				(platform, platformItem, plunger, plungerItem) => {
-					int itemNr;
-					PLATFORM_IDS fw4Platform;
-					PLUNGER_IDS fw4Plunger;
-					int fw4Item;
-
-					if (platform is null)
-						return "-";
-
-					fw4Platform = platform.FW4Type;
-					// For the listed platform types, an unparsable item number falls back to -1.
-					// For all other types it falls back to 0.
-					itemNr = Extensions.ParseAsInt(platformItem, fw4Platform == PLATFORM_IDS.FW4CPlatform3
-						|| fw4Platform == PLATFORM_IDS.FW4CPlatform4
-						|| fw4Platform == PLATFORM_IDS.FW4CPlatform5
-						|| fw4Platform == PLATFORM_IDS.FW4DPlatform
-						|| fw4Platform == PLATFORM_IDS.FW4LEPlatform
-						|| fw4Platform == PLATFORM_IDS.FW4XPlatform ? -1 : 0);
-
-					if (plunger is not null) {
-						fw4Plunger = plunger.FW4Type;
-						// The plunger fallback works the same way: -1 for the listed plunger
-						// types, otherwise 0. With no plunger the offset is 0.
-						fw4Item = Extensions.ParseAsInt(plungerItem, fw4Plunger == PLUNGER_IDS.FW4HPlunger3
-							|| fw4Plunger == PLUNGER_IDS.FW4HPlunger4
-							|| fw4Plunger == PLUNGER_IDS.FW4HPlunger5
-							|| fw4Plunger == PLUNGER_IDS.FW4LEPlunger
-							|| fw4Plunger == PLUNGER_IDS.FW4Plunger3
-							|| fw4Plunger == PLUNGER_IDS.FW4Plunger4
-							|| fw4Plunger == PLUNGER_IDS.FW4Plunger5 ? -1 : 0);
-					}
-					else
-						fw4Item = 0;
-					// Both numbers are shifted by the platform's ToDigherType() value before they
-					// are formatted with NUM_FORMAT.
-					return string.Format(NUM_FORMAT, itemNr + fw4Platform.ToDigherType(), fw4Item + fw4Platform.ToDigherType());
-				}));
-			PlungerNr = new(UID(nameof(PlungerNr)), UIMultiChain.Get(() => OwnerPla, () => PLATFORM_NR_I, () => OwnerPlu, () => PLUNGER_NR_I,
-				(platform, platformItem, plunger, plungerItem) => {
-					int itemNr;
-					PLATFORM_IDS fw4Platform;
-					PLUNGER_IDS fw4Plunger;
-					int fw4Item;
-
-					if (platform is null)
-						return "-";
-
-					fw4Platform = platform.FW4Type;
-					itemNr = Extensions.ParseAsInt(platformItem, fw4Platform == PLATFORM_IDS.FW4CPlatform3
-						|| fw4Platform == PLATFORM_IDS.FW4CPlatform4
-						|| fw4Platform == PLATFORM_IDS.FW4CPlatform5
-						|| fw4Platform == PLATFORM_IDS.FW4DPlatform
-						|| fw4Platform == PLATFORM_IDS.FW4LEPlatform
-						|| fw4Platform == PLATFORM_IDS.FW4XPlatform ? -1 : 0);
-
-					if (plunger is not null) {
-						fw4Plunger = plunger.FW4Type;
-						fw4Item = Extensions.ParseAsInt(plungerItem, fw4Plunger == PLUNGER_IDS.FW4HPlunger3
-							|| fw4Plunger == PLUNGER_IDS.FW4HPlunger4
-							|| fw4Plunger == PLUNGER_IDS.FW4HPlunger5
-							|| fw4Plunger == PLUNGER_IDS.FW4LEPlunger
-							|| fw4Plunger == PLUNGER_IDS.FW4Plunger3
-							|| fw4Plunger == PLUNGER_IDS.FW4Plunger4
-							|| fw4Plunger == PLUNGER_IDS.FW4Plunger5 ? -1 : 0);
-					}
-					else
-						fw4Item = 0;
-					return string.Format(NUM_FORMAT, itemNr + fw4Platform.ToDigherType(), fw4Item + fw4Platform.ToDigherType());
-				}));
-			// Combined index = platform item + ToDigherType() * plunger item. For example, with a
-			// factor of 10, platform item 3 and plunger item 2 give "23". With no plunger, the
-			// platform item is used alone.
-			ItemNr = new(UID(nameof(ItemNr)), UIAutoCompute.Get(OwnerPla, OwnerPlu, (platform, plunger) => {
-				PLATFORM_IDS fw4Platform;
-				PLUNGER_IDS fw4Plunger;
-				int itemNr;
-
-				if (platform is null)
-					return "-";
-
-				fw4Platform = platform.FW4Type;
-				itemNr = platform.ItemNr;
-
-				if (plunger is not null) {
-					fw4Plunger = plunger.FW4Type;
-					itemNr += fw4Platform.ToDigherType() * plunger.ItemNr;
-				}
-				return itemNr.ToString();
-			}));
+			// PlatformNr and PlungerNr take the number of the owning platform, or else of the owning
+			// plunger. With no owner, both are empty.
+			PlatformNr = new(UID(nameof(PlatformNr)), UIMultiChain.Get(OwnerPla_Value, OwnerPla_P_PlatformNr, OwnerPlu_Value, OwnerPlu_P_PlatformNr, SelectOwnerNr));
+			PlungerNr = new(UID(nameof(PlungerNr)), UIMultiChain.Get(OwnerPla_Value, OwnerPla_P_PlungerNr, OwnerPlu_Value, OwnerPlu_P_PlungerNr, SelectOwnerNr));
+			// The item number is the 1-based position in the owner's item list.
+			ItemNr = new(UID(nameof(ItemNr)), UIAutoCompute.Get(OwnerPla, OwnerPlu, ItemPositionText));
 			// Address is the item's key. It is "-" whenever the platform is unassigned, because
 			// PlatformNr returns "-" exactly then.
 			Address = new(UID(nameof(Address)), UIAutoCompute.Get(PlatformNr, PlungerNr, ItemNr,
 				(platformNr, plungerNr, itemNr) => {
 					if ("-".Equals(platformNr))
 						return "-";
-					return string.Format(NUM_FORMAT, platformNr, plungerNr, itemNr);
+					return CombineAddress(platformNr, plungerNr, itemNr);
 				})) {
 				Key = true,
 			};
@@ -265,7 +161,7 @@ namespace Dental.CAD.Logic.PrSt {
 			PlungerPointBackup = new(null);
 			PlungersPointsBackup = new(new(Dental.VisLib.Extensions.GetPropertyANonNullValidator<Vector3?>(), null));
 			PlungerPoint = new(UID(nameof(PlungerPoint)));
-			PlungersPoints = new(UID(nameof(PlungersPoints)), new(Dental.VisLib.Extensions.GetPropertyANonNullValidator<Vector3?>(), null));
+			PlungersPoints = new(UID(nameof(PlungersPoints)), new UIPropertyCA<Vector3?[]>(Dental.VisLib.Extensions.GetPropertyANonNullValidator<Vector3?>(), null));
 			RotationRadius = new(null);
 			OriginalCenter = new(null);
 			OriginalScaling = new(null);
@@ -294,7 +190,7 @@ namespace Dental.CAD.Logic.PrSt {
 						return null;
 					if (multiTeeth)
 						return 1.0F;
-					return VolumeToMass(volumeMm3.Value, EShapes.Connector);
+					return ComputeMass(volumeMm3);
 				}));
 			// After each recompute the corrected mass follows the new value, but only while no
 			// balancing mass is set. Once BalancingMass holds a value,
@@ -302,10 +198,10 @@ namespace Dental.CAD.Logic.PrSt {
 			MassWithoutConnector = new(AutoCompute.Get(VolumeWithoutConnector, (volumeMm3) => {
 				if (volumeMm3 is null)
 					return null;
-				return VolumeToMass(volumeMm3.Value, EShapes.NoConnector);
-			}, (property, old, @new) => {
-				if (property.App.BalancingMass is null)
-					property.CorrectedMassWithoutConnector = @new;
+				return ComputeMass(volumeMm3);
+			}, (_, _, property) => {
+				if (BalancingMass.Value is null)
+					CorrectedMassWithoutConnector.Set(property.Value);
 			}));
 			// In rectangular mode the label shows the volume rounded up. Otherwise it shows the
 			// mass with connector. Values outside 500..2000 get the "(!) " prefix. For example,
@@ -318,7 +214,7 @@ namespace Dental.CAD.Logic.PrSt {
 					return "?g";
 
 				if (rectangular)
-					value = (float) SystemMath.Ceiling(volumeWithoutConnector!.Value, 0);
+					value = (float) Math.Ceiling(volumeWithoutConnector!.Value);
 				else
 					value = massWithConnector.Value;
 				if (value < 500 || value > 2000)
@@ -331,18 +227,18 @@ namespace Dental.CAD.Logic.PrSt {
 			MeshRendererPostWorld = new(new(null, JSONMatrix.Identity));
 			SkipItem = new(null);
 			AlreadyPrinted = new(null);
-			Material = new(UID(nameof(Material)), new(Validate, string.Empty));
+			Material = new(UID(nameof(Material)), new(PackValidateCallback, string.Empty));
 			MaterialUI = new(AutoCompute.Get(Material, MoldingWTDLPL.Instance.RuntimeVersion, (material, _) => {
-				PrMtInfo? mtInfo;
+				Dental.Utils.WorkTypes.Json.Material? mtInfo;
 
 				if (material is null)
 					return null;
-				mtInfo = PrintStudioCore.Instance.MaterialsManager.GetMaterial(material);
-				return mtInfo is null ? $"{material} (?)" : mtInfo.UIName;
+				mtInfo = MoldingWTDLPL.Instance.Traverse(material).Item1;
+				return mtInfo is null ? $"{material} (?)" : mtInfo.DisplayNameMUL;
 			}));
 			M = new(null);
 			CI_M = new(null);
-			ToothColor = new(UID(nameof(ToothColor)), new(Validate, string.Empty));
+			ToothColor = new(UID(nameof(ToothColor)), new(PackUpdateCallback_Internal, string.Empty));
 			ToothHardness = new(UID(nameof(ToothHardness)));
 			Source = new(new(null, desc));
 			// A null path invalidates the main handle. Otherwise the mesh is opened in the current
@@ -354,7 +250,7 @@ namespace Dental.CAD.Logic.PrSt {
 					MainHandle.Value = await core.CommHandle.OpenMeshAsync(core.Session!.SessionID, path);
 					MainHandle.Invalidated = false;
 				}
-			}, Validate, desc?.Path));
+			}, PackUpdateCallback, desc?.Path));
 			// A change of the source path also refreshes the handle, the source and the corruption
 			// flag. A change of Scaling also refreshes the path.
 			Dental.Utils.Extensions.AddLinkedProperty(SourcePath, MainHandle);
@@ -370,7 +266,7 @@ namespace Dental.CAD.Logic.PrSt {
 			_arrows2 = new(new(Dental.VisLib.Extensions.GetRendererPropertyCallback(() => _arrows2, true))) {
 				Uncopyable = true,
 			};
-			ManufacturerUI = new(AutoCompute.Get(Material, MoldingWTDLPL.Instance.RuntimeVersion, GetManufacturerUI));
+			ManufacturerUI = new(AutoCompute.Get(Material, MoldingWTDLPL.Instance.RuntimeVersion, GetMaterialManufacturerProtected));
 			ConnectorPoint = new(UID(nameof(ConnectorPoint)));
 			ConnectorPointXML = new(UID(nameof(ConnectorPointXML)));
 			ConnectorPoints = new(UID(nameof(ConnectorPoints)));
@@ -392,24 +288,7 @@ namespace Dental.CAD.Logic.PrSt {
 			};
 			// Only full and partial collisions are listed. The string is empty when neither is
 			// present, so an empty value means there are no collision issues.
-			ItemIssues = new(AutoCompute.Get(CollisionsDetected, PartialCollisionsDetected, PlatformNr, PlungerNr, ItemNr,
-				(collisionsDetected, partialCollisionsDetected, platformNr, plungerNr, itemNr) => {
-					string issues;
-
-					issues = string.Empty;
-					if (collisionsDetected || partialCollisionsDetected) {
-						issues += string.Format("\r\n- ", Dental.Utils.Resources.IDR_COLLISIONS);
-						if (collisionsDetected)
-							issues += $"{Dental.Utils.Resources.IDR_COLLISIONS}, ";
-						if (partialCollisionsDetected)
-							issues += $"{Dental.Utils.Resources.IDR_COLLISIONS_PARTIALLY_IN_PLAT_SPLIT_TOOTH}, ";
-						issues += "\r\n";
-					}
-					if (!issues.Equals(string.Empty)) {
-						return $"{(platformNr is null ? string.Empty : $"{string.Format(NUM_FORMAT, platformNr, plungerNr, itemNr)}")}\r\n[{issues}]";
-					}
-					return string.Empty;
-				}));
+			ItemIssues = new(AutoCompute.Get(CollisionsDetected, PartialCollisionsDetected, PlatformNr, PlungerNr, ItemNr, FormatViolationResult));
 			// Setting AnalysisIsPerformed to true runs the analysis. Resetting it to false by the
 			// links below does not run it.
 			AnalysisIsPerformed = new(new(async (_, _) => {
@@ -442,33 +321,13 @@ namespace Dental.CAD.Logic.PrSt {
 					fileName = "CB";
 				return string.Format("[{0}]", fileName);
 			}));
-			// The unassign step runs on the UI dispatcher and returns how many items are left.
-			// Each item is pinned in a RootPtr while the list is built, and the pins are released
-			// before the layout is redone from that list.
-			UnassignCmd = new AsyncRelayCommand(RCCA("UnassignCmd"), null, async () => {
-				List<PrintStudioItem> pis;
-				RootPtr<PrintStudioItem>[] roots;
-				uint numOfItems;
-
-				numOfItems = await core.CoreWindow.DispatcherQueue.EnqueueAsync(() => {
-					return core.UnassignItem(this);
-				});
-				pis = new(core.NumOfAssignedItems);
-				roots = new RootPtr<PrintStudioItem>[numOfItems];
-				for (int i = 0; i < numOfItems; i++)
-					roots[i] = new(core.ItemsByDate[i]);
-				for (int i = 0; i < numOfItems; i++)
-					pis.Add(roots[i].App);
-				for (int i = 0; i < numOfItems; i++)
-					roots[i].ForceDispose();
-				core.ProjectLayoutNew(pis);
-			});
+			UnassignCmd = new AsyncRelayCommand(RCCA("UnassignCmd"), null, UnassignImplAsync);
 			OpenMeshEditorCommand = new AsyncRelayCommand(RCCA("OpenMeshEditorCommand"), null, OpenMeshEditorImplAsync);
 			// The null-forgiving operators assume that all six connector issue strings are set
 			// before the chain is built.
 			ConnectorIssues = new(AutoCompute.Get(TooLongConnector, TooShortConnector, BadAngleConnector, ForcedConnectorMin, ForcedConnectorMax, ForcedConnectorBounds,
 				(tooLongConnector, tooShortConnector, badAngleConnector, forcedConnectorMin, forcedConnectorMax, forcedConnectorBounds) => {
-					return ChainString(tooLongConnector!, tooShortConnector!, badAngleConnector!, forcedConnectorMin!, forcedConnectorMax!, forcedConnectorBounds!);
+					return CreateToolTipConnectorText(tooLongConnector!, tooShortConnector!, badAngleConnector!, forcedConnectorMin!, forcedConnectorMax!, forcedConnectorBounds!);
 				}));
 			BadConnectorDetected = new(UID(nameof(BadConnectorDetected)), UIAutoCompute.Get(TooLongConnector, TooShortConnector, BadAngleConnector,
 				(tooLongConnector, tooShortConnector, badAngleConnector) => {
@@ -483,31 +342,11 @@ namespace Dental.CAD.Logic.PrSt {
 				parent1HasMaterial = !String.IsNullOrEmpty(material);
 				return !rectangular && afterImport && (!parent1HasMaterial || String.IsNullOrEmpty(toothColor));
 			}));
-			// FilterString, ColorHex and CanAssign check the same conditions in the same order: no
-			// source, missing materials, reduced, then not computed. Keep them in step. A null
-			// Volume means "not computed".
-			FilterString = new(UID(nameof(FilterString)), UIAutoCompute.Get(MissingMaterials, Volume, Computed, Source, (missingMaterials, volume, reduced, desc) => {
-				if (desc is null)
-					return string.Empty;
-				if (missingMaterials)
-					return Dental.Utils.Extensions.FileNameToID(desc.FileName);
-				if (reduced)
-					return string.Format(Dental.Utils.Extensions.TS_ID_FMT, Dental.Utils.Resources.IDR_REDUCED);
-				if (volume is null)
-					return string.Format(Dental.Utils.Extensions.TS_ID_FMT, Dental.Utils.Resources.IDR_NOT_COMPUTED);
-				return string.Empty;
-			}));
-			ColorHex = new(UID(nameof(ColorHex)), UIAutoCompute.Get(MissingMaterials, Volume, Computed, Source, (missingMaterials, volume, reduced, desc) => {
-				if (desc is null)
-					return string.Empty;
-				if (missingMaterials)
-					return BaseColors.Red.ToHexString();
-				if (reduced)
-					return string.Format(BaseColors.Orange.ToHexString());
-				if (volume is null)
-					return string.Format(BaseColors.Orange.ToHexString());
-				return string.Empty;
-			}));
+			// FilterString and ColorHex give the text and colour of the item's state: computing, not
+			// ready, missing materials, then ready. CanAssign checks no source, missing materials,
+			// reduced, then not computed. A null Volume means "not computed".
+			FilterString = new(UID(nameof(FilterString)), UIAutoCompute.Get(MissingMaterials, Volume, Computed, Source, InfoText));
+			ColorHex = new(UID(nameof(ColorHex)), UIAutoCompute.Get(MissingMaterials, Volume, Computed, Source, InfoColor));
 			CanAssign = new(AutoCompute.Get(MissingMaterials, Volume, Computed, Source, (missingMaterials, volume, reduced, desc) => {
 				if (desc is null)
 					return false;
@@ -526,32 +365,19 @@ namespace Dental.CAD.Logic.PrSt {
 					return string.IsNullOrEmpty(path) ? "?" : System.IO.Path.GetFileNameWithoutExtension(path);
 				return material + "\r\n" + (string.IsNullOrEmpty(path) ? "?" : System.IO.Path.GetFileNameWithoutExtension(path));
 			}));
-			// Sets the color, hardness and material from the dialog, then raises a change on the
-			// volume and runs its default action, so the values derived from it are worked out
-			// again for the new material.
-			ModifyMaterialCmd = new AsyncRelayCommand(RCCA("ModifyMaterialCmd"), null, async () => {
-				(PrMtInfo? res, string prevColor) = PrintStudioMVVM.OpenMaterialSelection(CAD.MainWindow, Material.Value, ToothColor.Value);
-				if (res is null)
-					return;
-				ToothColor.Value = res.ToothColor;
-				ToothHardness.Value = res.ToothHardness;
-				Material.Value = res.MaterialName;
-				VolumeWithoutConnector.RaisePropertyChanged(core.Rectangular, core.AfterImport);
-				await VolumeWithoutConnector.ExecuteDefaultAction();
-			});
+			// Hands the item to the handler of ModifyMaterialImplAsync, which opens the material
+			// selection.
+			ModifyMaterialCmd = new AsyncRelayCommand(RCCA("ModifyMaterialCmd"), null, InvokeModifyMaterialAsync);
 			// Without both connector ends the connector-less mass is used. Otherwise the connector
-			// length vector B - A goes into the mass. Both paths assume Volume is not null.
+			// length vector B - A goes into the mass. A null Volume gives a null mass.
 			ExactMassWithConnector = new(UID(nameof(ExactMassWithConnector)),
 				UIAutoCompute.Get(VolumeWithoutConnector, ConnectorA, ConnectorB, (volume, connectorA, connectorB) => {
-					Vector3 totLenVec;
-
 					if (connectorA is null || connectorB is null)
-						return VolumeToMass(volume!.Value, EShapes.NoConnector);
-					totLenVec = connectorB.Value - connectorA.Value;
-					return VolumeToMass(volume!.Value, totLenVec);
+						return ComputeMass(volume);
+					return ComputeWeightWC(volume, connectorA, connectorB);
 				}));
 			PrintedTag = new(AutoCompute.Get(AlreadyPrinted, (alreadyPrinted) => {
-				return alreadyPrinted ? Builder.NAME_PRINTED : string.Empty;
+				return CreateToolTipPrint000(alreadyPrinted);
 			}));
 			PrintedTagColor = new(new(null, StyleManager.Instance.GetColor("Builder:PrintItem:Printed").ToHexString()));
 			PrintedTagTextColor = new(new(null, StyleManager.Instance.GetColor("Builder:PrintItem:PrintedText").ToHexString()));
@@ -563,12 +389,12 @@ namespace Dental.CAD.Logic.PrSt {
 				await core!.DeleteImportAsync(core.GetProjectJSONPath(this));
 			});
 			PressProgramsGroup = new(AutoCompute.Get(Material, MoldingWTDLPL.Instance.RuntimeVersion, (material, _) => {
-				PrMtInfo? mtInfo;
+				Dental.Utils.WorkTypes.Json.MaterialProperty? mtInfo;
 
 				if (material is null)
 					return null;
-				mtInfo = PrintStudioCore.Instance.MaterialsManager.GetMaterial(material);
-				return mtInfo is null ? null : mtInfo.PressProgramsGroup;
+				mtInfo = MoldingWTDLPL.Instance.Traverse(material).Item2.FirstOrDefault(o => string.Equals(o.ShortName, "PressProgramsGroup", StringComparison.OrdinalIgnoreCase));
+				return mtInfo is null ? null : mtInfo.Value;
 			}));
 			HasOpenBoundaries = new(AutoCompute.Get(OpenBoundariesEx, (v) => v.Length > 0));
 			// Attaches the properties that have no UID. The ones made with UID(...) are not listed
@@ -587,6 +413,7 @@ namespace Dental.CAD.Logic.PrSt {
 		}
 
 		public readonly Property<float> MultiTeethExactMassUsage = new(null);
+		public readonly Property<float?> CorrectedMassWithoutConnector = new(null);
 
 		[JsonProperty]
 		public readonly ManagedList<int> ToothNumbers = new ManagedList<int>(() => 0);

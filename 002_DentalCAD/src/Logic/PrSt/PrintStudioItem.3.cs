@@ -6,6 +6,7 @@ using Dental.Utils.MVVM.ManagedCollections;
 using Dental.Utils.MVVM.ManagedProperties;
 using Dental.Utils.MVVM.SearchHost;
 using Dental.VisLib;
+using Dental.VisLib.Application3D;
 using Dental.VisLib.Managing;
 using Dental.VisLibPP.Application3D;
 using Dental.VisLibPP.Core;
@@ -160,8 +161,8 @@ namespace Dental.CAD.Logic.PrSt
                         // When one extra ingot is already allowed, the allowance is fixed at one
                         // extra regardless of ExtraIngots.
                         if (pla.AllowOneExtraIngot.Value) plaLoad = pluLoad + 1f;
-                        (plaTotalMass, _, compatible) = equ(pla, true);
-                        if (compatible) (plungers, compatible, plaTotalMass) = eqv(pla, true, plaTotalMass);
+                        (plaTotalMass, _, compatible) = ValidatePlatform(pla, true, material1, group1, color1);
+                        if (compatible) (plungers, compatible, plaTotalMass) = ValidateAsyncPlatform(pla, true, plaTotalMass, material1, group1, color1);
                         if (compatible && MoldingWTDLPL.Instance.GetMaxWaxWeight4Material(material1) * plungers is { } maximum && plaTotalMass + mass >= maximum * plaLoad)
                         {
                             // If the item fits only with one more ingot and that ingot is not yet
@@ -176,10 +177,10 @@ namespace Dental.CAD.Logic.PrSt
                     }
                     else
                     {
-                        (plaTotalMass, bool analyze, compatible) = equ(pla, false);
+                        (plaTotalMass, bool analyze, compatible) = ValidatePlatform(pla, false, material1, group1, color1);
                         // The plunger count and combined mass are refined only when the platform
                         // needs analysis; otherwise the mass from the first check stands.
-                        if (compatible && analyze) (plungers, compatible, plaTotalMass) = eqv(pla, false, plaTotalMass);
+                        if (compatible && analyze) (plungers, compatible, plaTotalMass) = ValidateAsyncPlatform(pla, false, plaTotalMass, material1, group1, color1);
                         if (compatible && analyze && MoldingWTDLPL.Instance.GetMaxWaxWeight4Material(material1) * plungers is { } maximum && plaTotalMass + mass >= maximum * plaLoad) compatible = false;
                         if (compatible)
                         {

@@ -343,7 +343,7 @@ namespace Dental.CAD.Logic.PrSt
                     await CylinderHandle.SetAsync(cylinder, false, true, true);
                 }
 
-                eDentalObject copy = await Dental.VisLib.Core.Tools.CreateObjectAsync(eDentalObject.MESH, handleInRegistry: false);
+                eDentalObject copy = await Dental.VisLib.Core.Tools.CreateObjectAsync(eDentalObject.MESH);
                 if (copy.IsNull())
                 {
                     RunningLog.Instance.WriteLine("{0} *** Creation of a new copy mesh handle failed", nameof(UniteGeometryAsync));
@@ -424,6 +424,41 @@ namespace Dental.CAD.Logic.PrSt
                 (LTSFile file) => core.IOWatcher?.MatchesAdditionalFiles(file) ?? true).ToArray());
 
             await ProcessExtFilesAsync(recompute);
+        }
+
+        /// <summary>
+        /// Reads the additional files: the preview image and the printed marker always, and with
+        /// recompute also the construction info and precomputed data, whose values replace the
+        /// item's own. The item then counts as computed.
+        /// </summary>
+        public async Task ProcessExtFilesAsync(bool recompute)
+        {
+            LTSFile source = Source.Value;
+            // Only a balancing item goes without a source; its data come from the mass alone.
+            if (source == null && BalancingMass.Value == null) return;
+            var (_, _, printed, imageFile, ci, pc) = await LoadSideInfoAsync(source, ExtFilesSnapshot, source?.Name,
+                source?.UtcDateTime ?? DateTimeOffset.MinValue, BalancingMass.Value);
+            BitmapFilePath.Set(imageFile);
+            AlreadyPrinted.Set(printed);
+            if (recompute)
+            {
+                // The precomputed data win over the construction info, as on import.
+                CacheData f = new();
+                f.Merge(ci);
+                f.Merge(pc);
+                Volume.Set(f.Volume);
+                Material.Set(f.Material);
+                ToothColor.Set(f.ToothColor);
+                M.Set(f.M?.NumCvt());
+                CI_M.Set(f.CI_M?.NumCvt());
+                InsertionDirection.Set(f.V ?? Vector3.UnitZ);
+                PreparationLineA.Set(f.PreparationLine.ToArray());
+                PreparationLineExA.Set(f.PreparationLineEx.ToArray());
+                MultiTeeth.Set(f.MultiTeeth ?? false);
+                Indication.Set(Dental.Utils.Conversions.AsEnum<EIndication>(f.Indication).GetValueOrDefault());
+                ToothNumbers.SyncCollection(f.ToothNumbers);
+            }
+            Computed.Set(true);
         }
 
         //--------------------------------------------------------------

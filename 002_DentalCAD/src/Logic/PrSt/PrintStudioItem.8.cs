@@ -184,7 +184,7 @@ namespace Dental.CAD.Logic.PrSt
             return MeshHandle;
         }
         private Task MeshHandleAsync(eDentalObject o) => PrintStudioCore.Instance.ComputeColliderAsync(this);
-        private Task MeshHandleChangedAsync() => PerformAnalysisAsync(sourceInvalidated: true, reportExceptions: true);
+        private Task MeshHandleChangedAsync() => PerformAnalysisAsync(applySettings: true, rare: true);
         private AsyncProperty<eDentalObject> CylinderHandleProperty()
         {
             return CylinderHandle;
@@ -326,8 +326,8 @@ namespace Dental.CAD.Logic.PrSt
             return OwnerPlu.Value?.PlungerNr;
         }
 
-        private Task MultiTeethState_ChangedAsync() => PerformAnalysisAsync(sourceInvalidated: true, reportExceptions: true);
-        private Task Volume_ChangedAsync() => PerformAnalysisAsync(sourceInvalidated: true, reportExceptions: true);
+        private Task MultiTeethState_ChangedAsync() => PerformAnalysisAsync(applySettings: true, rare: true);
+        private Task Volume_ChangedAsync() => PerformAnalysisAsync(applySettings: true, rare: true);
 
         /// <summary>
         /// An absent hook keeps the value, and a null result becomes an empty string.
