@@ -219,7 +219,6 @@ namespace Dental.CAD.Logic.PrSt
 		public async Task<(Vector3 id, HashSet<int> result)> ComputePreparationAreaAsync(eDentalObject h, Matrix4x4 extraM, bool forceCopy = false, MeshCopy mc = null)
 		{
 			const float maxPrepDist2Mesh = 0.1f;
-			const float minPropPrepPointsOnMesh = 0.8f;
 			// This matrix maps stored preparation-line points into mesh coordinates by removing
 			// the original center first and then applying the scaling.
 			var mP = Matrix4x4.CreateTranslation(-(OriginalCenter).Value) * Matrix4x4.CreateScale(OriginalOrActualScaling);
@@ -277,55 +276,17 @@ namespace Dental.CAD.Logic.PrSt
 			var line1 = PreparationLineA.Value.ToList();
 			if (line1.Any() & usePreparation)
 			{
-				var t = new DispatchedParallelTask(a =>
-				{
-					// Each preparation point is pushed 0.1 along the insertion direction before it
-					// is brought into mesh coordinates, which moves it off the surface before the
-					// nearest-neighbour search.
-					var zs = line1.Select(o => Vector3.Transform(o + id * maxPrepDist2Mesh, mP)).ToArray();
-					var rzs2 = Helper.BSplines(zs, 200, 4);
-					// Nearest-neighbour results come back as a flat array, and only the first
-					// three floats of each 14-float chunk are read as a position. If the core call
-					// fails, the empty array makes the segment search below see no points.
-					var rzs = a.FailTaskIf(API.getNearestNeighbors(useH, rzs2.SelectMany(variable => variable.ToArray()).ToArray(), out var nearestNeighbors) != eCoreResult.Success, "getNearestNeighbors", useH) ? Enumerable.Empty<Vector3>().ToArray() : nearestNeighbors.EvenChunks(14).Select(o => new Vector3(o[0], o[1], o[2])).ToArray();
-					// This is the share of one point out of all resampled points. With 200 points
-					// it is 0.005, and the 0.8 factor gives a threshold of 0.004.
-					var thz = 1f / rzs.Length;
-					var hz = thz * minPropPrepPointsOnMesh;
-					result.UnionWith(a.FailTaskIfAndReturnResult(
-						Helper.GetSegmentAlongPath(useH, rzs, hz, 80), eDentalObject.Null,
-						v => a.FailTaskIf(eCoreResult.Fail, rzs.Length, "rsz", useH) ?? Enumerable.Empty<int>()));
-				}, useH);
-				await t.WaitUntilFinished();
+				// Each loop of the line, pushed 0.1 along the insertion direction and brought into
+				// mesh coordinates, bounds one region of the preparation area.
+				foreach (var loop in line1.Select(o => Vector3.Transform(o + id * maxPrepDist2Mesh, mP)).SplitIntoLoops())
+					result.UnionWith(await PrintStudioTasks.SegmentMeshRegionAsync(useH, loop, id) ?? []);
 			}
 
 			var line2 = PreparationLineExA.Value.ToList();
 			if (line2.Any() & usePreparation)
 			{
-				var t = new DispatchedParallelTask(a =>
-				{
-					var zs = line2.Select(o => Vector3.Transform(new Vector3(o.X, o.Y, o.Z) + id * maxPrepDist2Mesh, mP)).ToArray();
-					var hs = line2.Select(o => o.W).ToArray();
-					var thz2 = hs.Sum();
-					// A total weight of zero would make the threshold below zero, so the weighted
-					// pass is skipped.
-					if (thz2 == 0)
-						return;
-					var rzs2 = Helper.BSplines2(zs, hs, 20, 4);
-					var rzs = a.FailTaskIf(API.getNearestNeighbors(useH, rzs2.SelectMany(variable => variable.ToArray()).ToArray(), out var nearestNeighbors) != eCoreResult.Success, "getNearestNeighbors", useH) ? Enumerable.Empty<Vector3>().ToArray() : nearestNeighbors.EvenChunks(14).Select(o => new Vector3(o[0], o[1], o[2])).ToArray();
-					// Here the threshold is the total weight spread over the points and then
-					// averaged over the points with positive weight. For example, weights summing
-					// to 10 over 20 points, with 5 of them positive, give 0.1 times 0.8, which is
-					// 0.08.
-					var chz = 1f / rzs.Length * thz2;
-					var thz = chz / hs.Count(o => o > 0);
-					var hz = thz * minPropPrepPointsOnMesh;
-					result.UnionWith(a.FailTaskIfAndReturnResult(
-						Helper.GetSegmentAlongPath(useH, rzs, hz, 80), eDentalObject.Null,
-						v => a.FailTaskIf(eCoreResult.Fail, rzs.Length, "rsz", useH) ?? Enumerable.Empty<int>()));
-				}, useH);
-				await t.WaitUntilFinished();
-
+				foreach (var loop in line2.Select(o => Vector3.Transform(o.XYZ() + id * maxPrepDist2Mesh, mP)).SplitIntoLoops())
+					result.UnionWith(await PrintStudioTasks.SegmentMeshRegionAsync(useH, loop, id) ?? []);
 			}
 			if (h != useH)
 			{

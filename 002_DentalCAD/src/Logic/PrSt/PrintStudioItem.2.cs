@@ -241,15 +241,10 @@ namespace Dental.CAD.Logic.PrSt {
 			ToothColor = new(UID(nameof(ToothColor)), new(PackUpdateCallback_Internal, string.Empty));
 			ToothHardness = new(UID(nameof(ToothHardness)));
 			Source = new(new(null, desc));
-			// A null path invalidates the main handle. Otherwise the mesh is opened in the current
-			// session, so Session must be set before a non-null path is assigned.
-			SourcePath = new(new(async (_, path) => {
-				if (path is null)
-					MainHandle.Invalidated = true;
-				else {
-					MainHandle.Value = await core.CommHandle.OpenMeshAsync(core.Session!.SessionID, path);
-					MainHandle.Invalidated = false;
-				}
+			// A new path looks the source file up again, and the main handle follows the source.
+			SourcePath = new(new(async (_, _) => {
+				await UpdateSourceAsync();
+				MainHandle.Set(Source.Value);
 			}, PackUpdateCallback, desc?.Path));
 			// A change of the source path also refreshes the handle, the source and the corruption
 			// flag. A change of Scaling also refreshes the path.
@@ -385,9 +380,7 @@ namespace Dental.CAD.Logic.PrSt {
 			IsAssigned = new(UID(nameof(IsAssigned)), UIAutoCompute.Get(OwnerPla, OwnerPlu, (platform, plunger) => {
 				return platform is not null || plunger is not null;
 			}));
-			DeleteCmd = new AsyncRelayCommand(RCCA("DeleteCmd"), null, async () => {
-				await core!.DeleteImportAsync(core.GetProjectJSONPath(this));
-			});
+			DeleteCmd = new AsyncRelayCommand(RCCA("DeleteCmd"), null, DisposeImplAsync);
 			PressProgramsGroup = new(AutoCompute.Get(Material, MoldingWTDLPL.Instance.RuntimeVersion, (material, _) => {
 				Dental.Utils.WorkTypes.Json.MaterialProperty? mtInfo;
 

@@ -4,6 +4,7 @@ using Dental.Utils;
 using Dental.Utils.Core;
 using Dental.Utils.Core.Async;
 using Dental.Utils.Core.IO;
+using Dental.Utils.JSONUtils;
 using Dental.Utils.MVVM;
 using Dental.Utils.MVVM.ManagedProperties;
 using Dental.Utils.MVVM.RelayCommands;
