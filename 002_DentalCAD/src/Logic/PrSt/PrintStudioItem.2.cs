@@ -18,8 +18,6 @@ using Nito.AsyncEx;
 using System.Numerics;
 using Vortice.Mathematics;
 using Windows.UI;
-using PLATFORM_IDS = Dental.VisLibPP.Renderers.Primitive.FW4Renderer.Platform;
-using PLUNGER_IDS = Dental.VisLibPP.Renderers.Primitive.FW4Renderer.Plunger;
 using Dental.Utils.JSONUtils;
 
 namespace Dental.CAD.Logic.PrSt {
@@ -129,8 +127,8 @@ namespace Dental.CAD.Logic.PrSt {
 			PlungerNr = new(UID(nameof(PlungerNr)), UIMultiChain.Get(OwnerPla_Value, OwnerPla_P_PlungerNr, OwnerPlu_Value, OwnerPlu_P_PlungerNr, SelectOwnerNr));
 			// The item number is the 1-based position in the owner's item list.
 			ItemNr = new(UID(nameof(ItemNr)), UIAutoCompute.Get(OwnerPla, OwnerPlu, ItemPositionText));
-			// Address is the item's key. It is "-" whenever the platform is unassigned, because
-			// PlatformNr returns "-" exactly then.
+			// Address is the item's key: platform, plunger and item number joined by backslashes,
+			// or "-" when PlatformNr is "-".
 			Address = new(UID(nameof(Address)), UIAutoCompute.Get(PlatformNr, PlungerNr, ItemNr,
 				(platformNr, plungerNr, itemNr) => {
 					if ("-".Equals(platformNr))
