@@ -42,19 +42,13 @@ public partial class PrintStudioItem : TileItem, IDirectSearchable, IPrintStudio
         float len;
 
         // ('지지대 적합성' 알림) While visible and violated the connector shows the text as its
-        // tooltip and turns red; otherwise both are cleared.
-        async Task TruefitWarning(bool visible, bool violated, string text)
+        // tooltip and is drawn red; otherwise both are cleared.
+        Task TruefitWarning(bool visible, bool violated, string text)
         {
-            if (visible && violated)
-            {
-                dst.TooltipText = text;
-                await dst.PatchStyleAsync(Microsoft.UI.Colors.Red);
-            }
-            else
-            {
-                dst.TooltipText = string.Empty;
-                await dst.UndoPatchStyleAsync();
-            }
+            var warn = visible && violated;
+            dst.TooltipText = warn ? text : string.Empty;
+            dst.ForcedDiffuseColor = warn ? new Vortice.Mathematics.Color3(1f, 0f, 0f) : null;
+            return Task.CompletedTask;
         }
 
         // 화면에 표시되는 커넥터 렌더링
