@@ -41,6 +41,16 @@ public partial class PrintStudioItem : TileItem, IDirectSearchable, IPrintStudio
 
         float len;
 
+        // ('지지대 적합성' 알림) While visible and violated the connector shows the text as its
+        // tooltip and is drawn red; otherwise both are cleared.
+        Task TruefitWarning(bool visible, bool violated, string text)
+        {
+            var warn = visible && violated;
+            dst.TooltipText = warn ? text : string.Empty;
+            dst.ForcedDiffuseColor = warn ? new Vortice.Mathematics.Color3(1f, 0f, 0f) : null;
+            return Task.CompletedTask;
+        }
+
         // 화면에 표시되는 커넥터 렌더링
         {
             // Connectors are interactive only when this item's plunger ownership matches whether a
