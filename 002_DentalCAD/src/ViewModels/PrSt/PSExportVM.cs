@@ -34,23 +34,23 @@ public class PSExportVM : ToolViewModelBase, IPSExportRoot
     {
         var core = PrintStudioCore.Instance;
 
-        SetupControl = new(this);
+        SetupControl = new(this, true);
         SetupControl.HidePrinterSetup.Set(true, enforce: true);
         SetupControl.HidePlatformSetup.Set(true, enforce: true);
 
         OutOfBounds = new(UID());
         CompensationExpand = new(this);
         Slices = new(UID());
-        SlicingStepZ = new( UID(), 10, OnSlicingStepZChangedAsync );
-        VisualizationMethod = new( UID(), D3DApp.EVisualizationMethod.Voxel,
+        SlicingStepZ = new( UID(), new AsyncUIPropertyCA<int>(OnSlicingStepZChangedAsync, defaultValue: 10) );
+        VisualizationMethod = new( UID(), new AsyncUIPropertyCA<D3DApp.EVisualizationMethod>(
             async delegate(bool enforce, AsyncUIPropertyBase<D3DApp.EVisualizationMethod> self) {
                 App.Current.D3DMain.VisualizationMethod = self.Value;
                 await core.RefreshToStyleAsync(true);
-            }
+            }, defaultValue: D3DApp.EVisualizationMethod.Volume)
         );
-        ShowSlicingPanel = new(UID(), VisualizationMethod.Get(property => property == D3DApp.EVisualizationMethod.Slicing ));
-        ShowAccuratePreviewButton = new(UID(), ShowSlicingPanel.Get(ExpertMode, (b, mode) => b && mode));
-        _sliceViewPosition = new($"{args.DefaultPrefix()}@PrintStudio_SliceViewPosition_ParamName", 1f, 1f, 1f, 1f) {
+        ShowSlicingPanel = new(UID(), UIAutoCompute.Get(VisualizationMethod, property => property == D3DApp.EVisualizationMethod.Slices ));
+        ShowAccuratePreviewButton = new(UID(), UIAutoCompute.Get(ShowSlicingPanel, ExpertMode, (b, mode) => b && mode));
+        _sliceViewPosition = new($"{DefaultPrefix(args)}@PrintStudio_SliceViewPosition_ParamName", 1f, 1f, 1f, 1f) {
             Unit = string.Empty
         };
         RegisterParameter(_sliceViewPosition);
@@ -62,42 +62,42 @@ public class PSExportVM : ToolViewModelBase, IPSExportRoot
         });
 
         var unit = Resources.GetString("Unit_MM");
-        _thickeningR = new($"{args.DefaultPrefix()}@PrintStudio_ThickeningRadius_ParamName", 0f, 3f, 1.5f, 0.25f) {
+        _thickeningR = new($"{DefaultPrefix(args)}@PrintStudio_ThickeningRadius_ParamName", 0f, 3f, 1.5f, 0.25f) {
             Unit = unit
         };
         RegisterParameter(_thickeningR);
         _thickeningR.ValueChangedAsync.Add(ParameterCallbackAsync);
         ShowSlicingControls = new(UID(), true);
-        ShowThickeningControls = new UIPropertyS<bool>(UID(), ExpertMode.Get(Resources.AppModeProperty, delegate { return false; }));
-        _snap = new($"{args.DefaultPrefix()}@PrintStudio_Snap_ParamName", false);
+        ShowThickeningControls = new UIPropertyS<bool>(UID(), UIAutoCompute.Get(ExpertMode, Resources.AppModeProperty, delegate { return false; }));
+        _snap = new($"{DefaultPrefix(args)}@PrintStudio_Snap_ParamName", false);
         RegisterParameter(_snap, true);
         _snap.ValueChangedAsync.Add(ParameterCallbackAsync);
-        ShowHullWarning = new(UID(), core.NoFloodFill.Get(SettingsStoreCAD.Slicing_MSAAProperty, (flood, msaa) => flood || msaa > 2));
-        Rectangular = new(UID(), core.Rectangular.Get());
+        ShowHullWarning = new(UID(), UIAutoCompute.Get(core.NoFloodFill, SettingsStoreCAD.Slicing_MSAAProperty, (flood, msaa) => flood || msaa > 2));
+        Rectangular = new(UID(), UIAutoCompute.Get(core.Rectangular));
         // The button is enabled only while the chosen material or profile differs from the applied
         // one (short names compared ignoring case, null-tolerant), or the profile itself was
         // edited.
         var selectionChanged = new Property<bool>(AutoCompute.Get(SetupControl.SelectedMaterial, _currentMaterial, SetupControl.SelectedProfile, _currentProfile, SetupControl.ChangedProfile,
             (cm, m, sp, p, changedP) => !String.Equals(cm?.Data.ShortName, m?.ShortName, StringComparison.OrdinalIgnoreCase) || !String.Equals(sp, p, StringComparison.OrdinalIgnoreCase) || changedP ));
-        ChangeMaterialCmd = new AsyncRelayCommand(RCCA(), toolStateChanged: true, property: selectionChanged, execute: ChangeMaterialImplAsync);
-        ManagePrintersCmd = new RelayCommand(RCCA(), execute: delegate {
+        ChangeMaterialCmd = new AsyncRelayCommand(RCCA(), new AsyncRelayCommand.CA(true, selectionChanged), ChangeMaterialImplAsync);
+        ManagePrintersCmd = new RelayCommand(RCCA(), executeFunc: delegate {
             AppInitializer.Instance.SN.NavigateTo<SettingsPage>();
             SettingsPage.NavigateTo<SettingsPSExportPage>();
         });
-        CanChangeMaterial = new(UID(), AutoCompute.Get(_hasMaterials, _hasProfiles, ExpertMode, core.PreselectedEntities, (mat, prof, mode, pre) => (mat || prof) && mode && !pre));
+        CanChangeMaterial = new(UID(), UIAutoCompute.Get(_hasMaterials, _hasProfiles, ExpertMode, core.PreselectedEntities, (mat, prof, mode, pre) => (mat || prof) && mode && !pre));
 
-        ShouldChangeMaterialInSetup = new(UID(), AutoCompute.Get(_hasMaterials, _hasProfiles, ExpertMode, Resources.AppModeProperty, core.PreselectedEntities, (mat, prof, mode, appMode, pre) => (mat || prof) && (mode || appMode == EAppMode.AppCAM2020 ) && pre ));
+        ShouldChangeMaterialInSetup = new(UID(), UIAutoCompute.Get(_hasMaterials, _hasProfiles, ExpertMode, Resources.AppModeProperty, core.PreselectedEntities, (mat, prof, mode, appMode, pre) => (mat || prof) && (mode || appMode == EAppMode.AppCAM2020 ) && pre ));
 
         Expands.Add(CompensationExpand);
         // The compensation panel is visible only in expert mode without preselected entities; on
         // each change it is removed first, so it is never listed twice.
-        new ChangeResponse<bool>(p => { VisibleExpands.RemoveAll((vm, _, _) => vm is CompensationExpand); if (p.ReadonlyValue) VisibleExpands.Add(CompensationExpand); }).Switch(new Property<bool>(AutoCompute.Get(SettingsStoreCAD.ExpertModeProperty, core.PreselectedEntities, (expert, pre) => expert && !pre)));
+        new ChangeResponse<bool>(p => { VisibleExpands.UIRemoveAll(vm => vm is CompensationExpand); if (p.ReadonlyValue) VisibleExpands.Add(CompensationExpand); }).Switch(new Property<bool>(AutoCompute.Get(SettingsStoreCAD.ExpertModeProperty, core.PreselectedEntities, (expert, pre) => expert && !pre)));
 
-        NoFinalStep = new(UID(), Manager.StepSequence.Instance.ModuleStepsVersion.Get(_ => Manager.StepSequence.Instance.ModuleSteps.All(s => -1 == s.Tools.IndexOf(t => t.Id.AsEnum<ETools>() == ETools.PSFinal))));
-        IsSlicingExternal = new(UID(), AutoCompute.Get(()=> core.GetExportFormat().SlicingOption == ESlicingOption.External ));
+        NoFinalStep = new(UID(), UIAutoCompute.Get(Manager.StepSequence.Instance.ModuleStepsVersion, _ => Manager.StepSequence.Instance.ModuleSteps.All(s => -1 == s.Tools.IndexOf(t => t.Id.AsEnum<ETools>() == ETools.PSFinal))));
+        IsSlicingExternal = new(UID(), UIAutoCompute.Get(()=> core.GetExportFormat().SlicingOption == ESlicingOption.External ));
         ShowPrintSettings = new(UID(), false);
 
-        ShowAdvancedSlicingOptions = new(UID(), SetupControl.SelectedPrinterIndex.Get(ExpertMode, (idx, e) => e && core.GetExportFormat().SlicingOption == ESlicingOption.Internal ));
+        ShowAdvancedSlicingOptions = new(UID(), UIAutoCompute.Get(SetupControl.SelectedPrinterIndex, ExpertMode, (idx, e) => e && core.GetExportFormat().SlicingOption == ESlicingOption.Internal ));
 
 
         ExportVM = new(this);
@@ -163,7 +163,7 @@ public class PSExportVM : ToolViewModelBase, IPSExportRoot
         await CompensationExpand.RespondAsync(s);
         await SliceVolumeAsync();
         await VisualizationMethod.SetAsync(mode);
-        await _sliceViewPosition.SetValueAsync(slice, deferred: true);
+        await _sliceViewPosition.SetValueAsync(slice, callCallback: true);
     }
 
     public IValueParameter[] SliceViewParameters => new IValueParameter[] { _sliceViewPosition };
@@ -220,7 +220,7 @@ public class PSExportVM : ToolViewModelBase, IPSExportRoot
             core.ThickeningR.Set(_thickeningR.Value);
             await SliceVolumeAsync();
             await core.CheckMeshesAsync(Issues);
-            await CompensationExpand.SetOverridesAsync();
+            await CompensationExpand.SetOverridesAsync(false);
             if (core.UnitedMesh != null) {
                 core.SetCenteringOn(core.UnitedMesh);
                 if(core.Rectangular.Value) {
@@ -310,12 +310,12 @@ public class PSExportVM : ToolViewModelBase, IPSExportRoot
                 core.DeleteSlicedVolume();
                 return;
             }
-            await core.SliceVolumeAsync(platform, _sliceViewPosition, SlicingStepZ.Value, advancedPreview: isAdvancedPreview);
+            await core.SliceVolumeAsync(platform, _sliceViewPosition, SlicingStepZ.Value, isAdvancedPreview: isAdvancedPreview);
             // Slice count is the highest slice index plus one, e.g. a maximum of 99 gives 100
             // slices.
             Slices.Set(_sliceViewPosition.Max + 1);
         }
-        await VisualizationMethod.SetAsync(methodBefore, forceRefresh:true);
+        await VisualizationMethod.SetAsync(methodBefore, enforce:true);
         // Assumes the united mesh exists on rectangular platforms; a null mesh throws here.
         if(core.Rectangular.Value) OutOfBounds.Set(core.UnitedMesh!.ComputeBBCounts() != 0, enforce: true);
         else OutOfBounds.Set(false, enforce: true);
@@ -397,7 +397,7 @@ public class PSExportVM : ToolViewModelBase, IPSExportRoot
     }
 
     public override Task SaveMostRecentStateAsync(string evt) {
-        return HistoryManager.AddHistoryItemAsync(this, evt, CollectParameters(), notification: true);
+        return HistoryManager.AddHistoryItemAsync(this, evt, CollectParameters(), saveCoreState: true);
     }
 
     #endregion Storage
@@ -426,7 +426,7 @@ public class PSExportVM : ToolViewModelBase, IPSExportRoot
         core.Scaling.Set(oldScale); core.ScalingXY.Set(oldScaleXY);
         core.OffsetXY.Set(oldOffsetXY); core.UpperCompensation.Set(oldUpperCompensation); core.LowerCompensation.Set(oldLowerCompensation); 
         // Overrides are reapplied even if unchanged, since the material change reset them.
-        await CompensationExpand.SetOverridesAsync(ignoreChanged: true);
+        await CompensationExpand.SetOverridesAsync(reset: true);
 
         var z = core.ZResolutionUM;
         // The Z step follows the new material's resolution; the reslice then happens once in
@@ -466,7 +466,7 @@ public class PSExportVM : ToolViewModelBase, IPSExportRoot
 
     public UIPropertyS<bool> ShowPrintSettings { get; }
 
-    public Task GenerateHistoryAsync() => HistoryManager.AddHistoryItemAsync(this, "HistoryItem_"  + GetVMPrefix()  + "_Finish", CollectParameters(), notification: true);
+    public Task GenerateHistoryAsync() => HistoryManager.AddHistoryItemAsync(this, "HistoryItem_"  + GetVMPrefix()  + "_Finish", CollectParameters(), saveCoreState: true);
 
     public Property<bool> IsTrix4All { get; } = new(AutoCompute.Get(Resources.AppModeProperty, m => m == EAppMode.T4A));
 

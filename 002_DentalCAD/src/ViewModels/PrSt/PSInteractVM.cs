@@ -156,7 +156,7 @@ public partial class PSInteractVM : FlipControlledVMBase<Tuple<int, int>>, IGlob
     if (!ItemsInteractionMode.Value) {
       switch (Constraint.Value) {
         case D3DApp.EConstraints.Default:
-        case D3DApp.EConstraints.ItemMoveAndRotation:
+        case D3DApp.EConstraints.PrintItemClickAlign:
           Constraint.Set(GetDefaultConstraint(), false, true, true);
           break;
       }
@@ -164,9 +164,9 @@ public partial class PSInteractVM : FlipControlledVMBase<Tuple<int, int>>, IGlob
     if (!ItemsInteractionMode.Value || Rectangular.Value) {
       switch (Constraint.Value) {
         case D3DApp.EConstraints.Default:
-        case D3DApp.EConstraints.ItemRotation:
-        case D3DApp.EConstraints.ItemRotationFree:
-        case D3DApp.EConstraints.RotationAroundAxis:
+        case D3DApp.EConstraints.DirectInteractionRotation:
+        case D3DApp.EConstraints.PrintItemFreeRotation:
+        case D3DApp.EConstraints.PrintItemAxisRotation:
           Constraint.Set(GetDefaultConstraint(), false, true, true);
           break;
       }
@@ -174,8 +174,8 @@ public partial class PSInteractVM : FlipControlledVMBase<Tuple<int, int>>, IGlob
     if (!ItemsInteractionMode.Value || !Rectangular.Value) {
       switch (Constraint.Value) {
         case D3DApp.EConstraints.Default:
-        case D3DApp.EConstraints.ItemMove:
-        case D3DApp.EConstraints.ItemRotationFreeAroundZ:
+        case D3DApp.EConstraints.DirectInteractionTranslation:
+        case D3DApp.EConstraints.PrintItemRotationAroundZ:
           Constraint.Set(GetDefaultConstraint(), false, true, true);
           break;
       }
@@ -183,9 +183,9 @@ public partial class PSInteractVM : FlipControlledVMBase<Tuple<int, int>>, IGlob
     if (!ItemFreeModificationMode.Value || !AdvancedModes.Value) {
       switch (Constraint.Value) {
         case D3DApp.EConstraints.Default:
-        case D3DApp.EConstraints.ConnectorEditing:
-        case D3DApp.EConstraints.UpperPointTranslation:
-        case D3DApp.EConstraints.LowerPointTranslation:
+        case D3DApp.EConstraints.PrintItemAddRemoveConnector:
+        case D3DApp.EConstraints.PrintItemConnectorPoint:
+        case D3DApp.EConstraints.PrintItemPlungerPoint:
           Constraint.Set(GetDefaultConstraint(), false, true, true);
           break;
       }
@@ -193,10 +193,10 @@ public partial class PSInteractVM : FlipControlledVMBase<Tuple<int, int>>, IGlob
     if ((!ItemsInteractionMode.Value || !Rectangular.Value) && (!ItemFreeModificationMode.Value || !AdvancedModes.Value)) {
       switch (Constraint.Value) {
         case D3DApp.EConstraints.Default:
-        case D3DApp.EConstraints.HeightAdjustment:
-        case D3DApp.EConstraints.RadiusAdjustment:
-        case D3DApp.EConstraints.AngleAdjustment:
-        case D3DApp.EConstraints.Pan:
+        case D3DApp.EConstraints.PrintItemHeightTranslation:
+        case D3DApp.EConstraints.PrintItemRadiusTranslation:
+        case D3DApp.EConstraints.PrintItemArcRotation:
+        case D3DApp.EConstraints.PrintItemPanning:
           Constraint.Set(GetDefaultConstraint(), false, true, true);
           break;
       }
@@ -291,7 +291,7 @@ public partial class PSInteractVM : FlipControlledVMBase<Tuple<int, int>>, IGlob
   }
   private async Task CallbackAsync(HitTestResult args) {
     if (IsDefault) return;
-    if (Constraint.Value != D3DApp.EConstraints.ItemSelection) return;
+    if (Constraint.Value != D3DApp.EConstraints.ObjectSelection) return;
     var r = args.Renderer;
     if (r is null) return;
     var setI = -1;
@@ -336,9 +336,9 @@ public partial class PSInteractVM : FlipControlledVMBase<Tuple<int, int>>, IGlob
   /// </summary>
   private static D3DApp.EConstraints GetDefaultConstraint() {
     var core = PrintStudioCore.Instance;
-    return core.Rectangular.Value ? D3DApp.EConstraints.ItemSelection :
-      !core.ItemInteractionMode.Value ? D3DApp.EConstraints.ItemMove :
-      D3DApp.EConstraints.ItemRotation;
+    return core.Rectangular.Value ? D3DApp.EConstraints.ObjectSelection :
+      !core.ItemInteractionMode.Value ? D3DApp.EConstraints.DirectInteractionTranslation :
+      D3DApp.EConstraints.DirectInteractionRotation;
   }
   private async Task BeforeItemDeletingAsync() {
     if (App.Current.MainViewModel.HasUnsavedHistory()) await SaveHistoryAsync("DeletingItem");
@@ -1185,7 +1185,7 @@ public partial class PSInteractVM : FlipControlledVMBase<Tuple<int, int>>, IGlob
         });
       return true;
     } else if (k == VirtualKey.Escape) {
-      Constraint.Set(D3DApp.EConstraints.ItemSelection, false, true, true);
+      Constraint.Set(D3DApp.EConstraints.ObjectSelection, false, true, true);
       Task.Run(async () => {
         await target.ClearSelectionAsync();
       });
@@ -1409,18 +1409,18 @@ public partial class PSInteractVM : FlipControlledVMBase<Tuple<int, int>>, IGlob
     var previous = self.GetAndResetPrevious();
     var current = self.Value;
     target.Constraints.Set(current, false, true, true);
-    // Only entering or leaving ConnectorEditing counts as a free-editing change. Moving between
+    // Only entering or leaving PrintItemAddRemoveConnector counts as a free-editing change. Moving between
     // the connector-related modes is handled by connectorChanged, which takes priority in the
     // if/else below.
-    var freeEditingChanged = (previous == D3DApp.EConstraints.ConnectorEditing) != (current == D3DApp.EConstraints.ConnectorEditing);
-    var wasConnector = previous is D3DApp.EConstraints.ConnectorEditing or D3DApp.EConstraints.UpperPointTranslation or D3DApp.EConstraints.LowerPointTranslation;
-    var isConnector = current is D3DApp.EConstraints.ConnectorEditing or D3DApp.EConstraints.UpperPointTranslation or D3DApp.EConstraints.LowerPointTranslation;
+    var freeEditingChanged = (previous == D3DApp.EConstraints.PrintItemAddRemoveConnector) != (current == D3DApp.EConstraints.PrintItemAddRemoveConnector);
+    var wasConnector = previous is D3DApp.EConstraints.PrintItemAddRemoveConnector or D3DApp.EConstraints.PrintItemConnectorPoint or D3DApp.EConstraints.PrintItemPlungerPoint;
+    var isConnector = current is D3DApp.EConstraints.PrintItemAddRemoveConnector or D3DApp.EConstraints.PrintItemConnectorPoint or D3DApp.EConstraints.PrintItemPlungerPoint;
     var connectorChanged = wasConnector != isConnector;
     core.ConnectorInteractionMode.Set(isConnector, false, true, true);
-    if (current == D3DApp.EConstraints.ItemSelection) {
+    if (current == D3DApp.EConstraints.ObjectSelection) {
       // Outside rectangular mode, the mode active before selection was picked is remembered so
       // CallbackAsync can restore it after a hit.
-      _previousMode = Rectangular.Value ? D3DApp.EConstraints.ItemSelection : self.GetAndResetPrevious();
+      _previousMode = Rectangular.Value ? D3DApp.EConstraints.ObjectSelection : self.GetAndResetPrevious();
       Task.Run(ToOverviewAsync);
     }
     if (connectorChanged) {
@@ -1431,7 +1431,7 @@ public partial class PSInteractVM : FlipControlledVMBase<Tuple<int, int>>, IGlob
   }
 
   private static bool IsDirectInteraction(D3DApp.EConstraints c) {
-    return c is D3DApp.EConstraints.DirectTranslation or D3DApp.EConstraints.DirectRotation or D3DApp.EConstraints.DirectScaling;
+    return c is D3DApp.EConstraints.DirectInteractionTranslation or D3DApp.EConstraints.DirectInteractionRotation or D3DApp.EConstraints.DirectInteractionScaling;
   }
 
   #endregion
@@ -1515,7 +1515,7 @@ public partial class PSInteractVM : FlipControlledVMBase<Tuple<int, int>>, IGlob
 
     // Switches to selection before backup and change so that no other interaction runs while items
     // are reoriented.
-    Constraint.Set(D3DApp.EConstraints.ItemSelection, false, true, true);
+    Constraint.Set(D3DApp.EConstraints.ObjectSelection, false, true, true);
     core.UndoRedo8.BackupData(items, Resources.GetString("UndoRedo_Item_SetOrientation", items.Length, Resources.GetString($"Orientation_{orientation}_Name")));
 
     foreach (var pi in items) {
@@ -1602,7 +1602,7 @@ public partial class PSInteractVM : FlipControlledVMBase<Tuple<int, int>>, IGlob
       return;
     }
 
-    Constraint.Set(D3DApp.EConstraints.ItemSelection, false, true, true);
+    Constraint.Set(D3DApp.EConstraints.ObjectSelection, false, true, true);
     core.UndoRedo9.BackupData(items, Resources.GetString("UndoRedo_Item_SetPlacement", items.Length, Resources.GetString($"Placement_{placement}_Name")));
     foreach (var pi in items) {
       pi.PrintOnSurface.Set(value, false, true, true);
