@@ -15,6 +15,7 @@ using Dental.Utils.MVVM;
 using Dental.Utils.MVVM.ManagedCollections;
 using Dental.Utils.MVVM.ManagedProperties;
 using Dental.Utils.MVVM.RelayCommands;
+using Dental.Utils.MVVM.SearchHost;
 using Dental.Utils.ViewModels;
 using Dental.Utils.WorkTypes.Json;
 using Dental.VisLibPP;
@@ -142,7 +143,7 @@ namespace Dental.CAD.ViewModels.PrSt
             // Only the molding mode needs fabrication materials, so the warning is limited to it.
             if (!ParametersVM.HasWorktypes.Value && !rectangular)
             {
-                _ = await MainViewModel.InformationDialog(Resources.GetString("NoFabricationMaterials_Title"), Resources.GetString("NoFabricationMaterials"));
+                await MainViewModel.InformationDialog(Resources.GetString("NoFabricationMaterials_Title"), Resources.GetString("NoFabricationMaterials"));
             }
         }
 
@@ -217,7 +218,7 @@ namespace Dental.CAD.ViewModels.PrSt
                 foreach (var pi in items)
                 {
                     pi.IsSelected.Set(false);
-                    _ = await pi.DeleteImplAsync(true);
+                    await pi.DeleteImplAsync(true);
                 }
             });
         }
@@ -243,7 +244,7 @@ namespace Dental.CAD.ViewModels.PrSt
             NotReadyColorHex = StyleManager.Instance.GetColor("Builder:PrintItem:NotReady").ToHexString();
             ComputingColorHex = StyleManager.Instance.GetColor("Builder:PrintItem:Computing").ToHexString();
             ArchivedColorHex = StyleManager.Instance.GetColor("Builder:PrintItem:Printed").ToHexString();
-            _favorites = [];
+            _favorites = new();
             _usedIDs = [];
             AddPlatform = PrintStudioCore.Instance.AddPlatformCmd;
             var selectionMultiTeeth = new Property<bool>();
@@ -284,7 +285,7 @@ namespace Dental.CAD.ViewModels.PrSt
             DragNDropImageURI.Set("ms-appx:///Theme/Default/Images/Icons/DragDrop.png");
             DestinationsCW = new CollectionWatcher<IPrintStudioChecked>(FilteredDestination.Result.UI);
             SelectedAssignItem = new UIPropertyC<IPrintStudioChecked>(UID(nameof(SelectedAssignItem)),
-                                                            new UIPropertyCA<IPrintStudioChecked>(null, indexedOn: new IndexedOn<IPrintStudioChecked, string>(() => FilteredDestination, r => r.Address.Value)));
+                                                            new UIPropertyCA<IPrintStudioChecked>(indexedOn: new IndexedOn<IPrintStudioChecked, string>(() => FilteredDestination, r => r.Address.Value)));
             Progress = new UIPropertyN<float>(UID(nameof(Progress)), UIAutoCompute.Get(PrintStudioCore.Instance.Progress));
             _ = new PropertyOneWaySetter<float?, bool>(Progress, Working, f => f.HasValue);
             FilterFeature.Set(true);
@@ -499,7 +500,7 @@ namespace Dental.CAD.ViewModels.PrSt
         {
             base.ResetToStandardView();
 
-            PreferredView = EViewProjection.Default;
+            PreferredView = EViewProjection.FrontView;
         }
 
         protected override async Task InitializeAsync()
@@ -512,7 +513,7 @@ namespace Dental.CAD.ViewModels.PrSt
             if (!hasSetupStep)
             {
                 await core.InitializeAsync();
-                await core.SyncConfigurationAsync(force: false);
+                await core.SyncConfigurationAsync(restoreCustomPrinter: false);
                 try
                 {
                     var from = await PrintStudioStatics.GetStorageFolderAsync ();
@@ -711,7 +712,7 @@ namespace Dental.CAD.ViewModels.PrSt
             {
                 var geos = GeometryManager.EnumSupportedExtensions();
                 var folder = await PrintStudioStatics.GetWatchedFolderAsync();
-                var files = await folder.GetFilesAsync(matchExtensions: [.. geos]);
+                var files = await folder.GetFilesAsync(FolderDepth.Shallow, [.. geos]);
                 skip = !files.Any();
             }
             if (PrintStudioCore.Instance.PreselectedEntities.Value)
@@ -747,20 +748,20 @@ namespace Dental.CAD.ViewModels.PrSt
 
         private async Task OnCoreOnItemsChangedAsync(bool addedOrRemoved)
         {
-            _ = await HistoryManager.AddHistoryItemAsync(this, addedOrRemoved ? "HistoryItem_AddItem" : "HistoryItem_RemoveItem");
+            await HistoryManager.AddHistoryItemAsync(this, addedOrRemoved ? "HistoryItem_AddItem" : "HistoryItem_RemoveItem");
             await SyncDestinationsAsync();
             await UpdateMaterialSelectionAsync();
         }
 
         private async Task OnCoreOnPlungersChangedAsync(bool addedOrRemoved)
         {
-            _ = await HistoryManager.AddHistoryItemAsync(this, addedOrRemoved ? "HistoryItem_AddPlunger" : "HistoryItem_RemovePlunger");
+            await HistoryManager.AddHistoryItemAsync(this, addedOrRemoved ? "HistoryItem_AddPlunger" : "HistoryItem_RemovePlunger");
             await SyncDestinationsAsync();
         }
 
         private async Task OnCoreOnPlatformsChangedAsync(bool addedOrRemoved)
         {
-            _ = await HistoryManager.AddHistoryItemAsync(this, addedOrRemoved ? "HistoryItem_AddPlatform" : "HistoryItem_RemovePlatform");
+            await HistoryManager.AddHistoryItemAsync(this, addedOrRemoved ? "HistoryItem_AddPlatform" : "HistoryItem_RemovePlatform");
             await SyncDestinationsAsync();
         }
 
@@ -846,7 +847,7 @@ namespace Dental.CAD.ViewModels.PrSt
                 // assignment was refused.
                 if (pla == null && plu == null)
                 {
-                    _ = await MainViewModel.InformationDialog(Resources.GetString("Warning_PS_NoPlatform_Title"), Resources.GetString("Warning_PS_NoPlatform"));
+                    await MainViewModel.InformationDialog(Resources.GetString("Warning_PS_NoPlatform_Title"), Resources.GetString("Warning_PS_NoPlatform"));
                 }
             }
         }
@@ -930,11 +931,11 @@ namespace Dental.CAD.ViewModels.PrSt
             }
 
             NumericFields.Clear();
-            NumericFields.AddRange(wt.GetNumericFieldsAssociated(EOverrideFilter.Manufacturer, material).Select(x => new DentalNumericField(x)));
+            NumericFields.AddRange(wt.GetNumericFieldsAssociated(EOverrideFilter.All, material).Select(x => new DentalNumericField(x)));
             BooleanFields.Clear();
-            BooleanFields.AddRange(wt.GetBooleanFieldsAssociated(EOverrideFilter.Manufacturer, material).Select(x => DentalBooleanField.Create(x)));
+            BooleanFields.AddRange(wt.GetBooleanFieldsAssociated(EOverrideFilter.All, material).Select(x => DentalBooleanField.Create(x, null)));
             TextFields.Clear();
-            TextFields.AddRange(wt.GetTextFieldsAssociated(EOverrideFilter.Manufacturer, material).Select(x => new DentalTextField(x, material?.Id)));
+            TextFields.AddRange(wt.GetTextFieldsAssociated(EOverrideFilter.All, material).Select(x => new DentalTextField(x, material?.Id)));
             MaterialProperties.Clear();
             MaterialProperties.AddRange(ParametersVM.WorktypeDefinition.Value.GetAssignedPropertiesForMaterial(material).Select(x => new DentalMaterialProperty(x)));
 
@@ -985,7 +986,8 @@ namespace Dental.CAD.ViewModels.PrSt
                                                                         true)
                                                                            ).ToList();
             }
-            ParametersVM.Materials.UIAddRange(allowedFabricationMaterialsAllowed, executeInUI: () =>
+            ParametersVM.Materials.UIAddRange(allowedFabricationMaterialsAllowed, true);
+            AsyncTasks.RunInUI(() =>
             {
                 var cMaterials = ParametersVM.ContextedMaterials.Output;
                 // A single available material is selected automatically; otherwise the previous
@@ -1007,7 +1009,8 @@ namespace Dental.CAD.ViewModels.PrSt
 
             var allowedFabricationMaterialsAllowed = worktype.GetMaterialsAssociated().ToList();
 
-            ParametersVM.Materials.UIAddRange(allowedFabricationMaterialsAllowed, executeInUI: () =>
+            ParametersVM.Materials.UIAddRange(allowedFabricationMaterialsAllowed, true);
+            AsyncTasks.RunInUI(() =>
             {
                 var cMaterials = ParametersVM.ContextedMaterials.Output;
                 ParametersVM.SelectedMaterial.Set(cMaterials.Count == 1 ?
@@ -1139,7 +1142,7 @@ namespace Dental.CAD.ViewModels.PrSt
                     var folder = await PrintStudioStatics.GetWorkingFolderAsync();
                     if (folder != null)
                     {
-                        var files = await folder.GetFilesAsync(matchExtensions: [.. geos]);
+                        var files = await folder.GetFilesAsync(FolderDepth.Shallow, [.. geos]);
                         foreach (var file in files)
                         {
                             var isDemoMode = Resources.AppLicense == ELicense.Demo;
@@ -1152,7 +1155,7 @@ namespace Dental.CAD.ViewModels.PrSt
 
                             var pi = new PrintStudioItem(file);
 
-                            await pi.DiscoverExtFilesAsync(useCache: true);
+                            await pi.DiscoverExtFilesAsync(recompute: false);
 
                             // Automatic skip mode puts every geometry file on the first platform.
                             _ = await core.AssignItemAsync(pla, pi, true);
@@ -1166,7 +1169,7 @@ namespace Dental.CAD.ViewModels.PrSt
             {
                 await SetupControl.ExecuteAsync();
 
-                _ = await HistoryManager.AddHistoryItemAsync(this, "HistoryItem_FinishedImport");
+                await HistoryManager.AddHistoryItemAsync(this, "HistoryItem_FinishedImport");
             }
 
             return await base.ExecuteCoreAsync();

@@ -89,13 +89,13 @@ public partial class PSInteractVM : FlipControlledVMBase<Tuple<int, int>>, IGlob
         }
       }
       core.FreeEditing.Set(false, false, true, true);
-      await core.SwitchFreeEditingModeAsync(true);
+      await core.SwitchFreeEditingModeAsync(true, false);
       await LayoutImplAsync(true, simulatedAnnealing);
     } else {
       foreach (var pi in selPla.EnumItems()) {
         pi.ConstrainedMode.Set(true, false, true, true);
       }
-      await selPla.SwitchFreeEditingModeAsync(true);
+      await selPla.SwitchFreeEditingModeAsync(true, false);
       await LayoutImplAsync(selPla, true, simulatedAnnealing);
     }
   }
@@ -374,15 +374,15 @@ public partial class PSInteractVM : FlipControlledVMBase<Tuple<int, int>>, IGlob
     var core = PrintStudioCore.Instance;
 
     if (PrintStudioCore.Instance.Rectangular.Value) {
-      PreferredView = D3DApp.EViewProjection.OrientationPreview;
+      PreferredView = D3DApp.EViewProjection.TopView;
       // The zoom fits the platform X size into 80 units. Example: a platform 160 mm wide gives
       // 0.5.
       PreferredZoom = 80.0f / (float)core.XSizeMM.Value;
     } else {
-      PreferredView = D3DApp.EViewProjection.Free;
+      PreferredView = null;
     }
 
-    OnSavingObject.Add(MeshEditorCallbackAsync);
+    SelectMeshViewModelBase.OnSavingObject.Add(MeshEditorCallbackAsync);
 
     // These providers must match the removals in UninitializeAsync one to one.
     var vm = App.Current.MainViewModel;
@@ -400,7 +400,7 @@ public partial class PSInteractVM : FlipControlledVMBase<Tuple<int, int>>, IGlob
     vm.RemoveUndoRedoProvider(core.UndoRedo7);
     vm.RemoveUndoRedoProvider(core.UndoRedo8);
     vm.RemoveUndoRedoProvider(core.UndoRedo9);
-    OnSavingObject.Remove(MeshEditorCallbackAsync);
+    SelectMeshViewModelBase.OnSavingObject.Remove(MeshEditorCallbackAsync);
     return base.UninitializeAsync(cleanupVisualization);
   }
   public override Style GetStyle(eToolObject o) {
@@ -1522,7 +1522,7 @@ public partial class PSInteractVM : FlipControlledVMBase<Tuple<int, int>>, IGlob
       pi.Orientation.Set(orientation, false, true, true);
       await pi.UpdateForOrientationChangeAsync();
     }
-    await PrintStudioCore.Instance.ReanalyzeItemsAsync(items);
+    await PrintStudioCore.Instance.ReanalyzeItemsAsync(items, true);
   }
 
   /// <summary>

@@ -380,7 +380,7 @@ namespace Dental.CAD.ViewModels.PrSt
                 {
                     foreach (PrintStudioItem pi in pla.EnumItems())
                     {
-                        eDentalObject mhand = pi.MeshHandle.Value ?? eDentalObject.Null;
+                        eDentalObject mhand = pi.MeshHandle.Value;
                         if (!mhand.IsNull())
                         {
                             // Item meshes are fetched into the 3D view before the legend, style

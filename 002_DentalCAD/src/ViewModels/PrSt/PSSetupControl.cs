@@ -267,7 +267,7 @@ namespace Dental.CAD.ViewModels.PrSt
                 // drop every field whose Id is already in Parameters. Parameters is then appended,
                 // so an Id never appears twice and the user-edited field replaces the library
                 // copy.
-                var allParameters = PrintingWTDLPL.GetAssociatedDentalFields(printer, material).Where(f => Parameters.All(alreadyContained => alreadyContained.Id != f.Id)).ToList();
+                var allParameters = PrintingWTDLPL.GetAssociatedDentalFields(printer, material, null).Where(f => Parameters.All(alreadyContained => alreadyContained.Id != f.Id)).ToList();
                 allParameters.AddRange(Parameters);  // if duplicates, the user-defined always takes precedence
                 core.Parameters.SyncCollection(allParameters);
 
@@ -595,13 +595,13 @@ namespace Dental.CAD.ViewModels.PrSt
             // argument. The processing setup below puts it in the third argument instead. Keep the
             // unused argument null; per the existing note, an empty string here does not work the
             // same way.
-            var m2_1_1 = m1_1_1.Filter(appMode, profile, null, pq).FirstOrDefault();  // use null, not empty string
+            var m2_1_1 = ProfileUtils.Filter(m1_1_1, appMode, profile, null, pq).FirstOrDefault();  // use null, not empty string
             var m3_1_1 = m2_1_1?.Values?.FirstOrDefault();
 
             // b) Get Processing Setup ID
             var processingSetupID = material?.Configuration.MaterialProperties.FirstOrDefault(p => string.Equals(p.ShortName, "ProcessingSetup", StringComparison.OrdinalIgnoreCase))?.Id;
             var m1_2_1 = material?.Properties.FirstOrDefault(p => p.MaterialPropertyId == processingSetupID);
-            var m2_2_1 = m1_2_1.Filter(appMode, null, profile, pq).FirstOrDefault();
+            var m2_2_1 = ProfileUtils.Filter(m1_2_1, appMode, null, profile, pq).FirstOrDefault();
             var m3_2_1 = m2_2_1?.Values.FirstOrDefault();
 
             // Both parts are joined with ";" into one string for ParseProfileString. When either
@@ -656,7 +656,7 @@ namespace Dental.CAD.ViewModels.PrSt
             // Profiles are sorted from highest to lowest layer value, taken from the decorated
             // display name with the unit removed. A name that gives no number counts as 0. The
             // "Any" entry and entries without a display name are excluded.
-            var profiles = props.Filter(mode, null, null, pq).Where(x => x.DisplayName != null && x.ShortName != "Any").OrderByDescending(x => ProfileUtils.Decorate(x.DisplayName).Replace(um, string.Empty, StringComparison.InvariantCultureIgnoreCase).AsInt() ?? 0).ToList();
+            var profiles = ProfileUtils.Filter(props, mode, null, null, pq).Where(x => x.DisplayName != null && x.ShortName != "Any").OrderByDescending(x => ProfileUtils.Decorate(x.DisplayName).Replace(um, string.Empty, StringComparison.InvariantCultureIgnoreCase).AsInt() ?? 0).ToList();
 
             // files provided on file system 
             var lib = PrintingWTDLPL.Instance;

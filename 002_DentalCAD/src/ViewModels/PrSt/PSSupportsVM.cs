@@ -127,9 +127,9 @@ namespace Dental.CAD.ViewModels.PrSt
         /// <summary>
         /// The multiple presets value.
         /// </summary>
-        public static readonly SupportStructurePreset MultiplePresets = new(name: "Multiple", isDefault: true, isReadOnly: false, isCurvePreset: false,
-            supportD: 0, supportMinD: 0, minDepth: 0, totalTipLength: 0, supportAngle: 0, doMerge: false, supportMaxLength: 0, doWeights: false, crossbarConnectR: 0, vertCrossbarDist: 0,
-            arealDistributionMethod: 0, maxInclinationAngle: 0, distanceInMethod: 0, autoResolution: false);
+        public static readonly SupportStructurePreset MultiplePresets = new(name: "Multiple", builtIn: true, locked: false, isCurvePreset: false,
+            supportD: 0, supportMinD: 0, minDepth: 0, totalTipLength: 0, supportAngle: 0, avoidMesh: false, supportMaxWeight: 0, supportBase: false, crossbarConnectR: 0, vertCrossbarDist: 0,
+            arealDistributionMethod: 0, maxInclinationAngle: 0, distanceInMethod: 0, isHatching: false);
 
         private bool _beforeStaticActivation;
         private bool _beforeReactivation;
@@ -158,7 +158,7 @@ namespace Dental.CAD.ViewModels.PrSt
 
             // point presets
             PointPresets = new(new FilteredObservableCollection<SupportStructurePreset>.CtorArgs(d => !d.IsCurvePreset,
-                preHead: l => l.Insert(0, MultiplePresets)), this, SupportStructurePresetManager.Instance.Entities);
+                orderAfter: l => l.Insert(0, MultiplePresets)), this, SupportStructurePresetManager.Instance.Entities);
             // The preset change triggers a full recompute only for a real user change. It is
             // skipped for code-driven selections, state transitions, history restore, preset
             // editing in the preset expand, and while the tool is hidden. Dropping any of these
@@ -199,7 +199,7 @@ namespace Dental.CAD.ViewModels.PrSt
 
             // enabled
             _enabled = new(DefaultPrefix(args) + "@PrintStudio_SupportStructureSupportEnabled_ParamName", true);
-            RegisterParameter(_enabled, registerInBuffer: true);
+            RegisterParameter(_enabled, expose: true);
             _enabled.ValueChangedAsync.Add(ParCallbackAsync);
 
             // The main parameter view shows only while neither the point-editing nor the preset
@@ -220,10 +220,10 @@ namespace Dental.CAD.ViewModels.PrSt
             CanEditSupports = new(UID("CanEditSupports"), UIAutoCompute.Get(ExpertMode, IsEnabled, (a, b) => a & b));
 
             // command 'Delete all supports'
-            DeleteAllSupportsCmd = new AsyncRelayCommand(RCCA("DeleteAllSupportsCmd"), execute: DeleteAllSupportsImplAsync);
+            DeleteAllSupportsCmd = new AsyncRelayCommand(RCCA("DeleteAllSupportsCmd"), executeFuncAsync: DeleteAllSupportsImplAsync);
 
             // command 'Support all'
-            SupportAllCmd = new AsyncRelayCommand(RCCA("SupportAllCmd"), execute: SupportAllImplAsync);
+            SupportAllCmd = new AsyncRelayCommand(RCCA("SupportAllCmd"), executeFuncAsync: SupportAllImplAsync);
 
             // modification happened
             ShowModificationWarning = new(UID("ShowModificationWarning"), UIAutoCompute.Get(core.HasUnsupportedOverhangs));
@@ -270,10 +270,10 @@ namespace Dental.CAD.ViewModels.PrSt
             ShowAdvancedControls = new(UID("ShowAdvancedControls"), UIAutoCompute.Get(ExpertMode, Rectangular, (a, b) => a | b));
 
             // command 'To editing'
-            ToEditingCmd = new AsyncRelayCommand(RCCA("ToEditingCmd"), execute: () => App.Current.MainViewModel.FocusToTabAsync(1));
+            ToEditingCmd = new AsyncRelayCommand(RCCA("ToEditingCmd"), executeFuncAsync: () => App.Current.MainViewModel.FocusToTabAsync(1));
 
             // command 'To presets'
-            ToPresetsCmd = new AsyncRelayCommand(RCCA("ToPresetsCmd"), execute: () => App.Current.MainViewModel.FocusToTabAsync(2));
+            ToPresetsCmd = new AsyncRelayCommand(RCCA("ToPresetsCmd"), executeFuncAsync: () => App.Current.MainViewModel.FocusToTabAsync(2));
 
             // Command 'Merge'
             var temp = new PropertyA<VertexAttribute>(TypeSafeChain.Get<VertexAttribute[]>(c => core.FirstPlatform.ChainValue(c)?.UnitedMesh.ChainValue(c)?.SelectedRegions.ChainValue(c) ?? []));
@@ -317,7 +317,7 @@ namespace Dental.CAD.ViewModels.PrSt
             await _carvingsExpand.Focused.SetAsync(false);
 
             // save to history
-            await ExternalCallbackAsync(FormatResourceStringWithValues("HistoryItem_PSSupports_Parameter", null, p.DisplayName, p.StringValue), false, false);
+            await ExternalCallbackAsync("HistoryItem_PSSupports_Parameter".FormatResourceStringWithValues(null, p.DisplayName, p.StringValue), false, false);
         }
 
         /// <summary>
@@ -379,7 +379,7 @@ namespace Dental.CAD.ViewModels.PrSt
                 if (core.GetPrintingMaterial() is null)
                 {
                     // lacking built-in resin
-                    await MessageBox.ShowOkAsync(GetString("PrintingMaterialLPLNotFound_Title"), GetString("PrintingMaterialLPLNotFound"), new(DialogID));
+                    await MessageBox.ShowOkAsync(GetString("PrintingMaterialLPLNotFound_Title"), GetString("PrintingMaterialLPLNotFound"), new());
                 }
 
                 var lib = PrintingWTDLPL.Instance;
@@ -473,9 +473,9 @@ namespace Dental.CAD.ViewModels.PrSt
                 core.UnlockedCPresets.SyncCollection(unlockedCP);
 
                 // save support presets
-                await SupportStructurePresetManager.Instance.SaveAsync(save: !beforeStaticActivate);
-                await SupportPlatformPresetManager.Instance.SaveAsync(save: !beforeStaticActivate);
-                await CarvingPresetManager.Instance.SaveAsync(save: !beforeStaticActivate);
+                await SupportStructurePresetManager.Instance.SaveAsync(clean: !beforeStaticActivate);
+                await SupportPlatformPresetManager.Instance.SaveAsync(clean: !beforeStaticActivate);
+                await CarvingPresetManager.Instance.SaveAsync(clean: !beforeStaticActivate);
             }
             var target = App.Current.D3DMain;
             if (show)
@@ -510,80 +510,80 @@ namespace Dental.CAD.ViewModels.PrSt
             var builtInPresets = new List<SupportStructurePreset>();
 
             builtInPresets.Add(new("Light",
-                                         isDefault: true,
-                                         isReadOnly: false,
+                                         builtIn: true,
+                                         locked: false,
                                          isCurvePreset: false,
                                          supportD: 1,
                                          supportMinD: 0.3f,
                                          minDepth: 0.3f,
                                          totalTipLength: 2.0f,
                                          supportAngle: 50,
-                                         doMerge: true,
-                                         supportMaxLength: (uint)1,
-                                         doWeights: false,
+                                         avoidMesh: true,
+                                         supportMaxWeight: (uint)1,
+                                         supportBase: false,
                                          crossbarConnectR: 4.5f,
                                          vertCrossbarDist: 5,
                                          arealDistributionMethod: 1,
                                          maxInclinationAngle: 45,
                                          distanceInMethod: 4,
-                                         autoResolution: false));
+                                         isHatching: false));
 
             builtInPresets.Add(new("Medium",
-                                         isDefault: true,
-                                         isReadOnly: false,
+                                         builtIn: true,
+                                         locked: false,
                                          isCurvePreset: false,
                                          supportD: 1.3f,
                                          supportMinD: 0.6f,
                                          minDepth: 0.6f,
                                          totalTipLength: 3.0f,
                                          supportAngle: 50,
-                                         doMerge: true,
-                                         supportMaxLength: (uint)1,
-                                         doWeights: false,
+                                         avoidMesh: true,
+                                         supportMaxWeight: (uint)1,
+                                         supportBase: false,
                                          crossbarConnectR: 4.5f,
                                          vertCrossbarDist: 7.0f,
                                          arealDistributionMethod: 1,
                                          maxInclinationAngle: 45,
                                          distanceInMethod: 4,
-                                         autoResolution: false));
+                                         isHatching: false));
 
             builtInPresets.Add(new("Heavy",
-                                         isDefault: true,
-                                         isReadOnly: false,
+                                         builtIn: true,
+                                         locked: false,
                                          isCurvePreset: false,
                                          supportD: 1.5f,
                                          supportMinD: 1.0f,
                                          minDepth: 0.8f,
                                          totalTipLength: 4.0f,
                                          supportAngle: 50,
-                                         doMerge: true,
-                                         supportMaxLength: (uint)1,
-                                         doWeights: false,
+                                         avoidMesh: true,
+                                         supportMaxWeight: (uint)1,
+                                         supportBase: false,
                                          crossbarConnectR: 4.5f,
                                          vertCrossbarDist: 7.0f,
                                          arealDistributionMethod: 1,
                                          maxInclinationAngle: 45,
                                          distanceInMethod: 4,
-                                         autoResolution: false));
+                                         isHatching: false));
 
             builtInPresets.Add(new("Polyline",
-                                         isDefault: true,
-                                         isReadOnly: false,
+                                         builtIn: true,
+                                         locked: false,
                                          isCurvePreset: true,
                                          supportD: 1.2f,
                                          supportMinD: 0.3f,
                                          minDepth: 0.3f,
                                          totalTipLength: 2.0f,
                                          supportAngle: 60,
-                                         doMerge: true,
-                                         supportMaxLength: (uint)1,
-                                         doWeights: false,
+                                         avoidMesh: true,
+                                         supportMaxWeight: (uint)1,
+                                         supportBase: false,
                                          crossbarConnectR: 4.5f,
                                          vertCrossbarDist: 5,
                                          arealDistributionMethod: 1,
                                          maxInclinationAngle: 45,
                                          distanceInMethod: 4,
-                                         autoResolution: false));
+                                         isHatching: false));
 
             // Each merged entry becomes a preset. Keys missing from the profile string fall back
             // to the local defaults below, not to the built-in preset of the same name.
@@ -630,8 +630,8 @@ namespace Dental.CAD.ViewModels.PrSt
                         distanceInMethod = pValue.AsFloat() ?? distanceInMethod;
                 }
 
-                SupportStructurePreset p = new(name, isDefault: true, isReadOnly: false, isCurvePreset, supportD, supportMinD, minDepth, totalTipLength, supportAngle,
-                            doMerge: true, supportMaxLength: supportMaxWeight, doWeights: false, crossbarConnectR, vertCrossbarDist,
+                SupportStructurePreset p = new(name, builtIn: true, locked: false, isCurvePreset, supportD, supportMinD, minDepth, totalTipLength, supportAngle,
+                            avoidMesh: true, supportMaxWeight: supportMaxWeight, supportBase: false, crossbarConnectR, vertCrossbarDist,
                             arealDistributionMethod, maxInclinationAngle, distanceInMethod, autoResolution);
 
                 // A profile preset with a built-in name replaces that built-in at the same
@@ -666,27 +666,27 @@ namespace Dental.CAD.ViewModels.PrSt
             if (core.Rectangular.Value)
             {
                 builtInPresets.Add(new("RegularGrid",
-                            isDefault: true,
-                            isReadOnly: false,
-                            type: ESupportPlatform.RegularGrid,
+                            builtIn: true,
+                            locked: false,
+                            kind: ESupportPlatform.RegularGrid,
                             distance: 4,
                             margin: 2,
                             wall: 1,
                             thickness: 1,
                             scale: 0));
                 builtInPresets.Add(new("Triangulated",
-                            isDefault: true,
-                            isReadOnly: false,
-                            type: ESupportPlatform.Triangulated,
+                            builtIn: true,
+                            locked: false,
+                            kind: ESupportPlatform.Triangulated,
                             distance: 0,
                             margin: 0,
                             wall: 0,
                             thickness: 1,
                             scale: 100));
                 builtInPresets.Add(new("EnforcedSupports",
-                            isDefault: true,
-                            isReadOnly: false,
-                            type: ESupportPlatform.EnforcedSupports,
+                            builtIn: true,
+                            locked: false,
+                            kind: ESupportPlatform.EnforcedSupports,
                             distance: 0,
                             margin: 0,
                             wall: 0,
@@ -694,9 +694,9 @@ namespace Dental.CAD.ViewModels.PrSt
                             scale: 100));
                 // The scale evaluates to about 53.33.
                 builtInPresets.Add(new("Smooth",
-                            isDefault: true,
-                            isReadOnly: false,
-                            type: ESupportPlatform.Smooth,
+                            builtIn: true,
+                            locked: false,
+                            kind: ESupportPlatform.Smooth,
                             distance: 3.0f,
                             margin: 3.0667f,
                             wall: 2.0f,
@@ -706,9 +706,9 @@ namespace Dental.CAD.ViewModels.PrSt
             else
             {
                 builtInPresets.Add(new("ConedSupports",
-                            isDefault: true,
-                            isReadOnly: false,
-                            type: ESupportPlatform.ConedSupports,
+                            builtIn: true,
+                            locked: false,
+                            kind: ESupportPlatform.ConedSupports,
                             distance: 0,
                             margin: 0,
                             wall: 0.5f,
@@ -742,7 +742,7 @@ namespace Dental.CAD.ViewModels.PrSt
                         scale = pValue.AsFloat() ?? scale;
                 }
 
-                SupportPlatformPreset p = new(name, isDefault: true, isReadOnly: false, (ESupportPlatform)kind, distance, margin, wall, thickness, scale);
+                SupportPlatformPreset p = new(name, builtIn: true, locked: false, (ESupportPlatform)kind, distance, margin, wall, thickness, scale);
 
                 var idx = builtInPresets.IndexOf(d => string.Equals(d.Name, name));
                 if (idx == -1)
@@ -768,25 +768,25 @@ namespace Dental.CAD.ViewModels.PrSt
             if (core.Rectangular.Value)
             {
                 builtInPresets.Add(new("Checkerboard",
-                            isDefault: true,
-                            isReadOnly: false,
-                            type: ECarving.Checkerboard,
+                            builtIn: true,
+                            locked: false,
+                            kind: ECarving.Checkerboard,
                             anglePhase: 0.0f,
                             area: 4,
                             percentage: 0.25f,
                             height: 1.0f));
                 builtInPresets.Add(new("Hatching",
-                            isDefault: true,
-                            isReadOnly: false,
-                            type: ECarving.Hatching,
+                            builtIn: true,
+                            locked: false,
+                            kind: ECarving.Hatching,
                             anglePhase: 0.0f,
                             area: 4,
                             percentage: 0.25f,
                             height: 0.25f));
                 builtInPresets.Add(new("Hilbert",
-                            isDefault: true,
-                            isReadOnly: false,
-                            type: ECarving.Hilbert,
+                            builtIn: true,
+                            locked: false,
+                            kind: ECarving.Hilbert,
                             anglePhase: 0.0f,
                             area: 4,
                             percentage: 0.25f,
@@ -819,7 +819,7 @@ namespace Dental.CAD.ViewModels.PrSt
                 // fractions. CarvingPercentage=25 becomes 0.25, the same as the built-in presets,
                 // and CarvingHeight=100 becomes 1.0. The loop defaults of 1.0 are divided too, so
                 // a profile that omits these keys yields 0.01.
-                CarvingPreset p = new(name, isDefault: true, isReadOnly: false, (ECarving)kind, anglePhase, area, percentage / 100.0f, height / 100);
+                CarvingPreset p = new(name, builtIn: true, locked: false, (ECarving)kind, anglePhase, area, percentage / 100.0f, height / 100);
 
                 var idx = builtInPresets.IndexOf(d => string.Equals(d.Name, name));
                 if (idx == -1)
@@ -883,7 +883,7 @@ namespace Dental.CAD.ViewModels.PrSt
             var core = PrintStudioCore.Instance;
             if (core.Rectangular.Value)
             {
-                PreferredView = D3DApp.EViewProjection.iso;
+                PreferredView = D3DApp.EViewProjection.TopView;
                 // For example, an X size of 160 mm gives a zoom of 0.5. A zero size gives
                 // infinity.
                 PreferredZoom = 80 / (float)core.XSizeMM.Value;
@@ -1007,7 +1007,7 @@ namespace Dental.CAD.ViewModels.PrSt
             string text = GetString($"Validation_{GetVMPrefix()}_Text") + GetString($"Validation_{GetVMPrefix()}_Question");
 
             // The dialog result decides whether validation passes.
-            return MainViewModel.ConfirmationDialog(title, text, new(DialogID));
+            return MainViewModel.ConfirmationDialog(title, text, new());
         }
 
         #region Visibility
@@ -1050,7 +1050,7 @@ namespace Dental.CAD.ViewModels.PrSt
             // This is the default when the history entry lacks the tag. It matches simple-mode
             // activation but is always off with external slicing.
             bool enabledDefault = (core.Rectangular.Value || core.OverhangsDetected.Value) && !core.UseExternalSlicing();
-            e.ParseSafely(TagEnabled, out bool enabled, defValue: enabledDefault, Conversions.AsBool);
+            e.ParseSafely(TagEnabled, out bool enabled, defaultValue: enabledDefault, Conversions.AsBool);
             await _enabled.SetValueAsync(enabled);
             IsEnabled.UpdateSelfAndDependent();
 
