@@ -81,8 +81,8 @@ public class PSExportVM : ToolViewModelBase, IPSExportRoot
             (cm, m, sp, p, changedP) => !String.Equals(cm?.Data.ShortName, m?.ShortName, StringComparison.OrdinalIgnoreCase) || !String.Equals(sp, p, StringComparison.OrdinalIgnoreCase) || changedP ));
         ChangeMaterialCmd = new AsyncRelayCommand(RCCA(), new AsyncRelayCommand.CA(true, selectionChanged), ChangeMaterialImplAsync);
         ManagePrintersCmd = new RelayCommand(RCCA(), executeFunc: delegate {
-            AppInitializer.Instance.SN.NavigateTo<SettingsPage>();
-            SettingsPage.NavigateTo<SettingsPSExportPage>();
+            AppInitializer.Instance.SN.NavigateTo<Dental.Utils.Pages.SettingsPage>();
+            Dental.Utils.Pages.SettingsPage.NavigateTo<SettingsPSExportPage>();
         });
         CanChangeMaterial = new(UID(), UIAutoCompute.Get(_hasMaterials, _hasProfiles, ExpertMode, core.PreselectedEntities, (mat, prof, mode, pre) => (mat || prof) && mode && !pre));
 
