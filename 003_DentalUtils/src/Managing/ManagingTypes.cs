@@ -25,6 +25,11 @@ namespace Dental.Utils.Managing
         Round,
         Narrow,
         Crossbar,
+        Euclid,
+        Concave,
+        Rectangular,
+        Plane,
+        Octahedral,
     }
 
     /// <summary>

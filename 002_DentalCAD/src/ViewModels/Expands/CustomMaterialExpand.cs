@@ -148,10 +148,10 @@ namespace Dental.CAD.ViewModels.Expands
 
                 // _takenNames is a plain list without change notification. Bumping the version
                 // forces both collision flags to be recomputed.
-                _takenNamesVersion.Set(_takenNamesVersion.Value + 1, refreshReferences: true);
+                _takenNamesVersion.Set(_takenNamesVersion.Value + 1, enforce: true);
             }));
 
-            ExportCmd = new AsyncRelayCommand(RCCA(nameof(ExportCmd)), new AsyncRelayCommand.CA(activationPredicate: ucond), ExportImplAsync);
+            ExportCmd = new AsyncRelayCommand(RCCA(nameof(ExportCmd)), new AsyncRelayCommand.CA(true, ucond), ExportImplAsync);
 
             Filtering = new UIPropertyC<string>(UID(nameof(Filtering)));
 
@@ -222,7 +222,7 @@ namespace Dental.CAD.ViewModels.Expands
                 await FillEntriesAsync();
             });
 
-            CopyMaterialCmd = new AsyncRelayCommand(RCCA(nameof(CopyMaterialCmd)), new AsyncRelayCommand.CA(activationPredicate: new Property<bool>(AutoCompute.Get(SelectedMaterial, cm => cm != null))), CopyMaterialImplAsync);
+            CopyMaterialCmd = new AsyncRelayCommand(RCCA(nameof(CopyMaterialCmd)), new AsyncRelayCommand.CA(true, new Property<bool>(AutoCompute.Get(SelectedMaterial, cm => cm != null))), CopyMaterialImplAsync);
         }
 
         public IRelayCommand SetIconCmd { get; }
@@ -236,7 +236,7 @@ namespace Dental.CAD.ViewModels.Expands
         private async Task SetIconImplAsync()
         {
             // A cancelled picker returns null and leaves the icon unchanged.
-            var f = await DataStorage.PickFileAsync(idd: new DialogID(), fileTypes: new List<string>() { ".png", ".jpg", ".jpeg", ".gif" });
+            var f = await DataStorage.PickFileAsync(dialogID: new DialogID(), exts: new List<string>() { ".png", ".jpg", ".jpeg", ".gif" });
             if (f == null)
                 return;
             byte[] content = await DataStorage.ReadBinaryFileAsync(f, false, true);
@@ -413,7 +413,7 @@ namespace Dental.CAD.ViewModels.Expands
             foreach (var ass in associatedPrinters)
             {
                 var printer = ass.Printer;
-                printer.AddWorkTypeMaterial(cMaterial, isCustom: true);
+                printer.AddWorkTypeMaterial(cMaterial);
             }
 
             await SetupControl.ReloadMaterialListAsync();
@@ -587,10 +587,10 @@ namespace Dental.CAD.ViewModels.Expands
             string displayName = DisplayName.Value;
             LTSFile f = await DataStorage.PickSaveFileAsync(
                 new DialogID(),
-                fileTypes: new List<FileTypeChoice>{
+                choices: new List<FileTypeChoice>{
                         new FileTypeChoice { Caption = Resources.GetString("Package_FF"), FileTypes = { ".ziplib" } }
                 },
-                suggestedName: dn + ".ziplib");
+                suggestion: dn + ".ziplib");
             if (f == null)
                 return;
 
@@ -611,7 +611,7 @@ namespace Dental.CAD.ViewModels.Expands
                 // The JSON round trip gives a separate copy. The removals below affect only the
                 // exported definition, not the live configuration.
                 string ser = JsonConvert.SerializeObject(PrintingWTDLPL.Instance.Item);
-                var defs = JsonConvert.DeserializeObject<WorkTypes.Json.Configuration>(ser, new VersionConverter());
+                var defs = JsonConvert.DeserializeObject<WorkTypes.Json.Configuration>(ser, new Dental.Utils.JSONUtils.VersionConverter());
 
                 var boolDel = defs.Fields.BooleanFields.Where(x => PrintingWTDLPL.Instance.RemoveByGroup(x.GroupShortName)).ToArray();
                 foreach (var d in boolDel)
@@ -649,7 +649,7 @@ namespace Dental.CAD.ViewModels.Expands
                     // The work type is pointed at the copied configuration before the material is
                     // added to it.
                     wt.Configuration = defs;
-                    wt.AddWorkTypeMaterial(thisM, isCustom: true);
+                    wt.AddWorkTypeMaterial(thisM);
                 }
 
                 // Only the Packing folder is zipped, and it is deleted afterwards either way.
@@ -660,7 +660,7 @@ namespace Dental.CAD.ViewModels.Expands
                     var dir4 = await dir2.CreateFolderAsync("Platforms", CreationCollisionOption.OpenIfExists);
                     var dir5 = await dir4.CreateFolderAsync("Printing", CreationCollisionOption.OpenIfExists);
                     // write package definition file
-                    await DataStorage.WriteFileAsync(folder: dir5, filename: dn + Constants.WORKTYPE_DEFINITION_EXTENSION, data: JsonConvert.SerializeObject(defs, Newtonsoft.Json.Formatting.None));
+                    await DataStorage.WriteFileAsync(@this: dir5, file: dn + Constants.WORKTYPE_DEFINITION_EXTENSION, content: JsonConvert.SerializeObject(defs, Newtonsoft.Json.Formatting.None));
 
                     var version = Windows.ApplicationModel.Package.Current.Id.Version;
                     var lplHeader = new LPLHeader()
@@ -673,7 +673,7 @@ namespace Dental.CAD.ViewModels.Expands
                         Revision = version.Revision
                     };
                     // The version file takes the installed app package's version.
-                    await DataStorage.WriteFileAsync(folder: dir5, filename: dn + Constants.WORKTYPE_DEFINITION_EXTENSION + ".version.json", data: JsonConvert.SerializeObject(lplHeader));
+                    await DataStorage.WriteFileAsync(@this: dir5, file: dn + Constants.WORKTYPE_DEFINITION_EXTENSION + ".version.json", content: JsonConvert.SerializeObject(lplHeader));
 
                     await dir2.ZipAsync(f.Path);
                 }

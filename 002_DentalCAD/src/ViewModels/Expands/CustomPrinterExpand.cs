@@ -80,9 +80,8 @@ namespace Dental.CAD.ViewModels.Expands
 
             Filtering = new UIPropertyC<string>(UID(nameof(Filtering)));
             FilteredParameters = new FilteredObservableCollection<DentalFieldBase>(
-                new FilteredObservableCollection<DentalFieldBase>.CtorArgs(p => !p.IsHiddenFromUser && (string.IsNullOrEmpty(Filtering.Value) || (p.GroupShortName + " " + p.ShortName + " " + p.DisplayName).IndexOf(Filtering.Value, StringComparison.InvariantCultureIgnoreCase) != -1), Filtering)
-                {
-                    Sort = l =>
+                new FilteredObservableCollection<DentalFieldBase>.CtorArgs(p => !p.IsHiddenFromUser && (string.IsNullOrEmpty(Filtering.Value) || (p.GroupShortName + " " + p.ShortName + " " + p.DisplayName).IndexOf(Filtering.Value, StringComparison.InvariantCultureIgnoreCase) != -1), new IProperty[] { Filtering },
+                    orderAfter: l =>
                     {
                         // SupportedFormat is always sorted first, since false orders before true;
                         // the rest follow by translated group name, then display name.
@@ -90,7 +89,7 @@ namespace Dental.CAD.ViewModels.Expands
                         l.Clear();
                         l.AddRange(a);
                     }
-                }, this, Parameters);
+                ), this, Parameters);
             ShowSearchFilter = new UIPropertyS<bool>(UID(nameof(ShowSearchFilter)));
             // The search box appears only when more than 20 user-visible parameters exist; hidden
             // ones are not counted.
@@ -98,7 +97,7 @@ namespace Dental.CAD.ViewModels.Expands
             var j = this;
             var k = FilteredParameters;
             // Parameters without a group go under a single-space key so they still form a group.
-            GroupedParameters = new GroupedObservableCollection<DentalFieldBase, string>(j, k, o => string.IsNullOrEmpty(o.GroupShortName)?" ":PrintingWTDLPL.Instance.Item.GetGroupAttributeTranslation(o.GroupShortName),p => p.Ex__GroupShortName);
+            GroupedParameters = new GroupedObservableCollection<DentalFieldBase, string>(j, k, o => string.IsNullOrEmpty(o.GroupShortName)?" ":PrintingWTDLPL.Instance.Item.GetGroupAttributeTranslation(o.GroupShortName),new Func<DentalFieldBase, IProperty>[] { p => p.Ex__GroupShortName });
             ResetCmd = new AsyncRelayCommand(RCCA(nameof(ResetCmd)), null, ResetImplAsync);
         }
 
@@ -203,7 +202,7 @@ namespace Dental.CAD.ViewModels.Expands
         
         public AsyncUIPropertyS<bool> Focused { get; }
 
-        public string ExpandType => nameof(Expand_CustomPrinterExpand);
+        public string ExpandType => "Expand_CustomPrinterExpand";
         public EAppMode? License => null;
         public string ExpandIcon => null;
         

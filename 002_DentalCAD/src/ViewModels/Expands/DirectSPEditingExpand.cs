@@ -224,7 +224,7 @@ namespace Dental.CAD.ViewModels.Expands
                         await PlatformParameters.UIAddRangeAsync([_thickness, _distance, _margin, _wall, _scale]);
                         break;
                     default:
-                        _ = await PlatformParameters.UIClearAsync();
+                        await PlatformParameters.UIClearAsync();
                         break;
                 }
             }

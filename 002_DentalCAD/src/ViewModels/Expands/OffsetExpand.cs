@@ -73,7 +73,7 @@ public class OffsetExpand : SizeableVMBase, IExpandVM, IFlipControlledVM
                     // Items with a balancing-mass value are left out, so only plain loaded models
                     // can be stepped through and shrunk.
                     var loadedItems = core.EnumItems().Where(pi => !pi.BalancingMass.Value.HasValue).ToList();
-                    await _items.UIAddRangeAsync(loadedItems, clear: true);
+                    await _items.UIAddRangeAsync(loadedItems, replaceExisting: true);
                     var sel = loadedItems.IndexOf(pi => pi.MeshRenderer.UISelectionProperty.Value);
                     // When no loaded model is selected in the viewer, the first one is shown; with
                     // no models at all the index stays 0 on an empty list.
