@@ -24,6 +24,8 @@ using System.Text;
 using Vortice.Mathematics;
 using DentalMeshRenderer = Dental.VisLib.Renderer.DentalMeshRenderer;
 using Dental.VisLib.Messages;
+using Dental.VisLib.Application3D;
+using Dental.VisLibPP;
 using static Dental.Utils.BusyMessage;
 
 namespace Dental.CAD.ViewModels;
@@ -75,13 +77,13 @@ public class SegmentationViewModel : EditableToothToolViewModelBase
         _toothColors = new Dictionary<DentalMeshRenderer, uint[]>();
 
         TeethExtensionsEnabled = false;
-        Jaw = new AsyncUIPropertyS<EJaw>(UID(nameof(Jaw)), async (enforce, self) =>
+        Jaw = new AsyncUIPropertyS<EJaw>(UID(nameof(Jaw)), new(async (enforce, self) =>
         {
             // The watcher has to re-evaluate because its conditions depend on the current jaw
             // value.
             _cpw?.TriggerUpdate();
             await SetAsync();
-        });
+        }));
 
         for (uint i = 0; i < maxTeeth; i++)
         {
@@ -100,8 +102,8 @@ public class SegmentationViewModel : EditableToothToolViewModelBase
         AlreadySegmented = new Property<EJaw>();
         // True while the current jaw has not been segmented yet. Points can be skipped and placed
         // only in this state.
-        var isAbsolutePalate = AlreadySegmented.Flags(Jaw).ToProperty(
-            (alreadySegmented, jaw) => !alreadySegmented.HasFlag(jaw.HasFlag(EJaw.Upper) ? EJaw.Upper : EJaw.Lower));
+        var isAbsolutePalate = new Property<bool>(AutoCompute.Get(AlreadySegmented, Jaw,
+            (alreadySegmented, jaw) => !alreadySegmented.HasFlag(jaw.HasFlag(EJaw.Upper) ? EJaw.Upper : EJaw.Lower)));
 
         var condition1 = new Property<bool>();
         var condition2 = new Property<bool>();
@@ -109,7 +111,7 @@ public class SegmentationViewModel : EditableToothToolViewModelBase
         AddCondition(allDone);
         // condition1: no tooth of the current jaw is still NotHandled. condition2: at least one
         // tooth of the current jaw has a point. allDone covers all 32 teeth.
-        _cpw = new CollectionPropertyWatcher<ToothSchemaBase.ToothListElement>(ToothList.UI,
+        _cpw = new CollectionPropertyWatcher<ToothSchemaBase.ToothListElement>(ToothList.UI, [
             new CollectionPropertyWatcher<ToothSchemaBase.ToothListElement>.Binder2<bool, ToothSchemaBase.EHandled>(
                 t => t.IsUpperJawTooth, t => t.Handled,
                 (states) => condition1.Set(!states.Any(o =>
@@ -121,15 +123,15 @@ public class SegmentationViewModel : EditableToothToolViewModelBase
             new CollectionPropertyWatcher<ToothSchemaBase.ToothListElement>.Binder<ToothSchemaBase.EHandled>(
                 t => t.Handled,
                 (states) => allDone.Set(states.All(state => state != ToothSchemaBase.EHandled.NotHandled)))
-        );
+        ]);
         // Segment All needs an unsegmented jaw, every tooth of it handled or skipped, and at least
         // one point.
-        var segmentationAllowed = isAbsolutePalate.Resolve(condition1, condition2,
-            (a, b, c) => (a && b && c)).ToProperty();
+        var segmentationAllowed = new Property<bool>(AutoCompute.Get(isAbsolutePalate, condition1, condition2,
+            (a, b, c) => (a && b && c)));
 
-        SkipToothCmd = new AsyncRelayCommand(RCCA(nameof(SkipToothCmd)), new AsyncRelayCommand.CA(allowsExecute: isAbsolutePalate),
+        SkipToothCmd = new AsyncRelayCommand(RCCA(nameof(SkipToothCmd)), new AsyncRelayCommand.CA(true, isAbsolutePalate),
             SkipToothAsync);
-        SegmentAllCmd = new AsyncRelayCommand(RCCA(nameof(SegmentAllCmd)), new AsyncRelayCommand.CA(allowsExecute: segmentationAllowed),
+        SegmentAllCmd = new AsyncRelayCommand(RCCA(nameof(SegmentAllCmd)), new AsyncRelayCommand.CA(true, segmentationAllowed),
             SegmentAllImplAsync);
     }
 
@@ -255,8 +257,8 @@ public class SegmentationViewModel : EditableToothToolViewModelBase
 
         await new[]
         {
-            App.Current.D3DMain.GetRenderer<RendererBase>(VisLib.Resource.InitInfo.UpperJaw)?.RefreshToStyle(),
-            App.Current.D3DMain.GetRenderer<RendererBase>(VisLib.Resource.InitInfo.LowerJaw)?.RefreshToStyle()
+            App.Current.D3DMain.GetRenderer<RendererBase>(eDentalObject.Upper_Jaw_UMesh)?.RefreshToStyle(),
+            App.Current.D3DMain.GetRenderer<RendererBase>(eDentalObject.Lower_Jaw_UMesh)?.RefreshToStyle()
         }.WhenAllNonNull();
 
         // The lower flag wins, and Axial is used only when neither flag is set.
@@ -268,7 +270,7 @@ public class SegmentationViewModel : EditableToothToolViewModelBase
     }
 
     private DentalMeshRenderer CurrentMeshRenderer => App.Current.D3DMain.GetRenderer<DentalMeshRenderer>(
-        Jaw.Value.HasFlag(EJaw.Upper) ? VisLib.Resource.InitInfo.UpperJaw : VisLib.Resource.InitInfo.LowerJaw);
+        Jaw.Value.HasFlag(EJaw.Upper) ? eDentalObject.Upper_Jaw_UMesh : eDentalObject.Lower_Jaw_UMesh);
 
     public IRelayCommand SkipToothCmd { get; }
 
@@ -647,8 +649,8 @@ public class SegmentationViewModel : EditableToothToolViewModelBase
     protected override void CollectOptionalParameters(Dictionary<string, object> parameters)
     {
         base.CollectOptionalParameters(parameters);
-        var toothcolorsu = GetToothColors(VisLib.Resource.InitInfo.UpperJaw, out var assignedcolorsu);
-        var toothcolorsl = GetToothColors(VisLib.Resource.InitInfo.LowerJaw, out var assignedcolorsl);
+        var toothcolorsu = GetToothColors(eDentalObject.Upper_Jaw_UMesh, out var assignedcolorsu);
+        var toothcolorsl = GetToothColors(eDentalObject.Lower_Jaw_UMesh, out var assignedcolorsl);
         var pointInfos = ToothList
             .Select(o => new PointInfo()
                 {
@@ -676,7 +678,7 @@ public class SegmentationViewModel : EditableToothToolViewModelBase
         e.ParseSafely(TagAssignedColorsL, out uint[] assignedColorsL);
         e.ParseSafely(TagPointInfos, out PointInfo[] pointInfos);
 
-        var r = App.Current.D3DMain.GetRenderer<DentalMeshRenderer>(VisLib.Resource.InitInfo.UpperJaw);
+        var r = App.Current.D3DMain.GetRenderer<DentalMeshRenderer>(eDentalObject.Upper_Jaw_UMesh);
         if (r != null)
         {
             if (toothColorsU != null && toothColorsU.Any())
@@ -696,7 +698,7 @@ public class SegmentationViewModel : EditableToothToolViewModelBase
             }
         }
 
-        r = App.Current.D3DMain.GetRenderer<DentalMeshRenderer>(VisLib.Resource.InitInfo.LowerJaw);
+        r = App.Current.D3DMain.GetRenderer<DentalMeshRenderer>(eDentalObject.Lower_Jaw_UMesh);
         if (r != null)
         {
             if (toothColorsL != null && toothColorsL.Any())
@@ -718,7 +720,7 @@ public class SegmentationViewModel : EditableToothToolViewModelBase
         {
             var attachToRenderer =
                 App.Current.D3DMain.GetRenderer<DentalMeshRenderer>(
-                    i < 16 ? VisLib.Resource.InitInfo.UpperJaw : VisLib.Resource.InitInfo.LowerJaw);
+                    i < 16 ? eDentalObject.Upper_Jaw_UMesh : eDentalObject.Lower_Jaw_UMesh);
 
             if (pointInfos == null)
             {
@@ -967,7 +969,7 @@ public class SegmentationViewModel : EditableToothToolViewModelBase
                 Color c = new Color(falseColors[i]);
                 // The alpha is forced to 255 so the previewed tooth is drawn fully opaque,
                 // whatever alpha the tool returned.
-                Color pc = new Color(c.R, c.G, c.B, 255);
+                Color pc = new Color(c.R, c.G, c.B, (byte)255);
                 falseColors[i] = (uint)pc.ToRgba();
             }
             else
@@ -1076,7 +1078,7 @@ public class SegmentationViewModel : EditableToothToolViewModelBase
                 Color c = new Color(newColors[i]);
                 // Alpha is set to 255 here as well, which keeps the mask consistent with the
                 // preview colors.
-                Color pc = new Color(c.R, c.G, c.B, 255);
+                Color pc = new Color(c.R, c.G, c.B, (byte)255);
                 newColors[i] = (uint)pc.ToRgba();
             }
         }

@@ -184,7 +184,13 @@ public partial class D3DApp : D3DAppSwapChainPanelTarget, ID3DApp, IUndoRedoProv
         X, Y, Z, vertical, horizontal12to15s, horizontal48, ScaleN,
         MOVE_X, MOVE_Y, MOVE_Z, W_Row,
         TooltipOrContextConnector,
-        CreateMesh_CreatorFront, CreateMesh_CreatorBack
+        CreateMesh_CreatorFront, CreateMesh_CreatorBack,
+
+        // Flag-style constraints the tooth and teethmaster view models combine with |; each takes
+        // its own bit above the plain values so a combination stands apart from them.
+        Axial = 1 << 16, WorldXY = 1 << 17, WorldXZ = 1 << 18,
+        Rotation = 1 << 19, Translation = 1 << 20,
+        Orthogonal = 1 << 21, NoTilt = 1 << 22
     }
 
     public enum EViewProjection
@@ -195,6 +201,10 @@ public partial class D3DApp : D3DAppSwapChainPanelTarget, ID3DApp, IUndoRedoProv
         RightView,
         TopAlternativeView,
         BottomAlternativeView,
-        AssemblyEditing
+        AssemblyEditing,
+        // Looks along the negative Z axis: the untransformed camera.
+        NegativeZ,
+        Buccal = FrontView, FromLingual = BackView,
+        Incisal = TopView, Axial = TopView
     }
 }
