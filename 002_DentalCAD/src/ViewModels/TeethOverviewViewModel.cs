@@ -98,7 +98,7 @@ namespace Dental.CAD.ViewModels
             RotateOzPlusCmd = new AsyncRelayCommand(RCCA(nameof(RotateOzPlusCmd)), null, () => RotateImplAsync(3, 1));
             CanRotate = new UIPropertyS<bool>(UID(nameof(CanRotate)), UIAutoCompute.Get<bool, EAppMode>(Resources.AppModeProperty, am => am == EAppMode.Preparation));
 
-            SortedDynamicLegend = new ManagedCollections.FilteredObservableCollection<OnToothObject>(new ManagedCollections.FilteredObservableCollection<OnToothObject>.CtorArgs(to => true, null, null, null, null, l => l.Sort(), null, false), this, _dynamicLegend);
+            SortedDynamicLegend = new FilteredObservableCollection<OnToothObject>(new FilteredObservableCollection<OnToothObject>.CtorArgs(to => true, null, null, null, null, l => l.Sort(), null, false), this, _dynamicLegend);
 
             // Expert interaction is skipped only when LoadMode is set and the app is in library
             // editor preparation mode.
@@ -128,7 +128,7 @@ namespace Dental.CAD.ViewModels
                     MirroredTooth.Set(new SolidColorBrush(m), false, true, true);
                 });
 
-                var oto = OnToothObjects.Instance;
+                var oto = VisLib.Core.OnToothObjects.Instance;
                 await oto.LoadAsync();
 
                 // Artefact and PrintStudioImport objects are left out of the legend; the sorted
@@ -144,7 +144,7 @@ namespace Dental.CAD.ViewModels
                     await AllEditableToothToolViewModelBases.CloseTeethmasterAsync();
                 }
             }
-            await target.SetGlobalCSAsync();
+            await target.SetGlobalCSAsync(false);
 
             // The orthogonal constraint matches the top orthonormal projection set when shown;
             // hiding switches to no tilt.
@@ -191,7 +191,7 @@ namespace Dental.CAD.ViewModels
         private async Task LoadAsync()
         {
             await SetTeethPropertiesAsync(false);
-            await Teeth.GetRootLibraryFolderAsync();
+            await VisLib.Renderer.Teeth.GetRootLibraryFolderAsync();
             var teeth = await AllEditableToothToolViewModelBases.GetDefaultTeeth();
             EditableTeeth.Set(teeth, false, true, true);
             await SetToothObjectsAsync();
@@ -259,7 +259,7 @@ namespace Dental.CAD.ViewModels
                         string res = await MessageBox.ShowOptionsAsync(
                             Resources.GetString("LibraryEditor_LowerOrUpper_Title"),
                             Resources.GetString("LibraryEditor_LowerOrUpper", file.Path),
-                            new List<string>() { jaw_upper, jaw_lower });
+                            new List<string>() { jaw_upper, jaw_lower }, new DialogID(1));
                         if (string.IsNullOrWhiteSpace(res))
                             continue;
                         upper = string.Equals(res, jaw_upper, StringComparison.Ordinal);
@@ -286,7 +286,7 @@ namespace Dental.CAD.ViewModels
                         string res = await MessageBox.ShowOptionsAsync(
                             Resources.GetString("LibraryEditor_ToothNumber_Title"),
                             Resources.GetString("LibraryEditor_ToothNumber", file.Path),
-                            new List<string>() { t1, t2, t3, t4, t5, t6, t7 });
+                            new List<string>() { t1, t2, t3, t4, t5, t6, t7 }, new DialogID(2));
                         if (string.IsNullOrWhiteSpace(res))
                             continue;
                         // Any answer not matching t1 to t6 falls to 7; an empty answer was already
@@ -536,7 +536,7 @@ namespace Dental.CAD.ViewModels
 
         public async Task GlobalActionAsync()
         {
-            var files = await DataStorage.PickFilesAsync(this, null, GeometryManager.EnumSupportedExtensions().ToArray(), PickerViewMode.List,
+            var files = await DataStorage.PickFilesAsync(new DialogID(), null, GeometryManager.EnumSupportedExtensions().ToArray(), PickerViewMode.List,
                 PickerLocationId.ComputerFolder, "PrintStudioImportId");
             // Cancelling the picker returns without any change; picked files go through the same
             // path as a drop.

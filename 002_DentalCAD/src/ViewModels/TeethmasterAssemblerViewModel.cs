@@ -34,23 +34,23 @@ public class TeethmasterAssemblerViewModel : EditableToothToolViewModelBase
             {
                 Color = 0xffffffff
             };
-            te.Index.Set(i, nofire: true);
+            te.Index.Set(i, callCallback: false);
             ToothList.Add(te);
         }
         SaveCommand = new AsyncRelayCommand(RCCA(nameof(SaveCommand)), new AsyncRelayCommand.CA(true, IsSavingNecessary), SaveImplAsync);
         AlignCommand = new AsyncRelayCommand(RCCA(nameof(AlignCommand)), null, AlignImplAsync);
         // Any change of jaw selection reapplies the view direction and the jaw visibility.
-        JawsSelection = new(UID(nameof(JawsSelection)), onChanged: (_, _) => UpdateVisibilityAsync());
+        JawsSelection = new(UID(nameof(JawsSelection)), new((_, _) => UpdateVisibilityAsync()));
     }
 
     protected override async Task<bool> ExecuteCoreAsync()
     {
         // Teeth and teethmaster are closed before their references are cleared, so nothing is left
         // open without a reference.
-        await CloseTeethAsync();
+        await AllEditableToothToolViewModelBases.CloseTeethAsync();
         EditingModes.UIClear();
         EditableTeeth.Set(null);
-        await CloseTeethmasterAsync();
+        await AllEditableToothToolViewModelBases.CloseTeethmasterAsync();
         Teethmaster.Set(null);
         return await base.ExecuteCoreAsync();
     }
@@ -117,7 +117,7 @@ public class TeethmasterAssemblerViewModel : EditableToothToolViewModelBase
         if (ToothList.At(_currentToothIndex) is not { } selected)
             return;
 
-        selected.Handled.Set(ToothSchemaBase.EHandled.NotHandled, false, nofire: true);
+        selected.Handled.Set(ToothSchemaBase.EHandled.NotHandled, false, callCallback: false);
         // The 3D selection uses the tooth number, not the list index, to pick the tooth.
         var i = (int)selected.Number.Value;
 

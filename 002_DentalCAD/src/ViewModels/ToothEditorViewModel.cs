@@ -170,11 +170,11 @@ public class ToothEditorViewModel : EditableToothToolViewModelBase, IFlipControl
             // The arrow visibility from before showing is stored so it can be restored on hide.
             // While shown, arrows are hidden for every tool kind except Bleaching and Default.
             _arrowsState = target.HideArrows.Value;
-            _arrowsSetter.Switch(target.EditingModeKind, broadcast: true);
+            _arrowsSetter.Switch(target.EditingModeKind, callEvent: true);
         }
         else
         {
-            _arrowsSetter.Switch(null, broadcast: true);
+            _arrowsSetter.Switch(null, callEvent: true);
             target.HideArrows.Set(_arrowsState);
             _arrowsState = false;
         }
@@ -330,11 +330,11 @@ public class ToothEditorViewModel : EditableToothToolViewModelBase, IFlipControl
         var unSet = Interlocked.Exchange(ref _pinnedTooth, set);
         if (unSet is not null)
         {
-            await unSet.Pinned.SetAsync(false, broadcast: true);
+            await unSet.Pinned.SetAsync(false, callCallback: true);
         }
         if (set is not null)
         {
-            await set.Pinned.SetAsync(true, broadcast: true);
+            await set.Pinned.SetAsync(true, callCallback: true);
         }
     }
 
@@ -370,7 +370,7 @@ public class ToothEditorViewModel : EditableToothToolViewModelBase, IFlipControl
             if (anotherIndex == -1)
                 continue;
 
-            await anotherT.CopyOfAsync(t, index: anotherIndex);
+            await anotherT.CopyOfAsync(t, number: anotherIndex);
         }
     }
 
@@ -401,7 +401,7 @@ public class ToothEditorViewModel : EditableToothToolViewModelBase, IFlipControl
         if (anotherIndex == -1)
             return;
 
-        await anotherT.CopyOfAsync(t, index: anotherIndex);
+        await anotherT.CopyOfAsync(t, number: anotherIndex);
     }
 
     /// <summary>
