@@ -33,7 +33,7 @@ public sealed partial class ArticulatorExpandView : ArticulatorExpandViewT
         {
             // Publishes this instance as the open panel so the rest of the application can find
             // it.
-            ViewModel.CurrentViewManager.CurrentView = this;
+            TypedDataContext.CurrentViewManager.CurrentView = this;
         };
 
         InitializeComponent();
