@@ -292,6 +292,34 @@ namespace Dental.CAD.Tools
 			return result;
 		}
 
+		/// <summary>
+		/// Cuts the collisions of the teeth with the antagonist's occlusion collision map, which
+		/// srcM places in the scene, then the cover as RemoveTeethCollisions does. A failure at
+		/// either step leaves the removal state unchanged.
+		/// </summary>
+		private static void ExecuteOcclusionCollisionRemoval(DispatchedParallelTask t, eDentalObject teeth, eDentalObject gingiva, eDentalObject cover, eDentalObject curve, SoftwareImageF srcMap, Matrix4x4 srcM, float margin, float angle)
+		{
+			BalticCore instance = BalticCore.Instance;
+			t.PreventFetching = true;
+			int[] array;
+			bool flag = t.FailTaskIf(Core3D.removeTeethCollisions(srcMap.AsGridBuffer(srcM), (ulong)teeth, (ulong)gingiva, out array), "removeTeethCollisions") || (!cover.IsNull() && array != null && array.Any<int>() && t.FailTaskIf(Core3D.cutTeethCover((ulong)cover, (ulong)teeth, array, margin, angle), "cutTeethCover", cover));
+			if (!flag)
+			{
+				instance.OcclusionCollisionRemoved.Set(array != null && array.Any<int>(), false, true, true);
+				instance.OcclusalCorrectionAreas = Tools.ComputeOcclusalCorrection(t, array, teeth, curve, 0.6f, 0.2f, 0.2f);
+			}
+		}
+
+		/// <summary>
+		/// Records the teeth's jaw (2 lower, 1 upper) and hands the occlusion result on as the
+		/// teeth collision result that later steps read: removed only when the cut was made.
+		/// </summary>
+		private static void OcclusionCollisionCorrectionDone(BalticCore core, eDentalObject teeth)
+		{
+			core.TeethCollisionRemovalJaw.Set(teeth.IsLower() ? 2 : 1, false, true, true);
+			core.TeethCollisionRemoved.Set(core.OcclusionCollisionCut.Value && core.OcclusionCollisionRemoved.Value, false, true, true);
+		}
+
 		public static bool IsCoverCut(eDentalObject mask)
         {
             bool flag = DataManager.Instance.GetConditionValue("antagonistlowerjaw");
