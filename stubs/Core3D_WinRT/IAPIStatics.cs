@@ -805,5 +805,40 @@ namespace ABI.Core3D_WinRT
             pOuter = Array.Empty<float>();
             return eStatus.Error;
         }
+        public static eStatus showSolbenor(IObjectReference _obj, float minDist, float maxDist, float step, float maxAngle, UInt32[] meshHs, float[] tfs, Int32 unimaxilInfo) => eStatus.Error;
+        public static eStatus teethmasterFit(IObjectReference _obj, float lMaxTranslation, float uMaxTranslation, float lMaxAngle, float uMaxAngle, float jawMaxAngle, float maxTranslation, float maxRotation, float eps, out TeethmasterFitResult result)
+        {
+            result = new TeethmasterFitResult { colliders = Array.Empty<UInt64>() };
+            return eStatus.Error;
+        }
+        public static eStatus teethmasterFitResult(IObjectReference _obj, UInt32 idx, UInt64[] meshHs, float maxAngle, float rx, float ry, float rz, out UInt32[] obstructions)
+        {
+            obstructions = Array.Empty<UInt32>();
+            return eStatus.Error;
+        }
+        public static eStatus processTeeth(IObjectReference _obj, UInt64 upperMeshH, UInt64 lowerMeshH, UInt32 firstStep, UInt32[] scores, out float score, out float[] tf)
+        {
+            score = default;
+            tf = Array.Empty<float>();
+            return eStatus.Error;
+        }
+        public static eStatus estimateWrappingDiameter(IObjectReference _obj, UInt64 srcMeshH, UInt64 dstMeshH, float[] tf, out UInt32 srcDiam, out UInt32 dstDiam)
+        {
+            srcDiam = default;
+            dstDiam = default;
+            return eStatus.Error;
+        }
+        public static eStatus buildMeshNormals(IObjectReference _obj, UInt64 meshH, Int32 mode, bool outward) => eStatus.Error;
+        public static eStatus icpRegistration(IObjectReference _obj, UInt64 srcMeshH, UInt64 dstMeshH, float[] tf, out float[] resTf, Int32 maxIterations, UInt32 srcSamples, UInt32 dstSamples, Int32 mode, bool scaling)
+        {
+            resTf = Array.Empty<float>();
+            return eStatus.Error;
+        }
+        public static eStatus createBaseEx(IObjectReference _obj, UInt64 srcMeshH, UInt64 srcDbPlH, UInt64[] stopAreaHs, float offset, float thickness, UInt64 dstMeshH, UInt64 dstDbPlH, float[] totalTf, out Request request, out Int32 requestID)
+        {
+            request = null;
+            requestID = default;
+            return eStatus.Error;
+        }
     }
 }

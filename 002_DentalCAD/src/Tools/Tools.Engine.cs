@@ -54,9 +54,8 @@ using Core3D = Core3D_WinRT.API;
 
 namespace Dental.CAD.Tools
 {
-    // Moved here from the files named below: these members call engine functions (or CAD
-    // members built on them) that the Core3D_WinRT projection does not hold, so this file stays
-    // out of the build until the projection has them.
+    // Moved here from the files named below: these members call engine functions that the
+    // Core3D_WinRT projection does not hold; the engine stand-in (stubs/Core3D_WinRT) adds them.
     public static partial class Tools
     {
         // from Tools.7.cs
@@ -70,12 +69,12 @@ namespace Dental.CAD.Tools
           uint[] res = [idUJ, idLJ];
           // All three matrices are passed only when both tooth matrices are set and mLJ is not the
           // identity; otherwise only mLJ is passed.
-          if (t.FailTaskIf(API.showSolbenor(0.0f, 2.0f, 0.5f, 30.0f, res, [.. (((mUT != null && mLT != null) && mLJ != Matrix4x4.Identity) ? mUT.Value.ToArray().Concat(mLT.Value.ToArray()).Concat(mLJ.ToArray()) : mLJ.ToArray())], DataManager.Instance.AntagonistJawInfoForCore().GetFilename()), nameof(API.showSolbenor)))
+          if (t.FailTaskIf(API.showSolbenor(0.0f, 2.0f, 0.5f, 30.0f, res, [.. (((mUT != null && mLT != null) && mLJ != Matrix4x4.Identity) ? mUT.Value.ToArray().Concat(mLT.Value.ToArray()).Concat(mLJ.ToArray()) : mLJ.ToArray())], DataManager.Instance.AntagonistJawInfoForCore()), nameof(API.showSolbenor)))
             return;
 
           // A missing tooth matrix loosens nothing. It switches that jaw to the 0 and 6 limits,
           // while a given matrix uses 999 and 30.
-          if (t.FailTaskIf(API.teethmasterFit((float)(mLT == null ? 0f : 999f), (float)(mUT == null ? 0.0f : 999f), (float)(mLT == null ? 6f : 30.0f), (float)(mUT == null ? 6f : 30.0f), (float)(mLT == null ? 6f : 30.0f), maxTranslation, MathF.PI, 1E-6f, out Tools.TeethmasterFitResult tfr), nameof(API.teethmasterFit)))
+          if (t.FailTaskIf(API.teethmasterFit((float)(mLT == null ? 0f : 999f), (float)(mUT == null ? 0.0f : 999f), (float)(mLT == null ? 6f : 30.0f), (float)(mUT == null ? 6f : 30.0f), (float)(mLT == null ? 6f : 30.0f), maxTranslation, MathF.PI, 1E-6f, out TeethmasterFitResult tfr), nameof(API.teethmasterFit)))
             return;
 
           result = tfr.info;
@@ -124,7 +123,7 @@ namespace Dental.CAD.Tools
             for (int j = 0; j < angleCount; j++) {
               for (int k = 0; k < angleCount; k++) {
                 uint[]? obstructions = null;
-                if (t.FailTaskIf(API.teethmasterFitResult((uint)lowerTeeth.lj, [lowerTeeth.uj, lowerTeeth.lj, lowerTeeth.ab], 30.0f, angleFrom + i1 * angleStep, angleFrom + j * angleStep, angleFrom + k * angleStep, out obstructions), nameof(API.teethmasterFitResult)))
+                if (t.FailTaskIf(API.teethmasterFitResult((uint)lowerTeeth.lj, [(ulong)lowerTeeth.uj, (ulong)lowerTeeth.lj, (ulong)lowerTeeth.ab], 30.0f, angleFrom + i1 * angleStep, angleFrom + j * angleStep, angleFrom + k * angleStep, out obstructions), nameof(API.teethmasterFitResult)))
                   return;
                 // Scores are stored as flat pairs of step index followed by obstruction count, so
                 // 9261 steps give 18522 entries; processTeeth receives them in this layout.
@@ -139,7 +138,7 @@ namespace Dental.CAD.Tools
             }
           }
           uint[] scores = [.. scoresList];
-          if (t.FailTaskIf(API.processTeeth(upperTeeth.uj, lowerTeeth.uj, (uint)0, scores, out score, out m), nameof(API.processTeeth)))
+          if (t.FailTaskIf(API.processTeeth((ulong)upperTeeth.uj, (ulong)lowerTeeth.uj, (uint)0, scores, out score, out m), nameof(API.processTeeth)))
             return;
         }, null, null, null, true);
 

@@ -11,7 +11,7 @@ namespace Core3D_WinRT
     /// interop layer can map it to the native class of that name.
     /// </summary>
     [global::WinRT.WindowsRuntimeType("Core3D_WinRT")]
-    public static class API
+    public static partial class API
     {
         /// <summary>
         /// Unlike the cached property, this fetches the activation factory on every call and
