@@ -162,7 +162,7 @@ namespace Dental.CAD.Tools
                if (t.FailTaskIf(getMeshCounts((ulong) src, out var v1, out var t1), nameof(getMeshCounts), src)) return;
                if (t.FailTaskIf(getMeshCounts((ulong) dst, out var v2, out var t2), nameof(getMeshCounts), dst)) return;
                if (!t.FailTaskIf(
-                      estimateWrappingDiameter((ulong) src, (ulong) dst, m, out uint sDiam, out uint dDiam), nameof(estimateWrappingDiameter), src, dst))
+                      estimateWrappingDiameter((ulong) src, (ulong) dst, m, out uint sDiam, out uint dDiam), nameof(estimateWrappingDiameter), src))
                {
                   // These values are passed to icpRegistration only when the wrapping diameter
                   // estimate succeeds; otherwise both stay 0.
@@ -213,7 +213,7 @@ namespace Dental.CAD.Tools
 
                // The ICP runs with 300 as its iteration-style limit and the chosen src and dst
                // values, starting from m.
-               if (t.FailTaskIf(icpRegistration((ulong) src, (ulong) dst, m, out var icpM, 300, beforeSrc, beforeDst, 2, false), nameof(icpRegistration), src, dst)) return;
+               if (t.FailTaskIf(icpRegistration((ulong) src, (ulong) dst, m, out var icpM, 300, beforeSrc, beforeDst, 2, false), nameof(icpRegistration), src)) return;
 
                t.SetTaskResult(icpM.ToMatrix4x4());
             }, true);
