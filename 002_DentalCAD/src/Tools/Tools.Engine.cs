@@ -216,7 +216,7 @@ namespace Dental.CAD.Tools
                if (t.FailTaskIf(icpRegistration((ulong) src, (ulong) dst, m, out var icpM, 300, beforeSrc, beforeDst, 2, false), nameof(icpRegistration), src)) return;
 
                t.SetTaskResult(icpM.ToMatrix4x4());
-            }, true);
+            });
          }, new[] {src}, new[] {dst});
       }
 
