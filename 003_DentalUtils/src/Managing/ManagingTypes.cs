@@ -25,11 +25,6 @@ namespace Dental.Utils.Managing
         Round,
         Narrow,
         Crossbar,
-        Euclid,
-        Concave,
-        Rectangular,
-        Plane,
-        Octahedral,
     }
 
     /// <summary>

@@ -210,17 +210,17 @@ namespace Dental.CAD.ViewModels.Expands
                 // preset, the list is cleared.
                 switch (entity?.Kind)
                 {
-                    case ESupportPlatform.Euclid
-                    or ESupportPlatform.Concave:
+                    case ESupportPlatform.Round
+                    or ESupportPlatform.Narrow:
                         await PlatformParameters.UIAddRangeAsync([_thickness, _scale]);
                         break;
-                    case ESupportPlatform.Rectangular:
+                    case ESupportPlatform.Solid:
                         await PlatformParameters.UIAddRangeAsync([_thickness, _distance, _margin, _wall]);
                         break;
-                    case ESupportPlatform.Plane:
+                    case ESupportPlatform.Crossbar:
                         await PlatformParameters.UIAddRangeAsync([_thickness, _wall]);
                         break;
-                    case ESupportPlatform.Octahedral:
+                    case ESupportPlatform.Type6:
                         await PlatformParameters.UIAddRangeAsync([_thickness, _distance, _margin, _wall, _scale]);
                         break;
                     default:
