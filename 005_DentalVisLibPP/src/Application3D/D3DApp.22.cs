@@ -185,8 +185,13 @@ public partial class D3DApp : D3DAppSwapChainPanelTarget, ID3DApp, IUndoRedoProv
         MOVE_X, MOVE_Y, MOVE_Z, W_Row,
         TooltipOrContextConnector,
         CreateMesh_CreatorFront, CreateMesh_CreatorBack,
-        // Bits above every other member, so the two combine without meeting another one.
-        Proximity = 0x10000, Soft = 0x20000
+
+        // Flag-style constraints the tooth and teethmaster view models combine with |; each takes
+        // its own bit above the plain values so a combination stands apart from them.
+        Axial = 1 << 16, WorldXY = 1 << 17, WorldXZ = 1 << 18,
+        Rotation = 1 << 19, Translation = 1 << 20,
+        Orthogonal = 1 << 21, NoTilt = 1 << 22,
+        Proximity = 1 << 23, Soft = 1 << 24
     }
 
     public enum EViewProjection
@@ -198,6 +203,10 @@ public partial class D3DApp : D3DAppSwapChainPanelTarget, ID3DApp, IUndoRedoProv
         TopAlternativeView,
         BottomAlternativeView,
         AssemblyEditing,
-        Free, Buccal, Lingual, Panorama, Eie_0_Degree
+        Free, Panorama, Eie_0_Degree,
+        // Looks along the negative Z axis: the untransformed camera.
+        NegativeZ,
+        Buccal = FrontView, FromLingual = BackView, Lingual = BackView,
+        Incisal = TopView, Axial = TopView
     }
 }
