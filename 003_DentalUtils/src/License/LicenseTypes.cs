@@ -22,6 +22,7 @@ namespace Dental.Utils.License
         CTCloudRegular = 11,
         DentalPCMini = 12,
         Superadmin = 13,
+        PrintStudioOffOnly = 14,
     }
 
     /// <summary>

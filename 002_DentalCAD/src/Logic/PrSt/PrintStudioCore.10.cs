@@ -268,11 +268,11 @@ namespace Dental.CAD.Logic.PrSt
 							await AfterDuplicatingItemAsync(pi);
 					await Platforms.UIAddAsync(dst);
 					await SyncConfigurationAsync(true);
-					await RefreshToStyleAsync(charged: true);
+					await RefreshToStyleAsync(visible: true);
 					await dst.AfterAutomaticLayoutAsync();
 					foreach (var pla in Platforms.Source)
 						foreach (var pi in pla.EnumItems(false))
-							pi.UpdateRenderer(charged: true);
+							pi.UpdateRenderer(updateCounts: true);
 					await InteractWithPlatformPlungerAsync(PlatformIdx.Value, PlungerIdx.Value);
 					await LayoutModifiedAsync.InvokeAsync();
 				}
@@ -282,7 +282,7 @@ namespace Dental.CAD.Logic.PrSt
 		private async Task AfterDuplicatingItemAsync(PrintStudioItem pi) {
 			// The mesh handle is reset so the duplicated item does not share the source item's
 			// mesh before it is assigned again.
-			await pi.MeshHandle.SetAsync(eDentalObject.Null, charged: false);
+			await pi.MeshHandle.SetAsync(eDentalObject.Null, callCallback: false);
 			await pi.AssignAsync();
 			await pi.AnalysisIsPerformed.SetAsync(true);
 			await ComputeColliderAsync(pi);

@@ -128,10 +128,9 @@ public partial class PrintStudioCore : SerializedPropertyChangedBase, IAsyncInit
 				return n;
 			},
 			async f => await WatcherItems.Source.UIRemoveAllAsync(
-				(o, _, _) => String.Equals(o.FullSourcePath, f, StringComparison.OrdinalIgnoreCase),
-				o => !o.IsAssigned.Value
+				(o, _, _) => String.Equals(o.FullSourcePath, f, StringComparison.OrdinalIgnoreCase) && !o.IsAssigned.Value
 			),
-			mainFileSelector: pi => pi.MainHandle
+			connectorFile: pi => pi.MainHandle
 		);
 		// Files are excluded unless a filter matches; the catch-all inclusion below admits
 		// everything, and the backup exclusion then removes backup copies.
@@ -166,8 +165,7 @@ public partial class PrintStudioCore : SerializedPropertyChangedBase, IAsyncInit
 		// Only unassigned items are dropped when discovery stops, so everything already placed on
 		// a platform or plunger survives.
 		await WatcherItems.Source.UIRemoveAllAsync(
-			(_, _, _) => true,
-			o => !o.IsAssigned.Value
+			(o, _, _) => !o.IsAssigned.Value
 		);
 	}
 

@@ -91,32 +91,28 @@ namespace Dental.CAD.Logic.PrSt
                     // With the offline-only license no external slicer is created, Slicer stays
                     // null after disposal, and slicing is skipped.
                     if (license != ELicense.PrintStudioOffOnly)
-                        Slicer = new WelvirelSlicingService(initOptions: true);
+                        Slicer = new WelvirelSlicingService(withSupports: true);
                 }
                 else
                 {
-                    Slicer = new InhouseSlicingService(xMarginUM: XMarginPX.Value,
-                                                       yMarginUM: YMarginPX.Value,
-                                                       stepZ: PrintStepZ.Value,
+                    Slicer = new InhouseSlicingService(xMarginPx: XMarginPX.Value,
+                                                       yMarginPx: YMarginPX.Value,
+                                                       printStepZ: PrintStepZ.Value,
                                                        snap: Snap.Value,
-                                                       resolutionXum: XResolutionUM,
-                                                       resolutionYum: YResolutionUM,
+                                                       xResolutionUm: XResolutionUM,
+                                                       yResolutionUm: YResolutionUM,
                                                        noFloodFill: NoFloodFill.Value,
                                                        rectangular: Rectangular.Value,
                                                        compressionStart: CompressionStart.Value,
                                                        compressionEnd: CompressionEnd.Value,
                                                        fastLayerStepZ: FastLayerStepZ,
-                                                       mesh: _united,
-                                                       supports: _instances,
+                                                       united: _united,
+                                                       instances: _instances,
                                                        additionalRenderers: _additionalRenderers,
                                                        negativeVolumes: _negativeVolumes,
-                                                       platform: platform,
+                                                       pla: platform,
                                                        printDimensions: printDimensions,
-                                                       baseResizedToExactSize: false,
-                                                       oddBaseSlicesOffset: null,
-                                                       includeBaseSlicesInFormula: false,
-                                                       synchronizeGC: true,
-                                                       inIPreview: isAdvancedPreview);
+                                                       preview: isAdvancedPreview);
                 }
 
                 if (Slicer != null)

@@ -21,6 +21,7 @@ using Dental.Utils.LibraryReaders;
 using Dental.Utils.MVVM;
 using Dental.Utils.MVVM.ManagedCollections;
 using Dental.Utils.MVVM.ManagedProperties;
+using Dental.VisLib;
 using Dental.VisLib.Core;
 using Dental.VisLibPP;
 using Dental.VisLibPP.Application3D;
@@ -100,8 +101,8 @@ public partial class PrintStudioCore : SerializedPropertyChangedBase, IAsyncInit
         // A component without a file name becomes a box of its Dimensions, read through the same
         // geometry manager.
         var r = string.IsNullOrEmpty(c.Filename) 
-            ? await target.GeometryManager.ReadAsync(() => GeometryHelper.CreateBox(c.Dimensions.X, c.Dimensions.Y, c.Dimensions.Z), target, (g, path, j, d) => new CorelessMeshRenderer(g, path, target, j, d)) 
-            : await target.GeometryManager.ReadAsync(srcFolder + c.Filename, target, (g, path, j, d) => new CorelessMeshRenderer(g, path, target, j, d));
+            ? await target.GeometryManager.ReadAsync(() => GeometryHelper.CreateBox(c.Dimensions.X, c.Dimensions.Y, c.Dimensions.Z), target, () => new CorelessMeshRenderer(target)) 
+            : await target.GeometryManager.ReadAsync(srcFolder + c.Filename, target, () => new CorelessMeshRenderer(target));
         // Platform parts are set read-only and undisposable, so they survive edits and disposal of
         // the layout.
         r.Readonly = true;
@@ -133,7 +134,7 @@ public partial class PrintStudioCore : SerializedPropertyChangedBase, IAsyncInit
             if (relayout) {
                 // Layout runs one platform at a time, and the follow-up steps run in parallel.
                 // Height equalizing comes last and again runs one platform at a time.
-                foreach (var pla in rerun) await pla.AutomaticLayoutAsync(true, false, false);
+                foreach (var pla in rerun) await pla.LayoutAsync(true, false, false);
                 await Task.WhenAll(rerun.Select(pla => pla.AfterAutomaticLayoutAsync()));
                 foreach (var pla in rerun) await EqualizeHeightPlatformAsync(pla);
             }
@@ -200,6 +201,10 @@ public partial class PrintStudioCore : SerializedPropertyChangedBase, IAsyncInit
             ? new System.Version(0, 0, 0, 0) 
             : new System.Version(value);
     }
+    /// <summary>
+    /// Runs the milestone upgrades of a loaded job (see InitializeAsync).
+    /// </summary>
+    private Task MigrateAsync() => ((IAsyncInitializable)this).InitializeAsync();
     private static async Task<System.Version> GetLibraryVersionAsync() 
         => (await OptionalPackages.FindPackageAsync(Dependency))?.Version ?? new System.Version(0, 0, 0, 0);
     public async Task SetVersionAsync() {

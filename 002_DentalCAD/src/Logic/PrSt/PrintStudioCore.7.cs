@@ -457,7 +457,7 @@ public partial class PrintStudioCore : SerializedPropertyChangedBase, IAsyncInit
             // finally block.
             CreatingLayout.Set(true);
             LayoutCreated.Set(true);
-            updates = await Task.WhenAll(plas.Select(pla => pla.AutomaticLayoutAsync(enforce, differential, simulatedAnnealing)));
+            updates = await Task.WhenAll(plas.Select(pla => pla.LayoutAsync(enforce, simulatedAnnealing, differential)));
         }
         finally
         {

@@ -49,7 +49,7 @@ public partial class PrintStudioCore
 					// assumes one normal per vertex, in the same order as the vertices.
 					var normals = mesh.Normals.SplitByIntoArray(3, static ns => new Vector3(ns[0], ns[1], ns[2])).ToArray();
 					var c = new Color(Colors.White);
-					var verticesArr = vertices.Select((position, i) => new Vertex { Position = new(position), Color = c, Normal = new(normals[i]) });
+					var verticesArr = vertices.Select((position, i) => new Vertex(position, normals[i], c));
 					channelAxisRenderer.ExtVertices = verticesArr.ToArray();
 					channelAxisRenderer.ExtIndices = triangles.ToArray();
 
@@ -145,7 +145,7 @@ public partial class PrintStudioCore
 		var hornetSetupFolder = libraryFolder == null ? null : await libraryFolder.GetFolderAsync("HornetSetup");
 		SoftwareImage1? lut = null;
 		var lookupTable = hornetSetupFolder == null ? null : await hornetSetupFolder.TryGetFileAsync(string.Format("Lookup_" + materialID + ".png"));
-		var lookupData = lookupTable == null ? null : await DataStorage.ReadBinaryFileAsync(lookupTable, useCache: true);
+		var lookupData = lookupTable == null ? null : await DataStorage.ReadBinaryFileAsync(lookupTable);
 		if (lookupData is not null)
 		{
 			var loadedImage = ImageFormats.Instance.GetBGRAImage(lookupData);

@@ -262,7 +262,7 @@ namespace Dental.CAD.Logic.PrSt
                             }
                             else mainData.M = null;
                             IgnoreChange(localF.Path + Constants.PRECOMPUTED_EXTENSION, EFileChange.Moved | EFileChange.Renamed | EFileChange.Added);
-                            await DataStorage.WriteFileAsync(wf, localF.Name + Constants.PRECOMPUTED_EXTENSION, mainData.Write(), UnicodeEncoding.Null);
+                            await DataStorage.WriteFileAsync(wf, localF.Name + Constants.PRECOMPUTED_EXTENSION, mainData.Write(), UnicodeEncoding.Utf8);
                         }
                         else ltsf = localF;
                         var pi = FindItemWithFile(localF);
@@ -371,7 +371,7 @@ namespace Dental.CAD.Logic.PrSt
             // recycle bin rather than moved.
             if (remains.Any() && !remainsMain.Any())
             {
-                foreach (var f in remains) await DataStorage.TryDeleteAsync(f, StorageDeleteOption.MoveToRecycle);
+                foreach (var f in remains) await DataStorage.TryDeleteAsync(f, StorageDeleteOption.Default);
                 remains.Clear();
             }
             if (!remains.Any()) return;

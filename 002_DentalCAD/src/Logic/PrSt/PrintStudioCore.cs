@@ -316,7 +316,7 @@ namespace Dental.CAD.Logic.PrSt
 
         private bool _alignView;
         private ExtendedIOWatcher<PrintStudioItem> _ioWatcher;
-        private readonly ObservableCollectionWrapper<PrintStudioItem> WatcherItems = new ObservableCollectionWrapper<PrintStudioItem>();
+        private readonly ObservableCollectionWrapper<PrintStudioItem> WatcherItems;
         public readonly FilteredObservableCollection<PrintStudioItem> WatcherFilteredItems;
         public readonly FilteredObservableCollection<PrintStudioItem> AssignableItems;
         public readonly UIPropertyS<bool> AssignedItems = new UIPropertyS<bool>();
@@ -387,7 +387,7 @@ namespace Dental.CAD.Logic.PrSt
         #region I/O       
 
         public readonly GeometryManager GeometryManager;
-        public readonly FileEntityCache<XMLConstructionInfo> CICache = new FileEntityCache<XMLConstructionInfo>();
+        public readonly FileEntityCache<XMLConstructionInfo> CICache;
         public readonly FilteredObservableCollection<PrintStudioItem> SelectedItems;
 
         #endregion
@@ -408,7 +408,7 @@ namespace Dental.CAD.Logic.PrSt
 
         #region Actions
 
-        public readonly AsyncProperty<bool> InteractionAnalysis = new AsyncProperty<bool>();
+        public readonly AsyncProperty<bool> InteractionAnalysis;
 
         #endregion
 
@@ -458,12 +458,12 @@ namespace Dental.CAD.Logic.PrSt
 
         public readonly Property<SoftwareImage4> Image;
         public readonly Property<bool> DirectFileDiscovery = new Property<bool>(false);
-        public readonly AsyncProperty<bool> SupportStructuresMode = new AsyncProperty<bool>();
+        public readonly AsyncProperty<bool> SupportStructuresMode;
         public readonly Property<bool> CoreChanges;
-        public readonly AsyncProperty<bool> PreviewIsTransparent = new AsyncProperty<bool>();
+        public readonly AsyncProperty<bool> PreviewIsTransparent;
         public readonly Property<bool> PolylineClosure = new Property<bool>();
-        public readonly AsyncProperty<bool> PreviewIsEditable = new AsyncProperty<bool>();
-        public readonly AsyncProperty<float> PreviewCurveTickDistance = new AsyncProperty<float>();
+        public readonly AsyncProperty<bool> PreviewIsEditable;
+        public readonly AsyncProperty<float> PreviewCurveTickDistance;
 
         private SoftwareImageBase<int> _printPlateTextureData;
 
@@ -471,7 +471,7 @@ namespace Dental.CAD.Logic.PrSt
 
         #region Render Output
 
-        private readonly AsyncProperty<CorelessMeshRenderer> _outputFinalMesh = new AsyncProperty<CorelessMeshRenderer>();
+        private readonly AsyncProperty<CorelessMeshRenderer> _outputFinalMesh;
 
         #endregion Render Output
 
@@ -554,7 +554,7 @@ namespace Dental.CAD.Logic.PrSt
         [JsonProperty] public readonly Property<int> Version;
         [JsonProperty] public readonly ManagedObservableCollection<PrintStudioPlatform> Platforms;     
         [JsonProperty] public readonly Property<bool> LayoutCreated = new Property<bool>(false);
-        [JsonProperty] public readonly ManagedList<IDentalField> Parameters = new ManagedList<IDentalField>();      
+        [JsonProperty] public readonly ManagedList<IDentalField> Parameters = new ManagedList<IDentalField>(() => null);      
 
         /// <summary>
         /// Saved so that several configurations of the same machine with different list versions
@@ -567,8 +567,8 @@ namespace Dental.CAD.Logic.PrSt
         /// validation.
         /// </summary>
         [JsonProperty] public readonly Property<string> PrintingMaterialShortName = new Property<string>(); // Printing material in XML constraints, no validation needed anymore
-        [JsonProperty] public readonly AsyncProperty<string> PrinterShortName = new AsyncProperty<string>(); 
-        [JsonProperty] public readonly AsyncProperty<bool> FileDiscovery = new AsyncProperty<bool>(false);
+        [JsonProperty] public readonly AsyncProperty<string> PrinterShortName; 
+        [JsonProperty] public readonly AsyncProperty<bool> FileDiscovery;
         [JsonProperty] public readonly Property<decimal> PrintDimensionsX = new Property<decimal>();
         [JsonProperty] public readonly Property<decimal> PrintDimensionsY = new Property<decimal>();
         [JsonProperty] public readonly Property<decimal> PrintDimensionsZ = new Property<decimal>();
@@ -621,14 +621,14 @@ namespace Dental.CAD.Logic.PrSt
         [JsonProperty] public readonly Property<string> DefaultPointPreset = new Property<string>(DefaultPointPresetName);
         [JsonProperty] public readonly Property<string> DefaultCurvePreset = new Property<string>(DefaultCurvePresetName);
 
-        [JsonProperty] public readonly ManagedList<SupportStructurePreset> UnlockedPresets = new ManagedList<SupportStructurePreset>();
-        [JsonProperty] public readonly ManagedList<SupportPlatformPreset> UnlockedSPPresets = new ManagedList<SupportPlatformPreset>();
-        [JsonProperty] public readonly ManagedList<CarvingPreset> UnlockedCPresets = new ManagedList<CarvingPreset>();
+        [JsonProperty] public readonly ManagedList<SupportStructurePreset> UnlockedPresets = new ManagedList<SupportStructurePreset>(() => new SupportStructurePreset());
+        [JsonProperty] public readonly ManagedList<SupportPlatformPreset> UnlockedSPPresets = new ManagedList<SupportPlatformPreset>(() => new SupportPlatformPreset());
+        [JsonProperty] public readonly ManagedList<CarvingPreset> UnlockedCPresets = new ManagedList<CarvingPreset>(() => new CarvingPreset());
 
         /// <summary>
         /// A private member that is still serialized, because it carries JsonProperty.
         /// </summary>
-        [JsonProperty] private readonly ManagedList<string> _deletedFiles;
+        [JsonProperty] private readonly ManagedList<string> _deletedFiles = new ManagedList<string>(() => string.Empty);
         [JsonProperty] public readonly Property<bool> AfterImport = new Property<bool>();
 
         [JsonProperty] public readonly Property<float> RingsHeight;

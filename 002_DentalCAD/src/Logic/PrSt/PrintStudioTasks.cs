@@ -158,7 +158,7 @@ namespace Dental.CAD.Logic.PrSt
             }
             float maxPrepDist2Mesh = RefineParam;
             float minPropPrepPointsOnMesh = 0.8f;
-            var src = pi.MeshHandle.Value ?? eDentalObject.Null;
+            var src = pi.MeshHandle.Value;
             var prepLine1 = pi.PreparationLineA.Value.ToList();
             var prepLine2 = pi.PreparationLineExA.Value.ToList();
             // The line counts as uncontrolled only when neither the stored line nor the extended
