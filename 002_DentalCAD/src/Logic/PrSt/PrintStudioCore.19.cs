@@ -118,7 +118,7 @@ namespace Dental.CAD.Logic.PrSt
 					{
 						// Only groups whose DataType equals the chosen format stay valid; fields
 						// in any other group are removed from the configuration further down.
-						var groups = PrintingWTDLPL.Instance.Item.GroupAttributes.Where(gaItem => gaItem.DataType == formatName).Select(gaItem => gaItem.ShortName).ToList();
+						var groups = PrintingWTDLPL.Instance.Item.GroupAttributes.Where(gaItem => gaItem.OutputFormats == formatName).Select(gaItem => gaItem.ShortName).ToList();
 
 						PrintingWTDLPL.Instance.UpdateCustomFields(printerWorkType.Configuration, formatName);
 
@@ -443,12 +443,12 @@ namespace Dental.CAD.Logic.PrSt
 
 					// The plate texture is built once on the UI thread and cached, so later
 					// platforms and later calls reuse it even if the bounds change.
-					_printPlateTextureData ??= await AsyncTasks.RunInUIAsync(() => PrintTexture(bounds, focusBox, platformFocusCylinderRadius, xSplit));
+					_printPlateTextureData ??= await AsyncTasks.RunInUIAsync(() => _target.RasterizePrintPlateTexture(bounds, focusBox, platformFocusCylinderRadius, xSplit));
 
 					renderObject.BaseMaterial = new PerMaterial()
 					{
 						DiffuseFront = Color3s.White,
-						TextureID = await _target.TextureManager.RegisterAsync(() => _printPlateTextureData)
+						TextureID = await _target.TextureManager.RegisterAsync(CreatePrintPlateTexture)
 					};
 				}
 

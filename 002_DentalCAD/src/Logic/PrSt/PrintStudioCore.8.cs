@@ -204,45 +204,9 @@ namespace Dental.CAD.Logic.PrSt
         public static async Task<uint[]> AddAndRemovePointsAsync(eDentalObject src, IList<SupportPoint> added, IList<uint> removed,
             Dictionary<String, uint> presetLookup)
         {
-            var newIDs = await new DispatchedParallelTaskC<uint[]>(task =>
-            {
-                // Removal happens before addition. If removal fails, nothing is added and no IDs
-                // are assigned.
-                var r = API.removeSupportPoints((UInt64)src, removed.ToArray());
-                if (task.FailTaskIf(r, nameof(API.removeSupportPoints), src))
-                    return;
-                // Each point takes 8 floats in this fixed order: position X, Y, Z, then angle, max
-                // accepted angle, radius, X rotation and Y rotation.
-                var positions = new List<Single>(8 * added.Count);
-                var presets = new List<UInt32>(added.Count);
-                var connectorScaling = new List<float>(added.Count);
-                for (int i = 0; i < added.Count; i++)
-                {
-                    var t = added[i];
-                    positions.Add(t.Position.X);
-                    positions.Add(t.Position.Y);
-                    positions.Add(t.Position.Z);
-                    positions.Add(t.Position.Extra.Angle);
-                    positions.Add(t.Position.Extra.MaxAcceptedAngle);
-                    positions.Add(t.Position.Extra.Radius);
-                    positions.Add(t.Position.Extra.XRotation);
-                    positions.Add(t.Position.Extra.YRotation);
-                    // A point with no preset gets ID 0. A preset name missing from the lookup
-                    // throws.
-                    presets.Add(t.Preset == null ? 0 : presetLookup[t.Preset]);
-                    connectorScaling.Add(t.ConnectorScaling);
-                }
-                r = API.addSupportPoints((UInt64)src, positions.ToArray(), presets.ToArray(), connectorScaling.ToArray(), out var ids);
-                if (task.FailTaskIf(r, nameof(API.addSupportPoints), src))
-                    return;
-                for (int i = 0; i < added.Count; i++)
-                {
-                    // The returned IDs are taken to be in the same order as the points that were
-                    // added, and are written back onto them.
-                    added[i].ID = ids[i];
-                }
-                task.SetTaskResult(ids);
-            }, new[] { src }).WaitUntilFinishedAndGetResultEx();
+            // Removal happens before addition; the closure holds the inputs for the native task.
+            var closure = new SupportPointUpdateClosure { removed = removed, src = src, added = added, presetLookup = presetLookup };
+            var newIDs = await new DispatchedParallelTaskC<uint[]>(closure.ApplySupportPoints, new[] { src }).WaitUntilFinishedAndGetResultEx();
             return newIDs;
         }
         public static async Task<Vector3[]> SuggestStabilityPointsAsync(eDentalObject src, SupportStructuresRequest req, Int32[] component, Int32[] avoid,
@@ -379,8 +343,7 @@ namespace Dental.CAD.Logic.PrSt
                         preview.Transform(m);
                         preview.ModifyWorldM(mx => mx * mR);
                         await VisLib.Core.Tools.SetMesh(pi.MeshHandle.Value,
-                            preview.ExtVertices.CombineUniformIntoArray(i => i.Position.ToArray()), preview.ExtIndices,
-                            sendNormals: true).WaitUntilFinished();
+                            preview.ExtVertices.CombineUniformIntoArray(i => i.Position.ToArray()), preview.ExtIndices).WaitUntilFinished();
                         // Scaling accumulates, e.g. 1.5 followed by a baked 2 gives 3.
                         pi.Scaling.Set(pi.Scaling.Value * scale);
                         await preview.ClearDataAsync();

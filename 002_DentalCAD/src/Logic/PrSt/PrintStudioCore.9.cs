@@ -277,9 +277,9 @@ namespace Dental.CAD.Logic.PrSt
 				points.AddRange(pla.UsedPoints.Where(p => p.Position.X.IsNanOrInfinity()).Select(p => { p.Position = Vector3.Transform(p.Position, mV); return p; }));
 				// Curve points are rewritten in place to world coordinates; the platform's
 				// SupportCurve objects are changed, not copied.
-				curves.AddRange(pla.UsedCurves.Select(c => { c.Points = c.Points.Select(p => Vector3.Transform(p, mV)).ToArray(); return c; }));
+				curves.AddRange(pla.UsedCurves.Select(c => { for (int i = 0; i < c.Points.Count; i++) c.Points[i] = Vector3.Transform(c.Points[i], mV); return c; }));
 				overhangPos.AddRange(pla.DisplayedOverhangs.Where(o => o.X.IsNanOrInfinity()).Select(v => Vector3.Transform(v, mV)));
-				regions.AddRange(origin.GetAttachedRegions().Select(a => new CorelessMeshRenderer.VertexAttribute() { ID = regionID++, IDRange = a.IDRange }));
+				regions.AddRange(origin.GetAttachedRegions().Select(a => new CorelessMeshRenderer.VertexAttribute(a.From, a.To, regionID++)));
 				await pla.RefreshToStyleAsync(true);
 				plaDO = pla.MeshHandle.Value;
 				// Sammle alle Vertices, welche fuer Supportsetzung unzugaenglich sein muessen
@@ -327,19 +327,20 @@ namespace Dental.CAD.Logic.PrSt
 			var urp = EditableMeshRendererURP.Instance;
 			// GetInfo captures the local points and curves lists, so undo snapshots reflect the
 			// state collected at activation, not later edits.
-			urp.GetInfo = () =>
+			urp.GetInfo = _ =>
 			{
-				return new EditableMeshRendererURP.EditableMeshRendererContent(
-				points.Select(p => new PointInfo(p.Position, p.Preset)).ToList(),
-				curves.Select(c => new CurveInfo(c.SamplingRate, c.Closed, c.Preset) { Points = c.Points.ToList() }).ToList());
+				var content = new EditableMeshRendererContent();
+				content.Points.AddRange(points.Select(p => new PointInfo(p.Position, p.Preset)));
+				content.Curves.AddRange(curves.Select(c => { var ci = new CurveInfo(c.SamplingRate, c.Closed, c.Preset); ci.Points.AddRange(c.Points); return ci; }));
+				return content;
 			};
 			urp.AddCurveAsync = async (e, ci) =>
 			{
-				await callbackAsync(await UndoRedoProvider.EditableMeshRenderer.AddCurveAsync(e, ci));
+				await callbackAsync(await e.AddCurveAsync(ci.Points, ci.Closed, ci.Info));
 			};
 			urp.AddPointAsync = async (pr, pi) =>
 			{
-				await UndoRedoProvider.PointRenderer.AddPointAsync(pr, pi.Position, pi.Preset);
+				await RestorePointAsync(pr, pi);
 			};
 			var app = App.Current;
 			app.MainViewModel.AddUndoRedoProvider(urp);
@@ -352,7 +353,7 @@ namespace Dental.CAD.Logic.PrSt
 			{
 				ExtVertices = vs.ToArray(),
 				ExtIndices = es.ToArray(),
-				CurrentToolObject = ToolArea,
+				CurrentToolObject = eToolObject.SupportStructures,
 				World = Matrix4x4.Identity,
 				SuppressMessages = true,
 				CustomStyleName = "SupportsEditing"
@@ -362,13 +363,13 @@ namespace Dental.CAD.Logic.PrSt
 			// Erstelle Supports
 			foreach (var p in points)
 			{
-				await UndoRedoProvider.PointRenderer.AddPointAsync(result, p.Position, p.Preset);
+				await RestorePointAsync(result, new PointInfo(p.Position, p.Preset));
 			}
 			foreach (var c in curves)
 			{
 				var ci = new CurveInfo(c.SamplingRate, c.Closed, c.Preset);
 				ci.Points.AddRange(c.Points);
-				await callbackAsync(await UndoRedoProvider.EditableMeshRenderer.AddCurveAsync(result, ci));
+				await callbackAsync(await result.AddCurveAsync(ci.Points, ci.Closed, ci.Info));
 			}
 			urp.Track.Set(true);
 			_viewNormal = _target.GlobalView.Save();
@@ -382,7 +383,7 @@ namespace Dental.CAD.Logic.PrSt
 			}
 			await SetPlatformPreviewRendererAsync(result);
 			_target.GlobalView.LightRestore(view);
-			result.SelectedCurveChangedAsync.Add(async (e, curve) =>
+			result.SelectedCurveChangedAsync.Add(async curve =>
 			{
 				await callbackAsync(curve);
 			});
