@@ -444,20 +444,9 @@ namespace Dental.CAD.Logic.PrSt
 			if (string.Equals(fromFolder.Path, toFolder.Path, StringComparison.OrdinalIgnoreCase))
 				return;
 
-			await InSafeSectionAsync(async () => {
-				if (ApplicationManager.HasWindow(assign))
-					ApplicationManager.Close(assign);
-				var files = ApplicationManager.ToDMSFiles(assign, pi);
-				foreach (var file in files) {
-					await DMSManager.Instance.DeleteAsync(file, ignoreFolder);
-					await DMSManager.Instance.DownloadAsync(file, toFolder);
-				}
-				files = ApplicationManager.ToTempFiles(assign, pi);
-				foreach (var file in files) {
-					await DMSManager.Instance.DeleteAsync(file, ignoreFolder);
-					await DMSManager.Instance.DownloadAsync(file, toFolder);
-				}
-			});
+			// The item's main file and its companion files move together (see ReplaceFileClosure).
+			var closure = new ReplaceFileClosure { pi = pi, fromFolder = fromFolder, owner = this, ignoreFolder = ignoreFolder, toFolder = toFolder, assign = assign };
+			await InSafeSectionAsync(closure.MoveFilesAsync);
 		}
 
 		public async Task UpdateRingsAsync() {

@@ -411,8 +411,8 @@ namespace Dental.CAD.Logic.PrSt
             await AsyncTasks.RunInUIAsync(() =>
             {
                 (platform, plunger) = GetConfiguration(plaIdx, pluIdx);
-                newPlatformItems = platform == null ? [] : [.. platform.Items()];
-                newPlungerItems = platform == null || plunger == null ? [] : [.. platform.GroupedItems(plunger)];
+                newPlatformItems = platform == null ? [] : [.. platform.Items];
+                newPlungerItems = platform == null || plunger == null ? [] : [.. plunger.Items];
             });
             SelectedPlatformProperty.Set(platform);
             SelectedPlungerProperty.Set(plunger);

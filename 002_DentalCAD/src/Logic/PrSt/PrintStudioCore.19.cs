@@ -116,9 +116,9 @@ namespace Dental.CAD.Logic.PrSt
 
 					if (restoreCustomPrinter)
 					{
-						// Only groups whose DataType equals the chosen format stay valid; fields
+						// Only groups whose OutputFormats name the chosen format stay valid; fields
 						// in any other group are removed from the configuration further down.
-						var groups = PrintingWTDLPL.Instance.Item.GroupAttributes.Where(gaItem => gaItem.OutputFormats == formatName).Select(gaItem => gaItem.ShortName).ToList();
+						var groups = PrintingWTDLPL.Instance.Item.GroupAttributes.Where(gaItem => gaItem.OutputFormats.Contains(formatName)).Select(gaItem => gaItem.ShortName).ToList();
 
 						PrintingWTDLPL.Instance.UpdateCustomFields(printerWorkType.Configuration, formatName);
 

@@ -68,14 +68,8 @@ public partial class PrintStudioCore : SerializedPropertyChangedBase, IAsyncInit
 
         HighlightPresetColor = new();
 
-        // Choosing the "Undefined" point preset switches interaction analysis off through
-        // ValueSilent. This does not run the InteractionAnalysis handler, so the overhang,
-        // collision and stability filters keep their current values.
-        PointPresetToSet = new(new PropertyCA<string>(val =>
-        {
-            if (val == "Undefined")
-                InteractionAnalysis.ValueSilent = false;
-        }, null, null));
+        // The chosen point preset is handed to the preview.
+        PointPresetToSet = new(new PropertyCA<string>(emw, null, null));
 
         CurvePresetToSet = new();
 
@@ -90,49 +84,14 @@ public partial class PrintStudioCore : SerializedPropertyChangedBase, IAsyncInit
         // Normalization waits 3000 ms after the last trigger before NormalizeAsync runs.
         ForceNormalization = new LazyAsyncEvent(NormalizeAsync) { Delay = 3000 };
 
-        // Changing editability only has an effect while normal items are active. It updates each
-        // loaded item's point preset and then regenerates the support point widgets.
-        PreviewIsEditable = new(async (val) =>
-        {
-            if (_target.NormalItems_Active)
-            {
-                foreach (var item in PrintStudioStatics.LoadedItems)
-                    if (item.SelectedPointPreset != null)
-                        await item.SelectedPointPreset.SetEditable(val);
+        // Editability, tick distance and transparency are handed to the preview.
+        PreviewIsEditable = new(new AsyncPropertyCA<bool>(emx, null, true));
 
-                await GenerateSupportPointsComplexWidgets();
-            }
-        }, true);
-
-        // Pushes the new tick distance, default 0.9, to every loaded item's curve preset, but only
-        // while normal items are active.
-        PreviewCurveTickDistance = new(async (val) =>
-        {
-            if (_target.NormalItems_Active)
-            {
-                foreach (var item in PrintStudioStatics.LoadedItems)
-                    if (item.SelectedCurvePreset != null)
-                        await item.SelectedCurvePreset.SetTickDistance(val);
-            }
-        }, 0.9f);
+        PreviewCurveTickDistance = new(new AsyncPropertyCA<float>(emy, null, 0.9f));
 
         PolylineClosure = new(null, true);
 
-        PreviewIsTransparent = new(async (val) =>
-        {
-            if (_target.NormalItems_Active)
-            {
-                foreach (var item in PrintStudioStatics.LoadedItems)
-                    if (item.SelectedCurvePreset != null)
-                        await item.SelectedCurvePreset.FinishAsync();
-                await GenerateCurvesComplexWidgets();
-
-                foreach (var item in PrintStudioStatics.LoadedItems)
-                    if (item.SelectedCurvePreset != null)
-                        await item.SelectedCurvePreset.FinishAsync();
-                await GenerateCurvesComplexWidgets();
-            }
-        });
+        PreviewIsTransparent = new(new AsyncPropertyCA<bool>(emz));
 
         Snap = new();
 
@@ -185,17 +144,12 @@ public partial class PrintStudioCore : SerializedPropertyChangedBase, IAsyncInit
         // The final output mesh property uses the renderer callback helper, which routes renderer
         // replacements to OnOutputFinalMeshRendererChangedAsync.
         _outputFinalMesh = new(new AsyncPropertyCA<CorelessMeshRenderer>(
-            Dental.VisLib.Extensions.GetRendererPropertyCallback<CorelessMeshRenderer>(() => _outputFinalMesh, true, OnOutputFinalMeshRendererChangedAsync, false),
+            Dental.VisLib.Extensions.GetRendererPropertyCallback<CorelessMeshRenderer>(enb, true, OnOutputFinalMeshRendererChangedAsync, false),
             null, null, false));
         #endregion
 
-        // Switching support structures mode regenerates the support point widgets only while
-        // normal items are active.
-        SupportStructuresMode = new(new AsyncPropertyCA<bool>(new AsyncProperty<bool>.OnChangedAsyncEx(async (_, _) =>
-        {
-            if (_target.NormalItems_Active)
-                await GenerateSupportPointsComplexWidgets();
-        }), null, false, false));
+        // Switching support structures mode is handed on to every platform.
+        SupportStructuresMode = new(new AsyncPropertyCA<bool>(enc, null, false, false));
 
         Version = new();
 
@@ -209,62 +163,8 @@ public partial class PrintStudioCore : SerializedPropertyChangedBase, IAsyncInit
 
         Image = new();
 
-        // Adds a build platform from the platform database's current selection. It shows a message
-        // and returns when there is no selected wrapper or no base plate, and does nothing when
-        // the database itself is null.
-        AddPlatformCmd = new AsyncRelayCommand(RCCA(nameof(AddPlatformCmd), false, false, false, false), null, async () =>
-        {
-            var wrdb = PlatformWrapper.PlatformWrappersDB;
-
-            if (wrdb == null)
-                return;
-
-            var wrapper = wrdb.SelectedItem;
-
-            if (wrapper == null)
-            {
-                await IOM.OverwriteContinueCancel($"no_platform_selected");
-
-                return;
-            }
-
-            var basePlate = wrapper.BasePlate;
-
-            if (basePlate == null)
-            {
-                await IOM.OverwriteContinueCancel($"no_base_plate");
-
-                return;
-            }
-
-            // Local helper so both accepted paths below add the base plate and then reset the
-            // view, in that order.
-            async Task AddStep2Async()
-            {
-                await AddNewPlatformAsync(addPlatform: basePlate);
-
-                await ResetViewAsync();
-            }
-
-            var plates = wrapper.Plates;
-
-            // A wrapper with any Zero plate is accepted directly. Otherwise the watcher folder
-            // must hold at least one STL whose short name contains "plate", ignoring case; for
-            // example "BasePlate_01" counts. When neither holds, only a warning is shown and
-            // nothing is added.
-            if (plates.Any(thiz => thiz.Zero))
-                await AddStep2Async();
-            else
-            {
-                var exists = _fileManager.WatcherFolder.GetFilesByType<STLFile>()
-                    .Any(thiz => thiz.ShortNameWithoutType.Contains("plate", StringComparison.OrdinalIgnoreCase));
-
-                if (exists)
-                    await AddStep2Async();
-                else
-                    await IOM.Dlgs.Warning(ML["warning"], ML["no_base_plate"]);
-            }
-        });
+        // Adds a build platform (AddPlatformImplAsync, not automatic).
+        AddPlatformCmd = new AsyncRelayCommand(RCCA(nameof(AddPlatformCmd), false, false, false, false), null, ene);
         #region printing
         PrintingMaterialID = new();
 
@@ -340,44 +240,8 @@ public partial class PrintStudioCore : SerializedPropertyChangedBase, IAsyncInit
 
         HasUncontrolledPrepLine = new(UID(nameof(HasUncontrolledPrepLine)), null);
 
-        // Turning analysis on or off drives three filters: overhangs, collision cells and
-        // stability points. For each one, the shared filter value is set first, and then every
-        // loaded item is recalculated with that same filter. Items are awaited one at a time, so a
-        // large item list makes this handler slow.
-        InteractionAnalysis = new(new AsyncPropertyCA<bool>(new AsyncProperty<bool>.OnChangedAsyncEx(async (_, val) =>
-        {
-            // Marks the project as modified without raising the normal modified notification.
-            _target.SelectedProject.SilentModified = true;
-
-            if (val)
-            {
-                OverhangFilterValue = OverhangFilter.OverhangsByAxis;
-                foreach (var item in PrintStudioStatics.LoadedItems)
-                    await item.CalculateOverhangPointsAsync(on: OverhangFilter.OverhangsByAxis);
-
-                CollisionsFilterValue = CollisionFilter.CollisionsCells;
-                foreach (var item in PrintStudioStatics.LoadedItems)
-                    await item.CalculateCollisionCellsAsync(on: CollisionFilter.CollisionsCells);
-
-                StabilitiesFilterValue = StabilityFilter.CollisionsPoints;
-                foreach (var item in PrintStudioStatics.LoadedItems)
-                    await item.CalculateStabilitiesPointsAsync(on: StabilityFilter.CollisionsPoints);
-            }
-            else
-            {
-                OverhangFilterValue = OverhangFilter.None;
-                foreach (var item in PrintStudioStatics.LoadedItems)
-                    await item.CalculateOverhangPointsAsync(on: OverhangFilter.None);
-
-                CollisionsFilterValue = CollisionFilter.None;
-                foreach (var item in PrintStudioStatics.LoadedItems)
-                    await item.CalculateCollisionCellsAsync(on: CollisionFilter.None);
-
-                StabilitiesFilterValue = StabilityFilter.None;
-                foreach (var item in PrintStudioStatics.LoadedItems)
-                    await item.CalculateStabilitiesPointsAsync(on: StabilityFilter.None);
-            }
-        }), null, false, false));
+        // Turning analysis on or off recomputes the colliders of every item.
+        InteractionAnalysis = new(new AsyncPropertyCA<bool>(enf, null, false, false));
 
         _hasUnsavedChanges = new();
 
@@ -385,11 +249,11 @@ public partial class PrintStudioCore : SerializedPropertyChangedBase, IAsyncInit
 
         GeometryManager = target.GeometryManager;
 
-        ConnectorInteractionMode = new(new PropertyCA<bool>(OnConnectorInteractionModeChanged, null, false));
+        ConnectorInteractionMode = new(new PropertyCA<bool>(enh, null, false));
 
         // Watcher progress is selected and then converted through a type-safe chain; Progress
         // below is computed from this value.
-        _ioWatcherProgress = new(TypeSafeChain.Get<float?, float?>(SelectIOWatcherProgress, ConvertIOWatcherProgress));
+        _ioWatcherProgress = new(TypeSafeChain.Get<float?>(eni));
 
         FreeEditing = new();
 
@@ -418,14 +282,14 @@ public partial class PrintStudioCore : SerializedPropertyChangedBase, IAsyncInit
         DisplayPlatformComponents = new(null, true);
 
         // Texture id 0 is the initial value, before any heat map texture is assigned.
-        HeatMapTextureID = new(new PropertyCA<uint>(OnHeatMapTextureIDChanged, null, 0u));
+        HeatMapTextureID = new(new PropertyCA<uint>(enj, null, 0u));
 
-        FileDiscovery = new(new AsyncPropertyCA<bool>(OnFileDiscoveryChangedAsync, null, false, false));
+        FileDiscovery = new(new AsyncPropertyCA<bool>(enk, null, false, false));
 
-        PrinterShortName = new(new AsyncPropertyCA<string>(OnPrinterShortNameChangedAsync, null, null, false));
+        PrinterShortName = new(new AsyncPropertyCA<string>(enl, null, null, false));
 
         // Platforms are created through CreatePlatform when entries are materialized.
-        Platforms = new(CreatePlatform, null);
+        Platforms = new(enm, null);
 
         AssignedItems = new(UID(nameof(AssignedItems)), null);
 
@@ -440,24 +304,24 @@ public partial class PrintStudioCore : SerializedPropertyChangedBase, IAsyncInit
         // reports changes to the collection itself.
         _platformsWatcher = new CollectionPropertyWatcher<PrintStudioPlatform>(Platforms.Source, new CollectionPropertyWatcherBase<PrintStudioPlatform>.IBinder[]
         {
-            new CollectionPropertyWatcherBase<PrintStudioPlatform>.Binder<bool>(SelectPlatformFlag1, OnPlatformFlag1Changed, false, Array.Empty<IProperty>()),
-            new CollectionPropertyWatcherBase<PrintStudioPlatform>.Binder<bool>(SelectPlatformFlag2, OnPlatformFlag2Changed, false, Array.Empty<IProperty>()),
-            new CollectionPropertyWatcherBase<PrintStudioPlatform>.Binder<bool>(SelectPlatformFlag3, OnPlatformFlag3Changed, false, Array.Empty<IProperty>()),
-            new CollectionPropertyWatcherBase<PrintStudioPlatform>.Binder<bool>(SelectPlatformFlag4, OnPlatformFlag4Changed, false, Array.Empty<IProperty>()),
-            new CollectionPropertyWatcherBase<PrintStudioPlatform>.Binder<bool>(SelectPlatformFlag5, OnPlatformFlag5Changed, false, Array.Empty<IProperty>()),
-            new CollectionPropertyWatcherBase<PrintStudioPlatform>.Binder<bool>(SelectPlatformFlag6, OnPlatformFlag6Changed, false, Array.Empty<IProperty>()),
-            new CollectionPropertyWatcherBase<PrintStudioPlatform>.Binder<bool>(SelectPlatformFlag7, OnPlatformFlag7Changed, false, Array.Empty<IProperty>()),
-            new CollectionPropertyWatcherBase<PrintStudioPlatform>.Binder<bool>(SelectPlatformFlag8, OnPlatformFlag8Changed, false, Array.Empty<IProperty>()),
-            new CollectionPropertyWatcherBase<PrintStudioPlatform>.Binder<bool>(SelectPlatformFlag9, OnPlatformFlag9Changed, false, Array.Empty<IProperty>()),
-            new CollectionPropertyWatcherBase<PrintStudioPlatform>.Binder<bool>(SelectPlatformFlag10, OnPlatformFlag10Changed, false, Array.Empty<IProperty>()),
-            new CollectionPropertyWatcherBase<PrintStudioPlatform>.Binder<bool>(SelectPlatformFlag11, OnPlatformFlag11Changed, false, Array.Empty<IProperty>()),
-            new CollectionPropertyWatcherBase<PrintStudioPlatform>.Binder<string>(SelectPlatformName, OnPlatformNamesChanged, true, Array.Empty<IProperty>()),
-            new CollectionPropertyWatcherBase<PrintStudioPlatform>.Binder<bool>(SelectPlatformFlag12, OnPlatformFlag12Changed, false, Array.Empty<IProperty>()),
-            new CollectionPropertyWatcherBase<PrintStudioPlatform>.Binder<bool>(SelectPlatformFlag13, OnPlatformFlag13Changed, false, Array.Empty<IProperty>()),
-            new CollectionPropertyWatcherBase<PrintStudioPlatform>.Binder<bool>(SelectPlatformFlag14, OnPlatformFlag14Changed, false, Array.Empty<IProperty>()),
-            new CollectionPropertyWatcherBase<PrintStudioPlatform>.Binder<bool>(SelectPlatformFlag15, OnPlatformFlag15Changed, false, Array.Empty<IProperty>()),
-            new CollectionPropertyWatcherBase<PrintStudioPlatform>.Binder<bool>(SelectPlatformFlag16, OnPlatformFlag16Changed, false, Array.Empty<IProperty>()),
-            new CollectionPropertyWatcherBase<PrintStudioPlatform>.BinderSelf(OnPlatformsChanged, false, Array.Empty<IProperty>()),
+            new CollectionPropertyWatcherBase<PrintStudioPlatform>.Binder<bool>(p => p.OverhangsDetected, eno, false, Array.Empty<IProperty>()),
+            new CollectionPropertyWatcherBase<PrintStudioPlatform>.Binder<bool>(p => p.AirBubblesDetected, enp, false, Array.Empty<IProperty>()),
+            new CollectionPropertyWatcherBase<PrintStudioPlatform>.Binder<bool>(p => p.CollisionsDetected, enq, false, Array.Empty<IProperty>()),
+            new CollectionPropertyWatcherBase<PrintStudioPlatform>.Binder<bool>(p => p.PartialCollisionsDetected, enr, false, Array.Empty<IProperty>()),
+            new CollectionPropertyWatcherBase<PrintStudioPlatform>.Binder<bool>(p => p.SeamLineCollisionsDetected, ens, false, Array.Empty<IProperty>()),
+            new CollectionPropertyWatcherBase<PrintStudioPlatform>.Binder<bool>(p => p.NarrowConnectorDetected, ent, false, Array.Empty<IProperty>()),
+            new CollectionPropertyWatcherBase<PrintStudioPlatform>.Binder<bool>(p => p.BadConnectorDetected, enu, false, Array.Empty<IProperty>()),
+            new CollectionPropertyWatcherBase<PrintStudioPlatform>.Binder<bool>(p => p.NotReady, UpdateNotReady, false, Array.Empty<IProperty>()),
+            new CollectionPropertyWatcherBase<PrintStudioPlatform>.Binder<bool>(p => p.PlungerCollisionsDetected, UpdatePlungerCollisionsDetected, false, Array.Empty<IProperty>()),
+            new CollectionPropertyWatcherBase<PrintStudioPlatform>.Binder<bool>(p => p.HasUncontrolledPrepLine, UpdateHasUncontrolledPrepLine, false, Array.Empty<IProperty>()),
+            new CollectionPropertyWatcherBase<PrintStudioPlatform>.Binder<bool>(p => p.AssignedItems, enn, false, Array.Empty<IProperty>()),
+            new CollectionPropertyWatcherBase<PrintStudioPlatform>.Binder<string>(p => p.DisplayName, OnPlatformNamesChanged, true, Array.Empty<IProperty>()),
+            new CollectionPropertyWatcherBase<PrintStudioPlatform>.Binder<bool>(p => p.CoreChanges, UpdateCoreChanges, false, Array.Empty<IProperty>()),
+            new CollectionPropertyWatcherBase<PrintStudioPlatform>.Binder<bool>(p => p.DoubleLoadOnPlungers, UpdateDoubleLoadOnPlatforms, false, Array.Empty<IProperty>()),
+            new CollectionPropertyWatcherBase<PrintStudioPlatform>.Binder<bool>(p => p.TripleOrMoreLoadOnPlungers, UpdateTripleOrMoreLoadOnPlatforms, false, Array.Empty<IProperty>()),
+            new CollectionPropertyWatcherBase<PrintStudioPlatform>.Binder<bool>(p => p.HasImbalance, UpdatePlatformImbalance, false, Array.Empty<IProperty>()),
+            new CollectionPropertyWatcherBase<PrintStudioPlatform>.Binder<bool>(p => p.SeamLineCollisionsDetected, UpdateIsSeamLineCrossed, false, Array.Empty<IProperty>()),
+            new CollectionPropertyWatcherBase<PrintStudioPlatform>.BinderSelf(UpdateFirstPlatform, false, Array.Empty<IProperty>()),
         });
 
         // Subscribes to watched folder changes for as long as this instance lives.
@@ -469,8 +333,8 @@ public partial class PrintStudioCore : SerializedPropertyChangedBase, IAsyncInit
         target.WList.Add(_platform2d);
         _platform2d.IsVisible = false;
 
-        // SelectedItem changes run OnSelectedItemChangedAsync.
-        SelectedItem = new(UID(nameof(SelectedItem)), new AsyncUIPropertyCA<PrintStudioItem>(OnSelectedItemChangedAsync, null, null, null, false, null), false);
+        // SelectedItem changes rebuild the preview (CreatePreview).
+        SelectedItem = new(UID(nameof(SelectedItem)), new AsyncUIPropertyCA<PrintStudioItem>(CreatePreview, null, null, null, false, null), false);
 
         // Construction info is loaded lazily through LoadConstructionInfoAsync and cached.
         CICache = new(LoadConstructionInfoAsync);
@@ -486,13 +350,13 @@ public partial class PrintStudioCore : SerializedPropertyChangedBase, IAsyncInit
 
         AvoidSeamLine = new(UID(nameof(AvoidSeamLine)), null);
 
-        MultiTeethItemsInteractionMode = new(UID(nameof(MultiTeethItemsInteractionMode)), UITypeSafeChain.Get<bool>(ComputeMultiTeethItemsInteractionMode));
+        MultiTeethItemsInteractionMode = new(UID(nameof(MultiTeethItemsInteractionMode)), UITypeSafeChain.Get<bool>(IsMultiTeethPlatformSelected));
 
         // Item interaction mode is recomputed whenever the platform index, plunger index or
         // Rectangular changes.
         ItemInteractionMode = new(UID(nameof(ItemInteractionMode)), UIAutoCompute.Get<bool, int, int, bool>(PlatformIdx, PlungerIdx, Rectangular, ComputeItemInteractionMode));
 
-        ClickCmd = new AsyncRelayCommand(RCCA(nameof(ClickCmd), false, false, false, false), null, ClickAsync);
+        ClickCmd = new AsyncRelayCommand(RCCA(nameof(ClickCmd), false, false, false, false), null, RaiseClickAsync);
 
         // The item collections form a filter chain. WatcherItems feeds WatcherFilteredItems, which
         // feeds AssignableItems, which feeds SelectedItems. Each stage filters only the output of
@@ -503,7 +367,7 @@ public partial class PrintStudioCore : SerializedPropertyChangedBase, IAsyncInit
             new Func<PrintStudioItem, IProperty>[] { WatcherFilteredItemTrigger1, WatcherFilteredItemTrigger2 },
             null,
             null,
-            OnWatcherFilteredItemsChanged,
+            RemoveDuplicateAndAssignedItems,
             null,
             false), this, WatcherItems, null, null);
 
@@ -514,7 +378,7 @@ public partial class PrintStudioCore : SerializedPropertyChangedBase, IAsyncInit
             new Func<PrintStudioItem, IProperty>[] { AssignableItemTrigger1, AssignableItemTrigger2, AssignableItemTrigger3, AssignableItemTrigger4 },
             null,
             null,
-            OnAssignableItemsChanged,
+            SortItems,
             null,
             false), this, WatcherFilteredItems, null, null);
 

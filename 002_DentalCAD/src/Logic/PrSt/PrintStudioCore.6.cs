@@ -101,7 +101,7 @@ public partial class PrintStudioCore : SerializedPropertyChangedBase, IAsyncInit
         // A component without a file name becomes a box of its Dimensions, read through the same
         // geometry manager.
         var r = string.IsNullOrEmpty(c.Filename) 
-            ? await target.GeometryManager.ReadAsync(() => GeometryHelper.CreateBox(c.Dimensions.X, c.Dimensions.Y, c.Dimensions.Z), target, () => new CorelessMeshRenderer(target)) 
+            ? await target.GeometryManager.ReadAsync(() => GeometryHelper.CreateBox((float)c.Dimensions.Width, (float)c.Dimensions.Depth, (float)c.Dimensions.Height), target, () => new CorelessMeshRenderer(target)) 
             : await target.GeometryManager.ReadAsync(srcFolder + c.Filename, target, () => new CorelessMeshRenderer(target));
         // Platform parts are set read-only and undisposable, so they survive edits and disposal of
         // the layout.
