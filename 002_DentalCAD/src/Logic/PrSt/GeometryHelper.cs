@@ -14,7 +14,7 @@ internal static class GeometryHelper
     public static Geometry CreateBox(float width, float depth, float height)
     {
         GeometricPrimitives.GenerateCuboid(out var vs, out var es, width, depth, height);
-        var g = new Geometry(null);
+        var g = new Geometry((string)null);
         g.Vertices.AddRange(vs);
         g.Indices.AddRange(es);
         return g;

@@ -254,69 +254,35 @@ namespace Dental.CAD.Logic.PrSt
         #endregion
 
         #region Methods
-        async Task UpdatePIDataAsync(EditableMeshRenderer.MeshContentEA args)
+        /// <summary>
+        /// The preview shows the selected item with its connector point, axis point and multiple
+        /// connector points under their requirement names; their positions are written back to
+        /// the item in the forms PrintStudioItem stores them.
+        /// </summary>
+        Task UpdatePIDataAsync(EditableMeshRenderer.MeshContentEA args)
         {
-            // Item1 is the point key and Item2 the contour name; platform items are matched before
-            // plunger items.
-            var ck = MatchContourAndKey(args);
-            var pi = MatchPlatform(args, ck.Item1) ?? MatchPlunger(args, ck.Item1);
+            var pi = SelectedItem.Value;
             if (pi == null)
-                return;
-            var knd = args.Points.TryGetValue(ck.Item1, out var sample) ? sample.Kind : string.Empty;
-            switch (ck.Item2)
+                return Task.CompletedTask;
+            var cp = MatchByKey(args, ConnectorPointRequirement);
+            pi.ConnectorPoint.Set(cp?.SpherePosition);
+            pi.ConnectorPointXML.Set(cp == null ? null : PointRenderer.GenerateXML(cp.SpherePosition, -1, ConnectorPointRequirement).ToString());
+            var ap = MatchByKey(args, AxisPointRequirement);
+            pi.AxisPoint.Set(ap?.SpherePosition);
+            pi.AxisPointXML.Set(ap == null ? null : PointRenderer.GenerateXMLOf(ap.SpherePosition, 0, AxisPointRequirement).ToString());
+            if (pi.MultiTeeth.Value)
             {
-                case "___intermediate_curve":
-                    // A change to the whole intermediate curve replaces the connector path with
-                    // the serialized curve.
-                    pi.ConnectorPath = PrintStudioItem.GetCurve(new XElement("___CurveData", args.GetSerializedCurveString()));
-                    break;
-                default:
-                    if (pi is PrintStudioItem i)
-                    {
-                        switch (knd)
-                        {
-                            case "intermediate_curve_start":
-                            case "intermediate_curve_control_point":
-                            case "intermediate_curve_end":
-                                {
-                                    var matchedCurveS = args.Points.Where(p => p.Value.Kind == "intermediate_curve_start");
-                                    var matchedCurveK = args.Points.Where(p => p.Value.Kind == "intermediate_curve_control_point");
-                                    var matchedCurveE = args.Points.Where(p => p.Value.Kind == "intermediate_curve_end");
-                                    // A quadratic connector is rebuilt only when start, control
-                                    // and end points are all present, using the first of each
-                                    // kind.
-                                    if (matchedCurveS.Count() > 0 && matchedCurveE.Count() > 0 && matchedCurveK.Count() > 0)
-                                    {
-                                        i.ConnectorPath = new Curve<Point3F>
-                                        {
-                                            Count = 3,
-                                            Degree = 2,
-                                            [0] = matchedCurveS.First().Value.ApproxCenter,
-                                            [1] = matchedCurveK.First().Value.ApproxCenter,
-                                            [2] = matchedCurveE.First().Value.ApproxCenter
-                                        };
-                                    }
-                                }
-                                break;
-                        }
-                    }
-                    break;
+                var cps = MatchMultiByKey(args, ConnectorPointsName).Select(p => p.SpherePosition).ToArray();
+                pi.ConnectorPoints.Set(cps);
+                pi.ConnectorPointsXML.Set(PointRenderer.GenerateXML(cps, -1, ConnectorPointsName, ConnectorPointsName).ToString());
             }
-            await UpdateAllPostAsync();
+            return Task.CompletedTask;
         }
         /// <summary>
-        /// Rebuilds connectors on every platform and plunger item; the post update runs only when
-        /// induced is true.
+        /// When the manipulation of the preview ends, the connector channel helper and the point
+        /// backups follow (UpdateGeometryAsync); induced updates record no undo step.
         /// </summary>
-        async Task AfterPIDataUpdateAsync(bool induced)
-        {
-            foreach (var i in _platformItems.Concat(_plungerItems))
-            {
-                await i.MeshRenderer.MeshEditor.RebuildConnectorAsync(true);
-            }
-            if (induced)
-                await UpdateAllPostAsync();
-        }
+        Task AfterPIDataUpdateAsync(bool induced) => UpdateGeometryAsync(induced);
         static PointRenderer? MatchByKey(EditableMeshRenderer.MeshContentEA args, string k)
         {
             // Null when the key is absent. Otherwise the value comes from the first entry whose

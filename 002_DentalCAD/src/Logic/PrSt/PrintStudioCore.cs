@@ -776,8 +776,8 @@ namespace Dental.CAD.Logic.PrSt
         public readonly AsyncEventHandler BeforeItemDuplicatingAsync;
         public readonly AsyncEventHandler AfterItemDuplicatedAsync;
 
-        private readonly List<PrintStudioItem> _plungerItems;
-        private readonly List<PrintStudioItem> _platformItems;
+        private readonly List<PrintStudioItem> _plungerItems = new List<PrintStudioItem>();
+        private readonly List<PrintStudioItem> _platformItems = new List<PrintStudioItem>();
 
         #endregion
     }
