@@ -184,10 +184,11 @@ namespace Dental.CAD.Logic.PrSt
 
 				if (string.Equals(PrintingMaterialShortName.Value, "CustomMaterial", comparison))
 				{
-					// Profile-linked fields make up the 2D profile string and shape-linked fields
-					// the 3D one; any other linkage is left out of both.
-					var profile2D = ProfileUtils.ComposeProfileString(Parameters.Where(field => field.LinkageType == ELinkageType.Profile).ToArray());
-					var profile3D = ProfileUtils.ComposeProfileString(Parameters.Where(field => field.LinkageType == ELinkageType.Shape).ToArray());
+					// Fields outside the Material and Processing groups make up the profile string and
+					// the Processing fields the processing setup one (as CustomMaterialExpand splits
+					// them); Material fields are left out of both.
+					var profile2D = ProfileUtils.ComposeProfileString(Parameters.Where(field => !string.Equals(field.GroupShortName, "Material", StringComparison.OrdinalIgnoreCase) && !string.Equals(field.GroupShortName, "Processing", StringComparison.OrdinalIgnoreCase)).ToArray());
+					var profile3D = ProfileUtils.ComposeProfileString(Parameters.Where(field => string.Equals(field.GroupShortName, "Processing", StringComparison.OrdinalIgnoreCase)).ToArray());
 
 					PrintingWTDLPL.Instance.PatchCustomMaterial(profile2D, profile3D);
 				}
