@@ -27,6 +27,7 @@ namespace Dental.Utils.License
         ImplantFlag,
         GoodsImplant,
         LegacyBridge,
+        PrintStudioOffOnly,
     }
 
     /// <summary>

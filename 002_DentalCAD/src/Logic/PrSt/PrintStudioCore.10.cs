@@ -268,11 +268,11 @@ namespace Dental.CAD.Logic.PrSt
 							await AfterDuplicatingItemAsync(pi);
 					await Platforms.UIAddAsync(dst);
 					await SyncConfigurationAsync(true);
-					await RefreshToStyleAsync(charged: true);
+					await RefreshToStyleAsync(visible: true);
 					await dst.AfterAutomaticLayoutAsync();
 					foreach (var pla in Platforms.Source)
 						foreach (var pi in pla.EnumItems(false))
-							pi.UpdateRenderer(charged: true);
+							pi.UpdateRenderer(updateCounts: true);
 					await InteractWithPlatformPlungerAsync(PlatformIdx.Value, PlungerIdx.Value);
 					await LayoutModifiedAsync.InvokeAsync();
 				}
@@ -282,7 +282,7 @@ namespace Dental.CAD.Logic.PrSt
 		private async Task AfterDuplicatingItemAsync(PrintStudioItem pi) {
 			// The mesh handle is reset so the duplicated item does not share the source item's
 			// mesh before it is assigned again.
-			await pi.MeshHandle.SetAsync(eDentalObject.Null, charged: false);
+			await pi.MeshHandle.SetAsync(eDentalObject.Null, callCallback: false);
 			await pi.AssignAsync();
 			await pi.AnalysisIsPerformed.SetAsync(true);
 			await ComputeColliderAsync(pi);
@@ -444,20 +444,9 @@ namespace Dental.CAD.Logic.PrSt
 			if (string.Equals(fromFolder.Path, toFolder.Path, StringComparison.OrdinalIgnoreCase))
 				return;
 
-			await InSafeSectionAsync(async () => {
-				if (ApplicationManager.HasWindow(assign))
-					ApplicationManager.Close(assign);
-				var files = ApplicationManager.ToDMSFiles(assign, pi);
-				foreach (var file in files) {
-					await DMSManager.Instance.DeleteAsync(file, ignoreFolder);
-					await DMSManager.Instance.DownloadAsync(file, toFolder);
-				}
-				files = ApplicationManager.ToTempFiles(assign, pi);
-				foreach (var file in files) {
-					await DMSManager.Instance.DeleteAsync(file, ignoreFolder);
-					await DMSManager.Instance.DownloadAsync(file, toFolder);
-				}
-			});
+			// The item's main file and its companion files move together (see ReplaceFileClosure).
+			var closure = new ReplaceFileClosure { pi = pi, fromFolder = fromFolder, owner = this, ignoreFolder = ignoreFolder, toFolder = toFolder, assign = assign };
+			await InSafeSectionAsync(closure.MoveFilesAsync);
 		}
 
 		public async Task UpdateRingsAsync() {

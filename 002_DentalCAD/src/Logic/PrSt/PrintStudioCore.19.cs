@@ -116,9 +116,9 @@ namespace Dental.CAD.Logic.PrSt
 
 					if (restoreCustomPrinter)
 					{
-						// Only groups whose DataType equals the chosen format stay valid; fields
+						// Only groups whose OutputFormats name the chosen format stay valid; fields
 						// in any other group are removed from the configuration further down.
-						var groups = PrintingWTDLPL.Instance.Item.GroupAttributes.Where(gaItem => gaItem.DataType == formatName).Select(gaItem => gaItem.ShortName).ToList();
+						var groups = PrintingWTDLPL.Instance.Item.GroupAttributes.Where(gaItem => gaItem.OutputFormats.Contains(formatName)).Select(gaItem => gaItem.ShortName).ToList();
 
 						PrintingWTDLPL.Instance.UpdateCustomFields(printerWorkType.Configuration, formatName);
 
@@ -184,10 +184,11 @@ namespace Dental.CAD.Logic.PrSt
 
 				if (string.Equals(PrintingMaterialShortName.Value, "CustomMaterial", comparison))
 				{
-					// Profile-linked fields make up the 2D profile string and shape-linked fields
-					// the 3D one; any other linkage is left out of both.
-					var profile2D = ProfileUtils.ComposeProfileString(Parameters.Where(field => field.LinkageType == ELinkageType.Profile).ToArray());
-					var profile3D = ProfileUtils.ComposeProfileString(Parameters.Where(field => field.LinkageType == ELinkageType.Shape).ToArray());
+					// Fields outside the Material and Processing groups make up the profile string and
+					// the Processing fields the processing setup one (as CustomMaterialExpand splits
+					// them); Material fields are left out of both.
+					var profile2D = ProfileUtils.ComposeProfileString(Parameters.Where(field => !string.Equals(field.GroupShortName, "Material", StringComparison.OrdinalIgnoreCase) && !string.Equals(field.GroupShortName, "Processing", StringComparison.OrdinalIgnoreCase)).ToArray());
+					var profile3D = ProfileUtils.ComposeProfileString(Parameters.Where(field => string.Equals(field.GroupShortName, "Processing", StringComparison.OrdinalIgnoreCase)).ToArray());
 
 					PrintingWTDLPL.Instance.PatchCustomMaterial(profile2D, profile3D);
 				}
@@ -443,12 +444,12 @@ namespace Dental.CAD.Logic.PrSt
 
 					// The plate texture is built once on the UI thread and cached, so later
 					// platforms and later calls reuse it even if the bounds change.
-					_printPlateTextureData ??= await AsyncTasks.RunInUIAsync(() => PrintTexture(bounds, focusBox, platformFocusCylinderRadius, xSplit));
+					_printPlateTextureData ??= await AsyncTasks.RunInUIAsync(() => _target.RasterizePrintPlateTexture(bounds, focusBox, platformFocusCylinderRadius, xSplit));
 
 					renderObject.BaseMaterial = new PerMaterial()
 					{
 						DiffuseFront = Color3s.White,
-						TextureID = await _target.TextureManager.RegisterAsync(() => _printPlateTextureData)
+						TextureID = await _target.TextureManager.RegisterAsync(CreatePrintPlateTexture)
 					};
 				}
 
