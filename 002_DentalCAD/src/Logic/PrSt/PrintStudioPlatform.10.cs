@@ -383,7 +383,7 @@ public partial class PrintStudioPlatform : SerializedPropertyChangedBase, IPrint
         foreach (SupportCurve c in UsedCurves) {
             if (!c.Points.Any()) continue;
 
-            foreach (Vector3 pt in await src.SamplePolylineAsync(c.Points.ToArray(), c.Closed, c.SamplingRate)) stabilities.Add(new SupportPoint(pt, true, c.Preset));
+            foreach (Vector3 pt in await VL.Tools.SamplePolylineAsync(src, c.Points.ToArray(), c.Closed, c.SamplingRate)) stabilities.Add(new SupportPoint(pt, true, c.Preset));
         }
 
         List<SupportPoint> csPoints = [.. overhangs, .. stabilities];

@@ -453,13 +453,13 @@ public partial class PrintStudioPlatform
                     .Select(c => new SupportCurve(
                         c.SamplingRate,
                         c.Points.Select(p => p + shift),
-                        true)));
+                        true, c.Preset)));
             UsedOpenPolylines.SyncCollection(
                 UsedOpenPolylines.ToArray()
                     .Select(c => new SupportCurve(
                         c.SamplingRate,
                         c.Points.Select(p => p + shift),
-                        false)));
+                        false, c.Preset)));
             UsedPoints.SyncCollection(UsedPoints.ToArray().Select(p => p.Transform(ref m)));
             UsedCurves.SyncCollection(UsedCurves.ToArray().Select(c => c.Transform(ref m)));
 

@@ -109,8 +109,8 @@ namespace Dental.CAD.Logic.PrSt
                 vs.AddRange(sub.ExtVertices.Select(v =>
                 {
                     var v2 = v;
-                    v2.P = Vector3.Transform(v2.P, mV);
-                    v2.N = Vector3.TransformNormal(v2.N, mN);
+                    v2 = v.Transform(ref mV, ref mN);
+                    v2.Flags = v.Flags;
                     return v2;
                 }));
                 es.AddRange(sub.ExtIndices.Select(i => n + i));
@@ -412,11 +412,11 @@ namespace Dental.CAD.Logic.PrSt
                     PrintStudioCore.GetNonRectangularBatches(batches);
                     int idx = PlatformIndex;
                     // ElementAtOrDefault gives null when PlatformIndex is outside the batch list,
-                    // and MapBitmapAsync receives that null.
+                    // and CaptureTo receives that null.
                     var batch = batches.ElementAtOrDefault(idx);
 
-                    await MapBitmapAsync(batch, srcPath, BitmapBase64_100, "100g");
-                    await MapBitmapAsync(batch, srcPath, BitmapBase64_200, "200g");
+                    await CaptureTo(batch, srcPath, BitmapBase64_100, "100g", r, mBackup, opt, target);
+                    await CaptureTo(batch, srcPath, BitmapBase64_200, "200g", r, mBackup, opt, target);
                 }
                 else
                 {
@@ -435,6 +435,15 @@ namespace Dental.CAD.Logic.PrSt
                 r.World = mBackup;
                 await r.RefreshToStyle(Style.Invisible);
             }
+        }
+
+        /// <summary>
+        /// Recomputes the preparation area of every item on the platform after its mesh changed.
+        /// </summary>
+        public async Task ComputePreparationAreasAsync()
+        {
+            foreach (var pi in EnumItems(false))
+                await pi.ComputePreparationAreaAsync();
         }
 
         public void HighlightPreparationAreas()

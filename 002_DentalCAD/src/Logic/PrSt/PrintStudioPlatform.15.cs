@@ -33,7 +33,7 @@ namespace Dental.CAD.Logic.PrSt
         /// <summary>
         /// Renders base and shell previews for srcPath and stores the PNG as base64 in dst.
         /// </summary>
-        async Task CaptureTo(Batch batch, string srcPath, UIPropertyC<string> dst, string cfg)
+        async Task CaptureTo(Batch batch, string srcPath, UIPropertyC<string> dst, string cfg, CorelessMeshRenderer r, Matrix4x4 mBackup, D3DApplicationBase.ScreenshotSettings opt, D3DApp target)
         {
             var rs1 = await PrintStudioCore.GenBasesAsync(batch, cfg, srcPath, Shift.Value ?? default);
 

@@ -23,6 +23,12 @@ namespace Dental.CAD.Logic.PrSt
 
         #region Functions
         /// <summary>
+        /// The platform's own renderers: united mesh first, then the support structures, labels,
+        /// rings, support platforms and carvings.
+        /// </summary>
+        public IEnumerable<RendererBase> UnitedMeshAndSupportStructures => EnumerateRenderers();
+
+        /// <summary>
         /// Iterator: runs lazily and again on each enumeration, so MinuendBody is set only when a
         /// caller walks past the mesh, and the Value properties are read afresh each time.
         /// </summary>

@@ -57,11 +57,11 @@ public partial class PrintStudioPlatform : SerializedPropertyChangedBase, IPrint
         DisplayedOverhangs = new(() => Vector3.Zero);
         UsedStabilities = new(() => Vector3.Zero);
         UsedPoints = new(() => new SupportPoint());
-        UsedCurves = new(() => new SupportCurve(), x => x.Client = null);
-        UsedPolylines = new(() => new SupportCurve(), x => x.Client = null);
-        UsedOpenPolylines = new(() => new SupportCurve(), x => x.Client = null);
-        UsedSupportPlatforms = new(() => new SupportPlatform(), x => x.Client = null);
-        UsedCarvings = new(() => new Carving(), x => x.Client = null);
+        UsedCurves = new(() => new SupportCurve(), x => x.Clear());
+        UsedPolylines = new(() => new SupportCurve(), x => x.Clear());
+        UsedOpenPolylines = new(() => new SupportCurve(), x => x.Clear());
+        UsedSupportPlatforms = new(() => new SupportPlatform(), x => x.Clear());
+        UsedCarvings = new(() => new Carving(), x => x.Clear());
         Parent = parent;
         //attach
         MeshHandleMapEx = new() { IsExternallyStored = true };
@@ -243,17 +243,17 @@ public partial class PrintStudioPlatform : SerializedPropertyChangedBase, IPrint
         // property or the collection changes. Mass values are summed, and flags are combined with
         // any or all.
         _plungersWatcher = new(Plungers.Source,
-            new CollectionPropertyWatcher<PrintStudioPlunger>.Binder<float?>(p => p.TotalItemMass, 
-                list => SingleToothItemsMassUsage.Set(list.Sum() ?? 0),
+            new CollectionPropertyWatcher<PrintStudioPlunger>.Binder<float>(p => p.MassUsage, 
+                list => SingleToothItemsMassUsage.Set(list.Sum()),
                 false,MultiTeethItemsMaterial
             ),
-            new CollectionPropertyWatcher<PrintStudioPlunger>.Binder<float>(p => p.TotalItemExactMass, 
+            new CollectionPropertyWatcher<PrintStudioPlunger>.Binder<float>(p => p.ExactMassUsage, 
                 list => SingleToothItemsExactMassUsage.Set(list.Sum())
             ),
-            new CollectionPropertyWatcher<PrintStudioPlunger>.Binder<float>(p => p.MaxMass, 
-                list => MassMaximum.Value = list.Sum()
+            new CollectionPropertyWatcher<PrintStudioPlunger>.Binder<float?>(p => p.MassMaximum, 
+                list => MassMaximum.Value = list.Sum() ?? 0
             ),
-            new CollectionPropertyWatcher<PrintStudioPlunger>.Binder<bool>(p => p.HasOtherAssignedItemsThanMultiTeeths, 
+            new CollectionPropertyWatcher<PrintStudioPlunger>.Binder<bool>(p => p.AssignedItems, 
                 list => HasMultiTeethItems.Value = list.AnyTrue()
             ),
             new CollectionPropertyWatcher<PrintStudioPlunger>.Binder<string>(p => p.Material,
@@ -271,58 +271,58 @@ public partial class PrintStudioPlatform : SerializedPropertyChangedBase, IPrint
             new CollectionPropertyWatcher<PrintStudioPlunger>.Binder<bool>(p => p.SupportsComputed,
                 list => SupportsComputed.Set(list.AllTrue())
             ),
-            new CollectionPropertyWatcher<PrintStudioPlunger>.Binder<bool>(p => p.OverhangsDetected1, 
+            new CollectionPropertyWatcher<PrintStudioPlunger>.Binder<bool>(p => p.OverhangsDetected, 
                 list => _overhangsDetected1.Set(list.AnyTrue())
             ),
-            new CollectionPropertyWatcher<PrintStudioPlunger>.Binder<bool>(p => p.AirBubblesDetected1, 
+            new CollectionPropertyWatcher<PrintStudioPlunger>.Binder<bool>(p => p.AirBubblesDetected, 
                 list => _airBubblesDetected1.Set(list.AnyTrue())
             ),
-            new CollectionPropertyWatcher<PrintStudioPlunger>.Binder<bool>(p => p.CollisionsDetected1, 
+            new CollectionPropertyWatcher<PrintStudioPlunger>.Binder<bool>(p => p.CollisionsDetected, 
                 list => _collisionsDetected1.Set(list.AnyTrue())
             ),
-            new CollectionPropertyWatcher<PrintStudioPlunger>.Binder<bool>(p => p.PartialCollisionsDetected1, 
+            new CollectionPropertyWatcher<PrintStudioPlunger>.Binder<bool>(p => p.PartialCollisionsDetected, 
                 list => _partialCollisionsDetected1.Set(list.AnyTrue())
             ),
-            new CollectionPropertyWatcher<PrintStudioPlunger>.Binder<bool>(p => p.SeamLineCollisionsDetected1, 
+            new CollectionPropertyWatcher<PrintStudioPlunger>.Binder<bool>(p => p.SeamLineCollisionsDetected, 
                 list => _seamLineCollisionsDetected1.Set(list.AnyTrue())
             ),
-            new CollectionPropertyWatcher<PrintStudioPlunger>.Binder<bool>(p => p.NarrowConnectorDetected1, 
+            new CollectionPropertyWatcher<PrintStudioPlunger>.Binder<bool>(p => p.NarrowConnectorDetected, 
                 list => _narrowConnectorDetected1.Set(list.AnyTrue())
             ),
-            new CollectionPropertyWatcher<PrintStudioPlunger>.Binder<bool>(p => p.BadConnectorDetected1, 
+            new CollectionPropertyWatcher<PrintStudioPlunger>.Binder<bool>(p => p.BadConnectorDetected, 
                 list => _badConnectorDetected1.Set(list.AnyTrue())
             ),
-            new CollectionPropertyWatcher<PrintStudioPlunger>.Binder<bool>(p => p.NotReady1, 
+            new CollectionPropertyWatcher<PrintStudioPlunger>.Binder<bool>(p => p.NotReady, 
                 list => _notReady1.Set(list.AnyTrue())
             ),
-            new CollectionPropertyWatcher<PrintStudioPlunger>.Binder<bool>(p => p.OverhangsDetected2, 
+            new CollectionPropertyWatcher<PrintStudioPlunger>.Binder<bool>(p => p.OverhangsDetected, 
                 list => _overhangsDetected2.Set(list.AnyTrue())
             ),
-            new CollectionPropertyWatcher<PrintStudioPlunger>.Binder<bool>(p => p.AirBubblesDetected2, 
+            new CollectionPropertyWatcher<PrintStudioPlunger>.Binder<bool>(p => p.AirBubblesDetected, 
                 list => _airBubblesDetected2.Set(list.AnyTrue())
             ),
-            new CollectionPropertyWatcher<PrintStudioPlunger>.Binder<bool>(p => p.CollisionsDetected2, 
+            new CollectionPropertyWatcher<PrintStudioPlunger>.Binder<bool>(p => p.CollisionsDetected, 
                 list => _collisionsDetected2.Set(list.AnyTrue())
             ),
-            new CollectionPropertyWatcher<PrintStudioPlunger>.Binder<bool>(p => p.PartialCollisionsDetected2, 
+            new CollectionPropertyWatcher<PrintStudioPlunger>.Binder<bool>(p => p.PartialCollisionsDetected, 
                 list => _partialCollisionsDetected2.Set(list.AnyTrue())
             ),
-            new CollectionPropertyWatcher<PrintStudioPlunger>.Binder<bool>(p => p.SeamLineCollisionsDetected2, 
+            new CollectionPropertyWatcher<PrintStudioPlunger>.Binder<bool>(p => p.SeamLineCollisionsDetected, 
                 list => _seamLineCollisionsDetected2.Set(list.AnyTrue())
             ),
-            new CollectionPropertyWatcher<PrintStudioPlunger>.Binder<bool>(p => p.NarrowConnectorDetected2, 
+            new CollectionPropertyWatcher<PrintStudioPlunger>.Binder<bool>(p => p.NarrowConnectorDetected, 
                 list => _narrowConnectorDetected2.Set(list.AnyTrue())
             ),
-            new CollectionPropertyWatcher<PrintStudioPlunger>.Binder<bool>(p => p.BadConnectorDetected2, 
+            new CollectionPropertyWatcher<PrintStudioPlunger>.Binder<bool>(p => p.BadConnectorDetected, 
                 list => _badConnectorDetected2.Set(list.AnyTrue())
             ),
-            new CollectionPropertyWatcher<PrintStudioPlunger>.Binder<bool>(p => p.NotReady2, 
+            new CollectionPropertyWatcher<PrintStudioPlunger>.Binder<bool>(p => p.NotReady, 
                 list => _notReady2.Set(list.AnyTrue())
             ),
-            new CollectionPropertyWatcher<PrintStudioPlunger>.Binder<bool>(p => p.HasUncontrolledPrepLine1, 
+            new CollectionPropertyWatcher<PrintStudioPlunger>.Binder<bool>(p => p.HasUncontrolledPrepLine, 
                 list => _hasUncontrolledPrepLine1.Set(list.AnyTrue())
             ),
-            new CollectionPropertyWatcher<PrintStudioPlunger>.Binder<bool>(p => p.HasUncontrolledPrepLine2, 
+            new CollectionPropertyWatcher<PrintStudioPlunger>.Binder<bool>(p => p.HasUncontrolledPrepLine, 
                 list => _hasUncontrolledPrepLine2.Set(list.AnyTrue())
             ),
             new CollectionPropertyWatcher<PrintStudioPlunger>.Binder<int>(p => p.SelectedIndex,a => SelectedPlungerIndex.Set(a.FirstOrDefault(i => i >= 0, -1)))
@@ -332,11 +332,11 @@ public partial class PrintStudioPlatform : SerializedPropertyChangedBase, IPrint
         // Many binders here write the same targets as the plunger watcher (material,
         // configuration, flags), so whichever collection notifies last sets the shared value.
         _itemsWatcher = new(Items.Source,
-            new CollectionPropertyWatcher<PrintStudioItem>.Binder<float?>(i => i.MassUsage,
+            new CollectionPropertyWatcher<PrintStudioItem>.Binder<float?>(i => i.MassWithConnector,
                 list => MultiTeethItemsMassUsage.Set(list.Sum() ?? 0)
             ),
-            new CollectionPropertyWatcher<PrintStudioItem>.Binder<float>(i => i.ExactMassUsage,
-                list => MultiTeethItemsExactMassUsage.Set(list.Sum())
+            new CollectionPropertyWatcher<PrintStudioItem>.Binder<float?>(i => i.ExactMassWithConnector,
+                list => MultiTeethItemsExactMassUsage.Set(list.Sum() ?? 0)
             ),
             new CollectionPropertyWatcher<PrintStudioItem>.Binder<string>(i => i.Material,
                 list => MultiTeethItemsMaterial.Set(list.FirstOrDefault()!),
@@ -353,52 +353,52 @@ public partial class PrintStudioPlatform : SerializedPropertyChangedBase, IPrint
             new CollectionPropertyWatcher<PrintStudioItem>.Binder<bool>(i => i.SupportsComputed,
                 list => SupportsComputed.Set(list.AllTrue())
             ),
-            new CollectionPropertyWatcher<PrintStudioItem>.Binder<bool>(i => i.OverhangsDetected1,
+            new CollectionPropertyWatcher<PrintStudioItem>.Binder<bool>(i => i.OverhangsDetected,
                 list => _overhangsDetected1.Set(list.AnyTrue())
             ),
-            new CollectionPropertyWatcher<PrintStudioItem>.Binder<bool>(i => i.AirBubblesDetected1,
+            new CollectionPropertyWatcher<PrintStudioItem>.Binder<bool>(i => i.AirBubblesDetected,
                 list => _airBubblesDetected1.Set(list.AnyTrue())
             ),
-            new CollectionPropertyWatcher<PrintStudioItem>.Binder<bool>(i => i.CollisionsDetected1,
+            new CollectionPropertyWatcher<PrintStudioItem>.Binder<bool>(i => i.CollisionsDetected,
                 list => _collisionsDetected1.Set(list.AnyTrue())
             ),
-            new CollectionPropertyWatcher<PrintStudioItem>.Binder<bool>(i => i.PartialCollisionsDetected1,
+            new CollectionPropertyWatcher<PrintStudioItem>.Binder<bool>(i => i.PartialCollisionsDetected,
                 list => _partialCollisionsDetected1.Set(list.AnyTrue())
             ),
-            new CollectionPropertyWatcher<PrintStudioItem>.Binder<bool>(i => i.SeamLineCollisionsDetected1,
+            new CollectionPropertyWatcher<PrintStudioItem>.Binder<bool>(i => i.SeamLineCollisionsDetected,
                 list => _seamLineCollisionsDetected1.Set(list.AnyTrue())
             ),
-            new CollectionPropertyWatcher<PrintStudioItem>.Binder<bool>(i => i.NarrowConnectorDetected1,
+            new CollectionPropertyWatcher<PrintStudioItem>.Binder<bool>(i => i.NarrowConnectorDetected,
                 list => _narrowConnectorDetected1.Set(list.AnyTrue())
             ),
-            new CollectionPropertyWatcher<PrintStudioItem>.Binder<bool>(i => i.BadConnectorDetected1,
+            new CollectionPropertyWatcher<PrintStudioItem>.Binder<bool>(i => i.BadConnectorDetected,
                 list => _badConnectorDetected1.Set(list.AnyTrue())
             ),
-            new CollectionPropertyWatcher<PrintStudioItem>.Binder<bool>(i => i.NotReady1,
+            new CollectionPropertyWatcher<PrintStudioItem>.Binder<bool>(i => i.NotReady,
                 list => _notReady1.Set(list.AnyTrue())
             ),
-            new CollectionPropertyWatcher<PrintStudioItem>.Binder<bool>(i => i.OverhangsDetected2,
+            new CollectionPropertyWatcher<PrintStudioItem>.Binder<bool>(i => i.OverhangsDetected,
                 list => _overhangsDetected2.Set(list.AnyTrue())
             ),
-            new CollectionPropertyWatcher<PrintStudioItem>.Binder<bool>(i => i.AirBubblesDetected2,
+            new CollectionPropertyWatcher<PrintStudioItem>.Binder<bool>(i => i.AirBubblesDetected,
                 list => _airBubblesDetected2.Set(list.AnyTrue())
             ),
-            new CollectionPropertyWatcher<PrintStudioItem>.Binder<bool>(i => i.CollisionsDetected2,
+            new CollectionPropertyWatcher<PrintStudioItem>.Binder<bool>(i => i.CollisionsDetected,
                 list => _collisionsDetected2.Set(list.AnyTrue())
             ),
-            new CollectionPropertyWatcher<PrintStudioItem>.Binder<bool>(i => i.PartialCollisionsDetected2,
+            new CollectionPropertyWatcher<PrintStudioItem>.Binder<bool>(i => i.PartialCollisionsDetected,
                 list => _partialCollisionsDetected2.Set(list.AnyTrue())
             ),
-            new CollectionPropertyWatcher<PrintStudioItem>.Binder<bool>(i => i.SeamLineCollisionsDetected2,
+            new CollectionPropertyWatcher<PrintStudioItem>.Binder<bool>(i => i.SeamLineCollisionsDetected,
                 list => _seamLineCollisionsDetected2.Set(list.AnyTrue())
             ),
-            new CollectionPropertyWatcher<PrintStudioItem>.Binder<bool>(i => i.NarrowConnectorDetected2,
+            new CollectionPropertyWatcher<PrintStudioItem>.Binder<bool>(i => i.NarrowConnectorDetected,
                 list => _narrowConnectorDetected2.Set(list.AnyTrue())
             ),
-            new CollectionPropertyWatcher<PrintStudioItem>.Binder<bool>(i => i.BadConnectorDetected2,
+            new CollectionPropertyWatcher<PrintStudioItem>.Binder<bool>(i => i.BadConnectorDetected,
                 list => _badConnectorDetected2.Set(list.AnyTrue())
             ),
-            new CollectionPropertyWatcher<PrintStudioItem>.Binder<bool>(i => i.NotReady2,
+            new CollectionPropertyWatcher<PrintStudioItem>.Binder<bool>(i => i.NotReady,
                 list => _notReady2.Set(list.AnyTrue())
             ),
             new CollectionPropertyWatcher<PrintStudioItem>.Binder<string>(i => i.NeuralNetworkOutput,
