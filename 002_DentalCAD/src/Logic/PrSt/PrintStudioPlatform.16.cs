@@ -41,15 +41,15 @@ namespace Dental.CAD.Logic.PrSt
 				return false;
 
 			var currentDist = Parent.ActualCollisionDToMuffle;
-			await SetConnectorsAsync();
+			await SetConnectorsAsync(null);
 
 			foreach (var item in EnumItems(false))
 				await item.GetOrCreateRendererAsync();
 
 			foreach (var item in Items.Source)
-				await item.RefreshToStyleAsync();
+				await item.RefreshToStyleAsync(true);
 			foreach (var item in Plungers.Source)
-				await item.RefreshToStyleAsync();
+				await item.RefreshToStyleAsync(true);
 			if (Rectangular.Value)
 			{
 				var ps = PrintStudioCore.Instance;
@@ -174,10 +174,10 @@ namespace Dental.CAD.Logic.PrSt
 							{
 								defConnIts.Add(item);
 								connItems.Add(item);
-								defSharpness.Add(mesh.Value);
+								defSharpness.Add(mesh);
 								defInitDir.Add((axisPoint.Value - connPoint.Value).NormalizeVector());
 								await item.ComputeSegmentationAsync(false);
-								defTasks.Add(PrintStudioTasks.SuggestItemOrientationAsync(mesh, item.Indication.Value.ToString(), item.SegmentationMask, connPoint.Value, axisPoint.Value, movingDown));
+								defTasks.Add(PrintStudioTasks.SuggestItemOrientationAsync(mesh, item.Indication.Value.ToString(), item.SegmentationMask, connPoint.Value, axisPoint.Value, movingDown, 1f));
 								connPlungers.Add(plunger);
 								connItSize++;
 							}
@@ -234,10 +234,10 @@ namespace Dental.CAD.Logic.PrSt
 							// Objects pinned in the collision cache must all be unpinned after the
 							// multi-plunger layout. The pin ids are collected for that purpose,
 							// including ones from plungers skipped below.
-							var pins = await Task.WhenAll(sharpnessArr.Select(ccc.AddObjectToCache));
+							var pins = await Task.WhenAll(sharpnessArr.Select(o => ccc.InitAsync(o, Tuple.Create(Matrix4x4.Identity, Parent.ActualMeshOffset, PrintStudioCore.CollisionCellsize, PrintStudioCore.CollisionRad), true)));
 							manualClusterPin.AddRange(pins);
 
-							var pinned = pins.Select(ccc.GetPinnedObject).ToArray();
+							var pinned = pins.Select(ccc.GetResultOf).ToArray();
 
 							// A plunger whose pinned objects are not all available is skipped. Its
 							// items get no init positions, so the later arrays may be shorter than
@@ -346,7 +346,7 @@ namespace Dental.CAD.Logic.PrSt
 					if (mesh.IsNull() || connPoint == null || connPoint.Length == 0)
 						continue;
 
-					var pMat = await PrintStudioTasks.SuggestItemOrientationAsync(mesh, item.Indication.Value.ToString(), connPoint, minZDev);
+					var pMat = await PrintStudioTasks.SuggestItemOrientationAsync(mesh, item.Indication.Value.ToString(), connPoint, minZDev, 1f);
 					var mat = pMat.HasValue ? pMat.Value : Matrix4x4.Identity;
 					// A fixed lift of 4.5 along Z is applied before the plunger shift.
 					mat *= Matrix4x4.CreateTranslation(0, 0, 4.5f);

@@ -67,7 +67,7 @@ namespace Dental.CAD.Logic.PrSt
                     // Step 2: Reload plungers
                     var rs = new bool[items.Length];
                     for (int l = 0; l < items.Length; l++)
-                        rs[l] = await items[l].ReloadGeometryAsync(loadOnlyCylindersHandles: true, renewTransformIfNull: true);
+                        rs[l] = await items[l].ReloadGeometryAsync();
                     // Every item is reloaded before checking, so one failure does not skip
                     // reloading the rest.
                     if (rs.Any(r => !r))
@@ -108,7 +108,7 @@ namespace Dental.CAD.Logic.PrSt
                         for (var i = 0; i < meshPoints.Count; i++)
                         {
                             var p = meshPoints[i];
-                            meshPoints[i] = p.Transform(S, NTS);
+                            meshPoints[i] = p.Transform(ref S, ref NTS);
                         }
                     }
 
@@ -119,7 +119,7 @@ namespace Dental.CAD.Logic.PrSt
 
                     {
                         // Step 6: Set the united mesh to the plunger mesh handle
-                        var result = await VisLib.Core.Tools.SetMesh(plungerMesh, this.UnitedMesh.Value, reconnect: false).WaitUntilFinishedAndGetResultEx();
+                        var result = await VisLib.Core.Tools.SetMesh(plungerMesh, this.UnitedMesh.Value, cleanMesh: false).WaitUntilFinishedAndGetResultEx();
                         if (result == null)
                         {
                             RunningLog.Instance.WriteLine("{0} *** Sum of meshes failed", nameof(this.UniteGeometryAsync));
@@ -289,9 +289,9 @@ namespace Dental.CAD.Logic.PrSt
                         foreach (var p in items)
                         {
                             // Null cylinder handles are left out so the sum only sees real meshes.
-                            scene.AddRange(p.CylindersHandles.Value.Where(cylinder => !cylinder.IsNull()).Select(cylinder => cylinder!.Value)); // inter-plunger cylinders
+                            scene.AddRange(p.CylindersHandles.Value.Where(cylinder => !cylinder.IsNull())); // inter-plunger cylinders
                             var centroidTransformed = p.TransformedHandle.Value;
-                            if (!centroidTransformed.IsNull()) scene.Add(centroidTransformed.Value); // transformed
+                            if (!centroidTransformed.IsNull()) scene.Add(centroidTransformed); // transformed
                         }
 
                         if (Trix4AllMode())
@@ -299,7 +299,7 @@ namespace Dental.CAD.Logic.PrSt
                             // meshopping for muffle base from T4APipeline
 
                             var muffleWorld = this._T4AMuffleBaseRenderer.World;
-                            var baseHandle = await VisLib.Core.Tools.CreateObjectAsync(eDentalObject.MESH, t4aPlate: true);
+                            var baseHandle = await VisLib.Core.Tools.CreateObjectAsync(eDentalObject.MESH);
 
                             this._T4AMuffleBaseRenderer.CurrentDentalObject = baseHandle;
 
@@ -311,9 +311,10 @@ namespace Dental.CAD.Logic.PrSt
 
                             var scalingResult = await new DispatchedParallelTask(ts =>
                             {
-                                var scale = scene.Scale(n);
-
-                                return new();
+                                // The whole scene is merged onto the base plate into n, each
+                                // plunger placed by its centre.
+                                ts.FailTaskIf(API.mergeT4ASetup(scene.Select(h => (ulong)h).ToArray(), (ulong)baseHandle,
+                                    plungers.SelectMany(p => p.CoreCSOrigin.ToArray()).ToArray(), (ulong)n), nameof(API.mergeT4ASetup), n);
                             }, scene.ToArray(), [n]).WaitUntilFinishedAndReportStatusEx();
 
 
@@ -328,7 +329,7 @@ namespace Dental.CAD.Logic.PrSt
                         else
                         {
                             // > Sum of the scene
-                            var result = await VisLib.Core.Tools.MeshSum(scene, n, sumOriented: true).WaitUntilFinishedAndReportStatusEx();
+                            var result = await VisLib.Core.Tools.MeshSum(scene, n).WaitUntilFinishedAndReportStatusEx();
 
                             if (!result)
                             {
@@ -358,10 +359,10 @@ namespace Dental.CAD.Logic.PrSt
                             for (var i = 0; i < meshPoints.Count; i++)
                             {
                                 var p = meshPoints[i];
-                                meshPoints[i] = p.Transform(localM, RNT);
+                                meshPoints[i] = p.Transform(ref localM, ref RNT);
                             }
 
-                            var result = await VisLib.Core.Tools.SetMesh(n, meshPoints.CombineUniformIntoArray<Vertex, float>(v => v.Position.ToArray()), meshTriangles.ToArray(), reconnect: false).WaitUntilFinishedAndReportStatusEx();
+                            var result = await VisLib.Core.Tools.SetMesh(n, meshPoints.CombineUniformIntoArray<Vertex, float>(v => v.Position.ToArray()), meshTriangles.ToArray(), cleanMesh: false).WaitUntilFinishedAndReportStatusEx();
                             if (!result)
                             {
                                 RunningLog.Instance.WriteLine("{0} *** Sum of meshes failed", nameof(this.UniteGeometryAsync));

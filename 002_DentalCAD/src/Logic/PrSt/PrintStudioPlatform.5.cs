@@ -374,7 +374,7 @@ namespace Dental.CAD.Logic.PrSt {
 			var newH = await VisLib.Core.Tools.CreateObjectAsync (eDentalObject.ePrintStudioPla) ;
 			if (newH.IsNull ()) return false;
 
-			var res = await VisLib.Core.Tools.SetMesh (newH, src, inverse: true).WaitUntilFinishedAndGetResultEx();
+			var res = await VisLib.Core.Tools.SetMesh (newH, src).WaitUntilFinishedAndGetResultEx();
 			if (res != null) {
 				await MeshHandle.SetAsync (newH, false);
 				MeshHandleMapEx.Set (res.Item1, callCallback: false);

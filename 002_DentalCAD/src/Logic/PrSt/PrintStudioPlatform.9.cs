@@ -68,14 +68,11 @@ namespace Dental.CAD.Logic.PrSt
                     var m4 = new Matrix4x4(m.M11, m.M12, 0, 0, m.M21, m.M22, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1);
                     // Each rotated box is moved so its centre sits at the origin, making the
                     // rotations of one item directly comparable.
-                    queryBBFields[j] = boundingBox.Transform(m4).Translate(-boundingBox.Center);
+                    queryBBFields[j] = boundingBox.Transform(m4).Translate(-boundingBox.Center.XY());
                 }
 
-                sItems[i] = new Anneal.Item()
-                {
-                    Geometry = queryBBFields,
-                    RotationIndex = 0
-                };
+                // One box per rotation, as Min.X, Min.Y, Max.X, Max.Y.
+                sItems[i] = new Anneal.Item(queryBBFields.Select(b => new[] { new Vector4(b.Min.X, b.Min.Y, b.Max.X, b.Max.Y) }), Vector2.Zero);
             });
 
 
@@ -458,10 +455,10 @@ namespace Dental.CAD.Logic.PrSt
 
             if (fixedItems.Any())
             {
-                var parallel = new Dental.VisLib.Core.DispatchedParallelTaskC<Matrix4x4[]>(execute: () =>
+                var parallel = new Dental.VisLib.Core.DispatchedParallelTaskC<Matrix4x4[]>(t =>
                 {
-                    return fixedItems.Select(o => o.MeshRendererWorld.Value.Cvt().InvertM()).ToArray();
-                }, fixedItems.Select(o => o.MyDentalObject).ToArray());
+                    t.SetTaskResult(fixedItems.Select(o => o.MeshRendererWorld.Value.Cvt().InvertM()).ToArray());
+                }, fixedItems.Select(o => o.MeshHandle.Value).ToArray());
 
                 var ms = await parallel.WaitUntilFinishedAndGetResultEx();
 

@@ -628,7 +628,7 @@ public class PrintStudioPlunger : SerializedPropertyChangedBase, IPrintStudioChe
 				{
 					continue;
 				}
-				elements.Add(element.Value);
+				elements.Add(element);
 			}
 			for (var i = 0; i < items.Length; i++)
 			{
@@ -639,7 +639,7 @@ public class PrintStudioPlunger : SerializedPropertyChangedBase, IPrintStudioChe
 					continue;
 				}
 
-				elements.Add(element.Value);
+				elements.Add(element);
 			}
 
 			// The sum replaces the scene's contents with the sum, rather than appending to them (SetMeshImpl).
@@ -756,7 +756,7 @@ public class PrintStudioPlunger : SerializedPropertyChangedBase, IPrintStudioChe
 		foreach (var pi in Items)
 		{
 			// An unknown result from the hole check counts as a problem.
-			problem |= (await VisLib.Core.Tools.HasHolesAsync(pi.MeshHandle.Value ?? eDentalObject.Null)) ?? true;
+			problem |= (await VisLib.Core.Tools.HasHolesAsync(pi.MeshHandle.Value)) ?? true;
 		}
 		return problem;
 	}
