@@ -245,7 +245,7 @@ namespace Dental.CAD.Logic.PrSt
 							if (pinned.Any(t => t.IsNull()))
 								continue;
 
-							var res = await PrintStudioTasks.SuggestPlungerLayoutAsync(pinned, diosArr, matsArr, plunger.Radius.ReadonlyValue, (uint)Plungers.Items.Count, globalAxis);
+							var res = await PrintStudioTasks.SuggestPlungerLayoutAsync(pinned, diosArr, matsArr, plunger.Radius.ReadonlyValue, (uint)Plungers.Items.Count, globalAxis, currentDist);
 
 							if (res != null)
 							{

@@ -101,64 +101,64 @@ public partial class PrintStudioPlatform : SerializedPropertyChangedBase, IPrint
         MeshHash = new();
         // Support structures are recomputed only on a real change of mode, and only when static
         // supports are included.
-        SupportStructuresMode = new(new AsyncPropertyCA<bool>(new AsyncProperty<bool>.OnChangedAsyncEx(async (p,o,n)=>{ if(o != n && IncludeStaticSupports()) await ComputeSupportStructures(); })));
+        SupportStructuresMode = new(new AsyncPropertyCA<bool>(new AsyncProperty<bool>.OnChangedAsyncExEx(async (o,n)=>{ if(o != n && IncludeStaticSupports()) await ComputeSupportStructures(); })));
         PlungerSetup = new(UID(nameof(PlungerSetup))); //readonly, changed by ActualSetup
-        ActualSetup = new(UID(nameof(ActualSetup)), new UIPropertyCA<ESetup>(async (p,o,t)=>{
-            if(o != t){
-                await OnPropertyChangingA(p,o,t);
-                //check error
-                if(!SetError(MaxPlungers,GetMaxPlungers(t)<Plungers.Count))
-                    PlungerSetup.Value = t == ESetup.Three ? 4 : 3; //trigger the real setting - this will trigger Dirty recalc
-                await OnPropertyChangedA(p,o,t);
+        // Every setup sets the configuration, clears the press program and picks it again, so the
+        // program always matches the new configuration.
+        ActualSetup = new(UID(nameof(ActualSetup)), new UIPropertyCA<ESetup>(new UIPropertyBase<ESetup>.OnChangedEx((e,c,self)=>{
+            switch(self.Value){
+                case ESetup.OneH: ActualConfiguration.Set("100g"); break;
+                case ESetup.TwoH: ActualConfiguration.Set(PlungerSetup.Value == 1 ? "200g" : "200g Trixpress"); break;
+                case ESetup.Default: ActualConfiguration.Set(Configuration.Value); break;
+                default: return;
             }
-        }));
+            ActualPressProgram.Set(string.Empty);
+            SetActualPressProgram();
+        })));
         MaxPlungers = new(); 
         // Used as the default for Configuration, ActualConfiguration and Material. A null or empty
         // string counts as the default string.
-        PropertyCA<string> StringValid = new(s => string.IsNullOrEmpty(s), string.Empty);
+        PropertyCA<string> StringValid = new((s, _) => string.IsNullOrEmpty(s) ? string.Empty : s, string.Empty);
         Configuration = new(StringValid);         // Multi-teeth load program / Mehrzahn-Beladungsprogramm / 多颗牙增强粘接
         ActualConfiguration = new(StringValid);   // Multi-teeth load program / Mehrzahn-Beladungsprogramm / 多颗牙增强粘接 - during computation
         Material = new(StringValid);              // works for all different types of products.
-        IsPressProgramConservative = new(new PropertyCA<bool>(new Property<bool>.OnChangedEx(async (p,o,n)=>{ await SetHeatingRateAsync(); })));
-        HeatingRate = new(UID(nameof(HeatingRate)), new UIPropertyCA<int>(async (p,o,n)=> await SetHeatingRateAsync()));
-        // After a text change, HeatingRate re-announces its unchanged value so that bindings
-        // showing it refresh too.
-        HeatingRateText = new(UID(nameof(HeatingRateText)), new UIPropertyCA<string>(async (p,o,n)=>{ await OnPropertyChangingA(p,o,n); await HeatingRate.OnPropertyChangedA(p,HeatingRate.Value,HeatingRate.Value); await OnPropertyChangedA(p,o,n); }));
+        IsPressProgramConservative = new(new PropertyCA<bool>(new Property<bool>.OnChangedEx((e,c,self)=> HeatingRate.Set(DefaultHeatingRate.Value))));
+        // A change by the user is written back into the press program (parameter 2); changes from
+        // code are not, so reloading a program does not rewrite its own parameters.
+        HeatingRate = new(UID(nameof(HeatingRate)), new UIPropertyCA<int>(new UIPropertyBase<int>.OnChangedEx((e,c,self)=>{
+            if(!c && ProvidePressProgramParameters() is { Length: > 2 } pars){ pars[2] = self.Value.ToString(); SetPressProgramParameters(pars); }
+            HeatingRateText.Set(self.Value.ToString());
+        })));
+        // A text change sets HeatingRate from the text (0 when it is no number).
+        HeatingRateText = new(UID(nameof(HeatingRateText)), new UIPropertyCA<string>(new UIPropertyBase<string>.OnChangedEx((e,c,self)=> HeatingRate.Set(self.Value.AsInt() ?? 0))));
         MinHeatingRate = new(UID(nameof(MinHeatingRate)), new UIPropertyCA<int>(null, 40));
         MaxHeatingRate = new(UID(nameof(MaxHeatingRate)), new UIPropertyCA<int>(null, 70));
-        IsPressProgramConservative.AddLinkedProperty(HeatingRate);
-        PressTemperature = new(UID(nameof(PressTemperature)), new UIPropertyCA<int>(async (p,o,n)=> await SetPressTemperatureAsync()));
-        // After a text change, PressTemperature re-announces its unchanged value so that bindings
-        // showing it refresh too.
-        PressTemperatureText = new(UID(nameof(PressTemperatureText)), new UIPropertyCA<string>(async (p,o,n)=>{ await OnPropertyChangingA(p,o,n); await PressTemperature.OnPropertyChangedA(p,PressTemperature.Value,PressTemperature.Value); await OnPropertyChangedA(p, o,n); }));
-        ActualPressProgram = new(new PropertyCA<string>(new Property<string>.OnChangedEx(async (p,o,n)=> {
-            if(o != n){
-                await OnPropertyChangingA(p,o,n);
-                // Defaults are reset only when the program switches between empty and non-empty. A
-                // change from one non-empty program to another leaves the temperature settings as
-                // they are.
-                if(string.IsNullOrEmpty(o) != string.IsNullOrEmpty(n)){
-                    //only revert if ActualPressProgram is null or empty now
-                    AsyncManagedPropertyChanging?[] chain = {DefaultHeatingRate,IsDefaultHeatingRate, DefaultPressTemperature, IsDefaultPressTemperature};
-                    // new strategy: do not want to init HR new, but remember old set HR as OptV to be able to reset to actual OptV 
-                    // do not want to lose last settings...
-                    await ManagedProperty.ChangingAsync(chain,CancellationToken.None);
-                    // delete setup variables, set to default
-                    DefaultPressTemperature.Set(default);
-                    IsDefaultPressTemperature.Set(default);
-                    PressTemperature.Value = default;
-                    PressTemperatureText.Value = default;
-                    await ManagedProperty.ChangedAsync(chain,CancellationToken.None); //NOTE: that value HeatingRate must not be reset to default - we want to keep the value
-                }
-                await OnPropertyChangedA(p,o,n);
-            }
+        UtilsExtensions.AddLinkedProperty(IsPressProgramConservative, HeatingRate);
+        // As HeatingRate, for the press temperature at parameter 1.
+        PressTemperature = new(UID(nameof(PressTemperature)), new UIPropertyCA<int>(new UIPropertyBase<int>.OnChangedEx((e,c,self)=>{
+            if(!c && ProvidePressProgramParameters() is { Length: > 1 } pars){ pars[1] = self.Value.ToString(); SetPressProgramParameters(pars); }
+            PressTemperatureText.Set(self.Value.ToString());
+        })));
+        // A text change sets PressTemperature from the text (0 when it is no number).
+        PressTemperatureText = new(UID(nameof(PressTemperatureText)), new UIPropertyCA<string>(new UIPropertyBase<string>.OnChangedEx((e,c,self)=> PressTemperature.Set(self.Value.AsInt() ?? 0))));
+        // A loaded press program sets HeatingRate and PressTemperature from its parameters 2 and 1
+        // (nothing with fewer than three). An undo step is recorded only when a program was set
+        // before, and the backup then holds the new program for the next change.
+        ActualPressProgram = new(new PropertyCA<string>(new Property<string>.OnChangedEx((e,c,self)=> {
+            var pars = ProvidePressProgramParameters();
+            if(pars == null || pars.Length <= 2) return;
+            HeatingRate.Set(pars[2].AsInt() ?? 0);
+            PressTemperature.Set(pars[1].AsInt() ?? 0);
+            if(!string.IsNullOrWhiteSpace(ActualPressProgramBackup))
+                PrintStudioCore.Instance.UndoRedo3.BackupData([this], Resources.GetString("UndoRedo_Platform_ModifyPP", DisplayName.Value));
+            ActualPressProgramBackup = self.Value;
         })));
         // Null whenever the configuration or the material is empty. The defaults below then fall
         // back to 0.
         PressProgram = new(AutoCompute.Get(ActualConfiguration,Material,(c,m) => string.IsNullOrEmpty(c) || string.IsNullOrEmpty(m) ? null : MultilingualText.Get(DataAccess.PrintStudio.GetPressProgramKeyWithMaterialClamps(c,m)))); // Retrieve details of a pressing program like temps and press rates (also in case of Default HeatingRate computation)
-        DefaultHeatingRate = new(AutoCompute.Get(PressProgram,IsPressProgramConservative,(pp,c) => pp?.GetHeatingRate(c) ?? 0)); // Internal only cache for comparison (time-consuming property - cache it if press program doesn't change..)
+        DefaultHeatingRate = new(AutoCompute.Get(PressProgram,IsPressProgramConservative,(pp,c) => ProvidePressProgramParameters(pp) is { Length: > 2 } pars ? (pars[2].AsInt() ?? 0) + (c ? -5 : 0) : 0)); // Internal only cache for comparison (time-consuming property - cache it if press program doesn't change..)
         IsDefaultHeatingRate = new(AutoCompute.Get(DefaultHeatingRate,HeatingRate,(dHR,hR) => dHR == hR)); // NOTE: cannot be computed based on DefaultHeatingRate only, because when we are not async, DefaultHeatingRate might not be recomputed when PressProgram changed
-        DefaultPressTemperature = new(AutoCompute.Get(PressProgram,pp => pp?.GetTemperature() ?? 0)); // Internal only cache for comparison (time-consuming property - cache it if press program doesn't change..)
+        DefaultPressTemperature = new(AutoCompute.Get(PressProgram,pp => ProvidePressProgramParameters(pp) is { Length: > 1 } pars ? pars[1].AsInt() ?? 0 : 0)); // Internal only cache for comparison (time-consuming property - cache it if press program doesn't change..)
         IsDefaultPressTemperature = new(AutoCompute.Get(DefaultPressTemperature,PressTemperature,(dPT,pT) => dPT == pT));
         // The allowed band is the default temperature plus or minus PressTempDelta, clamped to
         // 200..1920. For example, a default of 900 with a delta of 30 gives 870..930, and a
@@ -167,8 +167,8 @@ public partial class PrintStudioPlatform : SerializedPropertyChangedBase, IPrint
         MaxPressTemperature = new(UID(nameof(MaxPressTemperature)), UIAutoCompute.Get(DefaultPressTemperature,dPT => Math.Clamp(dPT+SettingsStoreCAD.PressTempDelta.Value,200,1920)));
         ResetHeatingRateCmd = new RelayCommand(RCCA(nameof(ResetHeatingRateCmd)),new RelayCommand.CA(false,IsDefaultHeatingRate),ResetHeatingRate);
         ResetPressTemperatureCmd = new RelayCommand(RCCA(nameof(ResetPressTemperatureCmd)),new RelayCommand.CA(false,IsDefaultPressTemperature),ResetPressTemperature);
-        DestroyCmd = new AsyncRelayCommand(RCCA(nameof(DestroyCmd)),executeFuncAsync:async()=> await Parent.DestroyPlatform(this));
-        AddPlungerCmd = new AsyncRelayCommand(RCCA(nameof(AddPlungerCmd)),executeFuncAsync:() => Parent.AddPlunger());
+        DestroyCmd = new AsyncRelayCommand(RCCA(nameof(DestroyCmd)),executeFuncAsync:async()=> await DestroyImplAsync(false));
+        AddPlungerCmd = new AsyncRelayCommand(RCCA(nameof(AddPlungerCmd)),executeFuncAsync:() => AddPlungerImplAsync(false));
         ExpertMode = new(UID(nameof(ExpertMode)));
         _copier = new PropertyOneWaySetter<bool>(SettingsStoreCAD.ExpertModeProperty, ExpertMode);
         SupportsComputed = new();
@@ -260,7 +260,7 @@ public partial class PrintStudioPlatform : SerializedPropertyChangedBase, IPrint
                 list => MultiTeethItemsMaterial.Set(list.FirstOrDefault()!)
             ),
             new CollectionPropertyWatcher<PrintStudioPlunger>.Binder<bool>(p => p.ComputeCollisions,
-                list => ComputeCollisions.Value = list.AnyTrue()
+                list => ComputeCollisions.Set(list.AnyTrue())
             ),
             new CollectionPropertyWatcher<PrintStudioPlunger>.Binder<string>(p => p.Configuration,
                 list => Configuration.Set(list.First())
@@ -342,7 +342,7 @@ public partial class PrintStudioPlatform : SerializedPropertyChangedBase, IPrint
                 list => MultiTeethItemsMaterial.Set(list.FirstOrDefault()!),
                 true,MultiTeethItemsMaterial),
             new CollectionPropertyWatcher<PrintStudioItem>.Binder<bool>(i => i.ComputeCollisions,
-                list => ComputeCollisions.Value = list.AnyTrue()
+                list => ComputeCollisions.Set(list.AnyTrue())
             ),
             new CollectionPropertyWatcher<PrintStudioItem>.Binder<string>(i => i.Configuration,
                 list => Configuration.Set(list.First())
@@ -414,20 +414,19 @@ public partial class PrintStudioPlatform : SerializedPropertyChangedBase, IPrint
                     _cacheStabilitiesHash.Set(stacked.Length == 0 || !int.TryParse(stacked.First(), out var hash) ? null : hash);
                 }),
             new CollectionPropertyWatcher<PrintStudioItem>.Binder<bool>(i => i.DisablePreSetSupports,
-                disables => PreDefinedSupportsEffective.Value = !disables.First())
+                disables => PreDefinedSupportsEffective.Set(!disables.First()))
         );
-        DisplayName = new(UID(nameof(DisplayName)), new UIPropertyCA<string>(name => string.IsNullOrEmpty(name), string.Empty));
+        DisplayName = new(UID(nameof(DisplayName)), new UIPropertyCA<string>((name, _) => string.IsNullOrEmpty(name) ? string.Empty : name, string.Empty));
         MeshHandle = new(new AsyncPropertyCA<eDentalObject>(VisLibExtensions.GetCoreObjectPropertyCallback(() => MeshHandle, false, t => ProcessMesh(t), false)));
         AvoidVertices = new();
         AvoidVerticesEx = new() { IsExternallyStored = true };
         SupportStructuresCylinders = new(new AsyncPropertyCA<MaterialCylindersRenderer>(VisLibExtensions.GetRendererPropertyCallback<MaterialCylindersRenderer>(() => SupportStructuresCylinders, true, async mr => {
             if(mr is not null) //attachment
-                mr.DirectMode = BufferHelper.EBufferMode.Volatile;
-            await Task.CompletedTask;
+                await SetupRendererAsync(mr, eToolObject.ActiveBuilding);
         }, false)));
         SupportStructuresCones = new(new AsyncPropertyCA<MaterialConesRenderer>(VisLibExtensions.GetRendererPropertyCallback<MaterialConesRenderer>(() => SupportStructuresCones, true, async mr => {
             if(mr is not null){ //attachment
-                mr.DirectMode = BufferHelper.EBufferMode.Volatile;
+                await SetupRendererAsync(mr, eToolObject.ActiveBuilding);
                 // Cone instances are restored from the backup, falling back to the externally
                 // stored backup, only in Unity mode. When both backups are null the renderer keeps
                 // its data.
@@ -435,11 +434,11 @@ public partial class PrintStudioPlatform : SerializedPropertyChangedBase, IPrint
                     //load backed instances
                     var ss = SupportStructuresConesBackup.Value;
                     if(ss != null)
-                        mr.Data = System.Text.Json.JsonSerializer.Deserialize<MaterialConesRenderer.Instance[]>(ss);
+                        mr.DeserializeFromText(ss);
                     else{
                         var sc = SupportStructuresConesBackupEx.Value;
                         if(sc != null)
-                            mr.Data = System.Text.Json.JsonSerializer.Deserialize<MaterialConesRenderer.Instance[]>(sc);
+                            mr.DeserializeFromBinary(sc, 0);
                     }
                 }
             }
@@ -449,40 +448,37 @@ public partial class PrintStudioPlatform : SerializedPropertyChangedBase, IPrint
         SupportStructuresConesBackupEx = new() { IsExternallyStored = true };
         SupportStructuresSpheres = new(new AsyncPropertyCA<MaterialSpheresRenderer>(VisLibExtensions.GetRendererPropertyCallback<MaterialSpheresRenderer>(() => SupportStructuresSpheres, true, async mr => {
             if(mr is not null) //attachment
-                mr.DirectMode = BufferHelper.EBufferMode.Volatile;
-            await Task.CompletedTask;
+                await SetupRendererAsync(mr, eToolObject.ActiveBuilding);
         }, false)));
         SupportStructuresOverhangGlyphs = new(new AsyncPropertyCA<GlyphsRenderer>(VisLibExtensions.GetRendererPropertyCallback<GlyphsRenderer>(() => SupportStructuresOverhangGlyphs, true, async mr => {
             if(mr is not null){ //attached
-                mr.DirectMode = BufferHelper.EBufferMode.Volatile;
-                // Overhang glyphs start hidden after attachment.
-                mr.ShouldRender = false;
+                // Overhang glyphs are a decoration.
+                mr.IsDecoration = true;
+                await SetupRendererAsync(mr, eToolObject.FibsWarningString, true);
             }
-            await Task.CompletedTask;
         }, false)));
         UnitedMesh = new(new AsyncPropertyCA<CorelessMeshRenderer>(VisLibExtensions.GetRendererPropertyCallback<CorelessMeshRenderer>(() => UnitedMesh, true, async mr => {
-            // The united mesh uses a static buffer, while the support renderers above use volatile
-            // ones.
-            if(mr is not null)
-                mr.DirectMode = BufferHelper.EBufferMode.Static;
-            await Task.CompletedTask;
+            if(mr is not null){
+                mr.ShortSerialization = true;
+                mr.AttributeInformation = AttributeInformation;
+                await SetupRendererAsync(mr, eToolObject.EditMeshObject);
+            }
         }, false)));
         TextLabels = new(new AsyncPropertyCA<CorelessMeshRenderer>(VisLibExtensions.GetRendererPropertyCallback<CorelessMeshRenderer>(() => TextLabels, true, async mr => {
             if(mr is not null){
-                mr.DirectMode = BufferHelper.EBufferMode.Volatile;
-                mr.Material.Tint = Colors.Lime;
+                mr.BaseMaterial = new Dental.VisLibPP.Renderers.PerMaterial { DiffuseFront = Dental.VisLibPP.Color3s.Lime };
+                await SetupRendererAsync(mr, eToolObject.CadSupportStructuresText, true);
             }
-            await Task.CompletedTask;
         }, false)));
         PlungerRings = new(new AsyncPropertyCA<CorelessMeshRenderer[]>(VisLibExtensions.GetRenderersPropertyCallback<CorelessMeshRenderer>(() => PlungerRings, true, async mr => {
             if(mr is not null) //mark bases
-                await mr.SetStencilAsync(BeingInitialized);
+                await SetupRendererAsync(mr, eToolObject.Orientation, true);
         }, false), VisLibExtensions.GetPropertyANonNullValidator<CorelessMeshRenderer>()));
         SupportPlatforms = new(new AsyncPropertyCA<IInstancedRenderer[]>(VisLibExtensions.GetRenderersPropertyCallback<IInstancedRenderer>(() => SupportPlatforms, true, async mr => {
             if(mr is not null){
-                mr.DirectMode = BufferHelper.EBufferMode.Static;
-                if(mr is IPreselectable pm && pm.DataSource is IDental d)
-                    await pm.SetStencilAsync(d.Client!.BeingInitialized);
+                // The support platform geometry is marked as a minuend body.
+                mr.MinuendBody = true;
+                await SetupRendererAsync(mr, eToolObject.AccuracySphereOptions, true);
             }else{
                 _connectors?.Clear();
                 ClearComputeData();
@@ -492,27 +488,22 @@ public partial class PrintStudioPlatform : SerializedPropertyChangedBase, IPrint
         }, false), VisLibExtensions.GetPropertyANonNullValidator<IInstancedRenderer>()));
         SupportPlatforms2 = new(new AsyncPropertyCA<IGeometryShaderRenderer[]>(VisLibExtensions.GetRenderersPropertyCallback<IGeometryShaderRenderer>(() => SupportPlatforms2, true, async mr => {
             if(mr is not null){
-                mr.DirectMode = BufferHelper.EBufferMode.Static;
+                mr.MinuendBody = true;
+                await SetupRendererAsync(mr, eToolObject.AccuracySphereOptions, true);
             }
-            await Task.CompletedTask;
         }, false), VisLibExtensions.GetPropertyANonNullValidator<IGeometryShaderRenderer>()));
         Carvings = new(new AsyncPropertyCA<IInstancedRenderer[]>(VisLibExtensions.GetRenderersPropertyCallback<IInstancedRenderer>(() => Carvings, true, async mr => {
-            if(mr is not null){
-                mr.DirectMode = BufferHelper.EBufferMode.Static;
-                if(mr is IPreselectable pm && pm.DataSource is IDental d)
-                    await pm.SetStencilAsync(d.Client!.BeingInitialized);
-            }
+            if(mr is not null)
+                await SetupRendererAsync(mr, eToolObject.AccuracySphereOptions, true);
             Parent.BuildAttachedPlatformsHashSet();
         }, false), VisLibExtensions.GetPropertyANonNullValidator<IInstancedRenderer>()));
         Carvings2 = new(new AsyncPropertyCA<IGeometryShaderRenderer[]>(VisLibExtensions.GetRenderersPropertyCallback<IGeometryShaderRenderer>(() => Carvings2, true, async mr => {
-            if(mr is not null){
-                mr.DirectMode = BufferHelper.EBufferMode.Static;
-            }
-            await Task.CompletedTask;
+            if(mr is not null)
+                await SetupRendererAsync(mr, eToolObject.AccuracySphereOptions, true);
         }, false), VisLibExtensions.GetPropertyANonNullValidator<IGeometryShaderRenderer>()));
         UnitedMeshBackup = new(new AsyncPropertyCA<CorelessMeshRenderer>(VisLibExtensions.GetRendererPropertyCallback<CorelessMeshRenderer>(() => UnitedMeshBackup, false, _ => Task.CompletedTask, false)));
         SummatedMeshBackup = new(new AsyncPropertyCA<CorelessMeshRenderer>(VisLibExtensions.GetRendererPropertyCallback<CorelessMeshRenderer>(() => SummatedMeshBackup, false, _ => Task.CompletedTask, false)));
-        ClickCmd = new AsyncRelayCommand(RCCA(nameof(ClickCmd)),executeFuncAsync:async()=>{ await Parent.ClickPlatformAsync(this); });
+        ClickCmd = new AsyncRelayCommand(RCCA(nameof(ClickCmd)),executeFuncAsync:async()=>{ await ClickAsync.InvokeAsync(this); });
         ChannelsMassUsage = new();
         TotalExactMassUsage = new(AutoCompute.Get(MultiTeethItemsExactMassUsage,SingleToothItemsExactMassUsage,ChannelsMassUsage,(m,s,c) => m+ s+ c));
         // DoubleLoadOnPlungers is true once the exact total exceeds the plunger maximum. For
@@ -532,7 +523,7 @@ public partial class PrintStudioPlatform : SerializedPropertyChangedBase, IPrint
         // Imbalance is reported only after import, on rectangular platforms, and when either
         // imbalance value passes ImbalanceThreshold.
         HasImbalance = new(UID(nameof(HasImbalance)), UIAutoCompute.Get(PrintStudioCore.Instance.AfterImport, Imbalance, ExactImbalance, Rectangular, (p1, p2, p3,p4) => p1 && (p2 > PrintStudioCore.ImbalanceThreshold || p3 > PrintStudioCore.ImbalanceThreshold) && p4));
-        BalanceCmd = new AsyncRelayCommand(RCCA(nameof(BalanceCmd)),new AsyncRelayCommand.CA(false,Rectangular), executeFuncAsync: async () => { await Parent.Balance(); });
+        BalanceCmd = new AsyncRelayCommand(RCCA(nameof(BalanceCmd)),new AsyncRelayCommand.CA(false,Rectangular), executeFuncAsync: async () => { await BalanceImplAsync(true); });
         //monitor properties and keep cache up to date
         AttachProperties(MassUsageError,ExtraIngots,ChannelsMassUsage,TotalExactMassUsage,DoubleLoadOnPlungers, TripleOrMoreLoadOnPlungers,_group1,_group2,MultiTeethItemsMaterial,SingleToothItemsMassUsage,SingleToothItemsExactMassUsage,MultiTeethItemsMassUsage,MultiTeethItemsExactMassUsage,_outputFinalMesh,HadHoles,SupportMinD,SupportD,SupportStructuresHash,MeshHash,MaxPlungers,Configuration,ActualConfiguration,Material,IsPressProgramConservative,ActualPressProgram,PressProgram,SupportsComputed,_overhangsDetected1,_airBubblesDetected1,_collisionsDetected1,_partialCollisionsDetected1,_narrowConnectorDetected1,_notReady1,_badConnectorDetected1,_overhangsDetected2,_airBubblesDetected2,_collisionsDetected2,_partialCollisionsDetected2,_narrowConnectorDetected2,_badConnectorDetected2,_notReady2,_hasUncontrolledPrepLine1,_hasUncontrolledPrepLine2,_cacheOverhangsHash,_cacheStabilitiesHash,LaidOit,SelectedPlungerIndex,Rectangular,Height,Width,Depth,Radius,Shift,MeshHandle,SupportStructuresCylinders,SupportStructuresCones,SupportStructuresConesBackup,SupportStructuresConesBackupEx,SupportStructuresSpheres,SupportStructuresOverhangGlyphs,TextLabels,PlungerRings,SupportPlatforms,SupportPlatforms2,Carvings,Carvings2,UnitedMesh,UnitedMeshBackup,SummatedMeshBackup,_computedSupportPlatforms,_computedCarvings,Imbalance,ExactImbalance,AvoidVertices,AvoidVerticesEx,MeshHandleMapEx, MeshIndicesMapEx,_seamLineCollisionsDetected1,_seamLineCollisionsDetected1 );
     }

@@ -437,9 +437,9 @@ namespace Dental.CAD.Logic.PrSt
             int temp = PressTemperature.Value;
             SetActualPressProgram();
             // Reapplies the kept press temperature after SetActualPressProgram has replaced both
-            // values, so the reset changes only the heating rate. The value is stored as a default
-            // and as a backup.
-            PressTemperature.Set(temp, false, isDefault: true, isBackup: true);
+            // values, so the reset changes only the heating rate. Set as by the user, the value is
+            // written back into the press program.
+            PressTemperature.Set(temp, false, fromCode: false);
         }
 
         public IRelayCommand ResetPressTemperatureCmd { get; }
@@ -450,9 +450,9 @@ namespace Dental.CAD.Logic.PrSt
             int rate = HeatingRate.Value;
             SetActualPressProgram();
             // Restores the heating rate captured before the program reload, so this reset changes
-            // only the press temperature. The rate is marked as default and backup, matching
-            // ResetHeatingRate.
-            HeatingRate.Set(rate, false, isDefault: true, isBackup: true);
+            // only the press temperature. The rate is written back into the press program,
+            // matching ResetHeatingRate.
+            HeatingRate.Set(rate, false, fromCode: false);
         }
 
         #endregion
