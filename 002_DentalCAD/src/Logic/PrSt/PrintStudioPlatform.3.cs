@@ -242,7 +242,7 @@ public partial class PrintStudioPlatform : SerializedPropertyChangedBase, IPrint
         // Each binder re-aggregates one plunger property across all plungers whenever that
         // property or the collection changes. Mass values are summed, and flags are combined with
         // any or all.
-        _plungersWatcher = new(Plungers.Source,
+        _plungersWatcher = new(Plungers.Source, [
             new CollectionPropertyWatcher<PrintStudioPlunger>.Binder<float>(p => p.MassUsage, 
                 list => SingleToothItemsMassUsage.Set(list.Sum()),
                 false,MultiTeethItemsMaterial
@@ -250,8 +250,9 @@ public partial class PrintStudioPlatform : SerializedPropertyChangedBase, IPrint
             new CollectionPropertyWatcher<PrintStudioPlunger>.Binder<float>(p => p.ExactMassUsage, 
                 list => SingleToothItemsExactMassUsage.Set(list.Sum())
             ),
+            // A plunger without its own maximum counts as the material's maximum wax weight.
             new CollectionPropertyWatcher<PrintStudioPlunger>.Binder<float?>(p => p.MassMaximum, 
-                list => MassMaximum.Value = list.Sum() ?? 0
+                list => MassMaximum.Value = list.Sum(f => f ?? MoldingWTDLPL.Instance.GetMaxWaxWeight4Material(MultiTeethItemsMaterial.Value) ?? 0)
             ),
             new CollectionPropertyWatcher<PrintStudioPlunger>.Binder<bool>(p => p.AssignedItems, 
                 list => HasMultiTeethItems.Value = list.AnyTrue()
@@ -295,43 +296,17 @@ public partial class PrintStudioPlatform : SerializedPropertyChangedBase, IPrint
             new CollectionPropertyWatcher<PrintStudioPlunger>.Binder<bool>(p => p.NotReady, 
                 list => _notReady1.Set(list.AnyTrue())
             ),
-            new CollectionPropertyWatcher<PrintStudioPlunger>.Binder<bool>(p => p.OverhangsDetected, 
-                list => _overhangsDetected2.Set(list.AnyTrue())
-            ),
-            new CollectionPropertyWatcher<PrintStudioPlunger>.Binder<bool>(p => p.AirBubblesDetected, 
-                list => _airBubblesDetected2.Set(list.AnyTrue())
-            ),
-            new CollectionPropertyWatcher<PrintStudioPlunger>.Binder<bool>(p => p.CollisionsDetected, 
-                list => _collisionsDetected2.Set(list.AnyTrue())
-            ),
-            new CollectionPropertyWatcher<PrintStudioPlunger>.Binder<bool>(p => p.PartialCollisionsDetected, 
-                list => _partialCollisionsDetected2.Set(list.AnyTrue())
-            ),
-            new CollectionPropertyWatcher<PrintStudioPlunger>.Binder<bool>(p => p.SeamLineCollisionsDetected, 
-                list => _seamLineCollisionsDetected2.Set(list.AnyTrue())
-            ),
-            new CollectionPropertyWatcher<PrintStudioPlunger>.Binder<bool>(p => p.NarrowConnectorDetected, 
-                list => _narrowConnectorDetected2.Set(list.AnyTrue())
-            ),
-            new CollectionPropertyWatcher<PrintStudioPlunger>.Binder<bool>(p => p.BadConnectorDetected, 
-                list => _badConnectorDetected2.Set(list.AnyTrue())
-            ),
-            new CollectionPropertyWatcher<PrintStudioPlunger>.Binder<bool>(p => p.NotReady, 
-                list => _notReady2.Set(list.AnyTrue())
-            ),
             new CollectionPropertyWatcher<PrintStudioPlunger>.Binder<bool>(p => p.HasUncontrolledPrepLine, 
                 list => _hasUncontrolledPrepLine1.Set(list.AnyTrue())
             ),
-            new CollectionPropertyWatcher<PrintStudioPlunger>.Binder<bool>(p => p.HasUncontrolledPrepLine, 
-                list => _hasUncontrolledPrepLine2.Set(list.AnyTrue())
-            ),
             new CollectionPropertyWatcher<PrintStudioPlunger>.Binder<int>(p => p.SelectedIndex,a => SelectedPlungerIndex.Set(a.FirstOrDefault(i => i >= 0, -1)))
-        );
+        ]);
         DirectMaterialUI = new UIPropertyC<string>(UID(nameof(DirectMaterialUI)), s);
         DirectToothColor = new UIPropertyC<string>(UID(nameof(DirectToothColor)), s);
-        // Many binders here write the same targets as the plunger watcher (material,
-        // configuration, flags), so whichever collection notifies last sets the shared value.
-        _itemsWatcher = new(Items.Source,
+        // Some binders here write the same targets as the plunger watcher (material,
+        // configuration), so whichever collection notifies last sets the shared value. The flags
+        // are kept apart: plungers feed the *1 flags, the platform's own items the *2 flags.
+        _itemsWatcher = new(Items.Source, [
             new CollectionPropertyWatcher<PrintStudioItem>.Binder<float?>(i => i.MassWithConnector,
                 list => MultiTeethItemsMassUsage.Set(list.Sum() ?? 0)
             ),
@@ -352,30 +327,6 @@ public partial class PrintStudioPlatform : SerializedPropertyChangedBase, IPrint
             ),
             new CollectionPropertyWatcher<PrintStudioItem>.Binder<bool>(i => i.SupportsComputed,
                 list => SupportsComputed.Set(list.AllTrue())
-            ),
-            new CollectionPropertyWatcher<PrintStudioItem>.Binder<bool>(i => i.OverhangsDetected,
-                list => _overhangsDetected1.Set(list.AnyTrue())
-            ),
-            new CollectionPropertyWatcher<PrintStudioItem>.Binder<bool>(i => i.AirBubblesDetected,
-                list => _airBubblesDetected1.Set(list.AnyTrue())
-            ),
-            new CollectionPropertyWatcher<PrintStudioItem>.Binder<bool>(i => i.CollisionsDetected,
-                list => _collisionsDetected1.Set(list.AnyTrue())
-            ),
-            new CollectionPropertyWatcher<PrintStudioItem>.Binder<bool>(i => i.PartialCollisionsDetected,
-                list => _partialCollisionsDetected1.Set(list.AnyTrue())
-            ),
-            new CollectionPropertyWatcher<PrintStudioItem>.Binder<bool>(i => i.SeamLineCollisionsDetected,
-                list => _seamLineCollisionsDetected1.Set(list.AnyTrue())
-            ),
-            new CollectionPropertyWatcher<PrintStudioItem>.Binder<bool>(i => i.NarrowConnectorDetected,
-                list => _narrowConnectorDetected1.Set(list.AnyTrue())
-            ),
-            new CollectionPropertyWatcher<PrintStudioItem>.Binder<bool>(i => i.BadConnectorDetected,
-                list => _badConnectorDetected1.Set(list.AnyTrue())
-            ),
-            new CollectionPropertyWatcher<PrintStudioItem>.Binder<bool>(i => i.NotReady,
-                list => _notReady1.Set(list.AnyTrue())
             ),
             new CollectionPropertyWatcher<PrintStudioItem>.Binder<bool>(i => i.OverhangsDetected,
                 list => _overhangsDetected2.Set(list.AnyTrue())
@@ -415,7 +366,7 @@ public partial class PrintStudioPlatform : SerializedPropertyChangedBase, IPrint
                 }),
             new CollectionPropertyWatcher<PrintStudioItem>.Binder<bool>(i => i.DisablePreSetSupports,
                 disables => PreDefinedSupportsEffective.Set(!disables.First()))
-        );
+        ]);
         DisplayName = new(UID(nameof(DisplayName)), new UIPropertyCA<string>((name, _) => string.IsNullOrEmpty(name) ? string.Empty : name, string.Empty));
         MeshHandle = new(new AsyncPropertyCA<eDentalObject>(VisLibExtensions.GetCoreObjectPropertyCallback(() => MeshHandle, false, t => ProcessMesh(t), false)));
         AvoidVertices = new();
