@@ -123,11 +123,13 @@ namespace Dental.CAD.Logic.PrSt
 
             async Task<(bool, Dental.CAD.Logic.PrSt.Anneal.Item[])> doTaskAsync(Vector4[] platFields)
             {
+                // Each setup packs its own copies, since the setups run side by side. A setup
+                // succeeds when every item fits its fields.
                 var bestArr = await Task.Run(() =>
                 {
-                    return Anneal.NestingSimulatedAnnealing.RunAllLayeredTranslateAndRotate(sortedItms, platFields, translations: translations, rotations: rotations, token: token);
+                    return SimulatedAnnealing(sortedItms.Select(x => x.ShallowCopy()).ToArray(), translations, platFields, token);
                 });
-                return (true, bestArr);
+                return bestArr;
             }
 
             // Every setup already gets a task here because Select runs doTaskAsync eagerly, so the
