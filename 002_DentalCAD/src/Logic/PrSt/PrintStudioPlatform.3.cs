@@ -75,8 +75,6 @@ public partial class PrintStudioPlatform : SerializedPropertyChangedBase, IPrint
         Plungers = new(() => new PrintStudioPlunger(this));
         Items = new(() => new PrintStudioItem(), ItemsOnCollectionChanged);
         var itemsContainedWatcher = new CollectionWatcher<PrintStudioItem>(Items.Source);
-        // This auto-computed value is also written by the plunger watcher below, so the most
-        // recent write wins.
         HasMultiTeethItems = new(UID(nameof(HasMultiTeethItems)), UIAutoCompute.Get(Parent.Rectangular, itemsContainedWatcher.ContainsItems, (r, containsItems) => r && containsItems));
         // This is 1 only when extra ingots are allowed and multi-teeth items are present,
         // otherwise 0.
@@ -254,23 +252,12 @@ public partial class PrintStudioPlatform : SerializedPropertyChangedBase, IPrint
             new CollectionPropertyWatcher<PrintStudioPlunger>.Binder<float?>(p => p.MassMaximum, 
                 list => MassMaximum.Value = list.Sum(f => f ?? MoldingWTDLPL.Instance.GetMaxWaxWeight4Material(MultiTeethItemsMaterial.Value) ?? 0)
             ),
+            // The platform counts as assigned when it has its own items or any plunger has.
             new CollectionPropertyWatcher<PrintStudioPlunger>.Binder<bool>(p => p.AssignedItems, 
-                list => HasMultiTeethItems.Value = list.AnyTrue()
+                list => AssignedItems.Set(Items.Any() || list.AnyTrue())
             ),
             new CollectionPropertyWatcher<PrintStudioPlunger>.Binder<string>(p => p.Material,
                 list => MultiTeethItemsMaterial.Set(list.FirstOrDefault()!)
-            ),
-            new CollectionPropertyWatcher<PrintStudioPlunger>.Binder<bool>(p => p.ComputeCollisions,
-                list => ComputeCollisions.Set(list.AnyTrue())
-            ),
-            new CollectionPropertyWatcher<PrintStudioPlunger>.Binder<string>(p => p.Configuration,
-                list => Configuration.Set(list.First())
-            ),
-            new CollectionPropertyWatcher<PrintStudioPlunger>.Binder<bool>(p => p.IsPressProgramConservative,
-                list => IsPressProgramConservative.Set(list.AnyTrue())
-            ),
-            new CollectionPropertyWatcher<PrintStudioPlunger>.Binder<bool>(p => p.SupportsComputed,
-                list => SupportsComputed.Set(list.AllTrue())
             ),
             new CollectionPropertyWatcher<PrintStudioPlunger>.Binder<bool>(p => p.OverhangsDetected, 
                 list => _overhangsDetected1.Set(list.AnyTrue())
@@ -298,8 +285,7 @@ public partial class PrintStudioPlatform : SerializedPropertyChangedBase, IPrint
             ),
             new CollectionPropertyWatcher<PrintStudioPlunger>.Binder<bool>(p => p.HasUncontrolledPrepLine, 
                 list => _hasUncontrolledPrepLine1.Set(list.AnyTrue())
-            ),
-            new CollectionPropertyWatcher<PrintStudioPlunger>.Binder<int>(p => p.SelectedIndex,a => SelectedPlungerIndex.Set(a.FirstOrDefault(i => i >= 0, -1)))
+            )
         ]);
         DirectMaterialUI = new UIPropertyC<string>(UID(nameof(DirectMaterialUI)), s);
         DirectToothColor = new UIPropertyC<string>(UID(nameof(DirectToothColor)), s);
@@ -316,18 +302,6 @@ public partial class PrintStudioPlatform : SerializedPropertyChangedBase, IPrint
             new CollectionPropertyWatcher<PrintStudioItem>.Binder<string>(i => i.Material,
                 list => MultiTeethItemsMaterial.Set(list.FirstOrDefault()!),
                 true,MultiTeethItemsMaterial),
-            new CollectionPropertyWatcher<PrintStudioItem>.Binder<bool>(i => i.ComputeCollisions,
-                list => ComputeCollisions.Set(list.AnyTrue())
-            ),
-            new CollectionPropertyWatcher<PrintStudioItem>.Binder<string>(i => i.Configuration,
-                list => Configuration.Set(list.First())
-            ),
-            new CollectionPropertyWatcher<PrintStudioItem>.Binder<bool>(i => i.IsPressProgramConservative,
-                list => IsPressProgramConservative.Set(list.AnyTrue())
-            ),
-            new CollectionPropertyWatcher<PrintStudioItem>.Binder<bool>(i => i.SupportsComputed,
-                list => SupportsComputed.Set(list.AllTrue())
-            ),
             new CollectionPropertyWatcher<PrintStudioItem>.Binder<bool>(i => i.OverhangsDetected,
                 list => _overhangsDetected2.Set(list.AnyTrue())
             ),
@@ -351,21 +325,7 @@ public partial class PrintStudioPlatform : SerializedPropertyChangedBase, IPrint
             ),
             new CollectionPropertyWatcher<PrintStudioItem>.Binder<bool>(i => i.NotReady,
                 list => _notReady2.Set(list.AnyTrue())
-            ),
-            new CollectionPropertyWatcher<PrintStudioItem>.Binder<string>(i => i.NeuralNetworkOutput,
-                hashes => {
-                    // Empty outputs are skipped and only the first remaining one is used. The hash
-                    // is null when none remain or when that first entry is not an integer.
-                    var stacked = hashes.Where(a => !string.IsNullOrEmpty(a)).ToArray();
-                    _cacheOverhangsHash.Set(stacked.Length == 0 || !int.TryParse(stacked.First(), out var hash) ? null : hash);
-                }),
-            new CollectionPropertyWatcher<PrintStudioItem>.Binder<string>(i => i.NeuralNetworkOutputStability,
-                hashes => {
-                    var stacked = hashes.Where(a => !string.IsNullOrEmpty(a)).ToArray();
-                    _cacheStabilitiesHash.Set(stacked.Length == 0 || !int.TryParse(stacked.First(), out var hash) ? null : hash);
-                }),
-            new CollectionPropertyWatcher<PrintStudioItem>.Binder<bool>(i => i.DisablePreSetSupports,
-                disables => PreDefinedSupportsEffective.Set(!disables.First()))
+            )
         ]);
         DisplayName = new(UID(nameof(DisplayName)), new UIPropertyCA<string>((name, _) => string.IsNullOrEmpty(name) ? string.Empty : name, string.Empty));
         MeshHandle = new(new AsyncPropertyCA<eDentalObject>(VisLibExtensions.GetCoreObjectPropertyCallback(() => MeshHandle, false, t => ProcessMesh(t), false)));

@@ -273,8 +273,6 @@ namespace Dental.CAD.Logic.PrSt
         public readonly ManagedList<Carving> UsedCarvings;
         [JsonProperty]
         public readonly Property<bool> SupportsComputed;
-        public readonly Property<bool> ComputeCollisions = new();
-        public readonly Property<bool> PreDefinedSupportsEffective = new();
         [JsonProperty]
         public readonly Property<string> Configuration;
         [JsonProperty]

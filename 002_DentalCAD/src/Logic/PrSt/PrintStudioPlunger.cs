@@ -62,12 +62,6 @@ public class PrintStudioPlunger : SerializedPropertyChangedBase, IPrintStudioChe
 	public readonly UIPropertyC<string> Group;
 	public readonly UIPropertyS<bool> ShowMultiTeethItems;
 	public readonly Property<bool> HasBalancingItems = new();
-	public readonly Property<string> Configuration = new();
-	public readonly Property<bool> IsPressProgramConservative = new();
-	public readonly Property<bool> SupportsComputed = new();
-	public readonly Property<bool> ComputeCollisions = new();
-	// -1 while no plunger is selected, as on the platform.
-	public readonly Property<int> SelectedIndex = new(new PropertyCA<int>(null, -1));
 
 	[JsonProperty]
 	public readonly Property<Vector3> Shift;
