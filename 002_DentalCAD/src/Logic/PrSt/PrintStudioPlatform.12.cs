@@ -108,8 +108,7 @@ namespace Dental.CAD.Logic.PrSt
                 int n = vs.Count;
                 vs.AddRange(sub.ExtVertices.Select(v =>
                 {
-                    var v2 = v;
-                    v2 = v.Transform(ref mV, ref mN);
+                    var v2 = v.Transform(ref mV, ref mN);
                     v2.Flags = v.Flags;
                     return v2;
                 }));
