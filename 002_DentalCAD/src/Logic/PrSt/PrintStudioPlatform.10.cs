@@ -166,6 +166,12 @@ public partial class PrintStudioPlatform : SerializedPropertyChangedBase, IPrint
     }
 
     /// <summary>
+    /// The items of one of this platform's plungers; none for a plunger of another platform.
+    /// </summary>
+    public IEnumerable<PrintStudioItem> GroupedItems(PrintStudioPlunger plunger) =>
+        Plungers.Source.Contains(plunger) ? plunger.Items.Source : [];
+
+    /// <summary>
     /// Falls back to the parent's default point preset for IDs that have no recorded preset name.
     /// </summary>
     private SupportStructurePreset? GetPreset(uint presetID) {

@@ -32,6 +32,13 @@ namespace Dental.CAD.Logic.PrSt
 	public partial class PrintStudioPlatform : SerializedPropertyChangedBase, IPrintStudioChecked
 	{
 		/// <summary>
+		/// LayoutAsync as the core and balancing call it: simulated annealing is the advanced
+		/// nesting.
+		/// </summary>
+		public Task<bool> AutomaticLayoutAsync(bool enforce, bool differential, bool simulatedAnnealing)
+			=> LayoutAsync(enforce, simulatedAnnealing, differential);
+
+		/// <summary>
 		/// Lays out the platform's items and returns true only when a layout was performed. Without
 		/// enforce, a platform that is already laid out is left as is and false is returned.
 		/// </summary>

@@ -185,7 +185,7 @@ public partial class PrintStudioPlatform : SerializedPropertyChangedBase, IPrint
             if (interaction)
             {
                 LaidOit.Set(false);
-                await core.AutomaticLayoutAsync(this, false, true, false);
+                await AutomaticLayoutAsync(false, true, false);
                 await AfterAutomaticLayoutAsync();
                 await core.EqualizeHeightPlatformAsync(this);
 
