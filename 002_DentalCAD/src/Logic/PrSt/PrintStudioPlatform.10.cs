@@ -166,6 +166,12 @@ public partial class PrintStudioPlatform : SerializedPropertyChangedBase, IPrint
     }
 
     /// <summary>
+    /// The items of one of this platform's plungers; none for a plunger of another platform.
+    /// </summary>
+    public IEnumerable<PrintStudioItem> GroupedItems(PrintStudioPlunger plunger) =>
+        Plungers.Source.Contains(plunger) ? plunger.Items.Source : [];
+
+    /// <summary>
     /// Falls back to the parent's default point preset for IDs that have no recorded preset name.
     /// </summary>
     private SupportStructurePreset? GetPreset(uint presetID) {
@@ -383,7 +389,7 @@ public partial class PrintStudioPlatform : SerializedPropertyChangedBase, IPrint
         foreach (SupportCurve c in UsedCurves) {
             if (!c.Points.Any()) continue;
 
-            foreach (Vector3 pt in await src.SamplePolylineAsync(c.Points.ToArray(), c.Closed, c.SamplingRate)) stabilities.Add(new SupportPoint(pt, true, c.Preset));
+            foreach (Vector3 pt in await VL.Tools.SamplePolylineAsync(src, c.Points.ToArray(), c.Closed, c.SamplingRate)) stabilities.Add(new SupportPoint(pt, true, c.Preset));
         }
 
         List<SupportPoint> csPoints = [.. overhangs, .. stabilities];

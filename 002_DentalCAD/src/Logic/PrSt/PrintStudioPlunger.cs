@@ -622,7 +622,7 @@ public class PrintStudioPlunger : SerializedPropertyChangedBase, IPrintStudioChe
 				{
 					continue;
 				}
-				elements.Add(element.Value);
+				elements.Add(element);
 			}
 			for (var i = 0; i < items.Length; i++)
 			{
@@ -633,7 +633,7 @@ public class PrintStudioPlunger : SerializedPropertyChangedBase, IPrintStudioChe
 					continue;
 				}
 
-				elements.Add(element.Value);
+				elements.Add(element);
 			}
 
 			// The sum replaces the scene's contents with the sum, rather than appending to them (SetMeshImpl).
@@ -750,7 +750,7 @@ public class PrintStudioPlunger : SerializedPropertyChangedBase, IPrintStudioChe
 		foreach (var pi in Items)
 		{
 			// An unknown result from the hole check counts as a problem.
-			problem |= (await VisLib.Core.Tools.HasHolesAsync(pi.MeshHandle.Value ?? eDentalObject.Null)) ?? true;
+			problem |= (await VisLib.Core.Tools.HasHolesAsync(pi.MeshHandle.Value)) ?? true;
 		}
 		return problem;
 	}
