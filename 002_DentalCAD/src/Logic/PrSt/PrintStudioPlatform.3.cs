@@ -151,9 +151,10 @@ public partial class PrintStudioPlatform : SerializedPropertyChangedBase, IPrint
                 PrintStudioCore.Instance.UndoRedo3.BackupData([this], Resources.GetString("UndoRedo_Platform_ModifyPP", DisplayName.Value));
             ActualPressProgramBackup = self.Value;
         })));
-        // Null whenever the configuration or the material is empty. The defaults below then fall
-        // back to 0.
-        PressProgram = new(AutoCompute.Get(ActualConfiguration,Material,(c,m) => string.IsNullOrEmpty(c) || string.IsNullOrEmpty(m) ? null : MultilingualText.Get(DataAccess.PrintStudio.GetPressProgramKeyWithMaterialClamps(c,m)))); // Retrieve details of a pressing program like temps and press rates (also in case of Default HeatingRate computation)
+        // The press program is the molding material's property named after the configuration.
+        // Null whenever the configuration or the material is empty or no such property exists.
+        // The defaults below then fall back to 0.
+        PressProgram = new(AutoCompute.Get(ActualConfiguration,Material,(c,m) => string.IsNullOrEmpty(c) || string.IsNullOrEmpty(m) ? null : MoldingWTDLPL.Instance.Traverse(m).Item2.FirstOrDefault(p => string.Equals(p.ShortName, c, StringComparison.OrdinalIgnoreCase))?.Value)); // Retrieve details of a pressing program like temps and press rates (also in case of Default HeatingRate computation)
         DefaultHeatingRate = new(AutoCompute.Get(PressProgram,IsPressProgramConservative,(pp,c) => ProvidePressProgramParameters(pp) is { Length: > 2 } pars ? (pars[2].AsInt() ?? 0) + (c ? -5 : 0) : 0)); // Internal only cache for comparison (time-consuming property - cache it if press program doesn't change..)
         IsDefaultHeatingRate = new(AutoCompute.Get(DefaultHeatingRate,HeatingRate,(dHR,hR) => dHR == hR)); // NOTE: cannot be computed based on DefaultHeatingRate only, because when we are not async, DefaultHeatingRate might not be recomputed when PressProgram changed
         DefaultPressTemperature = new(AutoCompute.Get(PressProgram,pp => ProvidePressProgramParameters(pp) is { Length: > 1 } pars ? pars[1].AsInt() ?? 0 : 0)); // Internal only cache for comparison (time-consuming property - cache it if press program doesn't change..)
@@ -339,9 +340,9 @@ public partial class PrintStudioPlatform : SerializedPropertyChangedBase, IPrint
             if(mr is not null){ //attachment
                 await SetupRendererAsync(mr, eToolObject.ActiveBuilding);
                 // Cone instances are restored from the backup, falling back to the externally
-                // stored backup, only in Unity mode. When both backups are null the renderer keeps
-                // its data.
-                if(PrintStudioCore.Instance.Unity){
+                // stored backup, only while the united mesh exists. When both backups are null the
+                // renderer keeps its data.
+                if(PrintStudioCore.Instance.HasUnitedMesh){
                     //load backed instances
                     var ss = SupportStructuresConesBackup.Value;
                     if(ss != null)
