@@ -109,25 +109,33 @@ namespace Dental.CAD.Logic.PrSt
                 CacheData merged = new(await DataStorage.ReadTextFileAsync(file));
                 merged.Merge(f);
                 f = merged;
-                Volume.Set(f.Volume);
-                Material.Set(f.Material);
-                ToothColor.Set(f.ToothColor);
-                M.Set(f.M?.NumCvt());
-                CI_M.Set(f.CI_M?.NumCvt());
-                // A cache without an insertion direction falls back to +Z, and without a
-                // multi-tooth flag to false.
-                InsertionDirection.Set(f.V ?? Vector3.UnitZ);
-                PreparationLineA.Set(f.PreparationLine?.ToArray());
-                PreparationLineExA.Set(f.PreparationLineEx?.ToArray());
-                MultiTeeth.Set(f.MultiTeeth ?? false);
-                // An indication text that does not parse becomes the enum's default value.
-                Indication.Set(Dental.Utils.Conversions.AsEnum<EIndication>(f.Indication).GetValueOrDefault());
-                ToothNumbers.SyncCollection(f.ToothNumbers);
+                ApplyCacheData(f);
             }
             // The item's own write is excluded from file-change handling so it does not trigger a
             // reload.
             PrintStudioCore.Instance.IgnoreChange(fileName, EFileChange.Removed | EFileChange.Added | EFileChange.Changed);
             await DataStorage.WriteFileAsync(fileName, f.Write());
+        }
+
+        /// <summary>
+        /// Takes the cache record's values over into the item's properties.
+        /// </summary>
+        private void ApplyCacheData(CacheData f)
+        {
+            Volume.Set(f.Volume);
+            Material.Set(f.Material);
+            ToothColor.Set(f.ToothColor);
+            M.Set(f.M?.NumCvt());
+            CI_M.Set(f.CI_M?.NumCvt());
+            // A cache without an insertion direction falls back to +Z, and without a
+            // multi-tooth flag to false.
+            InsertionDirection.Set(f.V ?? Vector3.UnitZ);
+            PreparationLineA.Set(f.PreparationLine?.ToArray());
+            PreparationLineExA.Set(f.PreparationLineEx?.ToArray());
+            MultiTeeth.Set(f.MultiTeeth ?? false);
+            // An indication text that does not parse becomes the enum's default value.
+            Indication.Set(Dental.Utils.Conversions.AsEnum<EIndication>(f.Indication).GetValueOrDefault());
+            ToothNumbers.SyncCollection(f.ToothNumbers);
         }
 
         public async Task<bool> TryAutomaticAssignmentAsync(bool automatic)

@@ -447,17 +447,7 @@ namespace Dental.CAD.Logic.PrSt
                 CacheData f = new();
                 f.Merge(ci);
                 f.Merge(pc);
-                Volume.Set(f.Volume);
-                Material.Set(f.Material);
-                ToothColor.Set(f.ToothColor);
-                M.Set(f.M?.NumCvt());
-                CI_M.Set(f.CI_M?.NumCvt());
-                InsertionDirection.Set(f.V ?? Vector3.UnitZ);
-                PreparationLineA.Set(f.PreparationLine.ToArray());
-                PreparationLineExA.Set(f.PreparationLineEx.ToArray());
-                MultiTeeth.Set(f.MultiTeeth ?? false);
-                Indication.Set(Dental.Utils.Conversions.AsEnum<EIndication>(f.Indication).GetValueOrDefault());
-                ToothNumbers.SyncCollection(f.ToothNumbers);
+                ApplyCacheData(f);
             }
             Computed.Set(true);
         }
