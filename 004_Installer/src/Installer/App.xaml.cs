@@ -38,9 +38,14 @@ namespace Installer
             {
                 string actionsDescription = GetRequiredActionsDescriptions(requiredActions);
 
-                // When admin rights are already held, nothing is done with the collected actions
-                // here and startup simply runs on to its completion log.
-                if (!hasAdminRights)
+                // When admin rights are already held (the elevated restart), the actions the
+                // installer has code for are carried out here.
+                if (hasAdminRights)
+                {
+                    if (requiredActions.Contains("Enable SideLoading"))
+                        await EnableSideloading();
+                }
+                else
                 {
                     // Inform the user about the need for administrator rights
                     var dialogResult = await ShowDialogAsync(

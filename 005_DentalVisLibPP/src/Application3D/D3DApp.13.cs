@@ -325,10 +325,10 @@ namespace Dental.VisLibPP.Application3D
 					action.Rotation.Y.Deg2Rad() / (15 / RotationSpeed));
 
 			GlobalView.SetCameraPosition(new Vector3(
-				(GlobalView.Position.X +
-				 action.Translation.X) / (1000f / TranslationSpeed),
-				(GlobalView.Position.Y +
-				 action.Translation.Z) / (1000f / TranslationSpeed),
+				GlobalView.Position.X +
+				 action.Translation.X / (1000f / TranslationSpeed),
+				GlobalView.Position.Y +
+				 action.Translation.Z / (1000f / TranslationSpeed),
 				GlobalView.Position.Z));
 		}
 

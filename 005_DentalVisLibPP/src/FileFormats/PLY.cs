@@ -697,7 +697,7 @@ namespace Dental.VisLibPP.FileFormats
             var indices = g.Indices;
             var indexCount = indices.Count;
 
-            var indexElement = new PLYElement("face", indexCount);
+            var indexElement = new PLYElement("face", indexCount / 3);
             AddInt32FaceProperty(indices, "object", e => 0, indexElement);
 
             // Assume a triangle mesh.
@@ -751,7 +751,7 @@ namespace Dental.VisLibPP.FileFormats
                         {
                             foreach (var type in ListTypes)
                             {
-                                if (type.Item1 != property.ItemType || type.Item4 != property.IndexType)
+                                if (type.Item1 != property.ItemType || type.Item4 != property.IndexType || type.Item6 != property.IndexSize)
                                 {
                                     continue;
                                 }
@@ -837,7 +837,7 @@ namespace Dental.VisLibPP.FileFormats
         private static void AddListInt32FaceProperty(IEnumerable<int[]> es, string name, Func<int[], List<int>> m,
             PLYElement e)
         {
-            var property = new Int32ListPlyProperty {Name = name};
+            var property = new Int32ListPlyProperty {Name = name, IndexSize = 1};
             property.Data.AddRange(es.Select(m));
             e.Properties.Add(property);
         }

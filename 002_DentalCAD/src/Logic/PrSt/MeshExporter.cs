@@ -20,8 +20,8 @@ namespace Dental.CAD.Logic.PrSt
         
 
         /// <summary>
-        /// Constructor values are replaced by ConvertParameters on every ExportAsync call, so only
-        /// the parameters passed there take effect.
+        /// Constructor values are replaced by ConvertParameters when ExportAsync is given the mesh
+        /// keys; the print studio's keys leave them in place.
         /// </summary>
         public MeshExporter(MeshExporter.FormatVariant variant, LTSFile outputFile, LTSFolder folder, string ftp, bool withSupports)
         {
@@ -170,7 +170,9 @@ namespace Dental.CAD.Logic.PrSt
                 !parameters.TryGet("OutputFile", out LTSFile outputFile) ||
                 !parameters.TryGet("WithSupports", out bool withSupps))
             {
-                return false;
+                // The print studio hands every exporter IncludeMesh, IncludeSupports, Press, Print
+                // and PrintFileName; FormatFactory built this exporter from that Print helper.
+                return parameters.TryGet("Print", out PrintStudioCore.ExportHelper _);
             }
 
             _outputFile = outputFile;

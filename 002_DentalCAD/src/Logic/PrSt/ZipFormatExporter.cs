@@ -241,9 +241,9 @@ namespace Dental.CAD.Logic.PrSt
                 JobCardXML jobCard = new();
                 LTSFile? imageFile = await CreateImageFile(core);
 
-                // In this mode, or when the print target is USB, no slicing happens here. Only the
-                // later upload, press and cleanup steps run.
-                if (_print?.Target != PrintStudioCore.EExportTarget.USB && !PrintStudioCore.Trix4AllMode())
+                // In this mode no slicing happens here. Only the later upload, press and cleanup
+                // steps run. A USB (file) target is sliced into the chosen file itself.
+                if (!PrintStudioCore.Trix4AllMode())
                 {
                     if (_print is not null && _print.Target != PrintStudioCore.EExportTarget.USB)
                     {

@@ -45,9 +45,8 @@ namespace Dental.CAD.Logic.PrSt.FileFormats
                     return false;
             }
 
-            // The upload reads from the slicer's temporary folder, not from _outputFile; if the
-            // local copy above moved PrintJob.gcode out of that folder, no .gcode file is left
-            // there for the upload to find.
+            // The upload reads from the slicer's temporary folder, not from _outputFile; the local
+            // copy above leaves PrintJob.gcode there.
             var hasNetworkAddress = !string.IsNullOrEmpty(_ip);
             if (hasNetworkAddress)
             {

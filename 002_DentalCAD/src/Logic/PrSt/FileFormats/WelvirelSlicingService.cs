@@ -137,9 +137,9 @@ namespace Dental.CAD.Logic.PrSt.FileFormats
         }
 
         /// <summary>
-        /// PrintJob.gcode is moved, not copied, to destinationPath; every other file keeps its name
-        /// and is copied into the same directory. Read-only targets are cleared and deleted first
-        /// so that they can be replaced.
+        /// PrintJob.gcode is copied to destinationPath, and stays in the output folder for the
+        /// upload to the printer; every other file keeps its name and is copied into the same
+        /// directory. Read-only targets are cleared and deleted first so that they can be replaced.
         /// </summary>
         public async Task<bool> ExportAsync(string destinationPath)
 {
@@ -172,7 +172,7 @@ namespace Dental.CAD.Logic.PrSt.FileFormats
                     File.SetAttributes(destinationPath, FileAttributes.Normal);
                     File.Delete(destinationPath);
                 }
-                File.Move(file, destinationPath);
+                File.Copy(file, destinationPath);
             }
             else
             {
