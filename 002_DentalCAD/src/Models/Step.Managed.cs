@@ -332,9 +332,9 @@ namespace Dental.CAD.Models
         {
             // A tool is added only when the configuration lists it under neither must nor
             // optional.
-            if (mustVMs.Any(vm => vm.Id == eTools))
+            if (mustVMs.Any(vm => vm?.Id == eTools))
                 return;
-            if (optTools.Any(vm => vm.Id == eTools))
+            if (optTools.Any(vm => vm?.Id == eTools))
                 return;
             
             List<InputSlot> slots = [];
@@ -361,7 +361,7 @@ namespace Dental.CAD.Models
         private void ProvideAdvancedTools(Stack<ToolViewModelBase> must, List<ToolViewModelBase> optional, ToolsFactory tm)
         {
             // Any one must-tool that sets SuppressOptionalVMs blocks all patched extra tools.
-            if (must.Any(vm => vm.SuppressOptionalVMs))
+            if (must.Any(vm => vm?.SuppressOptionalVMs == true))
                 return;
 
             switch (Resources.AppModeProperty.Value)

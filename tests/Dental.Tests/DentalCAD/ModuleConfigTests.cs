@@ -1,0 +1,58 @@
+using System;
+using System.Linq;
+using System.Threading.Tasks;
+using System.Xml.Serialization;
+using Dental.CAD.Tools;
+using Dental.CAD.ViewModels;
+using Dental.CAD.XMLUtils;
+using Dental.Utils.Core;
+using Dental.Utils.Core.IO;
+using Dental.VisLib.Managing;
+using Xunit;
+
+namespace Dental.Tests.DentalCAD;
+
+/// <summary>
+/// The module list and the files that the start reads ship with the program.
+/// </summary>
+public class ModuleConfigTests
+{
+    [Fact]
+    public void EveryListedModuleIsEmbeddedAndNamesOnlyToolsTheFactoryMakes()
+    {
+        var asm = typeof(ToolsFactory).Assembly;
+        using var config = asm.GetManifestResourceStream("Dental.CAD.ModuleConfig.config.xml");
+        var modules = (XMLModuleConfigurations)new XmlSerializer(typeof(XMLModuleConfigurations)).Deserialize(config!)!;
+        Assert.NotEmpty(modules.ModuleConfigurations);
+
+        foreach (var entry in modules.ModuleConfigurations)
+        {
+            Assert.NotEqual(EAppMode.NULL, Dental.CAD.App.TranslateAppMode(entry.Shortcut));
+            using var stream = asm.GetManifestResourceStream("Dental.CAD.ModuleConfig." + entry.ModuleFilename);
+            Assert.True(stream != null, entry.ModuleFilename);
+            var tools = XMLModuleReader.ReadModule(stream).Breadcrumbs.SelectMany(b => b.Steps).SelectMany(s => s.Tools).ToList();
+            Assert.NotEmpty(tools);
+            foreach (var tool in tools)
+            {
+                Assert.True(Enum.TryParse<ETools>(tool.Id, out _), tool.Id);
+                // An id without a factory case gives null; a view model that is built needs WinUI here.
+                ToolViewModelBase? vm = null;
+                var failure = Record.Exception(() => vm = new ToolsFactory().getTool(tool, null!));
+                Assert.True(vm != null || failure != null, tool.Id);
+            }
+        }
+    }
+
+    [Fact]
+    public async Task ShippedInputSlotsAndIndicationsLoadThroughTheirManagers()
+    {
+        var folder = await LTSFolder.GetFolderFromPathAsync("ModuleConfig");
+
+        await InputSlotsManager.Instance.LoadAsync(await folder.GetFileAsync("InputSlots.xml"));
+        await IndicationsManager.Instance.LoadAsync(await folder.GetFileAsync("Indications.xml"));
+
+        Assert.Equal("Bridge", IndicationsManager.Instance.Get("Bridge,,", "part.stl", true, null, null));
+        Assert.Equal("HollowModel", IndicationsManager.Instance.Get("HollowModel", "", null, null, null));
+        Assert.NotNull(IndicationsManager.Instance.Get("default"));
+    }
+}
