@@ -39,16 +39,24 @@ namespace Dental.CAD.Core
         
 
         /// <summary>
-        /// Registered in this order: licence, login in Encoding mode, data folder, then project
+        /// Registered in this order: settings view model, licence, login in Encoding mode, data folder, then project
         /// selection.
         /// </summary>
         private Redirectors()
         {
+            AppInitializer.Instance.SN.AddRedirector(RedirectSettingsToOwnViewModel);
             AppInitializer.Instance.SN.AddRedirector(RedirectIfNoLicense);
             AppInitializer.Instance.SN.AddRedirector(RedirectEncodeIfNotLoggedIn);
             AppInitializer.Instance.SN.AddRedirector(RedirectIfNoRootFolder);
             AppInitializer.Instance.SN.AddRedirector(RedirectToProjectSelection);
         }
+
+        /// <summary>
+        /// The shared settings page has no view model of its own; this program's settings page
+        /// makes a SettingsViewModel and holds the shared page.
+        /// </summary>
+        private Redirect? RedirectSettingsToOwnViewModel(Type? t)
+            => t == typeof(Dental.Utils.Pages.SettingsPage) ? new Redirect(true, new Navigation(typeof(Dental.CAD.Pages.SettingsPage), null)) : null;
 
         /// <summary>
         /// Only Encoding mode needs a login. Module selection, password reset, registration and
@@ -79,7 +87,7 @@ namespace Dental.CAD.Core
                     return null;
             }
 
-            return new Redirect(true, new Navigation(typeof(Dental.Utils.Pages.SettingsPage), null), Dental.Utils.Pages.SettingsPage.NavigateTo<Dental.Utils.Pages.ActivationPage>);
+            return new Redirect(true, new Navigation(typeof(Dental.CAD.Pages.SettingsPage), null), Dental.Utils.Pages.SettingsPage.NavigateTo<Dental.Utils.Pages.ActivationPage>);
         }
 
         /// <summary>
@@ -117,7 +125,7 @@ namespace Dental.CAD.Core
                     // A trial without the history feature stays on the requested page only when
                     // running without a licence is allowed.
                     if (Resources.OperateWithoutLicense.Value) return null;
-                    return new Redirect(true, new Navigation(typeof(Dental.Utils.Pages.SettingsPage), null), Dental.Utils.Pages.SettingsPage.NavigateTo<Dental.Utils.Pages.ActivationPage>);
+                    return new Redirect(true, new Navigation(typeof(Dental.CAD.Pages.SettingsPage), null), Dental.Utils.Pages.SettingsPage.NavigateTo<Dental.Utils.Pages.ActivationPage>);
                 }
 
             }

@@ -4,6 +4,7 @@ using Dental.Utils.Core.Async;
 using Dental.Utils.MVVM;
 using Dental.Utils.MVVM.ManagedProperties;
 using Dental.Utils.Parameters;
+using Dental.VisLib;
 using Dental.VisLib.Core;
 using Dental.VisLibPP;
 using Dental.VisLibPP.Core;
@@ -51,6 +52,11 @@ public class AnalysisModule : PropertyChangedBase
                                       new AsyncUIPropertyCA<bool>(stateChangedAsync));
         _stateChangedAsync      = stateChangedAsync;
     }
+
+    /// <summary>
+    /// The kind's display colour as the defect list shows it.
+    /// </summary>
+    public Microsoft.UI.Xaml.Media.Brush AssociatedColor => new Microsoft.UI.Xaml.Media.SolidColorBrush(Color.ToColor().Cvt());
 
     public ComputationResult? Result
     {

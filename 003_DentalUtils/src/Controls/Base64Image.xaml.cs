@@ -76,6 +76,13 @@ public partial class Base64Image : UserControl
                 obj.FlipHorizontally = (bool)args.NewValue;
             }));
 
+    public Stretch Stretch {
+        get => (Stretch)GetValue (StretchProperty);
+        set => SetValue (StretchProperty, value);
+    }
+    public static readonly DependencyProperty StretchProperty =
+        DependencyProperty.Register (nameof (Stretch), typeof (Stretch), typeof (Base64Image), new PropertyMetadata (Stretch.Uniform));
+
     public object? Source { 
         get => GetValue (SourceProperty) as string; 
         set {

@@ -24,6 +24,13 @@ public partial class IconButton : Button
         set => SetValue(IconProperty, value);
     }
     public static readonly DependencyProperty IconProperty = DependencyProperty.Register(nameof(IconProperty), typeof(String), typeof(IconButton), null);
+
+    public double IconWidth
+    {
+        get => (double)GetValue(IconWidthProperty);
+        set => SetValue(IconWidthProperty, value);
+    }
+    public static readonly DependencyProperty IconWidthProperty = DependencyProperty.Register(nameof(IconWidth), typeof(double), typeof(IconButton), new PropertyMetadata(double.NaN));
 }
 
 /// <summary>

@@ -208,4 +208,17 @@ public class SidebarControlManagerDefault : SidebarControl
         get => (bool)GetValue(IsSecondaryButtonEnabledProperty);
         set => SetValue(IsSecondaryButtonEnabledProperty, value);
     }
+
+    public static readonly DependencyProperty IsOverlayVisibleProperty =
+        DependencyProperty.Register(
+            nameof(IsOverlayVisible),
+            typeof(bool),
+            typeof(SidebarControlManagerDefault),
+            new PropertyMetadata(false));
+
+    public bool IsOverlayVisible
+    {
+        get => (bool)GetValue(IsOverlayVisibleProperty);
+        set => SetValue(IsOverlayVisibleProperty, value);
+    }
 }

@@ -1,7 +1,9 @@
 using System;
 using System.Threading.Tasks;
+using Dental.Utils.Core;
 using Dental.Utils.DataServices;
 using Dental.Utils.MVVM;
+using Dental.Utils.MVVM.ManagedCollections;
 using Dental.Utils.MVVM.ManagedProperties;
 using Dental.Utils.MVVM.RelayCommands;
 
@@ -13,7 +15,7 @@ namespace Dental.Utils.ViewModels
     /// the licence cache is refreshed after every change, so the licence checks see the server's
     /// answer.
     /// </summary>
-    public abstract class ActivationViewModelBase : ViewModelBase
+    public abstract class ActivationViewModelBase : Dental.Manager.ViewModels.ViewModelWithHelp
     {
         private readonly Action _onActivated;
         private readonly Action _onDeactivated;
@@ -25,6 +27,14 @@ namespace Dental.Utils.ViewModels
             Message = new UIPropertyC<string>(UID(nameof(Message)));
             IsError = new UIPropertyS<bool>(UID(nameof(IsError)));
             IsLicensed = new UIPropertyS<bool>(UID(nameof(IsLicensed)));
+            // Only a granted licence can be given back.
+            ShowDeactivate = new UIPropertyS<bool>(UID(nameof(ShowDeactivate)), UIAutoCompute.Get(IsLicensed, l => l));
+            ActivationCodeError = new UIPropertyC<string>(UID(nameof(ActivationCodeError)));
+            CloseOpenProject = new UIPropertyS<bool>(UID(nameof(CloseOpenProject)));
+            Target = new UIPropertyS<EActivationTarget>(UID(nameof(Target)));
+            TargetName = new UIPropertyC<string>(UID(nameof(TargetName)));
+            Title = new UIPropertyC<string>(UID(nameof(Title)));
+            AllLicenses = new FilteredObservableCollection<DataServices.License>(new(_ => true), this, LicenseDataService.Instance);
             HasScanner = new UIPropertyS<bool>(UID(nameof(HasScanner)));
             IsScanning = new UIPropertyS<bool>(UID(nameof(IsScanning)));
             // A key cannot be edited while a scan may write it.
@@ -53,6 +63,13 @@ namespace Dental.Utils.ViewModels
         public UIPropertyS<bool> IsLicensed { get; }
         public UIPropertyS<bool> HasScanner { get; }
         public UIPropertyS<bool> IsScanning { get; }
+        public UIPropertyS<bool> ShowDeactivate { get; }
+        public UIPropertyC<string> ActivationCodeError { get; }
+        public UIPropertyS<bool> CloseOpenProject { get; }
+        public UIPropertyS<EActivationTarget> Target { get; }
+        public UIPropertyC<string> TargetName { get; }
+        public UIPropertyC<string> Title { get; }
+        public FilteredObservableCollection<DataServices.License> AllLicenses { get; }
 
         public IRelayCommand ActivateCommand { get; }
         public IRelayCommand DeactivateCommand { get; }

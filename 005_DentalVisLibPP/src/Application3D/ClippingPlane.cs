@@ -1,5 +1,7 @@
 using System.Numerics;
 using Dental.Utils.MVVM.ManagedProperties;
+using Dental.Utils.MVVM.RelayCommands;
+using Microsoft.UI.Xaml.Media;
 
 namespace Dental.VisLibPP.Application3D
 {
@@ -22,6 +24,29 @@ namespace Dental.VisLibPP.Application3D
         {
             Active = new Property<bool>(new PropertyCA<bool>(target.RequestUpdate, null, true));
             Selected = new Property<bool>(new PropertyCA<bool>(target.RequestUpdate, null, false));
+            // Sync turns the plane to face the viewer through the pivot again; the moves shift it
+            // one unit along its normal, as a wheel step of 100 does.
+            SyncCmd = new RelayCommand(new RCCA(null, null), null, () => { Plane = target.GetSSPlaneNormal(); target.RequestUpdate(); });
+            MoveCloserCmd = new RelayCommand(new RCCA(null, null), null, () => { Plane.D += 1f; target.RequestUpdate(); });
+            MoveAwayCmd = new RelayCommand(new RCCA(null, null), null, () => { Plane.D -= 1f; target.RequestUpdate(); });
+        }
+
+        public IRelayCommand SyncCmd { get; }
+
+        public IRelayCommand MoveCloserCmd { get; }
+
+        public IRelayCommand MoveAwayCmd { get; }
+
+        /// <summary>
+        /// The plane's colour as the list shows it.
+        /// </summary>
+        public Brush AssociatedColor
+        {
+            get
+            {
+                var c = new Vortice.Mathematics.Color(Color);
+                return new SolidColorBrush(Windows.UI.Color.FromArgb(c.A, c.R, c.G, c.B));
+            }
         }
 
         public Property<bool> Active { get; }

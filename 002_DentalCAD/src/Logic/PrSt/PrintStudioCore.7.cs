@@ -180,7 +180,7 @@ public partial class PrintStudioCore : SerializedPropertyChangedBase, IAsyncInit
         if (HasMissingPackages.Value)
         {
             HasMissingPackages.Set(false);
-            return new(true, new(typeof(SettingsPage), null), SettingsPage.NavigateTo<SettingsLocalCachePage>);
+            return new(true, new(typeof(Dental.CAD.Pages.SettingsPage), null), SettingsPage.NavigateTo<SettingsLocalCachePage>);
         }
         return null;
     }
