@@ -25,10 +25,11 @@ namespace Dental.VisLibPP.Application3D
             Active = new Property<bool>(new PropertyCA<bool>(target.RequestUpdate, null, true));
             Selected = new Property<bool>(new PropertyCA<bool>(target.RequestUpdate, null, false));
             // Sync turns the plane to face the viewer through the pivot again; the moves shift it
-            // one unit along its normal, as a wheel step of 100 does.
+            // one unit along its normal (which faces the viewer after a sync), as a wheel step of
+            // 100 does.
             SyncCmd = new RelayCommand(new RCCA(null, null), null, () => { Plane = target.GetSSPlaneNormal(); target.RequestUpdate(); });
-            MoveCloserCmd = new RelayCommand(new RCCA(null, null), null, () => { Plane.D += 1f; target.RequestUpdate(); });
-            MoveAwayCmd = new RelayCommand(new RCCA(null, null), null, () => { Plane.D -= 1f; target.RequestUpdate(); });
+            MoveCloserCmd = new RelayCommand(new RCCA(null, null), null, () => { Plane.D -= 1f; target.RequestUpdate(); });
+            MoveAwayCmd = new RelayCommand(new RCCA(null, null), null, () => { Plane.D += 1f; target.RequestUpdate(); });
         }
 
         public IRelayCommand SyncCmd { get; }
