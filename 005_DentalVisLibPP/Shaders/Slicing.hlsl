@@ -1,7 +1,8 @@
 // Slicing draws of D3DApp (SlicingShader). The mesh goes through XYZ2IJK (transposed, so row
-// vectors). SliceMesh: XYZ2IJK gives raster voxel coordinates; every covered pixel flips the bits
-// of its raster column from the surface depth on, so after all triangles a bit is set exactly
-// where the column is inside the mesh (the slice as the inside/outside coverage of each plane).
+// vectors). SliceMesh: XYZ2IJK gives voxel coordinates (i, h - j, k) of the square raster; pixel
+// (i, j) stands for raster column (i, j), as in ChSliceMesh, and flips the bits of its column from
+// the surface depth on, so after all triangles a bit is set exactly where the column is inside the
+// mesh (the slice as the inside/outside coverage of each plane).
 // ChSliceMesh (no flood filling): XYZ2IJK gives clip space with the depth in [0, 1]; pass I counts
 // the surface crossings per pixel, pass II stores their voxel depths at the pixel's offset.
 cbuffer PerFrame : register(b0)
@@ -45,7 +46,7 @@ void GS_SliceMesh(triangle float4 t[3] : POSITION, inout TriangleStream<Placed> 
     for (int i = 0; i < 3; i++)
     {
         Placed p;
-        p.Pos = float4(t[i].x * 2 / Sizes.w - 1, 1 - t[i].y * 2 / Sizes.w, 0.5, 1);
+        p.Pos = float4(t[i].x * 2 / Sizes.w - 1, 1 - (Sizes.y - t[i].y) * 2 / Sizes.w, 0.5, 1);
         p.Depth = t[i].z;
         s.Append(p);
     }
