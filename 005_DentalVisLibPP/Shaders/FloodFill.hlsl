@@ -1,8 +1,8 @@
 // Raster jobs of the slicing (FloodFillShader). The raster holds one bit per voxel: the word of
 // column (x, y) and word index k sits at byte x * StrideM4.x + y * StrideM4.y + k * StrideM4.z,
-// with Args1.w words to a column, and bit b of word k is the slab plane 32 k + b. Data plane z
-// (counted from the volume's first plane) lies at slab plane z + 2 - SlabRange.x, as the raster
-// keeps two border planes.
+// with Args1.w words to a column, and bit b of word k is the slab plane 32 k + b. Raster plane i
+// (IJK, with the two border planes) lies at slab plane i - SlabRange.x, data plane z at z + 2 -
+// SlabRange.x; the slab's own raster planes run from SlabRange.z to SlabRange.y.
 cbuffer globals : register(b0)
 {
     int4 Sizes;
@@ -65,6 +65,11 @@ int Words()
 int SlabPlane(int dataPlane)
 {
     return dataPlane + 2 - SlabRange.x;
+}
+
+int Local(int rasterPlane)
+{
+    return rasterPlane - SlabRange.x;
 }
 
 bool InColumn(int x, int y, int plane)
@@ -210,8 +215,8 @@ void CS_FF_Stage5_A(uint3 id : SV_DispatchThreadID)
     if (OutsideXY(id))
         return;
     uint n = 0;
-    for (int z = SlabRange.z; z < SlabRange.y - 4; z++)
-        n += ReadVoxel(id.x, id.y, SlabPlane(z)) ? 1 : 0;
+    for (int i = SlabRange.z; i < SlabRange.y; i++)
+        n += ReadVoxel(id.x, id.y, Local(i)) ? 1 : 0;
     InterlockedAdd(countBufferCPU[0], n);
 }
 
@@ -228,7 +233,9 @@ uint Samples(uint c, uint r, int p)
 
 // Layer images: Args0 = (first plane, 2, columns, rows). One uint per pixel holds a nibble per
 // plane: with anti-aliasing along Z (fullZ) one plane per pixel thread, else eight planes per
-// column thread. countBufferCPU[i] counts the pixels of plane i that hold anything.
+// column thread. countBufferCPU[i] counts the pixels of plane i that hold anything. The _M jobs
+// (MirrorAlongShortestAxis) write the rows bottom up, as GetTransformation2Resolved then keeps
+// the flipped Y of XYZ2IJK.
 void Layers(uint3 id, bool fullZ, bool mirror)
 {
     uint cols = Args0.z, rows = Args0.w;
@@ -246,7 +253,7 @@ void Layers(uint3 id, bool fullZ, bool mirror)
             packed |= n << (4 * i);
             used[i] += n > 0 ? 1 : 0;
         }
-        dstBufferW0[r * cols + (mirror ? cols - 1 - id.x : id.x)] = packed;
+        dstBufferW0[(mirror ? rows - 1 - r : r) * cols + id.x] = packed;
     }
     for (uint j = 0; j < planes; j++)
         if (used[j] > 0)
@@ -278,7 +285,7 @@ void CS_FF_Stage5_4_NZ_B(uint3 id : SV_DispatchThreadID) { Layers(id, false, fal
 [numthreads(1024, 1, 1)]
 void CS_FF_Stage5_4_NZ_M_B(uint3 id : SV_DispatchThreadID) { Layers(id, false, true); }
 
-// Height maps: the highest and lowest solid data plane of each column in the slab's own planes,
+// Height maps: the highest and lowest solid raster plane of each column in the slab's own planes,
 // 0xffffffff where there is none.
 [numthreads(32, 32, 1)]
 void CS_FF_Stage5_C(uint3 id : SV_DispatchThreadID)
@@ -286,11 +293,11 @@ void CS_FF_Stage5_C(uint3 id : SV_DispatchThreadID)
     if ((int)id.x >= Args0.z || (int)id.y >= Args0.w)
         return;
     uint top = 0xffffffff, bottom = 0xffffffff;
-    for (int z = SlabRange.z; z < SlabRange.y - 4; z++)
-        if (ReadVoxel(id.x, id.y, SlabPlane(z)))
+    for (int i = SlabRange.z; i < SlabRange.y; i++)
+        if (ReadVoxel(id.x, id.y, Local(i)))
         {
-            top = z;
-            bottom = min(bottom, (uint)z);
+            top = i;
+            bottom = min(bottom, (uint)i);
         }
     planeP[id.x + id.y * Args0.z] = top;
     planeM[id.x + id.y * Args0.z] = bottom;
@@ -394,8 +401,8 @@ void CS_FF_Stage7_A(uint3 id : SV_DispatchThreadID)
     if (OutsideXY(id))
         return;
     uint n = 0;
-    for (int z = SlabRange.z; z < SlabRange.y - 2; z++)
-        n += 2 * countbits(Faces(id, SlabPlane(z)));
+    for (int i = SlabRange.z; i < SlabRange.y; i++)
+        n += 2 * countbits(Faces(id, Local(i)));
     if (n > 0)
         InterlockedAdd(countBufferCPU[0], n);
 }
@@ -405,15 +412,15 @@ void CS_FF_Stage7_B(uint3 id : SV_DispatchThreadID)
 {
     if (OutsideXY(id))
         return;
-    for (int z = SlabRange.z; z < SlabRange.y - 2; z++)
+    for (int i = SlabRange.z; i < SlabRange.y; i++)
     {
-        uint faces = Faces(id, SlabPlane(z));
+        uint faces = Faces(id, Local(i));
         for (int f = 0; f < 6; f++)
         {
             if ((faces & (1u << f)) == 0)
                 continue;
             int3 d = FaceDirections[f];
-            float3 centre = float3(id.x, id.y, z + 2) + 0.5 + 0.5 * d;
+            float3 centre = float3(id.x, id.y, i) + 0.5 + 0.5 * d;
             float3 u = d.x != 0 ? float3(0, 0.5, 0) : float3(0.5, 0, 0);
             float3 v = d.z != 0 ? float3(0, 0.5, 0) : float3(0, 0, 0.5);
             // Corners 0 and 1 lie on one diagonal, 2 and 3 on the other.
@@ -474,5 +481,5 @@ void CS_FF_Stage10(uint3 id : SV_DispatchThreadID)
     uint2 range = Crossings(id);
     for (uint j = range.x; j + 1 < range.y; j += 2)
         for (uint p = intersectionBuffer[j]; p < intersectionBuffer[j + 1]; p++)
-            SetVoxel(id.x, id.y, (int)p - SlabRange.x, true);
+            SetVoxel(id.x, id.y, Local(p), true);
 }
