@@ -466,13 +466,14 @@ Targets PS_AOIT(Frag f, bool front : SV_IsFrontFace)
 
 float4 PS_MainScreenspace(Frag f) : SV_Target
 {
-    return float4(1, 1, 1, 1);
+    return f.Color;
 }
 
-// Every fragment along the pick ray is recorded with its renderer, primitive and normal.
+// Every fragment along the pick ray is recorded with its renderer, primitive and normal;
+// transparent materials only when the frame allows them.
 float4 PS_HitTest(Frag f) : SV_Target
 {
-    if (Clipped(f.WorldPos))
+    if (Clipped(f.WorldPos) || (AllowTransparency == 0 && Opacity < 1))
         discard;
     uint index = hitTestFragmentsList.IncrementCounter();
     uint old;
