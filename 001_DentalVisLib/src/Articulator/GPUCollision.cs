@@ -170,7 +170,7 @@ public sealed class GPUCollision : IDisposable
                 var m = ofMoving ? pose : pose.InvertM();
                 _perDraw.Item = Matrix4x4.Transpose(m * toMap);
                 using (CBVBinding.Generate(_perDraw, shader, "PerDraw"))
-                    shader.DrawIndexedTriangles(new DX_Shader_Pass { VertexShaderName = "VS_Depth", PixelShaderName = "PS_Depth" }, vb, ib);
+                    shader.DrawIndexedTriangles(new DX_Shader_Pass { VertexShaderName = "Depth", PixelShaderName = "Depth" }, vb, ib);
             }
             shader.Sync(true);
         }
