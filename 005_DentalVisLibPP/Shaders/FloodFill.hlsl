@@ -113,17 +113,31 @@ void CS_FF_Stage0(uint3 id : SV_DispatchThreadID)
         rasterBufferW.Store(Address(id.x, id.y, k), 0);
 }
 
-// The cluster stages label background regions that the surface fill left enclosed. The slice
-// draw fills every column by the inside/outside parity of the surface, so no such region is left:
-// FF_Stage1 counts none (it only hands the column map on to the next slab) and the later stages,
-// which run only for counted clusters, have nothing to label or fill.
+// The cluster stages fill the empty regions that the surface leaves enclosed. A cluster is a run
+// of empty voxels in one column; clusterBuffer holds (x | y << 16, first | last raster plane << 16,
+// next run of the column + 1) for each, clusterMap the column's first run + 1. FF_Stage1 counts
+// the runs slab by slab (lastMapX: the column's last own plane is empty), FF_Stage2_A records
+// them (lastMap: open run + 1, last run + 1, first plane of the open run) and FF_Stage2_B closes
+// the runs still open after the last slab. In matchBuffer, a union-find forest, FF_Stage3_A makes
+// every run its own label, B and C join it with the runs of the next column in X and in Y that
+// share a plane with it, and D leaves each run its label. E hands the labels on, F takes the label
+// of column (0, 0), which lies in the empty border and so outside, and G fills the runs of every
+// other label in the slab's own planes.
 [numthreads(32, 32, 1)]
 void CS_FF_Stage1(uint3 id : SV_DispatchThreadID)
 {
     if (OutsideXY(id))
         return;
-    uint i = (id.x + id.y * Sizes.x) * 4;
-    lastMapXW.Store(i, lastMapXR.Load(i));
+    uint i = (id.x + id.y * Sizes.x) * 4, runs = 0;
+    bool open = lastMapXR.Load(i) != 0;
+    for (int p = SlabRange.z; p < SlabRange.y; p++)
+    {
+        bool empty = !ReadSource(id.x, id.y, Local(p));
+        runs += empty && !open ? 1 : 0;
+        open = empty;
+    }
+    lastMapXW.Store(i, open ? 1 : 0);
+    InterlockedAdd(countBuffer[0], runs);
 }
 
 [numthreads(32, 32, 1)]
@@ -131,47 +145,132 @@ void CS_FF_Stage2_A(uint3 id : SV_DispatchThreadID)
 {
     if (OutsideXY(id))
         return;
-    lastMapW[id.x + id.y * Sizes.x] = lastMapR[id.x + id.y * Sizes.x];
+    int4 s = lastMapR[id.x + id.y * Sizes.x];
+    for (int p = SlabRange.z; p < SlabRange.y; p++)
+    {
+        bool empty = !ReadSource(id.x, id.y, Local(p));
+        if (empty && s.x == 0)
+        {
+            uint c;
+            InterlockedAdd(countBuffer[0], 1, c);
+            clusterBufferW.Store3(c * 12, uint3(id.x | id.y << 16, 0, 0));
+            if (s.y != 0)
+                clusterBufferW.Store((s.y - 1) * 12 + 8, c + 1);
+            else
+                clusterMapW[id.xy] = c + 1;
+            s = int4(c + 1, c + 1, p, 0);
+        }
+        else if (!empty && s.x != 0)
+        {
+            clusterBufferW.Store((s.x - 1) * 12 + 4, s.z | (p - 1) << 16);
+            s.x = 0;
+        }
+    }
+    lastMapW[id.x + id.y * Sizes.x] = s;
 }
 
 [numthreads(32, 32, 1)]
 void CS_FF_Stage2_B(uint3 id : SV_DispatchThreadID)
 {
+    if (OutsideXY(id))
+        return;
+    int4 s = lastMapR[id.x + id.y * Sizes.x];
+    if (s.x != 0)
+        clusterBufferW.Store((s.x - 1) * 12 + 4, s.z | (SlabRange.y - 1) << 16);
+}
+
+int Find(int c)
+{
+    while (matchBuffer[c] != c)
+        c = matchBuffer[c];
+    return c;
+}
+
+// Hooks the larger root under the smaller; a failed exchange hands back the new parent.
+void Union(int a, int b)
+{
+    a = Find(a);
+    b = Find(b);
+    while (a != b)
+    {
+        int hi = max(a, b), lo = min(a, b), old;
+        InterlockedCompareExchange(matchBuffer[hi], hi, lo, old);
+        if (old == hi)
+            return;
+        a = Find(old);
+        b = Find(lo);
+    }
+}
+
+// Joins run c with the runs of the column (dx, dy) further on that share a plane with it.
+void Join(int c, int dx, int dy)
+{
+    uint column = clusterBufferR.Load(c * 12), planes = clusterBufferR.Load(c * 12 + 4);
+    int x = (column & 0xffff) + dx, y = (column >> 16) + dy;
+    if (x >= Sizes.x || y >= Sizes.y)
+        return;
+    for (uint n = clusterMapR[uint2(x, y)]; n != 0; n = clusterBufferR.Load((n - 1) * 12 + 8))
+    {
+        uint other = clusterBufferR.Load((n - 1) * 12 + 4);
+        if ((other & 0xffff) <= (planes >> 16) && (planes & 0xffff) <= (other >> 16))
+            Union(c, n - 1);
+    }
+}
+
+bool PastClusters(uint3 id)
+{
+    return (int)id.x >= SlabRange.w;
 }
 
 [numthreads(1024, 1, 1)]
 void CS_FF_Stage3_A(uint3 id : SV_DispatchThreadID)
 {
+    if (!PastClusters(id))
+        matchBuffer[id.x] = id.x;
 }
 
 [numthreads(1024, 1, 1)]
 void CS_FF_Stage3_B(uint3 id : SV_DispatchThreadID)
 {
+    if (!PastClusters(id))
+        Join(id.x, 1, 0);
 }
 
 [numthreads(1024, 1, 1)]
 void CS_FF_Stage3_C(uint3 id : SV_DispatchThreadID)
 {
+    if (!PastClusters(id))
+        Join(id.x, 0, 1);
 }
 
 [numthreads(1024, 1, 1)]
 void CS_FF_Stage3_D(uint3 id : SV_DispatchThreadID)
 {
+    if (!PastClusters(id))
+        matchBuffer[id.x] = Find(id.x);
 }
 
 [numthreads(1024, 1, 1)]
 void CS_FF_Stage3_E(uint3 id : SV_DispatchThreadID)
 {
+    if (!PastClusters(id))
+        dstBufferW[id.x] = matchBuffer[id.x];
 }
 
 [numthreads(1, 1, 1)]
 void CS_FF_Stage3_F(uint3 id : SV_DispatchThreadID)
 {
+    selectBufferW[0] = matchBuffer[clusterMapR[uint2(0, 0)] - 1];
 }
 
 [numthreads(1024, 1, 1)]
 void CS_FF_Stage3_G(uint3 id : SV_DispatchThreadID)
 {
+    if (PastClusters(id) || dstBufferR[id.x] == selectBufferR[0])
+        return;
+    uint3 r = clusterBufferR.Load3(id.x * 12);
+    for (int p = max((int)(r.y & 0xffff), SlabRange.z); p <= min((int)(r.y >> 16), SlabRange.y - 1); p++)
+        SetVoxel(r.x & 0xffff, r.x >> 16, Local(p), true);
 }
 
 // Thickenings (SlabRange.w of them): two entries each, (x, y, first plane) and (last plane,
