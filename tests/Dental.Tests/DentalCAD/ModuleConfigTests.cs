@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Xml.Serialization;
@@ -7,6 +8,8 @@ using Dental.CAD.ViewModels;
 using Dental.CAD.XMLUtils;
 using Dental.Utils.Core;
 using Dental.Utils.Core.IO;
+using Dental.VisLib.Core;
+using Dental.VisLib.Grammar;
 using Dental.VisLib.Managing;
 using Xunit;
 
@@ -54,5 +57,30 @@ public class ModuleConfigTests
         Assert.Equal("Bridge", IndicationsManager.Instance.Get("Bridge,,", "part.stl", true, null, null));
         Assert.Equal("HollowModel", IndicationsManager.Instance.Get("HollowModel", "", null, null, null));
         Assert.NotNull(IndicationsManager.Instance.Get("default"));
+
+        // Each slot a tool reads is matched through its entry (MatchWithDefaults copies the Default into it).
+        var asm = typeof(ToolsFactory).Assembly;
+        using var config = asm.GetManifestResourceStream("Dental.CAD.ModuleConfig.config.xml");
+        var modules = (XMLModuleConfigurations)new XmlSerializer(typeof(XMLModuleConfigurations)).Deserialize(config!)!;
+        foreach (var entry in modules.ModuleConfigurations)
+        {
+            using var stream = asm.GetManifestResourceStream("Dental.CAD.ModuleConfig." + entry.ModuleFilename);
+            foreach (var tool in XMLModuleReader.ReadModule(stream).Breadcrumbs.SelectMany(b => b.Steps).SelectMany(s => s.Tools).Where(t => t.InputSlots.Count > 0))
+            {
+                Assert.True(InputSlotsManager.Instance[Enum.Parse<ETools>(tool.Id)]?.Matches.Any(m => m.InputSlots.Length == tool.InputSlots.Count) == true, tool.Id);
+                Assert.All(tool.InputSlots, slot => Assert.NotNull(slot.Default));
+            }
+        }
+
+        // The mesh editor lists its meshes from slot 0 before the first one is imported.
+        var import = InputSlotsManager.Instance[ETools.MeshEditorImport].Matches[0].InputSlots;
+        Assert.True(Match<HandleEx>.MakeMatch(import, new NoObjects(), _ => true));
+        Assert.Empty(import[0].Inputs);
+    }
+
+    private sealed class NoObjects : Alphabet<HandleEx>
+    {
+        public override IReadOnlyCollection<HandleEx> EnumerateTerms() => Array.Empty<HandleEx>();
+        public override HandleEx NullT => HandleEx.Null;
     }
 }
