@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Xml.Serialization;
+using Dental.CAD.Manager;
 using Dental.CAD.Tools;
 using Dental.CAD.ViewModels;
 using Dental.CAD.XMLUtils;
@@ -38,6 +39,7 @@ public class ModuleConfigTests
             foreach (var tool in tools)
             {
                 Assert.True(Enum.TryParse<ETools>(tool.Id, out _), tool.Id);
+                Assert.All(tool.XMLConfigurations, c => Assert.True(Enum.TryParse<ENumericParameterEnum>(c.ShortName, out _), c.ShortName));
                 // An id without a factory case gives null; a view model that is built needs WinUI here.
                 ToolViewModelBase? vm = null;
                 var failure = Record.Exception(() => vm = new ToolsFactory().getTool(tool, null!));
