@@ -12,6 +12,7 @@ using Dental.Utils.Core.IO;
 using Dental.VisLib.Core;
 using Dental.VisLib.Grammar;
 using Dental.VisLib.Managing;
+using Dental.VisLibPP.Core;
 using Xunit;
 
 namespace Dental.Tests.DentalCAD;
@@ -78,6 +79,27 @@ public class ModuleConfigTests
         var import = InputSlotsManager.Instance[ETools.MeshEditorImport].Matches[0].InputSlots;
         Assert.True(Match<HandleEx>.MakeMatch(import, new NoObjects(), _ => true));
         Assert.Empty(import[0].Inputs);
+    }
+
+    [Fact]
+    public async Task PerJawStepMatchesOnlyTheJawWhosePlanesEarlierStepsMade()
+    {
+        var folder = await LTSFolder.GetFolderFromPathAsync("ModuleConfig");
+        await InputSlotsManager.Instance.LoadAsync(await folder.GetFileAsync("InputSlots.xml"));
+
+        // BDS suggests the upper correction planes in CorrectionAreasUpperJaw, the lower ones a step later.
+        var scene = new Objects(eDentalObject.Upper_Jaw_UMesh, eDentalObject.Lower_Jaw_UMesh, eDentalObject.UpperLeft_CorrectionArea_UPlane);
+        var matched = InputSlotsManager.Instance[ETools.CorrectionAreas]!.Matches
+            .Where(m => Match<HandleEx>.MakeMatch(m.InputSlots, scene, _ => true)).ToList();
+
+        Assert.Equal(eDentalObject.Upper_Jaw_UMesh, Assert.Single(matched).InputSlots[0].Inputs.Single().Handle);
+    }
+
+    private sealed class Objects(params eDentalObject[] os) : Alphabet<HandleEx>
+    {
+        private readonly HandleEx[] _handles = os.Select(o => new HandleEx(o)).ToArray();
+        public override IReadOnlyCollection<HandleEx> EnumerateTerms() => _handles;
+        public override HandleEx NullT => HandleEx.Null;
     }
 
     private sealed class NoObjects : Alphabet<HandleEx>
