@@ -14,5 +14,7 @@ namespace Dental.CAD.Dynamic
 {
     internal partial class DynamicControls: ResourceDictionary
     {
+        // App.xaml merges this dictionary; its templates load with it.
+        public DynamicControls() => InitializeComponent();
     }
 }
