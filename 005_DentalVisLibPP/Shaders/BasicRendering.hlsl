@@ -62,27 +62,7 @@ struct HighlightPoint
     float4 Color;
 };
 
-struct BoundingBody
-{
-    int Type;
-    int Op;
-    float2 Pad;
-    float4 Color;
-    float4 A;
-    float4 B;
-};
-
-struct OITNode
-{
-    uint Color;
-    uint Color2;
-    float Depth;
-    uint Coverage;
-    uint RendererID;
-    uint Next;
-    uint TriangleID;
-    float Dummy;
-};
+#include "Layouts.hlsli"
 
 struct HitNode
 {

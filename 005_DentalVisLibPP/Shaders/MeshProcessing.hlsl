@@ -1,15 +1,6 @@
 // Mesh jobs of RendererBase (MeshProcessingShader): counting the vertices inside the bounding
 // bodies, and the nearest triangle that each ray meets.
-struct BoundingBody
-{
-    int Type;   // 0 box (centre, size), 1 cylinder (A, B, radius A.w), 2 plane (point, normal),
-                // 3 outflow channel (A, B, radii A.w and B.w)
-    int Op;     // 1 add, 2 subtract, 4 not
-    float2 Pad;
-    float4 Color;
-    float4 A;
-    float4 B;
-};
+#include "Layouts.hlsli"
 
 struct ObjectArgs
 {

@@ -2,17 +2,7 @@
 // lists (OITRenderingShader): sorted back to front and put over one another. Target 0 takes the
 // premultiplied result over the scene; targets 1 and 2 take the nearest transparent depth and the
 // covered share for the SSAO patch.
-struct OITNode
-{
-    uint Color;
-    uint Color2;
-    float Depth;
-    uint Coverage;
-    uint RendererID;
-    uint Next;
-    uint TriangleID;
-    float Dummy;
-};
+#include "Layouts.hlsli"
 
 Texture2D<uint> headBuffer : register(t0);
 StructuredBuffer<OITNode> fragmentsList : register(t1);
