@@ -12,6 +12,7 @@ using Dental.Utils.Core.IO;
 using Dental.VisLib.Core;
 using Dental.VisLib.Grammar;
 using Dental.VisLib.Managing;
+using Dental.VisLib.XMLUtils;
 using Dental.VisLibPP.Core;
 using Xunit;
 
@@ -93,6 +94,34 @@ public class ModuleConfigTests
             .Where(m => Match<HandleEx>.MakeMatch(m.InputSlots, scene, _ => true)).ToList();
 
         Assert.Equal(eDentalObject.Upper_Jaw_UMesh, Assert.Single(matched).InputSlots[0].Inputs.Single().Handle);
+    }
+
+    [Fact]
+    public async Task EncodeSaveSlotZeroHoldsTheJawMeshesThatTheExportWrites()
+    {
+        var folder = await LTSFolder.GetFolderFromPathAsync("ModuleConfig");
+        await InputSlotsManager.Instance.LoadAsync(await folder.GetFileAsync("InputSlots.xml"));
+        var tool = Tool("ENC.xml", "EncodeSave");
+
+        // As MatchWithDefaults: the module's slot gives its Default to each entry of the same length.
+        var slot = Assert.Single(tool.InputSlots);
+        var match = InputSlotsManager.Instance[ETools.EncodeSave]!.Matches.Single(m => m.InputSlots.Length == 1);
+        match.InputSlots[0].Default = slot.Default;
+        Assert.True(Match<HandleEx>.MakeMatch(match.InputSlots, new Objects(eDentalObject.Upper_Jaw_UMesh, eDentalObject.Lower_Jaw_UMesh), _ => true));
+        Assert.Equal(2, match.InputSlots[0].Inputs.Count());
+    }
+
+    [Fact]
+    public void BdsFreeFormingGivesTheTeethRemovalOffsetADefaultInItsRange()
+    {
+        var offset = Tool("BDS.xml", "FreeForming").XMLConfigurations.Single(c => c.ShortName == "FreeForming_TeethRemovalOffset");
+        Assert.InRange(offset.DefaultValue, offset.MinValue, offset.MaxValue);
+    }
+
+    private static XMLTool Tool(string module, string id)
+    {
+        using var stream = typeof(ToolsFactory).Assembly.GetManifestResourceStream("Dental.CAD.ModuleConfig." + module);
+        return XMLModuleReader.ReadModule(stream).Breadcrumbs.SelectMany(b => b.Steps).SelectMany(s => s.Tools).Single(t => t.Id == id);
     }
 
     private sealed class Objects(params eDentalObject[] os) : Alphabet<HandleEx>
