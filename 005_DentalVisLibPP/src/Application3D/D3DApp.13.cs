@@ -336,8 +336,8 @@ namespace Dental.VisLibPP.Application3D
 		{
 			// The speeds arrive on a scale of 100 and are divided to give factors, where 100
 			// becomes 1.
-			TranslationSpeed = action.TranslationSpeed / 100;
-			RotationSpeed = action.RotationSpeed / 100;
+			TranslationSpeed = action.TranslationSpeed / 100f;
+			RotationSpeed = action.RotationSpeed / 100f;
 		}
 
 		public float TranslationSpeed { get; set; }
