@@ -27,7 +27,12 @@ cbuffer PerFrame : register(b1)
     float2 PerFramePad;
 };
 
-cbuffer PerMaterial : register(b2)
+// The materials of the draw (D3DApp.MaxNumberOfMaterials): entry 0 is the renderer's own
+// (SetMaterial), the others those of MaterialManager or SetMaterials. A vertex picks one by its
+// MaterialID, an instance by INSTANCE_M.
+static const uint MaxMaterials = 256;
+
+struct Material
 {
     float3 DiffuseFront;
     float Opacity;
@@ -38,7 +43,12 @@ cbuffer PerMaterial : register(b2)
     float3 Ambient;
     uint TextureID;
     float3 Emissive;
-    uint MaterialFlags;
+    uint Flags;
+};
+
+cbuffer PerMaterial : register(b2)
+{
+    Material Materials[MaxMaterials];
 };
 
 cbuffer PerRun : register(b3)
@@ -93,6 +103,8 @@ static const uint FlatShadingFlag = 1;
 static const uint SelectedFlag = 2;
 static const uint HatchingFlag = 4;
 static const uint FlatShadingOnly = 1;
+static const uint GlobalHatching = 2;
+static const uint GlobalSelection = 4;
 static const uint HasTexDiffuse = 512;
 
 struct MeshVertex
@@ -101,6 +113,7 @@ struct MeshVertex
     float3 Normal : NORMAL;
     float Value : TEXCOORD0;
     float2 UV : TEXCOORD1;
+    uint MaterialID : COLOR0;
     uint Flags : COLOR1;
     float4 Color : COLOR2;
 };
@@ -136,6 +149,8 @@ struct Frag
     nointerpolation uint Flags : COLOR1;
     nointerpolation uint Id : COLOR2;
     nointerpolation uint Prim : COLOR3;
+    nointerpolation uint Mat : COLOR4;
+    nointerpolation uint Rend : COLOR5;
 };
 
 struct Targets
@@ -145,7 +160,7 @@ struct Targets
     float4 Depth : SV_Target2;
 };
 
-Frag Make(float3 p, float3 n, float value, float2 uv, uint flags, float4 color, uint id)
+Frag Make(float3 p, float3 n, float value, float2 uv, uint flags, float4 color, uint id, uint mat)
 {
     Frag f;
     f.Pos = mul(float4(p, 1), GlobalV);
@@ -159,36 +174,38 @@ Frag Make(float3 p, float3 n, float value, float2 uv, uint flags, float4 color, 
     f.Flags = flags;
     f.Id = id;
     f.Prim = 0;
+    f.Mat = mat < MaxMaterials ? mat : 0;
+    f.Rend = Materials[0].RendererID;
     return f;
 }
 
 Frag VS_MainMesh(MeshVertex v)
 {
-    return Make(v.Position, v.Normal, v.Value, v.UV, v.Flags, v.Color, 0);
+    return Make(v.Position, v.Normal, v.Value, v.UV, v.Flags, v.Color, 0, v.MaterialID);
 }
 
 Frag VS_MainScreenspace(MeshVertex v)
 {
-    Frag f = Make(v.Position, v.Normal, v.Value, v.UV, v.Flags, v.Color, 0);
+    Frag f = Make(v.Position, v.Normal, v.Value, v.UV, v.Flags, v.Color, 0, v.MaterialID);
     f.Pos = float4(v.Position, 1);
     return f;
 }
 
 Frag VS_Vertices(MeshVertex v, uint id : SV_VertexID)
 {
-    return Make(v.Position, v.Normal, v.Value, v.UV, v.Flags, v.Color, id);
+    return Make(v.Position, v.Normal, v.Value, v.UV, v.Flags, v.Color, id, v.MaterialID);
 }
 
 Frag VS_PointCloud(PointCloudVertex v)
 {
-    return Make(v.Position, v.Normal, -1, float2(-1, -1), 0, float4(0, 0, 0, 0), 0);
+    return Make(v.Position, v.Normal, -1, float2(-1, -1), 0, float4(0, 0, 0, 0), 0, 0);
 }
 
 Frag Instance(MeshVertex v, InstanceData i, uint id)
 {
     float3 p = mul(float4(v.Position, 1), float4x4(i.V0, i.V1, i.V2, i.V3)).xyz;
     float3 n = mul(float4(v.Normal, 0), float4x4(i.N0, i.N1, i.N2, i.N3)).xyz;
-    return Make(p, n, v.Value, v.UV, v.Flags, v.Color, id);
+    return Make(p, n, v.Value, v.UV, v.Flags, v.Color, id, v.MaterialID);
 }
 
 Frag VS_Instanced(MeshVertex v, InstanceData i, uint id : SV_InstanceID)
@@ -196,10 +213,14 @@ Frag VS_Instanced(MeshVertex v, InstanceData i, uint id : SV_InstanceID)
     return Instance(v, i, id);
 }
 
-Frag VS_MaterialInstanced(MeshVertex v, InstanceData i, float zBias : INSTANCE_Z, uint id : SV_InstanceID)
+// The instance brings its own material and renderer (MaterialTransformedInstance).
+Frag VS_MaterialInstanced(MeshVertex v, InstanceData i, float zBias : INSTANCE_Z, int mat : INSTANCE_M, int rend : INSTANCE_R,
+                          uint id : SV_InstanceID)
 {
     Frag f = Instance(v, i, id);
     f.Pos.z += zBias * f.Pos.w;
+    f.Mat = (uint)mat < MaxMaterials ? (uint)mat : 0;
+    f.Rend = rend;
     return f;
 }
 
@@ -231,14 +252,17 @@ CarvingGroove VS_CarvingType2Mesh(CarvingGroove g)
 // Raft edge point: the 2D point, its outward normal, two heights and three offsets along it.
 struct RaftPoint
 {
-    float2 Position : SV_Position;
+    float2 Position : POSITION;
     float2 Normal : NORMAL;
     float2 Heights : TEXCOORD0;
     float3 Offsets : TEXCOORD1;
 };
 
-RaftPoint VS_RaftType6Mesh(RaftPoint r)
+// RaftType6Vertex names the point SV_Position; a vertex stage passes that on only as a float4, so
+// the point goes to the geometry stage as POSITION.
+RaftPoint VS_RaftType6Mesh(float2 p : SV_Position, float2 n : NORMAL, float2 h : TEXCOORD0, float3 o : TEXCOORD1)
 {
+    RaftPoint r = { p, n, h, o };
     return r;
 }
 
@@ -249,7 +273,7 @@ float4 VS_RaftType7Mesh(float4 p : SV_Position) : POSITION
 
 void Emit(inout TriangleStream<Frag> s, float3 p, float3 n, uint prim)
 {
-    Frag f = Make(p, n, -1, float2(-1, -1), 0, float4(0, 0, 0, 0), 0);
+    Frag f = Make(p, n, -1, float2(-1, -1), 0, float4(0, 0, 0, 0), 0, 0);
     f.Prim = prim;
     s.Append(f);
 }
@@ -263,7 +287,7 @@ void GS_MainMesh(triangle Frag t[3], uint prim : SV_PrimitiveID, inout TriangleS
     {
         Frag f = t[i];
         f.Prim = prim;
-        if ((f.Flags & FlatShadingFlag) != 0 || (MaterialFlags & FlatShadingOnly) != 0)
+        if ((f.Flags & FlatShadingFlag) != 0 || (Materials[f.Mat].Flags & FlatShadingOnly) != 0)
         {
             f.Normal = faceN;
             f.ObjNormal = face;
@@ -278,7 +302,7 @@ void GS_ThickLines(line Frag l[2], uint prim : SV_PrimitiveID, inout TriangleStr
 {
     float2 a = l[0].Pos.xy / l[0].Pos.w, b = l[1].Pos.xy / l[1].Pos.w;
     float2 d = normalize((b - a) * Call.xy + 1e-6);
-    float2 o = float2(-d.y, d.x) * max(SpecularPower, 1) / max(Call.xy, 1);
+    float2 o = float2(-d.y, d.x) * max(Materials[l[0].Mat].SpecularPower, 1) / max(Call.xy, 1);
     for (int i = 0; i < 4; i++)
     {
         Frag f = l[i / 2];
@@ -372,8 +396,9 @@ float4 Shade(Frag f, bool front)
 {
     if (Clipped(f.WorldPos))
         discard;
-    float3 diffuse = front ? DiffuseFront : DiffuseBack;
-    if ((MaterialFlags & HasTexDiffuse) != 0 && f.UV.x >= 0)
+    Material m = Materials[f.Mat];
+    float3 diffuse = front ? m.DiffuseFront : m.DiffuseBack;
+    if ((m.Flags & HasTexDiffuse) != 0 && f.UV.x >= 0)
         diffuse = Texture0.Sample(lookupSampler, f.UV).rgb;
     if (Call.z > 0 && f.Value >= 0)
         diffuse = lookup.Sample(lookupSampler, float2(f.Value, 0.5)).rgb;
@@ -383,17 +408,20 @@ float4 Shade(Frag f, bool front)
     for (uint h = 0; h < count; h++)
         if (distance(f.ObjPos, HighlightPoints[h].XYZR.xyz) < HighlightPoints[h].XYZR.w)
             diffuse = HighlightPoints[h].Color.rgb;
-    if ((f.Flags & SelectedFlag) != 0 && SelectionColorOverride != 0)
+    // The material's global flags select or hatch the whole object, as the vertex flags do.
+    uint flags = f.Flags | ((m.Flags & GlobalSelection) != 0 ? SelectedFlag : 0) | ((m.Flags & GlobalHatching) != 0 ? HatchingFlag : 0);
+    if ((flags & SelectedFlag) != 0 && SelectionColorOverride != 0)
         diffuse = SelectionColor.rgb;
-    if ((f.Flags & HatchingFlag) != 0)
+    if ((flags & HatchingFlag) != 0)
         diffuse = lerp(diffuse, HatchingColor.rgb, HatchingColor.a * step(0.5, frac((f.Pos.x + f.Pos.y) / 8)));
     // The light comes from the camera, along the viewing direction.
     float nl = abs(dot(normalize(f.Normal + 1e-12), normalize(Direction)));
-    float3 color = Ambient + diffuse * nl + Specular * pow(nl, max(SpecularPower, 1)) + Emissive;
-    return float4(saturate(color), Opacity);
+    float3 color = m.Ambient + diffuse * nl + m.Specular * pow(nl, max(m.SpecularPower, 1)) + m.Emissive;
+    return float4(saturate(color), m.Opacity);
 }
 
 // The targets blend as premultiplied colour over what they hold, so a zero output keeps them.
+// Target 2 (SSAODepths) is cleared to 0 and keeps the maximum, so it takes 1 - z: nearer is more.
 Targets Output(float4 color, float4 accum, float4 depth)
 {
     Targets t;
@@ -406,7 +434,7 @@ Targets Output(float4 color, float4 accum, float4 depth)
 Targets PS_MainMesh(Frag f, bool front : SV_IsFrontFace)
 {
     float4 c = Shade(f, front);
-    return Output(float4(c.rgb, 1), float4(0, 0, 0, 0), float4(f.Pos.zzz, 1));
+    return Output(float4(c.rgb, 1), float4(0, 0, 0, 0), float4(1 - f.Pos.zzz, 1));
 }
 
 // Depth only: the colour targets stay as they are under the additive blend.
@@ -414,7 +442,7 @@ Targets PS_ZPrefetch(Frag f)
 {
     if (Clipped(f.WorldPos))
         discard;
-    return Output(float4(0, 0, 0, 0), float4(0, 0, 0, 0), float4(f.Pos.zzz, 1));
+    return Output(float4(0, 0, 0, 0), float4(0, 0, 0, 0), float4(1 - f.Pos.zzz, 1));
 }
 
 // Transparent fragments go into the per-pixel linked list that OITRendering composes.
@@ -429,7 +457,7 @@ Targets PS_OIT(Frag f, bool front : SV_IsFrontFace, uint coverage : SV_Coverage)
     n.Color2 = 0;
     n.Depth = f.Pos.z;
     n.Coverage = coverage;
-    n.RendererID = RendererID;
+    n.RendererID = f.Rend;
     n.Next = old;
     n.TriangleID = f.Prim;
     n.Dummy = 0;
@@ -437,11 +465,12 @@ Targets PS_OIT(Frag f, bool front : SV_IsFrontFace, uint coverage : SV_Coverage)
     return Output(float4(0, 0, 0, 0), float4(0, 0, 0, 0), float4(0, 0, 0, 0));
 }
 
-// Approximate transparency: premultiplied colour and a fragment count, averaged in AOITCompose.
+// Approximate transparency: target 0 sums the premultiplied colours and the opacities, target 1
+// (cleared to 1, times 1 - red) keeps the product of the transparencies; AOITCompose averages.
 Targets PS_AOIT(Frag f, bool front : SV_IsFrontFace)
 {
     float4 c = Shade(f, front);
-    return Output(float4(c.rgb * c.a, c.a), float4(1, 0, 0, 0), float4(0, 0, 0, 0));
+    return Output(float4(c.rgb * c.a, c.a), float4(c.a, 0, 0, 0), float4(0, 0, 0, 0));
 }
 
 float4 PS_MainScreenspace(Frag f) : SV_Target
@@ -450,18 +479,34 @@ float4 PS_MainScreenspace(Frag f) : SV_Target
 }
 
 // Every fragment along the pick ray is recorded with its renderer, primitive and normal;
-// transparent materials only when the frame allows them.
+// transparent materials only when the frame allows them. The C# sizes the list at HitSlots nodes
+// per head cell and makes the large path's list without a counter, so each cell fills its own
+// nodes: its head, cleared to EndOfList, is the last node taken, and a node's Next the one before.
+static const uint HitSlots = 32;
+static const uint EndOfList = 0xffffffff;
+
 float4 PS_HitTest(Frag f) : SV_Target
 {
-    if (Clipped(f.WorldPos) || (AllowTransparency == 0 && Opacity < 1))
+    if (Clipped(f.WorldPos) || (AllowTransparency == 0 && Materials[f.Mat].Opacity < 1))
         discard;
-    uint index = hitTestFragmentsList.IncrementCounter();
-    uint old;
-    InterlockedExchange(headBuffer[uint2(f.Pos.xy - Region.xy)], index, old);
+    uint2 cell = uint2(f.Pos.xy - Region.xy);
+    uint w, h;
+    headBuffer.GetDimensions(w, h);
+    uint first = (cell.x + cell.y * w) * HitSlots, index = first, old = EndOfList, seen = EndOfList;
+    [allow_uav_condition]
+    for (; index < first + HitSlots; index = seen + 1)
+    {
+        InterlockedCompareExchange(headBuffer[cell], old, index, seen);
+        if (seen == old)
+            break;
+        old = seen;
+    }
+    if (index >= first + HitSlots)
+        discard;
     HitNode n;
     n.InstanceID = f.Id;
     n.Depth = f.Pos.z;
-    n.RendererID = RendererID;
+    n.RendererID = f.Rend;
     n.PrimitiveID = f.Prim;
     n.Normal = normalize(f.ObjNormal + 1e-12);
     n.Next = old;
@@ -474,7 +519,7 @@ float4 PS_RendererQuadTest(Frag f) : SV_Target
 {
     if (Clipped(f.WorldPos))
         discard;
-    InterlockedMax(rendererTestBuffer[RendererID], 1);
+    InterlockedMax(rendererTestBuffer[f.Rend], 1);
     return float4(0, 0, 0, 0);
 }
 

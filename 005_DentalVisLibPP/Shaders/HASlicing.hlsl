@@ -44,10 +44,12 @@ void CS_SlicingStep(uint3 id : SV_DispatchThreadID)
         return;
     float depth = Ray.x - countBuffer[0] * Ray.y;
     float2 ndc = float2((id.x + 0.5) / Ray.z * 2 - 1, 1 - (id.y + 0.5) / Ray.w * 2);
-    float4 p = mul(float4(ndc, depth, 1), InvViewProjection);
+    // InvViewProjection comes untransposed (a System.Numerics row-vector matrix), so it multiplies
+    // from the left; Origin is the box centre and the axes its half-extents.
+    float4 p = mul(InvViewProjection, float4(ndc, depth, 1));
     float3 rel = p.xyz / p.w - Origin;
     float3 uvw = float3(dot(rel, AxisR) / dot(AxisR, AxisR), dot(rel, AxisG) / dot(AxisG, AxisG), dot(rel, AxisB) / dot(AxisB, AxisB));
-    bool inside = Voxel(int3(floor(uvw * Sizes.xyz)));
+    bool inside = Voxel(int3(floor((uvw * 0.5 + 0.5) * Sizes.xyz)));
     float4 c = ColorMap.SampleLevel(Sampler, float2(inside ? 1 : 0, 0.5), 0);
     c.a = inside ? c.a : 0;
     float light = LightIn[id.xy].x;

@@ -2,9 +2,9 @@
 
 struct BoundingBody
 {
-    int Type;   // 0 box (centre, size), 1 cylinder (A, B, radius A.w), 2 plane (point, normal),
-                // 3 outflow channel (A, B, radii A.w and B.w)
-    int Op;     // 1 add, 2 subtract, 4 not
+    int Type;   // 0 box (centre, size), 1 cylinder (A, B, radius A.w), 2 plane (point, normal: the side
+                // it faces), 3 outflow channel (A, B, radii A.w and B.w)
+    int Op;     // 1 add, 2 subtract, 4 not, 8 count
     float2 Pad;
     float4 Color;
     float4 A;

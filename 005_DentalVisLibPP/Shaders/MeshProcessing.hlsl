@@ -35,7 +35,7 @@ bool Inside(BoundingBody body, float3 p)
     {
     case 0: return all(abs(p - body.A.xyz) <= body.B.xyz * 0.5);
     case 1: return InsideAxis(p, body.A.xyz, body.B.xyz, body.A.w, body.A.w);
-    case 2: return dot(p - body.A.xyz, body.B.xyz) <= 0;
+    case 2: return dot(p - body.A.xyz, body.B.xyz) >= 0;
     default: return InsideAxis(p, body.A.xyz, body.B.xyz, body.A.w, body.B.w);
     }
 }
@@ -49,14 +49,19 @@ void CS_CountVerticesInBBs(uint3 id : SV_DispatchThreadID)
     if (id.x >= vertices)
         return;
     float3 p = mul(float4(Vertices[id.x], 1), Args[0].WorldV).xyz;
-    bool inside = false;
+    // Op: 1 add, 2 subtract, 4 not, 8 count (BoundingBodyGPU.EOp). A counting body counts the
+    // vertices it holds, whatever the other bodies add or subtract; a subtracting one holds what
+    // lies outside it (a round platform's cylinder and plane: a part stays inside both).
+    bool inside = false, counted = false;
     for (uint i = 0; i < bodies; i++)
     {
         bool hit = Inside(BoundingBodies[i], p) != ((BoundingBodies[i].Op & 4) != 0);
-        if (hit)
+        if ((BoundingBodies[i].Op & 8) != 0)
+            counted = counted || hit != ((BoundingBodies[i].Op & 2) != 0);
+        else if (hit)
             inside = (BoundingBodies[i].Op & 2) == 0;
     }
-    if (inside)
+    if (inside || counted)
         InterlockedAdd(Count[0], 1);
 }
 

@@ -83,9 +83,12 @@ ScreenFrag VS_Slice(SliceVertex v)
     return FromSlice(v);
 }
 
+// The layer quad comes with w = 0 (D3DApp.19.cs, VolumeRenderSlicesSimple): it is put at w = 1.
 ScreenFrag VS_VSR(SliceVertex v)
 {
-    return FromSlice(v);
+    ScreenFrag f = FromSlice(v);
+    f.Pos = float4(v.Position.xy, 0, 1);
+    return f;
 }
 
 // The scene, darkened by the occlusion term when SSAO is on (Call.w).
@@ -97,12 +100,15 @@ float4 PS_Copy(ScreenFrag f) : SV_Target
     return c;
 }
 
-// Input1 holds the transparent colours put over one another, Input2 their count.
+// Input1 holds the sums of the transparent premultiplied colours and of their opacities, Input2.r
+// the product of their transparencies (1 where none lies): their average colour covers the rest.
 float4 PS_AOITCompose(ScreenFrag f) : SV_Target
 {
-    if (Input2.Sample(Sampler, f.UV.xy).r <= 0)
+    float4 sum = Input1.Sample(Sampler, f.UV.xy);
+    float coverage = 1 - Input2.Sample(Sampler, f.UV.xy).r;
+    if (coverage <= 0 || sum.a <= 0)
         discard;
-    return Input1.Sample(Sampler, f.UV.xy);
+    return float4(sum.rgb / sum.a, 1) * coverage;
 }
 
 float4 PS_Blend(ScreenFrag f) : SV_Target
@@ -143,11 +149,13 @@ float4 PS_Slice(ScreenFrag f) : SV_Target
     return Colored(Voxel(ijk), 1);
 }
 
-// One view-aligned layer of the volume at view depth Ray.x; Ray.y scales its opacity.
+// One view-aligned layer of the volume at view depth Ray.x; Ray.y scales its opacity. The quad's
+// UV is y-up like clip space. InvViewProjection comes untransposed (a System.Numerics row-vector
+// matrix), so it multiplies from the left; Origin is the box centre and the axes its half-extents.
 float4 PS_VSR(ScreenFrag f) : SV_Target
 {
-    float4 p = mul(float4(f.UV.x * 2 - 1, 1 - f.UV.y * 2, Ray.x, 1), InvViewProjection);
+    float4 p = mul(InvViewProjection, float4(f.UV.xy * 2 - 1, Ray.x, 1));
     float3 rel = p.xyz / p.w - Origin;
     float3 uvw = float3(dot(rel, AxisR) / dot(AxisR, AxisR), dot(rel, AxisG) / dot(AxisG, AxisG), dot(rel, AxisB) / dot(AxisB, AxisB));
-    return Colored(Voxel(int3(floor(uvw * Sizes.xyz))), Ray.y * 0.001);
+    return Colored(Voxel(int3(floor((uvw * 0.5 + 0.5) * Sizes.xyz))), Ray.y * 0.001);
 }
