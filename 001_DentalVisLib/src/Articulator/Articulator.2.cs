@@ -150,9 +150,9 @@ namespace Dental.VisLib.Articulator
 				return true;
 			}
 
-			// e.Value joins the text of all descendants, so this fallback reads the element's full
-			// text content.
-			var str = e.Value;
+			// Only the element's own text nodes are read, so child elements such as Unit, Category,
+			// Update or Order do not leak into the value.
+			var str = string.Concat(e.Nodes().OfType<XText>().Select((t) => { return t.Value; })).Trim();
 
 			// Float is tried before bool, so a numeric text never becomes a boolean.
 			var fo = str.AsFloat();
