@@ -218,6 +218,7 @@ public partial class Articulator : ManagedEntity
         var computed = await ComputeShapesAsync();
 
         InitCollision();
+        if (null == _gpuCollRenderer) return;
 
         // The preview map depends on the freshly computed shapes, so it must be computed after
         // ComputeShapesAsync.
