@@ -110,10 +110,11 @@ namespace Dental.VisLib.Articulator
                     // ID are always added, even if the name repeats.
                     if (string.IsNullOrEmpty(articulatorID)
                         &&
-                        collection.Where(r => r != null).Any(r => r.Name == rendererName))
+                        collection.Where(r => r != null).Any(r => r.GeometryName == rendererName))
                         return true;
 
                     r = new MultiPartRenderer(Target);
+                    r.GeometryName = rendererName;
                     collection.Add(r);
                 }
 
