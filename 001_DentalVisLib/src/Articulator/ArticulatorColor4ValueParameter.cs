@@ -16,7 +16,7 @@ namespace Dental.VisLib.Articulator
 
 		protected override string ConvertToString(Color4 v)
 		{
-			return $"{v.R},{v.G},{v.B},{v.A}";
+			return FormattableString.Invariant($"{v.R},{v.G},{v.B},{v.A}");
 		}
 
 		protected override Color4 ConvertFromString(string v)
