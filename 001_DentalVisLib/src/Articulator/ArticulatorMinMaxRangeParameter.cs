@@ -147,8 +147,10 @@ namespace Dental.VisLib.Articulator
         {
             _defaultRangeMin = rangeMin;
             _rangeMin = rangeMin;
+            _holdRangeMin = rangeMin;
             _defaultRangeMax = rangeMax;
             _rangeMax = rangeMax;
+            _holdRangeMax = rangeMax;
             // Computed lazily, so AfterValueSetter and the range setters must call
             // UpdateSelfAndDependent after every change.
             InRange = new(AutoCompute.Get(() => RangeMin.CompareTo(Value) <= 0 && Value.CompareTo(RangeMax) <= 0));

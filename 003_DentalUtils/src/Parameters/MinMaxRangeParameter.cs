@@ -55,9 +55,11 @@ namespace Dental.Utils.Parameters
         {
             _defaultRangeMin = rangeMin;
             _rangeMin = rangeMin;
+            _holdRangeMin = rangeMin;
 
             _defaultRangeMax = rangeMax;
             _rangeMax = rangeMax;
+            _holdRangeMax = rangeMax;
         }
         #endregion Protected Constructors
 
