@@ -33,7 +33,7 @@ namespace Dental.VisLib.Articulator
         /// "Unit_".
         /// </summary>
         public ArticulatorVector3ValueParameter(string name, Vector3 value, EArticulatorParameterCategory category, int order = int.MaxValue) : base(name, value, category, string.Empty, order) { }
-        protected override string ConvertToString(Vector3 v) => $"{v.X},{v.Y},{v.Z}";
+        protected override string ConvertToString(Vector3 v) => FormattableString.Invariant($"{v.X},{v.Y},{v.Z}");
         protected override Vector3 ConvertFromString(string v)
         {
             // Empty entries are dropped, so "1,,2,3" reads as three values, and any fields after
