@@ -47,11 +47,11 @@ namespace Dental.VisLib.Core
       try
       {
         Enter();
-        using (await GetLockOf(o).LockAsync())
+        using (await LockKeyAsync(o))
         {
           await DeinitCoreAsync(o);
+          DeleteLockOf(o);
         }
-        DeleteLockOf(o);
       }
       finally
       {
@@ -122,6 +122,23 @@ namespace Dental.VisLib.Core
       lock (_localLocks)
       {
         _localLocks.Remove(o);
+      }
+    }
+
+    private async Task<IDisposable> LockKeyAsync(T o)
+    {
+      while (true)
+      {
+        var la = GetLockOf(o);
+        var held = await la.LockAsync();
+        lock (_localLocks)
+        {
+          if (_localLocks.TryGetValue(o, out var curr) && curr == la)
+          {
+            return held;
+          }
+        }
+        held.Dispose();
       }
     }
 
@@ -219,7 +236,7 @@ namespace Dental.VisLib.Core
             .OrderBy(e => _lastAccess[e.Value.Item3])
             .Where(e => !_pinned.Contains(e.Value.Item3))
             .ToArray();
-          deleting = toDelete.Length + _lastAccess.Count > capacity && toDelete.Length != 0;
+          deleting = _lastAccess.Count > capacity && toDelete.Length != 0;
           if (deleting)
           {
             select = toDelete[0].Key;
@@ -243,7 +260,7 @@ namespace Dental.VisLib.Core
         // The hash is computed before taking the per-key lock, so slow hashing does not block
         // other callers of the same key.
         var requestH = await GetHashAsync(o);
-        using (await GetLockOf(o).LockAsync())
+        using (await LockKeyAsync(o))
         {
           var curr = GetCacheOf(o);
           if (curr != null)

@@ -45,6 +45,18 @@ public class ComputationCacheTests
     }
 
     [Fact]
+    public async Task EntriesAreEvictedOnlyBeyondTheCapacity()
+    {
+        var cache = new LengthCache();
+        for (var i = 0; i < 30; i++)
+            await cache.InitAsync("key" + i, 1);
+        Assert.Empty(cache.Deleted);
+
+        await cache.InitAsync("key30", 1);
+        Assert.Equal(new[] { "4" }, cache.Deleted);
+    }
+
+    [Fact]
     public async Task ADefaultResultFailsAndIsNotCached()
     {
         var cache = new LengthCache();
