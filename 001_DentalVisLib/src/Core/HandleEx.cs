@@ -90,6 +90,8 @@ namespace Dental.VisLib.Core
             if (_invalid) 
                 return;
             _invalid = true;
+            if (_attribLock == null)
+                return;
 
             // The attribute set is copied and cleared under the write lock, but the state machine
             // is notified after the lock is released, so its callbacks never run while this
@@ -117,7 +119,7 @@ namespace Dental.VisLib.Core
         public void Dispose()
         {
             Invalidate();
-            _attribLock.Dispose();
+            _attribLock?.Dispose();
         }
 
 
@@ -571,6 +573,9 @@ namespace Dental.VisLib.Core
             // Objects with custom lifetime management are never recorded as dependencies.
             if (h.CustomLifetimeManagement)
                 return;
+
+            if (h.CompleteDependencies.Contains(this))
+                throw new ArgumentException("Circular reference detected!");
 
             _dependsOn.Add(h);
             // The transitive dependencies are copied at the time of adding; later changes to h's
