@@ -18,7 +18,7 @@ namespace Dental.VisLib.Core
         public OnToothObject Get(string name) => _toothObjects.FirstOrDefault(to => string.Equals(to.Name, name, System.StringComparison.OrdinalIgnoreCase));
 
         private readonly List<OnToothObject> _fromFile = new List<OnToothObject>();
-        private readonly List<OnToothObject> _toothObjects = new List<OnToothObject>();
+        private volatile List<OnToothObject> _toothObjects = new List<OnToothObject>();
 
         private OnToothObjects()
         {
@@ -34,15 +34,18 @@ namespace Dental.VisLib.Core
             // loaded from file. Scanner and SmileDesigner get only the read-only tool before the
             // file tools, UnifiedDesigner gets both, and other modes get only translation and
             // rotation.
-            _toothObjects.Clear();
-            var mode = Dental.Utils.Resources.AppModeProperty.Value;
-            if (mode == EAppMode.UnifiedDesigner || mode == EAppMode.Scanner || mode == EAppMode.SmileDesigner) 
-                _toothObjects.Add(D3DApp.ReadOnly);
-
-            if (mode != EAppMode.Scanner && mode != EAppMode.SmileDesigner)
-                _toothObjects.Add(D3DApp.TranslationRotation);
             lock (_fromFile)
-                _toothObjects.AddRange(_fromFile);
+            {
+                var toothObjects = new List<OnToothObject>();
+                var mode = Dental.Utils.Resources.AppModeProperty.Value;
+                if (mode == EAppMode.UnifiedDesigner || mode == EAppMode.Scanner || mode == EAppMode.SmileDesigner) 
+                    toothObjects.Add(D3DApp.ReadOnly);
+
+                if (mode != EAppMode.Scanner && mode != EAppMode.SmileDesigner)
+                    toothObjects.Add(D3DApp.TranslationRotation);
+                toothObjects.AddRange(_fromFile);
+                _toothObjects = toothObjects;
+            }
 
         }
 
