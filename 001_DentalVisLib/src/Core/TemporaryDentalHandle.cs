@@ -71,5 +71,10 @@ public class TemporaryDentalHandle : IDisposable
     /// Creates a new temporary handle that shares the same underlying handle but with a different owner task.
     /// This is useful for transferring ownership of a handle between tasks.
     /// </summary>
-    public TemporaryDentalHandle Reown(DispatchedParallelTask t) => new(t, _handle, true);
+    public TemporaryDentalHandle Reown(DispatchedParallelTask t)
+    {
+        var reowned = new TemporaryDentalHandle(t, _handle, true);
+        _handle = 0;
+        return reowned;
+    }
 }
