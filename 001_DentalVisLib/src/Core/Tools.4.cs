@@ -385,8 +385,8 @@ public static partial class Tools
             (t) =>
             {
                 var vs = src.ExtVertices.CombineUniformIntoArray(v => v.Position.ToArray());
-                // ExtIndices is copied here without a null fallback, unlike SetMeshToCore.
-                var ts = src.ExtIndices.ToArray();
+                // Without an index buffer the vertex list is treated as a plain triangle list, as in SetMeshToCore.
+                var ts = src.ExtIndices?.ToArray() ?? Enumerable.Range(0, src.ExtVertices.Length).ToArray();
                 using (var tmp = new TemporaryDentalHandle(t))
                 {
                     if (t.FailTaskIf(API.setMesh(tmp.Cast, vs, ts), nameof(API.setMesh), tmp.Handle))
@@ -407,7 +407,7 @@ public static partial class Tools
                 if (!SimplifyPolylineCore(mesh, poly, TMP_TriCrossPolyline.Handle, index, error, t))
                     t.FailTaskIf(API.copy(TMP_TriCrossPolyline.Cast, (ulong)poly), nameof(API.copy), TMP_TriCrossPolyline.Handle);
             }
-        }, new[] { mesh, poly }).WaitUntilFinishedAndReportStatusEx();
+        }, new[] { mesh }, new[] { poly }).WaitUntilFinishedAndReportStatusEx();
     }
 
     public static async Task<Vector3[]> SimplifyPolylineAsync(eDentalObject mesh, IList<Vector3> poly, int index = -1, float error = 0.07f)

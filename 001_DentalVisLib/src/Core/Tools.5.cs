@@ -72,7 +72,7 @@ namespace Dental.VisLib.Core
                 // The core returns true on failure, hence the negation.
                 if (!SimplifyPolylineCore(mesh, poly, h1.Handle, dir, error, t))
                     t.FailTaskIf(API.copy(h1.Cast, (ulong)poly), nameof(API.copy), h1.Handle);
-            }, new[] { mesh, poly }).WaitUntilFinishedAndReportStatusEx();
+            }, new[] { mesh }, new[] { poly }).WaitUntilFinishedAndReportStatusEx();
         }
         public static async Task<Vector3[]> SimplifyPolylineAsync(eDentalObject mesh, IList<Vector3> poly, Vector3 dir, float error = .05f)
         {
