@@ -248,16 +248,16 @@ namespace Dental.VisLib.Core
         /// <summary>
         /// Checks whether a set of points lies on a mesh.
         /// </summary>
-        public static Task<bool> IsOnMeshAsync(LibPP.eDentalObject src, System.Numerics.Vector3[] points,
+        public static async Task<bool> IsOnMeshAsync(LibPP.eDentalObject src, System.Numerics.Vector3[] points,
             float minProp = 1f, float maxDist = 0.05f)
-            => new DispatchedParallelTaskS<bool>(t =>
+            => await new DispatchedParallelTaskS<bool>(t =>
             {
                 // Points are flattened to x, y, z triples. minProp defaults to 1, which asks for
                 // every point, and maxDist is the tolerance passed to isOnMesh.
                 if (t.FailTaskIf(Core3D_WinRT.API.isOnMesh(points.CombineUniformIntoArray(pt => pt.ToArray()),
                     (ulong)src, minProp, maxDist, out var onMesh), nameof(Core3D_WinRT.API.isOnMesh), src)) return;
                 t.SetTaskResult(onMesh);
-            }, [src]).WaitUntilFinishedAndReportStatusEx();
+            }, [src]).WaitUntilFinishedAndGetResultEx() == true;
         /// <summary>
         /// Represents a collision test query.
         /// </summary>
