@@ -75,6 +75,14 @@ public class LibraryReadersTests
     }
 
     [Fact]
+    public async System.Threading.Tasks.Task ATeethmasterWithoutTeethDescriptorsHasEmptyGingivaLines()
+    {
+        var tm = new Teethmaster { InformationUpperJaw = new BDSInformationJaw(), InformationLowerJaw = new BDSInformationJaw() };
+        Assert.Empty((await tm.GetUpperGingivaLinesAsync()).Item1);
+        Assert.Empty((await tm.GetLowerGingivaLinesAsync()).Item1);
+    }
+
+    [Fact]
     public void TeethmasterCombinationsPairAnUpperAndALowerEntry()
     {
         var combination = "<Combination><DisplayInformation>Pair</DisplayInformation><FamilyName>F</FamilyName><TeethShape>S</TeethShape>" +

@@ -155,7 +155,7 @@ namespace Dental.VisLib.LibraryReaders.Items
             // lookup. It stays null if either parent is missing.
             if (worldRoot != null) worldRoot = await worldRoot.GetParentAsync();
             if (worldRoot != null) worldRoot = await worldRoot.GetParentAsync();
-            foreach (ToothDescriptor tooth in this.TeethDescriptors.List) 
+            foreach (ToothDescriptor tooth in this.TeethDescriptors?.List ?? Enumerable.Empty<ToothDescriptor>()) 
             {
                 var nameString = tooth.Name; var number = nameString.AsInt() ?? -1;
                 // Only upper-jaw tooth names 11..28 are used. Names that are not numbers become -1
@@ -225,7 +225,7 @@ namespace Dental.VisLib.LibraryReaders.Items
             LTSFolder worldRoot = root;
             if (worldRoot != null) worldRoot = await worldRoot.GetParentAsync();
             if (worldRoot != null) worldRoot = await worldRoot.GetParentAsync();
-            foreach (ToothDescriptor tooth in this.TeethDescriptors.List) 
+            foreach (ToothDescriptor tooth in this.TeethDescriptors?.List ?? Enumerable.Empty<ToothDescriptor>()) 
             {
                 var nameString = tooth.Name; var number = nameString.AsInt() ?? -1;
                 if ((31 <= number && number <= 48))
