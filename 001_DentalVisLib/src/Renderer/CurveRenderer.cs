@@ -345,6 +345,8 @@ public class CurveRenderer : RendererBase, IInfoRenderer
             else
                 _addAtIndex = await Tools.InjectPointIntoPolyline(meshDo, _handle, newP.SpherePosition, DefaultRefinement).WaitUntilFinishedAndGetResultEx();
         }
+        else if (!updateCurve && !_handle.IsNull())
+            _operations.Enqueue(new AddPoint(newP.SpherePosition));
 
         Link(this, newP);
         lock (_lock)
@@ -450,19 +452,25 @@ public class CurveRenderer : RendererBase, IInfoRenderer
         // instead, so the curve stays visible.
         if (refined == null || refined.Item1 == null || refined.Item1.Length == 0)
         {
-            Vertices = _interpolationPoints.Select(p => new Vertex(p, c)).ToArray();
-            FillBuffers();
+            lock (_lock)
+            {
+                Vertices = _interpolationPoints.Select(p => new Vertex(p, c)).ToArray();
+                FillBuffers();
+            }
             return;
         }
 
-        _interpolationPoints.Clear();
-        _interpolationPoints.AddRange(refined.Item1);
-        Close();
-        Vertices = _interpolationPoints.Select(pt => new Vertex(pt, c)).ToArray();
-        FillBuffers();
-        _tickPoints.Clear();
-        if (refined.Item2 != null)
-            _tickPoints.AddRange(refined.Item2);
+        lock (_lock)
+        {
+            _interpolationPoints.Clear();
+            _interpolationPoints.AddRange(refined.Item1);
+            Close();
+            Vertices = _interpolationPoints.Select(pt => new Vertex(pt, c)).ToArray();
+            FillBuffers();
+            _tickPoints.Clear();
+            if (refined.Item2 != null)
+                _tickPoints.AddRange(refined.Item2);
+        }
     }
 
     private async Task ConvertToVerticesAsync()
@@ -891,7 +899,7 @@ public class CurveRenderer : RendererBase, IInfoRenderer
     public List<Vector3> GetInterpolatedPoints()
     {
         lock (_lock)
-            return _interpolationPoints.Except(new[] { _interpolationPoints.Last() }).ToList();
+            return _interpolationPoints.Take(_interpolationPoints.Count - 1).ToList();
     }
 
     public static async Task<CurveRenderer> ParseXMLAsync(EditableMeshRenderer attachTo, D3DApp target, XElement e)
