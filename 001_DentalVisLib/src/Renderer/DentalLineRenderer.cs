@@ -258,8 +258,8 @@ namespace Dental.VisLib.Renderer
                     Target.HitTestOnGPU(new InteractionSource(Target, new(worldSpace.X, worldSpace.Y)), projectors);
                             
                     bool anyhit = false;
-                    // Every projector that reports a hit adds a point. With several projectors,
-                    // one source point can therefore yield more than one point.
+                    // The first projector that reports a hit adds the point, so each source point
+                    // yields exactly one point.
                     foreach (RendererBase p in projectors)
                     {
                         HitTestResult hit = p.GetFirstHit();
@@ -269,6 +269,7 @@ namespace Dental.VisLib.Renderer
                             Vector3 newpoint = hit.PointObjectSpace;
 
                             cPoints.Add(newpoint);
+                            break;
                         }
                     }
                             
