@@ -106,6 +106,7 @@ namespace Dental.VisLib.Renderer
             // False colours are cleared before the load, so they never apply to a mesh of
             // different vertex count.
             FalseColors = null;
+            _values = null;
 
             float[] vertices = mesh?.Vertices;
             // Null or empty vertex data keeps the previous mesh and returns an error message.
@@ -133,7 +134,10 @@ namespace Dental.VisLib.Renderer
             if (colors != null)
             {
                 FalseColors = colors;
-                UpdateBuffers();
+                if (Mesh != null)
+                {
+                    UpdateBuffers();
+                }
             }
             return FalseColors;
         }
