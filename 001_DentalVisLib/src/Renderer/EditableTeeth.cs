@@ -185,7 +185,7 @@ public class EditableTeeth : Teeth
                     var previous = this.ShownTooth.Value;
                     t?.UseZShadow.Set(zShadowState);
                     this.ShownTooth.Set(t);
-                    previous?.UseZShadow.Set(false);//Do this _after_ we set the world into the renderers
+                    if (previous != t) previous?.UseZShadow.Set(false);//Do this _after_ we set the world into the renderers
                 }
             }
 
@@ -443,10 +443,11 @@ public class EditableTeeth : Teeth
                                 return;
 
                             //Take longest intersection curve
+                            if (!outPolylineCounts.Any()) { task.SetTaskResult(null); return; }
                             int maxLength = outPolylineCounts.Max();
                             // The polyline counts are lengths into one flat array, and the loop
                             // keeps the segment whose length equals the maximum. On ties the last
-                            // one wins. Max() throws if no intersection line is returned.
+                            // one wins. A tooth without an intersection line is skipped.
                             float[] outPolylinesMax = new float[0];
                             int k = 0; foreach (var l in outPolylineCounts)
                             {
@@ -560,7 +561,7 @@ public class EditableTeeth : Teeth
             // Runs after the sync pass so the copied transformations are included when properties
             // are refreshed.
             await this.UpdateTeethPropertiesAsync(); //also refreshes the world transform
-            if (!all) await this.UpdateShownToothAsync(focusOn.UseZShadow.Value);
+            if (!all) await this.UpdateShownToothAsync(focusOn?.UseZShadow.Value ?? false);
         }
     }
 
@@ -607,7 +608,7 @@ public class EditableTeeth : Teeth
                     }
             }
             await this.UpdateTeethPropertiesAsync(); //also refreshes the world transform
-            await this.UpdateShownToothAsync(focusOn.UseZShadow.Value);
+            await this.UpdateShownToothAsync(focusOn?.UseZShadow.Value ?? false);
         }
     }
 
@@ -650,7 +651,7 @@ public class EditableTeeth : Teeth
                     }
             }
             await this.UpdateTeethPropertiesAsync(); //also refreshes the world transform
-            await this.UpdateShownToothAsync(focusOn.UseZShadow.Value);
+            await this.UpdateShownToothAsync(focusOn?.UseZShadow.Value ?? false);
         }
     }
 
