@@ -429,9 +429,9 @@ namespace Dental.VisLib.Renderer {
                 return default(Plane);
             }
 
-            // The lower-side offset uses the signed distance of p1Upper, not of the queried center
-            // point.
-            var d = center.Value - lowerPlane.Normal * Plane.DotCoordinate(lowerPlane, p1Upper) - p0;
+            // The lower-side offset uses the signed distance of the queried center point to the
+            // lower plane.
+            var d = center.Value - lowerPlane.Normal * Plane.DotCoordinate(lowerPlane, center.Value) - p0;
             var p2 = isLeft ? this._endPointLeft : this._endPointRight;
             p2 = p2 - centerPlane.Value.Normal * Plane.DotCoordinate(centerPlane.Value, p2);
             var v1 = p2 - p0;
@@ -448,7 +448,7 @@ namespace Dental.VisLib.Renderer {
 
             // The smaller signed angle wins. For example, angles of 0.2 and 0.5 rad select the
             // lower plane's normal.
-            var useUpper = angle1 < angle2;
+            var useUpper = angle2 < angle1;
             return Extensions2.ToPlane(p0, useUpper ? upperPlane.Normal : lowerPlane.Normal);
         }
 
