@@ -87,7 +87,7 @@ public class GingivaDeformer
         // Control and ROI indices of all teeth are flattened in tooth order, matching the order of
         // the target points built in ProcessAsync.
         var ctrVertices = _controlIndices.SelectMany(l => l).ToArray();
-        var roiVertices = _roiIndices.SelectMany(l => l).ToArray();
+        var roiVertices = _roiIndices.SelectMany(l => l ?? Enumerable.Empty<int>()).ToArray();
 
         // Begin
         var source = _gingiva.CurrentDentalObject;
