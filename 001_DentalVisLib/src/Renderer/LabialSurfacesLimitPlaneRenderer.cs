@@ -50,10 +50,10 @@ public class LabialSurfacesLimitPlaneRenderer : RectanglePlaneRenderer
         if (Plane.DotNormal(_plane, offset) < 0)
             newLength *= -1;
 
-        // Limit to zero plane
-        newLength = Math.Abs(Math.Clamp(newLength, MinValue, MaxValue));
+        // Limit to allowed range
+        newLength = Math.Clamp(newLength, MinValue, MaxValue);
 
-        return offset.NormalizeVector() * newLength - currentOffset;
+        return Vector3.Normalize(_plane.Normal) * newLength - currentOffset;
     }
 
     public float MaxValue => Parameter is not null && !float.IsNaN(Parameter.Max) ? Parameter.Max : 10f;
