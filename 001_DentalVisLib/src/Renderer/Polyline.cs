@@ -314,13 +314,15 @@ namespace Dental.VisLib.Renderer
         }
 
         /// <summary>
-        /// Resamples the outline, always taken as closed, into exactly 100 points evenly spaced by
+        /// Resamples a non-empty outline, always taken as closed, into exactly 100 points evenly spaced by
         /// arc length. With 4 points on a unit square the total length is 4, so the samples fall
         /// 0.04 apart.
         /// </summary>
         private static Vector3[] Resample(Vector3[] ps)
         {
             var D = ps.Length;
+            if (D == 0)
+                return ps;
             var points = new Vector3[100];
             var totalLength = 0f;
             // Entry k holds the length from point 0 to point k, and entry D holds the full closed
@@ -344,7 +346,7 @@ namespace Dental.VisLib.Renderer
                 var len = i * totalLength / 100;
                 // Advances j past every cumulative length not exceeding len; j starts at 1 and
                 // never moves back, because len only grows.
-                for (; len >= sharedLenghts[j]; j++)
+                for (; j < D && len >= sharedLenghts[j]; j++)
                 {
                 }
 
