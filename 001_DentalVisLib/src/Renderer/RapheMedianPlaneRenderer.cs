@@ -67,7 +67,7 @@ public class RapheMedianPlaneRenderer : DentalObjectRenderer
 
     protected override void DoRenderOpaqueParts()
     {
-        _grabArrow.RenderComplete();
+        _grabArrow?.RenderComplete();
     }
 
     protected override void DoRenderPossiblyTransparentParts()
@@ -141,12 +141,13 @@ public class RapheMedianPlaneRenderer : DentalObjectRenderer
         Vector3 Right = Vector3.UnitY;
         Ray ray = new(Center, Right);
         // Casts from the scan's centre along +Y to find where the plane crosses. If that misses,
-        // the ray is flipped to -Y for the orientation below. _centerCircle keeps whatever the
-        // first attempt wrote.
+        // the ray is flipped to -Y for the orientation below and the crossing is taken from that
+        // direction.
         if (!ray.Intersects(_plane, ref _centerCircle))
         {
             Right = -Vector3.UnitY;
             ray = new(Center, Right);
+            ray.Intersects(_plane, ref _centerCircle);
         }
 
         World = RotateFromTo(ray.Direction, _plane.Normal) * Matrix4x4.CreateTranslation(_centerCircle);
@@ -246,7 +247,7 @@ public class RapheMedianPlaneRenderer : DentalObjectRenderer
     public override HitTestResult HitTest()
     {
         // When the arrow is hidden, the plane itself is not hit-testable either.
-        if (!_grabArrow.IsVisible)
+        if (_grabArrow is not { IsVisible: true })
             return null;
 
         var ht = _grabArrow.HitTest();
@@ -274,7 +275,7 @@ public class RapheMedianPlaneRenderer : DentalObjectRenderer
     public override async Task<EHitMedium> MouseGrabStartAsync(InteractionSource source)
     {
         // Saves the arrow's matrix so each move can be applied relative to the grab start.
-        _grabArrow.PushWorldM();
+        _grabArrow?.PushWorldM();
 
         _startPoint = Vector3.Zero;
         _OffsetArrowProjectToCenterPoint = Vector3.Zero;
@@ -354,7 +355,7 @@ public class RapheMedianPlaneRenderer : DentalObjectRenderer
 
                 // Applied on top of the world matrix saved at grab start, so repeated moves do not
                 // accumulate on the arrow.
-                _grabArrow.PeekModifyWorldM((m) => m * _partialRotation);
+                _grabArrow?.PeekModifyWorldM((m) => m * _partialRotation);
 
                 await RaiseChangedAsync(RapheMedianPlaneMessage.EAction.Moving);
             }
@@ -391,15 +392,15 @@ public class RapheMedianPlaneRenderer : DentalObjectRenderer
                 Vector3 position2 = Vertices[Indices[(i * 3) + 1]].Position;
                 Vector3 position3 = Vertices[Indices[(i * 3) + 2]].Position;
 
-                if (pickRay.Intersects(position1, position2, position3, out pickPoint))
+                if (pickRay.Intersects(position1, position2, position3, out Vector3 hitPoint))
                 {
                     // Distance along the ray to this triangle's hit. The nearest hit is kept and
                     // converted back to world space.
-                    float dist = Vector3.Dot(pickPoint - pickRay.Position, pickRay.Direction);
+                    float dist = Vector3.Dot(hitPoint - pickRay.Position, pickRay.Direction);
                     if (dist < distance || dist < 0)
                     {
                         distance = dist;
-                        Vector3 transformResult = Vector3.Transform(pickPoint, world);
+                        Vector3 transformResult = Vector3.Transform(hitPoint, world);
                         pickPoint = transformResult;
                     }
                 }
