@@ -1772,7 +1772,7 @@ public partial class Teeth
     {
         if (t == null) return;
 
-        await EndDeformationsAsync(t.CurrentDentalObject);
+        await EndDeformationsAsync(t.ReferenceDentalObject);
         await EndCollisionsAsync(t);
 
         int index;
