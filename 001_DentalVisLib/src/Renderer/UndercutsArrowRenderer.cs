@@ -258,7 +258,7 @@ namespace Dental.VisLib.Renderer
             if (!this.IsVisible || !this.CanGrab)
                 return null;
 
-            var hit = this._grabSphere.HitTest();
+            var hit = this._grabSphere?.HitTest();
 
             if (hit == null)
                 return null;
