@@ -367,11 +367,11 @@ namespace Dental.Utils.Controls
             Loaded += OnLoaded;
 #if WINDOWS
             ManipulationMode = ManipulationModes.TranslateX | ManipulationModes.TranslateY | ManipulationModes.Scale;
-#endif
             PointerPressed += ToothSchemaControl_PointerPressed;
             PointerMoved += ToothSchemaControl_PointerMoved;
             PointerReleased += ToothSchemaControl_PointerReleased;
             PointerCaptureLost += ToothSchemaControl_PointerCaptureLost;
+#endif
             SizeChanged += ToothSchemaControl_SizeChanged;
         }
 
@@ -413,7 +413,7 @@ namespace Dental.Utils.Controls
                     if (ActualWidth < ActualHeight)
                         image.Width = ActualWidth;
                     else
-                        image.Width = image.Height;
+                        image.Width = ActualHeight;
 
                 }
                 else
@@ -483,7 +483,7 @@ namespace Dental.Utils.Controls
             var pointerPoint = e.GetCurrentPoint(this);
             if (firstPointerOnControl == null)
             {
-                if (!pointerPoint.Properties.IsPrimary)
+                if (pointerPoint.Properties.IsPrimary)
                 {
                     firstPointerOnControl = pointerPoint;
                     CapturePointer(e.Pointer);
@@ -528,8 +528,8 @@ namespace Dental.Utils.Controls
                 Debug.WriteLine("M");
                 var pp = e.GetCurrentPoint(this);
 
-                if ((firstPointerOnControl.Position.X - pp.Position.X) <= 30 &&
-                    (firstPointerOnControl.Position.Y - pp.Position.Y) <= 30)
+                if (Math.Abs(firstPointerOnControl.Position.X - pp.Position.X) <= 30 &&
+                    Math.Abs(firstPointerOnControl.Position.Y - pp.Position.Y) <= 30)
                 {
                     return;
                 }
