@@ -93,6 +93,7 @@ namespace Dental.CAD.HIDManager
 
 					if( DeviceList.Current.IsDeviceConnected )
 					{
+						HIDManager.Device?.Dispose();
 						HIDManager.Device = new SpacemousePro( TimeSpan.FromMilliseconds( 50 ) );
 						DeviceList.Current.CurrentDevice.InputReportReceived += ReceiveInputReportFromDevice;
 					}
