@@ -61,9 +61,9 @@ namespace Dental.CAD.History.Migration
 
 			string file = string.Format(JsonDataPath_V0.GetString("UndoFileFormat"), appMode, "History", "");
 			HistoryList data = await DataStorage.DeserializeJsonData<HistoryList>(dFolder, file, true);
-			// With a missing or unreadable file, data is null and the lifted comparison is false,
-			// so the stage is skipped.
-			if (data?.Version < 1)
+			// A V0 file holds a bare list, so data is null and the list form is checked; with a
+			// missing or unreadable file, the stage is skipped.
+			if (data?.Version < 1 || (data == null && await CanMigrateHistory(dFolder, file)))
 				result = await Migration_V0_to_V1(module, result, dFolder);
 
 			if (result)
