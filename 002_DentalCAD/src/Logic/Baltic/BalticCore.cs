@@ -154,6 +154,7 @@ namespace Dental.CAD.Logic.Baltic
                 UI_OcclusionCollision_RemoveCollisions,
                 UI_OcclusionCollision_ShowArticulator,
                 UI_OcclusionCollision_VisualizationType,
+                UI_OcclusionCollision_RemoveOcclusionFromLowerOverride,
                 NoUpperMillingBlank,
                 NoUpperLoad,
                 NoUpperConfigurableLoad,
