@@ -72,11 +72,10 @@ namespace Dental.CAD.Logic.Baltic
             var hooksTeeth = cadLib.Fields.TextFields.FirstOrDefault(f => string.Equals(f.ShortName, "MaterialProstheticTooth", System.StringComparison.OrdinalIgnoreCase));
             if (hooksTeeth != null)
             {
-                // Skips materials whose ShortName already matches a choice, ignoring case. The
-                // comparison uses the material's ShortName, while the new choice gets a generated
-                // ShortName, so a rerun does not find the generated choices and can append them
-                // again.
-                var listTeeth = sourceMaterials.Where(m => hooksTeeth.Choices.All(x => !string.Equals(m.ShortName, x.ShortName, System.StringComparison.OrdinalIgnoreCase))).Select(m =>
+                // Skips materials whose ShortName, or the ShortName generated for them, already
+                // matches a choice, ignoring case, so a rerun finds the generated choices and
+                // does not append them again.
+                var listTeeth = sourceMaterials.Where(m => hooksTeeth.Choices.All(x => !string.Equals(m.ShortName, x.ShortName, System.StringComparison.OrdinalIgnoreCase) && !string.Equals(string.Format("3DPrint_Tooth_Color_{0}_TEETH_AD", m.DisplayName), x.ShortName, System.StringComparison.OrdinalIgnoreCase))).Select(m =>
                 {
                     // The generated ShortName embeds the display name, e.g. display name "A2"
                     // gives "3DPrint_Tooth_Color_A2_TEETH_AD".
@@ -101,7 +100,7 @@ namespace Dental.CAD.Logic.Baltic
             var hooksGingiva = cadLib.Fields.TextFields.FirstOrDefault(f => string.Equals(f.ShortName, "MaterialProstheticGingiva", System.StringComparison.OrdinalIgnoreCase));
             if (hooksGingiva != null)
             {
-                var listGingiva = sourceMaterials.Where(m => hooksGingiva.Choices.All(x => !string.Equals(m.ShortName, x.ShortName, System.StringComparison.OrdinalIgnoreCase))).Select(m =>
+                var listGingiva = sourceMaterials.Where(m => hooksGingiva.Choices.All(x => !string.Equals(m.ShortName, x.ShortName, System.StringComparison.OrdinalIgnoreCase) && !string.Equals(string.Format("3DPrint_Base_Color_{0}_PINK_AD", m.DisplayName), x.ShortName, System.StringComparison.OrdinalIgnoreCase))).Select(m =>
                 {
                     var result = new Choice() {
                         DisplayName = m.DisplayName,
@@ -122,7 +121,7 @@ namespace Dental.CAD.Logic.Baltic
             var hooksMonoblock = cadLib.Fields.TextFields.FirstOrDefault(f => string.Equals(f.ShortName, "MaterialProstheticMonoblock", System.StringComparison.OrdinalIgnoreCase));
             if (hooksMonoblock != null)
             {
-                var listMonoblock = sourceMaterials.Where(m => hooksMonoblock.Choices.All(x => !string.Equals(m.ShortName, x.ShortName, System.StringComparison.OrdinalIgnoreCase))).Select(m =>
+                var listMonoblock = sourceMaterials.Where(m => hooksMonoblock.Choices.All(x => !string.Equals(m.ShortName, x.ShortName, System.StringComparison.OrdinalIgnoreCase) && !string.Equals(string.Format("3DPrint_Monoblock_Color_{0}_MONO_AD", m.DisplayName), x.ShortName, System.StringComparison.OrdinalIgnoreCase))).Select(m =>
                 {
                     var result = new Choice() {
                         DisplayName = m.DisplayName,
