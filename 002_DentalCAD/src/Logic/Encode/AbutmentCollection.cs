@@ -409,7 +409,7 @@ public class AbutmentCollection
     {
         this.AddAbutmentInfoToData(toothID, implantDiameter, implantHeight, implantCode, zalnotorLibrary);
 
-        // Returns null for an empty zalnotorLibrary, and the Name access below would then throw.
+        // Returns null for an empty zalnotorLibrary, and the Name below is then left null.
         // GetEncodeSubFolder is also called without an empty check.
         var fileMarkerSTL = await GenerateMarkerPathFromXMLString(zalnotorLibrary);
         
@@ -429,7 +429,7 @@ public class AbutmentCollection
 
         newMarker.AxisAsymmetric = marker.AxisAsymmetric;
         newMarker.AxisTransform = marker.AxisTransform;
-        newMarker.Name = Dental.Utils.Core.IO.Legacy.GetFileNameWithoutExtension(fileMarkerSTL.Name);
+        newMarker.Name = fileMarkerSTL is null ? null : Dental.Utils.Core.IO.Legacy.GetFileNameWithoutExtension(fileMarkerSTL.Name);
         newMarker.ScanBodyFor3ShapeExport = ScanBodyFor3ShapeExport;
         newMarker.ZalnotorLibrary = zalnotorLibrary;
         newMarker.DentalObject = dentalObject;
