@@ -241,6 +241,7 @@ namespace Dental.CAD.Logic.LibEd
             CombinedMode.Set(false);
             CoverMeshRadius.Set(0.25f);
             TeethProjectPath.Set(null);
+            TeethsetName.Set(null);
             Depth.Set(6.5f);
             FamilyName.Set(string.Empty);
             TeethShape.Set(string.Empty);
