@@ -171,7 +171,7 @@ namespace Dental.CAD.Logic.PrSt
             foreach (var platform in core.Platforms)
             {
                 var pressProgram = platform.ActualPressProgram.Value ?? string.Empty;
-                var pressName = PrintStudioCore.FormatPressFileName(print, _printFileName, platform);
+                var pressName = PrintStudioCore.FormatPressFileName(_print, _printFileName, platform);
 
                 xdds.AddProgram(new DDSProgramModel(pressName, pressProgram));
             }
