@@ -34,8 +34,7 @@ namespace Dental.CAD.Logic.PrSt
 
         public async Task<bool> ExportAsync(FileFormats.ExporterParameters parameters)
         {
-            // Missing required parameters abort before any mesh work; this is the only path that
-            // returns false.
+            // Missing required parameters abort before any mesh work and return false.
             if (!ConvertParameters(parameters)) return false;
 
             var core = PrintStudioCore.Instance;
@@ -155,9 +154,9 @@ namespace Dental.CAD.Logic.PrSt
             }
             catch (Exception e)
             {
-                // Errors are only logged; the method still reports true, so callers cannot tell a
-                // failed export from a successful one.
+                // Errors are logged and reported to the caller as a failed export.
                 RunningLog.Instance.LogException(e);
+                return false;
             }
 
             return true;
