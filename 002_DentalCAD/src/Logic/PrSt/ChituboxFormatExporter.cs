@@ -174,6 +174,8 @@ namespace Dental.CAD.Logic.PrSt
                     currentPrintHeight += modelThickness;
                 }
             }
+            foreach (var bmp in layerImages)
+                bmp?.Dispose();
 
             // Serialize is expected to run ComputeParameters before writing, since no offsets are
             // set in this method.

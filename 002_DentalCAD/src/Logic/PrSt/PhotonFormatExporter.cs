@@ -72,6 +72,8 @@ namespace Dental.CAD.Logic.PrSt
                 FormatVariant.Pw0 => layers.Select(img => PhotonWorkshopHelper.EncodeSingleLayerPw0(img.Bytes)).ToList(),
                 _ => throw new ArgumentOutOfRangeException()
             };
+            foreach (var bmp in layers)
+                bmp?.Dispose();
 
             // Dropping the other references keeps only pw pointing at the file data.
             var pw = pws;
