@@ -59,6 +59,7 @@ namespace Dental.CAD.Logic.PrSt
                     // reads the 1440x2560 result from the same list.
                     rotatedBitmap.CopyTo(layerImage);
                 }
+                rotatedBitmap.Dispose();
             }
 
             // prepare data structures
@@ -97,6 +98,8 @@ namespace Dental.CAD.Logic.PrSt
                 };
                 photon.LayerHeader.Layers.Add(layerDefinitionSection);
             }
+            foreach (var bmp in layerImages)
+                bmp?.Dispose();
 
             // serialize resulting structures
             var data = PhotonSFileHelper.Serialize(photon);
