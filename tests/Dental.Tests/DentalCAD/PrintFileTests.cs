@@ -125,6 +125,9 @@ public class PrintFileTests
         Assert.Equal(0.05f, BitConverter.ToSingle(bytes, header + 12 + 4 + 4));
         var layerDef = (int)U(36);
         Assert.Equal("LAYERDEF", System.Text.Encoding.ASCII.GetString(bytes, layerDef, 8));
+        // The preview's length counts everything after its mark and length field: three words and the pixels.
+        var preview = (int)U(28);
+        Assert.Equal((uint)(layerDef - preview - 16), U(preview + 12));
         Assert.Equal(2u, U(layerDef + 16));
         var second = layerDef + 20 + 32;
         Assert.Equal(3f, BitConverter.ToSingle(bytes, second + 16));

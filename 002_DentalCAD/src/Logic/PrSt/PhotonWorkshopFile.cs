@@ -516,7 +516,7 @@ namespace Dental.CAD.Logic.PrSt
             // SectionLength counts the bytes after the mark and the length field itself. The
             // header has twenty 4-byte fields after it.
             Header.SectionLength = 4 * 20;
-            Preview.SectionLength = (uint)Preview.Data.Length;
+            Preview.SectionLength = (4 * 3) + (uint)Preview.Data.Length;
             // The 4 covers the LayerCount field that comes before the records.
             LayerDefinition.SectionLength = 4 + (LayerDefinition.LayerCount * layerDefinitionParameterLength);
         }
