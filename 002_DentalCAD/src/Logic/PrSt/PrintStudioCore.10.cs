@@ -94,7 +94,7 @@ namespace Dental.CAD.Logic.PrSt
 					// A full plunger makes Decode return 2, which is larger than any real slack
 					// (at most 1). This guard stops balancing when the current layout already
 					// overfills a plunger.
-					if (bestV > ConnectorR) {
+					if (bestV > 1) {
 						RunningLog.Instance.WriteLine("Unexpected balancing input: the original configuration violates the mass condition.");
 						return;
 					}
@@ -126,14 +126,14 @@ namespace Dental.CAD.Logic.PrSt
 
 					var rand = new Random();
 					var maxNumTrials = new BigInteger(2000);  // "maximum number of trials"
-					// Taking random steps in [0, incrRange) averages about
+					// Taking random steps in [1, incrRange] averages about
 					// nBatchConfigs/maxNumTrials, so roughly 2000 candidates are tried whatever
 					// the size of the space. The +1 keeps the range above zero when nBatchConfigs
 					// is small.
 					var incrRange = 2 * nBatchConfigs / maxNumTrials + 1;
 					// formula: numTrials ≈ (maxBCfg - minBCfg) / incrRange + 1 < maxNumTrials
 
-					for (var bCfg = BigInteger.Zero; bCfg < nBatchConfigs; bCfg += rand.NextBigInteger(incrRange)) {
+					for (var bCfg = BigInteger.Zero; bCfg < nBatchConfigs; bCfg += rand.NextBigInteger(incrRange) + 1) {
 						int itmIdx = np;  // item index
 						var currentP = firstP;
 						var cfg = bCfg;
