@@ -191,7 +191,8 @@ namespace Dental.CAD.Logic.PrSt
 				if (result.FastCollision)
 				{
 					if (result.FastCollisionResult)
-						_colliding.Add(new ObjectHandleTuple(i1.MeshHandle.Value, i2.MeshHandle.Value));
+						using (await _collidingL.WriterLockAsync())
+							_colliding.Add(new ObjectHandleTuple(i1.MeshHandle.Value, i2.MeshHandle.Value));
 				}
 				else if (i2 is null) continue;
 				else if(!result.PartialCollision && (result.CollidingFraction1 > 0.01f || result.CollidingFraction2 > 0.01f))
