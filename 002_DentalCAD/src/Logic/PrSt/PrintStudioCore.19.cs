@@ -456,7 +456,7 @@ namespace Dental.CAD.Logic.PrSt
 				// The first base mesh, or null when none were built, becomes the muffle base.
 				platformItem.SetT4AMuffleBase(textRenders.FirstOrDefault());
 
-				var toShell = textRenders.Union(mainRendersAsync).Union(plungersRenderAsync).ToList();
+				var toShell = textRenders.Union(mainRendersAsync).Union(plungersRenderAsync.Where((mesh, meshIndex) => meshIndex < calculatedNum || meshIndex >= plungerRenders.Length)).ToList();
 
 				if (renderObject is not null) toShell.Add(renderObject);
 
