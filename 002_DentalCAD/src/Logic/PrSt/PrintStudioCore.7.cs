@@ -339,9 +339,9 @@ public partial class PrintStudioCore : SerializedPropertyChangedBase, IAsyncInit
         foreach (var pla in plas)
         {
             var r = pla.UnitedMesh.Value;
-            var mV = r.VisibleWorld;
+            var mV = r?.VisibleWorld ?? Matrix4x4.Identity;
             var mN = Vertex.GetNormalTransformation(mV);
-            var mVInv = r.VisibleWorld.InvertM();
+            var mVInv = mV.InvertM();
             var mNInv = Vertex.GetNormalTransformation(mVInv);
             matrices.Add(new(mV, mN, mVInv, mNInv));
         }
