@@ -271,14 +271,14 @@ namespace Dental.CAD.Logic.PrSt
 				Matrix4x4 mN = Vertex.GetNormalTransformation(mV);
 				vs.AddRange(origin.ExtVertices.Select(v => v.Transform(ref mV, ref mN)));
 				es.AddRange(origin.ExtIndices.Select(i => i + baseE));
-				// Only points whose X is NaN or infinite are taken, and each one's Position is
+				// Only points whose X is neither NaN nor infinite are taken, and each one's Position is
 				// overwritten in place with its world position, so the platform's own SupportPoint
 				// objects change too.
-				points.AddRange(pla.UsedPoints.Where(p => p.Position.X.IsNanOrInfinity()).Select(p => { p.Position = Vector3.Transform(p.Position, mV); return p; }));
+				points.AddRange(pla.UsedPoints.Where(p => !p.Position.X.IsNanOrInfinity()).Select(p => { p.Position = Vector3.Transform(p.Position, mV); return p; }));
 				// Curve points are rewritten in place to world coordinates; the platform's
 				// SupportCurve objects are changed, not copied.
 				curves.AddRange(pla.UsedCurves.Select(c => { for (int i = 0; i < c.Points.Count; i++) c.Points[i] = Vector3.Transform(c.Points[i], mV); return c; }));
-				overhangPos.AddRange(pla.DisplayedOverhangs.Where(o => o.X.IsNanOrInfinity()).Select(v => Vector3.Transform(v, mV)));
+				overhangPos.AddRange(pla.DisplayedOverhangs.Where(o => !o.X.IsNanOrInfinity()).Select(v => Vector3.Transform(v, mV)));
 				regions.AddRange(origin.GetAttachedRegions().Select(a => new CorelessMeshRenderer.VertexAttribute(a.From, a.To, regionID++)));
 				await pla.RefreshToStyleAsync(true);
 				plaDO = pla.MeshHandle.Value;
