@@ -104,7 +104,7 @@ namespace Dental.CAD.Logic.PrSt
                     },
                     new()
                     {
-                        Filename = Trix4AllMode() ? "base1.stc" : "100g\\ring.stc",
+                        Filename = "100g\\ring.stc",
                         Configuration = Cfg100,
                         Dimensions = new()
                         {
@@ -117,7 +117,7 @@ namespace Dental.CAD.Logic.PrSt
                             Y = 0.0f,
                             Z = Trix4AllMode() ? -4.5f : 0.0f,
                         },
-                        Type = "Base",
+                        Type = Trix4AllMode() ? "N/A" : "Base",
                     },
                     new()
                     {
