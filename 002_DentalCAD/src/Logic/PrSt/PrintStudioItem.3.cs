@@ -316,6 +316,7 @@ namespace Dental.CAD.Logic.PrSt
             PrintStudioPlunger plunger = OwnerPlu.Value;
             // A plunger's parent platform takes precedence over a directly owned platform.
             PrintStudioPlatform p = plunger?.Parent ?? OwnerPla.Value;
+            if (p == null) return;
             PrintStudioCore c = p.Parent;
             int item;
             if (plunger == null)
