@@ -429,7 +429,7 @@ namespace Dental.CAD.Logic.PrSt
         {
             if (r is null) return false;
             if (MeshRenderer == r || _connector.Value == r ||
-                _connectors.Value.Any(check => r == check)) return true;
+                (_connectors.Value?.Any(check => r == check) ?? false)) return true;
             return false;
         }
 
