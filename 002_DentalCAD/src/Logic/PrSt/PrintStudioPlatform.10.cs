@@ -442,6 +442,7 @@ public partial class PrintStudioPlatform : SerializedPropertyChangedBase, IPrint
 
             SupportStructurePreset? presetHigh = GetPreset(iHigh);
             SupportStructurePreset? presetLow = GetPreset(iLow);
+            if (presetHigh is null || presetLow is null) continue;
             int materialID = GenerateMaterialFromStyle(materials, presetHigh);
 
             switch (e.Type) {
