@@ -375,7 +375,7 @@ public partial class PrintStudioPlatform
             _cacheOverhangsHash.Set(default(int?));
             _cacheStabilitiesHash.Set(default(int?));
             _computedSupportPlatforms.Set(false);
-            _computedCarvings.Set(true);
+            _computedCarvings.Set(false);
         }
         
         public async Task ForceToUpdateAsync()
