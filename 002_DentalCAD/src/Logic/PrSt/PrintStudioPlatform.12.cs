@@ -115,7 +115,7 @@ namespace Dental.CAD.Logic.PrSt
                 es.AddRange(sub.ExtIndices.Select(i => n + i));
             }
 
-            if (Parent.LatePlatformMerge.Value)
+            if (Parent.LatePlatformMerge.Value && UnitedMesh.Value != null)
             {
                 var src = UnitedMesh.Value;
                 // Every support part is placed with the united mesh's world matrix, so all parts
