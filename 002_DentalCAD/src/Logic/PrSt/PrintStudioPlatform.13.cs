@@ -148,7 +148,7 @@ public partial class PrintStudioPlatform {
 		internal void aihf(bool enforce, bool code, UIPropertyBase<int> self) {
 			if (!code) {
 				var parameters = aigv.ProvidePressProgramParameters(null);
-				if (parameters != null) {
+				if (parameters != null && parameters.Length > 2) {
 					parameters[2] = self.Value.ToString();
 					aigv.SetPressProgramParameters(parameters);
 				}
@@ -166,7 +166,7 @@ public partial class PrintStudioPlatform {
 		internal void aihh(bool enforce, bool code, UIPropertyBase<int> self) {
 			if (!code) {
 				var parameters = aigv.ProvidePressProgramParameters(null);
-				if (parameters != null) {
+				if (parameters != null && parameters.Length > 1) {
 					parameters[1] = self.Value.ToString();
 					aigv.SetPressProgramParameters(parameters);
 				}
