@@ -247,10 +247,13 @@ namespace Dental.CAD.Logic.PrSt
 							var pinned = pins.Select(ccc.GetResultOf).ToArray();
 
 							// A plunger whose pinned objects are not all available is skipped. Its
-							// items get no init positions, so the later arrays may be shorter than
+							// items get no init positions, so connInitPositions may be shorter than
 							// connItems.
 							if (pinned.Any(t => t.IsNull()))
+							{
+								connCurrentOri.AddRange(matsArr);
 								continue;
+							}
 
 							var res = await PrintStudioTasks.SuggestPlungerLayoutAsync(pinned, diosArr, matsArr, plunger.Radius.ReadonlyValue, (uint)Plungers.Items.Count, globalAxis, currentDist);
 
@@ -258,6 +261,10 @@ namespace Dental.CAD.Logic.PrSt
 							{
 								connInitPositions.AddRange(res.Select((r, i) => r));
 								connCurrentOri.AddRange(res.Select((r, i) => matsArr[i]));
+							}
+							else
+							{
+								connCurrentOri.AddRange(matsArr);
 							}
 
 							manualCluster.AddRange(pinned);
@@ -368,9 +375,10 @@ namespace Dental.CAD.Logic.PrSt
 							bestLastHit = pla;
                     }
 
-					mat *= Matrix4x4.CreateTranslation(bestLastHit.Shift.Value);
+					mat *= Matrix4x4.CreateTranslation(bestLastHit?.Shift.Value ?? Vector3.Zero);
 
-					lastHitDict[bestLastHit] = lastHitDict[bestLastHit] + (item.MassWithConnector.Value??0);
+					if (bestLastHit != null)
+						lastHitDict[bestLastHit] = lastHitDict[bestLastHit] + (item.MassWithConnector.Value??0);
 
 					item.MeshRendererWorld.Set((mat).Cvt());
 				}
@@ -381,6 +389,8 @@ namespace Dental.CAD.Logic.PrSt
 					var itemPlacement = item.MeshRendererWorld.Value.Cvt() * item.MeshRendererPostWorld.Value.Cvt();
 					var itemIPlacementI = itemPlacement.InvertM();
 					var connPts = item.ConnectorPoints.Value;
+					if (connPts == null)
+						continue;
 					for(var i = 0; i < connPts.Length; i++)
                     {
 						var incentiveCPoint = connPts[i];
