@@ -106,7 +106,7 @@ public partial class PrintStudioPlatform : SerializedPropertyChangedBase, IPrint
 
                     // The highest transformed Z over all items of this plunger; items without a
                     // renderer give negative infinity and so never set the top.
-                    float top = tops.Max();
+                    float top = tops.DefaultIfEmpty(float.NegativeInfinity).Max();
                     // If no item has a renderer, top is negative infinity and so are h and the
                     // solution; the tolerance check below then decides whether the piece is
                     // skipped.
@@ -144,7 +144,7 @@ public partial class PrintStudioPlatform : SerializedPropertyChangedBase, IPrint
 
                     // Skips a piece that would push this plunger above the heaviest one by more
                     // than the tolerance, so balancing never creates a new maximum.
-                    if (mass + addMass > maxMass + 0.027426103f)
+                    if (!(mass + addMass <= maxMass + 0.027426103f))
                     {
                         continue;
 
