@@ -3,6 +3,7 @@ namespace Dental.Tests.DentalCAD;
 using System.Collections.Generic;
 using System.Linq;
 using System.Numerics;
+using System.Reflection;
 using Dental.CAD.Logic.PrSt;
 using Dental.CAD.Logic.PrSt.Anneal;
 using Xunit;
@@ -52,6 +53,19 @@ public class SolverTests
     {
         Assert.Null(DelaunayTriangulation.Compute(new List<Vector2> { new(1, 1), new(1, 1), new(4, 0) }));
         Assert.Null(DelaunayTriangulation.Compute(new List<Vector2> { new(1, 1) }));
+    }
+
+    /// <summary>Two triangles far apart make the two boxes of level 1; both become 4 corners and 2 triangles.</summary>
+    [Fact]
+    public void SimplifyMeshKeepsEveryBoxOfTheLevel()
+    {
+        Vector2[] vertices = [new(0, 0), new(1, 0), new(0, 1), new(10, 0), new(11, 0), new(10, 1)];
+        object?[] args = [vertices, new[] { 0, 1, 2, 3, 4, 5 }, 1, null, null];
+
+        typeof(PrintStudioPlatform).GetMethod("SimplifyMesh", BindingFlags.NonPublic | BindingFlags.Static)!.Invoke(null, args);
+
+        Assert.Equal(8, ((List<Vector2>)args[3]!).Count);
+        Assert.Equal(12, ((List<int>)args[4]!).Count);
     }
 
     /// <summary>One number walked up by one per change; energy is its distance to 5, overlap below 0.</summary>

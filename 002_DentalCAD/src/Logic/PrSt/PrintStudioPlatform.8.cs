@@ -253,9 +253,9 @@ public partial class PrintStudioPlatform
 
         outIndices = [];
         // Flatten is taken to list the tree level by level. Skipping the first 2^maxLevel - 1
-        // entries and taking the next 2^maxLevel - 1 keeps one level only. For maxLevel 3 that is
-        // entries 7..13, whose boxes become 4 corners each.
-        outVertices = [.. ffl.ToList().GetRange((1 << maxLevel) - 1, (1 << maxLevel) - 1).SelectMany(x => x.EnumCorners())];
+        // entries and taking the next 2^maxLevel keeps one level only. For maxLevel 3 that is
+        // entries 7..14, whose boxes become 4 corners each.
+        outVertices = [.. ffl.ToList().GetRange((1 << maxLevel) - 1, 1 << maxLevel).SelectMany(x => x.EnumCorners())];
         // Each box gives 4 corners, split into two triangles (0,1,3) and (0,2,3) that share the
         // 0-3 diagonal.
         for (int i = 3; i < outVertices.Count; i += 4)
