@@ -63,8 +63,9 @@ public static class PrintStudioStatics
                     // Every file is moved before the old folder is deleted; if a move throws, the
                     // old folder and its remaining files stay where they are.
                     foreach (var file in files) { await file.MoveAsync(folder); }
-                    // The delete is permanent, so files left in subfolders of the old working
-                    // folder are lost, because only top-level files were moved.
+                    foreach (var dir in System.IO.Directory.GetDirectories(src!.Path)) { System.IO.Directory.Move(dir, System.IO.Path.Combine(folder!.Path, System.IO.Path.GetFileName(dir))); }
+                    // The delete is permanent, so subfolders of the old working folder are moved
+                    // along with the top-level files before it.
                     await src.DeleteAsync(StorageDeleteOption.PermanentDelete);
                 }
             }
