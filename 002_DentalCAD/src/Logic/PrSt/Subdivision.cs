@@ -229,10 +229,8 @@ namespace Dental.CAD.Logic.PrSt
             if (t1 > distance || t2 > distance)
                 return false;
 
-            var line = new Line(e.Org, e.Dest);
-            // A vertical edge makes _b zero and GetY divide by zero, so the distance test relies
-            // on the end-point checks above.
-            var d = MathF.Abs(line.GetY(x.X) - x.Y);
+            // Perpendicular distance from x to the edge's line, valid for edges of any direction.
+            var d = MathF.Abs(TriArea(e.Org, e.Dest, x)) / distance;
             return d < eps;
         }
 
