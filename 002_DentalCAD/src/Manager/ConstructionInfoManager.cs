@@ -364,9 +364,9 @@ namespace Dental.CAD.Manager
                     _constructionInfoXml.OrderAddonList = new List<XMLOrderAddon>();
 
                 var baseFamiliyName = ctx.L.TM.FamilyName;
-                // The lower order reads the tooth shape from the upper jaw's context, while the
-                // family name comes from the lower jaw.
-                var baseToothShape = ctx.U.TM.TeethShape;
+                // The lower order reads the tooth shape and the family name from the lower jaw's
+                // context.
+                var baseToothShape = ctx.L.TM.TeethShape;
                 var baseItems = baseToothShape.Split('/', StringSplitOptions.RemoveEmptyEntries);
                 var bs0 = string.Empty;
                 var bs1 = string.Empty;
@@ -606,9 +606,10 @@ namespace Dental.CAD.Manager
                 constructionFile.Material = ctx.GetToothData("Material" + constructedFile.MaterialPostfix, upperJaw, lowerJaw);
                 if (constructionFile.Material != null)
                 {
-                    // This assumes the material contains "Color_". If it does not, IndexOf returns
-                    // -1 and the substring starts at index 5, cutting the first five characters.
-                    constructionFile.MaterialColor = constructionFile.Material.Substring(constructionFile.Material.IndexOf("Color_", ordinal) + 6);
+                    // The color is taken after "Color_"; without it no color is set here.
+                    var colorIndex = constructionFile.Material.IndexOf("Color_", ordinal);
+                    if (-1 != colorIndex)
+                        constructionFile.MaterialColor = constructionFile.Material.Substring(colorIndex + 6);
                 }
                 var materialData = ctx.GetToothData("Material", upperJaw, lowerJaw);
                 if (string.IsNullOrEmpty(materialData))
