@@ -377,9 +377,10 @@ namespace Dental.CAD.Manager
 				}
 				else
 				{
-					// b and c are read from the same key, so each field resolves to the instance's
-					// own value whenever that value is present.
-					var c = dic[instance];
+					// c is the instance's own entry and b the shared null-keyed entry, so each field
+					// resolves to the instance's own value whenever that value is present.
+					var c = b;
+					b = dic[null];
 					p = new NumericParameter();
 					p.StepSize = c.HasStepSize ? c.StepSize : b.StepSize;
 					p.MinValue = c.HasMinValue ? c.MinValue : b.MinValue;
