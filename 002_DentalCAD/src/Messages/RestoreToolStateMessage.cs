@@ -146,9 +146,9 @@ namespace Dental.CAD.Messages
                                     key = va; break;
                             }
 
-                            // Add throws on a duplicate key. A null JSON value throws here as
-                            // well, before the null-tolerant line below it runs.
-                            _optionalData.Add(key, entry.Value.ToString());
+                            // Add throws on a duplicate key. A null JSON value is stored as a
+                            // null string.
+                            _optionalData.Add(key, entry.Value?.ToString());
                             _paramData.Add(key, key + equator + entry.Value?.ToString());
                             oldHistoryFormat = true;
                         }

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Threading.Tasks;
 using Dental.CAD.History.Migration;
+using Dental.CAD.Messages;
 using Dental.Utils.Core.IO;
 using Dental.Utils.History;
 using Newtonsoft.Json;
@@ -28,5 +29,15 @@ public class HistoryMigrationTests
         // A missing file has nothing to migrate.
         Assert.False(await HistoryMigrator.CanMigrateHistory(folder, "missing.undo"));
         Directory.Delete(dir, true);
+    }
+
+    /// <summary>A tool state in the old JSON format with a null value: the other keys are still converted.</summary>
+    [Fact]
+    public void AnOldFormatToolStateWithANullValueIsConverted()
+    {
+        var msg = new RestoreToolStateMessage(Dental.Utils.Core.ETools.Null, "{\"thickness\":null,\"backupindex\":\"3\"}", null, false, null, false);
+
+        Assert.True(msg.OldHistoryFormat);
+        Assert.Equal("3", msg.OptionalData["backupindex"]);
     }
 }
