@@ -96,7 +96,7 @@ namespace Dental.CAD.Models
                 }
                 else if (ObjectHandle == eDentalObject.vhdo_dental_object_aesthetic_handle)
                 {
-                    _saveFileName = DefaultNames[8];
+                    _saveFileName = DefaultNames[9];
                 }
                 else if (ObjectHandle == eDentalObject.vhdo_dental_object_left_ptr_plate)
                 {
