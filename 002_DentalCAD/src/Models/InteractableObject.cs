@@ -79,12 +79,12 @@ namespace Dental.CAD.Models
                 // they are applied one after another in this fixed order.
                 Task.Run(async () =>
                 {
-                    await ShowFilledMesh.SetAsync(_renderer.ShowFilledMesh, false, true, true);
-                    await ShowWireframe.SetAsync(_renderer.ShowWireframe, false, true, true);
-                    await ShowPointCloud.SetAsync(_renderer.ShowPointCloud, false, true, true);
-                    await ShowOutline.SetAsync(_renderer.ShowOutline, false, true, true);
-                    await FlatShading.SetAsync(_renderer.FlatShading, false, true, true);
-                    await ScalePointCloud.SetAsync(_renderer.ScalePointCloud, false, true, true);
+                    await ShowFilledMesh.SetAsync(_renderer.ShowFilledMesh, false, false, true);
+                    await ShowWireframe.SetAsync(_renderer.ShowWireframe, false, false, true);
+                    await ShowPointCloud.SetAsync(_renderer.ShowPointCloud, false, false, true);
+                    await ShowOutline.SetAsync(_renderer.ShowOutline, false, false, true);
+                    await FlatShading.SetAsync(_renderer.FlatShading, false, false, true);
+                    await ScalePointCloud.SetAsync(_renderer.ScalePointCloud, false, false, true);
                 });
             };
 
