@@ -687,11 +687,11 @@ namespace Dental.CAD.Tools.CMDT
         {
           Y4[k].X = Fu[k];
           Gl_Kegel_Kugel_Ebene(Fu[k], out Y4[k].Y, out Y4[k].Z);
-          s = (Y4[k] - F1).Length();
+          var len = (Y4[k] - F1).Length();
 
-          if (s < min)
+          if (len < min)
           {
-            s = min = s;
+            s = min = len;
             F2 = Y4[k];
           }
         }
@@ -727,8 +727,8 @@ namespace Dental.CAD.Tools.CMDT
         naktOhr = 0;
 
       Vector3 Y11, Y12, N1;
-      Y11.X = (float)-(Math.Sin(naktOhr) * Math.PI / 180);
-      Y11.Y = (float)(Math.Cos(naktOhr) * Math.PI / 180);
+      Y11.X = (float)-Math.Sin(naktOhr * Math.PI / 180);
+      Y11.Y = (float)Math.Cos(naktOhr * Math.PI / 180);
       Y11.Z = 0;
       Y12.X = 0;
       Y12.Y = 0;
@@ -959,7 +959,7 @@ namespace Dental.CAD.Tools.CMDT
       bool isLeft = false;
       int typ = 1; //doesn't mater since beta is null
 
-      IsValid = calc(aopInclAngle, beta, typ, lCondAngle, rCondType, incDist, isLeft, f1, lCondAngle, lCondType, artType, protDist);
+      IsValid = calc(aopInclAngle, beta, typ, rCondAngle, rCondType, incDist, isLeft, f1, lCondAngle, lCondType, artType, protDist);
     }
   }
 }
