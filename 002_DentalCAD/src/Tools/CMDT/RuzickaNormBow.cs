@@ -25,18 +25,18 @@ internal class RuzickaNormBow
 
 
         // Scaling
-        var fr43 = GetF1(26)!.Value;
+        var fr43 = GetF1(16)!.Value;
         var fr33 = GetF1(26)!.Value;
 
-        var c = GetF1(11)!.Value + GetF1(21)!.Value;
+        var c = 0.5f * (GetF1(11)!.Value + GetF1(21)!.Value);
 
-        // Template width along X, measured from the incisor point c; fr43 and fr33 both come from
-        // tooth 26.
+        // Template width along X, measured from the incisor point c; fr43 and fr33 come from
+        // teeth 16 and 26.
         var lg = (float)Math.Abs(Math.Abs(fr43.X - c.X) + Math.Abs(fr33.X - c.X));
         var lb = (float)Math.Abs(Math.Abs(bw1.X - bw3.X) + Math.Abs(bw2.X - bw3.X));
         var xscale = lb / lg;
      
-        // fr43 and fr33 are the same point, so ryg is 0 and yscale divides by zero.
+        // fr43 and fr33 lie on opposite sides, so ryg is the template width along Y.
         var ryg = (float)Math.Abs(fr43.Y - fr33.Y);
         var yb = (float)Math.Abs(bw1.Y - bw2.Y);
         var yscale = yb / ryg;
@@ -54,8 +54,8 @@ internal class RuzickaNormBow
         // Rotation
         var ruz_c = 0.5f * (fr43 + fr33);
         // Drops the Y part so the rotation about Y uses only the XZ direction; Acos below expects
-        // unit vectors, and this one is not normalized.
-        ruz_c = ruz_c * new Vector3(1, 0, 1);
+        // unit vectors, so this one is normalized.
+        ruz_c = Vector3.Normalize(ruz_c * new Vector3(1, 0, 1));
 
         var Bowc = -1f * Vector3.UnitX;
 
