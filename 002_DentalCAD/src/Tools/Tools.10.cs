@@ -46,7 +46,10 @@ namespace Dental.CAD.Tools
 			var info = new WorkNCDentalXmlInfo();
 			var projectName = DataManager.Instance.GetData(EDataManagerDataType.ProjectName);
 			if (string.IsNullOrWhiteSpace(projectName))
+			{
 				RunningLog.Instance.WriteLine("Project name is not defined, the workncdental export can not be performed!");
+				return;
+			}
 			// ctx.U and ctx.L hold the per-jaw data, so every later lookup follows isUpper.
 			var dataManagerData = isUpper ? ctx.U : ctx.L;
 			var teethmaster = dataManagerData.TM;

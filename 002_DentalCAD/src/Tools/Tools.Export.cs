@@ -512,11 +512,11 @@ public static partial class Tools
         HyperDentXmlInfo hdppInfo = new HyperDentXmlInfo();
 
         string projectName = DataManager.Instance.GetData(EDataManagerDataType.ProjectName);
-        // A missing project name is only logged, and the file is still written under the name
-        // built from it.
+        // A missing project name is logged, and no file is written.
         if(string.IsNullOrWhiteSpace(projectName))
         {
             RunningLog.Instance.WriteLine("Project name is not defined, the hdpp export can not be performed!");
+            return;
         }
         hdppInfo.AddRestauration(await GetRestaurationForHDPP(ctx, upper, transform));
         // fill teeth
