@@ -368,7 +368,7 @@ public static partial class Tools
             string upperSystem = GetDentureSystem(ctx, true);
             if (!string.IsNullOrEmpty(upperSystem))
             {
-                await WriteHyperDentMillingInfo(ctx, true, upperSystem, o.ResultU, filtered);
+                await WriteHyperDentMillingInfo(ctx, true, upperSystem, o.ResultU, exportFileData);
             }
         }
 
@@ -377,7 +377,7 @@ public static partial class Tools
             string lowerSystem = GetDentureSystem(ctx, false);
             if (!string.IsNullOrEmpty(lowerSystem))
             {
-                await WriteHyperDentMillingInfo(ctx, false, lowerSystem, o.ResultL, filtered);
+                await WriteHyperDentMillingInfo(ctx, false, lowerSystem, o.ResultL, exportFileData);
             }
         }
     }
