@@ -23,7 +23,9 @@ namespace Dental.CAD.UserControls
             {
                 // The callback is static, so the sender may not be this control type.
                 if (null == (o as ConstraintsSelector)) return;
-                (o as ConstraintsSelector).Constraints = (EConstraints)(args.NewValue);
+                // The property already holds Undefined here, so the previous value is written back.
+                (o as ConstraintsSelector).Constraints = (EConstraints)(args.NewValue) == EConstraints.Undefined
+                    ? (EConstraints)(args.OldValue) : (EConstraints)(args.NewValue);
             })));
 
         /// <summary>
