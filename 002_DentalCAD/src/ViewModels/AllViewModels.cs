@@ -35,14 +35,19 @@ public static class AllViewModels
         }
         App.Current.MainViewModel.EnterStaticActivation();
         App.Current.MainViewModel.WizardVisible.Set(false, fromCode: false);
-        _callee!.ResetToStandardView();
-        await _callee.DoNotSavePersistentCoreObjectsAsync();
-        await _callee.CodeInitializeAsync();
-        await _callee.CodeOnVisibilityChangedAsync(true);
-        await _callee.OnStaticActivationAsync();
-        // The busy region is disposed only after every activation step has run. If a step throws
-        // inside the fire-and-forget task, the region is never disposed.
-        r.Dispose();
+        try
+        {
+            _callee!.ResetToStandardView();
+            await _callee.DoNotSavePersistentCoreObjectsAsync();
+            await _callee.CodeInitializeAsync();
+            await _callee.CodeOnVisibilityChangedAsync(true);
+            await _callee.OnStaticActivationAsync();
+        }
+        finally
+        {
+            // The busy region is disposed once the activation steps have run or one of them has thrown.
+            r.Dispose();
+        }
     }
 
     /// <summary>
