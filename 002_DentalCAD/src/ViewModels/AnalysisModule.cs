@@ -82,7 +82,11 @@ public class AnalysisModule : PropertyChangedBase
             // result is dropped and the state handler is notified with false.
             if (s.Hold) return;
             await ActivateAsync();
-            if (Result is null) return;
+            if (Result is null)
+            {
+                Discard();
+                return;
+            }
             Discard();
             await _stateChangedAsync(false, null);
         };
@@ -117,6 +121,7 @@ public class AnalysisModule : PropertyChangedBase
         if (task.Succeeded)
             lock (_lock)
             {
+                if (!ReferenceEquals(_runningTask, task)) return;
                 // A null task result becomes an empty index set with count 0.
                 _result = new ComputationResult(new HashSet<int>(result?.Item1 ?? new int[0]), result?.Item3 ?? 0,
                     result?.Item2);
