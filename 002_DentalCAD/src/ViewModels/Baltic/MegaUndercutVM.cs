@@ -497,10 +497,9 @@ namespace Dental.CAD.ViewModels.Baltic
 				if (unarr is not null)
 				{
 					unarr.ReferenceDentalObject = _afterDigitalSpacer;
-					// The arrow is reset to the default direction even though InsertionDirection
-					// may hold a restored value. This happens after the computation has run with
-					// InsertionDirection.
-					unarr.SetInsertionDirection(DefaultInsertionDirection);
+					// The arrow is set to InsertionDirection, which may hold a restored value. This
+					// happens after the computation has run with InsertionDirection.
+					unarr.SetInsertionDirection(InsertionDirection);
 				}
 			}
 			else
