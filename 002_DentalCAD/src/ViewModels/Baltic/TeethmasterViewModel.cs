@@ -232,27 +232,32 @@ public class TeethmasterViewModel : BaseItemViewModel<Solbenor, Teethmaster> {
     // until the list is rebuilt.
     foreach (string o in Models.Select(s => s.FamilyName.Value).Distinct().OrderBy(o => o))
       items.Add(new Tuple<string, bool>(o, true));
+    FamilyFilters.Clear();
     FamilyFilters.UIAddRange(items);
 
     items = [new Tuple<string, bool>(null, false)];
     foreach (string o in Models.Select(s => s.TeethShape.Value).Distinct().OrderBy(o => o))
       items.Add(new Tuple<string, bool>(o, true));
+    TeethShapeFilters.Clear();
     TeethShapeFilters.UIAddRange(items);
 
     items = [new Tuple<string, bool>(null, false)];
     foreach (string o in Models.Select(s => s.SizeU.Value).Distinct().OrderBy(o => o))
       items.Add(new Tuple<string, bool>(o, true));
+    SizeFilters.Clear();
     SizeFilters.UIAddRange(items);
 
     items = [new Tuple<string, bool>(null, false)];
     foreach (string o in Models.Select(s => s.BowWidthU.Value).Distinct().OrderBy(o => o))
       items.Add(new Tuple<string, bool>(o, true));
+    ArcWidthFilters.Clear();
     ArcWidthFilters.UIAddRange(items);
 
     items = [new Tuple<string, bool>(null, false)];
     // Only the upper-jaw tooth count feeds the number filter. The lower jaw count is not offered.
     foreach (int o in Models.Select(s => s.InformationUpperJaw.Teeth).Distinct().OrderBy(o => o))
       items.Add(new Tuple<string, bool>(o.ToString(), true));
+    NumberFilters.Clear();
     NumberFilters.UIAddRange(items);
   }
 
