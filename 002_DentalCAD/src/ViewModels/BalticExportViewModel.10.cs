@@ -65,7 +65,10 @@ namespace Dental.CAD.ViewModels
       // Printing workplaces keep only STL and skip; any blanks, internal printing or cam targets
       // collected above are dropped.
       if (AppModeProperty.Value == EAppMode.InternalPrintingWorkplace || AppModeProperty.Value == EAppMode.ExternalPrintingWorkplace)
+      {
         targets.RemoveAll(o => o != ToSTL && o != ToSkip);
+        if (!targets.Contains(ToSTL)) targets.Add(ToSTL);
+      }
 
       var defaultTarget = SettingsStoreBase.GetDefaultExportId();
 
