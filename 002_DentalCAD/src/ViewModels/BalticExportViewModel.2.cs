@@ -221,10 +221,10 @@ public partial class BalticExportViewModel : ExportViewModelBase
 		var doUpperStd = new Property<bool>(AutoCompute.Get(upperHasImplant, upperHasImplantAntagonist, balticCore.UpperBaseConfiguration, propAntagonistUpperJaw, (uh, lh, bc, l) => (uh || lh) && bc == EBaseConfiguration.StandardBase && l));
 		var lowerHasImplant = StateMachine.Instance.GetExistenceProperty(eDentalObject.LowerImplant);
 		var lowerHasImplantAntagonist = StateMachine.Instance.GetExistenceProperty(eDentalObject.LowerImplantAntagonist);
-		var doLowerStd = new Property<bool>(AutoCompute.Get(lowerHasImplant, lowerHasImplantAntagonist, balticCore.LowerBaseConfiguration, propAntagonistLowerJaw, (iA, h, lb, lj) => iA && h && lb == EBaseConfiguration.StandardBase && lj));
+		var doLowerStd = new Property<bool>(AutoCompute.Get(lowerHasImplant, lowerHasImplantAntagonist, balticCore.LowerBaseConfiguration, propAntagonistLowerJaw, (iA, h, lb, lj) => (iA || h) && lb == EBaseConfiguration.StandardBase && lj));
 		// This applies only in Regular mode and needs one of the two jaws to qualify.
 		_canGoWithArtegral = new Property<bool>(AutoCompute.Get(Dental.Utils.Resources.AppModeProperty, doUpperStd, doLowerStd, (appMode, doU, doL) => appMode == EAppMode.Regular && (doU || doL)));
-		CannotGoWithArtegral = new(UID(nameof(CannotGoWithArtegral)), UIAutoCompute.Get(_canGoWithArtegral, cgwa => cgwa));
+		CannotGoWithArtegral = new(UID(nameof(CannotGoWithArtegral)), UIAutoCompute.Get(_canGoWithArtegral, cgwa => !cgwa));
 
 		CustomPrinterExpand = new CustomPrinterExpand(SetupControl);
 		Expands.Add(CustomPrinterExpand);
