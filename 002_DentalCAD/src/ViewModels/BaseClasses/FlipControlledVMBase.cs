@@ -94,7 +94,7 @@ namespace Dental.CAD.ViewModels.BaseClasses
             var verifiedCW = new CollectionWatcher<int>(_verifiedIndices);
             // Everything counts as verified once the number of recorded indices reaches
             // AdapterMaxIndex. For example, with 3 modes, visiting indices 0, 1 and 2 sets it
-            // true. Duplicate indices also count toward this number.
+            // true. Each index is recorded only once.
             VerifiedEverything = new(UID(nameof(VerifiedEverything)),
                 UIAutoCompute.Get<bool, int, int>(verifiedCW.Count, AdapterMaxIndex, (has, must) => has >= must));
         }
@@ -102,7 +102,7 @@ namespace Dental.CAD.ViewModels.BaseClasses
         async Task AdapterCallbackAsync(T selValue, int selIndex)
         {
             // Index -1 means no selection and is not recorded as verified.
-            if (-1 != selIndex) await _verifiedIndices.UIAddAsync(selIndex);
+            if (-1 != selIndex && !_verifiedIndices.Contains(selIndex)) await _verifiedIndices.UIAddAsync(selIndex);
             await AdapterCallbackImplAsync(selValue, selIndex);
         }
         #endregion
