@@ -895,11 +895,14 @@ public abstract partial class BaseItemViewModel<TItems, TItem> : MeshOrientation
         {
             target.HideArrows.Set(true);
             RendererBase.VisibilityChangedAsync.Add(DXRenderer_VisibilityChanged);
+            if (CanSplit() && DirectInteractionMode.Value)
+                target.AfterInteractionMadeAsync.Add(CallbackAsync);
         }
         else
         {
             target.HideArrows.Set(false);
             RendererBase.VisibilityChangedAsync.Remove(DXRenderer_VisibilityChanged);
+            target.AfterInteractionMadeAsync.Remove(CallbackAsync);
         }
 
 
@@ -1309,6 +1312,8 @@ public abstract partial class BaseItemViewModel<TItems, TItem> : MeshOrientation
             }
         }
 
+        upper ??= items.FirstOrDefault(i => i.ID == teethmaster.UpperID);
+        lower ??= items.FirstOrDefault(i => i.ID == teethmaster.LowerID);
         bool success = true;
         if (hasUpper)
         {
