@@ -244,10 +244,11 @@ public class CMDTViewModel : ToolViewModelBase
 	private async Task SelectNextToothAsync()
 	{
 		var firstToothIndex = SelectedJaw.Value == EJaw.Upper ? 0 : 16;
+		var endToothIndex = SelectedJaw.Value == EJaw.Upper ? 16 : _toothList.Count;
 		// _toothList is filled from the canvas buttons in their order, so the upper jaw is taken
-		// as indices 0-15 and the lower jaw as 16 onward. The upper search starts at 0 and can
-		// fall through to a lower tooth once every upper tooth is handled or skipped.
-		var nextTooth = _toothList.FirstOrDefault(o => _toothList.IndexOf(o) >= firstToothIndex && o.Handled == EHandled.NotHandled);
+		// as indices 0-15 and the lower jaw as 16 onward. The upper search starts at 0 and stops
+		// before index 16, so it never selects a lower tooth.
+		var nextTooth = _toothList.FirstOrDefault(o => _toothList.IndexOf(o) >= firstToothIndex && _toothList.IndexOf(o) < endToothIndex && o.Handled == EHandled.NotHandled);
 		// When no tooth is left NotHandled, the current index is left unchanged, so Accept and
 		// Skip keep acting on the last selected tooth.
 		if (nextTooth is not null)
