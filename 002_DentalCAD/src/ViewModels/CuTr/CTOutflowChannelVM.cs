@@ -214,9 +214,9 @@ public class CTOutflowChannelVM: FlipControlledVMBase<EditableMeshRenderer>
             {
                 Vector3[] bottoms = new Vector3[data.Length / 2], tops = new Vector3[data.Length / 2];
                 // Flat data alternates bottom and top: [b0, t0, b1, t1, ...] becomes bottoms [b0,
-                // b1] and tops [t0, t1]. An odd trailing point is never read, because the arrays
-                // have length data.Length / 2.
-                for( int i = 0; i<data.Length; i+=2)
+                // b1] and tops [t0, t1]. An odd trailing point is never read, because the loop
+                // stops before it and the arrays have length data.Length / 2.
+                for( int i = 0; i + 1<data.Length; i+=2)
                 {
                     bottoms[i/2] = data[i];
                     tops[i/2] = data[i + 1];
