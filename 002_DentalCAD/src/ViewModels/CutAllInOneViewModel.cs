@@ -238,6 +238,7 @@ namespace Dental.CAD.ViewModels
 		{
 			var polyToDelete = eDentalObject.Null;
 			using (await _lock.LockAsync())
+			lock (_mapLock)
 			{
 				if (_polylines.ContainsKey(src))
 				{
@@ -283,7 +284,8 @@ namespace Dental.CAD.ViewModels
 				var poly = await VisLib.Core.Tools.CreateObjectAsync((eDentalObject)0x0200_0200_0000_0000);
 				if (!poly.IsNull())
 				{
-					_polylines.Add(src, poly);
+					lock (_mapLock)
+						_polylines.Add(src, poly);
 				}
 
 				return poly;
@@ -299,7 +301,7 @@ namespace Dental.CAD.ViewModels
 			if (src.IsNull())
 				return src;
 
-			using (_lock.Lock())
+			lock (_mapLock)
 			{
 				return _polylines.ContainsKey(src) ? _polylines[src] : eDentalObject.Null;
 			}
@@ -339,6 +341,7 @@ namespace Dental.CAD.ViewModels
 		{
 			eDentalObject[] polylineToDestroy;
 			using (await _lock.LockAsync())
+			lock (_mapLock)
 			{
 				polylineToDestroy = _polylines.Values.ToArray();
 				_polylines.Clear();
@@ -353,6 +356,7 @@ namespace Dental.CAD.ViewModels
 		private readonly Dictionary<eDentalObject, eDentalObject> _polylines = new();
 		private readonly Dictionary<eDentalObject, int[]> _areas = new();
 		private readonly AsyncLock _lock = new();
+		private readonly object _mapLock = new();
 
 		private async Task VisibilityChangedAsync(RendererBase.VisibilityChangedEventArgs e)
 		{
