@@ -171,7 +171,7 @@ namespace Dental.CAD.ViewModels
             }
 
             // After filtering, the first matching page is always selected.
-            SelectedIndex.Set(0);
+            SelectedIndex.Set(0, true);
 
         }
 
