@@ -394,6 +394,7 @@ namespace Dental.CAD.ViewModels.Expands
             target.ColorLegendTextureID = 0;
 
             var all = Articulator.Articulators.GetAllArticulators();                                        // Update global articulator data
+            await Articulators.UIClearAsync();
             await Articulators.UIAddRangeAsync(all.Select(p => new KeyValuePair<int, string>(p.Key, p.Value)));// UI: Update Presets
             var art = await Articulator.Articulators.GetSelectedAsync(a =>                                  // async&UI: Update selected articulator
             {
