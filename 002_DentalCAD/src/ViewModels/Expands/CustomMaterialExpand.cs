@@ -136,8 +136,6 @@ namespace Dental.CAD.ViewModels.Expands
 
                     await FillMaterialsAsync();
 
-                    _takenNames.Clear();
-
                     _lastMaterial = SetupControl.SelectedMaterial.Value?.Data.ShortName ?? string.Empty;
                 }
                 else
