@@ -422,7 +422,7 @@ namespace Dental.CAD.ViewModels.Expands
         /// Reset sets every override to null so each field falls back to its default, then reloads
         /// the entries.
         /// </summary>
-        private Task ResetImplAsync()
+        private async Task ResetImplAsync()
         {
             var p = PrintingWTDLPL.Instance.CustomPrinter;
             foreach (var param in Parameters)
@@ -464,7 +464,16 @@ namespace Dental.CAD.ViewModels.Expands
                 }
             }
 
-            return FillEntriesAsync();
+            var oldFormat = Parameters.FirstOrDefault(x => x.ShortName == "SupportedFormat");
+            if (oldFormat != null)
+                oldFormat.FieldValueChanged -= OnSupportedFormatChanged;
+            await FillEntriesAsync();
+            if (Focused.Value)
+            {
+                var newFormat = Parameters.FirstOrDefault(x => x.ShortName == "SupportedFormat");
+                if (newFormat != null)
+                    newFormat.FieldValueChanged += OnSupportedFormatChanged;
+            }
         }
 
         private static int CompareExpands(IExpandVM a, IExpandVM b)
