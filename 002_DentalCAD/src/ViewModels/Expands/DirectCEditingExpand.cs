@@ -242,7 +242,7 @@ public class DirectCEditingExpand : PresetsExpandBase<CarvingPreset, DeletablePr
         // Only these kinds expose tunable parameters; any other kind, or no preset, leaves the
         // parameter list empty.
         if (kind is ECarving.Checkerboard or ECarving.Hatching or ECarving.Hilbert)
-            await CarvingParameters.UIAddRangeAsync([_anglePhase, _size, _percentage, _height]);
+            await CarvingParameters.UIAddRangeAsync([_anglePhase, _size, _percentage, _height], true);
         else
             await CarvingParameters.UIClearAsync();
         }

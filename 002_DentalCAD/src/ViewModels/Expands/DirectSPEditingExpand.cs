@@ -208,6 +208,7 @@ namespace Dental.CAD.ViewModels.Expands
                 }
                 // Each platform kind shows only the size parameters that apply to it; with no
                 // preset, the list is cleared.
+                await PlatformParameters.UIClearAsync();
                 switch (entity?.Kind)
                 {
                     case ESupportPlatform.Round
