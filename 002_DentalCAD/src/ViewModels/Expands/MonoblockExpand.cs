@@ -153,7 +153,7 @@ namespace Dental.CAD.ViewModels.Expands
 			var expand = SelectedMaterial.Value?.Data?.ShortName;
 			var color = SelectedColor.Value;
 			// This rebuilds the choice token from the selected colour and material. The lookups
-			// below use Contains, so the first choice that holds this token wins.
+			// below take the first choice that ends with this token.
 			var setMonoblock = "Color_" + color + "_" + expand;
 			
 			var lib = CadWTDLPL.Instance;
@@ -165,8 +165,8 @@ namespace Dental.CAD.ViewModels.Expands
 			var field = lib.Item?.Fields?.TextFields?.FirstOrDefault(p => string.Equals(p.ShortName, keyword, System.StringComparison.OrdinalIgnoreCase));
 
 			// Set RatioChoice here.
-			DataManager.Instance.AddData(EDataManagerDataType.MonoRatio, field?.Choices.FirstOrDefault(p => p.ShortName.Contains(setMonoblock, System.StringComparison.OrdinalIgnoreCase))?.ShortName);
-			DataManager.Instance.AddData(EDataManagerDataType.MonoColorRatio, field?.Choices.FirstOrDefault(p => p.ShortName.Contains(setMonoblock, System.StringComparison.OrdinalIgnoreCase))?.ShortName);
+			DataManager.Instance.AddData(EDataManagerDataType.MonoRatio, field?.Choices.FirstOrDefault(p => p.ShortName.Trim().EndsWith(setMonoblock, System.StringComparison.OrdinalIgnoreCase))?.ShortName);
+			DataManager.Instance.AddData(EDataManagerDataType.MonoColorRatio, field?.Choices.FirstOrDefault(p => p.ShortName.Trim().EndsWith(setMonoblock, System.StringComparison.OrdinalIgnoreCase))?.ShortName);
 			
 			// To set the whole UI expanded panel.
 			await OnChangeSelectedMaterialAsync();

@@ -662,8 +662,8 @@ namespace Dental.CAD.ViewModels.Expands
             }
             else
             {
-                // The selection is rebuilt as "Color_<colour>_<material>" and matched by substring
-                // against the full choice names, which may have a prefix such as "3DPrint_Base_".
+                // The selection is rebuilt as "Color_<colour>_<material>" and matched as the ending
+                // of the full choice names, which may have a prefix such as "3DPrint_Base_".
                 // The first match is stored, or null if none.
                 var setGingiva = $"Color_{SelectedColor.Value}_{SelectedMaterial.Value?.Data?.ShortName}";
                 var setTeeth = $"Color_{SelectedColor2.Value}_{SelectedMaterial2.Value?.Data?.ShortName}";
@@ -675,8 +675,8 @@ namespace Dental.CAD.ViewModels.Expands
                 var textFieldGingiva = lib.Item?.Fields?.TextFields?.FirstOrDefault(p => string.Equals(p.ShortName, keywordG, StringComparison.OrdinalIgnoreCase));
                 var keywordT = BalticCore.Instance.GetToothKey();
                 var textFieldTeeth = lib.Item?.Fields?.TextFields?.FirstOrDefault(p => string.Equals(p.ShortName, keywordT, StringComparison.OrdinalIgnoreCase));
-                DataManager.Instance.AddData(IsUpper ? EDataManagerDataType.MaterialUpperGingivaAndBaseColorSetGlobal : EDataManagerDataType.MaterialLowerGingivaAndBaseColorSetGlobal, textFieldGingiva?.Choices?.FirstOrDefault(choice => choice.ShortName.Contains(setGingiva, StringComparison.OrdinalIgnoreCase))?.ShortName);
-                DataManager.Instance.AddData(IsUpper ? EDataManagerDataType.MaterialUpperToothColorSetGlobal : EDataManagerDataType.MaterialLowerToothColorSetGlobal, textFieldTeeth?.Choices?.FirstOrDefault(choice => choice.ShortName.Contains(setTeeth, StringComparison.OrdinalIgnoreCase))?.ShortName);
+                DataManager.Instance.AddData(IsUpper ? EDataManagerDataType.MaterialUpperGingivaAndBaseColorSetGlobal : EDataManagerDataType.MaterialLowerGingivaAndBaseColorSetGlobal, textFieldGingiva?.Choices?.FirstOrDefault(choice => choice.ShortName.Trim().EndsWith(setGingiva, StringComparison.OrdinalIgnoreCase))?.ShortName);
+                DataManager.Instance.AddData(IsUpper ? EDataManagerDataType.MaterialUpperToothColorSetGlobal : EDataManagerDataType.MaterialLowerToothColorSetGlobal, textFieldTeeth?.Choices?.FirstOrDefault(choice => choice.ShortName.Trim().EndsWith(setTeeth, StringComparison.OrdinalIgnoreCase))?.ShortName);
             }
 
             if (UserCanChangeParameters)
