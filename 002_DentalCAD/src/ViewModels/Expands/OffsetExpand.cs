@@ -74,7 +74,7 @@ public class OffsetExpand : SizeableVMBase, IExpandVM, IFlipControlledVM
                     // can be stepped through and shrunk.
                     var loadedItems = core.EnumItems().Where(pi => !pi.BalancingMass.Value.HasValue).ToList();
                     await _items.UIAddRangeAsync(loadedItems, replaceExisting: true);
-                    var sel = loadedItems.IndexOf(pi => pi.MeshRenderer.UISelectionProperty.Value);
+                    var sel = loadedItems.IndexOf(pi => pi.MeshRenderer?.UISelectionProperty.Value ?? false);
                     // When no loaded model is selected in the viewer, the first one is shown; with
                     // no models at all the index stays 0 on an empty list.
                     if (-1 == sel)
