@@ -405,7 +405,7 @@ namespace Dental.CAD.ViewModels.Expands
                 if (filteredMaterialNames.Any())
                 {
                     var defaultColor = filteredMaterialNames.FirstOrDefault();
-                    var colorInManager = DataManager.Instance.GetData(IsUpper ? EDataManagerDataType.MaterialUpperGingivaAndBaseColorSetGlobal : EDataManagerDataType.MaterialLowerGingivaAndBaseColorSetGlobal);
+                    var colorInManager = DataManager.Instance.GetData(IsUpper ? EDataManagerDataType.MaterialUpperGingivaAndBaseColorSetGlobal : EDataManagerDataType.MaterialLowerGingivaAndBaseColorSetGlobal) ?? string.Empty;
                     // The stored value is a full choice name. The same parse as above pulls out
                     // the colour for the selected material. If the stored entry is for another
                     // material it stays unchanged and fails the Contains check below.
