@@ -873,13 +873,10 @@ public class FreeFormingViewModel : FlipJawsVMBase
         };
         _ = await DataStorage.WriteFileAsync(templateFolder, "version.json", JsonConvert.SerializeObject(packageHeader));
 
-        // Create config file in LPL root
+        // Create config file next to the template files and version.json
         var config = new GingivaTemplates();
         config.AllItems.Add(gingivaTemplate);
-        var lplFolder = await DataStorage.TryGetParentAsync(package);
-        // config.xml is written only when the parent of the chosen package file can be resolved.
-        // Otherwise the zip is made without it.
-        if (lplFolder is not null) await LibraryReader.SaveDataIntoFile(templateFolder, "config.xml", config);
+        await LibraryReader.SaveDataIntoFile(templateFolder, "config.xml", config);
 
         // Zip to output file
         await temporalFolder.ZipAsync(package.Path);
