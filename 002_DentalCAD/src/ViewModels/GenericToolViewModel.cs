@@ -291,7 +291,7 @@ namespace Dental.CAD.ViewModels
             // A VM unknown to the manager yields no matches; the match box is shown only when
             // there is more than one to choose from.
             var representations = inputSlots?.Matches.Select(DecorateMatch).ToArray() ?? Array.Empty<string>();
-            AvailableMatches.UIAddRange(representations);
+            AvailableMatches.UIAddRange(representations, true);
             ShowMatchBox.Set(representations.Length > 1, default, true, true);
             await SelectedMatchIndex.SetAsync(representations.Any() ? 0 : -1, true, true, true);
         }
