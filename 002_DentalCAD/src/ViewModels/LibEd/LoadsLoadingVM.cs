@@ -510,7 +510,7 @@ namespace Dental.CAD.ViewModels.LibEd
                 await TeethmasterExportVM.ComputeCoverMeshAsync(oU, glU, "Upper-cover.stl", true, offset);
                 progress.Increment();
 
-                await TeethmasterExportVM.ComputeCoverMeshAsync(oL, glL, "Lower-cover.stl", true, offset);
+                await TeethmasterExportVM.ComputeCoverMeshAsync(oL, glL, "Lower-cover.stl", false, offset);
                 progress.Increment();
 
                 await TeethmasterExportVM.ComputeMarginPolylinesAsync(offset, oU, true, teethmaster, "teeth_upperjaw");
