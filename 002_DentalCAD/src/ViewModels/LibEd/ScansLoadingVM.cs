@@ -152,7 +152,7 @@ namespace Dental.CAD.ViewModels.LibEd
                     // is tried before the "-load" name, so if both exist the plain file wins.
                     upperJawFile ??= await folder.TryGetFileAsync(UpperJawPrefix + type) ?? await folder.TryGetFileAsync(UpperJawPrefix + LoadSuffix + type);
                     lowerJawFile ??= await folder.TryGetFileAsync(LowerJawPrefix + type) ?? await folder.TryGetFileAsync(LowerJawPrefix + LoadSuffix + type);
-                    combinedJawsFile ??= await folder.TryGetFileAsync(CombinedJawsPrefix + type);
+                    combinedJawsFile ??= await folder.TryGetFileAsync(CombinedJawsPrefix + type) ?? await folder.TryGetFileAsync(CombinedJawsPrefix + LoadSuffix + type);
                     upperGingivaFile ??= await folder.TryGetFileAsync(UpperGingivaPrefix + type);
                     lowerGingivaFile ??= await folder.TryGetFileAsync(LowerGingivaPrefix + type);
                 }

@@ -1000,7 +1000,8 @@ public class TeethSelectionVM : ProjectListViewModel<ToothItem, ProjectListUserC
                 lowerJawFile ??= await srcFolder.TryGetFileAsync("LowerJawScan" + type) ??
                                  await srcFolder.TryGetFileAsync("LowerJawScan-load" + type);
 
-                combinedJawsFile ??= await srcFolder.TryGetFileAsync("CombinedJawScan" + type);
+                combinedJawsFile ??= await srcFolder.TryGetFileAsync("CombinedJawScan" + type) ??
+                                     await srcFolder.TryGetFileAsync("CombinedJawScan-load" + type);
 
                 upperBlank ??= await srcFolder.TryGetFileAsync("Upper-blank" + type);
 
