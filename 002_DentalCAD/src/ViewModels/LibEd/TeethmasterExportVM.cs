@@ -110,8 +110,8 @@ namespace Dental.CAD.ViewModels.LibEd
                     _solbenor = new Solbenor();
                     _teethmaster = new Teethmaster();
                     _solbenor.AllItems.Add(_teethmaster);
-                    // A new teethmaster needs both jaw records, since the export writes sizes and
-                    // matrices into them without null checks.
+                    // A new teethmaster gets both jaw records, into which the export writes sizes and
+                    // matrices.
                     _teethmaster.InformationLowerJaw = new BDSInformationJaw { OcclusionPositionMatrix = new() };
                     _teethmaster.InformationUpperJaw = new BDSInformationJaw { OcclusionPositionMatrix = new() };
                 }
@@ -162,6 +162,8 @@ namespace Dental.CAD.ViewModels.LibEd
                 _teethmaster.DisplayName = TeethmasterName.Value;
                 // The axis is always written as the Z unit vector.
                 _teethmaster.AxisAsymmetric = new AxisAsymmetric { X = 0, Y = 0, Z = 1 };
+                _teethmaster.InformationUpperJaw ??= new BDSInformationJaw { OcclusionPositionMatrix = new() };
+                _teethmaster.InformationLowerJaw ??= new BDSInformationJaw { OcclusionPositionMatrix = new() };
                 _teethmaster.InformationUpperJaw.Size = UpperSize.Value;
                 _teethmaster.InformationLowerJaw.Size = LowerSize.Value;
                 _teethmaster.InformationUpperJaw.BowWide = UpperBowWide.Value;
@@ -329,10 +331,10 @@ namespace Dental.CAD.ViewModels.LibEd
                     progress.Increment();
 
                     // create the teethmaster
-                    Geometry? tU = await ComputeTeethmasterAsync(oU, gU, "Upper.stl", true);
+                    Geometry? tU = gU is null ? null : await ComputeTeethmasterAsync(oU, gU, "Upper.stl", true);
                     progress.Increment();
 
-                    Geometry? tL = await ComputeTeethmasterAsync(oL, gL, "Lower.stl", false);
+                    Geometry? tL = gL is null ? null : await ComputeTeethmasterAsync(oL, gL, "Lower.stl", false);
                     progress.Increment();
 
                     // compute the margin lines
