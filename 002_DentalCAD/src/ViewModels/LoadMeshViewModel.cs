@@ -108,6 +108,8 @@ public class LoadMeshViewModel : LoadSaveViewModel
       {
 	      SetInProgress();
       }
+      try
+      {
       var imports = await files.Select(file => LoadGeometryAsync(file, attr)).WhenAllNonNull();
       // Mean of the gravity centres, e.g. (2,0,0) and (4,0,0) give (3,0,0); all imports must be
       // non-null here.
@@ -142,6 +144,15 @@ public class LoadMeshViewModel : LoadSaveViewModel
 	      D3DApp.AddPopup(Resources.GetString(imports.Length > 1
 		      ? "Warning_MeshImport_TooDetailed_Plural_Message"
 		      : "Warning_MeshImport_TooDetailed_Singular_Message", sb1.ToString(), sb2.ToString()), 10000);
+      }
+
+      }
+      catch
+      {
+	      // A failed import still ends its count so the tool can become ready again.
+	      if (CompleteImport())
+		      SetInProgress(false);
+	      throw;
       }
 
       // Only the last finishing import resets the progress display with the success message.
