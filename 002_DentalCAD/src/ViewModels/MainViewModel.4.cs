@@ -150,7 +150,11 @@ namespace Dental.CAD.ViewModels
 			});
 
 			// Nothing to refocus when the focused tab did not change.
-			if (focus == lastFocus) return;
+			if (focus == lastFocus)
+			{
+				SelectedTabIndex.Set(selection, false, false, true);
+				return;
+			}
 
 			bool found = false;
 			for (int i = 0; i < l.Count; i++)
