@@ -50,7 +50,8 @@ namespace Dental.CAD.ViewModels
 		public override async Task OnVisibilityChanged(bool show)
 		{
 			await base.OnVisibilityChanged(show);
-			await CompareIndex.SetAsync(Objects.Count - 1, false, true, true);
+			if (show)
+				await CompareIndex.SetAsync(Objects.Count - 1, false, true, true);
 		}
 
 		public override void AfterInitialization()
