@@ -139,6 +139,8 @@ public class MeshCuttingViewModel : SelectMeshViewModelBase
         // fresh suggestion, which also destroys any existing cut line.
         if (s == EState.Suggested)
         {
+            await App.Current.D3DMain.SafeDestroyObjectAsync(_cutLine, true);
+            _cutLine = 0;
             await GetSegmentationFromIndicesAsync(_cutRegion, refO);
         }
         else
@@ -306,6 +308,7 @@ public class MeshCuttingViewModel : SelectMeshViewModelBase
         if (refO.IsNull()) return;
 
         var src = EditingMesh;
+        if (_cutRegion is null) return;
         using var busy = new BusyMessage.RegionByResource("MessageCutMesh_Segmentation");
         await Task.Run(async () =>
         {
