@@ -131,6 +131,8 @@ public sealed class MeshEditorRegistrationViewModel : RegistrationViewModelBase
         // The placeholder goes first so index 0 means "nothing chosen" and mesh n sits at index n.
         entries.Insert(0, FileListElement.Empty);
 
+        Objects.UIClear();
+
         Objects.UIAddRange(entries);
         
         // Forced notification runs OnIndexChangedAsync even if the index was already 0, so stale
