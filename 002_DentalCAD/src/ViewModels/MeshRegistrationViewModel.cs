@@ -630,7 +630,7 @@ namespace Dental.CAD.ViewModels
         /// </summary>
         private async Task AdapterCallbackAsync(ERegistrationMode selValue, int selIndex)
         {
-            if (-1 != selIndex)
+            if (-1 != selIndex && !_verifiedIndices.Contains(selIndex))
                 await _verifiedIndices.UIAddAsync(selIndex);
 
             await AdapterCallbackImplAsync(selValue, selIndex);
