@@ -425,7 +425,7 @@ namespace Dental.CAD.ViewModels
                 }
                 else
                 {
-                    fileName = DataStorage.Sanitize(App.Current.ProjectFile.Value.Name.Value) + core.PrintOutputExtension;
+                    fileName = DataStorage.Sanitize(App.Current.ProjectFile.Value?.Name.Value ?? Constants.MANAGER_PROJECT_FILE_NAME) + core.PrintOutputExtension;
                 }
 
                 if (Root.IsTrix4All.Value)
