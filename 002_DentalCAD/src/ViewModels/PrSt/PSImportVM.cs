@@ -137,6 +137,7 @@ namespace Dental.CAD.ViewModels.PrSt
             // the selector can stay hidden.
             if (!ParametersVM.HasWorktypeChoice.Value)
             {
+                cwts = await ParametersVM.FilteredContextedWorktypes.GetSnapshotAsync();
                 await AsyncTasks.RunInUIAsync(() => ParametersVM.SelectedWorktype.Set(cwts.FirstOrDefault()));
             }
             ShowParameters.Set(true);
@@ -155,7 +156,7 @@ namespace Dental.CAD.ViewModels.PrSt
             // instead of applying the same items twice.
             var items = Interlocked.Exchange(ref _modify, null);
 
-            if (applyChanges)
+            if (applyChanges && items != null)
             {
                 // The undo backup is taken before any item changes, so one undo restores the whole
                 // batch.
