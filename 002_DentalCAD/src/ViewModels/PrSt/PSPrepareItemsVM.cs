@@ -508,9 +508,9 @@ namespace Dental.CAD.ViewModels.PrSt
         private async Task MeshEditorCallbackAsync(RendererBase args)
         {
             PrintStudioCore core = PrintStudioCore.Instance;
-            // Only plunger items are searched; every item whose renderer matches is synced back
-            // and has its connector point detected again.
-            PrintStudioItem[] pis = core.Platforms.SelectMany(pla => pla.Plungers).SelectMany(plu => plu.Items).ToArray();
+            // Plunger items and items placed directly on a platform are searched; every item whose
+            // renderer matches is synced back and has its connector point detected again.
+            PrintStudioItem[] pis = core.Platforms.SelectMany(pla => pla.Plungers.SelectMany(plu => plu.Items).Concat(pla.Items)).ToArray();
 
             foreach (PrintStudioItem pi in pis)
             {
