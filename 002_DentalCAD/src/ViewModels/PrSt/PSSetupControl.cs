@@ -382,7 +382,7 @@ namespace Dental.CAD.ViewModels.PrSt
             // the group attribute ShortName must not contain umlauts, hyphens or any other non-ASCII chars
             var key = localizedName.Replace(" ", string.Empty).Replace("ä", "a").Replace("ö", "o").Replace("ü", "u").Replace("ß", "ss");
 
-            field.GroupShortName = localizedName;
+            field.GroupShortName = key;
 
             var groupAttributes = PrintingWTDLPL.Instance.Item.GroupAttributes;
             if (groupAttributes.Any(a => a.ShortName == field.GroupShortName)) return;  // already contains required entry
@@ -418,7 +418,7 @@ namespace Dental.CAD.ViewModels.PrSt
             if (areCustomMaterialsEnabled)
             {
                 I.ResetCustomMaterial();
-                GetSelectedPrinter().AddWorkTypeMaterial(I.CustomMaterial, null);
+                GetSelectedPrinter()?.AddWorkTypeMaterial(I.CustomMaterial, null);
             }
 
             await _materials.UIAddRangeAsync(GetMaterials());
