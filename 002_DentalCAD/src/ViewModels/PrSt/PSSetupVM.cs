@@ -239,7 +239,7 @@ namespace Dental.CAD.ViewModels.PrSt
             {
                 if (CustomMaterialExpand.Focused.Value)
                 {
-                    CustomMaterialExpand.ApplyChangesAsync();
+                    await CustomMaterialExpand.ApplyChangesAsync();
                 }
 
                 await SetupControl.ExecuteAsync();
