@@ -166,14 +166,15 @@ public class ProjectSelectionViewModel : HistorySelectionViewModelBase
         ProjectFile? project = null;
         if (!string.IsNullOrEmpty(text))
         {
-            // There is no break here, so when several project files contain the session's folder
-            // path, the last match wins. The match is a case-insensitive substring test.
+            // The first project whose folder path equals the session's folder path, ignoring case,
+            // is taken.
             foreach (ProjectFile project2 in Projects)
             {
-                string text2 = project2.LazyFile.Value?.Path ?? string.Empty;
-                if (text2.Contains(text, StringComparison.OrdinalIgnoreCase))
+                string text2 = project2.LazyFolder.Value?.Path ?? string.Empty;
+                if (string.Equals(text2, text, StringComparison.OrdinalIgnoreCase))
                 {
                     project = project2;
+                    break;
                 }
             }
         }
