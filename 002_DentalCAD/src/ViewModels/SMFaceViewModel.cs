@@ -286,6 +286,7 @@ namespace Dental.CAD.ViewModels
                 target.TextureManager.DeleteAndDispose(ref tmpId, true);
             }
             this._usedTextures.Clear();
+            this._teethPlacements.Clear();
             foreach (var r in _usedPlaneRenderers)
             {
                 await r.DisposeAsync();
