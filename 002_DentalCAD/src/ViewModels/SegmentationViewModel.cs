@@ -512,8 +512,8 @@ public class SegmentationViewModel : EditableToothToolViewModelBase
         // Only changes made by a dental point renderer are recorded.
         if (!point.HasFlag(eDentalObject.DentalPointRenderer)) return;
 
-        // The adjustment uses the current tooth index, not the tooth that owns the polyline.
-        if (await AdjustSegmentationAsync(CurrentMeshRenderer, poly, _currentToothIndex % 16))
+        // The adjustment uses the index of the tooth that owns the polyline.
+        if (await AdjustSegmentationAsync(CurrentMeshRenderer, poly, (await ToothList.IndexOfAsync(tooth)) % 16))
         {
             switch (args.Action)
             {
@@ -952,7 +952,7 @@ public class SegmentationViewModel : EditableToothToolViewModelBase
 
         // _noColors keeps the preview result with every previewed vertex reset to uint.MaxValue.
         // RemoveSegmentation uses it to undo the preview.
-        _noColors.AddOrReplace(src, falseColors);
+        _noColors.AddOrReplace(src, (uint[])falseColors.Clone());
         if (_toothColors.TryGetValue(src, out var toothColors) && !(toothColors.Length == falseColors.Length))
         {
             // A mask whose length differs from the preview cannot be indexed per vertex, so it is
