@@ -484,10 +484,10 @@ public class SelectMeshViewModelBase : StaticallyActivatedToolViewModelBase<eDen
 		{
 			var dlgResult = await MessageBox.ShowYesNoAsync (Dental.Utils.Resources.GetString ("MeshEditing_SaveChangesTitle"),
 				Dental.Utils.Resources.GetString ("MeshEditing_SaveChanges", source), ContentDialogButton.Secondary);
-			// On Yes the edited mesh is uploaded into the renderer and saving ends here; on No or
-			// a dismissed dialog the code goes on to refresh the renderer from the core mesh and
-			// rewrite its geometry file.
-			if (dlgResult == EDialogResult.Yes)
+			// On No or a dismissed dialog the renderer's mesh is uploaded back into the core and
+			// saving ends here; on Yes the code goes on to refresh the renderer from the core mesh
+			// and rewrite its geometry file.
+			if (dlgResult != EDialogResult.Yes)
 			{
 				await VisLib.Core.Tools.UploadMeshToCoreAsync (r, true);
 				return true;
