@@ -74,6 +74,9 @@ public abstract class StaticallyActivatedToolViewModelBase<TActivation> : ToolVi
         
         lock (Lock)
         {
+            if (StaticActivation)
+                return Task.FromException(new MethodAccessException("Static Activation cannot be nested. Please, reconsider the app logic."));
+
             Caller = caller;
         }
 
