@@ -225,6 +225,7 @@ public class ToothEditorViewModel : EditableToothToolViewModelBase, IFlipControl
             filteredTos.Add(to);
         }
 
+        await AsyncTasks.RunInUIAsync(() => EditingModes.Clear());
         await EditingModes.UIAddRangeAsync(filteredTos);
             
         var defaultTool = D3DApp.TranslationRotation;
@@ -276,6 +277,8 @@ public class ToothEditorViewModel : EditableToothToolViewModelBase, IFlipControl
         _previousMode = EditingMode.Value;
 
         var zShadowState = UseZShadow.Value;
+        var before = EditableTeeth.Value?.ShowTooth ?? 0;
+        value--;
 
         if (EditableTeeth.Value is not null)
         {
@@ -284,8 +287,6 @@ public class ToothEditorViewModel : EditableToothToolViewModelBase, IFlipControl
         }
         await UpdatePinnedStatusAsync(null);
 
-        var before = EditableTeeth.Value?.ShowTooth ?? 0;
-        value--;
         _dynamicLegendSource.Set(null);
         // If the tooth has not changed, the method stops here, and the legend source stays
         // cleared.
