@@ -761,6 +761,8 @@ namespace Dental.CAD.ViewModels
             if (fa)
             {
                 //create combined objects
+                if (Interlocked.Exchange(ref this._lowerTeeth, null) is RendererBase oldLower) await oldLower.DisposeAsync();
+                if (Interlocked.Exchange(ref this._upperTeeth, null) is RendererBase oldUpper) await oldUpper.DisposeAsync();
 
                 {
                     // The lower combined renderer is created before the upper one, with its side
