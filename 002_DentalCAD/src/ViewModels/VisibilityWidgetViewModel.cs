@@ -39,15 +39,15 @@ namespace Dental.CAD.ViewModels
 	/// </summary>
 	public class VisibilityWidgetViewModel : TabViewModelBase
 	{
-		public readonly ObservableCollection<VisibilityItem> Objects;
-		public readonly ObservableCollection<ClippingPlane> Planes;
+		public readonly ObservableCollection<VisibilityItem> Objects = new();
+		public readonly ObservableCollection<ClippingPlane> Planes = new();
 
 		/// <summary>
 		/// Group nodes are created once and reused across reloads, so their children are replaced
 		/// by each Reload rather than the nodes themselves.
 		/// </summary>
 		private readonly VisibilityItem _groupUJ, _groupUJO, _groupLJ, _groupLJO, _groupT, _groupO;
-		private readonly ObservableCollection<CustomVI> _customVIs;
+		private readonly ObservableCollection<CustomVI> _customVIs = new();
 		private readonly LazyUICodeEvent _lazyUpdate;
 
 		public readonly UIPropertyC<ClippingPlane> SelectedPlane;
