@@ -49,9 +49,8 @@ namespace BackgroundProcess
         private static void IntSetDirectoryAttributes(string path, FileAttributes a)
         {
             var info = new DirectoryInfo(path);
-            // This only ORs the flags into the current attributes. It never clears one, so passing
-            // Normal does not remove ReadOnly or Hidden.
-            info.Attributes |= a;
+            // This replaces the current attributes, so passing Normal removes ReadOnly or Hidden.
+            info.Attributes = a;
         }
 
         private static long IntGetFileSize(string path)
@@ -335,8 +334,8 @@ namespace BackgroundProcess
             attrs |= FileAttributes.Directory;
             IntSetDirectoryAttributes(path, attrs);
             var newAttrs = IntGetDirectoryAttributes(path);
-            // Same check as for files, plus the Directory bit. Because the setter only adds flags,
-            // a flag that was already set and not requested makes this return false.
+            // Same check as for files, plus the Directory bit. The setter replaces the flags, so
+            // a flag that was already set and not requested is cleared.
             return (attrs & (FileAttributes.ReadOnly | FileAttributes.Archive | FileAttributes.Hidden | FileAttributes.System | FileAttributes.Normal | FileAttributes.Directory)) == (newAttrs & (FileAttributes.ReadOnly | FileAttributes.Archive | FileAttributes.Hidden | FileAttributes.System | FileAttributes.Normal | FileAttributes.Directory));
         }
 
