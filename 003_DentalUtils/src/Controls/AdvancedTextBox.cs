@@ -80,7 +80,10 @@ namespace Dental.Utils.Controls
                 {
                     // Every keystroke raises the hold before Value changes, so downstream
                     // processing waits for the edit to finish.
-                    HoldOn();
+                    if (_slider.FocusState != FocusState.Unfocused)
+                    {
+                        HoldOn();
+                    }
                     Value = _slider.Text;
                 };
             }
