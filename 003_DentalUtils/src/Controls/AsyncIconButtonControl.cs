@@ -22,9 +22,9 @@ namespace Dental.Utils.Controls
         public static readonly DependencyProperty IconPathProperty =
             DependencyProperty.Register("Icon", typeof(string), typeof(AsyncIconButtonControl), new PropertyMetadata(null));
         public static readonly DependencyProperty InProgressProperty =
-            DependencyProperty.Register("InProgress", typeof(bool), typeof(AsyncIconButtonControl), new PropertyMetadata(null));
+            DependencyProperty.Register("InProgress", typeof(bool), typeof(AsyncIconButtonControl), new PropertyMetadata(false));
         public static readonly DependencyProperty StateProperty =
-            DependencyProperty.Register("State", typeof(EState), typeof(AsyncIconButtonControl), new PropertyMetadata(null));
+            DependencyProperty.Register("State", typeof(EState), typeof(AsyncIconButtonControl), new PropertyMetadata(default(EState)));
         public static readonly DependencyProperty StateIconProperty =
             DependencyProperty.Register("StateIcon", typeof(string), typeof(AsyncIconButtonControl), new PropertyMetadata(null));
         public static readonly DependencyProperty StateIconBrushProperty =
