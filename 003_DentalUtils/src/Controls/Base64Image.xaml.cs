@@ -173,6 +173,7 @@ public partial class Base64Image : UserControl
         // in the visual tree.
         AllActiveBase64Images.Remove (this);
         _active = false;
+        _imageToLoad = null;
     }
 
     private void SetImage ()
@@ -339,6 +340,7 @@ public partial class Base64Image : UserControl
                     // and are skipped.
                     if (src is null) continue;
                     if (!src.StartsWith (path, StringComparison.OrdinalIgnoreCase)) continue;
+                    c._imageToLoad = null;
                     c.SetImage ();
                 }
         });
