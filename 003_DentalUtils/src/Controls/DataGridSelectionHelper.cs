@@ -94,10 +94,20 @@ namespace Dental.Utils.Controls
 
         /// <summary>
         /// Replaces and removals supply OldItems and adds supply NewItems. A Reset event carries
-        /// neither, so clearing the collection leaves the grid selection unchanged.
+        /// neither, so the grid selection is rebuilt from the current collection contents.
         /// </summary>
         static void SelectedItems_CollectionChanged(object sender, NotifyCollectionChangedEventArgs args)
         {
+            if (args.Action == NotifyCollectionChangedAction.Reset)
+            {
+                isSyncingSelection = true;
+                foreach (var dataGrid in GetOrCreateDataGrids((INotifyCollectionChanged)sender))
+                {
+                    SyncSelection(dataGrid, dataGrid.SelectedItems.Cast<object>().ToList(), (IList)sender);
+                }
+                isSyncingSelection = false;
+                return;
+            }
             RefreshSelectedItems(
                 (INotifyCollectionChanged)sender,
                 args.OldItems,
@@ -123,9 +133,12 @@ namespace Dental.Utils.Controls
             }
             foreach (object? item in args.AddedItems)
             {
-                items.Add(item);
+                if (!items.Contains(item))
+                {
+                    items.Add(item);
+                }
             }
-            // A user selection can add an item the collection already holds, so duplicates are
+            // Items the collection already holds are not added again; any remaining duplicates are
             // collapsed after each change.
             RemoveDuplicates(items);
         }
