@@ -14,6 +14,8 @@ namespace Dental.Utils.Controls
 
         private string _oldText;
 
+        private bool _settingValue;
+
         public DoubleTextBox()
         {
             IsSpellCheckEnabled = false;
@@ -72,11 +74,23 @@ namespace Dental.Utils.Controls
             // settles.
             this.Text = txt ?? string.Empty;
             dd = Conversions.AsUIDouble(this.Text);
-            this.Value = (dd == null) ? null : Math.Min(Math.Max(dd.Value, MinValue), MaxValue);
+            _settingValue = true;
+            try
+            {
+                this.Value = (dd == null) ? null : Math.Min(Math.Max(dd.Value, MinValue), MaxValue);
+            }
+            finally
+            {
+                _settingValue = false;
+            }
         }
 
         static void ValueCallback(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
+            if ((d as DoubleTextBox)._settingValue)
+            {
+                return;
+            }
             (d as DoubleTextBox).Text = $"{e.NewValue}";
         }
 
