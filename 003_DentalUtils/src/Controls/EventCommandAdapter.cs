@@ -770,20 +770,20 @@ public static class EventCommandAdapter
 			if (data is not IRelayCommand casted) return;
 			try
 			{
-				// Reads the clipboard as it is when the event fires, which may be the earlier
-				// clipboard content rather than the selection being cut.
+				// Reads the clipboard as it is when the event fires; the command runs only when it
+				// already holds text.
 				DataPackageView dataPackageView = Clipboard.GetContent();
 
 				if (dataPackageView.Contains(StandardDataFormats.Text))
 				{
-					// Handling the event suppresses the box's own cut, so the selected text is not
-					// removed by the box.
-					args.Handled = true;
-					_ = Task.Run(async () =>
+					// The event is left unhandled so the box performs its own cut; the command
+					// receives the selected text.
+					string selected = senderCast.SelectedText;
+					_ = Task.Run(() =>
 					{
 						try
 						{
-							string text = await dataPackageView.GetTextAsync();
+							string text = selected;
 							casted.Execute(text);
 						}
 						catch (Exception exc)
@@ -833,12 +833,12 @@ public static class EventCommandAdapter
 
 				if (dataPackageView.Contains(StandardDataFormats.Text))
 				{
-					args.Handled = true;
-					_ = Task.Run(async () =>
+					string selected = senderCast.SelectedText;
+					_ = Task.Run(() =>
 					{
 						try
 						{
-							string text = await dataPackageView.GetTextAsync();
+							string text = selected;
 							casted.Execute(text);
 						}
 						catch (Exception exc)
@@ -928,7 +928,8 @@ public static class EventCommandAdapter
 			{
 				// Async setters run on a worker thread; the text is read from the box before the
 				// task starts.
-				_ = Task.Run(() => castedAsyncS.SetAsync(senderCast.Text, false, true, true));
+				string text = senderCast.Text;
+				_ = Task.Run(() => castedAsyncS.SetAsync(text, false, true, true));
 				return;
 			}
 
@@ -1721,7 +1722,7 @@ public static class EventCommandAdapter
 			new PropertyMetadata(null));
 	/// <summary>
 	/// Per-viewer history of recently sent sizes, used by Invoke to drop repeats. Entries are added
-	/// for each viewer that raises a size and are never removed by the shown code.
+	/// for each viewer that raises a size and removed when the viewer unloads or is detached.
 	/// </summary>
 	private static readonly Dictionary<ScrollViewer, List<Size>> Sizes = new();
 	public static object GetContentSizeChangedCommand(DependencyObject obj) => obj.GetValue(ContentSizeChangedCommandProperty);
@@ -1738,12 +1739,15 @@ public static class EventCommandAdapter
 		{
 			casted.SizeChanged -= CastOnSizeChanged;
 			casted.ViewChanged -= CastOnViewChanged;
+			casted.Unloaded -= CastOnUnloaded;
+			Sizes.Remove(casted);
 		}
 
 		if (oldValue is null)
 		{
 			casted.SizeChanged += CastOnSizeChanged;
 			casted.ViewChanged += CastOnViewChanged;
+			casted.Unloaded += CastOnUnloaded;
 
 			object data = GetContentSizeChangedCommand(casted);
 			if (data is Binding binding) data = (casted.DataContext as IPropertyChanged)?.GetRelayCommand(binding.Path.Path);
@@ -1788,6 +1792,11 @@ public static class EventCommandAdapter
 			int dH = casted.ComputedHorizontalScrollBarVisibility == Visibility.Visible ? 18 : 0;
 
 			Invoke(cmd, new Size(Math.Max(0d, casted.ViewportWidth - dV), Math.Max(0d, casted.ViewportHeight - dH)), casted);
+		}
+
+		void CastOnUnloaded(object sender, RoutedEventArgs args)
+		{
+			if (sender is ScrollViewer unloaded) Sizes.Remove(unloaded);
 		}
 
 		// Skips a size equal to one of the last few sent, so a resize and a view change reporting
