@@ -23,7 +23,7 @@ namespace Dental.Utils.Controls
                 "ScrollToSelectedItemProperty",
                 typeof(bool),
                 typeof(ExtendedListView),
-                new PropertyMetadata(null, new PropertyChangedCallback(OnScrollToSelectedItemPropertyChanged)));
+                new PropertyMetadata(false, new PropertyChangedCallback(OnScrollToSelectedItemPropertyChanged)));
 
         public static readonly DependencyProperty CollectionItemsEnabledProperty =
             DependencyProperty.Register(
