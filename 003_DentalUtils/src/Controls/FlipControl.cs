@@ -344,6 +344,10 @@ namespace Dental.Utils.Controls
             // over max+1 and shifting back. Example: max 3, sel -1 gives FixMod(-1, 4) - 1 = 2, so
             // going back from no selection lands on the last item. Without it, sel 0 gives
             // FixMod(-1, 3) = 2.
+            if (max + isNullable == 0)
+            {
+                return;
+            }
             await index.SetAsync(FixMod(sel - 1 + isNullable, max + isNullable) - isNullable);
         }
 
@@ -356,6 +360,10 @@ namespace Dental.Utils.Controls
             // Same shifted ring as PrevImplAsync. Example: max 3 with no-selection support, sel 2
             // gives FixMod(4, 4) - 1 = -1, so going forward from the last item lands on no
             // selection.
+            if (max + isNullable == 0)
+            {
+                return;
+            }
             await index.SetAsync(FixMod(sel + 1 + isNullable, max + isNullable) - isNullable);
         }
 
