@@ -565,6 +565,7 @@ public partial class ImageLoader : UserControl
                                         // A failed lookup is evicted so a later load retries
                                         // instead of reusing null forever.
                                         DynamicCache.TryRemove(source, out _);
+                                        ReleaseRasterization(key);
                                     }
                                     else
                                     {
@@ -677,7 +678,10 @@ public partial class ImageLoader : UserControl
         var transformGroup = new TransformGroup();
         // The transforms apply in order: the original transform, then centring, then scaling
         // around the canvas centre (128,128).
-        transformGroup.Children.Add(path.RenderTransform);
+        if (path.RenderTransform is not null)
+        {
+            transformGroup.Children.Add(path.RenderTransform);
+        }
         transformGroup.Children.Add(new TranslateTransform { X = -centerX + 128, Y = -centerY + 128 }); // Center and shift
         transformGroup.Children.Add(new ScaleTransform { CenterX = 128, CenterY = 128, ScaleX = scale, ScaleY = scale }); // Scale from center
 
@@ -1425,6 +1429,14 @@ public partial class ImageLoader : UserControl
         _ = Rasterization.GetOrAdd(key, static _ => new TaskCompletionSource<SoftwareBitmapSource>());
     }
 
+    private static void ReleaseRasterization(string key)
+    {
+        if (!string.IsNullOrEmpty(key) && Rasterization.TryRemove(key, out TaskCompletionSource<SoftwareBitmapSource> completionSource))
+        {
+            _ = completionSource.TrySetResult(null);
+        }
+    }
+
     /// <summary>
     /// Create a rendered canvas and store it into cache for requested dimensions.
     /// </summary>
@@ -1439,6 +1451,7 @@ public partial class ImageLoader : UserControl
 
         if (rasterize is null)
         {
+            ReleaseRasterization(key);
             return;
         }
 
@@ -1480,16 +1493,27 @@ public partial class ImageLoader : UserControl
         SoftwareBitmapSource image = new();
         RenderTargetBitmap bitmap = new();
 
-        await bitmap.RenderAsync(rasterize, width, height);
-        IBuffer pixels = await bitmap.GetPixelsAsync();
-        SoftwareBitmap output = SoftwareBitmap.CreateCopyFromBuffer(pixels, BitmapPixelFormat.Bgra8, bitmap.PixelWidth, bitmap.PixelHeight, BitmapAlphaMode.Premultiplied);
+        try
+        {
+            await bitmap.RenderAsync(rasterize, width, height);
+            IBuffer pixels = await bitmap.GetPixelsAsync();
+            SoftwareBitmap output = SoftwareBitmap.CreateCopyFromBuffer(pixels, BitmapPixelFormat.Bgra8, bitmap.PixelWidth, bitmap.PixelHeight, BitmapAlphaMode.Premultiplied);
 
-        await image.SetBitmapAsync(output);
+            await image.SetBitmapAsync(output);
 
-        Disposals.Add(output);              // Add software bitmap to dispose list
-        // The result is published only after the bitmap is set, so waiters always receive a ready
-        // source.
-        @lock.TrySetResult(image);          // Set task for pending waiting actions.
+            Disposals.Add(output);              // Add software bitmap to dispose list
+            // The result is published only after the bitmap is set, so waiters always receive a ready
+            // source.
+            @lock.TrySetResult(image);          // Set task for pending waiting actions.
+        }
+        catch (Exception ex)
+        {
+            RunningLog.Instance.WriteLine("{0}.{1} *** SEVERE *** Failed to rasterize '{2}': {3}", nameof(ImageLoader), nameof(RasterizeNoWait), key, ex.Message);
+            ReleaseRasterization(key);
+            _ = @lock.TrySetResult(null);
+            rasterizationArea.Children.Remove(rasterize);
+            return;
+        }
 
         rasterizationArea.Children.Remove(rasterize);
         rasterizationArea.UpdateLayout();
