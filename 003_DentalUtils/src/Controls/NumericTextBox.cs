@@ -21,6 +21,7 @@ namespace Dental.Utils.Controls
         }
 
         private string _oldText;
+        private bool _settingValue;
         public int MinValue { get; set; }
         public int MaxValue { get; set; }
 
@@ -75,12 +76,24 @@ namespace Dental.Utils.Controls
             t = Text.AsInt();
             // When the text does not parse, Value becomes null. The setter stores 0 instead unless
             // AllowNull is set.
-            Value = !t.HasValue ? null : Math.Min(Math.Max(t.Value, MinValue), MaxValue);
+            _settingValue = true;
+            try
+            {
+                Value = !t.HasValue ? null : Math.Min(Math.Max(t.Value, MinValue), MaxValue);
+            }
+            finally
+            {
+                _settingValue = false;
+            }
         }
 
         private static void ValueCallback(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            (d as NumericTextBox).Text = $@"{e.NewValue}";
+            var box = d as NumericTextBox;
+            var current = box.Text.Trim();
+            // Keep an empty box or a lone minus sign that the user's own edit left there.
+            if (box._settingValue && (current.Length == 0 || current == "-")) return;
+            box.Text = $@"{e.NewValue}";
         }
     }
 }
