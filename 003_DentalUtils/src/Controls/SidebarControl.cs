@@ -28,14 +28,14 @@ public class SidebarControl : Control
     #region DependencyProperty
 
     public static readonly DependencyProperty IsOpenProperty = DependencyProperty.Register(nameof(IsOpen),
-        typeof(bool), typeof(SidebarControl), new PropertyMetadata(null, OnIsOpenPropertyChanged));
+        typeof(bool), typeof(SidebarControl), new PropertyMetadata(false, OnIsOpenPropertyChanged));
 
     public static readonly DependencyProperty SizeProperty = DependencyProperty.Register(nameof(Size),
         typeof(EFlyInSize), typeof(SidebarControl), new PropertyMetadata(EFlyInSize.Small));
 
     public static readonly DependencyProperty IsLightDismissOnProperty =
         DependencyProperty.Register(nameof(IsLightDismissOn), typeof(bool),
-            typeof(SidebarControl), new PropertyMetadata(null, null));
+            typeof(SidebarControl), new PropertyMetadata(false, null));
 
     public static readonly DependencyProperty ContentProperty = DependencyProperty.Register(nameof(Content),
         typeof(object), typeof(SidebarControl), null);
