@@ -203,24 +203,27 @@ namespace Dental.Utils.Controls
                 var str = m.Result("<rect$1$2>");
 
                 var re1 = new Regex(@"style=""fill:#([a-f0-9]+)""");
-                var color = re1.Match(str).Result("$1");
+                var color = re1.Match(str).Groups[1].Value;
                 // Eight hex digits are read as alpha first, and the alpha is skipped. For example,
                 // "ff1a2b3c" gives 1a, 2b, 3c. Only lowercase hex digits match.
                 var start = color.Length == 8 ? 2 : 0;
-                var r = Conversions.AsHexByte(color.Substring(0 + start, 2)) ?? (byte)0;
-                var g = Conversions.AsHexByte(color.Substring(0 + start + 2, 2)) ?? (byte)0;
-                var b = Conversions.AsHexByte(color.Substring(0 + start + 4, 2)) ?? (byte)0;
-                // Alpha is always forced to fully opaque.
-                ProgressBrush = new SolidColorBrush(Color.FromArgb(255, r, g, b));
+                if (color.Length >= 6)
+                {
+                    var r = Conversions.AsHexByte(color.Substring(0 + start, 2)) ?? (byte)0;
+                    var g = Conversions.AsHexByte(color.Substring(0 + start + 2, 2)) ?? (byte)0;
+                    var b = Conversions.AsHexByte(color.Substring(0 + start + 4, 2)) ?? (byte)0;
+                    // Alpha is always forced to fully opaque.
+                    ProgressBrush = new SolidColorBrush(Color.FromArgb(255, r, g, b));
+                }
 
                 var re2 = new Regex(@"width=""([0-9.]+)""");
-                width = re2.Match(str).Result("$1");
+                width = re2.Match(str).Groups[1].Value;
                 var re3 = new Regex(@"height=""([0-9.]+)""");
-                height = re3.Match(str).Result("$1");
+                height = re3.Match(str).Groups[1].Value;
                 var re4 = new Regex(@"x=""([0-9.]+)""");
-                x = re4.Match(str).Result("$1");
+                x = re4.Match(str).Groups[1].Value;
                 var re5 = new Regex(@"y=""([0-9.]+)""");
-                y = re5.Match(str).Result("$1");
+                y = re5.Match(str).Groups[1].Value;
 
                 content = content.Remove(m.Index, m.Length);
             }
