@@ -35,7 +35,7 @@ public class TileRadioButtonControl : RadioButton
     /// Length of the pie in terms of 1/8th of the circle
     /// </summary>
     public int TileCount {
-        set { SetValue(TileCountProperty, value * 8); }
-        get { return 8 * (int) GetValue(TileCountProperty); }
+        set { SetValue(TileCountProperty, value); }
+        get { return (int) GetValue(TileCountProperty); }
     }
 }
