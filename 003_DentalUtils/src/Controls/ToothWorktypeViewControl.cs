@@ -196,8 +196,8 @@ public class ToothWorktypeViewControl : Control
     {
         if (d as ToothWorktypeViewControl is { } control)
         {
-            control.OnApplyTemplate();
             control.ApplyEvent(e);
+            control.OnApplyTemplate();
         }
     }
 
@@ -224,7 +224,7 @@ public class ToothWorktypeViewControl : Control
         _toothNumber = newTooth.Number;
         if (ShowConnector)
             newTooth.ConnectorChanged += ToothWorktypeViewControl_ConnectorChanged;
-        else
+        else if (newTooth.Treatments != null)
             newTooth.Treatments.CollectionChanged += ToothWorktypeViewControl_CollectionChanged;
         newTooth.UpdateView += TWVC_UpdateView;
     }
