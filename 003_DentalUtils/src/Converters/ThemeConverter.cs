@@ -148,9 +148,10 @@ namespace Dental.Utils.Converters
                 return true;
             }
             
-            if (dict.ThemeDictionaries.ContainsKey(freeName))
+            if (dict.ThemeDictionaries.TryGetValue(Application.Current.RequestedTheme.ToString(), out object themeObj)
+                && themeObj is ResourceDictionary themeDict && themeDict.ContainsKey(freeName))
             {
-                o = dict.ThemeDictionaries[freeName];
+                o = themeDict[freeName];
                 return true;
             }
             
