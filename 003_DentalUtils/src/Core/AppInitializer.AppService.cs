@@ -98,6 +98,10 @@ namespace Dental.Utils.Core
 
                 await args.Request.SendResponseAsync(rets);
             }
+            catch (Exception ex)
+            {
+                RunningLog.Instance.WriteLine(@"{0} *** Message processing error: {1}", nameof(MessageFromRPC), ex.Message);
+            }
             finally
             {
                 // Complete the deferral so that the platform knows that we're done responding to the app service call.
@@ -157,11 +161,10 @@ namespace Dental.Utils.Core
                         using StreamWriter sw = new(ds, Encoding.Unicode);
                         sw.Write(str);
                         sw.Flush();
-                        // ToArray is read before the DeflateStream is disposed, so the final
-                        // deflate block may not be in the buffer yet. The reader has to accept the
-                        // data as it stands.
-                        a = ms.ToArray();
                     }
+                    // ToArray is read after the DeflateStream is disposed, so the final
+                    // deflate block is in the buffer.
+                    a = ms.ToArray();
                 }
             }
             return a;
