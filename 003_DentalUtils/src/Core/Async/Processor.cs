@@ -33,26 +33,44 @@ namespace Dental.Utils.Core.Async
         
         private void ProcessingLoop()
         {
-            while (_inputs.TryTake(out var t))
+            while (true)
             {
-                TOut output = _func(t.Item2);
-                // A duplicate ID overwrites the earlier output, so only the last result for an ID
-                // is kept.
-                _outputs.AddOrUpdate(t.Item1, output, (_,_) => output);
-            }
+                while (_inputs.TryTake(out var t))
+                {
+                    TOut output = _func(t.Item2);
+                    // A duplicate ID overwrites the earlier output, so only the last result for an ID
+                    // is kept.
+                    _outputs.AddOrUpdate(t.Item1, output, (_,_) => output);
+                }
 
-            Exit();
+                Exit();
+
+                if (_inputs.IsEmpty)
+                {
+                    return;
+                }
+
+                if (Enter() > MaxProcessors)
+                {
+                    Exit();
+                    return;
+                }
+            }
         }
 
         private int Enter()
         {
-            int result = Interlocked.Increment(ref _processors);
-
-            // The first loop to start resets the event, so WaitAsync blocks until the count drops
-            // back to 0.
-            if (result == 1)
+            int result;
+            lock (_sync)
             {
-                _event.Reset();
+                result = Interlocked.Increment(ref _processors);
+
+                // The first loop to start resets the event, so WaitAsync blocks until the count drops
+                // back to 0.
+                if (result == 1)
+                {
+                    _event.Reset();
+                }
             }
 
             return result;
@@ -60,9 +78,12 @@ namespace Dental.Utils.Core.Async
 
         private void Exit()
         {
-            if (Interlocked.Decrement(ref _processors) == 0)
+            lock (_sync)
             {
-                _event.Set();
+                if (Interlocked.Decrement(ref _processors) == 0)
+                {
+                    _event.Set();
+                }
             }
         }
 
@@ -86,6 +107,7 @@ namespace Dental.Utils.Core.Async
 
         private readonly Func<TIn, TOut> _func;
         private int _processors;
+        private readonly object _sync = new();
         /// <summary>
         /// Starts set, so WaitAsync completes at once when no work has been added.
         /// </summary>
