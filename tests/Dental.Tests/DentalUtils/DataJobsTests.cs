@@ -1,6 +1,7 @@
 using System.IO;
 using System.Linq;
 using System.Xml.Serialization;
+using Dental.Utils.Core.DataServices;
 using Dental.Utils.Graphics;
 using Dental.Utils.LibraryReaders;
 using Dental.Utils.XMLUtils;
@@ -34,6 +35,24 @@ namespace Dental.Tests.DentalUtils
             Assert.Same(ImageFormats.Instance.JPEG, ImageFormats.Instance.GetCodec("photo.jpeg"));
             Assert.Null(ImageFormats.Instance.GetCodec("notes.txt"));
             Assert.Null(ImageFormats.Instance.GetBGRAImage(new byte[] { 1, 2, 3, 4, 5 }));
+        }
+
+        [Fact]
+        public async Task DataServiceDispatcherReleasesTheOperationsQueuedBehindOneThatFails()
+        {
+            var dispatcher = new DataServiceDispatcher(() => true, typeof(DataJobsTests));
+            var release = new TaskCompletionSource<bool>();
+            var first = new DataServiceDispatcher.SyncPoint<bool>(DataServiceDispatcher.EOperation.NoOperation, () => release.Task);
+            var failing = new DataServiceDispatcher.SyncPoint<bool>(DataServiceDispatcher.EOperation.NoOperation, () => throw new InvalidOperationException());
+            var behind = new DataServiceDispatcher.SyncPoint<bool>(DataServiceDispatcher.EOperation.NoOperation, () => Task.FromResult(true));
+
+            dispatcher.Dispatch(first);
+            dispatcher.Dispatch(failing);
+            dispatcher.Dispatch(behind);
+            release.SetResult(true);
+
+            var waited = behind.WaitAsync();
+            Assert.Same(waited, await Task.WhenAny(waited, Task.Delay(5000)));
         }
 
         private static ExternalApps ReadLibrary(string xml) =>

@@ -18,6 +18,7 @@ public class DataServiceDispatcher
     private readonly Func<bool> _isObsolete;
     private readonly string? _nameSuffix;
     private Task? _task;
+    private readonly object _taskLock = new();
 
     private string GetDSName()
     {
@@ -47,7 +48,10 @@ public class DataServiceDispatcher
     {
         // Starts the loop only if none runs; it clears _task when it exits, so the next Dispatch
         // restarts it.
-        _task ??= Task.Factory.StartNew(ExecuteQueueAsync, _tokenSource.Token);
+        lock (_taskLock)
+        {
+            _task ??= Task.Factory.StartNew(ExecuteQueueAsync, _tokenSource.Token);
+        }
     }
 
     public void Dispatch(ISyncPoint task)
@@ -205,7 +209,18 @@ public class DataServiceDispatcher
         }
         finally
         {
-            _task = null;
+            while (scheduled.TryDequeue(out var rest))
+            {
+                rest.Signal();
+            }
+            lock (_taskLock)
+            {
+                _task = null;
+                if (!_queue.IsEmpty)
+                {
+                    RestartThreadIfNecessary();
+                }
+            }
         }
     }
 
