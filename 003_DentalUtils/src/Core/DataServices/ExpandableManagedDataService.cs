@@ -62,8 +62,9 @@ public abstract class ExpandableManagedDataService<TData> : ManagedDataService<T
         DateTime? localRMax;
         DateTime localMin;
         DateTime? localRMin;
-        // The committed range is widened here, before the fetch awaits, so a concurrent call sees
-        // the new bounds and does not fetch them again.
+        // The request and the cache are read here; the committed range is widened only together
+        // with the cache, once the fetch has succeeded.
+        List<TData> cached;
         lock (_previous)
         {
             localMax = _max;
@@ -77,24 +78,18 @@ public abstract class ExpandableManagedDataService<TData> : ManagedDataService<T
             {
                 _requestedMin = localMin;
             }
-            else if (localRMin.Value < localMin)
-            {
-                _min = localRMin.Value;
-            }
 
             if (localRMax == null)
             {
                 _requestedMax = localMax;
             }
-            else if (localRMax.Value > localMax)
-            {
-                _max = localRMax.Value;
-            }
+
+            cached = new(_previous);
         }
 
-        if (localRMax != null && localRMin != null && _previous.Any())
+        if (localRMax != null && localRMin != null && cached.Any())
         {
-            List<TData> result = new(_previous);
+            List<TData> result = new(cached);
 
             if (localRMin.Value < localMin)
             {
@@ -123,9 +118,14 @@ public abstract class ExpandableManagedDataService<TData> : ManagedDataService<T
 
                 result = result2.OrderBy(t => Key(t)).ToList();
             }
-            // The cache is replaced outside the lock, after the awaits.
-            _previous.Clear();
-            _previous.AddRange(result);
+            // The cache and its range are replaced together under the lock, after the awaits.
+            lock (_previous)
+            {
+                _min = localRMin.Value < localMin ? localRMin.Value : localMin;
+                _max = localRMax.Value > localMax ? localRMax.Value : localMax;
+                _previous.Clear();
+                _previous.AddRange(result);
+            }
             return (result, timeStamp);
         }
 
@@ -141,8 +141,13 @@ public abstract class ExpandableManagedDataService<TData> : ManagedDataService<T
         
         {
             var result = (await RangeRefreshImplAsync(localMin, localMax)).OrderBy(t => Key(t)).ToList();
-            _previous.Clear();
-            _previous.AddRange(result);
+            lock (_previous)
+            {
+                _min = localMin;
+                _max = localMax;
+                _previous.Clear();
+                _previous.AddRange(result);
+            }
             return (result, timeStamp);
         }
     }
