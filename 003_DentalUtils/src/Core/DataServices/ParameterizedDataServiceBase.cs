@@ -89,6 +89,12 @@ namespace Dental.Utils.Core.DataServices {
             lock (_updateTimeStampsUTC) {
                 _updateTimeStampsUTC.Clear();
             }
+            lock (_collectionMap) {
+                _collectionMap.Clear();
+            }
+            lock (_objectMapL1) {
+                _objectMapL1.Clear();
+            }
             DataAcquirer<TData>[] broadcastscopy;
             lock (_broadcasts) {
                 broadcastscopy = _broadcasts.ToArray();
