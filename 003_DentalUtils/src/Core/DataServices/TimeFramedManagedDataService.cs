@@ -199,7 +199,7 @@ namespace Dental.Utils.Core.DataServices
         #region TimeFrame
 
         /// <summary>
-        /// _intervals holds the ranges still to load; a frame with none is finished. _emptied marks
+        /// _intervals holds the ranges still to load; a frame with none and no fetch in progress is finished. _emptied marks
         /// a frame fully covered by other frames' data, so its next refresh fetches nothing.
         /// </summary>
         private class TimeFrame : IDisposable
@@ -208,6 +208,7 @@ namespace Dental.Utils.Core.DataServices
             private readonly DateTime _endUTC;
             private DateTime? _timeStampUTC;
             private bool _emptied = false;
+            private bool _loading = false;
 
             private readonly List<TData> _data = new List<TData>();
             private readonly List<Tuple<DateTime, DateTime>> _intervals = new List<Tuple<DateTime, DateTime>>();
@@ -236,6 +237,7 @@ namespace Dental.Utils.Core.DataServices
                 _data.Clear();
                 _data.AddRange(snapshot.Data);
                 _timeStampUTC = snapshot.Origin.UpdateTimeStampUTC;
+                _loading = false;
             }
 
             public bool Check(DateTime startUTC, DateTime endUTC)
@@ -280,6 +282,7 @@ namespace Dental.Utils.Core.DataServices
                 }
                 var requireRefresh = new List<Tuple<DateTime, DateTime>>(_intervals);
                 _intervals.Clear();
+                _loading = true;
                 return new Tuple<List<Tuple<DateTime, DateTime>>, List<TData>>(requireRefresh, new List<TData>(_data));
             }
 
@@ -289,7 +292,7 @@ namespace Dental.Utils.Core.DataServices
             /// </summary>
             public void TakeDataFrom(TimeFrame other, Func<TData, DateTime> timeF)
             {
-                if (other._intervals.Any())
+                if (other._intervals.Any() || other._loading)
                 {
                     // A frame still pending may hold only part of its window.
                     return; //we cant take data from non-finished frames
