@@ -277,8 +277,8 @@ public class DentalProject : ExocadTreatment
 
     /// <summary>
     /// File name is the folder name, plus the work type short name if one is given, plus the
-    /// project extension. An existing file is replaced. Errors are logged and not rethrown, so the
-    /// caller cannot tell whether the save failed.
+    /// project extension. An existing file is replaced. Errors are logged and rethrown, so the
+    /// caller can tell whether the save failed.
     /// </summary>
     public async Task Save(LTSFolder folder, WorkType workType = null)
     {
@@ -304,6 +304,7 @@ public class DentalProject : ExocadTreatment
         catch (Exception exception)
         {
             RunningLog.Instance.LogException(exception);
+            throw;
         }
     }
 
