@@ -14,6 +14,7 @@ public class DependencyGraph<T> where T : class
     /// to the relations clears this cache.
     /// </summary>
     private readonly Dictionary<int, T[][]> _cache = new();
+    private readonly Dictionary<int, Tuple<HashSet<T>, bool>> _cacheKeys = new();
 
 
     /// <summary>
@@ -71,6 +72,7 @@ public class DependencyGraph<T> where T : class
             }
 
             _cache.Clear();
+            _cacheKeys.Clear();
             _dependencies.Add(new (dependent, dependency));
         }
     }
@@ -92,6 +94,7 @@ public class DependencyGraph<T> where T : class
             if (_dependencies.RemoveAll(dep => dep.Item1 == dependent && dep.Item2 == dependency) > 0)
             {
                 _cache.Clear();
+                _cacheKeys.Clear();
             }
         }
     }
@@ -110,6 +113,7 @@ public class DependencyGraph<T> where T : class
             if (_dependencies.RemoveAll(dep => dep.Item1 == o || dep.Item2 == o) > 0)
             {
                 _cache.Clear();
+                _cacheKeys.Clear();
             }
         }
     }
@@ -134,17 +138,19 @@ public class DependencyGraph<T> where T : class
         lock (_dependencies)
         {
             // The XOR hash does not depend on order, but it can collide. For example, sets {a,b}
-            // and {c,d} with a^b == c^d would share a cache entry and return the wrong layers.
+            // and {c,d} with a^b == c^d share a hash, so the stored set and flag are compared too.
             int hash = includeMissing.GetHashCode();
             foreach (var x in remaining)
             {
                 hash ^= x!.GetHashCode();
             }
             
-            if (_cache.ContainsKey(hash))
+            if (_cache.ContainsKey(hash) && _cacheKeys[hash].Item2 == includeMissing && _cacheKeys[hash].Item1.SetEquals(remaining))
             {
                 return _cache[hash];
             }
+
+            var key = new Tuple<HashSet<T>, bool>(new HashSet<T>(remaining), includeMissing);
             
             while (remaining.Any())
             {
@@ -153,7 +159,8 @@ public class DependencyGraph<T> where T : class
 
             // The cached array of layers and the returned array share the same inner layer arrays,
             // so a caller that changes a layer also changes the cache.
-            _cache.Add(hash, layers.ToArray());
+            _cache[hash] = layers.ToArray();
+            _cacheKeys[hash] = key;
         }
 
         return layers.ToArray();

@@ -38,6 +38,25 @@ public class FoundationTests
         Assert.Equal(new[] { "a", "b" }, graph.GetDependenciesOf(c).Select(n => n.ToString()).Order());
     }
 
+    private sealed class HashedNode(string name, int hash)
+    {
+        public override int GetHashCode() => hash;
+        public override string ToString() => name;
+    }
+
+    [Fact]
+    public void DependencyGraph_SetsWithTheSameHashGetTheirOwnLayers()
+    {
+        // {a, b} and {c, d} hash alike (1 ^ 2 both times), yet each set is ordered on its own.
+        HashedNode a = new("a", 1), b = new("b", 2), c = new("c", 1), d = new("d", 2);
+        var graph = new DependencyGraph<HashedNode>();
+        graph.AddDependency(b, a);
+        graph.AddDependency(c, d);
+
+        Assert.Equal(new[] { "a" }, graph.BuildGraph([a, b])[0].Select(n => n.ToString()));
+        Assert.Equal(new[] { "d" }, graph.BuildGraph([c, d])[0].Select(n => n.ToString()));
+    }
+
     [Fact]
     public void DependencyGraph_MissingDependenciesAreLeftOutUnlessAskedFor()
     {
