@@ -5,6 +5,7 @@ using System.Linq;
 using System.Xml.Serialization;
 using Dental.Utils;
 using Dental.Utils.Core;
+using Dental.Utils.Core.Dispatching;
 using Dental.Utils.MVVM.ManagedProperties;
 using Xunit;
 
@@ -79,6 +80,27 @@ public class FoundationTests
         graph.AddDependency(c, b);
         graph.AddDependency(a, c);
         Assert.Throws<ArgumentException>(() => graph.BuildGraph([a, b, c]));
+    }
+
+    [Fact]
+    public async Task TaskDispatcher_StopDuringAGroupsSetupStillRunsItsTeardown()
+    {
+        var dispatcher = new AsyncTaskDispatcher();
+        var inSetup = new TaskCompletionSource();
+        var release = new TaskCompletionSource();
+        var tornDown = false;
+        dispatcher.Add(
+            async (_, _) => { inSetup.SetResult(); await release.Task; },
+            (_, _) => Task.CompletedTask,
+            (_, _) => { tornDown = true; return Task.CompletedTask; });
+
+        await inSetup.Task;
+        var stop = dispatcher.StopAsync();
+        release.SetResult();
+
+        Assert.Same(stop, await Task.WhenAny(stop, Task.Delay(5000)));
+        Assert.True(tornDown);
+        dispatcher.Dispose();
     }
 
     [Theory]

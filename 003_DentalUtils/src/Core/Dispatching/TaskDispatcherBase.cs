@@ -148,14 +148,26 @@ namespace Dental.Utils.Core.Dispatching
 
                     // StopAsync sets the flag before queuing its cleanup task, so that task is
                     // drained here and dropped with the rest; waiters are released but none of the
-                    // dropped jobs run.
+                    // dropped jobs run. The epilogue of a group whose prologue already ran is kept.
                     var isCleanup = Interlocked.Exchange(ref _clearFlag, 0) == 1;
                     if (isCleanup)
                     {
+                        var kept = new Deque<DispatchedTask>();
                         while (work.Count > 0)
                         {
                             var t2 = work.RemoveFromFront();
+                            if (t2.IsEpilogue && depth > kept.Count)
+                            {
+                                kept.AddToBack(t2);
+                                continue;
+                            }
+
                             t2.SetFinished();
+                        }
+
+                        while (kept.Count > 0)
+                        {
+                            work.AddToBack(kept.RemoveFromFront());
                         }
                     }
 
@@ -173,6 +185,12 @@ namespace Dental.Utils.Core.Dispatching
                         }
 
                         _event.Reset();
+                        if (!_pending.IsEmpty)
+                        {
+                            _completed.Reset();
+                            continue;
+                        }
+
                         if (Log)
                         {
                             RunningLog.Instance.WriteLine("{0} *** 1:Waiting for tasks", nameof(TaskDispatcherBase<T>));
