@@ -2342,7 +2342,7 @@ namespace Dental.Utils.Core.IO
 				if (path.Contains(myDocuments, StringComparison.InvariantCultureIgnoreCase))
 				{
 					Windows.Storage.StorageFolder documents = Windows.Storage.KnownFolders.DocumentsLibrary;
-					path = path.Replace(myDocuments + "\\", documents.Path, StringComparison.InvariantCultureIgnoreCase);
+					path = path.Replace(myDocuments + "\\", string.Empty, StringComparison.InvariantCultureIgnoreCase);
 					Windows.Storage.StorageFolder created = await documents.CreateFolderAsync(path, Windows.Storage.CreationCollisionOption.OpenIfExists);
 					path = created.Path;
 				}
@@ -2812,6 +2812,11 @@ namespace Dental.Utils.Core.IO
 
 			using (ZipArchive archive = await OpenZipArchiveAsync(f))
 			{
+				if (archive == null)
+				{
+					return new PackedHistoryData<T>(default, null, null, null, null, null);
+				}
+
 				Dictionary<string, string> additionalEntries = null;
 				if (ps.Any())
 				{
