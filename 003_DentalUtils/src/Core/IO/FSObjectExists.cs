@@ -149,12 +149,17 @@ public class FSObjectExists : IDisposable
 
     /// <summary>
     /// Swaps o atomically to the instance for path and disposes the previous one. If both refer to
-    /// the same shared instance, that instance is disposed while o still points to it.
+    /// the same shared instance, that instance is kept and not disposed.
     /// </summary>
     public static void Query(string path, ref FSObjectExists o)
     {
         var s2 = Query(path);
 
-        Interlocked.Exchange(ref o, s2)?.Dispose();
+        var old = Interlocked.Exchange(ref o, s2);
+
+        if (!ReferenceEquals(old, s2))
+        {
+            old?.Dispose();
+        }
     }
 }
