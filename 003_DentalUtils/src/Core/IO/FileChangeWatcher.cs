@@ -28,6 +28,10 @@ namespace Dental.Utils.Core.IO
             // Baseline date; a change event only reloads once the file's date differs from this.
             _fileDateTime = f.UtcDateTime;
 
+            Task queueTask = null;
+            CreateOldQueue(ref queueTask);
+            await queueTask;
+
             RunningLog.Instance.WriteLineIgnore("FileChangeWatcher *** The following file can be reloaded to match the changed content");
             RunningLog.Instance.WriteLineIgnore(f.Path);
 
