@@ -2,6 +2,7 @@ using System.IO;
 using System.Linq;
 using System.Xml.Serialization;
 using Dental.Utils.Core.DataServices;
+using Dental.Utils.Core.IO;
 using Dental.Utils.Graphics;
 using Dental.Utils.LibraryReaders;
 using Dental.Utils.XMLUtils;
@@ -102,6 +103,21 @@ namespace Dental.Tests.DentalUtils
             var colour = read.ListOfAccentColorCustomizations[0].Color.Value;
             Assert.Equal((255, 0x10, 0x20, 0x30), (colour.A, colour.R, colour.G, colour.B));
             Assert.Null(read.ListOfAccentColorCustomizations[1].Color);
+        }
+
+        [Fact]
+        public async Task FileEntityCacheReadsAgainAfterAFailedRead()
+        {
+            var path = "fec-" + Guid.NewGuid().ToString("N") + ".txt";
+            File.WriteAllText(path, "x");
+            var file = await LTSFile.GetFileFromPathAsync(path);
+            var reads = 0;
+            var cache = new FileEntityCache<int>(f => ++reads == 1 ? throw new IOException() : Task.FromResult(reads));
+
+            await Assert.ThrowsAsync<IOException>(() => cache.GetAsync(file));
+            // The file is unchanged, yet the failed read is not kept.
+            Assert.Equal(2, await cache.GetAsync(file));
+            File.Delete(path);
         }
     }
 }

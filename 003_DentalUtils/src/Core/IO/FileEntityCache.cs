@@ -45,7 +45,20 @@ namespace Dental.Utils.Core.IO
                 lz = _entities[key].Item2;
             }
 
-            return await lz.Task;
+            try
+            {
+                return await lz.Task;
+            }
+            catch
+            {
+                lock (_entities)
+                {
+                    Tuple<DateTimeOffset, AsyncLazy<T>> entry;
+                    if (_entities.TryGetValue(key, out entry) && entry.Item2 == lz)
+                        _entities.Remove(key);
+                }
+                throw;
+            }
         }
     }
 }
