@@ -320,11 +320,11 @@ public class IOFuncMapImplementation: IOFuncMap
 
     /// <summary>
     /// If the extension is unknown, the type is built from the extension without its leading dot,
-    /// for example ".xyz" becomes "application/xyz". This assumes GetExtension returns at least one
-    /// character.
+    /// for example ".xyz" becomes "application/xyz". A path without an extension gives an empty
+    /// subtype.
     /// </summary>
     public override Task<string> GetContentTypeAsync(string path)
-        => TemplateAsync(() => FileExtensionContentTypeProvider.Instance.TryGetContentType(path, out var ret) ? ret : "application/" + Legacy.GetExtension(path)[1..]);
+        => TemplateAsync(() => FileExtensionContentTypeProvider.Instance.TryGetContentType(path, out var ret) ? ret : "application/" + Legacy.GetExtension(path).TrimStart('.'));
 
     public override Task<IOResult<string>> GetActualNameAsync(string path)
         => TemplateBoolFailureAsync<string>(() => BackgroundProcess.Implementations.GetActualName(path));
