@@ -54,16 +54,25 @@ namespace Dental.Utils.Core.IO
                 catch { }
 
                 //COPY: exception expected
-                StorageFile protectedFile = await _sourceFolder.GetFileAsync(_protectedFileName);
-                await protectedFile.CopyAsync(_destinationEmptyFolder);
+                try {
+                    StorageFile protectedFile = await _sourceFolder.GetFileAsync(_protectedFileName);
+                    await protectedFile.CopyAsync(_destinationEmptyFolder);
+                }
+                catch { }
 
                 //COPY: exception expected
-                StorageFile noExtensionFile = await _sourceFolder.GetFileAsync(_noExtensionFileName);
-                await noExtensionFile.CopyAsync(_destinationEmptyFolder);
+                try {
+                    StorageFile noExtensionFile = await _sourceFolder.GetFileAsync(_noExtensionFileName);
+                    await noExtensionFile.CopyAsync(_destinationEmptyFolder);
+                }
+                catch { }
 
                 //COPY: exception expected
-                StorageFile exoticFile = await _exoticSourceFolder.GetFileAsync(_exoticFileName);
-                await exoticFile.CopyAsync(_destinationEmptyFolder);
+                try {
+                    StorageFile exoticFile = await _exoticSourceFolder.GetFileAsync(_exoticFileName);
+                    await exoticFile.CopyAsync(_destinationEmptyFolder);
+                }
+                catch { }
             }
         }
 
