@@ -57,6 +57,7 @@ namespace Dental.Utils.Core.IO
                 // Each test gets its own subfolder named after the test, so tests do not share or
                 // disturb each other's files.
                 _methodDependentSubFolder = await _methodDependentSubFolder.GetFolderAsync(TestName);
+                _methodDependentSubFolder = await _methodDependentSubFolder.GetFolderAsync("MethodDependentSubFolders");
                 _sourceFolder = await _methodDependentSubFolder.GetFolderAsync(_sourceFolderName);
                 _exoticSourceFolder = await _sourceFolder.GetFolderAsync(_exoticSourceFolderName);
                 _folderCopy = await _sourceFolder.GetFolderAsync(_FolderToCopy);

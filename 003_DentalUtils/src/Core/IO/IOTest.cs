@@ -292,8 +292,8 @@ public partial class IOTest      //class to run tests. The methods are divided i
             // rebuilt in full on each call.
             _methodDependentSubFolder = await root.CreateFolderAsync("MethodDependentSubFolders", Windows.Storage.CreationCollisionOption.ReplaceExisting);
             // Used both as a folder name and as a file name inside that folder, to exercise
-            // characters from many scripts plus symbols and path-like sequences.
-            string LiteralString = @"©ải £õ§ÏÏä©ĺĺĺ þå®Ì®Ì™ Þçě%?$* falló ñ文 字化 축하합니다 世代永承昌 Борс～(°Д°)～щ(´Д`щ)олг \\?\";
+            // characters from many scripts plus symbols; characters not allowed in names are stripped.
+            string LiteralString = string.Concat(@"©ải £õ§ÏÏä©ĺĺĺ þå®Ì®Ì™ Þçě%?$* falló ñ文 字化 축하합니다 世代永承昌 Борс～(°Д°)～щ(´Д`щ)олг \\?\".Split(Path.GetInvalidFileNameChars())).Trim();
 
             {
                 StorageFolder methodDepSourceFolder = await _methodDependentSubFolder.CreateFolderAsync(_sourceFolderName, Windows.Storage.CreationCollisionOption.ReplaceExisting);
@@ -418,7 +418,7 @@ public partial class IOTest      //class to run tests. The methods are divided i
             }
             else
             {
-                FileAttributes attributes = File.GetAttributes(folderPath);
+                FileAttributes attributes = File.GetAttributes(item.Path);
                 // A folder's read-only mark is removed recursively before the delete, so protected
                 // children don't block it.
                 if ((attributes & FileAttributes.ReadOnly) == FileAttributes.ReadOnly)
@@ -446,10 +446,11 @@ public partial class IOTest      //class to run tests. The methods are divided i
         {
 
             _rootFolder = await LTSFolder.GetFolderFromPathAsync(_testSourceRootFolderPath);
-            // _methodDependentSubFolder is first the "UWP" folder and then the folder named after
-            // the test. Every later lookup is relative to the test folder.
+            // _methodDependentSubFolder is first the "UWP" folder, then the folder named after
+            // the test, then its "MethodDependentSubFolders". Every later lookup is relative to that folder.
             _methodDependentSubFolder = await _rootFolder.Get_StorageFolderAsync(_UWPMethodFolder);
             _methodDependentSubFolder = await _methodDependentSubFolder.Get_StorageFolderAsync(TestName);
+            _methodDependentSubFolder = await _methodDependentSubFolder.Get_StorageFolderAsync("MethodDependentSubFolders");
             _sourceFolder = await _methodDependentSubFolder.Get_StorageFolderAsync(_sourceFolderName);
             // The exotic folder sits inside "Source", not at the test folder's top level.
             _exoticSourceFolder = await _sourceFolder.Get_StorageFolderAsync(_exoticSourceFolderName);
@@ -477,6 +478,7 @@ public partial class IOTest      //class to run tests. The methods are divided i
             // fields used by every LTS_ test.
             _lazyMethodDependentSubFolder = await _lazyRootFolder.GetFolderAsync(_LTSMethodFolder);
             _lazyMethodDependentSubFolder = await _lazyMethodDependentSubFolder.GetFolderAsync(TestName);
+            _lazyMethodDependentSubFolder = await _lazyMethodDependentSubFolder.GetFolderAsync("MethodDependentSubFolders");
             _lazySourceFolder = await _lazyMethodDependentSubFolder.GetFolderAsync(_sourceFolderName);
             _lazyExoticSourceFolder = await _lazySourceFolder.GetFolderAsync(_exoticSourceFolderName);
             _lazyFolderCopy = await _lazySourceFolder.GetFolderAsync(_FolderToCopy);
@@ -1301,14 +1303,14 @@ public partial class IOTest      //class to run tests. The methods are divided i
             string resFolderUWP = await Legacy.GetFolderAttributesAsync(_sourceFolder, _FolderToCopy);
             string resFolderLTS = await _lazySourceFolder.GetFolderAttributesAsync(_FolderToCopy);
 
-            if (!resFolderLTS.Contains(resFolderLTS))
+            if (!resFolderLTS.Contains(resFolderUWP))
             {
                 throw new Exception("Incorrect attribute detection.");
             }
 
             //Write-protected folder test.
-            resFolderUWP = await Legacy.GetFolderAttributesAsync(_sourceFolder, _destinationWriteProtectedFolderName);
-            resFolderLTS = await _lazySourceFolder.GetFolderAttributesAsync(_destinationWriteProtectedFolderName);
+            resFolderUWP = await Legacy.GetFolderAttributesAsync(_methodDependentSubFolder, _destinationWriteProtectedFolderName);
+            resFolderLTS = await _lazyMethodDependentSubFolder.GetFolderAttributesAsync(_destinationWriteProtectedFolderName);
             // The two attribute strings must be exactly equal, or the test fails.
             if (resFolderUWP != resFolderLTS)
             {
@@ -1316,28 +1318,28 @@ public partial class IOTest      //class to run tests. The methods are divided i
             }
 
             //WriteProtected file test.
-            await Legacy.GetFileAttributesAsync(_destinationWriteProtectedFolder, _protectedFileName);
-            await _lazyDestinationWriteProtectedFolder.GetFileAttributesAsync(_protectedFileName);
+            resFolderUWP = await Legacy.GetFileAttributesAsync(_destinationWriteProtectedFolder, _protectedFileName);
+            resFolderLTS = await _lazyDestinationWriteProtectedFolder.GetFileAttributesAsync(_protectedFileName);
 
-            if (!resFolderLTS.Contains(resFolderLTS))
+            if (!resFolderLTS.Contains(resFolderUWP))
             {
                 throw new Exception("Incorrect attribute detection.");
             }
 
             //No extension file test.
-            await Legacy.GetFileAttributesAsync(_sourceFolder, _noExtensionFileName);
-            await _lazySourceFolder.GetFileAttributesAsync(_noExtensionFileName);
+            resFolderUWP = await Legacy.GetFileAttributesAsync(_sourceFolder, _noExtensionFileName);
+            resFolderLTS = await _lazySourceFolder.GetFileAttributesAsync(_noExtensionFileName);
 
-            if (!resFolderLTS.Contains(resFolderLTS))
+            if (!resFolderLTS.Contains(resFolderUWP))
             {
                 throw new Exception("Incorrect attribute detection.");
             }
 
             //Exotic folder name test.
-            await Legacy.GetFileAttributesAsync(_exoticSourceFolder, _exoticFileName);
-            await _lazyExoticSourceFolder.GetFileAttributesAsync(_exoticFileName);
+            resFolderUWP = await Legacy.GetFileAttributesAsync(_exoticSourceFolder, _exoticFileName);
+            resFolderLTS = await _lazyExoticSourceFolder.GetFileAttributesAsync(_exoticFileName);
 
-            if (!resFolderLTS.Contains(resFolderLTS))
+            if (!resFolderLTS.Contains(resFolderUWP))
             {
                 throw new Exception("Incorrect attribute detection.");
             }
