@@ -328,14 +328,14 @@ public class LTSFile : TimedObject<string> {
         get {
             // Falls back to "application/" plus the extension without its dot, so "scan.stl" with
             // no mapping gives "application/stl".
-            return FileExtensionContentTypeProvider.Instance.TryGetContentType(Object, out string contentType) ? contentType : "application/" + GetFileExtension(Object)[1..];
+            return FileExtensionContentTypeProvider.Instance.TryGetContentType(Object, out string contentType) ? contentType : "application/" + GetFileExtension(Object).TrimStart('.');
         }
     }
 
     public async Task<string> GetActualNameAsync() {
         IOResult<string> result = await DataStorage.GetActualNameAsync(Path);
         // When the name cannot be resolved, the path as stored is returned unchanged.
-        if (result.Processed)
+        if (result.Processed && !result.IsNegative)
             return result.Result!;
         
         return Path;
