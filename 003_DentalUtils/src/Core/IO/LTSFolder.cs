@@ -264,13 +264,12 @@ namespace Dental.Utils.Core.IO {
             if (foundFiles.Success && foundFolders.Success) {
                 var completeFolders = foundFolders.Objects.Select(folder => new LTSFolder(currentFolderPath, folder)).ToList();
 
-                // For each file, the folder passed to LTSFile is the first listed folder whose
-                // path starts with the file's parent path. It is a prefix match, so it can be a
-                // nested subfolder of the parent. It is null when none matches, for example for
+                // For each file, the folder passed to LTSFile is the listed folder whose path
+                // equals the file's parent path. It is null when none matches, for example for
                 // files directly in this folder.
                 return foundFiles.Objects.Select(file => {
                     string parentPath = GetDirectoryName(Combine(currentFolderPath, file.Object));
-                    var folder = completeFolders.FirstOrDefault(folder => folder.Object.StartsWith(parentPath, StringComparison.OrdinalIgnoreCase));
+                    var folder = completeFolders.FirstOrDefault(folder => string.Equals(folder.Object, parentPath, StringComparison.OrdinalIgnoreCase));
 
                     return new LTSFile(currentFolderPath, file, folder);
                 }).ToList();
@@ -557,7 +556,7 @@ namespace Dental.Utils.Core.IO {
             var ior = await DataStorage.GetLibraryFolderAsync(library);
 
             if (ior.Processed) {
-                return new LTSFolder(ior);
+                return ior.IsNegative ? null : new LTSFolder(ior);
             }
 
             // Used only when DataStorage did not process the request. It resolves the library's
