@@ -408,7 +408,7 @@ namespace Dental.Utils.Core.IO
                         string un = fn.GetFileName();
                         // The folder is created before the empty-name check, so directory entries
                         // ending in "/" still produce their folder and nothing else.
-                        StorageFolder subFolder = await folder.CreateFolderAsync(dn, CreationCollisionOption.OpenIfExists.Cvt());
+                        StorageFolder subFolder = string.IsNullOrEmpty(dn) ? folder : await folder.CreateFolderAsync(dn, CreationCollisionOption.OpenIfExists.Cvt());
                         if (string.IsNullOrEmpty(un)) continue;
                         using BinaryReader r = new(entry.Open());
                         StorageFile file = await subFolder.CreateFileAsync(un, CreationCollisionOption.ReplaceExisting.Cvt());
