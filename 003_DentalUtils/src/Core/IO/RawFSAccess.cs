@@ -935,7 +935,7 @@ namespace Dental.Utils.Core.IO
                 using var f = CreateFile2FromApp(path, DesiredAccess.FILE_ADD_FILE, ShareMode.Exclusive, CreationDisposition.CREATE_ALWAYS, nint.Zero);
                 var error = Marshal.GetLastWin32Error();
                 if (error == 0x02 || error == 0x03)//FILE_NOT_FOUND | ERROR_PATH_NOT_FOUND
-                    return true;
+                    return false;
                 if (f.IsInvalid || f.IsClosed)
                     return false;
                 var d = content.Length;
@@ -1043,7 +1043,7 @@ namespace Dental.Utils.Core.IO
                 using var f = CreateFile2FromApp(path, DesiredAccess.FILE_ADD_FILE, ShareMode.Exclusive, CreationDisposition.CREATE_ALWAYS, nint.Zero);
                 var error = Marshal.GetLastWin32Error();
                 if (error == 0x02 || error == 0x03)//FILE_NOT_FOUND | ERROR_PATH_NOT_FOUND
-                    return true;
+                    return false;
                 if (f.IsInvalid || f.IsClosed)
                     return false;
                 Encoding h;
@@ -1093,7 +1093,7 @@ namespace Dental.Utils.Core.IO
                 using var f = CreateFile2FromApp(path, DesiredAccess.FILE_ADD_FILE, ShareMode.Exclusive, CreationDisposition.OPEN_ALWAYS, nint.Zero);
                 var error = Marshal.GetLastWin32Error();
                 if (error == 0x02 || error == 0x03)//FILE_NOT_FOUND | ERROR_PATH_NOT_FOUND
-                    return true;
+                    return false;
                 if (f.IsInvalid || f.IsClosed)
                     return false;
                 Encoding h;
@@ -1497,7 +1497,7 @@ namespace Dental.Utils.Core.IO
                     } while (FindNextFile(hFind, out findData));
             }
 
-            return new IOResult<long>(ermm);
+            return flag ? new IOResult<long>(ermm) : rhggh;
         }
 
         /// <summary>
@@ -1936,7 +1936,7 @@ namespace Dental.Utils.Core.IO
                 return null;
             // All three share modes are granted so the watch handle doesn't block others from
             // reading, writing, renaming or deleting inside the folder.
-            return CreateFileFromApp(path, DesiredAccess.FILE_LIST_DIRECTORY, ShareMode.FILE_SHARE_DELETE | ShareMode.FILE_SHARE_READ | ShareMode.FILE_SHARE_WRITE, nint.Zero, CreationDisposition.OPEN_ALWAYS, 33554560U, nint.Zero);
+            return CreateFileFromApp(path, DesiredAccess.FILE_LIST_DIRECTORY, ShareMode.FILE_SHARE_DELETE | ShareMode.FILE_SHARE_READ | ShareMode.FILE_SHARE_WRITE, nint.Zero, CreationDisposition.OPEN_EXISTING, 33554560U, nint.Zero);
         }
 
         internal static bool WatchFolder(SafeFileHandle p, nint buffer, int length, bool recursive, NotifyFilters filter, out uint bytes)
