@@ -15,7 +15,7 @@ namespace Dental.Utils.Core
 
         public int GetHashCode(ImplantSelectionItem instance)
         {
-            return instance.ShortName.Value?.GetHashCode() ?? 0;
+            return instance.ShortName.Value is string name ? StringComparer.InvariantCultureIgnoreCase.GetHashCode(name) : 0;
         }
     }
 }

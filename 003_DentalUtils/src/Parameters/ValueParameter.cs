@@ -383,7 +383,7 @@ public class ValueParameter<T> : PropertyChangedBase, IValueParameter
         return Equals((ValueParameter<T>)obj);
     }
 
-    public override int GetHashCode() => _name.GetHashCode();
+    public override int GetHashCode() => StringComparer.OrdinalIgnoreCase.GetHashCode(_name);
 
     public static bool operator ==(ValueParameter<T> myItem1, IValueParameter myItem2) =>
         Equals(myItem1, myItem2);

@@ -25,12 +25,11 @@ namespace Dental.CAD.Logic.PrSt
         public class PathEqualityComparer : IEqualityComparer<PrintStudioItem>
         {
             /// <summary>
-            /// Paths are compared ignoring case, but the hash is case-sensitive. Two paths that
-            /// differ only in case can therefore be equal yet hash apart.
+            /// Paths are compared and hashed ignoring case.
             /// </summary>
             public bool Equals(PrintStudioItem a, PrintStudioItem b) => string.Equals(a?.FullSourcePath, b?.FullSourcePath, StringComparison.InvariantCultureIgnoreCase);
             public int GetHashCode(PrintStudioItem instance) => 
-                instance.FullSourcePath?.GetHashCode() ?? 0;
+                instance.FullSourcePath is string path ? StringComparer.InvariantCultureIgnoreCase.GetHashCode(path) : 0;
         }
 
         /// <summary>
