@@ -37,7 +37,12 @@ namespace Dental.Utils.Core
         /// ParentList and belongs to that list only if the caller adds it.
         /// </summary>
         public ImplantSelectionItem(ImplantSelectionItem implantSelectionItem)
-            : this(implantSelectionItem.ParentList)
+            : this(implantSelectionItem, implantSelectionItem.ParentList)
+        {
+        }
+
+        ImplantSelectionItem(ImplantSelectionItem implantSelectionItem, IEnumerable<ImplantSelectionItem> parentList)
+            : this(parentList)
         {
             Title.Set(implantSelectionItem.Title.Value, false, true, true);
             ShortName.Set(implantSelectionItem.ShortName.Value, false, true, true);
@@ -53,7 +58,7 @@ namespace Dental.Utils.Core
 
             foreach (var subItem in implantSelectionItem.SubTypes)
             {
-                SubTypes.Add(new ImplantSelectionItem(subItem));
+                SubTypes.Add(new ImplantSelectionItem(subItem, SubTypes));
             }
         }
 
