@@ -48,7 +48,7 @@ namespace Dental.Utils.Core
 					T v;
 					// Names are computed on every lookup, so a renamed object is found under its
 					// current name.
-					if (!tuple.Item2.TryGetTarget(out v) || _getName(v) != key || lastTimeStamp >= tuple.Item1) continue;
+					if (!tuple.Item2.TryGetTarget(out v) || _getName(v) != key) continue;
 
 					value = v;
 					lastTimeStamp = tuple.Item1;
