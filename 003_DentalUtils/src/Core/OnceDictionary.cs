@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 
 namespace Dental.Utils.Core
 {
@@ -80,6 +81,8 @@ namespace Dental.Utils.Core
 
 			TData data;
 			var hasInit = false;
+			object heldLock = null;
+			var lockTaken = false;
 
 			lock (_dictionary)
 			{
@@ -89,14 +92,25 @@ namespace Dental.Utils.Core
 					data = _generator(k);
 					_dictionary.Add(k, data);
 					hasInit = null != _init;
+					// The creator holds the value lock before the value becomes visible to others.
+					heldLock = data;
+					Monitor.Enter(heldLock, ref lockTaken);
 				}
 			}
 
 			// Init runs only for the caller that created the value; others block on the value lock
 			// until init ends.
-			lock ((object)data)
-				if (hasInit)
-					_init(k, data);
+			try
+			{
+				lock ((object)data)
+					if (hasInit)
+						_init(k, data);
+			}
+			finally
+			{
+				if (lockTaken)
+					Monitor.Exit(heldLock);
+			}
 
 			return data;
 		}
