@@ -954,19 +954,26 @@ namespace Dental.Utils.Core
 
 			try
 			{
-				// All definition files anywhere under the folder are removed first, so only the
-				// new one remains. Failures are logged and not thrown.
+				// The new definition is written first; only then are all other definition files
+				// anywhere under the folder removed, so only the new one remains. Failures are
+				// logged and not thrown.
 				List<LTSFile> files = await projectFolder.GetFilesAsync(FolderDepth.Deep, [Constants.WORKTYPE_DEFINITION_EXTENSION]);
+
+				string? name = worktypeDefinition.File?.Name;
+				if (string.IsNullOrEmpty(name))
+					return;
+				LTSFile newFile = await projectFolder.CreateFileAsync(name, CreationCollisionOption.ReplaceExisting);
+				var result = await DataStorage.SerializeJsonDataAsync(
+					newFile,
+					worktypeDefinition, new JsonSerializerSettings { ReferenceLoopHandling = ReferenceLoopHandling.Ignore });
+				if (!result.Success)
+					return;
 
 				foreach (var file in files)
 				{
-					await file.DeleteAsync();
+					if (!string.Equals(file.Path, newFile.Path, StringComparison.OrdinalIgnoreCase))
+						await file.DeleteAsync();
 				}
-
-				string? name = worktypeDefinition.File?.Name;
-				await DataStorage.SerializeJsonDataAsync(
-					await projectFolder.CreateFileAsync(name, CreationCollisionOption.ReplaceExisting),
-					worktypeDefinition, new JsonSerializerSettings { ReferenceLoopHandling = ReferenceLoopHandling.Ignore });
 			}
 			catch (Exception ex) { RunningLog.Instance.LogException(ex); }
 		}
@@ -1002,7 +1009,7 @@ namespace Dental.Utils.Core
 			
 			// The file's write time wins when it is later than the stored Modified value, so
 			// external edits show up in date grouping. A missing Modified is left unset.
-			DateTime fileUpdated = f.UtcDateTime.DateTime;
+			DateTime fileUpdated = f.UtcDateTime.LocalDateTime;
 			if (deserializedProject.Modified.Value is { } valueOfModified && valueOfModified < fileUpdated)
 				deserializedProject.Modified.Set(fileUpdated, enforce: true);
 

@@ -150,7 +150,7 @@ namespace Dental.Utils.Project.Exocad
             // Setting the modified date to now also forces the project out of the archive.
             projectFile.Archived.Set(isArchived && !setModifiedDateToNow);
             projectFile.Created.Set(createdDateTime);
-            projectFile.Modified.Set(setModifiedDateToNow? DateTime.Now : cif.UtcDateTime.DateTime);
+            projectFile.Modified.Set(setModifiedDateToNow? DateTime.Now : cif.UtcDateTime.LocalDateTime);
 
             projectFile.WorkTypeDefinition.Set(wtd.Id);
 
