@@ -41,10 +41,9 @@ namespace Dental.Utils.Core
             // Return true if strIn is in valid e-mail format.
             try
             {
-                // The pattern is anchored only at the start, so trailing text after a valid prefix
-                // still matches.
+                // The pattern is anchored at both ends, so the whole input must match.
                 return Regex.IsMatch(strIn,
-                    @"^([A-Z0-9._%+-]+@[A-Z0-9.-]+)", RegexOptions.IgnoreCase,
+                    @"^([A-Z0-9._%+-]+@[A-Z0-9.-]+)\z", RegexOptions.IgnoreCase,
                     TimeSpan.FromMilliseconds(250));
             }
             catch (RegexMatchTimeoutException)

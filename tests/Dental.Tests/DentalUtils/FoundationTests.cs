@@ -123,6 +123,7 @@ public class FoundationTests
     [InlineData("", false)]
     [InlineData("no-at-sign.example.com", false)]
     [InlineData("two@@example.com", false)]
+    [InlineData("lab@example.com, nothing else", false)]
     public void IsValidEmail_AcceptsOnlyAddresses(string address, bool valid)
         => Assert.Equal(valid, RegexUtilities.IsValidEmail(address));
 
