@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 
 namespace Dental.Utils.Core
@@ -15,7 +16,7 @@ namespace Dental.Utils.Core
 
         public int GetHashCode(ImplantSelectionItem instance)
         {
-            return instance.SupplierName.Value?.GetHashCode() ?? 0;
+            return instance.SupplierName.Value is string name ? StringComparer.InvariantCultureIgnoreCase.GetHashCode(name) : 0;
         }
     }
 }
