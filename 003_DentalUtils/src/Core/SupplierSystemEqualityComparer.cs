@@ -15,7 +15,7 @@ namespace Dental.Utils.Core
 
         public int GetHashCode(ImplantSelectionItem instance)
         {
-            return instance.SupplierSystem.Value?.GetHashCode() ?? 0;
+            return instance.SupplierSystem.Value == null ? 0 : System.StringComparer.InvariantCultureIgnoreCase.GetHashCode(instance.SupplierSystem.Value);
         }
     }
 }
