@@ -90,7 +90,15 @@ namespace Dental.Utils.Core
                 }
             }
             catch (Exception)
-            { 
+            {
+                // A loop that ends while its own source is still installed releases it and
+                // reports itself disabled, so a later enable starts a new loop.
+                var cts = this._token;
+                if (cts != null && cts.Token == ct
+                    && Interlocked.CompareExchange(ref this._token, null, cts) == cts)
+                {
+                    this._enabled = false;
+                }
             }
         }
 
