@@ -24,7 +24,7 @@ namespace Dental.Utils.Core {
 				if (!exists || !hasTag)
 					AddToast(title, stringContent, tag);
 				else
-					UpdateToast(title, stringContent, tag);
+					AddToast(title, stringContent, tag);
 			}
 		}
 
