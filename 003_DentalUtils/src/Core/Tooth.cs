@@ -377,11 +377,11 @@ namespace Dental.Utils.Core
             if (existing != null)
             {
                 // The new treatment is inserted at the old one's index before the old one is
-                // removed, so a replacement keeps its position in the list. RemoveTreatment also
-                // clears the implant selection if the replaced treatment was implant based, even
-                // though the replacement may be implant based too.
+                // removed, so a replacement keeps its position in the list. The implant selection
+                // is cleared only if the replaced treatment was implant based and the replacement
+                // is not.
                 Treatments.Insert(Treatments.IndexOf(existing), treatment);
-                RemoveTreatment(existing);
+                if (treatment.WorkType.IsImplantBased) Treatments.Remove(existing); else RemoveTreatment(existing);
             }
             else
             {
