@@ -74,8 +74,8 @@ public class Treatment
             DentalNumericField fieldAssoc = fieldsassoc.FirstOrDefault(x => string.Equals(x.ShortName, jsonNumeric.ShortName, StringComparison.OrdinalIgnoreCase));
             if (fieldAssoc != null)
             {
-                // A saved entry with a null value throws here.
-                DentalNumericField field = new DentalNumericField(fieldAssoc, jsonNumeric.Value.Value);
+                // A saved entry with a null value keeps the configured default.
+                DentalNumericField field = jsonNumeric.Value.HasValue ? new DentalNumericField(fieldAssoc, jsonNumeric.Value.Value) : fieldAssoc;
                 NumericParameters.Add(field);
             }
         }
@@ -292,9 +292,15 @@ public class Treatment
 
         if (preferredCamTypeShortName == null)
         {
-            // With no preferred axis, the first cam type allowed for the material is taken. This
-            // throws if the material allows none.
-            treatment.MillingMachineAxis = configuration.CamTypes.FirstOrDefault(c => material.CamTypeDecomposedIDs.Contains(c.Id)).ShortName;
+            // With no preferred axis, the first cam type allowed for the material is taken. If the
+            // material allows none, the treatment cannot be created.
+            CamType defaultCamType = configuration.CamTypes.FirstOrDefault(c => material.CamTypeDecomposedIDs.Contains(c.Id));
+            if (defaultCamType == null)
+            {
+                RunningLog.Instance.WriteLine($"No cam type is avaliable for the material {materialShortName}, treatment cannnot be created!");
+                return null;
+            }
+            treatment.MillingMachineAxis = defaultCamType.ShortName;
         }
         else
         {
@@ -329,6 +335,7 @@ public class Treatment
         // Settings start from the configured defaults. Saved values are applied afterwards through
         // the Set methods.
         treatment.NumericParameters.AddRange(worktype.GetNumericFieldsAssociated(EOverrideFilter.All, material).Select(x => new DentalNumericField(x)));
+        treatment.NumericEnumerativeParameters.AddRange(worktype.GetNumericEnumerativeFieldsAssociated(EOverrideFilter.All, material).Select(x => new DentalNumericEnumerativeField(x)));
         treatment.BooleanParameters.AddRange(worktype.GetBooleanFieldsAssociated(EOverrideFilter.All, material).Select(x => new DentalBooleanField(x)));
         treatment.TextParameters.AddRange(worktype.GetTextFieldsAssociated(EOverrideFilter.All, material).Select(x => new DentalTextField(x, material?.Id)));
         // Material properties come from the material itself, while SetMaterialProperties reads
