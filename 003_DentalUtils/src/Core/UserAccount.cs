@@ -90,9 +90,9 @@ public class UserAccount
                     RunningLog.Instance.WriteLine("Server response received");
                     if (user.ServerResult != EResult.Success)
                         user.Message = PortalServices.Instance.GetServerMessages(user.ServerResult, "Login");
-                    // These four results mean the saved token itself is rejected, so it is dropped
+                    // These results mean the saved token itself is rejected, so it is dropped
                     // from memory and the HTTP client is rebuilt before the cache is set.
-                    var invalidTokenEnum = user.ServerResult is EResult.InvalidLogin or EResult.AlreadyLoggedIn or EResult.UserLocked or EResult.UserNotActivated;
+                    var invalidTokenEnum = user.ServerResult is EResult.InvalidLogin or EResult.AlreadyLoggedIn or EResult.UserLocked or EResult.UserNotActivated or EResult.InvalidToken;
                     if (invalidTokenEnum)
                     {
                         UserToken4Server = null;
@@ -115,6 +115,7 @@ public class UserAccount
                         case EResult.AlreadyLoggedIn:
                         case EResult.UserLocked:
                         case EResult.UserNotActivated:
+                        case EResult.InvalidToken:
                         {
                             await UserCache.SetAsync(new PortalResult<User>
                             {
