@@ -83,6 +83,11 @@ namespace Dental.Utils.Core
                 {
                     // Fills _result and the removal and reset sets. The source and target
                     // definitions are attached only after this call.
+                    _result = new ExchangeResult();
+                    _booleanFieldsToRemove.Clear();
+                    _textFieldsToRemove.Clear();
+                    _numericFieldsToRemove.Clear();
+                    _numericFieldsToReset.Clear();
                     TestWorkTypeExchange(toothViewModel, targetWorktypeDefinition);
                     _result.SourceDefinition = sourceWorktypeDefinition;
                     _result.TargetDefinition = targetWorktypeDefinition;
