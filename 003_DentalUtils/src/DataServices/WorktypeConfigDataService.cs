@@ -143,9 +143,13 @@ public class WorktypeConfigDataService
 		foreach (LTSFile file in externFiles)
 		{
 			PortalResult<Json.Configuration> externalConfig = await Json.Configuration.LoadFromFileAsync(file);
-			// A file that does not parse as a configuration is still passed on as null here; the
-			// loop does not skip it.
-			LoadedWorktypeConfiguration config = new LoadedWorktypeConfiguration(externalConfig.Data as Json.Configuration);
+			// A file that does not parse as a configuration is skipped by the loop.
+			var parsedConfig = externalConfig.Data as Json.Configuration;
+			if (parsedConfig == null)
+			{
+				continue;
+			}
+			LoadedWorktypeConfiguration config = new LoadedWorktypeConfiguration(parsedConfig);
 			config.IsExternal.Set(true);
 			// Only an external entry with the same Id is replaced; a built-in definition with that
 			// Id stays, so lookups by Id return whichever comes first in the list.
