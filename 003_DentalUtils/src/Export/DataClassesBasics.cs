@@ -114,14 +114,14 @@ namespace Dental.Utils.Export
                     return null;
                 }
 
-                // Eight fixed decimals, with a decimal comma turned into a dot. 1.5f gives
+                // Eight fixed decimals, written with the invariant culture. 1.5f gives
                 // "1.50000000" under any culture.
                 return (value as float?)!.Value
-                    .ToString("0.00000000")
+                    .ToString("0.00000000", CultureInfo.InvariantCulture)
                     .Replace(",", ".");
             }
 
-            return value.ToString();
+            return value is IFormattable formattable ? formattable.ToString(null, CultureInfo.InvariantCulture) : value.ToString();
         }
 
         /// <summary>

@@ -1,8 +1,10 @@
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Xml.Serialization;
 using Dental.Utils.Core.DataServices;
 using Dental.Utils.Core.IO;
+using Dental.Utils.Export;
 using Dental.Utils.Graphics;
 using Dental.Utils.LibraryReaders;
 using Dental.Utils.XMLUtils;
@@ -79,6 +81,21 @@ namespace Dental.Tests.DentalUtils
 
             main.AddLibraryEntries(sub);
             Assert.Equal(new[] { "Lab CAD", "Other CAD" }, main.CADList.Select(c => c.DisplayInformation));
+        }
+
+        [Fact]
+        public void RotationValueIsWrittenWithADotUnderACommaCulture()
+        {
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                Assert.Equal((float?)1.5f, Position<float?>.Convert(Position<float?>.Convert((float?)1.5f)));
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
 
         [Fact]
