@@ -108,11 +108,11 @@ namespace Dental.Utils.External
             var recursiveFiles = await projectFolder.GetRecursiveFilesAsync();
             if (recursiveFiles?.Where(f => f.Name.Equals(mostLikelyName1))?.Count() > 0)
             {
-                return await projectFolder.GetFileAsync(mostLikelyName1);
+                return recursiveFiles.First(f => f.Name.Equals(mostLikelyName1));
             }
             if (recursiveFiles?.Where(f => f.Name.Equals(mostLikelyName2))?.Count() > 0)
             {
-                return await projectFolder.GetFileAsync(mostLikelyName2);
+                return recursiveFiles.First(f => f.Name.Equals(mostLikelyName2));
             }
 
             // The exact-case extension match is tried first, so it wins over a match that differs
@@ -247,6 +247,7 @@ namespace Dental.Utils.External
                 .Replace("#Language#", langLong)
                 .Replace("#LanguageName#", langName)
                 .Replace("#DentalNotation#", DentalNotation)
+                .Replace("#ProjectID#", projectFile.Id.Value.ToString())
                 .Replace("#ProjectID", projectFile.Id.Value.ToString())
                 .Replace("#ImplantPlanningInfoFile#", implantPlanningInfoFile?.Path);
 
