@@ -108,6 +108,7 @@ namespace Dental.Utils.Graphics
 			var hash = src.GetHashCode();
 
 			ImageCacheFiles.TryRemove(hash, out _);
+			ImageCacheFiles.TryRemove(src.ToLowerInvariant().GetHashCode(), out _);
 
 			// Related stores scaled key to source key, so here oldCode is the scaled key and code
 			// the source hash.
