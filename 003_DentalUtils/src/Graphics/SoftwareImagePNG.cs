@@ -26,7 +26,7 @@ public class SoftwareImagePNG : SoftwareImageByteBase
     public static async Task<SoftwareImagePNG?> ReadAndCompressImageAsync(LTSFile f, int sizeLimit = 100000, bool fast = false)
     {
         var img = await ReadImageAsync(f);
-        return img!.Compress(sizeLimit, fast);
+        return img?.Compress(sizeLimit, fast);
     }
     
     private SoftwareImagePNG Compress(int sizeLimit, bool fast)
