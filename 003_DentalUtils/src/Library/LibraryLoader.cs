@@ -109,24 +109,24 @@ public class LibraryLoader
         ExternalAppBase? external = null;
 
         // The key is lowercased here, unlike the exact keys the accessors use. If the matching
-        // library was never loaded, its accessor returns null and the lookup throws.
+        // library was never loaded, its accessor returns null and the result stays empty.
         switch (libraryKey.ToLower())
         {
             case "cad":
-                external = CadLibrary.CADList.FirstOrDefault(x => x.HasTemplate && string.Equals(x.FileExtension, fileExtension, StringComparison.CurrentCultureIgnoreCase));
+                external = CadLibrary?.CADList.FirstOrDefault(x => x.HasTemplate && string.Equals(x.FileExtension, fileExtension, StringComparison.CurrentCultureIgnoreCase));
                 break;
 
             case "cam":
                 // The argument true passed to Cams changes which CAM entries are searched.
-                external = CamLibrary.Cams(true).FirstOrDefault(x => x.HasTemplate && string.Equals(x.FileExtension, fileExtension, StringComparison.CurrentCultureIgnoreCase));
+                external = CamLibrary?.Cams(true).FirstOrDefault(x => x.HasTemplate && string.Equals(x.FileExtension, fileExtension, StringComparison.CurrentCultureIgnoreCase));
                 break;
 
             case "scanner":
-                external = ScannerLibrary.ScannerList.FirstOrDefault(x => x.HasTemplate && string.Equals(x.FileExtension, fileExtension, StringComparison.CurrentCultureIgnoreCase));
+                external = ScannerLibrary?.ScannerList.FirstOrDefault(x => x.HasTemplate && string.Equals(x.FileExtension, fileExtension, StringComparison.CurrentCultureIgnoreCase));
                 break;
 
             case "modelcreator":
-                external = ModelCreatorLibrary.ModelCreatorList.FirstOrDefault(x => x.HasTemplate && string.Equals(x.FileExtension, fileExtension, StringComparison.CurrentCultureIgnoreCase));
+                external = ModelCreatorLibrary?.ModelCreatorList.FirstOrDefault(x => x.HasTemplate && string.Equals(x.FileExtension, fileExtension, StringComparison.CurrentCultureIgnoreCase));
                 break;
         }
 
