@@ -54,8 +54,9 @@ namespace Dental.Utils.LibraryReaders
                     {
                         item.LibraryFolder = entriesToAdd.LibraryFolder;
                     }
-                    // Throws if this instance has no CAM list yet, because the constructor only
+                    // Created here if this instance has no CAM list yet, because the constructor only
                     // creates CADList.
+                    if (this.CAMList == null) this.CAMList = new List<CAM>();
                     this.CAMList.AddRange(addCAMList);
                 }
 
@@ -67,6 +68,7 @@ namespace Dental.Utils.LibraryReaders
                         item.LibraryFolder = entriesToAdd.LibraryFolder;
                     }
                     // Same as CAM: ScannerList is not created by the constructor.
+                    if (this.ScannerList == null) this.ScannerList = new List<Scanner>();
                     this.ScannerList.AddRange(addScannerList);
                 }
             }
