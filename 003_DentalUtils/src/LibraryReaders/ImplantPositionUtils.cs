@@ -116,8 +116,10 @@ namespace Dental.Utils.LibraryReaders
             {
                 // Read the file and parse the contents.
                 string fileContent = await DataStorage.ReadTextFileAsync(implantPositionFile, true, false, UnicodeEncoding.Utf8);
-                // Unlike the reader, the content is not trimmed to the ImplantPosition tag, so
-                // leading non-XML bytes make the parse fail and false is returned.
+                // Leading non-XML bytes before the first tag are dropped before parsing.
+                int xmlStart = fileContent.IndexOf('<');
+                if (xmlStart > 0)
+                    fileContent = fileContent.Remove(0, xmlStart);
                 var xmDoc = XDocument.Parse(fileContent);
                 var xmlContentImplantPosition = xmDoc.Descendants("ImplantPosition");
                 if (xmlContentImplantPosition == null)
@@ -216,10 +218,9 @@ namespace Dental.Utils.LibraryReaders
         public static string ExtractMaterialInformation(ImplantPositionInfo ipi)
         {
             string ZALNOTORName = ipi.LibraryFilter.Replace("*", "");
-            // If the filter name is absent, IndexOf gives -1 and removal starts at length-1
-            // instead of 0.
+            // If the filter name is absent, nothing is stripped from the selected library.
             int libraryStart = ipi.SelectedLibrary.IndexOf(ZALNOTORName);
-            string positionLibrary = ipi.SelectedLibrary.Remove(0, libraryStart + ZALNOTORName.Length);
+            string positionLibrary = libraryStart < 0 ? ipi.SelectedLibrary : ipi.SelectedLibrary.Remove(0, libraryStart + ZALNOTORName.Length);
             positionLibrary = positionLibrary.Replace("_conid", "", StringComparison.OrdinalIgnoreCase);
             int posOfLastUnderscore = positionLibrary.LastIndexOf("_");
             if (posOfLastUnderscore > -1)
