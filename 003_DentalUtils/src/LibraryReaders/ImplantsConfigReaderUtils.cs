@@ -171,7 +171,7 @@ namespace Dental.Utils.LibraryReaders
             // A version is read only from the bundled package. An external folder always reports
             // "0", so for external libraries the cache freshness depends only on
             // IsCacheUpToDateAsync.
-            if (UseInternalLibrary)
+            if (UseInternalLibrary && implantConfigFolder != null)
             {
                 var file = await implantConfigFolder.TryGetFileAsync("version.json");
                 if (file != null)
@@ -222,6 +222,7 @@ namespace Dental.Utils.LibraryReaders
                     // A successful download overwrites the cache file. The in-memory cache and the
                     // internal OEM cache are then both skipped, so the fresh file is parsed below.
                     foundNewerImplantLibrary = await FetchNewestImplantLibrary(cacheFile);
+                    cacheFile ??= await folder.TryGetFileAsync("ImplantLibraryCache.json");
                 }
 
                 // This returns without re-reading the file unless a newer server library arrived.
@@ -241,7 +242,7 @@ namespace Dental.Utils.LibraryReaders
                         // A branded internal cache from the optional package replaces every folder
                         // scan and version check. It is not written to ImplantLibraryCache.json,
                         // and it is not reduced to one version per library.
-                        _cachedImplantConfigs = AttachManufacturerSortingInfo(await GetInternalImplantLibraryCacheAsync(internalOEMLibraryName));
+                        _cachedImplantConfigs = AttachManufacturerSortingInfo(await GetInternalImplantLibraryCacheAsync(internalOEMLibraryName) ?? new List<ImplantConfig>());
                         return _cachedImplantConfigs;
                     }
                 }
@@ -391,6 +392,7 @@ namespace Dental.Utils.LibraryReaders
             // The raw server text is written over the local cache file, which is later read as a
             // cache through DeserializeImplantConfigCacheAsync. The stored ID is updated only
             // after the write completes.
+            cacheFile ??= await (await DataStorage.LocalFolder.GetLTSAsync()).CreateFileAsync("ImplantLibraryCache.json");
             await DataStorage.WriteFileAsync(cacheFile, responseResult.Data, UnicodeEncoding.Utf8);
             SettingsStoreBase.CurrentImplantLibraryID = ret.Data.Value;
 
