@@ -340,6 +340,7 @@ namespace Dental.Utils.Logic
             catch (Exception e)
             {
                 RunningLog.Instance.WriteLine("Exception while reading DICOM\r\n{0}", e);
+                throw;
             }
         }
 
