@@ -401,7 +401,7 @@ namespace Dental.Utils.Logic
         "Curve Data"
     },
     {
-        1610612754UL,
+        1610612752UL,
         "Overlay Rows"
     },
     {
