@@ -1,6 +1,7 @@
 using Dental.Utils.Core;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 
@@ -249,6 +250,10 @@ namespace Dental.Utils.Logic
                 }
             } while (!done && ptr < Data.Length);
 
+            // The raw block now lives in the nested elements, so it is no longer counted here.
+            _data = Array.Empty<byte>();
+            UpdateLength();
+
             // The VR is set only after the whole walk finishes. A throw leaves VR as it was, but
             // items added before the throw stay in NestedElements.
             VR = "SQ";
@@ -492,7 +497,7 @@ namespace Dental.Utils.Logic
                     }
                     else if (value == '\\')
                     {
-                        db = Convert.ToDouble(b.ToString().Trim());
+                        db = Convert.ToDouble(b.ToString().Trim(), CultureInfo.InvariantCulture);
 
                         // Clear
                         b.Length = 0;
@@ -501,7 +506,7 @@ namespace Dental.Utils.Logic
 
                 if (b.Length > 0)
                 {
-                    db = Convert.ToDouble(b.ToString().Trim());
+                    db = Convert.ToDouble(b.ToString().Trim(), CultureInfo.InvariantCulture);
                 }
 
                 return db;
@@ -512,7 +517,7 @@ namespace Dental.Utils.Logic
                 var b = new StringBuilder();
 
                 // Text format desired
-                b.Append($"{value}");
+                b.Append(value.ToString(CultureInfo.InvariantCulture));
 
                 // Here the data is copied before EnforceVR, whereas the string setters call
                 // EnforceVR first. Since EnforceVR only looks at the tag and VR, the order does
@@ -992,7 +997,7 @@ namespace Dental.Utils.Logic
                     {
                         // Every backslash adds one value. An empty list stays empty, and a
                         // trailing backslash with nothing after it adds nothing.
-                        dbs.Add(Convert.ToDouble(b.ToString().Trim()));
+                        dbs.Add(Convert.ToDouble(b.ToString().Trim(), CultureInfo.InvariantCulture));
 
                         // Clear
                         b.Length = 0;
@@ -1001,7 +1006,7 @@ namespace Dental.Utils.Logic
 
                 if (b.Length > 0)
                 {
-                    dbs.Add(Convert.ToDouble(b.ToString().Trim()));
+                    dbs.Add(Convert.ToDouble(b.ToString().Trim(), CultureInfo.InvariantCulture));
                 }
 
                 return dbs;
@@ -1014,7 +1019,7 @@ namespace Dental.Utils.Logic
                 foreach (var newValue in value)
                 {
                     // Text format desired
-                    b.Append($"{newValue}\\");
+                    b.Append(newValue.ToString(CultureInfo.InvariantCulture) + "\\");
                 }
 
                 if (b.Length > 0)
