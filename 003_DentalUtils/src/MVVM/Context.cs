@@ -81,7 +81,7 @@ namespace Dental.Utils.MVVM
         /// Keeps wrappers of removed data so that data which comes back reuses its old wrapper
         /// instead of calling the factory again.
         /// </summary>
-        readonly Dictionary<TData, TContexted> _recycling = new();
+        readonly Dictionary<TData, TContexted> _recycling = new(DataComparer);
 
         public Contexter(ObservableCollection<TData> input, TContext context, Func<TData, TContext, TContexted> func, Boolean strictRemoval = false)
         {
