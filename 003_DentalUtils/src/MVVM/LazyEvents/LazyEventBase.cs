@@ -101,6 +101,8 @@ namespace Dental.Utils.MVVM.LazyEvents
             foreach (var col in cols)
                 col.CollectionChanged -= CollectionOnCollectionChanged;
 
+            Cancel();
+
             Dispose(true);
             GC.SuppressFinalize(this);
         }
