@@ -24,7 +24,7 @@ namespace Dental.Utils.MVVM.ManagedCollections
         /// <summary>
         ///     Contains a cache of values from the last refreshed state, but these are not rebound
         /// </summary>
-        private readonly Dictionary<TIn, TOut> _recycling = [];
+        private readonly Dictionary<TIn, TOut> _recycling = new(DataComparer);
 
         /// <summary>
         /// Maps each created output back to the input it was made from, so existing outputs can be
