@@ -7,7 +7,9 @@ using Dental.Utils.Core.IO;
 using Dental.Utils.Export;
 using Dental.Utils.Graphics;
 using Dental.Utils.LibraryReaders;
+using Dental.Utils.MVVM.ManagedCollections;
 using Dental.Utils.XMLUtils;
+using Newtonsoft.Json;
 using Xunit;
 
 namespace Dental.Tests.DentalUtils
@@ -81,6 +83,14 @@ namespace Dental.Tests.DentalUtils
 
             main.AddLibraryEntries(sub);
             Assert.Equal(new[] { "Lab CAD", "Other CAD" }, main.CADList.Select(c => c.DisplayInformation));
+        }
+
+        [Fact]
+        public void NullItemOfACompatibleCollectionIsWrittenAsJsonNull()
+        {
+            var collection = new CompatibleSynchronizedCollection<string>(new[] { "a", null });
+
+            Assert.Equal("[\"a\",null]", JsonConvert.SerializeObject(collection, new ICompatibleCollectionJSON()));
         }
 
         [Fact]

@@ -21,11 +21,9 @@ public class ICompatibleCollectionJSON : JsonConverter<ICompatibleCollection>
         {
             if (item == null)
             {
-                // A null item is written as an object holding a bare value, so the array keeps the
+                // A null item is written as a JSON null, so the array keeps the
                 // item's position.
-                writer.WriteStartObject();
-                writer.WriteValue(default(string));
-                writer.WriteEndObject();
+                writer.WriteNull();
             }
             else
             {
