@@ -21,9 +21,7 @@ public class ICompatibleObservableCollectionJSON : JsonConverter<ICompatibleObse
         {
             if (item == null)
             {
-                writer.WriteStartObject();
-                writer.WriteValue(default(string));
-                writer.WriteEndObject();
+                writer.WriteNull();
             }
             else
             {
