@@ -6,6 +6,7 @@ using System.Xml.Serialization;
 using Dental.Utils;
 using Dental.Utils.Core;
 using Dental.Utils.Core.Dispatching;
+using Dental.Utils.MVVM.ManagedCollections;
 using Dental.Utils.MVVM.ManagedProperties;
 using Xunit;
 
@@ -173,5 +174,18 @@ public class FoundationTests
         await helper.SelectAsync(x => x == "z");
         Assert.Equal(-1, index.Value);
         Assert.Null(helper.GetValue());
+    }
+
+    [Fact]
+    public void ManagedList_RemoveAllCleansTheRemovedItems()
+    {
+        var cleaned = new List<string>();
+        var list = new ManagedList<string>(() => string.Empty, cleaned.Add);
+        list.AddRange(["a", "b", "c", "bb"]);
+
+        Assert.Equal(2, list.RemoveAll(s => s.StartsWith('b')));
+
+        Assert.Equal(new[] { "a", "c" }, list.ToArray());
+        Assert.Equal(new[] { "b", "bb" }, cleaned.Order());
     }
 }

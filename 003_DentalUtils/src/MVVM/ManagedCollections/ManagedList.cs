@@ -95,7 +95,16 @@ namespace Dental.Utils.MVVM.ManagedCollections {
 
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
 
-        public int RemoveAll(Predicate<TSource> p) => Source.RemoveAll(p);
+        public int RemoveAll(Predicate<TSource> p) {
+            int removed = 0;
+            for (int i = Source.Count - 1; i >= 0; i--) {
+                if (!p(Source[i])) continue;
+                CleanAt(i);
+                Source.RemoveAt(i);
+                removed++;
+            }
+            return removed;
+        }
 
         /// <summary>
         /// Unlike the other removals, this does not call CleanAt.
