@@ -44,6 +44,8 @@ namespace Dental.Utils.MVVM.ManagedProperties
             // call falls through, which breaks the prop1 to prop2 to prop1 loop.
             int stackLevel = Interlocked.Increment(ref _stackLevel);
 
+            try
+            {
             if (1 == stackLevel)
             {
                 if (ReferenceEquals(src, _prop1))
@@ -67,7 +69,11 @@ namespace Dental.Utils.MVVM.ManagedProperties
                 }
             }
 
-            Interlocked.Decrement(ref _stackLevel);
+            }
+            finally
+            {
+                Interlocked.Decrement(ref _stackLevel);
+            }
         }
 
         public Task ExecuteForwardAsync() => ExecuteAsync(_prop1);
