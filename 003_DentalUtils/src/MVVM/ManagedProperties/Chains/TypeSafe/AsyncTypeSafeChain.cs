@@ -87,9 +87,9 @@ namespace Dental.Utils.MVVM.ManagedProperties.Chains.TypeSafe
                 _valueStorage[0] = n;
                 if (_propertyStorage != null)
                 {
-                    // Last() throws if the chain read no property; two-way write-back goes to the
+                    // If the chain read no property there is no write-back target; two-way write-back goes to the
                     // property read last.
-                    if (_newLinks.Last() is IAsyncPropertyByType<TIn> lastProp)
+                    if (_newLinks.LastOrDefault() is IAsyncPropertyByType<TIn> lastProp)
                         _propertyStorage[0] = lastProp;
                     else
                         _propertyStorage[0] = null;
