@@ -84,9 +84,9 @@ namespace Dental.Utils.MVVM.ManagedProperties.Chains.TypeSafe
                 _valueStorage[0] = n;
                 if (_propertyStorage != null)
                 {
-                    // Last() throws when the chain read nothing; write-back targets the property
-                    // read last.
-                    if (_newLinks.Last() is IAsyncPropertyByType<TIn> lastProp)
+                    // When the chain read nothing there is no write-back target; write-back targets
+                    // the property read last.
+                    if (_newLinks.LastOrDefault() is IAsyncPropertyByType<TIn> lastProp)
                         _propertyStorage[0] = lastProp;
                     else
                         _propertyStorage[0] = null;
