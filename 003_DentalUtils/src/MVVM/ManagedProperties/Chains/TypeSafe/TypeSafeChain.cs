@@ -154,9 +154,9 @@ namespace Dental.Utils.MVVM.ManagedProperties.Chains.TypeSafe
                 _valueStorage[0] = n;
                 if (_propertyStorage != null)
                 {
-                    // Throws if the chain read no property; the property read last receives
-                    // write-backs.
-                    if (_newLinks.Last() is ISyncPropertyByType<TIn> lastProp)
+                    // If the chain read no property the slot is cleared; the property read last
+                    // receives write-backs.
+                    if (_newLinks.LastOrDefault() is ISyncPropertyByType<TIn> lastProp)
                         _propertyStorage[0] = lastProp;
                     else
                         _propertyStorage[0] = null;
