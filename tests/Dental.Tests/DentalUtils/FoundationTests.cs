@@ -188,4 +188,17 @@ public class FoundationTests
         Assert.Equal(new[] { "a", "c" }, list.ToArray());
         Assert.Equal(new[] { "b", "bb" }, cleaned.Order());
     }
+
+    [Fact]
+    public void TypeCast_KeepsSyncingAfterAValueItCannotConvert()
+    {
+        var number = new Property<int>(new PropertyCA<int>(null, 1));
+        var text = new Property<string>();
+        _ = new TypeCast<int, string>(number, text, n => n.ToString(), int.Parse);
+
+        Assert.ThrowsAny<FormatException>(() => text.Set("x"));
+
+        text.Set("7");
+        Assert.Equal(7, number.Value);
+    }
 }

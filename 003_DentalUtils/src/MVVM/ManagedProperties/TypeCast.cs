@@ -32,6 +32,8 @@ namespace Dental.Utils.MVVM.ManagedProperties
             // The depth counter stops the echo. When prop2's update calls back into this cast, the
             // nested call does nothing.
             var stackLevelThis = Interlocked.Increment(ref _stackLevel);
+            try
+            {
             if (1 == stackLevelThis)
             {
                 if (src == _prop1)
@@ -51,7 +53,11 @@ namespace Dental.Utils.MVVM.ManagedProperties
                     throw new ArgumentException("Wrong attempt to execute the type-cast. No property was matched!");
                 }
             }
-            Interlocked.Decrement(ref _stackLevel);
+            }
+            finally
+            {
+                Interlocked.Decrement(ref _stackLevel);
+            }
         }
         
         public void ExecuteForward()
