@@ -37,8 +37,8 @@ namespace Dental.Utils.MVVM
             CheckReentrancy();
             // The old item is read before the replace because the change event needs it.
             T val = this[index];
-            base.SetItem(index, item);
-            OnPropertyChanged(new PropertyChangedEventArgs("IndexerName"));
+            Items[index] = item;
+            OnPropertyChanged(new PropertyChangedEventArgs("Item[]"));
             OnCollectionChanged(new(NotifyCollectionChangedAction.Replace, item, val, index));
         }
     }

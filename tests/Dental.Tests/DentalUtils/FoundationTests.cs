@@ -1,11 +1,13 @@
 using System;
 using System.Collections.ObjectModel;
+using System.Collections.Specialized;
 using System.IO;
 using System.Linq;
 using System.Xml.Serialization;
 using Dental.Utils;
 using Dental.Utils.Core;
 using Dental.Utils.Core.Dispatching;
+using Dental.Utils.MVVM;
 using Dental.Utils.MVVM.ManagedCollections;
 using Dental.Utils.MVVM.ManagedProperties;
 using Xunit;
@@ -200,5 +202,21 @@ public class FoundationTests
 
         text.Set("7");
         Assert.Equal(7, number.Value);
+    }
+
+    [Fact]
+    public void CollectionWithReplacement_SettingAnItemRaisesOneReplace()
+    {
+        var items = new ObservableCollectionWithReplacement<string> { "a", "b" };
+        var changes = new List<NotifyCollectionChangedEventArgs>();
+        items.CollectionChanged += (_, e) => changes.Add(e);
+
+        items[1] = "c";
+
+        var change = Assert.Single(changes);
+        Assert.Equal(NotifyCollectionChangedAction.Replace, change.Action);
+        Assert.Equal("b", change.OldItems[0]);
+        Assert.Equal("c", change.NewItems[0]);
+        Assert.Equal(new[] { "a", "c" }, items);
     }
 }
