@@ -27,6 +27,7 @@ namespace Dental.Utils.MVVM {
     //---------------------------------------------
     private readonly AsyncTaskTimer _repeater;
     private bool _beforeSuspension;
+    private bool _enabledState;
     public readonly Property<bool> SilentMode = new();
 
     //--------------------------------------------
@@ -43,6 +44,7 @@ namespace Dental.Utils.MVVM {
         async () => await RefreshAsync(true),
         Constants.SERVER_POLL_INTERVALL_MSEC / 1000d
       );
+      _enabledState = _repeater.Enabled;
 
       PlatformDependentCtor();
     }
@@ -73,20 +75,24 @@ namespace Dental.Utils.MVVM {
     }
     //--------------------------------------------
     public void Enable() {
+      _enabledState = true;
       _repeater.Enabled = true;
     }
     //--------------------------------------------
     public void Disable() {
+      _enabledState = false;
       _repeater.Enabled = false;
     }
     //--------------------------------------------
     public void Start() {
       // Start restores the state saved by Stop; before any Stop, this is false.
+      _enabledState = _beforeSuspension;
       _repeater.Enabled = _beforeSuspension;
     }
     //--------------------------------------------
     public void Stop() {
-      _beforeSuspension = _repeater.Enabled;
+      _beforeSuspension = _enabledState;
+      _enabledState = false;
       _repeater.Enabled = false;
     }
     //--------------------------------------------
@@ -136,9 +142,8 @@ namespace Dental.Utils.MVVM {
       // One refresh at a time: manual calls and timer ticks queue on this async lock instead of
       // overlapping.
       using(await _locker.LockAsync()) {
-        // The timer is paused during the pass and restored to its prior state in the finally
+        // The timer is paused during the pass and restored to its requested state in the finally
         // block, so a slow pass never triggers another tick behind it.
-        var state = _repeater.Enabled;
         try {
           _repeater.Enabled = false;
           IRefresh[] refreshable;
@@ -206,7 +211,7 @@ namespace Dental.Utils.MVVM {
           // The counter is bumped even when the pass throws, so watchers see every finished
           // attempt.
           RefreshCounter.Set(RefreshCounter.Value + 1, enforce: true);
-          _repeater.Enabled = state;
+          _repeater.Enabled = _enabledState;
         }
       }
     }
