@@ -417,7 +417,7 @@ public class SearchHost< T > : SearchHost< T, T > where T : class
         {
             // Pairs the filter result with the item itself. QuerySource is passed through, and
             // when null the base infers it from owner properties.
-            return new( @this.OrderBefore, ( t, s ) => new Tuple< bool, T >( @this.Filter( t, s ), t ), @this.OwnerProperties, @this.InFiltering, @this.Sync, @this.OrderAfter, @this.Selection, @this.QuerySource );
+            return new( @this.OrderBefore, ( t, s ) => new Tuple< bool, T >( @this.Filter?.Invoke( t, s ) ?? true, t ), @this.OwnerProperties, @this.InFiltering, @this.Sync, @this.OrderAfter, @this.Selection, @this.QuerySource );
         }
     }
 }
