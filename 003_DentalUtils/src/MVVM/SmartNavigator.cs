@@ -366,6 +366,10 @@ public class SmartNavigator
                     }
 
                     tempVisited.Add(p);
+                    if (ReferenceEquals(n, peek))
+                    {
+                        push = false;
+                    }
                 }
                 else
                 {
