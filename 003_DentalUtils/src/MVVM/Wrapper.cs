@@ -143,7 +143,8 @@ namespace Dental.Utils.MVVM
             {
                 try
                 {
-                    TriggerChange(null);
+                    if (ReferenceEquals(sender, Entity))
+                        TriggerChange(null);
                 }
                 catch(Exception e)
                 {
