@@ -182,8 +182,9 @@ namespace Dental.Utils.Managing
                         if (await RemoteCacheDataService.Instance.AutoInstallPackagesAsync(missingPackages, type))
                         {
                             // reload configs using subfolder path
-                            var subFiles = await subFolder.GetFilesAsync("*.wtd");
+                            var subFiles = subFolder is null ? null : await subFolder.GetFilesAsync("*.wtd");
 
+                            if (subFiles != null)
                             foreach (var subFile in subFiles)
                             {
                                 var configuration = await Task.Run(async () => (await Configuration.LoadFromFileAsync(subFile)).Data);
@@ -194,6 +195,9 @@ namespace Dental.Utils.Managing
                                 if (!String.IsNullOrEmpty(shortName))
                                     if (configuration.CamTypes.All(ct => !String.Equals(ct.ShortName, shortName, StringComparison.OrdinalIgnoreCase)))
                                         continue; //STL Files are hardcoded to work in both modes
+
+                                if (!shouldMerge && ws.Any(w => String.Equals(w?.File?.Path, configuration.File?.Path, StringComparison.OrdinalIgnoreCase)))
+                                    continue;
 
                                 if (shouldMerge)
                                 {
@@ -432,14 +436,15 @@ namespace Dental.Utils.Managing
                                     // The last one of an odd count has no partner
                                     var e2 = ((i * 2) + 1) >= toMerge.Count ? null : toMerge[(i * 2) + 1];
 
-                                    // The survivor keeps its own version, not the newer of the
-                                    // pair, so later rounds compare against that version.
+                                    // The survivor takes the newer version of the pair after a
+                                    // merge, so later rounds compare against that version.
                                     newRow[i] = e1;
 
                                     // Otherwise, merge the pair and store the winner
                                     if (e2 != null)
                                     {
                                         ProfileUtils.MergeWTDObjects(e1.Item1, e2.Item1, (e2.Item2 > e1.Item2));
+                                        newRow[i] = new Tuple<JObject, Version>(e1.Item1, (e2.Item2 > e1.Item2) ? e2.Item2 : e1.Item2);
                                     }
 
                                     return;
