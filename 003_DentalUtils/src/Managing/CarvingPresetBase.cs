@@ -98,12 +98,12 @@ namespace Dental.Utils.Managing
         {
             System.Text.StringBuilder sb = new System.Text.StringBuilder();
             sb.AppendFormat("CarvingKind={0};", (int)Kind);
-            sb.AppendFormat("CarvingAnglePhase={0};", AnglePhase);
-            sb.AppendFormat("CarvingArea={0};", Area);
+            sb.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, "CarvingAnglePhase={0};", AnglePhase);
+            sb.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, "CarvingArea={0};", Area);
             // Stored as a fraction but sent as a percent: 0.25 is written as 25.
-            sb.AppendFormat("CarvingPercentage={0};", Percentage * 100.0f);
+            sb.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, "CarvingPercentage={0};", Percentage * 100.0f);
             // Height is scaled by 100 the same way: 0.5 is written as 50.
-            sb.AppendFormat("CarvingHeight={0};", Height * 100.0f);
+            sb.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, "CarvingHeight={0};", Height * 100.0f);
             return sb.ToString();
         }
 
