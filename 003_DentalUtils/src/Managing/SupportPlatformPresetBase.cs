@@ -101,11 +101,11 @@ namespace Dental.Utils.Managing
         {
             System.Text.StringBuilder sb = new System.Text.StringBuilder();
             sb.AppendFormat("SPlatformKind={0};", (int)Kind);
-            sb.AppendFormat("SPlatformDistance={0};", Distance);
-            sb.AppendFormat("SPlatformMargin={0};", Margin);
-            sb.AppendFormat("SPlatformWall={0};", Wall);
-            sb.AppendFormat("SPlatformThickness={0};", Thickness);
-            sb.AppendFormat("SPlatformScale={0};", Scale);
+            sb.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, "SPlatformDistance={0};", Distance);
+            sb.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, "SPlatformMargin={0};", Margin);
+            sb.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, "SPlatformWall={0};", Wall);
+            sb.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, "SPlatformThickness={0};", Thickness);
+            sb.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, "SPlatformScale={0};", Scale);
             return sb.ToString();
         }
 

@@ -139,16 +139,16 @@ namespace Dental.Utils.Managing
             System.Text.StringBuilder sb = new System.Text.StringBuilder();
             sb.AppendFormat("ArealDistributionMethod={0};", ArealDistributionMethod);
             // AvoidMesh, SupportBase and IsCurvePreset are not sent in this string.
-            sb.AppendFormat("MinInclinationAngle={0};", SupportAngle);
-            sb.AppendFormat("DiameterSupports={0};", SupportD);
-            sb.AppendFormat("DiameterTip={0};", SupportMinD);
-            sb.AppendFormat("PenetrationDepth={0};", MinDepth);
-            sb.AppendFormat("TipLength={0};", TotalTipLength);
-            sb.AppendFormat("HorizontalCrossbarDistance={0};", CrossbarConnectR);
-            sb.AppendFormat("VerticalCrossbarDistance={0};", VerticalCrossbarDist);
+            sb.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, "MinInclinationAngle={0};", SupportAngle);
+            sb.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, "DiameterSupports={0};", SupportD);
+            sb.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, "DiameterTip={0};", SupportMinD);
+            sb.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, "PenetrationDepth={0};", MinDepth);
+            sb.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, "TipLength={0};", TotalTipLength);
+            sb.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, "HorizontalCrossbarDistance={0};", CrossbarConnectR);
+            sb.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, "VerticalCrossbarDistance={0};", VerticalCrossbarDist);
             sb.AppendFormat("MaximalWeightToSupport={0};", SupportMaxWeight);
-            sb.AppendFormat("MaxInclinationAngle={0};", MaxInclinationAngle);
-            sb.AppendFormat("GridPatternSize={0};", DistanceInMethod);
+            sb.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, "MaxInclinationAngle={0};", MaxInclinationAngle);
+            sb.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, "GridPatternSize={0};", DistanceInMethod);
             return sb.ToString();
         }
 
