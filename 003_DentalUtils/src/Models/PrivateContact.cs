@@ -118,9 +118,9 @@ namespace Dental.Utils.Models
             // A missing part leaves a stray space, e.g. only "Berg" gives " Berg".
             FullName = new(UID(nameof(FullName)), UIAutoCompute.Get(LastName, FirstName, (lastName, firstName) => firstName + " " + lastName));
 
-            // This is registered under the FullName key, so both computed properties share one
+            // This is registered under its own key, so each computed property has its own
             // UID.
-            DisplaySortName = new(UID(nameof(FullName)), UIAutoCompute.Get(LastName, FirstName, (lastName, firstName) => lastName + ", " + firstName));
+            DisplaySortName = new(UID(nameof(DisplaySortName)), UIAutoCompute.Get(LastName, FirstName, (lastName, firstName) => lastName + ", " + firstName));
         }
 
         /// <summary>
