@@ -19,7 +19,7 @@ namespace Dental.Utils.Parameters
 
             // The parameter is written as its neutral string and read back through Restore, so
             // JSON and text files share one format.
-            existingValue.Restore(reader.ReadAsString());
+            existingValue.Restore((string?)reader.Value);
             return existingValue;
         }
 
