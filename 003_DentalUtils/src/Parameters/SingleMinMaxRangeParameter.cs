@@ -35,10 +35,10 @@ namespace Dental.Utils.Parameters
                     return;
                 }
 
-                // After a clamp Value differs from the typed number; a gap of 0.01 or more flags
-                // an error, so typing 12 with Max 10 sets 10 and HasError.
+                // A number outside Min and Max is clamped and flags an error, so typing 12 with
+                // Max 10 sets 10 and HasError.
                 Value = newValue.Value;
-                HasError = Math.Abs(Value - newValue.Value) >= 0.01f;
+                HasError = newValue.Value < Min || newValue.Value > Max;
             }
         }
 

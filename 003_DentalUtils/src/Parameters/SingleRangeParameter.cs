@@ -57,7 +57,7 @@ namespace Dental.Utils.Parameters
                 }
 
                 Value = newValue.Value;
-                HasError = Math.Abs(Value - newValue.Value) >= 0.01f;
+                HasError = newValue.Value < Min || newValue.Value > Max;
             }
         }
 
