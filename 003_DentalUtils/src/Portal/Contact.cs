@@ -75,6 +75,7 @@ public class Contact : User, IDirectSearchable
         PricelistID.Set(src.PricelistID.Value);
         Pricelist.Set(src.Pricelist.Value);
         ErpID.Set(src.ErpID.Value);
+        SalesChannel.Set(src.SalesChannel.Value);
         SalesChannelCustomerNumber.Set(src.SalesChannelCustomerNumber.Value);
         Role.Set(src.Role.Value);
         Requested.Set(src.Requested.Value);
