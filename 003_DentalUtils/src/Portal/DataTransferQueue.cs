@@ -53,9 +53,9 @@ public class DataTransferQueue : IDisposable
                             List<DataTransferQueueItem> items = (List<DataTransferQueueItem>)ser.ReadObject(reader, true);
                             foreach (DataTransferQueueItem item in items)
                             {
-                                // Reloaded items skip OnStartingItemAsync, yet DataTransferAsync
-                                // still calls OnEndingItemAsync for them. The counter is then
-                                // missing and the "negative" message is logged.
+                                // Reloaded items are counted as pending here, because
+                                // DataTransferAsync calls OnEndingItemAsync for them.
+                                await OnStartingItemAsync(item);
                                 AddTask<PortalResult>(item);
                             }
                         }
@@ -599,8 +599,8 @@ public class DataTransferQueue : IDisposable
         if (item.Aborted)
         {
             // Aborted items return before the begin callback and before FinishTransferAsync.
-            // OnEndingItemAsync is never called for them, so the project's pending counter stays
-            // raised.
+            // OnEndingItemAsync is called here so that the project's pending counter is lowered.
+            await OnEndingItemAsync(item);
             return new (true, new TOut { ServerResult = EResult.Success }, null);
         }
 
@@ -685,6 +685,7 @@ public class DataTransferQueue : IDisposable
     {
         if (item.Aborted)
         {
+            await OnEndingItemAsync(item);
             return new (true, new TOut { ServerResult = EResult.Success }, null);
         }
 
