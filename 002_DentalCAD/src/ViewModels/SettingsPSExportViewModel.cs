@@ -33,9 +33,7 @@ public class SettingsPSExportViewModel : AsyncInitViewModel
                 new RelayCommand<WorkType>.CA(p => p != null), p => dto(EPSExportType.FTP, p));
             AddUNCExportCmd = new RelayCommand<WorkType>(RCCA(nameof(AddUNCExportCmd)),
                 new RelayCommand<WorkType>.CA(p => p != null), p => dto(EPSExportType.UNC, p));
-            // This command is registered under the UNC command's name, so both commands share that
-            // identifier.
-            AddRepRapExportCmd = new RelayCommand<WorkType>(RCCA(nameof(AddUNCExportCmd)),
+            AddRepRapExportCmd = new RelayCommand<WorkType>(RCCA(nameof(AddRepRapExportCmd)),
                 new RelayCommand<WorkType>.CA(p => p != null), p => dto(EPSExportType.RepRap, p));
             RemoveExportCmd = new RelayCommand<SettingsPSExportInParentViewModel>(RCCA(nameof(RemoveExportCmd)), null,
                 p => PSExportList.Remove(p.Data));            

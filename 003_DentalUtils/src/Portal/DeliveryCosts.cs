@@ -28,10 +28,10 @@ namespace Dental.Utils.Portal
 			PriceStandardText = new(UID(nameof(PriceStandardText)), UIAutoCompute.Get(PriceStandard, ComputePrice));
 			PriceExpressText = new(UID(nameof(PriceExpressText)), UIAutoCompute.Get(PriceExpress, ComputePrice));
 
-			// Both header fields reuse the UID of the price text fields rather than their own
-			// names, so each header shares an identifier with its price text.
-			PriceStandardHeaderText = new(UID(nameof(PriceStandardText)), UIAutoCompute.Get(Currency, ComputePriceStandardHeader));
-			PriceExpressHeaderText = new(UID(nameof(PriceExpressText)), UIAutoCompute.Get(Currency, ComputePriceExpressHeader));
+			// Both header fields use the UID of their own names, so each header has an
+			// identifier distinct from its price text.
+			PriceStandardHeaderText = new(UID(nameof(PriceStandardHeaderText)), UIAutoCompute.Get(Currency, ComputePriceStandardHeader));
+			PriceExpressHeaderText = new(UID(nameof(PriceExpressHeaderText)), UIAutoCompute.Get(Currency, ComputePriceExpressHeader));
 
 			// Prices and express delivery are shown by default; these flags are not serialized, so
 			// every new or deserialized instance starts with them set to true.

@@ -48,8 +48,8 @@ public class ToothImplantInfo : MVVM.PropertyChangedBase
         // entry.
         UIDisplayName = new(UID(nameof(UIDisplayName)), UIAutoCompute.Get(DisplayName, (d) => string.IsNullOrEmpty(d) ? Resources.GetString("ImplantInfo_Text_NotDefined") : d));
         // The stored offset is an integer in thousandths of a millimetre, so 1250 becomes 1.250
-        // mm. Null stays null. This property reuses the raw property's UID name.
-        ModelImplantLabAnalogOffsetHorizontalMM = new(UID(nameof(ModelImplantLabAnalogOffsetHorizontal)), UIAutoCompute.Get(ModelImplantLabAnalogOffsetHorizontal, (o) => o is null ? (decimal?)null : (decimal)o / 1000.0m));
+        // mm. Null stays null.
+        ModelImplantLabAnalogOffsetHorizontalMM = new(UID(nameof(ModelImplantLabAnalogOffsetHorizontalMM)), UIAutoCompute.Get(ModelImplantLabAnalogOffsetHorizontal, (o) => o is null ? (decimal?)null : (decimal)o / 1000.0m));
         // Unknown shows as an empty string. Other values look up a resource key built from the
         // enum name, such as ScrewAngulation_<name>.
         ScrewAngulationUI = new(UID(nameof(ScrewAngulationUI)), UIAutoCompute.Get(ScrewAngulation, (s) => s != EScrewAngulation.None ? Resources.GetString($"ScrewAngulation_{ScrewAngulation.Value}") : string.Empty));

@@ -35,7 +35,7 @@ public class RegistrationViewModel : ValidationBase
         LastName = new(UID(nameof(LastName)), _onChangedHandler);
         Title = new(UID(nameof(Title)), _onChangedHandler);
         Email = new(UID(nameof(Email)), _onChangedHandler);
-        EULAString = new(UID(nameof(Email)), new UIPropertyCA<string>(null, Resources.GetString("EULA_Text", Resources.GetString("EULA_ProductName"))));
+        EULAString = new(UID(nameof(EULAString)), new UIPropertyCA<string>(null, Resources.GetString("EULA_Text", Resources.GetString("EULA_ProductName"))));
         IsEulaAccepted = new(UID(nameof(IsEulaAccepted)));
         RegisterCommand = new AsyncRelayCommand(RCCA(nameof(RegisterCommand)),
                               new(true, IsEulaAccepted),

@@ -296,7 +296,7 @@ public class SettingsViewModelBase : AsyncInitViewModelWithHelp
 
         BrandConfig.GetString("HelpDesk", out var helpDeskName);
         BrandConfig.GetString("SupportEmailAddress", out var supportEmailAddress);
-        this.IsHelpDeskBrandDefined = new(UID("IsInHouseMillingBrandDefined"), new UIPropertyCA<bool>(defaultValue: !string.IsNullOrWhiteSpace(helpDeskName) || !string.IsNullOrWhiteSpace(supportEmailAddress)));
+        this.IsHelpDeskBrandDefined = new(UID("IsHelpDeskBrandDefined"), new UIPropertyCA<bool>(defaultValue: !string.IsNullOrWhiteSpace(helpDeskName) || !string.IsNullOrWhiteSpace(supportEmailAddress)));
 
         this.IsCAD = new(UID("IsCAD"), UIAutoCompute.Get(appModeProperty, ComputeIsCAD));
 
