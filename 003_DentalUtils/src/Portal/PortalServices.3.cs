@@ -468,6 +468,7 @@ namespace Dental.Utils.Portal
             // Buffers under 1.5 GiB (1.5 × 1024³ = 1,610,612,736 bytes) are copied into a single
             // array and written in one step. Larger ones are streamed out in 1 MiB pieces so that
             // no array of the full size has to be allocated.
+            LTSFile writtenFile = null;
             if (buffer.Length < 1.5m * 1024 * 1024 * 1024)
             {
                 byte[] data = buffer.ToArray();
@@ -482,6 +483,7 @@ namespace Dental.Utils.Portal
                 // file is not overwritten and the name actually used may differ from the one
                 // requested.
                 LTSFile targetFile = await folder.CreateFileAsync(Legacy.GetFileName(filename), Dental.Utils.Core.IO.CreationCollisionOption.GenerateUniqueName);
+                writtenFile = targetFile;
 
                 using (FileStream stream = System.IO.File.Open(targetFile.Path, FileMode.OpenOrCreate, FileAccess.Write))
                 using (BinaryWriter dataWriter = new BinaryWriter(stream))
@@ -508,13 +510,13 @@ namespace Dental.Utils.Portal
             // was never known.
             progress?.Set(100f, false, true, true);
 
-            // The written file is looked up again by the requested name. On the large-file path
-            // this lookup may find a different file than the one just written if the name was made
-            // unique.
+            // On the small-file path the written file is looked up again by the requested name.
+            // On the large-file path the file actually created is returned, even if its name was
+            // made unique.
             return new PortalResult<LTSFile>
             {
                 ServerResult = EResult.Success,
-                Data = await folder.TryGetFileAsync(filename)
+                Data = writtenFile ?? await folder.TryGetFileAsync(filename)
             };
         }
 
