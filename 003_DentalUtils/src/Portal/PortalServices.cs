@@ -373,7 +373,7 @@ namespace Dental.Utils.Portal
             if (a == EResult.ClientError || b == EResult.ClientError)
                 return EResult.ClientError;
 
-            return a;
+            return a == EResult.Success ? b : a;
         }
 
         #endregion

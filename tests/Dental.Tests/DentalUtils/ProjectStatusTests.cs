@@ -1,4 +1,5 @@
 using Dental.Utils.Core;
+using Dental.Utils.Portal;
 using Xunit;
 
 namespace Dental.Tests.DentalUtils
@@ -28,6 +29,12 @@ namespace Dental.Tests.DentalUtils
             var all = DentalProjectStatus.GetAllStatus();
             Assert.Equal(all.Count, all.Select(s => s.Status).Distinct().Count());
             Assert.Contains(all, s => s.Name == "readyfordispatch" && s.Status == EDentalProjectStatus.ReadyForDispatch);
+        }
+
+        [Fact]
+        public void BatchResultKeepsAFailureAfterASuccess()
+        {
+            Assert.Equal(EResult.NotFound, PortalServices.Instance.Worst(EResult.Success, EResult.NotFound));
         }
     }
 }
