@@ -203,7 +203,7 @@ namespace Dental.Utils.Project.Exocad
 			if (implantBasedWorkType != null)
 			{
 				var implantBasedMaterial = dynamics.FirstOrDefault(x => string.Equals(x.Name, "MaterialAbutment", StringComparison.OrdinalIgnoreCase)) ?? dynamics.FirstOrDefault(a => string.Equals(a.Name, "MaterialPostAndCore", StringComparison.OrdinalIgnoreCase));
-				if (implantBasedMaterial != null)
+				if (implantBasedMaterial != null || !string.IsNullOrEmpty(implantMaterial) || string.Equals(implantBasedWorkType.Value, "PostAndCore", StringComparison.OrdinalIgnoreCase))
 				{
 					var implantBasedWorkTypeJson = workTypes.FirstOrDefault(x => string.Equals(x.ShortName, implantBasedWorkType.Value, StringComparison.OrdinalIgnoreCase));
 					var implantBasedMaterialJson = implantBasedWorkTypeJson?.GetMaterialsAssociated().FirstOrDefault(x => x.ShortName == (implantBasedMaterial?.Value ?? implantMaterial));
@@ -400,7 +400,7 @@ namespace Dental.Utils.Project.Exocad
 						var matchingParam = enumerics.FirstOrDefault(x => x.ShortName == parameter.ShortName);
 						if (matchingParam != null)
 						{
-							matchingParam.ApplicationValue = matchingParam.Options.FirstOrDefault(x => x.Value == parameter.Value.Value);
+							matchingParam.ApplicationValue = matchingParam.Options.FirstOrDefault(x => x.Value == parameter.Value);
 							treatment.NumericEnumerativeParameters.Add(new DentalNumericEnumerativeField(matchingParam));
 						}
 						else
