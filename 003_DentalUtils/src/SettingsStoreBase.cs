@@ -541,7 +541,7 @@ namespace Dental.Utils
                 if (_current != null)
                     _theme = (ETheme)_current;
                 else
-                    _theme = ETheme.System;
+                    _theme = Theme;
 
                 return _theme switch
                 {
