@@ -520,6 +520,7 @@ namespace Dental.Utils.TestAutomation {
           executed++;
         }
 
+        await WaitForIEvtAsync(ref iEvtWaitAsync);
         while (_das.TryDequeue(out DialogAnswer da)) {
           replayLog.AppendFormat(errorPrefix + "Target dialog answer '{0}' failed to be consumed with '{1}' and '{2}'\r\n", da.UniqueID, da.Answer, da.Payload);
           errorOrWarning = true;
