@@ -4,6 +4,7 @@ using Dental.Utils.Core.IO;
 using Dental.Utils.Logic;
 using Microsoft.UI.Xaml;
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
@@ -62,6 +63,7 @@ namespace Dental.Utils.Testbed
             XDocument newDoc = new();
             XElement newRoot = new("root");
             newDoc.Add(newRoot);
+            var pendingDeletes = new List<Func<Task>>();
             foreach (var file in icons)
             {
                 string content = await DataStorage.ReadTextFileAsync(file);
@@ -125,10 +127,10 @@ namespace Dental.Utils.Testbed
 
                                     newRoot.Add(path);
 
-                                    // The source file is deleted as soon as its path joins the
-                                    // merged tree, so a failure later, such as a missing output
-                                    // folder, leaves those icons only in memory.
-                                    await file.DeleteAsync(StorageDeleteOption.PermanentDelete);
+                                    // The source file is deleted only after the merged file is
+                                    // written, so a failure before then, such as a missing output
+                                    // folder, leaves those icons on disk.
+                                    pendingDeletes.Add(async () => await file.DeleteAsync(StorageDeleteOption.PermanentDelete));
                                 }
                             }
                         }
@@ -147,6 +149,8 @@ namespace Dental.Utils.Testbed
             if (test == null)
                 return;
             await DataStorage.WriteFileAsync(test, "Merged Icons.xaml", result);
+            foreach (var pendingDelete in pendingDeletes)
+                await pendingDelete();
         }
 
         private static void GuidTest()
