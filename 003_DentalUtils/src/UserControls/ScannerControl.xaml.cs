@@ -52,10 +52,22 @@ public partial class ScannerControl : UserControl
         // of opening the camera again.
         _isAnalyzing = true;
         
-        _camera = new CameraHelper();
+        var camera = _camera = new CameraHelper();
 
-        await _camera.InitializeAndStartCaptureAsync();
-        _camera.FrameArrived += Camera_FrameArrived;
+        var startResult = await camera.InitializeAndStartCaptureAsync();
+        if (_camera != camera)
+            return;
+
+        if (startResult != CameraHelperResult.Success)
+        {
+            _isAnalyzing = false;
+            _camera = null;
+            await camera.CleanUpAsync();
+            camera.Dispose();
+            return;
+        }
+
+        camera.FrameArrived += Camera_FrameArrived;
 
         // Display the last frame on a picture element
         _softwareBitmapSource = new SoftwareBitmapSource();
