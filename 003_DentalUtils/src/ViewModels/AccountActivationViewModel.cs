@@ -59,6 +59,15 @@ namespace Dental.Utils.ViewModels
                     this.ValidationErrors[membername] = Resources.GetString($"Required_{membername}");
                 }
             } 
+            foreach(var field in this.GetType().GetFields())
+            {
+                if(field.IsDefined(typeof(RequiredAttribute), false) &&
+                    field.GetValue(this) is UIPropertyC<string> prop &&
+                    string.IsNullOrEmpty(prop.Value))
+                {
+                    this.ValidationErrors[field.Name] = Resources.GetString($"Required_{field.Name}");
+                }
+            }
             // A password failing IsValidPassword is reported on RepeatedPassword, where the
             // mismatch error also goes, and the mismatch check is then skipped.
             if(!UserToken.IsValidPassword(this.Password.Value))
