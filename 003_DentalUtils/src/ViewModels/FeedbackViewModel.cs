@@ -122,9 +122,10 @@ namespace Dental.Utils.ViewModels
       {
         await MessageBox.ShowOkAsync(Resources.GetStringOrDefault("Feedback", "Feedback"),
           Resources.GetStringOrDefault("FeedbackFailed", "Unfortunately your feedback was not sent. Please retry."));
+        return;
       }
-      // The error log and feedback files are deleted and the page is left whether or not sending
-      // succeeded, so a retry after failure starts without them.
+      // The error log and feedback files are deleted and the page is left only after sending
+      // succeeded, so a retry after failure still has them.
       await CrashErrorLog.Current.DeleteErrorLogFile();
       await CrashErrorLog.Current.DeleteFeedbackFile();
       await SettingsViewModelBase.GoBackAsync();
