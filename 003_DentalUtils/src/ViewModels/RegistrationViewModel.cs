@@ -154,6 +154,8 @@ public class ResetPasswordViewModel : ValidationBase
             }
         }
 
+        if (string.IsNullOrEmpty(Email.Value)) ValidationErrors["GeneralError"] = Resources.GetString("Required_Email");
+
         // An empty address gets no format message here; format is checked only once something has
         // been typed.
         if (!string.IsNullOrEmpty(Email.Value) && !Core.RegexUtilities.IsValidEmail(Email.Value))
