@@ -62,7 +62,7 @@ internal static class ExternalTranslationExtension
 			var attribName = dataElement.Attribute("name")?.Value ?? string.Empty;
 			// Trims only spaces, tabs and line breaks at both ends, so a value laid over several
 			// lines reads without its indentation.
-			var attribValue = dataElement.Value.TrimStart([' ', '\t', '\r', '\n']).TrimEnd([' ', '\t', '\r', '\n']);
+			var attribValue = (dataElement.Element("value")?.Value ?? dataElement.Value).TrimStart([' ', '\t', '\r', '\n']).TrimEnd([' ', '\t', '\r', '\n']);
 
 			// A repeated name throws, and a data element without a name is stored under the empty
 			// key.
