@@ -167,9 +167,9 @@ namespace Dental.Utils.WorkTypes.ExternalResources.Implementations
             if (!this.Read(languageKey, out Dictionary<string, string> resources))
             {
                 this._resources[languageKey] = resources = new Dictionary<string, string>();
-                // GetLanguageKeys can return null, in which case this line throws instead of
-                // recording the language.
-                this.GetLanguageKeys().Add(languageKey);
+                // GetLanguageKeys can return null, in which case the language is not added to the
+                // known keys.
+                this.GetLanguageKeys()?.Add(languageKey);
             }
 
             // OVERTAKE_ALL_INTERNAL lets the incoming value replace or, when blank, remove the
