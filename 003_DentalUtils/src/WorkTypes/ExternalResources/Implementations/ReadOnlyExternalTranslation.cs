@@ -26,9 +26,9 @@ namespace Dental.Utils.WorkTypes.ExternalResources.Implementations
 
             if (!ResourceManager.Current.MainResourceMap.TryGetValue(this.GetTranslationKey(category, shortName), out NamedResource resource))
             {
-                // Returns null rather than defaultData when the key is absent, unlike when it
+                // Returns defaultData when the key is absent, as when it
                 // exists without an en-US candidate.
-                return null;
+                return defaultData;
             }
 
             foreach (ResourceCandidate candidate in resource.Candidates)
