@@ -36,12 +36,15 @@ namespace Dental.Utils.WorkTypes.Json
             : base(source)
         {
             // Recreates the property when needed, because this copy constructor does not chain to
-            // the parameterless one. IsMaterialRestrictionNameSet and ActivateCmd stay null on
-            // copies made this way.
+            // the parameterless one. IsMaterialRestrictionNameSet and ActivateCmd are created here
+            // for the same reason.
             if (MaterialRestrictionNameProperty == null)
             {
                 MaterialRestrictionNameProperty = new UIPropertyC<string>(UID("MaterialRestrictionNameProperty"), new UIPropertyCA<string>(null, null, null, null), false);
             }
+
+            ActivateCmd = new RelayCommand<bool>(RCCA("ActivateCmd", false, false, false, false), null, ActivateImpl);
+            IsMaterialRestrictionNameSet = new UIPropertyS<bool>(UID("IsMaterialRestrictionNameSet"), UIAutoCompute.Get<bool, string>(MaterialRestrictionNameProperty, a => a != null));
 
             if (source != null)
             {
