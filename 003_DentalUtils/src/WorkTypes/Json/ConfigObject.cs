@@ -22,8 +22,8 @@ namespace Dental.Utils.WorkTypes.Json
 
         /// <summary>
         /// Copies the display name through the getter, so an unset source display name is resolved
-        /// from the external translations before it is copied; translations are appended to
-        /// whatever the lazy Translations getter builds for this new instance.
+        /// from the external translations before it is copied; translations are cloned into this
+        /// new instance's list, so the lazy Translations getter does not add external ones again.
         /// </summary>
         public ConfigObject(ConfigObject<T> source)
         {
@@ -31,7 +31,7 @@ namespace Dental.Utils.WorkTypes.Json
             ShortName = source.ShortName;
             DisplayName = source.DisplayName;
             Value = source.Value;
-            Translations.AddRange(source.Translations);
+            Translations = source.Translations.Select(x => new Translation(x)).ToList();
         }
 
         [JsonProperty]
