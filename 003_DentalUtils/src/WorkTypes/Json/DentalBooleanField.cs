@@ -31,6 +31,7 @@ public class DentalBooleanField : DentalFieldBase
         // These assignments go to backing fields and bypass the DefaultValue setter, so building
         // the field never marks it dirty or raises change callbacks.
         _defaultValue = overrideModel.ValueOverride;
+        OriginalDefaultValue = overrideModel.ValueOverride;
         IsAdvanced = overrideModel.IsAdvanced.Value;
         IsHiddenFromUser = overrideModel.IsHiddenFromUser.Value;
         Mandatory = overrideModel.IsMandatory.Value;
