@@ -118,7 +118,7 @@ public class DentalMaterialProperty : DentalFieldBase
         IsHiddenFromUser = property.HiddenFromUser.Value;
         RequiredForUplift = property.IsRequiredForUplift.Value;
         SetupChoicesWithTranslations(property);
-        _textFieldChanged = fieldChanged;
+        _textFieldChanged = fieldChanged ?? _textFieldChanged;
 
     }
 

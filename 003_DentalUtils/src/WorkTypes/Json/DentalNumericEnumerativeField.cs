@@ -51,7 +51,7 @@ public class DentalNumericEnumerativeField : DentalFieldBase
         {
             DependentTextualParameters = overrideModel.DependentParameterList.DependentTextualParameters.Select(x => new DependentTextualParameter(x)).ToList();
         }
-        _textFieldChanged = fieldChanged;
+        _textFieldChanged = fieldChanged ?? _textFieldChanged;
     }
 
 

@@ -45,7 +45,7 @@ namespace Dental.Utils.WorkTypes.Json
             HasOverrides = false;
             OriginalDefaultValue = overrideModel.ValueOverride;
             GroupShortName = overrideModel.GroupShortName;
-            _textFieldChanged = fieldChanged;
+            _textFieldChanged = fieldChanged ?? _textFieldChanged;
         }
 
         /// <summary>

@@ -80,7 +80,7 @@ namespace Dental.Utils.WorkTypes.Json
                 DefaultValue = AllChoices.FirstOrDefault()!.ShortName;
             }
             GroupShortName = overrideModel.GroupShortName;
-            _textFieldChanged = fieldChanged;
+            _textFieldChanged = fieldChanged ?? _textFieldChanged;
             IsRenderedAsNumericalField = overrideModel.IsRenderedAsNumericalField!.Value;
         }
 
