@@ -177,7 +177,7 @@ public class DentalNumericEnumerativeField : DentalFieldBase
                 {
                     this.ShownDependentTextualParameters.UIClear();
 
-                    ShownDependentTextualParameters.UIAddRange(DependentTextualParameters.Where(w => w.ValueGroups.Any(a => a.ValueID == tempValue!.Value.ToString())));
+                    ShownDependentTextualParameters.UIAddRange(DependentTextualParameters.Where(w => tempValue != null && w.ValueGroups.Any(a => a.ValueID == tempValue.Value.ToString())));
                     foreach (var paramter in ShownDependentTextualParameters)
                     {
                         paramter.CurrentValueGroup = paramter.ValueGroups.FirstOrDefault(f => f.ValueID == tempValue!.Value.ToString());
