@@ -17,7 +17,7 @@ public class MaterialProperty : ConfigObject<string>
     { }
 
     /// <summary>
-    /// HiddenFromUser is copied here but not in CopyTo.
+    /// HiddenFromUser is copied here and in CopyTo.
     /// </summary>
     public MaterialProperty(MaterialProperty source)
         : base(source)
@@ -98,5 +98,6 @@ public class MaterialProperty : ConfigObject<string>
         materialProperty.IsProfile.Value = IsProfile.Value;
         materialProperty.IsMandatory.Value = IsMandatory.Value;
         materialProperty.IsRequiredForUplift.Value = IsRequiredForUplift.Value;
+        materialProperty.HiddenFromUser.Value = HiddenFromUser.Value;
     }
 }
