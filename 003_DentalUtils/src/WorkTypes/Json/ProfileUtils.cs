@@ -261,7 +261,7 @@ namespace Dental.Utils.WorkTypes.Json
                 .Where(x => ParseProfileName(x.ShortName) is var (profileMode, profileThickness, profilePrinter, profileName) &&
                             (string.IsNullOrEmpty(additionalQuery) || string.Equals(profileName, additionalQuery, StringComparison.OrdinalIgnoreCase) || string.Equals(profileName + muSymbol, additionalQuery, StringComparison.OrdinalIgnoreCase)) &&
                             (string.IsNullOrEmpty(thicknessQuery) || string.IsNullOrEmpty(profileThickness) || string.Equals(thicknessQuery, profileThickness, StringComparison.OrdinalIgnoreCase) || string.Equals(thicknessQuery, profileThickness + muSymbol, StringComparison.OrdinalIgnoreCase)) &&
-                            printerQuery.StartsWith(profilePrinter, StringComparison.OrdinalIgnoreCase) && !string.Equals(printerQuery, profilePrinter, StringComparison.OrdinalIgnoreCase) &&
+                            !string.IsNullOrEmpty(profilePrinter) && printerQuery.StartsWith(profilePrinter, StringComparison.OrdinalIgnoreCase) && !string.Equals(printerQuery, profilePrinter, StringComparison.OrdinalIgnoreCase) &&
                             (!mode.HasValue || !profileMode.HasValue || mode.Value == profileMode.Value))
                 .OrderByDescending(c => c.ShortName.Count(ch => ch == '#')).ToList();
 
