@@ -1103,8 +1103,9 @@ public class WorkType : ConfigObject<string>
       wt.ConnectedWorkTypes = ConnectedWorkTypes;
       wt.ExcludeFromDesign = ExcludeFromDesign;
 
+      var layers = Layers.ToList();
       wt.Layers.Clear();
-      foreach (var l in Layers)
+      foreach (var l in layers)
       {
         wt.Layers.AddOrReplace(l.Key, l.Value);
       }
