@@ -40,8 +40,8 @@ namespace Dental.Utils.WorkTypes.Xml
             }
             set
             {
-                // Reads value.Value without a null check, so a null selection throws here.
-                if (Set(ref _defaultValue, value.Value))
+                // A null selection clears the value to an empty string.
+                if (Set(ref _defaultValue, value?.Value ?? string.Empty))
                 {
                     HasOverrides = true;
                     this.IsDirty = true;
