@@ -95,6 +95,7 @@ namespace Dental.Utils.WorkTypes.Xml
             ShortName = field.ShortName;
             IsAdvanced = field.IsAdvanced;
             Mandatory = field.Mandatory;
+            RequiredForUplift = field.RequiredForUplift;
             IsHiddenFromUser = field.IsHiddenFromUser;
             _defaultValue = field.DefaultValue;
             // Choices are copied into new objects so the copy's list is independent of the source
