@@ -18,8 +18,8 @@ namespace Dental.Utils.WorkTypes.Xml
             if (OriginalDefaultValue == null)
                 return false;
 
-            // DefaultValue must not be null here or this throws.
-            if (DefaultValue.ToString() != OriginalDefaultValue.ToString())
+            // A null DefaultValue differs from a non-null original default.
+            if (DefaultValue == null || DefaultValue.ToString() != OriginalDefaultValue.ToString())
                 return false;
 
             return true;
