@@ -30,6 +30,11 @@ namespace Dental.Utils.WorkTypes.Xml
 
         public void AddTextChoice(TextChoice choice)
         {
+            if (this.TextChoices == null)
+            {
+                this.TextChoices = new List<TextChoice>();
+            }
+
             // Values must be unique within the category; a duplicate throws and leaves the list
             // unchanged.
             if (this.TextChoices.Exists(x => x.Value == choice.Value))
