@@ -121,6 +121,10 @@ namespace Dental.Utils.WorkTypes.Xml
         public List<string> GetAllValues()
         {
             List<string> result = new List<string>();
+            if (this.FieldValueCategories == null)
+            {
+                return result;
+            }
             foreach (TreatmentFieldValueCategory category in this.FieldValueCategories)
             {
                 foreach (TextChoice choice in category.TextChoices)
