@@ -212,7 +212,7 @@ namespace Installer
             try
             {
                 // Extract version (e.g., "8.0")
-                string version = new string([.. targetFramework.SkipWhile(c => !char.IsDigit(c))]);
+                string version = new string([.. targetFramework.SkipWhile(c => !char.IsDigit(c)).TakeWhile(c => char.IsDigit(c) || c == '.')]);
                 await Logger.LogAsync($"Checking if .NET runtime version '{version}' is installed.");
 
                 // Check if the 'dotnet' command is available
