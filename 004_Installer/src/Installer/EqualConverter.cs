@@ -111,7 +111,7 @@ namespace Installer
             {
                 // For int or double targets, values of that exact type are left out of the test.
                 // The first int or double is returned when the test passes, otherwise 0 or 0.0.
-                foreach (var value in includeNumeric ? values.Where(w => w.GetType() != targetType) : values)
+                foreach (var value in includeNumeric ? values.Where(w => w?.GetType() != targetType) : values)
                 {
                     equal = (bool)Convert(value, typeof(bool), null, culture);
                     if (equal && !all)
