@@ -254,10 +254,13 @@ namespace Dental.VisLibPP.Application3D
                         _hitLookup.Add(r.RendererID, r);
                     }
 
-                    // Returns without a pass, but buffers were already cleared. The scissor stays
-                    // narrowed here.
+                    // Returns without a pass, but buffers were already cleared. The full-window
+                    // scissor is restored first.
                     if (selectable.Length == 0)
+                    {
+                        Device.IC.SetScissorsRegion(new(0, 0, Width, Height));
                         return;
+                    }
 
                     foreach (RendererBase r in targets)
                         r.PriorToRendering();
