@@ -44,6 +44,8 @@ namespace Dental.VisLibPP.Application3D
             // turns into an object-space point on the ray.
             Matrix4x4 im = m.InvertM();
 
+            lock (RenderLock)
+            {
             lock (_hitTestLock)
             {
                 // One head for the one pixel and room for 32 fragments. Fragments past that
@@ -175,6 +177,7 @@ namespace Dental.VisLibPP.Application3D
                     listID = listItem.Next;
                 }
             }
+            }
         }
 
         // MARK: Multiple
@@ -195,6 +198,8 @@ namespace Dental.VisLibPP.Application3D
             int x = (int)Math.Round(point.X - 0.5);
             int y = (int)Math.Round(point.Y - 0.5);
 
+            lock (RenderLock)
+            {
             lock (_hitTestLock)
             {
                 int xLength = regionSize * 2 + 1;
@@ -427,6 +432,7 @@ namespace Dental.VisLibPP.Application3D
                     }
                 }
             }
+            }
 
             // With exactly one candidate and no result yet, that renderer's first hit becomes the
             // result.
@@ -472,6 +478,8 @@ namespace Dental.VisLibPP.Application3D
             // below.
             int total = targets.Length;
 
+            lock (RenderLock)
+            {
             lock (_hitTestLock)
             {
                 MemoryUtils.Resize(ref _quadRendererTest, total);
@@ -551,6 +559,7 @@ namespace Dental.VisLibPP.Application3D
                 }
 
                 return [.. rendererTest];
+            }
             }
         }
     }

@@ -102,6 +102,8 @@ namespace Dental.VisLibPP.Application3D
             // minX=90, maxX=101 gives Left 45 and Width 51-45 = 6.
             var testRect = new System.Drawing.Rectangle((int)(minX / 2f), (int)(minY / 2f), (int)((maxX + 1) / 2f) - (int)(minX / 2f), (int)((maxY + 1) / 2f) - (int)(minY / 2f));
 
+            lock (RenderLock)
+            {
             using (var suspendRenderingRegion = new SuspendRenderingRegion(this))
             {
                 lock (RenderLock)
@@ -208,7 +210,7 @@ namespace Dental.VisLibPP.Application3D
                         // is added to HitsArea only once per pointer.
                         for (int ay = Y - regionSize; ay <= Y + regionSize; ay++)
                         {
-                            int _y = (int)(((ay) - minY) / 2f);
+                            int _y = (int)((ay) / 2f) - (int)(minY / 2f);
                             if (_y == last)
                                 continue;
                             last = _y;
@@ -216,14 +218,14 @@ namespace Dental.VisLibPP.Application3D
                             int last2 = -1;
                             for (int ax = X - regionSize; ax <= X + regionSize; ax++)
                             {
-                                int _x = (int)(((ax) - minX) / 2f);
+                                int _x = (int)((ax) / 2f) - (int)(minX / 2f);
                                 if (_x == last2)
                                     continue;
                                 last2 = _x;
 
                                 // Skips pixels whose cell falls past the right or bottom edge of
                                 // the heads buffer.
-                                if (((ax - minX) / 2f >= testRect.Width) || ((ay - minY) / 2f >= testRect.Height))
+                                if ((_x >= testRect.Width) || (_y >= testRect.Height))
                                     continue;
 
                                 var _hit = GetClosestHit(ax, ay, minX, minY, r);
@@ -243,6 +245,7 @@ namespace Dental.VisLibPP.Application3D
                         }
                     }
                 }
+            }
             }
         }
 
@@ -267,7 +270,7 @@ namespace Dental.VisLibPP.Application3D
             // Full-resolution pixel to half-resolution cell, relative to the test rectangle.
             // Example: x=101, minX=90 gives cell (int)5.5 = 5, and cells are laid out row by row
             // with the heads texture width as the stride.
-            int index = ((int)((x - minX) / 2f) + (int)((((y) - minY) / 2f)) * _oitHeadsHitTestMassive.W);
+            int index = (((int)(x / 2f) - (int)(minX / 2f)) + ((int)((y) / 2f) - (int)(minY / 2f)) * _oitHeadsHitTestMassive.W);
             var head = _hitTestHeadsMassive[index];
 
             RayHit? ret = null;
