@@ -180,7 +180,7 @@ namespace Dental.VisLibPP.Application3D {
                     MSAA = 8;
                     try {
                         foreach (var file in files) {
-                            var fName = file.Name;
+                            var fName = file.DisplayName;
                             var minForScreenshots = await GetMinScreenshotTime(dst, fName);
                             // The source is fresh only when it is no newer than the oldest of its
                             // images.
