@@ -231,7 +231,7 @@ namespace Dental.VisLibPP.Application3D
             if (rq is null) return;
             // Slicing again runs off the calling thread, because a shader change invalidates the
             // uploaded volume. The new result replaces it through SetSlicesData.
-            Task.Run(() => { SetSlicesData(Slice(rq)); RequestUpdate(); });
+            Task.Run(() => { SlicingRequest sliced = Slice(rq); lock (RenderLock) SetSlicesData(sliced); RequestUpdate(); });
         }
 
         #region drawing slices
