@@ -916,7 +916,7 @@ public partial class D3DApp : D3DAppSwapChainPanelTarget, ID3DApp, IUndoRedoProv
 
         inner = new RectangleF(
             (int)(width * _colorLegendBounds.X) + .5f,
-            (int)(height * (1F - _colorLegendBounds.Bottom)) + 165,
+            (int)(height * (1F - _colorLegendBounds.Bottom)) + .5f,
             (int)(width * _colorLegendBounds.Width),
             (int)(height * _colorLegendBounds.Height)
         );
