@@ -169,7 +169,7 @@ namespace Dental.VisLibPP.Application3D
                 // Back-to-front march: starts at the farthest depth zn and steps toward z0, so
                 // each slice composites over the result of the slices behind it. With z0 = 0.2 and
                 // zn = 0.7 the step is 0.001, about 500 passes.
-                for (float alpha = zn; alpha >= z0; alpha -= stepSize)
+                for (int step = 0; step <= 500; ++step)
                 {
                     using (var inSlice = SRVBinding.Generate(si, sliceShader, "GeometryIn"))
                     using (var outSlice = UAVBinding.Generate(so, sliceShader, "GeometryOut"))
@@ -538,6 +538,12 @@ namespace Dental.VisLibPP.Application3D
                 await FlipMeshComponentEpilogueAsync(this, src);
                 // Only the seed vertices are selected again, not their whole components, matching
                 // _selectedVertices, which this method leaves unchanged.
+                for (int i = 0; i < numVertices; ++i)
+                {
+                    var v = vertices[i];
+                    v.Selected = false;
+                    vertices[i] = v;
+                }
                 foreach (var seed in seeds)
                 {
                     var v = vertices[seed];
