@@ -45,8 +45,8 @@ namespace Dental.VisLibPP.Application3D
             float xrs = rectScreen.Right * 2 - 1;
             float ybs = 1 - rectScreen.Y * 2;
 
-            float texOffsetX = _legendOrientation == ELegendOrientation.Horizontal ? 0.5f : 0.0f;
-            float texOffsetY = _legendOrientation == ELegendOrientation.Horizontal ? 0.5f : 1.0f;
+            float texOffsetX = 0.0f;
+            float texOffsetY = 1.0f;
             float texOffset = _legendOrientation == ELegendOrientation.Horizontal ? 0.5f : 1.0f;
             float texOffsetHeight = _legendOrientation == ELegendOrientation.Horizontal ? 0.5f : 0.0f;
 
