@@ -35,6 +35,7 @@ namespace Dental.CAD.Tools {
             var d3d = App.Current.D3DMain;
             var geo1 = d3d.VectorizeText(text, "Calibri", size, m1, height, mirrored, true, mesh.IsUpper(), 6, 6);
             var geo2 = d3d.VectorizeText(text, "Calibri", size, m2, height, mirrored, true, mesh.IsUpper(), 6, 6);
+            if (geo1 is null || geo2 is null) return Task.CompletedTask;
             var task = new DispatchedParallelTask(t => {
                 if (t.FailTaskIf(API.getMesh((ulong)mesh, out var mData), "getMesh", mesh)) return;
                 if (t.FailTaskIf(API.getTotalTransform((ulong)mesh, out var totalTransform), "getTotalTransform", mesh)) return;

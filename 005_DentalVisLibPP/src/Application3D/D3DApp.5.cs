@@ -374,8 +374,10 @@ namespace Dental.VisLibPP.Application3D
 				m = Matrix4x4.CreateScale(scale, scale, 1) * m;
 			}
 
-			var (outline, edgeTraces) = RasterizeText(text, font, size, generateShevron, padH, padV)
-				.Trace3D(generateShevron);
+			var textImage = RasterizeText(text, font, size, generateShevron, padH, padV);
+			if (textImage is null) return null;
+
+			var (outline, edgeTraces) = textImage.Trace3D(generateShevron);
 
 			// Buffer sizes must match the fill below: two vertices per outline point (front and
 			// back), six per edge trace, and seven for the arrow marker (four quad corners plus
