@@ -160,7 +160,7 @@ namespace Dental.VisLibPP.Application3D
                                     .OrderBy(p => p.CurrentToolObject)
                                     .ToArray();
                                 var possiblyTransparentRenderers = visibleItems
-                                    .Where(p => !p.UseOnlyOpaquePart && !p.C_Possibly_Transparent)
+                                    .Where(p => !p.UseOnlyOpaquePart && !p.UseOnlyTransparentPart)
                                     .ToArray();
                                 var alwaysTransparentRenderers = visibleItems
                                     .Where(p => p.UseOnlyTransparentPart)
