@@ -669,7 +669,8 @@ namespace Dental.VisLibPP.Application3D
 							// Collect all widgets to be hidden.
 							foreach (WidgetBase d in s.HideWidgets)
 							{
-								restoreW.Add(d, d.IsVisible);
+								if (!restoreW.ContainsKey(d))
+									restoreW.Add(d, d.IsVisible);
 								d.IsVisible = false;
 							}
 
@@ -705,8 +706,8 @@ namespace Dental.VisLibPP.Application3D
 							else
 							{
 								// A failed save stops the loop and makes the result false, but the
-								// finally block still restores camera, scale, centre override and
-								// resolution.
+								// finally block still restores camera, scale, centre override,
+								// resolution and visibility.
 								if (!await SaveScreenshotRGBAAsync(new[] { s }))
 								{
 									success = false;
@@ -759,6 +760,18 @@ namespace Dental.VisLibPP.Application3D
 							ScreenshotResolution = ssr;
 							await AsyncTasks.RunInUIAsync(() => { SizeChanged(false); });
 						}
+
+						// Restore renderer visibility
+						foreach (KeyValuePair<RendererBase, bool> v in restoreR)
+							await v.Key.RefreshToStyle(new XMLUtils.Style(v.Value), true);
+
+						restoreR.Clear();
+
+						// Restore widget visibility
+						foreach (KeyValuePair<WidgetBase, bool> v in restoreW)
+							v.Key.IsVisible = v.Value;
+
+						restoreW.Clear();
 					}
 				}
 			}
