@@ -69,6 +69,7 @@ namespace Dental.VisLibPP.Application3D {//designed for operations on solids (me
 
       if (pairs.Any()) {
         await CommitCoreAsync(pairs);
+        _directInteractionUndoDelayed.Clear();
       }
     }
 
