@@ -94,9 +94,9 @@ public partial class D3DApp
 		var widgets=WList.ToArray();
 		var directInteraction=(Constraints.Value==EConstraints.DirectInteractionRotation || Constraints.Value==EConstraints.DirectInteractionScaling || Constraints.Value==EConstraints.DirectInteractionTranslation) && _selectedObjects.Any();
 		var objSelection=Constraints.Value==EConstraints.ObjectSelection;
-		// The brush does not appear in this check. Brush strokes and the brush cursor are drawn
-		// only when some other overlay part already forces the pass.
-		if (!widgets.Any() && !_ssRendering && !lassoRender.Any() && !bdrSel.Any() && !DisplayColorLegend && !directInteraction && !objSelection) { return; }
+		// The brush is part of this check, so brush strokes and the brush cursor are drawn
+		// even when no other overlay part forces the pass.
+		if (!widgets.Any() && !_ssRendering && !lassoRender.Any() && !bdrSel.Any() && !DisplayColorLegend && !directInteraction && !objSelection && !BrushSelectionEnabled) { return; }
 		Device.Begin2D();
 		lock (_ssLock)
 		{
