@@ -118,6 +118,10 @@ namespace Dental.VisLibPP.Application3D
             public async Task RemoveAsync(T k)
             {
                 if (!_dict.TryRemove(k, out var r) || r is null) return;
+                foreach (var c in (from item in _dict
+                                   where item.Value == r
+                                   select item.Key).ToArray())
+                    _dict.TryRemove(c, out _);
                 r.DeletedAsync.Remove(OnRendererRemovedAsync);
                 await r.DisposeAsync();
                 _owner.RequestUpdate();
