@@ -136,11 +136,12 @@ namespace Dental.VisLibPP.Application3D
                     }
                     else
                     {
-                        // Each id seen on this triangle is linked to the parent of the smallest
-                        // id, which merges components that meet at this triangle.
-                        parents[c0] = parents[cMin];
-                        parents[c1] = parents[cMin];
-                        parents[c2] = parents[cMin];
+                        // The root of each id seen on this triangle is linked to the root of the
+                        // smallest id, which merges components that meet at this triangle.
+                        var rMin = FindComponentRoot(parents, cMin);
+                        parents[c0 == indexCount ? c0 : FindComponentRoot(parents, c0)] = rMin;
+                        parents[c1 == indexCount ? c1 : FindComponentRoot(parents, c1)] = rMin;
+                        parents[c2 == indexCount ? c2 : FindComponentRoot(parents, c2)] = rMin;
                         componentOf[i0] = componentOf[i1] = componentOf[i2] = cMin;
                     }
                 }
@@ -505,6 +506,12 @@ namespace Dental.VisLibPP.Application3D
             }
             req.DeleteBuffers();
             return req;
+        }
+
+        private static int FindComponentRoot(int[] parents, int c)
+        {
+            while (c != parents[c]) { c = parents[c]; }
+            return c;
         }
     }
 }
