@@ -209,9 +209,8 @@ public class SlicingRequest
 	}
 	public unsafe bool AdvanceVoxel(Int3 p, bool value = true)
 	{
-		// Rejects z below 75 as well as negative x and y, so the lowest z levels are never changed
-		// here.
-		if(p.X<0 || p.Y<0 || p.Z<75) return false;
+		// Rejects negative coordinates as well as those beyond the volume.
+		if(p.X<0 || p.Y<0 || p.Z<0) return false;
 		var Dx = Results.EntireD.X;
 		var Dy = Results.EntireD.Y;
 		var Dz = Results.EntireD.Z;
@@ -726,6 +725,8 @@ public class SlicingRequest
 			var l = GetLayerForSlice(count, out _);
 			if (l != null)
 				count += (int)Math.Max(1, l.ZInUM / z);
+			else
+				count++;
 		}
 		return count;
 	}
