@@ -1,4 +1,5 @@
 using System;
+using System.Runtime.CompilerServices;
 using System.Threading;
 
 namespace Dental.VisLibPP.Application3D
@@ -8,17 +9,25 @@ namespace Dental.VisLibPP.Application3D
     public partial class D3DApp
     {
         /// <summary>
-        /// Counts nested regions across all instances, so rendering resumes only when the last
-        /// region of each kind is disposed. Hard regions stop displaying renderings; soft regions
+        /// Counts nested regions per target D3DApp, so rendering resumes only when the last
+        /// region of each kind on that target is disposed. Hard regions stop displaying renderings; soft regions
         /// only set the suspend-code flag.
         /// </summary>
         public class SuspendRenderingRegion : IDisposable
         {
             /// <summary>
-            /// Static counter shared by every instance, whichever D3DApp it targets.
+            /// Static counter used by instances without a target D3DApp.
             /// </summary>
             private static int _regions;
             private static int _regionsHard;
+
+            private sealed class Counts
+            {
+                public int Regions;
+                public int RegionsHard;
+            }
+
+            private static readonly ConditionalWeakTable<D3DApp, Counts> _countsByTarget = new ConditionalWeakTable<D3DApp, Counts>();
             private readonly D3DApp _target;
 
             private readonly bool _hardLock;
@@ -30,17 +39,25 @@ namespace Dental.VisLibPP.Application3D
                 _target = target;
 
                 if (_hardLock)
-                    UpdateSuspendStateHard(Interlocked.Increment(ref _regionsHard));
+                    UpdateSuspendStateHard(Adjust(1));
                 else
-                    UpdateSuspendState(Interlocked.Increment(ref _regions));
+                    UpdateSuspendState(Adjust(1));
+            }
+
+            private int Adjust(int delta)
+            {
+                if (_target is null)
+                    return _hardLock ? Interlocked.Add(ref _regionsHard, delta) : Interlocked.Add(ref _regions, delta);
+                var counts = _countsByTarget.GetOrCreateValue(_target);
+                return _hardLock ? Interlocked.Add(ref counts.RegionsHard, delta) : Interlocked.Add(ref counts.Regions, delta);
             }
 
             public void Dispose()
             {
                 if (_hardLock)
-                    UpdateSuspendStateHard(Interlocked.Decrement(ref _regionsHard));
+                    UpdateSuspendStateHard(Adjust(-1));
                 else
-                    UpdateSuspendState(Interlocked.Decrement(ref _regions));
+                    UpdateSuspendState(Adjust(-1));
             }
 
             private void UpdateSuspendState(int value)
