@@ -203,7 +203,7 @@ namespace Dental.VisLibPP.DirectX
             int depthEndPadding = depthPitch - (h * rowPitch);
             if ((rowEndPadding == 0) && (depthEndPadding == 0))
             {
-                src.CopyTo(mapped.AsSpan<T>(size));
+                src.AsSpan(0, size).CopyTo(mapped.AsSpan<T>(size));
             }
             else
             {
