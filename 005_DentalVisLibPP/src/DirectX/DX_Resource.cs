@@ -970,7 +970,7 @@ namespace Dental.VisLibPP.DirectX
         /// <summary>
         /// Clears every binding list under the lock, detaching each from shaders that are still
         /// ready. It then disposes all four views and removes the resource from the device's
-        /// memory, binding and resource tracking. Context must not be null here.
+        /// memory, binding and resource tracking. A null Context skips the device tracking.
         /// </summary>
         private void Unlink()
         {
@@ -1014,9 +1014,12 @@ namespace Dental.VisLibPP.DirectX
             DSV?.Dispose();
             DSV = null;
 
-            Context.Device.RemoveMemoryUsage(SizeInBytes);
-            Context.Device.RemoveBinding(this);
-            Context.Device.RemoveResource(this);
+            if (Context != null)
+            {
+                Context.Device.RemoveMemoryUsage(SizeInBytes);
+                Context.Device.RemoveBinding(this);
+                Context.Device.RemoveResource(this);
+            }
         }
 
         public void Clear(float depth)
