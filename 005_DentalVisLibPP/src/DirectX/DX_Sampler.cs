@@ -18,6 +18,7 @@ namespace Dental.VisLibPP.DirectX
         private ID3D11SamplerState _sampler;
         private readonly object _lock = new();
         private readonly List<GPUSlotBinding<string>> _binds = new();
+        private static readonly Dictionary<(DX_Shader_Base, string), DX_Sampler> _slotOwners = new();
         private bool _invalid;
 
         public DX_Sampler(DX_Device device, SamplerDescription desc)
@@ -54,12 +55,27 @@ namespace Dental.VisLibPP.DirectX
             {
                 foreach (var slot in _binds)
                 {
-                    if (slot.Shader.Ready)
+                    if (ReleaseSlot(slot) && slot.Shader.Ready)
                     {
                         slot.Shader.SetSampler(slot.Slot, null);
                     }
                 }
                 _binds.Clear();
+            }
+        }
+
+        // Drops this sampler's ownership record for the slot; returns false if another sampler
+        // has since taken the slot.
+        private bool ReleaseSlot(GPUSlotBinding<string> bind)
+        {
+            lock (_slotOwners)
+            {
+                if (_slotOwners.TryGetValue((bind.Shader, bind.Slot), out var owner) && owner == this)
+                {
+                    _slotOwners.Remove((bind.Shader, bind.Slot));
+                    return true;
+                }
+                return false;
             }
         }
 
@@ -92,6 +108,10 @@ namespace Dental.VisLibPP.DirectX
             lock (_lock)
             {
                 _binds.Add(new(shader, slot));
+                lock (_slotOwners)
+                {
+                    _slotOwners[(shader, slot)] = this;
+                }
             }
 
             shader.SetSampler(slot, _sampler);
@@ -110,6 +130,7 @@ namespace Dental.VisLibPP.DirectX
                 // also keeps the loop from continuing over a modified list.
                 foreach (var bind in _binds.Where(bind => shader == bind.Shader))
                 {
+                    ReleaseSlot(bind);
                     bind.Shader.SetSampler(bind.Slot, null);
                     _binds.Remove(bind);
                     return;
