@@ -1,6 +1,7 @@
 using System.Numerics;
 using System.Runtime.InteropServices;
 using Dental.VisLibPP.Application3D;
+using Dental.VisLibPP.DirectX.Utils;
 using Xunit;
 
 namespace Dental.Tests.DentalVisLibPP;
@@ -27,5 +28,15 @@ public class BoundingBodyTests
 
         var cylinder = new BoundingCylinder { PointA = Vector3.Zero, PointB = Vector3.UnitZ, Radius = 2 }.Convert();
         Assert.Equal(2, cylinder.A.W);
+    }
+
+    [Fact]
+    public void CylinderHitIsTheNearestOneAheadOfTheRay()
+    {
+        // Enters through the top cap at t = 1.25 and leaves through the side, missing the bottom cap.
+        var slanted = GeometricPrimitives.IntersectCylinder(new Vortice.Mathematics.Ray(new Vector3(0, 2, 0), new Vector3(0.6f, -0.8f, 0)), 1, 1, false, out _);
+        Assert.Equal(1.25f, slanted!.Value, 4);
+        // Points away along the axis: both caps lie behind the origin.
+        Assert.Null(GeometricPrimitives.IntersectCylinder(new Vortice.Mathematics.Ray(new Vector3(0, 2, 0), Vector3.UnitY), 1, 1, false, out _));
     }
 }

@@ -368,7 +368,7 @@ public static class GeometricPrimitives
 
         // The X rotation is applied before m, so the cone's Y axis becomes Z in m's space. This
         // piece has height 1, top radius 2, bottom radius 1.5 and 24 segments.
-        GenerateCone(1, 2, 1.5f, color, 24, true, materialID, (m ?? Matrix4x4.Identity) * Matrix4x4.CreateRotationX((float)Math.PI / 2), true, verticesList, indicesList);
+        GenerateCone(1, 2, 1.5f, color, 24, true, materialID, Matrix4x4.CreateRotationX((float)Math.PI / 2) * (m ?? Matrix4x4.Identity), true, verticesList, indicesList);
 
         vertices = verticesList.ToArray();
         indices = indicesList.ToArray();
@@ -391,7 +391,7 @@ public static class GeometricPrimitives
         var indicesList = new List<int>((24 + 1) * 6 + (24 - 2) * 6);
 
         // This piece is the same as type 2, but as a cylinder of radius 0.5.
-        GenerateCone(1, .5f, .5f, color, 24, true, materialID, (m ?? Matrix4x4.Identity) * Matrix4x4.CreateRotationX((float)Math.PI / 2), true, verticesList, indicesList);
+        GenerateCone(1, .5f, .5f, color, 24, true, materialID, Matrix4x4.CreateRotationX((float)Math.PI / 2) * (m ?? Matrix4x4.Identity), true, verticesList, indicesList);
 
         vertices = verticesList.ToArray();
         indices = indicesList.ToArray();
@@ -711,10 +711,16 @@ public static class GeometricPrimitives
                 verticesList.Add(new(a1, color10, materialID));
                 verticesList.Add(new(a2, color10, materialID));
                 verticesList.Add(new(a3, color10, materialID));
+                verticesList.Add(new(makeTorusTransformedVertex(a2), color10, materialID));
+                verticesList.Add(new(makeTorusTransformedVertex(a3), color10, materialID));
 
                 indicesList.Add(k);
                 indicesList.Add(k + 1);
                 indicesList.Add(k + 2);
+
+                indicesList.Add(k);
+                indicesList.Add(k + 4);
+                indicesList.Add(k + 3);
             }
             for (int j = 0; j < innerTessellation; ++j)
             {
@@ -726,10 +732,16 @@ public static class GeometricPrimitives
                 verticesList.Add(new(a1, color10, materialID));
                 verticesList.Add(new(a2, color10, materialID));
                 verticesList.Add(new(a3, color10, materialID));
+                verticesList.Add(new(makeTorusTransformedVertex(a2), color10, materialID));
+                verticesList.Add(new(makeTorusTransformedVertex(a3), color10, materialID));
 
                 indicesList.Add(k);
                 indicesList.Add(k + 2);
                 indicesList.Add(k + 1);
+
+                indicesList.Add(k);
+                indicesList.Add(k + 3);
+                indicesList.Add(k + 4);
             }
 
             for (int j = 0; j < innerTessellation; ++j)
@@ -743,10 +755,16 @@ public static class GeometricPrimitives
                 verticesList.Add(new(a1, color10, materialID));
                 verticesList.Add(new(a2, color10, materialID));
                 verticesList.Add(new(a3, color10, materialID));
+                verticesList.Add(new(makeTorusTransformedVertex(a2), color10, materialID));
+                verticesList.Add(new(makeTorusTransformedVertex(a3), color10, materialID));
 
                 indicesList.Add(k);
                 indicesList.Add(k + 1);
                 indicesList.Add(k + 2);
+
+                indicesList.Add(k);
+                indicesList.Add(k + 4);
+                indicesList.Add(k + 3);
             }
 
             for (int j = 0; j < innerTessellation; ++j)
@@ -760,10 +778,16 @@ public static class GeometricPrimitives
                 verticesList.Add(new(a1, color10, materialID));
                 verticesList.Add(new(a2, color10, materialID));
                 verticesList.Add(new(a3, color10, materialID));
+                verticesList.Add(new(makeTorusTransformedVertex(a2), color10, materialID));
+                verticesList.Add(new(makeTorusTransformedVertex(a3), color10, materialID));
 
                 indicesList.Add(k);
                 indicesList.Add(k + 2);
                 indicesList.Add(k + 1);
+
+                indicesList.Add(k);
+                indicesList.Add(k + 3);
+                indicesList.Add(k + 4);
             }
         }
 
@@ -1192,16 +1216,17 @@ public static class GeometricPrimitives
 
         // We find the minimum t point, because it must be the closest in time to the incident.
         var p1 = r.Position + r.Direction * a1;
-        // The top cap sits at Y = 1, not at "height". A cap hit counts only when it lands inside
-        // the radius, and a NaN cap time stays NaN in the MathF.Min below.
-        if (float.IsNaN(a1) || float.IsInfinity(a1) || (p1.XZ()).Length() > radius) a1 = float.NaN;
+        // The top cap sits at Y = 1, not at "height". A cap hit counts only when it is ahead of
+        // the ray and lands inside the radius, and a NaN cap time is skipped when picking the
+        // minimum below.
+        if (float.IsNaN(a1) || float.IsInfinity(a1) || a1 < 0 || (p1.XZ()).Length() > radius) a1 = float.NaN;
 
         var p2 = r.Position + r.Direction * a2;
-        if (float.IsNaN(a2) || float.IsInfinity(a2) || (p2.XZ()).Length() > radius) a2 = float.NaN;
+        if (float.IsNaN(a2) || float.IsInfinity(a2) || a2 < 0 || (p2.XZ()).Length() > radius) a2 = float.NaN;
 
         // Othwerwise arbitrary very big cylinders are too slow to compute because it doesn't find smaller voxels easily,
         // in that case we make it error free and assume that the ray start in a void and segment the void at the intersectios
-        var t0 = height <= 50.0f ? MathF.Min(a1, a2) : Distance(r.Position, r.Direction, Vector3.Zero, Vector3.UnitY);
+        var t0 = height <= 50.0f ? (float.IsNaN(a1) ? a2 : float.IsNaN(a2) ? a1 : MathF.Min(a1, a2)) : Distance(r.Position, r.Direction, Vector3.Zero, Vector3.UnitY);
         var s0 = r.Position + r.Direction * t0;
         var p0valid = !(float.IsNaN(t0) || float.IsInfinity(t0));
 
@@ -1248,9 +1273,10 @@ public static class GeometricPrimitives
         var unitr = r.Direction.NormalizeVector();
         var parallel = MathF.Abs(MathF.Abs(Vector3.Dot(Vector3.UnitY, unitr)) - 1) < 1e-10f;
         // With "any", the height bound is ignored and only a negative t rejects a side hit. A ray
-        // parallel to Y never hits the side, because a is zero and the roots are not finite.
-        var t1invalid = ((s1.Y < 0 || s1.Y > height) && !any || tcat1 < 0) || parallel;
-        var t2invalid = ((s2.Y < 0 || s2.Y > height) && !any || tcat2 < 0) || parallel;
+        // parallel to Y never hits the side, because a is zero and the roots are not finite. A
+        // side hit behind a valid cap hit is dropped, so the nearer cap hit is returned.
+        var t1invalid = ((s1.Y < 0 || s1.Y > height) && !any || tcat1 < 0) || parallel || height <= 50.0f && t0 < tcat1;
+        var t2invalid = ((s2.Y < 0 || s2.Y > height) && !any || tcat2 < 0) || parallel || height <= 50.0f && t0 < tcat2;
 
         // Return which one is the smallest if both are valid
         if (t1invalid && t2invalid)
