@@ -14,8 +14,9 @@ public class DX_Texture2D_RT<T>: DX_Texture2DResource<T> where T:unmanaged
     // From Device
     public DX_Texture2D_RT(DX_Context context, Format format, int w, int h, ID3D11Resource rtv) : base(context, format,  w, h)
     {
-        // Only an RTV is created here. Texture is never assigned in this constructor, so the SRV
-        // that ContinueCtor builds uses whatever Texture the base holds.
+        // The given resource is taken as the Texture, so the SRV that ContinueCtor builds and
+        // later downloads and copies use it.
+        Texture = rtv.QueryInterface<ID3D11Texture2D>();
         RTV = Device.CreateRenderTargetView(rtv);
         ContinueCtor();
     }
