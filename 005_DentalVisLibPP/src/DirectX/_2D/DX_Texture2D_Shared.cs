@@ -22,7 +22,9 @@ namespace Dental.VisLibPP.DirectX._2D;
         lock (_lock)
         {
             // Every call reopens the shared resource on the destination's context. The handles
-            // from any previous call are overwritten without being disposed.
+            // from any previous call are disposed before being replaced.
+            sharedTexture2D?.Dispose(); sharedTexture2D = null;
+            dxgiResource?.Dispose(); dxgiResource = null;
             sharedContext = dst.Context.ShareWith(Texture, out dxgiResource, out sharedTexture2D );
             // The copy runs on the destination device, with the shared texture as the source.
             sharedContext.CopyResource(dst.ExtTexture,sharedTexture2D);
