@@ -77,7 +77,7 @@ public static partial class Extensions
       var c = new Color(color);
       // Only the saturation is halved; hue and brightness stay as they are. A grey with saturation
       // 0 comes back unchanged.
-      c = Extensions2.HsvToColor(c.GetHue(), c.GetSaturation() / 2, c.GetBrightness());
+      c = Extensions2.HsvToColor(c.GetHue(), c.GetHsvSaturation() / 2, c.GetHsvValue());
       return (uint)c.ToRgba();
    }
 

@@ -97,6 +97,17 @@ public static class Extensions2
             (cmax - cmin) / (2 - cmax - cmin);
     }
 
+    public static float GetHsvSaturation(this Vortice.Mathematics.Color c)
+    {
+        var cmax = Math.Max(Math.Max(c.R, c.G), c.B) / 255f;
+        var cmin = Math.Min(Math.Min(c.R, c.G), c.B) / 255f;
+        return cmax <= 0 ? 0f : (cmax - cmin) / cmax;
+    }
+    public static float GetHsvValue(this Vortice.Mathematics.Color c)
+    {
+        return Math.Max(Math.Max(c.R, c.G), c.B) / 255f;
+    }
+
     public static Vortice.Mathematics.Color3 ToColor3(this Vortice.Mathematics.Color4 @this)
     {
         return new(@this.R, @this.G, @this.B);
@@ -207,15 +218,15 @@ public static class Extensions2
     public static Vortice.Mathematics.Color3 Desaturate(this Vortice.Mathematics.Color3 @this, float f = 0.5f)
     {
         var c = new Vortice.Mathematics.Color(@this.R, @this.G, @this.B, 1f);
-        // Feeds HSL saturation and lightness into an HSV conversion, so desaturating with f = 1
-        // does not in general return the input color.
-        c = HsvToColor(c.GetHue(), c.GetSaturation() * f, c.GetBrightness());
+        // Feeds HSV saturation and value into the HSV conversion, so desaturating with f = 1
+        // returns the input color up to byte truncation.
+        c = HsvToColor(c.GetHue(), GetHsvSaturation(c) * f, GetHsvValue(c));
         return c.ToColor4().ToColor3();
     }
     public static Vortice.Mathematics.Color4 Desaturate(this Vortice.Mathematics.Color4 @this, float f = 0.5f)
     {
         var c = new Vortice.Mathematics.Color(@this.R, @this.G, @this.B, 1f);
-        c = HsvToColor(c.GetHue(), c.GetSaturation() * f, c.GetBrightness());
+        c = HsvToColor(c.GetHue(), GetHsvSaturation(c) * f, GetHsvValue(c));
         var c4 = c.ToColor4();
         // Alpha is taken from the input unchanged, and only RGB goes through the conversion.
         return new(c4.R, c4.G, c4.B, @this.A);
