@@ -291,14 +291,18 @@ public abstract class AsyncResourceRegister<T1, T2> where T1 : RegisterItem<T2>,
       if (!string.IsNullOrEmpty(fileName))
       {
         await UpdateFromFileAsync(id, fileName);
-        return instance;
+        return await GetItemAsync(id);
       }
       else
       {
         await _semaphore.WaitAsync().ConfigureAwait(false);
         try
         {
-          _resources.Remove(instance);
+          if (_resources.Remove(instance))
+          {
+            _availableIds.Add(instance.Id);
+            instance.Dispose();
+          }
         }
         finally
         {
@@ -497,7 +501,7 @@ public abstract class AsyncResourceRegister<T1, T2> where T1 : RegisterItem<T2>,
 
   public async Task<uint> DeleteAsync(uint id)
   {
-    return await DeleteAndDisposeAsync(id, false);
+    return await DeleteAndDisposeAsync(id, false).ConfigureAwait(false);
   }
 
   public void Delete(ref uint id) => id = DeleteAsync(id).GetAwaiter().GetResult();

@@ -12,6 +12,7 @@ public class ResourceRegisterTests
     private sealed class TextRegister() : AsyncResourceRegister<RegisterItem<string>, string>(3)
     {
         public int Loads;
+        public bool Outdated;
 
         protected override Task<bool> LoadAsyncNoLock(string fileName)
         {
@@ -19,6 +20,8 @@ public class ResourceRegisterTests
             RegisterNoLock(new RegisterItem<string> { Data = "contents of " + fileName, FileName = fileName });
             return Task.FromResult(true);
         }
+
+        protected override bool IsValidNoLock(RegisterItem<string> resource) => !Outdated;
     }
 
     [Fact]
@@ -45,5 +48,19 @@ public class ResourceRegisterTests
         Assert.Equal(a, c);
         Assert.False(await register.HasAsync(3));
         Assert.Equal(new[] { null, "c", "b" }, await register.GetResourcesAsync());
+    }
+
+    [Fact]
+    public async Task OutdatedFileIsReloadedUnderItsIdAndTheReloadIsReturned()
+    {
+        var register = new TextRegister();
+        var ids = await register.LoadOnceAndGetAsync("Crown.STL");
+        register.Outdated = true;
+
+        var updated = await register.GetUpdatedAsync(ids[0]);
+
+        Assert.Equal(2, register.Loads);
+        Assert.Equal(ids[0], updated.Id);
+        Assert.Same(await register.GetItemAsync(ids[0]), updated);
     }
 }
