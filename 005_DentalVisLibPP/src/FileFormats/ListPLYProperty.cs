@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Text;
 using Dental.Utils;
@@ -291,7 +292,7 @@ namespace Dental.VisLibPP.FileFormats
 
 		protected override void ToTextImpl(float val, StringBuilder sb)
 		{
-			sb.Append(val);
+			sb.Append(val.ToString(CultureInfo.InvariantCulture));
 		}
 
 		protected override void ToBinaryImpl(List<byte> dst, float src)
@@ -315,7 +316,7 @@ namespace Dental.VisLibPP.FileFormats
 
 		protected override void ToTextImpl(double val, StringBuilder sb)
 		{
-			sb.Append(val);
+			sb.Append(val.ToString(CultureInfo.InvariantCulture));
 		}
 
 		protected override void ToBinaryImpl(List<byte> dst, double src)
