@@ -183,14 +183,13 @@ namespace Dental.VisLibPP.FileFormats
 						break;
 
 					case "tr":
-					// "tr" and "d" both write Opacity directly, with no 1 - value conversion for
-					// "tr".
+					// "tr" and "d" both write Opacity; "tr" is stored as 1 - value.
 					case "d":
 						if (material != null)
 						{
 							var copy = material.Value;
 							var opacity = FileFormatsUtils.ParseFailSafeF(tokens[1]);
-							copy.Opacity = opacity;
+							copy.Opacity = tokens[0] == "tr" ? 1 - opacity : opacity;
 							material = copy;
 						}
 						else
@@ -264,7 +263,7 @@ namespace Dental.VisLibPP.FileFormats
 
 		protected override async Task<bool> LoadAsyncNoLock(string fileName)
 		{
-			var folder = Path.GetDirectoryName(fileName);
+			var folder = Path.GetDirectoryName(fileName).MakeFolderPath();
 			var file = await (await LTSFolder.GetFolderFromPathAsync(fileName)).GetFileAsync(fileName);
 			// The file name itself is the tag, so all materials from one file can be found
 			// together.
