@@ -50,7 +50,7 @@ namespace Dental.VisLibPP.FileFormats
 
 			// filter out all #-starting comments
 
-			contents = Regex.Replace(contents, "#.*\\n", "");
+			contents = Regex.Replace(contents, "#.*\\n", "\n");
 			contents = Regex.Replace(contents, "#.*", "");
 
 			// Lowercasing makes keywords case-insensitive but also lowercases material and texture

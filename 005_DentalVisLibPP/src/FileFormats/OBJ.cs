@@ -50,7 +50,7 @@ namespace Dental.VisLibPP.FileFormats
                 v.Position.Z / scaleback + offset.Z,
                 v.Color.R / 255f, v.Color.G / 255f, v.Color.B / 255f);
             builder.AppendFormat(CultureInfo.InvariantCulture, "vn {0} {1} {2}\r\n", v.Normal.X, v.Normal.Y, v.Normal.Z);
-            builder.AppendFormat(CultureInfo.InvariantCulture, "vt {0} {1}\r\n", v.UV.X, v.UV.Y);
+            builder.AppendFormat(CultureInfo.InvariantCulture, "vt {0} {1}\r\n", v.UV.X, FlipUV(v.UV).Y);
         }
         var indexed = g.Indices.Count != 0;
 
@@ -97,7 +97,7 @@ namespace Dental.VisLibPP.FileFormats
         }
 
 
-        contents = System.Text.RegularExpressions.Regex.Replace(contents, @"#.*\n", string.Empty);
+        contents = System.Text.RegularExpressions.Regex.Replace(contents, @"#.*\n", "\n");
         contents = System.Text.RegularExpressions.Regex.Replace(contents, @"#.*", string.Empty);
         contents = contents.Replace(@"\" + "\r\n" + "", string.Empty);
         contents = contents.Replace("\\" + "\n\r" + "", string.Empty);
@@ -210,7 +210,7 @@ namespace Dental.VisLibPP.FileFormats
             {
                 int pos_idx = split[0].ParseFailSafeI(0);
                 int text_idx = split[1].ParseFailSafeI(0);
-                return new Vertex(positions[pos_idx - 1], colors[pos_idx - 1], texels[text_idx - 1], localMaterialID, -1);
+                return new Vertex(positions[pos_idx - 1], colors[pos_idx - 1], FlipUV(texels[text_idx - 1]), localMaterialID, -1);
             }
             case 3:
             {

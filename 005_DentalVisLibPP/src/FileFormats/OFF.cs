@@ -132,7 +132,7 @@ namespace Dental.VisLibPP.FileFormats
 
         private Geometry ParseContent(string contents, uint defaultMaterialID, string path, bool readonly_)
         {
-            contents = Regex.Replace(contents, @"#.*\n", "");
+            contents = Regex.Replace(contents, @"#.*\n", "\n");
             contents = Regex.Replace(contents, @"#.*", "");
             string[] lines = contents.Split(new char[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
             var result = new Geometry(path, readonly_);

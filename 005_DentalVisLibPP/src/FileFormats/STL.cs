@@ -180,9 +180,9 @@ public class STL : CustomGeometryFile
             return null;
         }
 
-        // The first pattern removes whole comment lines together with their newline, and the
-        // second removes a trailing comment on the final line.
-        contents                = Regex.Replace(contents, "#.*\\n", ""); //remove commented lines
+        // The first pattern removes each comment but keeps its newline, and the second removes a
+        // trailing comment on the final line.
+        contents                = Regex.Replace(contents, "#.*\\n", "\n"); //remove commented lines
         contents                = Regex.Replace(contents, "#.*",    ""); //remove commented lines
         // Lowercasing the whole text makes keywords match the lowercase constants regardless of
         // their case in the file.

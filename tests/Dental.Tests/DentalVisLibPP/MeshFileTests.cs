@@ -54,6 +54,17 @@ public class MeshFileTests
     }
 
     [Fact]
+    public async Task OffLineWithATrailingCommentKeepsTheNextLine()
+    {
+        var dir = NewFolder();
+        File.WriteAllText(dir + "/c.off", "OFF\n3 1 0 # counts\n0 0 0\n1 0 0\n0 2 1\n3 0 1 2\n");
+
+        var off = await new OFF().Read(dir + "/c.off");
+        Assert.Equal(Triangle, off.Indices.Select(i => off.Vertices[i].Position));
+        Directory.Delete(dir, true);
+    }
+
+    [Fact]
     public void ObjHoldsOneVertexNormalAndTexelPerVertexAndOneBasedFaces()
     {
         // Reading an OBJ roots its path at the install folder, which only Windows has.
