@@ -42,6 +42,10 @@ namespace Dental.VisLibPP.FileFormats
             var currentByte = reader.ReadByte();
             if (currentByte == '\n' || currentByte == '\r')
             {
+                if (currentByte == '\r' && stream.Position < stream.Length && reader.ReadByte() != '\n')
+                {
+                    stream.Position -= 1;
+                }
                 break;
             }
             bytes.Add(currentByte);

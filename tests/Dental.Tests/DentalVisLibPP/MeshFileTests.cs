@@ -65,6 +65,23 @@ public class MeshFileTests
     }
 
     [Fact]
+    public async Task BinaryOffWithACrLfHeaderIsRead()
+    {
+        var dir = NewFolder();
+        using (var w = new BinaryWriter(File.Create(dir + "/b.off")))
+        {
+            w.Write("OFF BINARY\r\n".ToCharArray());
+            w.Write(3); w.Write(1); w.Write(0);
+            foreach (var p in Triangle) { w.Write(p.X); w.Write(p.Y); w.Write(p.Z); }
+            w.Write((short)3); w.Write(0); w.Write(1); w.Write(2);
+        }
+
+        var off = await new OFF().Read(dir + "/b.off");
+        Assert.Equal(Triangle, off.Indices.Select(i => off.Vertices[i].Position));
+        Directory.Delete(dir, true);
+    }
+
+    [Fact]
     public void ObjHoldsOneVertexNormalAndTexelPerVertexAndOneBasedFaces()
     {
         // Reading an OBJ roots its path at the install folder, which only Windows has.
