@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Text;
 using Dental.Utils;
 
@@ -22,16 +23,17 @@ public abstract class ScalarPLYProperty<T> : ITypedPLYProperty<T> where T : stru
     protected abstract T?   FromTextImpl(string s);
     protected abstract void ToTextImpl(T val, StringBuilder sb);
     /// <summary>
-    /// The index advances even when the text fails to parse, so one bad token is dropped without
-    /// shifting later properties off their columns.
+    /// The index advances even when the text fails to parse; a bad token raises a FormatException
+    /// rather than leaving this column one entry short.
     /// </summary>
     public void FromText(string[] s, ref   int    index)
     {
         var value = FromTextImpl(s[index++]);
-        if (value.HasValue)
+        if (!value.HasValue)
         {
-            _data.Add(value.Value);
+            throw new FormatException("Invalid value for property " + Name + ": " + s[index - 1]);
         }
+        _data.Add(value.Value);
     }
 
     /// <summary>
@@ -222,9 +224,9 @@ public class Float32ScalarPlyProperty : ScalarPLYProperty<float>
     
     protected override void ToTextImpl(float val, StringBuilder sb)
     {
-        // StringBuilder.Append formats with the current culture, so the decimal separator may be a
-        // comma.
-        sb.Append(val);
+        // Values are formatted with the invariant culture, so the decimal separator is always a
+        // period.
+        sb.Append(val.ToString(CultureInfo.InvariantCulture));
     }
     
     protected override float FromBinaryImpl(byte[] a, int    idx)
@@ -246,7 +248,7 @@ public class Float64ScalarPlyProperty : ScalarPLYProperty<double>
     
     protected override void ToTextImpl(double val, StringBuilder sb)
     {
-        sb.Append(val);
+        sb.Append(val.ToString(CultureInfo.InvariantCulture));
     }
     
     protected override double FromBinaryImpl(byte[] a, int    idx)

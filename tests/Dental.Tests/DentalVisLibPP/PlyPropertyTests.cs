@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Text;
 using Dental.VisLibPP.FileFormats;
@@ -53,6 +54,30 @@ public class PlyPropertyTests
         var sb = new StringBuilder();
         faces.ToText(sb);
         Assert.Equal("3 0 1 2", sb.ToString());
+    }
+
+    [Fact]
+    public void TextFloatsAreWrittenWithAPointUnderACommaCulture()
+    {
+        var x = new Float32ScalarPlyProperty { Name = "x" };
+        x.Data.Add(1.5f);
+        var uv = new Float32ListPlyProperty { Name = "texcoord" };
+        uv.Data.Add(new List<float> { 0.25f });
+
+        var sb = new StringBuilder();
+        var culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+        try
+        {
+            x.ToText(sb);
+            sb.Append(' ');
+            uv.ToText(sb);
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+        }
+        Assert.Equal("1.5 1 0.25", sb.ToString());
     }
 
     [Fact]
