@@ -549,6 +549,7 @@ public class EventDispatcher : SynchronizedBase
         _callbacks.Enqueue(ret);
         _event.Set();
         _finished.Reset();
+        RestartThreadIfNecessary();
         return ret;
     }
 
