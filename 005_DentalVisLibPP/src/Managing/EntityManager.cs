@@ -180,18 +180,19 @@ public class EntityManager<T>where T:ManagedEntity, new()
     // ReSharper disable once ReturnTypeCanBeNotNullable
     public T SetSelected(string dataSource)
     {
-        // The loop returns at the first match, so entities after it keep their previous Selected
-        // flags; if nothing matches, all are deselected and null is returned.
+        // Only the first match is selected and every other entity is deselected; if nothing
+        // matches, all are deselected and null is returned.
+        T? found = default;
         using(_lockG.Lock())
             foreach (var entity in Entities)
             {
-                var sel = entity.IsEntityOf(dataSource);
+                var sel = found == null && entity.IsEntityOf(dataSource);
                 entity.Selected = sel;
                 if (entity.Selected)
-                    return entity;
+                    found = entity;
             }
 
         // ReSharper disable once ExpressionIsAlwaysNull
-        return default;
+        return found;
     }
 }
