@@ -226,6 +226,10 @@ namespace Dental.VisLibPP
                     distances.Add(Vector2.Dot(l - p0, n));
                 }
             }
+            if (distances.Count == 0)
+            {
+                return Array.Empty<Vector4>();
+            }
             // The ray starts 1 unit before the nearest outline vertex along the line's direction,
             // so it begins outside every loop.
             var o = p0 + n * (distances.Min() - 1.0f);
