@@ -36,13 +36,14 @@ namespace Dental.VisLibPP
             {
                 for (int j = i + 1; j < segments.Count; j++)
                 {
-                    // After a merge, segments[i] has grown, so j steps back to recheck the element
-                    // that has moved into its slot.
+                    // After a merge, segments[i] has grown, so j restarts from i + 1 to recheck every
+                    // remaining element against the grown span.
                     var ln = Merge(segments[i], segments[j], n);
                     if (ln != null)
                     {
                         segments[i] = ln.Value;
-                        segments.RemoveAt(j--);
+                        segments.RemoveAt(j);
+                        j = i;
                     }
                 }
             }
