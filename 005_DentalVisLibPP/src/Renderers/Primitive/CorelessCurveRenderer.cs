@@ -32,6 +32,8 @@ public class CorelessCurveRenderer : RendererBase
 
     private int? _loopID;
 
+    private bool _isClosed;
+
     private readonly List<PointRenderer> _points = [];
 
     public CorelessCurveRenderer(D3DApp target) : base(target)
@@ -136,9 +138,12 @@ public class CorelessCurveRenderer : RendererBase
             // line passes.
             _interpolationPoints.AddRange(_points.Select(p => p.SpherePosition));
             var c = new Color(Colors.White);
-            Vertices = _interpolationPoints
+            var v = _interpolationPoints
                 .Select(p => new Vertex(p, c, Vector2.Zero, 0, -1))
-                .ToArray();
+                .ToList();
+            if (_isClosed && v.Any())
+                v.Add(v[0]);
+            Vertices = v.ToArray();
 
             FillBuffers();
         }
@@ -250,6 +255,7 @@ public class CorelessCurveRenderer : RendererBase
     public async Task SetPointsAsync(IEnumerable<Vector3> points, bool isClosed = false)
     {
         await DisposeOldPointsAsync();
+        _isClosed = isClosed;
 
         lock (_lock)
         {
@@ -512,8 +518,8 @@ public class CorelessCurveRenderer : RendererBase
     {
         lock (_lock)
         {
-            // The query is lazy and runs after the lock is released.
-            return _points.Select(p => p.SpherePosition);
+            // The positions are copied while the lock is held.
+            return _points.Select(p => p.SpherePosition).ToList();
         }
     }
 
