@@ -527,7 +527,7 @@ namespace Dental.VisLibPP.Renderers.Primitive
                 // Pieces get consecutive ranges inside the original range and channels from
                 // r.Attribute upward.
                 newRegions.Add(new(nextVertexCopy, nextVertex - 1, channel++));
-                newAttributes.Add(new(nextVertexCopy, nextVertex - 1, r.Attribute));
+                newAttributes.Add(new(nextVertexCopy, nextVertex - 1, _attachedAttributes[_attachedRegions.IndexOf(r)].Attribute));
             }
             // If components do not cover exactly the region's vertices, e.g. isolated vertices,
             // the split is abandoned with the mesh unchanged.
