@@ -55,6 +55,11 @@ public abstract class GeometryShaderRenderer<TData, TGPU> : RendererBase, IGeome
         // old value with a new one partway through.
         var si = SubIndices;
         var map = InstanceMap;
+        if (map == null)
+        {
+            return;
+        }
+
         if (si == null)
         {
             dstO.AddRange (map);
