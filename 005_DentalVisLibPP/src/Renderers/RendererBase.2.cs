@@ -462,6 +462,7 @@ public abstract partial class RendererBase
             if (_highlightPoints is { Length: > 0 }) {
                 if (_highlightBuffer == null ||
                     _highlightPoints.Length != _highlightBuffer.Count) {
+                    _highlightBuffer?.Dispose();
                     _highlightBuffer = new DX_Buffer_Structured<HighlightPoint>(
                         Target.
                             ImmediateContext,
@@ -573,6 +574,14 @@ public abstract partial class RendererBase
                         b?.VertexBuffer ||
                         IndexBuffer ==
                         b?.IndexBuffer)) {
+                if (!EnumGeometryBlocks().Any(b => VertexBuffer == b?.VertexBuffer))
+                    VertexBuffer?.Dispose();
+                if (!EnumGeometryBlocks().Any(b => IndexBuffer == b?.IndexBuffer))
+                    IndexBuffer?.Dispose();
+                _highlightBuffer?.Dispose();
+                _highlightBuffer = null;
+                PointCloudBuffer?.Dispose();
+                PointCloudBuffer = null;
                 VertexBuffer = null;
                 IndexBuffer  = null;
 
