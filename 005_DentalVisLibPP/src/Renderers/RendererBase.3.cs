@@ -502,7 +502,7 @@ namespace Dental.VisLibPP.Renderers
 
 			// A mesh without indices gets sequential indices, offset by the vertices already in
 			// the target lists.
-			if(Indices == null)
+			if(Indices == null || Indices.Length == 0)
 			{
 				int cnt = Vertices.Length;
 				for(int i = 0; i < cnt; i++)
