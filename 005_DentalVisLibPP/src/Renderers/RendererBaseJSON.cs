@@ -328,7 +328,7 @@ public class RendererBaseJSON : JsonConverter<RendererBase>
                 // order), then stops. Unknown keys still use up one of the three turns.
                 for (var i = 0;; i++)
                 {
-                    if (!reader.Read())
+                    if (!reader.Read() || reader.TokenType == JsonToken.EndObject)
                         break;
 
                     var key = reader.Value?.ToString();
@@ -360,7 +360,10 @@ public class RendererBaseJSON : JsonConverter<RendererBase>
                     }
 
                     if (i == 2)
+                    {
+                        reader.Read();
                         break;
+                    }
                 }
             }
 
