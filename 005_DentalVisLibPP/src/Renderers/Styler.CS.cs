@@ -147,9 +147,9 @@ public class Styler
         try
         {
             Lock.EnterReadLock();
-            return StylersR.Select(styler => styler(r)).FirstOrDefault()
-                   ?? StylersT.Select(styler => styler(r.CurrentToolObject)).FirstOrDefault()
-                   ?? StylersD.Select(styler => styler(r.CurrentDentalObject)).FirstOrDefault();
+            return StylersR.Select(styler => styler(r)).FirstOrDefault(s => s != null)
+                   ?? StylersT.Select(styler => styler(r.CurrentToolObject)).FirstOrDefault(s => s != null)
+                   ?? StylersD.Select(styler => styler(r.CurrentDentalObject)).FirstOrDefault(s => s != null);
         }
         finally
         {
@@ -165,7 +165,7 @@ public class Styler
         try
         {
             Lock.EnterReadLock();
-            return StylersT.Select(styler => styler(t)).FirstOrDefault();
+            return StylersT.Select(styler => styler(t)).FirstOrDefault(s => s != null);
         }
         finally
         {
@@ -178,7 +178,7 @@ public class Styler
         try
         {
             Lock.EnterReadLock();
-            return StylersD.Select(styler => styler(d)).FirstOrDefault();
+            return StylersD.Select(styler => styler(d)).FirstOrDefault(s => s != null);
         }
         finally
         {
