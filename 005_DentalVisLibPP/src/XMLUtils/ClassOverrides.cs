@@ -66,8 +66,9 @@ namespace Dental.VisLibPP.XMLUtils
             lock (_overrides)
             {
                 // Follows the redirect chain until a name has no entry, so "A"→"B"→"C" returns
-                // "C". A cycle such as "A"→"B"→"A" never ends and holds the lock forever.
-                while (true)
+                // "C". A cycle such as "A"→"B"→"A" stops when a name repeats and returns that name.
+                HashSet<string> visited = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+                while (visited.Add(from))
                 {
                     List<KeyValuePair<string, string>> current = _overrides.Where(p => string.Equals(p.Key, from, StringComparison.OrdinalIgnoreCase)).ToList();
                     if (!current.Any())
