@@ -156,6 +156,7 @@ namespace Dental.VisLibPP.XMLUtils
         [XmlAttribute("Blend")]
         public string Blend
         {
+            get { return string.Empty; }
             set
             {
                 // The extra steps here use 0.2 instead of the 0.1 used by XMLColor, so the same
