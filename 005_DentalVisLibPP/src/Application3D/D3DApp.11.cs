@@ -180,7 +180,8 @@ namespace Dental.VisLibPP.Application3D
                 }
             }
 
-            //This must be called after we end the locked section of _render since we might request gui thead resources is this method
+            // Resets the viewport and scissors to the whole window; this only sets device state, so it may
+            // run while RenderLock is held.
             SetDefaultViewportAndScissorsRegion();
 
             // Reading the downloaded arrays is serialized with other users of the hit-test data.
