@@ -39,7 +39,7 @@ public partial class ImageLoader : UserControl
     /// must always call PendingActions.FinalizeAsync with that value (here in a finally) so the
     /// queued UI actions get flushed even when a step throws or is skipped.
     /// </summary>
-    private static readonly UnsafeAsyncTaskDispatcher Queue = new();                                                                                               // Queue for image parsing, fix for #75305.
+    private static readonly UnsafeAsyncTaskDispatcher Queue = new();                                                                                               // Queue for image parsing.
     /// <summary>
     /// These are UI actions gathered from queued work. They are flushed to the dispatcher by
     /// FinalizeAsync or FinalizeNoWait, so nothing touches PartBorder off the UI thread.
@@ -71,12 +71,12 @@ public partial class ImageLoader : UserControl
     /// exists, so later controls with the same key await one render instead of each rendering
     /// again. Clear completes these with null.
     /// </summary>
-    private static readonly ConcurrentDictionary<string, TaskCompletionSource<SoftwareBitmapSource>> Rasterization = new();                                        // Fix for #64275, and trying to load images multiple times.
+    private static readonly ConcurrentDictionary<string, TaskCompletionSource<SoftwareBitmapSource>> Rasterization = new();                                        // Keeps the same image from being loaded multiple times.
     /// <summary>
     /// These are SoftwareBitmaps handed to SoftwareBitmapSource after rasterizing. They stay alive
     /// until Clear disposes them, because cached sources may still show them.
     /// </summary>
-    private static readonly ConcurrentBag<SoftwareBitmap> Disposals = [];                                                                                          // Fix for #75905, no memory leaks!
+    private static readonly ConcurrentBag<SoftwareBitmap> Disposals = [];                                                                                          // Bitmaps disposed on clearing, so none leak.
     private static LTSFolder[] _folderList;
     /// <summary>
     /// These Paths get recoloured by UpdateChildren. The list is filled either from the loaded XAML
@@ -345,7 +345,7 @@ public partial class ImageLoader : UserControl
             // This assumes the keyword starts with a 7-character "Images/"-style prefix. For
             // example, "images/a/b.png" becomes "a/b.png" relative to each theme Images folder.
             string relativePath = keyword.Remove(0, "Images/".Length);              // Generalize relativePath. For projects this will be "Images/myImage.png". For packages this will be "Dental.Utils/Images/myImage.png".
-            LTSFile file = await folder.TryGetFileAsync(relativePath);              // Fix for 75904, 75905, #76062
+            LTSFile file = await folder.TryGetFileAsync(relativePath);
 
             if (file is not null)
             {
@@ -457,7 +457,7 @@ public partial class ImageLoader : UserControl
 
         try
         {
-            // ADDED FIX #64275 -v-
+            // A rasterization of the same key already under way is awaited instead of starting another.
             if (!string.IsNullOrEmpty(key) && Rasterization.TryGetValue(key, out TaskCompletionSource<SoftwareBitmapSource> @lock))
             {
                 Queue.Add(async (isLastOne, isLastInstanceOf) =>
@@ -611,7 +611,7 @@ public partial class ImageLoader : UserControl
             return;
         }
 
-        // Add entry here, instead of the TryGet to fix issues with late and early calls by the queue. Fix for #65035
+        // Add entry here, instead of the TryGet to fix issues with late and early calls by the queue.
         AddRasterizationEntry(key);
 
         // The shape is centred in the 256x256 canvas and scaled uniformly to fit. For example,

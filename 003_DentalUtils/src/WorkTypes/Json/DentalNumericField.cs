@@ -121,7 +121,6 @@ namespace Dental.Utils.WorkTypes.Json
             StepSize = overrideModel.StepSizeOverride;
             if (overrideModel.ApplicationValue.HasValue)
             {
-                // SMILE-39946 / SMILE-40348
                 // override value could be changed by plugin code
                 _value = overrideModel.ApplicationValue;
             }
