@@ -37,7 +37,7 @@ namespace Dental.Utils.Logic
         private static readonly Dictionary<ulong, string> Names = new Dictionary<ulong, string>
         {
     {
-        (ulong)0L,
+        0UL,
         "Item Delimiter"
     },
     {
