@@ -371,7 +371,7 @@ namespace Dental.Utils.Logic
             // Read sequenced elements
             if (de.VR == "SQ")
             {
-                if (de.Length == 0xFFFFFFFF)
+                if (de.Length == DICOMElement.UndefinedLength)
                 {
                     de.InitializeData(0);
 
@@ -385,7 +385,7 @@ namespace Dental.Utils.Logic
 
                             uint iLength = ReadUInt32(ref position, fileBytes);
 
-                            if (iLength == 0xFFFFFFFF)
+                            if (iLength == DICOMElement.UndefinedLength)
                             {
                                 // Peek the next value until we have the item delimitation tag
                                 while (PeekUInt32(position, fileBytes) != 0xE00DFFFE)
@@ -426,7 +426,7 @@ namespace Dental.Utils.Logic
                             p += 4;
                             uint iLength = ReadUInt32(ref p, b);
 
-                            if (iLength == 0xFFFFFFFF)
+                            if (iLength == DICOMElement.UndefinedLength)
                             {
                                 // Peek the next value until we have the item delimitation tag
                                 while (PeekUInt32(p, b) != 0xE00DFFFE)
@@ -452,7 +452,7 @@ namespace Dental.Utils.Logic
                 
                 de.InitializeData(0);
             }
-            else if (de.Length == 0xFFFFFFFF)
+            else if (de.Length == DICOMElement.UndefinedLength)
             {
                 // "OB", "OW", "OF", "UT", or "UN" with undefined length
                 uint i = 0;
