@@ -85,9 +85,8 @@ namespace Dental.CAD {
 				var       app       = App.Current;
 				var       d3DApp    = _d3DApp = new(this);
 				D3DApp.MainInstance             = d3DApp;
-				var d3dApplicationBase = d3DApp;
 				app.D3DMain                    = d3DApp;
-				D3DApplicationBase.BaseInstance = d3dApplicationBase;
+				D3DApplicationBase.BaseInstance = d3DApp;
 				Data.Entity.D3DApp.Set(_d3DApp);
 				_d3DApp.EventDispatcher.MouseCursor = ProcessMouseCursor;
 				_d3DApp.EventDispatcher.TapHandler = OpenMenu;
@@ -180,7 +179,7 @@ namespace Dental.CAD {
 		private void EventDispatcher_HitTestResultChanged(object sender, HitTestResult e) {
 			var renderer = e.Renderer;
 			// A missing renderer maps to object value 0.
-			var dentalObject = (eDentalObject)(renderer?.CurrentDentalObject ?? 0);
+			var dentalObject = renderer?.CurrentDentalObject ?? 0;
 			switch (e.HitMedium) {
 				case EHitMedium.TaskBar:
 				case EHitMedium.ColorScale:
@@ -303,7 +302,7 @@ namespace Dental.CAD {
 			// wheel was not consumed.
 			if (ctrl | shift | alt) return false;
 			// A standard notch delta of 120 zooms by 0.12.
-			_d3DApp.ZoomMouse((float)delta / 1000f, pt);
+			_d3DApp.ZoomMouse(delta / 1000f, pt);
 			return true;
 		}
 
@@ -468,15 +467,15 @@ namespace Dental.CAD {
 		}
 
 		private void PointerWheelProc(InputPointerSource sender, PointerEventArgs e) {
-			var p = e.CurrentPoint.Position;
+			var position = e.CurrentPoint.Position;
 			var delta = e.CurrentPoint.Properties.MouseWheelDelta;
 			// The wheel handler runs on the input thread; the position and delta are captured here
 			// and handed to the UI thread, where KeyboardController routes them back into
 			// ProcessMouseWheel.
-			AsyncTasks.RunInUINoWait(fly);
+			AsyncTasks.RunInUINoWait(ForwardWheel);
 			return;
 
-			void fly() => KeyboardController.Instance.ExternalMouseWheel(p, delta);
+			void ForwardWheel() => KeyboardController.Instance.ExternalMouseWheel(position, delta);
 		}
 	}
 }
