@@ -377,7 +377,7 @@ namespace Dental.Utils.Controls
 
         protected override void OnApplyTemplate()
         {
-            imagePanel = ((Canvas)GetTemplateChild("image")) as Canvas;
+            imagePanel = (Canvas)GetTemplateChild("image");
             image = (Microsoft.UI.Xaml.Controls.Image)GetTemplateChild("ToothSchemaImage");
             UpperT11 = image.FindName("UpperT11") as Image;
             UpperT21 = image.FindName("UpperT21") as Image;
