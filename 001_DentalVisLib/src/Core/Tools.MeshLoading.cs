@@ -132,8 +132,8 @@ namespace Dental.VisLib.Core
 			    ? new DispatchedParallelTaskS<eDentalObject>(async (t) =>
 		    {
 			    t.PreventFetching = preventFetching;
-			    var help = await content();
-			    if (help is null)
+			    var bytes = await content();
+			    if (bytes is null)
 			    {
 				    t.FailTask(new NullReferenceException("f"));
 				    return;
@@ -143,7 +143,7 @@ namespace Dental.VisLib.Core
 			    if (t.FailTaskIf(createCustomHandle((ulong) eDentalObject.CustomMesh | (ulong) o, out var sc),
 				        nameof(createCustomHandle))) return;
 			    var oo = sc.Cast();
-			    if (SetMeshImpl(t, oo, help, cleanMesh))
+			    if (SetMeshImpl(t, oo, bytes, cleanMesh))
 			    {
 				    // The handle was created by this task and nothing else refers to it yet, so it
 				    // is destroyed on failure to avoid leaving an orphan object. On the loaded
@@ -160,13 +160,13 @@ namespace Dental.VisLib.Core
 			    : new DispatchedParallelTaskS<eDentalObject>(async (t) =>
 		    {
 			    t.PreventFetching = preventFetching;
-			    var help = await content();
-			    if (help is null)
+			    var bytes = await content();
+			    if (bytes is null)
 			    {
 				    t.FailTask(new NullReferenceException("f"));
 				    return;
 			    }
-			    if (SetMeshImpl(t, o, help, cleanMesh)) return;
+			    if (SetMeshImpl(t, o, bytes, cleanMesh)) return;
 			    t.SetTaskResult(o);
 			    riProvider?.Invoke(t, o);
 		    }, null, null, new[] { o });

@@ -314,18 +314,18 @@ namespace Dental.VisLib.Core
             // The cell size is scaled by a quarter and by 1000 and then truncated. For example,
             // cellSize 0.2 gives factor 50. Values under 0.004 give 0.
             int factor = (int)(cellSize * 0.25f * 1000);
-            var metrix = new SlicingRequest(box, new(factor), null, null)
+            var request = new SlicingRequest(box, new(factor), null, null)
             {
                 StorePlanes = false,
                 StoreTriangles = false,
                 StoreHeightMap = false,
                 StoreVolume = true
             };
-            metrix.Vertices = vertices;
-            metrix.Indices = indices;
+            request.Vertices = vertices;
+            request.Indices = indices;
 
             // Slicing is run on the thread pool so it stays off the calling context.
-            var m2 = await Task.Run(() => D3DApp.MainInstance.Slice(metrix));
+            var m2 = await Task.Run(() => D3DApp.MainInstance.Slice(request));
             if (invert)
                 m2.Invert();
 

@@ -35,10 +35,10 @@ public static partial class Tools
     {
         return new DispatchedParallelTaskS<Matrix4x4>(t =>
         {
-            if (t.FailTaskIf(API.getTotalTransform((ulong)src, out var ntmxs), nameof(API.getTotalTransform), src))
+            if (t.FailTaskIf(API.getTotalTransform((ulong)src, out var transform), nameof(API.getTotalTransform), src))
                 return;
 
-            t.SetTaskResult(ntmxs.ToMatrix4x4());
+            t.SetTaskResult(transform.ToMatrix4x4());
         }, new[] { src });
     }
 
@@ -52,10 +52,10 @@ public static partial class Tools
             {
                 // The first failing object ends the task, and no partial list is set as its
                 // result.
-                if (t.FailTaskIf(API.getTotalTransform((ulong)src, out var ntmxs), nameof(API.getTotalTransform), src))
+                if (t.FailTaskIf(API.getTotalTransform((ulong)src, out var transform), nameof(API.getTotalTransform), src))
                     return;
 
-                returns.Add(ntmxs.ToMatrix4x4());
+                returns.Add(transform.ToMatrix4x4());
             }
 
             t.SetTaskResult(returns);
@@ -298,11 +298,11 @@ public static partial class Tools
             if (t.FailTaskIf(API.refinePolyline((ulong)dst, desiredSegmentLength), nameof(API.refinePolyline), dst) ||
                 t.FailTaskIf(
                     API.addPolylinePointI((ulong)dst, pt.ToArray(),
-                        false, out var retj),
+                        false, out var index),
                     nameof(API.addPolylinePointI), dst))
                 return;
 
-            t.SetTaskResult((int)retj);
+            t.SetTaskResult((int)index);
         }, new[] { src }, new[] { dst });
     }
 

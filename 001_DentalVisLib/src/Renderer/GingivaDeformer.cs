@@ -155,17 +155,17 @@ public class GingivaDeformer
             if (t.CurrentDentalObject.IsNull()) continue;
 
             // Get index of tooth
-            var tootIndex = _toothToIndex[t.CurrentDentalObject];
+            var toothIndex = _toothToIndex[t.CurrentDentalObject];
 
             // Process matrices
-            var m = _controlPointsInitialMs[tootIndex] * t.VisibleWorld * invGingivaM;
+            var m = _controlPointsInitialMs[toothIndex] * t.VisibleWorld * invGingivaM;
             // A tolerance of 1e-5 on every matrix element decides whether any tooth has left its
             // initial pose; only then are vertex colors kept.
             if ((m - Matrix4x4.Identity).Absolute().Max() >= 1e-5f)
               inDefaultState = false;
 
             // Map control points
-            _controlPointsDeformed[tootIndex] = _controlPointsOriginal[tootIndex]
+            _controlPointsDeformed[toothIndex] = _controlPointsOriginal[toothIndex]
                 .Select(p => Vector4.Transform(new Vector4(p, 1.0f), m).XYZ()).ToList();
         }
 

@@ -1480,7 +1480,7 @@ public partial class Teeth
         {
             var invUpperM = _lowerM?.InvertM() ?? Matrix4x4.Identity;
             var invLowerM = _upperM?.InvertM() ?? Matrix4x4.Identity;
-            var fripM = Matrix4x4.Identity;
+            var flipM = Matrix4x4.Identity;
 
             var connectorDir = Vector3.TransformNormal(Vector3.UnitY, side <= 2 ? invLowerM : invUpperM);
 
@@ -1489,13 +1489,13 @@ public partial class Teeth
             var az = Math.Abs(connectorDir.Z);
 
             if (ay > ax && ay > az)
-                fripM.M22 = -1f;
+                flipM.M22 = -1f;
             else if (ax > ay && ax > az)
-                fripM.M11 = -1f;
+                flipM.M11 = -1f;
             else
-                fripM.M33 = -1f;
+                flipM.M33 = -1f;
 
-            M *= fripM;
+            M *= flipM;
         }
 
         var w = M;
@@ -1543,7 +1543,7 @@ public partial class Teeth
         {
             var invUpperM = _lowerM?.InvertM() ?? Matrix4x4.Identity;
             var invLowerM = _upperM?.InvertM() ?? Matrix4x4.Identity;
-            var fripM = Matrix4x4.Identity;
+            var flipM = Matrix4x4.Identity;
 
             var connectorDir = Vector3.TransformNormal(Vector3.UnitY, side <= 2 ? invLowerM : invUpperM);
 
@@ -1552,13 +1552,13 @@ public partial class Teeth
             var az = Math.Abs(connectorDir.Z);
 
             if (ay > ax && ay > az)
-                fripM.M22 = -1f;
+                flipM.M22 = -1f;
             else if (ax > ay && ax > az)
-                fripM.M11 = -1f;
+                flipM.M11 = -1f;
             else
-                fripM.M33 = -1f;
+                flipM.M33 = -1f;
 
-            M *= fripM;
+            M *= flipM;
         }
 
         var w = M;
@@ -1837,7 +1837,7 @@ public partial class Teeth
 
                     if ((side is 1 or 4))
                     {
-                        var fripM = Matrix4x4.Identity;
+                        var flipM = Matrix4x4.Identity;
 
                         var connectorDir = Vector3.TransformNormal(Vector3.UnitY, side <= 2 ? invLowerM : invUpperM);
 
@@ -1846,13 +1846,13 @@ public partial class Teeth
                         var az = Math.Abs(connectorDir.Z);
 
                         if (ay > ax && ay > az)
-                            fripM.M22 = -1f;
+                            flipM.M22 = -1f;
                         else if (ax > ay && ax > az)
-                            fripM.M11 = -1f;
+                            flipM.M11 = -1f;
                         else
-                            fripM.M33 = -1f;
+                            flipM.M33 = -1f;
 
-                        tM *= fripM;
+                        tM *= flipM;
                     }
 
                     Dental.VisLibPP.Extensions.Fix(ref tM);
