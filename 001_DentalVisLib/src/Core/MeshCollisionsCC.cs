@@ -49,14 +49,12 @@ namespace Dental.VisLib.Core
                     return false;
             }
 
-            var s3 = Tools.RequestCollideableMeshes(new[] { input }, param.Item3, param.Item4);
-            return await s3.WaitUntilFinishedAndReportStatusEx();
+            return await Tools.RequestCollideableMeshes(new[] { input }, param.Item3, param.Item4).WaitUntilFinishedAndReportStatusEx();
         }
 
         protected override Task<bool> DestroyResultAsync(eDentalObject result)
         {
-            var s = Tools.ReleaseCollideableMeshes(new[] { result });
-            return s.WaitUntilFinishedAndReportStatusEx();
+            return Tools.ReleaseCollideableMeshes(new[] { result }).WaitUntilFinishedAndReportStatusEx();
         }
 
         /// <summary>

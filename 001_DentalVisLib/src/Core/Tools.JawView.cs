@@ -22,7 +22,7 @@ namespace Dental.VisLib.Core
             bool isRegistered = false
         )
         {
-            var gudti = new DispatchedParallelTaskC<Tuple<System.Numerics.Vector3, System.Numerics.Vector3>>(
+            return await new DispatchedParallelTaskC<Tuple<System.Numerics.Vector3, System.Numerics.Vector3>>(
                 t =>
                 {
                     // The view code comes from the flags in this order of precedence. U-shaped
@@ -49,8 +49,7 @@ namespace Dental.VisLib.Core
                         else if (isAllInOne) cUp *= -1;
                     }
                     t.SetTaskResult(new(cF, cUp));
-                }, [mesh]);
-            return await gudti.WaitUntilFinishedAndGetResultEx();
+                }, [mesh]).WaitUntilFinishedAndGetResultEx();
         }
         /// <summary>
         /// Count the vertices and triangles in a model and report the triangle count.

@@ -244,8 +244,7 @@ namespace Dental.VisLib.Core
             using (var pm = new SKPixmap(o2, new IntPtr(raw_data)))
             using (var data = pm.Encode(encoder_opts))
             {
-                var res = new SoftwareImagePNG(data.ToArray(), src.Width, src.Height, src.Empty);
-                return res;
+                return new SoftwareImagePNG(data.ToArray(), src.Width, src.Height, src.Empty);
             }
         }
 

@@ -332,7 +332,6 @@ public class LabialSurfacesLimitPlaneRenderer : RectanglePlaneRenderer
     private Task SetPlaneInCoreAsync()
     {
         // Only the committed translation is sent; a drag in progress stays local until release.
-        var task = Tools.SetPlane(CurrentDentalObject, Plane.Transform(_plane, _translationMatrix), true);
-        return task.WaitUntilFinished();
+        return Tools.SetPlane(CurrentDentalObject, Plane.Transform(_plane, _translationMatrix), true).WaitUntilFinished();
     }
 }
