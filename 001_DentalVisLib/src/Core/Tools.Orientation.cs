@@ -40,10 +40,10 @@ namespace Dental.VisLib.Core
             if (meshes.Any())
             {
                 var mesh = meshes.FirstOrDefault();
-                // The first mesh counts as upper only when its id cast to long equals this exact
-                // value; any other id is treated as lower.
-                var isUpper = ((long)mesh == 288234774198484992);
-                var pair = await Tools.SuggestJawMeshView(mesh, isAllInOne, isUpper, isUshaped, isRegistered);
+                // The first mesh is viewed from the front only when it is the vestibular scan; any
+                // other mesh gets the side view.
+                var isFrontal = mesh == eDentalObject.Vestibular_UMesh;
+                var pair = await Tools.SuggestJawMeshView(mesh, isAllInOne, isFrontal, isUshaped, isRegistered);
                 if (null != pair)
                 {
                     var forward = pair.Item1.PatchedNormalize();
