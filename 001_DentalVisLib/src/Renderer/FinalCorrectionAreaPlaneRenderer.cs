@@ -138,29 +138,29 @@ namespace Dental.VisLib.Renderer {
                 {
                     // The rotation points become p0 in CombinePlanesAsync. Index 0 is read as left
                     // and index 1 as right, following the order of the handles requested.
-                    var rotatationPoints = await Tools.GetPoints(new[] { (eDentalObject)0x0100046000030000, (eDentalObject)0x010004A000030000 });
+                    var rotatationPoints = await Tools.GetPoints(new[] { eDentalObject.LowerLeft_FirstPremolar_UPoint, eDentalObject.LowerRight_FirstPremolar_UPoint });
                     this._rotationPointLeft = rotatationPoints != null ? rotatationPoints[0] : Vector3.Zero;
                     this._rotationPointRight = rotatationPoints != null ? rotatationPoints[1] : Vector3.Zero;
 
                     // Lock planes calculated on core (areas)
-                    await this.LoadCorrectionAreaAsync((eDentalObject)0x0800045000040000);
+                    await this.LoadCorrectionAreaAsync(eDentalObject.UpperLeft_CorrectionArea_UPlane);
                     // All twelve area planes must be cached before CombinePlanesAsync runs,
                     // because it looks up both handles of each pair here.
-                    await this.LoadCorrectionAreaAsync((eDentalObject)0x0800045400040000);
-                    await this.LoadCorrectionAreaAsync((eDentalObject)0x0800045800040000);
-                    await this.LoadCorrectionAreaAsync((eDentalObject)0x0800046000040000);
-                    await this.LoadCorrectionAreaAsync((eDentalObject)0x0800046400040000);
-                    await this.LoadCorrectionAreaAsync((eDentalObject)0x0800046800040000);
-                    await this.LoadCorrectionAreaAsync((eDentalObject)0x0800049000040000);
-                    await this.LoadCorrectionAreaAsync((eDentalObject)0x0800049400040000);
-                    await this.LoadCorrectionAreaAsync((eDentalObject)0x0800049800040000);
-                    await this.LoadCorrectionAreaAsync((eDentalObject)0x080004A000040000);
-                    await this.LoadCorrectionAreaAsync((eDentalObject)0x080004A400040000);
-                    await this.LoadCorrectionAreaAsync((eDentalObject)0x080004A800040000);
+                    await this.LoadCorrectionAreaAsync(eDentalObject.InnerUpperLeft_CorrectionArea_UPlane);
+                    await this.LoadCorrectionAreaAsync(eDentalObject.OuterUpperLeft_CorrectionArea_UPlane);
+                    await this.LoadCorrectionAreaAsync(eDentalObject.LowerLeft_CorrectionArea_UPlane);
+                    await this.LoadCorrectionAreaAsync(eDentalObject.InnerLowerLeft_CorrectionArea_UPlane);
+                    await this.LoadCorrectionAreaAsync(eDentalObject.OuterLowerLeft_CorrectionArea_UPlane);
+                    await this.LoadCorrectionAreaAsync(eDentalObject.UpperRight_CorrectionArea_UPlane);
+                    await this.LoadCorrectionAreaAsync(eDentalObject.InnerUpperRight_CorrectionArea_UPlane);
+                    await this.LoadCorrectionAreaAsync(eDentalObject.OuterUpperRight_CorrectionArea_UPlane);
+                    await this.LoadCorrectionAreaAsync(eDentalObject.LowerRight_CorrectionArea_UPlane);
+                    await this.LoadCorrectionAreaAsync(eDentalObject.InnerLowerRight_CorrectionArea_UPlane);
+                    await this.LoadCorrectionAreaAsync(eDentalObject.OuterLowerRight_CorrectionArea_UPlane);
 
                     // This request lists the handles right first, so index 0 goes to the right end
                     // point, unlike the rotation points above.
-                    var endpointPoints = await Tools.GetPoints(new[] { (eDentalObject)0x010004A000080000, (eDentalObject)0x0100046000080000 });
+                    var endpointPoints = await Tools.GetPoints(new[] { eDentalObject.Right_TrigonumRetromolaris_UPoint, eDentalObject.Left_TrigonumRetromolaris_UPoint });
                     this._endPointRight = endpointPoints != null ? endpointPoints[0] : Vector3.Zero;
                     this._endPointLeft = endpointPoints != null ? endpointPoints[1] : Vector3.Zero;
 
@@ -177,7 +177,7 @@ namespace Dental.VisLib.Renderer {
                 // Center planes are set even after an earlier error, but only when the core
                 // returns a plane; otherwise they keep their default state.
                 var centerPlane = await Tools.GetPlane(
-                                      (eDentalObject)0x080004A000040000);
+                                      eDentalObject.LowerRight_CorrectionArea_UPlane);
                 if (centerPlane.HasValue)
                 {
                     this._rightCenterPlane.SetPlane(centerPlane.Value);
@@ -185,7 +185,7 @@ namespace Dental.VisLib.Renderer {
                 }
 
                 centerPlane = await Tools.GetPlane(
-                                  (eDentalObject)0x0800046000040000);
+                                  eDentalObject.LowerLeft_CorrectionArea_UPlane);
                 if (centerPlane.HasValue)
                 {
                     this._leftCenterPlane.SetPlane(centerPlane.Value);
@@ -212,7 +212,7 @@ namespace Dental.VisLib.Renderer {
             var lowerBB = new QuickBoundingBox();
 
             var lowerMeshRenderer = this.Target.GetRenderer<DentalMeshRenderer>(
-                (eDentalObject)0x0400042000010000);
+                eDentalObject.Lower_Jaw_UMesh);
             if (lowerMeshRenderer != null)
             {
                 lowerBB = lowerMeshRenderer.OrientedBoundingBox;
@@ -223,7 +223,7 @@ namespace Dental.VisLib.Renderer {
             }
 
             var upperMeshRenderer = this.Target.GetRenderer<DentalMeshRenderer>(
-                (eDentalObject)0x0400041000010000);
+                eDentalObject.Upper_Jaw_UMesh);
             if (upperMeshRenderer != null)
             {
                 upperBB = upperMeshRenderer.OrientedBoundingBox;
@@ -250,13 +250,13 @@ namespace Dental.VisLib.Renderer {
         private async Task<string> CalcualtionFinalCorrectionArreaPlanesAsync()
         {
             string erroMsg = string.Empty;
-            Plane? centerPlaneRight = await Tools.GetPlane((eDentalObject)0x080004A000040000);
-            Plane innerPlaneRight = await this.CombinePlanesAsync((eDentalObject)0x080004A400040000, centerPlaneRight);
-            Plane outerPlaneRight = await this.CombinePlanesAsync((eDentalObject)0x080004A800040000, centerPlaneRight);
+            Plane? centerPlaneRight = await Tools.GetPlane(eDentalObject.LowerRight_CorrectionArea_UPlane);
+            Plane innerPlaneRight = await this.CombinePlanesAsync(eDentalObject.InnerLowerRight_CorrectionArea_UPlane, centerPlaneRight);
+            Plane outerPlaneRight = await this.CombinePlanesAsync(eDentalObject.OuterLowerRight_CorrectionArea_UPlane, centerPlaneRight);
 
-            Plane? centerPlaneLeft = await Tools.GetPlane((eDentalObject)0x0800046000040000);
-            Plane innerPlaneLeft = await this.CombinePlanesAsync((eDentalObject)0x0800046400040000, centerPlaneLeft);
-            Plane outerPlaneLeft = await this.CombinePlanesAsync((eDentalObject)0x0800046800040000, centerPlaneLeft);
+            Plane? centerPlaneLeft = await Tools.GetPlane(eDentalObject.LowerLeft_CorrectionArea_UPlane);
+            Plane innerPlaneLeft = await this.CombinePlanesAsync(eDentalObject.InnerLowerLeft_CorrectionArea_UPlane, centerPlaneLeft);
+            Plane outerPlaneLeft = await this.CombinePlanesAsync(eDentalObject.OuterLowerLeft_CorrectionArea_UPlane, centerPlaneLeft);
 
             if (centerPlaneRight.HasValue)
             {
@@ -372,23 +372,23 @@ namespace Dental.VisLib.Renderer {
             var isInner = false;
 
             var plMJHandle = (eDentalObject)0;
-            if ((long)plLJHandle == 0x080004A800040000L)
+            if (plLJHandle == eDentalObject.OuterLowerRight_CorrectionArea_UPlane)
             {
-                plMJHandle = (eDentalObject)0x0800049800040000L;
+                plMJHandle = eDentalObject.OuterUpperRight_CorrectionArea_UPlane;
             }
-            else if ((long)plLJHandle == 0x0800046800040000L)
+            else if (plLJHandle == eDentalObject.OuterLowerLeft_CorrectionArea_UPlane)
             {
-                plMJHandle = (eDentalObject)0x0800045800040000L;
+                plMJHandle = eDentalObject.OuterUpperLeft_CorrectionArea_UPlane;
                 isLeft = true;
             }
-            else if ((long)plLJHandle == 0x080004A400040000L)
+            else if (plLJHandle == eDentalObject.InnerLowerRight_CorrectionArea_UPlane)
             {
-                plMJHandle = (eDentalObject)0x0800049400040000L;
+                plMJHandle = eDentalObject.InnerUpperRight_CorrectionArea_UPlane;
                 isInner = true;
             }
-            else if ((long)plLJHandle == 0x0800046400040000L)
+            else if (plLJHandle == eDentalObject.InnerLowerLeft_CorrectionArea_UPlane)
             {
-                plMJHandle = (eDentalObject)0x0800045400040000L;
+                plMJHandle = eDentalObject.InnerUpperLeft_CorrectionArea_UPlane;
                 isLeft = true;
                 isInner = true;
             }
