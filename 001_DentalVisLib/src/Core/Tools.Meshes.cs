@@ -267,7 +267,7 @@ namespace Dental.VisLib.Core
                 // starts as a copy of the scan.
                 var newType = (src.IsLower() ? eDentalObject.MandibularTray : eDentalObject.MaxillaryTray);
 
-                if (t.FailTaskIf(createCustomHandle(0x400000000000000UL | (ulong)newType, out var newH), "createCustomHandle")
+                if (t.FailTaskIf(createCustomHandle((ulong)eDentalObject.Mesh | (ulong)newType, out var newH), "createCustomHandle")
                  || t.FailTaskIf(copy((ulong)src, newH), "copy", src)
                  || t.FailTaskIf(getMeshBoundaries(newH, 0.0f, out var outer, out var inners), "getMeshBoundaries", newH))
                     return;

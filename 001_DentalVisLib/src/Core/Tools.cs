@@ -91,11 +91,11 @@ public static partial class Tools
     /// The fixed bit is OR-ed into the creation flags, so callers' flags must not already use this
     /// bit for another meaning.
     /// </summary>
-    private static eDentalObject GetFixedMask(bool fix) => fix ? (eDentalObject)0x10_00_00_00_00_00L : 0L;
+    private static eDentalObject GetFixedMask(bool fix) => fix ? eDentalObject.Fixed : 0L;
     /// <summary>
     /// Tests the same bit that GetFixedMask sets. A handle passes only if bit 44 is set.
     /// </summary>
-    private static bool HasFixedMask(eDentalObject h) => ((long)h & 0x10_00_00_00_00_00L) != 0;
+    private static bool HasFixedMask(eDentalObject h) => ((long)h & (long)eDentalObject.Fixed) != 0;
 
     /// <summary>
     ///     Creates the target dental object in the 'objects' subfolder. However, the object won't be saved within this
@@ -218,7 +218,7 @@ public static partial class Tools
 
             // A zero status, or a status equal to the partial flag alone, counts as failure. The
             // flag combined with other bits counts as partial success.
-            if (result == 0 || result == (eStatus)0x10_00_00_00)
+            if (result == 0 || result == eStatus.Warning)
             {
                 t.SetTaskResult(ETernary.Failure);
             }
@@ -227,7 +227,7 @@ public static partial class Tools
                 // Recover is called on every path that yields Success or PartialSuccess, so a
                 // partial native result still leaves the task in a non-failed state.
                 t.Recover();
-                t.SetTaskResult(result.HasFlag((eStatus)0x10_00_00_00)
+                t.SetTaskResult(result.HasFlag(eStatus.Warning)
                     ? ETernary.PartialSuccess
                     : ETernary.Success);
             }
@@ -270,7 +270,7 @@ public static partial class Tools
             // resulting coordinates are returned. The closed bit is added only when closed is
             // true.
             using var wrapper =
-                new TemporaryDentalHandle(t, (eDentalObject)0x02_00_00_00_00_00_00_00U | (closed ? (eDentalObject)0x2_00_00_00_00_00U : 0UL));
+                new TemporaryDentalHandle(t, eDentalObject.Polyline | (closed ? eDentalObject.Closed : 0UL));
 
             if (t.FailTaskIf(
                     API.setPolyline(wrapper.Cast, (ulong)src,
@@ -382,7 +382,7 @@ public static partial class Tools
         {
             // The mesh is read from a temporary copy, so the export does not depend on src staying
             // intact while the file is written asynchronously.
-            using var w = new TemporaryDentalCopy(t, (eDentalObject)0x04_00_00_00_00_00_00_00U, src);
+            using var w = new TemporaryDentalCopy(t, eDentalObject.Mesh, src);
 
             // The folder is fetched before reading the mesh, so a failed mesh read still happens
             // after this await.
