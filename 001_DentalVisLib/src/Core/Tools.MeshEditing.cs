@@ -151,7 +151,7 @@ public static partial class Tools
                 var hex = StateMachine.Instance.GetHandleExOfNoBlock(dst);
 
                 t.PreventFetching = true;
-                if (t.FailTaskIf(API.createCustomHandle(288230376151711744ul, out ulong h), nameof(API.createCustomHandle)))
+                if (t.FailTaskIf(API.createCustomHandle((ulong)eDentalObject.Mesh, out ulong h), nameof(API.createCustomHandle)))
                     return;
                 // The new handle was created before the split; if the split fails it is destroyed
                 // here, otherwise it would outlive the task with no owner.
@@ -400,7 +400,7 @@ public static partial class Tools
     {
         return await new DispatchedParallelTask((t) =>
         {
-            using (var TMP_TriCrossPolyline = new TemporaryDentalHandle(t, (eDentalObject)144117387099111424L))
+            using (var TMP_TriCrossPolyline = new TemporaryDentalHandle(t, eDentalObject.Type_ControlPointsArray | eDentalObject.CircularClosure))
             {
                 // The core result goes to the temporary polyline first; it is copied over poly
                 // only when SimplifyPolylineCore returns false.
@@ -419,8 +419,8 @@ public static partial class Tools
         // disposed when the task ends.
         return await new DispatchedParallelTaskC<Vector3[]>((t) =>
         {
-            using (var inpoly = new TemporaryDentalHandle(t, (eDentalObject)144117387099111424L))
-            using (var outpoly = new TemporaryDentalHandle(t, (eDentalObject)144117387099111424L))
+            using (var inpoly = new TemporaryDentalHandle(t, eDentalObject.Type_ControlPointsArray | eDentalObject.CircularClosure))
+            using (var outpoly = new TemporaryDentalHandle(t, eDentalObject.Type_ControlPointsArray | eDentalObject.CircularClosure))
                 SimplifyPolylineCore(mesh, poly, index, error, t, inpoly.Handle, outpoly.Handle);
         }, new[] { mesh }).WaitUntilFinishedAndGetResultEx();
     }
