@@ -91,7 +91,7 @@ public class GingivaDeformer
 
         // Begin
         var source = _gingiva.CurrentDentalObject;
-        var task1 = await new DispatchedParallelTaskS<int>(t =>
+        var newDeformationIndex = await new DispatchedParallelTaskS<int>(t =>
         {
             // Execute
             if (t.FailTaskIf(
@@ -105,10 +105,10 @@ public class GingivaDeformer
         inputsRW: [source]).WaitUntilFinishedAndGetResult();
 
         // Store
-        var oldDeformationIndex = Interlocked.Exchange(ref _deformationIndex, task1 ?? InvalidDeformationIndex);
+        var oldDeformationIndex = Interlocked.Exchange(ref _deformationIndex, newDeformationIndex ?? InvalidDeformationIndex);
 
         // Check result
-        if (task1 is int && InvalidDeformationIndex == oldDeformationIndex)
+        if (newDeformationIndex is int && InvalidDeformationIndex == oldDeformationIndex)
         {
             // HACK: Refresh teeth to disable styling of gingiva
             foreach (var t in _teeth)
