@@ -83,7 +83,7 @@ ScreenFrag VS_Slice(SliceVertex v)
     return FromSlice(v);
 }
 
-// The layer quad comes with w = 0 (D3DApp.19.cs, VolumeRenderSlicesSimple): it is put at w = 1.
+// The layer quad comes with w = 0 (D3DApp.AxesAndSlices.cs, VolumeRenderSlicesSimple): it is put at w = 1.
 ScreenFrag VS_VSR(SliceVertex v)
 {
     ScreenFrag f = FromSlice(v);
