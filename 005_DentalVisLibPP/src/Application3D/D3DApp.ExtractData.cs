@@ -155,14 +155,14 @@ namespace Dental.VisLibPP.Application3D
 						// When AA.Z is 1, one dispatch yields 8 consecutive planes, with one
 						// counter per plane. When AA.Z is above 1, each dispatch yields a single
 						// plane.
-						int num8 = isFullZ ? 1 : 8;
+						int planesPerDispatch = isFullZ ? 1 : 8;
 						int AA3 = multiAA.X * multiAA.Y * multiAA.Z;
 						// Passed to the converters as a shift. For example AA of 2x2x2 gives AA3 =
 						// 8 and powAA = 3. This is exact only when AA3 is a power of two.
 						int powAA = BitOperations.Log2((uint)AA3);
 
 						using var dstBuffer1 = new DX_Buffer_Structured<uint>(context, cols * rows);
-						using var countBuffer = new DX_Buffer_Structured<int>(context, num8);
+						using var countBuffer = new DX_Buffer_Structured<int>(context, planesPerDispatch);
 						int slab = p.SlabSize;
 						Int3 volumeSizes = p.VolumeSizes;
 						// The slab's Z span is converted to output planes. For example, with slab
@@ -187,14 +187,14 @@ namespace Dental.VisLibPP.Application3D
 								int threadY = isFullZ ? 32 : 1;
 								shader.Invoke2D($"FF_Stage5_{kernelsConfiguration}_B", X, Y, threadX, threadY);
 							}
-							var countArray = new int[num8];
+							var countArray = new int[planesPerDispatch];
 							countBuffer.Download(countArray);
 
 							int firstPlaneIndex = plane;
 							bool nonzeroInThisBatch = countArray[0] != 0;
-							if (num8 > 1)
+							if (planesPerDispatch > 1)
 							{
-								for (int i = 1; i < num8; i++)
+								for (int i = 1; i < planesPerDispatch; i++)
 								{
 									// A plane only counts if it lies inside the slab and in the
 									// same 32-plane packed word as the batch's first plane. The +2
@@ -215,7 +215,7 @@ namespace Dental.VisLibPP.Application3D
 								System.Buffer.BlockCopy(packed, 0, p.SlicingRequest.GPUOutput.Data, 0, Math.Min(packed.Length * sizeof(uint), p.SlicingRequest.GPUOutput.Data.Length));
 							}
 
-							if (num8 == 1)
+							if (planesPerDispatch == 1)
 							{
 								if (countArray[0] == 0)
 									p.SlicingRequest.StorePlane(null, m);
@@ -252,7 +252,7 @@ namespace Dental.VisLibPP.Application3D
 								// The plane cursor advances only for planes that pass the same
 								// slab and word test. This keeps storage order and the progress
 								// count in step with the batch check above.
-								for (int i = 0; i < num8; i++)
+								for (int i = 0; i < planesPerDispatch; i++)
 								{
 									if (plane < i2 && (plane + 2 - range.X) / 32 == (firstPlaneIndex + 2 - range.X) / 32)
 									{

@@ -378,12 +378,12 @@ public partial class D3DApp {
     Vector3 result = Vector3.Transform(source, unprojectAll);
     // The homogeneous w of the inverse transform; dividing by it does the perspective divide,
     // which is skipped when w is exactly 1.
-    float num = result.X * inverse.M14 + result.Y * inverse.M24 + result.Z * inverse.M34 + inverse.M44;
+    float w = result.X * inverse.M14 + result.Y * inverse.M24 + result.Z * inverse.M34 + inverse.M44;
     result = Vector3.Transform(result, inverse);
-    if (num == 1.0) {
+    if (w == 1.0) {
       return result;
     }
-    result /= num;
+    result /= w;
     return result;
   }
 

@@ -353,11 +353,11 @@ namespace Dental.VisLibPP.Application3D
                                 var firstSel = true;
                                 for (int k = 0; k < slicingParameters.GetActualSlabs(); k++)
                                 {
-                                    var flag = Rasterize(k, true, false, slicingParameters);
+                                    var hasHits = Rasterize(k, true, false, slicingParameters);
                                     // Once Rasterize reports false, the remaining slabs are
                                     // background. The slab count is cut to the slabs processed so
                                     // far, so later loops stop here as well.
-                                    if (flag == false) { slicingParameters.SetActualSlabs(k + 1); ff.ExtContext.Sync(true); break; /*all other slabs are background*/ }
+                                    if (hasHits == false) { slicingParameters.SetActualSlabs(k + 1); ff.ExtContext.Sync(true); break; /*all other slabs are background*/ }
                                 
                                     //Phase 5: computing postfix counts
                                     var range = ComputeSlabRange(k, slicingParameters);

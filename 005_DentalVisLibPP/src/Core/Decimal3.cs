@@ -102,18 +102,18 @@ namespace Dental.VisLibPP.Core
             // Each axis is capped at max and then raised to min, so min wins when min is greater
             // than max. For example, x=5, min=7, max=3 gives 7.
             var x = value.X;
-            var num6 = x > max.X ? max.X : x;
-            var num7 = num6 < min.X ? min.X : num6;
+            var cappedX = x > max.X ? max.X : x;
+            var clampedX = cappedX < min.X ? min.X : cappedX;
 
             var y = value.Y;
-            var num8 = y > max.Y ? max.Y : y;
-            var num9 = num8 < min.Y ? min.Y : num8;
+            var cappedY = y > max.Y ? max.Y : y;
+            var clampedY = cappedY < min.Y ? min.Y : cappedY;
 
             var z = value.Z;
-            var num10 = z > max.Z ? max.Z : z;
-            var num11 = num10 < min.Z ? min.Z : num10;
+            var cappedZ = z > max.Z ? max.Z : z;
+            var clampedZ = cappedZ < min.Z ? min.Z : cappedZ;
 
-            result = new Decimal3(num7, num9, num11);
+            result = new Decimal3(clampedX, clampedY, clampedZ);
         }
 
         /// <summary>Restricts a vector between a min and max value.</summary>

@@ -55,19 +55,19 @@ namespace Dental.VisLibPP.Renderers
             // screen ([0;w],[0;h]) -> rendered ([0;1],[0;1]) -> clip ([-1;1],[-1;1])
             var size = new Vector2(Target.Width, Target.Height);
             var invertY = new Vector2(1, -1);
-            Vector2 rneded0 = new Vector2((float)_lastGrab.ClickPointRendering.X, (float)_lastGrab.ClickPointRendering.Y);
-            Vector2 rneded1 = new Vector2((float)source.ClickPointRendering.X, (float)source.ClickPointRendering.Y);
+            Vector2 clip0 = new Vector2((float)_lastGrab.ClickPointRendering.X, (float)_lastGrab.ClickPointRendering.Y);
+            Vector2 clip1 = new Vector2((float)source.ClickPointRendering.X, (float)source.ClickPointRendering.Y);
             // This converts rendering pixels to clip space: divide by size, double, subtract 1,
             // then flip Y. For example, with a width of 800, an X of 200 becomes 200/800*2-1 =
             // -0.5, and a Y of 0 becomes +1 (the top edge).
-            rneded0 /= size;
-            rneded0 *= 2;
-            rneded0 -= new Vector2(1);
-            rneded0 *= invertY;
-            rneded1 /= size;
-            rneded1 *= 2;
-            rneded1 -= new Vector2(1);
-            rneded1 *= invertY;
+            clip0 /= size;
+            clip0 *= 2;
+            clip0 -= new Vector2(1);
+            clip0 *= invertY;
+            clip1 /= size;
+            clip1 *= 2;
+            clip1 -= new Vector2(1);
+            clip1 *= invertY;
 
             // This must be read before any transform is applied for this drag, because every
             // output is relative to the current local world.
@@ -80,8 +80,8 @@ namespace Dental.VisLibPP.Renderers
             // within one depth plane. This requires a grab with a hit test result; Distance is
             // read without a null check.
             var depth = _lastGrab.HitTestResult!.Distance;
-            local0Global = Vector3.Transform(new Vector3(rneded0, depth), clip2Local);
-            local1Global = Vector3.Transform(new Vector3(rneded1, depth), clip2Local);
+            local0Global = Vector3.Transform(new Vector3(clip0, depth), clip2Local);
+            local1Global = Vector3.Transform(new Vector3(clip1, depth), clip2Local);
 
             // This overwrites the stored hit points of both the grab and the current source, so
             // callers see the unprojected positions afterwards.

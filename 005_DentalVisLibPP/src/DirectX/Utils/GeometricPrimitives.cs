@@ -68,7 +68,7 @@ public static class GeometricPrimitives
         // for example width 4 gives X coordinates of plus or minus 2.
         Vector3 size = Vector3.UnitX * width / 2 + Vector3.UnitZ * depth / 2 + Vector3.UnitY * height / 2;
 
-        Color color10 = new(color);
+        Color packedColor = new(color);
         List<Vertex> resVertices;
 
         // The vertex layout must use the same axis test as the normal above, or the face would be
@@ -77,52 +77,52 @@ public static class GeometricPrimitives
         {
             resVertices = new(4)
             {
-                new(new Vector3(1.0f, 1.0f, 0.0f) * size, normal,  color10, texCoords[0], materialID),
-                new(new Vector3(1.0f, -1.0f, 0.0f) * size, normal,  color10, texCoords[1],   materialID),
-                new(new Vector3(-1.0f, 1.0f, 0.0f) * size, normal,  color10, texCoords[2],   materialID),
-                new(new Vector3(-1.0f, -1.0f, 0.0f) * size, normal,  color10, texCoords[3],   materialID),
-                new(new Vector3(-1.0f, -1.0f, -1.0f) * size, normal,  color10, texCoords[3],   materialID),
-                new(new Vector3(-1.0f, -1.0f,  1.0f) * size, normal,  color10, texCoords[3],   materialID),
-                new(new Vector3(-1.0f, 1.0f, 1.0f) * size, normal,  color10, texCoords[3],   materialID),
-                new(new Vector3(-1.0f, 1.0f, -1.0f) * size, normal,  color10, texCoords[3],   materialID),
-                new(new Vector3(1.0f, 1.0f, -1.0f) * size, normal,  color10, texCoords[3],   materialID),
-                new(new Vector3(1.0f, 1.0f, 1.0f) * size, normal,  color10, texCoords[3],   materialID),
-                new(new Vector3(1.0f, -1.0f, 1.0f) * size, normal,  color10, texCoords[3],   materialID),
-                new(new Vector3(1.0f, -1.0f, -1.0f) * size, normal,  color10, texCoords[3],   materialID),
+                new(new Vector3(1.0f, 1.0f, 0.0f) * size, normal,  packedColor, texCoords[0], materialID),
+                new(new Vector3(1.0f, -1.0f, 0.0f) * size, normal,  packedColor, texCoords[1],   materialID),
+                new(new Vector3(-1.0f, 1.0f, 0.0f) * size, normal,  packedColor, texCoords[2],   materialID),
+                new(new Vector3(-1.0f, -1.0f, 0.0f) * size, normal,  packedColor, texCoords[3],   materialID),
+                new(new Vector3(-1.0f, -1.0f, -1.0f) * size, normal,  packedColor, texCoords[3],   materialID),
+                new(new Vector3(-1.0f, -1.0f,  1.0f) * size, normal,  packedColor, texCoords[3],   materialID),
+                new(new Vector3(-1.0f, 1.0f, 1.0f) * size, normal,  packedColor, texCoords[3],   materialID),
+                new(new Vector3(-1.0f, 1.0f, -1.0f) * size, normal,  packedColor, texCoords[3],   materialID),
+                new(new Vector3(1.0f, 1.0f, -1.0f) * size, normal,  packedColor, texCoords[3],   materialID),
+                new(new Vector3(1.0f, 1.0f, 1.0f) * size, normal,  packedColor, texCoords[3],   materialID),
+                new(new Vector3(1.0f, -1.0f, 1.0f) * size, normal,  packedColor, texCoords[3],   materialID),
+                new(new Vector3(1.0f, -1.0f, -1.0f) * size, normal,  packedColor, texCoords[3],   materialID),
             };
         } else if (height < width && height < depth)
         {
             resVertices = new(4)
             {
-                new(new Vector3(1.0f, 0.0f, 1.0f) * size, normal,  color10, texCoords[0],   materialID),
-                new(new Vector3(1.0f, 0.0f, -1.0f) * size, normal,  color10, texCoords[1],   materialID),
-                new(new Vector3(-1.0f, 0.0f, 1.0f) * size, normal,  color10, texCoords[2],   materialID),
-                new(new Vector3(-1.0f, 0.0f, -1.0f) * size, normal,  color10, texCoords[3],   materialID),
-                new(new Vector3(-1.0f, -1.0f, -1.0f) * size, normal,  color10, texCoords[3],   materialID),
-                new(new Vector3(-1.0f, 1.0f, -1.0f) * size, normal,  color10, texCoords[3],   materialID),
-                new(new Vector3(-1.0f, 1.0f, 1.0f) * size, normal,  color10, texCoords[3],   materialID),
-                new(new Vector3(-1.0f, -1.0f,  1.0f) * size, normal,  color10, texCoords[3],   materialID),
-                new(new Vector3(1.0f, -1.0f, 1.0f) * size, normal,  color10, texCoords[3],   materialID),
-                new(new Vector3(1.0f, 1.0f, 1.0f) * size, normal,  color10, texCoords[3],   materialID),
-                new(new Vector3(1.0f, 1.0f, -1.0f) * size, normal,  color10, texCoords[3],   materialID),
-                new(new Vector3(1.0f, -1.0f, -1.0f) * size, normal,  color10, texCoords[3],   materialID),
+                new(new Vector3(1.0f, 0.0f, 1.0f) * size, normal,  packedColor, texCoords[0],   materialID),
+                new(new Vector3(1.0f, 0.0f, -1.0f) * size, normal,  packedColor, texCoords[1],   materialID),
+                new(new Vector3(-1.0f, 0.0f, 1.0f) * size, normal,  packedColor, texCoords[2],   materialID),
+                new(new Vector3(-1.0f, 0.0f, -1.0f) * size, normal,  packedColor, texCoords[3],   materialID),
+                new(new Vector3(-1.0f, -1.0f, -1.0f) * size, normal,  packedColor, texCoords[3],   materialID),
+                new(new Vector3(-1.0f, 1.0f, -1.0f) * size, normal,  packedColor, texCoords[3],   materialID),
+                new(new Vector3(-1.0f, 1.0f, 1.0f) * size, normal,  packedColor, texCoords[3],   materialID),
+                new(new Vector3(-1.0f, -1.0f,  1.0f) * size, normal,  packedColor, texCoords[3],   materialID),
+                new(new Vector3(1.0f, -1.0f, 1.0f) * size, normal,  packedColor, texCoords[3],   materialID),
+                new(new Vector3(1.0f, 1.0f, 1.0f) * size, normal,  packedColor, texCoords[3],   materialID),
+                new(new Vector3(1.0f, 1.0f, -1.0f) * size, normal,  packedColor, texCoords[3],   materialID),
+                new(new Vector3(1.0f, -1.0f, -1.0f) * size, normal,  packedColor, texCoords[3],   materialID),
             };
         } else
         {
             resVertices = new(4)
             {
-                new(new Vector3(0.0f, 1.0f, 1.0f) * size, normal,  color10, texCoords[0],  materialID),
-                new(new Vector3(0.0f, 1.0f, -1.0f) * size, normal,  color10, texCoords[1],   materialID),
-                new(new Vector3(0.0f, -1.0f, 1.0f) * size, normal,  color10, texCoords[2],   materialID),
-                new(new Vector3(0.0f, -1.0f, -1.0f) * size, normal,  color10, texCoords[3],   materialID),
-                new(new Vector3(-1.0f, -1.0f, -1.0f) * size, normal,  color10, texCoords[3],   materialID),
-                new(new Vector3(1.0f, -1.0f,  -1.0f) * size, normal,  color10, texCoords[3],   materialID),
-                new(new Vector3(1.0f, -1.0f, 1.0f) * size, normal,  color10, texCoords[3],   materialID),
-                new(new Vector3(-1.0f, -1.0f, 1.0f) * size, normal,  color10, texCoords[3],   materialID),
-                new(new Vector3(-1.0f, 1.0f, 1.0f) * size, normal,  color10, texCoords[3],   materialID),
-                new(new Vector3(1.0f, 1.0f, 1.0f) * size, normal,  color10, texCoords[3],   materialID),
-                new(new Vector3(1.0f, 1.0f, -1.0f) * size, normal,  color10, texCoords[3],   materialID),
-                new(new Vector3(-1.0f, 1.0f, -1.0f) * size, normal,  color10, texCoords[3],   materialID),
+                new(new Vector3(0.0f, 1.0f, 1.0f) * size, normal,  packedColor, texCoords[0],  materialID),
+                new(new Vector3(0.0f, 1.0f, -1.0f) * size, normal,  packedColor, texCoords[1],   materialID),
+                new(new Vector3(0.0f, -1.0f, 1.0f) * size, normal,  packedColor, texCoords[2],   materialID),
+                new(new Vector3(0.0f, -1.0f, -1.0f) * size, normal,  packedColor, texCoords[3],   materialID),
+                new(new Vector3(-1.0f, -1.0f, -1.0f) * size, normal,  packedColor, texCoords[3],   materialID),
+                new(new Vector3(1.0f, -1.0f,  -1.0f) * size, normal,  packedColor, texCoords[3],   materialID),
+                new(new Vector3(1.0f, -1.0f, 1.0f) * size, normal,  packedColor, texCoords[3],   materialID),
+                new(new Vector3(-1.0f, -1.0f, 1.0f) * size, normal,  packedColor, texCoords[3],   materialID),
+                new(new Vector3(-1.0f, 1.0f, 1.0f) * size, normal,  packedColor, texCoords[3],   materialID),
+                new(new Vector3(1.0f, 1.0f, 1.0f) * size, normal,  packedColor, texCoords[3],   materialID),
+                new(new Vector3(1.0f, 1.0f, -1.0f) * size, normal,  packedColor, texCoords[3],   materialID),
+                new(new Vector3(-1.0f, 1.0f, -1.0f) * size, normal,  packedColor, texCoords[3],   materialID),
             };
         }
 
@@ -415,7 +415,7 @@ public static class GeometricPrimitives
         var stride = tessellation + 1;
         var verticeIndexOffset = verticesList.Count;
         var mN = mV != null ? Vertex.GetNormalTransformation(mV.Value) : (Matrix4x4?)null;
-        var color10 = new Color(color);
+        var packedColor = new Color(color);
         for (int i = 0; i <= tessellation; ++i)
         {
             var circlePos2 = GetCircleVector(i, tessellation);
@@ -457,13 +457,13 @@ public static class GeometricPrimitives
                 new(
                     topPos,
                     topRadius > 0 ? normalTop : normalBottom,
-                    color10, materialID));
+                    packedColor, materialID));
 
             verticesList.Add(
                 new(
                     bottomPos,
                     bottomRadius > 0 ? normalTop : normalBottom,
-                    color10, materialID));
+                    packedColor, materialID));
 
             if (i < tessellation)
             {
@@ -565,7 +565,7 @@ public static class GeometricPrimitives
             texScale.X = -texScale.X;
         }
         var mN = mV != null ? Vertex.GetNormalTransformation(mV.Value) : (Matrix4x4?)null;
-        var color10 = new Color(color);
+        var packedColor = new Color(color);
         for (int i = 0; i < tessellation; ++i)
         {
             var circleVec = GetCircleVector(i, tessellation);
@@ -579,7 +579,7 @@ public static class GeometricPrimitives
                 normal = Vector3.TransformNormal(normal, mN!.Value).PatchedNormalize();
             }
 
-            vertices.Add(new(pos, normal, color10, uv, materialID));
+            vertices.Add(new(pos, normal, packedColor, uv, materialID));
         }
     }
 
@@ -654,7 +654,7 @@ public static class GeometricPrimitives
             return new(p.X, p.Y, onlyPositive ? 0 : -p.Z);
         }
 
-        var color10 = new Color(color);
+        var packedColor = new Color(color);
 
         for (int i = 0; i < outerTessellation; ++i)
         {
@@ -666,15 +666,15 @@ public static class GeometricPrimitives
                 Vector3 b2 = makeTorusVertex(i + 1, j + 1, false);
 
                 var k = verticesList.Count;
-                verticesList.Add(new(a1, color10, materialID));
-                verticesList.Add(new(b1, color10, materialID));
-                verticesList.Add(new(a2, color10, materialID));
-                verticesList.Add(new(b2, color10, materialID));
+                verticesList.Add(new(a1, packedColor, materialID));
+                verticesList.Add(new(b1, packedColor, materialID));
+                verticesList.Add(new(a2, packedColor, materialID));
+                verticesList.Add(new(b2, packedColor, materialID));
 
-                verticesList.Add(new(makeTorusTransformedVertex(a1), color10, materialID));
-                verticesList.Add(new(makeTorusTransformedVertex(b1), color10, materialID));
-                verticesList.Add(new(makeTorusTransformedVertex(a2), color10, materialID));
-                verticesList.Add(new(makeTorusTransformedVertex(b2), color10, materialID));
+                verticesList.Add(new(makeTorusTransformedVertex(a1), packedColor, materialID));
+                verticesList.Add(new(makeTorusTransformedVertex(b1), packedColor, materialID));
+                verticesList.Add(new(makeTorusTransformedVertex(a2), packedColor, materialID));
+                verticesList.Add(new(makeTorusTransformedVertex(b2), packedColor, materialID));
 
                 // The mirrored quad is wound in reverse of the original quad, because reflecting
                 // in Z flips orientation.
@@ -708,11 +708,11 @@ public static class GeometricPrimitives
                 var a3 = makeTorusVertex(0, j + 1, false);
 
                 var k = verticesList.Count;
-                verticesList.Add(new(a1, color10, materialID));
-                verticesList.Add(new(a2, color10, materialID));
-                verticesList.Add(new(a3, color10, materialID));
-                verticesList.Add(new(makeTorusTransformedVertex(a2), color10, materialID));
-                verticesList.Add(new(makeTorusTransformedVertex(a3), color10, materialID));
+                verticesList.Add(new(a1, packedColor, materialID));
+                verticesList.Add(new(a2, packedColor, materialID));
+                verticesList.Add(new(a3, packedColor, materialID));
+                verticesList.Add(new(makeTorusTransformedVertex(a2), packedColor, materialID));
+                verticesList.Add(new(makeTorusTransformedVertex(a3), packedColor, materialID));
 
                 indicesList.Add(k);
                 indicesList.Add(k + 1);
@@ -729,11 +729,11 @@ public static class GeometricPrimitives
                 var a3 = makeTorusVertex(outerTessellation, j + 1, false);
 
                 var k = verticesList.Count;
-                verticesList.Add(new(a1, color10, materialID));
-                verticesList.Add(new(a2, color10, materialID));
-                verticesList.Add(new(a3, color10, materialID));
-                verticesList.Add(new(makeTorusTransformedVertex(a2), color10, materialID));
-                verticesList.Add(new(makeTorusTransformedVertex(a3), color10, materialID));
+                verticesList.Add(new(a1, packedColor, materialID));
+                verticesList.Add(new(a2, packedColor, materialID));
+                verticesList.Add(new(a3, packedColor, materialID));
+                verticesList.Add(new(makeTorusTransformedVertex(a2), packedColor, materialID));
+                verticesList.Add(new(makeTorusTransformedVertex(a3), packedColor, materialID));
 
                 indicesList.Add(k);
                 indicesList.Add(k + 2);
@@ -752,11 +752,11 @@ public static class GeometricPrimitives
 
                 var k = verticesList.Count;
 
-                verticesList.Add(new(a1, color10, materialID));
-                verticesList.Add(new(a2, color10, materialID));
-                verticesList.Add(new(a3, color10, materialID));
-                verticesList.Add(new(makeTorusTransformedVertex(a2), color10, materialID));
-                verticesList.Add(new(makeTorusTransformedVertex(a3), color10, materialID));
+                verticesList.Add(new(a1, packedColor, materialID));
+                verticesList.Add(new(a2, packedColor, materialID));
+                verticesList.Add(new(a3, packedColor, materialID));
+                verticesList.Add(new(makeTorusTransformedVertex(a2), packedColor, materialID));
+                verticesList.Add(new(makeTorusTransformedVertex(a3), packedColor, materialID));
 
                 indicesList.Add(k);
                 indicesList.Add(k + 1);
@@ -775,11 +775,11 @@ public static class GeometricPrimitives
 
                 var k = verticesList.Count;
 
-                verticesList.Add(new(a1, color10, materialID));
-                verticesList.Add(new(a2, color10, materialID));
-                verticesList.Add(new(a3, color10, materialID));
-                verticesList.Add(new(makeTorusTransformedVertex(a2), color10, materialID));
-                verticesList.Add(new(makeTorusTransformedVertex(a3), color10, materialID));
+                verticesList.Add(new(a1, packedColor, materialID));
+                verticesList.Add(new(a2, packedColor, materialID));
+                verticesList.Add(new(a3, packedColor, materialID));
+                verticesList.Add(new(makeTorusTransformedVertex(a2), packedColor, materialID));
+                verticesList.Add(new(makeTorusTransformedVertex(a3), packedColor, materialID));
 
                 indicesList.Add(k);
                 indicesList.Add(k + 2);
@@ -881,7 +881,7 @@ public static class GeometricPrimitives
             return new(p.X, p.Y, onlyPositive ? 0 : -p.Z);
         }
 
-        var color10 = new Color(color);
+        var packedColor = new Color(color);
 
         for (int i = 0; i < outerTessellation; ++i)
         {
@@ -893,15 +893,15 @@ public static class GeometricPrimitives
                 Vector3 b2 = makeTorusVertex(i + 1, j + 1);
 
                 var k = verticesList.Count;
-                verticesList.Add(new(a1, color10, materialID));
-                verticesList.Add(new(b1, color10, materialID));
-                verticesList.Add(new(a2, color10, materialID));
-                verticesList.Add(new(b2, color10, materialID));
+                verticesList.Add(new(a1, packedColor, materialID));
+                verticesList.Add(new(b1, packedColor, materialID));
+                verticesList.Add(new(a2, packedColor, materialID));
+                verticesList.Add(new(b2, packedColor, materialID));
 
-                verticesList.Add(new(makeTorusTransformedVertex(a1), color10, materialID));
-                verticesList.Add(new(makeTorusTransformedVertex(b1), color10, materialID));
-                verticesList.Add(new(makeTorusTransformedVertex(a2), color10, materialID));
-                verticesList.Add(new(makeTorusTransformedVertex(b2), color10, materialID));
+                verticesList.Add(new(makeTorusTransformedVertex(a1), packedColor, materialID));
+                verticesList.Add(new(makeTorusTransformedVertex(b1), packedColor, materialID));
+                verticesList.Add(new(makeTorusTransformedVertex(a2), packedColor, materialID));
+                verticesList.Add(new(makeTorusTransformedVertex(b2), packedColor, materialID));
 
                 indicesList.Add(k);
                 indicesList.Add(k + 2);
@@ -938,11 +938,11 @@ public static class GeometricPrimitives
 
                 var k = verticesList.Count;
 
-                verticesList.Add(new(p, color10, materialID));
-                verticesList.Add(new(a, color10, materialID));
-                verticesList.Add(new(b, color10, materialID));
-                verticesList.Add(new(ta, color10, materialID));
-                verticesList.Add(new(tb, color10, materialID));
+                verticesList.Add(new(p, packedColor, materialID));
+                verticesList.Add(new(a, packedColor, materialID));
+                verticesList.Add(new(b, packedColor, materialID));
+                verticesList.Add(new(ta, packedColor, materialID));
+                verticesList.Add(new(tb, packedColor, materialID));
 
                 indicesList.Add(k);
                 indicesList.Add(k + 1);
@@ -964,11 +964,11 @@ public static class GeometricPrimitives
 
                 var k = verticesList.Count;
 
-                verticesList.Add(new(p, color10, materialID));
-                verticesList.Add(new(a, color10, materialID));
-                verticesList.Add(new(b, color10, materialID));
-                verticesList.Add(new(ta, color10, materialID));
-                verticesList.Add(new(tb, color10, materialID));
+                verticesList.Add(new(p, packedColor, materialID));
+                verticesList.Add(new(a, packedColor, materialID));
+                verticesList.Add(new(b, packedColor, materialID));
+                verticesList.Add(new(ta, packedColor, materialID));
+                verticesList.Add(new(tb, packedColor, materialID));
 
                 indicesList.Add(k);
                 indicesList.Add(k + 2);
@@ -1037,7 +1037,7 @@ public static class GeometricPrimitives
             return new(p.X, p.Y, -p.Z);
         }
 
-        var color10 = new Color(color);
+        var packedColor = new Color(color);
 
         for (int i = 0; i < mTessellation; ++i)
         {
@@ -1049,15 +1049,15 @@ public static class GeometricPrimitives
                 Vector3 b2 = makeTorusVertex(i + 1, j + 1);
 
                 var k = verticesList.Count;
-                verticesList.Add(new(a1, color10, materialID));
-                verticesList.Add(new(b1, color10, materialID));
-                verticesList.Add(new(a2, color10, materialID));
-                verticesList.Add(new(b2, color10, materialID));
+                verticesList.Add(new(a1, packedColor, materialID));
+                verticesList.Add(new(b1, packedColor, materialID));
+                verticesList.Add(new(a2, packedColor, materialID));
+                verticesList.Add(new(b2, packedColor, materialID));
 
-                verticesList.Add(new(ve(a1), color10, materialID));
-                verticesList.Add(new(ve(b1), color10, materialID));
-                verticesList.Add(new(ve(a2), color10, materialID));
-                verticesList.Add(new(ve(b2), color10, materialID));
+                verticesList.Add(new(ve(a1), packedColor, materialID));
+                verticesList.Add(new(ve(b1), packedColor, materialID));
+                verticesList.Add(new(ve(a2), packedColor, materialID));
+                verticesList.Add(new(ve(b2), packedColor, materialID));
 
                 indicesList.Add(k);
                 indicesList.Add(k + 2);
