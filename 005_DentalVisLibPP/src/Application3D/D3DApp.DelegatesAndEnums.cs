@@ -97,7 +97,7 @@ public partial class D3DApp : D3DAppSwapChainPanelTarget, ID3DApp, IUndoRedoProv
             eDentalObject o);
 #endif
 
-    public delegate void SetOcclusionCollisionSolbeNortub();
+    public delegate void SetOcclusionCollisionStub();
 
     public delegate void UpdateOcclusionCollisionInfoStub(
                 bool upper, SoftwareImageF img,

@@ -23,7 +23,6 @@ using Nito.AsyncEx;
 using SharpGen.Runtime.Win32;
 using Rectangle = System.Drawing.Rectangle;
 
-using _Vector2 = System.Numerics.Vector2;
 
 namespace Dental.VisLibPP.Application3D
 {
@@ -72,7 +71,7 @@ namespace Dental.VisLibPP.Application3D
 
 						if (_brushNodes.Any() && _brushSize > 0)
 							await BrushDrawnAsync.InvokeAsync(Tuple.Create(r, r.ExtFromScreenToObject, _brushNodes.ToArray(),
-								new _Vector2(_brushSize)));
+								new Vector2(_brushSize)));
 					}
 
 					// The pressed source is used when known, so vertex selection finishes with the

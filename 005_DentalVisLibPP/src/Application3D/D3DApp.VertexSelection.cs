@@ -32,7 +32,6 @@ using Windows.UI;
 using Windows.UI.Popups;
 using Windows.UI.WebUI;
 using static Dental.Utils.Graphics.ID3DApp;
-using POINT = Windows.Foundation.Point;
 
 using Style = Dental.VisLibPP.XMLUtils.Style;
 namespace Dental.VisLibPP.Application3D
@@ -270,7 +269,7 @@ namespace Dental.VisLibPP.Application3D
             }
         }
 
-        public POINT TooltipPosition
+        public Point TooltipPosition
         {
             get => _tooltipPosition;
             set

@@ -404,7 +404,7 @@ namespace Dental.VisLibPP.Application3D
         public static EncodeAsPNGStub EncodeAsPNG;
         public static EncodeAsGrayScalePNGStub EncodeAsGrayScalePNG;
         public static UpdateOcclusionCollisionInfoStub UpdateOcclusionCollisionInfo;
-        public static SetOcclusionCollisionSolbeNortub SetOcclusionCollisionTeethmaster;
+        public static SetOcclusionCollisionStub SetOcclusionCollisionTeethmaster;
         public static GetRangeBySideStub GetMoveableRangeBySide;
         public static GetRangeBySideStub GetIndividualPocketsRangeBySide;
         public static GetMoveableTeethStub GetLowerRetainedTeeth;

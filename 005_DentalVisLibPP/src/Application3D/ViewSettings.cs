@@ -1,8 +1,6 @@
 using System;
 using System.Numerics;
 using System.Collections.Generic;
-using RRMatrix = System.Numerics.Matrix4x4;
-using RRVector3 = System.Numerics.Vector3;
 
 namespace Dental.VisLibPP.Application3D
 {
@@ -115,7 +113,7 @@ namespace Dental.VisLibPP.Application3D
         private readonly object _lock = new object();
 
         private Matrix4x4 _view;
-        public RRMatrix View
+        public Matrix4x4 View
         {
             get
             {
@@ -149,19 +147,19 @@ namespace Dental.VisLibPP.Application3D
                         return;
 
                     // Update and Change the position of Camera to look at the intended point
-                    var ptR = RRVector3.Transform(RRVector3.Transform(RRVector3.Transform(PivotPointR ?? Vector3.Zero, _view), _viewMatrix), _projectionMatrix);
-                    var otherPtR = RRVector3.Transform(ptR, RRMatrix.CreateScale(_scale));
-                    var preOtherPtR = RRVector3.Transform(ptR, RRMatrix.CreateScale(value));
+                    var ptR = Vector3.Transform(Vector3.Transform(Vector3.Transform(PivotPointR ?? Vector3.Zero, _view), _viewMatrix), _projectionMatrix);
+                    var otherPtR = Vector3.Transform(ptR, Matrix4x4.CreateScale(_scale));
+                    var preOtherPtR = Vector3.Transform(ptR, Matrix4x4.CreateScale(value));
                     var diffR = preOtherPtR - otherPtR;
                     // Divides by the new scale to turn the screen offset back into unscaled
                     // projection units, then the inverse projection turns it into world units.
-                    diffR = RRVector3.TransformNormal(diffR, RRMatrix.CreateScale(1 / value));
-                    diffR = RRVector3.TransformNormal(diffR, _projectionMatrix.InvertM());
+                    diffR = Vector3.TransformNormal(diffR, Matrix4x4.CreateScale(1 / value));
+                    diffR = Vector3.TransformNormal(diffR, _projectionMatrix.InvertM());
                     // Depth is zeroed so zooming pans the camera sideways only and never changes
                     // its distance.
                     diffR.Z = 0;
                     Position += diffR;
-                    _viewMatrix = RRMatrix.CreateLookAt(Position, Position + LookAtDir, RRVector3.UnitY);
+                    _viewMatrix = Matrix4x4.CreateLookAt(Position, Position + LookAtDir, Vector3.UnitY);
                     _scale = value;
 
                     _target?.RequestUpdate();
@@ -177,26 +175,26 @@ namespace Dental.VisLibPP.Application3D
         {
             lock (_lock)
             {
-                ptR = RRVector3.Transform(ptR, _view);
-                ptR = RRVector3.Transform(ptR, _viewMatrix);
-                ptR = RRVector3.Transform(ptR, _projectionMatrix);
-                var otherPtR = RRVector3.Transform(ptR, RRMatrix.CreateScale(_scale));
+                ptR = Vector3.Transform(ptR, _view);
+                ptR = Vector3.Transform(ptR, _viewMatrix);
+                ptR = Vector3.Transform(ptR, _projectionMatrix);
+                var otherPtR = Vector3.Transform(ptR, Matrix4x4.CreateScale(_scale));
                 var src = Vector3.Zero;
                 var diff = otherPtR - src;
-                diff = RRVector3.TransformNormal(diff, RRMatrix.CreateScale(1 / _scale));
-                diff = RRVector3.TransformNormal(diff, _projectionMatrix.InvertM());
+                diff = Vector3.TransformNormal(diff, Matrix4x4.CreateScale(1 / _scale));
+                diff = Vector3.TransformNormal(diff, _projectionMatrix.InvertM());
                 diff.Z = 0;
                 Position += diff;
-                _viewMatrix = RRMatrix.CreateLookAt(Position, Position + LookAtDir, RRVector3.UnitY);
+                _viewMatrix = Matrix4x4.CreateLookAt(Position, Position + LookAtDir, Vector3.UnitY);
                 _target.RecomputePivotPointSS();
                 _target.RequestUpdate();
             }
         }
 
         private Matrix4x4 _viewMatrix;
-        public RRMatrix ViewMatrix => _viewMatrix;
+        public Matrix4x4 ViewMatrix => _viewMatrix;
 
-        public RRMatrix ProjectionMatrix => _projectionMatrix;
+        public Matrix4x4 ProjectionMatrix => _projectionMatrix;
 
         public void CreateSizeDependentResources()
         {
@@ -206,7 +204,7 @@ namespace Dental.VisLibPP.Application3D
 
             // The view volume is 1.5 units high and 1.5 times the aspect ratio wide, e.g. 2.0 x
             // 1.5 for a 4:3 panel.
-            _projectionMatrix = RRMatrix.CreateOrthographic(AspectRatio * 1.5f, 1.5f, ZNear, ZFar);
+            _projectionMatrix = Matrix4x4.CreateOrthographic(AspectRatio * 1.5f, 1.5f, ZNear, ZFar);
         }
 
         public void CenterCamera()
@@ -227,7 +225,7 @@ namespace Dental.VisLibPP.Application3D
                 var diff = _target.FromScreenSpaceToPixelSpaceP(diffSS);
                 // Unprojects through the saved camera, the projection and the current scale, so
                 // pan speed follows the zoom.
-                SetCameraPosition(_target.Unproject((_viewMatrixBackup.Value) * _projectionMatrix * RRMatrix.CreateScale(_scale), diff));
+                SetCameraPosition(_target.Unproject((_viewMatrixBackup.Value) * _projectionMatrix * Matrix4x4.CreateScale(_scale), diff));
                 _target?.RecomputePivotPointSS();
             }
         }
@@ -237,7 +235,7 @@ namespace Dental.VisLibPP.Application3D
             lock (_lock)
             {
                 Position = p;
-                _viewMatrix = RRMatrix.CreateLookAt(Position, Position + LookAtDir, RRVector3.UnitY);
+                _viewMatrix = Matrix4x4.CreateLookAt(Position, Position + LookAtDir, Vector3.UnitY);
             }
             // Called outside the lock so the update request does not run while the camera lock is
             // held.
@@ -258,13 +256,13 @@ namespace Dental.VisLibPP.Application3D
                 _viewMatrixBackup = _viewMatrix;
         }
 
-        public RRVector3? PivotPointR { get; set; } = null;
+        public Vector3? PivotPointR { get; set; } = null;
 
         /// <summary>
         /// Applies m relative to the rotation saved by RememberRotateSettings, so repeated calls
         /// during a drag never accumulate; returns false when no rotation was saved.
         /// </summary>
-        public bool Multiply(RRMatrix m, IEnumerable<ClippingPlane> planes = null, bool skipUpdate = false)
+        public bool Multiply(Matrix4x4 m, IEnumerable<ClippingPlane> planes = null, bool skipUpdate = false)
         {
             lock (_lock)
             {
@@ -274,10 +272,10 @@ namespace Dental.VisLibPP.Application3D
                 var backup = _viewBackup.Value;
 
                 //Translate pivot point
-                var pptR = PivotPointR == null ? backup.Translation : RRVector3.Transform(PivotPointR.Value, backup);
+                var pptR = PivotPointR == null ? backup.Translation : Vector3.Transform(PivotPointR.Value, backup);
                 // Wrapping m in translations to and from the pivot makes it rotate about the pivot
                 // rather than the origin; with no pivot the saved translation is used.
-                m = RRMatrix.CreateTranslation(-pptR) * m * RRMatrix.CreateTranslation(pptR);
+                m = Matrix4x4.CreateTranslation(-pptR) * m * Matrix4x4.CreateTranslation(pptR);
 
                 var v = backup * m;
                 Extensions.Fix(ref v);
@@ -285,9 +283,9 @@ namespace Dental.VisLibPP.Application3D
                 //update clipping plane
                 if (planes != null)
                 {
-                    var ptR = PivotPointR == null ? RRVector3.Zero : PivotPointR.Value;
-                    var pptbR = RRVector3.Transform(ptR, backup);
-                    var pptaR = RRVector3.Transform(ptR, v);
+                    var ptR = PivotPointR == null ? Vector3.Zero : PivotPointR.Value;
+                    var pptbR = Vector3.Transform(ptR, backup);
+                    var pptaR = Vector3.Transform(ptR, v);
                     foreach (var p in planes)
                     {
                         var bp = p.BackupPlane;
