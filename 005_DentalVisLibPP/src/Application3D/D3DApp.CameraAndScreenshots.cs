@@ -254,54 +254,54 @@ namespace Dental.VisLibPP.Application3D
 			{
 				case EViewProjection.TopView:
 				{
-					transform = Matrix4x4.CreateRotationZ(-(float)MathF.PI / 2);
+					transform = Matrix4x4.CreateRotationZ(-MathF.PI / 2);
 					CenterCamera();
 				}
 				break;
 				case EViewProjection.TopAlternativeView:
 				{
-					transform = Matrix4x4.CreateRotationZ((float)MathF.PI / 2);
+					transform = Matrix4x4.CreateRotationZ(MathF.PI / 2);
 					CenterCamera();
 				}
 				break;
 				case EViewProjection.BottomView:
 				{
-					transform = Matrix4x4.CreateRotationX((float)MathF.PI) *
-					            Matrix4x4.CreateRotationZ((float)MathF.PI / 2);
+					transform = Matrix4x4.CreateRotationX(MathF.PI) *
+					            Matrix4x4.CreateRotationZ(MathF.PI / 2);
 					CenterCamera();
 				}
 				break;
 				case EViewProjection.BottomAlternativeView:
 				{
-					transform = Matrix4x4.CreateRotationX((float)MathF.PI) *
-					            Matrix4x4.CreateRotationZ(-(float)MathF.PI / 2);
+					transform = Matrix4x4.CreateRotationX(MathF.PI) *
+					            Matrix4x4.CreateRotationZ(-MathF.PI / 2);
 					CenterCamera();
 				}
 				break;
 				case EViewProjection.LeftView:
 				{
-					transform = Matrix4x4.CreateRotationX(-(float)MathF.PI / 2) *
-					            Matrix4x4.CreateRotationY((float)MathF.PI);
+					transform = Matrix4x4.CreateRotationX(-MathF.PI / 2) *
+					            Matrix4x4.CreateRotationY(MathF.PI);
 					CenterCamera();
 				}
 				break;
 				case EViewProjection.RightView:
 				{
-					transform = Matrix4x4.CreateRotationX(-(float)MathF.PI / 2);
+					transform = Matrix4x4.CreateRotationX(-MathF.PI / 2);
 					CenterCamera();
 				}
 				break;
 				case EViewProjection.FrontView:
 				{
-					transform = Matrix4x4.CreateRotationX(-(float)MathF.PI / 2) *
-					            Matrix4x4.CreateRotationY(-(float)MathF.PI / 2);
+					transform = Matrix4x4.CreateRotationX(-MathF.PI / 2) *
+					            Matrix4x4.CreateRotationY(-MathF.PI / 2);
 					CenterCamera();
 				}
 				break;
 				case EViewProjection.BackView:
 				{
-					transform = Matrix4x4.CreateRotationX(-(float)MathF.PI / 2) *
-					            Matrix4x4.CreateRotationY((float)MathF.PI / 2);
+					transform = Matrix4x4.CreateRotationX(-MathF.PI / 2) *
+					            Matrix4x4.CreateRotationY(MathF.PI / 2);
 					CenterCamera();
 				}
 				break;

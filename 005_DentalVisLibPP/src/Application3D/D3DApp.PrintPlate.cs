@@ -204,8 +204,8 @@ public partial class D3DApp : D3DAppSwapChainPanelTarget, ID3DApp, IUndoRedoProv
 
                             dx.DrawRectangle(
                                 new System.Drawing.RectangleF(
-                                    (float)(focusStepX - (float)(box.X / 2 * scale)),
-                                    (float)(focusStepY - (float)(box.Y / 2 * scale)),
+                                    focusStepX - (float)(box.X / 2 * scale),
+                                    focusStepY - (float)(box.Y / 2 * scale),
                                     (float)(box.X * scale),
                                     (float)(box.Y * scale)
                                 ),
@@ -223,8 +223,8 @@ public partial class D3DApp : D3DAppSwapChainPanelTarget, ID3DApp, IUndoRedoProv
                             dx.DrawEllipse(
                                 new Vortice.Direct2D1.Ellipse(
                                     new Vector2(focusStepX, focusStepY),
-                                    (float)(float)(rad * scale),
-                                    (float)(float)(rad * scale)
+                                    (float)(rad * scale),
+                                    (float)(rad * scale)
                                 ),
                                 focusCylinderColorOpaque,
                                 3.0f

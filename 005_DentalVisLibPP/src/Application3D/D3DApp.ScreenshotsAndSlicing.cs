@@ -286,7 +286,7 @@ namespace Dental.VisLibPP.Application3D {
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.AggressiveInlining)]
         public static uint ComputeMask(int z) { return 1u << (z%32); }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.AggressiveInlining)]
-        public static int ComputeZ(int z) { return (int)(z/(int)32); }
+        public static int ComputeZ(int z) { return z/32; }
         public SlicingRequest ComputeParamsForSlicing(Decimal3 printVolumeInMMs, Decimal3 printStepInUMs, Int3? aa = null, IEnumerable<MorphologyKernel>? before = null, IEnumerable<MorphologyKernel>? after = null, List<SlicingRequest.SlicingLayer>? layers = null, SlicingRequest.SlicingLayer? fastLayer = null, bool noFloodFill = false, bool mirrorAlongShortestAxis = false) {
             var allAA = aa ?? Int3.One;
             var printVolumeInUMs = printVolumeInMMs * 1000; // mm to um
