@@ -125,7 +125,7 @@ public partial class D3DApp : D3DAppSwapChainPanelTarget, ID3DApp, IUndoRedoProv
             // colour. For example, 3 planes give 6 entries. The buffer is rebuilt only when this
             // count changes, and it is set to null when no plane is active, so shaders must handle
             // a missing buffer.
-            int total = n * 2;
+            int total = n * ClippingPlaneMultiplier;
 
             if (ClippingPlanesBuffer.IsNull() ||
                 ClippingPlanesBuffer.Value.Count != total) {
@@ -571,8 +571,8 @@ public partial class D3DApp : D3DAppSwapChainPanelTarget, ID3DApp, IUndoRedoProv
 
         // Orientation value 0 is treated as vertical here, and every other value is laid out
         // horizontally.
-        var dimension = (int)_legendOrientation == 0 ? inner.Height : inner.Width;
-        var itemLength = (int)_legendOrientation == 0 ? textExtend1 : textExtend2;
+        var dimension = _legendOrientation == ELegendOrientation.Vertical ? inner.Height : inner.Width;
+        var itemLength = _legendOrientation == ELegendOrientation.Vertical ? textExtend1 : textExtend2;
         // The label count is the bar length divided by one label extent, rounded, and never less
         // than 3. For example, a 300 px bar with 20 px text gives 15 labels.
         var segments = Math.Max((int)(dimension / itemLength + .5f), 3);
@@ -603,7 +603,7 @@ public partial class D3DApp : D3DAppSwapChainPanelTarget, ID3DApp, IUndoRedoProv
             // extra lines stack above the plate instead of over the bar.
             if (m.Width > r.Width - 5) {
                 m = r;
-                if ((int)_legendOrientation == 0) {
+                if (_legendOrientation == ELegendOrientation.Vertical) {
                     m.Y -= 200;
                     m.Height += 200;
                 }
@@ -619,7 +619,7 @@ public partial class D3DApp : D3DAppSwapChainPanelTarget, ID3DApp, IUndoRedoProv
                     m,
                     crossTextColor,
                     TextAlignment.Center,
-                    (int)_legendOrientation == 0 ? ParagraphAlignment.Far : ParagraphAlignment.Near,
+                    _legendOrientation == ELegendOrientation.Vertical ? ParagraphAlignment.Far : ParagraphAlignment.Near,
                     FontStyle.Normal,
                     WordWrapping.WholeWord
                 );
@@ -669,7 +669,7 @@ public partial class D3DApp : D3DAppSwapChainPanelTarget, ID3DApp, IUndoRedoProv
                 }
 
 
-                if ((int)_legendOrientation == 0) {
+                if (_legendOrientation == ELegendOrientation.Vertical) {
                     // t = 0 sits at the bottom of a vertical bar. The coordinate is truncated and
                     // then offset by 0.5, so 1 px lines land on pixel centres.
                     var y1 = (int)(inner.Bottom - inner.Height * t) + .5f;
@@ -745,7 +745,7 @@ public partial class D3DApp : D3DAppSwapChainPanelTarget, ID3DApp, IUndoRedoProv
             var h = 5;
             var e = 1;
 
-            if ((int)_legendOrientation == 0) {
+            if (_legendOrientation == ELegendOrientation.Vertical) {
                 var y1 = (int)(inner.Bottom - inner.Height * focus) + .5f;
 
                 // left tick
@@ -927,8 +927,8 @@ public partial class D3DApp : D3DAppSwapChainPanelTarget, ID3DApp, IUndoRedoProv
         textExtend1 = LegendFontSize * DPIScale;
         textExtend2 = LegendFontSize * DPIScale * 3;
 
-        var left = (int)_legendOrientation == 0 ? 0.0f : textExtend2 / 2;
-        var right = (int)_legendOrientation == 0 ? textExtend2 : textExtend2 / 2;
+        var left = _legendOrientation == ELegendOrientation.Vertical ? 0.0f : textExtend2 / 2;
+        var right = _legendOrientation == ELegendOrientation.Vertical ? textExtend2 : textExtend2 / 2;
 
         var top = _legendOrientation == ELegendOrientation.Horizontal ? 0.0f : textExtend1 / 2;
         var bottom = _legendOrientation == ELegendOrientation.Horizontal ? textExtend1 : textExtend1 / 2;
@@ -985,7 +985,7 @@ public partial class D3DApp : D3DAppSwapChainPanelTarget, ID3DApp, IUndoRedoProv
 
         // Without labels the bar shrinks to 16 px across, centred on its former middle.
         if (!_legendShowLabels) {
-            if ((int)_legendOrientation == 0) {
+            if (_legendOrientation == ELegendOrientation.Vertical) {
                 var middle = (inner.X + inner.Right) / 2;
                 inner.X = middle - 8;
                 inner.Width = 16;

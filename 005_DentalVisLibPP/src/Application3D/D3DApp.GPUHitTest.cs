@@ -190,7 +190,7 @@ namespace Dental.VisLibPP.Application3D
 
             // At most 5, so the area is at most 11x11 pixels. A regionSize of 0 tests only the
             // clicked pixel.
-            regionSize = Math.Min(5, regionSize);
+            regionSize = Math.Min(MaxRegionSize, regionSize);
 
             Point point = source.ClickPointRendering;
             // Turns the pixel-centre coordinate into an integer pixel index. For example 10.5

@@ -42,7 +42,7 @@ namespace Dental.VisLibPP.Application3D
             if (totalWidth <= 0 || totalHeight <= 0)
                 return;
 
-            regionSize = Math.Min(5, regionSize);
+            regionSize = Math.Min(MaxRegionSize, regionSize);
 
             int minX = int.MaxValue, maxX = int.MinValue, minY = int.MaxValue, maxY = int.MinValue;
 
@@ -321,7 +321,7 @@ namespace Dental.VisLibPP.Application3D
         /// Region carries the scissor rectangle to the shaders. The aspect ratio uses the full-size
         /// Width and Height even when rendering at half size.
         /// </summary>
-        private void SetPerFrameData(Vector4 region, ERendererPosition pos = 0, bool enableHitTransparency = false)
+        private void SetPerFrameData(Vector4 region, ERendererPosition pos = ERendererPosition.Global, bool enableHitTransparency = false)
         {
             var vs = GetViewOf(pos);
 
