@@ -708,8 +708,7 @@ namespace Dental.VisLibPP.Application3D
 			// A tap on empty space, or on a disposed renderer, goes to the tap handler.
 			if (!NotNullOrDisposed(hit.Renderer))
 			{
-				var tap = await TapProcAsync(source);
-	            return tap;
+				return await TapProcAsync(source);
 			}
 
 			if (!hit.CanDelete)

@@ -173,8 +173,7 @@ namespace Dental.VisLibPP.FileFormats
 				var geometry = await GetGeometryAsync(source, target, center, cleanUp);
 				if (geometry == null)
 					return null;
-				var item = await geometry.ReadAsync(target, ctor);
-				return item;
+				return await geometry.ReadAsync(target, ctor);
 			}
 			catch (Exception e)
 			{
@@ -195,8 +194,7 @@ namespace Dental.VisLibPP.FileFormats
 				var geometry = GetGeometry(source, target, center, cleanUp);
 				if (geometry == null)
 					return null;
-				var item = await geometry.ReadAsync(target, ctor);
-				return item;
+				return await geometry.ReadAsync(target, ctor);
 			}
 			catch (Exception e)
 			{

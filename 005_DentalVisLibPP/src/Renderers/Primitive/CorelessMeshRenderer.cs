@@ -130,8 +130,7 @@ namespace Dental.VisLibPP.Renderers.Primitive
             var mr = RotateFromTo(Vector3.UnitY, vd);
             var tr = Matrix4x4.CreateTranslation(a);
             // Row-vector order: scale, then rotate, then translate to a.
-            var m = s * mr * tr;
-            return m;
+            return s * mr * tr;
         }
         public bool ShortSerialization { get; set; }
         public bool HasAttachedAttributes()

@@ -79,8 +79,7 @@ namespace Dental.VisLibPP.Renderers.Primitive
         {
             // Every 8 characters form one hex float, and every 4 floats form one sphere;
             // unparsable groups become 0 and all spheres get material 0.
-            var q = s.SplitByIntoArray(8, i => new string(i).AsHexFloat().GetValueOrDefault()).SplitByIntoArray(4, p => new MaterialT(p.ToVector4(), 0));
-            return q;
+            return s.SplitByIntoArray(8, i => new string(i).AsHexFloat().GetValueOrDefault()).SplitByIntoArray(4, p => new MaterialT(p.ToVector4(), 0));
         }
 
         protected override void TransformData(ref MaterialT input, ref Matrix4x4 mv, out Vector4 output)
