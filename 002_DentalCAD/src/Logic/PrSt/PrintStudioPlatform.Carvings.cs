@@ -67,40 +67,40 @@ public partial class PrintStudioPlatform
     }
     public async Task ComputeCAsync(List<CarvingPreset> runningPresets, SupportStructuresRequest req)
     {
-        var some = this.MeshBeforeSupports;
-        var some2 = this.UnitedMesh.Value;
-        if (some == null)
+        var src = this.MeshBeforeSupports;
+        var dst = this.UnitedMesh.Value;
+        if (src == null)
             return;
-        if (some2 == null)
+        if (dst == null)
             return;
-        List<(Vector3 M, Vector2 D, Carving tag)> lt1 = [];
-        List<(Vector3 A, Vector3 B, float D, Carving tag)> lt2 = [];
+        List<(Vector3 M, Vector2 D, Carving tag)> carvingType1s = [];
+        List<(Vector3 A, Vector3 B, float D, Carving tag)> carvingType2s = [];
         var app = this.Parent.Target;
         if (req.Enabled)
         {
-            await this.AddCarvingAsync(lt1, lt2, runningPresets, req);
+            await this.AddCarvingAsync(carvingType1s, carvingType2s, runningPresets, req);
         }
 
         List<IInstancedRenderer> newOnes = [];
         List<IGeometryShaderRenderer> newOnes2 = [];
 
-        if (lt1.Any())
+        if (carvingType1s.Any())
         {
             // An existing renderer of the same type is reused, so its instances are replaced in
             // place rather than a new renderer being created on every update.
             var rc1 = this.Carvings2.Value.OfType<CarvingType1Renderer>().FirstOrDefault() ?? new CarvingType1Renderer(app);
-            rc1.SetInstances(lt1.Select(t => (t.M, t.D)));
+            rc1.SetInstances(carvingType1s.Select(t => (t.M, t.D)));
             // InstanceMap is filled in the same order as SetInstances, so instance k maps to tag k
             // for picking and info text.
-            rc1.InstanceMap = [.. lt1.Select(t => t.tag)];
+            rc1.InstanceMap = [.. carvingType1s.Select(t => t.tag)];
             rc1.InstanceInformation = this.InstanceInformation;
             newOnes2.Add(rc1);
         }
-        if (lt2.Any())
+        if (carvingType2s.Any())
         {
             var rc2 = this.Carvings2.Value.OfType<CarvingType2Renderer>().FirstOrDefault() ?? new CarvingType2Renderer(app);
-            rc2.SetInstances(lt2.Select(t => (t.A, t.B, t.D)));
-            rc2.InstanceMap = [.. lt2.Select(t => t.tag)];
+            rc2.SetInstances(carvingType2s.Select(t => (t.A, t.B, t.D)));
+            rc2.InstanceMap = [.. carvingType2s.Select(t => t.tag)];
             rc2.InstanceInformation = this.InstanceInformation;
             newOnes2.Add(rc2);
 

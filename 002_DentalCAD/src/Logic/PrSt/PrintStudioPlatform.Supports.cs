@@ -107,7 +107,7 @@ public partial class PrintStudioPlatform
     /// (degrees) one cell apart, Hilbert grooves along a Hilbert curve of that cell. Percentage is
     /// the carved share of a groove's cell width.
     /// </summary>
-    private Task AddCarvingAsync(List<(Vector3 M, Vector2 D, Carving tag)> lt1, List<(Vector3 A, Vector3 B, float D, Carving tag)> lt2, List<CarvingPreset> runningPresets, SupportStructuresRequest req)
+    private Task AddCarvingAsync(List<(Vector3 M, Vector2 D, Carving tag)> carvingType1s, List<(Vector3 A, Vector3 B, float D, Carving tag)> carvingType2s, List<CarvingPreset> runningPresets, SupportStructuresRequest req)
     {
         foreach (var carving in UsedCarvings)
         {
@@ -125,7 +125,7 @@ public partial class PrintStudioPlatform
                 case ECarving.Checkerboard:
                     for (var i = 0; i * s < size.X; i++)
                         for (var j = (i & 1); j * s < size.Y; j += 2)
-                            lt1.Add((new Vector3(min.X + (i + 0.5f) * s, min.Y + (j + 0.5f) * s, z), new Vector2(s), carving));
+                            carvingType1s.Add((new Vector3(min.X + (i + 0.5f) * s, min.Y + (j + 0.5f) * s, z), new Vector2(s), carving));
                     break;
                 case ECarving.Hatching:
                     var a = preset.AnglePhase * MathF.PI / 180;
@@ -133,14 +133,14 @@ public partial class PrintStudioPlatform
                     var half = new Vector2(size.X, size.Y).Length() / 2;
                     var c = new Vector3(bb.Center.X, bb.Center.Y, z);
                     for (var o = -half; o <= half; o += s)
-                        lt2.Add((c + n * o - d * half, c + n * o + d * half, w, carving));
+                        carvingType2s.Add((c + n * o - d * half, c + n * o + d * half, w, carving));
                     break;
                 case ECarving.Hilbert:
                     var edge = Math.Max(size.X, size.Y);
                     var level = Math.Clamp((int)MathF.Ceiling(MathF.Log2(edge / s)), 1, 8);
                     var pts = HilbertCurve.Compute(level, edge, new Vector2(min.X, min.Y));
                     for (var k = 1; k < pts.Count; k++)
-                        lt2.Add((new Vector3(pts[k - 1], z), new Vector3(pts[k], z), w, carving));
+                        carvingType2s.Add((new Vector3(pts[k - 1], z), new Vector3(pts[k], z), w, carving));
                     break;
             }
         }

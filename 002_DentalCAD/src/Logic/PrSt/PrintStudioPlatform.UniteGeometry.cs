@@ -78,21 +78,21 @@ namespace Dental.CAD.Logic.PrSt
                     }
 
                     // Step 3: Resolve vertex-index array for the united mesh
-                    foreach (var plunger in items)
+                    foreach (var item in items)
                     {
-                        var renderer = plunger.MeshRenderer;
+                        var renderer = item.MeshRenderer;
                         if (renderer == null) continue;
 
                         // This is read before unpacking, so it is the offset where this item's
                         // vertices begin in the shared list.
                         var startingIndex = meshPoints.Count;
-                        plunger.StartingIndex.Set(startingIndex);
+                        item.StartingIndex.Set(startingIndex);
 
                         PrintStudioCore.UnpackMeshData(renderer, meshPoints, meshTriangles);
                         // The range end is inclusive. If the first item unpacks 100 vertices, it
                         // gets 0..99 and the next one starts at 100. An item that adds no vertices
                         // gets an end one below its start.
-                        vertexAttributes.Add(new CorelessMeshRenderer.VertexAttribute(startingIndex, meshPoints.Count - 1, (int)plunger.Indication.Value));
+                        vertexAttributes.Add(new CorelessMeshRenderer.VertexAttribute(startingIndex, meshPoints.Count - 1, (int)item.Indication.Value));
                         // Each item's vertex range gets the next counter value, so callers must
                         // pass the returned counter on to keep the tags unique across calls.
                         vertexAttributesPressing.Add(new CorelessMeshRenderer.VertexAttribute(startingIndex, meshPoints.Count - 1, counter++));
@@ -149,14 +149,14 @@ namespace Dental.CAD.Logic.PrSt
                         this._indicesMeshMap = null;
                         this.AvoidVerticesEx.Set(null);
                     }
-                    foreach (var plunger in items)
+                    foreach (var item in items)
                     {
                         // Item handles are always released once the united mesh has been set.
-                        await plunger.MeshHandle.SetAsync(default(eDentalObject));
+                        await item.MeshHandle.SetAsync(default(eDentalObject));
 
                         // Offsets survive on success, because they index into the new united mesh.
                         if (withErrors)
-                            plunger.StartingIndex.Set(null);
+                            item.StartingIndex.Set(null);
                     }
                 }
 
@@ -177,13 +177,13 @@ namespace Dental.CAD.Logic.PrSt
                     await plunger.UniteGeometryAsync();
 
                 // Step 3: Reload plungers
-                foreach (var plunger in items)
+                foreach (var item in items)
                 {
-                    await plunger.UpdateConnectorAsync();
-                    await plunger.UniteGeometryAsync();
+                    await item.UpdateConnectorAsync();
+                    await item.UniteGeometryAsync();
 
                     // This branch keeps no per-item vertex ranges, so the offsets are cleared.
-                    plunger.StartingIndex.Set(null);
+                    item.StartingIndex.Set(null);
                 }
                 var Shift = this.Shift.Value ?? Vector3.Zero;
                 // This scales about Shift rather than the origin, using System.Numerics row
