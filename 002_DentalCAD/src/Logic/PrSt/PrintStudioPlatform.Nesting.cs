@@ -125,11 +125,10 @@ namespace Dental.CAD.Logic.PrSt
             {
                 // Each setup packs its own copies, since the setups run side by side. A setup
                 // succeeds when every item fits its fields.
-                var bestArr = await Task.Run(() =>
+                return await Task.Run(() =>
                 {
                     return SimulatedAnnealing(sortedItms.Select(x => x.ShallowCopy()).ToArray(), translations, platFields, token);
                 });
-                return bestArr;
             }
 
             // Every setup already gets a task here because Select runs doTaskAsync eagerly, so the
@@ -569,8 +568,8 @@ namespace Dental.CAD.Logic.PrSt
 
         public Dental.VisLibPP.Application3D.BoundingBox GetPlatformBoundingBody(bool forCounting)
         {
-            var platform = PrintStudioCore.Instance;
-            float scale = platform.ScalingXY.Value;
+            var core = PrintStudioCore.Instance;
+            float scale = core.ScalingXY.Value;
 
             var center = Shift.Value ?? Vector3.Zero;
             float width_ = Width.Value / scale;
