@@ -124,7 +124,7 @@ public partial class PrintStudioPlatform : SerializedPropertyChangedBase, IPrint
         // A change by the user is written back into the press program (parameter 2); changes from
         // code are not, so reloading a program does not rewrite its own parameters.
         HeatingRate = new(UID(nameof(HeatingRate)), new UIPropertyCA<int>(new UIPropertyBase<int>.OnChangedEx((e,c,self)=>{
-            if(!c && ProvidePressProgramParameters() is { Length: > 2 } pars){ pars[2] = self.Value.ToString(); SetPressProgramParameters(pars); }
+            if(!c && ProvidePressProgramParameters() is { Length: > 2 } pars){ pars[HeatingRateIndex] = self.Value.ToString(); SetPressProgramParameters(pars); }
             HeatingRateText.Set(self.Value.ToString());
         })));
         // A text change sets HeatingRate from the text (0 when it is no number).
@@ -134,7 +134,7 @@ public partial class PrintStudioPlatform : SerializedPropertyChangedBase, IPrint
         UtilsExtensions.AddLinkedProperty(IsPressProgramConservative, HeatingRate);
         // As HeatingRate, for the press temperature at parameter 1.
         PressTemperature = new(UID(nameof(PressTemperature)), new UIPropertyCA<int>(new UIPropertyBase<int>.OnChangedEx((e,c,self)=>{
-            if(!c && ProvidePressProgramParameters() is { Length: > 1 } pars){ pars[1] = self.Value.ToString(); SetPressProgramParameters(pars); }
+            if(!c && ProvidePressProgramParameters() is { Length: > 1 } pars){ pars[PressTemperatureIndex] = self.Value.ToString(); SetPressProgramParameters(pars); }
             PressTemperatureText.Set(self.Value.ToString());
         })));
         // A text change sets PressTemperature from the text (0 when it is no number).
@@ -145,8 +145,8 @@ public partial class PrintStudioPlatform : SerializedPropertyChangedBase, IPrint
         ActualPressProgram = new(new PropertyCA<string>(new Property<string>.OnChangedEx((e,c,self)=> {
             var pars = ProvidePressProgramParameters();
             if(pars == null || pars.Length <= 2) return;
-            HeatingRate.Set(pars[2].AsInt() ?? 0);
-            PressTemperature.Set(pars[1].AsInt() ?? 0);
+            HeatingRate.Set(pars[HeatingRateIndex].AsInt() ?? 0);
+            PressTemperature.Set(pars[PressTemperatureIndex].AsInt() ?? 0);
             if(!string.IsNullOrWhiteSpace(ActualPressProgramBackup))
                 PrintStudioCore.Instance.UndoRedo3.BackupData([this], Resources.GetString("UndoRedo_Platform_ModifyPP", DisplayName.Value));
             ActualPressProgramBackup = self.Value;
@@ -155,9 +155,9 @@ public partial class PrintStudioPlatform : SerializedPropertyChangedBase, IPrint
         // Null whenever the configuration or the material is empty or no such property exists.
         // The defaults below then fall back to 0.
         PressProgram = new(AutoCompute.Get(ActualConfiguration,Material,(c,m) => string.IsNullOrEmpty(c) || string.IsNullOrEmpty(m) ? null : MoldingWTDLPL.Instance.Traverse(m).Item2.FirstOrDefault(p => string.Equals(p.ShortName, c, StringComparison.OrdinalIgnoreCase))?.Value)); // Retrieve details of a pressing program like temps and press rates (also in case of Default HeatingRate computation)
-        DefaultHeatingRate = new(AutoCompute.Get(PressProgram,IsPressProgramConservative,(pp,c) => ProvidePressProgramParameters(pp) is { Length: > 2 } pars ? (pars[2].AsInt() ?? 0) + (c ? -5 : 0) : 0)); // Internal only cache for comparison (time-consuming property - cache it if press program doesn't change..)
+        DefaultHeatingRate = new(AutoCompute.Get(PressProgram,IsPressProgramConservative,(pp,c) => ProvidePressProgramParameters(pp) is { Length: > 2 } pars ? (pars[HeatingRateIndex].AsInt() ?? 0) + (c ? -5 : 0) : 0)); // Internal only cache for comparison (time-consuming property - cache it if press program doesn't change..)
         IsDefaultHeatingRate = new(AutoCompute.Get(DefaultHeatingRate,HeatingRate,(dHR,hR) => dHR == hR)); // NOTE: cannot be computed based on DefaultHeatingRate only, because when we are not async, DefaultHeatingRate might not be recomputed when PressProgram changed
-        DefaultPressTemperature = new(AutoCompute.Get(PressProgram,pp => ProvidePressProgramParameters(pp) is { Length: > 1 } pars ? pars[1].AsInt() ?? 0 : 0)); // Internal only cache for comparison (time-consuming property - cache it if press program doesn't change..)
+        DefaultPressTemperature = new(AutoCompute.Get(PressProgram,pp => ProvidePressProgramParameters(pp) is { Length: > 1 } pars ? pars[PressTemperatureIndex].AsInt() ?? 0 : 0)); // Internal only cache for comparison (time-consuming property - cache it if press program doesn't change..)
         IsDefaultPressTemperature = new(AutoCompute.Get(DefaultPressTemperature,PressTemperature,(dPT,pT) => dPT == pT));
         // The allowed band is the default temperature plus or minus PressTempDelta, clamped to
         // 200..1920. For example, a default of 900 with a delta of 30 gives 870..930, and a

@@ -573,7 +573,7 @@ public partial class PrintStudioPlatform
                 pars.Length > 2 &&
                 pars.Length > 1 &&
                 IsPressProgramConservative.Value)
-                pars[2] = (pars[2].AsInt().GetValueOrDefault() - 5).ToString();
+                pars[HeatingRateIndex] = (pars[HeatingRateIndex].AsInt().GetValueOrDefault() - 5).ToString();
             HeatingRate.Set(DefaultHeatingRate.Value);
             PressTemperature.Set(DefaultPressTemperature.Value);
             SetPressProgramParameters(pars);
