@@ -72,8 +72,7 @@ namespace Dental.CAD.Logic.PrSt
         /// <summary>Only reads the cached file without any other side effects, e.g. pre-assigning geometry to some rendering pipeline.</summary>
         private static async Task<CacheData> ReadPrecomputedFileAsync(LTSFile file)
         {
-            string n = await DataStorage.ReadTextFileAsync(file);
-            return new(n);
+            return new(await DataStorage.ReadTextFileAsync(file));
         }
 
         public Task PublicWritePrecomputedFileAsync() => WritePrecomputedFileAsync(true);
@@ -142,7 +141,7 @@ namespace Dental.CAD.Logic.PrSt
         {
             if (string.IsNullOrEmpty(Material.Value)) return false;
             if (string.IsNullOrEmpty(ToothColor.Value)) return false;
-            string material1 = Material.Value, color1 = ToothColor.Value, group1 = PressProgramsGroup.Value;
+            string material = Material.Value, color = ToothColor.Value, group = PressProgramsGroup.Value;
             var mass = MassWithConnector.Value;
             // Items without a computed mass are never assigned automatically.
             if (mass == null) return false;
@@ -169,9 +168,9 @@ namespace Dental.CAD.Logic.PrSt
                         // When one extra ingot is already allowed, the allowance is fixed at one
                         // extra regardless of ExtraIngots.
                         if (pla.AllowOneExtraIngot.Value) plaLoad = pluLoad + 1f;
-                        (plaTotalMass, _, compatible) = ValidatePlatform(pla, true, material1, group1, color1);
-                        if (compatible) (plungers, compatible, plaTotalMass) = ValidateAsyncPlatform(pla, true, plaTotalMass, material1, group1, color1);
-                        if (compatible && MoldingWTDLPL.Instance.GetMaxWaxWeight4Material(material1) * plungers is { } maximum && plaTotalMass + mass >= maximum * plaLoad)
+                        (plaTotalMass, _, compatible) = ValidatePlatform(pla, true, material, group, color);
+                        if (compatible) (plungers, compatible, plaTotalMass) = ValidateAsyncPlatform(pla, true, plaTotalMass, material, group, color);
+                        if (compatible && MoldingWTDLPL.Instance.GetMaxWaxWeight4Material(material) * plungers is { } maximum && plaTotalMass + mass >= maximum * plaLoad)
                         {
                             // If the item fits only with one more ingot and that ingot is not yet
                             // allowed, the platform is switched to allow it instead of being
@@ -185,11 +184,11 @@ namespace Dental.CAD.Logic.PrSt
                     }
                     else
                     {
-                        (plaTotalMass, bool analyze, compatible) = ValidatePlatform(pla, false, material1, group1, color1);
+                        (plaTotalMass, bool analyze, compatible) = ValidatePlatform(pla, false, material, group, color);
                         // The plunger count and combined mass are refined only when the platform
                         // needs analysis; otherwise the mass from the first check stands.
-                        if (compatible && analyze) (plungers, compatible, plaTotalMass) = ValidateAsyncPlatform(pla, false, plaTotalMass, material1, group1, color1);
-                        if (compatible && analyze && MoldingWTDLPL.Instance.GetMaxWaxWeight4Material(material1) * plungers is { } maximum && plaTotalMass + mass >= maximum * plaLoad) compatible = false;
+                        if (compatible && analyze) (plungers, compatible, plaTotalMass) = ValidateAsyncPlatform(pla, false, plaTotalMass, material, group, color);
+                        if (compatible && analyze && MoldingWTDLPL.Instance.GetMaxWaxWeight4Material(material) * plungers is { } maximum && plaTotalMass + mass >= maximum * plaLoad) compatible = false;
                         if (compatible)
                         {
                             foreach (PrintStudioPlunger plu in pla.Plungers)
@@ -199,7 +198,7 @@ namespace Dental.CAD.Logic.PrSt
                                 // A plunger's own maximum takes precedence over the material's wax
                                 // limit; a plunger at or above 99.9% of its limit with this item
                                 // is skipped.
-                                if ((plu.MassMaximum.Value ?? MoldingWTDLPL.Instance.GetMaxWaxWeight4Material(material1)) is { } pluMaximum && totalMass + mass >= pluMaximum * pluLoad) continue;
+                                if ((plu.MassMaximum.Value ?? MoldingWTDLPL.Instance.GetMaxWaxWeight4Material(material)) is { } pluMaximum && totalMass + mass >= pluMaximum * pluLoad) continue;
                                 PrintStudioItem checkWith = plungersItems.FirstOrDefault();
                                 // An empty plunger accepts the item without matching material,
                                 // shade or group.
@@ -210,7 +209,7 @@ namespace Dental.CAD.Logic.PrSt
                                 }
                                 // A plunger's first item stands for all of them, so material,
                                 // shade and program group are checked against it alone.
-                                if (checkWith.CheckPlungerCompatibility(material1, group1, color1) && await core.AssignItemAsync(plu, this, automatic)) return true;
+                                if (checkWith.CheckPlungerCompatibility(material, group, color) && await core.AssignItemAsync(plu, this, automatic)) return true;
                             }
                         }
                     }
@@ -227,7 +226,7 @@ namespace Dental.CAD.Logic.PrSt
                     if (checkWith == null) checkWith = pla.Items.FirstOrDefault();
                     // A platform gains a plunger only if its existing items share this item's
                     // program group, or, for a multi-tooth item, if it holds no items yet.
-                    if ((checkWith != null || !MultiTeeth.Value) && (checkWith == null || !checkWith.CheckPlatformCompatibility(group1))) continue;
+                    if ((checkWith != null || !MultiTeeth.Value) && (checkWith == null || !checkWith.CheckPlatformCompatibility(group))) continue;
                     if (!await pla.AddPlungerImplAsync(true)) continue;
                     await core.SyncConfigurationAsync(true);
                     // After capacity is added the whole search repeats, so the new plunger or

@@ -72,7 +72,7 @@ namespace Dental.CAD.Logic.PrSt
         }
         internal static string InfoText(bool missingMaterials, float? volume, bool computed, LTSFile source) => Dental.Utils.Resources.GetString(computed ? InfoBool(volume, source) ? missingMaterials ? "MissingMaterial" : "Ready" : "NotReady" : "Computing");
         private bool InfoIcon(bool missingMaterials, float? volume, bool computed, LTSFile source) => computed && MinimalCheck() && !missingMaterials;
-        internal static string CreateToolTip000(string materialUI, string sourcePath) => 
+        internal static string CreateToolTip(string materialUI, string sourcePath) => 
             Dental.Utils.Resources.GetString("Message_PS_HelpFormat", sourcePath != null ? Legacy.GetFileName(sourcePath) : null, materialUI ?? string.Empty);
         internal static float? ComputeWeightWC(float? volumeWithoutConnector, Vector3? connectorA, Vector3? connectorB)
         {
@@ -87,7 +87,7 @@ namespace Dental.CAD.Logic.PrSt
             return null;
         }
 
-        internal static string CreateToolTipPrint000(bool alreadyPrinted) => alreadyPrinted ? Dental.Utils.Resources.GetString("PrintStudio_Tag_Printed") : string.Empty;
+        internal static string CreateToolTipPrint(bool alreadyPrinted) => alreadyPrinted ? Dental.Utils.Resources.GetString("PrintStudio_Tag_Printed") : string.Empty;
 
         internal static bool HasOwner(PrintStudioPlatform ownerPla, PrintStudioPlunger ownerPlu) => ownerPla != null || ownerPlu != null;
 
@@ -201,7 +201,7 @@ namespace Dental.CAD.Logic.PrSt
         private Task InvokeModifyMaterialAsync() => ModifyMaterialImplAsync.InvokeAsync(this);
 
         private Task DisposeImplAsync() => DeleteImplAsync(false);
-        private static (float totalMass, bool compatible, bool forceContinue) ValidatePlatform(PrintStudioPlatform pla, bool check, string material1, string group1, string color1)
+        private static (float totalMass, bool compatible, bool forceContinue) ValidatePlatform(PrintStudioPlatform pla, bool check, string material, string group, string color)
         {
             bool forceContinue = true;
             // This snapshot guards against later changes to the item list. "compatible" here means
@@ -214,7 +214,7 @@ namespace Dental.CAD.Logic.PrSt
                 var first = items.FirstOrDefault();
                 if(first != null)
                 {
-                    if (!first.CheckPlungerCompatibility(material1, group1, color1))
+                    if (!first.CheckPlungerCompatibility(material, group, color))
                         forceContinue = false;
                 }
             }
@@ -222,7 +222,7 @@ namespace Dental.CAD.Logic.PrSt
             var totalMass = items.Sum(pi => pi.MassWithConnector.Value) ?? 0;
             return (totalMass, retResult, forceContinue);
         }
-        private static (int numOfPlungers, bool compatible, float totalMass) ValidateAsyncPlatform(PrintStudioPlatform pla, bool check, float totalMass, string material1, string group1, string color1)
+        private static (int numOfPlungers, bool compatible, float totalMass) ValidateAsyncPlatform(PrintStudioPlatform pla, bool check, float totalMass, string material, string group, string color)
         {
             bool forceContinue = true;
             int numOfPlungers = 0;
@@ -235,7 +235,7 @@ namespace Dental.CAD.Logic.PrSt
                     var first = items.FirstOrDefault();
                     if(first != null)
                     {
-                        if (!first.CheckPlungerCompatibility(material1, group1, color1))
+                        if (!first.CheckPlungerCompatibility(material, group, color))
                             forceContinue = false;
                     }
                 }
@@ -356,22 +356,22 @@ namespace Dental.CAD.Logic.PrSt
                 // colour, 3 preparation line, 4 matrix M, 5 always empty, 6 multi-teeth flag, 7
                 // indication, 8 vector V, 9 extended preparation line, 10 matrix CI_M, 11 tooth
                 // numbers. A null or short string leaves the missing fields at their defaults.
-                string[] split_0 = s?.Split(';') ?? Array.Empty<string>();
-                if (split_0.Length > 0)
+                string[] fields = s?.Split(';') ?? Array.Empty<string>();
+                if (fields.Length > 0)
                 {
-                    Volume = split_0[0].AsHexFloat();
+                    Volume = fields[0].AsHexFloat();
                 }
-                if (split_0.Length > 1)
+                if (fields.Length > 1)
                 {
-                    Material = split_0[1];
+                    Material = fields[1];
                 }
-                if (split_0.Length > 2)
+                if (fields.Length > 2)
                 {
-                    ToothColor = split_0[2];
+                    ToothColor = fields[2];
                 }
-                if (split_0.Length > 3)
+                if (fields.Length > 3)
                 {
-                    string t = split_0[3];
+                    string t = fields[3];
                     if (!string.IsNullOrWhiteSpace(t))
                     {
                         // Numbers are packed with no separator, eight hex characters per value,
@@ -382,9 +382,9 @@ namespace Dental.CAD.Logic.PrSt
                         PreparationLine.AddRange(preparationLine);
                     }
                 }
-                if (split_0.Length > 4)
+                if (fields.Length > 4)
                 {
-                    string t = split_0[4];
+                    string t = fields[4];
                     if (!string.IsNullOrWhiteSpace(t))
                     {
                         float[] m = t.SplitByIntoArray(8, z => new string(z).AsHexFloat().GetValueOrDefault()).ToArray();
@@ -393,27 +393,27 @@ namespace Dental.CAD.Logic.PrSt
                 }
                 // Index 5 is skipped on purpose: Write always emits an empty field there, so later
                 // fields keep their positions.
-                if (split_0.Length > 6)
+                if (fields.Length > 6)
                 {
-                    MultiTeeth = split_0[6].AsBool();
+                    MultiTeeth = fields[6].AsBool();
                     
                 }
-                if (split_0.Length > 7)
+                if (fields.Length > 7)
                 {
-                    Indication = split_0[7];
+                    Indication = fields[7];
                 }
-                if (split_0.Length > 8)
+                if (fields.Length > 8)
                 {
-                    string t = split_0[8];
+                    string t = fields[8];
                     if (!string.IsNullOrWhiteSpace(t))
                     {
                         float[] v = t.SplitByIntoArray(8, z => new string(z).AsHexFloat().GetValueOrDefault()).ToArray();
                         V = v.ToVector3();
                     }
                 }
-                if (split_0.Length > 9)
+                if (fields.Length > 9)
                 {
-                    string t = split_0[9];
+                    string t = fields[9];
                     if (!string.IsNullOrWhiteSpace(t))
                     {
                         // Same packing as field 3 but grouped by four, so 64 characters give 16
@@ -423,18 +423,18 @@ namespace Dental.CAD.Logic.PrSt
                         PreparationLineEx.AddRange(preparationLine);
                     }
                 }
-                if (split_0.Length > 10)
+                if (fields.Length > 10)
                 {
-                    string t = split_0[10];
+                    string t = fields[10];
                     if (!string.IsNullOrWhiteSpace(t))
                     {
                         float[] ci_m = t.SplitByIntoArray(8, z => new string(z).AsHexFloat().GetValueOrDefault()).ToArray();
                         CI_M = ci_m.ToMatrix4x4();
                     }
                 }
-                if (split_0.Length > 11)
+                if (fields.Length > 11)
                 {
-                    string t = split_0[11];
+                    string t = fields[11];
                     if (!string.IsNullOrEmpty(t))
                     {
                         // Tooth numbers use the same eight-character chunks, read as hex ints to

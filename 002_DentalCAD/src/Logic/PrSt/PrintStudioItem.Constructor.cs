@@ -330,10 +330,10 @@ namespace Dental.CAD.Logic.PrSt {
 			// empty material or an empty tooth color marks the item.
 			MissingMaterials = new(AutoCompute.Get(Material, ToothColor, core.Rectangular, core.AfterImport,
 				(material, toothColor, rectangular, afterImport) => {
-				bool parent1HasMaterial;
+				bool hasMaterial;
 
-				parent1HasMaterial = !String.IsNullOrEmpty(material);
-				return !rectangular && afterImport && (!parent1HasMaterial || String.IsNullOrEmpty(toothColor));
+				hasMaterial = !String.IsNullOrEmpty(material);
+				return !rectangular && afterImport && (!hasMaterial || String.IsNullOrEmpty(toothColor));
 			}));
 			// FilterString and ColorHex give the text and colour of the item's state: computing, not
 			// ready, missing materials, then ready. CanAssign checks no source, missing materials,
@@ -370,7 +370,7 @@ namespace Dental.CAD.Logic.PrSt {
 					return ComputeWeightWC(volume, connectorA, connectorB);
 				}));
 			PrintedTag = new(AutoCompute.Get(AlreadyPrinted, (alreadyPrinted) => {
-				return CreateToolTipPrint000(alreadyPrinted);
+				return CreateToolTipPrint(alreadyPrinted);
 			}));
 			PrintedTagColor = new(new(null, StyleManager.Instance.GetColor("Builder:PrintItem:Printed").ToHexString()));
 			PrintedTagTextColor = new(new(null, StyleManager.Instance.GetColor("Builder:PrintItem:PrintedText").ToHexString()));
