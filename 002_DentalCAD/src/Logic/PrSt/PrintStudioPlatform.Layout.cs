@@ -230,7 +230,7 @@ namespace Dental.CAD.Logic.PrSt
 					var maxAxis = vals.Item2;
 					var globalAxis = (minAxis + maxAxis) / 2;
 
-					var ccc = VolumeCollisionsCC.Instance;
+					var collisionCache = VolumeCollisionsCC.Instance;
 
 					var manualCluster = new List<eDentalObject>();
 					var manualClusterPin = new List<long>();
@@ -241,10 +241,10 @@ namespace Dental.CAD.Logic.PrSt
 							// Objects pinned in the collision cache must all be unpinned after the
 							// multi-plunger layout. The pin ids are collected for that purpose,
 							// including ones from plungers skipped below.
-							var pins = await Task.WhenAll(sharpnessArr.Select(o => ccc.InitAsync(o, Tuple.Create(Matrix4x4.Identity, Parent.ActualMeshOffset, PrintStudioCore.CollisionCellsize, PrintStudioCore.CollisionRad), true)));
+							var pins = await Task.WhenAll(sharpnessArr.Select(o => collisionCache.InitAsync(o, Tuple.Create(Matrix4x4.Identity, Parent.ActualMeshOffset, PrintStudioCore.CollisionCellsize, PrintStudioCore.CollisionRad), true)));
 							manualClusterPin.AddRange(pins);
 
-							var pinned = pins.Select(ccc.GetResultOf).ToArray();
+							var pinned = pins.Select(collisionCache.GetResultOf).ToArray();
 
 							// A plunger whose pinned objects are not all available is skipped. Its
 							// items get no init positions, so connInitPositions may be shorter than
@@ -282,7 +282,7 @@ namespace Dental.CAD.Logic.PrSt
 						currentDist);
 					
 					foreach(var item in manualClusterPin)
-						ccc.Unpin(item);
+						collisionCache.Unpin(item);
 
 					var j = 0;
 					var k = 0;
@@ -346,10 +346,10 @@ namespace Dental.CAD.Logic.PrSt
 					}
 				}
 
-				var oldMax = Plungers.FirstOrDefault();
+				var firstPlunger = Plungers.FirstOrDefault();
 				// This is the height gap between the platform and the first plunger, and it is
 				// passed as the allowed downward movement for orientation.
-				var minZDev = Height.Value - (oldMax?.Height.Value ?? 0);
+				var minZDev = Height.Value - (firstPlunger?.Height.Value ?? 0);
 				var lastHitDict = new Dictionary<PrintStudioPlunger, float>();
 				foreach(var p in Plungers) 
 					lastHitDict.Add(p, p.MassUsage.Value);
@@ -368,7 +368,7 @@ namespace Dental.CAD.Logic.PrSt
 					// Each item is assigned to the plunger with the lowest accumulated mass,
 					// starting from its mass usage. Items are then added greedily, so the load is
 					// balanced across plungers.
-					var bestLastHit = oldMax;
+					var bestLastHit = firstPlunger;
 					foreach(var pla in Plungers)
                     {
 						if (lastHitDict[bestLastHit] > lastHitDict[pla])
@@ -395,7 +395,7 @@ namespace Dental.CAD.Logic.PrSt
                     {
 						var incentiveCPoint = connPts[i];
 						var cpT = Vector3.Transform(incentiveCPoint, itemPlacement);
-						PrintStudioPlunger closestMainPlunger = oldMax;
+						PrintStudioPlunger closestMainPlunger = firstPlunger;
 						var closestMViewOrigin = closestMainPlunger?.CoreCSOrigin ?? Vector3.Zero;
 						foreach (var plunger in Plungers)
 						{

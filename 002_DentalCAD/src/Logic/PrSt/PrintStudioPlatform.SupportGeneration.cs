@@ -253,15 +253,15 @@ public partial class PrintStudioPlatform : SerializedPropertyChangedBase, IPrint
                 if (preset is null) continue;
             }
 
-            int integer = (int)exactMatch;
+            int indicationKey = (int)exactMatch;
             // do not add the key if exists already, as uncertain index.
-            if (req.AttributesNames.ContainsKey(integer)) {
+            if (req.AttributesNames.ContainsKey(indicationKey)) {
                 // Presets named after the indication, or the "Any" preset, override the
                 // Heavy/Light/Medium default set above.
-                req.AttributesNames[integer] = preset.Name;
+                req.AttributesNames[indicationKey] = preset.Name;
             }
             else {
-                req.AttributesNames.Add(integer, preset.Name);
+                req.AttributesNames.Add(indicationKey, preset.Name);
             }
         }
 
