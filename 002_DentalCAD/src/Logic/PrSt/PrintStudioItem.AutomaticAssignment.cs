@@ -314,21 +314,21 @@ namespace Dental.CAD.Logic.PrSt
             if (r == null) return;
             PrintStudioPlunger plunger = OwnerPlu.Value;
             // A plunger's parent platform takes precedence over a directly owned platform.
-            PrintStudioPlatform p = plunger?.Parent ?? OwnerPla.Value;
-            if (p == null) return;
-            PrintStudioCore c = p.Parent;
+            PrintStudioPlatform platform = plunger?.Parent ?? OwnerPla.Value;
+            if (platform == null) return;
+            PrintStudioCore core = platform.Parent;
             int item;
             if (plunger == null)
             {
                 // Positions are shown one-based; IndexOf returns -1 when absent, which displays as
                 // 0.
-                item = p.Items.IndexOf(this) + 1;
-                r.DataPath = Resources.GetString("PrintStudio_Text_ItemXOnPlatformY", item, c.Platforms.IndexOf(p) + 1);
+                item = platform.Items.IndexOf(this) + 1;
+                r.DataPath = Resources.GetString("PrintStudio_Text_ItemXOnPlatformY", item, core.Platforms.IndexOf(platform) + 1);
             }
             else
             {
                 item = plunger.Items.IndexOf(this) + 1;
-                r.DataPath = Resources.GetString("PrintStudio_Text_ItemXOnPlungerYOnPlatformZ", item, p.Plungers.IndexOf(plunger) + 1, c.Platforms.IndexOf(p) + 1);
+                r.DataPath = Resources.GetString("PrintStudio_Text_ItemXOnPlungerYOnPlatformZ", item, platform.Plungers.IndexOf(plunger) + 1, core.Platforms.IndexOf(platform) + 1);
             }
         }
 

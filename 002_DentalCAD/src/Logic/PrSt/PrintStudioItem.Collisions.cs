@@ -480,9 +480,9 @@ namespace Dental.CAD.Logic.PrSt
 
         private void OnSelectedProjectsChanged()
         {
-            var pSC = PrintStudioCore.Instance;
+            var core = PrintStudioCore.Instance;
             // The flag is true when this item is not among the selected items, despite its name.
-            var isEmpty = !pSC.SelectedItems.Result.UI.Any(o => o == this);
+            var isEmpty = !core.SelectedItems.Result.UI.Any(o => o == this);
             IsSingleActionButtonEnabled.Set(isEmpty, enforce: true);
         }
 
