@@ -159,7 +159,7 @@ public class InhouseSlicingService : ISlicingService
             for (var i = 1; i < thicknesses.Count; i++)
             {
                 // Greatest common divisor
-                desiredStepZ = emu(desiredStepZ, thicknesses[i]);
+                desiredStepZ = GreatestCommonDivisor(desiredStepZ, thicknesses[i]);
             }
         }
 
@@ -323,9 +323,9 @@ public class InhouseSlicingService : ISlicingService
     }
     
     /// <summary>
-    /// Subtraction-based GCD. Example: emu(50, 20) goes 30,20 → 10,20 → 10,10 and returns 10.
+    /// Subtraction-based GCD. Example: GreatestCommonDivisor(50, 20) goes 30,20 → 10,20 → 10,10 and returns 10.
     /// </summary>
-    internal static decimal emu(decimal a, decimal b)
+    internal static decimal GreatestCommonDivisor(decimal a, decimal b)
     {
         // https://stackoverflow.com/a/11175604
         while (a != b)

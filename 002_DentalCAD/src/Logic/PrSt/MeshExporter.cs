@@ -58,7 +58,7 @@ namespace Dental.CAD.Logic.PrSt
                     var es = new List<int>();
 
                     //Function to extract mesh
-                    void ems(RendererBase sub, bool unifyDuplicateVertices = false)
+                    void ExtractMesh(RendererBase sub, bool unifyDuplicateVertices = false)
                     {
                         if (sub is null) return;
                         var mV = sub.VisibleWorld;
@@ -107,11 +107,11 @@ namespace Dental.CAD.Logic.PrSt
                             foreach (var sub in pla.Carvings2.Value) if (sub is not INegativeVolume) sub.ToLists(vs, es, mV);
                         }
 
-                        ems(pla.TextLabels.Value);
+                        ExtractMesh(pla.TextLabels.Value);
                         foreach (var sub in pla.PlungerRings.Value)
                         {
                             bool unifyDuplicateVertices = PrintStudioCore.Trix4AllMode();
-                            ems(sub, unifyDuplicateVertices);
+                            ExtractMesh(sub, unifyDuplicateVertices);
                         }
 
                     }

@@ -69,7 +69,7 @@ public partial class PrintStudioCore : SerializedPropertyChangedBase, IAsyncInit
         HighlightPresetColor = new();
 
         // The chosen point preset is handed to the preview.
-        PointPresetToSet = new(new PropertyCA<string>(emw, null, null));
+        PointPresetToSet = new(new PropertyCA<string>(OnPointPresetToSetChanged, null, null));
 
         CurvePresetToSet = new();
 
@@ -85,13 +85,13 @@ public partial class PrintStudioCore : SerializedPropertyChangedBase, IAsyncInit
         ForceNormalization = new LazyAsyncEvent(NormalizeAsync) { Delay = 3000 };
 
         // Editability, tick distance and transparency are handed to the preview.
-        PreviewIsEditable = new(new AsyncPropertyCA<bool>(emx, null, true));
+        PreviewIsEditable = new(new AsyncPropertyCA<bool>(OnPreviewIsEditableChangedAsync, null, true));
 
-        PreviewCurveTickDistance = new(new AsyncPropertyCA<float>(emy, null, 0.9f));
+        PreviewCurveTickDistance = new(new AsyncPropertyCA<float>(OnPreviewCurveTickDistanceChangedAsync, null, 0.9f));
 
         PolylineClosure = new(null, true);
 
-        PreviewIsTransparent = new(new AsyncPropertyCA<bool>(emz));
+        PreviewIsTransparent = new(new AsyncPropertyCA<bool>(OnPreviewIsTransparentChangedAsync));
 
         Snap = new();
 
@@ -144,12 +144,12 @@ public partial class PrintStudioCore : SerializedPropertyChangedBase, IAsyncInit
         // The final output mesh property uses the renderer callback helper, which routes renderer
         // replacements to OnOutputFinalMeshRendererChangedAsync.
         _outputFinalMesh = new(new AsyncPropertyCA<CorelessMeshRenderer>(
-            Dental.VisLib.Extensions.GetRendererPropertyCallback<CorelessMeshRenderer>(enb, true, OnOutputFinalMeshRendererChangedAsync, false),
+            Dental.VisLib.Extensions.GetRendererPropertyCallback<CorelessMeshRenderer>(GetOutputFinalMesh, true, OnOutputFinalMeshRendererChangedAsync, false),
             null, null, false));
         #endregion
 
         // Switching support structures mode is handed on to every platform.
-        SupportStructuresMode = new(new AsyncPropertyCA<bool>(enc, null, false, false));
+        SupportStructuresMode = new(new AsyncPropertyCA<bool>(OnSupportStructuresModeChangedAsync, null, false, false));
 
         Version = new();
 
@@ -164,7 +164,7 @@ public partial class PrintStudioCore : SerializedPropertyChangedBase, IAsyncInit
         Image = new();
 
         // Adds a build platform (AddPlatformImplAsync, not automatic).
-        AddPlatformCmd = new AsyncRelayCommand(RCCA(nameof(AddPlatformCmd), false, false, false, false), null, ene);
+        AddPlatformCmd = new AsyncRelayCommand(RCCA(nameof(AddPlatformCmd), false, false, false, false), null, ExecuteAddPlatformAsync);
         #region printing
         PrintingMaterialID = new();
 
@@ -241,7 +241,7 @@ public partial class PrintStudioCore : SerializedPropertyChangedBase, IAsyncInit
         HasUncontrolledPrepLine = new(UID(nameof(HasUncontrolledPrepLine)), null);
 
         // Turning analysis on or off recomputes the colliders of every item.
-        InteractionAnalysis = new(new AsyncPropertyCA<bool>(enf, null, false, false));
+        InteractionAnalysis = new(new AsyncPropertyCA<bool>(OnInteractionAnalysisChangedAsync, null, false, false));
 
         _hasUnsavedChanges = new();
 
@@ -249,11 +249,11 @@ public partial class PrintStudioCore : SerializedPropertyChangedBase, IAsyncInit
 
         GeometryManager = target.GeometryManager;
 
-        ConnectorInteractionMode = new(new PropertyCA<bool>(enh, null, false));
+        ConnectorInteractionMode = new(new PropertyCA<bool>(OnConnectorInteractionModeChanged, null, false));
 
         // Watcher progress is selected and then converted through a type-safe chain; Progress
         // below is computed from this value.
-        _ioWatcherProgress = new(TypeSafeChain.Get<float?>(eni));
+        _ioWatcherProgress = new(TypeSafeChain.Get<float?>(GetIOWatcherProgress));
 
         FreeEditing = new();
 
@@ -282,14 +282,14 @@ public partial class PrintStudioCore : SerializedPropertyChangedBase, IAsyncInit
         DisplayPlatformComponents = new(null, true);
 
         // Texture id 0 is the initial value, before any heat map texture is assigned.
-        HeatMapTextureID = new(new PropertyCA<uint>(enj, null, 0u));
+        HeatMapTextureID = new(new PropertyCA<uint>(OnHeatMapTextureIDChanged, null, 0u));
 
-        FileDiscovery = new(new AsyncPropertyCA<bool>(enk, null, false, false));
+        FileDiscovery = new(new AsyncPropertyCA<bool>(OnFileDiscoveryChangedAsync, null, false, false));
 
-        PrinterShortName = new(new AsyncPropertyCA<string>(enl, null, null, false));
+        PrinterShortName = new(new AsyncPropertyCA<string>(OnPrinterShortNameChangedAsync, null, null, false));
 
         // Platforms are created through CreatePlatform when entries are materialized.
-        Platforms = new(enm, null);
+        Platforms = new(CreatePlatform, null);
 
         AssignedItems = new(UID(nameof(AssignedItems)), null);
 
@@ -304,17 +304,17 @@ public partial class PrintStudioCore : SerializedPropertyChangedBase, IAsyncInit
         // reports changes to the collection itself.
         _platformsWatcher = new CollectionPropertyWatcher<PrintStudioPlatform>(Platforms.Source, new CollectionPropertyWatcherBase<PrintStudioPlatform>.IBinder[]
         {
-            new CollectionPropertyWatcherBase<PrintStudioPlatform>.Binder<bool>(p => p.OverhangsDetected, eno, false, Array.Empty<IProperty>()),
-            new CollectionPropertyWatcherBase<PrintStudioPlatform>.Binder<bool>(p => p.AirBubblesDetected, enp, false, Array.Empty<IProperty>()),
-            new CollectionPropertyWatcherBase<PrintStudioPlatform>.Binder<bool>(p => p.CollisionsDetected, enq, false, Array.Empty<IProperty>()),
-            new CollectionPropertyWatcherBase<PrintStudioPlatform>.Binder<bool>(p => p.PartialCollisionsDetected, enr, false, Array.Empty<IProperty>()),
-            new CollectionPropertyWatcherBase<PrintStudioPlatform>.Binder<bool>(p => p.SeamLineCollisionsDetected, ens, false, Array.Empty<IProperty>()),
-            new CollectionPropertyWatcherBase<PrintStudioPlatform>.Binder<bool>(p => p.NarrowConnectorDetected, ent, false, Array.Empty<IProperty>()),
-            new CollectionPropertyWatcherBase<PrintStudioPlatform>.Binder<bool>(p => p.BadConnectorDetected, enu, false, Array.Empty<IProperty>()),
+            new CollectionPropertyWatcherBase<PrintStudioPlatform>.Binder<bool>(p => p.OverhangsDetected, UpdateOverhangsDetected, false, Array.Empty<IProperty>()),
+            new CollectionPropertyWatcherBase<PrintStudioPlatform>.Binder<bool>(p => p.AirBubblesDetected, UpdateAirBubblesDetected, false, Array.Empty<IProperty>()),
+            new CollectionPropertyWatcherBase<PrintStudioPlatform>.Binder<bool>(p => p.CollisionsDetected, UpdateCollisionsDetected, false, Array.Empty<IProperty>()),
+            new CollectionPropertyWatcherBase<PrintStudioPlatform>.Binder<bool>(p => p.PartialCollisionsDetected, UpdatePartialCollisionsDetected, false, Array.Empty<IProperty>()),
+            new CollectionPropertyWatcherBase<PrintStudioPlatform>.Binder<bool>(p => p.SeamLineCollisionsDetected, UpdateSeamLineCollisionsDetected, false, Array.Empty<IProperty>()),
+            new CollectionPropertyWatcherBase<PrintStudioPlatform>.Binder<bool>(p => p.NarrowConnectorDetected, UpdateNarrowConnectorDetected, false, Array.Empty<IProperty>()),
+            new CollectionPropertyWatcherBase<PrintStudioPlatform>.Binder<bool>(p => p.BadConnectorDetected, UpdateBadConnectorDetected, false, Array.Empty<IProperty>()),
             new CollectionPropertyWatcherBase<PrintStudioPlatform>.Binder<bool>(p => p.NotReady, UpdateNotReady, false, Array.Empty<IProperty>()),
             new CollectionPropertyWatcherBase<PrintStudioPlatform>.Binder<bool>(p => p.PlungerCollisionsDetected, UpdatePlungerCollisionsDetected, false, Array.Empty<IProperty>()),
             new CollectionPropertyWatcherBase<PrintStudioPlatform>.Binder<bool>(p => p.HasUncontrolledPrepLine, UpdateHasUncontrolledPrepLine, false, Array.Empty<IProperty>()),
-            new CollectionPropertyWatcherBase<PrintStudioPlatform>.Binder<bool>(p => p.AssignedItems, enn, false, Array.Empty<IProperty>()),
+            new CollectionPropertyWatcherBase<PrintStudioPlatform>.Binder<bool>(p => p.AssignedItems, UpdateAssignedItems, false, Array.Empty<IProperty>()),
             new CollectionPropertyWatcherBase<PrintStudioPlatform>.Binder<string>(p => p.DisplayName, OnPlatformNamesChanged, true, Array.Empty<IProperty>()),
             new CollectionPropertyWatcherBase<PrintStudioPlatform>.Binder<bool>(p => p.CoreChanges, UpdateCoreChanges, false, Array.Empty<IProperty>()),
             new CollectionPropertyWatcherBase<PrintStudioPlatform>.Binder<bool>(p => p.DoubleLoadOnPlungers, UpdateDoubleLoadOnPlatforms, false, Array.Empty<IProperty>()),

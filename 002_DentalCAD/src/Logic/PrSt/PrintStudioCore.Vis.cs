@@ -286,11 +286,11 @@ namespace Dental.CAD.Logic.PrSt
             return InteractWithPlatformPlungerAsync(platformIdx, plungerIdx);
         }
 
-        private void emw()
+        private void OnPointPresetToSetChanged()
         {
             _preview?.PointInfoToSet.Set(PointPresetToSet.Value);
         }
-        private async Task emx()
+        private async Task OnPreviewIsEditableChangedAsync()
         {
             var p = _preview;
             if (p is null)
@@ -303,8 +303,8 @@ namespace Dental.CAD.Logic.PrSt
         /// <summary>
         /// A missing preview yields a completed task so callers can always await.
         /// </summary>
-        private Task emy() => _preview?.CurveTickDistance.SetAsync(PreviewCurveTickDistance.Value) ?? Task.CompletedTask;
-        private Task emz() => _preview?.RefreshToStyle(new Style { CanGrab = false, CanGrabAsWhole = false, Opacity = TransparencyForPreview(PreviewIsTransparent.Value) }) ?? Task.CompletedTask;
+        private Task OnPreviewCurveTickDistanceChangedAsync() => _preview?.CurveTickDistance.SetAsync(PreviewCurveTickDistance.Value) ?? Task.CompletedTask;
+        private Task OnPreviewIsTransparentChangedAsync() => _preview?.RefreshToStyle(new Style { CanGrab = false, CanGrabAsWhole = false, Opacity = TransparencyForPreview(PreviewIsTransparent.Value) }) ?? Task.CompletedTask;
         public Style GetItemStyle(bool visibility)
         {
             Style s;
@@ -321,7 +321,7 @@ namespace Dental.CAD.Logic.PrSt
             }
             return s;
         }
-        private async Task enc(AsyncProperty<bool> self)
+        private async Task OnSupportStructuresModeChangedAsync(AsyncProperty<bool> self)
         {
             bool value = self.Value;
             // Platforms are updated one after another, each awaited before the next.
@@ -390,18 +390,18 @@ namespace Dental.CAD.Logic.PrSt
         public static bool InInteractionStep = false;
         public static readonly Vector4 CollidingColor = new Vector4(StyleManager.Instance.GetColor3("Builder:Collision:Partial").ToVector3(), 1f);
         public static readonly AsyncEventHandler<IPrintStudioChecked> ClickAsync = new AsyncEventHandler<IPrintStudioChecked>();
-        private System.Threading.Tasks.Task enk() => FileDiscovery.Value ? StartFileDiscoveryAsync() : StopFileDiscoveryAsync();
-        private System.Threading.Tasks.Task enl()
+        private System.Threading.Tasks.Task OnFileDiscoveryChangedAsync() => FileDiscovery.Value ? StartFileDiscoveryAsync() : StopFileDiscoveryAsync();
+        private System.Threading.Tasks.Task OnPrinterShortNameChangedAsync()
         {
             ResetPlateTexture();
             return SyncConfigurationAsync(true);
         }
-        private PrintStudioPlatform enm() => new(this);
+        private PrintStudioPlatform CreatePlatform() => new(this);
         /// <summary>
         /// The work runs on a background task that is not awaited, so exceptions in it are not seen
         /// by the caller and the method returns before items change mode.
         /// </summary>
-        private void enh(bool enforce, bool fromCode, Property<bool> self)
+        private void OnConnectorInteractionModeChanged(bool enforce, bool fromCode, Property<bool> self)
         {
             _ = Task.Run(async () =>
             {
@@ -412,8 +412,8 @@ namespace Dental.CAD.Logic.PrSt
                     await pis.SetInteractionAsync(itemInteractionMode);
             });
         }
-        private float? eni(ITypeSafeChain c) => _ioWatcherProperty.ChainValue(c)?.Progress.ChainValue(c);
-        private void enj()
+        private float? GetIOWatcherProgress(ITypeSafeChain c) => _ioWatcherProperty.ChainValue(c)?.Progress.ChainValue(c);
+        private void OnHeatMapTextureIDChanged()
         {
             if (_preview is EditableMeshRenderer r)
             {
@@ -448,42 +448,42 @@ namespace Dental.CAD.Logic.PrSt
             // style color.
             App.Current.D3DMain.HatchingColor.Set(0x7F00007F);
         }
-        private Task ene() => AddPlatformImplAsync(false);
-        private void enn(IList<bool> state)
+        private Task ExecuteAddPlatformAsync() => AddPlatformImplAsync(false);
+        private void UpdateAssignedItems(IList<bool> state)
         {
             // Each detection flag is true as soon as any entry is true and false for an empty
             // list.
             AssignedItems.Set(((IEnumerable<bool>)state).Any(b => b));
         }
-        private void eno(IList<bool> list)
+        private void UpdateOverhangsDetected(IList<bool> list)
         {
             OverhangsDetected.Set(list.Any(b => b));
         }
-        private void enp(IList<bool> list)
+        private void UpdateAirBubblesDetected(IList<bool> list)
         {
             AirBubblesDetected.Set(list.Any(b => b));
         }
-        private void enq(IList<bool> list)
+        private void UpdateCollisionsDetected(IList<bool> list)
         {
             CollisionsDetected.Set(list.Any(b => b));
         }
-        private void enr(IList<bool> list)
+        private void UpdatePartialCollisionsDetected(IList<bool> list)
         {
             PartialCollisionsDetected.Set(list.Any(b => b));
         }
-        private void ens(IList<bool> list)
+        private void UpdateSeamLineCollisionsDetected(IList<bool> list)
         {
             SeamLineCollisionsDetected.Set(list.Any(b => b));
         }
-        private void ent(IList<bool> list)
+        private void UpdateNarrowConnectorDetected(IList<bool> list)
         {
             NarrowConnectorDetected.Set(list.Any(b => b));
         }
-        private void enu(IList<bool> list)
+        private void UpdateBadConnectorDetected(IList<bool> list)
         {
             BadConnectorDetected.Set(list.Any(b => b));
         }
-        private async Task enf(AsyncProperty<bool> self)
+        private async Task OnInteractionAnalysisChangedAsync(AsyncProperty<bool> self)
         {
             if (self.Value)
             {
@@ -514,8 +514,8 @@ namespace Dental.CAD.Logic.PrSt
         /// Builds a backslash-separated path and leaves out empty parts, e.g. "A", "", "C" gives
         /// "A\C".
         /// </summary>
-        internal static string ena(string pla, string plu, string it) => $"{pla}{(string.IsNullOrEmpty(plu) ? string.Empty : $"\\{plu}")}{(string.IsNullOrEmpty(it) ? string.Empty : $"\\{it}")}";
-        private AsyncProperty<CorelessMeshRenderer> enb() => _outputFinalMesh;
+        internal static string FormatItemPath(string pla, string plu, string it) => $"{pla}{(string.IsNullOrEmpty(plu) ? string.Empty : $"\\{plu}")}{(string.IsNullOrEmpty(it) ? string.Empty : $"\\{it}")}";
+        private AsyncProperty<CorelessMeshRenderer> GetOutputFinalMesh() => _outputFinalMesh;
         #endregion
     }
 }
