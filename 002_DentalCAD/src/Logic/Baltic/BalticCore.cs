@@ -351,10 +351,10 @@ namespace Dental.CAD.Logic.Baltic
         #endregion
 
         /// <summary>
-        /// Teeth the 3D view may not move on the upper jaw. num counts the retained pairs from the
-        /// back (7s first), and every pair below num is fixed. For example, MilledConfigurableLoad
-        /// with prefabricated teeth gives num 3: the 7, 6 and 5 pairs are retained and the 4 to 1
-        /// pairs are fixed. num 8 fixes nothing.
+        /// Teeth the 3D view may not move on the upper jaw. retainedPairs counts the retained pairs from the
+        /// back (7s first), and every pair below retainedPairs is fixed. For example, MilledConfigurableLoad
+        /// with prefabricated teeth gives retainedPairs 3: the 7, 6 and 5 pairs are retained and the 4 to 1
+        /// pairs are fixed. retainedPairs 8 fixes nothing.
         /// </summary>
         public eDentalObject[] UpperFixed
         {
@@ -362,62 +362,62 @@ namespace Dental.CAD.Logic.Baltic
             {
                 var upperFixed = new List<eDentalObject>();
 
-                int num;
+                int retainedPairs;
                 if (IsUpperPremanufacturedAll)
                 {
-                    num = 8;
+                    retainedPairs = 8;
                 }
                 else if (IsUpperPremanufactured)
                 {
                     switch (UpperBaseConfiguration.Value)
                     {
                         case EBaseConfiguration.MilledLoad:
-                            num = 0;
+                            retainedPairs = 0;
                             break;
                         case EBaseConfiguration.MilledConfigurableLoad:
-                            num = 3;
+                            retainedPairs = 3;
                             break;
                         default:
-                            num = 8;
+                            retainedPairs = 8;
                             break;
                     }
                 }
                 else
                 {
-                    num = 0;
+                    retainedPairs = 0;
                 }
 
-                if (num < 1)
+                if (retainedPairs < 1)
                 {
                     upperFixed.Add(ToothNumber.UL7);
                     upperFixed.Add(ToothNumber.UR7);
                 }
-                if (num < 2)
+                if (retainedPairs < 2)
                 {
                     upperFixed.Add(ToothNumber.UL6);
                     upperFixed.Add(ToothNumber.UR6);
                 }
-                if (num < 3)
+                if (retainedPairs < 3)
                 {
                     upperFixed.Add(ToothNumber.UL5);
                     upperFixed.Add(ToothNumber.UR5);
                 }
-                if (num < 4)
+                if (retainedPairs < 4)
                 {
                     upperFixed.Add(ToothNumber.UL4);
                     upperFixed.Add(ToothNumber.UR4);
                 }
-                if (num < 5)
+                if (retainedPairs < 5)
                 {
                     upperFixed.Add(ToothNumber.UL3);
                     upperFixed.Add(ToothNumber.UR3);
                 }
-                if (num < 6)
+                if (retainedPairs < 6)
                 {
                     upperFixed.Add(ToothNumber.UL2);
                     upperFixed.Add(ToothNumber.UR2);
                 }
-                if (num < 7)
+                if (retainedPairs < 7)
                 {
                     upperFixed.Add(ToothNumber.UL1);
                     upperFixed.Add(ToothNumber.UR1);
@@ -428,7 +428,7 @@ namespace Dental.CAD.Logic.Baltic
         }
 
         /// <summary>
-        /// The exact complement of UpperFixed over the pairs 7 down to 1. The num calculation must
+        /// The exact complement of UpperFixed over the pairs 7 down to 1. The retainedPairs calculation must
         /// stay the same in both properties, or some teeth would be neither fixed nor retained, or
         /// both.
         /// </summary>
@@ -438,62 +438,62 @@ namespace Dental.CAD.Logic.Baltic
             {
                 List<eDentalObject> upperFixed = [];
 
-                int num;
+                int retainedPairs;
                 if (IsUpperPremanufacturedAll)
                 {
-                    num = 8;
+                    retainedPairs = 8;
                 }
                 else if (IsUpperPremanufactured)
                 {
                     switch (UpperBaseConfiguration.Value)
                     {
                         case EBaseConfiguration.MilledLoad:
-                            num = 0;
+                            retainedPairs = 0;
                             break;
                         case EBaseConfiguration.MilledConfigurableLoad:
-                            num = 3;
+                            retainedPairs = 3;
                             break;
                         default:
-                            num = 8;
+                            retainedPairs = 8;
                             break;
                     }
                 }
                 else
                 {
-                    num = 0;
+                    retainedPairs = 0;
                 }
 
-                if (num >= 1)
+                if (retainedPairs >= 1)
                 {
                     upperFixed.Add(ToothNumber.UL7);
                     upperFixed.Add(ToothNumber.UR7);
                 }
-                if (num >= 2)
+                if (retainedPairs >= 2)
                 {
                     upperFixed.Add(ToothNumber.UL6);
                     upperFixed.Add(ToothNumber.UR6);
                 }
-                if (num >= 3)
+                if (retainedPairs >= 3)
                 {
                     upperFixed.Add(ToothNumber.UL5);
                     upperFixed.Add(ToothNumber.UR5);
                 }
-                if (num >= 4)
+                if (retainedPairs >= 4)
                 {
                     upperFixed.Add(ToothNumber.UL4);
                     upperFixed.Add(ToothNumber.UR4);
                 }
-                if (num >= 5)
+                if (retainedPairs >= 5)
                 {
                     upperFixed.Add(ToothNumber.UL3);
                     upperFixed.Add(ToothNumber.UR3);
                 }
-                if (num >= 6)
+                if (retainedPairs >= 6)
                 {
                     upperFixed.Add(ToothNumber.UL2);
                     upperFixed.Add(ToothNumber.UR2);
                 }
-                if (num >= 7)
+                if (retainedPairs >= 7)
                 {
                     upperFixed.Add(ToothNumber.UL1);
                     upperFixed.Add(ToothNumber.UR1);
@@ -504,7 +504,7 @@ namespace Dental.CAD.Logic.Baltic
         }
 
         /// <summary>
-        /// Lower-jaw counterpart of UpperFixed, using the same num table.
+        /// Lower-jaw counterpart of UpperFixed, using the same retainedPairs table.
         /// </summary>
         public eDentalObject[] LowerFixed
         {
@@ -512,62 +512,62 @@ namespace Dental.CAD.Logic.Baltic
             {
                 var lowerFixed = new List<eDentalObject>();
 
-                int num;
+                int retainedPairs;
                 if (IsLowerPremanufacturedAll)
                 {
-                    num = 8;
+                    retainedPairs = 8;
                 }
                 else if (IsLowerPremanufactured)
                 {
                     switch (LowerBaseConfiguration.Value)
                     {
                         case EBaseConfiguration.MilledLoad:
-                            num = 0;
+                            retainedPairs = 0;
                             break;
                         case EBaseConfiguration.MilledConfigurableLoad:
-                            num = 3;
+                            retainedPairs = 3;
                             break;
                         default:
-                            num = 8;
+                            retainedPairs = 8;
                             break;
                     }
                 }
                 else
                 {
-                    num = 0;
+                    retainedPairs = 0;
                 }
 
-                if (num < 1)
+                if (retainedPairs < 1)
                 {
                     lowerFixed.Add(ToothNumber.LL7);
                     lowerFixed.Add(ToothNumber.LR7);
                 }
-                if (num < 2)
+                if (retainedPairs < 2)
                 {
                     lowerFixed.Add(ToothNumber.LL6);
                     lowerFixed.Add(ToothNumber.LR6);
                 }
-                if (num < 3)
+                if (retainedPairs < 3)
                 {
                     lowerFixed.Add(ToothNumber.LL5);
                     lowerFixed.Add(ToothNumber.LR5);
                 }
-                if (num < 4)
+                if (retainedPairs < 4)
                 {
                     lowerFixed.Add(ToothNumber.LL4);
                     lowerFixed.Add(ToothNumber.LR4);
                 }
-                if (num < 5)
+                if (retainedPairs < 5)
                 {
                     lowerFixed.Add(ToothNumber.LL3);
                     lowerFixed.Add(ToothNumber.LR3);
                 }
-                if (num < 6)
+                if (retainedPairs < 6)
                 {
                     lowerFixed.Add(ToothNumber.LL2);
                     lowerFixed.Add(ToothNumber.LR2);
                 }
-                if (num < 7)
+                if (retainedPairs < 7)
                 {
                     lowerFixed.Add(ToothNumber.LL1);
                     lowerFixed.Add(ToothNumber.LR1);
@@ -578,7 +578,7 @@ namespace Dental.CAD.Logic.Baltic
         }
 
         /// <summary>
-        /// Complement of LowerFixed. It must use the same num calculation.
+        /// Complement of LowerFixed. It must use the same retainedPairs calculation.
         /// </summary>
         public eDentalObject[] LowerRetainedTeeth
         {
@@ -586,62 +586,62 @@ namespace Dental.CAD.Logic.Baltic
             {
                 var lowerFixed = new List<eDentalObject>();
 
-                int num;
+                int retainedPairs;
                 if (IsLowerPremanufacturedAll)
                 {
-                    num = 8;
+                    retainedPairs = 8;
                 }
                 else if (IsLowerPremanufactured)
                 {
                     switch (LowerBaseConfiguration.Value)
                     {
                         case EBaseConfiguration.MilledLoad:
-                            num = 0;
+                            retainedPairs = 0;
                             break;
                         case EBaseConfiguration.MilledConfigurableLoad:
-                            num = 3;
+                            retainedPairs = 3;
                             break;
                         default:
-                            num = 8;
+                            retainedPairs = 8;
                             break;
                     }
                 }
                 else
                 {
-                    num = 0;
+                    retainedPairs = 0;
                 }
 
-                if (num >= 1)
+                if (retainedPairs >= 1)
                 {
                     lowerFixed.Add(ToothNumber.LL7);
                     lowerFixed.Add(ToothNumber.LR7);
                 }
-                if (num >= 2)
+                if (retainedPairs >= 2)
                 {
                     lowerFixed.Add(ToothNumber.LL6);
                     lowerFixed.Add(ToothNumber.LR6);
                 }
-                if (num >= 3)
+                if (retainedPairs >= 3)
                 {
                     lowerFixed.Add(ToothNumber.LL5);
                     lowerFixed.Add(ToothNumber.LR5);
                 }
-                if (num >= 4)
+                if (retainedPairs >= 4)
                 {
                     lowerFixed.Add(ToothNumber.LL4);
                     lowerFixed.Add(ToothNumber.LR4);
                 }
-                if (num >= 5)
+                if (retainedPairs >= 5)
                 {
                     lowerFixed.Add(ToothNumber.LL3);
                     lowerFixed.Add(ToothNumber.LR3);
                 }
-                if (num >= 6)
+                if (retainedPairs >= 6)
                 {
                     lowerFixed.Add(ToothNumber.LL2);
                     lowerFixed.Add(ToothNumber.LR2);
                 }
-                if (num >= 7)
+                if (retainedPairs >= 7)
                 {
                     lowerFixed.Add(ToothNumber.LL1);
                     lowerFixed.Add(ToothNumber.LR1);
@@ -823,7 +823,7 @@ namespace Dental.CAD.Logic.Baltic
         }
 
         /// <summary>
-        /// Generic milled or printed bases with prefabricated teeth. Here num becomes 8, so no
+        /// Generic milled or printed bases with prefabricated teeth. Here retainedPairs becomes 8, so no
         /// tooth is fixed.
         /// </summary>
         public bool IsUpperPremanufacturedAll
