@@ -136,25 +136,25 @@ namespace Dental.CAD.Logic.PrSt
 			/// </summary>
 			internal void ApplySupportPoints(DispatchedParallelTaskC<uint[]> t)
 			{
-				foreach (uint num in removed)
+				foreach (uint removedIndex in removed)
 				{
 					// uint.MaxValue in the removed list is skipped rather than passed to
 					// removeSupportPoint.
-					if (num != uint.MaxValue && t.FailTaskIf(API.removeSupportPoint((ulong)src, num), "removeSupportPoint", (eDentalObject)src))
+					if (removedIndex != uint.MaxValue && t.FailTaskIf(API.removeSupportPoint((ulong)src, removedIndex), "removeSupportPoint", src))
 					{
 						return;
 					}
 				}
 				// The result array holds the new native index of each added point in the same
 				// order as the added list, e.g. three added points give three indices.
-				uint[] array = new uint[added.Count];
+				uint[] addedIndices = new uint[added.Count];
 				for (int i = 0; i < added.Count; i++)
 				{
 					SupportPoint supportPoint = added[i];
-					uint num3;
+					uint presetIndex;
 					if (presetLookup.ContainsKey(supportPoint.Preset))
 					{
-						num3 = presetLookup[supportPoint.Preset];
+						presetIndex = presetLookup[supportPoint.Preset];
 					}
 					else
 					{
@@ -164,16 +164,16 @@ namespace Dental.CAD.Logic.PrSt
 						});
 						// An unknown preset name is logged and falls back to preset index 0
 						// instead of failing the task.
-						num3 = 0u;
+						presetIndex = 0u;
 					}
-					uint num4 = 0u;
-					if (t.FailTaskIf(API.addSupportPoint((ulong)src, supportPoint.Position.ToArray(), num3, out num4), "addSupportPoint", (eDentalObject)src))
+					uint addedIndex = 0u;
+					if (t.FailTaskIf(API.addSupportPoint((ulong)src, supportPoint.Position.ToArray(), presetIndex, out addedIndex), "addSupportPoint", src))
 					{
 						return;
 					}
-					array[i] = num4;
+					addedIndices[i] = addedIndex;
 				}
-				t.SetTaskResult(array);
+				t.SetTaskResult(addedIndices);
 			}
 		}
 
@@ -241,7 +241,7 @@ namespace Dental.CAD.Logic.PrSt
 				{
 					await curve.TickDistance.SetAsync(ci.SamplingRate, false, true, true);
 					// A null platform object is passed as null rather than as a null handle.
-					await curve.OnMeshAsync.SetAsync(plaDO.IsNull() ? null : (eDentalObject?)plaDO, false, true, true);
+					await curve.OnMeshAsync.SetAsync(plaDO.IsNull() ? null : plaDO, false, true, true);
 				}
 			}
 		}
@@ -297,9 +297,9 @@ namespace Dental.CAD.Logic.PrSt
 				int to = r.To + baseE;
 				// Each attribute takes the next region ID from the shared clip closure, so region
 				// IDs keep counting up across every call that shares that closure.
-				int num = this.clip.regionID;
-				this.clip.regionID = num + 1;
-				return new CorelessMeshRenderer.VertexAttribute(from, to, num);
+				int regionID = this.clip.regionID;
+				this.clip.regionID = regionID + 1;
+				return new CorelessMeshRenderer.VertexAttribute(from, to, regionID);
 			}
 		}
 
@@ -476,23 +476,18 @@ namespace Dental.CAD.Logic.PrSt
 				// Sets the owner's selected platform and plunger from the indices; an index out of
 				// range gives null instead of throwing.
 				this.platform = (this.owner._selectedPlatform = this.owner.Platforms.ElementAtOrDefault(this.plaIdx));
-				PrintStudioCore printStudioCore = this.owner;
-				PrintStudioPlunger printStudioPlunger = this.platform?.Plungers.ElementAtOrDefault(this.pluIdx);
-				PrintStudioPlunger printStudioPlunger2 = printStudioPlunger;
-				printStudioCore._selectedPlunger = printStudioPlunger;
-				this.plunger = printStudioPlunger2;
+				this.plunger = (this.owner._selectedPlunger = this.platform?.Plungers.ElementAtOrDefault(this.pluIdx));
 				this.newPlungerItems = (this.plunger?.Items.ToArray() ?? new PrintStudioItem[0]);
-				PrintStudioPlatform printStudioPlatform = this.platform;
 				// Only platform items that have a mesh (MeshHandle not 0) go to the preview;
 				// without a platform both lists are empty arrays, never null.
-				this.newPlatformItems = (((printStudioPlatform != null) ? printStudioPlatform.EnumItems(false).Where((PrintStudioItem p) => p.MeshHandle.Value != 0UL).ToArray<PrintStudioItem>() : null) ?? new PrintStudioItem[0]);
-				foreach (PrintStudioPlatform printStudioPlatform2 in this.owner.Platforms)
+				this.newPlatformItems = (((this.platform != null) ? this.platform.EnumItems(false).Where((PrintStudioItem p) => p.MeshHandle.Value != 0UL).ToArray<PrintStudioItem>() : null) ?? new PrintStudioItem[0]);
+				foreach (PrintStudioPlatform otherPlatform in this.owner.Platforms)
 				{
 					// Clears the plunger selection on every other platform so only the selected
 					// platform can show a selected plunger.
-					if (printStudioPlatform2 != this.owner._selectedPlatform)
+					if (otherPlatform != this.owner._selectedPlatform)
 					{
-						printStudioPlatform2.SelectedPlungerIndex.Set(-1, false, true, true);
+						otherPlatform.SelectedPlungerIndex.Set(-1, false, true, true);
 					}
 				}
 			}
@@ -502,18 +497,18 @@ namespace Dental.CAD.Logic.PrSt
 				this.anyPlatform = this.owner.Platforms.Source.FirstOrDefault<PrintStudioPlatform>();
 				if (this.platform != null)
 				{
-					float value = this.owner.ScalingXY.Value;
+					float scalingXY = this.owner.ScalingXY.Value;
 					this.owner._platform2d.Radius = this.platform.Radius.Value;
 					this.owner._platform2d.Height = this.platform.Height.Value;
 					// Width and depth are divided by the XY scaling, while radius and height are
 					// used unscaled.
-					this.owner._platform2d.Width = this.platform.Width.Value / value;
-					this.owner._platform2d.Depth = this.platform.Depth.Value / value;
+					this.owner._platform2d.Width = this.platform.Width.Value / scalingXY;
+					this.owner._platform2d.Depth = this.platform.Depth.Value / scalingXY;
 					this.owner._platform2d.Rectangular = this.platform.Rectangular.Value;
 					PlatformWidget platform2d = this.owner._platform2d;
-					Vector3? value2 = this.platform.Shift.Value;
+					Vector3? shift = this.platform.Shift.Value;
 					// A platform with no shift is drawn at the origin.
-					platform2d.World = Matrix4x4.CreateTranslation((value2 != null) ? value2.GetValueOrDefault() : Vector3.Zero);
+					platform2d.World = Matrix4x4.CreateTranslation((shift != null) ? shift.GetValueOrDefault() : Vector3.Zero);
 				}
 				// The 2D platform is shown only when a platform is selected and no plunger is.
 				this.owner._platform2d.IsVisible = (this.platform != null && this.plunger == null);
