@@ -122,13 +122,13 @@ namespace Dental.CAD.Logic.PrSt
                 {
                     SizeX = (uint)largePreviewImage.Width,
                     SizeY = (uint)largePreviewImage.Height,
-                    Data = FileFormats.ChituboxHelper.EncodePreview((SoftwareImage4)largePreviewImage)
+                    Data = FileFormats.ChituboxHelper.EncodePreview(largePreviewImage)
                 },
                 SmallPreview =
                 {
                     SizeX = (uint)smallPreviewImage.Width,
                     SizeY = (uint)smallPreviewImage.Height,
-                    Data = FileFormats.ChituboxHelper.EncodePreview((SoftwareImage4)smallPreviewImage)
+                    Data = FileFormats.ChituboxHelper.EncodePreview(smallPreviewImage)
                 }
             };
 

@@ -63,7 +63,7 @@ public partial class PrintStudioCore
 					if (_alignView)
 					{
 						_alignView = false;
-						var insertionD = (Vector3)printStudioItem.GetInsertionDirection();
+						var insertionD = printStudioItem.GetInsertionDirection();
 						var diff2 = Vector3.TransformNormal(diff, channelAxisRenderer.VisibleWorld);
 						// Turns the channel direction to point down -Y, then spins about that axis
 						// so the flattened insertion direction faces +X.

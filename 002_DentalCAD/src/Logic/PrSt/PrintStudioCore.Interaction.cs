@@ -287,13 +287,11 @@ namespace Dental.CAD.Logic.PrSt
         {
             // Null when the key is absent. Otherwise the value comes from the first entry whose
             // key matches without regard to case.
-            var item = (args.Points.ContainsKey(k) ? args.Points.Where(pair => string.Equals(pair.Key, k, StringComparison.OrdinalIgnoreCase)).First().Value : null);
-            return item;
+            return args.Points.ContainsKey(k) ? args.Points.Where(pair => string.Equals(pair.Key, k, StringComparison.OrdinalIgnoreCase)).First().Value : null;
         }
         static PointRenderer[] MatchMultiByKey(EditableMeshRenderer.MeshContentEA args, string k)
         {
-            var item = (args.AllPoints.Where(pair => string.Equals(pair.Item1, k, StringComparison.OrdinalIgnoreCase)).Select(pair => pair.Item2)).ToArray();
-            return item;
+            return args.AllPoints.Where(pair => string.Equals(pair.Item1, k, StringComparison.OrdinalIgnoreCase)).Select(pair => pair.Item2).ToArray();
         }
 
         public eDentalObject[] EnumHandlesFromPlunger(RendererBase? r)
@@ -302,20 +300,18 @@ namespace Dental.CAD.Logic.PrSt
             // A null renderer gives handle 0. Each platform holding the plunger's handle adds all
             // its non-zero item handles, so the result can repeat handles when several platforms
             // match.
-            var plug = (eDentalObject)(r?.CurrentDentalObject ?? 0);
+            var plug = r?.CurrentDentalObject ?? 0;
             foreach (var pla in Platforms)
                 if (pla.EnumItems(false).Any(i => i.MeshHandle.Value == plug))
-                    list.AddRange(pla.EnumItems(false).Select(i => i.MeshHandle.Value).Where(h => (ulong)h != 0));
-            var res = list.ToArray();
-            return res;
+                    list.AddRange(pla.EnumItems(false).Select(i => i.MeshHandle.Value).Where(h => h != 0));
+            return list.ToArray();
         }
         public RendererBase[] EnumRenderersFromPlunger(RendererBase? r)
         {
             // Always empty for rectangular setups; handles with no renderer are dropped.
             if (r == null) return [];
             if (Rectangular.Value) return [];
-            var res = EnumHandlesFromPlunger(r).Select(h => r.Target.GetRenderer<RendererBase>(h)).Where(rr => rr != null).ToArray();
-            return res;
+            return EnumHandlesFromPlunger(r).Select(h => r.Target.GetRenderer<RendererBase>(h)).Where(rr => rr != null).ToArray();
         }
         public async Task EndInteractionAsync()
         {

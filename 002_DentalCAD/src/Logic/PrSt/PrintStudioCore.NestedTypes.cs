@@ -156,8 +156,7 @@ namespace Dental.CAD.Logic.PrSt
             {
                 // This is a shallow copy. Every field is a string or a nullable value, so the copy
                 // shares no mutable state with the original.
-                var x = (LayerObject)MemberwiseClone();
-                return x;
+                return (LayerObject)MemberwiseClone();
             }
         }
 
@@ -238,17 +237,17 @@ namespace Dental.CAD.Logic.PrSt
                 {
                     // Indices past the end of Vs get a zero vertex and id 0. presetIDs is indexed
                     // with the same i, so it must be at least as long as Vs.
-                    var flag = i < Vs.Length;
-                    vertices[(int)VIdc[i]] = flag ? Vs[i] : Vector3.Zero;
-                    ids[(int)VIdc[i]] = (uint)(flag ? presetIDs[i] : 0);
+                    var hasVertex = i < Vs.Length;
+                    vertices[(int)VIdc[i]] = hasVertex ? Vs[i] : Vector3.Zero;
+                    ids[(int)VIdc[i]] = hasVertex ? presetIDs[i] : 0;
                 }
                 for (int i = 0; i < EIdc.Length; i++)
                 {
-                    var flag = i < ETypes.Length;
+                    var hasType = i < ETypes.Length;
                     // Es holds two vertex indices per edge, so edge i reads Es[2i] and Es[2i+1].
                     // Es must hold at least 2 × ETypes.Length entries. Entries without a type
                     // become the placeholder edge (-1, -1, Ordinary).
-                    edges[(int)EIdc[i]] = flag ? new SupportEdge((int)Es[i * 2], (int)Es[i * 2 + 1], ETypes[i]) : new SupportEdge(-1, -1, 0);
+                    edges[(int)EIdc[i]] = hasType ? new SupportEdge((int)Es[i * 2], (int)Es[i * 2 + 1], ETypes[i]) : new SupportEdge(-1, -1, 0);
                 }
             }
         }

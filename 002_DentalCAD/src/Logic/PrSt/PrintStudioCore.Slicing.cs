@@ -177,7 +177,7 @@ namespace Dental.CAD.Logic.PrSt
         {
             // Maps the slider position onto a zero-based slice index: with a range of 200 and the
             // slider at max, the distance is 199; at zero it becomes -1.
-            _target.SliceDistance = (float)((int)(_actualSliceRange * _slicePosition.Value / _slicePosition.Max) - 1);
+            _target.SliceDistance = (int)(_actualSliceRange * _slicePosition.Value / _slicePosition.Max) - 1;
             return Task.CompletedTask;
         }
         #endregion SLICING

@@ -582,7 +582,7 @@ namespace Dental.CAD.Logic.PrSt
 
 				await platformItem.UpdateConnectorsAsync();
 
-				((D3DApplicationBase)Target).RequestUpdate();
+				Target.RequestUpdate();
 			}
 
 			// Centering runs once, after every platform has been rebuilt.

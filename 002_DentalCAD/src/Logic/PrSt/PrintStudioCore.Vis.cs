@@ -317,7 +317,7 @@ namespace Dental.CAD.Logic.PrSt
                 s = new Style();
                 // Hidden items get opacity 0 rather than being removed, leaving the flat rectangle
                 // renderer visible in their place.
-                s.Opacity = visibility ? (float?)PrintItemOpacity.Value : 0f;
+                s.Opacity = visibility ? PrintItemOpacity.Value : 0f;
             }
             return s;
         }
@@ -453,7 +453,7 @@ namespace Dental.CAD.Logic.PrSt
         {
             // Each detection flag is true as soon as any entry is true and false for an empty
             // list.
-            AssignedItems.Set(((IEnumerable<bool>)state).Any(b => b));
+            AssignedItems.Set(state.Any(b => b));
         }
         private void UpdateOverhangsDetected(IList<bool> list)
         {

@@ -169,7 +169,7 @@ public class PrintStudioPlunger : SerializedPropertyChangedBase, IPrintStudioChe
 		PlungerCollisionsDetected = new UIPropertyS<bool>(UID(nameof(PlungerCollisionsDetected)));
 		HasUncontrolledPrepLine = new UIPropertyS<bool>(UID(nameof(HasUncontrolledPrepLine)));
 
-		PlatformNr = new UIPropertyC<string>(UID(nameof(PlatformNr)), UIAutoCompute.Get((IPropertyByType<string>)Parent.PlatformNr));
+		PlatformNr = new UIPropertyC<string>(UID(nameof(PlatformNr)), UIAutoCompute.Get(Parent.PlatformNr));
 		// The number is 1-based. A plunger not in its platform's list yields "0".
 		PlungerNr = new UIPropertyC<string>(UID(nameof(PlungerNr)), UIAutoCompute.Get(() => (1 + parent.Plungers.IndexOf(this)).ToString()));
 		ItemNr = new UIPropertyC<string>(UID(nameof(ItemNr)), new UIPropertyCA<string>(null, string.Empty));

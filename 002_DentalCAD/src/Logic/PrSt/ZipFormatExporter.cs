@@ -115,7 +115,7 @@ namespace Dental.CAD.Logic.PrSt
 
             try
             {
-                string fname = Resources.GetString("PrintStudio_OutputGeometryFileName", (object)prjName);
+                string fname = Resources.GetString("PrintStudio_OutputGeometryFileName", prjName);
 
                 Geometry geo = new(core.UnitedMesh, false);
 
@@ -564,7 +564,7 @@ namespace Dental.CAD.Logic.PrSt
             float bottomLayerLiftSpeed = core.GetFloatParameter("FirstLiftSpeedPreTearUp", "0");
 
             string? jname = App.Current.ProjectFile.Value?.Name.Value;
-            var fname = Resources.GetString("PrintStudio_OutputGeometryFileName", (object)jname!);
+            var fname = Resources.GetString("PrintStudio_OutputGeometryFileName", jname!);
 
             await sw.WriteAsync($";fileName:{fname} #0\n");
             await sw.WriteAsync(";machineType:default\n");

@@ -71,7 +71,7 @@ namespace Dental.CAD.Logic.PrSt.FileFormats
         {
             CtbMethodData enc;
             enc.encoded = new List<byte>();
-            enc.initialPixelVal = (((int)image.First()) >> 1);
+            enc.initialPixelVal = (image.First() >> 1);
             enc.seqLength = 0;
 
             foreach (var px in image)
