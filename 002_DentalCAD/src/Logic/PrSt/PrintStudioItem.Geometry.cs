@@ -58,7 +58,7 @@ namespace Dental.CAD.Logic.PrSt
 		/// The mass is the volume times 0.97e-3. A volume of 1000 gives a mass of 0.97. A null
 		/// volume stays null.
 		/// </summary>
-		internal static float? ComputeMass(float? volumeWithoutConnector) => volumeWithoutConnector is float s ? s * .97e-3f : null;
+		internal static float? ComputeMass(float? volumeWithoutConnector) => volumeWithoutConnector is float s ? s * PrintStudioCore.VolumeToMass : null;
 		private void Readjust_Disp_Size() => this.DisplaySize.UpdateSelfAndDependent();
 		internal static string FormatMassOrVol(float? massWithConnector, float? volumeWithoutConnector, bool r)
 		{
