@@ -58,7 +58,7 @@ namespace Dental.CAD.Tools
     // Core3D_WinRT projection does not hold; the engine stand-in (stubs/Core3D_WinRT) adds them.
     public static partial class Tools
     {
-        // from Tools.7.cs
+        // from Tools.MillingBlanks.cs
     #region fit
 
     public static async Task<TeethmasterFitInfo> FitOrEvaluateTeethmasterAsync(Matrix4x4 mLJ, uint idUJ, uint idLJ, Matrix4x4? mLT = null, Matrix4x4? mUT = null, bool cancellable = false, float maxTranslation = 5f) {
@@ -151,7 +151,7 @@ namespace Dental.CAD.Tools
     }
     #endregion
 
-        // from Tools.5.cs
+        // from Tools.MeshOperations.cs
       public static DispatchedParallelTaskS<System.Numerics.Matrix4x4> FineAlign(eDentalObject src, eDentalObject dst, float[] m)
       {
          return new DispatchedParallelTaskS<System.Numerics.Matrix4x4>((t) =>
@@ -241,7 +241,7 @@ namespace Dental.CAD.Tools
             }, [src, srcDentureBorder], null, [dst, dstDentureBorder]).WaitUntilFinishedAndGetResultEx();
         }
 
-        // from Tools.6.cs
+        // from Tools.Collisions.cs
 		public static async Task<bool> RemoveOcclusionCollisionAsync(eDentalObject teeth, eDentalObject gingiva, eDentalObject cover, float margin = 0.6f, float angle = 30f)
 		{
 			BalticCore core = BalticCore.Instance;

@@ -503,7 +503,7 @@ public static partial class Tools
 
     public static async Task WriteConstructionInfoFileScanner(LTSFolder destinationFolder, List<ExportFileListElement> files)
     {
-        // The scanner writes the file for a plain list of exported scans (see Tools.9).
+        // The scanner writes the file for a plain list of exported scans (see Tools.ExportOrientation).
         await WriteConstructionInfoFile(destinationFolder, files);
     }
 
