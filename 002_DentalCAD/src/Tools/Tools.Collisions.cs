@@ -42,47 +42,42 @@ namespace Dental.CAD.Tools
                     // native call or a failed check, reports the meshes as not aligned.
                     t.SetTaskResult(false);
                     float[] dir, dir2;
-                    bool flag = (t as DispatchedParallelTask).FailTaskIf(Core3D.estimateTopViewDirection((ulong)m1, out dir), "estimateTopViewDirection");
-                    if (!flag)
+                    if (!t.FailTaskIf(Core3D.estimateTopViewDirection((ulong)m1, out dir), "estimateTopViewDirection"))
                     {
-                        bool flag2 = (t as DispatchedParallelTask).FailTaskIf(Core3D.estimateTopViewDirection((ulong)m2, out dir2), "estimateTopViewDirection");
-                        if (!flag2)
+                        if (!t.FailTaskIf(Core3D.estimateTopViewDirection((ulong)m2, out dir2), "estimateTopViewDirection"))
                         {
-                            Vector3 vector = dir.ToVector3();
-                            Vector3 vector2 = dir2.ToVector3();
-                            vector2 *= -1f;
+                            Vector3 topView1 = dir.ToVector3();
+                            Vector3 topView2 = dir2.ToVector3();
+                            topView2 *= -1f;
                             // One top-view direction is flipped before the test because upper and
                             // lower scans face each other. Aligned jaws then give a dot product
                             // near +1. A result below cos 75° ends the task with the preset false
                             // result.
-                            bool flag3 = Vector3.Dot(vector, vector2) < angleTolerance;
-                            if (!flag3)
+                            bool facesAway = Vector3.Dot(topView1, topView2) < angleTolerance;
+                            if (!facesAway)
                             {
-                                bool flag4 = (t as DispatchedParallelTask).FailTaskIf(Core3D.computeBoundingBox((ulong)m2, out var min, out var max), "computeBoundingBox", m2);
-                                if (!flag4)
+                                if (!t.FailTaskIf(Core3D.computeBoundingBox((ulong)m2, out var min, out var max), "computeBoundingBox", m2))
                                 {
-                                    Vector3 vector3 = new Vector3(
+                                    Vector3 center2 = new Vector3(
                                         (min[0] + max[0]) * 0.5f,
                                         (min[1] + max[1]) * 0.5f,
                                         (min[2] + max[2]) * 0.5f
                                     );
-                                    bool flag5 = (t as DispatchedParallelTask).FailTaskIf(Core3D.computeBoundingBox((ulong)m1, out min, out max), "computeBoundingBox", m1);
-                                    if (!flag5)
+                                    if (!t.FailTaskIf(Core3D.computeBoundingBox((ulong)m1, out min, out max), "computeBoundingBox", m1))
                                     {
-                                        Vector3 vector4 = new Vector3(
+                                        Vector3 center1 = new Vector3(
                                             (min[0] + max[0]) * 0.5f,
                                             (min[1] + max[1]) * 0.5f,
                                             (min[2] + max[2]) * 0.5f
                                         );
-                                        bool flag6 = (t as DispatchedParallelTask).FailTaskIf(Core3D.computeBoundingBox((ulong)m3, out min, out max), "computeBoundingBox", m3);
-                                        if (!flag6)
+                                        if (!t.FailTaskIf(Core3D.computeBoundingBox((ulong)m3, out min, out max), "computeBoundingBox", m3))
                                         {
-                                            Vector3 vector5 = new Vector3((min[0] + max[0]) * 0.5f, (min[1] + max[1]) * 0.5f, (min[2] + max[2]) * 0.5f);
+                                            Vector3 center3 = new Vector3((min[0] + max[0]) * 0.5f, (min[1] + max[1]) * 0.5f, (min[2] + max[2]) * 0.5f);
                                             // The three box centres must all lie within 200 units
                                             // of each other. For example, centres 150 apart pass,
                                             // but 201 apart fail even when the directions agree.
-                                            bool flag7 = (vector3 - vector4).Length() > 200f || (vector3 - vector5).Length() > 200f || (vector4 - vector5).Length() > 200f;
-                                            if (!flag7)
+                                            bool tooFarApart = (center2 - center1).Length() > 200f || (center2 - center3).Length() > 200f || (center1 - center3).Length() > 200f;
+                                            if (!tooFarApart)
                                             {
                                                 t.SetTaskResult(true);
                                             }
@@ -102,18 +97,16 @@ namespace Dental.CAD.Tools
 			return new DispatchedParallelTaskC<Vector3[]>(delegate (DispatchedParallelTaskC<Vector3[]> t)
 			{
 				float[] f;
-				bool flag = (t as DispatchedParallelTask).FailTaskIf(Core3D.getClosestMeshPoint((ulong)src1, dir.ToArray(), out f), "getClosestMeshPoint", src1);
-				if (!flag)
+				if (!t.FailTaskIf(Core3D.getClosestMeshPoint((ulong)src1, dir.ToArray(), out f), "getClosestMeshPoint", src1))
 				{
-					Vector3 item = f.ToVector3();
-					bool flag2 = (t as DispatchedParallelTask).FailTaskIf(Core3D.getClosestMeshPoint((ulong)src2, dir.ToArray(), out f), "getClosestMeshPoint", src2);
-					if (!flag2)
+					Vector3 point1 = f.ToVector3();
+					if (!t.FailTaskIf(Core3D.getClosestMeshPoint((ulong)src2, dir.ToArray(), out f), "getClosestMeshPoint", src2))
 					{
-						Vector3 item2 = f.ToVector3();
+						Vector3 point2 = f.ToVector3();
 						t.SetTaskResult(new Vector3[]
 						{
-							item,
-							item2
+							point1,
+							point2
 						});
 					}
 				}
@@ -136,9 +129,9 @@ namespace Dental.CAD.Tools
 				(eDentalObject)(mask.IsUpper() ? 288234842917765120L : 288234911637241856L),
 				(eDentalObject)288234774198484992L
 			}).WaitUntilFinishedAndGetResult();
-			bool flag = list == null;
+			bool noTransforms = list == null;
 			bool result;
-			if (flag)
+			if (noTransforms)
 			{
 				result = false;
 			}
@@ -223,8 +216,7 @@ namespace Dental.CAD.Tools
 					list.Add((ulong)src);
 				}
 				float[] pos;
-				bool flag = (t as DispatchedParallelTask).FailTaskIf(Core3D.reliefAreasAndPPSealDesign(list.ToArray(), thicknesses, out pos), "reliefAreasAndPPSealDesign", dst);
-				if (!flag)
+				if (!t.FailTaskIf(Core3D.reliefAreasAndPPSealDesign(list.ToArray(), thicknesses, out pos), "reliefAreasAndPPSealDesign", dst))
 				{
 					t.SetTaskResult(pos);
 				}
@@ -238,22 +230,22 @@ namespace Dental.CAD.Tools
 		public static DispatchedParallelTask RemoveTeethCollisions(eDentalObject gingivaL, eDentalObject gingivaU, eDentalObject jawL, eDentalObject jawU, eDentalObject teethL, eDentalObject teethU, eDentalObject coverL, eDentalObject coverU, float margin = 0.6f, float angle = 30f)
 		{
 			BalticCore instance = BalticCore.Instance;
-			bool flag = DataManager.Instance.GetConditionValue("antagonistlowerjaw");
-			bool conditionValue = DataManager.Instance.GetConditionValue("antagonistupperjaw");
+			bool antagonistLowerJaw = DataManager.Instance.GetConditionValue("antagonistlowerjaw");
+			bool antagonistUpperJaw = DataManager.Instance.GetConditionValue("antagonistupperjaw");
 			// The antagonist, teeth, gingiva and cover come from the jaw conditions. An antagonist
 			// lower jaw means the upper teeth are processed. Otherwise the lower teeth are
 			// processed, against the upper jaw or the upper teeth.
-			eDentalObject antagonist = flag ? jawL : (conditionValue ? jawU : teethU);
-			eDentalObject teeth = flag ? teethU : teethL;
-			eDentalObject gingiva = flag ? gingivaU : gingivaL;
-			eDentalObject cover = flag ? coverU : coverL;
+			eDentalObject antagonist = antagonistLowerJaw ? jawL : (antagonistUpperJaw ? jawU : teethU);
+			eDentalObject teeth = antagonistLowerJaw ? teethU : teethL;
+			eDentalObject gingiva = antagonistLowerJaw ? gingivaU : gingivaL;
+			eDentalObject cover = antagonistLowerJaw ? coverU : coverL;
 			// The value 2 marks the lower jaw and 1 the upper jaw.
 			instance.TeethCollisionRemovalJaw.Set(teeth.IsLower() ? 2 : 1, false, true, true);
-			bool flag2 = instance.OcclusionCollisionCut.Value;
+			bool occlusionCut = instance.OcclusionCollisionCut.Value;
 			DispatchedParallelTask result;
 			// When the occlusion cut has already happened, no new removal runs. The earlier result
 			// is copied over, and a completed task is returned.
-			if (flag2)
+			if (occlusionCut)
 			{
 				instance.TeethCollisionRemoved.Set(instance.OcclusionCollisionRemoved.Value, false, true, true);
 				result = DispatchedParallelTask.GetCompletedTask();
@@ -268,8 +260,8 @@ namespace Dental.CAD.Tools
 					int[] array;
 					// The cover is cut only when a cover exists and removal returned at least one
 					// index. A failure at either step skips the state updates below.
-					bool flag3 = t.FailTaskIf(Core3D.removeTeethCollisions((ulong)antagonist, (ulong)teeth, (ulong)gingiva, out array), "removeTeethCollisions") || (!cover.IsNull() && array != null && array.Any<int>() && t.FailTaskIf(Core3D.cutTeethCover((ulong)cover, (ulong)teeth, array, margin, angle), "cutTeethCover", cover));
-					if (!flag3)
+					bool failed = t.FailTaskIf(Core3D.removeTeethCollisions((ulong)antagonist, (ulong)teeth, (ulong)gingiva, out array), "removeTeethCollisions") || (!cover.IsNull() && array != null && array.Any<int>() && t.FailTaskIf(Core3D.cutTeethCover((ulong)cover, (ulong)teeth, array, margin, angle), "cutTeethCover", cover));
+					if (!failed)
 					{
 						instance.TeethCollisionRemoved.Set(array != null && array.Any<int>(), false, true, true);
 						// Receives null if any of the later geometry steps fail, and an empty list
@@ -302,8 +294,8 @@ namespace Dental.CAD.Tools
 			BalticCore instance = BalticCore.Instance;
 			t.PreventFetching = true;
 			int[] array;
-			bool flag = t.FailTaskIf(Core3D.removeTeethCollisions(srcMap.AsGridBuffer(srcM), (ulong)teeth, (ulong)gingiva, out array), "removeTeethCollisions") || (!cover.IsNull() && array != null && array.Any<int>() && t.FailTaskIf(Core3D.cutTeethCover((ulong)cover, (ulong)teeth, array, margin, angle), "cutTeethCover", cover));
-			if (!flag)
+			bool failed = t.FailTaskIf(Core3D.removeTeethCollisions(srcMap.AsGridBuffer(srcM), (ulong)teeth, (ulong)gingiva, out array), "removeTeethCollisions") || (!cover.IsNull() && array != null && array.Any<int>() && t.FailTaskIf(Core3D.cutTeethCover((ulong)cover, (ulong)teeth, array, margin, angle), "cutTeethCover", cover));
+			if (!failed)
 			{
 				instance.OcclusionCollisionRemoved.Set(array != null && array.Any<int>(), false, true, true);
 				instance.OcclusalCorrectionAreas = Tools.ComputeOcclusalCorrection(t, array, teeth, curve, 0.6f, 0.2f, 0.2f);
@@ -322,14 +314,14 @@ namespace Dental.CAD.Tools
 
 		public static bool IsCoverCut(eDentalObject mask)
         {
-            bool flag = DataManager.Instance.GetConditionValue("antagonistlowerjaw");
-            bool conditionValue = DataManager.Instance.GetConditionValue("antagonistupperjaw");
-            bool value = BalticCore.Instance.TeethCollisionRemoved.Value;
-            bool flag2 = mask.IsUpper();
+            bool antagonistLowerJaw = DataManager.Instance.GetConditionValue("antagonistlowerjaw");
+            bool antagonistUpperJaw = DataManager.Instance.GetConditionValue("antagonistupperjaw");
+            bool collisionsRemoved = BalticCore.Instance.TeethCollisionRemoved.Value;
+            bool isUpper = mask.IsUpper();
             // True only when teeth collisions were removed and mask belongs to the jaw being
             // processed: the upper jaw when the antagonist is the lower jaw, otherwise the lower
             // jaw.
-            return !(!value || (conditionValue && flag2) || (flag && !flag2) || (!conditionValue && !flag && flag2));
+            return !(!collisionsRemoved || (antagonistUpperJaw && isUpper) || (antagonistLowerJaw && !isUpper) || (!antagonistUpperJaw && !antagonistLowerJaw && isUpper));
         }
 
         /// <summary>
@@ -340,9 +332,9 @@ namespace Dental.CAD.Tools
         private static List<Tuple<List<Vector3>, Vector3>> ComputeOcclusalCorrection(DispatchedParallelTask t, int[] cut, eDentalObject teeth, eDentalObject curve, float dilation = 0.6f, float simplificationErr = 0.2f, float refinementLength = 0.2f)
         {
             List<Tuple<List<Vector3>, Vector3>> v = new List<Tuple<List<Vector3>, Vector3>>();
-            bool flag = cut == null || !cut.Any<int>();
+            bool noCut = cut == null || !cut.Any<int>();
             List<Tuple<List<Vector3>, Vector3>> result;
-            if (flag)
+            if (noCut)
             {
                 result = v;
             }
@@ -352,8 +344,7 @@ namespace Dental.CAD.Tools
                 int[] ext;
                 // The cut region is grown by dilation before clustering, so nearby cut pieces can
                 // merge into one component.
-                bool flag2 = t.FailTaskIf(Core3D.dilateMeshSegment(teeth2, cut, dilation, out ext), "dilateMeshSegment", teeth);
-                if (flag2)
+                if (t.FailTaskIf(Core3D.dilateMeshSegment(teeth2, cut, dilation, out ext), "dilateMeshSegment", teeth))
                 {
                     result = null;
                 }
@@ -362,30 +353,28 @@ namespace Dental.CAD.Tools
                     int[] pos = null;
                     int[] pos2 = null;
                     // pos holds the indices of all components back to back, and pos2 holds each
-                    // component's length. num walks through pos as the running offset.
-                    bool flag3 = t.FailTaskIf(Core3D.clusterMeshSegmentComponents(teeth2, ext, out pos, out pos2), "clusterMeshSegmentComponents", teeth);
-                    if (flag3)
+                    // component's length. offset is the running position in pos.
+                    if (t.FailTaskIf(Core3D.clusterMeshSegmentComponents(teeth2, ext, out pos, out pos2), "clusterMeshSegmentComponents", teeth))
                     {
                         result = null;
                     }
                     else
                     {
-                        int num = 0;
+                        int offset = 0;
                         float[] array = null;
                         // One scratch polyline handle is reused for every component. Each outline
                         // is copied out with getRefinedPolyline before the next one overwrites it.
                         using (TemporaryDentalHandle temporaryDentalHandle = new TemporaryDentalHandle(t, (eDentalObject)144117387099111424L))
                         {
-                            foreach (int num2 in pos2)
+                            foreach (int componentLength in pos2)
                             {
                                 // Empty components are skipped without moving the offset, which is
                                 // harmless because their length is zero.
-                                bool flag4 = num2 == 0;
-                                if (!flag4)
+                                if (componentLength != 0)
                                 {
                                     // For example, with pos2 = {3, 2} the first slice is pos[0..3)
                                     // and the second is pos[3..5).
-                                    int[] idx = pos.SubArray(num, num2);
+                                    int[] idx = pos.SubArray(offset, componentLength);
                                     if (t.FailTaskIf(Core3D.computeMeshSegmentOutline(teeth2, idx, simplificationErr, temporaryDentalHandle.Cast), "computeMeshSegmentOutline", teeth) || t.FailTaskIf(Core3D.suggestInsertDirection(teeth2, idx, out array), "suggestInsertDirection", teeth) || t.FailTaskIf(Core3D.refinePolyline(temporaryDentalHandle.Cast, refinementLength), "refinePolyline", temporaryDentalHandle.Handle))
                                     {
                                         result = null;
@@ -394,8 +383,7 @@ namespace Dental.CAD.Tools
                                     else
                                     {
                                         float[] pts;
-                                        bool flag6 = t.FailTaskIf(Core3D.getRefinedPolyline(temporaryDentalHandle.Cast, out pts), "getRefinedPolyline", temporaryDentalHandle.Handle);
-                                        if (flag6)
+                                        if (t.FailTaskIf(Core3D.getRefinedPolyline(temporaryDentalHandle.Cast, out pts), "getRefinedPolyline", temporaryDentalHandle.Handle))
                                         {
                                             result = null;
                                             return result;
@@ -406,34 +394,30 @@ namespace Dental.CAD.Tools
                                             // floats per point.
                                             v.Add(new Tuple<List<Vector3>, Vector3>((from p in pts.SplitByIntoArray(3, (float[] xyz) => xyz.ToVector3())
                                             select p).ToList<Vector3>(), array.ToVector3()));
-                                            num += num2;
+                                            offset += componentLength;
                                         }
                                     }
                                 }
                             }
                         }
-                        bool flag7 = !curve.IsNull();
-                        if (flag7)
+                        if (!curve.IsNull())
                         {
                             // All outlines are concatenated into one polyline on curve, then
                             // simplified with tolerance 0.001 and stored again.
                             float[] pts2 = (from p in v.SelectMany((Tuple<List<Vector3>, Vector3> p) => p.Item1)
                                             select p).ToList<Vector3>().CombineUniformIntoArray((Vector3 p) => p.ToArray());
-                            bool flag8 = t.FailTaskIf(Core3D.setPolyline((ulong)curve, (ulong)teeth, pts2), "setPolyline", curve);
-                            if (flag8)
+                            if (t.FailTaskIf(Core3D.setPolyline((ulong)curve, (ulong)teeth, pts2), "setPolyline", curve))
                             {
                                 result = null;
                                 return result;
                             }
                             float[] pts = null;
-                            bool flag9 = t.FailTaskIf(Core3D.getSimplifiedRefinedPolyline((ulong)curve, out pts, (float)1 / 1000f), "getSimplifiedRefinedPolyline", curve);
-                            if (flag9)
+                            if (t.FailTaskIf(Core3D.getSimplifiedRefinedPolyline((ulong)curve, out pts, (float)1 / 1000f), "getSimplifiedRefinedPolyline", curve))
                             {
                                 result = null;
                                 return result;
                             }
-                            bool flag10 = t.FailTaskIf(Core3D.setPolyline((ulong)curve, (ulong)teeth, pts), "setPolyline", curve);
-                            if (flag10)
+                            if (t.FailTaskIf(Core3D.setPolyline((ulong)curve, (ulong)teeth, pts), "setPolyline", curve))
                             {
                                 result = null;
                                 return result;
@@ -474,8 +458,7 @@ namespace Dental.CAD.Tools
                 {
                     // The final constructor flag differs from the other tasks in this class. Its
                     // meaning is not visible here.
-                    bool flag = (t as DispatchedParallelTask).FailTaskIf(Core3D.previewToothSegmentation((ulong)src, pt.ToArray(), out var ptsBuf), "previewToothSegmentation", src);
-                    if (!flag)
+                    if (!t.FailTaskIf(Core3D.previewToothSegmentation((ulong)src, pt.ToArray(), out var ptsBuf), "previewToothSegmentation", src))
                     {
                         t.SetTaskResult(ptsBuf);
                     }
@@ -492,8 +475,7 @@ namespace Dental.CAD.Tools
                 {
                     // The points are flattened to x, y, z triples in list order before being
                     // passed to the native call.
-                    bool flag = (t as DispatchedParallelTask).FailTaskIf(Core3D.segmentTeethline((ulong)src, pts.CombineUniformIntoArray((p) => p.ToArray()), out uint[] labelsBuf, out uint[] colorsBuf), "segmentTeethline", src);
-                    if (!flag)
+                    if (!t.FailTaskIf(Core3D.segmentTeethline((ulong)src, pts.CombineUniformIntoArray((p) => p.ToArray()), out uint[] labelsBuf, out uint[] colorsBuf), "segmentTeethline", src))
                     {
                         t.SetTaskResult(new SegmentsByTeethline(labelsBuf, colorsBuf));
                     }

@@ -247,9 +247,9 @@ namespace Dental.CAD.Tools
 			BalticCore core = BalticCore.Instance;
 			// When removal is switched off, the cut flag is cleared and the correction is still
 			// marked done, so later steps proceed as if no cut were needed.
-			bool flag = !core.OcclusionCollisionRemove.Value;
+			bool removalOff = !core.OcclusionCollisionRemove.Value;
 			bool result;
-			if (flag)
+			if (removalOff)
 			{
 				core.OcclusionCollisionCut.Set(false, false, true, true);
 				OcclusionCollisionCorrectionDone(core, teeth);
@@ -258,10 +258,9 @@ namespace Dental.CAD.Tools
 			else
 			{
 				bool isLower = teeth.IsLower();
-				Property<SoftwareImageF> property = isLower ? core.OcclusionCollisionLowerMap : core.OcclusionCollisionUpperMap;
-				SoftwareImageF srcMap = ((property != null) ? property.Value : null);
-				bool flag2 = srcMap == null;
-				if (flag2)
+				Property<SoftwareImageF> mapProperty = isLower ? core.OcclusionCollisionLowerMap : core.OcclusionCollisionUpperMap;
+				SoftwareImageF srcMap = ((mapProperty != null) ? mapProperty.Value : null);
+				if (srcMap == null)
 				{
 					// A missing collision map or matrix for this jaw is treated as success with
 					// nothing to remove.
@@ -269,10 +268,9 @@ namespace Dental.CAD.Tools
 				}
 				else
 				{
-					Property<Matrix4x4?> property2 = isLower ? core.OcclusionCollisionLowerMatrix : core.OcclusionCollisionUpperMatrix;
-					Matrix4x4? srcM = ((property2 != null) ? property2.Value : null);
-					bool flag3 = srcM == null;
-					if (flag3)
+					Property<Matrix4x4?> matrixProperty = isLower ? core.OcclusionCollisionLowerMatrix : core.OcclusionCollisionUpperMatrix;
+					Matrix4x4? srcM = ((matrixProperty != null) ? matrixProperty.Value : null);
+					if (srcM == null)
 					{
 						result = true;
 					}

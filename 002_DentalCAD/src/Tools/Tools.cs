@@ -169,11 +169,11 @@ namespace Dental.CAD.Tools
 
         public static DispatchedParallelTask Copy(IEnumerable<eDentalObject> srcs, IEnumerable<eDentalObject> dsts)
         {
-            eDentalObject[] local1 = srcs as eDentalObject[] ?? srcs.ToArray();
-            eDentalObject[] local2 = dsts as eDentalObject[] ?? dsts.ToArray();
+            eDentalObject[] srcArray = srcs as eDentalObject[] ?? srcs.ToArray();
+            eDentalObject[] dstArray = dsts as eDentalObject[] ?? dsts.ToArray();
             // Unequal counts return an already completed task, so nothing is copied and no error
             // is reported.
-            if (local1.Length != local2.Length)
+            if (srcArray.Length != dstArray.Length)
                 return DispatchedParallelTask.GetCompletedTask();
 
             return new DispatchedParallelTask((t) =>
@@ -190,7 +190,7 @@ namespace Dental.CAD.Tools
                 // Where runs lazily and Any stops at the first failed copy, so the copies after a
                 // failure are not attempted. The result is not used.
                 bool res = inputs.Where((o, index) => t.FailTaskIf(API.copy((ulong)o, (ulong)outputs[index]), nameof(API.copy), o)).Any();
-            }, local1, null, local2);
+            }, srcArray, null, dstArray);
         }
 
         public static DispatchedParallelTaskC<int[]> SegmentMeshBottom(RendererBase r, float height = 20f, float maxAngle = MathF.PI / 2, float closeR = 6.5f)
