@@ -29,7 +29,7 @@ namespace Dental.CAD.Tools
 		/// centres of all three objects lie within 200 units of one another. m3 is read in the task
 		/// body, but only m1 and m2 are passed to the task as inputs.
 		/// </summary>
-		public static DispatchedParallelTaskS<bool> AreMeshesAligned(eDentalObject m1 = (eDentalObject)288234842917765120UL, eDentalObject m2 = (eDentalObject)288234911637241856UL, eDentalObject m3 = (eDentalObject)288234774198484992UL)
+		public static DispatchedParallelTaskS<bool> AreMeshesAligned(eDentalObject m1 = eDentalObject.Upper_Jaw_UMesh, eDentalObject m2 = eDentalObject.Lower_Jaw_UMesh, eDentalObject m3 = eDentalObject.Vestibular_UMesh)
         {
             // Cosine of 75 degrees, about 0.26. Two unit directions whose dot product falls below
             // it are more than 75 degrees apart.
@@ -126,8 +126,8 @@ namespace Dental.CAD.Tools
 		{
 			List<Matrix4x4> list = await Dental.VisLib.Core.Tools.GetTotalTransforms(new eDentalObject[]
 			{
-				(eDentalObject)(mask.IsUpper() ? 288234842917765120L : 288234911637241856L),
-				(eDentalObject)288234774198484992L
+				mask.IsUpper() ? eDentalObject.Upper_Jaw_UMesh : eDentalObject.Lower_Jaw_UMesh,
+				eDentalObject.Vestibular_UMesh
 			}).WaitUntilFinishedAndGetResult();
 			bool noTransforms = list == null;
 			bool result;
@@ -156,7 +156,7 @@ namespace Dental.CAD.Tools
 					// The scratch handle exists only for this block, so the mesh is copied out
 					// with getMesh before the handle is disposed. The file is written afterwards
 					// from that copy.
-					using (TemporaryDentalHandle temporary = new TemporaryDentalHandle(t, mask | (eDentalObject)288230376151711744L))
+					using (TemporaryDentalHandle temporary = new TemporaryDentalHandle(t, mask | eDentalObject.Mesh))
 					{
 						// The calls short-circuit in order: load, transform, read back. The first
 						// failure marks the task failed and skips the file write.

@@ -168,11 +168,11 @@ namespace Dental.CAD.Tools {
             var tasks = new List<Task>();
             // Antagonist jaws are never exported, and a jaw without a load filename is skipped.
             if (ctx.U.IsNotAntagonist && !string.IsNullOrEmpty(upperJawFilename)) {
-                tasks.Add(ExportLoadMeshAsync(ctx, (eDentalObject)288234842918223872L, Resources.GetString("BDLoadUpperJawFileName", bdLoadUpper), o.LibraryU, exportFileData));
+                tasks.Add(ExportLoadMeshAsync(ctx, eDentalObject.Upper_MillingBlank_UMesh, Resources.GetString("BDLoadUpperJawFileName", bdLoadUpper), o.LibraryU, exportFileData));
             }
 
             if (ctx.L.IsNotAntagonist && !string.IsNullOrEmpty(lowerJawFilename)) {
-                tasks.Add(ExportLoadMeshAsync(ctx, (eDentalObject)288234911637700608L, Resources.GetString("BDLoadLowerJawFileName", bdLoadLower), o.LibraryL, exportFileData));
+                tasks.Add(ExportLoadMeshAsync(ctx, eDentalObject.Lower_MillingBlank_UMesh, Resources.GetString("BDLoadLowerJawFileName", bdLoadLower), o.LibraryL, exportFileData));
             }
 
             // Both jaws are exported concurrently and awaited together.
@@ -212,10 +212,10 @@ namespace Dental.CAD.Tools {
             // Covers are written only for milled load and milled configurable load bases of a
             // non-antagonist jaw.
             if (ctx.U.IsNotAntagonist && core.UpperBaseConfiguration.Value is EBaseConfiguration.MilledLoad or EBaseConfiguration.MilledConfigurableLoad) {
-                tasks.Add(ExportCoverMeshAsync(ctx, ctx.U, o.ResultU, Resources.GetString("BDShellUpperJawFileName", bdLoadUpper), exportFileData, (eDentalObject)288234842919665664L));
+                tasks.Add(ExportCoverMeshAsync(ctx, ctx.U, o.ResultU, Resources.GetString("BDShellUpperJawFileName", bdLoadUpper), exportFileData, eDentalObject.Upper_Cover_UMesh));
             }
             if (ctx.L.IsNotAntagonist && core.LowerBaseConfiguration.Value is EBaseConfiguration.MilledLoad or EBaseConfiguration.MilledConfigurableLoad) {
-                tasks.Add(ExportCoverMeshAsync(ctx, ctx.L, o.ResultL, Resources.GetString("BDShellLowerJawFileName", bdLoadLower), exportFileData, (eDentalObject)288234911639142400L));
+                tasks.Add(ExportCoverMeshAsync(ctx, ctx.L, o.ResultL, Resources.GetString("BDShellLowerJawFileName", bdLoadLower), exportFileData, eDentalObject.Lower_Cover_UMesh));
             }
             await tasks.WhenAllNonNull();
         }
@@ -230,9 +230,9 @@ namespace Dental.CAD.Tools {
             if (!IsCoverCut(mask)) cutCover = false;
             // The handle is chosen per jaw from the mask, picking the cut or uncut cover mesh.
             var handle = mask.IsUpper()
-                ? (cutCover ? 288234842919665664L : 288234842919731200L)
-                : (cutCover ? 288234911639142400L : 288234911639207936L);
-            await ExportStlAsync(Guid.Empty, (eDentalObject)handle, 100, dstFilename, m, null, ctx.DstFolder, exportFileData);
+                ? (cutCover ? eDentalObject.Upper_Cover_UMesh : eDentalObject.Upper_OriginalCover_UMesh)
+                : (cutCover ? eDentalObject.Lower_Cover_UMesh : eDentalObject.Lower_OriginalCover_UMesh);
+            await ExportStlAsync(Guid.Empty, handle, 100, dstFilename, m, null, ctx.DstFolder, exportFileData);
         }
 
         public static async Task<(Teethmaster, Teethmaster)> GetTeethmasterAsync() {

@@ -193,7 +193,7 @@ public partial class BalticExportViewModel : ExportViewModelBase
 											// itself. A copy is kept so the finally block can put
 											// the original mesh back whether or not the export
 											// succeeds.
-											eDentalObject backup = await VisTools.CreateCopyAsync((eDentalObject)288230376151711744L, mergedBase);
+											eDentalObject backup = await VisTools.CreateCopyAsync(eDentalObject.Mesh, mergedBase);
 											try
 											{
 												await CadTools.SecureDentureUnion(new eDentalObject[2] { mergedBase, upperBridge }, mergedBase).WaitUntilFinished();
@@ -214,7 +214,7 @@ public partial class BalticExportViewModel : ExportViewModelBase
 							}
 							if (ctx.ExportMonoblock)
 							{
-								eDentalObject combineObj = (eDentalObject)288234842919469056L;
+								eDentalObject combineObj = eDentalObject.Upper_Monoblock_UMesh;
 								List<eDentalObject> combine = new List<eDentalObject>
 								{
 									ConvertInputSlot(11).FirstOrDefault()
@@ -288,7 +288,7 @@ public partial class BalticExportViewModel : ExportViewModelBase
 										if (skipLowerBaseExport && ctx.L.ExportCfg1 != ToSkip)
 										{
 											eDentalObject mergedLowerBase = ConvertInputSlot(inputSlot2).FirstOrDefault();
-											eDentalObject lowerBackup = await VisTools.CreateCopyAsync((eDentalObject)288230376151711744L, mergedLowerBase);
+											eDentalObject lowerBackup = await VisTools.CreateCopyAsync(eDentalObject.Mesh, mergedLowerBase);
 											try
 											{
 												await CadTools.SecureDentureUnion(new eDentalObject[2] { mergedLowerBase, lowerBridge }, mergedLowerBase).WaitUntilFinished();
@@ -305,7 +305,7 @@ public partial class BalticExportViewModel : ExportViewModelBase
 							}
 							if (ctx.ExportMonoblock)
 							{
-								eDentalObject combineObj2 = (eDentalObject)288234911638945792L;
+								eDentalObject combineObj2 = eDentalObject.Lower_Monoblock_UMesh;
 								List<eDentalObject> combine2 = new List<eDentalObject>
 								{
 									ConvertInputSlot(12).FirstOrDefault()
@@ -326,10 +326,10 @@ public partial class BalticExportViewModel : ExportViewModelBase
 						// neither ToScans nor the empty Guid.
 						if (ctx.ExportJaws && ((ctx.L.ExportCfg1 != ToScans && ctx.L.ExportCfg1 != default(Guid)) || (ctx.U.ExportCfg1 != ToScans && ctx.U.ExportCfg1 != default(Guid))))
 						{
-							Matrix4x4? upperJawTransform = await VisTools.GetTotalTransformAsync((eDentalObject)288234842917765120L);
+							Matrix4x4? upperJawTransform = await VisTools.GetTotalTransformAsync(eDentalObject.Upper_Jaw_UMesh);
 							if (upperJawTransform.HasValue)
 							{
-								eDentalObject scanUpper = (eDentalObject)288234842918617088L;
+								eDentalObject scanUpper = eDentalObject.Upper_OriginalJaw_UMesh;
 								Matrix4x4? upperScanTransform = await VisTools.GetTotalTransformAsync(scanUpper);
 								if (upperScanTransform.HasValue)
 								{
@@ -352,10 +352,10 @@ public partial class BalticExportViewModel : ExportViewModelBase
 									}
 								}
 							}
-							Matrix4x4? lowerJawTransform = await VisTools.GetTotalTransformAsync((eDentalObject)288234911637241856L);
+							Matrix4x4? lowerJawTransform = await VisTools.GetTotalTransformAsync(eDentalObject.Lower_Jaw_UMesh);
 							if (lowerJawTransform.HasValue)
 							{
-								eDentalObject scanLower = (eDentalObject)288234911638093824L;
+								eDentalObject scanLower = eDentalObject.Lower_OriginalJaw_UMesh;
 								Matrix4x4? lowerScanTransform = await VisTools.GetTotalTransformAsync(scanLower);
 								if (lowerScanTransform.HasValue)
 								{
@@ -376,7 +376,7 @@ public partial class BalticExportViewModel : ExportViewModelBase
 						// orientation.
 						if (ctx.ExportVestibular && !ctx.IsViewSplit)
 						{
-							eDentalObject scanVestibular = (eDentalObject)288234774198484992L;
+							eDentalObject scanVestibular = eDentalObject.Vestibular_UMesh;
 							await CadTools.ExportStlAsync(Guid.Empty, scanVestibular, 100f, ctx.U.NF(scanVestibular, ctx, false), orientationInfo.ResultL, null, ctx.DstFolder);
 						}
 						if (Resources.AppModeProperty.Value == EAppMode.CAD)

@@ -447,8 +447,8 @@ public class TeethmasterViewModel : BaseItemViewModel<Solbenor, Teethmaster> {
 
     // Looks for overlaps between the set's meshes and the milling blank meshes. Both blanks were
     // temporarily moved into the current set transformation just above.
-    bool upperIntersection = await Tools.DoMeshesIntersect((eDentalObject)288234842917830656L, (eDentalObject)288234842918223872L);
-    bool lowerIntersection = await Tools.DoMeshesIntersect((eDentalObject)288234911637307392L, (eDentalObject)288234911637700608L);
+    bool upperIntersection = await Tools.DoMeshesIntersect(eDentalObject.Upper_Base_UMesh, eDentalObject.Upper_MillingBlank_UMesh);
+    bool lowerIntersection = await Tools.DoMeshesIntersect(eDentalObject.Lower_Base_UMesh, eDentalObject.Lower_MillingBlank_UMesh);
 
     // A set with neither plain nor configurable gingiva loads never raises the outside-blank
     // warning. The meshes are still tested, but the result is discarded.
