@@ -265,15 +265,15 @@ public abstract partial class BaseItemViewModel<TItems, TItem> : MeshOrientation
         models = models.OrderByDescending(o => o.FittingScore).ToList();
         foreach (TeethMasterModel model in models)
         {
-            string str1 = Resources.GetString(model.SizeL.Value.ToLower());
-            model.SizeL.Set(!string.IsNullOrWhiteSpace(str1) ? str1 : model.SizeL.Value);
-            string str2 = Resources.GetString(model.BowWidthL.Value.ToLower()).ToLower();
-            model.BowWidthL.Set(!string.IsNullOrWhiteSpace(str2) ? str2 : model.BowWidthL.Value);
-            string str3 = Resources.GetString(model.SizeU.Value.ToLower());
-            model.SizeU.Set(!string.IsNullOrWhiteSpace(str3) ? str3 : model.SizeU.Value);
+            string sizeL = Resources.GetString(model.SizeL.Value.ToLower());
+            model.SizeL.Set(!string.IsNullOrWhiteSpace(sizeL) ? sizeL : model.SizeL.Value);
+            string bowWidthL = Resources.GetString(model.BowWidthL.Value.ToLower()).ToLower();
+            model.BowWidthL.Set(!string.IsNullOrWhiteSpace(bowWidthL) ? bowWidthL : model.BowWidthL.Value);
+            string sizeU = Resources.GetString(model.SizeU.Value.ToLower());
+            model.SizeU.Set(!string.IsNullOrWhiteSpace(sizeU) ? sizeU : model.SizeU.Value);
             // ReSharper disable once StringLiteralTypo
-            string str4 = Resources.GetString(model.BowWidthU.Value.ToLower()).ToLower();
-            model.BowWidthU.Set(!string.IsNullOrWhiteSpace(str4) ? str4 : model.BowWidthU.Value);
+            string bowWidthU = Resources.GetString(model.BowWidthU.Value.ToLower()).ToLower();
+            model.BowWidthU.Set(!string.IsNullOrWhiteSpace(bowWidthU) ? bowWidthU : model.BowWidthU.Value);
             if (Resources.AppModeProperty.Value != EAppMode.DentalCADAdder
                 && !(Resources.AppModeProperty.Value == EAppMode.dentalDesigner))
             {

@@ -162,18 +162,18 @@ public class ProjectSelectionViewModel : HistorySelectionViewModelBase
 
     public async override Task AfterSelectedHistoryChangedAsync(bool enforce, AsyncUIPropertyBase<ContextedSceneInformation> self)
     {
-        string? text = SelectedHistory.Value?.Data?.ProjectFolder?.Path;
+        string? folderPath = SelectedHistory.Value?.Data?.ProjectFolder?.Path;
         ProjectFile? project = null;
-        if (!string.IsNullOrEmpty(text))
+        if (!string.IsNullOrEmpty(folderPath))
         {
             // The first project whose folder path equals the session's folder path, ignoring case,
             // is taken.
-            foreach (ProjectFile project2 in Projects)
+            foreach (ProjectFile candidate in Projects)
             {
-                string text2 = project2.LazyFolder.Value?.Path ?? string.Empty;
-                if (string.Equals(text2, text, StringComparison.OrdinalIgnoreCase))
+                string candidatePath = candidate.LazyFolder.Value?.Path ?? string.Empty;
+                if (string.Equals(candidatePath, folderPath, StringComparison.OrdinalIgnoreCase))
                 {
-                    project = project2;
+                    project = candidate;
                     break;
                 }
             }
@@ -183,7 +183,7 @@ public class ProjectSelectionViewModel : HistorySelectionViewModelBase
         // the scene folder is still resolved from the path.
         App.Current.ProjectFile.Set(project);
         await DataStorage.ProjectFolder.SetAsync(project?.LazyFolder.Value);
-        string scenePathToBeLoad = Legacy.CombinePaths(text, Legacy.CombinePaths(Resources.HistoryDir, SelectedHistory.Value?.Data?.Folder));
+        string scenePathToBeLoad = Legacy.CombinePaths(folderPath, Legacy.CombinePaths(Resources.HistoryDir, SelectedHistory.Value?.Data?.Folder));
         await DataStorage.SceneFolder.SetAsync(await LTSFolder.TryGetFolderFromPathAsync(scenePathToBeLoad));
     }
 
