@@ -159,7 +159,7 @@ namespace Dental.CAD.Tools
          var r = await SetMeshEx(LTSFolder, file, App.Current.D3DMain.GeometryManager,
             o,
             false, true).WaitUntilFinishedAndGetResult();
-         if (!r.HasValue) return (eDentalObject) 0;
+         if (!r.HasValue) return eDentalObject.Null;
          // A null transformation makes the product null, so no transform is applied and the loaded
          // object is returned unchanged.
          var fullM = transformation * m;
@@ -168,7 +168,7 @@ namespace Dental.CAD.Tools
             // The loaded object is destroyed if the transform fails, so a half-placed mesh is
             // never left behind; 0 signals failure to the caller.
             await Destroy(new[] {r.Value}).WaitUntilFinished();
-            return (eDentalObject) 0;
+            return eDentalObject.Null;
          }
 
          return r.Value;

@@ -74,7 +74,7 @@ public class SelectMeshViewModelBase : StaticallyActivatedToolViewModelBase<eDen
 		EditingIndex = new AsyncUIPropertyS<int> (UID (nameof (EditingIndex)), Objects.GetCA (async (_, _) => await EditingIndexAsync ()));
 		EditingIndexHelper = Objects.BindIndexAndCollectionC (EditingIndex);
 		// Handle zero is passed when nothing is selected, which yields the no-mesh text.
-		EditingMeshInfo = new UIPropertyC<string> (UID (nameof (EditingMeshInfo)), UIAutoCompute.Get (EditingIndexHelper.Selected.Value, e => App.Current.D3DMain.GetRenderer <DentalMeshRenderer> (e?.ObjectHandle ?? (eDentalObject)0) switch {
+		EditingMeshInfo = new UIPropertyC<string> (UID (nameof (EditingMeshInfo)), UIAutoCompute.Get (EditingIndexHelper.Selected.Value, e => App.Current.D3DMain.GetRenderer <DentalMeshRenderer> (e?.ObjectHandle ?? eDentalObject.Null) switch {
 			null => Dental.Utils.Resources.GetString ("MeshEditor_NoMesh"),
 			var r => Dental.Utils.Resources.GetString ("MeshEditor_Mesh", r.ExtVertices.Length, r.GetFileSizeInMB ())
 		}));
@@ -179,7 +179,7 @@ public class SelectMeshViewModelBase : StaticallyActivatedToolViewModelBase<eDen
 	protected DentalMeshRenderer EditingMesh
 	{
 		get
-		{ return App.Current.D3DMain.GetRenderer <DentalMeshRenderer> (EditingElement?.ObjectHandle ?? (eDentalObject)0); }
+		{ return App.Current.D3DMain.GetRenderer <DentalMeshRenderer> (EditingElement?.ObjectHandle ?? eDentalObject.Null); }
 	}
 
 	protected async Task EditingIndexAsync ()
@@ -217,7 +217,7 @@ public class SelectMeshViewModelBase : StaticallyActivatedToolViewModelBase<eDen
 			await SetVisualPropertiesAsync (subR);
 		}
 
-		App.Current.D3DMain.VertexSelectionDO.Set (r == null ? (eDentalObject)0 : r.CurrentDentalObject, false);
+		App.Current.D3DMain.VertexSelectionDO.Set (r == null ? eDentalObject.Null : r.CurrentDentalObject, false);
 	}
 
 	protected virtual async Task SetVisualPropertiesAsync (DentalMeshRenderer r)
@@ -227,7 +227,7 @@ public class SelectMeshViewModelBase : StaticallyActivatedToolViewModelBase<eDen
 			return;
 		}
 
-		var selection = EditingElement?.ObjectHandle ?? (eDentalObject)0;
+		var selection = EditingElement?.ObjectHandle ?? eDentalObject.Null;
 		var o = r.CurrentDentalObject;
 		// The selected mesh is highlighted, others are dimmed as unused, and with no selection all
 		// are shown normally.
@@ -571,7 +571,7 @@ public class SelectMeshViewModelBase : StaticallyActivatedToolViewModelBase<eDen
 			var k = e.ObjectHandle;
 			// In slot 0 only the selected object gets a visible style; when the selected handle is
 			// zero every object stays visible, and with no element at all every object is hidden.
-			return o == k ? new Style () : k == (eDentalObject)0 ? new () : Style.Invisible;
+			return o == k ? new Style () : k == eDentalObject.Null ? new () : Style.Invisible;
 		}
 		else
 		{
