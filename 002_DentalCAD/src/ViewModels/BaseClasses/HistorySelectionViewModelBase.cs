@@ -286,20 +286,20 @@ public abstract class HistorySelectionViewModelBase : PaneViewModelBase, IReturn
 		await App.Current.ReadTreatmentsAsync();
 		if (DataManager.Instance.ContainsKey(EDataManagerDataType.AdvancedModelAnalysis))
 		{
-			bool flag = DataManager.Instance.GetData(EDataManagerDataType.AdvancedModelAnalysis) == "1";
+			bool storedAdvancedModelAnalysis = DataManager.Instance.GetData(EDataManagerDataType.AdvancedModelAnalysis) == "1";
 			// Only a mismatch between the history's stored value and the current setting triggers
 			// a module reload; when they already agree the modules are left as loaded.
-			if (flag != SettingsStoreCAD.AdvancedModelAnalysisIsOn)
+			if (storedAdvancedModelAnalysis != SettingsStoreCAD.AdvancedModelAnalysisIsOn)
 			{
-				SettingsStoreCAD.AdvancedModelAnalysisIsOn = flag;
+				SettingsStoreCAD.AdvancedModelAnalysisIsOn = storedAdvancedModelAnalysis;
 				await App.Current.LoadModuleConfigurationFile();
 				// Reloads the module configuration and module with the flag as stored in the
 				// history, then flips the setting back; the unconditional assignment after this
 				// block then leaves it equal to the history's value either way.
 				await App.Current.LoadModuleAsync();
-				SettingsStoreCAD.AdvancedModelAnalysisIsOn = !flag;
+				SettingsStoreCAD.AdvancedModelAnalysisIsOn = !storedAdvancedModelAnalysis;
 			}
-			SettingsStoreCAD.AdvancedModelAnalysisIsOn = flag;
+			SettingsStoreCAD.AdvancedModelAnalysisIsOn = storedAdvancedModelAnalysis;
 		}
 		// The launch switches are reset before navigating, so the IDs and paths passed at start-up
 		// are applied to one opening only.

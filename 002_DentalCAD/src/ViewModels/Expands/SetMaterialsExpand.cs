@@ -132,7 +132,7 @@ namespace Dental.CAD.ViewModels.Expands
             // contains "load" are offered and the teeth list is emptied.
             var teethMaterialToFilter = string.Empty;
             var balticCore = BalticCore.Instance;
-            bool flag = false;
+            bool loadsMode = false;
             bool skipPrintedBase = false;
             bool skipPrintedTeeth = false;
             if (IsUpper)
@@ -144,7 +144,7 @@ namespace Dental.CAD.ViewModels.Expands
                         teethMaterialToFilter = balticCore.GetUpperMaterial();
                         break;
                     default:
-                        flag = true;
+                        loadsMode = true;
                         break;
                 }
                 // Choices prefixed "3DPrint_Base_" or "3DPrint_Tooth_" are dropped unless that
@@ -163,7 +163,7 @@ namespace Dental.CAD.ViewModels.Expands
                         teethMaterialToFilter = balticCore.GetLowerMaterial();
                         break;
                     default:
-                        flag = true;
+                        loadsMode = true;
                         break;
                 }
                 if (balticCore.LowerBaseConfiguration.Value != EBaseConfiguration.Printed)
@@ -172,12 +172,12 @@ namespace Dental.CAD.ViewModels.Expands
                     skipPrintedTeeth = true;
             }
 
-            LoadsMode.Set(flag);
+            LoadsMode.Set(loadsMode);
 
             var sortedWorkTypes = lib.Item?.GetSortedWorkTypes();
             var availableMaterials = sortedWorkTypes?.SelectMany(p => p.GetMaterialsAssociated()).Distinct().ToList();
 
-            if (flag)
+            if (loadsMode)
             {
                 await AvailableMaterials.UIAddRangeAsync(availableMaterials?.Where(m => m.ShortName.Contains("load", StringComparison.OrdinalIgnoreCase)));
                 await AvailableMaterials2.UIClearAsync();
@@ -296,7 +296,7 @@ namespace Dental.CAD.ViewModels.Expands
         protected override async Task AfterChangingSelectedMaterialAsync()
         {
             var keyword = string.Empty;
-            var flag = false;
+            var loadsMode = false;
             var balticCore = BalticCore.Instance;
             if (IsUpper)
             {
@@ -307,7 +307,7 @@ namespace Dental.CAD.ViewModels.Expands
                         keyword = balticCore.GetUpperMaterial();
                         break;
                     default:
-                        flag = true;
+                        loadsMode = true;
                         break;
                 }
 
@@ -321,7 +321,7 @@ namespace Dental.CAD.ViewModels.Expands
                         keyword = balticCore.GetLowerMaterial();
                         break;
                     default:
-                        flag = true;
+                        loadsMode = true;
                         break;
                 }
             }
@@ -330,7 +330,7 @@ namespace Dental.CAD.ViewModels.Expands
             var availableMaterials = sortedWorkTypes?.SelectMany(p => p.GetMaterialsAssociated()).Distinct().ToList();
             var savedMaterial = SelectedMaterial.Value?.Data;
 
-            if (flag)
+            if (loadsMode)
             {
                 var choices = new List<string>();
                 if (savedMaterial != null)
@@ -506,7 +506,7 @@ namespace Dental.CAD.ViewModels.Expands
         private async Task OnChangeSelectedMaterial2Async()
         {
             var keyword = string.Empty;
-            var flag = false;
+            var loadsMode = false;
             var balticCore = BalticCore.Instance;
             if (IsUpper)
             {
@@ -517,7 +517,7 @@ namespace Dental.CAD.ViewModels.Expands
                         keyword = balticCore.GetUpperMaterial();
                         break;
                     default:
-                        flag = true;
+                        loadsMode = true;
                         break;
                 }
             }
@@ -530,7 +530,7 @@ namespace Dental.CAD.ViewModels.Expands
                         keyword = balticCore.GetLowerMaterial();
                         break;
                     default:
-                        flag = true;
+                        loadsMode = true;
                         break;
                 }
             }
@@ -539,7 +539,7 @@ namespace Dental.CAD.ViewModels.Expands
             var availableMaterials = sortedWorkTypes?.SelectMany(p => p.GetMaterialsAssociated()).Distinct().ToList();
 
             // In loads mode there is no teeth material, so the teeth colour list is cleared.
-            if (flag)
+            if (loadsMode)
             {
                 await Colors2.UIClearAsync();
                 return;
