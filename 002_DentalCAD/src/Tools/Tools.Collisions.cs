@@ -137,12 +137,12 @@ namespace Dental.CAD.Tools
 			}
 			else
 			{
-				Matrix4x4 matrix4x = list[0];
-				Matrix4x4 matrix4x2 = list[1];
+				Matrix4x4 jawTransform = list[0];
+				Matrix4x4 vestibularTransform = list[1];
 				// The first total transform is combined with the inverse of the second. Under
 				// System.Numerics row-vector order, this applies the first transform and then
 				// undoes the second.
-				Matrix4x4 matrix = matrix4x * matrix4x2.InvertM();
+				Matrix4x4 matrix = jawTransform * vestibularTransform.InvertM();
 				DispatchedParallelTaskS<bool> task = new DispatchedParallelTaskS<bool>(new DispatchedParallelTaskS<bool>.ExecuteAsyncS(async delegate (DispatchedParallelTaskS<bool> t)
 				{
 					byte[] inputStream = await DataStorage.LoadSTLAsync(folder, fileName);
@@ -160,9 +160,9 @@ namespace Dental.CAD.Tools
 					{
 						// The calls short-circuit in order: load, transform, read back. The first
 						// failure marks the task failed and skips the file write.
-						if ((t as DispatchedParallelTask).FailTaskIf(Core3D.setMesh(temporary.Cast, inputStream), "setMesh", temporary.Handle)
-							|| (t as DispatchedParallelTask).FailTaskIf(Core3D.transform(temporary.Cast, matrix.ToArray()), "transform", temporary.Handle)
-							|| (t as DispatchedParallelTask).FailTaskIf(Core3D.getMesh(temporary.Cast, out packed), "getMesh", temporary.Handle))
+						if (t.FailTaskIf(Core3D.setMesh(temporary.Cast, inputStream), "setMesh", temporary.Handle)
+							|| t.FailTaskIf(Core3D.transform(temporary.Cast, matrix.ToArray()), "transform", temporary.Handle)
+							|| t.FailTaskIf(Core3D.getMesh(temporary.Cast, out packed), "getMesh", temporary.Handle))
 						{
 							return;
 						}
@@ -211,7 +211,7 @@ namespace Dental.CAD.Tools
 			return new DispatchedParallelTaskC<float[]>(delegate (DispatchedParallelTaskC<float[]> t)
 			{
 				List<ulong> list = new List<ulong>();
-				foreach (eDentalObject src in (t as DispatchedParallelTask).InputsR)
+				foreach (eDentalObject src in t.InputsR)
 				{
 					list.Add((ulong)src);
 				}
