@@ -412,7 +412,7 @@ namespace Dental.CAD.Tools
                                 return result;
                             }
                             float[] pts = null;
-                            if (t.FailTaskIf(Core3D.getSimplifiedRefinedPolyline((ulong)curve, out pts, (float)1 / 1000f), "getSimplifiedRefinedPolyline", curve))
+                            if (t.FailTaskIf(Core3D.getSimplifiedRefinedPolyline((ulong)curve, out pts, 1 / 1000f), "getSimplifiedRefinedPolyline", curve))
                             {
                                 result = null;
                                 return result;

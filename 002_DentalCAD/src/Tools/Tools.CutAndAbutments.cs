@@ -222,7 +222,7 @@ namespace Dental.CAD.Tools
 
             foreach (eDentalObject o in meshes)
             {
-                await App.Current.D3DMain.FetchObjectAsync((eDentalObject)o);
+                await App.Current.D3DMain.FetchObjectAsync(o);
             }
             return output;
         }
@@ -355,7 +355,7 @@ namespace Dental.CAD.Tools
             {
                 DispatchedParallelTaskS<uint> task = new DispatchedParallelTaskS<uint>((t) =>
                 {
-                    if (t.FailTaskIf(Core3D_WinRT.API.registerAbutment((byte)abutment.Code, abutment.DiameterNominal, (int)abutment.ScrewSystem, out uint abutmentID), "registerAbutment"))
+                    if (t.FailTaskIf(Core3D_WinRT.API.registerAbutment(abutment.Code, abutment.DiameterNominal, (int)abutment.ScrewSystem, out uint abutmentID), "registerAbutment"))
                         return;
                     t.SetTaskResult(abutmentID);
                 });

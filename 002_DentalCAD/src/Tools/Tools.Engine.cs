@@ -138,7 +138,7 @@ namespace Dental.CAD.Tools
             }
           }
           uint[] scores = [.. scoresList];
-          if (t.FailTaskIf(API.processTeeth((ulong)upperTeeth.uj, (ulong)lowerTeeth.uj, (uint)0, scores, out score, out m), nameof(API.processTeeth)))
+          if (t.FailTaskIf(API.processTeeth((ulong)upperTeeth.uj, (ulong)lowerTeeth.uj, 0, scores, out score, out m), nameof(API.processTeeth)))
             return;
         }, null, null, null, true);
 
@@ -237,7 +237,7 @@ namespace Dental.CAD.Tools
                 // The result is the displayed-area changes followed by the changed margin indices
                 // in one flat array, so a caller cannot tell where one list ends from the result
                 // alone.
-                t.SetTaskResult([..(int[])request.simDisplayedAreaChanges, ..(int[])request.changedMarginIndices]);
+                t.SetTaskResult([..request.simDisplayedAreaChanges, ..request.changedMarginIndices]);
             }, [src, srcDentureBorder], null, [dst, dstDentureBorder]).WaitUntilFinishedAndGetResultEx();
         }
 

@@ -125,7 +125,7 @@ namespace Dental.CAD.Tools {
                     FileName = exportHelper.fileName,
                     HashSha1 = exportHelper.HashSha1,
                     HashSha256 = exportHelper.HashSha256,
-                    Handle = (eDentalObject) exportHelper.src,
+                    Handle = exportHelper.src,
                     Height = ret?.Item2 ?? 0,
                     MaterialPostfix = postfix ?? string.Empty,
                     ExportTargetID = id,

@@ -188,17 +188,17 @@ namespace Dental.CAD.Tools {
                 switch (t.LastStatus) {
                     case Core3D_WinRT.eStatus.Abutment_CodeDetection_Failure:
                         _abutmentMessageID = D3DApp.AddPopup (@"@Message_Abutment_CodeDetection_Failure", 5000);
-                        t.SetTaskResult ((AbutmentDetection)null);
+                        t.SetTaskResult (null);
                         break;
 
                     case Core3D_WinRT.eStatus.Abutment_Localization_Failure:
                         _abutmentMessageID = D3DApp.AddPopup (@"@Message_Abutment_Localization_Failure", 5000);
-                        t.SetTaskResult ((AbutmentDetection)null);
+                        t.SetTaskResult (null);
                         break;
 
                     case Core3D_WinRT.eStatus.Abutment_Registration_Failure:
                         _abutmentMessageID = D3DApp.AddPopup (@"@Message_Abutment_Registration_Failure", 5000);
-                        t.SetTaskResult ((AbutmentDetection)null);
+                        t.SetTaskResult (null);
                         break;
 
                     default:

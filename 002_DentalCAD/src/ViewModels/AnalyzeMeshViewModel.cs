@@ -608,13 +608,13 @@ namespace Dental.CAD.ViewModels
             Windows.UI.Color? color = Resources.GetResourceOrNull<Windows.UI.Color>(resource);
             if (color.HasValue)
                 return OxyPlot.OxyColor.FromArgb(
-                    (byte)(color.Value.A * ((byte)254) / ((byte)255)),
+                    (byte)(color.Value.A * 254 / 255),
                     color.Value.R, color.Value.G, color.Value.B);
             var brush = Resources.GetResource<SolidColorBrush>(resource);
             if (brush == null)
                 return OxyPlot.OxyColors.Automatic;
             return OxyPlot.OxyColor.FromArgb(
-                (byte)(brush.Color.A * ((byte)254) / ((byte)255)),
+                (byte)(brush.Color.A * 254 / 255),
                 brush.Color.R, brush.Color.G, brush.Color.B);
         }
 

@@ -19,7 +19,7 @@ namespace Dental.CAD.ViewModels
         public ArticulatorJawsMovementViewModel(ToolViewModelBase.CtorArgs args)
           : base(args)
         {
-            this.ArticulatorExpand = new ArticulatorExpand(this, (Func<System.Threading.Tasks.Task>)null, (Utils.MVVM.ManagedProperties.ISyncPropertyByType<bool>)null, (Func<System.Threading.Tasks.Task>)null)
+            this.ArticulatorExpand = new ArticulatorExpand(this, null, null, null)
             {
                 ExtKeepWorld = false,
                 ExtExposeOpacity = true,
@@ -32,7 +32,7 @@ namespace Dental.CAD.ViewModels
             // A near-transparent target opacity keeps the moving jaw see-through so the fixed jaw
             // and contacts stay visible beneath it.
             this.ArticulatorExpand.DesiredOpacity.Set(0.05f, false, true, true);
-            this.Expands.Add((IExpandVM)this.ArticulatorExpand);
+            this.Expands.Add(this.ArticulatorExpand);
         }
 
         public override void ResetToStandardView()
@@ -56,7 +56,7 @@ namespace Dental.CAD.ViewModels
                         CanGrab = new bool?(false)
                     };
                 default:
-                    return (VisLibPP.XMLUtils.Style)null;
+                    return null;
             }
         }
     }

@@ -19,7 +19,7 @@ namespace Dental.CAD.ViewModels
         public ArticulatorSetupViewModel(ToolViewModelBase.CtorArgs args)
           : base(args)
         {
-            this.ArticulatorExpand = new ArticulatorExpand(this, (Func<System.Threading.Tasks.Task>)null, (Utils.MVVM.ManagedProperties.ISyncPropertyByType<bool>)null, (Func<System.Threading.Tasks.Task>)null)
+            this.ArticulatorExpand = new ArticulatorExpand(this, null, null, null)
             {
                 ExtKeepWorld = false,
                 ExtExposeOpacity = true,
@@ -33,7 +33,7 @@ namespace Dental.CAD.ViewModels
             // from an earlier step remains.
             this.ArticulatorExpand.DesiredOpacity.Set(1f, false, true, true);
             this.ArticulatorExpand.VisibleDesiredOpacity.Set(1f, false, true, true);
-            this.Expands.Add((IExpandVM)this.ArticulatorExpand);
+            this.Expands.Add(this.ArticulatorExpand);
         }
 
         public override void ResetToStandardView()
@@ -57,7 +57,7 @@ namespace Dental.CAD.ViewModels
                         CanGrab = new bool?(false)
                     };
                 default:
-                    return (VisLibPP.XMLUtils.Style)null;
+                    return null;
             }
         }
     }

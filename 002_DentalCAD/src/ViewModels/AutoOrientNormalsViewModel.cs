@@ -16,6 +16,6 @@ namespace Dental.CAD.ViewModels
         /// Runs normal orientation on the object in input slot 0 and returns the task's reported
         /// status as the result.
         /// </summary>
-        protected override async Task<bool> ExecuteCoreAsync() => await Dental.CAD.Tools.Tools.AutoOrientNormals(this.ConvertInputSlot(0)).WaitUntilFinishedAndReportStatus((string)null);
+        protected override async Task<bool> ExecuteCoreAsync() => await Dental.CAD.Tools.Tools.AutoOrientNormals(this.ConvertInputSlot(0)).WaitUntilFinishedAndReportStatus(null);
     }
 }

@@ -83,7 +83,7 @@ namespace Dental.CAD.ViewModels
                 if (this.ProcessingCore(t, o))
                     return;
                 StateMachine.Instance.GetHandleExOf(o)?.AddAttribute(attr);
-            }), inputsR, (IEnumerable<eDentalObject>)new eDentalObject[1]
+            }), inputsR, new eDentalObject[1]
             {
         o
             });
@@ -103,7 +103,7 @@ namespace Dental.CAD.ViewModels
             // skipped if no backup was ever taken.
             if (this._undoIndex.HasValue)
             {
-                DispatchedParallelTask task = new DispatchedParallelTask((DispatchedParallelTask.Execute)(t => t.FailTaskIf(Core3D_WinRT.API.destroyBackupsAfter((ulong)o, this._undoIndex.Value), "destroyBackupsAfter", o)), (IEnumerable<eDentalObject>)null, (IEnumerable<eDentalObject>)new eDentalObject[1]
+                DispatchedParallelTask task = new DispatchedParallelTask((DispatchedParallelTask.Execute)(t => t.FailTaskIf(Core3D_WinRT.API.destroyBackupsAfter((ulong)o, this._undoIndex.Value), "destroyBackupsAfter", o)), null, new eDentalObject[1]
                 {
           o
                 });
@@ -118,7 +118,7 @@ namespace Dental.CAD.ViewModels
             base.CollectOptionalParameters(parameters);
             // The backup index is saved with the tool state so a restored session restores from
             // the same backup.
-            parameters.AddOrReplaceNoCase("backupindex", (object)this.UndoIndex);
+            parameters.AddOrReplaceNoCase("backupindex", this.UndoIndex);
         }
 
         protected override Task RestoreToolStateAsync(RestoreToolStateMessage e)
@@ -138,7 +138,7 @@ namespace Dental.CAD.ViewModels
             eDentalObject owner = this.GetInputSlotItem(0);
             // The step's conditions are rebuilt for the new slot 0 object and depend on that
             // object carrying the grant attribute.
-            this.AddCondition((IPropertyByType<bool?>)StateMachine.Instance.GetExistenceProperty(owner, this.GrantAttribute()));
+            this.AddCondition(StateMachine.Instance.GetExistenceProperty(owner, this.GrantAttribute()));
         }
     }
 }

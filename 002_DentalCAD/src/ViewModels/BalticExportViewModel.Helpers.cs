@@ -157,7 +157,7 @@ public partial class BalticExportViewModel : ExportViewModelBase
         // A material is read only for enabled parts, so with no part enabled nothing is added.
         List<string> m = parts
             .Where(z => z.enabled.ChainValue(cc))
-            .Select(z => ((IPropertyByType<string>)dataManager.GetDataProperty(z.material)).ChainValue(cc))
+            .Select(z => dataManager.GetDataProperty(z.material).ChainValue(cc))
             .ToList();
 
         // Materials are de-duplicated twice, once as raw names and again after decoration, because
@@ -190,7 +190,7 @@ public partial class BalticExportViewModel : ExportViewModelBase
         // material.
         List<string> m = parts
             .Where(z => z.enabled.ChainValue(cc) && InternalPrinting(z.target.ChainValue(cc)))
-            .Select(z => ((IPropertyByType<string>)dataManager.GetDataProperty(z.material)).ChainValue(cc))
+            .Select(z => dataManager.GetDataProperty(z.material).ChainValue(cc))
             .ToList();
 
         m = m

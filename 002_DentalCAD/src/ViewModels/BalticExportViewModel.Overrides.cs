@@ -99,7 +99,7 @@ namespace Dental.CAD.ViewModels
             {
                 // Export state is cleared on every show so that a result from an earlier visit is
                 // not displayed.
-                this._lastExportDestination.Set((LTSFolder)null, false, true, true);
+                this._lastExportDestination.Set(null, false, true, true);
                 this.ExportButtonHelper.InProgress.Set(false, false, true, true);
                 this.ExportButtonHelper.State.Set(EState.Success, false, true, true);
                 this.ExportButtonHelper.Message.Set("", false, true, true);
@@ -366,12 +366,12 @@ namespace Dental.CAD.ViewModels
         {
             Tools.Tools.ExportContext ctx = this.GetContext();
             // A disabled slot gets Guid.Empty, so it yields no transformation below.
-            Guid? idU1 = this.EnabledU1.Value ? this.SelectedExportTargetU1.Value : (Guid?)null;
-            Guid? idL1 = this.EnabledL1.Value ? this.SelectedExportTargetL1.Value : (Guid?)null;
-            Guid? idU2 = this.EnabledU2.Value ? this.SelectedExportTargetU2.Value : (Guid?)null;
-            Guid? idL2 = this.EnabledL2.Value ? this.SelectedExportTargetL2.Value : (Guid?)null;
-            Guid? idU3 = this.EnabledU3.Value ? this.SelectedExportTargetU3.Value : (Guid?)null;
-            Guid? idL3 = this.EnabledL3.Value ? this.SelectedExportTargetL3.Value : (Guid?)null;
+            Guid? idU1 = this.EnabledU1.Value ? this.SelectedExportTargetU1.Value : null;
+            Guid? idL1 = this.EnabledL1.Value ? this.SelectedExportTargetL1.Value : null;
+            Guid? idU2 = this.EnabledU2.Value ? this.SelectedExportTargetU2.Value : null;
+            Guid? idL2 = this.EnabledL2.Value ? this.SelectedExportTargetL2.Value : null;
+            Guid? idU3 = this.EnabledU3.Value ? this.SelectedExportTargetU3.Value : null;
+            Guid? idL3 = this.EnabledL3.Value ? this.SelectedExportTargetL3.Value : null;
 
             ctx.U.ExportCfg1 = idU1 ?? Guid.Empty;
             ctx.U.ExportCfg2 = idU2 ?? Guid.Empty;

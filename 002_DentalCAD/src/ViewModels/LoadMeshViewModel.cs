@@ -172,7 +172,7 @@ public class LoadMeshViewModel : LoadSaveViewModel
 			var meshHandle = result.Value;
       var stats = await Dental.CAD.Tools.Tools.GetMeshCounts(meshHandle).WaitUntilFinishedAndGetResult();
       // A missing count becomes 0, so such a mesh never counts as over-detailed.
-      var vs = (uint?)stats?.Vertices ?? 0;
+      var vs = stats?.Vertices ?? 0;
       var a = await Dental.CAD.Tools.Tools.GetMeshGravityCenter(meshHandle).WaitUntilFinishedAndGetResult();
       var gravityCenter = a ?? Vector3.Zero;
 

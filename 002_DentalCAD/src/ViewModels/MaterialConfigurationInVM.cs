@@ -20,9 +20,9 @@ namespace Dental.CAD.ViewModels
           : base(data, context)
         {
             // The name is recomputed from the entry text and re-translated on language change.
-            this.ActivateCmd = new AsyncRelayCommand(this.RCCA("ActivateCmd", false, false, false, false), (AsyncRelayCommand.CA)null, new Func<Task>(this.ActivateImplAsync));
-            this.Name = new UIPropertyC<string>(this.UID("Name"), UIAutoCompute.Get<string>((Func<string>)(() => Dental.Utils.Resources.GetString("Export_Button_ActivateMaterialConfiguration", (object)this.Data))));
-            this.Translate((ISyncProperty)this.Name);
+            this.ActivateCmd = new AsyncRelayCommand(this.RCCA("ActivateCmd", false, false, false, false), null, new Func<Task>(this.ActivateImplAsync));
+            this.Name = new UIPropertyC<string>(this.UID("Name"), UIAutoCompute.Get<string>((Func<string>)(() => Dental.Utils.Resources.GetString("Export_Button_ActivateMaterialConfiguration", this.Data))));
+            this.Translate(this.Name);
         }
 
         public IRelayCommand ActivateCmd { get; }

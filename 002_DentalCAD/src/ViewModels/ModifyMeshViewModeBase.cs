@@ -227,7 +227,7 @@ namespace Dental.CAD.ViewModels
                 target.LegendOrientation = D3DApp.ELegendOrientation.Horizontal;
                 target.ColorLegendBounds = D3DApp.DefaultLegendBoundsH;
                 target.LegendMin = -(double)DifferenceRange;
-                target.LegendMax = (double)DifferenceRange;
+                target.LegendMax = DifferenceRange;
                 target.LegendBias = 0;
                 target.LegendScale = 1;
                 target.LegendTitle = Dental.Utils.Resources.GetString("Value_2MeshesDistance");

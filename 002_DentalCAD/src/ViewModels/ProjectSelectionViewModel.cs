@@ -106,7 +106,7 @@ public class ProjectSelectionViewModel : HistorySelectionViewModelBase
             App.Current.ProjectFile.Set(project);
             LTSFolder? ltsFolder = project?.LazyFolder.Value;
             await DataStorage.ProjectFolder.SetAsync(ltsFolder);
-            await DataStorage.SceneFolder.SetAsync((LTSFolder?)null);
+            await DataStorage.SceneFolder.SetAsync(null);
             SceneInformation? scene = await CreateNewSceneAsync(ltsFolder, txt);
             if (scene != null)
             {

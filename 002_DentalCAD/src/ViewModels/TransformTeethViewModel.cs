@@ -792,8 +792,8 @@ namespace Dental.CAD.ViewModels
                 if (Interlocked.Exchange(ref this._upperTeeth, null) is RendererBase upperHdl) await upperHdl.DisposeAsync();
             }
 
-            this._upperTeeth?.ComposeOf((IEnumerable<RendererBase>)upperDsts);
-            this._lowerTeeth?.ComposeOf((IEnumerable<RendererBase>)lowerDsts);
+            this._upperTeeth?.ComposeOf(upperDsts);
+            this._lowerTeeth?.ComposeOf(lowerDsts);
 
             // From here on, Dsts means the combined renderers, or nothing outside articulator
             // mode.

@@ -52,7 +52,7 @@ public class MedianPlaneRegistrationVM : BaseRegistrationVM
 					if (!_mapping.TryGetValue(renderer, out eDentalObject o)) continue;
 					Vector3?[] data;
 					if (!_pointSets.TryGetValue(key, out data)) return false;
-					if (key == ((IPropertyByType<int>)AdapterSelectedIndex).ReadonlyValue) if (data[0] == null || data[1] == null) return false;
+					if (key == AdapterSelectedIndex.ReadonlyValue) if (data[0] == null || data[1] == null) return false;
 				}
 			return true;
 		}));
@@ -102,7 +102,7 @@ public class MedianPlaneRegistrationVM : BaseRegistrationVM
 
 		await _plane.RefreshToStyle();
 		await _meshPreview.RefreshToStyle();
-		var target = (D3DApp)_meshPreview.Target;
+		var target = _meshPreview.Target;
 		var view = target.GetViewOf(_meshPreview.Position);
 		view.View = Matrix4x4.Identity;
 

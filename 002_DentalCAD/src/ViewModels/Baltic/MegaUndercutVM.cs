@@ -357,7 +357,7 @@ namespace Dental.CAD.ViewModels.Baltic
 		{
 			base.CollectOptionalParameters(parameters);
 
-			parameters.AddOrReplaceNoCase(TagInsertionDirection, (object)InsertionDirection);
+			parameters.AddOrReplaceNoCase(TagInsertionDirection, InsertionDirection);
 		}
 
 		public const string TagInsertionDirection = "insertiondirection";

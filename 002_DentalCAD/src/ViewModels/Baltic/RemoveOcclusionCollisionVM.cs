@@ -156,7 +156,7 @@ namespace Dental.CAD.ViewModels.Baltic
             if (!AutoExec)
             {
                 // Create new renderer
-                var (vs, es) = ((MeshData)await Dental.VisLib.Core.Tools.GetMesh(teeth.FirstOrDefault()).WaitUntilFinishedAndGetResultEx()).ConvertFromCore();
+                var (vs, es) = (await Dental.VisLib.Core.Tools.GetMesh(teeth.FirstOrDefault()).WaitUntilFinishedAndGetResultEx()).ConvertFromCore();
                 var d3dMain = App.Current.D3DMain;
                 var newRenderer = new CorelessMeshRenderer(d3dMain)
                 {

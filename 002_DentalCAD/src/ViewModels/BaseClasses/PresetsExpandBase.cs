@@ -122,7 +122,7 @@ public abstract class PresetsExpandBase<T, TItem> : SizeableVMBase, IExpandVM wh
         ObservableCollectionAdapter<T> root2 = new ObservableCollectionAdapter<T>(this, UsedPresets);
         ObservableCollectionAdapter<T> dependent = new ObservableCollectionAdapter<T>(this, Manager.Entities);
         // Deletable presets are the manager's entities that are not in use and not built-in.
-        LogicObservableCollection<T> ccw = new LogicObservableCollection<T>(this, root2, dependent, (List<T> lA, List<T> lB) => ((IEnumerable<T>)lB).Where((T p) => -1 == lA.IndexOf(p) && !p.BuiltIn).ToList());
+        LogicObservableCollection<T> ccw = new LogicObservableCollection<T>(this, root2, dependent, (List<T> lA, List<T> lB) => lB.Where((T p) => -1 == lA.IndexOf(p) && !p.BuiltIn).ToList());
         DeletablePresets = new Contexter<T, PresetsExpandBase<T, TItem>, TItem>(ccw.Result.UI, this, GenItem);
         CollectionWatcher<TItem> deletablePresetsWatcher = new CollectionWatcher<TItem>(DeletablePresets.Result);
         // The deletable list is shown only while it contains at least one item.

@@ -32,7 +32,7 @@ namespace Dental.CAD.ViewModels.CuTr
         { }
         public CTCustomRegistrationVM(CtorArgs args) : base(args)
         {
-            LowerMode = new UIPropertyS<bool>(UID(nameof(LowerMode)), UIAutoCompute.Get((IPropertyByType<EditableMeshRenderer>)Adapter.SelectedItem, selectedItem =>
+            LowerMode = new UIPropertyS<bool>(UID(nameof(LowerMode)), UIAutoCompute.Get(Adapter.SelectedItem, selectedItem =>
             {
                 eDentalObject o;
                 lock (_dataLock)
@@ -40,7 +40,7 @@ namespace Dental.CAD.ViewModels.CuTr
                 GetRegistrationMode(o, out _, out var lm, out _);
                 return lm;
             }));
-            UpperMode = new UIPropertyS<bool>(UID(nameof(UpperMode)), UIAutoCompute.Get((IPropertyByType<EditableMeshRenderer>)Adapter.SelectedItem, selectedItem =>
+            UpperMode = new UIPropertyS<bool>(UID(nameof(UpperMode)), UIAutoCompute.Get(Adapter.SelectedItem, selectedItem =>
             {
                 eDentalObject o;
                 lock (_dataLock)
@@ -48,7 +48,7 @@ namespace Dental.CAD.ViewModels.CuTr
                 GetRegistrationMode(o, out var um, out _, out _);
                 return um;
             }));
-            NeutralMode = new UIPropertyS<bool>(UID(nameof(NeutralMode)), UIAutoCompute.Get((IPropertyByType<EditableMeshRenderer>)Adapter.SelectedItem, selectedItem =>
+            NeutralMode = new UIPropertyS<bool>(UID(nameof(NeutralMode)), UIAutoCompute.Get(Adapter.SelectedItem, selectedItem =>
             {
                 eDentalObject o;
                 lock (_dataLock)
@@ -56,7 +56,7 @@ namespace Dental.CAD.ViewModels.CuTr
                 GetRegistrationMode(o, out _, out _, out var nm);
                 return nm;
             }));
-            LowerAntagonistMode = new(AutoCompute.Get((IPropertyByType<EditableMeshRenderer>)Adapter.SelectedItem, selectedItem =>
+            LowerAntagonistMode = new(AutoCompute.Get(Adapter.SelectedItem, selectedItem =>
             {
                 eDentalObject o;
                 lock (_dataLock)
@@ -64,7 +64,7 @@ namespace Dental.CAD.ViewModels.CuTr
                 GetRegistrationMode(o, out _, out _, out var nm);
                 return nm && o.IsLower();
             }));
-            UpperAntagonistMode = new(AutoCompute.Get((IPropertyByType<EditableMeshRenderer>)Adapter.SelectedItem, selectedItem =>
+            UpperAntagonistMode = new(AutoCompute.Get(Adapter.SelectedItem, selectedItem =>
             {
                 eDentalObject o;
                 lock (_dataLock)

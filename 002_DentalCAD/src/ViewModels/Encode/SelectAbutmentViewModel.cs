@@ -795,7 +795,7 @@ namespace Dental.CAD.ViewModels.Encode
                     if (r != null)
                     {
                         r.CurrentMoveWorld = Matrix4x4.CreateTranslation(-r.Centroid) *
-                            RendererBase.RotateFromTo(new Vector3((float)axis.X, (float)axis.Y, (float)axis.Z), Vector3.UnitY, false);
+                            RendererBase.RotateFromTo(new Vector3(axis.X, axis.Y, axis.Z), Vector3.UnitY, false);
                     }
 
                     await (r?.RefreshToStyle(null)).AwaitIfNonNull();

@@ -273,7 +273,7 @@ namespace Dental.CAD.ViewModels.Expands
                 float opacity = e.ReadonlyValue; // fire and forget
 
                 System.Threading.Tasks.Task.Run(() =>
-                    OpacityThreeState.SetAsync((opacity > 0f && opacity < 1f) ? (bool?)null : (opacity > 0.5f), false, false));
+                    OpacityThreeState.SetAsync((opacity > 0f && opacity < 1f) ? null : (opacity > 0.5f), false, false));
             }, false);
 
             //###################################################################################################################################

@@ -259,8 +259,8 @@ public class OffsetExpand : SizeableVMBase, IExpandVM, IFlipControlledVM
                 continue;
             // A zero or negative value is stored as null, meaning "use the default", so reset and
             // an untouched item look the same.
-            pi.IndividualOffset.Set(offset > 0 ? offset : (float?)null);
-            pi.IndividualScale.Set(scale > 0 ? scale : (float?)null);
+            pi.IndividualOffset.Set(offset > 0 ? offset : null);
+            pi.IndividualScale.Set(scale > 0 ? scale : null);
             // Geometry must be rebuilt before the view is refreshed, so the refresh reflects the
             // new offset and scale.
             await pi.ReloadGeometryAsync();
