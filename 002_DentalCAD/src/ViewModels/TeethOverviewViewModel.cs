@@ -220,18 +220,18 @@ namespace Dental.CAD.ViewModels
             await EditableTeeth.Value.SetExtAssemblyModeAsync(false);
             await EditableTeeth.Value.SetExtEditModeAsync(false);
 
-            await ((Teeth)EditableTeeth.Value).SetShowLJAsync(show);
-            await ((Teeth)EditableTeeth.Value).SetShowUJAsync(show);
+            await EditableTeeth.Value.SetShowLJAsync(show);
+            await EditableTeeth.Value.SetShowUJAsync(show);
 
             if (show)
             {
                 await EditableTeeth.Value.SetExtOverviewModeAsync(true);
-                ((Teeth)EditableTeeth.Value).SelectedByClick.Add(TeethSelectedByClick);
+                EditableTeeth.Value.SelectedByClick.Add(TeethSelectedByClick);
             }
             else
             {
                 await EditableTeeth.Value.SetExtOverviewModeAsync(false);
-                ((Teeth)EditableTeeth.Value).SelectedByClick.Remove(TeethSelectedByClick);
+                EditableTeeth.Value.SelectedByClick.Remove(TeethSelectedByClick);
             }
         }
         public override async Task DragNDropAsync(List<LTSFile> files)
@@ -271,18 +271,18 @@ namespace Dental.CAD.ViewModels
                     // tside stays null, so later steps load the mesh on both sides of that jaw.
                     if (!tnum.HasValue)
                     {
-                        int num = 0;
+                        int quadrantBase = 0;
                         if (upper)
-                            num += 10;
+                            quadrantBase += 10;
                         if (lower)
-                            num += 30;
-                        var t1 = (num + 1).ToString();
-                        var t2 = (num + 2).ToString();
-                        var t3 = (num + 3).ToString();
-                        var t4 = (num + 4).ToString();
-                        var t5 = (num + 5).ToString();
-                        var t6 = (num + 6).ToString();
-                        var t7 = (num + 7).ToString();
+                            quadrantBase += 30;
+                        var t1 = (quadrantBase + 1).ToString();
+                        var t2 = (quadrantBase + 2).ToString();
+                        var t3 = (quadrantBase + 3).ToString();
+                        var t4 = (quadrantBase + 4).ToString();
+                        var t5 = (quadrantBase + 5).ToString();
+                        var t6 = (quadrantBase + 6).ToString();
+                        var t7 = (quadrantBase + 7).ToString();
                         string res = await MessageBox.ShowOptionsAsync(
                             Resources.GetString("LibraryEditor_ToothNumber_Title"),
                             Resources.GetString("LibraryEditor_ToothNumber", file.Path),
@@ -331,19 +331,19 @@ namespace Dental.CAD.ViewModels
                         // Only rebuilds the number shown in the overwrite prompt; without a
                         // quadrant it shows the first side of the jaw, e.g. position 3 upper shows
                         // 13.
-                        int num = tnum.Value;
+                        int toothNumber = tnum.Value;
                         if (tside.HasValue)
-                            num += (10 * tside.Value);
+                            toothNumber += (10 * tside.Value);
                         else
                         {
                             if (upper)
-                                num += 10;
+                                toothNumber += 10;
                             if (lower)
-                                num += 30;
+                                toothNumber += 30;
                         }
                         var res = await MessageBox.ShowYesNoAsync(
                             Resources.GetString("LibraryEditor_OverwriteTooth_Title"),
-                            Resources.GetString("LibraryEditor_OverwriteTooth", num),
+                            Resources.GetString("LibraryEditor_OverwriteTooth", toothNumber),
                             ContentDialogButton.Primary);
                         if (res != EDialogResult.Primary)
                             continue;
@@ -441,19 +441,19 @@ namespace Dental.CAD.ViewModels
                     // quadrants of the jaw, 1 and 2 for upper, 3 and 4 for lower.
                     if (tside.HasValue)
                     {
-                        await ((Teeth)editableTeeth).LoadToothAsync(tside.Value, tnum.Value, copied);
+                        await editableTeeth.LoadToothAsync(tside.Value, tnum.Value, copied);
                     }
                     else
                     {
                         if (upper)
                         {
-                            await ((Teeth)editableTeeth).LoadToothAsync(1, tnum.Value, copied);
-                            await ((Teeth)editableTeeth).LoadToothAsync(2, tnum.Value, copied);
+                            await editableTeeth.LoadToothAsync(1, tnum.Value, copied);
+                            await editableTeeth.LoadToothAsync(2, tnum.Value, copied);
                         }
                         if (lower)
                         {
-                            await ((Teeth)editableTeeth).LoadToothAsync(3, tnum.Value, copied);
-                            await ((Teeth)editableTeeth).LoadToothAsync(4, tnum.Value, copied);
+                            await editableTeeth.LoadToothAsync(3, tnum.Value, copied);
+                            await editableTeeth.LoadToothAsync(4, tnum.Value, copied);
                         }
                     }
                 }
@@ -462,7 +462,7 @@ namespace Dental.CAD.ViewModels
             // Saves once after the loop, and only if at least one file got past the dialogs and
             // was copied.
             if (nonEmptyDrop)
-                await ((Teeth)editableTeeth).SaveAtOverviewAsync();
+                await editableTeeth.SaveAtOverviewAsync();
         }
         /// <summary>
         /// Guesses jaw and tooth number from the file path and name. Jaw keywords are plain
