@@ -23,7 +23,7 @@ namespace Dental.CAD.Tools
 {
     public static partial class Tools
     {
-        public static DispatchedParallelTask CutMesh2(eDentalObject src, int[] vertices, eDentalObject srcPoly, eDentalObject dst1, eDentalObject dst2)
+        public static DispatchedParallelTask CutAndRefineMesh(eDentalObject src, int[] vertices, eDentalObject srcPoly, eDentalObject dst1, eDentalObject dst2)
         {
             if (vertices == null)
                 return DispatchedParallelTask.GetFailedTask();

@@ -212,7 +212,7 @@ namespace Dental.CAD.ViewModels
                 eDentalObject from = selValue.Item1;
                 var to1 = selValue.Item2;
                 var to2 = selValue.Item3;
-                var result = await Tools.Tools.CutMesh2(
+                var result = await Tools.Tools.CutAndRefineMesh(
                     _activeMeshRenderer.CurrentDentalObject,
                     _segment0,
                     _activeLineRenderer.CurrentDentalObject,
