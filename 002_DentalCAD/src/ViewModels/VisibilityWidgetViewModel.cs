@@ -19,9 +19,7 @@ using Dental.VisLibPP.Core;
 using Dental.VisLibPP.Renderers;
 using Dental.CAD.ViewModels.BaseClasses;
 using Dental.CAD.ViewModels.VisibilityList;
-using system = System;
-using stdunit = Dental.Utils.Core;
-using prototype = Dental.VisLibPP.Renderers.RendererBase;
+using UtilsCore = Dental.Utils.Core;
 using VisLibRendererBase = Dental.VisLibPP.Renderers.RendererBase;
 using VisLibRendererFactory = Dental.VisLib.Renderer.RendererFactory;
 using VisLibStateMachine = Dental.VisLib.Core.StateMachine;
@@ -70,7 +68,7 @@ namespace Dental.CAD.ViewModels
 			_groupO = new VisibilityItem(this, null, "VisibilityGroup_OtherObjects", "VisibilityGroup_OtherObjects", null, 0, 0, null, null);
 #pragma warning restore IDE0090
 
-			GlobalView = new UIPropertyS<bool>(UID(nameof(GlobalView)), UIAutoCompute.Get(Resources.AppModeProperty, am => am is stdunit.EAppMode.WorkPlanShown or stdunit.EAppMode.OrthoOverviewShown));
+			GlobalView = new UIPropertyS<bool>(UID(nameof(GlobalView)), UIAutoCompute.Get(Resources.AppModeProperty, am => am is UtilsCore.EAppMode.WorkPlanShown or UtilsCore.EAppMode.OrthoOverviewShown));
 			NotGlobalView = new UIPropertyS<bool>(UID(nameof(NotGlobalView)), UIAutoCompute.Get(GlobalView, a => !a));
 
 			// Scene events arrive in bursts; the 250 ms delay coalesces them into one Reload.
@@ -162,7 +160,7 @@ namespace Dental.CAD.ViewModels
 			var loj = new List<VisibilityItem>();
 			var vo = new List<VisibilityItem>();
 			var t = new List<VisibilityItem>();
-			var srcs = new List<system.Tuple<eDentalObject, List<VisibilityItem>>>();
+			var srcs = new List<Tuple<eDentalObject, List<VisibilityItem>>>();
 
 			foreach (var b in sts)
 			{
@@ -313,7 +311,7 @@ namespace Dental.CAD.ViewModels
 			foreach (var g in items) Objects.Add(g);
 		}
 
-		void OnUpdatedOnEvent(object s, IReadOnlyCollection<prototype> e) => _lazyUpdate.NotifyStateChange();
+		void OnUpdatedOnEvent(object s, IReadOnlyCollection<VisLibRendererBase> e) => _lazyUpdate.NotifyStateChange();
 
 		private static string ComputeXOfYLabel(string x, string y)
 		{
@@ -321,9 +319,9 @@ namespace Dental.CAD.ViewModels
 			// non-rooted path that neither contains the other yields the "X of Y" label.
 			if (string.IsNullOrEmpty(x)) return y;
 			if (string.IsNullOrEmpty(y)) return x;
-			if (x.Contains(y, system.StringComparison.InvariantCultureIgnoreCase)) return x;
-			if (y.Contains(x, system.StringComparison.InvariantCultureIgnoreCase)) return y;
-			if (!string.IsNullOrEmpty(x) && !stdunit.IO.Legacy.IsPathRooted(x))
+			if (x.Contains(y, StringComparison.InvariantCultureIgnoreCase)) return x;
+			if (y.Contains(x, StringComparison.InvariantCultureIgnoreCase)) return y;
+			if (!string.IsNullOrEmpty(x) && !UtilsCore.IO.Legacy.IsPathRooted(x))
 				y = Resources.GetString("Object_XOfY", x, y);
 			return y;
 		}
