@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using A = Dental.CAD.Tools.Tools;
+using CadTools = Dental.CAD.Tools.Tools;
 using Dental.VisLibPP.Core;
 using D = Dental.Utils;
 using VL = Dental.VisLib;
@@ -69,18 +69,18 @@ namespace Dental.CAD.ViewModels
                     // added to it.
                     if (first)
                     {
-                        success &= !!await A.Copy(new[] { o }, new[] { m }).WaitUntilFinishedAndReportStatusEx();
+                        success &= await CadTools.Copy(new[] { o }, new[] { m }).WaitUntilFinishedAndReportStatusEx();
                     }
                     else
                     {
-                        success &= !!await A.AddMeshes(m, o, m).WaitUntilFinishedAndReportStatusEx();
+                        success &= await CadTools.AddMeshes(m, o, m).WaitUntilFinishedAndReportStatusEx();
                     }
                     first = false;
                 }
 
                 // A null result from the alignment counts as failure.
-                success &= (await A.KeyBasedAutoAlignment(movOs, refO, m).WaitUntilFinishedAndGetResult()).GetValueOrDefault();
-                success &= !!await VisLib.Core.Tools.Destroy(new[] { m }).WaitUntilFinishedAndReportStatusEx();
+                success &= (await CadTools.KeyBasedAutoAlignment(movOs, refO, m).WaitUntilFinishedAndGetResult()).GetValueOrDefault();
+                success &= await VisLib.Core.Tools.Destroy(new[] { m }).WaitUntilFinishedAndReportStatusEx();
             }
             else
             {
@@ -93,7 +93,7 @@ namespace Dental.CAD.ViewModels
                     if (movO.IsUpper()) refO = refOs.FirstOrDefault(o => o.IsUpper());
                     if (refO.IsNull()) refO = refOs.FirstOrDefault();
 
-                    success &= (await A.KeyBasedAutoAlignment(new[] { movO }, refO, movO).WaitUntilFinishedAndGetResult()).GetValueOrDefault();
+                    success &= (await CadTools.KeyBasedAutoAlignment(new[] { movO }, refO, movO).WaitUntilFinishedAndGetResult()).GetValueOrDefault();
                 }
             }
 
