@@ -22,10 +22,9 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Numerics;
 using System.Threading.Tasks;
-using c = Dental.VisLib.Extensions;
-using r = Dental.VisLib.Core.Tools;
-using v = Dental.VisLibPP.Extensions;
-using v2 = Dental.VisLibPP.Extensions2;
+using VisLibExtensions = Dental.VisLib.Extensions;
+using VisTools = Dental.VisLib.Core.Tools;
+using Extensions2 = Dental.VisLibPP.Extensions2;
 
 namespace Dental.CAD.Tools {
   public static partial class Tools {
@@ -144,7 +143,7 @@ namespace Dental.CAD.Tools {
       // When transform is given it is applied instead of m, but m is always the value returned.
       Matrix4x4 t = transform ?? m;
       eDentalObject handle = (eDentalObject)(isUpper ? 0x0400041000080000L : 0x0400042000080000L);
-      await r.Transform(t, [handle], true).WaitUntilFinished();
+      await VisTools.Transform(t, [handle], true).WaitUntilFinished();
       return m;
     }
 
@@ -152,7 +151,7 @@ namespace Dental.CAD.Tools {
       if (t?.LibraryFolder == null)
         return false;
       eDentalObject blankHandle = (eDentalObject)(upper ? 0x0400041000080000L : 0x0400042000080000L);
-      Matrix4x4? m = await r.GetTotalTransformAsync(blankHandle);
+      Matrix4x4? m = await VisTools.GetTotalTransformAsync(blankHandle);
       string blankFilename;
       if (isConfigurable) {
         blankFilename = upper ? t.UpperConfigurableGingivaLoadFilename : t.LowerConfigurableGingivaLoadFilename;
@@ -170,7 +169,7 @@ namespace Dental.CAD.Tools {
       if (!isOnlyLoadOrConfigurableLoad) {
         Matrix4x4? extraM = null;
         if (m != null) {
-          MeshData md = await r.GetMesh(blankHandle).WaitUntilFinishedAndGetResultEx();
+          MeshData md = await VisTools.GetMesh(blankHandle).WaitUntilFinishedAndGetResultEx();
           Geometry geo = md.AsGeometry();
           // The mesh is read in world space, so the current total transform is undone before
           // bounds are measured. m is reapplied afterwards.
@@ -183,7 +182,7 @@ namespace Dental.CAD.Tools {
           // 30 - 10 - 10 = 10 and the lower blank gets 10 + 30 - 10 = 30.
           extraM = Matrix4x4.CreateTranslation(center.X, center.Y, upper ? 30 - center.Z - size.Z / 2 : center.Z + 30 - size.Z / 2);
         }
-        await r.FakeBlankMeshEx(blankHandle, extraM, false).WaitUntilFinishedAndReportStatus();
+        await VisTools.FakeBlankMeshEx(blankHandle, extraM, false).WaitUntilFinishedAndReportStatus();
       } else {
         // A missing filename is logged and still counts as success, and the blank is left
         // unchanged.
@@ -191,19 +190,19 @@ namespace Dental.CAD.Tools {
           RunningLog.Instance.WriteLine("{0} *** Couldn't load meshes of {1} teethmaster", nameof(LoadOrReplaceMillingBlankAsync), t);
           return true;
         }
-        if (!await r.SetMeshEx(t.LibraryFolder, blankFilename, App.Current.D3DMain.GeometryManager, blankHandle, false).WaitUntilFinishedAndReportStatus())
+        if (!await VisTools.SetMeshEx(t.LibraryFolder, blankFilename, App.Current.D3DMain.GeometryManager, blankHandle, false).WaitUntilFinishedAndReportStatus())
           return false;
       }
       // An existing transform is restored onto the new mesh, so the occlusion matrix from the
       // library is used only for a blank that had no transform before.
       if (m != null) {
-        if (!await r.Transform(m.Value, [blankHandle], false).WaitUntilFinishedAndReportStatus())
+        if (!await VisTools.Transform(m.Value, [blankHandle], false).WaitUntilFinishedAndReportStatus())
           return false;
         return true;
       }
       Matrix4x4? transformation = upper ? t.InformationUpperJaw?.OcclusionPositionMatrix?.Matrix : t.InformationLowerJaw?.OcclusionPositionMatrix?.Matrix;
       if (transformation != null) {
-        DispatchedParallelTask task = r.Transform((Matrix4x4)transformation, [blankHandle], false);
+        DispatchedParallelTask task = VisTools.Transform((Matrix4x4)transformation, [blankHandle], false);
         await task.WaitUntilFinished();
         if (!task.Succeeded)
           return false;
@@ -249,18 +248,18 @@ namespace Dental.CAD.Tools {
         }
         // The plain load file takes priority over the configurable one when both are named.
         if (!string.IsNullOrEmpty(uj.UpperGingivaLoadFilename)) {
-          await c.WhenAllNonNull(r.SetMeshEx(uj.LibraryFolder, uj.UpperGingivaLoadFilename!, gm, uDst, true));
-          await c.WhenAllNonNull(TransformAsSource(uSrc, [uDst], true));
+          await VisLibExtensions.WhenAllNonNull(VisTools.SetMeshEx(uj.LibraryFolder, uj.UpperGingivaLoadFilename!, gm, uDst, true));
+          await VisLibExtensions.WhenAllNonNull(TransformAsSource(uSrc, [uDst], true));
         } else if (!string.IsNullOrEmpty(uj.UpperConfigurableGingivaLoadFilename)) {
-          await c.WhenAllNonNull(r.SetMeshEx(uj.LibraryFolder, uj.UpperConfigurableGingivaLoadFilename!, gm, uDst, true));
-          await c.WhenAllNonNull(TransformAsSource(uSrc, [uDst], true));
+          await VisLibExtensions.WhenAllNonNull(VisTools.SetMeshEx(uj.LibraryFolder, uj.UpperConfigurableGingivaLoadFilename!, gm, uDst, true));
+          await VisLibExtensions.WhenAllNonNull(TransformAsSource(uSrc, [uDst], true));
         }
         if (!string.IsNullOrEmpty(lj.LowerGingivaLoadFilename)) {
-          await c.WhenAllNonNull(r.SetMeshEx(lj.LibraryFolder, lj.LowerGingivaLoadFilename!, gm, lDst, true));
-          await c.WhenAllNonNull(TransformAsSource(lSrc, [lDst], true));
+          await VisLibExtensions.WhenAllNonNull(VisTools.SetMeshEx(lj.LibraryFolder, lj.LowerGingivaLoadFilename!, gm, lDst, true));
+          await VisLibExtensions.WhenAllNonNull(TransformAsSource(lSrc, [lDst], true));
         } else if (!string.IsNullOrEmpty(lj.LowerConfigurableGingivaLoadFilename)) {
-          await c.WhenAllNonNull(r.SetMeshEx(lj.LibraryFolder, lj.LowerConfigurableGingivaLoadFilename!, gm, lDst, true));
-          await c.WhenAllNonNull(TransformAsSource(lSrc, [lDst], true));
+          await VisLibExtensions.WhenAllNonNull(VisTools.SetMeshEx(lj.LibraryFolder, lj.LowerConfigurableGingivaLoadFilename!, gm, lDst, true));
+          await VisLibExtensions.WhenAllNonNull(TransformAsSource(lSrc, [lDst], true));
         }
       }
       core.NoUpperMillingBlank.Set(deleteUpperBlank);
@@ -275,14 +274,14 @@ namespace Dental.CAD.Tools {
       // A jaw with no blank from the library gets a fake one, aligned to its source jaw so it is
       // not left at the origin.
       if (deleteUpperBlank) {
-        await c.WhenAllNonNull(r.FakeBlankMeshEx(uDst, null, true));
-        await c.WhenAllNonNull(AlignToTeethmaster(uSrc, uDst));
+        await VisLibExtensions.WhenAllNonNull(VisTools.FakeBlankMeshEx(uDst, null, true));
+        await VisLibExtensions.WhenAllNonNull(AlignToTeethmaster(uSrc, uDst));
       }
       if (deleteLowerBlank) {
-        await c.WhenAllNonNull(r.FakeBlankMeshEx(lDst, null, true));
-        await c.WhenAllNonNull(AlignToTeethmaster(lSrc, lDst));
+        await VisLibExtensions.WhenAllNonNull(VisTools.FakeBlankMeshEx(lDst, null, true));
+        await VisLibExtensions.WhenAllNonNull(AlignToTeethmaster(lSrc, lDst));
       }
-      await c.WhenAllNonNull(App.Current.D3DMain.GetRenderer<DentalMeshRenderer>(uDst)?.RefreshMeshFromCoreAsync(), App.Current.D3DMain.GetRenderer<DentalMeshRenderer>(lDst)?.RefreshMeshFromCoreAsync());
+      await VisLibExtensions.WhenAllNonNull(App.Current.D3DMain.GetRenderer<DentalMeshRenderer>(uDst)?.RefreshMeshFromCoreAsync(), App.Current.D3DMain.GetRenderer<DentalMeshRenderer>(lDst)?.RefreshMeshFromCoreAsync());
     }
 
     public static DispatchedParallelTask AlignToTeethmaster(eDentalObject src, eDentalObject dst) {
@@ -294,7 +293,7 @@ namespace Dental.CAD.Tools {
           // Vertices are flattened onto the XY plane, so the alignment moves only in X and Y and
           // keeps the source's Z placement from tm.
           Vector3[] vsD = [.. dmd.Vertices.SplitByIntoArray(3, (v) => v.ToVector3().XY0())];
-          Vector3 cD = v2.ComputeBoundingBodyCenter(vsD);
+          Vector3 cD = Extensions2.ComputeBoundingBodyCenter(vsD);
           if (t.FailTaskIf(API.getTotalTransform((ulong)src, out var tm), nameof(API.getTotalTransform), src) ||
               t.FailTaskIf(API.getMesh((ulong)src, out var smd), nameof(API.getMesh), src))
             return;
@@ -302,7 +301,7 @@ namespace Dental.CAD.Tools {
           // offset is applied ahead of tm in the matrix product.
           Matrix4x4 im = tm.ToMatrix4x4().InvertM();
           Vector3[] vsS = [.. smd.Vertices.SplitByIntoArray(3, (v) => Vector3.Transform(v.ToVector3(), im).XY0())];
-          Vector3 cS = v2.ComputeBoundingBodyCenter(vsS);
+          Vector3 cS = Extensions2.ComputeBoundingBodyCenter(vsS);
           Vector3 d = cS - cD;
           Matrix4x4 m = Matrix4x4.CreateTranslation(d) * tm.ToMatrix4x4();
           if (t.FailTaskIf(API.transform((ulong)dst, m.ToArray()), nameof(API.transform), dst))
