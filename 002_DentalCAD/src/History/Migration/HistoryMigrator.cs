@@ -12,7 +12,6 @@ using System.Text;
 using static Dental.VisLib.Core.Tools;
 using Dental.VisLib.Core;
 using Core3D_WinRT;
-using JsonDataPath_V0 = Dental.Utils.Resources;
 using Dental.Utils.MVVM;
 
 namespace Dental.CAD.History.Migration
@@ -59,7 +58,7 @@ namespace Dental.CAD.History.Migration
 			// files.
 			await CopyFolderAndRemoveBackupFiles(sourceFolder, dFolder);
 
-			string file = string.Format(JsonDataPath_V0.GetString("UndoFileFormat"), appMode, "History", "");
+			string file = string.Format(Resources.GetString("UndoFileFormat"), appMode, "History", "");
 			HistoryList data = await DataStorage.DeserializeJsonData<HistoryList>(dFolder, file, true);
 			// A V0 file holds a bare list, so data is null and the list form is checked; with a
 			// missing or unreadable file, the stage is skipped.
