@@ -60,12 +60,12 @@ namespace Dental.CAD.ViewModels
             })));
             // Each command writes this target's Guid into the matching part's selection in the
             // context.
-            this.ActivateSelfU1 = new AsyncRelayCommand(this.RCCA("ActivateSelfU1", false, false, false, false), null, (Func<Task>)(() => b.SelectedExportTargetU1.SetAsync(this.Data, false, true, false)));
-            this.ActivateSelfL1 = new AsyncRelayCommand(this.RCCA("ActivateSelfL1", false, false, false, false), null, (Func<Task>)(() => b.SelectedExportTargetL1.SetAsync(this.Data, false, true, false)));
-            this.ActivateSelfU2 = new AsyncRelayCommand(this.RCCA("ActivateSelfU2", false, false, false, false), null, (Func<Task>)(() => b.SelectedExportTargetU2.SetAsync(this.Data, false, true, false)));
-            this.ActivateSelfL2 = new AsyncRelayCommand(this.RCCA("ActivateSelfL2", false, false, false, false), null, (Func<Task>)(() => b.SelectedExportTargetL2.SetAsync(this.Data, false, true, false)));
-            this.ActivateSelfU3 = new AsyncRelayCommand(this.RCCA("ActivateSelfU3", false, false, false, false), null, (Func<Task>)(() => b.SelectedExportTargetU3.SetAsync(this.Data, false, true, false)));
-            this.ActivateSelfL3 = new AsyncRelayCommand(this.RCCA("ActivateSelfL3", false, false, false, false), null, (Func<Task>)(() => b.SelectedExportTargetL3.SetAsync(this.Data, false, true, false)));
+            this.ActivateSelfU1 = new AsyncRelayCommand(this.RCCA("ActivateSelfU1", false, false, false, false), null, () => b.SelectedExportTargetU1.SetAsync(this.Data, false, true, false));
+            this.ActivateSelfL1 = new AsyncRelayCommand(this.RCCA("ActivateSelfL1", false, false, false, false), null, () => b.SelectedExportTargetL1.SetAsync(this.Data, false, true, false));
+            this.ActivateSelfU2 = new AsyncRelayCommand(this.RCCA("ActivateSelfU2", false, false, false, false), null, () => b.SelectedExportTargetU2.SetAsync(this.Data, false, true, false));
+            this.ActivateSelfL2 = new AsyncRelayCommand(this.RCCA("ActivateSelfL2", false, false, false, false), null, () => b.SelectedExportTargetL2.SetAsync(this.Data, false, true, false));
+            this.ActivateSelfU3 = new AsyncRelayCommand(this.RCCA("ActivateSelfU3", false, false, false, false), null, () => b.SelectedExportTargetU3.SetAsync(this.Data, false, true, false));
+            this.ActivateSelfL3 = new AsyncRelayCommand(this.RCCA("ActivateSelfL3", false, false, false, false), null, () => b.SelectedExportTargetL3.SetAsync(this.Data, false, true, false));
             // Each flag is true while the matching part's selection equals this target, so at most
             // one target per part is active.
             this.IsActiveU1 = new UIPropertyS<bool>(this.UID("IsActiveU1"), UIAutoCompute.Get<bool, Guid>(b.SelectedExportTargetU1, new Func<Guid, bool>((Guid r) => this.Data == r)));
@@ -76,12 +76,12 @@ namespace Dental.CAD.ViewModels
             this.IsActiveL3 = new UIPropertyS<bool>(this.UID("IsActiveL3"), UIAutoCompute.Get<bool, Guid>(b.SelectedExportTargetL3, new Func<Guid, bool>((Guid r) => this.Data == r)));
             // Keys join the display name with the part suffix, e.g. a name "X" gives "XU1", unique
             // per target and part while names differ.
-            this.KeyU1 = new UIPropertyC<string>(this.UID("KeyU1"), UIAutoCompute.Get<string, string>(this.DisplayName, (Func<string, string>)(c => c + "U1")));
-            this.KeyL1 = new UIPropertyC<string>(this.UID("KeyL1"), UIAutoCompute.Get<string, string>(this.DisplayName, (Func<string, string>)(d => d + "L1")));
-            this.KeyU2 = new UIPropertyC<string>(this.UID("KeyU2"), UIAutoCompute.Get<string, string>(this.DisplayName, (Func<string, string>)(e => e + "U2")));
-            this.KeyL2 = new UIPropertyC<string>(this.UID("KeyL2"), UIAutoCompute.Get<string, string>(this.DisplayName, (Func<string, string>)(f => f + "L2")));
-            this.KeyU3 = new UIPropertyC<string>(this.UID("KeyU3"), UIAutoCompute.Get<string, string>(this.DisplayName, (Func<string, string>)(g => g + "U3")));
-            this.KeyL3 = new UIPropertyC<string>(this.UID("KeyL3"), UIAutoCompute.Get<string, string>(this.DisplayName, (Func<string, string>)(h => h + "L3")));
+            this.KeyU1 = new UIPropertyC<string>(this.UID("KeyU1"), UIAutoCompute.Get<string, string>(this.DisplayName, name => name + "U1"));
+            this.KeyL1 = new UIPropertyC<string>(this.UID("KeyL1"), UIAutoCompute.Get<string, string>(this.DisplayName, name => name + "L1"));
+            this.KeyU2 = new UIPropertyC<string>(this.UID("KeyU2"), UIAutoCompute.Get<string, string>(this.DisplayName, name => name + "U2"));
+            this.KeyL2 = new UIPropertyC<string>(this.UID("KeyL2"), UIAutoCompute.Get<string, string>(this.DisplayName, name => name + "L2"));
+            this.KeyU3 = new UIPropertyC<string>(this.UID("KeyU3"), UIAutoCompute.Get<string, string>(this.DisplayName, name => name + "U3"));
+            this.KeyL3 = new UIPropertyC<string>(this.UID("KeyL3"), UIAutoCompute.Get<string, string>(this.DisplayName, name => name + "L3"));
         }
 
         public IRelayCommand ActivateSelfU1 { get; }

@@ -21,7 +21,7 @@ namespace Dental.CAD.ViewModels
         {
             // The name is recomputed from the entry text and re-translated on language change.
             this.ActivateCmd = new AsyncRelayCommand(this.RCCA("ActivateCmd", false, false, false, false), null, new Func<Task>(this.ActivateImplAsync));
-            this.Name = new UIPropertyC<string>(this.UID("Name"), UIAutoCompute.Get<string>((Func<string>)(() => Dental.Utils.Resources.GetString("Export_Button_ActivateMaterialConfiguration", this.Data))));
+            this.Name = new UIPropertyC<string>(this.UID("Name"), UIAutoCompute.Get<string>(() => Dental.Utils.Resources.GetString("Export_Button_ActivateMaterialConfiguration", this.Data)));
             this.Translate(this.Name);
         }
 
