@@ -103,7 +103,7 @@ namespace Dental.CAD.ViewModels
             // skipped if no backup was ever taken.
             if (this._undoIndex.HasValue)
             {
-                DispatchedParallelTask task = new DispatchedParallelTask((DispatchedParallelTask.Execute)(t => t.FailTaskIf(Core3D_WinRT.API.destroyBackupsAfter((ulong)o, this._undoIndex.Value), "destroyBackupsAfter", o)), null, new eDentalObject[1]
+                DispatchedParallelTask task = new DispatchedParallelTask(t => t.FailTaskIf(Core3D_WinRT.API.destroyBackupsAfter((ulong)o, this._undoIndex.Value), "destroyBackupsAfter", o), null, new eDentalObject[1]
                 {
           o
                 });
