@@ -50,13 +50,13 @@ namespace Dental.CAD.History
             // width of 400 gives 345 for a step and 329.5 for a tool.
             FullWidthD = new UIPropertyS<double>(UID("FullWidthD")
                 , UIAutoCompute.Get<double, double>(vm.WizardWidth
-                , ww => Math.Max(100d, ww - 80d + 25d - eti() * LevelShift)));
+                , ww => Math.Max(100d, ww - 80d + 25d - NestingLevel() * LevelShift)));
 
             // Same as FullWidthD without the extra 25; a wizard width of 400 gives 320 for a step
             // and 304.5 for a tool.
             ShrunkWidthD = new UIPropertyS<double>(UID("ShrunkWidthD")
                 , UIAutoCompute.Get<double, double>(vm.WizardWidth
-                      	, ww => Math.Max(100d, ww - 80d - eti() * LevelShift)));
+                      	, ww => Math.Max(100d, ww - 80d - NestingLevel() * LevelShift)));
 
             ShrunkWidth = new UIPropertyS<GridLength>(UID("ShrunkWidth")
                     , UIAutoCompute.Get<GridLength, double>(ShrunkWidthD, w => new GridLength(w)));
@@ -133,6 +133,6 @@ namespace Dental.CAD.History
         public UIPropertyS<bool> IsExpanded { get; }
         public UIPropertyS<bool> IsSelected { get; } 
 
-        private int eti() => this is ToolHistoryItem ? 1 : 0;
+        private int NestingLevel() => this is ToolHistoryItem ? 1 : 0;
     }
 }

@@ -30,11 +30,11 @@ public class SettingsPSExportViewModel : AsyncInitViewModel
                     PSExportList, this, (a, b) => new SettingsPSExportInParentViewModel(a, b));
             PrinterSelection = new UIPropertyC<WorkType>(UID(nameof(PrinterSelection)));
             AddFTPExportCmd = new RelayCommand<WorkType>(RCCA(nameof(AddFTPExportCmd)),
-                new RelayCommand<WorkType>.CA(p => p != null), p => dto(EPSExportType.FTP, p));
+                new RelayCommand<WorkType>.CA(p => p != null), p => AddExport(EPSExportType.FTP, p));
             AddUNCExportCmd = new RelayCommand<WorkType>(RCCA(nameof(AddUNCExportCmd)),
-                new RelayCommand<WorkType>.CA(p => p != null), p => dto(EPSExportType.UNC, p));
+                new RelayCommand<WorkType>.CA(p => p != null), p => AddExport(EPSExportType.UNC, p));
             AddRepRapExportCmd = new RelayCommand<WorkType>(RCCA(nameof(AddRepRapExportCmd)),
-                new RelayCommand<WorkType>.CA(p => p != null), p => dto(EPSExportType.RepRap, p));
+                new RelayCommand<WorkType>.CA(p => p != null), p => AddExport(EPSExportType.RepRap, p));
             RemoveExportCmd = new RelayCommand<SettingsPSExportInParentViewModel>(RCCA(nameof(RemoveExportCmd)), null,
                 p => PSExportList.Remove(p.Data));            
             ManageLPLsCmd = new RelayCommand(RCCA(nameof(ManageLPLsCmd)), null, () =>
@@ -136,7 +136,7 @@ public class SettingsPSExportViewModel : AsyncInitViewModel
         /// A printer chosen in the UI becomes a new export. Its display name and short name are
         /// stored as PrinterMUL and PrinterID.
         /// </summary>
-        private void dto(EPSExportType type, WorkType p) =>
+        private void AddExport(EPSExportType type, WorkType p) =>
             PSExportList.Add(new PSExportViewModel(type, (p.DisplayNameMUL, p.ShortName)));
 
         /// <summary>

@@ -312,18 +312,18 @@ namespace Dental.Utils.Core
                     // matters. The Default (system) theme merges nothing.
                     await AsyncTasks.RunInUIAsync(() =>
                     {
-                        der(@"Theme/Default/Theme.xaml"); // default settings for the brand
-                        der(@"Theme/Light/Theme.xaml"); // light theme settings
-                        der(@"Theme/Default/ThemeControls.xaml"); // my controls
+                        MergeThemeDictionary(@"Theme/Default/Theme.xaml"); // default settings for the brand
+                        MergeThemeDictionary(@"Theme/Light/Theme.xaml"); // light theme settings
+                        MergeThemeDictionary(@"Theme/Default/ThemeControls.xaml"); // my controls
                     });
                 }
                 else if (themeMode == ElementTheme.Dark)
                 {
                     await AsyncTasks.RunInUIAsync(() =>
                     {
-                        der(@"Theme/Default/Theme.xaml"); // default settings for the brand
-                        der(@"Theme/Dark/Theme.xaml"); // dark theme settings
-                        der(@"Theme/Default/ThemeControls.xaml"); // my controls
+                        MergeThemeDictionary(@"Theme/Default/Theme.xaml"); // default settings for the brand
+                        MergeThemeDictionary(@"Theme/Dark/Theme.xaml"); // dark theme settings
+                        MergeThemeDictionary(@"Theme/Default/ThemeControls.xaml"); // my controls
                     });
                 }
 
@@ -358,7 +358,7 @@ namespace Dental.Utils.Core
             ApplicationView.PreferredLaunchWindowingMode = ApplicationViewWindowingMode.Auto;
         }
 
-        internal static void der(string fName)
+        internal static void MergeThemeDictionary(string fName)
         {
             Application.Current.Resources.MergedDictionaries.Add(new ResourceDictionary() { Source = new Uri(@"ms-appx:///AppResources/" + fName, UriKind.RelativeOrAbsolute) });
         }

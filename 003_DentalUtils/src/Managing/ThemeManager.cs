@@ -45,7 +45,7 @@ namespace Dental.Utils.Managing {
 		/// Every lookup gets the "TitleBar" prefix, so "ButtonForegroundColor" reads the resource
 		/// "TitleBarButtonForegroundColor"; a missing resource yields null.
 		/// </summary>
-		internal static Color? ddv(string resource) {
+		internal static Color? GetTitleBarColor(string resource) {
 			return Resources.GetResourceOrNull<Color>("TitleBar" + resource);
 		}
 
@@ -177,14 +177,14 @@ namespace Dental.Utils.Managing {
 			if (titleBar == null) return;
 
 			static void DoIt(AppWindowTitleBar titleBar) {
-				titleBar.ButtonForegroundColor			= ddv("ButtonForegroundColor");
-				titleBar.ButtonHoverForegroundColor		= ddv("ButtonHoverForegroundColor");
-				titleBar.ButtonPressedForegroundColor	= ddv("ButtonPressedForegroundColor");
-				titleBar.ButtonBackgroundColor			= ddv("ButtonBackgroundColor");
-				titleBar.ButtonHoverBackgroundColor		= ddv("ButtonHoverBackgroundColor");
-				titleBar.ButtonPressedBackgroundColor	= ddv("ButtonPressedBackgroundColor");
-				titleBar.ButtonInactiveForegroundColor	= ddv("ButtonInactiveForegroundColor");
-				titleBar.ButtonInactiveBackgroundColor	= ddv("ButtonInactiveBackgroundColor");
+				titleBar.ButtonForegroundColor			= GetTitleBarColor("ButtonForegroundColor");
+				titleBar.ButtonHoverForegroundColor		= GetTitleBarColor("ButtonHoverForegroundColor");
+				titleBar.ButtonPressedForegroundColor	= GetTitleBarColor("ButtonPressedForegroundColor");
+				titleBar.ButtonBackgroundColor			= GetTitleBarColor("ButtonBackgroundColor");
+				titleBar.ButtonHoverBackgroundColor		= GetTitleBarColor("ButtonHoverBackgroundColor");
+				titleBar.ButtonPressedBackgroundColor	= GetTitleBarColor("ButtonPressedBackgroundColor");
+				titleBar.ButtonInactiveForegroundColor	= GetTitleBarColor("ButtonInactiveForegroundColor");
+				titleBar.ButtonInactiveBackgroundColor	= GetTitleBarColor("ButtonInactiveBackgroundColor");
 			}
 
 

@@ -295,7 +295,7 @@ namespace Dental.Utils.Testbed
 
         private async static Task ImageTestAsync()
         {
-            Graphics.SoftwareImage4 img = await daq(@"c:\Temp\test.png");
+            Graphics.SoftwareImage4 img = await ReadImageAsync(@"c:\Temp\test.png");
             // Each format is timed separately; the boolean passed to the writer selects the fast
             // or lossy variant.
             using (new Core.RegionTimeMeasurer("BMP", true, false))
@@ -336,15 +336,15 @@ namespace Dental.Utils.Testbed
             }
 
             // Every written file is read back, so decoding of each format is exercised too.
-            await daq(@"c:\Temp\check.bmp");
-            await daq(@"c:\Temp\check.gif");
-            await daq(@"c:\Temp\check.png");
-            await daq(@"c:\Temp\check-fast.png");
-            await daq(@"c:\Temp\check.jpeg");
-            await daq(@"c:\Temp\check-lossy.jpg");
-            await daq(@"c:\Temp\check.tiff");
-            await daq(@"c:\Temp\check-lossy.webp");
-            await daq(@"c:\Temp\check-lossless.webp");
+            await ReadImageAsync(@"c:\Temp\check.bmp");
+            await ReadImageAsync(@"c:\Temp\check.gif");
+            await ReadImageAsync(@"c:\Temp\check.png");
+            await ReadImageAsync(@"c:\Temp\check-fast.png");
+            await ReadImageAsync(@"c:\Temp\check.jpeg");
+            await ReadImageAsync(@"c:\Temp\check-lossy.jpg");
+            await ReadImageAsync(@"c:\Temp\check.tiff");
+            await ReadImageAsync(@"c:\Temp\check-lossy.webp");
+            await ReadImageAsync(@"c:\Temp\check-lossless.webp");
         }
 
         private async static Task DICOMTestAsync()
@@ -395,7 +395,7 @@ namespace Dental.Utils.Testbed
         /// <summary>
         /// Reads a file from disk and decodes it into a BGRA image of any supported format.
         /// </summary>
-        internal async static Task<Graphics.SoftwareImage4> daq(string path)
+        internal async static Task<Graphics.SoftwareImage4> ReadImageAsync(string path)
         {
             byte[] d = await Core.IO.DataStorage.ReadBinaryFileAsync(path);
             return Graphics.ImageFormats.Instance.GetBGRAImage(d);
