@@ -92,7 +92,7 @@ namespace Dental.VisLib.Core
 
         [XmlIgnore]
         public IEnumerable<eDentalObject> DefaultItems => 
-            ahf?.Select(i => i.AsEnum<eDentalObject>() ?? eDentalObject.Null) ?? new eDentalObject[0];
+            _defaults?.Select(i => i.AsEnum<eDentalObject>() ?? eDentalObject.Null) ?? new eDentalObject[0];
 
 
         /// <summary>

@@ -29,7 +29,7 @@ namespace Dental.VisLib.Grammar
         [XmlIgnore] public const string GlobalResolution = "global";
         [XmlIgnore] protected string _conditions;
         [XmlIgnore] protected string _default;
-        [XmlIgnore] protected string[] ahf;
+        [XmlIgnore] protected string[] _defaults;
         [XmlIgnore] protected int _matches;
         [XmlIgnore] protected string _resolveAs;
         [XmlIgnore] private bool _matched;
@@ -336,8 +336,8 @@ namespace Dental.VisLib.Grammar
                 if (useDefaultMatch)
                 {
                     // The flags "any", "all", "visible" and "keepnull" were already removed from
-                    // ahf by ParseDefault, so only term names remain.
-                    defaults = ahf;
+                    // _defaults by ParseDefault, so only term names remain.
+                    defaults = _defaults;
                 }
                 // select all the terms that match the provided evaluation, which is done in Match<T>.MakeMatch
                 if (generic != null || useDefaultMatch)
@@ -729,38 +729,38 @@ namespace Dental.VisLib.Grammar
 
         protected void ParseDefault()
         {
-            ahf = null;
+            _defaults = null;
             _anyDefaultValue = false;
             _allDefaultValue = false;
             _visibleDefaultValue = false;
             _keepNullValue = false;
             if (!string.IsNullOrEmpty(_default))
             {
-                ahf = _default.Split(SeparationTokens, StringSplitOptions.RemoveEmptyEntries);
-                _anyDefaultValue = ahf.Contains(AnyDefaultValueString);
+                _defaults = _default.Split(SeparationTokens, StringSplitOptions.RemoveEmptyEntries);
+                _anyDefaultValue = _defaults.Contains(AnyDefaultValueString);
                 if (_anyDefaultValue)
                 {
                     // Flag words are removed so the remaining entries can be passed straight to
                     // GetDefaultOf.
-                    ahf = ahf.Where(s => !string.Equals(s, AnyDefaultValueString)).ToArray();
+                    _defaults = _defaults.Where(s => !string.Equals(s, AnyDefaultValueString)).ToArray();
                 }
 
-                _allDefaultValue = ahf.Contains(AllDefaultValueString);
+                _allDefaultValue = _defaults.Contains(AllDefaultValueString);
                 if (_allDefaultValue)
                 {
-                    ahf = ahf.Where(s => !string.Equals(s, AllDefaultValueString)).ToArray();
+                    _defaults = _defaults.Where(s => !string.Equals(s, AllDefaultValueString)).ToArray();
                 }
 
-                _visibleDefaultValue = ahf.Contains(VisibleDefaultValueString);
+                _visibleDefaultValue = _defaults.Contains(VisibleDefaultValueString);
                 if (_visibleDefaultValue)
                 {
-                    ahf = ahf.Where(s => !string.Equals(s, VisibleDefaultValueString)).ToArray();
+                    _defaults = _defaults.Where(s => !string.Equals(s, VisibleDefaultValueString)).ToArray();
                 }
 
-                _keepNullValue = ahf.Contains(KeepNullValueString);
+                _keepNullValue = _defaults.Contains(KeepNullValueString);
                 if (_keepNullValue)
                 {
-                    ahf = ahf.Where(s => !string.Equals(s, KeepNullValueString)).ToArray();
+                    _defaults = _defaults.Where(s => !string.Equals(s, KeepNullValueString)).ToArray();
                 }
             }
         }
