@@ -282,7 +282,7 @@ public partial class PrintStudioItem : TileItem,
 
                     if (preparationLine != null && preparationLine.Any())
                     {
-                        item.PreparationLineEx.AddRange(preparationLine);
+                        item.PreparationLine.AddRange(preparationLine.Select(p => p.XYZ()));
                     }
 
                     // This defaults to true, so the implant-geometry margins are used whenever no
