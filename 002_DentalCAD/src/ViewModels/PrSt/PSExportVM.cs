@@ -316,8 +316,8 @@ public class PSExportVM : ToolViewModelBase, IPSExportRoot
             Slices.Set(_sliceViewPosition.Max + 1);
         }
         await VisualizationMethod.SetAsync(methodBefore, enforce:true);
-        // Assumes the united mesh exists on rectangular platforms; a null mesh throws here.
-        if(core.Rectangular.Value) OutOfBounds.Set(core.UnitedMesh!.ComputeBBCounts() != 0, enforce: true);
+        // Without a united mesh nothing can be out of bounds.
+        if(core.Rectangular.Value && core.UnitedMesh != null) OutOfBounds.Set(core.UnitedMesh.ComputeBBCounts() != 0, enforce: true);
         else OutOfBounds.Set(false, enforce: true);
     }
 
