@@ -1420,7 +1420,7 @@ public partial class PSInteractVM : FlipControlledVMBase<Tuple<int, int>>, IGlob
     if (current == D3DApp.EConstraints.ObjectSelection) {
       // Outside rectangular mode, the mode active before selection was picked is remembered so
       // CallbackAsync can restore it after a hit.
-      _previousMode = Rectangular.Value ? D3DApp.EConstraints.ObjectSelection : self.GetAndResetPrevious();
+      _previousMode = Rectangular.Value ? D3DApp.EConstraints.ObjectSelection : previous;
       Task.Run(ToOverviewAsync);
     }
     if (connectorChanged) {
