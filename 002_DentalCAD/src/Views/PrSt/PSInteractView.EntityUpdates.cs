@@ -81,10 +81,10 @@ public sealed partial class PSInteractView
 
         if (entity.SelectedIndication != null)
         {
-            // The selection is set before the items source; reordering these two lines changes
-            // which value the combo box ends up holding.
-            IndicationComboBox.SelectedItem = entity.SelectedIndication.Value;
+            // The items source is set before the selection, since replacing the items source
+            // resets the selection.
             IndicationComboBox.ItemsSource = entity.SelectedIndication.Values;
+            IndicationComboBox.SelectedItem = entity.SelectedIndication.Value;
         }
     }
 
