@@ -94,7 +94,7 @@ namespace Dental.CAD.ViewModels.Expands
                         if (t.FailTaskIf(Core3D_WinRT.API.computeSupportPoints((ulong)handle, Enumerable.Range(0, r.NumVertices).ToArray(), avoid, (uint)ArealDistributionMethod.Value, MinDistance, _maxInclinationAngle.Value, out var pa), "computeSupportPoints", handle)) return;
                         t.SetTaskResult(pa.SplitByIntoArray<float, Vector3>(3, p => p.ToVector3()).ToArray());
                     }, [handle]);
-                    var pts = await task.WaitUntilFinishedAndGetResultEx();
+                    var pts = await task.WaitUntilFinishedAndGetResultEx() ?? Array.Empty<Vector3>();
                     foreach (var pt in pts)
                     {
                         await core.AddSupportPointAsync(pt);
@@ -665,7 +665,7 @@ namespace Dental.CAD.ViewModels.Expands
                     if (t.FailTaskIf(Core3D_WinRT.API.computeSupportPoints((ulong)handle, selection, avoid, (uint)ArealDistributionMethod.Value, MinDistance, _maxInclinationAngle.Value, out var pa), "computeSupportPoints", handle)) return;
                     t.SetTaskResult(pa.SplitByIntoArray<float, Vector3>(3, p => p.ToVector3()).ToArray());
                 }, [handle]);
-                var pts = await task.WaitUntilFinishedAndGetResultEx();
+                var pts = await task.WaitUntilFinishedAndGetResultEx() ?? Array.Empty<Vector3>();
                 foreach (var pt in pts)
                 {
                     await core.AddSupportPointAsync(pt);
