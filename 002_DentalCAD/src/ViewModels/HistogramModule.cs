@@ -108,10 +108,11 @@ namespace Dental.CAD.ViewModels
                 task = _runningTask ??= new DispatchedParallelTaskC<Tuple<float, float, uint[], float[]>?>(t => _processor(t, (ulong)handle), [handle], null, null, false, "AnalysisModule:" + Kind.ToString()); ;
             var r = await task.WaitUntilFinishedAndGetResult();
             // A failed run leaves the previous result in place. A run that returns null stores NaN
-            // bounds and a total of 0.
+            // bounds and a total of 0. A run dropped by Discard meanwhile stores nothing.
             if (task.Succeeded)
                 lock (_lock)
-                    _result = new(r?.Item3, r is null ? float.NaN : r.Item1, r is null ? float.NaN : r.Item2, r is null ? null : r.Item4);
+                    if (ReferenceEquals(_runningTask, task))
+                        _result = new(r?.Item3, r is null ? float.NaN : r.Item1, r is null ? float.NaN : r.Item2, r is null ? null : r.Item4);
         }
         public void Discard()
         {
