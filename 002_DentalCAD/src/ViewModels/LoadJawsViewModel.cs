@@ -328,7 +328,7 @@ namespace Dental.CAD.ViewModels
         /// <summary>
         /// Reverses DisableButtons. The soft lock is lifted only once the counter is back at 3.
         /// Example: with two jaws loading (counter 1), finishing one gives 2, so the lock stays on.
-        /// A facial load never touches the soft lock here.
+        /// A facial load lifts it only while no jaw load is pending.
         /// </summary>
         private void EnableButtons(eDentalObject dentalObject)
         {
@@ -362,6 +362,7 @@ namespace Dental.CAD.ViewModels
                     break;
                 case eDentalObject.FacialScan_UTexMesh:
                     Command4Enabled = true;
+                    BusyMessage.SoftLockScreen = Volatile.Read(ref _button3Counter) is not 3;
                     break;
             }
         }
