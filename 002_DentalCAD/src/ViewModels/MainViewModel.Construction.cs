@@ -178,6 +178,9 @@ public partial class MainViewModel : PaneViewModelBase
         OptionalVM = new AsyncUIPropertyC<ToolViewModelBase>(UID(@"OptionalVM"), new AsyncUIPropertyCA<ToolViewModelBase>(async (enforce, self) =>
         {
             ToolViewModelBase? vm = self.Value;
+            // GetAndResetPrevious consumes the previous value, so it must be read once, here,
+            // before any await that could let another change run.
+            ToolViewModelBase? before = self.GetAndResetPrevious();
             // The pivot point is cleared whenever the incoming tool does not manage it itself.
             // This includes returning to no optional tool (vm == null).
             if (!(vm?.ManagesPivotPoint() ?? false))
@@ -185,9 +188,6 @@ public partial class MainViewModel : PaneViewModelBase
                 await App.Current.D3DMain.SetPivotPointAsync(null);
             }
 
-            // GetAndResetPrevious consumes the previous value, so it must be read once, here,
-            // before any await that could let another change run.
-            ToolViewModelBase? before = self.GetAndResetPrevious();
             // When one optional tool replaces another, the main tool stays hidden. Reactivating it
             // and then hiding it again in the same pass is skipped.
             bool skipMainVMActivation = before != null && vm != null;
