@@ -294,6 +294,7 @@ public class MeshEditorExportViewModel : LoadSaveViewModel
                 var ok = await MainViewModel.ConfirmationDialog(Resources.GetString("WarningExportConflict_Title"), Resources.GetString("WarningExportConflict", conflictedFiles));
                 if (!ok)
                 {
+                    SetAllInProgress(false);
                     return;
                 }
             }
