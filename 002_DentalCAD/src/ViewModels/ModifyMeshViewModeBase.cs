@@ -183,14 +183,13 @@ namespace Dental.CAD.ViewModels
             // to a deleted texture id.
             App.Current.D3DMain.ColorLegendTextureID = 0;
             App.Current.D3DMain.TextureManager.DeleteAndDispose(ref this._colorMapTextureID);
-            // The renderer is disposed before its handle is destroyed, and pending dispatched
-            // tasks are awaited before the flag is reset. This way no task keeps working on a
-            // destroyed object.
+            // Pending dispatched tasks are awaited first, then the renderer is disposed before its
+            // handle is destroyed. This way no task keeps working on a destroyed object.
+            await ParallelAsyncTaskDispatcher.Instance.WaitUntilCompletedAsync();
             await (this._newRenderer?.DisposeAsync() ?? Task.CompletedTask);
             this._newRenderer = null;
             await Dental.VisLib.Core.Tools.Destroy(new[] { this._newHandle }).WaitUntilFinished();
             this._newHandle = eDentalObject.Null;
-            await ParallelAsyncTaskDispatcher.Instance.WaitUntilCompletedAsync();
             // The flag is set back to 1 so the tool is left without an open busy region.
             Interlocked.Exchange(ref this._finishedPreview, 1);
             await UpdateStatusAsync();
