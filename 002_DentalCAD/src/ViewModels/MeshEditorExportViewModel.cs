@@ -301,10 +301,14 @@ public class MeshEditorExportViewModel : LoadSaveViewModel
 
             // The callback runs once per mesh. A failure sets the failed state, and a success
             // reports that mesh's vertex count through ShowProgress.
+            var failed = false;
             await ExportAllMeshesAsync(ExportFiles, destinationFolder, (success, info) =>
             {
                 if (!success)
+                {
+                    failed = true;
                     SetAllInProgress(false, EState.Error, Resources.GetString("WizardContent_ExportFeedback"));
+                }
                 else
                     ShowProgress?.Invoke(this, new ObjectValueChanged<uint>
                     {
@@ -318,6 +322,9 @@ public class MeshEditorExportViewModel : LoadSaveViewModel
             if (Resources.AppModeProperty.Value == eAppMode.ExportDesign)
                 await WriteConstructionInfoFileScanner(destinationFolder, ExportFiles.ToList());
 
+            // A failed mesh keeps the failed state set by the callback.
+            if (failed)
+                return;
             SetAllInProgress(false, EState.Success, Resources.GetString("WizardContent_ExportFeedback"));
             // Clears the last per-mesh vertex hint once the whole export has succeeded.
             ExportHint.Set(null);
