@@ -595,17 +595,18 @@ namespace Dental.CAD.Manager
 
             await MainViewModel.ResetFocusedTabAsync();
 
+            // Re-entry guard. A nested or concurrent call returns true while a step change is
+            // already running, and leaves the flag alone. The running call clears it in finally on
+            // every exit path.
+            if (_inStepping)
+            {
+                return status;
+            }
+
+            _inStepping = true;
+
             try
             {
-                // Re-entry guard. A nested or concurrent call returns true while a step change is
-                // already running. The flag is cleared in finally on every exit path.
-                if (_inStepping)
-                {
-                    return status;
-                }
-
-                _inStepping = true;
-
                 while (true)
                 {
                     Step step = CurrentStep;
