@@ -689,31 +689,36 @@ namespace Dental.CAD.Models
 
         public async Task<bool> EvaluateChecks()
         {
+            CheckCanGoNextDelegate[] checks;
             try
             {
+                // The checks are copied under the lock and run after it is released: they await,
+                // may resume on another thread, and may add or remove checks.
                 ChecksLock.EnterReadLock();
-                var result = true;
-            
-                // The busy message is shown while the checks run and is removed when the method
-                // returns.
-                using var message = new RegionByResource("Message_CheckingConditions");
-
-                foreach (var check in _checks)
-                {
-                    // The loop stops at the first check that returns false.
-                    result &= await check.Invoke();
-                    if (!result)
-                    {
-                        break;
-                    }
-                }
-
-                return result;
+                checks = _checks.ToArray();
             }
             finally
             {
                 ChecksLock.ExitReadLock();
             }
+
+            var result = true;
+
+            // The busy message is shown while the checks run and is removed when the method
+            // returns.
+            using var message = new RegionByResource("Message_CheckingConditions");
+
+            foreach (var check in checks)
+            {
+                // The loop stops at the first check that returns false.
+                result &= await check.Invoke();
+                if (!result)
+                {
+                    break;
+                }
+            }
+
+            return result;
         }
 
         public async Task UpdateSkipStateAsync()
