@@ -333,9 +333,9 @@ namespace Dental.CAD.Tools
             if (g == null) return null;
 
             float[] vs = g.Vertices.CombineUniformIntoArray(v => v.Position.ToArray());
-            // Meshes with no index buffer get the identity sequence 0..n-1. The sequence is built
-            // from vs, which holds three floats per vertex.
-            int[] inds = g.Indices?.ToArray() ?? vs.Select((v, i) => i).ToArray();
+            // Meshes with no index buffer get the identity sequence 0..n-1, one index per vertex;
+            // vs holds three floats per vertex.
+            int[] inds = g.Indices?.ToArray() ?? Enumerable.Range(0, vs.Length / 3).ToArray();
 
             var task = new DispatchedParallelTaskS<eDentalObject>(t =>
             {
