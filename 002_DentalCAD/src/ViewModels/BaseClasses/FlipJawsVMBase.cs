@@ -188,11 +188,11 @@ namespace Dental.CAD.ViewModels.BaseClasses
             List<eDentalObject> groups = new();
             if (hasUpper & hasLower)
             {
-                if (!DataManager.Instance.GetConditionValue("antagonistupperjaw"))
+                if (!DataManager.Instance.GetConditionValue("antagonistlowerjaw"))
                 {
                     groups.Add(eDentalObject.Lower_Jaw_UMesh);
                 }
-                if (!DataManager.Instance.GetConditionValue("antagonistlowerjaw"))
+                if (!DataManager.Instance.GetConditionValue("antagonistupperjaw"))
                 {
                     groups.Add(eDentalObject.Upper_Jaw_UMesh);
                 }
