@@ -206,6 +206,9 @@ namespace Dental.CAD.ViewModels.CuTr
 
 			var copy = GetPointSetsCopy();
 
+			// Slot-1 objects are moved once, with the first jaw that gets a solution.
+			var slot1 = ConvertInputSlot(1, ETernary.Yes).ToList();
+
 			bool hasGlobalSolution = _cumulative is not null && CanRotate.Value;
 
 			for (int i = 0; i < objects.Length; i++)
@@ -234,7 +237,8 @@ namespace Dental.CAD.ViewModels.CuTr
 						var applyTo = new List<eDentalObject>() { o };
 						if (_autoApplyTo is not null)
 							applyTo.Add(_autoApplyTo.Value);
-						applyTo.AddRange(ConvertInputSlot(1, ETernary.Yes));
+						applyTo.AddRange(slot1);
+						slot1.Clear();
 
 						// Read before Transform runs, so the saved points are mapped back into the
 						// jaw's frame from before this step moved it.
@@ -242,8 +246,8 @@ namespace Dental.CAD.ViewModels.CuTr
 
 						var res = m * all;
 
-						// The antagonist (`_autoApplyTo`) and every slot-1 object move by the same
-						// matrix, so they stay aligned with the jaw.
+						// The antagonist (`_autoApplyTo`) and every slot-1 object not yet moved move
+						// by the same matrix, so they stay aligned with the jaw.
 						success &= await VisLib.Core.Tools.Transform(res, applyTo).WaitUntilFinishedAndReportStatusEx();
 
 
