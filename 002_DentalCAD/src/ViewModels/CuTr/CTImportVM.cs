@@ -222,7 +222,7 @@ namespace Dental.CAD.ViewModels.CuTr
                     {
                         if (!eDentalObject.Lower_Jaw_UMesh.ExistsInSm())
                         {
-                            await LoadMeshAsync(fLower, eDentalObject.Lower_Jaw_UMesh, EDataManagerDataType.ScanFile_UpperJaw);
+                            await LoadMeshAsync(fLower, eDentalObject.Lower_Jaw_UMesh, EDataManagerDataType.ScanFile_LowerJaw);
                         }
                         hadContent = true;
                     }
