@@ -46,13 +46,13 @@ namespace Dental.Utils
                 // The soft message takes the newest region of any kind, so a no-lock region can
                 // still show text.
                 softMsg = Regions.LastOrDefault(i => !string.IsNullOrEmpty(i.Message))?.Message ?? string.Empty;
+
+                // This runs inside the lock, so calls racing from several threads apply their
+                // results in the order they read the regions.
+                IsShown = !string.IsNullOrEmpty(msg);
+
+                Message.Set(softMsg, false, true, true);
             }
-
-            // This runs outside the lock, so calls racing from several threads may apply their
-            // results in any order.
-            IsShown = !string.IsNullOrEmpty(msg);
-
-            Message.Set(softMsg, false, true, true);
         }
 
         /// <summary>
