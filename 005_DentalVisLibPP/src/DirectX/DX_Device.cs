@@ -213,9 +213,6 @@ public abstract class DX_Device : IDisposable
       case Format.R8_SNorm:
       case Format.R8_SInt:
       case Format.A8_UNorm:
-      case Format.B8G8R8A8_UNorm:
-      case Format.B8G8R8A8_Typeless:
-      case Format.B8G8R8A8_UNorm_SRgb:
         return 8;
       case Format.R8G8_Typeless:
       case Format.R8G8_UNorm:
@@ -267,6 +264,9 @@ public abstract class DX_Device : IDisposable
       case Format.R10G10B10_Xr_Bias_A2_UNorm:
       case Format.B8G8R8X8_Typeless:
       case Format.B8G8R8X8_UNorm_SRgb:
+      case Format.B8G8R8A8_UNorm:
+      case Format.B8G8R8A8_Typeless:
+      case Format.B8G8R8A8_UNorm_SRgb:
         return 32;
       case Format.R16G16B16A16_Typeless:
       case Format.R16G16B16A16_Float:
