@@ -174,8 +174,8 @@ namespace Dental.VisLibPP.DirectX
                                     // extract the hash part and check for up-to-date
                                     byte[] hash_b = new byte[hash_s_len];
                                     // A cache file shorter than the hash length makes this copy
-                                    // throw; the outer catch swallows it and the read loop runs
-                                    // again.
+                                    // throw; the outer catch swallows it and the build ends
+                                    // there.
                                     Array.Copy(bytecode_encrypted, 0, hash_b, 0, hash_s_len);
                                     string hash_s_b = ASCIIEncoding.ASCII.GetString(hash_b);
                                     if (hash_s_b != hash_s)
@@ -301,7 +301,7 @@ namespace Dental.VisLibPP.DirectX
 
                         shaderCode = null!;
                     }
-                    catch (Exception)
+                    catch (Exception) when (loaded) // a read failure is rethrown to the caller
                     {
                     }
                 }
