@@ -672,8 +672,9 @@ public class Geometry
 		GeometricPrimitives.GenerateCuboid(out var vs, out var es, width: b.X, height: b.Z, depth: b.Y);
 		var m = Matrix4x4.CreateTranslation(a);
 		var mN = Vertex.GetNormalTransformation(m);
+		var n = this.Vertices.Count;
 		this.Vertices.AddRange(vs.Select(v => v.Transform(ref m, ref mN)));
-		this.Indices.AddRange(es);
+		this.Indices.AddRange(es.Select(e => e + n));
 	}
 
 	public void AppendSphere(Vector3 a, float radius)
@@ -681,8 +682,9 @@ public class Geometry
 		GeometricPrimitives.GenerateSphere(out var vs, out var es, Colors.White, radius: radius);
 		var m = Matrix4x4.CreateTranslation(a);
 		var mN = Vertex.GetNormalTransformation(m);
+		var n = this.Vertices.Count;
 		this.Vertices.AddRange(vs.Select(v => v.Transform(ref m, ref mN)));
-		this.Indices.AddRange(es);
+		this.Indices.AddRange(es.Select(e => e + n));
 	}
 
 	public void Clear()

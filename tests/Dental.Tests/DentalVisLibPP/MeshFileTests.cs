@@ -97,4 +97,16 @@ public class MeshFileTests
         Assert.Equal("vn 0 0 1", lines[7]);
         Assert.Equal("f 1/1/1 2/2/2 3/3/3", lines[9]);
     }
+
+    [Fact]
+    public void BoxAppendedAfterATriangleUsesItsOwnCorners()
+    {
+        var g = new Geometry("parts.stl");
+        g.Vertices.AddRange(Triangle.Select(p => new Vertex(p, new Color(1f, 1f, 1f, 1f))));
+        g.Indices.AddRange(new[] { 0, 1, 2 });
+
+        g.AppendBox(new Vector3(10, 0, 0), Vector3.One);
+
+        Assert.All(g.Indices.Skip(3), i => Assert.Equal(10, g.Vertices[i].Position.X, 0.6f));
+    }
 }
