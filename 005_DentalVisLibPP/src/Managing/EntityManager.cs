@@ -66,8 +66,8 @@ public abstract class ManagedEntity
                 i += brandString.Length;
         }
 
-        // If no marker is found, i stays -1 and this range throws.
-        return s[i..];
+        // If no marker is found, i stays -1 and the whole path is compared.
+        return i == -1 ? s : s[i..];
     }
 }
 public class EntityManager<T>where T:ManagedEntity, new()
