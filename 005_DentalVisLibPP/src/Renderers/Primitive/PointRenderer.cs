@@ -280,8 +280,8 @@ namespace Dental.VisLibPP.Renderers.Primitive
                 // A rejected hit leaves the point where it is and counts as no movement.
                 if (!PassRestrictions(hit))
                     return false;
-                await SetSpherePositionAsync(hit.PointObjectSpace);
                 _closestVertexID = hit.GetVertexClosestToHit();
+                await SetSpherePositionAsync(hit.PointObjectSpace);
                 dirty = true;
             }
             else
