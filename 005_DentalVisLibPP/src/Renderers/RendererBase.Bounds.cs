@@ -211,9 +211,8 @@ namespace Dental.VisLibPP.Renderers
         public static float ComputeZMiddle(IEnumerable<Vector3> pts)
         {
             var _pts = pts.ToArray();
-            // Half of the greatest Z, not the midpoint of the Z range; points from Z 2 to Z 10
-            // give 5.
-            return _pts.Length == 0 ? 0 : _pts.Max(pt => pt.Z) * 0.5f;
+            // The midpoint of the Z range; points from Z 2 to Z 10 give 6.
+            return _pts.Length == 0 ? 0 : (_pts.Min(pt => pt.Z) + _pts.Max(pt => pt.Z)) * 0.5f;
         }
         public static Vector3 ComputeCentroidAndRadiusCircle(IEnumerable<Vector2> pts)
         {

@@ -2,6 +2,7 @@ using System.Numerics;
 using System.Runtime.InteropServices;
 using Dental.VisLibPP.Application3D;
 using Dental.VisLibPP.DirectX.Utils;
+using Dental.VisLibPP.Renderers;
 using Xunit;
 
 namespace Dental.Tests.DentalVisLibPP;
@@ -38,5 +39,11 @@ public class BoundingBodyTests
         Assert.Equal(1.25f, slanted!.Value, 4);
         // Points away along the axis: both caps lie behind the origin.
         Assert.Null(GeometricPrimitives.IntersectCylinder(new Vortice.Mathematics.Ray(new Vector3(0, 2, 0), Vector3.UnitY), 1, 1, false, out _));
+    }
+
+    [Fact]
+    public void ZMiddleIsTheMiddleOfTheZRange()
+    {
+        Assert.Equal(6, RendererBase.ComputeZMiddle(new[] { new Vector3(0, 0, 2), new Vector3(1, 1, 10) }));
     }
 }
