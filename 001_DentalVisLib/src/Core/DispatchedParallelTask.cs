@@ -666,7 +666,8 @@ public class DispatchedParallelTask : IDispatchedParallelTask
 
     protected void CastException()
     {
-        // Throws only after EnableException has been called, both before and after the fetch wait.
-        if (_enableException) throw new Exception("The execution of the task failed!");
+        // Throws only for a failed or incomplete task after EnableException has been called, both
+        // before and after the fetch wait.
+        if (_enableException && (_failed || _incomplete)) throw new Exception("The execution of the task failed!");
     }
 }
