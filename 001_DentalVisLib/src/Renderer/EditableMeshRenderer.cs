@@ -621,7 +621,9 @@ namespace Dental.VisLib.Renderer
       PointRenderer p = SelectedPoint;
       PointRenderer p2 = null;
       OnToothObject m = Target.EditingMode.Value;
-      OnToothObject.EKind kind = m.Kind;
+      // A null mode (translation and rotation) touches no point or curve: the grab goes to the
+      // base class, as in NoContact.
+      OnToothObject.EKind kind = m?.Kind ?? OnToothObject.EKind.NoContact;
       if(kind == OnToothObject.EKind.NoEdit) return EHitMedium.Nothing;
       if(source.IsLeftMouseButtonClicked && kind != OnToothObject.EKind.NoContact)
       {
@@ -1010,7 +1012,7 @@ namespace Dental.VisLib.Renderer
     public override async Task<bool> MouseGrabMoveAsync(InteractionSource source)
     {
       OnToothObject m = Target.EditingMode.Value;
-      OnToothObject.EKind kind = m.Kind;
+      OnToothObject.EKind kind = m?.Kind ?? OnToothObject.EKind.NoContact;
       if(kind == OnToothObject.EKind.NoEdit) return false;
       // Once something was deleted on press, the rest of the drag is swallowed.
       if(_deletedAnything)
