@@ -140,17 +140,18 @@ public partial class PrintStudioItem : TileItem,
                 foreach (var ciFile in ci.ConstructionFile)
                 {
                     //is ci file a scan file
-                    hasScanFile |= ci.ScanFiles.Any(scan => scan.FileName == fileName);
+                    bool isScanFile = ci.ScanFiles.Any(scan => scan.FileName == fileName);
                     var fileTeeth = ci.Teeth
                         .Where(x => ciFile.ToothNumbers.Contains(x.ToothNumber))
                         .ToArray();
-                    hasScanFile |= fileTeeth
+                    isScanFile |= fileTeeth
                         .Any(x => x.ReconstructionType == "scan" && x.ToothScanFileName == fileName);
+                    hasScanFile |= isScanFile;
 
-                    // hasScanFile carries over between construction files and between info files,
-                    // so once one scan match is found, every later construction file also counts
-                    // as matching.
-                    bool currentScanFileMatch = ciFile.MatchFile(fileName) | hasScanFile;
+                    // hasScanFile carries over between construction files and between info files
+                    // for the result; the match, as in the loop above, takes only this info file
+                    // and construction file.
+                    bool currentScanFileMatch = ciFile.MatchFile(fileName) | isScanFile;
                     if (!currentScanFileMatch) continue;
 
                     toothNumbers = ciFile.ToothNumbers;
