@@ -42,9 +42,9 @@ namespace Dental.CAD.Logic.PrSt
                 // The constants are applied as given: the mass is divided by 0.00097 and then
                 // 56.548668 is subtracted, which gives the volume the sphere must have.
                 var targetMass = balancingMass.Value / 0.00097f - 56.548668f;
-                // This inverts V = 4/3·π·r³, using an exponent of 0.33 in place of an exact cube
-                // root. For example, a volume of 4.18879 gives a radius of about 1.
-                var targetRadius = MathF.Pow(targetMass * 3 / 4 / MathF.PI, (float)0.33);
+                // This inverts V = 4/3·π·r³ with a cube root. For example, a volume of 4.18879
+                // gives a radius of about 1.
+                var targetRadius = MathF.Pow(targetMass * 3 / 4 / MathF.PI, 1 / 3f);
 
                 //This is not really a scanned teeth, FullMeshPath isnt real
                 geo = new VisLibPP.FileFormats.Geometry(FullMeshPath);
