@@ -43,8 +43,8 @@ namespace Dental.CAD.Logic.PrSt
             pws.Header.UvLightOffTime = psCore.GetFloatParameter("NormalLightOffTime", "0");
             pws.Header.BottomLayerExposureTime = psCore.GetFloatParameter("BottomExposure", "0");
             pws.Header.BottomLayersNum = (uint)psCore.GetIntParameter("BottomLayerCount", "0");
-            // Lift height is converted with the same 0.001 factor here, while the per-layer values
-            // below use the raw parameter.
+            // Lift height is converted with the same 0.001 factor here and in the per-layer values
+            // below.
             pws.Header.LiftHeight = psCore.GetFloatParameter("NormalLiftHeight", "0") * 0.001f;
             pws.Header.LiftSpeed = psCore.GetFloatParameter("NormalLiftSpeed", "0");
             pws.Header.DropSpeed = psCore.GetFloatParameter("RetractSpeed", "0");
@@ -83,7 +83,7 @@ namespace Dental.CAD.Logic.PrSt
             // Per-layer exposure comes from ExposureTime, a different key from the header's
             // NormalExposure.
             float exposureNormal = psCore.GetFloatParameter("ExposureTime", "0");
-            float liftHeightNormal = psCore.GetFloatParameter("NormalLiftHeight", "0");
+            float liftHeightNormal = psCore.GetFloatParameter("NormalLiftHeight", "0") * 0.001f;
             float liftSpeedNormal = psCore.GetFloatParameter("NormalLiftSpeed", "0");
 
             for (int i = 0; i < LayerImages.Count; ++i)
