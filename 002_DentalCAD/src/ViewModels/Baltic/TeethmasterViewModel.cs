@@ -440,10 +440,10 @@ public class TeethmasterViewModel : BaseItemViewModel<Solbenor, Teethmaster> {
 
     (Matrix4x4 lM, Matrix4x4 uM) = GetLowerUpperMatrices(m);
 
-    // Places both milling blanks under the full transform m, not under lM/uM. The returned
-    // matrices are the previous blank transforms, kept so the move can be undone below.
-    Matrix4x4 backupTransformLower = await Tools.TransformMillingBlankAsync(false, m);
-    Matrix4x4 backupTransformUpper = await Tools.TransformMillingBlankAsync(true, m);
+    // Places each milling blank under its own jaw's transform lM/uM. The returned matrices are
+    // the transforms just applied, kept so the move can be undone below.
+    Matrix4x4 backupTransformLower = await Tools.TransformMillingBlankAsync(false, lM);
+    Matrix4x4 backupTransformUpper = await Tools.TransformMillingBlankAsync(true, uM);
 
     // Looks for overlaps between the set's meshes and the milling blank meshes. Both blanks were
     // temporarily moved into the current set transformation just above.
