@@ -526,8 +526,10 @@ namespace Dental.CAD.ViewModels
             if (file == null) return;
             // In encode mode this may set the project and its name from the picked file. It must
             // run before the copy and data entry below, which are skipped when the project name is
-            // empty.
+            // empty, so the name and the copy's name are read again after it.
             await OptionallyLoadProjectInfo(file, scanName);
+            projName = DataManager.Instance.GetData(EDataManagerDataType.ProjectName);
+            newFileName = Resources.GetString("InputCopyNamingFormat", projName, scanName);
             newFileName += file.FileType;
 
             DisableButtons(dentalObject);
