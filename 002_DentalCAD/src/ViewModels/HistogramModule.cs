@@ -47,10 +47,11 @@ namespace Dental.CAD.ViewModels
                 // released.
                 if (!s.Hold)
                 {
-                    // With nothing computed, there is nothing to clear, so no state change is
-                    // raised.
-                    if (Result is null)
-                        return;
+                    // With nothing computed or running, there is nothing to clear, so no state
+                    // change is raised.
+                    lock (_lock)
+                        if (_result is null && _runningTask is null)
+                            return;
                     Discard();
                     await _stateChangedAsync(false, null!);
                 }
