@@ -330,6 +330,7 @@ public partial class BalticExportViewModel : ExportViewModelBase
 		// were open.
 		if (this._libRuntimeVersion != lib.GetRuntimeVersion())
 		{
+			this._libRuntimeVersion = lib.GetRuntimeVersion();
 			await this.FillEntriesAsync(lib);
 		}
 	}

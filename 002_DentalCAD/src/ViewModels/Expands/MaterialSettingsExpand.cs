@@ -62,6 +62,7 @@ public abstract class MaterialSettingsExpand : SizeableVMBase, IExpandVM
 		if (_libRuntimeVersion == lib.GetRuntimeVersion())
 			return;
 
+		_libRuntimeVersion = lib.GetRuntimeVersion();
 		await FillEntriesAsync(lib);
 	}
 	#endregion // EXPAND

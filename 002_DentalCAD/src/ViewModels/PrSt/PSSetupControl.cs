@@ -747,6 +747,7 @@ namespace Dental.CAD.ViewModels.PrSt
             // last fill. Hiding and then showing again writes the favourites and reads them back.
             if (_libRuntimeVersion == lib.GetRuntimeVersion()) return false;
             
+            _libRuntimeVersion = lib.GetRuntimeVersion();
             await FillEntriesAsync(lib);
 
             await HideAsync();

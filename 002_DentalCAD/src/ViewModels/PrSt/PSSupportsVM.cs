@@ -1228,6 +1228,7 @@ namespace Dental.CAD.ViewModels.PrSt
             if (_libRuntimeVersion == lib.GetRuntimeVersion())
                 return;
 
+            _libRuntimeVersion = lib.GetRuntimeVersion();
             await FillEntriesAsync(lib);
         }
 
