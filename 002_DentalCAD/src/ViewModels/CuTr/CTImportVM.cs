@@ -355,7 +355,7 @@ namespace Dental.CAD.ViewModels.CuTr
                     string size = BDKey.Value;
                     // Comparing with the resource string maps the placeholder text to an empty key
                     // size, and any other text is stored as the size.
-                    SettingsManager.Instance.KeySize = size.Equals(Resources.GetString("BDKey")) ? string.Empty : size;
+                    SettingsManager.Instance.KeySize = size.Equals(Resources.GetString("NoBDKey")) ? string.Empty : size;
                 }
             }
             return result;
