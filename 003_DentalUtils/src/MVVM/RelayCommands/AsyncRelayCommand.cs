@@ -81,15 +81,14 @@ namespace Dental.Utils.MVVM.RelayCommands
 
         private async Task ExecuteAsync(T o)
         {
+            if (!CanExecute(o))
+                return;
+
+            Capture(o);
+
+            InExecution = true;
             try
             {
-                if (!CanExecute(o))
-                    return;
-
-                Capture(o);
-
-                InExecution = true;
-
                 await _executeAsync(o);
             }
             finally
@@ -140,26 +139,25 @@ namespace Dental.Utils.MVVM.RelayCommands
             }
             else
             {
-                try
+                if (!AlwaysCheck)
                 {
-                    if (!AlwaysCheck)
+                    tca.ReportError($"Command '{UniqueID}' was locked");
+                }
+                else if (!Ca!.CanExecuteFunc(output!))
+                {
+                    tca.ReportError($"Command '{UniqueID}' was not ready");
+                }
+                else
+                {
+                    InExecution = true;
+                    try
                     {
-                        tca.ReportError($"Command '{UniqueID}' was locked");
-                    }
-                    else if (!Ca!.CanExecuteFunc(output!))
-                    {
-                        tca.ReportError($"Command '{UniqueID}' was not ready");
-                    }
-                    else
-                    {
-                        InExecution = true;
-
                         await _executeAsync(output!);
                     }
-                }
-                finally
-                {
-                    InExecution = false;
+                    finally
+                    {
+                        InExecution = false;
+                    }
                 }
             }
         }
