@@ -1434,13 +1434,14 @@ public class Configuration : PropertyChangedBase
     }
 
     /// <summary>
-    /// Properties is cleared first. In editor mode each call below then adds a fresh link. Outside
-    /// editor mode each call finds no link to replace, so nothing is added.
+    /// In editor mode Properties is cleared first and each call below then adds a fresh link.
+    /// Outside editor mode the links are kept and each call replaces the link of its property.
     /// </summary>
     public void ChangeAllMaterialPropertyValues(Material material, IEnumerable<MaterialProperty> properties)
     {
         var materialInList = Materials.FirstOrDefault(x => x.Id == material.Id);
-        materialInList.Properties.Clear();
+        if (Resources.AppModeProperty.Value == EAppMode.WorkTypeEditor)
+            materialInList.Properties.Clear();
 
         foreach (MaterialProperty property in properties)
         {
