@@ -36,9 +36,9 @@ namespace Dental.Utils.Parameters
                 }
 
                 // A number outside Min and Max is clamped and flags an error, so typing 12 with
-                // Max 10 sets 10 and HasError.
-                Value = newValue.Value;
-                HasError = newValue.Value < Min || newValue.Value > Max;
+                // Max 10 sets 10 and HasError. The flag is set once the value is set, which clears it.
+                float typed = newValue.Value;
+                _ = Task.Run(async () => { await SetValueAsync(typed, false, true); HasError = typed < Min || typed > Max; });
             }
         }
 

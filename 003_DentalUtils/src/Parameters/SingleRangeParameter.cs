@@ -56,8 +56,9 @@ namespace Dental.Utils.Parameters
                     return;
                 }
 
-                Value = newValue.Value;
-                HasError = newValue.Value < Min || newValue.Value > Max;
+                // The flag is set once the value is set, which clears it.
+                float typed = newValue.Value;
+                _ = Task.Run(async () => { await SetValueAsync(typed, false, true); HasError = typed < Min || typed > Max; });
             }
         }
 

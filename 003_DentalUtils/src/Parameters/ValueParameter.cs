@@ -65,7 +65,7 @@ public class ValueParameter<T> : PropertyChangedBase, IValueParameter
     public Task SetValueAsync(T value, bool callCallback = true) =>
         SetValueAsync(value, true, callCallback);
 
-    private async Task SetValueAsync(T value, bool isChangeFromCode, bool callCallback)
+    protected async Task SetValueAsync(T value, bool isChangeFromCode, bool callCallback)
     {
         value = ValidateValue(value);
 
