@@ -262,8 +262,8 @@ public partial class D3DApp : Dental.VisLibPP.DirectX.Controls.D3DAppSwapChainPa
         }, ValidateEditingMode, TranslationRotation, false));
         // Both properties are derived from EditingMode. VerticesSelection shares its change
         // handler with RegionVerticesSelection.
-        EditingModeKind = new AsyncProperty<OnToothObject.EKind>(AsyncAutoCompute.Get<OnToothObject.EKind, OnToothObject>(EditingMode, a => a.Kind, () => Task.CompletedTask));
-        VerticesSelection = new AsyncProperty<OnToothObject.EVerticesSelection>(AsyncAutoCompute.Get<OnToothObject.EVerticesSelection, OnToothObject>(EditingMode, a => a.VerticesSelection, UpdateVertexSelectionMethodAsync));
+        EditingModeKind = new AsyncProperty<OnToothObject.EKind>(AsyncAutoCompute.Get<OnToothObject.EKind, OnToothObject>(EditingMode, a => a?.Kind ?? OnToothObject.EKind.NoContact, () => Task.CompletedTask));
+        VerticesSelection = new AsyncProperty<OnToothObject.EVerticesSelection>(AsyncAutoCompute.Get<OnToothObject.EVerticesSelection, OnToothObject>(EditingMode, a => a?.VerticesSelection ?? OnToothObject.EVerticesSelection.Nothing, UpdateVertexSelectionMethodAsync));
 
         D3DAppUndoRedoProvider undoRedoProvider = D3DAppUndoRedoProvider.Instance;
         // Undo and redo are exposed only while the provider is tracking. Otherwise they report
@@ -406,8 +406,8 @@ public partial class D3DApp : Dental.VisLibPP.DirectX.Controls.D3DAppSwapChainPa
             return self.ReadonlyValue;
         }
 
-        // Null falls back to TranslationRotation, so EditingModeKind and VerticesSelection always
-        // have an object to read from.
+        // Null falls back to TranslationRotation, which may itself be null; EditingModeKind and
+        // VerticesSelection read a null mode as NoContact with no vertex selection.
         OnToothObject ValidateEditingMode(OnToothObject value, PropertyBase<OnToothObject> self)
         {
             return value ?? TranslationRotation;
