@@ -6,10 +6,13 @@ using System.Linq;
 using System.Xml.Serialization;
 using Dental.Utils;
 using Dental.Utils.Core;
+using Dental.Utils.Core.Async;
 using Dental.Utils.Core.Dispatching;
+using Dental.Utils.Core.Sync;
 using Dental.Utils.MVVM;
 using Dental.Utils.MVVM.ManagedCollections;
 using Dental.Utils.MVVM.ManagedProperties;
+using Nito.AsyncEx;
 using Xunit;
 
 namespace Dental.Tests.DentalUtils;
@@ -219,4 +222,72 @@ public class FoundationTests
         Assert.Equal("c", change.NewItems[0]);
         Assert.Equal(new[] { "a", "c" }, items);
     }
+
+    [Fact]
+    public void AsyncRetainedField_AReleaseWaitingOnTheLockLetsNoSecondCallerMakeTheValue() => AsyncContext.Run(async () =>
+    {
+        // One thread: a caller waiting on the lock goes on only when the test awaits it.
+        AsyncRetainedField<object> field = null!;
+        Task<object> waitingRelease = null!;
+        Task gate = Task.CompletedTask;
+        var made = 0;
+        field = new(async () => { made++; await gate; return new object(); },
+                    _ => { waitingRelease ??= field.AccessAsync(false); return Task.CompletedTask; });
+
+        await field.AccessAsync(true);
+        await field.AccessAsync(false);
+        var open = new TaskCompletionSource();
+        gate = open.Task;
+        var first = field.AccessAsync(true);
+        await waitingRelease;
+        var second = field.AccessAsync(true);
+        open.SetResult();
+
+        Assert.Same(await first, await second);
+        Assert.Equal(2, made);
+    });
+
+    [Fact]
+    public void RetainedField_AReleaseWaitingOnTheLockLetsNoOtherCallerIn()
+    {
+        RetainedField<object> field = null!;
+        Thread waitingRelease = null!, late = null!;
+        int inside = 0, most = 0, made = 0;
+        void Enter() => most = Math.Max(most, Interlocked.Increment(ref inside));
+        field = new(() =>
+        {
+            Enter();
+            if (Interlocked.Increment(ref made) == 2)
+            {
+                // While this value is made, the waiting release has its turn and a late caller asks.
+                waitingRelease.Join(100);
+                late = new Thread(() => field.Access(true));
+                late.Start();
+                late.Join(100);
+            }
+            Interlocked.Decrement(ref inside);
+            return new object();
+        }, _ =>
+        {
+            Enter();
+            if (waitingRelease == null)
+            {
+                // A second release asks while this one holds the lock.
+                waitingRelease = new Thread(() => field.Access(false));
+                waitingRelease.Start();
+                while ((waitingRelease.ThreadState & ThreadState.WaitSleepJoin) == 0)
+                    Thread.Yield();
+            }
+            Interlocked.Decrement(ref inside);
+        });
+
+        field.Access(true);
+        field.Access(false);
+        field.Access(true);
+        late.Join();
+        waitingRelease.Join();
+
+        Assert.Equal(1, most);
+    }
+
 }

@@ -40,9 +40,6 @@ namespace Dental.Utils.Core.Async
                 using (await GetLock().LockAsync())
                 {
                     if (_value == null) _value = await _generator();
-                    // Dropping the lock means the next caller that needs locking allocates a new
-                    // AsyncLock through GetLock.
-                    _lock = null; //Releasing lock before disposal.
                 }
                 
                 return _value;
@@ -57,7 +54,6 @@ namespace Dental.Utils.Core.Async
                         await _disposer(_value);
                         _value = null;
                     }
-                    _lock = null; //Releasing lock before disposal.
                 }
 
                 return null;

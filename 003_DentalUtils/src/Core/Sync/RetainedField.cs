@@ -4,8 +4,8 @@ using System.Threading;
 namespace Dental.Utils.Core.Sync
 {
     /// <summary>
-    /// A lazily created value that can be released again; the lock object is created on demand and
-    /// cleared after each use.
+    /// A lazily created value that can be released again; the lock object is created on first use
+    /// and kept.
     /// </summary>
     public class RetainedField<T> where T : class
     {
@@ -47,7 +47,6 @@ namespace Dental.Utils.Core.Sync
                     {
                         _value = _generator();
                     }
-                    _lock = null;
                 }
 
 
@@ -68,7 +67,6 @@ namespace Dental.Utils.Core.Sync
                     _disposer(_value);
                     _value = null;
                 }
-                _lock = null;
             }
 
 
