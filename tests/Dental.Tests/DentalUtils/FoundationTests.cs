@@ -10,6 +10,7 @@ using Dental.Utils.Core.Async;
 using Dental.Utils.Core.Dispatching;
 using Dental.Utils.Core.Sync;
 using Dental.Utils.MVVM;
+using Dental.Utils.MVVM.LazyEvents;
 using Dental.Utils.MVVM.ManagedCollections;
 using Dental.Utils.MVVM.ManagedProperties;
 using Nito.AsyncEx;
@@ -290,4 +291,18 @@ public class FoundationTests
         Assert.Equal(1, most);
     }
 
+    [Fact]
+    public void CollectionWatcher_AnItemAskedAboutDuringAnUpdateDoesNotBreakIt()
+    {
+        var items = new ObservableCollection<int>();
+        var watcher = new CollectionWatcher<int>(items);
+        var one = watcher.Contains(1);
+        // The update pass refreshes "1", and that refresh asks about a new item.
+        one.BindLazyEvent(this, new LazyFakeEvent(_ => watcher.Contains(2)));
+
+        items.Add(1);
+
+        Assert.True(one.Value);
+        Assert.False(watcher.Contains(2).Value);
+    }
 }

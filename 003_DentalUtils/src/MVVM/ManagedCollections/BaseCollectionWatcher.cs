@@ -21,7 +21,7 @@ public class BaseCollectionWatcher<T, TEvent> : PropertyChangedBase where TEvent
 	/// The map is lazy and thread-safe. Entries are created on first query per item and are never
 	/// removed, so it grows with every distinct item asked about.
 	/// </summary>
-	private readonly Lazy<Dictionary<T, Property<bool>>> _contains = new(true);
+	private readonly Lazy<ConcurrentDictionary<T, Property<bool>>> _contains = new(true);
 
 	private readonly List<Response> _responses = new();
 	
@@ -46,7 +46,7 @@ public class BaseCollectionWatcher<T, TEvent> : PropertyChangedBase where TEvent
 	public Property<bool> Contains(T item)
 	{
 		if (!_contains.Value.ContainsKey(item))
-			_contains.Value.Add(item, new Property<bool>(new PropertyCA<bool>(defaultValue: _collection.Contains(item))));
+			_contains.Value.TryAdd(item, new Property<bool>(new PropertyCA<bool>(defaultValue: _collection.Contains(item))));
 		return _contains.Value[item];
 	}
 
