@@ -175,11 +175,6 @@ public abstract class ExocadTreatment : INotifyPropertyChanged
              };
 	    
         }
-       
-       // All existing dynamics are wiped before the implant pair is written. This includes the
-       // MesialConnector set just before this call and any implant info, and only the text fields
-       // below are re-added.
-       tooth.ClearDynamics();
 
         f21.Attributes.Add(
             new DynamicAttribute
