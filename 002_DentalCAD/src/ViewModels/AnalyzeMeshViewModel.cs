@@ -645,15 +645,15 @@ namespace Dental.CAD.ViewModels
         public override async Task OnVisibilityChanged(bool show)
         {
             await base.OnVisibilityChanged(show);
-            // Showing the screen forces a fresh defect pass and loads the colour-scheme texture.
+            // Showing the screen loads the colour-scheme texture and then forces a fresh defect pass.
             // Hiding it clears the legend and releases that texture, so _textureID is valid only
             // while visible.
             if (show)
             {
-                await RecomputeDefectsAsync(true);
-
                 uint[] buffer = await App.Current.D3DMain.TextureManager.LoadOnceAndGetAsync(@"AppResources\icons\ColorScheme.png".PrependIfNotRooted());
                 _textureID = buffer.ToSingleId();
+
+                await RecomputeDefectsAsync(true);
             }
             else
             {
