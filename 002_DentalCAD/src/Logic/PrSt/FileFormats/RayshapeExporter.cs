@@ -149,7 +149,7 @@ public class RayshapeExporter : IPrintStudioExporter
             await printerInfoWriter.WriteAsync("[basic]\n");
             // The printer type is fixed to this value whatever printer is selected.
             await printerInfoWriter.WriteAsync("type=Edge E1\n");
-            await printerInfoWriter.WriteAsync($"pixelSize={PrintStudioCore.Instance.ZResolutionUM}\n");
+            await printerInfoWriter.WriteAsync(FormattableString.Invariant($"pixelSize={PrintStudioCore.Instance.XResolutionUM}\n"));
         }
 
 
