@@ -215,9 +215,9 @@ public partial class PSInteractVM : FlipControlledVMBase<Tuple<int, int>>, IGlob
     if (enforce) {
       await core.CollideAsync();
       await SaveHistoryAsync("AfterAutoLayout");
-      // In rectangular mode index 1 is used because index 0 is the overview entry there. Otherwise
-      // index 1 would be the first platform, so 0 is used.
-      await Adapter.SelectedIndex.SetAsync(PrintStudioCore.Instance.Rectangular.Value ? 1 : 0);
+      // Index 0 is the overview entry, or the first platform in rectangular mode, whose list has
+      // no overview.
+      await Adapter.SelectedIndex.SetAsync(0);
     }
   }
   private async Task LayoutImplAsync(PrintStudioPlatform pla, bool enforce = false, bool simulatedAnnealing = false) {
@@ -236,7 +236,7 @@ public partial class PSInteractVM : FlipControlledVMBase<Tuple<int, int>>, IGlob
   }
   private async Task OnLayoutChangedAsync() {
     await SyncConfigurationAsync();
-    await Adapter.SelectedIndex.SetAsync(PrintStudioCore.Instance.Rectangular.Value ? 1 : 0, false);
+    await Adapter.SelectedIndex.SetAsync(0, false);
     await OnItemsChangedAsync();
   }
   private async Task OnItemsChangedAsync() {
@@ -540,9 +540,9 @@ public partial class PSInteractVM : FlipControlledVMBase<Tuple<int, int>>, IGlob
       await OnLayoutChangedAsync();
       await RenderersSelectionChangedAsync([]);
       target.EventDispatcher.HitTestResultChangedAsync.Add(CallbackAsync);
-      // Same index rule as after layout: index 1 in rectangular mode, otherwise index 0 for the
-      // overview.
-      await Adapter.SelectedIndex.SetAsync(PrintStudioCore.Instance.Rectangular.Value ? 1 : 0);
+      // Same index rule as after layout: index 0, the first platform in rectangular mode,
+      // otherwise the overview.
+      await Adapter.SelectedIndex.SetAsync(0);
       _widget.IsVisible = core.Rectangular.Value;
     } else {
       // Teardown mirrors the show branch. Every handler added there is removed here, so a repeat
