@@ -641,7 +641,7 @@ namespace Dental.CAD.ViewModels.Expands
                 // polyline mode its result is never consumed.
                 if (pointsEditing && (mode == EInteractionMode.AddSelection || mode == EInteractionMode.RemoveSelection))
                 {
-                    var pts = await task.WaitUntilFinishedAndGetResultEx();
+                    var pts = await task.WaitUntilFinishedAndGetResultEx() ?? Array.Empty<Vector3>();
                     foreach (var pt in pts)
                     {
                         await core.RemoveSupportPointAsync(pt);
@@ -649,7 +649,7 @@ namespace Dental.CAD.ViewModels.Expands
                 }
                 if (pointsEditing && mode == EInteractionMode.AssignSelection)
                 {
-                    var pts = await task.WaitUntilFinishedAndGetResultEx();
+                    var pts = await task.WaitUntilFinishedAndGetResultEx() ?? Array.Empty<Vector3>();
                     foreach (var pt in pts)
                     {
                         await core.AssignSupportPointAsync(pt);
