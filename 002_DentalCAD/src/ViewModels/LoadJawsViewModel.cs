@@ -451,6 +451,7 @@ namespace Dental.CAD.ViewModels
                 if (LowerJaw.Value) meshes.Add(eDentalObject.Lower_Jaw_UMesh);
                 if (AllInOne.Value) meshes.Add(eDentalObject.AllInOne_UMesh);
                 if (Vestibular.Value) meshes.Add(eDentalObject.Vestibular_UMesh);
+                if (Facial.Value) meshes.Add(eDentalObject.FacialScan_UTexMesh);
 
                 ToApply = Matrix4x4.Identity;
 
