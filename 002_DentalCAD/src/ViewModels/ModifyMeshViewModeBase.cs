@@ -291,6 +291,7 @@ namespace Dental.CAD.ViewModels
             var src = this.EditingMesh;
             if (src == null)
             {
+                this.SuccessOperation.Set(false);
                 Interlocked.Exchange(ref this._finishedPreview, 1);
                 await UpdateStatusAsync();
                 this.EditingInfo.Set(string.Empty);
