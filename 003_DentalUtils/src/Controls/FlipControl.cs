@@ -30,37 +30,61 @@ namespace Dental.Utils.Controls
             nameof(SelectedIndex),
             typeof(IAsyncPropertyByType<int>),
             typeof(FlipControl),
-            new PropertyMetadata(DefaultSelectedIndex));
+            PropertyMetadata.Create(DefaultSelectedIndex, (DependencyObject o, DependencyPropertyChangedEventArgs args) =>
+            {
+                // Copies the bound value through the CLR setter.
+                if (o is FlipControl self) { self.SelectedIndex = (IAsyncPropertyByType<int>)args.NewValue; }
+            }));
 
         public static readonly DependencyProperty MaxIndexProperty = DependencyProperty.Register(
             nameof(MaxIndex),
             typeof(ISyncPropertyByType<int>),
             typeof(FlipControl),
-            new PropertyMetadata(DefaultMaxIndex));
+            PropertyMetadata.Create(DefaultMaxIndex, (DependencyObject o, DependencyPropertyChangedEventArgs args) =>
+            {
+                // Copies the bound value through the CLR setter.
+                if (o is FlipControl self) { self.MaxIndex = (ISyncPropertyByType<int>)args.NewValue; }
+            }));
 
         public static readonly DependencyProperty TextLabelProperty = DependencyProperty.Register(
             nameof(TextLabel),
             typeof(ISyncPropertyByType<string>),
             typeof(FlipControl),
-            new PropertyMetadata(DefaultTextLabel));
+            PropertyMetadata.Create(DefaultTextLabel, (DependencyObject o, DependencyPropertyChangedEventArgs args) =>
+            {
+                // Copies the bound value through the CLR setter.
+                if (o is FlipControl self) { self.TextLabel = (ISyncPropertyByType<string>)args.NewValue; }
+            }));
 
         public static readonly DependencyProperty CanSwitchProperty = DependencyProperty.Register(
             nameof(CanSwitch),
             typeof(bool),
             typeof(FlipControl),
-            null);
+            PropertyMetadata.Create(false, (DependencyObject o, DependencyPropertyChangedEventArgs args) =>
+            {
+                // Copies the bound value through the CLR setter.
+                if (o is FlipControl self) { self.CanSwitch = (bool)args.NewValue; }
+            }));
 
         public static readonly DependencyProperty AllowReiterationProperty = DependencyProperty.Register(
             nameof(AllowReiteration),
             typeof(bool),
             typeof(FlipControl),
-            null);
+            PropertyMetadata.Create(false, (DependencyObject o, DependencyPropertyChangedEventArgs args) =>
+            {
+                // Copies the bound value through the CLR setter.
+                if (o is FlipControl self) { self.AllowReiteration = (bool)args.NewValue; }
+            }));
 
         public static readonly DependencyProperty SupportNoSelectionProperty = DependencyProperty.Register(
             nameof(SupportNoSelection),
             typeof(bool),
             typeof(FlipControl),
-            null);
+            PropertyMetadata.Create(false, (DependencyObject o, DependencyPropertyChangedEventArgs args) =>
+            {
+                // Copies the bound value through the CLR setter.
+                if (o is FlipControl self) { self.SupportNoSelection = (bool)args.NewValue; }
+            }));
 
         public static readonly DependencyProperty TranslatorProperty = DependencyProperty.Register(
             nameof(Translator),
@@ -189,7 +213,7 @@ namespace Dental.Utils.Controls
             get => GetValue(SelectedIndexProperty) as IAsyncPropertyByType<int>;
             set
             {
-                var oldValue = SelectedIndex;
+                var oldValue = _selectedIndex;
                 // Null falls back to the shared default, so SelectedIndex is never null after this
                 // setter runs.
                 var newValue = value ?? DefaultSelectedIndex;
@@ -210,8 +234,8 @@ namespace Dental.Utils.Controls
                     oldValue.RemoveDependentProperty(textProperty);
                 }
 
-                this.Set(SelectedIndexProperty, newValue);
                 _selectedIndex = newValue;
+                this.Set(SelectedIndexProperty, newValue);
 
                 var newProperty = SelectedIndex;
                 newProperty?.AddDependentProperty(_canPrev);
@@ -230,7 +254,7 @@ namespace Dental.Utils.Controls
             get => GetValue(MaxIndexProperty) as ISyncPropertyByType<int>;
             set
             {
-                var oldValue = MaxIndex;
+                var oldValue = _maxIndex;
                 // Null falls back to the shared default, so MaxIndex is never null after this
                 // setter runs.
                 var newValue = value ?? DefaultMaxIndex;
@@ -245,8 +269,8 @@ namespace Dental.Utils.Controls
                     oldValue.RemoveDependentProperty(_canNext);
                 }
 
-                this.Set(MaxIndexProperty, newValue);
                 _maxIndex = newValue;
+                this.Set(MaxIndexProperty, newValue);
 
                 var newProperty = MaxIndex;
                 if (newProperty != null)
@@ -263,7 +287,7 @@ namespace Dental.Utils.Controls
             get => GetValue(TextLabelProperty) as ISyncPropertyByType<string>;
             set
             {
-                var oldValue = TextLabel;
+                var oldValue = _textLabel;
                 var newValue = value ?? DefaultTextLabel;
 
                 if (oldValue == newValue)
@@ -277,6 +301,7 @@ namespace Dental.Utils.Controls
                     index.RemoveDependentProperty(oldValue);
                 }
 
+                _textLabel = newValue;
                 this.Set(TextLabelProperty, newValue);
                 var newProperty = TextLabel;
                 // The label response is switched before dependents are re-linked, so that
@@ -330,6 +355,7 @@ namespace Dental.Utils.Controls
 
         private IAsyncPropertyByType<int> _selectedIndex = DefaultSelectedIndex;
         private ISyncPropertyByType<int> _maxIndex = DefaultMaxIndex;
+        private ISyncPropertyByType<string> _textLabel = DefaultTextLabel;
         public IRelayCommand PrevCmd { get; }
         public IRelayCommand NextCmd { get; }
         private IRelayCommand MenuCmd { get; }
