@@ -146,7 +146,7 @@ public abstract class ExocadTreatment : INotifyPropertyChanged
         string paramRef = string.Empty;
 
         var materialsEnumerable = workTypeConfiguration.GetMaterials();
-        var materialForTheImplantBasedExistingTreatment = materialsEnumerable.FirstOrDefault(x => x.ShortName == treatment.Material.ShortName);
+        var materialForTheImplantBasedExistingTreatment = materialsEnumerable.FirstOrDefault(x => x.ShortName == (tooth as ITooth)?.Material);
         // This uses the connect type declared from the non-implant work type to the existing
         // implant one, and falls back to "ImplantType".
         paramRef = notImplantBasedTreatmentWorkType.ConnectedWorkTypes.FirstOrDefault(x => x.WorkTypeId == implantBasedExistingTreatmentWorkTypes.Id)?.ConnectType ?? "ImplantType";
