@@ -465,14 +465,17 @@ namespace Dental.Utils.Core
 
         /// <summary>
         /// Numeric fields are copied with their current value. DefaultValue.Value throws
-        /// InvalidOperationException if a field has no value.
+        /// InvalidOperationException if a field has no value. A field marked for reset is built
+        /// from the target work type and material instead, so it takes the target's default value.
         /// </summary>
         private static void CopyNumericParameters(Treatment source, Treatment target)
         {
             foreach (var field in source.NumericParameters)
             {
                 if (!_numericFieldsToRemove.Any(x => x.ShortName == field.ShortName))
-                    target.NumericParameters.Add(new DentalNumericField(field, field.DefaultValue.Value));
+                    target.NumericParameters.Add(_numericFieldsToReset.Any(x => x.ShortName == field.ShortName)
+                        ? new DentalNumericField(target.WorkType.GetNumericFieldsAssociated(EOverrideFilter.All, target.Material).First(x => x.ShortName == field.ShortName))
+                        : new DentalNumericField(field, field.DefaultValue.Value));
             }
         }
         #endregion
