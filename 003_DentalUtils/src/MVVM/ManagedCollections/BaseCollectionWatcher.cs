@@ -124,7 +124,11 @@ public class BaseCollectionWatcher<T, TEvent> : PropertyChangedBase where TEvent
 		// onUpdate runs after all properties are refreshed, so it sees consistent values.
 		_onUpdate?.Invoke();
 
-		foreach (var response in _responses)
+		// The responses are copied under the lock, so adding or removing one meanwhile does not
+		// break this pass.
+		Response[] responses;
+		lock (_responses) responses = _responses.ToArray();
+		foreach (var response in responses)
 		{
 			ct.ThrowIfCancellationRequested();
 			response(_collection);
@@ -142,7 +146,7 @@ public class BaseCollectionWatcher<T, TEvent> : PropertyChangedBase where TEvent
 
 	public void AddResponse(Response r)
 	{
-		_responses.Add(r);
+		lock (_responses) _responses.Add(r);
 		// A new response runs at once against the current collection, not only on the next change.
 		r(_collection);
 	}
@@ -151,6 +155,6 @@ public class BaseCollectionWatcher<T, TEvent> : PropertyChangedBase where TEvent
 	{
 		// Removes only the first matching delegate. If a response was added twice, it stays
 		// registered once.
-		_responses.Remove(r);
+		lock (_responses) _responses.Remove(r);
 	}
 }
