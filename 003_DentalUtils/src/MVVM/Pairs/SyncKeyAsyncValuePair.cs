@@ -13,12 +13,15 @@ public abstract class SyncKeyAsyncValuePair<TKey, TValue>
         get => Ex__Key.ReadonlyValue;
         set => Ex__Key.Set(value);
     }
+    private Task _valueSet = Task.CompletedTask;
     public TValue Value {
         get => Ex__Value.ReadonlyValue;
         // The setter returns before the value changes, so reading Value right after may still give
-        // the old value. The task is not awaited, so its exceptions do not reach the caller.
-        set => Task.Run(() => Ex__Value.SetAsync(
-            value, callCallback: true));
+        // the old value. Each set starts once the one before has stored its value, so the last
+        // assignment is the one kept. The task is not awaited, so its exceptions do not reach the
+        // caller.
+        set => _valueSet = _valueSet.ContinueWith(_ => Ex__Value.SetAsync(
+            value, callCallback: true), TaskScheduler.Default);
     }
     /// <summary>
     /// Subclasses pick the key property to match the key type.
