@@ -66,7 +66,8 @@ public class DentalBooleanField : DentalFieldBase
 
     /// <summary>
     /// An ApplicationValue wins over ValueOverride. This goes through the DefaultValue setter, so
-    /// it can raise change notifications during construction. HasOverrides is reset right after.
+    /// it can raise change notifications during construction. HasOverrides and IsDirty are reset
+    /// right after.
     /// </summary>
     public DentalBooleanField(BooleanField overrideModel)
         : base(overrideModel)
@@ -84,6 +85,7 @@ public class DentalBooleanField : DentalFieldBase
             DefaultValue = overrideModel.ValueOverride;
         }
         HasOverrides = false;
+        IsDirty = false;
         OriginalDefaultValue = overrideModel.ValueOverride;
         GroupShortName = overrideModel.GroupShortName;
     }
