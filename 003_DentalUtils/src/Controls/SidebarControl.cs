@@ -380,10 +380,10 @@ public class SidebarControl : Control
             // A stored height is used only while IsHeightLocked is set.
             if (IsHeightLocked && _popupHeight != null)
                 return (double)_popupHeight;
-            // Without main-window bounds the parent is cast to Panel directly, so any other parent
-            // type throws here.
-            return !UseMainWindowBounds
-                ? ((Panel)Parent).ActualHeight
+            // Without main-window bounds the parent panel's height is used; with no panel parent
+            // the window height is used, as HorizontalOffset does for the width.
+            return !UseMainWindowBounds && Parent is Panel pl
+                ? pl.ActualHeight
                 : Utils.Core.AppInitializer.MainWindow.Bounds.Height;
         }
         set { _popupHeight = value; }
