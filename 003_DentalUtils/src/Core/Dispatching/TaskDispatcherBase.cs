@@ -300,7 +300,7 @@ namespace Dental.Utils.Core.Dispatching
                             {
                                 await ExecuteTask(t3);
                             }
-                            else
+                            else if (!t3.IsPrologue && !t3.IsEpilogue)
                             {
                                 // Actions run inside a group see the safe-section flag, so grouped
                                 // jobs they start in place skip their own prologue and epilogue.
