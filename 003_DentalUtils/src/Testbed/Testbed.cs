@@ -364,8 +364,12 @@ namespace Dental.Utils.Testbed
             {
                 double elem = scalarVolume[i];
                 // Intercept is added before the slope multiplies. With intercept 0 and slope 1, a
-                // raw value of 300 becomes 300 and clamps to 255.
+                // raw value of 300 stays 300.
                 elem = (elem + intercept) * slope;
+                // The window from WL - WW / 2 to WL + WW / 2 is spread over 0 to 255; without a
+                // window width the values are kept as they are.
+                if (WW > 0)
+                    elem = (elem - (WL - WW / 2)) / WW * 255;
                 // Clamping keeps the value within a byte before the cast, so out-of-range values
                 // saturate instead of wrapping.
                 elem = Math.Max(Math.Min(elem, 255d), 0);
