@@ -1799,11 +1799,10 @@ public static class EventCommandAdapter
 			if (sender is ScrollViewer unloaded) Sizes.Remove(unloaded);
 		}
 
-		// Skips a size equal to one of the last few sent, so a resize and a view change reporting
-		// the same viewport run the command once. Before adding, the list is cut to at most four
-		// entries, so it can hold up to five; a size repeats only after about four others have
-		// passed. Example: sizes A, B, A in turn run the command for A and B only, since the
-		// second A is still in the list.
+		// Skips a size equal to the last one sent, so a resize and a view change reporting the
+		// same viewport run the command once. Before adding, the list is cut to at most three
+		// entries, so it holds up to four. Example: sizes A, B, A in turn run the command each
+		// time, so the command ends with A; A, A runs it once.
 		void Invoke(IRelayCommand cmd, Size sz, ScrollViewer sv)
 		{
 			if (!Sizes.ContainsKey(sv)) Sizes.Add(sv, new List<Size>());
@@ -1812,7 +1811,7 @@ public static class EventCommandAdapter
 			
 			while (list.Count > 3) list.RemoveAt(0);
 
-			if (list.Any(r => r == sz)) return;
+			if (list.Count > 0 && list[^1] == sz) return;
 
 			list.Add(sz);
 			cmd.Execute(sz);
