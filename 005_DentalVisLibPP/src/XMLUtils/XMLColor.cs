@@ -116,6 +116,9 @@ namespace Dental.VisLibPP.XMLUtils
             }
         }
 
+        // The written channels already carry the scale, so Scale is not written with them.
+        public bool ShouldSerializeScale() => false;
+
         [XmlIgnore]
         private float _scale = 1.0f;
 

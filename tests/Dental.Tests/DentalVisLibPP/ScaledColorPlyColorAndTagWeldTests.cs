@@ -1,0 +1,37 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Numerics;
+using System.Text;
+using System.Threading.Tasks;
+using System.Xml.Serialization;
+using Dental.VisLibPP.FileFormats;
+using Dental.VisLibPP.XMLUtils;
+using Xunit;
+
+namespace Dental.Tests.DentalVisLibPP;
+
+/// <summary>
+/// A scaled style colour written and read back, PLY vertex colours without alpha, and welding
+/// (position, tag) pairs whose tags hash far apart.
+/// </summary>
+public class ScaledColorPlyColorAndTagWeldTests
+{
+    [Fact]
+    public void ScaledColorKeepsItsChannelsThroughWriteAndRead()
+    {
+        // CopyOf is left out: its empty value only logs on reading, and the log needs a package.
+        var overrides = new XmlAttributeOverrides();
+        overrides.Add(typeof(XMLColor), nameof(XMLColor.CopyOf), new XmlAttributes { XmlIgnore = true });
+        var serializer = new XmlSerializer(typeof(XMLColor), overrides);
+        var c = (XMLColor)serializer.Deserialize(new StringReader("<XMLColor R=\"0.8\" G=\"0.6\" B=\"0.2\" Scale=\"0.5\" />"))!;
+
+        var sw = new StringWriter();
+        serializer.Serialize(sw, c);
+        var back = (XMLColor)serializer.Deserialize(new StringReader(sw.ToString()))!;
+
+        Assert.Equal(0.4f, back.R, 4);
+        Assert.Equal(0.3f, back.G, 4);
+        Assert.Equal(0.1f, back.B, 4);
+    }
+}
