@@ -489,12 +489,12 @@ namespace Dental.VisLibPP.FileFormats
             var g = vertex.GetProperty("green") as UInt8ScalarPlyProperty;
             var b = vertex.GetProperty("blue") as UInt8ScalarPlyProperty;
             var a = vertex.GetProperty("alpha") as UInt8ScalarPlyProperty;
-            // Colours are used only when red, green, blue and alpha are all present as uint8.
-            // Otherwise every vertex is white.
-            var haveColors = !(r == null || g == null || b == null || a == null);
+            // Colours are used only when red, green and blue are all present as uint8; a missing
+            // alpha reads as opaque. Otherwise every vertex is white.
+            var haveColors = !(r == null || g == null || b == null);
 
             if (haveColors && (r.Data.Count != numVertices || g.Data.Count != numVertices ||
-                               b.Data.Count != numVertices || a.Data.Count != numVertices))
+                               b.Data.Count != numVertices || (a != null && a.Data.Count != numVertices)))
             {
                 RunningLog.Instance.WriteLine("Number of vertices mismatch in PLY: {0}", path);
                 return null;
@@ -546,7 +546,7 @@ namespace Dental.VisLibPP.FileFormats
                 // The v coordinate is flipped to a top-left origin, so v = 0.25 becomes 0.75.
                 vs[i] = new Vertex(new Vector3(p0[i] * Scale, p1[i] * Scale, p2[i] * Scale),
                     haveNormals ? new Vector3(n0[i], n1[i], n2[i]) : Vector3.Zero,
-                    haveColors ? new Color(r0[i], g0[i], b0[i], a0[i]) : defaultColor,
+                    haveColors ? new Color(r0[i], g0[i], b0[i], a0?[i] ?? 255) : defaultColor,
                     haveTextures ? new Vector2(t0[i], 1 - t1[i]) : new Vector2(),
                     defaultMaterialID, -1.0f,
                     !haveNormals, false, false);
@@ -687,8 +687,7 @@ namespace Dental.VisLibPP.FileFormats
                 AddFloat32VertexProperty(vertices, "nz", v => v.Normal.Z, vertexElement);
             }
 
-            // Only red, green and blue are written. The reader takes colours only when alpha is
-            // also present.
+            // Only red, green and blue are written. The reader then takes the colours as opaque.
             AddUInt8VertexProperty(vertices, "red", v => v.Color.R, vertexElement);
             AddUInt8VertexProperty(vertices, "green", v => v.Color.G, vertexElement);
             AddUInt8VertexProperty(vertices, "blue", v => v.Color.B, vertexElement);
