@@ -399,7 +399,7 @@ public class Geometry
 		Math.Abs(v1 - v2) < Geometry.Tolerance ? 0 : v1 - v2 > 0 ? 1 : -1;
 
 	[MethodImpl(MethodImplOptions.AggressiveInlining)]
-	private static int CompareInts(int v1, int v2) => v1 == v2 ? 0 : v1 - v2 > 0 ? 1 : -1;
+	private static int CompareInts(int v1, int v2) => v1 == v2 ? 0 : v1 > v2 ? 1 : -1;
 
 	public float[] ExportVerticesToCore()
 	{

@@ -55,4 +55,18 @@ public class ScaledColorPlyColorAndTagWeldTests
     {
         public Task<Geometry> Parse(string path, byte[] contents) => Read(path, contents, false);
     }
+
+    [Fact]
+    public void TagsHashingFarApartWeldToTheirOwnVertices()
+    {
+        // The differences of the outer tags overflow an int.
+        object[] tags = { -2_000_000_000, -1_000_000_000, 0, 1_000_000_000, 2_000_000_000, 1_500_000_000 };
+        var vs = tags.Select(t => (Vector4.One, t)).ToList();
+        var original = vs.ToList();
+        var es = new List<int>();
+
+        Geometry.RecreateIndices(vs, es);
+
+        Assert.Equal(original, es.Select(i => vs[i]));
+    }
 }
