@@ -53,7 +53,7 @@ public class Geometry
 			useWorld
 			? r.ExtVertices.Select(v => v.Transform(ref mV, ref mN))
 			: r.ExtVertices);
-		this.Indices.AddRange(r.ExtIndices);
+		this.Indices.AddRange(r.ExtIndices ?? Enumerable.Empty<int>());
 		this.FlatOnly = r.FlatOnly;
 	}
 
@@ -529,7 +529,7 @@ public class Geometry
 			this.Vertices.Add(m != null ? v.Transform(ref mV, ref mN) : v);
 	}
 	public void AppendRenderer(RendererBase r, bool flip = false) =>
-		this.AppendMesh(r.ExtVertices.Select(v => v.Position), r.ExtIndices, null, r.VisibleWorld, flip);
+		this.AppendMesh(r.ExtVertices.Select(v => v.Position), r.ExtIndices ?? Enumerable.Range(0, r.ExtVertices.Length), null, r.VisibleWorld, flip);
 
 	public void AppendGeometry(Geometry g, Matrix4x4? m = null, bool flip = false) =>
 		this.AppendMesh(g.Vertices.Select(v=>v.Position), g.Indices, null, m, flip);
