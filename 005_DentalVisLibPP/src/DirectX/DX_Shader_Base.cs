@@ -173,10 +173,9 @@ namespace Dental.VisLibPP.DirectX
                                     var bytecode_encrypted = await DataStorage.ReadBinaryFileAsync(cache_file);
                                     // extract the hash part and check for up-to-date
                                     byte[] hash_b = new byte[hash_s_len];
-                                    // A cache file shorter than the hash length makes this copy
-                                    // throw; the outer catch swallows it and the build ends
-                                    // there.
-                                    Array.Copy(bytecode_encrypted, 0, hash_b, 0, hash_s_len);
+                                    // A cache file shorter than the hash length leaves the rest
+                                    // of hash_b zero, so it counts as out-of-date and is rebuilt.
+                                    Array.Copy(bytecode_encrypted, 0, hash_b, 0, Math.Min(hash_s_len, bytecode_encrypted.Length));
                                     string hash_s_b = ASCIIEncoding.ASCII.GetString(hash_b);
                                     if (hash_s_b != hash_s)
                                     {
@@ -362,10 +361,10 @@ namespace Dental.VisLibPP.DirectX
         {
             mapping.Clear();
             // Matches declarations such as "gTex : register(t3)" and maps the name to 3. A name
-            // declared twice with the same register letter makes Add throw.
+            // declared twice with the same register letter keeps the last register.
             foreach (Match match in Regex.Matches(code, $@"([_A-Za-z][_A-Za-z0-9]*)\s*:\s*register\s*\(\s*{semantic}([0-9]+)\s*\)"))
             {
-                mapping.Add(match.Groups[1].Value, match.Groups[2].ToString().AsInt()!.GetValueOrDefault());
+                mapping[match.Groups[1].Value] = match.Groups[2].ToString().AsInt()!.GetValueOrDefault();
             }
         }
 
