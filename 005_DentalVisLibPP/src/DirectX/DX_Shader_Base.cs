@@ -42,7 +42,17 @@ namespace Dental.VisLibPP.DirectX
 
         private async Task Query_ContentsChangedAsync()
         {
-            DateTimeOffset timeStamp = (await LTSFile.GetFileFromPathAsync(_fullPath)).UtcDateTime;
+            DateTimeOffset timeStamp;
+            try
+            {
+                timeStamp = (await LTSFile.GetFileFromPathAsync(_fullPath))!.UtcDateTime;
+            }
+            catch (Exception)
+            {
+                // The file can be briefly absent or locked while an editor saves it; the change
+                // event that follows the save rebuilds the shader.
+                return;
+            }
 
             // The file query can fire with no real change, so only a newer timestamp triggers a
             // rebuild.
