@@ -21,7 +21,7 @@ public abstract class SyncKeyAsyncValuePair<TKey, TValue>
         // assignment is the one kept. The task is not awaited, so its exceptions do not reach the
         // caller.
         set => _valueSet = _valueSet.ContinueWith(_ => Ex__Value.SetAsync(
-            value, callCallback: true), TaskScheduler.Default);
+            value, callCallback: true), TaskScheduler.Default).Unwrap();
     }
     /// <summary>
     /// Subclasses pick the key property to match the key type.
