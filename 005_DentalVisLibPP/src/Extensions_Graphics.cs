@@ -47,11 +47,12 @@ namespace Dental.VisLibPP
 		{
 			var volume = 0f;
 			var pos = ren.ExtVertices.Select(v => v.Position).ToArray();
-			var idx = ren.ExtIndices;
+			// A renderer without indices lists its triangles vertex by vertex.
+			var idx = ren.ExtIndices ?? Enumerable.Range(0, pos.Length).ToArray();
 
 			// A trailing partial triangle, when the index count is not a multiple of 3, is
 			// skipped.
-			for (var i = 2; i < ren.ExtIndices.Length; i += 3)
+			for (var i = 2; i < idx.Length; i += 3)
 			{
 				var p321 = pos[idx[i - 2]];
 				var p322 = pos[idx[i - 1]];
