@@ -45,6 +45,7 @@ public class DentalNumericEnumerativeField : DentalFieldBase
         RequiredForUplift = overrideModel.IsRequiredForUplift.Value;
         AllOptions = overrideModel.Options.Select(x => new Option(x)).ToList();
         HasOverrides = false;
+        IsDirty = false;
         OriginalDefaultValue = overrideModel.ValueOverride;
         GroupShortName = overrideModel.GroupShortName;
         if (overrideModel.DependentParameterList != null && overrideModel.DependentParameterList.DependentTextualParameters != null && overrideModel.DependentParameterList.DependentTextualParameters.Any() == true)
