@@ -363,9 +363,9 @@ namespace Dental.Utils.Testbed
             for (int i = 0; i < w * h; i++)
             {
                 double elem = scalarVolume[i];
-                // Intercept is added before the slope multiplies. With intercept 0 and slope 1, a
-                // raw value of 300 stays 300.
-                elem = (elem + intercept) * slope;
+                // The slope multiplies before the intercept is added. With intercept -1024 and
+                // slope 1, a raw value of 1324 becomes 300.
+                elem = elem * slope + intercept;
                 // The window from WL - WW / 2 to WL + WW / 2 is spread over 0 to 255; without a
                 // window width the values are kept as they are.
                 if (WW > 0)
