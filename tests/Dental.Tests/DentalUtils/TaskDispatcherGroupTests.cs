@@ -34,4 +34,14 @@ public class TaskDispatcherGroupTests
         Assert.Equal(new[] { "outer setup", "outer teardown" }, ran);
         dispatcher.Dispose();
     }
+
+    [Fact]
+    public async Task AGroupWhoseActionThrowsStillReleasesItsWaiter()
+    {
+        var dispatcher = new TaskDispatcher();
+        var waiting = dispatcher.AddAndWaitUntilFinishedAsync((_, _) => 0, (_, _) => throw new System.InvalidOperationException(), (_, _) => 0);
+
+        Assert.Same(waiting, await Task.WhenAny(waiting, Task.Delay(5000)));
+        dispatcher.Dispose();
+    }
 }

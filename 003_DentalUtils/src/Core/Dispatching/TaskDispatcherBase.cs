@@ -328,8 +328,9 @@ namespace Dental.Utils.Core.Dispatching
             }
             catch (Exception x)
             {
-                // Any exception leaves the loop; it is logged and a new loop is started, while
-                // work still in the local list is lost.
+                // Any exception leaves the loop. Work still in the local list is dropped and its
+                // waiters are released; the exception is logged and a new loop is started.
+                while (work.Count > 0) work.RemoveFromFront().SetFinished();
                 RunningLog.Instance.LogException(x);
                 _task = null;
                 RestartThreadIfNecessary();
