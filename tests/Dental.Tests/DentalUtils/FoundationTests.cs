@@ -305,4 +305,21 @@ public class FoundationTests
         Assert.True(one.Value);
         Assert.False(watcher.Contains(2).Value);
     }
+
+    [Fact]
+    public void CollectionWatcher_AResponseRemovedDuringAnUpdateLeavesTheOthersRunning()
+    {
+        var items = new ObservableCollection<int>();
+        var watcher = new CollectionWatcher<int>(items);
+        var later = 0;
+        CollectionWatcher<int>.Response first = null;
+        // The first response takes itself out once the collection has items.
+        first = c => { if (c.Count > 0) watcher.RemoveResponse(first); };
+        watcher.AddResponse(first);
+        watcher.AddResponse(c => later = c.Count);
+
+        items.Add(1);
+
+        Assert.Equal(1, later);
+    }
 }

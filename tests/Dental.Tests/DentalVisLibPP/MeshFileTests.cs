@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Numerics;
@@ -108,5 +109,19 @@ public class MeshFileTests
         g.AppendBox(new Vector3(10, 0, 0), Vector3.One);
 
         Assert.All(g.Indices.Skip(3), i => Assert.Equal(10, g.Vertices[i].Position.X, 0.6f));
+    }
+
+    [Fact]
+    public void TagsHashingFarApartWeldToTheirOwnVertices()
+    {
+        // The differences of the outer tags overflow an int.
+        object[] tags = { -2_000_000_000, -1_000_000_000, 0, 1_000_000_000, 2_000_000_000, 1_500_000_000 };
+        var vs = tags.Select(t => (Vector4.One, t)).ToList();
+        var original = vs.ToList();
+        var es = new List<int>();
+
+        Geometry.RecreateIndices(vs, es);
+
+        Assert.Equal(original, es.Select(i => vs[i]));
     }
 }

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Text;
+using System.Threading.Tasks;
 using Dental.VisLibPP.FileFormats;
 using Xunit;
 
@@ -101,5 +102,26 @@ public class PlyPropertyTests
         y.FromBinary(new byte[5], ref idx);
         Assert.Equal(2, idx);
         Assert.Empty(y.Data);
+    }
+
+    [Fact]
+    public async Task PlyVertexColoursWithoutAlphaAreRead()
+    {
+        var text =
+            "ply\nformat ascii 1.0\nelement vertex 3\nproperty float x\nproperty float y\nproperty float z\n" +
+            "property uchar red\nproperty uchar green\nproperty uchar blue\n" +
+            "element face 1\nproperty list uchar int vertex_indices\nend_header\n" +
+            "0 0 0 255 0 0\n1 0 0 0 255 0\n0 2 1 10 20 30\n3 0 1 2\n";
+
+        var g = await new BytesPly().Parse("/c.ply", Encoding.ASCII.GetBytes(text));
+
+        var c = g.Vertices[2].Color;
+        Assert.Equal(new byte[] { 10, 20, 30, 255 }, new[] { c.R, c.G, c.B, c.A });
+    }
+
+    // Reads from bytes with a rooted path, so no storage folder is needed.
+    private sealed class BytesPly : PLY
+    {
+        public Task<Geometry> Parse(string path, byte[] contents) => Read(path, contents, false);
     }
 }

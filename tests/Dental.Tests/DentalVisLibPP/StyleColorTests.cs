@@ -33,4 +33,22 @@ public class StyleColorTests
         Assert.Equal(0.4f, c.R, 4);
         Assert.Equal(0.8f, c.G, 4);
     }
+
+    [Fact]
+    public void ScaledColorKeepsItsChannelsThroughWriteAndRead()
+    {
+        // CopyOf is left out: its empty value only logs on reading, and the log needs a package.
+        var overrides = new XmlAttributeOverrides();
+        overrides.Add(typeof(XMLColor), nameof(XMLColor.CopyOf), new XmlAttributes { XmlIgnore = true });
+        var serializer = new XmlSerializer(typeof(XMLColor), overrides);
+        var c = (XMLColor)serializer.Deserialize(new StringReader("<XMLColor R=\"0.8\" G=\"0.6\" B=\"0.2\" Scale=\"0.5\" />"))!;
+
+        var sw = new StringWriter();
+        serializer.Serialize(sw, c);
+        var back = (XMLColor)serializer.Deserialize(new StringReader(sw.ToString()))!;
+
+        Assert.Equal(0.4f, back.R, 4);
+        Assert.Equal(0.3f, back.G, 4);
+        Assert.Equal(0.1f, back.B, 4);
+    }
 }
