@@ -167,8 +167,9 @@ namespace Dental.VisLibPP.FileFormats
                     case "comment":
                     {
                         // This drops the "comment " keyword and its separator (8 characters) and
-                        // keeps the rest of the line as written, including its spacing.
-                        comments.Add(line[8..]);
+                        // keeps the rest of the line as written, including its spacing. A bare
+                        // "comment" line adds an empty comment.
+                        comments.Add(line[Math.Min(8, line.Length)..]);
                         break;
                     }
                     case "end_header":

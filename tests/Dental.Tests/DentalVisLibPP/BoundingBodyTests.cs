@@ -42,6 +42,15 @@ public class BoundingBodyTests
     }
 
     [Fact]
+    public void RingHitThroughTheTopFaceComesBeforeTheFarInnerWall()
+    {
+        // Enters the top face (z = 0.5) at x = 1 and leaves the hole through the inner wall at t = 2.
+        var t = GeometricPrimitives.IntersectRing(new Vortice.Mathematics.Ray(new Vector3(1.5f, 0, 0.7f), new Vector3(-1, 0, -0.4f)), 1, 0.5f, 0.5f, false, out var pt);
+        Assert.Equal(0.5f, t!.Value, 4);
+        Assert.Equal(1, pt!.Value.X, 4);
+    }
+
+    [Fact]
     public void ZMiddleIsTheMiddleOfTheZRange()
     {
         Assert.Equal(6, RendererBase.ComputeZMiddle(new[] { new Vector3(0, 0, 2), new Vector3(1, 1, 10) }));

@@ -119,6 +119,16 @@ public class PlyPropertyTests
         Assert.Equal(new byte[] { 10, 20, 30, 255 }, new[] { c.R, c.G, c.B, c.A });
     }
 
+    [Fact]
+    public async Task HeaderWithABareCommentLineIsRead()
+    {
+        var text = "ply\nformat ascii 1.0\ncomment\nelement vertex 1\nproperty float x\nproperty float y\nproperty float z\nend_header\n1 2 3\n";
+
+        var g = await new BytesPly().Parse("/c.ply", Encoding.ASCII.GetBytes(text));
+
+        Assert.Single(g.Vertices);
+    }
+
     // Reads from bytes with a rooted path, so no storage folder is needed.
     private sealed class BytesPly : PLY
     {

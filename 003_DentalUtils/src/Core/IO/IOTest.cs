@@ -603,8 +603,8 @@ public partial class IOTest      //class to run tests. The methods are divided i
         {
             StorageFile file = await _sourceFolder.Get_StorageFileAsync(_fileName);
             // Without a new name the copy keeps "file1.txt". "DestinationEmpty" already has a
-            // file1.txt from setup.
-            await file.CopyAsync(_destinationEmptyFolder);
+            // file1.txt from setup, so the copy replaces it.
+            await file.CopyAsync(_destinationEmptyFolder, _fileName, Windows.Storage.NameCollisionOption.ReplaceExisting);
             await file.CopyAsync(_destinationEmptyFolder, "File2.txt");
             // Copies under a name without an extension.
             await file.CopyAsync(_destinationEmptyFolder, "File3");
@@ -647,11 +647,11 @@ public partial class IOTest      //class to run tests. The methods are divided i
             file = await _sourceFolder.Get_StorageFileAsync(_protectedFileName);
             // The source file keeps its read-only status. This copy checks that a protected source
             // can still be copied.
-            await file.CopyAsync(_destinationEmptyFolder);
+            await file.CopyAsync(_destinationEmptyFolder, _protectedFileName, Windows.Storage.NameCollisionOption.ReplaceExisting);
 
             //No extension name scenario
             file = await _sourceFolder.Get_StorageFileAsync(_noExtensionFileName);
-            await file.CopyAsync(_destinationEmptyFolder);
+            await file.CopyAsync(_destinationEmptyFolder, _noExtensionFileName, Windows.Storage.NameCollisionOption.ReplaceExisting);
 
             //Exotic name scenarios.
             file = await _exoticSourceFolder.Get_StorageFileAsync(_exoticFileName);
@@ -672,7 +672,7 @@ public partial class IOTest      //class to run tests. The methods are divided i
         {
             LTSFile file = await _lazySourceFolder.GetFileAsync(_fileName);
 
-            await file.CopyAsync(_lazyDestinationEmptyFolder);
+            await file.CopyAsync(_lazyDestinationEmptyFolder, NameCollisionOption.ReplaceExisting);
             await file.CopyAsync(_lazyDestinationEmptyFolder, "File2.txt");
             await file.CopyAsync(_lazyDestinationEmptyFolder, "File3");
 
@@ -707,11 +707,11 @@ public partial class IOTest      //class to run tests. The methods are divided i
             //Write-protected file scenarios
             file = await _lazySourceFolder.GetFileAsync(_protectedFileName);
             // Same protected-source copy as in the UWP version.
-            await file.CopyAsync(_lazyDestinationEmptyFolder);
+            await file.CopyAsync(_lazyDestinationEmptyFolder, NameCollisionOption.ReplaceExisting);
 
             //No extension name scenario
             file = await _lazySourceFolder.GetFileAsync(_noExtensionFileName);
-            await file.CopyAsync(_lazyDestinationEmptyFolder);
+            await file.CopyAsync(_lazyDestinationEmptyFolder, NameCollisionOption.ReplaceExisting);
 
             //Exotic name scenarios.
             file = await _lazyExoticSourceFolder.GetFileAsync(_exoticFileName);

@@ -1154,6 +1154,12 @@ public static class GeometricPrimitives
             return null;
         }
 
+        // A flat face hit nearer than each valid wall hit is the first surface the ray reaches.
+        if (pvalid && (t1invalid || t < t1) && (t2invalid || t < t2))
+        {
+            pt = p;
+            return t;
+        }
 
         if (t1invalid)
         {
@@ -1167,8 +1173,7 @@ public static class GeometricPrimitives
             return t1;
         }
 
-        // When both wall hits are valid, the nearer one is returned. The flat face hit is not
-        // compared against them here.
+        // When both wall hits are valid, the nearer one is returned.
         var which = t1 < t2;
         pt = which ? p1 : p2;
         return which ? t1 : t2;
